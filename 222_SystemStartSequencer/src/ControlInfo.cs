@@ -97,9 +97,9 @@ namespace SystemStartSequencer
         public void PublishActivity(string arg)
         {
             // A leading space is prepended so that whole arguments are matched and removed.
-            // Contains still matches prefixes, so adding " -a" is skipped when " -ab" is present.
+            // A trailing space is added to both sides so only a whole argument counts as present.
             arg = " " + arg;
-            if (!Arguments.Contains(arg))
+            if (!(Arguments + " ").Contains(arg + " "))
             {
                 Arguments = Arguments + arg;
             }
@@ -113,9 +113,9 @@ namespace SystemStartSequencer
             arg = " " + arg;
             if (Arguments.Contains(arg))
             {
-                // Replace removes every occurrence, including any matching prefix of a longer
-                // argument.
-                Arguments = Arguments.Replace(arg, "");
+                // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+                Arguments = (Arguments + " ").Replace(arg + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
             Log.TraceEvent(TraceEventType.Information, 0,
                 "RemoveCommandLineArg: Removed command line arg" + arg +
@@ -149,6 +149,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool pendingStart = false;
                 try
                 {
                     // Stopping the old process here also raises idEnabled before the new one
@@ -167,6 +168,7 @@ namespace SystemStartSequencer
                     }
 
                     process = new Process();
+                    pendingStart = true;
                     ProcessStartInfo startInfo = new ProcessStartInfo
                     {
                         CreateNoWindow = true,
@@ -194,6 +196,7 @@ namespace SystemStartSequencer
                     // BeginErrorReadLine may only be called when redirection is on, else they
                     // throw.
                     process.Start();
+                    pendingStart = false;
 
                     if (redirectOutput)
                     {
@@ -223,6 +226,11 @@ namespace SystemStartSequencer
                     Log.TraceEvent(TraceEventType.Error, 0,
                         "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"",
                         restart ? "restart" : "start", FileName, WorkingDirectory, error.Message);
+                    if (pendingStart && process != null)
+                    {
+                        process.Dispose();
+                        process = null;
+                    }
                 }
             }
         }
@@ -285,6 +293,11 @@ namespace SystemStartSequencer
                 if (process != null && (process.Id != existing.Id))
                 {
                     DisconnectFunction();
+                }
+                else if (process != null && process != existing)
+                {
+                    existing.Dispose();
+                    existing = process;
                 }
                 process = existing;
                 started = true;
@@ -349,7 +362,7 @@ namespace SystemStartSequencer
                         // skipping the one separator character after it. For "\"C:\x\svc.exe\" -a
                         // -b" this gives "-a -b". An unquoted path gives no match, so args stays
                         // null.
-                        args = commandLine.Substring(exeEnd + ".exe\"".Length + 1);
+                        args = commandLine.Substring(Math.Min(exeEnd + ".exe\"".Length + 1, commandLine.Length));
                     }
                 }
             }
@@ -628,7 +641,14 @@ namespace SystemStartSequencer
             try
             {
                 // Still processing? If so output this line
-                stackDumpLines?.Add(e.Data);
+                List<string> lines = stackDumpLines;
+                if (lines != null)
+                {
+                    lock (lines)
+                    {
+                        lines.Add(e.Data);
+                    }
+                }
             }
             catch (Exception error)
             {
@@ -705,11 +725,13 @@ namespace SystemStartSequencer
                 stackDumpLines = null;
 
                 Log.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" starts... ####", stackDumpProcessName);
-                // Events may still be appending to this list during the loop; enumerating a List
-                // while it changes throws, and that exception is not caught here.
-                foreach (string line in lines)
+                // Events may still be appending to this list, so it is locked while printing.
+                lock (lines)
                 {
-                    Console.WriteLine(line);
+                    foreach (string line in lines)
+                    {
+                        Console.WriteLine(line);
+                    }
                 }
                 Log.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" ends. ####", stackDumpProcessName);
                 stackDumpProcessName = null;
