@@ -522,7 +522,7 @@ namespace SystemStartSequencer
 
             // Send Open Window
             var overallPercentStarted = connections.Sum(app => app.PercentStarted) /
-                                        connections.Count;
+                                        Math.Max(connections.Count, 1);
             // The local event fires only for reports from included apps, but the total below goes
             // to every connected app for every report.
             if (windowHeader != null && configuration.IncludeInProgress)
@@ -666,7 +666,7 @@ namespace SystemStartSequencer
                     // Integer average that rounds down, as in ProcessView. For example, close
                     // percents of 100 and 33 give 133 / 2 = 66.
                     var overallPercent = connections.Sum(app => app.PercentClosed) /
-                                         connections.Count;
+                                         Math.Max(connections.Count, 1);
 
                     // variableCount fires only for included apps, but lastWindow below fires for
                     // every report received during exit.
@@ -705,6 +705,7 @@ namespace SystemStartSequencer
                 DirectoryConverter.ProcessToolbar();
                 TraceSource.TraceEvent(TraceEventType.Verbose, 0,
                     $"Got close progress of {percent}% from \"{appId}\"");
+                StoreCallback(appId);
                 // Same ordering scheme as StartProgress: each report runs only after the previous
                 // one has finished, so PercentClosed sees the reports in the order they arrived.
                 lock (closeProgressLock)
