@@ -260,7 +260,10 @@ namespace SystemStartSequencer
                     {
                         try
                         {
-                            this.AttachAndGetStackDumps();
+                            lock (this)
+                            {
+                                this.AttachAndGetStackDumps();
+                            }
                         }
                         catch (Exception x)
                         {
@@ -821,16 +824,19 @@ namespace SystemStartSequencer
         /// <param name="e">Not used.</param>
         private void OnPelberiaStackDumpRequested(object sender, EventArgs e)
         {
-            if (this.service != null)
+            lock (this)
             {
-                this.service.RequestCompleteStackDump();
-            }
-            else
-            {
-                TraceSource.TraceEvent(
-                    TraceEventType.Error,
-                    0,
-                    "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if (this.service != null)
+                {
+                    this.service.RequestCompleteStackDump();
+                }
+                else
+                {
+                    TraceSource.TraceEvent(
+                        TraceEventType.Error,
+                        0,
+                        "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
