@@ -420,7 +420,7 @@ namespace SystemStartSequencer
                 // The request is cleared even when the process is not running, so it is dropped
                 // rather than kept for later.
                 this.appSettings.GarbageCollectionRequested = false;
-                if (TestComponent.SortActivator)
+                if (TestComponent.SortActivator && this.appControl != null)
                 {
                   this.appControl.DetachContext(this.HideBuilder);
                 }
