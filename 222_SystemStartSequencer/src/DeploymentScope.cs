@@ -188,10 +188,10 @@ namespace SystemStartSequencer
             get {
                 var menuTable = default(MenuTable);
                 lock (this) {
-                    // The value is in Stopwatch ticks. The monitor passes it to TimeSpan.FromTicks
+                    // The value is in TimeSpan ticks. The monitor passes it to TimeSpan.FromTicks
                     // and compares it with a millisecond setting times 10,000.
-                    menuTable.Timestamp = stopwatch.ElapsedTicks;
-                    menuTable.TimestampGui = guiStopwatch.ElapsedTicks;
+                    menuTable.Timestamp = stopwatch.Elapsed.Ticks;
+                    menuTable.TimestampGui = guiStopwatch.Elapsed.Ticks;
                 }
 
                 return menuTable;
