@@ -464,7 +464,7 @@ namespace SystemStartSequencer
           {
             // Sizes are rounded to the space they take on disk, so the total compared against 10
             // MiB is the space actually used.
-            long totalLogFileChunkSize = FileSizeUtils.FileLengthToDiskSize(logFileChunkList.Sum(f => f.Length));
+            long totalLogFileChunkSize = logFileChunkList.Sum(f => FileSizeUtils.FileLengthToDiskSize(f.Length));
 
             Dbg.TraceInformation("Total log file chunk size is now {0} B. Deleting oldest chunks.", totalLogFileChunkSize);
 
@@ -944,11 +944,13 @@ namespace SystemStartSequencer
       {
         // Writes under the source "Application" with event ID 1000. A failure is only traced, and
         // the message still goes to the trace.
-        var elog = new EventLog("Application")
+        using(var elog = new EventLog("Application")
         {
           Source = "Application"
-        };
-        elog.WriteEntry(message, EventLogEntryType.Information, 1000);
+        })
+        {
+          elog.WriteEntry(message, EventLogEntryType.Information, 1000);
+        }
       }
       catch(Exception ex)
       {
