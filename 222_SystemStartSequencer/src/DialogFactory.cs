@@ -46,6 +46,9 @@ namespace SystemStartSequencer
         // Used to store the stack trace
         List<string> reasonHeader = null;
 
+        // Guards reasonHeader between the output callbacks and CopyReference
+        readonly object stackLock = new object();
+
         /// <summary>
         /// Holds the GC dump process between ReplaceDirectory and ExtractAssistant. logMap holds
         /// its target name for logging.
@@ -163,6 +166,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool unstarted = false;
                 try
                 {
                     // If this process has already been run, ensurethat it is not already running before doing it again
@@ -183,6 +187,7 @@ namespace SystemStartSequencer
 
                     // Create a new Process
                     previousFont = new Process();
+                    unstarted = true;
 
                     // Create a start info block
                     ProcessStartInfo startInfo = new ProcessStartInfo()
@@ -223,6 +228,7 @@ namespace SystemStartSequencer
 
                     // Run the new process
                     previousFont.Start();
+                    unstarted = false;
 
                     // Asynchronously read the stdout and stderr for new process
                     if (captionHeader)
@@ -241,9 +247,14 @@ namespace SystemStartSequencer
                     // Polls every 500 ms for up to currentUri ms, until a process with this name
                     // and exactly these Arguments, restart flag included, is visible. The loop
                     // ends either way; not finding one is only reflected in the logged duration.
-                    while ((ExitDisk().Length == 0) && Environment.TickCount < taskTick + currentUri)
+                    Process[] foundProcs;
+                    while (((foundProcs = ExitDisk()).Length == 0) && Environment.TickCount < taskTick + currentUri)
                     {
                         Thread.Sleep(500);
+                    }
+                    foreach (Process foundProc in foundProcs)
+                    {
+                        foundProc.Dispose();
                     }
 
                     var deployTick = Environment.TickCount;
@@ -256,6 +267,11 @@ namespace SystemStartSequencer
                     rootWindow.TraceEvent(TraceEventType.Error, 0,
                         "Start: cannot {0} {1} in working directory \"{2}\" with {3}",
                         categorySet ? "restart" : "start", FileName, WorkingDirectory, ex.Message);
+                    if (unstarted)
+                    {
+                        previousFont.Dispose();
+                        previousFont = null;
+                    }
                 }
             }
         }
@@ -311,6 +327,10 @@ namespace SystemStartSequencer
                 if (previousFont != null && previousFont.Id != categorySet.Id)
                 {
                     TestDeployment();
+                }
+                else if (previousFont != null && previousFont != categorySet)
+                {
+                    previousFont.Dispose();
                 }
                 previousFont = categorySet;
             }
@@ -407,6 +427,12 @@ namespace SystemStartSequencer
                 }
             }
 
+            foreach (Process else_block in all)
+            {
+                if (!tagCache.Contains(else_block))
+                    else_block.Dispose();
+            }
+
             return tagCache.ToArray();
         }
 
@@ -465,6 +491,10 @@ namespace SystemStartSequencer
             if (existingProcs.Length > 0)
             {
                 ViewControl(existingProcs[0]);
+                for (int i = 1; i < existingProcs.Length; i++)
+                {
+                    existingProcs[i].Dispose();
+                }
             }
             else if (variablePosition)
             {
@@ -544,9 +574,12 @@ namespace SystemStartSequencer
             {
                 // Called on a thread-pool thread for each stdout and stderr line. Lines that
                 // arrive after CopyReference has cleared the list are ignored.
-                if (reasonHeader != null)
+                lock (stackLock)
                 {
-                    reasonHeader.Add(optionsID.Data);
+                    if (reasonHeader != null)
+                    {
+                        reasonHeader.Add(optionsID.Data);
+                    }
                 }
             }
             catch (Exception ex)
@@ -652,8 +685,12 @@ namespace SystemStartSequencer
                 // The list is detached before printing, so output lines that still arrive are
                 // dropped rather than added while it is enumerated. An entry for end of stream has
                 // null Data and prints as a blank line.
-                List<string> activeReference = reasonHeader;
-                reasonHeader = null;
+                List<string> activeReference;
+                lock (stackLock)
+                {
+                    activeReference = reasonHeader;
+                    reasonHeader = null;
+                }
                 rootWindow.TraceEvent(TraceEventType.Information, 0,
                     "#### Stack trace for {0} starts... ####",
                     activeLine);
