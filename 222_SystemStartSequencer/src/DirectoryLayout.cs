@@ -882,8 +882,10 @@ namespace SystemStartSequencer
         {
             try
             {
-                var eventLog = new EventLog("Application") {Source = "Application"};
-                eventLog.WriteEntry(nextOutput, EventLogEntryType.Information, 1000);
+                using (var eventLog = new EventLog("Application") {Source = "Application"})
+                {
+                    eventLog.WriteEntry(nextOutput, EventLogEntryType.Information, 1000);
+                }
             }
             catch (Exception e)
             {
