@@ -162,16 +162,19 @@ namespace SystemStartSequencer
 
         private void UncheckActivity()
         {
-            foreach (BitmapAttribute sess in this.optionsID)
+            lock (this)
             {
-                try
+                foreach (BitmapAttribute sess in this.optionsID)
                 {
-                    // Each app has its own try, so one failing request does not stop the others.
-                    propStoreHeader.UncheckActivity(sess.CloseSymbol);
-                }
-                catch (Exception ex)
-                {
-                    addressID.TraceEvent(TraceEventType.Error, 0, "Stop: exception waiting and writing stack dump: {0}", ex);
+                    try
+                    {
+                        // Each app has its own try, so one failing request does not stop the others.
+                        propStoreHeader.UncheckActivity(sess.CloseSymbol);
+                    }
+                    catch (Exception ex)
+                    {
+                        addressID.TraceEvent(TraceEventType.Error, 0, "Stop: exception waiting and writing stack dump: {0}", ex);
+                    }
                 }
             }
         }
