@@ -167,7 +167,7 @@ namespace SystemStartSequencer {
                     }
                     if(_allowAttach) {
                         try {
-                            RaiseProcessesStackDumpedEvent();
+                            lock(this) RaiseProcessesStackDumpedEvent();
                         }
                         catch(Exception ex) {
                             TraceSource.TraceEvent(TraceEventType.Error, 0, "CheckCopyCurrentRun: error attaching and stack dumping: {0}",ex);
