@@ -681,13 +681,16 @@ namespace SystemStartSequencer
 
         private void OnPelberiaStackDumpRequested([NotNull] object sender, [NotNull] EventArgs e)
         {
-            if (service != null)
+            lock (this)
             {
-                service.RequestCompleteStackDump();
-            }
-            else
-            {
-                Log.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if (service != null)
+                {
+                    service.RequestCompleteStackDump();
+                }
+                else
+                {
+                    Log.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
