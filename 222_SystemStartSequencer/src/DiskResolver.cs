@@ -317,7 +317,10 @@ namespace SystemStartSequencer
                     {
                         try
                         {
-                            AttachAndGenerateDeployment();
+                            lock (this)
+                            {
+                                AttachAndGenerateDeployment();
+                            }
                         }
                         catch (Exception e)
                         {
@@ -718,6 +721,12 @@ namespace SystemStartSequencer
                                 autoStart = true;
                             }
 
+                            int startDelay;
+                            if (attTimeAllowed == null || !int.TryParse(attTimeAllowed.Value, out startDelay))
+                            {
+                                startDelay = 0;
+                            }
+
                             // Initialise process monitor.
                             var monitor = new ResourceCollection(absolutePath,
                                                   newAppCmdLine,
@@ -727,7 +736,7 @@ namespace SystemStartSequencer
                                                   _appIdIF, 
                                                   _allowAttachAndGetStackDump)
                             {
-                                FreeActivity = attTimeAllowed == null ? 0 : int.Parse(attTimeAllowed.Value),
+                                FreeActivity = startDelay,
                                 RestartOnCritical = attRestartOnCritical != null && attRestartOnCritical.Value.ToLower() == "true",
                                 RestartOnUnresponsive = attRestartOnUnresponsive != null && attRestartOnUnresponsive.Value.ToLower() == "true",
                                 AutoStart = autoStart
