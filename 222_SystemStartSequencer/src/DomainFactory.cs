@@ -494,6 +494,11 @@ namespace SystemStartSequencer
                         }
                     }
                 }
+
+                foreach (Process runningProcess in runningProcesses.Except(matchingProcesses))
+                {
+                    runningProcess.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -560,6 +565,8 @@ namespace SystemStartSequencer
                             }
                         }
                     }
+
+                    runningProcess.Dispose();
                 }
             }
             catch (Exception ex)
@@ -700,11 +707,15 @@ namespace SystemStartSequencer
             {
                 // The receive callbacks run on other threads and may still fire after ViewControl
                 // has taken the output. A null list means the lines are discarded.
-                if (this.stackDumpOutput != null)
+                List<string> output = this.stackDumpOutput;
+                if (output != null)
                 {
                     // The end of each redirected stream arrives as null data, so the list holds
                     // null entries that print as blank lines.
-                    this.stackDumpOutput.Add(e.Data);
+                    lock (output)
+                    {
+                        output.Add(e.Data);
+                    }
                 }
             }
             catch (Exception ex)
@@ -810,9 +821,12 @@ namespace SystemStartSequencer
                 // dump the result to the log
                 Tracer.TraceEvent(TraceEventType.Verbose, 0, "#### Stack trace for \"{0}\" starts... ####", this.stackDumpProcessName);
 
-                foreach (string line in output)
+                lock (output)
                 {
-                    Console.WriteLine(line);
+                    foreach (string line in output)
+                    {
+                        Console.WriteLine(line);
+                    }
                 }
 
                 Tracer.TraceEvent(TraceEventType.Verbose, 0, "#### Stack trace for \"{0}\" ends. ####", this.stackDumpProcessName);
@@ -1030,7 +1044,16 @@ namespace SystemStartSequencer
                     this.process.OutputDataReceived += this.OnOutputDataReceived;
                     this.process.ErrorDataReceived += this.OnErrorDataReceived;
 
-                    this.process.Start();
+                    try
+                    {
+                        this.process.Start();
+                    }
+                    catch
+                    {
+                        this.process.Dispose();
+                        this.process = null;
+                        throw;
+                    }
 
                     // redirect our output if requested.
                     if (this.redirectOutput)
