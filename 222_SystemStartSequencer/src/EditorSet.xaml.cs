@@ -190,9 +190,10 @@ namespace SystemStartSequencer
             }
             else
             {
-                // The existing grid is reused. If the width or scale changed since it was built, x
-                // can differ from its column count, and any columns past x are left as they were.
+                // The existing grid is reused. x is taken from its column count, so the fill
+                // matches the segments it was built with even if the width or scale changed.
                 var perpetualGrid = SplashLoadingBar;
+                x = perpetualGrid.ColumnDefinitions.Count;
                 for (var i = 0; i < x; i++)
                 {
                     // The progress boxes are on the same row (0) in different columns (i).
