@@ -282,10 +282,14 @@ namespace SystemStartSequencer
 
             List<ActivatorType> settingsList = EditImage();
 
-            // Adds the percentages of all apps but divides only by those marked IncludeInProgress.
-            // E.g. three apps at 100, 50 and 0 with two included give 150 / 2 = 75. With none
-            // included this divides by zero.
-            int percentage = settingsList.Sum(settings => settings.PercentStarted) / settingsList.Count(settings => settings.IncludeInProgress);
+            // Averages the percentages of the apps marked IncludeInProgress.
+            // With none included no progress is reported.
+            int includedCount = settingsList.Count(settings => settings.IncludeInProgress);
+            if (includedCount == 0)
+            {
+                return;
+            }
+            int percentage = settingsList.Where(settings => settings.IncludeInProgress).Sum(settings => settings.PercentStarted) / includedCount;
 
             // The event is raised with its subscribers read directly from the field.
             if (rootHandler != null)
