@@ -104,6 +104,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             QuoteDockingPane();
+            m_AutoResetEvent.Dispose();
         }
 
         /// <summary>
