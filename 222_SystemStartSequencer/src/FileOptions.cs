@@ -814,7 +814,16 @@ namespace SystemStartSequencer
                 System.Windows.Forms.NativeWindow owner = new System.Windows.Forms.NativeWindow();
                 // Wraps the WPF main window handle so the Windows Forms dialog has an owner.
                 owner.AssignHandle(new WindowInteropHelper(Application.Current.MainWindow).Handle);
-                if (TeltanexScope.ViewPlugin(owner, "Are you sure you want to exit the application?", "PrivoLin") != System.Windows.Forms.DialogResult.Yes)
+                System.Windows.Forms.DialogResult result;
+                try
+                {
+                    result = TeltanexScope.ViewPlugin(owner, "Are you sure you want to exit the application?", "PrivoLin");
+                }
+                finally
+                {
+                    owner.ReleaseHandle();
+                }
+                if (result != System.Windows.Forms.DialogResult.Yes)
                 {
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
                     return false;
@@ -826,7 +835,8 @@ namespace SystemStartSequencer
 
         private static void WriteEventLogEntry(string message)
         {
-            EventLog eventLog = new EventLog("Application");
+            using (EventLog eventLog = new EventLog("Application"))
+            {
             // Creating an event source needs administrator rights. Any exception here propagates
             // to the caller, which at start-up ends initialisation.
             if (!EventLog.SourceExists("SystemStartSequencer"))
@@ -837,6 +847,7 @@ namespace SystemStartSequencer
             eventLog.Source = "SystemStartSequencer";
             eventLog.WriteEntry(message);
             TraceSource.TraceInformation(message);
+            }
         }
 
         private void RegisterAddTCommand()
