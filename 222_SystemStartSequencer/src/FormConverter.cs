@@ -494,7 +494,7 @@ namespace SystemStartSequencer
                                 }
                                 var loader = new MemoryLoader(processName, arguments, Path.GetDirectoryName(processName), false, generator, sequencerService, allowAttachAndStackDump)
                                 {
-                                    SelectBuilder = startDelayAttr == null ? 0 : int.Parse(startDelayAttr.Value),
+                                    SelectBuilder = startDelayAttr != null && int.TryParse(startDelayAttr.Value, out var startDelay) ? startDelay : 0,
                                     RestartOnCritical = restartOnCriticalAttr != null && restartOnCriticalAttr.Value.ToLower() == "true",
                                     RestartOnUnresponsive = restartOnUnresponsiveAttr != null && restartOnUnresponsiveAttr.Value.ToLower() == "true",
                                     AutoStart = autoStart
