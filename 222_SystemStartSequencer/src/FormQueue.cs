@@ -220,7 +220,10 @@ namespace SystemStartSequencer
                     {
                         try
                         {
-                            AttachAndGetStackDumps();
+                            lock (this)
+                            {
+                                AttachAndGetStackDumps();
+                            }
                         }
                         catch (Exception e)
                         {
