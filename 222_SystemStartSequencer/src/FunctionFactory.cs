@@ -423,7 +423,7 @@ namespace SystemStartSequencer
             // This takes the whole-number average of the start percentages of the included apps.
             // For example, 100, 50 and 0 give 150 / 3 = 50. Integer division truncates, so 100, 50
             // and 51 give 201 / 3 = 67.
-            int totalProgress = gathered.Sum(app => app.PercentStarted) / gathered.Count;
+            int totalProgress = gathered.Count == 0 ? 0 : gathered.Sum(app => app.PercentStarted) / gathered.Count;
 
             // The event fires only when the app that just reported counts toward progress. Clients
             // still receive the total below in either case.
@@ -1378,12 +1378,10 @@ namespace SystemStartSequencer
             {
                 LineContext.PublishTreeNode("SystemStartSequencer.RequestCompleteStackDump");
 
-                // The appDataById lock stays held while HideStore takes the callbacks lock and
-                // calls each client. Any other code that takes both locks must take them in the
-                // same order, appDataById first, to avoid deadlock.
-                lock (appDataById)
+                // A snapshot of the app table is used, so no lock on it is held while HideStore
+                // calls each client.
                 {
-                    foreach (AssemblyCollection appData in appDataById.Values)
+                    foreach (AssemblyCollection appData in GetAppDataSnapshot())
                     {
                         // Only apps that count toward progress are asked to dump.
                         if (appData.IncludeInProgress)
