@@ -105,6 +105,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             AddPlugin();
+            StopEvent.Dispose();
         }
 
         /// <summary>
