@@ -195,9 +195,9 @@ namespace SystemStartSequencer
             {
                 lock (this)
                 {
-                    // A process that was attached, not started, counts as running whenever one is
-                    // held. HasExited is consulted only for processes this instance started.
-                    return process != null && (!started || !process.HasExited);
+                    // A held process counts as running until it has exited, whether it was
+                    // attached or started by this instance.
+                    return process != null && !process.HasExited;
                 }
             }
         }
@@ -463,6 +463,8 @@ namespace SystemStartSequencer
                         }
                     }
                 }
+
+                DisposeAll(processesByName.Except(processes));
             }
             catch (Exception e)
             {
@@ -534,6 +536,8 @@ namespace SystemStartSequencer
                         Arguments += restartFlag;
                     }
                 }
+
+                DisposeAll(processesByName);
             }
             catch (Exception e)
             {
@@ -577,6 +581,7 @@ namespace SystemStartSequencer
                 // Only the first match is attached; any other matching copies are left running and
                 // untracked.
                 Attach(processes[0]);
+                DisposeAll(processes.Skip(1));
                 return;
             }
 
@@ -666,7 +671,14 @@ namespace SystemStartSequencer
             {
                 // The null check drops lines that arrive after TestFile has taken the list. At end
                 // of each stream Data is null; that null is added too and prints as an empty line.
-                stackDumpLines?.Add(args.Data);
+                var lines = stackDumpLines;
+                if (lines != null)
+                {
+                    lock (lines)
+                    {
+                        lines.Add(args.Data);
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -912,6 +924,14 @@ namespace SystemStartSequencer
             return (string)managementObject["CommandLine"];
         }
 
+        private static void DisposeAll(IEnumerable<Process> processes)
+        {
+            foreach (var item in processes)
+            {
+                item.Dispose();
+            }
+        }
+
         /// <summary>
         /// The start.
         /// </summary>
@@ -922,6 +942,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                var unstarted = false;
                 try
                 {
                     if (process != null)
@@ -946,6 +967,7 @@ namespace SystemStartSequencer
                     }
 
                     process = new Process();
+                    unstarted = true;
 
                     var startInfo = new ProcessStartInfo
                     {
@@ -973,6 +995,7 @@ namespace SystemStartSequencer
 
                     // Start the process
                     process.Start();
+                    unstarted = false;
                     // BeginOutputReadLine and BeginErrorReadLine throw unless the matching streams
                     // were redirected, so they are called only when redirectOutput is set.
                     if (redirectOutput)
@@ -999,12 +1022,19 @@ namespace SystemStartSequencer
                         RebuildSolution(out processes);
                     }
 
+                    DisposeAll(processes);
+
                     var end = Environment.TickCount;
                     traceSource.TraceEvent(TraceEventType.Verbose, 0, "Start: waited {0}ms for \"{1}\" to {2}", end - begin, FileName, isRestart ? "restart" : "start");
                 }
                 catch (Exception e)
                 {
                     traceSource.TraceEvent(TraceEventType.Error, 0, "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", isRestart ? "restart" : "start", FileName, WorkingDirectory, e.Message);
+                    if (unstarted)
+                    {
+                        process.Dispose();
+                        process = null;
+                    }
                 }
             }
         }
