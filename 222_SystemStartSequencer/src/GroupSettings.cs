@@ -1024,7 +1024,9 @@ namespace SystemStartSequencer
                 window.AssignHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
 
                 // Any answer other than Yes cancels the exit.
-                if (DriveLayout.ViewReference(window, "Are you sure you want to exit the application?", "Northwind Audio") != DialogResult.Yes)
+                var answer = DriveLayout.ViewReference(window, "Are you sure you want to exit the application?", "Northwind Audio");
+                window.ReleaseHandle();
+                if (answer != DialogResult.Yes)
                 {
                     _trace.TraceEvent(TraceEventType.Information, 0, @"ConfirmExit: User chose not to shut down.");
                     return false;
@@ -1040,16 +1042,17 @@ namespace SystemStartSequencer
         /// <param name="message"></param>
         private static void LogWindowsEvent(string message)
         {
-            var log = new EventLog("Application");
-
-            // Creating an event source needs administrative rights. Once registered, the source
-            // persists, so later runs only write.
-            if (!EventLog.SourceExists("SystemStartSequencer"))
+            using (var log = new EventLog("Application"))
             {
-                EventLog.CreateEventSource("SystemStartSequencer", "Application");
+                // Creating an event source needs administrative rights. Once registered, the source
+                // persists, so later runs only write.
+                if (!EventLog.SourceExists("SystemStartSequencer"))
+                {
+                    EventLog.CreateEventSource("SystemStartSequencer", "Application");
+                }
+                log.Source = "SystemStartSequencer";
+                log.WriteEntry(message);
             }
-            log.Source = "SystemStartSequencer";
-            log.WriteEntry(message);
 
             _trace.TraceInformation(message);
         }
