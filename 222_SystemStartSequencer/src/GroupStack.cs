@@ -81,6 +81,19 @@ namespace SystemStartSequencer
                 repeatBlock.nextWindow.Abort();
                 throw;
             }
+            catch (TimeoutException uMileageLimit)
+            {
+                GroupStack.lastNode.TraceEvent
+                (
+                    TraceEventType.Error,
+                    0,
+                    "StartService: Exeption opening service: "
+                      + uMileageLimit.Message
+                );
+
+                repeatBlock.nextWindow.Abort();
+                throw;
+            }
 
             return repeatBlock;
         }
