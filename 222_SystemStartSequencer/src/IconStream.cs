@@ -274,9 +274,8 @@ namespace SystemStartSequencer
                         Arguments += aRestartOption;
                     }
 
-                    // theMainProcess is assigned before Start. If Start throws, the field holds a
-                    // Process that never started, and BuildForm then reports it as running because
-                    // hasStarted stays as it was.
+                    // theMainProcess is assigned before Start. If Start throws, the Process is
+                    // disposed and the field is cleared again.
                     theMainProcess = new Process();
                     var myProcessStartInfo = new ProcessStartInfo
                     {
@@ -304,7 +303,16 @@ namespace SystemStartSequencer
                     theMainProcess.StartInfo = myProcessStartInfo;
                     theMainProcess.OutputDataReceived += ConsoleOutputDataHandler;
                     theMainProcess.ErrorDataReceived += ConsoleErrorDataHandler;
-                    theMainProcess.Start();
+                    try
+                    {
+                        theMainProcess.Start();
+                    }
+                    catch
+                    {
+                        theMainProcess.Dispose();
+                        theMainProcess = null;
+                        throw;
+                    }
                     // The asynchronous reads are begun only when output is redirected.
                     // BeginOutputReadLine throws on a stream that was not redirected.
                     if (theOutputDebugInfoFlag)
@@ -416,6 +424,11 @@ namespace SystemStartSequencer
                 {
                     ShowDockingPane();
                 }
+                else if (theMainProcess != null && theMainProcess != theProcess)
+                {
+                    theProcess.Dispose();
+                    theProcess = theMainProcess;
+                }
 
                 theMainProcess = theProcess;
                 // hasStarted is set so that BuildForm reads HasExited on the attached process, and
@@ -479,7 +492,7 @@ namespace SystemStartSequencer
                     // its 5 characters, plus 1 for the separating space. A command line without a
                     // quoted path gives null.
                     var myExeLocation = myFirstMatch.IndexOf(aMatch, StringComparison.Ordinal);
-                    if (myExeLocation > 0)
+                    if (myExeLocation > 0 && myExeLocation + aMatch.Length < myFirstMatch.Length)
                     {
                         theArgs = myFirstMatch.Substring(myExeLocation + aMatch.Length + 1);
                     }
@@ -959,7 +972,7 @@ namespace SystemStartSequencer
                         CreateNoWindow = true,
                         UseShellExecute = false,
                         FileName = "C:\\PRIRORA\\Utils\\procdump64.exe",
-                        Arguments = $" {"-ma"} \"{theMainProcess.ProcessName}\" \"{myOutFilePath}\"",
+                        Arguments = $" {"-ma"} {theMainProcess.Id.ToString(CultureInfo.InvariantCulture)} \"{myOutFilePath}\"",
                         RedirectStandardOutput = false,
                         RedirectStandardError = false,
                         RedirectStandardInput = false,
