@@ -301,7 +301,10 @@ namespace SystemStartSequencer
                     {
                         try
                         {
-                            AttachAndGetStackDumps();
+                            lock (this)
+                            {
+                                AttachAndGetStackDumps();
+                            }
                         }
                         catch (Exception e)
                         {
@@ -692,7 +695,7 @@ namespace SystemStartSequencer
                             service,
                             allowAttachAndGetStackDump)
                         {
-                            CloseImage = startdelayAttr == null ? 0 : int.Parse(startdelayAttr.Value),
+                            CloseImage = startdelayAttr != null && int.TryParse(startdelayAttr.Value, out var startDelay) ? startDelay : 0,
                             RestartOnCritical = restartonCriticalAttr != null && restartonCriticalAttr.Value.ToLower() == "true",
                             RestartOnUnresponsive = restartonUnresponsiveAttr != null && restartonUnresponsiveAttr.Value.ToLower() == "true",
                             AutoStart = autostart
@@ -834,10 +837,13 @@ namespace SystemStartSequencer
         /// </summary>
         private void OnPelberiaStackDumpRequested(object sender, EventArgs e)
         {
-            if (service != null)
+            lock (this)
             {
-                service.RequestCompleteStackDump();
-                return;
+                if (service != null)
+                {
+                    service.RequestCompleteStackDump();
+                    return;
+                }
             }
 
             traceSource.TraceEvent(
