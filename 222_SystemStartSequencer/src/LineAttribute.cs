@@ -282,6 +282,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                var unstarted = false;
                 try
                 {
                     if (nameMap != null)
@@ -302,6 +303,7 @@ namespace SystemStartSequencer
                     }
 
                     nameMap = new Process();
+                    unstarted = true;
                     var startinfo = new ProcessStartInfo()
                     {
                         CreateNoWindow = true,
@@ -326,6 +328,7 @@ namespace SystemStartSequencer
                     nameMap.OutputDataReceived += IssueDetach;
                     nameMap.ErrorDataReceived += TransformState;
                     nameMap.Start();
+                    unstarted = false;
                     // Asynchronous reads may only begin when the streams are redirected. Otherwise
                     // BeginOutputReadLine throws.
                     if (captionSet)
@@ -355,8 +358,13 @@ namespace SystemStartSequencer
                 catch (Exception ex)
                 {
                     // Every start failure is logged and swallowed, so callers see no exception.
-                    // nameMap may then hold a Process that was never started.
+                    // A Process that was never started is released and nameMap cleared.
                     firstTimer.TraceEvent(TraceEventType.Error, 0, "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", restart ? "restart" : "start", FileName, WorkingDirectory, ex.Message);
+                    if (unstarted && nameMap != null)
+                    {
+                        nameMap.Dispose();
+                        nameMap = null;
+                    }
                 }
             }
         }
@@ -474,7 +482,7 @@ namespace SystemStartSequencer
                         // Skips the closing quote and one more character, taken to be the
                         // separating space. For `"C:\bin\App.exe" -a 1`, the ".exe\"" match starts
                         // at 10, and the start index is 10 + 5 + 1 = 16, giving "-a 1".
-                        cmdLineArg = theLine.Substring(index + ".exe\"".Length + 1);
+                        cmdLineArg = theLine.Substring(Math.Min(index + ".exe\"".Length + 1, theLine.Length));
                     }
                 }
             }
@@ -771,9 +779,13 @@ namespace SystemStartSequencer
             try
             {
                 // Lines that arrive after SearchForm has taken the list (set to null) are dropped.
-                if (queryDisposed != null)
+                var lines = queryDisposed;
+                if (lines != null)
                 {
-                    queryDisposed.Add(dataLine.Data);
+                    lock (lines)
+                    {
+                        lines.Add(dataLine.Data);
+                    }
                 }
             }
             catch (Exception ex)
@@ -853,9 +865,12 @@ namespace SystemStartSequencer
                 queryDisposed = null;
 
                 firstTimer.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" starts... ####", parentCancel);
-                foreach (var line in stackDump)
+                lock (stackDump)
                 {
-                    Console.WriteLine(line);
+                    foreach (var line in stackDump)
+                    {
+                        Console.WriteLine(line);
+                    }
                 }
 
                 firstTimer.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" ends. ####", parentCancel);
