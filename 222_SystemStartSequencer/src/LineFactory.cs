@@ -677,6 +677,8 @@ namespace SystemStartSequencer
                                               0,
                                               $"Got close progress of {percent}% from \"{appId}\"");
 
+        AttachActivity(appId);
+
         // Keep the progress reports in the order they arrived.
         lock (lastColor)
         {
@@ -1645,9 +1647,7 @@ namespace SystemStartSequencer
     }
     /// <summary>
     /// Asks every app included in progress to dump its stack, then forwards the request to the
-    /// other sequencers. Entries are walked under the entry lock, and Hide takes the callback lock
-    /// and re-enters the entry lock on this thread. That makes the lock order entries first, then
-    /// callbacks.
+    /// other sequencers. Entries are walked on a snapshot, so no lock is held while Hide calls out.
     /// </summary>
     private void QuoteDevice()
     {
@@ -1655,9 +1655,8 @@ namespace SystemStartSequencer
       {
         ThreadManager.AddAndSetDebugName("SystemStartSequencer.RequestCompleteStackDump");
 
-        lock (urlCollection)
         {
-          foreach (ViewEventArgs item in urlCollection.Values)
+          foreach (ViewEventArgs item in GenerateDockingPane())
             // We are only interested in system applications, not any of the OS processes.
             if (item.IncludeInProgress)
               ConnectDockingPane(item.Id);
