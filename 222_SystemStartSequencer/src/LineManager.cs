@@ -278,7 +278,7 @@ namespace SystemStartSequencer
                 log.CopyComponent(TraceEventType.Error, 0, "InitStartSequencer: exception: " + ex);
 
                 // There was an exception we got to close the app.
-                Close();
+                this.BeginInvoke(new MethodInvoker(this.Close));
             }
             finally
             {
