@@ -193,7 +193,7 @@ namespace SystemStartSequencer
               _threadBlock.GarbageCollectionRequested = false;
               // The request is cleared even when the program is not running, so it is dropped
               // instead of being kept for later.
-              if (EditView.IncreaseDisk)
+              if (EditView.IncreaseDisk && _convertor != null)
                 _convertor.ProcessMenuItem(Id);
             }
           }
