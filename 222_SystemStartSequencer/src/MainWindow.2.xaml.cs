@@ -212,6 +212,7 @@ namespace SystemStartSequencer
             else
             {
                 var loadingBar = this.m_SplashLoadingBar;
+                NUM_RECT = loadingBar.ColumnDefinitions.Count;
 
                 for (var col = 0; col < NUM_RECT; ++col)
                 {
