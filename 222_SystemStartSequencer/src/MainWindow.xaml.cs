@@ -193,6 +193,7 @@ namespace SystemStartSequencer
 				//
 				// Modify existing Grid
 				//
+				howMany = loadingBarGrid.ColumnDefinitions.Count;
 				for( int index = 0; index < howMany; index++ )
 					( loadingBarGrid.Children.Cast<UIElement>().Where( x => Grid.GetRow( x ) == 0 && Grid.GetColumn( x ) == index ).First( x => x is Rectangle ) as Rectangle ).Visibility = index < (Int32)( ( visiblePercentage - 0f ) / 100f * howMany )
 						? Visibility.Visible
