@@ -493,6 +493,10 @@ namespace SystemStartSequencer
                                     }
                                 }
                             }
+                            foreach (Process p in procs)
+                            {
+                                p?.Dispose();
+                            }
                         }
 
                         //
