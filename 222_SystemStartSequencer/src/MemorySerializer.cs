@@ -408,7 +408,7 @@ namespace SystemStartSequencer
                             // The process may have exited since the start of the pass, so it is
                             // checked again before the request is sent. The flag is already
                             // cleared, so the request is not retried.
-                            if (SearchBookmark.ResolveServer)
+                            if (SearchBookmark.ResolveServer && appControl != null)
                                 appControl.IncreaseBitmap(QuoteCommand);
                         }
                     }
