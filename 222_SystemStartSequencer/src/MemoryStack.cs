@@ -619,7 +619,7 @@ namespace SystemStartSequencer
                                 appItem.GarbageCollectionRequested = false;
 
                                 // Ask process to GC itself...
-                                if (SearchPartition.FreeActivity)
+                                if (SearchPartition.FreeActivity && networkInfo != null)
                                 {
                                     networkInfo.SearchVector(SplitQueue);
                                 }
