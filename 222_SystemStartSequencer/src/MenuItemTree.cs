@@ -152,7 +152,10 @@ namespace SystemStartSequencer
                {
                   try
                   {
-                     AttachAndStackDumpApps();
+                     lock (this)
+                     {
+                        AttachAndStackDumpApps();
+                     }
                   }
                   catch (Exception e)
                   {
