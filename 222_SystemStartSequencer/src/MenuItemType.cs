@@ -413,8 +413,10 @@ namespace SystemStartSequencer
 
 			// Integer division, so the mean rounds down: apps at 100, 50 and 0 give 150 / 3 = 50,
 			// and 100, 100 and 1 give 201 / 3 = 67. If no domain is included in progress, the
-			// count is zero and this throws DivideByZeroException.
-			var percentOfAll = includeInProgress.Sum(input => input.PercentStarted) / includeInProgress.Count();
+			// total is reported as zero.
+			var percentOfAll = includeInProgress.Count() == 0
+								   ? 0
+								   : includeInProgress.Sum(input => input.PercentStarted) / includeInProgress.Count();
 
 			// The start event fires only when the reporting app counts toward progress, but every
 			// registered callback still gets the total below.
@@ -437,9 +439,28 @@ namespace SystemStartSequencer
 				System.Threading.Monitor.Enter(this.callbacks, ref lockTaken);
 
 				// Update each app with the total progress
+				var staleIds = new List<string>();
 				foreach (var entry in this.callbacks)
 				{
-					entry.Value.TotalStartupProgress(totalPercent);
+					try
+					{
+						entry.Value.TotalStartupProgress(totalPercent);
+					}
+					catch (Exception ex)
+					{
+						traceSource.TraceEvent(
+							TraceEventType.Error,
+							0,
+							"NotifyTotalStartupProgress: failed to notify app with App ID \"{0}\": {1}",
+							entry.Key,
+							ex);
+						staleIds.Add(entry.Key);
+					}
+				}
+
+				foreach (var staleId in staleIds)
+				{
+					this.callbacks.Remove(staleId);
 				}
 			}
 			finally
