@@ -503,7 +503,7 @@ namespace SystemStartSequencer
                         service,
                         allowAttach)
                     {
-                        CloseTemplate = delayAttr == null ? 0 : int.Parse(delayAttr.Value),
+                        CloseTemplate = delayAttr != null && int.TryParse(delayAttr.Value, out var delay) ? delay : 0,
                         RestartOnCritical = restartOnCriticalAttr != null && restartOnCriticalAttr.Value.ToLower() == "true",
                         RestartOnUnresponsive = restartOnUnresponsiveAttr != null && restartOnUnresponsiveAttr.Value.ToLower() == "true",
                         AutoStart = autoStart
@@ -653,13 +653,16 @@ namespace SystemStartSequencer
 
         private void OnPelberiaStackDumpRequested(object sender, EventArgs e)
         {
-            if (service != null)
+            lock (this)
             {
-                service.RequestCompleteStackDump();
-            }
-            else
-            {
-                trace.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if (service != null)
+                {
+                    service.RequestCompleteStackDump();
+                }
+                else
+                {
+                    trace.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
