@@ -499,6 +499,11 @@ namespace SystemStartSequencer
                                         }
                                     }
                                 }
+
+                                foreach (Process process in processes)
+                                {
+                                    process.Dispose();
+                                }
                             }
 
                             if (!ViewControl.AddDeployment)
