@@ -293,6 +293,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool unstarted = false;
                 try
                 {
                     // Any process we still hold is stopped first. Otherwise the old process would
@@ -312,6 +313,7 @@ namespace SystemStartSequencer
                         Arguments += lockID;
                     }
                     versionToken = new Process();
+                    unstarted = true;
                     ProcessStartInfo h = new ProcessStartInfo
                     {
                         CreateNoWindow = true,
@@ -332,6 +334,7 @@ namespace SystemStartSequencer
                     versionToken.OutputDataReceived += PrintProject;
                     versionToken.ErrorDataReceived += AddForm;
                     versionToken.Start();
+                    unstarted = false;
                     // Asynchronous reading must only begin after Start. It is only allowed when
                     // the streams are redirected, otherwise BeginOutputReadLine throws.
                     if (timerAvailable)
@@ -361,6 +364,11 @@ namespace SystemStartSequencer
                 catch (Exception l)
                 {
                     nameCount.TraceEvent(TraceEventType.Error, 0, "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", nextOutput ? "restart" : "start", FileName, WorkingDirectory, l.Message);
+                    if (unstarted)
+                    {
+                        versionToken.Dispose();
+                        versionToken = null;
+                    }
                     return;
                 }
             }
@@ -413,6 +421,10 @@ namespace SystemStartSequencer
                 if (versionToken != null && versionToken.Id != nextOutput.Id)
                 {
                     ConnectDockingPane();
+                }
+                else if (versionToken != null && versionToken != nextOutput)
+                {
+                    versionToken.Dispose();
                 }
                 versionToken = nextOutput;
                 lockInstance = true;
