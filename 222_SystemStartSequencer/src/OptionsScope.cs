@@ -217,8 +217,8 @@ namespace SystemStartSequencer
         /// </summary>
         public void FormatNetwork(int percent)
         {
-            // Computed again on every call, but an existing grid keeps its first column count;
-            // squares beyond it are not found and are skipped.
+            // Used when the grid is first created; an existing grid keeps its first column count,
+            // and that count is used instead.
             int numSquares = (int)((this.Width / 14.5) * dpiScaleX);
             if (this.SplashLoadingBar == null)
             {
@@ -273,6 +273,7 @@ namespace SystemStartSequencer
             {
                 // On a subsequent call, just update the rectangles' visibility.
                 var loadingBarContainerGrid = this.SplashLoadingBar;
+                numSquares = loadingBarContainerGrid.ColumnDefinitions.Count;
 
                 // Each rectangle is looked up by column; the border also sits in column 0, so only
                 // Rectangle children are taken.
