@@ -75,6 +75,9 @@ namespace SystemStartSequencer
         /// <summary>The stack dump result.</summary>
 		private List<string> dumpResult;
 
+		/// <summary>Guards access to the stack dump result.</summary>
+		private readonly object dumpResultLock = new object();
+
 		/// <summary>Configured GC dump runnable process object.</summary>
         private Process gcDumpProcess;
 
@@ -216,7 +219,7 @@ namespace SystemStartSequencer
 	        // The leading space keeps one space before each added token. Adding an argument that
 	        // is already present leaves Arguments unchanged.
 	        arg = " " + arg;
-			if (!Arguments.Contains(arg))
+			if (!(Arguments + " ").Contains(arg + " "))
 			{
 				Arguments += arg;
 			}
@@ -236,10 +239,16 @@ namespace SystemStartSequencer
         {
             arg = " " + arg;
 
-			if (Arguments.Contains(arg))
+			string padded = Arguments + " ";
+			if (padded.Contains(arg + " "))
             {
 	            // Replace removes every occurrence of the token, not just the first.
-	            Arguments = Arguments.Replace(arg, "");
+	            while (padded.Contains(arg + " "))
+	            {
+		            padded = padded.Replace(arg + " ", " ");
+	            }
+
+	            Arguments = padded.Substring(0, padded.Length - 1);
             }
 
 			Severity.TraceEvent(
@@ -334,7 +343,17 @@ namespace SystemStartSequencer
 					process.StartInfo = startInfo;
 					process.OutputDataReceived += ErrorDataReceived;
 					process.ErrorDataReceived += OutputDataReceived;
-					process.Start();
+					try
+					{
+						process.Start();
+					}
+					catch
+					{
+						// A launch that fails leaves nothing to track.
+						process.Dispose();
+						process = null;
+						throw;
+					}
 
 					// BeginErrorReadLine and BeginOutputReadLine throw InvalidOperationException
 					// unless the stream was redirected, so they run only with redirectOutput.
@@ -466,6 +485,12 @@ namespace SystemStartSequencer
 				{
 					DisconnectPane();
 				}
+				else if (process != null && process != existing && !process.HasExited)
+				{
+					// Already tracking this process, so keep the current object and its output.
+					existing.Dispose();
+					existing = process;
+				}
 
 				// Set to inspect an existing process.
 				process = existing;
@@ -585,6 +610,7 @@ namespace SystemStartSequencer
 
 			// Get list of candidate processes.
 			List<Process> processes = new List<Process>();
+			Process[] candidates = null;
 
 			try
 			{
@@ -601,7 +627,8 @@ namespace SystemStartSequencer
 					ProcessName);
 
 				// See what processes we can find with the name and see if their arguments match.
-				foreach (Process candidate in Process.GetProcessesByName(ProcessName))
+				candidates = Process.GetProcessesByName(ProcessName);
+				foreach (Process candidate in candidates)
 				{
 					if (!candidate.HasExited)
 					{
@@ -676,6 +703,15 @@ namespace SystemStartSequencer
 					"GetProcess: Failed with {0}",
 					ex.Message);
 				allOk = false;
+			}
+
+			// Candidates that are not returned are released here.
+			if (candidates != null)
+			{
+				foreach (Process candidate in candidates.Where(c => !processes.Contains(c)))
+				{
+					candidate.Dispose();
+				}
 			}
 
 			// Return the result.
@@ -968,7 +1004,10 @@ namespace SystemStartSequencer
 			{
 				// After ReplaceSymbol clears dumpResult, late output is dropped here. The null
 				// Data that ends each stream is stored as an entry and printed as an empty line.
-				dumpResult?.Add(e.Data);
+				lock (dumpResultLock)
+				{
+					dumpResult?.Add(e.Data);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -1069,8 +1108,12 @@ namespace SystemStartSequencer
 				dumpProcess = null;
 
 				// Write the dump results.
-				List<string> result = dumpResult;
-				dumpResult = null;
+				List<string> result;
+				lock (dumpResultLock)
+				{
+					result = dumpResult;
+					dumpResult = null;
+				}
 
 				Severity.TraceEvent(
 					TraceEventType.Information,
