@@ -376,7 +376,7 @@ namespace SystemStartSequencer
                                 categoryDisposed.GarbageCollectionRequested = false;
                                 // The flag is cleared whether or not the process is running, so a
                                 // request made while it is down is dropped.
-                                if (NavigateDatabase.ChangeTreeNode)
+                                if (uriHeader != null && NavigateDatabase.ChangeTreeNode)
                                 {
                                     uriHeader.ProcessDrive(ExtractServer);
                                 }
