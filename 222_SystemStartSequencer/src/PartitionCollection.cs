@@ -84,6 +84,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             TestDeployment();
+            this.remoteWatchdogEvent.Dispose();
         }
 
         #endregion
