@@ -596,6 +596,8 @@ namespace SystemStartSequencer
 
         rootQuery.TraceEvent(TraceEventType.Verbose, 0, $"Got close progress of {percent}% from \"{appId}\"");
 
+        CloseView(appId);
+
         // Same chaining as for start progress, under its own lock and task, so close reports are
         // handled one at a time in arrival order and never wait on the start chain.
         lock (rootUri)
@@ -1463,16 +1465,13 @@ namespace SystemStartSequencer
       {
         ThreadManager.AddAndSetDebugName("SystemStartSequencer.RequestCompleteStackDump");
 
-        // BuildForm makes a synchronous callback to each app while nameEnabled stays locked, so no
-        // app can be added until every dump call returns.
-        lock (nameEnabled)
+        // BuildForm makes a synchronous callback to each app, so it works on a snapshot and the
+        // app table stays unlocked while the dump calls run.
+        foreach (var item2 in ShowDockingPane())
         {
-          foreach (var item2 in nameEnabled.Values)
+          if (item2.IncludeInProgress)
           {
-            if (item2.IncludeInProgress)
-            {
-              BuildForm(item2.Id);
-            }
+            BuildForm(item2.Id);
           }
         }
 
