@@ -341,7 +341,7 @@ namespace SystemStartSequencer
                                     continue;
                                 }
 
-                                _spmc.UpdateToolbox(DisableToolbox);
+                                _spmc?.UpdateToolbox(DisableToolbox);
 
                                 // Every instance is killed, including the one that was monitored.
                                 // The HidePath check below then starts a single fresh one on a
