@@ -490,7 +490,10 @@ namespace SystemStartSequencer
                                     // but note that future process kills are done sans comms to MMI, so after the first one, only those
                                     // that are initiated by the MMI instead of a C++ crash will notify the MMI. We don't want the MMI to
                                     // hang around waiting for something that won't happen.
-                                    this.statusMonitor.UncheckPane(this.SearchTeltanex);
+                                    if (this.statusMonitor != null)
+                                    {
+                                        this.statusMonitor.UncheckPane(this.SearchTeltanex);
+                                    }
 
                                     // Every instance in the second list is killed, and none is
                                     // kept as the surviving instance.
@@ -515,6 +518,10 @@ namespace SystemStartSequencer
                                         catch (Exception exception)
                                         {
                                             Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "OnMonitor: exception killing process: {0}", exception);
+                                        }
+                                        finally
+                                        {
+                                            proc.Dispose();
                                         }
                                     }
                                 }
