@@ -597,6 +597,7 @@ namespace SystemStartSequencer
             {
                 ThreadManager.Add(null);
                 TraceSource.TraceEvent(TraceEventType.Verbose, 0, $"Got close progress of {percent}% from \"{appId}\"");
+                CaptureConnection(appId);
                 lock (_detailedProgressTaskLock)
                 {
                     if (_detailedProgressTask == null)
