@@ -54,9 +54,12 @@ namespace SystemStartSequencer
 
                     Thread.Sleep(1000);
 
-                    // Returning here leaves the using block, which releases the mutex.
+                    // The mutex is released before returning here.
                     if (ServerDesigner.DisposeToolbar)
+                    {
+                        instanceMutex.ReleaseMutex();
                         return;
+                    }
 
                     initTimer.Init("Read XML configuration", Singleton<TreeNodeContext>.Instance.DisposeBuilder);
 
@@ -160,6 +163,8 @@ namespace SystemStartSequencer
                     // time.
                     Application.Run(mainForm);
 
+                    instanceMutex.ReleaseMutex();
+
                     trace.AttachNetwork();
                 }
             }
@@ -168,8 +173,9 @@ namespace SystemStartSequencer
                 // The console write comes first because trace is still null if the failure
                 // happened before StartSeverity.
                 Console.WriteLine("Failed to start with exception: {0}", e);
-                trace.TraceEvent(TraceEventType.Critical, 0,
-                    "Failed to start with exception: {0}", e);
+                if (trace != null)
+                    trace.TraceEvent(TraceEventType.Critical, 0,
+                        "Failed to start with exception: {0}", e);
                 throw;
             }
         }
