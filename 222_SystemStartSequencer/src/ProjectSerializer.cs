@@ -261,7 +261,7 @@ namespace SystemStartSequencer
                     // If we have started but we can't obtain the process we may have died. see if the process exited.
                     if (!_processStarted)
                     {
-                        return true;
+                        return !_process.HasExited;
                     }
 
                     return !_process.HasExited;
@@ -297,7 +297,12 @@ namespace SystemStartSequencer
             arg = " " + arg;
             if (Arguments.Contains(arg))
             {
-                Arguments = Arguments.Replace(arg, "");
+                string padded = Arguments + " ";
+                while (padded.Contains(arg + " "))
+                {
+                    padded = padded.Replace(arg + " ", " ");
+                }
+                Arguments = padded.Substring(0, padded.Length - 1);
             }
             TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                 $"RemoveCommandLineArg: Removed command line arg{arg} from start up command line arguments, they are now {Arguments}");
@@ -859,7 +864,14 @@ namespace SystemStartSequencer
             {
                 // The list is nulled once the trace is shown, so late lines from the helper are
                 // dropped.
-                _stackTraceLines?.Add(dataLine.Data);
+                List<string> lines = _stackTraceLines;
+                if (lines != null)
+                {
+                    lock (lines)
+                    {
+                        lines.Add(dataLine.Data);
+                    }
+                }
             }
             catch (Exception exception)
             {
