@@ -146,7 +146,7 @@ namespace SystemStartSequencer
                         string.Format("{0}: the {1} action {2} doesn't have a corresponding case in this switch statement.",
                         "ModifyAppCommandLineArg",
                         "CommandLineArgAction",
-                        "commandLineArgAction"));
+                        commandLineArgAction));
                     break;
             }
         }
@@ -454,6 +454,11 @@ namespace SystemStartSequencer
                                                 e);
                                         }
                                     }
+                                }
+
+                                foreach (Process process in processes)
+                                {
+                                    process.Dispose();
                                 }
                             }
 
