@@ -193,10 +193,10 @@ namespace SystemStartSequencer
                     }
 
                     // A process set without started was attached, not started here. It is reported
-                    // as running without checking HasExited.
+                    // as running until HasExited shows it has ended.
                     if (!started)
                     {
-                        return true;
+                        return !process.HasExited;
                     }
 
                     return !process.HasExited;
@@ -240,8 +240,8 @@ namespace SystemStartSequencer
 
             if (Arguments.Contains(currentCategory))
             {
-                // Replace removes every occurrence of the spaced argument, not just the first.
-                Arguments = Arguments.Replace(currentCategory, string.Empty);
+                // Every whole occurrence of the spaced argument is removed, not just the first.
+                Arguments = RemoveWholeArgument(Arguments, currentCategory);
             }
 
             traceSource.TraceEvent(
@@ -251,6 +251,30 @@ namespace SystemStartSequencer
                 "RemoveCommandLineArg",
                 currentCategory,
                 Arguments);
+        }
+
+        /// <summary>
+        /// Removes each occurrence of the spaced argument that is followed by a space or the end.
+        /// </summary>
+        static string RemoveWholeArgument(string text, string argument)
+        {
+            var index = text.IndexOf(argument, StringComparison.Ordinal);
+            while (index >= 0)
+            {
+                var after = index + argument.Length;
+                if (after == text.Length || text[after] == ' ')
+                {
+                    text = text.Remove(index, argument.Length);
+                }
+                else
+                {
+                    index++;
+                }
+
+                index = text.IndexOf(argument, index, StringComparison.Ordinal);
+            }
+
+            return text;
         }
 
         /// <summary>
@@ -296,6 +320,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                Process unstarted = null;
                 try
                 {
                     // First kill the process if it is currently running.
@@ -315,7 +340,7 @@ namespace SystemStartSequencer
                         Arguments += RestartArgument;
                     }
 
-                    process = new Process();
+                    process = unstarted = new Process();
                     // UseShellExecute must be false for the standard streams to be redirected.
                     var startInfo = new ProcessStartInfo
                     {
@@ -348,6 +373,7 @@ namespace SystemStartSequencer
                     process.OutputDataReceived += OnOutputDataReceived;
                     process.ErrorDataReceived += OnErrorDataReceived;
                     process.Start();
+                    unstarted = null;
 
                     // BeginErrorReadLine and BeginOutputReadLine throw when the matching stream is
                     // not redirected. The handlers attached above only fire after these calls.
@@ -371,6 +397,11 @@ namespace SystemStartSequencer
                         ExtractSelection(out processes);
                     }
 
+                    foreach (var found in processes)
+                    {
+                        found.Dispose();
+                    }
+
                     var end = Environment.TickCount;
                     traceSource.TraceEvent(
                         TraceEventType.Information,
@@ -390,6 +421,12 @@ namespace SystemStartSequencer
                         FileName,
                         WorkingDirectory,
                         e.Message);
+
+                    if (unstarted != null)
+                    {
+                        unstarted.Dispose();
+                        process = null;
+                    }
                 }
             }
         }
@@ -570,6 +607,7 @@ namespace SystemStartSequencer
         {
             var success = true;
             var matchingProcesses = new List<Process>();
+            var candidates = new Process[0];
 
             try
             {
@@ -582,7 +620,8 @@ namespace SystemStartSequencer
                 traceSource.TraceEvent(tracingLevel, 0, "GetProcess: for process with name \"{0}\"", ProcessName);
 
                 // The loop variable shadows the process field within this loop.
-                foreach (var process in Process.GetProcessesByName(ProcessName))
+                candidates = Process.GetProcessesByName(ProcessName);
+                foreach (var process in candidates)
                 {
                     if (!process.HasExited)
                     {
@@ -632,6 +671,11 @@ namespace SystemStartSequencer
                 // ends the scan. Matches gathered so far are kept.
                 traceSource.TraceEvent(TraceEventType.Error, 0, "GetProcess: Failed with {0}", exception.Message);
                 success = false;
+            }
+
+            foreach (var candidate in candidates.Except(matchingProcesses))
+            {
+                candidate.Dispose();
             }
 
             // Always assigned, never null; empty when nothing matched.
