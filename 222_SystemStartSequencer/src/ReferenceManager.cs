@@ -569,7 +569,9 @@ namespace SystemStartSequencer
 
 	        // This is an integer average over entries included in progress and it truncates. For
 	        // example, entries at 100, 50 and 25 give 175 / 3 = 58.
-	        var percentStarted = resultantGuiEntries.Sum(ce => ce.PercentStarted)/resultantGuiEntries.Count;
+	        var percentStarted = resultantGuiEntries.Count == 0
+	            ? 0
+	            : resultantGuiEntries.Sum(ce => ce.PercentStarted)/resultantGuiEntries.Count;
 
 	        // The local start event fires only when the reporting entry counts towards progress.
 	        // The broadcast below always goes to every registered application.
@@ -587,7 +589,15 @@ namespace SystemStartSequencer
 	            // one that reported.
 	            foreach (var pair in childCategory)
 	            {
-	                pair.Value.TotalStartupProgress(resultantGuiEntries);
+	                try
+	                {
+	                    pair.Value.TotalStartupProgress(resultantGuiEntries);
+	                }
+	                catch (Exception ex)
+	                {
+	                    filterMap.TraceEvent(TraceEventType.Warning, 0,
+	                        "TotalStartupProgress: failed calling app with App ID {0}: {1}", pair.Key, ex);
+	                }
 	            }
 	        }
 	    }
