@@ -295,7 +295,10 @@ namespace SystemStartSequencer
                         try
                         {
                             //Attach to apps and get stack dumps to disk.
-                            AttachAndGetStackDumps();
+                            lock (this)
+                            {
+                                AttachAndGetStackDumps();
+                            }
                         }
                         catch (Exception e)
                         {
@@ -796,15 +799,18 @@ namespace SystemStartSequencer
         /// <param name="e">Ignored.</param>
         private void OnPelberiaStackDumpRequested(object sender, EventArgs e)
         {
-            if (userInterface != null)
+            lock (this)
             {
-                // This goes through the user interface, which may be null before start or after
-                // stop.
-                userInterface.RequestCompleteStackDump();
-            }
-            else
-            {
-                traceSource.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if (userInterface != null)
+                {
+                    // This goes through the user interface, which may be null before start or after
+                    // stop.
+                    userInterface.RequestCompleteStackDump();
+                }
+                else
+                {
+                    traceSource.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
