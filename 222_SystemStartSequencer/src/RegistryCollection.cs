@@ -237,7 +237,10 @@ namespace SystemStartSequencer
 					{
 						try
 						{
-							AttachAndGetStackDumps();
+							lock( this )
+							{
+								AttachAndGetStackDumps();
+							}
 						}
 						catch( Exception e )
 						{
