@@ -356,6 +356,10 @@ namespace SystemStartSequencer
                                     }
                                 }
                             }
+                            foreach (Process process in metaApps)
+                            {
+                                process.Dispose();
+                            }
                         }
 
                         // Start it.
@@ -430,7 +434,7 @@ namespace SystemStartSequencer
                             // most once.
                             sequencerMonitorInfo.GarbageCollectionRequested = false;
 
-                            if (GenerateFile.HideStream)
+                            if (GenerateFile.HideStream && systemStartSequencer != null)
                             {
                                 systemStartSequencer.RemoveDomain(ExtractView);
                             }
