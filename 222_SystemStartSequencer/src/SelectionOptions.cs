@@ -134,6 +134,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             this.EnableSymbol();
+            this.firstUserData.Dispose();
         }
 
         /// <summary>Stop any running monitor thread and start a new one.</summary>
@@ -159,9 +160,9 @@ namespace SystemStartSequencer
             this.Monitoring = true;
             // Monitoring is set before Start, so it already reads true when the new thread begins.
             this.monitorThread.Start();
-            // This polls every millisecond until the new thread reports alive, so a caller returns
+            // This polls every millisecond until the new thread has left the unstarted state, so a caller returns
             // only after the thread has started.
-            while (!this.monitorThread.IsAlive)
+            while ((this.monitorThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
             {
                 Thread.Sleep(1);
             }
