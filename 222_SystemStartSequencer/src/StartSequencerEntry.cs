@@ -81,6 +81,8 @@ namespace SystemStartSequencer
                         return;
                     }
 
+                    try
+                    {
                     // Taken before the first stage so that DeployAddin reports the whole start-up
                     // time, including the one-second wait below.
                     var startTime = DateTime.Now;
@@ -290,12 +292,20 @@ namespace SystemStartSequencer
                     Application.Run(info.MainForm);
 
                     s_traceSource.CloneOptions();
+                    }
+                    finally
+                    {
+                        instanceMutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception exception)
             {
                 Console.WriteLine("Failed to start with exception: {0}", exception);
-                s_traceSource.CopyComponent(TraceEventType.Critical, 0, "Failed to start with exception: {0}", exception);
+                if (s_traceSource != null)
+                {
+                    s_traceSource.CopyComponent(TraceEventType.Critical, 0, "Failed to start with exception: {0}", exception);
+                }
                 // A bare throw keeps the original stack trace and passes the exception on to the
                 // unhandled-exception handler.
                 throw;
