@@ -57,9 +57,9 @@ namespace SystemStartSequencer
                 {
                     if (process == null) return false;
 
-                    // A process that was attached and never started here reports running without
-                    // checking HasExited. With no process at all the result is false.
-                    if (!started) return true;
+                    // A process that was attached and never started here is checked through
+                    // HasExited as well. With no process at all the result is false.
+                    if (!started) return !process.HasExited;
 
                     return !process.HasExited;
                 }
@@ -161,6 +161,10 @@ namespace SystemStartSequencer
                     {
                         Thread.Sleep(500);
                         BatchBuildReference(out processes0);
+                    }
+                    foreach (Process found in processes0)
+                    {
+                        found.Dispose();
                     }
                     int finishTicks = Environment.TickCount;
 
@@ -317,6 +321,7 @@ namespace SystemStartSequencer
         {
             bool success = true;
             List<Process> processList = new List<Process>();
+            Process[] allProcesses = new Process[0];
             try
             {
                 TraceEventType trace = TraceEventType.Verbose;
@@ -332,7 +337,8 @@ namespace SystemStartSequencer
 
                 // Any exception here, including one from a single process's HasExited, fails the
                 // whole scan.
-                foreach (Process proc in Process.GetProcessesByName(processName))
+                allProcesses = Process.GetProcessesByName(processName);
+                foreach (Process proc in allProcesses)
                 {
                     if (!proc.HasExited)
                     {
@@ -380,6 +386,11 @@ namespace SystemStartSequencer
                 success = false;
             }
 
+            foreach (Process proc in allProcesses.Except(processList))
+            {
+                proc.Dispose();
+            }
+
             processes = processList.ToArray();
 
             return success;
@@ -394,9 +405,11 @@ namespace SystemStartSequencer
                            RestartArgument);
 
             bool success = true;
+            Process[] existing = new Process[0];
             try
             {
-                foreach (Process proc in Process.GetProcessesByName(ProcessName))
+                existing = Process.GetProcessesByName(ProcessName);
+                foreach (Process proc in existing)
                 {
                     if (!proc.HasExited)
                     {
@@ -446,6 +459,11 @@ namespace SystemStartSequencer
                 success = false;
             }
 
+            foreach (Process proc in existing)
+            {
+                proc.Dispose();
+            }
+
             return success;
         }
 
@@ -487,6 +505,10 @@ namespace SystemStartSequencer
                                0, 
                                "AttachOrStart: Found existing process for {0}",
                                addinTree.Id); 
+                foreach (Process extra in processes0.Skip(1))
+                {
+                    extra.Dispose();
+                }
                 AttachProcessToThis(processes0[0]);
                 return;
             }
@@ -549,9 +571,10 @@ namespace SystemStartSequencer
         {
             try
             {
-                if (stackDumpLines != null)
+                List<string> lines = stackDumpLines;
+                if (lines != null)
                 {
-                    stackDumpLines.Add(e.Data);
+                    lock (lines) lines.Add(e.Data);
                 }
             }
             catch (Exception exception)
@@ -638,6 +661,7 @@ namespace SystemStartSequencer
                                0, 
                                "#### Stack trace for \"{0}\" starts... ####",
                                stackDumpProcessName);
+                lock (dumpLines)
                 foreach (string line in dumpLines)
                 {
                     Console.WriteLine(line);
