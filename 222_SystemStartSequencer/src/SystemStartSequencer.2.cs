@@ -78,8 +78,8 @@ namespace SystemStartSequencer
              ComponentSet ts = new ComponentSet();
              lock (this)
              {
-              ts.Timestamp    = sinceLastPing.ElapsedTicks;
-              ts.TimestampGui = sinceLastGui.ElapsedTicks;
+              ts.Timestamp    = sinceLastPing.Elapsed.Ticks;
+              ts.TimestampGui = sinceLastGui.Elapsed.Ticks;
              }
 
              return ts;
