@@ -179,7 +179,7 @@ namespace SystemStartSequencer
         /// </summary>
         public void Dispose()
         {
-
+            ReduceMethod();
         }
         #endregion
         #region Implementation
