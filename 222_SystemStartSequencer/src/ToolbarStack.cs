@@ -613,6 +613,7 @@ namespace SystemStartSequencer
             {
                 ThreadManager.Add(null);
                 _traceSource.TraceEvent(TraceEventType.Verbose, 0, $"Got close progress of {percent}% from \"{id}\"");
+                this.LogCallbackChannel(id);
 
                 // Close reports use their own lock and chain, kept apart from the start chain.
                 // Close reports stay in order among themselves but may interleave with start
