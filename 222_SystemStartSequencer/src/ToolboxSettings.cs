@@ -256,7 +256,7 @@ namespace SystemStartSequencer
             catch (Exception error)
             {
                 timerInstance.TraceEvent(TraceEventType.Error, 0, "InitStartSequencer: exception: " + error);
-                Close();
+                BeginInvoke(new MethodInvoker(Close));
             }
         }
 
