@@ -367,11 +367,13 @@ namespace SystemStartSequencer
       if (processBitness != ProjectSettings.categorySet)
         app.ProcessBitness = processBitness;
 
-      List<ComponentContext> apps = AllocateHelper();
+      List<ComponentContext> apps = AllocateHelper().Where(CopyMethod).ToList();
+      if (apps.Count == 0)
+        return;
       // The average of PercentStarted over the apps whose IncludeInProgress is set. Integer
       // division truncates: two apps at 100 and 55 give 77.
       int progress = apps.Sum(file => file.PercentStarted) /
-        apps.Count(CopyMethod);
+        apps.Count;
 
       if (addressID != null)
         addressID(progress);
