@@ -66,6 +66,7 @@ namespace SystemStartSequencer
                     init.Init("Determine Product Platform", () => FunctionSite.QuoteControl());
 
                     Exception fileStructureException = null;
+                    ProductPlatform? unknownProductPlatform = null;
                     init.Init("Determine File Structure", () =>
                     {
                         // This is here to deal with situations where the tempest file structure detection doesn't work.
@@ -110,7 +111,7 @@ namespace SystemStartSequencer
                                     {
                                         // For other platforms no file structure is set in this
                                         // branch, and startup carries on.
-                                        trace.TraceEvent(TraceEventType.Error, 0, "Unknown product platform {0}", productPlatform);
+                                        unknownProductPlatform = productPlatform;
                                     }
                                 }
                                 else
@@ -155,6 +156,11 @@ namespace SystemStartSequencer
                     if (fileStructureException != null)
                     {
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed to determine file structure. Got excpetion {0}", fileStructureException);
+                    }
+
+                    if (unknownProductPlatform.HasValue)
+                    {
+                        trace.TraceEvent(TraceEventType.Error, 0, "Unknown product platform {0}", unknownProductPlatform.Value);
                     }
 
                     Singleton<NetworkAdapters>.Instance.DetectAdapters(
