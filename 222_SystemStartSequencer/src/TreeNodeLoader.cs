@@ -52,6 +52,8 @@ namespace SystemStartSequencer
                         return;
                     }
 
+                    try
+                    {
                     // Taken after the mutex wait, so startup time excludes that wait but includes
                     // the 1 s sleep below.
                     DateTime startTime = DateTime.Now;
@@ -211,6 +213,11 @@ namespace SystemStartSequencer
                     Application.Run(mainForm);
 
                     log.AddDrive();
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception e)
