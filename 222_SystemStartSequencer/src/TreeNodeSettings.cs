@@ -252,7 +252,7 @@ namespace SystemStartSequencer
             catch (Exception ex)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "InitStartSequencer: exception: " + ex);
-                this.Close();
+                this.BeginInvoke(new Action(this.Close));
             }
         }
 
