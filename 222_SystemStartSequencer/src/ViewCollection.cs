@@ -203,7 +203,16 @@ namespace SystemStartSequencer
                syncObject.StartInfo = startInfo;
                syncObject.OutputDataReceived += FormatDrive;
                syncObject.ErrorDataReceived += UnregisterStore;
-               syncObject.Start();
+               try
+               {
+                  syncObject.Start();
+               }
+               catch
+               {
+                  syncObject.Dispose();
+                  syncObject = null;
+                  throw;
+               }
                // Asynchronous reads may begin only after Start and only when the streams are
                // redirected. Calling them otherwise throws.
                if (filterMap)
@@ -282,10 +291,14 @@ namespace SystemStartSequencer
             currentSession.Id, currentSession.ProcessName);
          lock (this)
          {
-            // Re-attaching to the same process ID keeps the current holder and does not stop it.
+            // Re-attaching to the same process ID releases the old holder and does not stop it.
             if (syncObject != null && syncObject.Id != currentSession.Id)
             {
                ClearResource();
+            }
+            else if (syncObject != null && syncObject != currentSession)
+            {
+               syncObject.Dispose();
             }
             syncObject = currentSession;
             variableDisposed = true;
@@ -340,8 +353,8 @@ namespace SystemStartSequencer
                if (argsPos > 0)
                {
                   // When the command line ends right after the closing quote, this start index
-                  // equals the length, and Substring returns an empty string rather than throwing.
-                  rootOptions = find.Substring(argsPos + ".exe\"".Length + 1);
+                  // is capped at the length, and Substring returns an empty string rather than throwing.
+                  rootOptions = find.Substring(Math.Min(argsPos + ".exe\"".Length + 1, find.Length));
                }
             }
          }
@@ -357,6 +370,7 @@ namespace SystemStartSequencer
       {
          bool result = true;
          List<Process> processes = new List<Process>();
+         Process[] found = new Process[0];
          try
          {
             TraceEventType eventType = TraceEventType.Verbose;
@@ -365,7 +379,7 @@ namespace SystemStartSequencer
                eventType = TraceEventType.Information;
             }
             parentCategory.TraceEvent(eventType, 0, "GetProcess: for process with name \"{0}\"", ProcessName);
-            foreach (Process process in Process.GetProcessesByName(ProcessName))
+            foreach (Process process in found = Process.GetProcessesByName(ProcessName))
                if (!process.HasExited)
                {
                   string args;
@@ -409,6 +423,13 @@ namespace SystemStartSequencer
          {
             parentCategory.TraceEvent(TraceEventType.Error, 0, "GetProcess: Failed with {0}", e.Message);
             result = false;
+         }
+         foreach (Process process in found)
+         {
+            if (!processes.Contains(process))
+            {
+               process.Dispose();
+            }
          }
          currentSession = processes.ToArray();
          return result;
@@ -696,6 +717,7 @@ namespace SystemStartSequencer
             {
                sessionLength.Kill();
             }
+            sessionLength.WaitForExit();
             sessionLength.Dispose();
             sessionLength = null;
 
