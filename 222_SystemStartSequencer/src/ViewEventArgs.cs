@@ -183,7 +183,7 @@ namespace SystemStartSequencer
         }
 
         /// <summary>
-        /// Snapshot of both elapsed times, in Stopwatch ticks, read under one lock so the pair is
+        /// Snapshot of both elapsed times, in TimeSpan ticks, read under one lock so the pair is
         /// consistent with concurrent restarts. The monitor compares these tick values against a
         /// timeout expressed in TimeSpan ticks.
         /// </summary>
@@ -195,8 +195,8 @@ namespace SystemStartSequencer
 
                 lock (this)
                 {
-                    result.Timestamp = _stopwatch.ElapsedTicks;
-                    result.TimestampGui = _stopwatchGUI.ElapsedTicks;
+                    result.Timestamp = _stopwatch.Elapsed.Ticks;
+                    result.TimestampGui = _stopwatchGUI.Elapsed.Ticks;
                 }
 
                 return result;
