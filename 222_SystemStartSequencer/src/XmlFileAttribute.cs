@@ -208,7 +208,7 @@ namespace SystemStartSequencer
             catch (Exception except)
             {
                 s_Trace.TraceEvent(TraceEventType.Error, 0, @"InitStartSequencer: exception: " + except);
-                Close();
+                BeginInvoke(new Action(Close));
             }
             finally
             {
