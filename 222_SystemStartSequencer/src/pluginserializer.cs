@@ -69,7 +69,7 @@ namespace SystemStartSequencer
                   "StartService: The service is ready!");
 
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 PluginSerializer._Logger.TraceEvent(TraceEventType.Error, 0,
                 "StartService: Exeption opening service: " + e.Message);
