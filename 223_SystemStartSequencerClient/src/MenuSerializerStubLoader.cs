@@ -49,6 +49,12 @@ namespace SystemStartSequencerClient
         /// </summary>
         private ISystemStartSequencer childUrl;
 
+        /// <summary>
+        /// Factory that created childUrl. It is released before a new channel is built and on
+        /// Dispose.
+        /// </summary>
+        private DuplexChannelFactory<ISystemStartSequencer> channelFactory;
+
         private readonly ISystemStartSequencerCallback userDataID;
         private bool queryCache;
         private Action containerCollection;
@@ -1226,14 +1232,28 @@ namespace SystemStartSequencerClient
         }
 
         /// <summary>
-        /// Stops the base worker first, then closes the discovery client once. Later calls find it
-        /// null.
+        /// Stops the base worker first, then releases the channel and its factory and closes the
+        /// discovery client once. Later calls find them null.
         /// </summary>
         public void Dispose() {
 
             AllocateNode();
 
             lock (keywordsCount) {
+
+                if (childUrl != null) {
+
+                    ((IChannel)childUrl).Abort();
+                    childUrl = null;
+
+                }
+
+                if (channelFactory != null) {
+
+                    channelFactory.Abort();
+                    channelFactory = null;
+
+                }
 
                 if (categoryID != null) {
 
@@ -1293,6 +1313,13 @@ namespace SystemStartSequencerClient
 
             }
 
+            if (channelFactory != null) {
+
+                channelFactory.Abort();
+                channelFactory = null;
+
+            }
+
             var eKey = RebuildConfig();
 
             // Fixed address on which the sequencer service listens.
@@ -1300,7 +1327,9 @@ namespace SystemStartSequencerClient
 
             var eKey2 = new DuplexChannelFactory<ISystemStartSequencer>(new InstanceContext(userDataID), eKey, eKey1);
 
-            // The factory is not kept and the channel is not opened here. It opens on first use.
+            // The factory is kept so it can be released, and the channel is not opened here. It
+            // opens on first use.
+            channelFactory = eKey2;
             childUrl = eKey2.CreateChannel();
             ((IChannel)childUrl).Faulted += InsertMenuItem;
 
