@@ -775,7 +775,13 @@ namespace PRIRORA.SystemStartSequencerClientLib
             Binding binding = DefaultBindings.MakeLargeMessageNetPipeBinding();
             EndpointAddress endpoint = new EndpointAddress("net.pipe://localhost/SSS/pipe");
 
+            if (m_Factory != null)
+            {
+                m_Factory.Abort();
+            }
+
             DuplexChannelFactory<ISystemStartSequencer> factory = new DuplexChannelFactory<ISystemStartSequencer>(new InstanceContext(m_CallbackHandler), binding, endpoint);
+            m_Factory = factory;
 
             // CreateChannel does not open the channel; the Faulted subscription below is what lets
             // a broken pipe be discarded and rebuilt later.
@@ -928,11 +934,8 @@ namespace PRIRORA.SystemStartSequencerClientLib
                                                          ". Closing client ...");
                                 ((IChannel)m_Client).Abort();
                                 m_Client = null;
-                                // Leaving the loop here ends OnRun for good, so after a channel
-                                // reaches Closed no more pings or GUI checks are sent from this
-                                // thread; requests made through other methods still create a fresh
-                                // channel on demand.
-                                break;
+                                // Nulling the channel here lets the next pass create a fresh
+                                // one, so pings and GUI checks carry on from this thread.
                             }
                         }
                     }
@@ -1678,6 +1681,7 @@ namespace PRIRORA.SystemStartSequencerClientLib
 
         private readonly ISystemStartSequencerCallback m_CallbackHandler;
         private ISystemStartSequencer m_Client;
+        private DuplexChannelFactory<ISystemStartSequencer> m_Factory;
         private bool m_HasGui = false;
         private Action m_OnClose;
         private Action m_OnBeginClose;
