@@ -144,6 +144,7 @@ namespace SystemStartSequencerClient
                 }
 
                 // Add a handler to check when NetworkDatabase has got local endpoints and passed it to SSS
+                NetworkDatabase.Instance.DeliverLocalEndpoints -= this.OnDeliverLocalEndpoints;
                 NetworkDatabase.Instance.DeliverLocalEndpoints += this.OnDeliverLocalEndpoints;
 
                 // Start a check for local endpoints
