@@ -710,6 +710,7 @@ namespace SystemStartSequencerClient
             var channelFactory = new DuplexChannelFactory<ISystemStartSequencer>(new InstanceContext(callback), binding, endpoint);
             client = channelFactory.CreateChannel();
             ((IChannel)client).Faulted += OnClientFaulted;
+            ((IChannel)client).Closed += (sender, e) => channelFactory.Abort();
         }
 
         private void RegisterDiagnosticCommands()
