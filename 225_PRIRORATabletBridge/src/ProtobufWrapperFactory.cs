@@ -105,9 +105,14 @@ namespace PRIRORA.TabletBridge
             StreamWriter file = new StreamWriter($"{SystemFilePaths.BaseLogFileDir}\\TabletBridge.proto");
 
             bool usedFull = true;
+            HashSet<Type> writtenTypes = new HashSet<Type>();
             foreach (KeyValuePair<Type, Func<object>> valuePair in s_wrapperFactories.ToArray())
             {
                 Type type = s_wrapperFactories[valuePair.Key]().GetType();
+                if (!writtenTypes.Add(type))
+                {
+                    continue;
+                }
                 // Serializer.GetProto is generic, so reflection calls it with each wrapper type
                 // found at runtime.
                 string proto = (string)typeof(Serializer).GetMethod("GetProto").MakeGenericMethod(type).Invoke(null, null);
@@ -122,8 +127,7 @@ namespace PRIRORA.TabletBridge
                     proto = proto.Substring(proto.IndexOf(';') + 1);
                 }
 
-                // Wrappers that share a type, such as the Int32 one, are written once per key, so
-                // their message definition repeats.
+                // Wrappers that share a type, such as the Int32 one, are written only once.
                 file.Write(proto);
             }
 
