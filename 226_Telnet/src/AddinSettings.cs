@@ -28,7 +28,9 @@ namespace PRIRORA.Telnet
         private const int OptionEcho = 1;
         private const int CommandLength = 3;
         private static QueueManager receiver;
+        [ThreadStatic]
         private static bool inNegotiation;
+        [ThreadStatic]
         private static byte pendingCommand;
         private static bool echoMode;
         private static readonly List<NetworkStream> streamsList = new List<NetworkStream>();
