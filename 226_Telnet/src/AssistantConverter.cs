@@ -30,7 +30,9 @@ namespace PRIRORA.Telnet
 		private static readonly object lastFont = new object();
 		private static readonly List<NetworkStream> managerInitialized = new List<NetworkStream>();
 		private static int lastOptions = 23;
+		[ThreadStatic]
 		private static bool nodeHeader;
+		[ThreadStatic]
 		private static byte lastReason;
 		private static bool currentOptions;
 		private static TcpListener optionsToken;
