@@ -78,6 +78,11 @@ namespace PRIRORA.Telnet {
                 _stepsBack -= 1;
             }
 
+            if (_currentIndex == _lastShownIndex && _stepsBack > 0) {
+                _currentIndex = (_currentIndex + 1) % _history.Count;
+                _stepsBack -= 1;
+            }
+
             string line = _history[_currentIndex];
             _lastShownIndex = _currentIndex;
             return Encoding.ASCII.GetBytes(line);
