@@ -29,7 +29,9 @@ namespace PRIRORA.Telnet
 		private const int IAC = 255; // interpret as command
 		private const int ECHO = 1; // echo option
 		private const int SGA = 3; // suppress go ahead option
+		[ThreadStatic]
 		private static bool inIAC;
+		[ThreadStatic]
 		private static byte cmd;
 
 		public Config(bool eko, int port = 23)
@@ -124,7 +126,6 @@ namespace PRIRORA.Telnet
 							bd[0] = IAC;
 							bd[1] = WILL;
 							bd[2] = EOB;
-							ns.Write(bd, 0, 3);
 						}
 						else
 						{
