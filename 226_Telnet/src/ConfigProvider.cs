@@ -35,10 +35,12 @@ namespace PRIRORA.Telnet {
 		// streams of the connected clients
 		static readonly List<NetworkStream> streams = new List<NetworkStream>();
 
+		[ThreadStatic]
 		static bool negotiating;
 
 		static int basePort = 23;
 
+		[ThreadStatic]
 		static byte pendingCommand;
 
 		static bool echo;
@@ -372,6 +374,9 @@ namespace PRIRORA.Telnet {
 					catch {
 						// trace
 						trace.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (ConfigProvider.basePort + counter));
+
+						// forget the unstarted listener
+						listener = null;
 
 						// check port attemps
 						if (counter < 9) {
