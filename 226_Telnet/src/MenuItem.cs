@@ -30,7 +30,9 @@ namespace PRIRORA.Telnet {
         const int Linemode = 34;
 
         private static WriteableReader pageQueue;      // Page receiving the entered lines
+        [ThreadStatic]
         private static bool negotiating;               // Negotiation mode
+        [ThreadStatic]
         private static byte negotiationCode;           // Current negotiation code
         private static bool serverEcho;                // Server echoes and suppresses go-ahead
         private static bool lineMode;                  // Client is left in line mode
@@ -346,11 +348,9 @@ namespace PRIRORA.Telnet {
                             cyclicBuffer.PublishDialog();
                             arrowIndex = 0;
                             arrowKeyMode = false;
-                            if (serverEcho) {
+                            if (serverEcho && shownLength > 0) {
                                 SendBytes(stream, eraseCharacter);
-                                if (shownLength > 0) {
-                                    shownLength--;
-                                }
+                                shownLength--;
                             }
                         } else if (command[ix] == Escape) {
                             arrowIndex = 0;
