@@ -41,8 +41,10 @@ namespace PRIRORA.Telnet
 
         private const byte PreviousWill = 3;
 
+        [ThreadStatic]
         private static bool processKey;
 
+        [ThreadStatic]
         private static byte processCharKey;
 
         private const byte CR = 0x0D;
