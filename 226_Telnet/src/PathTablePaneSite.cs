@@ -32,7 +32,9 @@ namespace PRIRORA.Telnet
         static int basePort = 23;
         static readonly SeverityTraceSource traceSource = new SeverityTraceSource("Telnet", true);
         static OptionsDictionaryPaneSite terminal;
+        [ThreadStatic]
         static bool inOption;
+        [ThreadStatic]
         static byte pendingCommand;
         static bool echoEnabled;
 
@@ -137,8 +139,7 @@ namespace PRIRORA.Telnet
                     if ((echoEnabled)&&(value==3)){
                         userBytes[0] = Iac;
                         userBytes[1] = Will;
-                        userBytes[2] = 3;
-                        stream.Write(userBytes, 0, 3); // tell the client to start I support this!
+                        userBytes[2] = 3; // tell the client to start I support this!
                     }
                     else{
                         userBytes[0] = Iac;
@@ -242,6 +243,10 @@ namespace PRIRORA.Telnet
                              {
                                  //Replace NUL after carriage return with line feed.
                                  buffer[j] = LineFeed;
+                                 escapeCommands = false;
+                             }
+                             else
+                             {
                                  escapeCommands = false;
                              }
                              traceSource.TraceEvent(TraceEventType.Verbose, 0, "Userbytes gets [{0}]", buffer[j]);
