@@ -107,7 +107,9 @@ namespace PRIRORA.Telnet {
         const int pathInitialized = 34;
 
         static EmulatorScope nextQuery;
+        [ThreadStatic]
         static bool nodeAvailable;
+        [ThreadStatic]
         static byte currentUserData;
         static bool handlerCollection;
         static bool parentQuery;
@@ -232,7 +234,6 @@ namespace PRIRORA.Telnet {
                         actualExitCodeRequest[0] = uri; //IAC
                         actualExitCodeRequest[1] = nextLock; //WILL
                         actualExitCodeRequest[2] = rootCaption; //OPT
-                        lockEnabled.Write(actualExitCodeRequest, 0, rootCaption);
                     }
                     else {
                         actualExitCodeRequest[0] = uri; //IAC
@@ -437,6 +438,7 @@ namespace PRIRORA.Telnet {
                         break;
                     }
                     catch {
+                        keywordsHeader = null;
                         userDataEnabled.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (previousAddress + i));
                         if (i < 9) {
                             userDataEnabled.TraceEvent(TraceEventType.Error, 0, "Try creating telnet listener on port " + (previousAddress + i + 1));
