@@ -38,7 +38,9 @@ namespace PRIRORA.Telnet
         const int DefaultOption = 3;
 
         static VectorDictionary emulator;
+        [ThreadStatic]
         static bool inCommand;
+        [ThreadStatic]
         static byte pendingVerb;
         static bool echoMode;
 
@@ -320,6 +322,9 @@ namespace PRIRORA.Telnet
                     }
                     catch
                     {
+                        if (listener != null)
+                            listener.Stop();
+                        listener = null;
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (listenPort + i));
                         if (i < 9)
                             trace.TraceEvent(TraceEventType.Error, 0, "Try creating telnet listener on port " + (listenPort + i + 1));
