@@ -22,8 +22,10 @@ namespace PRIRORA.Telnet
 
         private static PageEditorAspectToken terminal;
 
+        [ThreadStatic]
         private static bool inCommand;
 
+        [ThreadStatic]
         private static byte pendingVerb;
 
         private static bool echo;
