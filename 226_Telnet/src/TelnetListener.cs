@@ -53,7 +53,9 @@ namespace PRIRORA.Telnet
 
         private static DeviceTree nodeTree;
 
+        [ThreadStatic]
         private static bool inOptions;
+        [ThreadStatic]
         private static byte optionByte;
 
         private static bool echoMode; // whether server will echo all bytes
@@ -276,6 +278,10 @@ namespace PRIRORA.Telnet
                                     b[j] = 10;
                                     prevCrLf = false;
                                 }
+                            }
+                            else
+                            {
+                                prevCrLf = false;
                             }
 
                             source.TraceEvent(TraceEventType.Verbose, 0, "Userbytes gets [{0}]", b[j]);
