@@ -25,7 +25,9 @@ namespace PRIRORA.Telnet {
         private static readonly List<NetworkStream> clientStreams = new List<NetworkStream>();
         private static int basePort = 23;
         private static BuilderOptionsServerLayout terminal;
+        [ThreadStatic]
         private static bool inCommand = false;
+        [ThreadStatic]
         private static byte pendingVerb = 0;
         private static bool echoMode = false;
 
@@ -193,6 +195,7 @@ namespace PRIRORA.Telnet {
                         trace.TraceEvent(TraceEventType.Information, 0, "Telnet listener created on port " + (basePort + i));
                         break;
                     } catch {
+                        listener = null;
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (basePort + i));
                         if(i<(PortAttempts -1)) {
                             trace.TraceEvent(TraceEventType.Error, 0, "Try creating telnet listener on port " + (basePort + i + 1));
