@@ -53,8 +53,10 @@ namespace PRIRORA.Telnet
       /// <summary/>
       private static ToolbarEventArgs eventArgs;
         /// <summary/>
+        [ThreadStatic]
         private static bool sucessfulPropStore;
       /// <summary/>
+      [ThreadStatic]
       private static byte operation;
       /// <summary/>
       private static bool echoAvailable;
@@ -374,7 +376,7 @@ namespace PRIRORA.Telnet
 
                         telnetKeyi = 0;
                         processingOptions = false;
-                        if (echoAvailable)
+                        if (echoAvailable && backspacesAvailable > 0)
                         {
                            UncheckSymbol(nwStream, backspace);
                            if (backspacesAvailable > 0) backspacesAvailable--;
@@ -445,8 +447,9 @@ namespace PRIRORA.Telnet
                }
             }
          }
-         catch
+         catch (Exception ex)
          {
+            trace.TraceEvent(TraceEventType.Error, 0, "Telnet session exception: {0}", ex);
          }
          CloseAssistant(nwStream);
          client.Close();
