@@ -514,6 +514,7 @@ namespace PRIRORA.TempestAppInit
 		private void OnSssBeginClose()
 		{
 			s_trace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
+			ShutdownViaSssRequested = true;
 			// Begin-shutdown progress is forwarded to the sequencer only between BeginClose and
 			// Close, when OnSssClose detaches it.
 			UtilsLib.LifetimeManagement.OnBeginShutDownProgressCombiner.ProgressChanged += OnBeginShutDownProgressChanged;
