@@ -107,9 +107,14 @@ sealed class IconAttributeMemoryResolver : IPartImportsSatisfiedNotification,
 
         /// Connect the DraneNoEnvironment instances to the configured NIC set.
         ///
+        if ( environmentsConnector != null )
+        {
+            environmentsConnector.DisableRegistry();
+            ReleaseEnvironments();
+        }
         PrepareEnvironments();
-        // Each call replaces the connector reference. An earlier connector is not disabled here
-        // before being replaced, and environments are prepared again each time.
+        // Each call replaces the connector reference. An earlier connector is disabled and its
+        // environments released above before being replaced.
         environmentsConnector = AddinEventArgsMemoryResolver.ListConnection(browsingResources,
                                                             configuredInterfacesProvider,
                                                             environments);
