@@ -46,11 +46,12 @@ namespace PRIRORA.TempestDante.NetworkConfig
                 configurationModes = NicsSpecificationProvider.Instance.ConfigurationModesInPriorityOrder;
             }
             // Mode None always succeeds, so ConfigureNetworkInterfaces always ends in a defined
-            // state; in that fallback case the ConfigurationMode property stays null, so
-            // WillNotConfigure returns false.
+            // state; in that fallback case the ConfigurationMode property is set to None, so
+            // WillNotConfigure returns true.
             if (!TryConfigureInOrder(configurationModes))
             {
                 TryConfigure(NetworkConfig.ConfigurationMode.None);
+                ConfigurationMode = NetworkConfig.ConfigurationMode.None;
             }
         }
 
