@@ -115,9 +115,9 @@ namespace PRIRORA.TempestDante.Routing
 							try {
 								ThreadManager.AddAndSetDebugName("TempestDante.RoutingDeviceBuilder register \"" + deviceName + "\"");
 
-								// If the build task faulted, t.Result throws, the catch below logs
-								// it, and the name is never removed from pendingDeviceNames, so
-								// later builds of that name are skipped.
+								// If the build task faulted, t.Result throws, and the catch below logs
+								// it and removes the name from pendingDeviceNames, so a later
+								// validation can build that name again.
 								var device = t.Result;
 
 								lock (pendingDeviceNames) {
@@ -134,6 +134,9 @@ namespace PRIRORA.TempestDante.Routing
 								}
 							} catch (Exception x) {
 								trace.TraceEvent(TraceEventType.Error, 0, "BuildRoutingDevice({0}).Register: failed with {1}", index, x);
+								lock (pendingDeviceNames) {
+									pendingDeviceNames.Remove(deviceName);
+								}
 							} finally {
 								ThreadManager.ClearDebugName();
 							}
