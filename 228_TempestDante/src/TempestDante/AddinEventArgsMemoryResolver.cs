@@ -29,7 +29,7 @@ namespace PRIRORA.TempestDante
 
         readonly int[] interfaceIndexes; // restricts network activity captures to the relevant network interfaces
 
-        readonly Thread networkActivityThread; // runs the network activity monitoring thread
+        Thread networkActivityThread; // runs the network activity monitoring thread
 
         // Stores node events raised by the browser until the network activity thread
         // is ready to process them.
@@ -37,7 +37,7 @@ namespace PRIRORA.TempestDante
             new BlockingCollection<SolutionStreamMemoryResolver>(new ConcurrentQueue<SolutionStreamMemoryResolver>());
 
         // Used for shutting down the network monitoring thread.
-        readonly CancellationTokenSource cancellation = new CancellationTokenSource();
+        CancellationTokenSource cancellation = new CancellationTokenSource();
 
         /// <summary>
         /// Read by the browser callbacks, the monitoring thread and the start/stop methods on
@@ -118,6 +118,15 @@ namespace PRIRORA.TempestDante
             if (running) {
                 return false;}
 
+
+            // A previous run has used the thread and cancelled the token, so it is waited for
+            // (its finally stops browsing) and both are renewed.
+            if (cancellation.IsCancellationRequested) {
+                networkActivityThread.Join();
+                cancellation = new CancellationTokenSource();
+                networkActivityThread = new Thread(NetworkActivityThreadCallback) {
+                    IsBackground = true,
+                    Name         = "TempestDante.BrowserActivityProcessor.NetworkActivityThread",};}
 
             // The thread is registered and the flag set before Start, so the loop condition sees
             // running as true from its first check.
