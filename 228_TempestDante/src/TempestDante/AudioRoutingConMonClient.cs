@@ -33,7 +33,7 @@ namespace PRIRORA.TempestDante
                 var interfaceNames = nicsSpecification.InConMonManagerOrder.ToArray();
                 if (!Manager.SetActiveInterfaces(interfaceNames))
                 {
-                    _trace.TraceEvent(TraceEventType.Error, 0, "Failed requesting that CMM Client configure NICs: {0}.");
+                    _trace.TraceEvent(TraceEventType.Error, 0, "Failed requesting that CMM Client configure NICs: {0}.", nicsSpecification);
                     return null;
                 }
 
