@@ -130,7 +130,7 @@ namespace PRIRORA.TempestDante
 				{
 					// The outer loop re-enters the consuming enumeration while running; cancelling
 					// the token makes GetConsumingEnumerable throw OperationCanceledException,
-					// which the catch below logs as critical.
+					// which the catch below takes as a normal stop.
 					while (running && !LifetimeManagement.ApplicationIsShuttingDown)
 					{
 						// NOTE: Blocking
@@ -151,6 +151,10 @@ namespace PRIRORA.TempestDante
 					// so event handlers never outlive the thread.
 					StopMonitoring();
 				}
+			}
+			catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested)
+			{
+				// Normal stop: the token was cancelled by Stop or Dispose.
 			}
 			catch (Exception e)
 			{
