@@ -149,6 +149,7 @@ namespace PRIRORA.TempestDante
 			}
 			catch (Exception exception)
 			{
+				if (exception is OperationCanceledException && this.cancellation.IsCancellationRequested) return;
 				trace.TraceEvent(TraceEventType.Critical, 0, "NetworkActivityThreadCallback encountered exception: {0}", exception);
 				if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
 			}
