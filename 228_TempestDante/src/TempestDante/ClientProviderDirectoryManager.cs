@@ -372,7 +372,15 @@ namespace PRIRORA.TempestDante
 		/// </summary>
 		private static void OnUserNameChanged(object sender, string value)
 		{
-			userPassword.SetValue(userPassword.InitValue);
+			userPassword.childPathAndfirstAddress -= OnUserPasswordChanged;
+			try
+			{
+				userPassword.SetValue(userPassword.InitValue);
+			}
+			finally
+			{
+				userPassword.childPathAndfirstAddress += OnUserPasswordChanged;
+			}
 			haveAllDetails.SendValue(HasAllDetails());
 		}
 
