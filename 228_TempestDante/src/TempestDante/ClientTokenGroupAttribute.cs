@@ -64,7 +64,7 @@ namespace PRIRORA.TempestDante
 
     	/// <summary>
     	/// Cancelling the token ends the consuming enumeration with OperationCanceledException,
-    	/// which the worker catches, traces as critical and may rethrow.
+    	/// which the worker catches and then exits quietly.
     	/// </summary>
     	public bool ResolvePartition()
     	{
@@ -131,6 +131,11 @@ namespace PRIRORA.TempestDante
     		}
     		catch (Exception ex)
     		{
+    			if (ex is OperationCanceledException && cancellation.IsCancellationRequested)
+    			{
+    				return;
+    			}
+
     			Tracer.TraceEvent(TraceEventType.Critical, 0, "NetworkActivityThreadCallback encountered exception: {0}", ex);
     			// Rethrowing on the background thread terminates the process; otherwise the thread
     			// just exits after tracing.
