@@ -75,7 +75,7 @@ namespace PRIRORA.TempestDante
         {
             PriroraAssert.Assert(_managerClient != null);
 
-            int startTimeMsec = Environment.TickCount;
+            int startTimeMsec = System.Environment.TickCount;
             while (!_managerClient.IsReady)
             {
                 _trace.TraceEvent(TraceEventType.Verbose, 0, "Waiting for ConMon Manager Client to be ready...");
@@ -83,7 +83,7 @@ namespace PRIRORA.TempestDante
 
                 // The int subtraction is unchecked, so the elapsed time stays correct when
                 // TickCount wraps.
-                if (Environment.TickCount-startTimeMsec > MillisecondTimeout)
+                if (System.Environment.TickCount-startTimeMsec > MillisecondTimeout)
                 {
                     _trace.TraceEvent(TraceEventType.Error, 0, "Failed to configure ConMon Manager Client in time.");
                     return false;
@@ -96,7 +96,7 @@ namespace PRIRORA.TempestDante
 
         private bool WaitUntilSystemReady()
         {
-            int startTimeMsec = Environment.TickCount;
+            int startTimeMsec = System.Environment.TickCount;
             // Both the system options and the system state must be valid before the manager is
             // used.
             while (!_managerClient.SystemOptionsValid() ||
@@ -105,7 +105,7 @@ namespace PRIRORA.TempestDante
                 _trace.TraceEvent(TraceEventType.Information, 0, "Waiting for ConMon Manager System to be ready...");
                 Thread.Sleep(1000);
 
-                if (Environment.TickCount-startTimeMsec > MillisecondTimeout)
+                if (System.Environment.TickCount-startTimeMsec > MillisecondTimeout)
                 {
                     _trace.TraceEvent(TraceEventType.Error, 0, "Failed to configure ConMon Manager System in time.");
                     return false;
