@@ -616,7 +616,7 @@ namespace PRIRORA.TempestDante
                                     SetCurrentDomain();
                                     break;
                                 case DomainHandlerState.Connecting:
-                                    GoToSleep();
+                                    CheckForTimeout();
                                     break;
                                 default:
                                     // Connecting the process failed, we're back to the start
