@@ -425,7 +425,7 @@ namespace PRIRORA.TempestDante
                     domainHandlerStateFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, LedColourType.Red, LedColourType.Black));
                     break;
                 case SolteRen.Domains.DomainHandlerState.Connected:
-                    domainHandlerStateFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.TriggerFlashingSlow, LedColourType.Red, LedColourType.Black));
+                    domainHandlerStateFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.On, LedColourType.Yellow, LedColourType.Black));
                     break;
                 default:
                     domainHandlerStateFunction.SendToDisplays(LedValueEventArgs.Create(LedStatus.TriggerFlashingSlow, LedColourType.Orange, LedColourType.Black));
