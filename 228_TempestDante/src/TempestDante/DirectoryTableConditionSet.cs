@@ -49,7 +49,10 @@ namespace PRIRORA.TempestDante
 			{
 				// The file is looked up beside the running executable, not in the working
 				// directory.
-				return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+				using (var process = Process.GetCurrentProcess())
+				{
+					return Path.GetDirectoryName(process.MainModule.FileName);
+				}
 			}
 		}
 
