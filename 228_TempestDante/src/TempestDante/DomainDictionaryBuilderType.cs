@@ -72,8 +72,8 @@ namespace PRIRORA.TempestDante
         private readonly DirectoryQueueBuilderType context_;
         private readonly TempestDanteEnvironment[] environments_;
         private readonly int[] interfaceIndexes_;
-        private readonly Thread networkActivityThread_;
-        private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
+        private Thread networkActivityThread_;
+        private CancellationTokenSource cancellation = new CancellationTokenSource();
 
         private volatile bool running;
 
@@ -83,6 +83,18 @@ namespace PRIRORA.TempestDante
             // once per running period.
             if (running)
                 return false;
+            if (networkActivityThread_.ThreadState != System.Threading.ThreadState.Unstarted)
+            {
+                // A thread runs only once, so the previous worker is waited for and replaced.
+                networkActivityThread_.Join();
+                networkActivityThread_ = new Thread(NetworkActivityThreadCallback)
+                {
+                    IsBackground = true,
+                    Name = networkActivityThread_.Name
+                };
+            }
+            if (cancellation.IsCancellationRequested)
+                cancellation = new CancellationTokenSource();
             ThreadManager.Add(networkActivityThread_);
             running = true;
             networkActivityThread_.Start();
