@@ -617,7 +617,7 @@ namespace PRIRORA.TempestDante
 
 			// Worked out after the switch. The null check covers a default branch that has already
 			// stopped the machine and cleared the request.
-			haveTemporaryCredentials = request != null && request.HasAllData && !request.SelectedDomainName.Equals(AdHocDomainExtensions.PreferredAdHocName, StringComparison.Ordinal);
+			haveTemporaryCredentials = request != null && request.HasAllData && !request.SelectedDomainName.IsAdHocDomainName();
 			EnableReconnection();
 		}
 
