@@ -97,6 +97,7 @@ namespace PRIRORA.TempestDante
 				}
 
 				this.environment.InsertComponent();
+				disposed = false;
 			}
 		}
 
