@@ -301,7 +301,15 @@ namespace PRIRORA.TempestDante
 		{
 			// Clears the password when the name changes, so that a login cannot use an old
 			// password with a new name. HaveAllData stays false until a new password is set.
-			UserPassword.SetValue(UserPassword.InitValue, false);
+			UserPassword.ValueChanged -= UserPasswordOnValueChanged;
+			try
+			{
+				UserPassword.SetValue(UserPassword.InitValue, false);
+			}
+			finally
+			{
+				UserPassword.ValueChanged += UserPasswordOnValueChanged;
+			}
 			HaveAllDetails.SendValue(HaveAllData());
 		}
 
