@@ -515,8 +515,8 @@ namespace PRIRORA.TempestDante
 									FindCurrentDomain();
 									break;
 								case DomainHandlerState.Connecting:
-									// Just wait a little
-									WaitALittle();
+									// Wait a little, but not beyond the timeout
+									WaitALittleEnforceTimeout();
 									break;
 								case DomainHandlerState.Disconnected:
 									trace.TraceEvent(TraceEventType.Warning, 0, "Failed to connect. Stopping.");
