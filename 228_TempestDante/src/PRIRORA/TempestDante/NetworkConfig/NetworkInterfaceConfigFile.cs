@@ -19,7 +19,16 @@ namespace PRIRORA.TempestDante.NetworkConfig
 		/// The config file is looked up next to the executable, not in the current working
 		/// directory.
 		/// </summary>
-		public static string ExecutableDirectory => Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+		public static string ExecutableDirectory
+		{
+			get
+			{
+				using (var process = Process.GetCurrentProcess())
+				{
+					return Path.GetDirectoryName(process.MainModule.FileName);
+				}
+			}
+		}
 
         public static NicsSpecification Load()
 		{
