@@ -161,8 +161,8 @@ namespace PRIRORA.TempestDante.Routing
                                     ThreadManager.AddAndSetDebugName(debugNamePrefix + " register \"" + deviceName + "\"");
 
                                     // Result rethrows a faulted build as an AggregateException,
-                                    // which the catch below logs; the name is then left in the
-                                    // in-flight set, because the removal comes after this line.
+                                    // which the catch below logs and then removes the name from the
+                                    // in-flight set, so a later pass can build it again.
                                     var device = task.Result;
                                     lock (_inFlightInitialisation)
                                     {
@@ -198,6 +198,10 @@ namespace PRIRORA.TempestDante.Routing
                                         "{0}({1}).Register: failed with {2}",
                                         nameof(BuildRoutingDevice),
                                         deviceIndex, ex);
+                                    lock (_inFlightInitialisation)
+                                    {
+                                        _inFlightInitialisation.Remove(deviceName);
+                                    }
                                 }
                                 finally
                                 {
