@@ -153,7 +153,7 @@ namespace PRIRORA.TempestDante
 							ThreadManager.AddAndSetDebugName($"{DebugNamePrefix} register \"{name}\"");
 
 							// Result rethrows a faulted build as AggregateException, caught below;
-							// in that case the name is not removed from devicesBeingBuilt.
+							// the catch then removes the name from devicesBeingBuilt.
 							var device = task.Result;
 							lock (devicesBeingBuilt)
 							{
@@ -174,6 +174,10 @@ namespace PRIRORA.TempestDante
 						catch (Exception e)
 						{
 							trace.TraceEvent(TraceEventType.Error, 0, "BuildRoutingDevice({0}).Register: failed with {1}", index, e);
+							lock (devicesBeingBuilt)
+							{
+								devicesBeingBuilt.Remove(name);
+							}
 						}
 						finally
 						{
