@@ -166,7 +166,7 @@ namespace PRIRORA.TempestDante
                                 ThreadManager.AddAndSetDebugName(TraceObjectName + " register \"" + browsedDeviceName + '\"');
 
                                 // A faulted build rethrows here when Result is read. The catch
-                                // below only traces it.
+                                // below traces it and untracks the name.
                                 var newDevice = buildTask.Result;
 
                                 lock (_buildingRemoteDevices)
@@ -194,6 +194,10 @@ namespace PRIRORA.TempestDante
                             {
                                 _trace.TraceEvent(TraceEventType.Error, 0,
                                     "BuildRoutingDevice({0}).Register: failed with {1}", browsedDeviceIndex, except);
+                                lock (_buildingRemoteDevices)
+                                {
+                                    _buildingRemoteDevices.Remove(browsedDeviceName);
+                                }
                             }
                             finally
                             {
