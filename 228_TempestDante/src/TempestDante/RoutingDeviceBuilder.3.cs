@@ -139,7 +139,7 @@ namespace PRIRORA.TempestDante
                     ).ContinueWith(device =>
                     {
                         // The continuation runs even when the build faults; reading Result then
-                        // throws, and the catch below logs it. The catch does not remove the name
+                        // throws, and the catch below logs it. The catch then removes the name
                         // from the in-flight set.
                         try
                         {
@@ -165,6 +165,10 @@ namespace PRIRORA.TempestDante
                         catch (Exception ex)
                         {
                             trace.TraceEvent(TraceEventType.Error, 0, "BuildRoutingDevice({0}).Register: failed with {1}", deviceId, ex);
+                            lock (deviceNamesBeingBuilt)
+                            {
+                                deviceNamesBeingBuilt.Remove(browsedDeviceName);
+                            }
                         }
                         finally
                         {
