@@ -190,6 +190,10 @@ namespace PRIRORA.TempestDante
                                 Tracer.TraceEvent(TraceEventType.Error, 0,
                                     "BuildRoutingDevice({0}).Register: failed with {1}", index,
                                     exception);
+                                lock (this.devicesBeingBuilt)
+                                {
+                                    this.devicesBeingBuilt.Remove(deviceName);
+                                }
                             }
                             finally
                             {
