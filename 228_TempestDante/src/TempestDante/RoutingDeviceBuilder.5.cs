@@ -192,8 +192,8 @@ namespace PRIRORA.TempestDante
                                     try
                                     {
                                         // Rethrows any failure from the build task. In that case
-                                        // the pending name is never removed, so later passes skip
-                                        // that name.
+                                        // the catch below removes the pending name, so a later pass
+                                        // can build that name again.
                                         var device = task.Result;
 
                                         lock (pendingDeviceNames)
@@ -222,6 +222,14 @@ namespace PRIRORA.TempestDante
                                                     device.Names.ProvisionalName);
                                             }
                                         }
+                                    }
+                                    catch
+                                    {
+                                        lock (pendingDeviceNames)
+                                        {
+                                            pendingDeviceNames.Remove(deviceName);
+                                        }
+                                        throw;
                                     }
                                     finally
                                     {
