@@ -308,8 +308,8 @@ namespace PRIRORA.TempestDante
                 " register \"" + deviceName + "\"");
             try
             {
-                // Result rethrows a faulted build as an AggregateException; the name is then never
-                // removed from pendingBuilds, and later builds for that device are skipped.
+                // Result rethrows a faulted build as an AggregateException; the catch below then
+                // removes the name from pendingBuilds, so a later build for that device can run.
                 var device = task.Result;
                 lock (pendingBuilds)
                 {
@@ -340,6 +340,14 @@ namespace PRIRORA.TempestDante
                             });
                     }
                 }
+            }
+            catch
+            {
+                lock (pendingBuilds)
+                {
+                    pendingBuilds.Remove(deviceName);
+                }
+                throw;
             }
             finally
             {
