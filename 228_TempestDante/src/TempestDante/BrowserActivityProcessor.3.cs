@@ -142,8 +142,8 @@ namespace PRIRORA.TempestDante
                 return false;
 
             // Cancelling makes GetConsumingEnumerable throw OperationCanceledException on the
-            // processing thread; that lands in the outer catch, after the inner finally has
-            // unhooked the browser.
+            // processing thread; the outer catch ends the thread quietly, after the inner finally
+            // has unhooked the browser.
             _netActivityThreadCancellationTokenSource.Cancel();
             _active = false;
             return true;
@@ -196,8 +196,10 @@ namespace PRIRORA.TempestDante
 			}
             catch( Exception ex )
             {
-                // Every failure, including the cancellation used to stop, ends here and the thread
-                // exits; queued activity left behind is dropped.
+                // Every failure ends here and the thread exits; queued activity left behind is
+                // dropped. The cancellation used to stop is a normal end and is not traced.
+                if( ex is OperationCanceledException && _netActivityThreadCancellationTokenSource.IsCancellationRequested )
+                    return;
                 Trace.TraceEvent( TraceEventType.Critical, 0, "NetworkActivityThreadCallback encountered exception: {0}", ex );
             }
         }
