@@ -182,6 +182,8 @@ namespace PRIRORA.TempestDante
                     StopBrowsing ();
                 }
             } catch (Exception exception) {
+                if (exception is OperationCanceledException && stop.IsCancellationRequested)
+                    return;
                 trace.TraceEvent (
                     System.Diagnostics.TraceEventType.Critical,
                     0,
