@@ -137,8 +137,8 @@ namespace PRIRORA.TempestDante
         try
         {
           // The outer loop re-enters the consuming enumeration if it ends without cancellation;
-          // cancellation instead throws OperationCanceledException, which is caught below and
-          // traced.
+          // cancellation instead throws OperationCanceledException, which is caught below as a
+          // normal stop.
           while (running && !NodeDictionaryStubLoader.ApplicationIsShuttingDown)
           {
             foreach (var nodeActivity in activityQueue.GetConsumingEnumerable(cancellation.Token))
@@ -159,6 +159,7 @@ namespace PRIRORA.TempestDante
       }
       catch (Exception ex)
       {
+        if (ex is OperationCanceledException && cancellation.IsCancellationRequested) return;
         traceSource.TraceEvent(TraceEventType.Critical, 0,
           "NetworkActivityThreadCallback encountered exception: {0}", ex);
       }
