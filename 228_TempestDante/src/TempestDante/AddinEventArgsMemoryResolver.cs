@@ -145,8 +145,8 @@ namespace PRIRORA.TempestDante
 
 
             // Cancelling the token ends GetConsumingEnumerable on the monitoring thread with an
-            // OperationCanceledException. The outer catch traces it after the finally block has
-            // stopped browsing.
+            // OperationCanceledException. The outer catch ends the thread quietly after the
+            // finally block has stopped browsing.
             cancellation.Cancel();
             running = false;
 
@@ -208,6 +208,8 @@ namespace PRIRORA.TempestDante
                     // Unsubscribing always follows, even after an exception, so no further events
                     // are queued after the thread exits.
                     StopBrowsing();}} catch (Exception e) {
+                if (e is OperationCanceledException && cancellation.IsCancellationRequested) {
+                    return;}
                 trace.TraceEvent(TraceEventType.Critical, 0,
                                  "NetworkActivityThreadCallback encountered exception: {0}", e);}}
 
