@@ -143,7 +143,7 @@ namespace PRIRORA.TempestDante
                     while (running && !LifetimeManagement.ApplicationIsShuttingDown)
                     {
                         // Cancelling the token from PublishQueue makes this enumeration throw
-                        // OperationCanceledException. The outer catch traces it as Critical, and
+                        // OperationCanceledException. The outer catch ends the thread quietly, and
                         // the finally block still stops browsing. If adding has been completed,
                         // the enumeration instead ends once the queue is empty.
                         foreach (var activity in activityQueue.GetConsumingEnumerable(cancellation.Token))
@@ -160,6 +160,8 @@ namespace PRIRORA.TempestDante
             }
             catch (Exception x)
             {
+                if (x is OperationCanceledException && cancellation.IsCancellationRequested)
+                    return;
                 severity.TraceEvent(TraceEventType.Critical, 0, "NetworkActivityThreadCallback encountered exception: {0}", x);
             }
         }
