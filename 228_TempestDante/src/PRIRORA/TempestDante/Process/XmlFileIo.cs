@@ -24,7 +24,7 @@ namespace PRIRORA.TempestDante.Process
 
         public static string ApplicationPath
         {
-            get { return Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName); }
+            get { using (var process = System.Diagnostics.Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName); }
         }
 
         /// <summary>
