@@ -14,7 +14,7 @@ namespace PRIRORA.TempestDante
         private const string SecondaryInterfaceElementName = "secondaryInterface";
         private const string NameAttributeName = "name";
 
-        public static string GenerateAssembly => Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+        public static string GenerateAssembly { get { using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName); } }
 
         public static NicsSpecification DisconnectPage()
         {
