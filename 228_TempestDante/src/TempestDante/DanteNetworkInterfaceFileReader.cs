@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante
         public static string ConfigDirectory {
             // The file is looked up beside the running executable, not the working directory, so
             // launching from elsewhere still finds it.
-            get { return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName); }
+            get { using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName); }
         }
 
         /// <summary>
