@@ -20,7 +20,7 @@ namespace PRIRORA.TempestDante
             {
                 // The config file is looked up next to the running executable, not in the working
                 // directory.
-                return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName);
             }
         }
 
