@@ -25,7 +25,7 @@ namespace PRIRORA.TempestDante
         {
             // This is the directory of the running process's executable, not the current
             // directory.
-            get { return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName); }
+            get { using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName); }
         }
 
         static public NicsSpecification RetrieveSpecFromDatabase()
