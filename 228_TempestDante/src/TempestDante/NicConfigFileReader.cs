@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante {
 		private const string NameAttribute = "name";
 
 		public static string ApplicationDirectory { get {
-			return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+			using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName);
 		} }
 		
 		/// <summary>
