@@ -15,8 +15,8 @@ namespace PRIRORA.TempestDante
         private const string SecondaryInterfaceElementName = "secondaryInterface";
         private const string NameAttributeName = "name";
 
-        public static string ExtractComponent =>
-            Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+        public static string ExtractComponent {
+            get { using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName); } }
 
         /// <summary>
         /// Returns null when the file is missing, unreadable or lacks a config root; a missing
