@@ -25,7 +25,7 @@ namespace PRIRORA.TempestDante
         {
             get
             {
-                return Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
+                using (var process = Process.GetCurrentProcess()) return Path.GetDirectoryName(process.MainModule.FileName);
             }
         }
 
