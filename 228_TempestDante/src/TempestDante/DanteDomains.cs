@@ -376,7 +376,15 @@ namespace PRIRORA.TempestDante
         private static void HandleLoginDataChanged(object sender, string e)
         {
             // Notify that our data is invalid!
-            UserPassword.SetValue(UserPassword.InitValue);
+            UserPassword.ValueSet -= HandlePasswordChanged;
+            try
+            {
+                UserPassword.SetValue(UserPassword.InitValue);
+            }
+            finally
+            {
+                UserPassword.ValueSet += HandlePasswordChanged;
+            }
             HaveAllDetails.SendValue(HaveAllDetailsBool());
         }
 
