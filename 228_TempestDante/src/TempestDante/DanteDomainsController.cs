@@ -485,7 +485,15 @@ namespace PRIRORA.TempestDante
 		private static void ResetUserPasswordWithUserNameChanged(object sender, string value)
 		{
 			// Reset user password
-			userPasswordAssignerFunction.SetValue(userPasswordAssignerFunction.InitValue);
+			userPasswordAssignerFunction.FunctionValueSet -= EnqueueBeginStateMachineWithUserPasswordChanged;
+			try
+			{
+				userPasswordAssignerFunction.SetValue(userPasswordAssignerFunction.InitValue);
+			}
+			finally
+			{
+				userPasswordAssignerFunction.FunctionValueSet += EnqueueBeginStateMachineWithUserPasswordChanged;
+			}
 
 			// Update haveAllDetails
 			haveAllDetailsAssignerFunction.SendValue(HaveAllDetails);
