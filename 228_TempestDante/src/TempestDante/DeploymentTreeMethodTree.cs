@@ -396,10 +396,18 @@ namespace PRIRORA.TempestDante
 
         private static void OnUserNameChanged(object sender, string e)
         {
-            // Changing the user name clears the password. Whether the clear queues a begin request
-            // depends on the change event firing for it; only a password change queues the
+            // Changing the user name clears the password with its change handler detached, so the
+            // clear queues no begin request; only a password change queues the
             // UserNameOrPasswordChanged request.
-            userPasswordFunction.SetValue(userPasswordFunction.InitValue);
+            userPasswordFunction.propStoreHandleAndchildWrapper -= OnUserPasswordChanged;
+            try
+            {
+                userPasswordFunction.SetValue(userPasswordFunction.InitValue);
+            }
+            finally
+            {
+                userPasswordFunction.propStoreHandleAndchildWrapper += OnUserPasswordChanged;
+            }
         }
 
         private static void OnUserPasswordChanged(object sender, string e)
