@@ -231,7 +231,15 @@ namespace PRIRORA.TempestDante
         {
             // A new user name invalidates the stored password. No pass is queued here, so nothing
             // connects until the password change handler runs.
-            userPasswordFunction.SetValue(userPasswordFunction.InitValue, false);
+            userPasswordFunction.currentIdAndfirstUserData -= OnUserPasswordChanged;
+            try
+            {
+                userPasswordFunction.SetValue(userPasswordFunction.InitValue, false);
+            }
+            finally
+            {
+                userPasswordFunction.currentIdAndfirstUserData += OnUserPasswordChanged;
+            }
             haveAllDetailsFunction.SendValue(HaveAllDetails());
         }
 
