@@ -375,7 +375,15 @@ namespace PRIRORA.TempestDante
             // A new user name clears the password back to its initial value, so a password typed
             // for another user is never sent. No pass is requested here; it is the following
             // password change that begins one.
-            userPasswordFunction.SetValue(userPasswordFunction.InitValue);
+            userPasswordFunction.outputCountAndcancelAvailable -= OnUserPasswordChanged;
+            try
+            {
+                userPasswordFunction.SetValue(userPasswordFunction.InitValue);
+            }
+            finally
+            {
+                userPasswordFunction.outputCountAndcancelAvailable += OnUserPasswordChanged;
+            }
             haveAllDetailsFunction.SendValue(HaveAllDetails());
         }
 
