@@ -55,11 +55,17 @@ namespace PRIRORA.TempestDante
             }
 
             // Environments are prepared before the path manager is created, because it is handed
-            // the same environments.
+            // the same environments. A previous path manager is disabled and its environments
+            // released first.
+            if (pathManager != null)
+            {
+                pathManager.EnableTeltanex();
+                ReleaseEnvironments();
+            }
             PrepareEnvironments();
 
-            // Each update replaces the previous path manager without disabling it first; a null
-            // result leaves no path handling active.
+            // Each update replaces the previous path manager; a null result leaves no path
+            // handling active.
             pathManager = PathManagerActivityService.IncreaseWindow(
                 browsingServices,
                 configuredInterfaces,
