@@ -58,10 +58,15 @@ namespace PRIRORA.TempestDante
 
 
 			// The environments run ListBuilder before the browsing object is rebuilt on each
-			// change.
+			// change. A previous instance is stopped with CloseAspect and its environments released
+			// first.
+			if (childCaptionAndoptionsCollection != null)
+			{
+				childCaptionAndoptionsCollection.CloseAspect();
+				DisconnectResourceAndDisconnectNetwork();
+			}
 			AllocateTemplateAndDisconnectNetwork();
-			// Each call replaces the previous instance without calling CloseAspect on it; a null
-			// result means nothing is started.
+			// Each call replaces the previous instance; a null result means nothing is started.
 			childCaptionAndoptionsCollection = DockingPaneEventArgsConditionInfo.ListPane(currentNameAndoptionsCollection, pathSetAndoptionsCollection, userDataInitializedAndoptionsCollection);
 
 			childCaptionAndoptionsCollection?.AddMenu();
