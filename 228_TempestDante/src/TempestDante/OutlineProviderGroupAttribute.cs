@@ -93,8 +93,9 @@ namespace PRIRORA.TempestDante
                 return;
             }
 
-            // Each interface change builds a new client and replaces the field without resolving
-            // the previous one, so only the latest client is reached by shutdown.
+            // Each interface change resolves the previous client and builds a new one, so only
+            // the latest client runs and is reached by shutdown.
+            browsingClient?.ResolvePartition();
             browsingClient = new ClientTokenGroupAttribute(SelectionInvokerGroupAttribute.PublishGroup, environments, networkIndices);
             browsingClient.ShowActivator();
             ServiceDiscoveryManager.Instance.SetNetworkIndices(networkIndices);
