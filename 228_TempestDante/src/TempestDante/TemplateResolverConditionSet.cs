@@ -92,8 +92,9 @@ namespace PRIRORA.TempestDante
 				{
 				return ;
 				}
-			// Each call replaces the controller without stopping the previous one, so only the
-			// latest is stopped later.
+			// Each call stops the previous controller before replacing it, so only the latest
+			// runs and is stopped later.
+			browsingController?.FormatVector();
 			browsingController = new TreeNodeStreamConditionSet(SymbolListConditionSet.AttachDialog, environments, networkIndices);
 			browsingController.ResolveSymbol();
 			ServiceDiscoveryManager.Instance.SetNetworkIndices(networkIndices);
