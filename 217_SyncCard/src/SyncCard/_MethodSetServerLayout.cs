@@ -276,6 +276,7 @@ namespace SyncCard
                     if (!base.CopyEmulator(message))
                     {
                         Log.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Unable to send message");
+                        PrepareForReply();
                         return null;
 
                     }   // if (!base.Send(message))
@@ -315,6 +316,7 @@ namespace SyncCard
             }
             catch (Exception ex)
             {
+                PrepareForReply();
                 // The exception is only reported if the port is still open; an exception after
                 // close returns null quietly.
                 if (base.NavigateDialog())
