@@ -136,9 +136,9 @@ namespace SyncCardAdapter
         public CFrameRate CurrentFrameRate => m_currentFrameRate;
 
         /// <summary>
-        ///     Sets the frame rate.  Note: this method will change the frame rate even if
-        ///     the port has set a timecode source that does not allow changes to frame rate, i.e. the
-        ///     source is determined by external hardware.
+        ///     Sets the frame rate.  Note: the frame rate is not changed if the port has set a
+        ///     timecode source that does not allow changes to frame rate, i.e. the source is
+        ///     determined by external hardware.
         /// </summary>
         /// <param name="frameRate">
         ///     The frame rate to set.
@@ -153,12 +153,6 @@ namespace SyncCardAdapter
                 m_log.TraceEvent( TraceEventType.Error, 0, $"{nameof( TrySetFrameRate )}: No FrameRate value available" );
                 return false;
             }
-
-            // The rate is stored and FrameRateChanged is raised before any check below. A later
-            // false return still leaves the new rate in place, and the card may never have been
-            // told about it.
-            m_currentFrameRate = frameRate;
-            m_frameRateChanged?.Invoke( this, frameRate );
 
             var frs = FrameRatesAvailableInCurrentSource();
 
@@ -188,7 +182,15 @@ namespace SyncCardAdapter
             }
 
             // Returns false when no card is attached, the same as when the card rejects the rate.
-            return m_syncCardAdapter.SyncCard?.SendFrameRate( rate ) ?? false;
+            if( !( m_syncCardAdapter.SyncCard?.SendFrameRate( rate ) ?? false ) )
+            {
+                return false;
+            }
+
+            // The rate is stored and FrameRateChanged raised only once the card accepts it.
+            m_currentFrameRate = frameRate;
+            m_frameRateChanged?.Invoke( this, frameRate );
+            return true;
         }
 
         /// <summary>
