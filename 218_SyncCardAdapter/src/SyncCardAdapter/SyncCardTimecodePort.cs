@@ -59,13 +59,6 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // The stored rate and the FrameRateChanged event are updated before any check below,
-            // so listeners see the requested rate even when the card is never told and false is
-            // returned.
-            currentFrameRate = frameRate;
-
-            FrameRateChanged?.Invoke(this, frameRate);
-
             var frameRatesAvailableInCurrentSource = FrameRatesAvailableInCurrentSource();
             // Only the internal source offers selectable rates; any other source yields Unknown
             // here.
@@ -91,7 +84,15 @@ namespace SyncCardAdapter
             }
 
             // Returns false when no sync card is attached.
-            return adapter.SyncCard?.SendFrameRate(frameRateEnum) ?? false;
+            if (!(adapter.SyncCard?.SendFrameRate(frameRateEnum) ?? false))
+            {
+                return false;
+            }
+
+            // The rate is stored and FrameRateChanged raised only once the card accepts it.
+            currentFrameRate = frameRate;
+            FrameRateChanged?.Invoke(this, frameRate);
+            return true;
         }
 
         public event EventHandler<TimecodeInputEventArgs> NewTimecodeValueArrived;
