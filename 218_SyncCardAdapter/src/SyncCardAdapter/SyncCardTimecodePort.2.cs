@@ -159,11 +159,6 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // The rate is stored and FrameRateChanged is raised before any check below, so a later
-            // false return still leaves the new rate in place.
-            currentFrameRate = frameRate;
-            FrameRateChanged?.Invoke(this, frameRate);
-
             // Only the internal source allows a rate choice; any other source gives Unknown and
             // the request stops here.
             var availableRates = FrameRatesAvailableInCurrentSource();
@@ -192,9 +187,16 @@ namespace SyncCardAdapter
                 return false;
             }
 
-            // Returns false when no card is attached, even though the stored rate has already
-            // changed.
-            return adapter.SyncCard?.SendFrameRate(requestedRate) ?? false;
+            // Returns false when no card is attached.
+            if (!(adapter.SyncCard?.SendFrameRate(requestedRate) ?? false))
+            {
+                return false;
+            }
+
+            // The rate is stored and FrameRateChanged raised only once the card accepts it.
+            currentFrameRate = frameRate;
+            FrameRateChanged?.Invoke(this, frameRate);
+            return true;
         }
         /// <summary>
         /// Occurs when this port receives a new timecode value.
