@@ -43,8 +43,7 @@ namespace SyncCardAdapter
         }
 
         /// <summary>
-        /// The new rate is stored and FrameRateChanged is raised before any check on the source, so
-        /// listeners see the requested rate even when the method then returns false.
+        /// The new rate is stored and FrameRateChanged is raised only once the card accepts it.
         /// </summary>
         public bool SetFrameRate(CFrameRate frameRate)
         {
@@ -52,13 +51,6 @@ namespace SyncCardAdapter
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "SetFrameRate: No FrameRate value available");
                 return false;
-            }
-
-            this.frameRate = frameRate;
-
-            if (FrameRateChanged != null)
-            {
-                FrameRateChanged(this, frameRate);
             }
 
             var framerateAvailable = FrameRatesAvailableInCurrentSource();
@@ -89,7 +81,19 @@ namespace SyncCardAdapter
                 
             // With no card attached the null-conditional makes this return false rather than
             // throw.
-            return adapter.SyncCard?.SendFrameRate(frameRateAsEnum) ?? false;
+            if (!(adapter.SyncCard?.SendFrameRate(frameRateAsEnum) ?? false))
+            {
+                return false;
+            }
+
+            this.frameRate = frameRate;
+
+            if (FrameRateChanged != null)
+            {
+                FrameRateChanged(this, frameRate);
+            }
+
+            return true;
         }
 
         public event EventHandler<TimecodeInputEventArgs> NewTimecodeValueArrived;
