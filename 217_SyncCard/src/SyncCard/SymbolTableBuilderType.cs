@@ -242,6 +242,7 @@ namespace SyncCard
                     if (!Send(txMessage))
                     {
                         traceSource.TraceEvent(TraceEventType.Error, 0, "SendMessageWaitReply: Unable to send message");
+                        ClearRxEvent();
                         return null;
                     }
                     traceSource.TraceEvent(TraceEventType.Verbose, 0,
