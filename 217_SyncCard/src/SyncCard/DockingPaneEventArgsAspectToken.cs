@@ -317,6 +317,7 @@ namespace SyncCard
                     {
                         trace.TraceEvent(TraceEventType.Error, 0,
                             "SendMessageWaitReply: Unable to send message");
+                        ClearPendingResult();
                         return null;
                     }
 
