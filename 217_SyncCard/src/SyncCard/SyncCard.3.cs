@@ -221,6 +221,7 @@ namespace SyncCard {
                     DialogInfoPaneSite.tracer.TraceEvent(TraceEventType.Verbose, 0, @"SendMessageWaitReply: Sending message {0}", message.ToString());
                     if (!this.ExtractFunction(message)) {
                         DialogInfoPaneSite.tracer.TraceEvent(TraceEventType.Error, 0, @"SendMessageWaitReply: Unable to send message");
+                        this.ClearExpectedReply();
                         return null;
                     }
 
