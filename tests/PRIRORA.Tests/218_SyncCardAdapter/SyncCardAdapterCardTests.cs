@@ -32,6 +32,7 @@ namespace PRIRORA.Tests.SyncCardAdapter
             public bool SendFrameRate(eFrameRate requested) { return true; }
             public bool SendTimecodeSource(TimecodeSourceNames source) { return true; }
             public void RaiseGpi(GpioCollection states) { GpiInputDataArrived(this, new GpiInputDataEventArgs { GpiInputData = states }); }
+            public bool Subscribed { get { return RawMidiDataArrived != null || GpiInputDataArrived != null || TimecodeDataArrived != null || SyncCardDetected != null; } }
         }
 
         [Fact]
@@ -64,6 +65,55 @@ namespace PRIRORA.Tests.SyncCardAdapter
             Assert.Contains("Sync card registered: Yes", shown);
             string gpiLine = shown.Split('\n').Single(l => l.Contains("Last GPI Input data received:"));
             Assert.DoesNotContain("Nothing received", gpiLine);
+        }
+
+        [Fact]
+        public void ADisposedAdapterNoLongerListensToItsCard()
+        {
+            var ports = Singleton<TimecodePortManager>.Instance;
+            var before = ports.GetAllValidSources().Select(s => s.PortId).ToList();
+            var adapter = new PRIRORA.SyncCardAdapterLib.SyncCardAdapter(
+                new SurfaceId(ConnectivityMode.MainSurface, 1), SubHostID.Gpi, SubHostID.Midi);
+            var card = new TestCard();
+            try
+            {
+                adapter.RegisterCard(card);
+                Assert.True(card.Subscribed);
+            }
+            finally
+            {
+                foreach (var id in ports.GetAllValidSources().Select(s => s.PortId).Except(before).ToList())
+                    ports.Remove(id);
+                adapter.Dispose();
+            }
+
+            Assert.False(card.Subscribed);
+        }
+
+        [Fact]
+        public void ARateNoCardTookLeavesTheTimecodePortsRate()
+        {
+            var ports = Singleton<TimecodePortManager>.Instance;
+            var before = ports.GetAllValidSources().Select(s => s.PortId).ToList();
+            var adapter = new PRIRORA.SyncCardAdapterLib.SyncCardAdapter(
+                new SurfaceId(ConnectivityMode.MainSurface, 1), SubHostID.Gpi, SubHostID.Midi);
+            try
+            {
+                var port = ports.GetAllValidSources().Single(s => !before.Contains(s.PortId));
+                ports.CurrentSource = new TimecodeSource(port.PortId, port.PortName, TimecodeSourceNames.Internal);
+                Assert.Equal(new CFrameRate(eFrameRate.FPS25), ports.FrameRate);
+
+                // 24 fps is a rate of the internal source, but no card is registered to take it.
+                ports.FrameRate = new CFrameRate(eFrameRate.FPS24);
+
+                Assert.Equal(new CFrameRate(eFrameRate.FPS25), ports.FrameRate);
+            }
+            finally
+            {
+                foreach (var id in ports.GetAllValidSources().Select(s => s.PortId).Except(before).ToList())
+                    ports.Remove(id);
+                adapter.Dispose();
+            }
         }
     }
 }
