@@ -1092,9 +1092,10 @@ namespace SystemStartSequencer
         {
             if (Application.Current.MainWindow != null)
             {
-                // The mutex is released before Restart, so the new instance can acquire the
-                // single-instance mutex.
+                // The mutex is released and closed before Restart, so the new instance can acquire
+                // the single-instance mutex.
                 this.activeKeywords?.ReleaseMutex();
+                this.activeKeywords?.Dispose();
                 System.Windows.Forms.Application.Restart();
                 Application.Current.Shutdown();
             }
