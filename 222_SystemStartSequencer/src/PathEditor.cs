@@ -778,6 +778,7 @@ namespace SystemStartSequencer
                 natWindow.AssignHandle(new WindowInteropHelper(Application.Current.MainWindow).Handle);
 
                 var res = FormDesigner.PublishDialog(natWindow, "Are you sure you want to exit the application?", "Northwind");
+                natWindow.ReleaseHandle();
 
                 // Any answer other than Yes cancels the exit.
                 if (res != System.Windows.Forms.DialogResult.Yes)
@@ -791,17 +792,18 @@ namespace SystemStartSequencer
 
         private static void WriteToEventLog(string s)
         {
-            var log = new EventLog("Application");
-
-            // Remember to have setup the log event source for the first time with a command line that has admin rights:
-            //>eventcreate /ID 1 /L APPLICATION /SO SystemStartSequencer /T INFORMATION /D "Event log source 'SystemStartSequencer' created"
-            if (!EventLog.SourceExists("SystemStartSequencer"))
+            using (var log = new EventLog("Application"))
             {
-                EventLog.CreateEventSource("SystemStartSequencer", "Application");
-            }
+                // Remember to have setup the log event source for the first time with a command line that has admin rights:
+                //>eventcreate /ID 1 /L APPLICATION /SO SystemStartSequencer /T INFORMATION /D "Event log source 'SystemStartSequencer' created"
+                if (!EventLog.SourceExists("SystemStartSequencer"))
+                {
+                    EventLog.CreateEventSource("SystemStartSequencer", "Application");
+                }
 
-            log.Source = "SystemStartSequencer";
-            log.WriteEntry(s);
+                log.Source = "SystemStartSequencer";
+                log.WriteEntry(s);
+            }
 
             // Also re-trace-event it, possibly the write to EventLog is failing due to permissions, we still want to see the message in the trace event log.
             trace.TraceInformation(s);
@@ -840,11 +842,12 @@ namespace SystemStartSequencer
         {
             if (Application.Current.MainWindow != null)
             {
-                // The mutex is released before the new process is launched, so that process does
-                // not find the name still held and exit as a duplicate. ReleaseMutex must run on
-                // the thread that owns it. This is expected to be the dispatcher thread that
-                // created it in HideRegistry.
+                // The mutex is released and closed before the new process is launched, so that
+                // process does not find the name still held and exit as a duplicate. ReleaseMutex
+                // must run on the thread that owns it. This is expected to be the dispatcher thread
+                // that created it in HideRegistry.
                 singleInstanceMutex.ReleaseMutex();
+                singleInstanceMutex.Dispose();
                 System.Windows.Forms.Application.Restart();
                 Application.Current.Shutdown();
             }
