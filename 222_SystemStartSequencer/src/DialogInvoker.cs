@@ -212,6 +212,7 @@ namespace SystemStartSequencer
 
             // Update progress bar:
             Grid gridCurrent = SplashLoadingBar;
+            numberOfColumns = gridCurrent.ColumnDefinitions.Count;
             for (int i = 0; i < numberOfColumns; ++i)
             {
                 (gridCurrent.Children.Cast<UIElement>().Where(e => Grid.GetRow(e) == 0 && Grid.GetColumn(e) == i).First(e => e is Rectangle) as Rectangle).Visibility = (i < (int) ((percentage - 0) / 100.0f * numberOfColumns)) ? Visibility.Visible : Visibility.Hidden;
