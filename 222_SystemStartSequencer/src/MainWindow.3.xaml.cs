@@ -208,6 +208,7 @@ namespace SystemStartSequencer
             else
             {
                 var loadingBarGrid = _splashLoadingBar;
+                numCols = loadingBarGrid.ColumnDefinitions.Count;
                 for (int i = 0; i < numCols; i++)
                 {
                     int c = i;
