@@ -142,9 +142,9 @@ namespace SystemStartSequencer
 			}
 
 			// Later calls only toggle visibility on the existing cells, so the column count is
-			// taken from the first call; a width change afterwards would query columns that may
-			// not exist and First would throw.
+			// taken from the grid built on the first call, whatever the width is now.
 			var existing = m_SplashLoadingBar;
+			columns = existing.ColumnDefinitions.Count;
 
 			for (int i = 0; i < columns; i++)
 			{
