@@ -895,7 +895,9 @@ namespace SystemStartSequencer
                 NativeWindow nativeWindow = new NativeWindow();
                 nativeWindow.AssignHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
 
-                if (Selection.ChangeToolbox(nativeWindow, "Are you sure you want to exit the application?", @"Northwind Audio") != System.Windows.Forms.DialogResult.Yes)
+                var answer = Selection.ChangeToolbox(nativeWindow, "Are you sure you want to exit the application?", @"Northwind Audio");
+                nativeWindow.ReleaseHandle();
+                if (answer != System.Windows.Forms.DialogResult.Yes)
                 {
                     m_AppTraceSource.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
                     return false;
@@ -963,6 +965,7 @@ namespace SystemStartSequencer
             {
                 // Release the main mutex to prevent "Another instance of the application is running" on restart.
                 m_asyncLock.ReleaseMutex();
+                m_asyncLock.Dispose();
 
                 // The new process is started before this one shuts down. That is why the mutex had
                 // to be released first.
