@@ -889,7 +889,9 @@ namespace SystemStartSequencer
 
 				window.AssignHandle (new WindowInteropHelper (System.Windows.Application.Current.MainWindow).Handle);
 
-				if (SolutionAttribute.ViewAction (window, @"Are you sure you want to exit the application?", @"Northwind Audio") != DialogResult.Yes)
+				var answer = SolutionAttribute.ViewAction (window, @"Are you sure you want to exit the application?", @"Northwind Audio");
+				window.ReleaseHandle ();
+				if (answer != DialogResult.Yes)
 				{
 					traceSource.TraceEvent(TraceEventType.Information, 0, @"ConfirmExit: User chose not to shut down.");
 					return false;
