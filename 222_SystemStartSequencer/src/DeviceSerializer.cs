@@ -910,7 +910,9 @@ namespace SystemStartSequencer
         var win32Window = new NativeWindow();
         win32Window.AssignHandle(new WindowInteropHelper(Application.Current.MainWindow).Handle);
 
-        if(DarkMessageBox.Show(win32Window, "Are you sure you want to exit the application?", "PrivoLin") != System.Windows.Forms.DialogResult.Yes)
+        var answer = DarkMessageBox.Show(win32Window, "Are you sure you want to exit the application?", "PrivoLin");
+        win32Window.ReleaseHandle();
+        if(answer != System.Windows.Forms.DialogResult.Yes)
         {
           Dbg.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
           return false;
@@ -927,6 +929,7 @@ namespace SystemStartSequencer
         // Released before Restart so the new instance's IsOnlyInstance finds the mutex free. This
         // must happen on the thread that created it, which is the UI thread.
         _syncObject.ReleaseMutex();
+        _syncObject.Dispose();
 
         System.Windows.Forms.Application.Restart();
 
