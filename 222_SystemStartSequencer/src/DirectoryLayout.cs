@@ -867,7 +867,9 @@ namespace SystemStartSequencer
                     var owner = new NativeWindow();
                     owner.AssignHandle(new System.Windows.Interop.WindowInteropHelper(Application.Current.MainWindow).Handle);
 
-                    if (ContextContext.DeployXmlFile(owner, "Are you sure you want to exit the application?", "PrivoLin") != System.Windows.Forms.DialogResult.Yes)
+                    var answer = ContextContext.DeployXmlFile(owner, "Are you sure you want to exit the application?", "PrivoLin");
+                    owner.ReleaseHandle();
+                    if (answer != System.Windows.Forms.DialogResult.Yes)
                     {
                         keywordsEnabled.TraceEvent(TraceEventType.Information, 0, "ConfirmExit: User chose not to shut down.");
                         return false;
@@ -933,6 +935,7 @@ namespace SystemStartSequencer
             {
                 // Release the mutex that was used to flag instance of app to avoid issues where new instance can't start up when a shutdown is pending etc.
                 nextOutput.ReleaseMutex();
+                nextOutput.Dispose();
 
                 // Restart (which starts a Windows Form Application rather than a WPF Application but we don't
                 // make UI calls after this point (so it further eliminates index out of range on cpu svcdisp list (gui stuff)
