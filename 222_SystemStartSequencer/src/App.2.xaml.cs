@@ -1013,6 +1013,7 @@ namespace SystemStartSequencer
                 // The mutex must be released before Restart launches the new process; otherwise
                 // the new instance finds it held and shuts itself down.
                 appMutex.ReleaseMutex();
+                appMutex.Dispose();
 
                 // Following per http://stackoverflow.com/questions/3132484/programmatically-restart-a-wpf-application
                 System.Windows.Forms.Application.Restart();
