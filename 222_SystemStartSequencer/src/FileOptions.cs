@@ -891,6 +891,7 @@ namespace SystemStartSequencer
                 // the new copy would report that another instance is running. Mutex ownership
                 // belongs to a thread, and this runs on the dispatcher thread through Invoke.
                 _mutex.ReleaseMutex();
+                _mutex.Dispose();
                 System.Windows.Forms.Application.Restart();
                 Application.Current.Shutdown();
             }
