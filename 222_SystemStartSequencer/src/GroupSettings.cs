@@ -1113,6 +1113,7 @@ namespace SystemStartSequencer
             // is only reached through Dispatcher.Invoke, so the threads match. Releasing before
             // Restart lets the new process pass the single-instance check.
             _instanceLock.ReleaseMutex();
+            _instanceLock.Dispose();
 
             // Windows Forms Application.Restart starts a new instance with the same command line.
             // The WPF application is then shut down separately.
