@@ -99,6 +99,7 @@ namespace SystemStartSequencer
 
 					if (DirectoryList.SplitEditor)
 					{
+						mutex.ReleaseMutex();
 						return;
 					}
 
@@ -225,6 +226,7 @@ namespace SystemStartSequencer
 					// Blocks until the main form closes; the mutex is released only after this
 					// returns.
 					Application.Run(SSSMainForm);
+					mutex.ReleaseMutex();
 					traceSource.CleanFunction();
 				}
 			}
