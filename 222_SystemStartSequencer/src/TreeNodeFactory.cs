@@ -55,10 +55,11 @@ namespace SystemStartSequencer
 
                     Thread.Sleep(1000);
                     // When this flag is set, the process stops after the basic setup without
-                    // reading configuration or showing a window. The mutex is released when the
-                    // using block is left.
+                    // reading configuration or showing a window. The mutex is released before
+                    // returning.
                     if (ProcessUtil.SortTemplate)
                     {
+                        instanceCheckMutex.ReleaseMutex();
                         return;
                     }
 
@@ -214,6 +215,7 @@ namespace SystemStartSequencer
 
                     // Run the main application GUI.  This will only exit when the user clicks on the Exit button.
                     Application.Run(mainForm);
+                    instanceCheckMutex.ReleaseMutex();
                     trace.FreeControl();
                 }
             }
