@@ -233,8 +233,7 @@ namespace SystemStartSequencer
             System.Console.WriteLine("{0}Id {1}", linePrefix, this.Id);
             System.Console.WriteLine("  {0}Suspended {1}", linePrefix, this.Suspended);
             System.Console.WriteLine("  {0}Faulted {1}", linePrefix, this.Faulted);
-            // Milliseconds are printed here, while LoadBuilder reports raw ticks, whose length
-            // depends on Stopwatch.Frequency.
+            // Milliseconds are printed here, while LoadBuilder reports TimeSpan ticks (100 ns).
             System.Console.WriteLine("  {0}Stopwatch {1}ms", linePrefix, this.activeKeywords.ElapsedMilliseconds);
             System.Console.WriteLine("  {0}Stopwatch GUI {1}ms", linePrefix, this.urlList.ElapsedMilliseconds);
             System.Console.WriteLine("  {0}Percent Started {1}", linePrefix, this.PercentStarted);
@@ -270,8 +269,8 @@ namespace SystemStartSequencer
                 // land between them, leaving one value from before and one from after.
                 lock (this)
                 {
-                    ret.Timestamp = this.activeKeywords.ElapsedTicks;
-                    ret.TimestampGui = this.urlList.ElapsedTicks;
+                    ret.Timestamp = this.activeKeywords.Elapsed.Ticks;
+                    ret.TimestampGui = this.urlList.Elapsed.Ticks;
                 }
 
                 return ret;
