@@ -251,8 +251,8 @@ namespace SystemStartSequencer
                 // lock (this).
                 lock (this)
                 {
-                    result.Timestamp = currentData.ElapsedTicks;
-                    result.TimestampGui = lockEnabled.ElapsedTicks;
+                    result.Timestamp = currentData.Elapsed.Ticks;
+                    result.TimestampGui = lockEnabled.Elapsed.Ticks;
                 }
                 return result;
             }
