@@ -181,11 +181,11 @@ namespace SystemStartSequencer
                 ActivityType activityType = new ActivityType();
                 // Both readings are taken under the same lock as the Restart and Reset calls, so a
                 // concurrent heartbeat cannot reset one stopwatch between the two reads. The
-                // values are raw Stopwatch.ElapsedTicks, not milliseconds.
+                // values are TimeSpan ticks (100 ns), not raw Stopwatch ticks.
                 lock (this)
                 {
-                    activityType.Timestamp = this.processStopwatch.ElapsedTicks;
-                    activityType.TimestampGui = this.guiStopwatch.ElapsedTicks;
+                    activityType.Timestamp = this.processStopwatch.Elapsed.Ticks;
+                    activityType.TimestampGui = this.guiStopwatch.Elapsed.Ticks;
                 }
                 return activityType; 
             }
