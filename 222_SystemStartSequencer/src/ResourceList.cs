@@ -230,8 +230,8 @@ namespace SystemStartSequencer
                 // never lands between the two resets ExtractProcess makes.
                 lock (this)
                 {
-                    timestamps.Timestamp = stopwatch.ElapsedTicks;
-                    timestamps.TimestampGui = guiStopwatch.ElapsedTicks;
+                    timestamps.Timestamp = stopwatch.Elapsed.Ticks;
+                    timestamps.TimestampGui = guiStopwatch.Elapsed.Ticks;
                 }
 
                 return timestamps;
