@@ -90,8 +90,8 @@ namespace SystemStartSequencer
 
                 lock (this)
                 {
-                    info.Timestamp    = stopwatch.ElapsedTicks;
-                    info.TimestampGui = stopwatchGui.ElapsedTicks;
+                    info.Timestamp    = stopwatch.Elapsed.Ticks;
+                    info.TimestampGui = stopwatchGui.Elapsed.Ticks;
                 }
 
                 return info;
