@@ -121,10 +121,9 @@ namespace SystemStartSequencer
                 lock (this)
                 {
                     // Both values are read under the lock so they stay consistent with Restart and
-                    // Reset. They are Stopwatch ticks, counted in Stopwatch.Frequency units and
-                    // not TimeSpan ticks.
-                    rawTimestamp.Timestamp = stopwatch.ElapsedTicks;
-                    rawTimestamp.TimestampGui = stopwatchGui.ElapsedTicks;
+                    // Reset. They are TimeSpan ticks (100 ns).
+                    rawTimestamp.Timestamp = stopwatch.Elapsed.Ticks;
+                    rawTimestamp.TimestampGui = stopwatchGui.Elapsed.Ticks;
                 }
                 return rawTimestamp;
             }
