@@ -282,8 +282,8 @@ namespace SystemStartSequencer
                 // reads.
                 lock (this)
                 {
-                    timestamps.Timestamp = childLock.ElapsedTicks;
-                    timestamps.TimestampGui = syncObjectInitialized.ElapsedTicks;
+                    timestamps.Timestamp = childLock.Elapsed.Ticks;
+                    timestamps.TimestampGui = syncObjectInitialized.Elapsed.Ticks;
                 }
                 return timestamps;
             }
