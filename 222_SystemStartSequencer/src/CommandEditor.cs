@@ -273,11 +273,10 @@ namespace SystemStartSequencer
                 // between the two reads and return a mismatched pair.
                 lock (this)
                 {
-                    // Values are raw Stopwatch ticks, not milliseconds; divide by
-                    // Stopwatch.Frequency to get seconds. With a frequency of 10,000,000,
-                    // 25,000,000 ticks is 2.5 s.
-                    era.Timestamp = stopwatch.ElapsedTicks;
-                    era.TimestampGui = guiStopwatch.ElapsedTicks;
+                    // Values are TimeSpan ticks (100 ns), not milliseconds; 25,000,000 ticks
+                    // is 2.5 s.
+                    era.Timestamp = stopwatch.Elapsed.Ticks;
+                    era.TimestampGui = guiStopwatch.Elapsed.Ticks;
                 }
 
                 return era;
