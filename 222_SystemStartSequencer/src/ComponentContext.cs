@@ -109,8 +109,8 @@ namespace SystemStartSequencer
 
                 lock (this)
                 {
-                    activity.Timestamp = stopwatch.ElapsedTicks;
-                    activity.TimestampGui = stopwatchGui.ElapsedTicks;
+                    activity.Timestamp = stopwatch.Elapsed.Ticks;
+                    activity.TimestampGui = stopwatchGui.Elapsed.Ticks;
                 }
 
                 return activity;
