@@ -70,8 +70,8 @@ namespace SystemStartSequencer
 					// Elapsed ticks since the last restart; the monitor compares this against the
 					// ping timeout, so a larger value means longer since the background thread
 					// last reported.
-					vaue.Timestamp = stopwatch.ElapsedTicks;
-					vaue.TimestampGui = stopwatchGui.ElapsedTicks;
+					vaue.Timestamp = stopwatch.Elapsed.Ticks;
+					vaue.TimestampGui = stopwatchGui.Elapsed.Ticks;
 				}
 				return vaue;
 			}
