@@ -583,7 +583,7 @@ namespace SystemStartSequencer
 
                         // A GC request made while the process is not running is cleared and
                         // dropped.
-                        if (this.UpdateOutline.SelectServer)
+                        if (this.UpdateOutline.SelectServer && this.guestAppClient != null)
                         {
                             this.guestAppClient.ConnectPath(this.GenerateAssembly);
                         }
