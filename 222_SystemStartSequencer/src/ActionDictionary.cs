@@ -179,7 +179,7 @@ namespace SystemStartSequencer
                     traceSource.TraceEvent(
                         TraceEventType.Error,
                         0,
-                        $"ModifyAppCommandLineArg: the {nameof(CommandLineArgAction)} action {nameof(commandLineArgAction)} doesn't have a corresponding case in this switch statement.");
+                        $"ModifyAppCommandLineArg: the {nameof(CommandLineArgAction)} action {commandLineArgAction} doesn't have a corresponding case in this switch statement.");
                     break;
             }
         }
