@@ -498,7 +498,16 @@ namespace SystemStartSequencer
                                 {
                                     traceSource.TraceEvent(TraceEventType.Error, 0, "OnMonitor: exception killing process: {0}", e);
                                 }
+                                finally
+                                {
+                                    p.Dispose();
+                                }
                             }
+                        }
+
+                        foreach (Process p in knownProcesses)
+                        {
+                            p.Dispose();
                         }
                     }
 
