@@ -129,6 +129,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             RegisterQueue();
+            m_stopMonitoringEvent.Dispose();
         }
 
         /// <summary>
@@ -149,9 +150,9 @@ namespace SystemStartSequencer
             m_stopMonitoringEvent.Reset();
             // Set before Start so the thread body sees true from its first check.
             Monitoring = true;
-            // The method returns only after the thread reports IsAlive.
+            // The method returns only after the thread has left the unstarted state.
             m_monitorThread.Start();
-            while (!m_monitorThread.IsAlive) Thread.Sleep(1);
+            while ((m_monitorThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0) Thread.Sleep(1);
         }
 
         /// <summary>
