@@ -119,6 +119,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             DisconnectPane();
+            m_exitMonitorThread.Dispose();
         }
 
         #endregion
@@ -151,7 +152,7 @@ namespace SystemStartSequencer
 
             // must ensure that the thread actually started, since it monitors
             // the LoadActivator.
-            while (!m_monitorThread.IsAlive)
+            while ((m_monitorThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
             {
                 // Polls in 1 ms steps with no timeout.
                 Thread.Sleep(1);
