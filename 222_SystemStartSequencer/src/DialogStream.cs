@@ -86,6 +86,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             ShowDockingPane();
+            this.m_StopMonitoring.Dispose();
         }
 
         protected void BatchBuildAssembly()
@@ -109,7 +110,7 @@ namespace SystemStartSequencer
             this.Monitoring = true;
             this.m_Monitor.Start();
             // Give thread chance to run
-            while (!m_Monitor.IsAlive)
+            while ((m_Monitor.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
                 Thread.Sleep(1);
         }
 
