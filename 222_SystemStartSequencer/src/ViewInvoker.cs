@@ -110,6 +110,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             ViewDialog();
+            _shutdownEvent.Dispose();
         }
 
         /// <summary>
@@ -128,9 +129,9 @@ namespace SystemStartSequencer
             _shutdownEvent.Reset();
             // Set before the thread starts, so SearchMethod already sees true when it begins.
             Monitoring = true;
-            // The loop below returns only once the new thread reports IsAlive.
+            // The loop below returns only once the new thread has left the unstarted state.
             _monitoringThread.Start();
-            while (!_monitoringThread.IsAlive) Thread.Sleep(1);
+            while ((_monitoringThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0) Thread.Sleep(1);
         }
 
         /// <summary>
