@@ -104,6 +104,7 @@ namespace SystemStartSequencer
         public void Dispose()
         {
             SaveDeployment();
+            m_terminateMonitorThread.Dispose();
         }
 
         protected void AttachBookmark()
@@ -129,7 +130,7 @@ namespace SystemStartSequencer
             m_thread.Start();
 
             // Ensure the thread is running
-            while( !m_thread.IsAlive )
+            while( ( m_thread.ThreadState & System.Threading.ThreadState.Unstarted ) != 0 )
             {
                 Thread.Sleep( 1 );
             }
