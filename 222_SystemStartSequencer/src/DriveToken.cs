@@ -405,7 +405,7 @@ namespace SystemStartSequencer
                                 nextWindow.GarbageCollectionRequested = false;
                                 // Rechecked because the process may have exited since the start
                                 // check at the top of this chain.
-                                if (LoadActivator.OpenDirectory)
+                                if (LoadActivator.OpenDirectory && lineSet != null)
                                 {
                                     lineSet.OpenNode(LoadStore);
                                 }
