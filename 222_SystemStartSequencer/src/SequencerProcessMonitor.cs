@@ -521,7 +521,7 @@ namespace SystemStartSequencer
                                 // request made while the process is down is dropped and not kept
                                 // for later.
                                 keywordsInstance.GarbageCollectionRequested = false; // done with gc request
-                                if (SplitActivator.GenerateDockingPane)
+                                if (SplitActivator.GenerateDockingPane && currentName != null)
                                 {
                                     currentName.DisposeMemory(FreeTemplate);
                                 }
