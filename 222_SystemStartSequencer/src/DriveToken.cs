@@ -347,6 +347,11 @@ namespace SystemStartSequencer
                                         }
                                     }
                                 }
+
+                                foreach (Process running in processes)
+                                {
+                                    running.Dispose();
+                                }
                             }
 
                             if (!LoadActivator.OpenDirectory)
