@@ -453,6 +453,11 @@ namespace SystemStartSequencer
                                         }
                                     }
                                 } // if we have multiple processes
+
+                                foreach (Process workerProcess in workerList)
+                                {
+                                    workerProcess.Dispose();
+                                }
                             } // check for multiple processes
 
                             // Only one branch runs per pass, in this order: start, user restart,
