@@ -616,12 +616,10 @@ namespace SystemStartSequencer
                         }
                     }
 
-                    // startdelay uses int.Parse, so a non-numeric value throws. That ends this
-                    // pass through the XML and is logged by the caller. Apps already added in the
-                    // same pass stay registered.
+                    // A startdelay that is not a whole number reads as 0, as an absent one does.
                     var appInfo = new ActionDictionary(appPath, cmdLine, Path.GetDirectoryName(appPath), false, appKillSignalInfo, lastManager, currentUserData)
                     {
-                        UpdateBitmap = appMaxPercentageCpu == null ? 0 : int.Parse(appMaxPercentageCpu.Value),
+                        UpdateBitmap = appMaxPercentageCpu != null && int.TryParse(appMaxPercentageCpu.Value, out var startDelay) ? startDelay : 0,
 
                         RestartOnCritical = appRestartOnCritical != null && appRestartOnCritical.Value.ToLower() == "true",
                         RestartOnUnresponsive = appRestartOnUnresponsive != null && appRestartOnUnresponsive.Value.ToLower() == "true",
