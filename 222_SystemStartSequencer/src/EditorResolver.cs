@@ -811,13 +811,16 @@ namespace SystemStartSequencer
 
         private void RebuildTextFile(object o, EventArgs e)
         {
-            if (lastManager != null)
+            lock (this)
             {
-                lastManager.RequestCompleteStackDump();
-            }
-            else
-            {
-                TraceSource.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if (lastManager != null)
+                {
+                    lastManager.RequestCompleteStackDump();
+                }
+                else
+                {
+                    TraceSource.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
