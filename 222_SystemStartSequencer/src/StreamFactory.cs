@@ -57,7 +57,7 @@ namespace SystemStartSequencer {
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                                        "StartService: The service is ready!");
             }
-            catch (CommunicationException ex) {
+            catch (Exception ex) {
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                                        "StartService: Exeption opening service: " + ex.Message);
                 // A host that failed to open may be left Faulted, and only Abort releases it. The
