@@ -640,8 +640,8 @@ namespace SystemStartSequencer
           // Just send the GUI progress of SstInitiated stop, otherwise we may never get to 100% if we throw away progress from Applications
           List<BookmarkManager> appsToInfo = DisconnectFunction().Where(a => a.IncludeInProgress).ToList();
           // Integer mean of the close percentages. For example, apps at 100, 50 and 25 give 175 /
-          // 3 = 58.
-          int overall = appsToInfo.Sum(a => a.PercentClosed) / appsToInfo.Count;
+          // 3 = 58. With no included apps the overall value is 0.
+          int overall = appsToInfo.Count > 0 ? appsToInfo.Sum(a => a.PercentClosed) / appsToInfo.Count : 0;
           if (MacroTable != null)
           {
             if (app.IncludeInProgress)
