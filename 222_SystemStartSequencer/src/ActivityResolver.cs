@@ -582,6 +582,7 @@ namespace SystemStartSequencer
         ThreadManager.AddAndSetDebugName("SystemStartSequencer.CloseProgress");
 
         lastPropStore.TraceEvent(TraceEventType.Verbose, 0, $"Got close progress of {percent}% from \"{appId}\"");
+        SplitRegistry(appId);
 
         // Queue tasks up sequentially when shutting down all Sequencers
         lock (currentReason)
