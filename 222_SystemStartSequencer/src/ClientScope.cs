@@ -585,11 +585,10 @@ namespace SystemStartSequencer
                             }
                         }
                     
-                        // int.Parse throws on a bad startdelay. That aborts the rest of the loop,
-                        // and the caller logs it as a critical configuration failure.
+                        // A startdelay that is not a whole number reads as 0, as an absent one does.
                         var processMonitorContext = new ProcessEventArgs(appPathName, appArg, Path.GetDirectoryName(appPathName), false, processStatus, m_container, m_allowAttachAndGetStack)
                         { 
-                            AllocateProcess = startDelay == null ? 0 : int.Parse(startDelay.Value),
+                            AllocateProcess = startDelay != null && int.TryParse(startDelay.Value, out var startDelayMs) ? startDelayMs : 0,
                             RestartOnCritical = (restartOnCritical != null && restartOnCritical.Value.ToLower() == "true"),
                             RestartOnUnresponsive = (restartOnUnresponsive != null && restartOnUnresponsive.Value.ToLower() == "true"),
                             AutoStart = startOnListen
