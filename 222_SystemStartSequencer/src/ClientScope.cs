@@ -767,13 +767,16 @@ namespace SystemStartSequencer
         //---------------------------------------------------------------------
         private void OnPelberiaStkDumpRequested(object sender, EventArgs args)
         {
-            if(m_container != null)
+            lock(this)
             {
-                m_container.RequestCompleteStackDump();
-            }
-            else
-            {
-                Tracer.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                if(m_container != null)
+                {
+                    m_container.RequestCompleteStackDump();
+                }
+                else
+                {
+                    Tracer.TraceEvent(TraceEventType.Error, 0, "OnPelberiaStackDumpRequested: Pelberia requested we ask our apps to stack dump but the service is closed.");
+                }
             }
         }
 
