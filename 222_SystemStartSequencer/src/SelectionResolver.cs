@@ -612,9 +612,8 @@ namespace SystemStartSequencer
                                                         keywords,
                                                         fontID, 
                                                         this.keywordsList);
-                        // A non-numeric startdelay throws, which ends loading of this and all
-                        // following entries, though the entries already added still start.
-                        myProcess.PublishPage = startDelayAttribute == null ? 0 : int.Parse(startDelayAttribute.Value);
+                        // A startdelay that is not a whole number reads as 0, as an absent one does.
+                        myProcess.PublishPage = startDelayAttribute != null && int.TryParse(startDelayAttribute.Value, out int startDelay) ? startDelay : 0;
                         myProcess.RestartOnCritical = restartOnCriticalAttribute != null && restartOnCriticalAttribute.Value.ToLower() == "true";
                         myProcess.RestartOnUnresponsive = restartOnUnresponsiveAttribute != null && restartOnUnresponsiveAttribute.Value.ToLower() == "true";
                         userDataID.Add(myProcess);
