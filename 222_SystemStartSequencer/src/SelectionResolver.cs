@@ -745,6 +745,7 @@ namespace SystemStartSequencer
         /// </summary>
         private void FormatQueue()
             {
+            this.lastData = 0;
             foreach (ToolboxSerializer myProcess in userDataID)
                 {
                 fontID.AllocateForm(myProcess.RegisterVector);
