@@ -575,6 +575,7 @@ namespace SystemStartSequencer
                 ThreadManager.Add();
 
                 trace.TraceEvent(TraceEventType.Verbose, 0, $"Got close progress of {percent}% from \"{appId}\"");
+                this.StoreCallback(appId);
 
                 lock (this.closeProgressLock)
                 {
