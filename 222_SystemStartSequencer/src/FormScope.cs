@@ -760,18 +760,13 @@ namespace SystemStartSequencer
             {
                 ThreadManager.AddAndSetDebugName("SystemStartSequencer.RequestCompleteStackDump");
 
-                // The connectedApps lock stays held while LoadPane runs, and LoadPane locks
-                // connectedApps again through FindConnectedApp. That works because Monitor locks
-                // are re-entrant on the same thread. It also takes clientCallbacks inside, so the
-                // order here is connectedApps then clientCallbacks.
-                lock (this.connectedApps)
+                // The dump requests are made on a copy of the apps, so connectedApps is not held
+                // while the callbacks run.
+                foreach (XmlFileResolver app in this.GetConnectedAppsCopy())
                 {
-                    foreach (XmlFileResolver app in this.connectedApps.Values)
+                    if (app.IncludeInProgress)
                     {
-                        if (app.IncludeInProgress)
-                        {
-                            this.DumpStackOfApp(app.Id);
-                        }
+                        this.DumpStackOfApp(app.Id);
                     }
                 }
 
