@@ -570,7 +570,7 @@ namespace SystemStartSequencer
             var participants = GetApplications().Where(p => p.IncludeInProgress).ToList();
 
             // Calculate progress for all participants
-            var progress = participants.Sum(p => p.PercentStarted) / participants.Count;
+            var progress = participants.Count == 0 ? 0 : participants.Sum(p => p.PercentStarted) / participants.Count;
 
             // Inform client that progress value has updated as it likes to know.
             // ReSharper disable once UseNullPropagation
@@ -731,7 +731,7 @@ namespace SystemStartSequencer
                     var participants = GetApplications().Where(p => p.IncludeInProgress).ToList();
 
                     // Calculate progress for all participants
-                    var progress = participants.Sum(p => p.PercentClosed) / participants.Count;
+                    var progress = participants.Count == 0 ? 0 : participants.Sum(p => p.PercentClosed) / participants.Count;
 
                     // Inform client that progress value has updated as it likes to know.
                     if (optionsCache != null && application.IncludeInProgress)
