@@ -768,6 +768,7 @@ namespace SystemStartSequencer
             try
             {
                 StoreCollection.ResolveCommand();
+                StoreCallback(appId);
 
                 // Request that the close progress is dealt with on a background thread asynchronously
                 // rather than within the WCF call itself to avoid slow app processes causing issues.
