@@ -1750,17 +1750,13 @@ namespace SystemStartSequencer
             {
                 StoreCollection.FreeClient(@"SystemStartSequencer.RequestCompleteStackDump");
 
-                // Call all registered callbacks to request that they dump their stacks
-                lock (_applications)
+                // Call all registered callbacks to request that they dump their stacks. The apps
+                // are read from a copy, so _applications is not held while the callbacks run.
+                // Only apps with IncludeInProgress are asked to dump.
+                foreach (var app in GetApplications())
                 {
-                    // The _applications lock is held while DumpStack reaches FindApplication,
-                    // which locks _applications again. C# locks are re-entrant on the same thread,
-                    // so this does not block. Only apps with IncludeInProgress are asked to dump.
-                    foreach (var app in _applications.Values)
-                    {
-                        if (app.IncludeInProgress)
-                            DumpStack(app.Id);
-                    }
+                    if (app.IncludeInProgress)
+                        DumpStack(app.Id);
                 }
 
                 // Other sequencers are asked only after every local app has been asked, and not at
