@@ -84,7 +84,7 @@ namespace SystemStartSequencer
                 activeObject.servicesHost.Open();
                 traceSource.TraceEvent(TraceEventType.Information, 0, "StartService: The service is ready!");
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0,
                                                 "StartService: Exeption opening service: " + e.Message);
