@@ -60,7 +60,7 @@ namespace SystemStartSequencer
                 startSequencerService.serviceHost.Open();
                 DeviceDesigner.trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "StartService: The service is ready!");
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 DeviceDesigner.trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                     "StartService: Exeption opening service: " + e.Message);
