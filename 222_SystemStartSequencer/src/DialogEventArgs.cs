@@ -59,14 +59,13 @@ namespace SystemStartSequencer
                 result.serviceHost.Open();
                 DialogEventArgs.traceSource.CopyComponent(System.Diagnostics.TraceEventType.Information, 0, "StartService: The service is ready!");
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 traceSource.CopyComponent(System.Diagnostics.TraceEventType.Error, 0, "StartService: Exeption opening service: " + e.Message);
                 // If there is a problems close (in a clean fashion) service. By the
                 // servicehost will stay active will will block further attempts.
                 result.serviceHost.Abort();
-                // Rethrown so the caller gets no instance with a dead host; other exception types
-                // pass without Abort.
+                // Rethrown so the caller gets no instance with a dead host.
                 throw;
             }
             return result;
