@@ -42,7 +42,7 @@ namespace SystemStartSequencer
 				result.serviceHost.Open();
 				FormContext.trace.TraceEvent(TraceEventType.Information, 0, "StartService: The service is ready!");
 			}
-			catch (CommunicationException ex)
+			catch (Exception ex)
 			{
 				FormContext.trace.TraceEvent(TraceEventType.Error, 0, "StartService: Exeption opening service: " + ex.Message);
 				// Abort rather than Close: after a failed Open the host may be Faulted, where
