@@ -32,7 +32,7 @@ namespace SystemStartSequencer {
 				my.serviceHost.Open();
 				sSource.TraceEvent(TraceEventType.Information, 0, "StartService: The service is ready!");
 			}
-			catch (CommunicationException ce) {
+			catch (Exception ce) {
 				sSource.TraceEvent(TraceEventType.Error, 0, "StartService: Exeption opening service: " + ce.Message);
 				// A host that failed to open cannot be closed gracefully, so it is aborted before
 				// the exception is rethrown to the caller.
