@@ -75,7 +75,7 @@ namespace SystemStartSequencer
 				commandInterpreter.serviceHost.Open();
 				traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "StartService: The service is ready!");
 			}
-			catch (CommunicationException ex)
+			catch (Exception ex)
 			{
 				traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "StartService: Exeption opening service: " + ex.Message);
 				// A host that failed to open is aborted before the exception is rethrown, so
