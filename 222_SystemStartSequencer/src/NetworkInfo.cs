@@ -47,7 +47,7 @@ namespace SystemStartSequencer {
             try {
                 paramInstance.lastNames.Open();
                 NetworkInfo.queryMap.TraceEvent(TraceEventType.Information, 0, "StartService: The service is ready!");
-            } catch (CommunicationException e) {
+            } catch (Exception e) {
                 NetworkInfo.queryMap.TraceEvent(TraceEventType.Error, 0, "StartService: Exeption opening service: " +
                     e.Message);
                 // Abort releases the pipe after a failed Open; the rethrow means no half-open host
