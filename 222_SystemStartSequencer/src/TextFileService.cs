@@ -42,7 +42,7 @@ namespace SystemStartSequencer
                 textFileService.sessionHandle.Open();
                 filterMap.TraceEvent(TraceEventType.Information, 0, "The service is ready!");                
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 filterMap.TraceEvent(TraceEventType.Error, 0, "Server Exeption: " + e.Message);
                 textFileService.sessionHandle.Abort();
