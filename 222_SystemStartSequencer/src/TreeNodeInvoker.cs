@@ -71,7 +71,7 @@ namespace SystemStartSequencer
 
             try
             {
-                // Open can fail with CommunicationException; the host is then aborted so the pipe
+                // When Open fails, the host is aborted so the pipe
                 // address is released, and the exception is rethrown so the caller never receives
                 // a half-started instance.
                 treeNodeInvoker.serviceHost.Open();
@@ -79,7 +79,7 @@ namespace SystemStartSequencer
                 traceSource.TraceEvent(TraceEventType.Information, 0,
                     "StartService: The service is ready!");
             }
-            catch (CommunicationException ce)
+            catch (Exception ce)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0,
                     $"StartService: Exeption opening service: {ce.Message}");
