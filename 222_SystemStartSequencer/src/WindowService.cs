@@ -78,12 +78,10 @@ namespace SystemStartSequencer
             //attempt to open the port for incoming connections
             try
             {
-                // Only CommunicationException is handled here; any other exception from Open
-                // leaves this method without aborting the host.
                 service.filterMap.Open();
                 WindowService.uri.TraceEvent(TraceEventType.Information, 0, "StartService: The service is ready!");
             }
-            catch (CommunicationException e)
+            catch (Exception e)
             {
                 //logs the error and proceeds to close the port
                 WindowService.uri.TraceEvent(TraceEventType.Error, 0, "StartService: Exeption opening service: " + e.Message);
