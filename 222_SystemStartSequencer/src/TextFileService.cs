@@ -152,6 +152,7 @@ namespace SystemStartSequencer
 
         public void Dispose()
         {
+            IncreaseNode();
         }
         private void BuildConfig(bool colorEnabled)
         {
