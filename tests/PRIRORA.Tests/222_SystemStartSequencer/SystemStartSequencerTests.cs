@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Linq;
 using PRIRORA.CmdInterp;
 using PRIRORA.SystemStartSequencerPelberiaLib;
+using PRIRORA.SystemStartSequencerService;
 using PRIRORA.UtilsLib;
 using SystemStartSequencer;
 using Xunit;
@@ -122,6 +125,22 @@ namespace PRIRORA.Tests.SystemStartSequencer
         }
     }
 
+    /// <summary>An app's callback channel that records the overall start progress it is sent.</summary>
+    internal sealed class ProgressCallback : ISystemStartSequencerCallback
+    {
+        public readonly List<int> Totals = new List<int>();
+        public void Reply(string appName) { }
+        public void Close() { }
+        public void PrintStacktraceToLogfile() { }
+        public void BeginClose() { }
+        public void ForceGarbageCollection() { }
+        public void TotalStartupProgress(int progressPercent) { lock (Totals) Totals.Add(progressPercent); }
+        public void InformLocalEndpoints(List<string> localEndpoints) { }
+        public void DetailedProgress(DetailedProgressEventArgs detailedProgressEventArgs) { }
+        public void BringToFront() { }
+        public void ResetWindowAttributes() { }
+    }
+
     [Collection("Console")]
     public class SystemStartSequencerTests
     {
@@ -184,6 +203,41 @@ namespace PRIRORA.Tests.SystemStartSequencer
                 .GetValue(sequencer)).Wait();
             Assert.Empty(started);
             Assert.Equal(0, ((BookmarkManager)sequencer.PrintCommand("B")).PercentStarted);
+        }
+
+        [Fact]
+        public void StartProgressFromAnExcludedAppWhileNoneIsIncluded_StillSendsTheOverallProgressToTheApps()
+        {
+            var sequencer = OwnSequencer.WithApps(null);
+            sequencer.PrintCommand("Excluded");
+            var callback = new ProgressCallback();
+            ((Dictionary<string, ISystemStartSequencerCallback>)typeof(ActivityResolver).GetField("logSet", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(sequencer)).Add("Excluded", callback);
+
+            sequencer.StartProgress("Excluded", true, 40);
+            ((System.Threading.Tasks.Task)typeof(ActivityResolver).GetField("currentUserData", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(sequencer)).Wait();
+
+            Assert.Equal(new[] { 0 }, callback.Totals);
+        }
+
+        [Fact]
+        public void AnAppWithANonNumericStartDelayStartsWithNoDelay_AndTheAppsAfterItAreStillRead()
+        {
+            Assert.NotNull(Started.Service);
+            XElement applications = Singleton<DriveStream>.Instance.ApplicationXElements.First().Parent;
+            applications.Add(
+                new XElement("application", new XAttribute("id", "T222.SoonDelay"), new XAttribute("path", Started.AppPath),
+                    new XAttribute("startdelay", "soon"), new XAttribute("autostart", "false"), new XAttribute("progress", "false")),
+                new XElement("application", new XAttribute("id", "T222.AfterSoonDelay"), new XAttribute("path", Started.AppPath),
+                    new XAttribute("autostart", "false"), new XAttribute("progress", "false")));
+
+            EditorResolver.UnregisterFunction.FindContext(null);
+
+            var apps = (Dictionary<string, ActionDictionary>)typeof(EditorResolver).GetField("urlList", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(EditorResolver.UnregisterFunction);
+            Assert.Equal(0, apps["T222.SoonDelay"].UpdateBitmap);
+            Assert.True(apps.ContainsKey("T222.AfterSoonDelay"));
         }
 
         [Fact]
