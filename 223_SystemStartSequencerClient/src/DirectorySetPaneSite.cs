@@ -29,6 +29,8 @@ namespace SystemStartSequencerClient
 
         private ISystemStartSequencer firstOptions;
 
+        private DuplexChannelFactory<ISystemStartSequencer> firstOptionsFactory;
+
         private readonly ISystemStartSequencerCallback activeCancel;
 
         // Whether the app has a GUI.
@@ -659,7 +661,7 @@ namespace SystemStartSequencerClient
             ControlProviderPaneSite.DisconnectServer();
 
             // Each pass waits up to 3000 ms for the stop signal, so pings go out roughly every 3 s
-            // until it is set; a client found Closed ends the loop early with break.
+            // until it is set; a client found Closed is dropped and rebuilt on the next pass.
             while (!CloneTextFile.WaitOne(childHandler))
             {
                 try
@@ -755,7 +757,6 @@ namespace SystemStartSequencerClient
                             sessionPosition.TraceEvent(TraceEventType.Information, 0, "OnRun: client state: " + ((IChannel)firstOptions).State + ". Closing client ...");
                             ((IChannel)firstOptions).Abort();
                             firstOptions = null;
-                            break;
                         }
                     }
                 }
@@ -831,8 +832,14 @@ namespace SystemStartSequencerClient
             // create a callback instance
             InstanceContext instance = new InstanceContext(activeCancel);
 
+            if (firstOptionsFactory != null)
+            {
+                firstOptionsFactory.Abort();
+            }
+
             // create the duplex channel
             DuplexChannelFactory<ISystemStartSequencer> factory = new DuplexChannelFactory<ISystemStartSequencer>(instance, binding1, endpoint);
+            firstOptionsFactory = factory;
 
             // create the communication channel
             firstOptions = factory.CreateChannel();
