@@ -118,9 +118,9 @@ namespace PRIRORA.SystemStartSequencerClientLib
                         }
                     }
 
-                    // This runs on every NowDiscoverable notification, and each run adds another
-                    // subscription, so repeated notifications make OnDeliverLocalEndpoints run
-                    // more than once per delivery.
+                    // This runs on every NowDiscoverable notification; the handler is removed
+                    // before it is added, so it stays subscribed once.
+                    NetworkDatabase.Instance.DeliverLocalEndpoints -= OnDeliverLocalEndpoints;
                     NetworkDatabase.Instance.DeliverLocalEndpoints += OnDeliverLocalEndpoints;
                     NetworkDatabase.Instance.StartLocalDiscovery();
                 }
