@@ -412,6 +412,7 @@ namespace PRIRORA.TabletBridge
                     {
                         m_trace.TraceEvent(TraceEventType.Warning, 0, "LTB instance {0} received 0 bytes whilst reading data from connection {1}",
                                            InstanceIdentifier, m_clientSocket.LocalEndPoint);
+                        m_pendingShutDown = true;
                     }
 
                     if (!m_pendingShutDown)
