@@ -275,7 +275,7 @@ namespace PRIRORA.TabletBridge
         }
 
         /// <summary>
-        /// Reads both lists under the lock. First() throws when no bridge is listening.
+        /// Reads both lists under the lock. The broadcast line is printed only when a bridge is listening.
         /// </summary>
         public static void PrintBridgeDiagnostics()
         {
@@ -289,15 +289,18 @@ namespace PRIRORA.TabletBridge
                     m_serversListening.Count == 1 ? "is" : "are");
 
 
-                ushort vMajor, vMinor;
-                m_serversListening.First().GetApplicationVersionNumber(out vMajor, out vMinor);
+                if (m_serversListening.Count > 0)
+                {
+                    ushort vMajor, vMinor;
+                    m_serversListening.First().GetApplicationVersionNumber(out vMajor, out vMinor);
 
-                string udpbroadcastmsg = ProcessUtil.MachineName + ":" +
-                                         m_serversListening.First().GetTcpAddress() + ":" +
-                                         m_serversListening.First().GetPort()
-                                         + "|0x" + vMajor.ToString("X4") + vMinor.ToString("X4") +
-                                         "|" + m_state.ToString();
-                Console.WriteLine("The UDP is currently broadcasting - {0}", udpbroadcastmsg);
+                    string udpbroadcastmsg = ProcessUtil.MachineName + ":" +
+                                             m_serversListening.First().GetTcpAddress() + ":" +
+                                             m_serversListening.First().GetPort()
+                                             + "|0x" + vMajor.ToString("X4") + vMinor.ToString("X4") +
+                                             "|" + m_state.ToString();
+                    Console.WriteLine("The UDP is currently broadcasting - {0}", udpbroadcastmsg);
+                }
 
                 Console.WriteLine("~~~");
                 foreach (var servInst in m_serversConnected)
@@ -320,23 +323,26 @@ namespace PRIRORA.TabletBridge
         public static void ShowBridgeRegistrations(int index)
         {
             AsyncServerSocket bridge = null;
-            foreach (var servInst in m_serversConnected)
+            lock (m_replicaLockInstance)
             {
-                if(servInst.InstanceIdentifier == index)
-                {
-                    bridge = servInst;
-                    break;
-                }
-            }
-
-            if (bridge == null)
-            {
-                foreach (var servInst in m_serversListening)
+                foreach (var servInst in m_serversConnected)
                 {
                     if(servInst.InstanceIdentifier == index)
                     {
                         bridge = servInst;
                         break;
+                    }
+                }
+
+                if (bridge == null)
+                {
+                    foreach (var servInst in m_serversListening)
+                    {
+                        if(servInst.InstanceIdentifier == index)
+                        {
+                            bridge = servInst;
+                            break;
+                        }
                     }
                 }
             }
