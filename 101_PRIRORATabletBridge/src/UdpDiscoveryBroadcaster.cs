@@ -292,7 +292,7 @@ namespace PRIRORA.TabletBridge
         }
 
         /// <summary>
-        /// Throws InvalidOperationException from First() when no server is free.
+        /// The broadcast line is printed only when a server is free.
         /// </summary>
         public static void PrintBridgeDiagnostics()
         {
@@ -302,13 +302,16 @@ namespace PRIRORA.TabletBridge
                 Console.WriteLine("Of which {0} {1} connected to a tablet", s_activeServers.Count, s_activeServers.Count == 1 ? "is" : "are");
                 Console.WriteLine("The remaining {0} {1} available for connection", s_availableServers.Count, s_availableServers.Count == 1 ? "is" : "are");
 
-                ushort appMajorVersion, appMinorVersion;
-                s_availableServers.First().GetApplicationVersionNumber(out appMajorVersion, out appMinorVersion);
+                if (s_availableServers.Count > 0)
+                {
+                    ushort appMajorVersion, appMinorVersion;
+                    s_availableServers.First().GetApplicationVersionNumber(out appMajorVersion, out appMinorVersion);
 
-                // Version is printed as eight hex digits, major then minor; for example 1.2 gives
-                // 0x00010002.
-                string dataString = ProcessUtil.MachineName + ":" + s_availableServers.First().GetTcpAddress() + @":" + s_availableServers.First().GetPort() + @"|0x" + appMajorVersion.ToString("X4") + appMinorVersion.ToString("X4") + @"|" + s_bridgeState;
-                Console.WriteLine("The UDP is currently broadcasting - {0}", dataString);
+                    // Version is printed as eight hex digits, major then minor; for example 1.2 gives
+                    // 0x00010002.
+                    string dataString = ProcessUtil.MachineName + ":" + s_availableServers.First().GetTcpAddress() + @":" + s_availableServers.First().GetPort() + @"|0x" + appMajorVersion.ToString("X4") + appMinorVersion.ToString("X4") + @"|" + s_bridgeState;
+                    Console.WriteLine("The UDP is currently broadcasting - {0}", dataString);
+                }
 
                 Console.WriteLine("~~~");
                 foreach (AsyncServerSocket activeSocket in s_activeServers)
@@ -334,23 +337,26 @@ namespace PRIRORA.TabletBridge
         {
             AsyncServerSocket serv = null;
 
-            foreach (AsyncServerSocket assync in s_activeServers)
+            lock (s_serverInstanceLock)
             {
-                if (assync.InstanceIdentifier == index)
-                {
-                    serv = assync;
-                    break;
-                }
-            }
-
-            if (serv == null)
-            {
-                foreach (AsyncServerSocket assync in s_availableServers)
+                foreach (AsyncServerSocket assync in s_activeServers)
                 {
                     if (assync.InstanceIdentifier == index)
                     {
                         serv = assync;
                         break;
+                    }
+                }
+
+                if (serv == null)
+                {
+                    foreach (AsyncServerSocket assync in s_availableServers)
+                    {
+                        if (assync.InstanceIdentifier == index)
+                        {
+                            serv = assync;
+                            break;
+                        }
                     }
                 }
             }
