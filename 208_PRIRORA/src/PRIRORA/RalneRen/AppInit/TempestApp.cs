@@ -625,6 +625,7 @@ namespace PRIRORA.RalneRen.AppInit
         private void OnSssBeginClose()
         {
             s_trace.TraceEvent(TraceEventType.Critical, 0, "SSS BeginClose request.");
+            ShutdownViaSssRequested = true;
 
             // Progress is forwarded to the sequencer only between BeginClose and Close. OnSssClose
             // removes this subscription.
