@@ -96,6 +96,11 @@ namespace PRIRORA.Telnet
                 first = ++first % history.Count;
                 freeAvailable--;
             }
+            if (first == node && freeAvailable > 0)
+            {
+                first = ++first % history.Count;
+                freeAvailable--;
+            }
             string h = history[first];
             node = first;
             return Encoding.ASCII.GetBytes(h);
