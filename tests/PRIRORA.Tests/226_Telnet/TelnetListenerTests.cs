@@ -217,6 +217,35 @@ namespace PRIRORA.Tests.Telnet
         }
 
         [Fact]
+        public void TheDownArrowAfterTwoUpArrowsRecallsTheNewerLine()
+        {
+            int port = Start(FreePort());
+            var stream = Connect(port);
+
+            Type(stream, "one\r\ntwo\r\nthree\r\n");
+            Type(stream, "\x1b[A\x1b[A\x1b[B\r\n");
+
+            Assert.Equal("one", TypedLine());
+            Assert.Equal("two", TypedLine());
+            Assert.Equal("three", TypedLine());
+            Assert.Equal("three", TypedLine());
+        }
+
+        [Fact]
+        public void AnOptionCommandBegunByOneClientDoesNotSwallowAnotherClientsTyping()
+        {
+            int port = Start(FreePort());
+            var first = Connect(port);
+            var second = Connect(port);
+
+            Send(first, IAC);
+            Thread.Sleep(300);
+            Type(second, "x\r\n");
+
+            Assert.Equal("x", TypedLine());
+        }
+
+        [Fact]
         public void TextWrittenToTheTelnetWriterReachesEveryClientStillConnected()
         {
             int port = Start(FreePort());
