@@ -224,8 +224,9 @@ namespace SystemStartSequencerClient
                     }
 
                     // The subscription and the discovery start happen outside the lock and even
-                    // when no endpoint could be reported. A second NowDiscoverable event adds the
-                    // handler a second time.
+                    // when no endpoint could be reported. The handler is removed before it is
+                    // added, so it stays subscribed once.
+                    NetworkDatabase.Instance.DeliverLocalEndpoints -= SearchConfig;
                     NetworkDatabase.Instance.DeliverLocalEndpoints += SearchConfig;
                     NetworkDatabase.Instance.StartLocalDiscovery();
 
@@ -1075,8 +1076,7 @@ namespace SystemStartSequencerClient
         }
 
         /// <summary>
-        /// Background loop that pings every urlList ms until GenerateReference is signalled, or
-        /// until the channel is found Closed.
+        /// Background loop that pings every urlList ms until GenerateReference is signalled.
         /// </summary>
         protected override void AllocateCommand() {
 
@@ -1203,7 +1203,7 @@ namespace SystemStartSequencerClient
                         } else {
 
                             // A Closed channel means the sequencer side went away. It is discarded
-                            // and the loop ends for good, with no further pings.
+                            // and DetachBitmap builds a new one on the next pass.
                             if ((childUrl != null)) {
 
                                 if (((IChannel)childUrl).State == CommunicationState.Closed) {
@@ -1211,7 +1211,6 @@ namespace SystemStartSequencerClient
                                     colorList.TraceEvent(TraceEventType.Information, 0, "OnRun: client state: " + ((IChannel)childUrl).State + ". Closing client ...");
                                     ((IChannel)childUrl).Abort();
                                     childUrl = null;
-                                    break;
 
                                 }
 
