@@ -36,6 +36,7 @@ namespace SystemStartSequencerClient
         public GroupLoaderServerLayout urlMap;
 
         private ISystemStartSequencer client;
+        private DuplexChannelFactory<ISystemStartSequencer> clientFactory;
         private readonly ISystemStartSequencerCallback callback;
         private bool hasGui;
         private Action exitAction;
@@ -1009,15 +1010,13 @@ namespace SystemStartSequencerClient
                             // If the existing client is in the Closed state make sure that we abort it
                             if (this.client != null && ((IChannel)this.client).State == CommunicationState.Closed)
                             {
-                                // Only the Closed state ends the loop. Faulted channels are
-                                // removed by OnClientFaulted and re-created on the next round
-                                // instead.
+                                // Faulted channels are removed by OnClientFaulted and re-created
+                                // on the next round.
                                 Log.TraceEvent(TraceEventType.Information, 0, "OnRun: client state: " + ((IChannel)this.client).State + ". Closing client ...");
                                 ((IChannel)this.client).Abort();
                                 this.client = null;
-                                // A Closed channel cannot be reused. It is aborted and the ping
-                                // loop stops for good; no further pings are sent from this thread.
-                                break;
+                                // A Closed channel cannot be reused. It is aborted and the next
+                                // round builds a new one, so pings carry on from this thread.
                             }
                         }
                     }
@@ -1096,9 +1095,15 @@ namespace SystemStartSequencerClient
             Binding b = new NetNamedPipeBinding();
             EndpointAddress address = new EndpointAddress(@"net.pipe://localhost/SSS/pipe");
 
+            if (this.clientFactory != null)
+            {
+                this.clientFactory.Abort();
+            }
+
             // The duplex factory wraps the callback object, so the sequencer can call back into
             // this process over the same channel, for exit, stack dump, closing and progress.
             var cf = new DuplexChannelFactory<ISystemStartSequencer>(new InstanceContext(this.callback), b, address);
+            this.clientFactory = cf;
             // The channel is created but not opened here; the first service call opens it.
             this.client = cf.CreateChannel();
             ((IChannel)this.client).Faulted += this.OnClientFaulted;
