@@ -541,8 +541,8 @@ namespace SystemStartSequencerClient
         {
             CommandTableAspectToken.ExitXmlFile();
             // Loops until the base wait handle is signalled, checking in with the sequencer every
-            // checkTime (3000 ms). A client found in the Closed state ends the loop through the
-            // break below, so pinging stops for good rather than reconnecting.
+            // checkTime (3000 ms). A client found in the Closed state is dropped and CreateClient
+            // builds a new one on the next pass, so pinging carries on.
             while (!base.RemoveAssembly.WaitOne(checkTime))
             {
                 // If we are in trouble - close the client.
@@ -636,7 +636,6 @@ namespace SystemStartSequencerClient
                             trace.TraceEvent(TraceEventType.Information, 0, "OnRun: client state: " + ((IChannel)client).State + ". Closing client ...");
                             ((IChannel)client).Abort();
                             client = null;
-                            break;
                         }
                     }
                 }
