@@ -430,6 +430,7 @@ namespace PRIRORA.Telnet {
                         trace.TraceEvent(TraceEventType.Information, 0, "Telnet listener created on port " + (listenPortBase + offset));
                         break;
                     } catch {
+                        listener = null;
                         trace.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (listenPortBase + offset));
                         if (offset < MaxListenerPorts - 1) {
                             trace.TraceEvent(TraceEventType.Error, 0, "Try creating telnet listener on port " + (listenPortBase + offset + 1));
