@@ -344,6 +344,7 @@ namespace PRIRORA.Telnet
                     }
                     catch
                     {
+                        listener = null;
                         categoryInstance.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (listenPort + i));
                         if (i < 9)
                         {
