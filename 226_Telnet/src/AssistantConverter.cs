@@ -324,6 +324,7 @@ namespace PRIRORA.Telnet
 					}
 					catch
 					{
+						optionsToken = null;
 						parentData.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port "+ (lastOptions + j));
 						if (j < 9)
 						{
