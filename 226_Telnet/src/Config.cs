@@ -284,6 +284,7 @@ namespace PRIRORA.Telnet
 					}
 					catch
 					{
+						listener = null;
 						theTrace.CopyComponent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (firstporttotry + i));
 						if (i < 9)
 						{
