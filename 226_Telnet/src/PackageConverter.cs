@@ -350,6 +350,7 @@ namespace PRIRORA.Telnet
                     }
                     catch
                     {
+                        tcpListener = null;
                         traceSource.TraceEvent(TraceEventType.Error, 0,
                             "Failed creating telnet listener on port " + (port + Count));
                         if (Count < MaxListenerRetries - 1)
