@@ -311,6 +311,7 @@ namespace PRIRORA.Telnet
                    }
                    catch
                    {
+                        telnetServer = null;
                         traceSource.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (basePort + i));
                         if (i<PortAttempts -1)
                         {
