@@ -369,6 +369,7 @@ namespace PRIRORA.Telnet
                     }
                     catch
                     {
+                        tcpListener = null;
                         Telnet.TelnetListener.trace.
                             TraceEvent(
                                 TraceEventType.Error,
