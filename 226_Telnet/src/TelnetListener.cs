@@ -340,6 +340,7 @@ namespace PRIRORA.Telnet
                     }
                     catch (Exception)
                     {
+                        server = null;
                         source.TraceEvent(TraceEventType.Error, 0,
                             "Failed creating telnet listener on port " + (portNumberStart + i));
                         if (i < (nListeners - 1))
