@@ -477,6 +477,7 @@ namespace PRIRORA.Telnet
                }
                catch
                {
+                  server = null;
                   trace.TraceEvent(TraceEventType.Error, 0, "Failed creating telnet listener on port " + (port + i));
                   if (i < 9)
                   {
