@@ -80,6 +80,11 @@ namespace PRIRORA.Telnet {
                 windowHeader--;
             }
 
+            if (lastWrapper == variableCount && windowHeader > 0) {
+                lastWrapper = (++lastWrapper) % lockEnabled.Count;
+                windowHeader--;
+            }
+
             var command = lockEnabled[lastWrapper];
             variableCount = lastWrapper;
             return Encoding.ASCII.GetBytes(command);
