@@ -769,7 +769,7 @@ namespace SystemStartSequencer
                         CreateNoWindow = true,
                         UseShellExecute = false,
                         FileName = @"C:\PRIRORA\Utils\procdump64.exe",
-                        Arguments = string.Format(" {0} \"{1}\" \"{2}\"", "-ma", process.ProcessName,
+                        Arguments = string.Format(" {0} {1} \"{2}\"", "-ma", process.Id.ToString(CultureInfo.InvariantCulture),
                             dumpFile),
 
                         RedirectStandardOutput = false,
