@@ -134,7 +134,7 @@ namespace SystemStartSequencer
             // A leading space keeps the match to whole appended arguments, in the same " x" form
             // that this method adds. A duplicate is not added again.
             arg = " " + arg;
-            if (!Arguments.Contains(arg))
+            if (!(Arguments + " ").Contains(arg + " "))
             {
                 Arguments += arg;
             }
@@ -152,9 +152,9 @@ namespace SystemStartSequencer
             arg = " " + arg;
             if (Arguments.Contains(arg))
             {
-                // Every occurrence of " arg" is removed, including ones embedded in longer
-                // arguments that share the same prefix.
-                Arguments = Arguments.Replace(arg, "");
+                // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+                Arguments = (Arguments + " ").Replace(arg + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
 
             selectionToken.TraceEvent(TraceEventType.Information, 0,
@@ -229,6 +229,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool unstarted = false;
                 try
                 {
                     // Any previous process is stopped first. RegisterQueue waits up to 5 s, kills
@@ -250,6 +251,7 @@ namespace SystemStartSequencer
                     }
 
                     keywordsEnabled = new Process();
+                    unstarted = true;
                     var startInfo = new ProcessStartInfo
                     {
                         CreateNoWindow = true,
@@ -274,6 +276,7 @@ namespace SystemStartSequencer
                     keywordsEnabled.ErrorDataReceived += SaveStyleSheet;
 
                     keywordsEnabled.Start();
+                    unstarted = false;
 
                     // Asynchronous reads may only begin after Start and only when the streams were
                     // redirected. Otherwise BeginOutputReadLine and BeginErrorReadLine throw
@@ -314,6 +317,11 @@ namespace SystemStartSequencer
                     selectionToken.TraceEvent(TraceEventType.Error, 0,
                         "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", restart ? "restart" : "start", FileName,
                         WorkingDirectory, e.Message);
+                    if (unstarted)
+                    {
+                        keywordsEnabled.Dispose();
+                        keywordsEnabled = null;
+                    }
                 }
             }
         }
@@ -387,6 +395,11 @@ namespace SystemStartSequencer
                 {
                     // We must stop our process as now we have something else that we are to manage
                     RegisterQueue();
+                }
+                else if ((keywordsEnabled != null) && (keywordsEnabled != p))
+                {
+                    p.Dispose();
+                    p = keywordsEnabled;
                 }
 
                     // An attached process has no redirected output and no exit handlers. Its
@@ -466,9 +479,8 @@ namespace SystemStartSequencer
                     // (position 0), commandLine stays null even though success is returned.
                     var execPostion = cmdLine.IndexOf(".exe\"", StringComparison.Ordinal);
                     // The +1 assumes exactly one separator character after the closing quote. A
-                    // command line that ends right at .exe" makes Substring start one past the end
-                    // and throw, which the catch below turns into a false result.
-                    if (execPostion > 0) commandLine = cmdLine.Substring(execPostion + (".exe\"").Length + 1);
+                    // command line that ends right at .exe" gives empty arguments.
+                    if (execPostion > 0) commandLine = cmdLine.Substring(Math.Min(execPostion + (".exe\"").Length + 1, cmdLine.Length));
                 }
             }
             catch (Exception e)
@@ -808,9 +820,13 @@ namespace SystemStartSequencer
             {
                 // lockHandle is cleared when the dump is shown. Lines that arrive afterwards are
                 // dropped instead of throwing.
-                if (lockHandle != null)
+                var lines = lockHandle;
+                if (lines != null)
                 {
-                    lockHandle.Add(outLine.Data);
+                    lock (lines)
+                    {
+                        lines.Add(outLine.Data);
+                    }
                 }
             }
             catch (Exception e)
@@ -887,9 +903,12 @@ namespace SystemStartSequencer
                     "#### Stack trace for \"{0}\" starts... ####", windowList);
                 // res is null if ChangeDomain did not run after a previous show. namesList is
                 // non-null only after ChangeDomain, so it is set in practice.
-                foreach (var l in res)
+                lock (res)
                 {
-                    Console.WriteLine(l);
+                    foreach (var l in res)
+                    {
+                        Console.WriteLine(l);
+                    }
                 }
                 selectionToken.TraceEvent(TraceEventType.Information, 0,
                     "#### Stack trace for \"{0}\" ends. ####", windowList);
