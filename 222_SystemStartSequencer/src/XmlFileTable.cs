@@ -88,10 +88,9 @@ namespace SystemStartSequencer
         public void OpenStore(string currentData)
         {
             currentData = " " + currentData;
-            // Plain substring test, so " -a" is treated as present when Arguments already holds "
-            // -ab". The same holds in PrintReference, where Replace removes every occurrence,
-            // including ones inside longer arguments.
-            if (!Arguments.Contains(currentData))
+            // A trailing space is added to both sides so only a whole argument counts as present,
+            // here and in PrintReference.
+            if (!(Arguments + " ").Contains(currentData + " "))
             {
                 Arguments = Arguments + currentData;
             }
@@ -104,7 +103,8 @@ namespace SystemStartSequencer
             currentData = " " + currentData;
             if (Arguments.Contains(currentData))
             {
-                Arguments = Arguments.Replace(currentData, "");
+                Arguments = (Arguments + " ").Replace(currentData + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
 
             Log.TraceEvent(TraceEventType.Information, 0, "RemoveCommandLineArg: Removed command line arg" + currentData + " from start up command line arguments, they are now " + Arguments);
@@ -142,6 +142,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool unstarted = false;
                 try
                 {
                     // Ensure any existing process is stopped
@@ -164,6 +165,7 @@ namespace SystemStartSequencer
             
                     // Create new process
                     process = new Process();
+                    unstarted = true;
                     
                     ProcessStartInfo info = new ProcessStartInfo
                     {
@@ -188,6 +190,7 @@ namespace SystemStartSequencer
                     process.OutputDataReceived += OnOutputDataReceived;
                     process.ErrorDataReceived += OnErrorDataReceived;
                     process.Start();
+                    unstarted = false;
             
                     // Start to flush out command window here
                     if (redirectOutput)
@@ -222,6 +225,11 @@ namespace SystemStartSequencer
                 catch (Exception e)
                 {
                     Log.TraceEvent(TraceEventType.Error, 0, "Start: cannot {0} \"{1}\" in working directory \"{2}\" because \"{3}\"", restart ? "restart" : "start", FileName, WorkingDirectory, e.Message);
+                    if (unstarted)
+                    {
+                        process.Dispose();
+                        process = null;
+                    }
                     return;
                 }
             }
@@ -279,6 +287,11 @@ namespace SystemStartSequencer
                 if (process != null && process.Id != existingProcess.Id)
                 {
                     ViewDialog();
+                }
+                else if (process != null && process != existingProcess)
+                {
+                    existingProcess.Dispose();
+                    existingProcess = process;
                 }
 
                 process = existingProcess;
@@ -347,7 +360,7 @@ namespace SystemStartSequencer
                         // space. For "\"C:\\a\\b.exe\" -x 1" the index of ".exe\"" is 6, so the
                         // substring starts at 6 + 5 + 1 = 12 and yields "-x 1". A path with no
                         // ".exe\"" leaves arguments null, and a match at index 0 is ignored.
-                        arguments = commandLine.Substring(index + ".exe\"".Length + 1);
+                        arguments = commandLine.Substring(Math.Min(index + ".exe\"".Length + 1, commandLine.Length));
                     }
                 }
             }
@@ -637,10 +650,14 @@ namespace SystemStartSequencer
             {
                 // stackTrace is set to null by LoadPane before it prints the lines. Output
                 // arriving after that is dropped, not added to a list that is already printed.
-                if (stackTrace != null)
+                List<string> trace = stackTrace;
+                if (trace != null)
                 {
                     // Add to ouput unless the trace has gone null (trace has been written out)
-                    stackTrace.Add(args.Data);
+                    lock (trace)
+                    {
+                        trace.Add(args.Data);
+                    }
                 }
             }
             catch (Exception e)
@@ -718,9 +735,12 @@ namespace SystemStartSequencer
                 stackTrace = null;
 
                 Log.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" starts... ####", stackDumpProcessName);
-                foreach (string str in lines)
+                lock (lines)
                 {
-                    Console.WriteLine(str);
+                    foreach (string str in lines)
+                    {
+                        Console.WriteLine(str);
+                    }
                 }
                 Log.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for \"{0}\" ends. ####", stackDumpProcessName);
                 stackDumpProcessName = null;
