@@ -192,6 +192,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool unstarted = false;
                 try
                 {
                     // Make sure the current process is stopped.
@@ -220,6 +221,7 @@ namespace SystemStartSequencer
 
                     // Create a process
                     this.activeTimer = new Process();
+                    unstarted = true;
                     // With UseShellExecute false the file is started directly, so the redirection
                     // and hidden-window settings below apply.
                     ProcessStartInfo processStartInfo = new ProcessStartInfo()
@@ -254,6 +256,7 @@ namespace SystemStartSequencer
 
                     // Start the process
                     this.activeTimer.Start();
+                    unstarted = false;
 
                     // BeginErrorReadLine and BeginOutputReadLine are valid only when the streams
                     // are redirected, so reading is skipped when currentUrl is false.
@@ -286,10 +289,14 @@ namespace SystemStartSequencer
                 }
                 catch (Exception exception)
                 {
-                    // Failures are only logged. activeTimer may still hold the Process object that
-                    // failed to start.
+                    // Failures are only logged. A Process object that failed to start is released.
                     currentUserData.TraceEvent(
                         TraceEventType.Error, 0, "Start: cannot {0} {1} in working directory \"{2}\" with {3}", isRestart ? "restart" : "start", this.FileName, this.WorkingDirectory, exception.Message);
+                    if (unstarted)
+                    {
+                        this.activeTimer.Dispose();
+                        this.activeTimer = null;
+                    }
                 }
             }
         }
@@ -351,6 +358,11 @@ namespace SystemStartSequencer
                 if (this.activeTimer != null && this.activeTimer.Id != process.Id)
                 {
                     this.AddPlugin();
+                }
+                else if (this.activeTimer != null && this.activeTimer != process)
+                {
+                    process.Dispose();
+                    process = this.activeTimer;
                 }
 
                 // The attached process is held without setting parentLock, so FindBuilder still
@@ -655,11 +667,15 @@ namespace SystemStartSequencer
             {
                 // These events arrive on pool threads. containerCount is set to null once the
                 // stack is shown, so lines that arrive later are dropped.
-                if (this.containerCount != null)
+                var lines = this.containerCount;
+                if (lines != null)
                 {
                     // Stdout and stderr both go into one list, so their lines are mixed in the
                     // order they arrive.
-                    this.containerCount.Add(outLine.Data);
+                    lock (lines)
+                    {
+                        lines.Add(outLine.Data);
+                    }
                 }
             }
             catch (Exception exception)
@@ -748,9 +764,12 @@ namespace SystemStartSequencer
                 currentUserData.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for {0} starts... ####", this.currentOptions);
 
                 // resultSet is non-null only if CloneNode ran for the current activeOutput.
-                foreach (var outline in resultSet)
+                lock (resultSet)
                 {
-                    Console.WriteLine(outline);
+                    foreach (var outline in resultSet)
+                    {
+                        Console.WriteLine(outline);
+                    }
                 }
 
                 currentUserData.TraceEvent(TraceEventType.Information, 0, "#### Stack trace for {0} ends. ####", this.currentOptions);
