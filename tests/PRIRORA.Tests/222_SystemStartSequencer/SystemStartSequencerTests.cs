@@ -280,6 +280,43 @@ namespace PRIRORA.Tests.SystemStartSequencer
                 File.Delete(output);
             }
         }
+
+        [Fact]
+        public void AnAppWhoseExecutableIsMissingIsNotReportedRunning_AndCanBeStopped()
+        {
+            string missing = Path.Combine(Path.GetTempPath(), "t222missing" + Guid.NewGuid().ToString("N") + ".exe");
+            var process = new global::SystemStartSequencer.ControlInfo(missing, "", false, new BookmarkManager("T222.Missing"));
+
+            process.PrintCommand();
+
+            Assert.False(process.SelectServer);
+            process.Dispose();
+        }
+
+        [Fact]
+        public void AnArgumentIsAddedAndRemovedWhole_BesideALongerArgumentItPrefixes()
+        {
+            var process = new global::SystemStartSequencer.ControlInfo("/bin/true", "-x -ab", false, new BookmarkManager("T222.Args"));
+            var oldOut = Console.Out;
+            var added = new StringWriter();
+            var removed = new StringWriter();
+            try
+            {
+                process.PublishActivity("-a");
+                Console.SetOut(added);
+                process.RebuildTextFile("");
+                process.ExitControl("-a");
+                Console.SetOut(removed);
+                process.RebuildTextFile("");
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+
+            Assert.Contains("Arguments \"-x -ab -a\"", added.ToString());
+            Assert.Contains("Arguments \"-x -ab\"", removed.ToString());
+        }
     }
 
     [Collection("HostNetwork")]
