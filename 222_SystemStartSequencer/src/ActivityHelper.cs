@@ -79,17 +79,21 @@ namespace SystemStartSequencer
         public void SearchView(string nameInstance)
         {
             nameInstance = " " + nameInstance;
-            // The leading space separates it from existing arguments. If the text is already
+            // The leading space separates it from existing arguments. If the whole argument is already
             // present, Arguments is left unchanged.
-            if (!Arguments.Contains(nameInstance)) Arguments += nameInstance;
+            if (!(Arguments + " ").Contains(nameInstance + " ")) Arguments += nameInstance;
             Log.TraceEvent(TraceEventType.Information, 0, "SetCommandLineArg: Added command line arg" + nameInstance + " to start up command line arguments, they are now " + Arguments);
         }
 
         public void UncheckAspect(string nameInstance)
         {
             nameInstance = " " + nameInstance;
-            // Removes every occurrence of the space-prefixed argument.
-            if (Arguments.Contains(nameInstance)) Arguments = Arguments.Replace(nameInstance, "");
+            // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+            if (Arguments.Contains(nameInstance))
+            {
+                Arguments = (Arguments + " ").Replace(nameInstance + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
+            }
             Log.TraceEvent(TraceEventType.Information, 0, "RemoveCommandLineArg: Removed command line arg" + nameInstance + " from start up command line arguments, they are now " + Arguments);
         }
 
