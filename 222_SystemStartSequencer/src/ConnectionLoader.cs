@@ -135,11 +135,11 @@ namespace SystemStartSequencer {
         }
 
         public void RemoveDockingPane( string dataPiece ) {
-            // The leading space keeps the argument separate from the previous one. The Contains
-            // check makes adding it a second time a no-op.
+            // The leading space keeps the argument separate from the previous one. Only a whole
+            // argument already present makes adding it a no-op.
             dataPiece = " " + dataPiece;
 
-            if ( !Arguments.Contains( dataPiece ) ) {
+            if ( !( Arguments + " " ).Contains( dataPiece + " " ) ) {
                 Arguments += dataPiece;
             }
 
@@ -149,11 +149,12 @@ namespace SystemStartSequencer {
         }
 
         public void DetachStore( string dataPiece ) {
-            // Replace removes every occurrence of the space-prefixed text.
+            // Only whole arguments are removed; a longer argument sharing the prefix is kept.
             dataPiece = " " + dataPiece;
 
             if ( Arguments.Contains( dataPiece ) ) {
-                Arguments = Arguments.Replace( dataPiece, "" );
+                Arguments = ( Arguments + " " ).Replace( dataPiece + " ", " " );
+                Arguments = Arguments.Substring( 0, Arguments.Length - 1 );
             }
 
             idCount.TraceEvent( TraceEventType.Information, 0,
