@@ -182,10 +182,8 @@ namespace SystemStartSequencer
         public void ToggleTeltanex(string theStartupArg)
         {
             theStartupArg = " " + theStartupArg;
-            // Presence is checked as a plain substring, with a leading space added. An argument
-            // that already appears inside the arguments, even as part of a longer one, is not
-            // appended again.
-            if (!Arguments.Contains(theStartupArg))
+            // A trailing space is added to both sides so only a whole argument counts as present.
+            if (!(Arguments + " ").Contains(theStartupArg + " "))
             {
                 // add to end of arguments
                 Arguments = Arguments + theStartupArg;
@@ -207,11 +205,12 @@ namespace SystemStartSequencer
         public void CheckRegistry(string theStartupArg)
         {
             theStartupArg = " " + theStartupArg;
-            // Replace removes every occurrence of the space-prefixed argument. An argument that is
-            // not present leaves Arguments unchanged.
+            // Only whole arguments are removed; a longer argument sharing the prefix is kept. An
+            // argument that is not present leaves Arguments unchanged.
             if (Arguments.Contains(theStartupArg))
             {
-                Arguments = Arguments.Replace(theStartupArg, "");
+                Arguments = (Arguments + " ").Replace(theStartupArg + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
 
             TraceSource.TraceEvent(
