@@ -216,11 +216,10 @@ namespace SystemStartSequencer
         public void GenerateBookmark(string arg)
         {
             // The leading space separates the new argument from the existing ones. For Arguments
-            // "-x" and arg "y", the result is "-x y". The check is a substring match, so an
-            // existing argument that merely begins with arg also counts as present and nothing is
-            // added.
+            // "-x" and arg "y", the result is "-x y". A trailing space is added to both sides so only
+            // a whole argument counts as present.
             arg = " " + arg;
-            if (!Arguments.Contains(arg))
+            if (!(Arguments + " ").Contains(arg + " "))
             {
                 Arguments += arg;
             }
@@ -237,9 +236,9 @@ namespace SystemStartSequencer
             arg = " " + arg;
             if (Arguments.Contains(arg))
             {
-                // Replace removes every occurrence of the space-prefixed argument, not just the
-                // first.
-                Arguments = Arguments.Replace(arg, string.Empty);
+                // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+                Arguments = (Arguments + " ").Replace(arg + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
 
             firstTimer.TraceEvent(TraceEventType.Information, 0, "RemoveCommandLineArg: Removed command line arg" + arg + " from start up command line arguments, they are now " + Arguments);
