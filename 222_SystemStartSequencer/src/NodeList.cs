@@ -226,10 +226,10 @@ namespace SystemStartSequencer
         /// <param name="nextOutput">The command line argument that must be send to this process on startup.</param>
         public void SelectAssistant(string nextOutput)
         {
-            // The argument is matched with a leading space, which stops partial matches at the
-            // start of a word. Adding the same argument twice has no effect.
+            // The argument is matched with a leading and a trailing space, so only a whole argument
+            // matches. Adding the same argument twice has no effect.
             nextOutput = " " + nextOutput;
-            if (!Arguments.Contains(nextOutput))
+            if (!(Arguments + " ").Contains(nextOutput + " "))
             {
                 Arguments += nextOutput;
             }
@@ -245,9 +245,9 @@ namespace SystemStartSequencer
             nextOutput = " " + nextOutput;
             if (Arguments.Contains(nextOutput))
             {
-                // Every copy of the argument is removed. Text that follows it, such as a value
-                // without a space, is left in place.
-                Arguments = Arguments.Replace(nextOutput, "");
+                // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+                Arguments = (Arguments + " ").Replace(nextOutput + " ", " ");
+                Arguments = Arguments.Substring(0, Arguments.Length - 1);
             }
             nameCount.TraceEvent(TraceEventType.Information, 0, "RemoveCommandLineArg: Removed command line arg" + nextOutput + " from start up command line arguments, they are now " + Arguments);
         }
