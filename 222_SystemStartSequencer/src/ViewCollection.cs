@@ -110,11 +110,10 @@ namespace SystemStartSequencer
 
       public void AllocateOutline(string currentSession)
       {
-         // A leading space is added so the argument is appended as a separate token. The Contains
-         // check keeps it from being added twice, but it also skips the argument when it appears
-         // as part of a longer one.
+         // A leading space is added so the argument is appended as a separate token. A trailing
+         // space on both sides keeps it from being added twice, and only a whole argument counts.
          currentSession = " " + currentSession;
-         if (!Arguments.Contains(currentSession))
+         if (!(Arguments + " ").Contains(currentSession + " "))
          {
             Arguments += currentSession;
          }
@@ -128,8 +127,9 @@ namespace SystemStartSequencer
          currentSession = " " + currentSession;
          if (Arguments.Contains(currentSession))
          {
-            // Replace removes every occurrence of " arg", including any inside longer arguments.
-            Arguments = Arguments.Replace(currentSession, "");
+            // Only whole arguments are removed; a longer argument sharing the prefix is kept.
+            Arguments = (Arguments + " ").Replace(currentSession + " ", " ");
+            Arguments = Arguments.Substring(0, Arguments.Length - 1);
          }
          parentCategory.TraceEvent(TraceEventType.Information, 0,
             "RemoveCommandLineArg: Removed command line arg" + currentSession +
