@@ -276,9 +276,10 @@ namespace SystemStartSequencer
         public void SortConnection(string arg)
         {
             // A leading space is added so the argument is stored and matched as a separate token,
-            // for example "-x" becomes " -x". Contains prevents adding the same one twice.
+            // for example "-x" becomes " -x". A trailing space on both sides prevents adding the same
+            // one twice while a longer argument sharing the prefix does not count.
             arg = " " + arg;
-            if (!Arguments.Contains(arg))
+            if (!(Arguments + " ").Contains(arg + " "))
             {
                 Arguments += arg;
             }
@@ -345,6 +346,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool pendingStart = false;
                 try
                 {
                     // Any current process is stopped first, by waiting and then killing it, so at
@@ -369,6 +371,7 @@ namespace SystemStartSequencer
 
                     // Start the process.
                     _process = new Process();
+                    pendingStart = true;
 
                     var startInfo = new ProcessStartInfo
                     {
@@ -396,6 +399,7 @@ namespace SystemStartSequencer
                     _process.ErrorDataReceived += EchoErrorData;
 
                     _process.Start();
+                    pendingStart = false;
 
                     // The asynchronous reads are begun only after Start, and only when the streams
                     // are redirected.
@@ -435,6 +439,11 @@ namespace SystemStartSequencer
                     TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
                         @"Start: cannot {0} ""{1}"" in working directory ""{2}"" because ""{3}""",
                         restart ? "restart" : "start", FileName, WorkingDirectory, exception.Message);
+                    if (pendingStart && _process != null)
+                    {
+                        _process.Dispose();
+                        _process = null;
+                    }
                 }
             }
         }
