@@ -213,10 +213,10 @@ namespace SystemStartSequencer
         public void ViewTemplate(string currentCategory)
         {
             // The leading space lets arguments be concatenated directly, e.g. "x" added to " -a"
-            // gives " -a x". Presence is a plain substring test on this spaced form.
+            // gives " -a x". A trailing space is added to both sides so only a whole argument counts as present.
             currentCategory = " " + currentCategory;
 
-            if (!Arguments.Contains(currentCategory))
+            if (!(Arguments + " ").Contains(currentCategory + " "))
             {
                 Arguments += currentCategory;
             }
