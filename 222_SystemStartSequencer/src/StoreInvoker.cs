@@ -100,6 +100,7 @@ namespace SystemStartSequencer
         {
             lock (this)
             {
+                bool pendingStart = false;
                 try
                 {
                     if (process != null)
@@ -113,6 +114,7 @@ namespace SystemStartSequencer
                     }
 
                     process = new Process();
+                    pendingStart = true;
                     ProcessStartInfo processStartInfo = new ProcessStartInfo()
                     {
                         CreateNoWindow = true,
@@ -140,6 +142,7 @@ namespace SystemStartSequencer
                     process.OutputDataReceived += OnOutputDataReceived;
                     process.ErrorDataReceived += OnErrorDataReceived;
                     process.Start();
+                    pendingStart = false;
 
                     // BeginOutputReadLine and BeginErrorReadLine throw unless the streams were
                     // redirected, so they run only when redirection was requested. The handlers
@@ -184,6 +187,11 @@ namespace SystemStartSequencer
                                    FileName,
                                    WorkingDirectory,
                                    exception.Message);
+                    if (pendingStart && process != null)
+                    {
+                        process.Dispose();
+                        process = null;
+                    }
                 }
 
             }
