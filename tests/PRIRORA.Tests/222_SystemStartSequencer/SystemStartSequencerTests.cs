@@ -317,6 +317,29 @@ namespace PRIRORA.Tests.SystemStartSequencer
             Assert.Contains("Arguments \"-x -ab -a\"", added.ToString());
             Assert.Contains("Arguments \"-x -ab\"", removed.ToString());
         }
+
+        [Fact]
+        public void ARestartedMonitorEndsTheLoopOfTheThreadItReplaced()
+        {
+            var app = new BookmarkManager("T222.Replaced") { Suspended = true };
+            var monitor = new ActionDictionary(Started.AppPath, "", null, false, app, null, false) { UpdateBitmap = 5 };
+            FieldInfo monitorThread = typeof(ConfigTree).GetField("monitorThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            try
+            {
+                monitor.PrintCommand();
+                var replaced = (Thread)monitorThread.GetValue(monitor);
+
+                // The first thread still sleeps its start delay, so the restart's one-second wait for it runs out.
+                monitor.PrintCommand();
+
+                Assert.True(Started.WaitFor(() => !replaced.IsAlive));
+                Assert.True(monitor.Monitoring);
+            }
+            finally
+            {
+                monitor.IncreaseFunction();
+            }
+        }
     }
 
     [Collection("HostNetwork")]
