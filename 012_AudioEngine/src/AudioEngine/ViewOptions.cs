@@ -233,8 +233,12 @@ namespace AudioEngine {
                 (float) categoryLength);
             isSuccess = isSuccess && CopyCommand(nextPropStore, rootNames.nextPropStore, "simple delay coeffHP",
                 (float) parentOptions);
-            // lineInstance is never saved here, although ReduceToolbox changes the value behind
-            // it.
+            // lineInstance and reasonLength are saved here, as ReduceToolbox and GenerateBookmark
+            // change the values behind them.
+            isSuccess = isSuccess && CopyCommand(nextPropStore, lineInstance.nextPropStore,
+                "simple delay lfoDelta", (float) wrapperInstance);
+            isSuccess = isSuccess && CopyCommand(nextPropStore, reasonLength.nextPropStore,
+                "simple delay lfoDepth", (float) userDataPosition);
             isSuccess = isSuccess && CopyCommand(nextPropStore, keywordsEnabled.nextPropStore,
                 "simple delay dezipCoeff", (float) activeLine);
             return isSuccess;
