@@ -102,7 +102,7 @@ namespace AudioEngine
         }
 
         /// <summary>
-        /// Returns the IP address of the DSP
+        /// Returns this host's IP address on the connection to the DSP
         /// </summary>
         /// <returns></returns>
         public string QuoteStub()
@@ -114,8 +114,7 @@ namespace AudioEngine
 
             try
             {
-                String address = client.Client.LocalEndPoint.ToString();
-                return address.Substring(0, address.IndexOf(':'));
+                return ((IPEndPoint)client.Client.LocalEndPoint).Address.ToString();
             }
             catch (Exception)
             {
@@ -150,7 +149,12 @@ namespace AudioEngine
                         "Attempting to connect to dsp engine " + address +
                         ", current connection status is " + ToggleDevice);
 
-                    // A previous client is replaced here without being closed first.
+                    // A previous client is closed here before being replaced.
+                    if (client != null)
+                    {
+                        connected = false;
+                        client.Close();
+                    }
                     client = new TcpClient();
                     client.NoDelay = true;
                     client.SendTimeout = 5000; //5 second transmission timeout
@@ -173,6 +177,10 @@ namespace AudioEngine
                     PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Error, 0, "Connect to dsp engine failed: " + ex);
                     connected = false;
                     // Clearing the client keeps the threads from using a half-built socket.
+                    if (client != null)
+                    {
+                        client.Close();
+                    }
                     client = null;
                 }
             }
