@@ -15,13 +15,13 @@ namespace PRIRORA.AudioEngineLib {
         }
 
         /// <summary>
-        /// The defaults are a 10 ms attack and a 50 ms release. The sum method is not reset, so it
-        /// keeps its last value.
+        /// The defaults are a 10 ms attack and a 50 ms release. The sum method is reset to Envelope.
         /// </summary>
         public sealed override void Init() {
             m_slaveDepthDb = 0.0f;
             m_attackMs = 10.0f;
             m_releaseMs = 50.0f;
+            m_sumMethod = GroupSumMethod.Envelope;
         }
 
         public override int NumOutputs => 0;
