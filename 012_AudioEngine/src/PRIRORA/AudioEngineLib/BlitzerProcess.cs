@@ -52,8 +52,9 @@ namespace PRIRORA.AudioEngineLib
             m_inputGainRQuantifier = 0.0f;
             m_outputGainRQuantifier = 0.0f;
             m_attackRQuantifier = 1.0f;
-            // These are the defaults for a freshly used block. m_ratio is not reset here, so it
-            // keeps its value across Init.
+            // These are the defaults for a freshly used block. m_ratio returns to the value a
+            // newly constructed block starts with.
+            m_ratio = default(BlitzerNominalRatio);
             m_releaseRQuantifier = 100.0f;
             m_attackModificationRQuantifier = 0.0f;
             m_saturationRQuantifier = 0.0f;
