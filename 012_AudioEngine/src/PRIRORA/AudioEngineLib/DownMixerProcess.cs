@@ -216,15 +216,21 @@ namespace PRIRORA.AudioEngineLib
       public void SetInputSumGains(int leg, float[] gains)
       {
          s_trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "dmix " + Num.ToString() + " leg " + leg.ToString() + ", ip gains : " + GetSumGainString(gains));
-         m_inputSumGains[leg] = gains;
-         SendIntFloatArrayMessage((int)DMixControlID.SetInputSumGains, leg, gains);
+         lock (m_lock)
+         {
+            m_inputSumGains[leg] = gains;
+            SendIntFloatArrayMessage((int)DMixControlID.SetInputSumGains, leg, gains);
+         }
       }
 
       public void SetOutputSumGains(int leg, float[] gains)
       {
          s_trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "dmix " + Num.ToString() + " leg " + leg.ToString() + ", op gains : " + GetSumGainString(gains));
-         m_outputSumGains[leg] = gains;
-         SendIntFloatArrayMessage((int)DMixControlID.SetOutputSumGains, leg, gains);
+         lock (m_lock)
+         {
+            m_outputSumGains[leg] = gains;
+            SendIntFloatArrayMessage((int)DMixControlID.SetOutputSumGains, leg, gains);
+         }
       }
 
       #endregion
