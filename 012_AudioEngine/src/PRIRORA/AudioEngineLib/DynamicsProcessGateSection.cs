@@ -57,6 +57,7 @@ namespace PRIRORA.AudioEngineLib
 			thresholdDb = 0.0f;
 			ratio = 1.0f;
 			kneeDb = 3.0f;
+			depthDb = 0.0f;
 			attackMs = 10.0f;
 			holdMs = 0.0f;
 			releaseMs = 100.0f;
