@@ -245,7 +245,9 @@ namespace PRIRORA.AudioEngineLib
             retVal = retVal && CheckFloat(connection, m_feedbackMsgCodes.Get, "simple delay feedback", (float)m_feedback);
             retVal = retVal && CheckFloat(connection, m_coeffLpMsgCodes.Get, "simple delay coeffLP", (float)m_coeffLP);
             retVal = retVal && CheckFloat(connection, m_coeffHpMsgCodes.Get, "simple delay coeffHP", (float)m_coeffHP);
-            // LfoDelta and LfoDepth are sent but are not read back here.
+            // LfoDelta and LfoDepth are sent and read back here.
+            retVal = retVal && CheckFloat(connection, m_lfoDeltaMsgCodes.Get, "simple delay lfoDelta", (float)m_lfoDelta);
+            retVal = retVal && CheckFloat(connection, m_lfoDepthMsgCodes.Get, "simple delay lfoDepth", (float)m_lfoDepth);
             retVal = retVal && CheckFloat(connection, m_dezipCoeffMsgCodes.Get, "simple delay dezipCoeff", (float)m_dezipCoeff);
             return retVal;
         }
