@@ -169,7 +169,7 @@ namespace AudioServer
             bool result = false;
 
             //first check whether list already  contains 'authorisationRegular', if so return true;
-            lock (enabledRegulars)
+            lock (countLock)
             {
                 if (enabledRegulars.Contains(regular))
                 {
@@ -202,7 +202,7 @@ namespace AudioServer
         public void InsertComponent(ProjectLoader regular)
         {
             bool foundInSet;
-            lock (enabledRegulars)
+            lock (countLock)
             {
                 foundInSet = enabledRegulars.Remove(regular);      // Remove from open set, if present.
             }
