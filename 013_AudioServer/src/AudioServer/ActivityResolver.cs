@@ -58,10 +58,15 @@ namespace AudioServer
 
             var items = args.PathIds;
             // A close with no paths still reaches the store, with a default regularity and null
-            // set; any other action with an empty list would throw at First().
+            // set; any other action with an empty list is logged and dropped.
             if (action.Value == StoreDictionary.DiskOptions.nameToken && items.Count == 0)
             {
                 store.UpdateStub(default(AssignerRegularity), null, StoreDictionary.DiskOptions.nameToken);
+                return;
+            }
+            if (items.Count == 0)
+            {
+                logger.TraceEvent(TraceEventType.Error, 0, "received action {0} with no paths", args.PathAction);
                 return;
             }
 
