@@ -171,6 +171,7 @@ namespace AudioServer
 
         public override void ClearDialog()
         {
+            ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged -= OnSampleRateChanged;
             base.ClearDialog();
             // The meter is handled separately because it was stored with StoreAssignerFunction,
             // not StoreFunction.
