@@ -570,6 +570,7 @@ namespace AudioServer
                     s_categorySwitch.TraceEvent(TraceEventType.Error, 0, "RemoveStoredMixPass failed to find mix pass to remove with UID {0}.", uid);
                 }
             }
+            UnsavedProjectData = true;
             _UpdateNamesOnScreen();
         }
 
