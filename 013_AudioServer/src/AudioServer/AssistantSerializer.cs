@@ -88,7 +88,8 @@ namespace AudioServer
             }
         }
 
-        private IList<ProcessingBlockType> GetBlockOrder() => dspBlock.DeployPath();
+        private IList<ProcessingBlockType> GetBlockOrder() =>
+            dspBlock?.DeployPath() ?? new ProcessingBlockType[0];
 
         /// <summary>
         /// Returns the block just before blockType in the DSP order. It returns 0 when blockType is
@@ -132,9 +133,9 @@ namespace AudioServer
                     blockType = Gain;
                     break;
                 case BusFeedPoint.Routing:
-                    // Routing feeds from the last block in the DSP order; this throws if the order
+                    // Routing feeds from the last block in the DSP order; this gives 0 if the order
                     // is empty.
-                    blockType = GetBlockOrder().Last();
+                    blockType = GetBlockOrder().LastOrDefault();
                     break;
                 case BusFeedPoint.PreFader:
                     blockType = GetPrecedingBlock(Gain);
