@@ -254,7 +254,7 @@ namespace AudioServer
                     }
                 }
 
-                if( colorEnabled != null )
+                if( reasonInstance == null && colorEnabled != null )
                 {
                     foreach( FileTree entry in colorEnabled )
                     {
@@ -535,8 +535,12 @@ namespace AudioServer
         /// </summary>
         internal Dictionary<AutomatedEntity, OptionsToken> ReplacePage()
         {
-            Dictionary<AutomatedEntity, OptionsToken> pending = reasonInstance;
-            reasonInstance = new Dictionary<AutomatedEntity, OptionsToken>();
+            Dictionary<AutomatedEntity, OptionsToken> pending;
+            lock( reasonInstance )
+            {
+                pending = new Dictionary<AutomatedEntity, OptionsToken>( reasonInstance );
+                reasonInstance.Clear();
+            }
             BatchBuildEmulator = false;
 
             foreach( KeyValuePair<AutomatedEntity, OptionsToken> pair in pending )
