@@ -73,24 +73,28 @@ namespace AudioServer
         // Update the active state for this slot.
         public void UpdateStub(int nameToken, bool reasonCount)
         {
+            List<bool> d;
             lock (this.nameToken)
             {
                 this.colorEnabled[nameToken] = reasonCount;
+                d = new List<bool>(this.colorEnabled);
             }
-            // The live list is passed after the lock is released, so a concurrent update may show
-            // up in this send.
-            activeNames.SendToDisplays(new BoolListValueEventArgs(colorEnabled));
+            // A copy taken under the lock is passed after the lock is released, so a concurrent
+            // update cannot show up in this send.
+            activeNames.SendToDisplays(new BoolListValueEventArgs(d));
         }
 
         public void InsertEmulator(int nameToken)
         {
+            List<int> d;
             lock (this.nameToken)
             {
                 // Throws if the index was never returned by BatchBuildEmulator, since the lists
                 // only grow there.
                 ++this.keywords[nameToken];
+                d = new List<int>(this.keywords);
             }
-            reasonInstance.SendToDisplays(new IntListValueEventArgs(keywords));
+            reasonInstance.SendToDisplays(new IntListValueEventArgs(d));
         }
     }
 
