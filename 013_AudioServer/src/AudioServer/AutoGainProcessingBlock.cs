@@ -197,6 +197,8 @@ namespace AudioServer
                 // NumUsedChans yet.
                 TheProcess = DspEngine.AddCommand.AutoGains.Allocate();
                 UpdateNumUsedChans();
+                ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged -= this.OnSampleRateChanged;
+                ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += this.OnSampleRateChanged;
             }
         }
         protected override void SaveFunction()
@@ -211,6 +213,7 @@ namespace AudioServer
                 if (TheProcess != null)
                     DspEngine.AddCommand.AutoGains.Free(TheProcess);
                 TheProcess = null;
+                ((PRIRORA.AssignerLib.FunctionViewer.FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged -= this.OnSampleRateChanged;
             }
         }
         void MemoryQueue.RemoveIcon()
