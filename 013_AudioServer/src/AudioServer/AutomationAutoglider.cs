@@ -255,7 +255,7 @@ namespace AudioServer
                     {
                         _releaseAllGlides = false;
 
-                        _glidesInProgress.Clear();
+                        lock (_glidesInProgress) _glidesInProgress.Clear();
                     }
                     else if (framesToGlide > 0)
                     {
@@ -330,7 +330,7 @@ namespace AudioServer
                         }
                         foreach (var toKill in glidesToRelease)
                         {
-                            _glidesInProgress.Remove(toKill);
+                            lock (_glidesInProgress) _glidesInProgress.Remove(toKill);
                         }
                     }
 
@@ -361,7 +361,7 @@ namespace AudioServer
                                         if (data.GlideStartValue == data.GlideEndValue)
                                             toAdd.AddReleaseEvent();
                                         else
-                                            _glidesInProgress[toAdd] = data;
+                                            lock (_glidesInProgress) _glidesInProgress[toAdd] = data;
                                     }
                                     else
                                         PriroraAssert.Assert(false, "AutomationAutoglider can't add " + toAdd + " as values aren't Reals");
@@ -411,6 +411,7 @@ namespace AudioServer
         {
             var moreDetail = !Singleton<Interp>.Instance.EndOfLine() && Singleton<Interp>.Instance.GetBoolean();
             Console.WriteLine("All objects currently gliding:");
+            lock (_glidesInProgress)
             foreach (var k in _glidesInProgress)
             {
                 var autoBlock = k.Key;
