@@ -36,7 +36,9 @@ namespace AudioServer
 
             // Keeps m_rollbackThreshold in step with the function's value; the immediate call
             // below loads the starting value.
-            m_automationSystem.IncreaseMethod.activeLogAndreasonCount += OnRollbackThresholdChanged;
+            StoreLayout fc = m_automationSystem.IncreaseMethod;
+            if (fc != null)
+                fc.activeLogAndreasonCount += OnRollbackThresholdChanged;
             OnRollbackThresholdChanged(this, System.EventArgs.Empty);
 
             ResetRollback();
@@ -165,12 +167,15 @@ namespace AudioServer
         /// </summary>
         public void SetHandleTransportFrameCounts(bool handle)
         {
-            m_handleTransportFrameCounts = handle;
+            lock (m_lock)
+            {
+                m_handleTransportFrameCounts = handle;
 
-            ResetRollback();
+                ResetRollback();
 
-            m_passStartCount = handle ? m_frameCount : ((int?)null);
-            m_rollbackFramecountPt = null;
+                m_passStartCount = handle ? m_frameCount : ((int?)null);
+                m_rollbackFramecountPt = null;
+            }
         }
 
         /// <summary>
