@@ -61,8 +61,8 @@ namespace AudioServer
 
             Singleton<DefaultFolddownDefaultXyPanner>.Instance.DefaultGainsChanged += OnDefaultGainsChanged;
             // The M3 gain is read once here and then again on every default gains change. No
-            // process is allocated yet at this point, so the initial write is skipped until a
-            // later change arrives.
+            // process is allocated yet at this point, so the initial write is made when the
+            // process is allocated.
             UpdateM3Gain();
 
             AddResetFunction("BbcPpmReset");
@@ -112,6 +112,7 @@ namespace AudioServer
             {
                 BbcPpm = DspEngine.AddCommand.BbcPpms.Allocate();
             }
+            UpdateM3Gain();
         }
 
         protected override void SaveFunction()
@@ -146,6 +147,7 @@ namespace AudioServer
             if (formatInfo != null)
             {
                 formatInfo.FormatChangedEvent += OnFormatChanged;
+                UpdateNumLegs();
             }
         }
 
