@@ -498,6 +498,7 @@ namespace AudioServer
 			formatComponentLabels[MonitorSectionFormatCategory.Main].OpenActivity(format);
 			// DSP is told the number of active main legs. A null format gives 0.
 			monitorSection.SetMainLegCount(format?.NumComponents ?? 0);
+			MakeMainInputRoute();
 			UpdateMainCalibrateValidity();
 			// Trims are reset to unity, which also sets the trim of legs beyond the new format to
 			// 0.
@@ -1451,6 +1452,7 @@ namespace AudioServer
 							// The false argument sets the value without running the change
 							// handlers, so the other legs are not sent back through here.
 							currentSource[otherLeg].SetValue(BoolValueEventArgs.False, false);
+							monitorSection.SetToneToMainEnable(otherLeg, false);
 						}
 					}
 				}
@@ -1460,10 +1462,11 @@ namespace AudioServer
 				for (var altLeg = 0; altLeg < kMaxNumAuxMonitorSectionLegs; altLeg++)
 				{
 					currentAuxTopology[altLeg].SetValue(BoolValueEventArgs.False, false);
+					monitorSection.SetToneToAltEnable(altLeg, false);
 				}
 			}
 
-			// Only this leg's tone enable is sent to DSP.
+			// This leg's tone enable is sent to DSP; the legs cleared above were sent as cleared.
 			monitorSection.SetToneToMainEnable(leg, currentSource[leg].CurrentBoolValue.BoolValue);
 		}
 
@@ -1512,6 +1515,7 @@ namespace AudioServer
 						if (otherLeg != leg)
 						{
 							currentSource[otherLeg].SetValue(BoolValueEventArgs.False, false);
+							monitorSection.SetToneToAltEnable(otherLeg, false);
 						}
 					}
 				}
@@ -1521,6 +1525,7 @@ namespace AudioServer
 				for (var mainLeg = 0; mainLeg < kMaxNumPhysicalMonitorSectionLegs; mainLeg++)
 				{
 					currentMainTopology[mainLeg].SetValue(BoolValueEventArgs.False, false);
+					monitorSection.SetToneToMainEnable(mainLeg, false);
 				}
 			}
 
@@ -1825,6 +1830,7 @@ namespace AudioServer
 			traceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateAltFlip() called for \"{0} {1}\". State = {2}", Regularity, Regular, altFlip.CurrentBoolValue.BoolValue);
 			SaveNetwork();
 			UpdateStereoToAlt();
+			UpdateInputSelections();
 			UpdateLevelsAndAutoDim();
 		}
 
@@ -2197,12 +2203,14 @@ namespace AudioServer
 				for (var leg = 0; leg < kMaxNumPhysicalMonitorSectionLegs; leg++)
 				{
 					currentMainTopology[leg].SetValue(BoolValueEventArgs.False, false);
+					monitorSection.SetToneToMainEnable(leg, false);
 				}
 
 				var currentAuxTopology = alt2Active.CurrentBoolValue.BoolValue ? alt2CalibrateEnable : alt1CalibrateEnable;
 				for (var leg = 0; leg < kMaxNumAuxMonitorSectionLegs; leg++)
 				{
 					currentAuxTopology[leg].SetValue(BoolValueEventArgs.False, false);
+					monitorSection.SetToneToAltEnable(leg, false);
 				}
 			}
 		}
