@@ -128,6 +128,7 @@ namespace AudioServer
         /// </summary>
         public bool SortMenu()
         {
+            ProcessBlock dsp;
             lock (cancelList)
             {
                 if (messageList == null)
@@ -140,18 +141,19 @@ namespace AudioServer
                         DisableSolution();
                     }
                 }
+                dsp = messageList;
             }
-            bool isDspAllocated = messageList != null;
+            bool isDspAllocated = dsp != null;
             if (isDspAllocated)
             {    
                                                 // If the new block has fewer I/Os than we need then we can't
                                                 // route all our inputs/outputs...
-                if ((NumInputs > messageList.NumInputs) || (NumOutputs > messageList.NumOutputs))
+                if ((NumInputs > dsp.NumInputs) || (NumOutputs > dsp.NumOutputs))
                 {
                     PriroraAssert.Assert(false, "AudioProcessingBlock.AllocateDsp: '"
                                             + this + "' allocated DSP with "
-                                            + messageList.NumInputs + " in/"
-                                            + messageList.NumOutputs + " out, needs "
+                                            + dsp.NumInputs + " in/"
+                                            + dsp.NumOutputs + " out, needs "
                                             + NumInputs + "/" + NumOutputs);
                 }
                 ReducePartition();
