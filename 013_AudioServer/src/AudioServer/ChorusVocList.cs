@@ -168,8 +168,8 @@ namespace AudioServer
         {
           var guiModRateVal = modRateFunction.CurrentRealValue.RealValue;
 
-          // The rate value is passed through without any scaling.
-          var lfoDelta = guiModRateVal;
+          // The rate value is divided by the sample rate to give the per-sample LFO step.
+          var lfoDelta = guiModRateVal / GetSampleRate();
           ChorusProcess.LfoDelta = lfoDelta;
 
           sessionPosition.TraceEvent(
