@@ -613,9 +613,9 @@ namespace AudioServer
                         ControlInvoker controlSummer = item.Key;
                         int destInput = AllocateConfig + controlSummer.AttachFile;
                         // Only inputs inside the summer's range are reset to SILENCE and zero
-                        // gain. The check compares against NumInputs plus AttachFile, which
-                        // differs from the bound used when connecting.
-                        if ( destInput < controlSummer.NumInputs + controlSummer.AttachFile )
+                        // gain. The check compares against NumInputs, the same bound used when
+                        // connecting.
+                        if ( destInput < controlSummer.NumInputs )
                         {
                             controlSummer.ToggleConnection(FixedRoutes.SILENCE, AllocateConfig + controlSummer.AttachFile);
                             controlSummer.ViewEditor(AllocateConfig + controlSummer.AttachFile, 0);
