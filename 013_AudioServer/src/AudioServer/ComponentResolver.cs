@@ -32,6 +32,7 @@ namespace AudioServer
 			// Rescale when samples per meter value change, so the range and scroll step follow the
 			// zoom.
 			this.analyser.previousTimerAndreasonCount += SplitActivity;
+			scrollStep = this.analyser.SplitCondition(scrollStepMeterValues);
 
 			// Set button validity at once, before any value change calls UpdateHardware.
 			UpdateScrollValidity();
