@@ -51,7 +51,7 @@ namespace AudioServer
                 }
             }
 
-            _remapStartNum = initialMap.Count;
+            _remapStartNum = remapStartNum.HasValue ? remapStartNum.Value + 1 : initialMap.Count;
 
             var name = pathRegularity + "PathDisplayNumMap";
             _mapFunction = new ToolbarEventArgs(name, AssignerRegularity.PerConsole, 0, 0,
