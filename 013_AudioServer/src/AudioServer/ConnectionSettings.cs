@@ -249,7 +249,7 @@ namespace AudioServer
                 }
                 else
                 {
-                    // Input is only limited while this block type is active, in which case the
+                    // Input is only limited while this block type is inactive, in which case the
                     // number of free blocks must cover the format's NumComponents. For example, 4
                     // free blocks and 4 components is valid, while 3 free blocks is invalid.
                     // Turning a block off is always allowed.
