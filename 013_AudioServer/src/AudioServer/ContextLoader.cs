@@ -762,7 +762,7 @@ namespace AudioServer
                     foreach(var dst in outpath)
                     {
                         TraceSource.TraceEvent(TraceEventType.Information, 0, "Global Input: Found linked path {0} {1}", dst.Regularity, dst.Regular);
-                        if(owner.GetProtectActive(dst.Regularity, dst.Regular) != newState)
+                        if(owner.GetEnabledState(dst.Regularity, dst.Regular) != newState)
                         {
                             TraceSource.TraceEvent(TraceEventType.Information, 0, "Global Input: Toggle state for linked path {0} {1}", dst.Regularity, dst.Regular);
                             owner.ToggleEnabledState(dst.Regularity, dst.Regular);
