@@ -179,6 +179,7 @@ namespace AudioServer
 					                             .Select(a => { return new Address(a.HostID, a.SubHost, a.Slot);})
 					                             .Distinct()
 					                             .Select(a => NetManager.Instance.Domains.GetDomain(a))
+					                             .WhereNotNull()
 					                             .ToArray();
 				}
 			}
