@@ -156,6 +156,10 @@ namespace AudioServer
         {
             bool tmpEvn = true;
             var path = versionHandle;
+            if (path == null)
+            {
+                return false;
+            }
             for (int i = 0; i < 6; i++)
             {
                 // Uses &= so that every leg is still published after one fails; the result is true
