@@ -44,10 +44,17 @@ namespace AudioServer
 
 		public void UpdateBitmap(IDspDest dest)
 		{
+			var router = DeviceEnvironment.Instance.Services.Get<DspSignalRouter>();
+			// A deregistered dest has no monitor left, so there is nothing to unsubscribe from.
+			var oldMonitor = dspDest != null ? router.GetInputRouteMonitor(dspDest) : null;
+			if (oldMonitor != null)
+			{
+				oldMonitor.RoutesChanged -= FormatStore;
+			}
 			dspDest = dest;
-			// Every call adds a new handler; calling twice with the same dest makes FormatStore
-			// run twice for each change.
-			DeviceEnvironment.Instance.Services.Get<DspSignalRouter>().GetInputRouteMonitor(dest).RoutesChanged += FormatStore;
+			// The handler on the previous dest is removed first, so FormatStore runs once for
+			// each change.
+			router.GetInputRouteMonitor(dest).RoutesChanged += FormatStore;
 		}
 
 		public void FormatStore( object sender, RoutesEventArgs<IDspDest> e )
