@@ -273,8 +273,8 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// Returns the stored list itself, not a copy, so callers read it outside the lock. An
-        /// unknown master gets a fresh empty list.
+        /// Returns a copy of the stored list taken under the lock, so callers can read it outside
+        /// the lock. An unknown master gets a fresh empty list.
         /// </summary>
         public List<Path> EditDeployment(Path master)
         {
@@ -284,6 +284,10 @@ namespace AudioServer
                 if (!slavesByMaster.TryGetValue(master, out slaves))
                 {
                     slaves = new List<Path>();
+                }
+                else
+                {
+                    slaves = new List<Path>(slaves);
                 }
             }
             return slaves;
