@@ -74,10 +74,14 @@ namespace AudioServer
     /// <returns>Dictionary all of the current pending data.</returns>
     internal Dictionary<AutomatedEntity, BookmarkStream> DetachDirectory()
     {
-      // The whole dictionary is swapped for a new one, so the caller owns the returned map alone
-      // and later writes go to the new one. The swap itself takes no lock on the dictionary.
-      var Result = this.pendingData;
-      this.pendingData = new Dictionary<AutomatedEntity, BookmarkStream>();
+      // The entries are copied into a new dictionary and cleared under the lock, so the caller owns
+      // the returned map alone and later writes go to the held one.
+      Dictionary<AutomatedEntity, BookmarkStream> Result;
+      lock (this.pendingData)
+      {
+        Result = new Dictionary<AutomatedEntity, BookmarkStream>(this.pendingData);
+        this.pendingData.Clear();
+      }
 
       this.BuildMethod = false;
       // Each entity detached here has its own pending state reset, after the flag is cleared.
