@@ -323,7 +323,7 @@ namespace AudioServer
             if (AssignerRegularityHelper.IsSlaveRegularity(regularity))
             {
                 compGroupAccess = new CompGroupAccess(this);
-                compLinkBusSelection = new AssemblyList(compLinkBusContext, compGroupAccess);
+                compLinkBusSelection = new AssemblyList(compLinkBusContext, compGroupAccess) { SelectQueue = true };
             }
 
             StoreCompFunction(compLinkBus = new TemplateContext(compObjName + "LinkBus", regularity, regular, 0,
