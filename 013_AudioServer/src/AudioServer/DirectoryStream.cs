@@ -138,19 +138,19 @@ namespace AudioServer
             
             if (format == null)
             {
-                inputsDisable = outputsDisable = false;
+                inputsDisable = outputsDisable = true;
             }
             else
             {
-                outputsDisable = true;
+                outputsDisable = false;
                 if (_allocator == null)
-                    inputsDisable = true;
+                    inputsDisable = false;
                 else if (!_assigner.RegisterDisk)
-                    inputsDisable = true;
+                    inputsDisable = false;
                 else if (_assigner.EditDevice(_blockType))
-                    inputsDisable = _allocator.CloneView() >= format.NumComponents;
+                    inputsDisable = _allocator.CloneView() < format.NumComponents;
                 else
-                    inputsDisable = true;
+                    inputsDisable = false;
             }
 
             SetInputValidity(inputsDisable ? InputValidity.Off : InputValidity.On, true);
