@@ -586,6 +586,7 @@ namespace AudioServer
                 // are refreshed; SelectEmulator is skipped on this path.
                 if (!PublishAction(out var ptrindex))
                 {
+                    DeployQueue = 0;
                     return;
                 }
                     
