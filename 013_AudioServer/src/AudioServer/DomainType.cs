@@ -51,8 +51,8 @@ namespace AudioServer
 
             LegendEntry entry = new LegendEntry(assigner, legendPrefix, regularity, numberingRegular);
             assigners.Add(entry);
-            // The legend is set at registration, because LastDisplayNum starts at -1 and any real
-            // display number differs from it.
+            // The legend is set at registration, because LastDisplayNum starts at int.MinValue and
+            // any display number, including -1, differs from it.
             UpdateLegend(entry);
         }
 
@@ -140,9 +140,9 @@ namespace AudioServer
                 this.legendPrefix = legendPrefix;
                 this.numberingRegularity = regularity;
                 this.numberingRegular = numberingRegular;
-                // Starting at -1 means an unmapped path never gets a legend set at registration,
-                // since -1 equals the starting value.
-                this.LastDisplayNum = -1;
+                // Starting below any display number, including -1, means every path gets a legend
+                // set at registration.
+                this.LastDisplayNum = int.MinValue;
             }
 
             /// <summary>
