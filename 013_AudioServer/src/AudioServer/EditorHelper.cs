@@ -339,10 +339,10 @@ namespace AudioServer
                 if (leftLegIndex == null)
                     leftLegIndex = (uint)(lfeLegIndices[0] != 0 ? 0 : 1);
 
-                // Example: LFE at 1 gives right 2; otherwise right 1. Only the first LFE index is
+                // Example: LFE at 0 or 1 gives right 2; otherwise right 1. Only the first LFE index is
                 // considered when there are several.
                 if (rightLegIndex == null)
-                    rightLegIndex = (uint)(lfeLegIndices[0] == 1 ? 2 : 1);
+                    rightLegIndex = (uint)(lfeLegIndices[0] <= 1 ? 2 : 1);
             }
             else // No format: L=0, R=1, LFE=5
             {
