@@ -80,13 +80,18 @@ namespace AudioServer
                 lock(padlock)
                 {
                     // Anything still recorded here was added after the copy above or survived it;
-                    // it is logged as a warning and then dropped, so nothing carries over to the
+                    // it is logged as a warning and then muted as well, so nothing carries over to the
                     // next time the option is turned on.
                     if (previousDownstreamBlocks.Count > 0)
                     {
                         trace.TraceEvent(TraceEventType.Warning, 0, "TempAutoMuteSafe switched off, but {0} temp safes still recorded", previousDownstreamBlocks.Count);
-                        previousDownstreamBlocks.Clear();
                     }
+                    blocks = previousDownstreamBlocks.ToList();
+                    previousDownstreamBlocks.Clear();
+                }
+                foreach (var block in blocks)
+                {
+                    block.CopyDisk();
                 }
             }
         }
