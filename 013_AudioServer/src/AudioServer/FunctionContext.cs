@@ -1136,25 +1136,28 @@ namespace AudioServer
 		/// <summary>
 		/// Computes and caches whether any destination rule aimed at this type sets the flag picked
 		/// by the predicate. A slave is mapped to its master first, because rules name master types
-		/// in DestMasterRegularity. Each flag has its own cache, keyed by the type as passed in. No
-		/// lock is taken here.
+		/// in DestMasterRegularity. Each flag has its own cache, keyed by the type as passed in. The
+		/// check and fill run under syncRoot.
 		/// </summary>
 		static bool HasDestinationFlag(AssignerRegularity regularity, Func<DirectoryContext.AssistantManager, bool> predicate, Dictionary<AssignerRegularity, bool> cache)
 		{
 			bool result;
-			if (!cache.TryGetValue(regularity, out result))
+			lock (syncRoot)
 			{
-				AssignerRegularity aliasName = regularity.IsSlaveRegularity()
-					? regularity.GetMasterRegularity()
-					: regularity;
-				// Scans the rules of every source type, so a single matching rule anywhere gives
-				// true. Example: the FarOmniIn rule for PathOmniOutMaster passes 'true' for
-				// several flags, so a query for PathOmniOut or PathOmniOutMaster checks those
-				// rules. A type that no rule targets gives false.
-				result = assistantManagers.SelectMany(p => p.Value).Any(p => p.DestMasterRegularity == aliasName && predicate(p));
-				// Add throws if the key is already present. The TryGetValue miss just above guards
-				// against that only while a single thread fills the cache.
-				cache.Add(regularity, result);
+				if (!cache.TryGetValue(regularity, out result))
+				{
+					AssignerRegularity aliasName = regularity.IsSlaveRegularity()
+						? regularity.GetMasterRegularity()
+						: regularity;
+					// Scans the rules of every source type, so a single matching rule anywhere gives
+					// true. Example: the FarOmniIn rule for PathOmniOutMaster passes 'true' for
+					// several flags, so a query for PathOmniOut or PathOmniOutMaster checks those
+					// rules. A type that no rule targets gives false.
+					result = assistantManagers.SelectMany(p => p.Value).Any(p => p.DestMasterRegularity == aliasName && predicate(p));
+					// Add throws if the key is already present. The TryGetValue miss just above guards
+					// against that because the lock lets only one thread fill the cache at a time.
+					cache.Add(regularity, result);
+				}
 			}
 			return result;
 		}
