@@ -71,6 +71,11 @@ namespace AudioServer
 		private HashSet<Path> availablePaths = new HashSet<Path>();
 
 		/// <summary>
+		/// Set during a search when a path still being searched was reached.  Used only by the PathLive thread.
+		/// </summary>
+		private bool searchReachedInProgress;
+
+		/// <summary>
 		/// The owner of this PathLive logic.
 		/// </summary>
 		private readonly CommandTable owner;
@@ -547,6 +552,8 @@ namespace AudioServer
 			{
 				visitedBefore = true;
 				isPathLive = existing == VisitState.Valid;
+				if (existing == VisitState.Unknown)
+					searchReachedInProgress = true;
 			}
 
 			if (!visitedBefore)
@@ -554,6 +561,8 @@ namespace AudioServer
 				// Set the previous visited state first.
 				// This is a memoization step to avoid checking the same branches repeatedly in a single PathLive pass.
 				visited.Add(path, VisitState.Unknown);
+				bool outerReachedInProgress = searchReachedInProgress;
+				searchReachedInProgress = false;
 
 				foreach (var pathliveInput in pathliveInputs)
 				{
@@ -573,7 +582,13 @@ namespace AudioServer
 					isPathLive = CanReachAny(path, requestedDestinations);
 
 				// Update the memoization state.
-				visited[path] = isPathLive ? VisitState.Valid : VisitState.Invalid;
+				// A negative result that depended on a path still being searched is not kept.
+				bool dependsOnInProgress = searchReachedInProgress;
+				searchReachedInProgress = outerReachedInProgress || dependsOnInProgress;
+				if (!isPathLive && dependsOnInProgress)
+					visited.Remove(path);
+				else
+					visited[path] = isPathLive ? VisitState.Valid : VisitState.Invalid;
 
 				// Update available states based on whether this path was PathLive.
 				if (isPathLive)
