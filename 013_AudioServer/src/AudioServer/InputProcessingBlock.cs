@@ -686,7 +686,7 @@ namespace AudioServer
             if (linkStatusValid)
             {
                 LedValueEventArgs ledValue = (LedValueEventArgs)e;
-                if (ledValue.LedStatus != LedStatus.On)
+                if (ledValue.LedStatus == LedStatus.On)
                 {
                     ActionLink.LinkWith(inputA.ActionLinkableFunctions, inputB.ActionLinkableFunctions);
                     return;
@@ -1078,7 +1078,7 @@ namespace AudioServer
 
                     for (int i = 0; i < NumInputs; i++)
                     {
-                        CopyInputRouteToStereoPairSecondaryInput(i);
+                        sgt.CopyInputRouteToStereoPairSecondaryInput(i);
                     }
                 }
                 else
