@@ -78,23 +78,27 @@ namespace AudioServer
 
         public void ClearStore(int index, bool active)
         {
+            System.Collections.Generic.List<bool> activeCopy;
             lock (_lock)
             {
                 _activeStates[index] = active;
+                activeCopy = new System.Collections.Generic.List<bool>(_activeStates);
             }
-            // The live list is handed over outside the lock; a concurrent change may alter what it
-            // holds.
-            _activeFunction.SendToDisplays(new BoolListValueEventArgs(_activeStates));
+            // A copy taken inside the lock is handed over outside it, so later changes do not
+            // alter what it holds.
+            _activeFunction.SendToDisplays(new BoolListValueEventArgs(activeCopy));
         }
 
         public void CloneView(int index)
         {
+            System.Collections.Generic.List<int> resetCountsCopy;
             lock (_lock)
             {
                 // Counts only go up, one per call; an index not issued by ClosePartition throws.
                 _resetCounts[index]++;
+                resetCountsCopy = new System.Collections.Generic.List<int>(_resetCounts);
             }
-            _resetCountFunction.SendToDisplays(new IntListValueEventArgs(_resetCounts));
+            _resetCountFunction.SendToDisplays(new IntListValueEventArgs(resetCountsCopy));
         }
     }
 }
