@@ -82,7 +82,7 @@ namespace AudioServer
 			var valueArgs = e as DeltaValueEventArgs;
 			if (valueArgs != null)
 			{
-				int value = rootSyncObject.ProcessDeltaValue(valueArgs);
+				int value = scope.ProcessDeltaValue(valueArgs);
 				// A zero result means no whole step yet, so nothing is sent.
 				if (value == 0)
 				{
