@@ -282,11 +282,18 @@ namespace AudioServer
             {
                 input = AddCommand.SampleMeters.Allocate();
                 output = AddCommand.SampleMeters.Allocate();
-                // If only one meter was allocated it is not freed here, and the block is still not
-                // created.
+                // If only one meter was allocated it is freed here, and the block is not created.
                 if (input == null || output == null)
                 {
                     bErrors = true;
+                    if (input != null)
+                    {
+                        AddCommand.SampleMeters.Free(input);
+                    }
+                    if (output != null)
+                    {
+                        AddCommand.SampleMeters.Free(output);
+                    }
                     s_trace.TraceEvent(TraceEventType.Error, traceEventId, "MakeInsertProcess failed to Allocate meters for Insert block for {0}", block);
                 }
             }
