@@ -107,7 +107,7 @@ namespace AudioServer
 
         private PRIRORA.AudioEngineLib.ProcessBlock ExitPackage
         {
-            get => wrapperEnabled as FaderProcess;
+            get => wrapperEnabled as PRIRORA.AudioEngineLib.ProcessBlock;
             set => wrapperEnabled = value;
         }
 
