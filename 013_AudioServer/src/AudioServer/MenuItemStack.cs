@@ -39,7 +39,7 @@ namespace AudioServer
             {
                 ObjectId = GenericPresetObjectId,
                 ObjectType = typeof(PresetMetadata),
-                Serializer = SerializerType.Binary,
+                Serializer = SerializerType.Xml,
                 ZipEntry = "metadata.xml"
             });
 
