@@ -909,9 +909,12 @@ namespace AudioServer
 
         private void ShowCommand()
         {
-            foreach (ISnapshottable iso in m_snapshottableList)
+            using (m_snapshottableListRWL.Read())
             {
-                System.Console.WriteLine("{0}", iso);
+                foreach (ISnapshottable iso in m_snapshottableList)
+                {
+                    System.Console.WriteLine("{0}", iso);
+                }
             }
         }
 
