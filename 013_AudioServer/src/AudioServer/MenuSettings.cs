@@ -575,7 +575,7 @@ namespace AudioServer
 
             for (int leg = from; leg <= to; leg++)
             {
-                if (leg >= paths.Count)
+                if (leg < 0 || leg >= paths.Count)
                 {
                     Console.WriteLine("{0} {1} doesn't have slave number {2} - valid range is 0..{3}", regularity, nextNumber, leg, paths.Count - 1);
                     continue;
