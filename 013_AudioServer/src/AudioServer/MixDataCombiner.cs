@@ -386,9 +386,9 @@ namespace AudioServer
                     {
                         SeekPacketList(ref packetList, copyTo, previousPacket, out previousPacket);
                     }
-                    else
+                    else if (copyTo > previousFrame + 1)
                     {
-                        CopyPacketList(builder, ref packetList, previousFrame, copyTo, previousPacket, out previousPacket);
+                        CopyPacketList(builder, ref packetList, previousFrame + 1, copyTo, previousPacket, out previousPacket);
                     }
                 }
             }
