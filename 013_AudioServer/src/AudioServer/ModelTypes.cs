@@ -226,9 +226,9 @@ namespace AudioServer {
                 this.Send(new RealValueEventArgs (newPosition.Value));
             }
 
-            // Cleared without the lock, after the send, so the overlay value only exists for the
+            // Cleared after the send, so the overlay value only exists for the
             // length of one step.
-            m_OverlayPosition = null;
+            lock (_currentEntryLock) m_OverlayPosition = null;
         }
 
         private void ResetGlide()
@@ -279,9 +279,9 @@ namespace AudioServer {
                         fader.ProcessGlideStep();
                         // A fader that got a new glide after its step could be removed here.
                         // ClearStream adds it again afterwards, so it is not lost.
-                        if(!fader.InGlide)
+                        lock(FadersLock)
                         {
-                            lock(FadersLock)
+                            if(!fader.InGlide)
                             {
                                 Allfaders.Remove(fader);
                             }
