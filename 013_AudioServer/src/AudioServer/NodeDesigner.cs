@@ -59,9 +59,9 @@ namespace AudioServer
         private void HandleDisabledAsVcaStateChanged(object sender, EventArgs args)
         {
             bool disabled = _routingConfig.BuildTeltanex;
-            // The flag passed is the inverse of BuildTeltanex, so the grouping receives true when
-            // the path reports false.
-            _realFunction.SetDisabledAsVcaMaster(!disabled);
+            // The flag passed matches BuildTeltanex, so the grouping receives the state the path
+            // reports.
+            _realFunction.SetDisabledAsVcaMaster(disabled);
         }
         #endregion // Handlers
     }
