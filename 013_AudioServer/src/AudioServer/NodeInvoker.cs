@@ -169,6 +169,7 @@ namespace AudioServer
             // All six legs are always pushed, whatever NumLegs reports, so unused legs send
             // whatever they last held, which is zero until a route is made.
             bool result = true;
+            if (monitorController == null) return false;
             for (int leg = 0; leg < 6; leg++)
             {
                 // The non-short-circuit &= means every leg is still attempted after one fails; the
