@@ -67,6 +67,8 @@ namespace AudioServer
 				// Deregistering a handler that was never registered does nothing.
 				if (!callbacksByHandler.TryGetValue(handler, out callbacks))
 					return;
+
+				callbacksByHandler.Remove(handler);
 			}
 
 			Func<string, string> addressModifier = GetGetterAddressModifier(deviceType);
@@ -78,8 +80,8 @@ namespace AudioServer
 			// Removal must use the same delegate that was added; when the device produced a
 			// translated one, that is the one removed.
 			Callback messageCallback = callbacks.MessageCallbackWithTranslation ?? callbacks.MessageCallback;
-			// The registry entry is left in place after removal, so a later RegisterHandler for
-			// the same handler overwrites it.
+			// The registry entry was removed above, so a later RegisterHandler for
+			// the same handler adds a fresh one.
 			oscDevice.RemoveHandlerForParameter(
 				handler.DeviceParameterId,
 				messageCallback,
