@@ -632,7 +632,7 @@ namespace AudioServer
 
             for (int i = first; i <= end; ++i)
             {
-                if (i >= list.Count)
+                if (i < 0 || i >= list.Count)
                 {
                     Console.WriteLine("{0} {1} doesn't have slave number {2} - valid range is 0..{3}", regularity, onNum, i, list.Count - 1);
                 }
