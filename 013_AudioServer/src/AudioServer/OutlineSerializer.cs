@@ -222,6 +222,8 @@ namespace AudioServer
                     {
                         s_trace.TraceEvent(TraceEventType.Error, 0, "CommsThread: Exception {0}.", e);
                     }
+
+                    Thread.Sleep(SleepTime);
                 }
             }
         }
