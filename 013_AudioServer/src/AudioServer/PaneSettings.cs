@@ -67,13 +67,13 @@ namespace AudioServer
 		/// <inheritdoc />
 		public override void Prepare(PRIRORA.NetworkTypes.PrepareEventArgs e)
 		{
+			bool stateChanged = OutputValid != (e.OutputValid == OutputValidity.Valid) || FunctionTouched != e.IsTouched;
 			OutputValid = e.OutputValid == OutputValidity.Valid;
 			InputValid = e.InputValid == InputValidity.Valid;
 			FunctionTouched = e.IsTouched;
 
-			// A report is pushed only when input becomes invalid; a valid Prepare updates the
-			// flags without reporting.
-			if (!InputValid)
+			// A report is pushed when input is invalid or when touch or output validity changed.
+			if (!InputValid || stateChanged)
 			{
 				RebuildOptions();
 			}
