@@ -202,8 +202,11 @@ namespace AudioServer
             // failed inner TryGetValue would otherwise leave it at 0.
             multiplier = 1d;
             if (travelMultipliers.TryGetValue(deviceType, out Dictionary<DeviceParameterId, double> dictionary) &&
-                dictionary.TryGetValue(id, out multiplier))
+                dictionary.TryGetValue(id, out double found))
+            {
+                multiplier = found;
                 return true;
+            }
             // A missing multiplier is logged as a warning, and callers still receive the neutral
             // 1.
             traceSource.TraceEvent(TraceEventType.Warning, 0, $"Could not find a hi-res travel multiplier for {deviceType} {id}");
