@@ -42,8 +42,8 @@ namespace AudioServer
             string num;
             if (frequency < 1000)
             {
-                // This uses the current culture, unlike the invariant format used below.
-                num = frequency.ToString();
+                // This uses the invariant culture, like the format used below.
+                num = frequency.ToString(CultureInfo.InvariantCulture);
             }
             else if (frequency % 1000 == 0)
             {
