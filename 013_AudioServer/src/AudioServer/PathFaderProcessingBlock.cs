@@ -143,7 +143,7 @@ namespace AudioServer
             }
 
             // _afvBlock stays null if the path has no AFV fader block.
-            _afvBlock.ReduceLine(_afvFaderFunction.CurrentEnumValue.EnumValue);
+            _afvBlock?.ReduceLine(_afvFaderFunction.CurrentEnumValue.EnumValue);
         }
     }
 }
