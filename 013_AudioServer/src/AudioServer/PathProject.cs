@@ -866,7 +866,10 @@ namespace AudioServer
                 Send(new RealValueEventArgs(value.Value));
             }
 
-            sentValue = null;
+            lock (sync)
+            {
+                sentValue = null;
+            }
         }
 
         /// <summary>
@@ -924,9 +927,9 @@ namespace AudioServer
                     {
                         faderParam.StepGlide();
 
-                        if (!faderParam.IsGliding)
+                        lock (activeGlidesLock)
                         {
-                            lock (activeGlidesLock)
+                            if (!faderParam.IsGliding)
                             {
                                 activeGlides.Remove(faderParam);
                             }
