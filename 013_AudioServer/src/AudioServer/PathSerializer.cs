@@ -231,7 +231,7 @@ namespace AudioServer
             DetachEmulator.GainC = 0;
 
 
-            queryHeader.TraceEvent(TraceEventType.Verbose, 0, "UpdateCoeffs \"{0} {1}\" [Switch=OFF] [Gain={2:F3}] [GainB={3:F3}] [GainC={3:F3}]", Regularity, Regular, v, 0.0);
+            queryHeader.TraceEvent(TraceEventType.Verbose, 0, "UpdateCoeffs \"{0} {1}\" [Switch=OFF] [Gain={2:F3}] [GainB={3:F3}] [GainC={3:F3}]", Regularity, Regular, j, 0.0);
           }
         }
       }
