@@ -435,18 +435,18 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// Start at the PathLive destinations, and try to trace back to the sources.
+        /// Start at the PathLive sources, and try to trace forward to the destinations.
         /// </summary>
-        /// <param name="startPaths">The PathLive destinations.</param>
-        /// <param name="targetPaths">The PathLive sources.</param>
-        /// <param name="activeSources">The sources that should be marked as active usage.</param>
+        /// <param name="startPaths">The PathLive sources.</param>
+        /// <param name="targetPaths">The PathLive destinations.</param>
+        /// <param name="activeSources">The paths that should be marked as active usage.</param>
         /// <returns>Whether any PathLive source is routed to a PathLive destination.</returns>
         private bool FindActiveSources(HashSet<Path> startPaths, HashSet<Path> targetPaths, out HashSet<Path> activeSources)
         {
             bool anySourceRoutedToDestination = false;
             if (targetPaths.Count == 0)
             {
-                // Nothing to trace back to, so nothing is active.
+                // Nothing to trace to, so nothing is active.
                 activeSources = emptyPathSet;
             }
             else
@@ -530,19 +530,19 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// Check if the Path is a direct source for any of the sources.
+        /// Check if the Path is a direct source for any of the targets.
         /// </summary>
         /// <param name="path">The path to test.</param>
         /// <param name="targetPaths">The paths to test.</param>
         /// <returns><value>true</value> if the path is the source of one of the paths, <value>false</value> otherwise.</returns>
         private bool IsDirectlySourced(Path path, HashSet<Path> targetPaths)
         {
-            // True as soon as any target is routed into the path. An empty set gives false.
+            // True as soon as the path is routed into any target. An empty set gives false.
             foreach (var registryPath in targetPaths)
             {
                 if (IsSourceOf(path, registryPath))
                 {
-                    // A source of this path is a PathLive source
+                    // This path feeds a PathLive target
                     return true;
                 }
             }
@@ -690,8 +690,8 @@ namespace AudioServer
         /// Check if a path should be considered the source of another path.
         /// </summary>
         /// <param name="path">The path whose routing is queried.</param>
-        /// <param name="other">The path checked as its source.</param>
-        /// <returns><value>true</value> if the other path is routed into the path, <value>false</value> otherwise.</returns>
+        /// <param name="other">The path checked as its destination.</param>
+        /// <returns><value>true</value> if the path is routed into the other path, <value>false</value> otherwise.</returns>
         private static bool IsSourceOf(Path path, Path other)
         {
             var result = false;
