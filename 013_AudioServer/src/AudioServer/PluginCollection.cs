@@ -86,11 +86,11 @@ namespace AudioServer
                 var node = AddCommand(masterSubject);
                 if (node == null)
                     return null;
-                // First throws if the subject's display number is not among the formatter's paths;
+                // First throws if the subject's regular number is not among the formatter's paths;
                 // the first entry gives index 1.
                 var subIndex = formatter.InsertPath
                                         .Select((item, index) => new ToolbarConverter<MenuItemEventArgs, int>(item, index))
-                                        .First(o => o.slave.Regular == subject.DisplayNumber).index + 1;
+                                        .First(o => o.slave.Regular == regular).index + 1;
                 return DomainsManager.GetSubDomains(node.Address, default(RoutingAssignerArgs.IoStyle), default(PRIRORA.SolraLor.Signals))
                     .FirstOrDefault(o => o.Index == subIndex);
             }
@@ -120,9 +120,8 @@ namespace AudioServer
             QueueContext.MethodProvider provider;
             try
             {
-                // If no provider matches, FirstOrDefault yields null and the nameToken access
-                // below throws.
-                provider = providers[pathRegularity].FirstOrDefault(o => o.syncObjectLength == routingPoint);
+                // If no provider matches, First throws and the handler below supplies the result.
+                provider = providers[pathRegularity].First(o => o.syncObjectLength == routingPoint);
             }
             catch (InvalidOperationException)
             {
