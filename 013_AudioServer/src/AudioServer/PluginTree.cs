@@ -79,7 +79,7 @@ namespace AudioServer {
         /// Counts every selected input, including ones beyond the limit that got no gain.
         /// </summary>
         private int NumberInputsAssigned {
-            get { return this.summingSetting.Count(setting => setting.CurrentBoolValue.BoolValue); }
+            get { return this.summingSetting.Count(setting => setting != null && setting.CurrentBoolValue.BoolValue); }
         }
 
         /// <summary>
@@ -99,6 +99,9 @@ namespace AudioServer {
                 // A failed allocation is asserted on; a null entry is later skipped by RouteInput
                 // and the gain loop.
                 PriroraAssert.Assert(dsp != null, string.Format("Failed to allocate DSP for leg {0}", leg));
+                if (dsp == null) {
+                    continue;
+                }
 
                 this.summerDspBlocks[leg] = dsp;
                 this.senderBlock.TestDatabase(
@@ -155,12 +158,11 @@ namespace AudioServer {
             // First set the gain for each input to this summer block
             int numberAssigned = 0;
 
-            // Fixed at 24 to match summingSetting; every slot must hold a select or this loop
-            // throws.
+            // Fixed at 24 to match summingSetting; slots without a select get zero gain.
             for (int input = 0; input < 24; input++) {
                 double gain = 0;
 
-                if (this.summingSetting[input].CurrentBoolValue.BoolValue) {
+                if (this.summingSetting[input] != null && this.summingSetting[input].CurrentBoolValue.BoolValue) {
                     // Limit the max number of summed inputs to the maximum allowed 
                     if (numberAssigned < SummedInputs) {
                         gain = 1;
@@ -186,7 +188,7 @@ namespace AudioServer {
         public void FreePartition() {
             this.UpdateInputGains();
 
-            foreach (FunctionStream parameter in this.summingSetting) {
+            foreach (FunctionStream parameter in this.summingSetting.Where(setting => setting != null)) {
                 // Selected inputs stay valid so they can always be turned off again.
                 bool enabled = parameter.CurrentBoolValue.BoolValue || (this.NumberInputsAssigned < SummedInputs);
                 parameter.GenericAssignerFunction.SetInputValidity(
