@@ -316,9 +316,9 @@ namespace AudioServer
                             .OfType<FloatGainParameterControlRealGenericFunction>().ToList()));
             }
 
-            // The regrouping is done only off the monitored threads and only when more than one
-            // slave section is resolved; with zero or one slave the gains are left as they are.
-            if (!ThreadContextProviderManager.Instance.ThreadContextProvider.IsOnAnyMonitoredThread() && slaveSections.Length > 1)
+            // The regrouping is done only off the monitored threads and only when at least one
+            // slave section is resolved; with no slave the gains are left as they are.
+            if (!ThreadContextProviderManager.Instance.ThreadContextProvider.IsOnAnyMonitoredThread() && slaveSections.Length > 0)
             {
                 bool padEnabled = ((IProvidesPadStatus)this).IsPadEnabled;
                 double padAmount = ((IProvidesPadStatus)this).PadAmount;
