@@ -68,7 +68,7 @@ namespace AudioServer
             // stored.
             this.SortNode(regularity, regular, subordinatePath);
             // Subscribing last means a sample-rate change can only reach a fully built instance,
-            // and no path shown here ever unsubscribes.
+            // and ExitDeployment unsubscribes.
             SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += this.EditRegistry;
         }
 
@@ -374,7 +374,10 @@ namespace AudioServer
         /// <summary>
         /// Prepare this unused instance for removal from memory.
         /// </summary>
-        public virtual void ExitDeployment() { }
+        public virtual void ExitDeployment()
+        {
+            SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged -= this.EditRegistry;
+        }
 
         /// <summary>
         /// Callback handler for the writing of the Leq reset button
