@@ -503,10 +503,14 @@ namespace AudioServer
                         // Any folddown value other than the alternate one uses the default
                         // folddown gains.
                         var motion = m_Folddown.CurrentEnumValue.EnumValue;
-                        // componentIndex is not bounded inside this loop, so a format with more
-                        // than MaxComponents components would index past the arrays.
+                        // Components beyond MaxComponents have no DSP input slot and are not
+                        // written.
                         foreach (var component in format.FormatComponents)
                         {
+                            if (componentIndex >= MaxComponents)
+                            {
+                                break;
+                            }
                             if (motion == PannerDownmix.eDmFolddown_Alt_Alt)
                             {
                                 toLGains[componentIndex] = (float)Singleton<DriveQueue>.Instance.GetGain(component, toLFormatComp);
