@@ -30,8 +30,8 @@ namespace AudioServer
     /// </summary>
     private readonly HashSet<IconStack> firstId = new HashSet<IconStack>();
     /// <summary>
-    /// ExitPackage and EditSymbol lock parentData, while FormatStream and ExtractControl lock
-    /// firstId, so reads and writes of the set do not share a lock.
+    /// ExitPackage, EditSymbol, FormatStream and ExtractControl all lock parentData, so reads and
+    /// writes of the set share a lock.
     /// </summary>
     private readonly object parentData = new object();
     private readonly ReadonlyIntAssignerFunction reasonInstance;
@@ -158,7 +158,7 @@ namespace AudioServer
       bool accepted;
 
       var flag = false;
-      lock (firstId)
+      lock (parentData)
       {
         // A path already in the set is accepted again without taking another slot or raising an
         // event.
@@ -192,7 +192,7 @@ namespace AudioServer
     public void ExtractControl(IconStack nameToken)
     {
       bool flag;
-      lock (firstId)
+      lock (parentData)
       {
         flag = firstId.Remove(nameToken);
       }
