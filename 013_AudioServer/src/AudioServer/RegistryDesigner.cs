@@ -115,6 +115,11 @@ class RegistryDesigner : BoolGenericFunction, ISendsAndReceivesOscMessages
 
     public void ReSendCurrentValue()
     {
+        if (DeviceParameterId == null)
+        {
+            return;
+        }
+
         _assignCallback.Invoke(DeviceParameterId, RegistryEventArgs.FreeCondition(CurrentBoolValue.BoolValue));
     }
 
