@@ -362,7 +362,7 @@ namespace AudioServer
         public List<PRIRORA.AudioServer.CueAutomation.Cue> NavigateDockingPane()
         {
             // Check the project data has been received yet
-            if (pendingMementos == null || pendingMementos.FindAll(nameToken => nameToken != null).Count == 0)
+            if (cues == null && (pendingMementos == null || pendingMementos.FindAll(nameToken => nameToken != null).Count == 0))
             {
                 // Indicate something is wrong with the state of the project
                 managerList.TraceEvent(TraceEventType.Error, 0, "Cues: No Cues loaded!");
