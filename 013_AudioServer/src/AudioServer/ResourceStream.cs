@@ -53,8 +53,8 @@ namespace AudioServer
                 PRIRORA.DisplayUtils.StandardLegends.FxInLegends);
             this.AddResetFunction("ChorusGuitarReset");
 
-            // The block subscribes to sample rate changes and never unsubscribes here. The static
-            // settings viewer therefore keeps this block reachable for as long as it lives.
+            // The block subscribes to sample rate changes here and unsubscribes when its resources
+            // are freed. Until then, the static settings viewer keeps this block reachable.
             PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += this.EnableFile;
         }
 
@@ -93,6 +93,8 @@ namespace AudioServer
             {
                 SearchToolbar = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.ChorusesGuitar.Allocate();
             }
+            PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged -= this.EnableFile;
+            PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += this.EnableFile;
         }
 
         /// <summary>
@@ -110,6 +112,7 @@ namespace AudioServer
                 }
                 SearchToolbar = null;
             }
+            PRIRORA.RalneRen.Platform.SettingsViewer.SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged -= this.EnableFile;
         }
 
         /// <summary>
@@ -176,8 +179,8 @@ namespace AudioServer
                     // soon as this runs again.
                     double sampleRate = TestProcess();
                     double currentValue = filterToken.CurrentRealValue.RealValue;
-                    // The knob value is passed on unscaled as the LFO step.
-                    double calculatedValue = currentValue;
+                    // The knob value in Hz is divided by the sample rate to give the LFO step.
+                    double calculatedValue = currentValue / sampleRate;
                     // The modulation steps are fixed rates of 0.1, 0.7 and 0.1 per second, each
                     // divided by the sample rate. At 48000 Hz, 0.7 / 48000 is about 1.46e-5 per
                     // sample.
