@@ -145,7 +145,7 @@ namespace AudioServer
 			{
 				Console.WriteLine("Regular " + regular + " not created");
 			}
-			else if (formatIndex < Format.GetAllFormats().Count)
+			else if (formatIndex >= 0 && formatIndex < Format.GetAllFormats().Count)
 			{
 				Format format = Format.GetAllFormats()[formatIndex];
 				if (!formatters[regular].CopyAssembly(format))
