@@ -425,6 +425,8 @@ namespace AudioServer
             {
                 // Create new DSP Block
                 BatchBuildBitmap = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TransientShapers.Allocate();
+                ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged -= EnableFile;
+                ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged += EnableFile;
             }
         }
 
@@ -438,6 +440,7 @@ namespace AudioServer
 
                 // Reset to null
                 BatchBuildBitmap = null;
+                ((FunctionViewerControl)SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate).ValueChanged -= EnableFile;
             }
         }
 
