@@ -438,7 +438,7 @@ namespace AudioServer
             }
             catch (Exception ex)
             {
-                _TraceSource.TraceEvent(TraceEventType.Error, 0, String.Format("{0} {1}: FlipFlopTimerCallback failed with {2}", _switch.Regularity, _switch.Regular, 0), ex);
+                _TraceSource.TraceEvent(TraceEventType.Error, 0, String.Format("{0} {1}: FlipFlopTimerCallback failed with {2}", _switch.Regularity, _switch.Regular, "{0}"), ex);
                 // The exception is rethrown only when the process is configured to end on
                 // unhandled exceptions; otherwise it is logged and the timer thread carries on.
                 if (ProcessUtil.UnhandledExceptionsTerminateProcess)
