@@ -16,10 +16,10 @@ namespace AudioServer
         : OptionsToken
     {
         /// <summary>
-        /// Non-standalone buses may only select Output; standalone ones may choose Input or Output.
+        /// Non-standalone buses may select AfterPanner, Input or Output; standalone ones may choose Input or Output.
         /// </summary>
         private static readonly PathMainSoloFeedPoint[] busFeedPoints = new PathMainSoloFeedPoint[]
-        {PathMainSoloFeedPoint.Output};
+        {PathMainSoloFeedPoint.AfterPanner, PathMainSoloFeedPoint.Input, PathMainSoloFeedPoint.Output};
 
         private static readonly PathMainSoloFeedPoint[] standaloneFeedPoints = new PathMainSoloFeedPoint[]
         {
