@@ -67,11 +67,14 @@ namespace AudioServer
 				{
 					options.ClearStore(AssignerRegularity.Unknown, null, NetworkOptions.MemoryToken.queryHeader);
 				}
+				else if (pathIds.Count == 0)
+				{
+					parentReason.TraceEvent(TraceEventType.Error, 0, "received action {0} with an empty path list", storeToken.PathAction);
+				}
 				else
 				{
 					var storeTokenToken = new TextFileToken();
-					// The first id's regularity is the reference; any other action with an empty
-					// list makes First() throw.
+					// The first id's regularity is the reference; the list is not empty here.
 					storeTokenToken.regularity = pathIds.First().Regularity;
 					var pathRegulars = new HashSet<int>(
 						pathIds.Where(storeTokenToken.FindStore).Select(pathId => pathId.Regular));
