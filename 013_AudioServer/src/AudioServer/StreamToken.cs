@@ -404,12 +404,12 @@ namespace AudioServer
 			firstUriAndcancelAvailable.GenericAssignerFunction.SetValidity(validity);
 		}
 		/// <summary>
-		/// While auto-calibrating, both weightings and the first output are valid and the level
+		/// While not auto-calibrating, both weightings and the first output are valid and the level
 		/// input is masked. Otherwise it is the reverse.
 		/// </summary>
 		public void ClonePath()
 		{
-			if (HideImage())
+			if (!HideImage())
 			{
 				previousQueryAndcancelAvailable.GenericAssignerFunction.SetInputValidity(InputValidity.Valid, true);
 				versionSetAndcancelAvailable.GenericAssignerFunction.SetInputValidity(InputValidity.Valid, true);
