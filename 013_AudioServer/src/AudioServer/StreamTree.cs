@@ -139,7 +139,7 @@ namespace AudioServer
 					legInputSlots.Remove(index);
 				}
 
-				foreach (int index in legLinks.Keys.Where(leg => leg >= numLegs).ToArray())
+				foreach (int index in legLinks.Where(link => link.Key >= numLegs || link.Value >= numLegs).Select(link => link.Key).ToArray())
 				{
 					legLinks.Remove(index);
 				}
