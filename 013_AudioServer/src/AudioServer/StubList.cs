@@ -33,7 +33,7 @@ namespace AudioServer
 
 		public StubList(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, PathMainSoloFeedPoint activeNames) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, activeNames, false, categoryPosition)
 		{
-			nextVersion = activeNames;
+			nextVersion = null;
 		}
 
 		#endregion Public Constructors
