@@ -23,7 +23,7 @@ namespace AudioServer
                 _numberingRegularity = numberingRegularity;
                 _numberingRegular = numberingRegular;
 
-                LastDisplayNum = -1;
+                LastDisplayNum = int.MinValue;
             }
 
             public AssignerFunction AssignerFunction
