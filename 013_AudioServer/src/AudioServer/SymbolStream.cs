@@ -90,11 +90,11 @@ namespace AudioServer
             if (argument.Count <= 0)
                 return;
             object obj = argument[0];
-            // Only a double first argument is accepted. An OSC float32 boxed as float is ignored
+            // Only a double or float first argument is accepted; any other type is ignored
             // without any trace.
-            if (!(obj is double))
+            if (!(obj is double) && !(obj is float))
                 return;
-            double value = (double)obj;
+            double value = obj is float ? (float)obj : (double)obj;
             this.HandleReceivedValue(value);
         }
 
