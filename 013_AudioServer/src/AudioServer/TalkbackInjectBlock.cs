@@ -162,10 +162,10 @@ namespace AudioServer
                         Adder.GainB = 0;
                         Adder.GainC = 0;
 
-                        // This trace prints gainDb in the Gain field and the zero in both the
+                        // This trace prints the linear gain in the Gain field and the zero in both the
                         // GainB and GainC fields, unlike the ON branch.
                         TraceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateCoeffs \"{0} {1}\" [Switch=OFF] [Gain={2:F3}] [GainB={3:F3}] [GainC={3:F3}]",
-                            Regularity, Regular, gainDb, 0d);
+                            Regularity, Regular, gain, 0d);
                     }
                 }
             }
