@@ -349,7 +349,7 @@ namespace AudioServer
                             // With a target, only the index after each match is kept, and a match
                             // on the last block yields nothing.
                             int[] blockIndexes = driverListDestination == null
-                                ? (from i in Enumerable.Range(1, blocks.Count - 1) select i).ToArray()
+                                ? (from i in Enumerable.Range(1, Math.Max(0, blocks.Count - 1)) select i).ToArray()
                                 : (from b in blocks.Select((block, curIndex) => new { curIndex, curBlock = block }) where b.curBlock == driverListDestination select b.curIndex + 1).
                                       Where(i => i < blocks.Count).ToArray();
 
@@ -678,9 +678,8 @@ namespace AudioServer
 
             for (int slaveIndex = startIndex; slaveIndex <= endIndex; ++slaveIndex)
             {
-                // Only the upper bound is checked, so a negative slave number would make
-                // slaves[slaveIndex] throw.
-                if (slaveIndex >= slaves.Count)
+                // Both bounds are checked before slaves[slaveIndex] is read.
+                if (slaveIndex < 0 || slaveIndex >= slaves.Count)
                 {
                     Console.WriteLine("{0} {1} doesn't have slave number {2} - valid range is 0.." + (slaves.Count - 1), master, regular, slaveIndex);
                     continue;
@@ -723,9 +722,9 @@ namespace AudioServer
                 }
             }
 
-            // processingOrder is read after orderLock has been released. Moved blocks are listed
+            // processingOrder is copied under orderLock by DeployPath. Moved blocks are listed
             // after the main order and tagged with their host.
-            foreach (ProcessingBlockType type in processingOrder.Concat(locationOverride.Keys))
+            foreach (ProcessingBlockType type in this.DeployPath().Concat(locationOverride.Keys))
             {
                 ControlInfo block = this.pathSettings.GetProcessingBlock(type) as ControlInfo;
 
