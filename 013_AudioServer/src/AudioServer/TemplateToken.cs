@@ -407,14 +407,16 @@ namespace AudioServer
 
         AutomationMode nextAction;
 
-        // When the mode is missing, it falls back to Hold only if this error is not throttled;
-        // when throttled, nextAction keeps the default TryGetValue leaves.
-        if (automationModes.TryGetValue(pluginBase.AutoBlock, out nextAction) == false &&
-          throttler.ShouldThrottle() == false)
+        // When the mode is missing, it falls back to Hold; the error is logged only when not
+        // throttled.
+        if (automationModes.TryGetValue(pluginBase.AutoBlock, out nextAction) == false)
         {
-          traceSource.TraceEvent(
-            TraceEventType.Error, 0, "CombinePendingData failed to find AutomationMode for {0}.",
-            pluginBase.AutoBlock);
+          if (throttler.ShouldThrottle() == false)
+          {
+            traceSource.TraceEvent(
+              TraceEventType.Error, 0, "CombinePendingData failed to find AutomationMode for {0}.",
+              pluginBase.AutoBlock);
+          }
           nextAction = AutomationMode.Hold;
         }
 
@@ -831,10 +833,10 @@ namespace AudioServer
           {
             SkipPackets(ref packet, whereEnd, outValueEventArgs, out outValueEventArgs);
           }
-          else
+          else if (whereEnd > whereStart + 1)
           {
             DeleteValues(
-              builder, ref packet, whereStart, whereEnd, outValueEventArgs,
+              builder, ref packet, whereStart + 1, whereEnd, outValueEventArgs,
               out outValueEventArgs);
           }
         }
