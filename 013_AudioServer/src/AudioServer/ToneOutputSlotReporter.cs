@@ -191,10 +191,10 @@ namespace AudioServer
             Format format = formatComponent.ParentFormat;
 
             IEnumerable<int> displayNumbers;
-            if (formattedPathManager != null)
+            if (mapViewerControl != null)
             {
-                // Checks formattedPathManager while using mapViewerControl, since the constructor
-                // always assigns it before mapViewerControl.
+                // Checks mapViewerControl, which the constructor assigns only after
+                // formattedPathManager is found.
                 displayNumbers = mapViewerControl.VisibleDisplayNumbers;
             }
             else
