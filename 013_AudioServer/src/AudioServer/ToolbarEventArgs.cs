@@ -115,9 +115,10 @@ namespace AudioServer
 
             PathDisplayNumMapValueEventArgs num = requestedVal as PathDisplayNumMapValueEventArgs;
 
-            // Values of the wrong type are traced but still returned unchanged.
+            // Values of the wrong type are traced and replaced with the initial value.
             if (num == null)
             {
+                startedMarkers = this.InitValue;
                 ConditionFactory.Trace.TraceEvent(
                     System.Diagnostics.TraceEventType.Error,
                     0,
