@@ -201,7 +201,7 @@ namespace AudioServer
             {
                 uriInitialized.TraceEvent(TraceEventType.Verbose, 0,
                     "LoadAndCheckPresetTypeMetadata: Loaded PresetTypeMetadata:");
-                presetMetadata.Show("    ");
+                pathPresetMetadata.Show("    ");
             }
 
             return pathPresetMetadata;
