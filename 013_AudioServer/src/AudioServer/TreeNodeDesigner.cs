@@ -454,12 +454,14 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// Runs on the block whose format changed, but it updates its slave blocks, not itself.
+        /// Runs on the block whose format changed, and updates its own gains and its slave blocks.
         /// Gains are pushed first, then the start/stop LEDs are refreshed from the current DSP
         /// state.
         /// </summary>
         private void OnChannelPresencesSyncedWithChannels()
         {
+            this.UpdateDspFormatGains();
+
             foreach (var loudnessMeterGroupableFunction in this.slaveBlocks)
             {
                 loudnessMeterGroupableFunction.UpdateDspFormatGains();
