@@ -99,7 +99,7 @@ namespace AudioServer
             {
                 // A block with no format of its own takes the first master block's format. This
                 // yields null when there is no master, and every meter is then disabled.
-                return this.MasterProcessingBlocks?.Where(p => (p != null)).Select(p => p.FormatInfo.GetFormat()).FirstOrDefault();
+                return this.MasterProcessingBlocks?.Where(p => (p != null)).Select(p => p.FormatInfo?.GetFormat()).FirstOrDefault();
             }
 
             return this.FormatInfo.GetFormat();
