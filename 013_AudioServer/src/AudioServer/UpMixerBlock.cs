@@ -275,9 +275,9 @@ namespace AudioServer
                         // -1.
                         foreach (var dspLeg in DspLeg2FormatComponentMap)
                         {
-                            // If the format has more than six components, a match past index 5
-                            // would fall outside the six-entry array.
-                            for (int i = 0; i < format.NumComponents; i++)
+                            // If the format has more than six components, channels past index 5
+                            // are not considered, as they fall outside the six-entry array.
+                            for (int i = 0; i < format.NumComponents && i < formatComponentToDspLeg.Length; i++)
                             {
                                 if (format.FormatComponents.ElementAt(i).IsPositionallyEquivalentTo(dspLeg.Value))
                                 {
