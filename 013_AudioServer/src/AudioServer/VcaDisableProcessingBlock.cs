@@ -60,9 +60,8 @@ namespace AudioServer
         private void OnApplyVcaDisablingChanged(object sender, EventArgs args)
         {
             bool isApplied = this.vcaDisablingPath.ApplyVcaDisabling;
-            // Inverted: when disabling is applied, the fader is marked as disabled-as-VCA-master
-            // being false.
-            this.realVcaMasterSlaveGenericGrouping.SetDisabledAsVcaMaster(!isApplied);
+            // When disabling is applied, the fader is marked as disabled as VCA master.
+            this.realVcaMasterSlaveGenericGrouping.SetDisabledAsVcaMaster(isApplied);
         }
     }
     #endregion
