@@ -460,10 +460,11 @@ namespace AudioServer
         /// <summary> Virtual function to be overridden by sub-classes, intended to perform
         /// clean-up operations (e.g. unregister event handlers) whenever the module
         /// is removed from the device.
-        /// 'Clean up' method for the class. Currently there are no such requirements.
+        /// 'Clean up' method for the class. Unregisters the sample rate change handler.
         /// </summary>
         public virtual void ListFile()
         {
+            (SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate as FunctionViewerControl).ValueChanged -= ResolveActivity;
         }
 
         /// <summary>Resets the module's Leq meter.
