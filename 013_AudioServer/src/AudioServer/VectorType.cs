@@ -677,6 +677,8 @@ namespace AudioServer
       this.SetMainInputTrims(UnityGain); // Main input trims
       this.UpdateFolddownGains(); // Folddown Level
       this.SortClient(); // Main Level
+      this.UpdateMainInputRoutes(); // Main input routes
+      this.UpdateMainDelays(); // Main output delays
 
       // AFL and PFL routes are ordered against the main format through the pan routes, so they
       // must follow it.
@@ -2303,7 +2305,9 @@ namespace AudioServer
 
     private void UpdateStereoToAlt()
     {
-      bool flipActive = this.altFlip.CurrentBoolValue.BoolValue;
+      bool pfl1Active, pfl2Active;
+      this.FindActivePflInputs(out pfl1Active, out pfl2Active);
+      bool flipActive = this.altFlip.CurrentBoolValue.BoolValue && (pfl1Active || pfl2Active);
       this.dsp.SetStereoToAlt = flipActive;
       ts.TraceEvent(TraceEventType.Verbose, 0, "UpdateStereoToAlt [{0}] : {1}. flip {2}", this.Regular, flipActive, this.altFlip.CurrentBoolValue.BoolValue);
     }
