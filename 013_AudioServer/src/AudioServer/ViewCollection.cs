@@ -504,6 +504,8 @@ namespace AudioServer
                     yield return m_Gain;
                 if (m_Freq != null)
                     yield return m_Freq;
+                if (m_Q != null)
+                    yield return m_Q;
             }
         }
         #endregion
