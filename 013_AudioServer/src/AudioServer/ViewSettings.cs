@@ -48,7 +48,7 @@ namespace AudioServer
       currentPath = activeNames;
 
       // Instantiate API and add to Assigner
-      SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.HighPassFilter, nextUri, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.DriverPotChangeSlavesAbsolute, false, false, 1.0),
+      SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.HighPassFilter, nextUri, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.dB, KnobGenericAssignerFunction.LinkBehaviour.DriverPotChangeSlavesRelative, false, false, 1.0),
         // Storage Implementation: Factor for Snapshots
         new FactorRealSnapshotStorageGenericStorage(this, currentPath.AutoSection),
         // Grouping Implementation: Factor for Master/Slave
