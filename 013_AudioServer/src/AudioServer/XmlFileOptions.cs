@@ -117,7 +117,7 @@ class XmlFileOptions : Singleton<XmlFileOptions>
 
     /// <summary>
     /// Removes the handlers added by UnregisterSelection; a parameter that was never registered is
-    /// ignored. The scope stays in _registrations afterwards.
+    /// ignored. The scope is dropped from _registrations afterwards.
     /// </summary>
     public void HideServer(ISendsAndReceivesOscMessages deviceParameter, OscDeviceType oscDeviceType, TranslatingOscDevice emulator, int? optionsVersion)
     {
@@ -137,6 +137,12 @@ class XmlFileOptions : Singleton<XmlFileOptions>
         // Falls back to the plain callback when the emulator produced no translated delegate.
         OscAddressCallback.Callback handler = optionsScope.MessageCallbackWithTranslation ?? optionsScope.MessageCallback;
         emulator.RemoveHandlerForParameter(deviceParameter.DeviceParameterId, handler, optionsVersion);
+        lock (criticalSectionLocker)
+        {
+            OptionsScope current;
+            if (_registrations.TryGetValue(deviceParameter, out current) && current == optionsScope)
+                _registrations.Remove(deviceParameter);
+        }
     }
 }
 
