@@ -210,7 +210,15 @@ namespace PRIRORA.AudioServer.AccessControl
             try
             {
                 // get exclusive access to file
-                mutexTaken = accessControlFileMutex.WaitOne(WaitForMutexTimeout);
+                try
+                {
+                    mutexTaken = accessControlFileMutex.WaitOne(WaitForMutexTimeout);
+                }
+                catch (AbandonedMutexException)
+                {
+                    s_trace.TraceEvent(TraceEventType.Warning, 0, "UpdateAccessControlConfigFile: Mutex was abandoned.");
+                    mutexTaken = true; // we own it anyway
+                }
                 if (mutexTaken == true)
                 {
                     s_trace.TraceEvent(TraceEventType.Information, 0, "AccessControlManager: Creating access control configuration file.");
@@ -314,6 +322,13 @@ namespace PRIRORA.AudioServer.AccessControl
             catch (Exception e)
             {
                 s_trace.TraceEvent(TraceEventType.Error, "Unable to load access control config file with {0}", e);
+                if (AccessControlConfiguration == null)
+                {
+                    // Default config
+                    AccessControlConfiguration = new AccessControlConfiguration();
+                    AccessControlConfiguration.InitialiseDefaults();
+                    OnAccessControlConfigLoaded();
+                }
             }
             finally
             {
