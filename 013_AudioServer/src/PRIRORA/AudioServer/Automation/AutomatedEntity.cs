@@ -161,19 +161,24 @@ namespace PRIRORA.AudioServer.Automation
 
 				// While protected, changes are never recorded; the entity is only flagged as
 				// changed-whilst-protected, to be resolved when protection is lifted.
-				if (!colorEnabled.Protected)
+				if (colorEnabled?.Protected != true)
 				{
 					var d = this.keywords;
 					if (d == null)
 					{
 						d = new OptionsToken(this.colorEnabled);
 						// CompareExchange lets only one caller install the new container and
-						// register it as pending data. A caller that loses the race keeps writing
-						// into its own unregistered container.
-						if (System.Threading.Interlocked.CompareExchange(ref this.keywords, d, null) == null)
+						// register it as pending data. A caller that loses the race writes into the
+						// container that was installed.
+						var existing = System.Threading.Interlocked.CompareExchange(ref this.keywords, d, null);
+						if (existing == null)
 						{
 							AutomationSystem.TheAutomationSystem.PendingDataManager.DeployCommand(this, d);
 							colorEnabled?.CloneStub(this);
+						}
+						else
+						{
+							d = existing;
 						}
 					}
 					// A user change cancels any replay in progress before the value is recorded at
@@ -300,7 +305,7 @@ namespace PRIRORA.AudioServer.Automation
 				// The stored value is always updated, but it is applied to the function only while
 				// it is neither being written nor protected, so a live write or protection is not
 				// overridden.
-				if (!InWrite() && !colorEnabled.Protected)
+				if (!InWrite() && colorEnabled?.Protected != true)
 				{
 					activeNames.ApplyAutomationPlayoutValue(current);
 				}
@@ -314,7 +319,7 @@ namespace PRIRORA.AudioServer.Automation
 		/// </summary>
 		public void ResetPendingData()
 		{
-			colorEnabled.ReplaceVector(this);
+			colorEnabled?.ReplaceVector(this);
 			keywords = null;
 			Autogliding = false;
 		}
