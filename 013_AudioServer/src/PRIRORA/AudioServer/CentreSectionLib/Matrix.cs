@@ -277,6 +277,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
                     lock (this.rootWrapper)
                     {
+                        currentCount = this.managerLength.Count;
                         int removeCount = currentCount - nameToken;
 
                         if ((removeCount > 0) && (removeCount <= currentCount))
