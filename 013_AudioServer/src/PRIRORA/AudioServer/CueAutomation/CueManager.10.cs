@@ -267,10 +267,12 @@ namespace PRIRORA.AudioServer.CueAutomation
 
                 this.CueFireStats = new CueFireStats() { FireStart = Environment.TickCount };
                 
-                // This assumes nextPropStore holds at least one cue. An empty list throws here
-                // while the project loads.
-                var firstCueId = this.nextPropStore[0].UniqueId;
-                this.RequestFireCue(firstCueId, "Preview ReLoad (failed to find cue to fire)", true, FireMode.InstantFire, null, ThreadPriority.Normal);
+                // The first cue is fired only when nextPropStore holds at least one cue.
+                if (this.nextPropStore.Any())
+                {
+                    var firstCueId = this.nextPropStore[0].UniqueId;
+                    this.RequestFireCue(firstCueId, "Preview ReLoad (failed to find cue to fire)", true, FireMode.InstantFire, null, ThreadPriority.Normal);
+                }
             }
 
             // Wait for fire to complete
