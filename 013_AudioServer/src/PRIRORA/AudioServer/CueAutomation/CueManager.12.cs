@@ -616,9 +616,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                     while (rootCategory && !timedOut)
                     {
                         Thread.Sleep(10);
-                        // Comparing raw TickCount values can go wrong when the counter wraps
-                        // (about every 24.9 days).
-                        timedOut = Environment.TickCount > start + 4000;
+                        // The elapsed time is taken as a difference, so it stays right when the
+                        // counter wraps (about every 24.9 days).
+                        timedOut = unchecked(Environment.TickCount - start) > 4000;
                     }
 
                     if (timedOut)
