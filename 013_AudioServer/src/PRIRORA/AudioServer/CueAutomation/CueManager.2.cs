@@ -53,8 +53,11 @@ namespace PRIRORA.AudioServer.CueAutomation
                     // The cue whose id matches TestStub, if any, gets its CueUnSelected actions
                     // first, and only then does the newly current cue get its CueFired actions.
                     // Swapping these two calls would make the actions run in the wrong order.
-                    Cue changedCue =
-                        nextPropStore.FirstOrDefault(TestStub);
+                    Cue changedCue;
+                    using (childFilter.Read("FireSnapshotCompletes"))
+                    {
+                        changedCue = nextPropStore.FirstOrDefault(TestStub);
+                    }
                     if (changedCue != null)
                     {
                         changedCue.RunOutputActions(pathToken, CueOutputActionFirePoint.SceneEnd);
