@@ -292,7 +292,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 			Cue c = null;
 			// The index check and the lookup share one lock, so the count cannot change between
 			// them.
-			lock (childFilter)
+			using (childFilter.Read("FireCmd"))
 			{
 				if (index >= 0 && index < nextPropStore.Count)
 				{
@@ -322,10 +322,13 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		private void RebuildFile()
 		{
-			// The list is walked without taking childFilter.
-			foreach (Cue c in nextPropStore)
+			// The list is walked under a read lock on childFilter.
+			using (childFilter.Read("PurgeDuplicatesCmd"))
 			{
-				Console.WriteLine("Purged {0} duplicates from \"{1}\"", c.EditSymbol.AllPurgeDuplicates(false), c.EditSymbol.Name);
+				foreach (Cue c in nextPropStore)
+				{
+					Console.WriteLine("Purged {0} duplicates from \"{1}\"", c.EditSymbol.AllPurgeDuplicates(false), c.EditSymbol.Name);
+				}
 			}
 		}
 
