@@ -141,9 +141,9 @@ namespace PRIRORA.AudioServer.CueAutomation {
 				Console.WriteLine("Current cue has changes .. {0}", AllocateForm);
 				Console.WriteLine("Last current cue id ...... {0}", userDataEnabled);
 				Console.WriteLine("Selected cue idx ......... {0}", CleanServer);
-				// Indexes the cue list with the selected index, so an empty list or an
-				// out-of-range selection throws while the read lock is held.
-				Console.WriteLine("Selected cue's group ID .. {0}", nextPropStore[CleanServer].GroupId);
+				// Looks up the cue at the selected index; an empty list or an out-of-range
+				// selection prints an empty value.
+				Console.WriteLine("Selected cue's group ID .. {0}", nextPropStore.ElementAtOrDefault(CleanServer)?.GroupId);
 				Console.WriteLine("Merge type ............... {0}", ResolveEmulator);
 				Console.WriteLine("Group edit bypass ........ {0}", SearchClient);
 				Console.WriteLine("Group edit all ........... {0}", SaveMenu);
@@ -474,8 +474,8 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			}
 
 			if (idx != -1) {
-				// ElementAt throws on a bad index before the null check below can run.
-				Cue cue = nextPropStore.ElementAt(idx);
+				// ElementAtOrDefault yields null on a bad index, which the check below reports.
+				Cue cue = nextPropStore.ElementAtOrDefault(idx);
 
 				if (cue == null) {
 					Console.WriteLine("No such cue. Use idx show in the first column of the CUELIST cmd.");
@@ -549,9 +549,8 @@ namespace PRIRORA.AudioServer.CueAutomation {
 			// The cue index
 			int idx;
 			Singleton<Interp>.Instance.GetInt(out idx);
-			// ElementAt throws for an invalid index, so the null check only guards a null entry
-			// stored in the list.
-			Cue cue = nextPropStore.ElementAt(idx);
+			// ElementAtOrDefault yields null for an invalid index, which the check below reports.
+			Cue cue = nextPropStore.ElementAtOrDefault(idx);
 			if (cue == null)
 			{
 				Console.WriteLine("No such cue. Use idx show in the first column of the CUELIST cmd.");
