@@ -379,10 +379,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 		private void OpenOutline()
 		{
 			managerList.TraceEvent(TraceEventType.Verbose, 0, "Updating Group Mode");
-			// A press starting from neither mode (both false) enters group edit mode only, setting
-			// SearchClient and leaving SaveMenu false; from any other state both flags are
-			// toggled, so pressing again from (SearchClient true, SaveMenu false) yields (false,
-			// true).
+			// Each press moves to the next mode: off (both false) -> all (SaveMenu) -> bypass
+			// (SearchClient) -> off.
 			var exits = (SaveMenu) || (!SearchClient);
 			var edits = (SearchClient) || (SaveMenu);
 			if (exits)
