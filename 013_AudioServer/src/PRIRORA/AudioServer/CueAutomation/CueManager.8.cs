@@ -484,7 +484,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                             // Until the hold-off deadline passes, requested groups stay pending
                             // and keep accumulating; every new request moves the deadline forward
                             // again.
-                            if (Environment.TickCount >= previousVariable)
+                            if (unchecked((int)(Environment.TickCount - previousVariable)) >= 0)
                             {
                                 updatePending = parentCancel;
                                 parentCancel = false;
