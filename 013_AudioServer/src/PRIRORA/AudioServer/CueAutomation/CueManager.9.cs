@@ -467,7 +467,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 					{
 						this.DeployVector(args.Skip);
 					}
-					else if (args.ColumnIndex <= 9)
+					else if (args.ColumnIndex >= 1 && args.ColumnIndex <= 9)
 					{
 						// Columns 1 to 9 map to BatchBuildIcon[0..8]. Writing an element does not
 						// run the property setter, so the refresh is sent here.
