@@ -423,7 +423,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         /// </summary>
         private void OrderNode(GroupEditMode where)
         {
-            using (_listOperationsLock.Read("ToggleCurrentCueGroupEditEnableAndSetMode"))
+            using (_listOperationsLock.Write("ToggleCurrentCueGroupEditEnableAndSetMode"))
             {
                 DeleteOutline = where;
 
