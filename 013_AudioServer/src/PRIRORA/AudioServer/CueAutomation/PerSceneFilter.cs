@@ -76,11 +76,16 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         /// <summary>
         /// These three flags per page hold the classification from the last scan in
-        /// SetFilterToConform. They are reused while m_filterChecked stays true.
+        /// SetFilterToConform. They are reused while m_filterChecked stays true and the regularity
+        /// is the same.
         /// </summary>
-        private readonly bool[] m_singleValue = new bool[Enum.GetNames (typeof(FilterPage)).Length];
-        private readonly bool[] m_multiSame = new bool[Enum.GetNames (typeof(FilterPage)).Length];
-        private readonly bool[] m_multiDiff = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+        private bool[] m_singleValue = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+        private bool[] m_multiSame = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+        private bool[] m_multiDiff = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+        /// <summary>
+        /// The regularity that the cached flags were worked out for.
+        /// </summary>
+        private AssignerRegularity m_checkedRegularity;
         /// <summary>
         /// Cleared by RaiseFilterChanged after every change and set from addPath at the end of
         /// SetFilterToConform. While it is true and no check is forced, SetFilterToConform skips
@@ -1437,6 +1442,9 @@ namespace PRIRORA.AudioServer.CueAutomation
             m_sparseEventArgsForSerialising = null;
 
             m_lock = new Object ();
+            m_singleValue = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+            m_multiSame = new bool[Enum.GetNames (typeof(FilterPage)).Length];
+            m_multiDiff = new bool[Enum.GetNames (typeof(FilterPage)).Length];
             this.InitialiseFilter ();
             }
 
@@ -1570,9 +1578,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                         s_trace.TraceEvent (TraceEventType.Error, 0, $"SetFilterToConform: No {(FilterPage)page} filter found for regularity: {args.Regularity}");
                         return false;
                         }
-                    // The classification is worked out again only when forced or after a change.
+                    // The classification is worked out again only when forced, after a change or for
+                    // another regularity.
                     // Otherwise the flags from the previous call are used.
-                    if (forceCheck || !m_filterChecked)
+                    if (forceCheck || !m_filterChecked || m_checkedRegularity != args.Regularity)
                         {
                         Boolean sectionIsSame = false;
                         m_singleValue[(Int32)page] = false;
@@ -1701,9 +1710,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                     }
                 }
             // After an add, the classification is marked as done, so the next call without
-            // forceCheck and without an intervening change reuses it. After a removal, the next
-            // call scans again.
+            // forceCheck, without an intervening change and for the same regularity reuses it. After
+            // a removal, the next call scans again.
             m_filterChecked = addPath;
+            m_checkedRegularity = args.Regularity;
             return returnValue;
             }
         }
