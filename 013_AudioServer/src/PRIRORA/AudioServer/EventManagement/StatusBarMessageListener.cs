@@ -26,6 +26,7 @@ namespace PRIRORA.AudioServer.EventManagement
          /// the last one ends.
          /// </summary>
          private static int activeMessages;
+         private static readonly object ledLock = new object();
          private readonly AssignerFunction statusAssignerFunction;
 
          public ToolbarService(FunctionId assignerFunctionId, AssignerFunction statusAssignerFunction)
@@ -53,23 +54,27 @@ namespace PRIRORA.AudioServer.EventManagement
             try
             {
                ThreadManager.AddAndSetDebugName("PulseStatusMessageOutput");
-               // The zero check and the increment are separate steps, so two pulses that start
-               // together can both send On. Repeating On is harmless.
-               if (activeMessages == 0)
+               // The zero check, the send and the increment run under one lock, so they cannot
+               // interleave with another pulse turning the LED off.
+               lock (ledLock)
                {
-                  statusAssignerFunction.SendToDisplays(LedValueEventArgs.On);
+                  if (activeMessages == 0)
+                  {
+                     statusAssignerFunction.SendToDisplays(LedValueEventArgs.On);
+                  }
+                  Interlocked.Increment(ref activeMessages);
                }
-               Interlocked.Increment(ref activeMessages);
 
                // Leave it on while further pulses are being sent
                Thread.Sleep(100);
-               Interlocked.Decrement(ref activeMessages);
-
-               // Only the thread that brings the count back to zero turns the LED off. If a new
-               // pulse starts in between, the LED stays lit.
-               if (activeMessages == 0) // No more messages since we last reset
+               lock (ledLock)
                {
-                  statusAssignerFunction.SendToDisplays(LedValueEventArgs.Off);
+                  // Only the thread that brings the count back to zero turns the LED off. If a new
+                  // pulse starts in between, the LED stays lit.
+                  if (Interlocked.Decrement(ref activeMessages) == 0) // No more messages since we last reset
+                  {
+                     statusAssignerFunction.SendToDisplays(LedValueEventArgs.Off);
+                  }
                }
             }
             catch (Exception ex)
