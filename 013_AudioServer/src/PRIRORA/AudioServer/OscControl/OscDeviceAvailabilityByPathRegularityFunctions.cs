@@ -119,6 +119,11 @@ namespace PRIRORA.AudioServer.OscControl
                 {
                     x850Regulars.Remove(regular);
 
+                    if (this.deviceIndexByRegular.Remove(regular))
+                    {
+                        changed = true;
+                    }
+
                     // X850 stays excluded until the last regular holding one is released.
                     if (!x850Regulars.Any())
                     {
@@ -164,12 +169,12 @@ namespace PRIRORA.AudioServer.OscControl
 
         private void OnOscDeviceRegistered(object sender, EventArgs e)
         {
-            foreach (var item in availableDeviceIndicesFunctions)
+            lock (syncRoot)
             {
-                var deviceIndices = GetAvailableDeviceIndices(item.Key);
-
-                item.Value.ForEach(
-                    function => function.SendValue(deviceIndices));
+                foreach (var item in availableDeviceIndicesFunctions)
+                {
+                    SendAvailableDeviceIndices(item.Key);
+                }
             }
         }
 
@@ -183,13 +188,15 @@ namespace PRIRORA.AudioServer.OscControl
 
             lock (syncRoot)
             {
-                // Only the lookup is locked; the set is then read outside the lock while the
-                // device settings are queried.
+                // The set is copied under the lock; the copy is then read outside the lock while
+                // the device settings are queried.
                 if (!excludedDeviceTypes.TryGetValue(regularity, out excludedTypes))
                 {
                     PriroraAssert.Fail($"Invalid AssignerRegularity: there are no valid device types for {regularity}");
                     return null;
                 }
+
+                excludedTypes = new HashSet<OscDeviceType>(excludedTypes);
             }
 
             return
