@@ -48,12 +48,12 @@ namespace PRIRORA.AudioServer.Presets
 
 		internal void AddRootlessMappingPair(string originalPath, string targetPath)
 		{
-			// When the dictionary was null the first pair is stored with its roots, unlike later
-			// pairs, which are stored rootless.
+			// When the dictionary was null the first pair is stored rootless, like later
+			// pairs.
 			if (m_convertedFileMappings == null)
 			{
 				m_convertedFileMappings = new Dictionary<string, string>
-					{ { originalPath, targetPath } };
+					{ { RemovePathRoot(originalPath), RemovePathRoot(targetPath) } };
 			}
 			else
 			{
