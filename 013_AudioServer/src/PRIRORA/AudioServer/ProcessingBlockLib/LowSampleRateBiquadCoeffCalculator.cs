@@ -328,10 +328,10 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
                 var c1 = g124gc4 * k2 * k2 - 2 * k1 * (g124gG01 - Math.Sqrt(g124g04 * g124gc4));
                 var c2 = 2 * k1 * (gBgG01 - Math.Sqrt(gBg04 * gBgc4));
 
-                // A negative sum here makes the square root NaN, which flows into the returned
-                // coefficients.
+                // A negative sum here makes the square root NaN, so the refit is rejected as null.
                 var k11 = Math.Sqrt((c1 + c2) / gBg4);
                 var k3 = Math.Sqrt((gB4 * c1 + g124 * c2) / gBg4);
+                if (double.IsNaN(k11) || double.IsNaN(k3)) { return null; }
 
                 var a0 = Gain1 + Gain0 * k1 + k3;
                 var a1 = -2 * (Gain1 - Gain0 * k1);
