@@ -40,8 +40,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
 			/// <summary>
 			/// Kept only for diagnostics in Show and is not serialized. It copies the owner's
-			/// UncheckControl, which reads a static value shared by every instance, namely the id
-			/// of the most recently constructed group.
+			/// UncheckControl, which is the id assigned to that group when it was constructed.
 			/// </summary>
 			private int m_ownerInstanceId;
 			/// <summary>
@@ -573,6 +572,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 		private readonly int m_blocksPerElement;
 		private static int s_instanceCount;
 		private static int s_lastInstanceId;
+		private readonly int m_instanceId;
 
 		private BitmapSettings m_master;
 
@@ -594,7 +594,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 			m_slaves = new List<BitmapSettings>(slaves);
 
 			// Both statics are shared by all instances and updated without a lock.
-			s_lastInstanceId = ++s_instanceCount;
+			s_lastInstanceId = m_instanceId = ++s_instanceCount;
 			foreach (var slave in m_slaves)
 			{
 				slave.SetGroupingMaster(master, false, false);
@@ -652,7 +652,7 @@ namespace PRIRORA.AudioServer.ProcessingBlockLib
 
 		public int UncheckControl
 		{
-			get { return s_lastInstanceId; }
+			get { return m_instanceId; }
 		}
 
 		/// <summary>
