@@ -708,9 +708,9 @@ namespace PRIRORA.AudioServer.ProductionAutomation
 
         void IHandlesNetworkStreamPacket.ProcessPacket(int messageLength, GetByte getByte)
         {
-            // Ack and Nack frames are shorter than 6 bytes, so they are logged and dropped here
-            // and never reach rxQueue.
-            if (messageLength < kMinMessageLength)
+            // Command frames shorter than 6 bytes are logged and dropped here; Ack and Nack
+            // frames are queued like any other message.
+            if (messageLength <= 0 || (messageLength < kMinMessageLength && getByte(0) == kMessageStart))
             {
                 rxTrace.TraceEvent(TraceEventType.Error, 0, "ProcessPacket called with invalid message length {0}", messageLength);
             }
