@@ -760,13 +760,13 @@ namespace PRIRORA.AudioServer.SectionLib.ProcessingSectionLib
 				return;
 			}
 
-			if (m_MeterFormatBehaviour == MeterFormatBehaviour.SlaveMeter)
+			if (m_MeterFormatBehaviour == MeterFormatBehaviour.SlaveMeter || m_MeterFormatBehaviour == MeterFormatBehaviour.StandaloneMeter)
 			{
 				UpdateMeterSourceInfo(this, EventArgs.Empty);
 				return;
 			}
 
-			// Standalone meters have no group source to refresh, so this only logs.
+			// Any other format behaviour has no source to refresh, so this only logs.
 			Tracer.TraceEvent(TraceEventType.Error, 0,
 				"UpdateMeterSourceInfo called with unsupported format behaviour {0}", m_MeterFormatBehaviour);
 		}
