@@ -26,6 +26,7 @@ namespace PRIRORA.AudioServer.Settings
         private static readonly TimeSpan ReCheckTime = TimeSpan.FromSeconds(5);
 
         private Timer _reCheckTimer;
+        private object _reCheckToken;
         private bool _requestedAndActualDiffer;
         private eFrameRate _requestedFrameRate;
         private eFrameRate _actualFrameRate;
@@ -180,7 +181,8 @@ namespace PRIRORA.AudioServer.Settings
             _reCheckTimer?.Dispose();
 
             // A period of zero makes the timer one-shot: it fires once, five seconds from now.
-            _reCheckTimer = new Timer(CompareActualAndRequested, null, ReCheckTime, TimeSpan.Zero);
+            _reCheckToken = new object();
+            _reCheckTimer = new Timer(CompareActualAndRequested, _reCheckToken, ReCheckTime, TimeSpan.Zero);
         }
 
         private void CompareActualAndRequested(object dummy)
@@ -208,8 +210,14 @@ namespace PRIRORA.AudioServer.Settings
             }
             finally
             {
-                _reCheckTimer?.Dispose();
-                _reCheckTimer = null;
+                lock (_lock)
+                {
+                    if (dummy == _reCheckToken)
+                    {
+                        _reCheckTimer?.Dispose();
+                        _reCheckTimer = null;
+                    }
+                }
                 ThreadManager.ClearDebugName();
             }
         }
