@@ -22,8 +22,12 @@ namespace PRIRORA.AudioServer.SystemTime.AssignerFunctions
 			// subscriptions - the function subscribes to this because we need to update our legend, not because of the
 			//   display.  The system time manager then subscribes to tell us when a new time comes in.
 			// First, unsubscribe - in case the hardware came back up and the manager had already started sending current times
-			SystemTimeManager.TheInstance.TimeDateChanged -= OnTimeDateChanged;
+			if (null != subscribedInstance)
+			{
+				SystemTimeManager.TheInstance.TimeDateChanged -= subscribedInstance.OnTimeDateChanged;
+			}
 			SystemTimeManager.TheInstance.TimeDateChanged += OnTimeDateChanged;
+			subscribedInstance = this;
 		}
 
 		/// <summary>
@@ -49,5 +53,7 @@ namespace PRIRORA.AudioServer.SystemTime.AssignerFunctions
 		}
 
 		private static readonly string[] legends = { "Time", "Master Time" };
+
+		private static CurrentTimeFunction subscribedInstance;
 	}
 }
