@@ -23,9 +23,9 @@ namespace AudioServer.Common {
             PriroraAssert.Assert(feedPointFunction != null);
             feedPointSource = feedPointFunction as MenuManager;
 
-            // With only one valid feed point there is nothing to choose, so input is always
-            // accepted; with several, input validity is conditional.
-            SetInputValidity(feedPointSource.ValidFeedPoints.Count > 1 ? InputValidity.Conditional : InputValidity.Always, noExceptions: true);
+            // With only one valid feed point there is nothing to choose, so input validity is
+            // conditional; with several, input is always accepted.
+            SetInputValidity(feedPointSource.ValidFeedPoints.Count > 1 ? InputValidity.Always : InputValidity.Conditional, noExceptions: true);
         }
 
         /// <summary>
