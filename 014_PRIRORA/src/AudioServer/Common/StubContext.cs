@@ -31,7 +31,7 @@ namespace AudioServer.Common
         return;
       }
 
-      (sender.GenericGrouping as StubContext).MasterChangesCompleted?.Invoke(this, EventArgs.Empty);
+      (sender.GenericGrouping as StubContext)?.MasterChangesCompleted?.Invoke(this, EventArgs.Empty);
     }
 
     protected override void MasterAdded(GenericFunction newMaster, bool moreMasterChangesToFollow = false)
