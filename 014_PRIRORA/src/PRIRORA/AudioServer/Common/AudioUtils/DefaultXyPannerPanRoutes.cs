@@ -21,6 +21,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
         private readonly Dictionary<SourceDestFormatPair, IReadOnlyList<int>> m_routesDictionary =
             new Dictionary<SourceDestFormatPair, IReadOnlyList<int>>();
         private readonly object m_routesLock = new object();
+        private int m_routesGeneration;
 
         public DefaultXyPannerPanRoutes()
         {
@@ -74,8 +75,10 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
             var fmtPair = new SourceDestFormatPair(sourceFormat, destFormat);
 
             IReadOnlyList<int> result;
+            int generation;
             lock (m_routesLock)
             {
+                generation = m_routesGeneration;
                 // The lock is released while routes are calculated. Two threads may both calculate
                 // the same pair; the last one to write wins, and both results are equal.
                 m_routesDictionary.TryGetValue(fmtPair, out result);
@@ -87,7 +90,10 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 result = CalculateRoutes(sourceFormat, destFormat);
                 lock(m_routesLock)
                 {
-                    m_routesDictionary[fmtPair] = result;
+                    if (generation == m_routesGeneration)
+                    {
+                        m_routesDictionary[fmtPair] = result;
+                    }
                 }
             }
 
@@ -147,14 +153,13 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                             // first on the z-axis, then the y-axis, then the x-axis
                             var currentDelta = Math.Abs(sourceComponent.ZPos - destComponent.ZPos);
                             var bestDelta = Math.Abs(bestSourceComponent.ZPos - destComponent.ZPos);
-                            // A lower-priority axis is checked only when this axis does not
-                            // already favour the current source. A closer best on Z does not stop
-                            // a closer Y from replacing it.
+                            // A lower-priority axis is checked only when this axis ties.
+                            // A closer best on Z stops a closer Y from replacing it.
                             if (!currentDelta.ApproximatelyEquals(bestDelta) && (currentDelta < bestDelta))
                             {
                                 replaceBest = true;
                             }
-                            if (!replaceBest)
+                            if (!replaceBest && currentDelta.ApproximatelyEquals(bestDelta))
                             {
                                 currentDelta = Math.Abs(sourceComponent.YPos - destComponent.YPos);
                                 bestDelta = Math.Abs(bestSourceComponent.YPos - destComponent.YPos);
@@ -163,7 +168,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                                     replaceBest = true;
                                 }
                             }
-                            if (!replaceBest)
+                            if (!replaceBest && currentDelta.ApproximatelyEquals(bestDelta))
                             {
                                 currentDelta = Math.Abs(sourceComponent.XPos - destComponent.XPos);
                                 bestDelta = Math.Abs(bestSourceComponent.XPos - destComponent.XPos);
@@ -201,6 +206,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
             lock(m_routesLock)
             {
                 m_routesDictionary.Clear();
+                m_routesGeneration++;
             }
         }
     }
