@@ -12,7 +12,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
     /// Panner is instantiated on first call to pan gain: panner is loaded with its own
     /// XyPannerFolddownParams
     /// </summary>
-    public class FixedFolddownDefaultXyPanner : Singleton<DefaultFolddownDefaultXyPanner>, IDefaultXyPanner
+    public class FixedFolddownDefaultXyPanner : Singleton<FixedFolddownDefaultXyPanner>, IDefaultXyPanner
     {
         private readonly DefaultXyPannerLogic m_defaultXyPannerLogic;
 
