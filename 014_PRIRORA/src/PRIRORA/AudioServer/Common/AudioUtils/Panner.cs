@@ -196,9 +196,9 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         this.XyPannerFolddownParams.FolddownParamsChanged -= this.HandlePannerFolddownParamsChange;
                     }
                     this.XyPannerFolddownParams = newFolddownParams;
-                    // Passing null when it differs from the current value throws here after the
-                    // field has already changed.
-                    newFolddownParams.FolddownParamsChanged += this.HandlePannerFolddownParamsChange;
+                    // Passing null detaches the old handler and attaches no new one.
+                    if (newFolddownParams != null)
+                        newFolddownParams.FolddownParamsChanged += this.HandlePannerFolddownParamsChange;
                 }
             }
 
