@@ -608,9 +608,11 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
       /// </summary>
       public int NumSlotsAfterAndIncludingRegularity(NetTypes.AssignerRegularity regularity)
       {
-        // This asks for the slot of the regularity's minimum regular, not its configured first
-        // regular.
-        var regIndex = GetAddressSlot(regularity, NetTypes.AssignerRegularityHelper.Min(regularity));
+        // This asks for the slot of the regularity's configured first regular, falling back to its
+        // minimum regular.
+        var regIndex = GetAddressSlot(regularity, firstRegulars.ContainsKey(regularity)
+          ? firstRegulars[regularity]
+          : NetTypes.AssignerRegularityHelper.Min(regularity));
         // Example: FirstSlot 10, a total of 13 slots, and Global starting at 22. The result is 13
         // - (22 - 10) = 1. A null slot gives 0.
         return regIndex == null ?
