@@ -381,7 +381,7 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                         else if (gainAngle >= 45)
                             effectiveGainAngle = maxAngle;
                         else if (gainAngle > -45)
-                            effectiveGainAngle = gainAngle * (maxAngle - minAngle) / 90;
+                            effectiveGainAngle = minAngle + (gainAngle + 45) * (maxAngle - minAngle) / 90;
                         else if (gainAngle >= -180 + 45)
                             effectiveGainAngle = minAngle;
                         else
