@@ -77,5 +77,50 @@ namespace PRIRORA.Tests.AudioServer
                     s_theAssigner.SetValue(null, assignerBefore);
             }
         }
+
+        [Fact]
+        public void A_control_path_that_gives_back_its_sigma_while_another_holds_one_can_take_it_again()
+        {
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            }
+            Assert.True(global::PRIRORA.Tests.OscControl.OscControlTests.s_initialised.Value);
+            OscDeviceSettingsManager.Instance.BuildOscDevicesSettingsFromData(null);
+            object assignerBefore = s_theAssigner.GetValue(null);
+            var registeredBefore = (Delegate)s_registered.GetValue(OscDevices.Instance);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var availability = new OscDeviceAvailabilityByPathRegularityFunctions();
+                List<int> offered = null;
+                var display = new EventAssignerControl("AvailableOscDeviceIndicesDisplay", AssignerRegularity.PerOscControlPath, 1, 0);
+                display.DisplayChanged += (sender, e) => offered = new List<int>(((IntListValueEventArgs)e).IntListValue);
+                Assigner.TheAssigner.AssignById(display, new FunctionId("AvailableOscDeviceIndices", AssignerRegularity.PerOscControlPath, 1, 0));
+
+                // Control paths 1 and 2 take a Sigma; path 1 gives its one back while path 2 keeps its own.
+                availability.DeviceAssignedToOscControlPath(1, OscDeviceType.Sigma, 1);
+                Assert.Equal(new[] { 1, 2, 3, 5, 4 }, offered);
+                availability.DeviceAssignedToOscControlPath(2, OscDeviceType.Sigma, 1);
+                availability.DeviceUnassignedFromOscControlPath(1, OscDeviceType.Sigma, 1);
+                Assert.Equal(new[] { 2, 3, 5, 4 }, offered);
+
+                // Path 2 gives its Sigma back too, and path 1 takes one again.
+                availability.DeviceUnassignedFromOscControlPath(2, OscDeviceType.Sigma, 1);
+                availability.DeviceAssignedToOscControlPath(1, OscDeviceType.Sigma, 1);
+                Assert.Equal(new[] { 1, 2, 3, 5, 4 }, offered);
+            }
+            finally
+            {
+                s_registered.SetValue(OscDevices.Instance, registeredBefore);
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
     }
 }
