@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using PRIRORA.AssignerLib;
+using PRIRORA.AudioServer.NetworkSerialStreaming;
 using PRIRORA.AudioServer.ProductionAutomation;
 using PRIRORA.GenericFunctionLib;
 using PRIRORA.NetworkTypes;
@@ -147,6 +150,24 @@ namespace PRIRORA.Tests.AudioServer
                 Assert.Equal(new byte[] { 0x04 }, Read(client, 1));
                 Assert.Equal(Frame(0x8000, 0x00, 0x05, 0x00, 0x00), Read(client, 10));
             }
+        }
+
+        [Fact]
+        public void AckAndNackFramesAreQueuedForTheCommsLoop()
+        {
+            // A NetworkStream without its link and comms thread, holding only its received queue.
+            Type streamType = typeof(ProdAutoSystem).Assembly.GetType("PRIRORA.AudioServer.ProductionAutomation.NetworkStream");
+            object stream = FormatterServices.GetUninitializedObject(streamType);
+            FieldInfo queueField = streamType.GetField("rxQueue", BindingFlags.NonPublic | BindingFlags.Instance);
+            queueField.SetValue(stream, Activator.CreateInstance(queueField.FieldType));
+            streamType.GetField("rxLock", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stream, new object());
+
+            byte[] ack = { 0x04 };
+            byte[] nack = { 0x05, 0x02 };
+            ((IHandlesNetworkStreamPacket)stream).ProcessPacket(ack.Length, i => ack[i]);
+            ((IHandlesNetworkStreamPacket)stream).ProcessPacket(nack.Length, i => nack[i]);
+
+            Assert.Equal(2, ((ICollection)queueField.GetValue(stream)).Count);
         }
     }
 }
