@@ -64,7 +64,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         // While the hold-off is running, nothing is taken. The pending flag and
                         // items stay queued and are picked up on a later pass once the hold-off
                         // has passed.
-                        if (Environment.TickCount >= m_displayHoldOffUntil)
+                        if (unchecked((int)(Environment.TickCount - m_displayHoldOffUntil)) >= 0)
                         {
                             // The pending flag and item set are taken and reset under the lock.
                             // The old set is handed off and a fresh one put in its place, so
@@ -651,7 +651,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                         return;
                     }
 
-                    if (args.ColumnIndex <= Options.NumberOutputActions)
+                    if (args.ColumnIndex >= 1 && args.ColumnIndex <= Options.NumberOutputActions)
                     {
                         BypassOutputActions[args.ColumnIndex - 1] = args.Skip;
                         RequestUpdateDisplays(ItemsToUpdate.BypassOutputActions);
