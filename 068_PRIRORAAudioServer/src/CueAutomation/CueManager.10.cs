@@ -284,7 +284,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             Cue currentCue = FindCueByUniqueId(PreviewActiveCueId);
 
             // If the originally active cue no longer exists, the fallback below fires the first
-            // cue in the list, which needs the list to be non-empty.
+            // cue in the list, when the list holds one.
             if (currentCue != null)
             {
                 if (IncomingPreviewChangesSnapshot != null)
@@ -331,7 +331,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                 StatusBar.SendMessage(new ErrorMsgEventArgs("Failed to find current cue to fire on project load.", MsgAssignerArgs.StatusMessageDuration.Short));
 
                 CueFireStats = new CueFireStats() { FireStart = Environment.TickCount };
-                RequestFireCue(m_cueList[0].UniqueId, "Preview ReLoad (failed to find cue to fire)", true, FireMode.InstantFire);
+                if (m_cueList.Count > 0)
+                {
+                    RequestFireCue(m_cueList[0].UniqueId, "Preview ReLoad (failed to find cue to fire)", true, FireMode.InstantFire);
+                }
             }
 
             //
