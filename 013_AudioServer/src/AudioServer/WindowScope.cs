@@ -1280,10 +1280,12 @@ namespace AudioServer
 
         void ShowCmd()
         {
-            // This walks the list without taking snapshottablesLock.
-            foreach( ISnapshottable s in snapshottables )
+            using( snapshottablesLock.Read() )
             {
-                Console.WriteLine( "{0}", s );
+                foreach( ISnapshottable s in snapshottables )
+                {
+                    Console.WriteLine( "{0}", s );
+                }
             }
         }
 
