@@ -896,9 +896,12 @@ namespace PRIRORA.AudioServer.Snapshots
 
         private void ShowCmd()
         {
-            foreach (var thing in m_snapshottableThings)
+            using (var _ = m_snapshottableLock.Read())
             {
-                Console.WriteLine("{0}", thing);
+                foreach (var thing in m_snapshottableThings)
+                {
+                    Console.WriteLine("{0}", thing);
+                }
             }
         }
 
