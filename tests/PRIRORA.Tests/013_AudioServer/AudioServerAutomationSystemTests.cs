@@ -88,5 +88,47 @@ namespace PRIRORA.Tests.AudioServer
                 ProcessUtil.SetSoftwarePlatform(platform);
             }
         }
+
+        [Fact]
+        public void AnOverwriteMergeResumingPendingDataAfterAReleaseKeepsEveryLaterFrameInPlace()
+        {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var assembly = typeof(global::AudioServer.MonitorSectionFormatCategory).Assembly;
+            var packetType = assembly.GetType("AudioServer.AutoPacket", true);
+            var tokenType = assembly.GetType("AudioServer.OptionsToken", true);
+            var entryType = tokenType.GetNestedType("FileTree");
+            var combinerType = assembly.GetType("AudioServer.MixDataCombiner", true);
+
+            // Pending data holds the value f at every frame f from 0 to 19.
+            var values = new ValueEventArgs[20];
+            for (int frame = 0; frame < values.Length; frame++)
+                values[frame] = new RealValueEventArgs(frame);
+            object pending = Activator.CreateInstance(packetType, 0, values);
+            // The pass writes 100 at frame 5 and is released at frame 8, so the pending data shows again after it.
+            var chunk = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(entryType));
+            chunk.Add(Activator.CreateInstance(entryType, 5, new RealValueEventArgs(100)));
+            chunk.Add(Activator.CreateInstance(entryType, 8, new AutomationReleaseValueEventArgs()));
+            var chunks = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(chunk.GetType()));
+            chunks.Add(chunk);
+            object pass = Activator.CreateInstance(tokenType, Any, null, new object[] { null, chunks, null }, null);
+
+            object combiner = Activator.CreateInstance(combinerType, true);
+            object merged = combinerType.GetMethod("MergeOverwrite", Any).Invoke(combiner, new object[] { pending, pass, 15, false });
+
+            // Frames 9 on take the pending data again, each at its own frame, and the list still ends at frame 19.
+            var byFrame = new Dictionary<int, double>();
+            int end = -1;
+            for (object packet = merged; packet != null; packet = packetType.GetProperty("NextPacket").GetValue(packet))
+            {
+                int start = (int)packetType.GetProperty("StartFrameCount").GetValue(packet);
+                var packetValues = (IList<ValueEventArgs>)packetType.GetProperty("Values").GetValue(packet);
+                for (int i = 0; i < packetValues.Count; i++)
+                    byFrame[start + i] = ((RealValueEventArgs)packetValues[i]).RealValue;
+                end = (int)packetType.GetProperty("EndFrameCount").GetValue(packet);
+            }
+            Assert.Equal(19, end);
+            foreach (int frame in new[] { 9, 15, 19 })
+                Assert.Equal(frame, byFrame[frame]);
+        }
     }
 }
