@@ -313,11 +313,15 @@ namespace AudioServer
             List<Path> slaves;
             lock (this.syncObject)
             {
-                // The returned list is the stored one when the master exists, so callers that
-                // change it change the map outside the lock.
+                // The returned list is a copy of the stored one, taken under the lock, so callers
+                // can read it outside the lock.
                 if (!this.vcaPaths.TryGetValue(masterPath, out slaves))
                 {
                     slaves = new List<Path>();
+                }
+                else
+                {
+                    slaves = new List<Path>(slaves);
                 }
             }
 
