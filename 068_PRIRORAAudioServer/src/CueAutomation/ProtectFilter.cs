@@ -86,11 +86,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                     foreach (var nxtLinkedPath in PathLinker.GetAllLinkedPaths(originId, s_pathStoreProvider.FindPath(Regularity, Regular), true, Options.Options.AppliesLinksRecursively))
                     {
                         s_trace.TraceEvent(TraceEventType.Information, 0,  "Global Input: Found linked path {0} {1}", nxtLinkedPath.Regularity, nxtLinkedPath.Regular);
-                        // Linked paths are compared on Enabled, which also counts partial
-                        // protection, but are toggled on full protection. A linked path that is
-                        // only partially protected is therefore skipped when full protection turns
-                        // on.
-                        if (m_filter.Enabled(nxtLinkedPath.Regularity, nxtLinkedPath.Regular) != newProtectEnabledState)
+                        // Linked paths are compared and toggled on full protection, so partial
+                        // protection alone neither skips nor toggles one.
+                        if (m_filter.FullProtectEnabled(nxtLinkedPath.Regularity, nxtLinkedPath.Regular) != newProtectEnabledState)
                         {
                             s_trace.TraceEvent(TraceEventType.Information, 0,  "Global Input: Toggle state for linked path {0} {1}", nxtLinkedPath.Regularity, nxtLinkedPath.Regular);
                             m_filter.ToggleEnabledState(nxtLinkedPath.Regularity, nxtLinkedPath.Regular);
