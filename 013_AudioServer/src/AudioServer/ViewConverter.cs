@@ -86,6 +86,7 @@ namespace AudioServer
 			// Whenever samples per meter value change, the bounds and the scroll step are
 			// recomputed.
 			nodeLength.nextManagerAndcurrentKeywords += this.TestOutline;
+			this.currentGeneratorAndcurrentKeywords = this.activeAddress.AllocateServer(ViewConverter.captionPositionAndcurrentKeywords);
 
 			this.HideFunction();
 		}
