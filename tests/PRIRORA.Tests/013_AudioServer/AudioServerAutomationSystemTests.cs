@@ -130,5 +130,21 @@ namespace PRIRORA.Tests.AudioServer
             foreach (int frame in new[] { 9, 15, 19 })
                 Assert.Equal(frame, byFrame[frame]);
         }
+
+        [Fact]
+        public void PendingDataHolderListsEachRecordedValueOnceAfterItsFirstChunkFills()
+        {
+            // The holder's first chunk takes 10 values, so 12 values fill it and start a second one.
+            Type holderType = typeof(AutomationSystem).Assembly.GetType("AudioServer.OptionsToken", true);
+            object holder = Activator.CreateInstance(holderType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { null }, null);
+            MethodInfo record = holderType.GetMethod("ReplacePage");
+            for (int frame = 1; frame <= 12; frame++)
+                record.Invoke(holder, new object[] { new RealValueEventArgs(frame), frame });
+
+            var frames = new List<int>();
+            foreach (object entry in (System.Collections.IEnumerable)holderType.GetMethod("BatchBuildEmulator").Invoke(holder, null))
+                frames.Add((int)entry.GetType().GetProperty("FrameCount").GetValue(entry));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, frames);
+        }
     }
 }
