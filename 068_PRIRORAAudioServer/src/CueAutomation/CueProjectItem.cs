@@ -536,7 +536,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         {
             // Returns null rather than an empty list when nothing was injected, including before
             // any Load.
-            if (m_incomingCueMementoList == null || m_incomingCueMementoList.FindAll(p => p != null).Count == 0)
+            if (m_loadedCueList == null && (m_incomingCueMementoList == null || m_incomingCueMementoList.FindAll(p => p != null).Count == 0))
             {
                 s_trace.TraceError("Cues: No Cues loaded!");
                 return null;
