@@ -89,8 +89,8 @@ namespace AudioServer
             // Perform static mappings
             new LatchToMomentarySwitch("TransientShaperSolo", Regularity, Regular, 0, "TransientShaperMomentarySolo", true);
 
-            // The subscription is never removed here, so the settings viewer keeps this block
-            // alive for as long as it holds the event.
+            // The subscription is removed when the DSP block is destroyed, so the settings viewer
+            // keeps this block alive only until then.
             SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += this.OnSampleRateChanged;
 
         }
@@ -107,6 +107,8 @@ namespace AudioServer
                 // The allocated process comes from the shared store and must be handed back
                 // through Free in OnDspDestroy.
                 this.TransientShaperProcess = PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TransientShapers.Allocate();
+                SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged -= this.OnSampleRateChanged;
+                SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged += this.OnSampleRateChanged;
             }
         }
 
@@ -120,6 +122,7 @@ namespace AudioServer
                     PRIRORA.AudioServer.AudioUtilsLib.DspEngine.AddCommand.TransientShapers.Free(this.TransientShaperProcess);
                     this.TransientShaperProcess = null;
                 }
+                SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.ValueChanged -= this.OnSampleRateChanged;
             }
         }
         #endregion
