@@ -212,7 +212,8 @@ namespace PRIRORA.AudioEngineLib {
             && CheckFloat(connection, 729, "comp HPF freqW0", (float)m_HpfFreqW0)
             && CheckFloat(connection, 731, "comp LPF freqW0", (float)m_LpfFreqW0)
             && CheckUInt(connection, 733, "comp sidechain write group", m_sidechainWriteGroup)
-            && CheckUInt(connection, 735, "comp sidechain read group", m_sidechainReadGroup);
+            && CheckUInt(connection, 735, "comp sidechain read group", m_sidechainReadGroup)
+            && CheckFloat(connection, 737, "comp knee", (float)m_knee);
         }
 
         private bool m_inState;
