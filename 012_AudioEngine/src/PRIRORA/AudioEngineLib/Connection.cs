@@ -369,7 +369,10 @@ namespace PRIRORA.AudioEngineLib
             if (sent)
             {
                 // Counted once per message, not once per network.
-                DiagCounters.NumMessagesSent += 1;
+                lock (_txMessageCounterLock)
+                {
+                    DiagCounters.NumMessagesSent += 1;
+                }
             }
             return sent;
         }
@@ -410,13 +413,13 @@ namespace PRIRORA.AudioEngineLib
                         return null;
                     }
                     Trace.TraceEvent(TraceEventType.Error, 0, DisplayName + "SendMessageWaitReply timed out waiting for message code: " + expectedMsgId);
-                    // No wait is pending any more: a later reply goes to the handlers, and one that
-                    // raced the timeout is released, so the next request does not take it.
-                    _lastMessagePublished = 0;
-                    if (_receivedReplySignal.WaitOne(0))
-                    {
-                        ConnectionConverter.HideTreeNode(_lastMessageReceived);
-                    }
+                }
+                // No wait is pending any more: a later reply goes to the handlers, and one that
+                // raced the timeout is released, so the next request does not take it.
+                _lastMessagePublished = 0;
+                if (_receivedReplySignal.WaitOne(0))
+                {
+                    ConnectionConverter.HideTreeNode(_lastMessageReceived);
                 }
             }
             return null;
