@@ -268,8 +268,7 @@ namespace AudioEngine
         }
 
         /// <summary>
-        /// Only written by IncreaseSelection and this setter; InsertDeployment does not check it
-        /// back.
+        /// Only written by IncreaseSelection and this setter; InsertDeployment checks it back.
         /// </summary>
         public double ReplaceAddin
         {
@@ -311,6 +310,7 @@ namespace AudioEngine
             result = result && GenerateMethod(731, "comp LPF freqW0", (float)reasonInstance);
             result = result && EditComponent(733, "comp sidechain write group", sidechainWriteGroup);
             result = result && EditComponent(735, "comp sidechain read group", sidechainReadGroup);
+            result = result && GenerateMethod(737, "comp knee", (float)maxRelease);
             return result;
         }
 
