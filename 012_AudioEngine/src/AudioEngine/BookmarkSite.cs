@@ -455,8 +455,9 @@ namespace AudioEngine
                         this.state = NetworkConnectionState.Disconnected;
                     }
 
-                    // tcpClient is cleared on failure so CloseTcpConnection and MyIpAddress see no
-                    // half-open client.
+                    // tcpClient is closed and cleared on failure so CloseTcpConnection and
+                    // MyIpAddress see no half-open client.
+                    this.tcpClient?.Close();
                     this.tcpClient = null;
                 }
             }
