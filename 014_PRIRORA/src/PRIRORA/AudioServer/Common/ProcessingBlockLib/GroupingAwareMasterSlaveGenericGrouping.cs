@@ -40,9 +40,8 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
                 // is the key event in terms of assessing group availability of all functions. Otherwise they end up 
                 // having to resubscribe when their own group changes. 
                 var grouping = masterFunction.GenericGrouping as GroupingAwareMasterSlaveGenericGrouping;
-                // The master's grouping must also be a GroupingAwareMasterSlaveGenericGrouping;
-                // any other type gives null here and this line throws.
-                grouping.SlaveGroupsChangedEvent?.Invoke(this, EventArgs.Empty);
+                // A master whose grouping is of another type has no such event to raise.
+                grouping?.SlaveGroupsChangedEvent?.Invoke(this, EventArgs.Empty);
             }
         }
 
