@@ -286,7 +286,7 @@ namespace AudioServer.Common
             // only for the last change of a batch.
             if (!moreMasterChangesToFollow)
             {
-                (master.GenericGrouping as WindowService).MasterChangesCompleted?.Invoke(this, EventArgs.Empty);
+                (master.GenericGrouping as WindowService)?.MasterChangesCompleted?.Invoke(this, EventArgs.Empty);
             }
         }
 
