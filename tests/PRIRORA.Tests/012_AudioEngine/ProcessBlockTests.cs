@@ -111,6 +111,25 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void AFreedBlitzerComesBackWithTheDefaultRatio()
+        {
+            var connections = new RecordingConnections();
+            ProcessStore<BlitzerProcess> store = NewStore<BlitzerProcess>(connections, 1);
+
+            BlitzerProcess blitzer = store.Allocate();
+            blitzer.Ratio = BlitzerNominalRatio.Ten;
+            store.Free(blitzer);
+            connections.Sent.Clear();
+            Assert.Same(blitzer, store.Allocate());
+
+            // The ratio follows the block number, used, in state, the route and the two groups.
+            KeyValuePair<int, byte[]> resent = connections.Sent.Last();
+            Assert.Equal(9900, resent.Key);
+            Assert.Equal((uint)BlitzerNominalRatio.One, BitConverter.ToUInt32(resent.Value, 18));
+            Assert.Equal(BlitzerNominalRatio.One, blitzer.Ratio);
+        }
+
+        [Fact]
         public void CompressorKeyFollowsTheMainInputUntilTheExternalSidechainIsUsed()
         {
             var connections = new RecordingConnections();
