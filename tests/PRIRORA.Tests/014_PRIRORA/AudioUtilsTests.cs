@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PRIRORA.AudioServer.Common.AudioUtils;
 using PRIRORA.NetworkTypes;
@@ -44,6 +45,26 @@ namespace PRIRORA.Tests.AudioServerCommon
             Assert.Equal(0, panner.GetPanningGain(stereo[1], 0), 6);
             // A leg the source does not have gets nothing.
             Assert.Equal(0, panner.GetPanningGain(stereo[0], 1));
+        }
+
+        private sealed class ChannelAddresser : GainListAddresser
+        {
+            public ChannelAddresser(int firstRegular)
+                : base(new[] { AssignerRegularity.PerChan },
+                       new Dictionary<AssignerRegularity, int> { { AssignerRegularity.PerChan, firstRegular } },
+                       new Dictionary<AssignerRegularity, int> { { AssignerRegularity.PerChan, 3 } },
+                       null, "test", 10)
+            {
+            }
+        }
+
+        [Fact]
+        public void AnAddresserCountsItsSlotsFromItsOwnFirstRegular()
+        {
+            // Three channels from two above the lowest channel regular take slots 10 to 12.
+            var addresser = new ChannelAddresser(AssignerRegularity.PerChan.Min() + 2);
+            Assert.Equal(10, addresser.GetAddressSlot(AssignerRegularity.PerChan, AssignerRegularity.PerChan.Min() + 2));
+            Assert.Equal(3, addresser.NumSlotsAfterAndIncludingRegularity(AssignerRegularity.PerChan));
         }
 
         [Fact]
