@@ -189,6 +189,8 @@ namespace AudioServer
 					yield return gainFunction;
 				if (freqFunction != null)
 					yield return freqFunction;
+				if (qFunction != null)
+					yield return qFunction;
 			}
 		}
 
