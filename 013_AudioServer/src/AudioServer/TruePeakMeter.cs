@@ -181,10 +181,10 @@ namespace AudioServer
             else
             {
                 {
-                    // The first master's format wins. The result is null when no master exists,
-                    // and FormatInfo is not checked for null on the master.
+                    // The first master's format wins. The result is null when no master exists
+                    // or that master has no format info.
                     return MasterBlocks?.Where(master => master != null)
-                        .Select(master => master.FormatInfo.GetFormat())
+                        .Select(master => master.FormatInfo?.GetFormat())
                         .FirstOrDefault();
                 }
             }
