@@ -491,13 +491,13 @@ namespace AudioServer
 
         /// <summary>
         /// Slave blocks may have no FormatInfo of their own. In that case the first master block's
-        /// format is used as the reference, or null when there is no master.
+        /// format is used as the reference, or null when there is no master or it has no format.
         /// </summary>
         private Format GetReferenceFormat()
         {
             if (this.FormatInfo == null)
             {
-                return this.masterBlocks?.Where(masterBlock => masterBlock != null).Select(masterBlock => masterBlock.FormatInfo.GetFormat()).FirstOrDefault();
+                return this.masterBlocks?.Where(masterBlock => masterBlock != null).Select(masterBlock => masterBlock.FormatInfo?.GetFormat()).FirstOrDefault();
             }
 
             return this.FormatInfo.GetFormat();
