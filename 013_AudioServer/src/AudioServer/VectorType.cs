@@ -1832,6 +1832,7 @@ namespace AudioServer
             if (i != leg)
             {
               mains[i].SetValue(BoolValueEventArgs.False, false);
+              this.dsp.SetToneToMainEnable(i, false);
             }
           }
         }
@@ -2319,8 +2320,10 @@ namespace AudioServer
     {
       ts.TraceEvent(TraceEventType.Verbose, 0, "UpdateAltFlip() called for \"{0} {1}\". State = {2}", this.Regularity, this.Regular, this.altFlip.CurrentBoolValue.BoolValue);
       this.BatchBuildContext();
-      // Flip changes the DSP flip, stereo to alt, and which output auto dim applies to.
+      // Flip changes the DSP flip, stereo to alt, the input selections, and which output auto dim
+      // applies to.
       this.UpdateStereoToAlt();
+      this.UpdateInputSelections();
       this.UpdateLevelsAndAutoDim();
     }
 
@@ -2750,12 +2753,14 @@ namespace AudioServer
         for (int i = 0; i < NumMains; ++i)
         {
           mains[i].SetValue(BoolValueEventArgs.False, false);
+          this.dsp.SetToneToMainEnable(i, false);
         }
 
         VectorFactory[] alts = ((this.alt2Active.CurrentBoolValue.BoolValue) ? this.alt2CalibrateEnables : this.alt1CalibrateEnables);
         for (int i = 0; i < NumAlts; ++i)
         {
           alts[i].SetValue(BoolValueEventArgs.False, false);
+          this.dsp.SetToneToAltEnable(i, false);
         }
       }
     }
