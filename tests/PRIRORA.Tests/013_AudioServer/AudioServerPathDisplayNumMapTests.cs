@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PRIRORA.AssignerLib;
+using PRIRORA.GenericFunctionLib;
 using PRIRORA.AudioServer.OscControl;
 using PRIRORA.NetworkTypes;
 using PRIRORA.NetworkTypes.Constants;
@@ -65,6 +66,30 @@ namespace PRIRORA.Tests.AudioServer
                 var repeated = Enumerable.Repeat(1, current.Count).ToList();
                 type.GetMethod("IncreasePlugin").Invoke(map, new object[] { repeated });
                 Assert.Equal(wanted, (IReadOnlyList<int>)type.GetProperty("Map").GetValue(map));
+            }
+            finally
+            {
+                lock (functions) { functions.Remove(id.HashU64); if (before != null) functions[id.HashU64] = before; }
+            }
+        }
+
+        [Fact]
+        public void AValueThatIsNoMapLeavesTheInitialMap()
+        {
+            var id = new FunctionId("PerVcaPathDisplayNumMap", AssignerRegularity.PerConsole, 0, 0);
+            var functions = (IDictionary)typeof(Assigner).GetField("_localFunctions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TheAssigner());
+            object before;
+            lock (functions) { before = functions[id.HashU64]; functions.Remove(id.HashU64); }
+            try
+            {
+                var type = AudioServer.GetType("AudioServer.ConditionFactory");
+                var map = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                    new object[] { AssignerRegularity.PerVca, PathDisplayNumMapConstants.MapMode.System, null }, null);
+                var initial = ((IReadOnlyList<int>)type.GetProperty("Map").GetValue(map)).ToList();
+                var function = (GenericFunction)type.GetField("_mapFunction", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(map);
+
+                function.SetValue(new RealValueEventArgs(3.0));
+                Assert.Equal(initial, (IReadOnlyList<int>)type.GetProperty("Map").GetValue(map));
             }
             finally
             {
