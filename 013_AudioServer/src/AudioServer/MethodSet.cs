@@ -222,6 +222,8 @@ namespace AudioServer
             {
               trace.TraceEvent(TraceEventType.Error, 0, "CommsThread: Exception {0}.", ex);
             }
+
+            Thread.Sleep(TxPeriodMs);
           }
         }
       }
