@@ -251,6 +251,8 @@ namespace PRIRORA.AudioServer.Common.MeterDataCollation
                 {
                     if (!s_traceThrottler.ShouldThrottle())
                         m_trace.TraceEvent(TraceEventType.Error, 0, "CommsThread: Exception {0}.", e);
+
+                    Thread.Sleep(TxSendPeriod);
                 }
             }
         }
