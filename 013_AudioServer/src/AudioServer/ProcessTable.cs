@@ -68,13 +68,14 @@ namespace AudioServer
         {
             // Validity counts only when it comes from a control, so any other source makes output
             // invalid and subclasses fall back to defaults.
+            bool stateChanged = this.OutputValid != (e.OutputValid == OutputValidity.OutputValid) || this.FunctionTouched != e.IsTouched;
             this.OutputValid = e.OutputValid == OutputValidity.OutputValid;
             this.InputValid = e.InputValid == InputValidity.InputValid;
             this.FunctionTouched = e.IsTouched;
 
             // Without a valid input the automation side still needs the current output, so a push
-            // is queued.
-            if (!this.InputValid)
+            // is queued; so is one when touch or output validity changed.
+            if (!this.InputValid || stateChanged)
             {
                 this.QueueValuePush();
             }
