@@ -45,7 +45,7 @@ namespace AudioServer
             string text;
             if (frequency < 1000)
             {
-                text = frequency.ToString();
+                text = frequency.ToString(CultureInfo.InvariantCulture);
             }
             else if (frequency % 1000 == 0)
             {
