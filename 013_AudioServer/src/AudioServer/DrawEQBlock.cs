@@ -164,7 +164,7 @@ namespace AudioServer
                 // "1k25".
                 if (bandFrequencies[i] < 1e3)
                 {
-                    labelText = bandFrequencies[i].ToString();
+                    labelText = bandFrequencies[i].ToString(CultureInfo.InvariantCulture);
                 }
                 else if ((bandFrequencies[i] % 1e3).Equals(0))
                 {
