@@ -36,9 +36,9 @@ namespace AudioServer
             MenuDesigner.ResourceProvider pathinfo;
             try
             {
-                // FirstOrDefault does not throw when nothing matches, so an unmatched routing
-                // point falls through to the read of lockCache below.
-                pathinfo = lutByRegularity[pathRegularity].FirstOrDefault(ft => ft.userDataMap == userDataMap);
+                // First throws when nothing matches, so an unmatched routing point gives the
+                // empty string below.
+                pathinfo = lutByRegularity[pathRegularity].First(ft => ft.userDataMap == userDataMap);
             }
             catch (InvalidOperationException)
             {
@@ -121,7 +121,7 @@ namespace AudioServer
                 // entry gives port 3. First throws if there is no match.
                 var portNumber = listing.DeployLine
                     .Select((t, _) => new { slave = t, index = _ })
-                    .First(ft => ft.slave.Regular == subject.DisplayNumber).index + 1;
+                    .First(ft => ft.slave.Regular == num).index + 1;
                 return DomainsManager.GetSubDomains(
                         domain.Address,
                         RoutingAssignerArgs.IoStyle.Npc,
