@@ -364,6 +364,7 @@ namespace AudioServer
 					return null;
 				}
 
+				menuSettings.regular = regular;
 				// Get PaPath for the subject
 				var quoteMemory = ProcessStack.SelectQueue.InsertTextFile(menuSettings.queryHeader.Regularity, regular);
 				if (quoteMemory == null)
@@ -414,9 +415,10 @@ namespace AudioServer
 			{
 				public RoutingSubject queryHeader;
 				public int currentKeywords;
+				public int regular;
 				internal bool BuildAssistant(ResourceTable<EditorStream, int> queryHeader)
 				{
-					return queryHeader.slave.Regular == this.queryHeader.DisplayNumber;
+					return queryHeader.slave.Regular == this.regular;
 				}
 
 				internal bool FreeCondition(Domain queryHeader)
