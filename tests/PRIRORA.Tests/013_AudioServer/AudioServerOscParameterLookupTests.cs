@@ -33,5 +33,19 @@ namespace PRIRORA.Tests.AudioServer
             Assert.Equal(0, lookup.GetMethod("SortVector").Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Delay }));
             Assert.Equal(8, lookup.GetMethod("SortVector").Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread }));
         }
+
+        [Fact]
+        public void A_parameter_without_a_travel_multiplier_gets_the_neutral_one_beside_a_stored_one()
+        {
+            Type lookup = typeof(ConsoleOscIpAddressAssignerFunction).Assembly.GetType("AudioServer.PartitionProvider");
+            lookup.GetMethod("QuoteActivity", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Delay, 4.0 });
+            var arguments = new object[] { OscDeviceType.DbSoundscape, DbSoundscapeOscProtocol.Spread, null };
+
+            object found = lookup.GetMethod("DisposeStream", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
+
+            Assert.False((bool)found);
+            Assert.Equal(1.0, arguments[2]);
+        }
     }
 }
