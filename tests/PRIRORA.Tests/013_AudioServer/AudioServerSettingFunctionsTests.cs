@@ -191,5 +191,27 @@ namespace PRIRORA.Tests.AudioServer
                 Assert.Equal(new[] { Tuple.Create(AssignerRegularity.PerChan, 7) }, received);
             });
         }
+
+        [Fact]
+        public void A_frequency_label_under_one_kilohertz_keeps_its_point_under_a_comma_culture()
+        {
+            var cultureBefore = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                OnFreshAssigner(() =>
+                {
+                    var label = Make("PathEventArgs", "T155FreqLabel", AssignerRegularity.PerConsole, 0, 0, 437.5);
+                    var cache = (Dictionary<double, TextValueEventArgs>)label.GetType()
+                        .GetField("labelCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+                    Assert.Equal("437.5", cache[437.5].TxtValue);
+                });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = cultureBefore;
+            }
+        }
     }
 }
