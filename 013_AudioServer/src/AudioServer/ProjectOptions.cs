@@ -444,10 +444,10 @@ namespace AudioServer
 
                 if (rightLeg == null)
                 {
-                    // Right falls back to index 1, or to index 2 when the LFE sits at index 1. For
+                    // Right falls back to index 1, or to index 2 when the LFE sits at index 0 or 1. For
                     // example, with the LFE at index 1 and nothing found, left is 0 and right is
                     // 2.
-                    rightLeg = lfeLegs[0] == 1 ? (uint?) 2 : 1;
+                    rightLeg = lfeLegs[0] <= 1 ? (uint?) 2 : 1;
                 }
             }
             else
