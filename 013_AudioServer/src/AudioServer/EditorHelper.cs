@@ -387,6 +387,8 @@ namespace AudioServer
                         var source = folddownSource.CurrentEnumValue.EnumValue;
                         foreach (var toComponent in format.FormatComponents)
                         {
+                            if (index >= 6)
+                                break;
                             switch (source)
                             {
                                 // Dedicated takes its gains from BuilderManager, Main and any
@@ -417,8 +419,8 @@ namespace AudioServer
                     }
 
                     // Zeroes every slot past the last component, so channels beyond the format
-                    // contribute nothing to either stereo leg. A format with more than six
-                    // components would overrun these six-element arrays in the loop above.
+                    // contribute nothing to either stereo leg. Components past the sixth have no
+                    // slot and are not written in the loop above.
                     for (; index < 6; index++)
                     {
                         toLGains[index] = 0f;
