@@ -81,6 +81,9 @@ namespace AudioServer
 
         public void ReSendCurrentValue()
         {
+            if (DeviceParameterId == null) {
+                return;
+            }
             m_CacheMessage(DeviceParameterId, OptionsManager.MeterMaxOptionVal(CurrentBoolValue.BoolValue));
         }
 
