@@ -587,6 +587,7 @@ namespace AudioServer
                     mStoredMixPasses.Clear();
             }
 
+            UnsavedProjectData = true;
             // update Read_Only_Mix_Pass_List on FADERS
             SearchVector();
         }
