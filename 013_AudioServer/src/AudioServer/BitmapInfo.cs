@@ -505,6 +505,7 @@ namespace AudioServer
 			SetMainInputTrims(kUnityGain);
 			UpdateFolddownGains();
 			ViewOptions();
+			UpdateMainDelays();
 			// AFL and PFL routes are rebuilt because the leg ordering depends on the main format.
 			UpdateAflRoutes();
 			UpdatePflRoutes();
@@ -1820,7 +1821,8 @@ namespace AudioServer
 
 		private void UpdateStereoToAlt()
 		{
-			var doFlip = altFlip.CurrentBoolValue.BoolValue;
+			FindPflPlaysToMain(out var pfl1Active, out var pfl2Active);
+			var doFlip = altFlip.CurrentBoolValue.BoolValue && (pfl1Active || pfl2Active);
 			monitorSection.SetStereoToAlt = doFlip;
 			traceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateStereoToAlt [{0}] : {1}. flip {2}", Regular, doFlip, altFlip.CurrentBoolValue.BoolValue);
 		}
