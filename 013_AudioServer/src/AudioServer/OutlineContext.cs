@@ -672,7 +672,7 @@ namespace AudioServer
                 }
             }
 
-            foreach (Block type in pathBlockOrder.Concat(hostsPerElement.Keys))
+            foreach (Block type in this.EditPlugin().Concat(hostsPerElement.Keys))
             {
                 BitmapSettings processor = this.ownerPath.GetProcessingBlock(type) as BitmapSettings;
 
