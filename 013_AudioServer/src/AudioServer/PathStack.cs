@@ -23,6 +23,7 @@ namespace AudioServer
         private HashSet<Path> sources  = new HashSet<Path>();
         private HashSet<Path> destinations  = new HashSet<Path>();
         private HashSet<Path> activeSources = new HashSet<Path>();
+        private bool reachedVisiting;
         private readonly StreamSet device;
         private static readonly SeverityTraceSource traceSource;
         private static readonly IThrottles throttler;
@@ -492,12 +493,15 @@ namespace AudioServer
             {
                 alreadyVisited = true;
                 anySourceRoutedToDestination = memoizedResult == VisitState.Routed;
+                this.reachedVisiting |= memoizedResult == VisitState.Visiting;
             }
 
             if (!alreadyVisited)
             {
                 // mark as visited, so subsequent visits can track
                 visited.Add(path, VisitState.Visiting);
+                var outerReachedVisiting = this.reachedVisiting;
+                this.reachedVisiting = false;
                 // Intermediates are tried before the direct check. The direct check runs only when
                 // no intermediate led to a target.
                 foreach (var nextPath in intermediates)
@@ -516,8 +520,18 @@ namespace AudioServer
                 }
 
                 // The result is stored, so later walks from other start paths reuse it rather than
-                // walking this path again.
-                visited[path] = anySourceRoutedToDestination ? VisitState.Routed : VisitState.NotRouted;
+                // walking this path again. A negative result that depended on a path still Visiting
+                // is not kept.
+                var dependsOnVisiting = this.reachedVisiting;
+                this.reachedVisiting |= outerReachedVisiting;
+                if (!anySourceRoutedToDestination && dependsOnVisiting)
+                {
+                    visited.Remove(path);
+                }
+                else
+                {
+                    visited[path] = anySourceRoutedToDestination ? VisitState.Routed : VisitState.NotRouted;
+                }
 
                 // Mark path as active
                 if (anySourceRoutedToDestination)
