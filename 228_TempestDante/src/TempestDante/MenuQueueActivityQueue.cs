@@ -786,17 +786,25 @@ namespace PRIRORA.TempestDante
             //This avoids any leftover requests breaking the logic of the state machine.
             Response response = null;
 
-            // Drains the whole queue and keeps only the last response dequeued, so stale callbacks
-            // from a timed-out step are dropped. If that last one is of another request type or
-            // failed, the pass stops rather than waiting on.
-            do { } while (responses.Count > 0 && responses.TryDequeue(out response));
+            // Drains the whole queue and keeps only the last response of the wanted request type,
+            // so stale callbacks from a timed-out step are dropped. If that one failed, the pass
+            // stops rather than waiting on.
+            Response candidate;
+            while (responses.TryDequeue(out candidate))
+            {
+                if (candidate.Request is T)
+                {
+                    response = candidate;
+                }
+            }
 
             if (response != null)
             {
                 trace.TraceEvent(TraceEventType.Verbose, 0, "WaitForResponse got {0}", response.Request);
 
-                // A response of the wrong type counts as failure, not as "keep waiting". Every
-                // requested step must therefore queue exactly one matching callback response.
+                // Responses of other types were discarded above, so only a matching response
+                // reaches here. Every requested step must queue exactly one matching callback
+                // response.
                 if (response.Request is T && response.Request.WasSuccessful)
                 {
                     // Stopped is passed as the next state only for the last step, so the pass ends
