@@ -118,8 +118,13 @@ namespace PRIRORA.TempestDante
                 return;
             }
 
-            // Each successful pass replaces the previous map without stopping it first; only the
-            // latest one is stopped on shutdown.
+            // Each successful pass stops the previous map before replacing it, so only the
+            // latest one runs and is stopped on shutdown.
+            if (_selectedMap != null)
+            {
+                _selectedMap.ExtractBuilder();
+            }
+
             _selectedMap = new GroupDesignerDatabaseEditor(LineSetDatabaseEditor.InsertXmlFile, _tempestDanteEnvironments, networkIndices);
 
             _selectedMap.TestEmulator();
