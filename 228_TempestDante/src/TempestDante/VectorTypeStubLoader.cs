@@ -27,8 +27,8 @@ namespace PRIRORA.TempestDante
     /// browser raised them.
     /// </summary>
     readonly BlockingCollection<TreeNodeSerializerStubLoader> activityQueue = new BlockingCollection<TreeNodeSerializerStubLoader>(new ConcurrentQueue<TreeNodeSerializerStubLoader>());
-    readonly CancellationTokenSource cancellation = new CancellationTokenSource();
-    readonly Thread networkActivityThread;
+    CancellationTokenSource cancellation = new CancellationTokenSource();
+    Thread networkActivityThread;
     volatile bool running;
 
     VectorTypeStubLoader(Browser browser, TempestDanteEnvironment[] environments, int[] interfaceIndices)
@@ -86,6 +86,17 @@ namespace PRIRORA.TempestDante
     public bool ResolveDockingPane()
     {
       if (running) return false;
+
+      if ((networkActivityThread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+      {
+        if (networkActivityThread != Thread.CurrentThread) networkActivityThread.Join();
+        networkActivityThread = new Thread(NetworkActivityThreadCallback)
+        {
+          IsBackground = true,
+          Name = "TempestDante.BrowserActivityProcessor.NetworkActivityThread"
+        };
+        cancellation = new CancellationTokenSource();
+      }
 
       StoreEventArgsStubLoader.QuoteOptions(networkActivityThread);
       running = true;
