@@ -103,7 +103,7 @@ namespace PRIRORA.TempestDante.IODevice
         protected override string GenerateName()
         {
             if (RoutingChannel is TxChannel txChannel) return txChannel.Name;
-            return base.GenerateDefaultName();
+            return base.GenerateName();
         }
     }
 }
