@@ -214,6 +214,11 @@ namespace PRIRORA.TempestDante.IODevice
                 wasOpen = this.Connection != null || this.ConnectionStream != null;
                 this.DestroyConnection();
             }
+            if (!reconnect)
+            {
+                StopRetrying();
+            }
+
             // Closing an already closed link does nothing, so repeated error paths raise only one
             // change event and one restart.
             if (wasOpen)
@@ -347,6 +352,10 @@ namespace PRIRORA.TempestDante.IODevice
                 {
                     Tracer.TraceEvent(TraceEventType.Information, 0, "SendData Connection Exception: {0}", ex);
                     this.ExtractControl(true);
+                }
+                catch (ObjectDisposedException ex)
+                {
+                    Tracer.TraceEvent(TraceEventType.Information, 0, "SendData Connection Closed: {0}", ex);
                 }
             }
         }
