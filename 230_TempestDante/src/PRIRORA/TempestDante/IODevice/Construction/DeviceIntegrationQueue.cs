@@ -27,7 +27,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
 
         #region Data
 
-        private const string QueueName = "TempestDante.IODevice.Construction.DeviceUpdateAndConstructionQueue";
+        private const string QueueName = "TempestDante.IODevice.Construction.DeviceIntegrationQueue";
 
         /// <summary>
         /// Lazy creates the instance once, on first access, thread-safely by default.
