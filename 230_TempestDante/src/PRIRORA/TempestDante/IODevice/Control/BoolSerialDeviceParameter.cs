@@ -47,7 +47,7 @@ namespace PRIRORA.TempestDante.IODevice.Control
         {
             bool formattedValue;
 
-            // Conversion never fails as written, so every string reaches RequestSet.
+            // Conversion fails for strings other than the true or false string, so only those reach RequestSet.
             if (!ConvertNativeValueToFormattedValue(paramValue, out formattedValue))
                 return false;
 
@@ -79,11 +79,12 @@ namespace PRIRORA.TempestDante.IODevice.Control
 
         public sealed override bool ConvertNativeValueToFormattedValue(string nativeValue, out bool formattedValue)
         {
-            // Any string other than the true string, including the false string or junk, maps to
-            // false. A null nativeValue throws here.
-            formattedValue = nativeValue.ToUpper().Equals(this.trueNativeValue);
+            // The true string maps to true and the false string to false; any other string
+            // reports failure. A null nativeValue throws here.
+            string upperValue = nativeValue.ToUpper();
+            formattedValue = upperValue.Equals(this.trueNativeValue);
 
-            return true;
+            return formattedValue || upperValue.Equals(this.falseNativeValue);
         }
     }
 }
