@@ -173,7 +173,12 @@ namespace PRIRORA.TempestDante.IODevice.Control
             try
             {
                 if (disposing)
+                {
+                    if (this.Range != null)
+                        this.Range.RangeChanged -= this.OnRangeChanged;
+
                     this.Range = null;
+                }
             }
             finally
             {
