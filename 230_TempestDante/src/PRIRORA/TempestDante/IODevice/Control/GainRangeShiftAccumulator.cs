@@ -64,6 +64,10 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 				this.continuousOffsetParameter = parameter;
 				parameter.ValueUpdated += this.ContinuousRangeOffsetValueUpdated<TValue>;
 				parameter.IsEnabledChanged += this.ContinuousRangeOffsetterEnabledChanged<TValue>;
+				this.continuousOffsetUnsubscribe = () => {
+					parameter.ValueUpdated -= this.ContinuousRangeOffsetValueUpdated<TValue>;
+					parameter.IsEnabledChanged -= this.ContinuousRangeOffsetterEnabledChanged<TValue>;
+				};
 				this.ComputeContinuousRangeShiftOffset(parameter);
 			}
 		}
@@ -96,19 +100,24 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 					this.switchedOffsets = new Dictionary<Parameter<bool>, float>();
 				}
 
-				// Re-attaching the same switch replaces its amount but adds another ValueUpdated
+				// Re-attaching the same switch replaces its amount and keeps a single ValueUpdated
 				// subscription.
+				if (!this.switchedOffsets.ContainsKey(switchedOffsetParameter)) {
+					switchedOffsetParameter.ValueUpdated += this.SwitchedRangeShiftValueUpdated;
+				}
+
 				this.switchedOffsets[switchedOffsetParameter] = offsetAmount;
-				switchedOffsetParameter.ValueUpdated += this.SwitchedRangeShiftValueUpdated;
 				// Seeds the on-list from the switch's current value so the state is right before
 				// any update arrives.
 				if (switchedOffsetParameter.GetValue(out bool value) && value) {
 					if (this.switchedParametersInOn == null) {
 						this.switchedParametersInOn = new List<Parameter<bool>> { switchedOffsetParameter };
-					} else {
+					} else if (!this.switchedParametersInOn.Contains(switchedOffsetParameter)) {
 						this.switchedParametersInOn.Add(switchedOffsetParameter);
 					}
 				}
+
+				this.UpdateAccumulatedRangeShift();
 			}
 		}
 
@@ -129,10 +138,12 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 		}
 
 		/// <summary>
-		/// Takes no lock, unlike the event path.
+		/// Takes the same lock as the event path.
 		/// </summary>
 		public void ForceSwitchedRangeShiftParameterState(Parameter<bool> switchedOffsetParameter, bool forcedValue) {
-			this.UpdateSwitchedRangeOffsetCollection(switchedOffsetParameter, forcedValue);
+			lock (this.latchWillSetMicGainValue) {
+				this.UpdateSwitchedRangeOffsetCollection(switchedOffsetParameter, forcedValue);
+			}
 		}
 
 		private void UpdateSwitchedRangeOffsetCollection(Parameter<bool> switchedOffsetParameter, bool? forcedValue = null) {
@@ -188,6 +199,8 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 						// Listeners are dropped first so clearing the state below raises no
 						// events.
 						this.AccumulatedRangeShiftChanged = null;
+						this.continuousOffsetUnsubscribe?.Invoke();
+						this.continuousOffsetUnsubscribe = null;
 						if (this.switchedOffsets != null) {
 							foreach (Parameter<bool> parameter in this.switchedOffsets.Keys) {
 								parameter.ValueUpdated -= this.SwitchedRangeShiftValueUpdated;
@@ -207,6 +220,7 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 		}
 
 		private Parameter continuousOffsetParameter;
+		private Action continuousOffsetUnsubscribe;
 		private float privateGainRangeShiftOffset;
 		private Dictionary<Parameter<bool>, float> switchedOffsets;
 
