@@ -54,7 +54,7 @@ namespace PRIRORA.TempestDante.IODevice.Control {
 		public override bool ConvertNativeValueToFormattedValue(string nativeValue, out float formattedValue) {
 			// The offset is subtracted even when parsing fails; only the return value says whether
 			// the result is usable.
-			bool parsed = float.TryParse(nativeValue, out formattedValue);
+			bool parsed = float.TryParse(nativeValue, NumberStyles.Float, CultureInfo.InvariantCulture, out formattedValue);
 			formattedValue = formattedValue - this.Offset;
 			return parsed;
 		}
