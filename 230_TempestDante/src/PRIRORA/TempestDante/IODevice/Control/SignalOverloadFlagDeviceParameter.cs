@@ -152,10 +152,8 @@ namespace PRIRORA.TempestDante.IODevice.Control
                 return false;
             }
 
-            // The reset result is ignored; the clear is reported as accepted either way.
-            ResetLatchedOverload();
-
-            return true;
+            // The clear is reported as accepted only when the device reset of the latch succeeds.
+            return ResetLatchedOverload();
         }
 
         protected override void Dispose(bool disposing)
