@@ -120,6 +120,9 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     public void StopUnknownKeepalives()
     {
+      // Without a server nothing is monitored, so there is nothing to stop.
+      if (this.keepaliveServer == null)
+        return;
       HashSet<string> knownDeviceNames = this.KnownDeviceNames;
       foreach (string deviceName in this.keepaliveServer.DeviceNames.Where<string>(name => !knownDeviceNames.Contains(name)))
         this.StopMonitoring(deviceName);
@@ -218,6 +221,11 @@ namespace PRIRORA.TempestDante.IODevice
     private void StopMonitoring(string deviceName)
     {
       PriroraAssert.Assert(deviceName != null);
+      if (this.CurrentKeepaliveServer == null)
+      {
+        DevicesKeepaliveConfig.trace.TraceEvent(TraceEventType.Error, 0, "Keepalive Server is null.", new object[0]);
+        return;
+      }
       // A failure is traced as a warning only, not thrown.
       if (this.CurrentKeepaliveServer.StopMonitoringDevice(deviceName))
         return;
