@@ -96,12 +96,16 @@ namespace PRIRORA.TempestDante.IODevice.Diagnostics
     private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
     {
       // The cast gives null for any driver that is not a DanteDeviceDriver.
-      this.AddDeviceLevel(e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver);
+      PRIRORA.TempestDante.IODevice.DanteDeviceDriver deviceDriver = e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver;
+      if (deviceDriver != null)
+        this.AddDeviceLevel(deviceDriver);
     }
 
     private void OnDeviceRemoved(object sender, DeviceEventArgs e)
     {
-      this.RemoveDeviceLevel(e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver);
+      PRIRORA.TempestDante.IODevice.DanteDeviceDriver deviceDriver = e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver;
+      if (deviceDriver != null)
+        this.RemoveDeviceLevel(deviceDriver);
     }
   }
 }
