@@ -39,14 +39,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void HandleHostedDeviceIntegrated(object sender, DeviceEventArgs e)
         {
-            // Drivers that are not Dante become null here and trip the assertion in
-            // RegisterCommands.
-            RegisterCommands(e.DeviceDriver as DanteDeviceDriver);
+            // Drivers that are not Dante are ignored here.
+            if (e.DeviceDriver is DanteDeviceDriver danteDriver)
+            {
+                RegisterCommands(danteDriver);
+            }
         }
 
         private void HandleRemovedDevice(object sender, DeviceEventArgs e)
         {
-            UnregisterCommands(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver danteDriver)
+            {
+                UnregisterCommands(danteDriver);
+            }
         }
 
         /// <summary>
