@@ -86,7 +86,7 @@ namespace PRIRORA.TempestDante.IODevice
             {
                 // The confirmed value of the locker, not a pending one, decides the read-only
                 // state, so locked parameters change only after the device confirms.
-                var lockedState = LockerControlParameter.ConfirmedFormattedValue;
+                var lockedState = (getParameter(LockerParameter) as BoolDeviceParameter).ConfirmedFormattedValue;
                 foreach (var parameter in
                     LockableParameters.Select(getParameter))
                 {
@@ -103,8 +103,13 @@ namespace PRIRORA.TempestDante.IODevice
             {
                 if (disposing)
                 {
-                    // Only the delegate is released; the event subscription on the locker
-                    // parameter is left as is.
+                    // The event subscription on the locker parameter is removed, then the
+                    // delegate is released.
+                    var getParameter = _getParameter;
+                    if (null != getParameter)
+                    {
+                        (getParameter(LockerParameter) as BoolDeviceParameter).ConfirmedValueUpdated -= LockStateChanged;
+                    }
                     _getParameter = null;
                 }
             }
