@@ -165,7 +165,7 @@ namespace PRIRORA.TempestDante.IODevice
                 // tracked apart from others such as the IsOnline one.
                 micModeOnlyDeviceParameter.UpdateReadOnly(
                     this.microphoneModeProvidingParameter,
-                    micModeInvolvesDedicatedMicXlr,
+                    !micModeInvolvesDedicatedMicXlr,
                     true);
             }
         }
