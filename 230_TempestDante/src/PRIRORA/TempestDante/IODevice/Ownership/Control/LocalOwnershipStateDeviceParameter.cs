@@ -151,11 +151,11 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
 				formattedValue = OwnershipState.Unowned;
 				return false;
 			}
-			// Owner.None maps to Unknown here, while the bulk-status check in
-			// ShouldPropagateReceivedNativeValue maps it to Unowned.
+			// Owner.None maps to Unowned, matching the bulk-status check in
+			// ShouldPropagateReceivedNativeValue.
 			if (nativeValue.Equals(Owner.None))
 			{
-				formattedValue = OwnershipState.Unknown;
+				formattedValue = OwnershipState.Unowned;
 			}
 			else
 			{
@@ -241,7 +241,7 @@ namespace PRIRORA.TempestDante.IODevice.Ownership.Control
 				// the request of Unowned or Local Host state in the IO device (ownership genuinely changes in 2 steps -
 				// ownership killing followed by the gaining of ownership, like a session reservation change).
 				// If the value received by the driver is of the type that is only sent to the driver during the killing period...
-				if (formattedValue == OwnershipState.Unowned || formattedValue == OwnershipState.LocalHost)
+				if (formattedValue == OwnershipState.Unowned)
 				{
 					// and the value we are currently trying to display is the current request...
 					if (this.FormattedValue == OwnershipState.LocalHost)
