@@ -99,8 +99,13 @@ namespace PRIRORA.TempestDante.IODevice.Ownership
 			{
 				if (disposing)
 				{
-					// Only the context is cleared; the handlers attached in the constructor stay
-					// attached.
+					// The handlers attached in the constructor are detached and the context is
+					// cleared.
+					ConfiguredOwnershipProvider.Instance.OwnershipNameChanged -= this.HandleOwnershipNameChanged;
+					if (this.ownershipContext != null)
+					{
+						this.ownershipContext.LocalOwnershipStateParameter.ValueUpdated -= this.HandleValueUpdated;
+					}
 					this.ownershipContext = null;
 				}
 			}
