@@ -100,6 +100,8 @@ namespace PRIRORA.TempestDante.IODevice
 
             var isReadOnly = !isEnabled;
 
+            m_hostStateImposesReadOnly = isReadOnly;
+
             foreach (var parameter in deviceParameters)
             {
                 parameter.IsEnabled = isEnabled;
@@ -154,9 +156,8 @@ namespace PRIRORA.TempestDante.IODevice
 
             var lastRequestedState = LastRequestedState;
 
-            // Reference comparison, so an equal value held in a different boxed object still logs
-            // at Error.
-            if (lastRequestedState != null && lastRequestedState != receivedState)
+            // Value comparison, so an equal value held in a different boxed object logs at Warning.
+            if (lastRequestedState != null && !Equals(lastRequestedState, receivedState))
             {
                 s_traceSource.TraceEvent(TraceEventType.Error, 0,
                     "{0} ({1}).", message, "last requested state " + lastRequestedState);
@@ -197,14 +198,12 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void SynchroniseIsContractuallyValidChange()
         {
-            // The field is true only when the component is composed, online and contractually
-            // valid. Enablement is recomputed only when that combination flips.
+            // The field is true when the host state makes the controls read-only. Enablement is
+            // recomputed only when that flips.
             var wasCompatible = m_hostStateImposesReadOnly;
 
             m_hostStateImposesReadOnly =
-                CompositionContext != null &&
-                IsOnline &&
-                IsContractuallyValid;
+                !(IsContractuallyValid || (!IsOnline && AllowsOfflineChanges));
 
             if (wasCompatible != m_hostStateImposesReadOnly)
             {
