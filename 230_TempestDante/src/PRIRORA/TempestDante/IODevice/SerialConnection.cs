@@ -174,9 +174,14 @@ namespace PRIRORA.TempestDante.IODevice
             lock (syncRoot)
             {
                 // Only a real teardown raises ConnectionChanged. A repeated Disconnect with
-                // nothing open does not raise it and does not change the retry state.
+                // nothing open does not raise it.
                 hadConnection = Client != null || Stream != null;
                 DestroyConnection();
+            }
+
+            if (!reconnect)
+            {
+                StopRetrying();
             }
 
             if (hadConnection)
@@ -207,7 +212,7 @@ namespace PRIRORA.TempestDante.IODevice
                 ThreadManager.AddAndSetDebugName("Serial DanteDevice KeepAlive Thread");
                 var wasConnected = false;
 
-                while (!LifetimeManagement.ApplicationIsShuttingDown && wantsRetry)
+                while (!LifetimeManagement.ApplicationIsShuttingDown && KeepRetrying())
                 {
                     // Sampled once per pass, so wasConnected reflects the previous pass.
                     bool isConnected = IsConnected;
@@ -245,24 +250,39 @@ namespace PRIRORA.TempestDante.IODevice
             }
         }
 
+        private bool retryLoopRunning;
+
+        private bool KeepRetrying()
+        {
+            lock (syncRoot)
+            {
+                retryLoopRunning = wantsRetry;
+                return retryLoopRunning;
+            }
+        }
+
         private void StartRetrying(string host, int port)
         {
             SerialConnection.Log.TraceEvent(TraceEventType.Verbose, 0, "Starting SerialConnection thread to address: {0}:{1}", host, port);
             retryHost = host;
             retryPort = port;
-            wantsRetry = true;
-
-            // Reuses a running loop. It picks up the new host and port on its next pass, so at
-            // most one retry thread exists per instance.
-            if (retryThread == null || !retryThread.IsAlive)
+            lock (syncRoot)
             {
-                retryThread = new Thread(RetryLoop)
+                wantsRetry = true;
+
+                // Reuses a running loop. It picks up the new host and port on its next pass, so at
+                // most one retry thread exists per instance.
+                if (retryThread == null || !retryThread.IsAlive || !retryLoopRunning)
                 {
-                    IsBackground = true,
-                    Name = "Serial Retry Connection",
-                    Priority = ThreadPriority.Normal
-                };
-                retryThread.Start();
+                    retryLoopRunning = true;
+                    retryThread = new Thread(RetryLoop)
+                    {
+                        IsBackground = true,
+                        Name = "Serial Retry Connection",
+                        Priority = ThreadPriority.Normal
+                    };
+                    retryThread.Start();
+                }
             }
         }
 
@@ -348,6 +368,11 @@ namespace PRIRORA.TempestDante.IODevice
             try
             {
                 int bytesRead = networkStream.EndRead(result);
+                if (bytesRead == 0)
+                {
+                    Disconnect(true);
+                    return;
+                }
                 if (bytesRead > 0)
                 {
                     string text = Encoding.ASCII.GetString(readBuffer, 0, bytesRead);
