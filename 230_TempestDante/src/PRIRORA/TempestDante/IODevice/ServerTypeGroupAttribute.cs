@@ -31,7 +31,9 @@ namespace PRIRORA.TempestDante.IODevice
       List<DanteDeviceIO> _allDirtyDanteDeviceMapping = new List<DanteDeviceIO>();
 
       // Driver channels outside the new mapping are cut loose and stop tracking label changes.
-      foreach(var _driverChannel in audioChannelDriversProvider.AllChannels.Where(_danteDeviceIO => !_storedCheetahChannels.ContainsKey(_danteDeviceIO)))
+      // One already unmapped and disconnected is skipped; one that ClearServer unmapped is still
+      // connected, so it is disconnected here.
+      foreach(var _driverChannel in audioChannelDriversProvider.AllChannels.Where(_danteDeviceIO => !_storedCheetahChannels.ContainsKey(_danteDeviceIO) && (_danteDeviceIO.RoutingChannel != null || _danteDeviceIO.NetComponents.First().IsConnected)).ToList())
       {
         _driverChannel.RoutingChannel = null;
 
