@@ -51,9 +51,9 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
         {
             lock (knownTypes)
             {
-                // The set itself is returned, so a caller enumerating it after the lock is
-                // released still shares it with AddKnownTypes.
-                return knownTypes;
+                // A copy is returned, so a caller enumerating it after the lock is
+                // released does not share it with AddKnownTypes.
+                return knownTypes.ToArray();
             }
         }
 
@@ -101,6 +101,7 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
                     return;
                 }
                 localSaveTimer.Dispose();
+                saveTimer = null;
             }
         }
 
@@ -127,8 +128,11 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
             {
                 // The field is read once into a local so that the null check and the Change call
                 // act on the same timer.
-                var localSaveTimer = saveTimer;
-                localSaveTimer?.Change(saveInterval, Timeout.InfiniteTimeSpan);
+                lock (syncRoot)
+                {
+                    var localSaveTimer = saveTimer;
+                    localSaveTimer?.Change(saveInterval, Timeout.InfiniteTimeSpan);
+                }
                 ThreadManager.ClearDebugName();
             }
         }
@@ -139,6 +143,7 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
 
             lock (syncRoot)
             {
+                hasChanged = saveFailed;
                 // Devices without config data are skipped, and entries for devices that are gone
                 // are never removed, so their last snapshot stays in the file.
                 foreach (var entry in DeviceDriverLookup.Instance.AllDevices)
@@ -197,12 +202,14 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
                         Data = entry.Value
                     }).ToArray();
                     FileSerializableObject<ConfigMemento>.SerializeViaXmlSerializer(new ConfigMemento { DataVersion = ConfigMemento.CurrentVersion, Data = arrayList }, configFilePath, GetKnownTypes().ToArray());
+                    saveFailed = false;
                 }
                 catch (Exception e)
                 {
                     traceSource.TraceEvent(TraceEventType.Error, 0, string.Format("Cannot save current snapshot to file: {0}", e));
                     // Rethrown so OnSaveTimer logs the failure as well. The snapshots stay in
-                    // memory, but the next pass only saves again if something changes.
+                    // memory, and the next pass saves again.
+                    saveFailed = true;
                     throw;
                 }
             }
@@ -293,6 +300,7 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
         private readonly TimeSpan saveInterval = TimeSpan.FromSeconds(5);
         private readonly object syncRoot = new object();
         private readonly Dictionary<string, DanteDeviceConfigurationMemento> snapshotsByDeviceId = new Dictionary<string, DanteDeviceConfigurationMemento>();
+        private bool saveFailed;
 
         private static readonly TraceSource traceSource = new SeverityTraceSource("IODevice.Snapshotting.DanteDeviceConfigurationSnapshotter", SourceLevels.Error);
     }
