@@ -32,10 +32,10 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
                 return false;
             }
 
-            // ConnectionAddress is dereferenced without a null check, so the comparison only works
-            // once the address has been set.
+            // ConnectionAddress is compared with string.Equals, so an unset address compares
+            // equal only to another unset address.
             return base.Equals(other) 
-                && ConnectionAddress.Equals(other.ConnectionAddress)
+                && string.Equals(ConnectionAddress, other.ConnectionAddress)
                 && ConnectionPort.Equals(other.ConnectionPort);
         }
 
@@ -55,7 +55,7 @@ namespace PRIRORA.TempestDante.IODevice.Snapshotting
             // Combines the base hash with an XOR of the address and port hashes, so mementos that
             // are equal under Equals produce the same hash.
             return base.GetHashCode() 
-                ^ ConnectionAddress.GetHashCode() 
+                ^ (ConnectionAddress == null ? 0 : ConnectionAddress.GetHashCode()) 
                 ^ ConnectionPort.GetHashCode();
         }
 
