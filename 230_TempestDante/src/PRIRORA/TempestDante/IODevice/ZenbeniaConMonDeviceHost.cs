@@ -84,7 +84,7 @@ namespace PRIRORA.TempestDante.IODevice
             // ChangeConfigAndAddCommand first.
             if (!DeviceImplementsConMonProtocol) return;
 
-            m_conMonDevice.RequestDeviceState();
+            m_conMonDevice?.RequestDeviceState();
         }
         #endregion
     }
