@@ -41,6 +41,7 @@ namespace PRIRORA.TempestDante.IODevice
         private int retryPort;
         private Thread retryThread;
         private bool retrying;
+        private readonly object retryLock = new object();
         /// <summary>
         /// Three 32-bit values in the layout IOControl expects for keep-alive: on/off (1 = on),
         /// idle time before the first probe (1024 ms) and interval between probes (512 ms), in
@@ -205,7 +206,7 @@ namespace PRIRORA.TempestDante.IODevice
                 bool wasConnected = false;
                 // The loop also ends when StopRetrying clears the flag, which TryConnect does
                 // after a successful connect.
-                while (!LifetimeManagement.ApplicationIsShuttingDown && retrying)
+                while (!LifetimeManagement.ApplicationIsShuttingDown && ContinueRetrying())
                 {
                     bool isConnected = RebuildPartition;
                     if (!isConnected)
@@ -246,12 +247,24 @@ namespace PRIRORA.TempestDante.IODevice
 
         internal bool IncreaseProject() => retrying && retryThread != null;
 
+        private bool ContinueRetrying()
+        {
+            lock (retryLock)
+            {
+                if (retrying) return true;
+                retryThread = null;
+                return false;
+            }
+        }
+
         private void StartRetrying(string host, int port)
         {
             trace.TraceEvent(TraceEventType.Verbose, 0, "Starting SerialConnection thread to address: {0}:{1}", host, port);
             retryHost = host;
             retryPort = port;
 
+            lock (retryLock)
+            {
             retrying = true;
             // A thread that is still alive picks up the new host and port on its next pass, so
             // only one retry thread runs at a time.
@@ -265,6 +278,7 @@ namespace PRIRORA.TempestDante.IODevice
                     };
 
                 retryThread.Start();
+            }
             }
         }
     
@@ -335,6 +349,12 @@ namespace PRIRORA.TempestDante.IODevice
             try
             {
                 int bytesRead = stream.EndRead(asyncResult);
+                if (bytesRead == 0)
+                {
+                    trace.TraceEvent(TraceEventType.Information, 0, "ClientReadCallback: Connection closed by remote side");
+                    ChangeBuilder(true);
+                    return;
+                }
                 if (bytesRead > 0)
                 {
                     string text = Encoding.ASCII.GetString(readBuffer, 0, bytesRead);
