@@ -170,6 +170,11 @@ namespace PRIRORA.TempestDante.IODevice
             // Unlike the property, this reads the field directly; it is null until a client has
             // been set through DisposeTemplate.
             var keepaliveServer = _keepaliveServer;
+            if (keepaliveServer == null)
+            {
+                return;
+            }
+
             // Names come from the live driver set, so any monitored name without a driver, such as
             // one left after a missed removal, is stopped.
             foreach (var deviceName in keepaliveServer.DeviceNames.Where(filter.IsUnknown))
