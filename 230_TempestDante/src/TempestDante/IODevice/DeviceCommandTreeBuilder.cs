@@ -90,19 +90,25 @@ namespace PRIRORA.TempestDante.IODevice
         }
         
         /// <summary>Event handler that builds command containers for added devices (which passed Integration) and adds them to the testing tree.</summary>
-        private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e) => 
-            AddDeviceCommands(e.DeviceDriver as DanteDeviceDriver);
+        private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e) {
+            if(e.DeviceDriver is DanteDeviceDriver danteDriver) {
+                AddDeviceCommands(danteDriver);
+            }
+        }
         /// <summary>Event handler that tears down and removes command containers for removed devices from the testing tree.</summary>
-        private void OnRemovedDevice(object sender, DeviceEventArgs e) => 
-            RemoveDeviceCommands(e.DeviceDriver as DanteDeviceDriver);
+        private void OnRemovedDevice(object sender, DeviceEventArgs e) {
+            if(e.DeviceDriver is DanteDeviceDriver danteDriver) {
+                RemoveDeviceCommands(danteDriver);
+            }
+        }
 
         /// <summary>Adds commands for a device driver to the testing tree.</summary>
         /// <param name="deviceDriver">The device driver whose commands will be added.</param>
         /// <returns><em>true</em> if the device driver's commands could be added, otherwise <em>false</em>.</returns>
         public bool AddDeviceCommands(DanteDeviceDriver deviceDriver)
         {
-            // The handlers pass the driver through an "as" cast, so a driver that is not a
-            // DanteDeviceDriver arrives here as null.
+            // The handlers pass only DanteDeviceDriver instances, so a null can arrive here only
+            // from a direct caller.
             PriroraAssert.Assert(deviceDriver != null);
 
             var deviceIndex = deviceDriver.IndexOnHost;
@@ -127,7 +133,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <returns><em>true</em> if the device driver's commands were removed.</returns>
         public bool RemoveDeviceCommands(DanteDeviceDriver deviceDriver)
         {
-            // Reached with null when a removed driver is not a DanteDeviceDriver.
+            // The handlers pass only DanteDeviceDriver instances; a null comes only from a direct caller.
             PriroraAssert.Assert(deviceDriver != null);
 
             var deviceIndex = deviceDriver.IndexOnHost;
