@@ -38,6 +38,7 @@ namespace PRIRORA.TempestDante.IODevice {
         private readonly IHasRoutingDevice owner;
         private readonly Func<bool> channelsObtainedCallback;
         private readonly object syncRoot = new object();
+        private RoutingDevice boundDevice;
 
         private void CheckChannelsObtained() {
             RoutingDevice device = null;
@@ -82,6 +83,11 @@ namespace PRIRORA.TempestDante.IODevice {
         /// </summary>
         private bool TryBindRoutingDevice() {
             var device = owner.RoutingDevice;
+            if (boundDevice != null && boundDevice != device) {
+                boundDevice.DeviceRxChannels.HasObtainedChannelsChanged -= OnRxChannelsObtainedChanged;
+                boundDevice.DeviceTxChannels.HasObtainedChannelsChanged -= OnTxChannelsObtainedChanged;
+            }
+            boundDevice = device;
             if (device == null) {
                 return false;
             }
