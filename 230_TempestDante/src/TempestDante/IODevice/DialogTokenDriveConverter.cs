@@ -327,7 +327,7 @@ namespace PRIRORA.TempestDante.IODevice
                 ThreadManager.Add((string) null);
                 bool wasConnected = false;
 
-                while (!LifetimeManagement.ApplicationIsShuttingDown && isRetrying)
+                while (!LifetimeManagement.ApplicationIsShuttingDown && KeepRunning())
                 {
                     bool isConnected = ConnectPath;
                     if (!isConnected)
@@ -383,20 +383,37 @@ namespace PRIRORA.TempestDante.IODevice
             // running picks up the new endpoint on its next pass.
             targetAddress = address;
             targetPort = port;
-            isRetrying = true;
 
-            //Start the keep alive thread if it isn't already running.
-            if (keepAliveThread == null || !keepAliveThread.IsAlive)
+            lock (mutex)
             {
-                keepAliveThread = new Thread(KeepAliveLoop)
-                {
-                    IsBackground = true,
-                    Name = "Serial DanteDevice KeepAlive Thread",
-                    Priority = ThreadPriority.Normal
-                };
+                isRetrying = true;
 
-                ThreadManager.Add(keepAliveThread);
-                keepAliveThread.Start();
+                //Start the keep alive thread if it isn't already running.
+                if (keepAliveThread == null || !keepAliveThread.IsAlive)
+                {
+                    keepAliveThread = new Thread(KeepAliveLoop)
+                    {
+                        IsBackground = true,
+                        Name = "Serial DanteDevice KeepAlive Thread",
+                        Priority = ThreadPriority.Normal
+                    };
+
+                    ThreadManager.Add(keepAliveThread);
+                    keepAliveThread.Start();
+                }
+            }
+        }
+
+        private bool KeepRunning()
+        {
+            lock (mutex)
+            {
+                if (!isRetrying && keepAliveThread == Thread.CurrentThread)
+                {
+                    keepAliveThread = null;
+                }
+
+                return isRetrying;
             }
         }
 
@@ -511,6 +528,11 @@ namespace PRIRORA.TempestDante.IODevice
                     string receivedString = System.Text.Encoding.ASCII.GetString(receiveBuffer, 0, numberOfBytesRead);
                     receivedText.Append(receivedString);
                 }
+                else
+                {
+                    DetachAction(true);
+                    return;
+                }
 
                 // Text is passed on only once no more bytes are waiting and more than one
                 // character has built up. A single received character is held back until more
@@ -530,8 +552,8 @@ namespace PRIRORA.TempestDante.IODevice
                     receivedText.Clear();
                 }
 
-                // The next read is started even after a zero-byte read, and that read fails or
-                // ends the chain through the stream checks.
+                // The next read is started after each read that returned data. A zero-byte read
+                // disconnects and starts reconnecting instead.
                 StartReading();
             }
             catch (System.IO.IOException exception)
