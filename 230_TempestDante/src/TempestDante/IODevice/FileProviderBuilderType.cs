@@ -42,11 +42,19 @@ namespace PRIRORA.TempestDante.IODevice
         }
 
         /// <summary>
-        /// The driver is cast with "as", so a driver of another type reaches the handler as null.
+        /// A driver of another type is not a Dante device driver and is skipped by the handlers.
         /// </summary>
-        private void HostedDevices_HostedDeviceIntegrated(object sender, DeviceEventArgs e) => DisposeConfigAndClearCommand(e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver);
+        private void HostedDevices_HostedDeviceIntegrated(object sender, DeviceEventArgs e)
+        {
+            if (e.DeviceDriver is PRIRORA.TempestDante.IODevice.DanteDeviceDriver device)
+                DisposeConfigAndClearCommand(device);
+        }
 
-        private void HostedDevices_RemovedDevice(object sender, DeviceEventArgs e) => ViewQueueAndClearCommand(e.DeviceDriver as PRIRORA.TempestDante.IODevice.DanteDeviceDriver);
+        private void HostedDevices_RemovedDevice(object sender, DeviceEventArgs e)
+        {
+            if (e.DeviceDriver is PRIRORA.TempestDante.IODevice.DanteDeviceDriver device)
+                ViewQueueAndClearCommand(device);
+        }
 
         /// <summary>
         /// One diagnostics level per host index. Returns false if the index already has one, so a
