@@ -70,7 +70,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         public void RefreshName()
         {
-            DanteDeviceIO.GenerateNameFromChannel(this.browsingChannel);
+            this.PushComponentName(DanteDeviceIO.GenerateNameFromChannel(this.browsingChannel));
         }
 
         /// <summary>
