@@ -76,6 +76,16 @@ namespace PRIRORA.TempestDante.IODevice
             foreach (var channel in freedChannels)
             {
                 channel.RoutingChannel = null;
+                channel.NetComponents.First().IsConnected = false;
+            }
+
+            foreach (var io in freedChannels.Select(channelDriver => channelDriver.NetIO).GroupBy(netIo => netIo.NetID)
+                .Select(grouping => grouping.First()))
+            {
+                if (io.SubDomains.All(x => !x.IsConnected))
+                {
+                    io.IsConnected = false;
+                }
             }
 
             return freedChannels;
