@@ -38,9 +38,9 @@ namespace PRIRORA.TempestDante.IODevice
             return deviceDriverFactories.Where(
                 factory =>
                 {
-                    // An explicit cast is used rather than "as", so for a non-Dante classification
-                    // the null check below depends on the conversion defined for that type.
-                    var danteClassification = (DanteDeviceClassification) factory.DeviceClassification;
+                    // "as" yields null for a non-Dante classification, which the null check below
+                    // filters out.
+                    var danteClassification = factory.DeviceClassification as DanteDeviceClassification;
 
                     return danteClassification != null
                            && danteClassification.CheckBrowsedDevice(browsedDeviceProperties);
