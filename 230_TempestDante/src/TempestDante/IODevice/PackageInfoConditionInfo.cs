@@ -145,6 +145,9 @@ namespace PRIRORA.TempestDante.IODevice
 
         void StopMonitoring(string deviceName)
         {
+            if (Server == null)
+                return;
+
             if (Server.StopMonitoringDevice(deviceName))
                 return;
 
@@ -175,6 +178,9 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         public void JoinIcon()
         {
+
+            if (keepaliveServer == null)
+                return;
 
             // Taken once before the loop, so each name is checked against the same set.
             var knownNames = KnownDeviceNames;
