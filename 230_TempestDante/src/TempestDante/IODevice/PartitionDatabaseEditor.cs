@@ -140,6 +140,13 @@ namespace PRIRORA.TempestDante.IODevice
 		{
 			PriroraAssert.Assert(deviceName != null);
 
+			if (KeepaliveServer == null)
+			{
+				traceSource.TraceEvent(TraceEventType.Error, 0,
+					"Keepalive Server is null.");
+				return;
+			}
+
 			if (KeepaliveServer.StopMonitoringDevice(deviceName))
 			{
 				return;
