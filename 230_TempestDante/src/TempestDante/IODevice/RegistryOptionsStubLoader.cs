@@ -67,7 +67,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// </summary>
         void AspectTreeStubLoader.DisposeTemplate (Client client)
         {
-            this.keepaliveServer = client.KeepaliveServer;
+            this.keepaliveServer = client?.KeepaliveServer;
         }
     }
 }
