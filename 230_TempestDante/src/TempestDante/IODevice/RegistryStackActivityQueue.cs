@@ -325,8 +325,8 @@ namespace PRIRORA.TempestDante.IODevice
                         Console.WriteLine("It was not possible to build a device driver with the provided arguments.");
                         return;
                     }
-                    // A newly built offline driver is given a fixed 44.1 kHz sample rate.
-                    danteDeviceDriver.ForceOfflineSampleRate(SampleRate.Rate44_0);					
+                    // A newly built offline driver is given a fixed 48 kHz sample rate.
+                    danteDeviceDriver.ForceOfflineSampleRate(SampleRate.Rate48000);					
                 }
                 else
                     Console.WriteLine("Invalid classification. Use SUPportedCLaSsifications command to see the" +
