@@ -25,7 +25,7 @@ namespace PRIRORA.TempestDante.IODevice
                 0,
                 DisplayAs.Integer,
                 SdpDeviceListValueEventArgs.Empty,
-                InputValidity.Input,
+                InputValidity.NoInput,
                 OutputValidity.V2,
                 DisplayUnits.Decibel,
                 LedColourType.Unset,
