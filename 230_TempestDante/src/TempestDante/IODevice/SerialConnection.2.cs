@@ -194,6 +194,11 @@ namespace PRIRORA.TempestDante.IODevice {
         if (numBytesRead > 0) {
           string receivedText = Encoding.ASCII.GetString(readBuffer, 0, numBytesRead);
           receivedData.Append(receivedText);
+        } else {
+          // A zero-byte read means the device closed the connection; tear down and reconnect.
+          trace.TraceEvent(TraceEventType.Information, 0, "ClientReadCallback: Connection closed by device");
+          Disconnect(true);
+          return;
         }
 
         // A message ends when no more bytes are waiting; text received so far is passed on as one
