@@ -332,6 +332,12 @@ namespace PRIRORA.TempestDante.IODevice
             try
             {
                 int bytesRead = stream.EndRead(ar);
+                if (bytesRead == 0)
+                {
+                    TraceSource.TraceEvent(TraceEventType.Information, 0, "ClientReadCallback: Connection closed by peer");
+                    IssueRelease(true);
+                    return;
+                }
                 if (bytesRead > 0)
                 {
                     String request = Encoding.ASCII.GetString(_readBuffer, 0, bytesRead);
@@ -348,8 +354,8 @@ namespace PRIRORA.TempestDante.IODevice
                     _clientReadBuilder.Clear();
                 }
 
-                // Re-arms the read even when 0 bytes arrived (peer closed). The next BeginRead or
-                // EndRead on the dead stream is expected to throw and trigger a release.
+                // Re-arms the read. A read of 0 bytes (peer closed) releases the client above and
+                // starts reconnecting instead.
                 BeginFetchResponse();
             }
             catch (IOException ex)
