@@ -103,6 +103,9 @@ namespace PRIRORA.TempestDante.IODevice {
 				hadConnection = Client != null || ClientStream != null;
 				DestroyConnection();
 			}
+			if (!retry) {
+				StopRetrying();
+			}
 			// The event and any retry happen only when something was torn down, so repeated calls
 			// do nothing more.
 			if (hadConnection) {
@@ -148,7 +151,7 @@ namespace PRIRORA.TempestDante.IODevice {
 				ThreadManager.AddAndSetDebugName("Serial DanteDevice KeepAlive Thread");
 
 				var wasConnected = false;
-				while (!LifetimeManagement.ApplicationIsShuttingDown && retrying) {
+				while (!LifetimeManagement.ApplicationIsShuttingDown && KeepRetrying()) {
 					var isConnected = IsConnected;
 					if (!isConnected) {
 						// A failed attempt right after a pass where the link was up reports the
@@ -176,19 +179,29 @@ namespace PRIRORA.TempestDante.IODevice {
 			}
 		}
 
+		private bool KeepRetrying() {
+			lock (syncObject) {
+				if (!retrying && retryThread == Thread.CurrentThread)
+					retryThread = null;
+				return retrying;
+			}
+		}
+
 		private void StartRetrying(string address, int port) {
 
 			trace.TraceEvent(TraceEventType.Verbose, 0, "Starting SerialConnection thread to address: {0}:{1}", address, port);
 			retryAddress = address;
 			retryPort = port;
-			retrying = true;
+			lock (syncObject) {
+				retrying = true;
 
-			// A live thread is reused. It picks up the new address and port on its next attempt.
-			if (retryThread == null || !retryThread.IsAlive) {
-				retryThread = new Thread(RetryLoop) {
-					IsBackground = true, Name = "Serial Retry Connection", Priority = ThreadPriority.Normal
-				};
-				retryThread.Start();
+				// A live thread is reused. It picks up the new address and port on its next attempt.
+				if (retryThread == null || !retryThread.IsAlive) {
+					retryThread = new Thread(RetryLoop) {
+						IsBackground = true, Name = "Serial Retry Connection", Priority = ThreadPriority.Normal
+					};
+					retryThread.Start();
+				}
 			}
 		}
 
@@ -260,6 +273,10 @@ namespace PRIRORA.TempestDante.IODevice {
 
 			try {
 				var bytesRead = clientStream.EndRead(result);
+				if (bytesRead == 0) {
+					Disconnect(true);
+					return;
+				}
 				if (bytesRead > 0) {
 					var s = Encoding.ASCII.GetString(clientReadBuffer, 0, bytesRead);
 					clientReadStringBuilder.Append(s);
