@@ -104,8 +104,6 @@ namespace PRIRORA.TempestDante.IODevice
 
             foreach (var danteDeviceDriver in danteDeviceDrivers)
             {
-                danteDeviceDriver.Name.Equals(browsedDeviceProperties.Name);
-
                 // An already browsed driver is only edited. A driver browsed for the first time
                 // goes through the integrator, which also sets up metering.
                 if (danteDeviceDriver.HasBeenBrowsed)
