@@ -261,6 +261,11 @@ namespace PRIRORA.TempestDante.IODevice
         {
             PriroraAssert.Assert(deviceName != null);
 
+            if (Server == null) {
+                traceSource.TraceEvent(TraceEventType.Error, 0, "Keepalive Server is null.");
+                return;
+            }
+
             if (Server.StopMonitoringDevice(deviceName)) {
                 return;
             }
@@ -277,6 +282,10 @@ namespace PRIRORA.TempestDante.IODevice
             // The set is taken once so that the filter below does not rebuild it for every server
             // device name.
             var knownDeviceNames = KnownDeviceNames;
+
+            if (Server == null) {
+                return;
+            }
 
             foreach (var deviceName in Server.DeviceNames.Where(name => !knownDeviceNames.Contains(name)))
             {
