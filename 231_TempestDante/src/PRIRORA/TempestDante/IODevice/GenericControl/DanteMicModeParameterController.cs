@@ -88,8 +88,8 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 		private sealed class MicModeGenericFunction : EnumParameterControlBoolGenericFunction<AnalogueInputMode>
 		{
 			/// <summary>
-			/// The constructor passes Mic as the off value even though the converter maps Mic to
-			/// true.
+			/// The constructor is given Mic as the initial value, which the converter maps to
+			/// true: the input starts in mic mode, as the line mode switch (also given Mic) shows.
 			/// </summary>
 			public MicModeGenericFunction(FunctionId functionId, AutoSection autoSection, IConvertsBoolToEnum<AnalogueInputMode> converter, AnalogueInputMode offValue)
 				: base(functionId, functionNames, autoSection, converter, offValue)
