@@ -103,8 +103,9 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 // ReSharper disable SuspiciousTypeConversion.Global
                 bool somethingIsNotMono;
                 var slaves = Controller.GetSlaveParameterControllerFunctions(out somethingIsNotMono);
-                // When the out flag reports nothing non-mono, the master shows an empty name
-                // instead of combining slaves.
+                // The out flag is true when no slave holds the master's own value (see
+                // ParameterController<T>); otherwise the master shows an empty name instead of
+                // combining slaves.
                 if (!somethingIsNotMono)
                 {
                     return string.Empty;
