@@ -191,7 +191,12 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         {
             if (IsGroupingSlave)
             {
-                SetEnabled(((LocalOwnershipStateParameterController) s).OutputEnabled);
+                var c = (LocalOwnershipStateParameterController) s;
+                if (c.OutputEnabled)
+                {
+                    LastDisplayedState = ((LocalOwnershipStateGenericFunction) c.GenericFunction).CurrentEnumValue;
+                }
+                SetEnabled(c.OutputEnabled);
             }
         }
 
