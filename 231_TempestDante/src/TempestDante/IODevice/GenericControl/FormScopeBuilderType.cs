@@ -190,6 +190,9 @@ namespace TempestDante.IODevice.GenericControl
 			// The routing device can change while the driver stays the same, so the status
 			// subscription is moved here as well.
 			UpdateRoutingDeviceSubscription();
+
+			// Output depends on the routing device, so it is re-evaluated when the device changes.
+			Refresh();
 		}
 
 		/// <summary>
