@@ -22,7 +22,7 @@ namespace TempestDante.IODevice.GenericControl {
         private static readonly string[] releaseChoices = new[] { "Rel ", "Release" };
 
         /// <summary>
-        /// NotOwned and OwnedByUs show the same labels because this field refers to the same array.
+        /// NotOwned shows the Own labels because this field refers to the same array.
         /// </summary>
         private static readonly string[] notOwnedChoices = ownChoices;
 
@@ -33,7 +33,7 @@ namespace TempestDante.IODevice.GenericControl {
         public static string[] ConnectEmulator(this OwnershipState state) {
             switch (state) {
                 case OwnershipState.NotOwned: return notOwnedChoices;
-                case OwnershipState.OwnedByUs: return ownChoices;
+                case OwnershipState.OwnedByUs: return releaseChoices;
                 case OwnershipState.Acquiring: return takeChoices;
                 case OwnershipState.Releasing: return releaseChoices;
                 default: throw new ArgumentOutOfRangeException();
