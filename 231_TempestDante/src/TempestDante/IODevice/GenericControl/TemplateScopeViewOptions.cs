@@ -258,7 +258,7 @@ namespace TempestDante.IODevice.GenericControl
             // nothing.
             if (e.DeviceDriver is DanteDeviceDriver driver)
             {
-                HostID hostId = driver.NetHost.Address.HostID;
+                HostID hostId = driver.NetHost == null ? HostID.Default : driver.NetHost.Address.HostID;
                 trace.TraceEvent(TraceEventType.Verbose, 0, 
                     string.Format("{0} received notification of dante device being removed with NetHost.Address.HostID: {1}.", "RemovedDeviceEventHandler", hostId));
                 lock (syncObject)
