@@ -62,7 +62,7 @@ namespace TempestDante.IODevice.Gpio
 
                 // GPIO numbers are 1-based, so only number 1 (index 0) reaches the switch; for
                 // example, number 2 gives index 1 and is ignored.
-                if (gpiIndex >= 0 && gpiIndex < 1)
+                if (gpiIndex >= 0 && gpiIndex < 1 && StateParameter != null)
                 {
                     // Closed asks the device to turn the switch on and Open asks it to turn the
                     // switch off.
