@@ -72,7 +72,7 @@ namespace TempestDante.IODevice.Gpio
     {
       return
         new GpioCollection(new GpioPin(1,
-            StateParameter.FormattedValue ? GpioPin.State.LOW : GpioPin.State.HIGH));
+            StateParameter.FormattedValue ? GpioPin.State.HIGH : GpioPin.State.LOW));
     }
   }
 }
