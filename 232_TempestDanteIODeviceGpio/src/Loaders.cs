@@ -130,7 +130,7 @@ namespace TempestDante.IODevice.Gpio
                 var zeroBasedSerial = gpio.Number - 1;
                 // GPIO numbers are 1-based, so only number 1 (zero-based 0) drives the switch. For
                 // example, numbers 0 and 2 give -1 and 1 and are ignored.
-                if (zeroBasedSerial >= 0 && zeroBasedSerial < 1)
+                if (zeroBasedSerial >= 0 && zeroBasedSerial < 1 && switchParameter != null)
                 {
                     // A High input sets the switch to true; any other state sets it to false.
                     switchParameter.RequestSet(gpio.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.High);
