@@ -155,7 +155,7 @@ namespace TempestDante.IODevice.Gpio
 				{
 					// Writes to the first switch parameter found on the device; with no switch
 					// parameter this call has nothing to write to.
-					StateParameter.RequestSet(gpio.Status == Gpio.State.ON);
+					if (StateParameter != null) StateParameter.RequestSet(gpio.Status == Gpio.State.ON);
 				}
 			}
 		}
