@@ -62,9 +62,9 @@ namespace TempestDante.IODevice.Gpio
         int index = state.Number - 1;
         if (index >= 0 && index < 1)
         {
-          // The same inversion as the input side: LOW requests true, so the two directions stay
+          // The same mapping as the input side: HIGH requests true, so the two directions stay
           // symmetric.
-          StateParameter.RequestSet(state.Status == GpioPin.State.LOW);
+          StateParameter.RequestSet(state.Status == GpioPin.State.HIGH);
         }
       }
     }
