@@ -126,10 +126,10 @@ namespace TempestDante.IODevice.Gpio
                 // GPIO numbers are 1-based; subtracting one maps GPIO 1 to index 0, the only slot
                 // this single-GPIO driver accepts, so any other number is ignored.
                 int index = gpio.Number - 1;
-                if (index >= 0 && index < 1)
+                if (index >= 0 && index < 1 && this.switchParameter != null)
                 {
-                    // High sets the switch on and Low sets it off; a null switch parameter is not
-                    // checked here, unlike in the input driver.
+                    // High sets the switch on and Low sets it off; a null switch parameter is
+                    // skipped, as in the input driver.
                     this.switchParameter.RequestSet(gpio.Status == Gpio.State.High);
                 }
             }
