@@ -49,7 +49,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
 
             // The source reports failure as false, for example when no assignment exists at the
             // given UID.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort) num))
+            if (num < ushort.MinValue || num > ushort.MaxValue ||
+                !OfflineDevicesConfig.DeassignConfiguration((ushort) num))
             {
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.", num);
                 return;
