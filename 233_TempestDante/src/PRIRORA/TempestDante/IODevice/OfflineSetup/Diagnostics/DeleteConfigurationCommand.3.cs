@@ -92,12 +92,17 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if ( !args.GetInt32ValueForArgument( UID_ARG, out uid ) )
                 return;
 
-            // The cast to ushort wraps out-of-range input rather than rejecting it: 65537 becomes
-            // 1 and -1 becomes 65535, so a mistyped UID can delete a different configuration.
+            if ( uid < ushort.MinValue || uid > ushort.MaxValue )
+            {
+                Console.WriteLine( "UID {0} is outside the valid range ({1}-{2}).", uid, ushort.MinValue, ushort.MaxValue );
+                return;
+            }
+
+            // Out-of-range input is rejected above, so the cast to ushort cannot wrap.
             if ( !this.offlineDevices.DeleteConfiguration( ( ushort ) uid ) )
             {
                 // A false result is reported without detail; the message echoes the typed value,
-                // not the wrapped one actually passed.
+                // which is the one actually passed.
                 Console.WriteLine( "Failed to delete any device configuration with UID {0}.", uid );
                 return;
             }
