@@ -33,8 +33,13 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(UidArgument, out int uid))
                 return;
 
-            // The cast to ushort wraps out-of-range input, so 65537 targets UID 1 and -1 targets
-            // 65535.
+            // UIDs are 16-bit, so input outside the ushort range is rejected before the cast.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue)
+            {
+                Console.WriteLine("Failed to delete any device configuration with UID {0}.", uid);
+                return;
+            }
+
             if (!offlineDevices.DeleteConfiguration((ushort)uid))
                 Console.WriteLine("Failed to delete any device configuration with UID {0}.", uid);
 
