@@ -43,7 +43,13 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(UidArg, out uid))
                 return null;
 
-            // Same unchecked int-to-ushort cast as elsewhere: 70000 becomes 4464.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue)
+            {
+                Console.WriteLine("Uid {0} is outside the range {1} to {2}.", uid, ushort.MinValue, ushort.MaxValue);
+                return null;
+            }
+
+            // The range is checked above, so the int-to-ushort cast keeps the value.
             ISpecifiesOfflineDevice configuration = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
             if (configuration == null)
             {
