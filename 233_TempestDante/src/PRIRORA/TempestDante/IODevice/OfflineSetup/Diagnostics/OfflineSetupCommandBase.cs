@@ -76,6 +76,12 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!argumentValues.GetInt32ValueForArgument(UidKeyword, out num))
                 return null;
 
+            if (num < ushort.MinValue || num > ushort.MaxValue)
+            {
+                Console.WriteLine("Failed to obtain an offline device configuration for {0}.", num);
+                return null;
+            }
+
             // The integer from the command line is passed to the source as a ushort.
             var offlineDeviceConfiguration = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort) num);
             // Null means no configuration exists for that UID; the message is written here so
