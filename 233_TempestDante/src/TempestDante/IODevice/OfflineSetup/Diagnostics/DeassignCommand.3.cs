@@ -17,7 +17,7 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
          
         }
 
-        ToolbarStream IOfflineSetupCommand.BuildCmd()
+        CmdBase IOfflineSetupCommand.BuildCmd()
         {
             return new TeltanexScope(
                 "DEASSIGN",
