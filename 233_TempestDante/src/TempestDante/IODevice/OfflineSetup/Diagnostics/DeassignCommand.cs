@@ -29,9 +29,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The cast to ushort keeps only the low 16 bits, so 65537 is looked up as UID 1 and -1
-            // as 65535.
-            if(!this.OfflineDevicesConfig.DeassignConfiguration((ushort)num))
+            // A UID outside the ushort range matches no assignment, so it is reported as a failure
+            // before any cast to ushort.
+            if(num < ushort.MinValue || num > ushort.MaxValue || !this.OfflineDevicesConfig.DeassignConfiguration((ushort)num))
             {
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.",num);
                 return;
