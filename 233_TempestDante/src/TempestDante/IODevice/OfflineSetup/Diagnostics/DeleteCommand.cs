@@ -41,9 +41,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The ushort cast wraps out-of-range input, for example 70000 becomes 4464, so a
-            // different configuration may be deleted.
-            if(!this.configSvc.DeleteConfiguration((ushort)num))
+            // Input outside the ushort range is rejected before the cast, so it cannot wrap onto
+            // a different configuration.
+            if(num<ushort.MinValue||num>ushort.MaxValue||!this.configSvc.DeleteConfiguration((ushort)num))
             {
                 Console.WriteLine("Failed to delete any device configuration with UID {0}.",num);
                 return;
