@@ -36,7 +36,12 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(uidName, out uid))
                 return;
 
-            // The cast keeps only the low 16 bits, so 65537 is sent as UID 1 and -1 as 65535.
+            // The cast keeps only the low 16 bits, so values outside the UID range are turned away first.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue)
+            {
+                Console.WriteLine($@"Failed to delete any device configuration with UID {uid}.");
+                return;
+            }
             if (!offlineDevicesConfig.DeleteConfiguration((ushort)uid))
                 Console.WriteLine($@"Failed to delete any device configuration with UID {uid}.");
             else
