@@ -54,17 +54,17 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 				return;
 			}
 
-			// The cast to ushort wraps silently: 65537 becomes 1 and -1 becomes 65535, so an
-			// out-of-range UID can delete a different configuration.
-			if (!this.offlineDevices.DeleteConfiguration((ushort)uid))
+			// A UID outside the ushort range matches no configuration, so it is refused before
+			// the cast to ushort.
+			if (uid < ushort.MinValue || uid > ushort.MaxValue || !this.offlineDevices.DeleteConfiguration((ushort)uid))
 			{
 				Console.WriteLine("Failed to delete any device configuration with UID {0}.", uid);
 
 				return;
 			}
 
-			// Reached only when the store reports success; the echoed value is the typed int, not
-			// the truncated ushort.
+			// Reached only when the store reports success; the echoed value is the typed int, which
+			// the range check above keeps equal to the ushort passed.
 			Console.WriteLine("Deleted device configuration with UID {0}.", uid);
 		}
 	}
