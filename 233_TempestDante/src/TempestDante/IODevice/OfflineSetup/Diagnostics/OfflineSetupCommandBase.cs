@@ -66,7 +66,13 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return null;
             }
 
-            // The UID is truncated to 16 bits, so 65536 resolves to configuration 0.
+            if(configUid<ushort.MinValue||configUid>ushort.MaxValue)
+            {
+                Console.WriteLine("Failed to obtain an offline device configuration for {0}.",configUid);
+                return null;
+            }
+
+            // The UID has been checked to fit in 16 bits before the conversion.
             ISpecifiesOfflineDevice config=this.OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)configUid);
             if(config==null)
             {
