@@ -21,8 +21,13 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 			if( !parentName.GetInt32ValueForArgument( DiskServiceBuilderType.parentName, out configUid ) )
 				return;
 
-			// The cast keeps only the low 16 bits, so a UID above 65535 or negative wraps to a
-			// different configuration number.
+			// A UID above 65535 or negative does not fit the 16-bit configuration number and is rejected.
+			if( configUid < ushort.MinValue || configUid > ushort.MaxValue )
+			{
+				Console.WriteLine( $"Failed to unmake any assignment with UID {configUid}." );
+				return;
+			}
+
 			if( !OfflineDevicesConfig.DeassignConfiguration( (ushort)configUid ) )
 			{
 				// Reported when DeassignConfiguration returns false.
