@@ -60,8 +60,14 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The cast keeps only the low 16 bits, so a negative value or one above 65535 wraps to
-            // a different UID instead of being rejected. For example, 65537 becomes 1.
+            // The cast keeps only the low 16 bits, so a negative value or one above 65535 is
+            // rejected here rather than being allowed to wrap to a different UID.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue)
+            {
+                Console.WriteLine("UID {0} is out of range.", uid);
+                return;
+            }
+
             if (!offlineDevices.DeleteConfiguration((ushort)uid))
             {
                 // A false return is all the detail available, so the message cannot say whether
