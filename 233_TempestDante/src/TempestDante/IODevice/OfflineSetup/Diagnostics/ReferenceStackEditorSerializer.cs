@@ -93,8 +93,17 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return null;
             }
 
-            // The same 16-bit narrowing applies here, so values outside 0 to 65535 wrap, and may
-            // resolve to an unrelated configuration.
+            // The same 16-bit narrowing applies here, so values outside 0 to 65535 are rejected
+            // rather than wrapped to an unrelated configuration.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue)
+            {
+                Console.WriteLine
+                (
+                    "Failed to obtain an offline device configuration for {0}.",
+                    uid
+                );
+                return null;
+            }
             ISpecifiesOfflineDevice odc =
                 OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
             if (odc == null)
