@@ -39,9 +39,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 				return;
 			}
 
-			// The same ushort wrap applies here, so out-of-range input can unmake the link at
-			// another configuration.
-			if (!this.OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+			// Values outside the ushort range are rejected before the cast, so they cannot
+			// unmake the link at another configuration.
+			if (uid < ushort.MinValue || uid > ushort.MaxValue || !this.OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
 			{
 				Console.WriteLine("Failed to unmake any assignment with UID {0}.", uid);
 
