@@ -68,9 +68,10 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The same ushort narrowing as in delete applies here, so out-of-range values wrap
-            // onto another UID. Only the link is removed, and the configuration itself remains.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            // The UID is narrowed to ushort, so values outside that range are rejected before
+            // narrowing. Only the link is removed, and the configuration itself remains.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue ||
+                !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
             {
                 Console.WriteLine
                 (
