@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 using PRIRORA.DraneNo.IODevice;
@@ -64,15 +65,31 @@ namespace DraneNo.IODevice.OfflineSetup.Implementation
     private DanteDeviceDriver BuildDevice(DeviceSettings deviceSettings)
     {
       DanteDeviceDriver device = null;
+      Exception         buildError      = null;
       var               stagingEvent    = new AutoResetEvent(false);
       DriverOperationQueue.Instance.EnqueueAction(() =>
       {
-        device = driversBuilder.BuildDeviceDriverFromSettings(deviceSettings);
-        stagingEvent.Set();
+        try
+        {
+          device = driversBuilder.BuildDeviceDriverFromSettings(deviceSettings);
+        }
+        catch (Exception ex)
+        {
+          buildError = ex;
+        }
+        finally
+        {
+          stagingEvent.Set();
+        }
       });
       if (!stagingEvent.WaitOne(10000))
       {
         throw new TimeoutException("Timed out building a DanteDeviceDriver from " + deviceSettings);
+      }
+      stagingEvent.Dispose();
+      if (buildError != null)
+      {
+        ExceptionDispatchInfo.Capture(buildError).Throw();
       }
       return device;
     }
