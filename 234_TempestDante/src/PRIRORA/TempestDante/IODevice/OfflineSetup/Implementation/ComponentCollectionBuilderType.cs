@@ -141,13 +141,24 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
                     lastSyncObject.Remove(deleteConfig.Uid);
 
+                    deleteConfig.IsNetworkedChanged -= JoinOutline;
+
                     deleteConfig.Dispose();
                 }
                 else if (!UncheckGroup(deleteConfig, replacement)) return false;
             }
 
-	        // ConfigurationUpdated is raised both when the configuration was relinked and when it
-	        // was deleted.
+	        // A deleted configuration raises ConfigurationDeleted and ConfigurationCollectionChanged;
+	        // a relinked one raises ConfigurationUpdated.
+	        if (replacement == null)
+	        {
+	            ChangeNode(new ConfigurationEventArgs(deleteConfig.Uid, danteDeviceDriver));
+
+	            UncheckDisk();
+
+	            return true;
+	        }
+
 	        ViewGroup(new ConfigurationChangeEventArgs(deleteConfig.Uid, deleteConfig.LinkedDevice, danteDeviceDriver));
 
 	        return true;
@@ -751,7 +762,12 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // making the attempt.
             var offlineDriver = ((DanteDeviceDriver)lastSyncObject.Target);
 
-	        var offlineConfig = EditProcess(offlineDriver);
+	        OutlineResolverBuilderType offlineConfig;
+
+	        using (this.parentName.Read())
+	        {
+	            offlineConfig = EditProcess(offlineDriver);
+	        }
 
 	        if (offlineConfig != null)
 	        {
