@@ -116,7 +116,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         private void OnRoutesTransferTargetChanged()
         {
             // Handlers run on the thread doing the transfer.
-            if (routesTransferTargetChanged != null) routesTransferTargetChanged(this, EventArgs.Empty);
+            EventHandler handler = routesTransferTargetChanged;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         private static Address GetAddress(DanteDeviceDriver device)
