@@ -48,10 +48,11 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             : this()
         {
             this.flags = flags;
-            // Strength is Strong only when both Id and Name are present. Any other set, including
-            // None, gives Weak. For example, Id gives Weak, and Id together with Name gives
+            // Strength is Strong only when both Id and Name are present. None gives None, and any
+            // other set gives Weak. For example, Id gives Weak, and Id together with Name gives
             // Strong.
-            strength = flags.Equals(defaultFlags) ? ResolutionStrength.Strong : ResolutionStrength.Weak;
+            strength = flags.Equals(defaultFlags) ? ResolutionStrength.Strong
+                : flags.Equals(ResolutionFlags.None) ? ResolutionStrength.None : ResolutionStrength.Weak;
         }
 
         #endregion
