@@ -104,12 +104,21 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             DriverOperationQueue.Instance.EnqueueAction(() =>
                 {
                     driver = builder.BuildDeviceDriverFromSettings(deviceSettings, out errorMessage);
-                    driverBuilt.Set();
+                    try
+                    {
+                        driverBuilt.Set();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The waiting side has already given up and released the event.
+                    }
                 });
 
             // After 10000 ms (10 s) without a signal this throws, and any result produced later is
             // dropped.
-            if (!driverBuilt.WaitOne(10000))
+            var signalled = driverBuilt.WaitOne(10000);
+            driverBuilt.Dispose();
+            if (!signalled)
             {
                 throw new TimeoutException("Timed out building a DanteDeviceDriver from " + deviceSettings);
             }
