@@ -177,16 +177,37 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // Signalled by the queued action once the builder returns; if the action throws, Set
             // is never reached and the wait below runs out.
             var builtEvent = new System.Threading.AutoResetEvent(false);
+            var waitFinished = false;
 
             DriverOperationQueue.Instance.EnqueueAction(
                 () =>
                 {
                     deviceDriver = this.driversBuilder.BuildDeviceDriverFromSettings(settings, out errorMessage);
-                    builtEvent.Set();
+                    lock (builtEvent)
+                    {
+                        if (!waitFinished)
+                        {
+                            builtEvent.Set();
+                        }
+                    }
                 });
             // Waits at most 10000 ms. On timeout the queued action may still run later and produce
             // a driver that this call never returns.
-            if (!builtEvent.WaitOne(10000))
+            bool built;
+            try
+            {
+                built = builtEvent.WaitOne(10000);
+            }
+            finally
+            {
+                lock (builtEvent)
+                {
+                    waitFinished = true;
+                    builtEvent.Dispose();
+                }
+            }
+
+            if (!built)
             {
                 throw new System.TimeoutException("Timed out building a DanteDeviceDriver from " + settings);
             }
