@@ -191,6 +191,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
             DiskScopeActivityService configuration;
+            ushort? deletedUid = null;
 
             using (this.syncLock.Write())
             {
@@ -210,9 +211,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                         @"Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.",
                         danteDeviceDriver,
                         configuration);
+                    deletedUid = configuration.Uid;
                     this.configurations.Remove(configuration.Uid);
-                    // This path does not detach IsNetworkedChanged, and the event below still
-                    // reports an update rather than a deletion.
+                    // This path detaches IsNetworkedChanged, and a deletion is reported below.
+                    configuration.IsNetworkedChanged -= this.OnIsNetworkedChanged;
                     configuration.Dispose();
                 }
                 else
@@ -231,6 +233,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             // This is meant to avoid reentrancy on the the same thread while we hold on to
             // an (unreleased) upgradable reader lock from the caller.
             //
+            if (deletedUid.HasValue)
+            {
+                this.OnConfigurationDeleted(new ConfigurationEventArgs(deletedUid.Value, danteDeviceDriver));
+                this.OnConfigurationCollectionChanged();
+                return true;
+            }
+
             this.OnConfigurationUpdated(
                 new ConfigurationChangeEventArgs(configuration.Uid, configuration.LinkedDevice, danteDeviceDriver));
 
@@ -256,6 +265,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         {
             DanteDeviceDriver newOfflineDeviceDriver;
             DanteDeviceDriver oldOfflineDeviceDriver;
+            DanteDeviceSettings deviceSettings;
+            bool reassigned;
             
             using (this.syncLock.Write())
             {
@@ -287,7 +298,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
                 // Name and classification are copied before the rename so the new pool device
                 // takes over the old name.
-                var deviceSettings = new DanteDeviceSettings()
+                deviceSettings = new DanteDeviceSettings()
                 {
                     Name = oldOfflineDeviceDriver.Name,
                     Classification = oldOfflineDeviceDriver.Classification,
@@ -295,21 +306,26 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 };
 
                 // Renamed before the pool request so the new device can take the name without a
-                // clash. If the pool or the reassignment then fails, the old device keeps this
-                // name and is not purged.
+                // clash. If the pool or the reassignment then fails, the old device gets its
+                // name back.
                 oldOfflineDeviceDriver.Name = "Unconfigured";
 
                 newOfflineDeviceDriver = this.offlineDevicePool.IncreaseAction(deviceSettings);
                 if (newOfflineDeviceDriver == null)
                 {
+                    oldOfflineDeviceDriver.Name = deviceSettings.Name;
                     return false;
                 }
 
                 // Reassign the configuration to the new device
-                if (!this.ReassignConfigurationCore(configuration, newOfflineDeviceDriver, false))
-                {
-                    return false;
-                }
+                reassigned = this.ReassignConfigurationCore(configuration, newOfflineDeviceDriver, false);
+            }
+
+            if (!reassigned)
+            {
+                this.PurgeIfOffline(newOfflineDeviceDriver);
+                oldOfflineDeviceDriver.Name = deviceSettings.Name;
+                return false;
             }
 
             //
@@ -714,11 +730,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 danteDeviceDriver.AttemptedRenameToOfflineDevice -= this.OnAttemptedRenameToOfflineDevice;
             }
 
-            // The cast is unchecked, so a removed device that is not a DanteDeviceDriver throws
-            // InvalidCastException here even though the lines above tolerate it. The write lock is
+            // A removed device that is not a DanteDeviceDriver is skipped. The write lock is
             // taken inside RemoveDanteDevice, and the lock uses NoRecursion, so this must not be
             // raised while this thread already holds syncLock.
-            this.RemoveDanteDevice((DanteDeviceDriver)e.DeviceDriver);
+            if (danteDeviceDriver != null)
+            {
+                this.RemoveDanteDevice(danteDeviceDriver);
+            }
         }
 
         /// <summary>
@@ -771,7 +789,12 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         private void OnAttemptedRenameToOfflineDevice(object sender, PRIRORA.IODevice.NameClashEventArgs e)
         {
             var target = (DanteDeviceDriver)e.Target;
-            var configuration = this.FindConfiguration(target);
+            DiskScopeActivityService configuration;
+            using (this.syncLock.Read())
+            {
+                configuration = this.FindConfiguration(target);
+            }
+
             if (configuration != null)
             {
                 var device = (DanteDeviceDriver)sender;
@@ -784,7 +807,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     target.Name);
 
                 // Called without holding syncLock here; FindConfiguration above reads the
-                // dictionary unlocked, and ReassignConfiguration takes the write lock itself, so
+                // dictionary under a read lock released before this call, and ReassignConfiguration takes the write lock itself, so
                 // taking it first would throw under NoRecursion.
                 this.ReassignConfiguration(configuration.Uid, device);
             }
