@@ -94,6 +94,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
             OutlineInfoPartitionOptions outlineInfoPartitionOptions;
+            bool deleted = false;
             using (configurationsLock.Write())
             {
                 outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);
@@ -108,19 +109,27 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 var danteDeviceDriver2 = deviceFactory.ChangeMemory(danteDeviceDriver.Classification);
                 if (danteDeviceDriver2 == null)
                 {
-                    // If no placeholder can be made, the configuration is deleted here.
-                    // ConfigurationUpdated is still raised below, carrying whatever LinkedDevice
-                    // the disposed configuration reports, and no ConfigurationDeleted is raised.
+                    // If no placeholder can be made, the configuration is deleted here and
+                    // ConfigurationDeleted is raised below instead of ConfigurationUpdated.
                     Log.TraceEvent(TraceEventType.Warning, 0, 
                                    "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", 
                                    danteDeviceDriver, outlineInfoPartitionOptions);
+                    outlineInfoPartitionOptions.IsNetworkedChanged -= OnIsNetworkedChanged;
                     configurations.Remove(outlineInfoPartitionOptions.Uid);
                     outlineInfoPartitionOptions.Dispose();
+                    deleted = true;
                 }
                 else if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver2, false))
                 {
                     return false;
                 }
+            }
+
+            if (deleted)
+            {
+                OnConfigurationDeleted(new ConfigurationEventArgs(outlineInfoPartitionOptions.Uid, danteDeviceDriver));
+                OnConfigurationCollectionChanged();
+                return true;
             }
 
             // The old device is not purged here, unlike the other relinking paths. This runs when
@@ -161,6 +170,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         public bool Reconfigure(ushort configUid, Capabilities capabilities)
         {
             DanteDeviceDriver danteDeviceDriver, danteDeviceDriver2;
+            string previousName = null;
+            bool relinked = true;
             using (configurationsLock.Write())
             {
                 var outlineInfoPartitionOptions = configurations.TryGetValueOrDefault(configUid);
@@ -198,18 +209,27 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 // The old placeholder is renamed before the new one is made. The new device takes
                 // the old name from the settings above, so the rename presumably keeps the two
                 // from clashing on a name. If creation or relinking fails afterwards, the old
-                // device keeps the name "Unconfigured".
+                // device gets its name back.
+                previousName = danteDeviceDriver2.Name;
                 danteDeviceDriver2.Name = "Unconfigured";
                 danteDeviceDriver = deviceFactory.ChangeMemory(danteDeviceSettings);
                 if (danteDeviceDriver == null)
                 {
+                    danteDeviceDriver2.Name = previousName;
                     return false;
                 }
 
                 if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver, false))
                 {
-                    return false;
+                    relinked = false;
                 }
+            }
+
+            if (!relinked)
+            {
+                PurgeIfOffline(danteDeviceDriver);
+                danteDeviceDriver2.Name = previousName;
+                return false;
             }
 
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, danteDeviceDriver, danteDeviceDriver2));
@@ -621,7 +641,11 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // The target is the existing device whose name was requested. The sender is the device
             // being renamed.
             var danteDeviceDriver = (DanteDeviceDriver)e.Target;
-            var outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);
+            OutlineInfoPartitionOptions outlineInfoPartitionOptions;
+            using (configurationsLock.Read())
+            {
+                outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);
+            }
             
             if (outlineInfoPartitionOptions != null)
             {
