@@ -115,6 +115,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public Boolean RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
 		{
 			BitmapLayoutToolboxSite configuration;
+			Boolean deleted = false;
 			using(this._configurationLock.Write())
 			{
 				configuration = _findDante(danteDeviceDriver);
@@ -128,9 +129,17 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 							danteDeviceDriver, configuration);
 					this._danteDeviceByConfigUid.Remove(configuration.Uid);
 					configuration.Dispose();
+					deleted = true;
 				}
 				else if(!this._swapEmbeddedDevice(configuration, replacement, false))
 					{ return false; }
+			}
+
+			if(deleted)
+			{
+				_raiseConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
+				_raiseConfigurationCollectionChanged();
+				return true;
 			}
 
 			_configurationChanged(new ConfigurationChangeEventArgs(configuration.Uid, configuration.LinkedDevice, danteDeviceDriver));
@@ -153,6 +162,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 			DanteDeviceDriver replacement;
 			BitmapLayoutToolboxSite configuration;
 			DanteDeviceDriver danteDeviceDriver;
+			DanteDeviceSettings danteDeviceSettings;
+			Boolean swapped;
 			using(this._configurationLock.Write())
 			{
 				configuration = this._danteDeviceByConfigUid.TryGetValueOrDefault(configUid, null);
@@ -173,7 +184,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				// The settings capture the current name before the rename below, so the
 				// replacement keeps the configuration's name while the old driver gives it up.
-				DanteDeviceSettings danteDeviceSettings = new DanteDeviceSettings()
+				danteDeviceSettings = new DanteDeviceSettings()
 				{
 					Name = danteDeviceDriver.Name,
 					Classification = danteDeviceDriver.Classification,
@@ -184,10 +195,21 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				replacement = _instantiator.BuildAssistant(danteDeviceSettings);
 				if(replacement == null)
-					{ return false; }
+				{
+					danteDeviceDriver.Name = danteDeviceSettings.Name;
+					return false;
+				}
 
-				if(!this._swapEmbeddedDevice(configuration, replacement, false))
-					{ return false; }
+				swapped = this._swapEmbeddedDevice(configuration, replacement, false);
+			}
+
+			// The replacement holds the name, so it is purged, outside the lock, before the old
+			// driver takes the name back.
+			if(!swapped)
+			{
+				this._tryInternalRemove(replacement);
+				danteDeviceDriver.Name = danteDeviceSettings.Name;
+				return false;
 			}
 
 			_configurationChanged(new ConfigurationChangeEventArgs(configUid, replacement, danteDeviceDriver));
@@ -484,7 +506,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		{
 			DanteDeviceDriver offlineDevice = (DanteDeviceDriver)e.Target;
 
-			BitmapLayoutToolboxSite config = this._findDante(offlineDevice);
+			BitmapLayoutToolboxSite config;
+			using(this._configurationLock.Read())
+				{ config = this._findDante(offlineDevice); }
 			if(config != null)
 			{
 				DanteDeviceDriver actualDevice = (DanteDeviceDriver)sender;
