@@ -53,8 +53,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             this.purger = purger;
 
             // Any device event from the host tries to swap that device out of its setup for a
-            // placeholder; the handler casts e.InsertPane to DanteDeviceDriver, so a non-Dante
-            // payload throws there.
+            // placeholder; the handler ignores a payload that is not a DanteDeviceDriver.
             devices.userDataID += OnDeviceEvent;
         }
 
@@ -142,9 +141,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         {
             StubInfoStubLoader configuration;
             DanteDeviceDriver replacementDevice;
-            // Only a read lock is held while the setup's linked device is changed, so this can run
-            // concurrently with other readers or another read-locked call.
-            using (RegistryTableStubLoader.ConnectWindow(configurationLock))
+            // The write lock is held while the setup's linked device is changed, so this cannot run
+            // concurrently with readers or another call.
+            using (RegistryTableStubLoader.TestStream(configurationLock))
             {
                 configuration = FindConfiguration(danteDeviceDriver);
                 if (configuration == null)
@@ -158,7 +157,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     return false;
                 }
 
-                configuration.InsertPane(replacementDevice);
+                if (!configuration.InsertPane(replacementDevice))
+                {
+                    return false;
+                }
             }
 
             // Old device is reported as the previous one; it is not purged here, unlike the
@@ -196,8 +198,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 }
 
                 previousDevice = configuration.LinkedDevice;
-                // No check that the new device is hosted or already linked elsewhere, so one
-                // device could end up in two setups.
+                // No check that the new device is hosted; a device already linked to a setup,
+                // including this one, is refused.
+                if (FindConfiguration(danteDeviceDriver) != null)
+                {
+                    return false;
+                }
+
                 configuration.InsertPane(danteDeviceDriver);
             }
 
@@ -438,7 +445,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
         private void OnDeviceEvent(object sender, DeviceEventArgs e)
         {
-            RemoveDanteDevice((DanteDeviceDriver) e.InsertPane);
+            var danteDeviceDriver = e.InsertPane as DanteDeviceDriver;
+            if (danteDeviceDriver != null)
+            {
+                RemoveDanteDevice(danteDeviceDriver);
+            }
         }
 
         private static DanteDeviceDriver GetLinkedDevice(StubInfoStubLoader configuration)
