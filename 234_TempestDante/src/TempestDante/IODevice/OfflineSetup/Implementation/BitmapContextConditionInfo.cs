@@ -94,6 +94,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
 		{
 			FormContextConditionInfo Configuration;
+			bool deleted = false;
 			using (this.configurationsLock.Write())
 			{
 				Configuration = this.FindConfiguration(danteDeviceDriver);
@@ -108,10 +109,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 					BitmapContextConditionInfo.traceSource.TraceEvent(
 						TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, Configuration);
 
-					// This path neither unhooks IsNetworkedChanged nor raises
-					// ConfigurationDeleted; listeners only see ConfigurationUpdated below.
+					// Unhooked before removal; ConfigurationDeleted is raised after the lock is released.
+					Configuration.IsNetworkedChanged -= this.OnIsNetworkedChanged;
 					this.configurations.Remove(Configuration.Uid);
 					Configuration.Dispose();
+					deleted = true;
 				}
 				else
 				{
@@ -122,8 +124,14 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 				}
 			}
 
-			// Runs for both branches, so after a delete Configuration.LinkedDevice is whatever the
-			// disposed configuration still reports.
+			if (deleted)
+			{
+				this.OnConfigurationDeleted(new ConfigurationEventArgs(Configuration.Uid, danteDeviceDriver));
+				this.OnConfigurationCollectionChanged();
+				return true;
+			}
+
+			// Raised only when the configuration was reassigned to a replacement device.
 			this.OnConfigurationUpdated(
 				new ConfigurationChangeEventArgs(Configuration.Uid, Configuration.LinkedDevice, danteDeviceDriver));
 			return true;
@@ -452,11 +460,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 			if (danteDeviceDriver != null)
 			{
 				danteDeviceDriver.AttemptedRenameToOfflineDevice -= this.OnAttemptedRenameToOfflineDevice;
-			}
 
-			// Cast without a type check: a non-Dante driver passes null, and FindConfiguration
-			// then matches any configuration whose LinkedDevice is null.
-			this.RemoveDanteDevice((DanteDeviceDriver)e.DeviceDriver);
+				// Only Dante drivers can back a configuration.
+				this.RemoveDanteDevice(danteDeviceDriver);
+			}
 		}
 		void OnDeviceAdded(object sender, DeviceEventArgs e)
 		{
@@ -481,8 +488,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		void OnAttemptedRenameToOfflineDevice(object sender, NameClashEventArgs e)
 		{
 			var offlineDevice = (DanteDeviceDriver)e.Target;
-			// Read without taking the configurations lock.
-			var Configuration = this.FindConfiguration(offlineDevice);
+			FormContextConditionInfo Configuration;
+			using (this.configurationsLock.Read())
+			{
+				Configuration = this.FindConfiguration(offlineDevice);
+			}
 			if (Configuration != null)
 			{
 				var danteDeviceDriver = (DanteDeviceDriver)sender;
