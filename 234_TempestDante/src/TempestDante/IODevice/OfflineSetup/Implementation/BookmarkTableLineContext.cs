@@ -104,6 +104,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
             AssemblyLayoutDirectoryManager existingOfflineDeviceConfig;
+            var configDeleted = false;
 
             // Hold the lock while the live Dante device is replaced with an offline device. This keeps changes to the configuration from taking place 
             using (_lock.Write())
@@ -120,16 +121,24 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 if (offlineDeviceDriver == null)
                 {
                     // If no placeholder can be created, the configuration is removed and disposed
-                    // here without raising ConfigurationDeleted. ConfigurationUpdated below still
-                    // reports its UID.
+                    // here, and its deletion is reported once the lock is released.
                     TRACE_SOURCE.TraceEvent(TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, existingOfflineDeviceConfig);
+                    existingOfflineDeviceConfig.IsNetworkedChanged -= offlineDeviceConfigIsNetworkedChanged;
                     _configurations.Remove(existingOfflineDeviceConfig.Uid);
                     existingOfflineDeviceConfig.Dispose();
+                    configDeleted = true;
                 }
                 else if(!LinkDevice(existingOfflineDeviceConfig, offlineDeviceDriver, false))
                 {
                     return false;
                 }
+            }
+
+            if (configDeleted)
+            {
+                OnConfigurationDeleted(new ConfigurationEventArgs(existingOfflineDeviceConfig.Uid, danteDeviceDriver));
+                OnConfigurationCollectionChanged();
+                return true;
             }
 
             // LinkedDevice is now the offline placeholder; the removed live driver is passed as
@@ -150,6 +159,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         {
             DanteDeviceDriver offlineDeviceDriver;
             DanteDeviceDriver previousLinkedDevice;
+            DanteDeviceSettings deviceSettings;
+            bool linked;
 
             using (_lock.Write())
             {
@@ -174,7 +185,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     return false;
                 }
 
-                var deviceSettings = new DanteDeviceSettings
+                deviceSettings = new DanteDeviceSettings
                     {
                         Name = previousLinkedDevice.Name,
                         Classification = previousLinkedDevice.Classification,
@@ -187,13 +198,20 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 offlineDeviceDriver = _deviceNamesMap.ConnectToolbox(deviceSettings);
                 if (offlineDeviceDriver == null)
                 {
+                    previousLinkedDevice.Name = deviceSettings.Name;
                     return false;
                 }
 
-                if(!LinkDevice(offlineDeviceConfig, offlineDeviceDriver, false))
-                {
-                    return false;
-                }
+                linked = LinkDevice(offlineDeviceConfig, offlineDeviceDriver, false);
+            }
+
+            // The new device holds the name, so it is purged, outside the lock, before the old
+            // device takes the name back.
+            if (!linked)
+            {
+                PurgeIfOffline(offlineDeviceDriver);
+                previousLinkedDevice.Name = deviceSettings.Name;
+                return false;
             }
 
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, offlineDeviceDriver, previousLinkedDevice));
@@ -527,9 +545,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         private void handleNameClash(object sender, NameClashEventArgs e)
         {
             var hostOfflineDevice = (DanteDeviceDriver)e.Target;
-            // Runs without the lock held because ReassignConfiguration takes the write lock
-            // itself, and NoRecursion would throw on re-entry.
-            var config = FindConfiguration(hostOfflineDevice);
+            // Only the lookup holds the read lock because ReassignConfiguration takes the write
+            // lock itself, and NoRecursion would throw on re-entry.
+            AssemblyLayoutDirectoryManager config;
+            using (_lock.Read())
+                config = FindConfiguration(hostOfflineDevice);
             if (config != null)
             {
                 var actualDevice = (DanteDeviceDriver)sender;
