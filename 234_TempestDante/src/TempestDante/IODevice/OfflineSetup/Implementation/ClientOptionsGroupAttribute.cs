@@ -111,6 +111,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
             NodeStreamGroupAttribute configuration;
+            bool deleted = false;
 
             using (ConfigurationsLock.Write())
             {
@@ -128,6 +129,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     Log.TraceEvent(TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, configuration);
                     Configurations.Remove(configuration.Uid);
                     configuration.Dispose();
+                    deleted = true;
                 }
                 else
                 {
@@ -139,7 +141,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             }
 
             // After a swap, LinkedDevice is the new placeholder driver. If the setup was deleted
-            // instead, it still reports the removed driver.
+            // instead, delete and collection events are raised.
+            if (deleted)
+            {
+                OnConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
+                OnConfigurationCollectionChanged();
+                return true;
+            }
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configuration.Uid, configuration.LinkedDevice, danteDeviceDriver));
 
             return true;
@@ -161,6 +169,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                                 Capabilities capabilities)
         {
             DanteDeviceDriver offlineDevice, hostedDevice;
+            DanteDeviceSettings settings;
+            bool swapped;
 
             using (ConfigurationsLock.Write())
             {
@@ -185,7 +195,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
                 // The settings copy the current name before the rename below. The new driver
                 // therefore takes the original name, while the old one is left as "Unconfigured".
-                var settings = new DanteDeviceSettings
+                settings = new DanteDeviceSettings
                 {
                     Name = hostedDevice.Name,
                     Classification = hostedDevice.Classification,
@@ -197,9 +207,20 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
                 offlineDevice = DriverFactory.AttachConnection(settings);
                 if (offlineDevice == null)
+                {
+                    hostedDevice.Name = settings.Name;
                     return false;
-                if (!SwapDeviceDriver(configuration, offlineDevice, false))
-                    return false;
+                }
+                swapped = SwapDeviceDriver(configuration, offlineDevice, false);
+            }
+
+            // The new driver holds the name, so it is purged, outside the lock, before the old
+            // driver takes the name back.
+            if (!swapped)
+            {
+                PurgeIfOffline(offlineDevice);
+                hostedDevice.Name = settings.Name;
+                return false;
             }
 
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, offlineDevice, hostedDevice));
@@ -465,7 +486,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             if (danteDevice != null)
                 danteDevice.AttemptedRenameToOfflineDevice -= OnAttemptedRenameToOfflineDevice;
 
-            RemoveDanteDevice((DanteDeviceDriver)e.DeviceDriver);
+            if (danteDevice != null)
+                RemoveDanteDevice(danteDevice);
         }
 
         // Fired by DevicesHost when a Dante device is added to the host list.
@@ -517,7 +539,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             // The target is the existing driver whose name the sender wants to take.
             var offlineDevice = (DanteDeviceDriver)e.Target;
 
-            var configuration = FindConfiguration(offlineDevice);
+            NodeStreamGroupAttribute configuration;
+            using (ConfigurationsLock.Read())
+                configuration = FindConfiguration(offlineDevice);
             if (configuration != null)
             {
                 // Offline device exists. Swap the Dante device so we preserve all the connections to this device.
