@@ -114,6 +114,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 						danteDeviceDriver, configuration);
 					// With no replacement driver, the configuration is dropped and disposed
 					// instead of being left linked to the removed driver.
+					configuration.IsNetworkedChanged -= OnConfigurationIsNetworkedChanged;
 					configurations.Remove(configuration.Uid);
 					configuration.Dispose();
 				}
@@ -142,6 +143,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool Reconfigure(ushort configUid, Capabilities capabilities)
 		{
 			DanteDeviceDriver assignmentDd, oldAssignmentDd;
+			DanteDeviceSettings settings;
+			bool success;
 			using (configurationsLock.Write())
 			{
 				var c = configurations.TryGetValueOrDefault(configUid);
@@ -164,21 +167,30 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				// The settings are captured before the rename below, so the rebuilt driver keeps
 				// the original name.
-				var settings = new DanteDeviceSettings
+				settings = new DanteDeviceSettings
 				{
 					Name = oldAssignmentDd.Name,
 					Classification = oldAssignmentDd.Classification,
 					Capabilities = capabilities
 				};
 				// Frees the name before RebuildServer builds the new driver. If the rebuild or
-				// assignment fails, the old driver keeps this name.
+				// assignment fails, the old driver gets its original name back.
 				oldAssignmentDd.Name = "Unconfigured";
 				assignmentDd = deviceFactory.RebuildServer(settings);
 				if (assignmentDd == null)
+				{
+					oldAssignmentDd.Name = settings.Name;
 					return false; // something went wrong reconfiguring, no replacement found
-				bool success = AssignConfiguration(c, assignmentDd, false);
-				if (!success)
-					return false;
+				}
+				success = AssignConfiguration(c, assignmentDd, false);
+			}
+			// The new driver holds the name, so it is purged, outside the lock, before the old
+			// driver takes the name back.
+			if (!success)
+			{
+				PurgeIfOffline(assignmentDd);
+				oldAssignmentDd.Name = settings.Name;
+				return false;
 			}
 			// fire event after releasing lock
 
@@ -440,9 +452,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 			var dd = e.DeviceDriver as DanteDeviceDriver;
 			if (dd != null)
 				dd.AttemptedRenameToOfflineDevice -= OnAttemptedRenameToOfflineDevice;
-			// This is the hard cast, so a non-Dante driver throws InvalidCastException here after
-			// the soft cast above skipped it.
-			RemoveDanteDevice((DanteDeviceDriver)e.DeviceDriver);
+			// A non-Dante driver is skipped here, as it is by the soft cast above.
+			if (dd != null)
+				RemoveDanteDevice(dd);
 		}
 
 		void OnHostedDeviceAdded(object sender, DeviceEventArgs e)
@@ -464,8 +476,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		void OnAttemptedRenameToOfflineDevice(object sender, NameClashEventArgs e)
 		{
 			var dd = (DanteDeviceDriver)e.Target;
-			// Reads the configurations without taking the lock, unlike the public lookups.
-			var c = FindConfiguration(dd);
+			// Reads the configurations under the read lock, like the public lookups.
+			ImageTreeMethodTree c;
+			using (configurationsLock.Read())
+				c = FindConfiguration(dd);
 			if (c != null)
 			{
 				var assignmentDd = (DanteDeviceDriver)sender;
