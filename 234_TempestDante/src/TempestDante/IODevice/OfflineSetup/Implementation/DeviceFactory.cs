@@ -110,6 +110,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
             // used to wait for performOnQueueThread while it executes on the queue thread
             var actionInvocationDetails = new AutoResetEvent(false);
+            // whichever of the queue thread and this thread is done with the event second disposes it
+            Int32 finishedCount = 0;
 
             // build danteDeviceDriver on a queue thread
             DriverOperationQueue.Instance.EnqueueAction(() =>
@@ -118,10 +120,14 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 // Set only after the build returns; if the build throws, the event is never set
                 // and the caller times out after 10 seconds.
                 actionInvocationDetails.Set();
+                if (Interlocked.Increment(ref finishedCount) == 2)
+                    actionInvocationDetails.Dispose();
             });
 
             // wait for danteDeviceDriver to be built by the queue thread - 10 seconds should be plenty
             Boolean timedOut = !actionInvocationDetails.WaitOne(10000);
+            if (Interlocked.Increment(ref finishedCount) == 2)
+                actionInvocationDetails.Dispose();
 
             // On timeout the queued action may still run later and build a driver that this call
             // no longer returns.
