@@ -92,6 +92,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice ( DanteDeviceDriver danteDeviceDriver )
         {
             ResourceManagerDatabaseEditor configuration;
+            ushort? deletedUid = null;
             using (configurationLock.Write())
             {
                 configuration = FindConfiguration( danteDeviceDriver );
@@ -106,8 +107,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     // if creation of replacement device fails, just delete the device
                     traceSource.TraceEvent( TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, configuration );
 
-                    // Only this path drops a configuration without unhooking IsNetworkedChanged,
-                    // and ConfigurationCollectionChanged is not raised for it.
+                    // The configuration is unhooked, removed and disposed; its deletion is
+                    // announced after the lock is released.
+                    deletedUid = configuration.Uid;
+                    configuration.IsNetworkedChanged -= OnConfigurationIsNetworkedChanged;
                     configurations.Remove( configuration.Uid );
                     configuration.Dispose ();
                 }
@@ -117,7 +120,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                         return false;
                 }
             }
-            // On the delete path, Uid and LinkedDevice are read from the disposed configuration.
+            // On the delete path, the uid captured before disposal is reported as a deletion.
+            if (deletedUid.HasValue)
+            {
+                OnConfigurationDeleted( new ConfigurationEventArgs( deletedUid.Value, danteDeviceDriver ) );
+                OnConfigurationCollectionChanged();
+                return true;
+            }
             OnConfigurationUpdated( new ConfigurationChangeEventArgs( configuration.Uid, configuration.LinkedDevice, danteDeviceDriver ) );
 
             return true;
@@ -138,6 +147,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         {
             DanteDeviceDriver danteDevice;
             DanteDeviceDriver danteDeviceOld;
+            DanteDeviceSettings settings;
+            bool assigned;
             using (configurationLock.Write())
             {
                 var offlineDevice = configurations.TryGetValueOrDefault( configUid );
@@ -158,17 +169,27 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
                 // Settings are copied before the old driver is renamed, so the new driver takes
                 // the real name and the old one no longer clashes with it.
-                var settings = new DanteDeviceSettings { Name = danteDeviceOld.Name, Classification = danteDeviceOld.Classification, Capabilities = capabilities };
-                // This rename is not rolled back if creating or assigning the replacement fails
+                settings = new DanteDeviceSettings { Name = danteDeviceOld.Name, Classification = danteDeviceOld.Classification, Capabilities = capabilities };
+                // This rename is rolled back if creating or assigning the replacement fails
                 // below.
                 danteDeviceOld.Name = "Unconfigured";
 
                 danteDevice = deviceFactory.EnableQueue( settings );
                 if (danteDevice == null)
+                {
+                    danteDeviceOld.Name = settings.Name;
                     return false;
+                }
 
-                if (!AssignDevice( offlineDevice, danteDevice, false ))
-                    return false;
+                assigned = AssignDevice( offlineDevice, danteDevice, false );
+            }
+            // The new driver holds the name, so it is purged, outside the lock, before the old
+            // driver takes the name back.
+            if (!assigned)
+            {
+                PurgeIfOffline( danteDevice );
+                danteDeviceOld.Name = settings.Name;
+                return false;
             }
             OnConfigurationUpdated( new ConfigurationChangeEventArgs( configUid, danteDevice, danteDeviceOld ) );
             // Purging runs after the event, outside the lock, so listeners see the old driver
@@ -416,9 +437,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             if (danteDeviceDriver != null)
                 danteDeviceDriver.AttemptedRenameToOfflineDevice -= OnAttemptedRenameToOfflineDevice;
 
-            // The direct cast throws for a non-Dante driver; RemoveDanteDevice returns false for a
+            // Non-Dante drivers are ignored; RemoveDanteDevice returns false for a
             // driver that has no configuration.
-            RemoveDanteDevice( (DanteDeviceDriver) e.DeviceDriver );
+            if (danteDeviceDriver != null)
+                RemoveDanteDevice( danteDeviceDriver );
         }
 
         private void OnHostedDeviceAdded ( object sender, DeviceEventArgs e )
@@ -441,8 +463,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         }
 
         /// <summary>
-        /// Runs without the lock, so FindConfiguration here can race with writers.
-        /// ReassignConfiguration then takes the lock itself.
+        /// FindConfiguration here runs under the read lock, which is released before
+        /// ReassignConfiguration takes the lock itself.
         /// </summary>
         private void OnAttemptedRenameToOfflineDevice ( object sender, NameClashEventArgs e )
         {
@@ -452,7 +474,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             var danteDeviceSource = (DanteDeviceDriver) e.Target;
 
             // see if this device has an offline device config for it
-            var configuration = FindConfiguration( danteDeviceSource );
+            ResourceManagerDatabaseEditor configuration;
+            using (configurationLock.Read())
+                configuration = FindConfiguration( danteDeviceSource );
             if (configuration != null)
             {
                 var danteDeviceTarget = (DanteDeviceDriver) sender;
