@@ -137,6 +137,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
     {
       NodeQueueEditorSerializer configuration;
+      bool deleted = false;
 
       using(m_Lock.Write())
       {
@@ -156,9 +157,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                            danteDeviceDriver, configuration);
 
           // With no replacement available the configuration is dropped. The IsNetworkedChanged
-          // handler is not detached here, unlike in detachAndRemove.
+          // handler is detached here, as in detachAndRemove.
+          configuration.IsNetworkedChanged -= UpdateConfiguration;
           m_Configurations.Remove(configuration.Uid);
           configuration.Dispose();
+          deleted = true;
         }
         else
         {
@@ -170,8 +173,15 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
       }
 
-      // Raised in both branches. When the configuration was deleted, LinkedDevice reports whatever
-      // the disposed configuration still holds.
+      // A deleted configuration is announced as a deletion and a collection change; a reassigned
+      // one as an update.
+      if(deleted)
+      {
+        OnConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
+        OnCollectionChanged();
+        return true;
+      }
+
       OnConfigurationChanged(new ConfigurationChangeEventArgs(configuration.Uid, configuration.LinkedDevice, danteDeviceDriver));
 
       return true;
@@ -236,6 +246,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     {
       DanteDeviceDriver oldDanteDeviceDriver;
       DanteDeviceDriver newDanteDeviceDriver;
+      DanteDeviceSettings configData;
+      bool reassigned;
 
       using(m_Lock.Write())
       {
@@ -260,7 +272,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
           return false;
         }
 
-        DanteDeviceSettings configData = new DanteDeviceSettings
+        configData = new DanteDeviceSettings
         {
           Name = oldDanteDeviceDriver.Name,
           Classification = oldDanteDeviceDriver.Classification,
@@ -275,14 +287,24 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         newDanteDeviceDriver =
           m_DeviceDriverLookupService.PublishSelection(configData);
 
-        // The old driver has already been renamed, so a failure here leaves the configuration on a
-        // driver named "Unconfigured".
+        // The old driver has already been renamed, so on failure its original name is restored.
         if(newDanteDeviceDriver == null)
+        {
+          oldDanteDeviceDriver.Name = configData.Name;
           return false;
+        }
 
-        if(!reassign(configuration, newDanteDeviceDriver, false))
-          return false;
+        reassigned = reassign(configuration, newDanteDeviceDriver, false);
 
+      }
+
+      // The new driver holds the name, so it is purged, outside the lock, before the old driver
+      // takes the name back.
+      if(!reassigned)
+      {
+        purgeIfOffline(newDanteDeviceDriver);
+        oldDanteDeviceDriver.Name = configData.Name;
+        return false;
       }
 
       OnConfigurationChanged(new ConfigurationChangeEventArgs(configUid, newDanteDeviceDriver, oldDanteDeviceDriver));
@@ -740,8 +762,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
       // onto the sender; otherwise the target is purged if it is offline.
       DanteDeviceDriver source = (DanteDeviceDriver)e.Target;
 
-      // Read without taking the lock, so this lookup can overlap a writer on another thread.
-      NodeQueueEditorSerializer config = TryGetConfigurationForDevice(source);
+      // Read under the read lock, released before any reassignment below.
+      NodeQueueEditorSerializer config;
+      using(m_Lock.Read())
+        config = TryGetConfigurationForDevice(source);
 
       if(config != null)
       {
