@@ -91,6 +91,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
     {
       VectorSettingsMemoryResolver configuration;
+      bool deleted = false;
 
       using (_lock.Write())
       {
@@ -107,18 +108,25 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                          "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.",
                          danteDeviceDriver, configuration);
 
-          // This path disposes the configuration without unhooking IsNetworkedChanged, unlike
-          // TryRemoveConfiguration.
+          // As in TryRemoveConfiguration, IsNetworkedChanged is unhooked before disposing.
           _configurations.Remove(configuration.Uid);
 
+          configuration.IsNetworkedChanged -= OnConfigurationIsNetworkedChanged;
           configuration.Dispose();
+          deleted = true;
         }
         else if (!Reassign(configuration, offlineDevice, false))
           return false;
       }
 
-      // Sent on both paths above; when the configuration was dropped, LinkedDevice is read from
-      // the disposed object.
+      if (deleted)
+      {
+        OnConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
+        OnConfigurationCollectionChanged();
+        return true;
+      }
+
+      // Sent only when the configuration was relinked to a placeholder.
       OnConfigurationUpdated(new ConfigurationChangeEventArgs(configuration.Uid, configuration.LinkedDevice,
                                                               danteDeviceDriver));
       return true;
@@ -138,6 +146,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     {
       DanteDeviceDriver newOfflineDevice;
       DanteDeviceDriver oldOfflineDevice;
+      DanteDeviceSettings configurationUpdate;
+      bool reassigned;
 
       using (_lock.Write())
       {
@@ -162,7 +172,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
           return false;
         }
 
-        DanteDeviceSettings configurationUpdate = new DanteDeviceSettings
+        configurationUpdate = new DanteDeviceSettings
         {
           Name = oldOfflineDevice.Name,
           Classification = oldOfflineDevice.Classification,
@@ -174,10 +184,21 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
         newOfflineDevice = _offlineDeviceFactory.CopyResource(configurationUpdate);
         if (newOfflineDevice == null)
+        {
+          oldOfflineDevice.Name = configurationUpdate.Name;
           return false;
+        }
 
-        if (!Reassign(configuration, newOfflineDevice, false))
-          return false;
+        reassigned = Reassign(configuration, newOfflineDevice, false);
+      }
+
+      // The new placeholder holds the name, so it is purged, outside the lock, before the old
+      // one takes the name back.
+      if (!reassigned)
+      {
+        PurgeIfOffline(newOfflineDevice);
+        oldOfflineDevice.Name = configurationUpdate.Name;
+        return false;
       }
 
       OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, newOfflineDevice,
@@ -430,8 +451,9 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
       if (danteDevice != null)
         danteDevice.AttemptedRenameToOfflineDevice -= OnAttemptedRenameToOfflineDevice;
 
-      // The direct cast throws if a removed device is not a DanteDeviceDriver.
-      RemoveDanteDevice((DanteDeviceDriver) e.DeviceDriver);
+      // Devices that are not Dante devices have no configuration to update.
+      if (danteDevice != null)
+        RemoveDanteDevice(danteDevice);
     }
 
     private void OnDeviceAdded(object sender, DeviceEventArgs e)
@@ -459,8 +481,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     private void OnAttemptedRenameToOfflineDevice(object sender, NameClashEventArgs e)
     {
       DanteDeviceDriver danteDeviceDriver = (DanteDeviceDriver) e.Target;
-      // Read without taking the lock.
-      VectorSettingsMemoryResolver configuration = FindConfiguration(danteDeviceDriver);
+      // Read under the read lock.
+      VectorSettingsMemoryResolver configuration;
+      using (_lock.Read())
+        configuration = FindConfiguration(danteDeviceDriver);
 
       if (configuration != null)
       {
