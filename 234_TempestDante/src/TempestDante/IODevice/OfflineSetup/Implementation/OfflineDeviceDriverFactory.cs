@@ -6,6 +6,7 @@ using PRIRORA.TempestDante.IODevice;
 using PRIRORA.TempestDante.IODevice.Construction;
 using PRIRORA.UtilsLib;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 
 namespace TempestDante.IODevice.OfflineSetup.Implementation
 {
@@ -73,12 +74,23 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         private DanteDeviceDriver BuildDanteDevice(DeviceSettings deviceSettings)
         {
             DanteDeviceDriver danteDeviceDriver = null;
+            Exception buildError = null;
             var built = new AutoResetEvent(initialState: false);
 
             DriverOperationQueue.Instance.EnqueueAction(() =>
             {
-                danteDeviceDriver = _builder.BuildDeviceDriverFromSettings(deviceSettings);
-                built.Set();
+                try
+                {
+                    danteDeviceDriver = _builder.BuildDeviceDriverFromSettings(deviceSettings);
+                }
+                catch (Exception ex)
+                {
+                    buildError = ex;
+                }
+                finally
+                {
+                    built.Set();
+                }
             });
 
 
@@ -87,6 +99,12 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             if (!built.WaitOne(10000))
             {
                 throw new System.TimeoutException("Timed out building a DanteDeviceDriver from " + deviceSettings);
+            }
+
+            built.Dispose();
+            if (buildError != null)
+            {
+                ExceptionDispatchInfo.Capture(buildError).Throw();
             }
 
             return danteDeviceDriver;
