@@ -62,15 +62,40 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		private DanteDeviceDriver BuildDeviceDriver(DeviceSettings deviceSettings)
 		{
 			DanteDeviceDriver builtDevice = null;
+			Exception buildError = null;
+			int finished = 0;
 			AutoResetEvent built = new AutoResetEvent(false);
 			DeviceIntegrationQueue.Instance.EnqueueAction(delegate
 			{
-				builtDevice = driverBuilder.BuildDeviceDriverFromSettings(deviceSettings);
-				built.Set();
+				try
+				{
+					builtDevice = driverBuilder.BuildDeviceDriverFromSettings(deviceSettings);
+				}
+				catch (Exception ex)
+				{
+					buildError = ex;
+				}
+				finally
+				{
+					built.Set();
+					if (Interlocked.Increment(ref finished) == 2)
+					{
+						built.Dispose();
+					}
+				}
 			});
-			if (!built.WaitOne(10000))
+			bool signalled = built.WaitOne(10000);
+			if (Interlocked.Increment(ref finished) == 2)
+			{
+				built.Dispose();
+			}
+			if (!signalled)
 			{
 				throw new TimeoutException("Timed out building a DanteDeviceDriver from " + deviceSettings);
+			}
+			if (buildError != null)
+			{
+				throw new InvalidOperationException("Failed building a DanteDeviceDriver from " + deviceSettings, buildError);
 			}
 			return builtDevice;
 		}
