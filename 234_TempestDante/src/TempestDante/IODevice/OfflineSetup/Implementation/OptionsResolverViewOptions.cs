@@ -180,6 +180,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
 		{
 			AssistantLoaderViewOptions offlineConfig;
+			bool deleted = false;
 
 			using (configurationLock.Write())
 			{
@@ -203,11 +204,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 					    "Failed to replace Dante device ({0}) " +
 					    "undergoing removal from offline setup; deleting " +
 					    "{1}.", danteDeviceDriver, offlineConfig);
-					// This path deletes the configuration without detaching the IsNetworkedChanged
-					// handler, and without raising ConfigurationDeleted or
-					// ConfigurationCollectionChanged. Only ConfigurationUpdated follows.
-					this.configurations.Remove(offlineConfig.Uid);
-					offlineConfig.Dispose();
+					// This path deletes the configuration. ConfigurationDeleted and
+					// ConfigurationCollectionChanged follow once the lock is released.
+					DanteDeviceDriver removedDevice;
+					deleted = this.TryRemoveConfiguration(offlineConfig.Uid, out removedDevice);
 				}
 				else if (!this.ReassignDevice(offlineConfig, replacementDevice, false))
 				{
@@ -217,8 +217,15 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 
 
-			// Raised both when the configuration was rebound and when it was deleted above. In the
-			// deleted case, LinkedDevice is read from a disposed configuration.
+			if (deleted)
+			{
+				this.OnConfigurationDeleted(
+				    new ConfigurationEventArgs(offlineConfig.Uid, danteDeviceDriver));
+				this.OnConfigurationCollectionChanged();
+				return true;
+			}
+
+			// Raised when the configuration was rebound above.
 			this.OnConfigurationUpdated(new ConfigurationChangeEventArgs(
 			    offlineConfig.Uid, offlineConfig.LinkedDevice, danteDeviceDriver));
 
@@ -290,6 +297,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		{
 			DanteDeviceDriver newDevice;
 			DanteDeviceDriver oldDevice;
+			DanteDeviceSettings newSettings;
+			bool reassigned;
 
 			using (configurationLock.Write())
 			{
@@ -318,27 +327,34 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				// Create devices so that this method can double-check the
 				// inputs before destructively destroying config.LinkedDevice
-				DanteDeviceSettings newSettings = new DanteDeviceSettings
+				newSettings = new DanteDeviceSettings
 				{
 					Name = oldDevice.Name,
 					Classification = oldDevice.Classification,
 					Capabilities = capabilities,
 				};
 				// The old device is renamed before the new one is created. Presumably this lets
-				// the new device take over the original name without a clash. The rename is not
+				// the new device take over the original name without a clash. The rename is
 				// undone if creation or reassignment then fails.
 				oldDevice.Name = "Unconfigured";
 				newDevice =
 				    deviceFactory.CheckComponent(newSettings);
 				if (newDevice == null)
 				{
+					oldDevice.Name = newSettings.Name;
 					return false;
 				}
 
-				if (!this.ReassignDevice(config, newDevice, false))
-				{
-					return false;
-				}
+				reassigned = this.ReassignDevice(config, newDevice, false);
+			}
+
+			// The new device holds the name, so it is purged, outside the lock, before the old
+			// device takes the name back.
+			if (!reassigned)
+			{
+				this.PurgeIfNotOnline(newDevice);
+				oldDevice.Name = newSettings.Name;
+				return false;
 			}
 
 
@@ -1065,9 +1081,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		{
 			DanteDeviceDriver offlineDevice =
 			    (DanteDeviceDriver)e.Target;
-			// This is called without taking the lock, and ReassignConfiguration below takes the
-			// write lock itself.
-			AssistantLoaderViewOptions cfg = this.FindConfiguration(offlineDevice);
+			// The lookup takes the read lock, which is released before ReassignConfiguration
+			// below takes the write lock itself.
+			AssistantLoaderViewOptions cfg;
+			using (this.configurationLock.Read())
+			{
+				cfg = this.FindConfiguration(offlineDevice);
+			}
 
 			//
 			// Is this an offline device?
