@@ -102,17 +102,29 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             // The queued action writes driver and errorMessage before setting the event, so they
             // are read only after a successful wait.
             var builtEvent = new AutoResetEvent(false);
+            // The queued action and this caller each release one hold; the last one disposes the event.
+            var eventHolders = 2;
 
             DriverOperationQueue.Instance.EnqueueAction(
                 () =>
                     {
                         driver = driversBuilder.BuildDeviceDriverFromSettings(deviceSettings, out errorMessage);
                         builtEvent.Set();
+                        if (Interlocked.Decrement(ref eventHolders) == 0)
+                        {
+                            builtEvent.Dispose();
+                        }
                     });
 
             // Waits at most 10000 ms; on timeout the build may still finish later, but its result
             // is discarded.
-            if (!builtEvent.WaitOne(10000))
+            var built = builtEvent.WaitOne(10000);
+            if (Interlocked.Decrement(ref eventHolders) == 0)
+            {
+                builtEvent.Dispose();
+            }
+
+            if (!built)
             {
                 throw new TimeoutException(
                         "Timed out building a DanteDeviceDriver from " + deviceSettings);
