@@ -110,7 +110,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 {
                     Result[] results = this.routingContext.RoutingServer.MakeRoutes (availableRoutesSpecifier);
 
-                    // A result of TransferAndRemoteRuleDenied is tolerated. Any other result is
+                    // TransferAndRemoteRuleDenied is this version's name for the success result
+                    // (Result.Ok in the built copy), so it is tolerated. Any other result is
                     // reported, but only the first such result in the batch is passed on.
                     if (results.Any (result => result != Result.TransferAndRemoteRuleDenied) && (this.conflictsResolver != null))
                     {
