@@ -77,6 +77,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
             MemoryEditorConditionSet configurationContainer;
+            bool configurationDeleted = false;
             using (configurationsLock.Write())
             {
                 configurationContainer = FindConfiguration(danteDeviceDriver);
@@ -94,9 +95,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     // always has an unlimited supply of sample devices.
                     traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, configurationContainer);
                     // If no sample device can be obtained, the configuration is dropped. Its
-                    // IsNetworkedChanged handler is still attached at this point.
+                    // IsNetworkedChanged handler is detached first.
+                    configurationContainer.IsNetworkedChanged -= OnIsNetworkedChanged;
                     configurations.Remove(configurationContainer.Uid);
                     configurationContainer.Dispose();
+                    configurationDeleted = true;
                 }
                 else
                 {
@@ -111,8 +114,14 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 }
             }
 
-            // ConfigurationUpdated is raised in both branches, including the branch where the
-            // configuration was removed and disposed.
+            // A dropped configuration raises deletion events; a relinked one raises ConfigurationUpdated.
+            if (configurationDeleted)
+            {
+                OnConfigurationDeleted(new ConfigurationEventArgs(configurationContainer.Uid, danteDeviceDriver));
+                OnConfigurationCollectionChanged();
+                return true;
+            }
+
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configurationContainer.Uid, configurationContainer.LinkedDevice, danteDeviceDriver));
             return true;
         }
@@ -133,6 +142,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
         public bool Reconfigure(ushort configUid, Capabilities capabilities)
         {
             DanteDeviceDriver backupLinkedDevice, danteDeviceDriver;
+            DanteDeviceSettings danteDeviceSettings;
+            bool reassigned;
             using (configurationsLock.Write())
             {
                 var configurationContainer = configurations.TryGetValueOrDefault(configUid);
@@ -157,7 +168,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                     return false;
                 }
 
-                var danteDeviceSettings = new DanteDeviceSettings()
+                danteDeviceSettings = new DanteDeviceSettings()
                 {
                     Name = backupLinkedDevice.Name,
                     Classification = backupLinkedDevice.Classification,
@@ -176,13 +187,20 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 danteDeviceDriver = sampleDevicesCreator.DeleteStore(danteDeviceSettings);
                 if (danteDeviceDriver == null)
                 {
+                    backupLinkedDevice.Name = danteDeviceSettings.Name;
                     return false;
                 }
 
-                if (!TryReassign(configurationContainer, danteDeviceDriver, false))
-                {
-                    return false;
-                }
+                reassigned = TryReassign(configurationContainer, danteDeviceDriver, false);
+            }
+
+            // The new sample device holds the name, so it is purged, outside the lock, before the
+            // old device takes the name back.
+            if (!reassigned)
+            {
+                PurgeIfOffline(danteDeviceDriver);
+                backupLinkedDevice.Name = danteDeviceSettings.Name;
+                return false;
             }
 
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, danteDeviceDriver, backupLinkedDevice));
@@ -450,7 +468,10 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 danteDeviceDriver.AttemptedRenameToOfflineDevice -= OnAttemptedRenameToOfflineDevice;
             }
 
-            ((IConfiguresOfflineDevices)this).RemoveDanteDevice((DanteDeviceDriver)e.DeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver removedDanteDeviceDriver)
+            {
+                ((IConfiguresOfflineDevices)this).RemoveDanteDevice(removedDanteDeviceDriver);
+            }
         }
 
         private void OnDeviceAdded(object sender, DeviceEventArgs e)
@@ -479,8 +500,12 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
             // renamed. If the target has no configuration, the target is purged when it is
             // offline.
             var danteDeviceDriver = (DanteDeviceDriver)e.Target;
-            // This lookup runs without taking configurationsLock.
-            var configuration = FindConfiguration(danteDeviceDriver);
+            // This lookup runs under the read lock, released before reassignment.
+            MemoryEditorConditionSet configuration;
+            using (configurationsLock.Read())
+            {
+                configuration = FindConfiguration(danteDeviceDriver);
+            }
             if (configuration != null)
             {
                 var replacementDanteDeviceDriver = (DanteDeviceDriver)sender;
