@@ -141,6 +141,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 					// When no replacement can be created, the configuration is dropped and
 					// disposed here. No ConfigurationDeleted event is raised for it; only
 					// ConfigurationUpdated follows.
+					config.IsNetworkedChanged -= this.OnIsNetworkedChanged;
 					this.configurations.Remove(config.Uid);
 					config.Dispose();
 				}
@@ -193,6 +194,8 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool Reconfigure(ushort configUid, Capabilities capabilities)
 		{
 			DanteDeviceDriver replacement, original;
+			DanteDeviceSettings settings;
+			bool assigned;
 			using (this.configurationsLock.Write())
 			{
 				MenuItemProviderToolbarProvider config = this.configurations.TryGetValueOrDefault(configUid);
@@ -212,7 +215,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 					traceSource.TraceEvent(TraceEventType.Warning, 0, "Aborting reconfiguration of {0} with [{1}] because the device is online.", original, capabilities);
 					return false;
 				}
-				DanteDeviceSettings settings = new DanteDeviceSettings
+				settings = new DanteDeviceSettings
 				{
 					Name = original.Name,
 					Classification = original.Classification,
@@ -224,11 +227,22 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				replacement = this.offlineDeviceFactory.ShowNetwork(settings);
 				if (replacement == null)
+				{
+					original.Name = settings.Name;
 					return false;
+				}
 
 				// Replace physical device with view device
-				if (!this.AssignDevice(config, replacement, false))
-					return false;   // Configuration not found => ignore
+				assigned = this.AssignDevice(config, replacement, false);
+			}
+
+			// The replacement holds the name, so it is purged, outside the lock, before the
+			// original takes the name back.
+			if (!assigned)
+			{
+				this.PurgeIfOffline(replacement);
+				original.Name = settings.Name;
+				return false;   // Configuration not found => ignore
 			}
 
 			this.OnConfigurationUpdated(new ConfigurationChangeEventArgs(configUid, replacement, original));
@@ -588,7 +602,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		{
 			DanteDeviceDriver target = (DanteDeviceDriver)e.Target;
 
-			MenuItemProviderToolbarProvider config = this.FindConfiguration(target);
+			MenuItemProviderToolbarProvider config;
+			using (this.configurationsLock.Read())
+			{
+				config = this.FindConfiguration(target);
+			}
 			if (config != null)
 			{
 				// Automatically reassign the configuration to the offline Dante
