@@ -223,11 +223,15 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Service
         "Reconfiguring [{0}] with {1}.",
         offlineDeviceConfiguration,
         newCapabilities);
-      // The result of Reconfigure is not checked; success is reported whenever the earlier checks
-      // pass.
-      kConfigurationList.Reconfigure(
+      // Success is reported only when the list applies the new channel counts.
+      if (!kConfigurationList.Reconfigure(
         configurationUid,
-        newCapabilities);
+        newCapabilities))
+      {
+        stOperation.TraceEvent(
+          System.Diagnostics.TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", configurationUid);
+        return false;
+      }
       stOperation.TraceEvent(
         System.Diagnostics.TraceEventType.Information,
         0,
