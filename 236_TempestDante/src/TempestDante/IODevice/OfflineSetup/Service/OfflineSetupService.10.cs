@@ -399,8 +399,14 @@ namespace TempestDante.IODevice.OfflineSetup.Service
 										 configuration,
 										 capabilities);
 
-			// The result is not checked, so true is returned once the preconditions pass.
-			Configurator.Reconfigure(uid, capabilities);
+			if (!Configurator.Reconfigure(uid, capabilities))
+			{
+				traceSource.TraceEvent(TraceEventType.Warning, 0,
+									   "Failed to reconfigure offline device configuration {0}.",
+									   uid);
+				return false;
+			}
+
 			traceSource.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", uid, inputs, outputs);
 			return true;
 		}
