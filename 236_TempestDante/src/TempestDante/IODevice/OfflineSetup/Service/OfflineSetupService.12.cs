@@ -237,8 +237,8 @@ namespace TempestDante.IODevice.OfflineSetup.Service
             Capabilities capabilities =
                 GetDeviceCapabilities(configuration);
 
-            // The host is null for an unlinked configuration, so the following host.Address
-            // dereference depends on LinkedDevice being set.
+            // The host is null for an unlinked configuration, in which case the default host ID
+            // is passed.
             Host host =
                 (configuration.LinkedDevice != null ?
                     configuration.LinkedDevice.TestComponentAndTestStream : null);
@@ -247,7 +247,13 @@ namespace TempestDante.IODevice.OfflineSetup.Service
                 configuration.DeviceLink.HasEverResolved;
 
             return 
-                new OfflineDevice(uid, classification, capabilities, host.Address.HostID, hasEverResolved);
+                new OfflineDevice(uid, classification, capabilities, SelectIfNotNull(host, h => h.Address.HostID), hasEverResolved);
+        }
+
+        static TResult SelectIfNotNull<TSource, TResult>(TSource source,
+            System.Func<TSource, TResult> selector) where TSource : class
+        {
+            return source != null ? selector(source) : default(TResult);
         }
 
         /// <summary>
