@@ -295,9 +295,13 @@ namespace TempestDante.IODevice.OfflineSetup.Service {
 				(int)outputs);
 			infoTrace.TraceEvent(TraceEventType.Information, 0,
 				("Reconfiguring [{0}] with {1}."), new object[] {configuration, capabilities});
-			// The return value of Reconfigure is not consulted, so true is returned once the
-			// checks above have passed.
-			configurations.Reconfigure(uid, capabilities);
+			// True is returned only when the checks above have passed and Reconfigure reports
+			// success.
+			if (!configurations.Reconfigure(uid, capabilities)) {
+				trace.TraceEvent(TraceEventType.Warning, 0,
+					("Failed to reconfigure generic device at configuration {0}."), new object[] {uid});
+				return false;
+			}
 
 			trace.TraceEvent(TraceEventType.Information, 0,
 				("Reconfigured device at configuration {0} with {1} input(s) and {2} output(s)."), new object[] {
