@@ -350,9 +350,12 @@ namespace TempestDante.IODevice.OfflineSetup.Service
             var capabilities = new Capabilities(false, (int)inputs, (int)outputs);
 
             ((TraceSource)ActionLog).TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", config, capabilities);
-            // The manager result is not checked, so true means the checks passed and the call
-            // returned, not that the counts changed.
-            configurationManager.Reconfigure(uid, capabilities);
+            // A false result from the manager is passed back to the client as a failure.
+            if (configurationManager.Reconfigure(uid, capabilities) == false)
+            {
+                ((TraceSource)Log).TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure generic device at configuration {0}.", uid);
+                return false;
+            }
             ((TraceSource)Log).TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", uid, inputs, outputs);
             return true;
         }
