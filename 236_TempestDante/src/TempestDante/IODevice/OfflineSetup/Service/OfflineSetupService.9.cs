@@ -607,8 +607,13 @@ namespace TempestDante.IODevice.OfflineSetup.Service
             infoTrace.TraceEvent(System.Diagnostics.TraceEventType.Information,
                                        0, "Reconfiguring [{0}] with {1}.", subject, capabilities);
 
-            // The manager's result is not checked, so true is returned once the checks above pass.
-            ConfigurationManager.Reconfigure(configUid, capabilities);
+            // The manager's result is the final word on whether the reconfiguration took effect.
+            if (!ConfigurationManager.Reconfigure(configUid, capabilities))
+            {
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Warning,
+                                       0, "Failed to reconfigure offline device configuration {0}.", configUid);
+                return false;
+            }
 
             trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", configUid, inputsCount, outputsCount);
             return true;
