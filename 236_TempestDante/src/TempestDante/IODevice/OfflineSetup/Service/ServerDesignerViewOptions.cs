@@ -324,9 +324,12 @@ namespace TempestDante.IODevice.OfflineSetup.Service
 
 			traceSourceInfo.TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", config, newCaps);
 
-			// Its result is not checked, so this always reports success once the checks above
-			// pass.
-			offlineDeviceConfigurator.Reconfigure(configUID, newCaps);
+			// A reconfiguration the configurator does not accept is reported as a failure.
+			if (!offlineDeviceConfigurator.Reconfigure(configUID, newCaps))
+			{
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", configUID);
+				return false;
+			}
 			traceSource.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", configUID, inputs, outputs);
 
 			return true;
