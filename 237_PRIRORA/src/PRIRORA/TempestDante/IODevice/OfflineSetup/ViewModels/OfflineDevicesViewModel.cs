@@ -223,14 +223,20 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.ViewModels
         private void LoadContext(OfflineDevice[] offlineDevicesSetupDeviceUids)
         {
             PriroraAssert.Assert(offlineDevicesSetupDeviceUids != null);
-            // Walking the service array in order and placing item i at index i makes the list
-            // mirror the service order. Items before i are already placed, so a known device is
-            // always found at i or later, and Move only shifts it forward into place.
+            // Walking the service array in order and placing each listed item at the next index
+            // makes the list mirror the service order. Items before that index are already placed,
+            // so a known device is always found there or later, and Move only shifts it forward
+            // into place.
+            int position = 0;
             for (int i = 0; i < offlineDevicesSetupDeviceUids.Length; i++)
             {
                 OfflineDevice offlineDevice = offlineDevicesSetupDeviceUids[i];
                 int viewModelId = GetViewModelId(offlineDevice.Uid);
-                OfflineDeviceViewModel deviceViewModel = GetDeviceViewModelOrCreateNew(viewModelId, i, offlineDevice);
+                OfflineDeviceViewModel deviceViewModel = GetDeviceViewModelOrCreateNew(viewModelId, position, offlineDevice);
+                if (deviceViewModel != null)
+                {
+                    position++;
+                }
                 // A newly created view model was already built from this device and host, so only
                 // reused view models are refreshed. If the host lookup fails here the old values
                 // stay.
