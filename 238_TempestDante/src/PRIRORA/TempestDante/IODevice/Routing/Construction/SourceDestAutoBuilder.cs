@@ -1,6 +1,7 @@
 namespace PRIRORA.TempestDante.IODevice.Routing.Construction
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Diagnostics;
     using PRIRORA.DanteDotNet.Routing;
@@ -20,6 +21,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
 
         private readonly object buildLock = new object();
 
+        private readonly HashSet<DanteRoutingDeviceHost> pendingHosts = new HashSet<DanteRoutingDeviceHost>();
+
         /// <summary>
         ///     Initializes a new instance of the <see cref="SourceDestAutoBuilder" /> class.
         /// </summary>
@@ -35,6 +38,11 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
             // check and the subscription still raises the event; the handler is removed again when
             // building succeeds at once.
             var deviceHost = danteDeviceDriver.DanteRoutingDeviceHost;
+            lock (this.buildLock)
+            {
+                this.pendingHosts.Add(deviceHost);
+            }
+
             deviceHost.ReadyForAudioRouting += this.HandleReadyForAudioRouting;
             if (this.TryBuildRoutables(deviceHost))
             {
@@ -93,6 +101,12 @@ namespace PRIRORA.TempestDante.IODevice.Routing.Construction
             // sharing the registry.
             lock (this.buildLock)
             {
+                // Only the first caller for a pending device builds; a later caller finds it built.
+                if (!this.pendingHosts.Remove(deviceHost))
+                {
+                    return true;
+                }
+
                 // Disposing only drops the collection's references; the arrays captured in args
                 // stay valid after the using block.
                 using (var routables = new global::TempestDante.IODevice.Routing.DeviceRoutablesCollection(this.ioRegistry, deviceDriver.DanteDeviceIO))
