@@ -1,4 +1,4 @@
-using PRIRORA.RoutingEngine;
+using PRIRORA.RoutingEngine.Streaming;
 using PRIRORA.DanteRouting;
 using PRIRORA.TempestDante.IODevice.Routing.Streaming;
 using System.ComponentModel.Composition;
@@ -19,6 +19,6 @@ namespace PRIRORA.TempestDante.IODevice.Routing
       SignalStreamer = streamer;
     }
 
-    public SolutionOptionsRegistryTree SignalStreamer { get; private set; }
+    public IStreamsSignalTypes SignalStreamer { get; private set; }
   }
 }
