@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
 
@@ -15,6 +16,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
     internal sealed class DiskSettingsDatabaseEditor : IRequestsGlobalRenraTroTxBuffering
     {
         private bool requestedState;
+
+        private readonly HashSet<SnapshotLoader> loadingLoaders = new HashSet<SnapshotLoader>();
 
         [ImportingConstructor]
         private DiskSettingsDatabaseEditor(SnapshotLoaderRegistry snapshotLoaderRegistry)
@@ -49,9 +52,13 @@ namespace PRIRORA.TempestDante.IODevice.Routing
         private void HandleIsLoadingSnapshotChanged(object? sender, EventArgs e)
         {
             var loader = (SnapshotLoader) sender;
-            // The last loader to report wins; with several loaders, one finishing clears the
-            // request even if another is still loading.
-            RequestedState = loader.IsLoadingSnapshot;
+            // The request stays set while any loader is still loading.
+            lock (loadingLoaders)
+            {
+                if (loader.IsLoadingSnapshot) loadingLoaders.Add(loader);
+                else loadingLoaders.Remove(loader);
+                RequestedState = loadingLoaders.Count > 0;
+            }
         }
     }
 }
