@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.RoutingEngine.Snapshotting;
 using PRIRORA.WelveZo.Device.TxBuffering;
@@ -14,6 +15,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 	internal sealed class SnapshotLoadingTxBufferingRequester : IRequestsGlobalRenraTroTxBuffering
 	{
 		private bool _requestedState;
+		private readonly List<object> _loaders = new List<object>();
 
 		[ImportingConstructor]
 		private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry registry)
@@ -22,6 +24,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 			{
 				// Handlers are attached only to loaders present at construction; loaders added
 				// later are not observed.
+				_loaders.Add(loader);
 				loader.IsLoadingSnapshotChanged += OnIsLoadingSnapshotChanged;
 			}
 		}
@@ -50,9 +53,17 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private void OnIsLoadingSnapshotChanged(object loader, EventArgs e)
 		{
-			// The last loader to change decides the state, so one loader finishing can clear a
-			// request another still holds.
-			RequestedState = ((SnapshotLoader)loader).IsLoadingSnapshot;
+			// The request holds while any observed loader is still loading.
+			var anyLoading = false;
+			foreach (var observed in _loaders)
+			{
+				if (((SnapshotLoader)observed).IsLoadingSnapshot)
+				{
+					anyLoading = true;
+					break;
+				}
+			}
+			RequestedState = anyLoading;
 		}
 	}
 }
