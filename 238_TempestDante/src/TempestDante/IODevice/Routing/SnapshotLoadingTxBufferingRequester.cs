@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
 using System.Threading;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
@@ -15,6 +17,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
     {
         private bool _requestedState;
         private EventHandler _requestedStateChanged;
+        private readonly List<SnapshotLoader> _snapshotLoaders = new List<SnapshotLoader>();
 
         [ImportingConstructor]
         private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry snapshotLoaderRegistry)
@@ -22,6 +25,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             // Loaders are read once at construction; loaders added later are not watched.
             foreach (SnapshotLoader snapshotLoader in snapshotLoaderRegistry.GetAllSnapshotLoaders())
             {
+                _snapshotLoaders.Add(snapshotLoader);
                 snapshotLoader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
             }
         }
@@ -88,9 +92,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
         private void HandleIsLoadingSnapshotChanged(object sender, EventArgs eventArgs)
         {
-            // The state follows whichever loader raised last, so one loader finishing clears the
-            // request even if another is still loading.
-            RequestedState = ((SnapshotLoader) sender).IsLoadingSnapshot;
+            // The state is requested while any watched loader is still loading.
+            RequestedState = _snapshotLoaders.Any(snapshotLoader => snapshotLoader.IsLoadingSnapshot);
         }
     }
 }
