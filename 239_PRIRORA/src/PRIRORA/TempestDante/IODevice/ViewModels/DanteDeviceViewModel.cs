@@ -255,8 +255,9 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
         private void OnNameInputTextChanged(object sender, EventArgs e)
         {
             this.UpdateIsValid();
-            // DisplayName depends on Name.InputText, so bindings to it must be told of the change
-            // explicitly.
+            // ShortDisplayName and DisplayName depend on Name.InputText, so bindings to them must
+            // be told of the change explicitly.
+            this.OnPropertyChanged(nameof(this.ShortDisplayName));
             this.OnPropertyChanged(nameof(this.DisplayName));
         }
 
