@@ -150,9 +150,8 @@ namespace PRIRORA.TempestDante.IODevice.ViewModels
         {
             DanteDeviceViewModel device = (DanteDeviceViewModel)sender;
             Boolean collectionStateChange;
-            // This locks the collection object, not instanceToken, so it does not exclude Add,
-            // remove or purge.
-            lock (_deviceViewModels)
+            // This locks instanceToken, so it is excluded from Add, remove and purge.
+            lock (instanceToken)
             {
                 // Reports a change only when availability actually flips, so repeated IsValid
                 // events with the same value raise nothing.
