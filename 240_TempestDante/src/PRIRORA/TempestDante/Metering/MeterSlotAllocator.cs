@@ -47,11 +47,14 @@ namespace PRIRORA.TempestDante.Metering
                     while (slotOwners.ContainsKey(slotNumber))
                     {
                         slotNumber++;
-                        // When the pool runs out, false is returned, but slots already claimed in
-                        // this call stay in slotOwners and are not recorded under the range, so
-                        // Release cannot free them.
+                        // When the pool runs out, false is returned, and slots already claimed in
+                        // this call are removed from slotOwners so they return to the pool.
                         if (!slotNumber.IsValidSlotNumber())
                         {
+                            for (var claimed = 0; claimed < index; claimed++)
+                            {
+                                slotOwners.Remove(numbers[claimed]);
+                            }
                             return false;
                         }
                     }
