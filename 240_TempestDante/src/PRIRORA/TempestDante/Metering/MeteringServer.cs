@@ -200,14 +200,13 @@ namespace PRIRORA.TempestDante.Metering
 				return;
 			}
 			clientsChanged = true;
-			// If the name cannot be resolved, the method returns before the clients' slots are
-			// released and before they are notified.
+			// If the name cannot be resolved, only the unsubscribe is skipped; the clients' slots
+			// are still released and they are still notified.
 			string deviceName = MeteringServer.ResolveDeviceName(deviceId);
-			if (deviceName == null)
+			if (deviceName != null)
 			{
-				return;
+				UnsubscribeDevice(deviceName);
 			}
-			UnsubscribeDevice(deviceName);
 			for (int i = 0; i < meteringClientArray.Length; i++)
 			{
 				MeteringClient meteringClient = meteringClientArray[i];
