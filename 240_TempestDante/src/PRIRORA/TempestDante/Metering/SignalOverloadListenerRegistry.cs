@@ -74,9 +74,8 @@ namespace PRIRORA.TempestDante.Metering
 			{
 				if (handlersBySlot.TryGetValue(meterSlotNumber, out IHandlesSignalOverload[] existingHandlers))
 				{
-					// With one entry the slot is removed without checking that the entry is this
-					// handler.
-					if (existingHandlers.Length == 1)
+					// With one entry that is this handler the slot is removed.
+					if (existingHandlers.Length == 1 && EqualityComparer<IHandlesSignalOverload>.Default.Equals(existingHandlers[0], handler))
 					{
 						handlersBySlot.Remove(meterSlotNumber);
 					}
