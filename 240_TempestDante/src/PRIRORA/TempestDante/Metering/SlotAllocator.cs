@@ -48,8 +48,12 @@ namespace PRIRORA.TempestDante.Metering
                     number++;
                     if (!number.IsValid())
                     {
-                        // Running out of valid numbers returns false, but slots already claimed
-                        // here stay in rangesByNumber and are not recorded in numbersByRange.
+                        // Running out of valid numbers returns false after giving back the slots
+                        // already claimed here.
+                        for (int j = 0; j < i; j++)
+                        {
+                            rangesByNumber.Remove(numbers[j]);
+                        }
                         return false;
                     }
                 }
