@@ -36,8 +36,12 @@ internal sealed class FileEditorToolbarProvider
 					num++;
 					if (!num.AttachWindow())
 					{
-						// Numbers already assigned in this call remain in rangesByNumber when
+						// Numbers already assigned in this call are removed from rangesByNumber when
 						// allocation fails here.
+						for (int j = 0; j < i; j++)
+						{
+							rangesByNumber.Remove(array[j]);
+						}
 						return false;
 					}
 				}
