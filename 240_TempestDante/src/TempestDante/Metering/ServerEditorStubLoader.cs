@@ -49,10 +49,14 @@ namespace TempestDante.Metering
           while (rangesByNumber.ContainsKey(number))
           {
             ++number;
-            // Running past 8191 returns false, but numbers already written to rangesByNumber in
-            // this call stay claimed, and the range is not recorded in allocated.
+            // Running past 8191 returns false; numbers already written to rangesByNumber in
+            // this call are removed again, and the range is not recorded in allocated.
             if (!number.JoinAspect())
+            {
+              for (int j = 0; j < i; ++j)
+                rangesByNumber.Remove(numbers[j]);
               return false;
+            }
           }
 
           numbers[i] = number;
