@@ -69,7 +69,11 @@ namespace TempestDante.Metering
                         // Check for invalid slot number.
                         if (!slot.IsValidSlot())
                         {
-                            // Out of slots.
+                            // Out of slots; release the slots claimed so far.
+                            for (int claimed = 0; claimed < count; claimed++)
+                            {
+                                slotRanges.Remove(slots[claimed]);
+                            }
                             return false;
                         }
                     }
@@ -87,7 +91,7 @@ namespace TempestDante.Metering
             }
             finally
             {
-                // If slots run out partway, the slots already written to slotRanges stay claimed,
+                // If slots run out partway, the slots already written to slotRanges are released,
                 // and the range gets no Numbers or rangeSlots entry.
                 slotLock.ExitWriteLock();
             }
@@ -119,10 +123,12 @@ namespace TempestDante.Metering
                 // Deallocate the slots.
                 foreach (int slot in slots)
                 {
-                    // The rangeSlots entry for the range is kept, so GetSlots still returns the
-                    // old array and a second Deallocate returns true again.
+                    // Release the slot.
                     slotRanges.Remove(slot);
                 }
+
+                // Remove the slot array mapping.
+                rangeSlots.Remove(range);
 
                 // Indicate no slots.
                 range.Numbers = Enumerable.Empty<int>();
