@@ -55,6 +55,11 @@ namespace TempestDante.Metering
                         // Running past 0x1FFF ends the allocation with false.
                         if (!slot.IsValidSlot())
                         {
+                            for (int claimed = 0; claimed < index; claimed++)
+                            {
+                                rangesBySlot.Remove(numbers[claimed]);
+                            }
+
                             return false;
                         }
                     }
