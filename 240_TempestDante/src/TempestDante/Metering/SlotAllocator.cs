@@ -67,6 +67,7 @@ namespace TempestDante.Metering
 
 				foreach (var slot in slotNumbers)
 					slotOwners.Remove(slot);
+				rangeSlots.Remove(range);
 
 				// The empty sequence is padded to Count zeros, so the range reads as having no
 				// slots.
