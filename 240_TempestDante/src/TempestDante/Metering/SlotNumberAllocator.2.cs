@@ -35,7 +35,11 @@ namespace TempestDante.Metering
                     {
                         serial++;
                         //overflow protection
-                        if(!serial.IsValid()) return false;
+                        if(!serial.IsValid())
+                        {
+                            for(int j = 0; j < i; j++) rangesByNumber.Remove(numbers[j]);
+                            return false;
+                        }
                     }
 
                     numbers[i] = serial;
@@ -57,9 +61,8 @@ namespace TempestDante.Metering
             try
             {
                 if(!numbersByRange.TryGetValue(range, out var numbers)) return false;
-                // numbersByRange keeps the range entry, so GetNumbers still returns the old
-                // numbers after release.
                 foreach(var i in numbers) rangesByNumber.Remove(i);
+                numbersByRange.Remove(range);
                 range.Numbers = Enumerable.Empty<int>();
             }
             finally { slotLock.ExitWriteLock(); }
