@@ -42,9 +42,14 @@ namespace TempestDante.Metering {
                         slot++;
 
                         // Stops once the scan passes Maximum (0x1FFF); slots already written to
-                        // rangesBySlot for this range are left recorded and the range gets no
+                        // rangesBySlot for this range are removed again and the range gets no
                         // Numbers.
                         if (slot.IsValidSlot() == false) {
+
+                            for (Int32 taken = 0; taken < index; ++taken) {
+
+                                rangesBySlot.Remove(slots[taken]);
+                            }
 
                             return false;
                         }
@@ -90,6 +95,8 @@ namespace TempestDante.Metering {
 
                     rangesBySlot.Remove(entry);
                 }
+
+                slotsByRange.Remove(range);
 
                 range.Numbers = Enumerable.Empty<Int32>();
             }
