@@ -48,6 +48,10 @@ namespace TempestDante.Metering
                         // Stepping past 8191 means no free slot is left, so false is returned.
                         if (!(++slot).IsValidSlot())
                         {
+                            for (int j = 0; j < i; j++)
+                            {
+                                rangesBySlot.Remove(numbers[j]);
+                            }
                             return false;
                         }
                     }
@@ -82,6 +86,7 @@ namespace TempestDante.Metering
                 {
                     rangesBySlot.Remove(number);
                 }
+                numbersByRange.Remove(range);
                 // The range is left holding an empty sequence, so its numbers are not read as
                 // still assigned.
                 range.Numbers = Enumerable.Empty<int>();
