@@ -33,13 +33,17 @@ namespace TempestDante.Metering
             {
                 for (var index = 0; index < length; ++index)
                 {
-                    // Skips numbers already owned; running past Max returns false, but numbers
-                    // assigned earlier in this call stay in rangesByNumber.
+                    // Skips numbers already owned; running past Max returns false and frees the
+                    // numbers assigned earlier in this call from rangesByNumber.
                     while (rangesByNumber.ContainsKey(number))
                     {
                         ++number;
                         if (!SlotNumbers.IsValid(number))
+                        {
+                            for (var taken = 0; taken < index; ++taken)
+                                rangesByNumber.Remove(slotNumbers[taken]);
                             return false;
+                        }
                     }
                     slotNumbers[index] = number;
                     rangesByNumber[number] = range;
@@ -69,6 +73,7 @@ namespace TempestDante.Metering
 
                 foreach (var number in numbers)
                     rangesByNumber.Remove(number);
+                numbersByRange.Remove(range);
 
                 // The range keeps an empty sequence rather than null once its numbers are freed.
                 range.Numbers = Enumerable.Empty<int>();
