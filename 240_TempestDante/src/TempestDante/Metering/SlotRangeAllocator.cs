@@ -81,8 +81,7 @@ namespace TempestDante.Metering
                     rangesBySlot.Remove(slot);
                 }
 
-                // The range's entry in slotsByRange is kept, so GetSlots still returns the
-                // released numbers afterwards.
+                slotsByRange.Remove(range);
                 range.Numbers = Enumerable.Empty<int>();
             }
             finally
