@@ -67,10 +67,14 @@ namespace TempestDante.Metering
                         ++candidate;
 
                         // Running past Max returns false with the write lock released by finally,
-                        // but numbers already added to rangesByNumber for this range stay there,
+                        // after numbers already added to rangesByNumber for this range are removed,
                         // and numbersByRange and range.Numbers are not set.
                         if (!candidate.IsValid())
+                        {
+                            for (var taken = 0; taken < index; taken++)
+                                this.rangesByNumber.Remove(numbers[taken]);
                             return false;
+                        }
                     }
 
                     numbers[index] = candidate;
