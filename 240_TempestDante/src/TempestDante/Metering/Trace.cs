@@ -19,7 +19,7 @@ namespace TempestDante.Metering
     /// </summary>
     public static bool JoinAspect(this int number)
     {
-      return !(number == groupCode ||
+      return !(number <= groupCode ||
         number > setCount);
     }
 
