@@ -55,7 +55,7 @@ namespace PRIRORA.TermMan {
 							writer.Write(item.Buf, item.Index, item.Count);
 							writer.Flush();
 						}
-					// Cleared before pooling so the pool keeps no reference to the caller's array.
+					// Cleared before pooling so the pool keeps no reference to the copied text.
 					item.QuoteControl();
 					this.chunkPool.QuoteControl(item);
 				}
@@ -78,7 +78,7 @@ namespace PRIRORA.TermMan {
 		/// </summary>
 		public bool FreeControl(int timeout) {
 			int startedAt = Environment.TickCount;
-			while (this.queue.Any() && Environment.TickCount < startedAt + timeout)
+			while (this.queue.Any() && unchecked(Environment.TickCount - startedAt) < timeout)
 				Thread.Sleep(100);
 			return !this.queue.Any();
 		}
@@ -107,8 +107,9 @@ namespace PRIRORA.TermMan {
 
 		public override void Write(char[] buffer, int index, int count) {
 			WriteChunk item = this.chunkPool.SortClient();
-			item.Buf = buffer;
-			item.Index = index;
+			item.Buf = new char[count];
+			Array.Copy(buffer, index, item.Buf, 0, count);
+			item.Index = 0;
 			item.Count = count;
 			this.queue.Add(item);
 		}
