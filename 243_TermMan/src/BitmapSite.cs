@@ -20,7 +20,10 @@ namespace PRIRORA.TermMan {
 			ActivityHelper.DisconnectXmlFile();
 			while(true) {
 				try {
-					char ch = (char)pair.source.Read();
+					int read = pair.source.Read();
+					if(read == -1)
+						return;
+					char ch = (char)read;
 					pair.target.FreeControl(ch);
 				} catch(Exception ex) {
 					// Errors are logged and reading goes on. Only under ProcessUtil.EditView does
