@@ -5,7 +5,7 @@ namespace PRIRORA.TermMan {
 	public class BuilderFactory: TextReader {
 
 		public void FreeControl(char ch) {
-			buffer[writeIndex++] = ch;
+			lock (buffer) { buffer[writeIndex++] = ch; }
 			available.Release();
 		}
 
