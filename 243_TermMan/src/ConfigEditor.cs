@@ -103,7 +103,7 @@ namespace PRIRORA.TermMan
                     }
 
                     // The request is cleared before it goes back to the pool, so the pool holds no
-                    // reference to the caller's buffer.
+                    // reference to the copied buffer.
                     currthread.Clear();
                     this.requestPool.NavigateWindow(currthread);
                 }
@@ -126,10 +126,10 @@ namespace PRIRORA.TermMan
         {
             WriteRequest cache = this.requestPool.PublishAssembly();
 
-            // The buffer is stored by reference, not copied, and the pump thread reads its
-            // contents later.
-            cache.Buf = buffer;
-            cache.Index = index;
+            // The caller's chars are copied, so the caller may reuse its buffer at once.
+            cache.Buf = new char[count];
+            Array.Copy(buffer, index, cache.Buf, 0, count);
+            cache.Index = 0;
             cache.Count = count;
 
             this.pending.Add(cache);
