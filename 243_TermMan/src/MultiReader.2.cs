@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.TermMan
 {
     /// <summary>
-    /// Single-producer ring of 256 chars. The byte positions wrap from 255 to 0 on their own,
+    /// Ring of 256 chars; producers take turns and wait while it is full. The byte positions wrap from 255 to 0 on their own,
     /// matching the buffer length.
     /// </summary>
     public class CharQueueReader : TextReader
@@ -20,29 +20,38 @@ namespace PRIRORA.TermMan
         /// Counts chars enqueued but not yet read, so Read blocks until Enqueue has released one.
         /// </summary>
         private readonly Semaphore available = new Semaphore (0, int.MaxValue);
+        private readonly Semaphore free = new Semaphore (256, 256);
+        private readonly object writeLock = new object();
 
         public CharQueueReader()
         { }
 
         public void Enqueue (char chr)
         {
-            buffer[writePosition++] = chr;
-            available.Release (1);
+            free.WaitOne();
+            lock (writeLock)
+            {
+                buffer[writePosition++] = chr;
+                available.Release (1);
+            }
         }
 
         /// <summary>
-        /// Does not wait on the semaphore. It returns whatever sits at the read position, written
-        /// or not.
+        /// Waits until a char has been written, and leaves it to Read.
         /// </summary>
         public override int Peek()
         {
+            available.WaitOne();
+            available.Release (1);
             return buffer[readPosition];
         }
 
         public override int Read()
         {
             available.WaitOne();
-            return buffer[readPosition++];
+            char chr = buffer[readPosition++];
+            free.Release (1);
+            return chr;
         }
     }
 
@@ -102,7 +111,7 @@ namespace PRIRORA.TermMan
         }
 
         /// <summary>
-        /// Loops forever. After an exception it logs and keeps reading, unless
+        /// Loops until the source reaches end of input. After an exception it logs and keeps reading, unless
         /// ProcessUtil.ReplaceConnection is set, in which case the exception ends this thread.
         /// </summary>
         private void PumpReader (ReaderBinding binding)
@@ -112,7 +121,10 @@ namespace PRIRORA.TermMan
             {
                 try
                 {
-                    char nextChar = (char)binding.Source.Read();
+                    int next = binding.Source.Read();
+                    if (next == -1)
+                        return;
+                    char nextChar = (char)next;
                     binding.Target.Enqueue (nextChar);
                 }
                 catch (Exception e)
