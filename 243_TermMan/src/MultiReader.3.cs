@@ -38,9 +38,12 @@ namespace PRIRORA.TermMan
 			{
 				try
 				{
-					// A reader at end of stream returns -1, which the cast turns into the char
-					// 0xFFFF and appends like any other char.
+					// A reader at end of stream returns -1, which ends the loop for that reader.
 					int c = source.Reader.Read();
+					if (c == -1)
+					{
+						return;
+					}
 					source.Owner.Append((char)c);
 				}
 				catch (Exception ex)
