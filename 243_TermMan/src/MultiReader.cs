@@ -11,7 +11,7 @@ namespace PRIRORA.TermMan {
   using System.Collections.Concurrent;
 
   /// <summary>
-  /// Single-producer ring of 256 chars; byte positions wrap at 256, matching the buffer length, so
+  /// Ring of 256 chars; byte positions wrap at 256, matching the buffer length, so
   /// no index check is needed.
   /// </summary>
   public class MultiReader: TextReader {
@@ -19,22 +19,30 @@ namespace PRIRORA.TermMan {
     byte readPos;
     char[] buffer = new char[256];
     Semaphore available = new Semaphore(0, Int32.MaxValue);
+    Semaphore free = new Semaphore(256, 256);
     public MultiReader () {
     }
-    // one thread calls this function
+    // several threads call this function, one at a time
     public void Write(char value) {
-      // Writing more than 256 chars ahead of the reader overwrites unread ones.
-      buffer[writePos++] = value;
+      // Waits while 256 unread chars fill the ring.
+      free.WaitOne();
+      lock (buffer) {
+        buffer[writePos++] = value;
+      }
       // One permit per stored char, so Read blocks until a char exists.
       available.Release(1);
     }
     public override int Peek() {
-      // Does not wait, so it returns whatever sits at readPos even before anything was written.
+      // Waits until a char has been written, and leaves it to Read.
+      available.WaitOne();
+      available.Release(1);
       return buffer[readPos];
     }
     public override int Read() {
       available.WaitOne();
-      return buffer[readPos++];
+      var value = buffer[readPos++];
+      free.Release(1);
+      return value;
     }
   }
   // combines multiple textreaders into one looking as console input
@@ -69,10 +77,12 @@ namespace PRIRORA.TermMan {
       var tr = arg.tr;
       while (true) {
         try {
-          // Read returns -1 at end of input, which becomes char 0xFFFF and is written on every
-          // pass.
-          var c = (char)tr.Read();
-          multiReader.Write(c);
+          // Read returns -1 at end of input, which ends this thread.
+          var c = tr.Read();
+          if (c == -1) {
+            return;
+          }
+          multiReader.Write((char)c);
         } catch (Exception ex) {
           if (ts != null) {
             ts.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", ex);
