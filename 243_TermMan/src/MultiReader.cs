@@ -144,7 +144,7 @@ namespace PRIRORA.TermMan {
     /// </summary>
     public bool join (int timeout) {
       var startTime = Environment.TickCount;
-      while (queue.Any() && Environment.TickCount < startTime + timeout) {
+      while (queue.Any() && unchecked(Environment.TickCount - startTime) < timeout) {
         Thread.Sleep(100);
       }
       return !queue.Any();
@@ -161,7 +161,7 @@ namespace PRIRORA.TermMan {
               tw.Flush();
             }
           }
-          // Cleared before returning to the pool so the caller's buffer is not kept alive.
+          // Cleared before returning to the pool so the copied buffer is not kept alive.
           token.initialize();
           tokenScope.endScope(token);
         } catch (Exception ex) {
@@ -194,10 +194,10 @@ namespace PRIRORA.TermMan {
     }
     public override void Write(char[] buffer, int index, int count) {
       var token = tokenScope.newScope();
-      // The buffer is kept, not copied, so callers must not change it until it has been written
-      // out.
-      token.Buf = buffer;
-      token.Index = index;
+      // The chars are copied, so callers may reuse the buffer at once.
+      token.Buf = new char[count];
+      Array.Copy(buffer, index, token.Buf, 0, count);
+      token.Index = 0;
       token.Count = count;
       queue.Add(token);
     }
