@@ -54,7 +54,7 @@ namespace PRIRORA.TermMan
         {
             int start = Environment.TickCount;
 
-            while (queue.Any() && Environment.TickCount < start + timeoutMs)
+            while (queue.Any() && unchecked(Environment.TickCount - start) < timeoutMs)
             {
                 Thread.Sleep (100);
             }
@@ -85,7 +85,7 @@ namespace PRIRORA.TermMan
                     }
 
                     // Drops the buffer reference before pooling, so a pooled request does not keep
-                    // a caller's array alive.
+                    // the copied chars alive.
                     request.Clear();
                     pool.Return (request);
                 }
@@ -108,16 +108,16 @@ namespace PRIRORA.TermMan
         }
 
         /// <summary>
-        /// Keeps a reference to the caller's array without copying it. The contents must stay
-        /// unchanged until the writer thread has written them.
+        /// Copies the caller's chars, so the caller may reuse its array at once.
         /// </summary>
         public override void Write (char[] buffer,
                                    int index, int count)
         {
             WriteRequest request = pool.Get();
 
-            request.Buf = buffer;
-            request.Index = index;
+            request.Buf = new char[count];
+            Array.Copy (buffer, index, request.Buf, 0, count);
+            request.Index = 0;
             request.Count = count;
 
             queue.Add (request);
