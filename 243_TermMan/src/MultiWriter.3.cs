@@ -51,10 +51,10 @@ namespace PRIRORA.TermMan
 		/// <returns>True if the queue drained, otherwise false</returns>
 		public bool WaitForDrain(int timeout)
 		{
-			// Environment.TickCount wraps after about 24.9 days; an addition near int.MaxValue can
-			// overflow to a negative deadline and end the wait at once.
-			var maximumTime = Environment.TickCount + timeout;
-			while (queue.Any() && Environment.TickCount < maximumTime)
+			// Environment.TickCount wraps after about 24.9 days, so the elapsed time is compared,
+			// which stays right across the wrap.
+			var startTime = Environment.TickCount;
+			while (queue.Any() && unchecked(Environment.TickCount - startTime) < timeout)
 			{
 				Thread.Sleep(100);
 			}
@@ -83,7 +83,7 @@ namespace PRIRORA.TermMan
 						}
 					}
 
-					// Clearing drops the caller's buffer reference before the request goes back to
+					// Clearing drops the copied buffer reference before the request goes back to
 					// the pool for reuse.
 					request.Clear();
 
@@ -121,10 +121,10 @@ namespace PRIRORA.TermMan
 		public override void Write(char[] buffer, int index, int count)
 		{
 			WriteRequest request = requestPool.Get();
-			// The caller's array is queued by reference, so changing it before the worker writes
-			// it changes what gets written.
-			request.Buf = buffer;
-			request.Index = index;
+			// The caller's chars are copied, so the caller may reuse its array at once.
+			request.Buf = new char[count];
+			Array.Copy(buffer, index, request.Buf, 0, count);
+			request.Index = 0;
 			request.Count = count;
 
 			queue.Add(request);
