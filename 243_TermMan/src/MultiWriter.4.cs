@@ -48,7 +48,7 @@ namespace PRIRORA.TermMan
             int num1 = Environment.TickCount;
             // With a timeout of 0 the loop does not run and only the current queue state is
             // reported.
-            while (this.pending.Any<WriteChunk>() && (Environment.TickCount < (num1 + timeout)))
+            while (this.pending.Any<WriteChunk>() && (unchecked(Environment.TickCount - num1) < timeout))
             {
                 Thread.Sleep(100);
             }
@@ -87,7 +87,7 @@ namespace PRIRORA.TermMan
                             Monitor.Exit(writer2);
                         }
                     }
-                    // Clearing drops the caller's array before the chunk goes back to the pool.
+                    // Clearing drops the copied array before the chunk goes back to the pool.
                     chunk1.Clear();
                     this.chunkPool.Return(chunk1);
                 }
@@ -125,14 +125,14 @@ namespace PRIRORA.TermMan
         }
 
         /// <summary>
-        /// The caller's array is queued as is, not copied, so changing it before the pump writes it
-        /// changes the output.
+        /// The caller's chars are copied, so the caller may reuse its array at once.
         /// </summary>
         public override void Write(char[] buffer, int index, int count)
         {
             WriteChunk chunk1 = this.chunkPool.Take();
-            chunk1.Buf = buffer;
-            chunk1.Index = index;
+            chunk1.Buf = new char[count];
+            Array.Copy(buffer, index, chunk1.Buf, 0, count);
+            chunk1.Index = 0;
             chunk1.Count = count;
             this.pending.Add(chunk1);
         }
