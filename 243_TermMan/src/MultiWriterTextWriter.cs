@@ -62,7 +62,7 @@ namespace PRIRORA.TermMan
             int ticksStart = System.Environment.TickCount;
             // Polls every 100 ms; with a 250 ms timeout the queue is checked at about 0, 100, 200
             // and 300 ms.
-            while (pendingWrites.Any() && System.Environment.TickCount < ticksStart + timeoutMilliseconds)
+            while (pendingWrites.Any() && unchecked(System.Environment.TickCount - ticksStart) < timeoutMilliseconds)
             {
                 Thread.Sleep(100);
             }
@@ -90,7 +90,7 @@ namespace PRIRORA.TermMan
                             tw.Flush();
                         }
                     }
-                    // Clearing Buf drops the pool's reference to the caller's array. If a write
+                    // Clearing Buf drops the pool's reference to the copied array. If a write
                     // throws, the segment is neither reset nor returned, and Get will create
                     // another.
                     w.Reset();
@@ -118,10 +118,10 @@ namespace PRIRORA.TermMan
         public override void Write(char[] buffer, int index, int count)
         {
             WriteSegment write = segmentPool.Get();
-            // The caller's array is queued by reference, not copied, so it must not change until
-            // WriteLoop has written it.
-            write.Buf = buffer;
-            write.Index = index;
+            // The caller's chars are copied, so the caller may reuse its array at once.
+            write.Buf = new char[count];
+            System.Array.Copy(buffer, index, write.Buf, 0, count);
+            write.Index = 0;
             write.Count = count;
             pendingWrites.Add(write);
         }
