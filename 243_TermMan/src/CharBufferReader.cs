@@ -7,7 +7,8 @@ namespace PRIRORA.TermMan
 	/// This class provides a read interface to the characters appended to
 	/// a circular internal buffer of 256 chars.
 	/// 
-	/// Read() blocks until a character has been appended.
+	/// Read() blocks until a character has been appended, and Append() waits while
+	/// 256 unread characters fill the buffer.
 	/// </summary>
 	public class CharBufferReader : TextReader
 	{
@@ -19,6 +20,7 @@ namespace PRIRORA.TermMan
 		private byte readPosition = 0;
 		private char[] buffer = new char[256];
 		private Semaphore dataAvailable = new Semaphore(0, int.MaxValue);
+		private Semaphore freeSpace = new Semaphore(256, 256);
 
 		public CharBufferReader()
 		{
@@ -27,14 +29,21 @@ namespace PRIRORA.TermMan
 		public void Append(char value)
 		{
 			// The char is stored before the semaphore is released, so a reader woken by the
-			// release finds it already in place.
-			buffer[writePosition++] = value;
+			// release finds it already in place. Appending threads take turns.
+			freeSpace.WaitOne();
+			lock (buffer)
+			{
+				buffer[writePosition++] = value;
+			}
 
 			dataAvailable.Release(1);
 		}
 
 		public override int Peek()
 		{
+			// Waits until a character has been appended, and leaves it to Read.
+			dataAvailable.WaitOne();
+			dataAvailable.Release(1);
 			return buffer[readPosition];
 		}
 
@@ -43,7 +52,9 @@ namespace PRIRORA.TermMan
 			// Each Read consumes one semaphore count, pairing it with exactly one earlier Append.
 			dataAvailable.WaitOne();
 
-			return buffer[readPosition++];
+			char value = buffer[readPosition++];
+			freeSpace.Release(1);
+			return value;
 		}
 	}
 }
