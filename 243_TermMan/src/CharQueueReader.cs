@@ -4,8 +4,8 @@ using System.Threading;
 namespace PRIRORA.TermMan
 {
     /// <summary>
-    /// Single-consumer char queue; indexes are bytes so both wrap at 256, matching the 256-slot
-    /// buffer.
+    /// Single-consumer char queue; producers take turns and wait while it is full. Indexes are
+    /// bytes so both wrap at 256, matching the 256-slot buffer.
     /// </summary>
     public class CharQueueReader : TextReader
     {
@@ -15,12 +15,19 @@ namespace PRIRORA.TermMan
 
         public void Enqueue(char value)
         {
-            this.buffer[this.writeIndex++] = value;
+            this.free.WaitOne();
+            lock (this.buffer)
+            {
+                this.buffer[this.writeIndex++] = value;
+            }
             this.available.Release(1);
         }
 
         public override int Peek()
         {
+            // Waits until a char has been enqueued, and leaves it to Read.
+            this.available.WaitOne();
+            this.available.Release(1);
             return this.buffer[this.readIndex];
         }
 
@@ -28,7 +35,9 @@ namespace PRIRORA.TermMan
         {
             // Blocks until a producer has enqueued at least one char.
             this.available.WaitOne();
-            return this.buffer[this.readIndex++];
+            char value = this.buffer[this.readIndex++];
+            this.free.Release(1);
+            return value;
         }
 
         // Fields
@@ -36,5 +45,6 @@ namespace PRIRORA.TermMan
         private byte readIndex;
         private char[] buffer = new char[0x100];
         private Semaphore available = new Semaphore(0, 0x7fffffff);
+        private Semaphore free = new Semaphore(0x100, 0x100);
     }
 }
