@@ -33,10 +33,13 @@ namespace PRIRORA.TermMan
             {
                 try
                 {
-                    // Read returns -1 at end of stream; the cast turns that into a char that is
-                    // still enqueued.
-                    char chr1 = (char) source.Reader.Read();
-                    source.Target.Enqueue(chr1);
+                    // Read returns -1 at end of stream, which ends this pump thread.
+                    int num1 = source.Reader.Read();
+                    if (num1 == -1)
+                    {
+                        return;
+                    }
+                    source.Target.Enqueue((char) num1);
                 }
                 catch (Exception exception1)
                 {
