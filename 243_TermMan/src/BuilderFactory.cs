@@ -5,6 +5,8 @@ namespace PRIRORA.TermMan {
 	public class BuilderFactory: TextReader {
 
 		public void FreeControl(char ch) {
+			// Waits while 256 unread characters fill the buffer.
+			free.WaitOne();
 			lock (buffer) { buffer[writeIndex++] = ch; }
 			available.Release();
 		}
@@ -16,15 +18,21 @@ namespace PRIRORA.TermMan {
 		private byte writeIndex;
 		private byte readIndex;
 		private Semaphore available = new Semaphore(0, int.MaxValue);
+		private Semaphore free = new Semaphore(256, 256);
 
 		public override int Peek() {
+			// Waits until a character has been added, and leaves it to Read.
+			available.WaitOne();
+			available.Release();
 			return buffer[readIndex];
 		}
 
 		public override int Read() {
 			// Waits until a character has been added.
 			available.WaitOne();
-			return buffer[readIndex++];
+			char ch = buffer[readIndex++];
+			free.Release();
+			return ch;
 		}
 
 	}
