@@ -72,7 +72,7 @@ namespace PRIRORA.TermMan
         {
             int deadline = Environment.TickCount;
 
-            while (this.pending.Any() && Environment.TickCount < deadline + timeoutMs)
+            while (this.pending.Any() && unchecked(Environment.TickCount - deadline) < timeoutMs)
             { 
                 Thread.Sleep(100);
             }
