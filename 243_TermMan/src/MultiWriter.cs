@@ -39,7 +39,7 @@ namespace PRIRORA.TermMan
             int start = Environment.TickCount;
             // Polls every 100 ms. TickCount is in milliseconds, so start 1000 with timeout 500
             // waits until 1500.
-            while (pending.Any() && Environment.TickCount < start + timeout)
+            while (pending.Any() && unchecked(Environment.TickCount - start) < timeout)
             {
                 Thread.Sleep(100);
             }
@@ -63,7 +63,7 @@ namespace PRIRORA.TermMan
                             writer.Write(update.Buf, update.Index, update.Count);
                             writer.Flush();
                         }
-                    // Clearing Buf drops the reference to the caller's array before the chunk is
+                    // Clearing Buf drops the reference to the copied chars before the chunk is
                     // pooled.
                     update.Reset();
                     chunkPool.Return(update);
@@ -78,10 +78,10 @@ namespace PRIRORA.TermMan
         public override void Write(char[] buffer, int index, int count)
         {
             Chunk update = chunkPool.Take();
-            // Stores the caller's array, not a copy, so its contents are read later on the writer
-            // thread.
-            update.Buf = buffer;
-            update.Index = index;
+            // Copies the caller's chars, so the caller may reuse its array at once.
+            update.Buf = new char[count];
+            Array.Copy(buffer, index, update.Buf, 0, count);
+            update.Index = 0;
             update.Count = count;
             pending.Add(update);
         }
