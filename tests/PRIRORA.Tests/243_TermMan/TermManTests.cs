@@ -104,6 +104,21 @@ namespace PRIRORA.Tests.TermMan
         }
 
         [Fact]
+        public void TheTextGoesOutAsWrittenWhenTheCallerReusesItsArray()
+        {
+            var slow = new BlockingWriter();
+            var writer = new MultiWriter("tests", slow);
+            char[] chars = "one".ToCharArray();
+
+            writer.Write(chars, 0, 3);
+            "two".CopyTo(0, chars, 0, 3);
+            slow.Go.Set();
+            Settle(writer);
+
+            Assert.Equal("one", slow.ToString());
+        }
+
+        [Fact]
         public void AFailingTargetIsTracedAndLaterTextStillGoesOut()
         {
             var traced = new StringWriter();
@@ -221,6 +236,20 @@ namespace PRIRORA.Tests.TermMan
                 Assert.Equal(120, merged.Replace("b", "").Length);
                 Assert.Equal(120, merged.Replace("a", "").Length);
             }
+        }
+
+        [Fact]
+        public void MoreCharactersThanTheRingHoldsWaitToBeRead()
+        {
+            var text = new StringBuilder();
+            for (int i = 0; i < 1000; i++) text.Append((char)('a' + i % 26));
+            var reader = new MultiReader(new StringReader(text.ToString()));
+
+            Thread.Sleep(200);
+            var read = new StringBuilder();
+            for (int i = 0; i < text.Length; i++) read.Append((char)reader.Read());
+
+            Assert.Equal(text.ToString(), read.ToString());
         }
 
         [Fact]
