@@ -52,8 +52,10 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
 
             // This uses the source injected through the constructor rather than the base type's
-            // imported property; both have the same contract type.
-            if (!offlineDevicesConfig.DeleteConfiguration((ushort) num))
+            // imported property; both have the same contract type. A UID outside the ushort range
+            // is refused before the cast, so it cannot wrap onto another configuration.
+            if (num < ushort.MinValue || num > ushort.MaxValue ||
+                !offlineDevicesConfig.DeleteConfiguration((ushort) num))
             {
                 Console.WriteLine("Failed to delete any device configuration with UID {0}.", num);
                 return;
