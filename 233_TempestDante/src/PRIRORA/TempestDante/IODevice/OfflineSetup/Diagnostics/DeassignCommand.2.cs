@@ -32,8 +32,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if( !arguments.GetInt32ValueForArgument( OfflineSetupCommandBase.UidArgument, out uid ) )
                 return;
 
-            // Unchecked cast: UIDs outside 0..65535 wrap, e.g. 70000 becomes 4464.
-            if( !OfflineDevicesConfig.DeassignConfiguration( (ushort) uid ) ) {
+            // UIDs outside 0..65535 are refused before the cast, so they cannot wrap onto another.
+            if( uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration( (ushort) uid ) ) {
                 Console.WriteLine( "Failed to unmake any assignment with UID {0}.", uid );
                 return;
             }
