@@ -37,8 +37,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
 
             // A false result covers both an unknown UID and a configuration that had no
-            // assignment; both print the same failure message.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            // assignment; both print the same failure message, as does a UID outside the ushort range.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
             {
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.", uid);
                 return;
