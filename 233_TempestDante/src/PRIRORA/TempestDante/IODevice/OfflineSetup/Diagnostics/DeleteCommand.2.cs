@@ -37,9 +37,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if( !arguments.GetInt32ValueForArgument( OfflineSetupCommandBase.UidArgument, out uid ) )
                 return;
 
-            // The cast to ushort is unchecked, so a UID outside 0..65535 wraps, e.g. 65537 becomes
-            // 1 and -1 becomes 65535, and would target a different configuration.
-            if( !this.offlineDevicesConfig.DeleteConfiguration( (ushort) uid ) ) {
+            // A UID outside 0..65535 is refused before the cast to ushort, so it cannot wrap onto
+            // a different configuration.
+            if( uid < ushort.MinValue || uid > ushort.MaxValue || !this.offlineDevicesConfig.DeleteConfiguration( (ushort) uid ) ) {
                 Console.WriteLine( "Failed to delete any device configuration with UID {0}.", uid );
                 return;
             }
