@@ -35,8 +35,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
 
             // The UID is narrowed to ushort before the lookup, so the configuration store is keyed
-            // by a 16-bit value even though the argument is parsed as int.
-            if (!_serviceRef.DeleteConfiguration((ushort)uid))
+            // by a 16-bit value even though the argument is parsed as int; values outside it are refused.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !_serviceRef.DeleteConfiguration((ushort)uid))
             {
                 // A false result is reported as "nothing deleted" for this UID; no other cause is
                 // distinguished.
