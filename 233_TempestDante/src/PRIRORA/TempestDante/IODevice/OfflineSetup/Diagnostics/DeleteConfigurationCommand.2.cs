@@ -39,9 +39,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(UidArg, out uid))
                 return;
 
-            // The int argument is cast unchecked to ushort, so a value outside 0..65535 wraps
-            // (65537 becomes 1, -1 becomes 65535) and may delete a different configuration.
-            if (!offlineDevices.DeleteConfiguration((ushort)uid))
+            // The int argument is cast to ushort, so a value outside 0..65535 is refused first
+            // rather than wrapped onto a different configuration.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !offlineDevices.DeleteConfiguration((ushort)uid))
             {
                 // A false result is reported without telling apart an unknown UID from any other
                 // refusal by the service.
