@@ -35,8 +35,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
         {
             if (!args.GetInt32ValueForArgument(UidArgument, out int uid)) return null;
 
-            // The ushort cast wraps values outside 0 to 65535 onto another UID.
-            var configuration = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
+            // Values outside 0 to 65535 find no configuration rather than wrapping onto another UID.
+            var configuration = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
 
             if (configuration == null) Console.WriteLine("Failed to obtain an offline device configuration for {0}.", uid);
 
