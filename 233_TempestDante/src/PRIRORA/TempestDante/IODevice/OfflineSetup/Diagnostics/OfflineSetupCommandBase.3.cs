@@ -50,9 +50,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if( !arguments.GetInt32ValueForArgument( OfflineSetupCommandBase.UidArgument, out uid ) )
                 return null;
 
-            // Unchecked narrowing: 65536 becomes 0 and negative values wrap, so an out-of-range
-            // UID can resolve to an unrelated configuration.
-            ISpecifiesOfflineDevice deviceDriver = OfflineDevicesConfig.GetOfflineDeviceConfiguration( (ushort) uid );
+            // An out-of-range UID resolves to no configuration rather than being narrowed onto an
+            // unrelated one.
+            ISpecifiesOfflineDevice deviceDriver = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration( (ushort) uid );
 
             if( deviceDriver == null ) {
                 Console.WriteLine( "Failed to obtain an offline device configuration for {0}.", uid );
