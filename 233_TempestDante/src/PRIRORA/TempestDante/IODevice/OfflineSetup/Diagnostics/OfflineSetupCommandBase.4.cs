@@ -128,9 +128,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
                 return null;
             }
 
-            // The int is cast to ushort here as well, so out-of-range values wrap (70000 becomes
-            // 4464) and may find an unrelated configuration.
-            var config = OfflineDevicesConfig.GetOfflineDeviceConfiguration( ( ushort ) uid );
+            // The int is cast to ushort here as well, so out-of-range values find no configuration
+            // rather than wrapping onto an unrelated one.
+            var config = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration( ( ushort ) uid );
             if ( config == null )
             {
                 // Unlike the parse failure above, a UID that parses but matches nothing is
