@@ -40,7 +40,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(IdArgs, out int uid))
                 return null;
 
-            var config = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
+            var config = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
             if (null == config)
             {
                 Console.WriteLine("Failed to obtain an offline device configuration for {0}.", uid);
