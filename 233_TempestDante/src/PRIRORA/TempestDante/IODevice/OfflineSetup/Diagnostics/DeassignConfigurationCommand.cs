@@ -28,9 +28,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
         {
             if (!args.GetInt32ValueForArgument(UidArgument, out int uid)) return;
 
-            // The ushort cast wraps out-of-range input onto another UID, for example 65536 becomes
-            // 0.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            // Out-of-range input is refused before the ushort cast, so it cannot wrap onto another UID.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.", uid);
 
             else Console.WriteLine("Unmade assignment at {0}.", uid);
