@@ -30,8 +30,8 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(UidArg, out uid))
                 return;
 
-            // Unchecked ushort cast: a value outside 0..65535 wraps to another UID.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            // A value outside 0..65535 is refused before the ushort cast, so it cannot wrap to another UID.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
             {
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.", uid);
                 return;
