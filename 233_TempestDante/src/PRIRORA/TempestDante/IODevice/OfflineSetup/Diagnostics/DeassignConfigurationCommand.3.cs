@@ -81,10 +81,10 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The int is again cast to ushort, so values outside 0 to 65535 wrap onto another UID.
+            // The int is again cast to ushort, so values outside 0 to 65535 are refused first.
             // A false result means no assignment was removed at that UID, whether the
             // configuration is absent or already unassigned.
-            if ( !OfflineDevicesConfig.DeassignConfiguration( ( ushort ) uid ) )
+            if ( uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration( ( ushort ) uid ) )
             {
                 Console.WriteLine(
                         "Failed to unmake any assignment with UID {0}.",
