@@ -21,9 +21,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The uid is cast to ushort, so it wraps like the other uid commands; the
+            // A uid outside the ushort range is refused before the cast, so it cannot wrap; the
             // configuration itself stays and only its assignment is removed.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)i))
+            if (i < ushort.MinValue || i > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)i))
             {
                 Console.WriteLine("Failed to unmake any assignment with UID {0}.", i);
                 return;
