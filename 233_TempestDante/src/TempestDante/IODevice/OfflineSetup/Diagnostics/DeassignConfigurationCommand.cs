@@ -32,9 +32,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The unchecked UInt16 cast wraps; for example 65536 unassigns configuration 0. A
+            // A UID outside the UInt16 range is refused before the cast, so it cannot wrap. A
             // false result means no assignment was removed.
-            if ( !OfflineDevicesConfig.DeassignConfiguration(( UInt16 ) uid ))
+            if ( uid < UInt16.MinValue || uid > UInt16.MaxValue || !OfflineDevicesConfig.DeassignConfiguration(( UInt16 ) uid ))
             {
                 Console.WriteLine( "Failed to unmake any assignment with UID {0}.", uid );
                 return;
