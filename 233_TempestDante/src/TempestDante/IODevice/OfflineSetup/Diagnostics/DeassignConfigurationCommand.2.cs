@@ -31,9 +31,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                                                out uid))
                 return;
 
-            // Unchecked int-to-ushort cast: a UID above 65535 wraps to a low UID and may unassign
-            // the wrong configuration.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort) uid))
+            // A UID outside 0..65535 is refused before the int-to-ushort cast, so it cannot wrap
+            // and unassign the wrong configuration.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort) uid))
             {
                 // A false return is reported as failure; the configuration itself is kept, and
                 // only its device link is unmade.
