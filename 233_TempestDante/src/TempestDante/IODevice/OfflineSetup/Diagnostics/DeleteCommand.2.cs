@@ -35,9 +35,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The cast to ushort keeps only the low 16 bits, so -1 becomes 65535 and 65536 becomes
-            // 0; the message still shows the typed value.
-            if (!this.offlineDevices.DeleteConfiguration((ushort)i))
+            // A UID outside the ushort range is refused before the cast, so it cannot wrap onto
+            // another configuration; the message shows the typed value.
+            if (i < ushort.MinValue || i > ushort.MaxValue || !this.offlineDevices.DeleteConfiguration((ushort)i))
             {
                 Console.WriteLine("Failed to delete any device configuration with UID {0}.", i);
                 return;
