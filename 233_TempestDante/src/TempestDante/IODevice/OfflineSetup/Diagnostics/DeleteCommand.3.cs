@@ -64,8 +64,8 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
 
             // A false return means no configuration was deleted, for example because the UID is
-            // unknown. The same ushort wrap-around as in the base class applies to the cast here.
-            if (!offlineDevicesConfig.DeleteConfiguration((ushort)uid))
+            // unknown. A UID outside the ushort range is refused before the cast, so it cannot wrap.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !offlineDevicesConfig.DeleteConfiguration((ushort)uid))
             {
                 Console.WriteLine(
                     "Failed to delete any device configuration with UID {0}.",
