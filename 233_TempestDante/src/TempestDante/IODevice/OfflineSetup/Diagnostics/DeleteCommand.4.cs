@@ -48,9 +48,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The UID is narrowed to ushort before deletion, so values above 65535 wrap onto
-            // another configuration's UID.
-            if (!configurations.DeleteConfiguration((ushort)uid))
+            // The UID is narrowed to ushort before deletion, so values outside its range are
+            // refused first rather than wrapped onto another configuration's UID.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !configurations.DeleteConfiguration((ushort)uid))
             {
                 System.Console.WriteLine(
                     "Failed to delete any device configuration with UID {0}.",
