@@ -44,9 +44,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return;
             }
 
-            // The cast to UInt16 is unchecked, so a UID outside 0 to 65535 wraps; for example
-            // 65537 deletes configuration 1.
-            if ( !this.offlineDevicesConfig.DeleteConfiguration( ( UInt16 ) uid ))
+            // A UID outside 0 to 65535 is refused before the cast to UInt16, so it cannot wrap
+            // onto another configuration.
+            if ( uid < UInt16.MinValue || uid > UInt16.MaxValue || !this.offlineDevicesConfig.DeleteConfiguration( ( UInt16 ) uid ))
             {
                 // A false result is reported and the command ends without any other message.
                 Console.WriteLine( "Failed to delete any device configuration with UID {0}.", uid );
