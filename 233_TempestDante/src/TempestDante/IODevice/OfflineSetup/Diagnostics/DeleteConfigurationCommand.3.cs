@@ -40,9 +40,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(UidArgument, out uid))
                 return;
 
-            // The UID is read as an int but narrowed to ushort with an unchecked cast, so a value
-            // outside 0..65535 wraps; 65537 becomes 1 and would delete configuration 1.
-            if (!offlineDevices.DeleteConfiguration((ushort) uid))
+            // The UID is read as an int but narrowed to ushort, so a value outside 0..65535 is
+            // refused first rather than wrapped onto another configuration.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !offlineDevices.DeleteConfiguration((ushort) uid))
             {
                 // A false return from DeleteConfiguration is reported without saying why; this
                 // message covers every failure case.
