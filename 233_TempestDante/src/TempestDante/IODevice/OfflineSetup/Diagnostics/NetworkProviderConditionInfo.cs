@@ -54,9 +54,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
 				return null;
 			}
 
-			// Same unchecked ushort truncation as elsewhere: UIDs above 65535 or negative wrap
-			// onto other configurations.
-			ISpecifiesOfflineDevice config = this.OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
+			// UIDs above 65535 or negative find no configuration rather than being truncated onto
+			// other configurations.
+			ISpecifiesOfflineDevice config = uid < ushort.MinValue || uid > ushort.MaxValue ? null : this.OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
 			if (config == null)
 			{
 				System.Console.WriteLine("Failed to obtain an offline device configuration for {0}.", uid);
