@@ -62,9 +62,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return null;
             }
 
-            // The cast to ushort keeps only the low 16 bits, so an out-of-range or negative UID
-            // such as 65537 is looked up as 1.
-            var configuration = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
+            // An out-of-range or negative UID such as 65537 finds no configuration rather than
+            // being cast to ushort and looked up as 1.
+            var configuration = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
 
             if (configuration == null)
             {
