@@ -52,8 +52,8 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             }
 
             // As in the delete command, the Int32 is cast to ushort, so values outside 0..65535
-            // wrap.
-            var result = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)i);
+            // are refused first.
+            var result = i < ushort.MinValue || i > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)i);
             if (result == null)
             {
                 Console.WriteLine("Failed to obtain an offline device configuration for {0}.", i);
