@@ -61,9 +61,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(uidName, out deviceUID))
                 return null;
 
-            // The 16-bit cast wraps out-of-range input, so values above 65535 resolve to a
-            // different UID.
-            var offlineDeviceConfiguration = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)deviceUID);
+            // Out-of-range input resolves to no configuration rather than being wrapped by the
+            // 16-bit cast onto a different UID.
+            var offlineDeviceConfiguration = deviceUID < ushort.MinValue || deviceUID > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)deviceUID);
             if (offlineDeviceConfiguration == null)
             {
                 Console.WriteLine($@"Failed to obtain an offline device configuration for {deviceUID}.");
