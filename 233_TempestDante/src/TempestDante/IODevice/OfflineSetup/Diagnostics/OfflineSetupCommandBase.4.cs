@@ -43,8 +43,8 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                 return ( null );
             }
 
-            // The unchecked UInt16 cast wraps out-of-range UIDs.
-            var offlineDeviceConfiguration = OfflineDevicesConfig.GetOfflineDeviceConfiguration(( UInt16 ) uid );
+            // Out-of-range UIDs find no configuration rather than wrapping in the UInt16 cast.
+            var offlineDeviceConfiguration = uid < UInt16.MinValue || uid > UInt16.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration(( UInt16 ) uid );
 
             if ( offlineDeviceConfiguration == null )
             {
