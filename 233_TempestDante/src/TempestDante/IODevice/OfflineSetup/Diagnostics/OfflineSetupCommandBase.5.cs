@@ -52,9 +52,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
                                                out uid))
                 return null;
 
-            // Same unchecked int-to-ushort narrowing as the other UID commands; out-of-range input
-            // wraps to another UID.
-            ISpecifiesOfflineDevice ret = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort) uid);
+            // Same int-to-ushort narrowing as the other UID commands; out-of-range input finds no
+            // configuration rather than wrapping to another UID.
+            ISpecifiesOfflineDevice ret = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort) uid);
 
             if (ret == null)
             {
