@@ -53,10 +53,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!arguments.GetInt32ValueForArgument(OfflineSetupCommandBase.UidArgumentName, out uid))
                 return null;
 
-            // The parsed int is cast to ushort without a range check. With the default unchecked
-            // context, a value such as 65537 wraps to 1, so a different configuration could be
-            // looked up.
-            var offlineDevice = OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
+            // The parsed int is cast to ushort only within its range, so a value such as 65537
+            // finds no configuration rather than wrapping to 1.
+            var offlineDevice = uid < ushort.MinValue || uid > ushort.MaxValue ? null : OfflineDevicesConfig.GetOfflineDeviceConfiguration((ushort)uid);
 
             if (offlineDevice == null)
             {
