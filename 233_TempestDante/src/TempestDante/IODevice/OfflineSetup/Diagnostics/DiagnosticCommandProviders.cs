@@ -117,7 +117,7 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             if (!args.GetInt32ValueForArgument(uidName, out uid))
                 return;
 
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
                 System.Console.WriteLine($@"Failed to unmake any assignment with UID {uid}.");
             else
                 System.Console.WriteLine($@"Unmade assignment at {uid}.");
