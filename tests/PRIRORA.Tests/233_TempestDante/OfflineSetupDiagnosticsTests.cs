@@ -187,6 +187,28 @@ namespace PRIRORA.Tests.TempestDanteOfflineSetupDiagnostics
         }
 
         [Fact]
+        public void DeleteRefusesAUidAboveTheUshortRangeInsteadOfWrappingOntoAnother()
+        {
+            OfflineSetupBed.Setup.Configurations.Add(new TestConfiguration(71, new Classification("H233.KeptOnDelete"), false));
+
+            var output = OfflineSetupBed.Type("TDIO.OfflineSetup.DELete 65607");
+
+            Assert.Contains(OfflineSetupBed.Setup.Configurations, c => c.Uid == 71);
+            Assert.Contains("Failed to delete any device configuration with UID 65607.", output);
+        }
+
+        [Fact]
+        public void DeassignRefusesAUidAboveTheUshortRangeInsteadOfWrappingOntoAnother()
+        {
+            OfflineSetupBed.Setup.Configurations.Add(new TestConfiguration(81, new Classification("H233.KeptOnDeassign"), true));
+
+            var output = OfflineSetupBed.Type("TDIO.OfflineSetup.DEASSIGN 65617");
+
+            Assert.DoesNotContain((ushort)81, OfflineSetupBed.Setup.Deassigned);
+            Assert.Contains("Failed to unmake any assignment with UID 65617.", output);
+        }
+
+        [Fact]
         public void ReassignStopsAtADeviceNameThatNoDriverHas()
         {
             OfflineSetupBed.Setup.Configurations.Add(new TestConfiguration(61, new Classification("H233.Reassigned"), false));
