@@ -42,9 +42,9 @@ namespace TempestDante.IODevice.OfflineSetup.Diagnostics
             {
                 return;
             }
-            // The UID is narrowed to ushort, so 65536 unassigns configuration 0; a false result
-            // means nothing was linked at that UID or it does not exist.
-            if (!OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
+            // A UID outside the ushort range matches no assignment; a false result means nothing
+            // was linked at that UID or it does not exist.
+            if (uid < ushort.MinValue || uid > ushort.MaxValue || !OfflineDevicesConfig.DeassignConfiguration((ushort)uid))
             {
                 System.Console.WriteLine(
                     "Failed to unmake any assignment with UID {0}.",
