@@ -60,9 +60,13 @@ namespace TempestDante.Metering
 
                         if (!slot.IsInRange())
                         {
-                            // Running out of slots partway through leaves the slots already taken
-                            // in slotOwners, but rangeSlots gets no record of them and Numbers is
-                            // left unchanged.
+                            // Running out of slots partway through gives back the slots already
+                            // taken in slotOwners; rangeSlots gets no record and Numbers is left
+                            // unchanged.
+                            for (var taken = 0; taken < i; taken++)
+                            {
+                                slotOwners.Remove(range[taken]);
+                            }
                             return false;
                         }
                     } while (slotOwners.ContainsKey(slot));
