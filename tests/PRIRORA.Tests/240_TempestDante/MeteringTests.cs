@@ -128,6 +128,59 @@ namespace PRIRORA.Tests.TempestDanteMetering
             }
         }
 
+        [Fact]
+        public void RemovingADeviceThatWentOfflineStillDropsItsClients()
+        {
+            StartConMon();
+            var server = MeteringServer.Instance;
+            using (DanteTestBed.Browse())
+            {
+                DeviceId device = Browse("Tdm-Metered-6");
+                var client = new TestMeteringClient(device, 2);
+                try
+                {
+                    Assert.True(server.ConnectClient(client));
+                    DanteNetwork.RemoveDevice("Tdm-Metered-6");
+                    DanteTestBed.WaitFor(() => PRIRORA.DanteDotNet.Browsing.DeviceExtensions.GetDevice("Tdm-Metered-6") == null, "Tdm-Metered-6 gone");
+
+                    server.RemoveDevice(device);
+
+                    Assert.Equal(1, client.Dropped);
+                    Assert.Equal(new[] { 0, 0 }, client.SlotRange.Numbers);
+                }
+                finally
+                {
+                    server.DisconnectClient(client);
+                }
+            }
+        }
+
+        [Fact]
+        public void AClientRefusedForWantOfSlotsTakesNoneOfThem()
+        {
+            StartConMon();
+            var server = MeteringServer.Instance;
+            using (DanteTestBed.Browse())
+            {
+                DeviceId device = Browse("Tdm-Metered-7");
+                var big = new TestMeteringClient(device, 8190);
+                var refused = new TestMeteringClient(device, 2);
+                var last = new TestMeteringClient(device, 1);
+                try
+                {
+                    Assert.True(server.ConnectClient(big));
+                    Assert.False(server.ConnectClient(refused));
+                    Assert.True(server.ConnectClient(last));
+                    Assert.Equal(new[] { 8191 }, last.SlotRange.Numbers);
+                }
+                finally
+                {
+                    server.DisconnectClient(big);
+                    server.DisconnectClient(last);
+                }
+            }
+        }
+
         private static void RunCommand(string line)
         {
             var oldIn = Console.In;
