@@ -36,10 +36,14 @@ namespace TempestDante.Metering
 					while (slotOwners.ContainsKey(candidateSlot))
 					{
 						candidateSlot += 1;
-						// Returns false once the search passes the last slot, leaving slots taken
-						// so far for this range still in slotOwners.
+						// Returns false once the search passes the last slot, giving back the
+						// slots taken so far for this range.
 						if (!candidateSlot.IsValidSlot())
+						{
+							for (int taken = 0; taken < i; taken++)
+								slotOwners.Remove(newSlotNumbers[taken]);
 							return false;
+						}
 					}
 					newSlotNumbers[i] = candidateSlot;
 					slotOwners[candidateSlot] = range;
