@@ -45,8 +45,12 @@ namespace TempestDante.Metering
                     {
                         ++i;
 
-                        // If we've exhausted our supply of slots, return failure
-                        if (SlotNumbers.IsValidSlot(i) == false) return false;
+                        // If we've exhausted our supply of slots, give back those taken so far and return failure
+                        if (SlotNumbers.IsValidSlot(i) == false)
+                        {
+                            for (int k = 0; k < j; k++) rangesBySlot.Remove(reservedSlots[k]);
+                            return false;
+                        }
                     }
 
                     reservedSlots[j] = i;
