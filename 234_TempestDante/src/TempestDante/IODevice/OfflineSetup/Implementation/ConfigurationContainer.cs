@@ -99,12 +99,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
 		{
 			ImageTreeMethodTree configuration;
+			DanteDeviceDriver replacement;
 			using (configurationsLock.Write())
 			{
 				configuration = FindConfiguration(danteDeviceDriver);
 				if (configuration == null)
 					return false; // unknown device
-				var replacement =
+				replacement =
 					deviceFactory.RebuildServer(danteDeviceDriver.Classification);
 				if (replacement == null)
 				{
@@ -125,8 +126,14 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 						return false;
 				}
 			}
-			// Runs on both branches. On the delete branch, configuration.LinkedDevice is read
-			// after Dispose.
+			// A deleted configuration raises ConfigurationDeleted and ConfigurationCollectionChanged;
+			// a relinked one raises ConfigurationUpdated.
+			if (replacement == null)
+			{
+				OnConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
+				OnConfigurationCollectionChanged();
+				return true;
+			}
 			OnConfigurationUpdated(new ConfigurationChangeEventArgs(configuration.Uid,
 				configuration.LinkedDevice, danteDeviceDriver));
 			return true;
