@@ -124,6 +124,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 		public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
 		{
 			MenuItemProviderToolbarProvider config;
+			DanteDeviceDriver similar;
 
 			using (this.configurationsLock.Write())
 			{
@@ -133,14 +134,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 
 				// Passing null capabilities asks the factory for a generic device of the same
 				// classification.
-				DanteDeviceDriver similar = this.offlineDeviceFactory.ShowNetwork(danteDeviceDriver.Classification, null);
+				similar = this.offlineDeviceFactory.ShowNetwork(danteDeviceDriver.Classification, null);
 				if (similar == null)
 				{
 					// No replacement offline device could be created
 					traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", danteDeviceDriver, config);
 					// When no replacement can be created, the configuration is dropped and
-					// disposed here. No ConfigurationDeleted event is raised for it; only
-					// ConfigurationUpdated follows.
+					// disposed here, and ConfigurationDeleted is raised for it below.
 					config.IsNetworkedChanged -= this.OnIsNetworkedChanged;
 					this.configurations.Remove(config.Uid);
 					config.Dispose();
@@ -151,6 +151,13 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
 					if (!this.AssignDevice(config, similar, false))
 						return false;   // Configuration not found => ignore
 				}
+			}
+
+			if (similar == null)
+			{
+				this.OnConfigurationDeleted(new ConfigurationEventArgs(config.Uid, danteDeviceDriver));
+				this.OnConfigurationCollectionChanged();
+				return true;
 			}
 
 			// This reads the device linked after the change, next to the device that was removed
