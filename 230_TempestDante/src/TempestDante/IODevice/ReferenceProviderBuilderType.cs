@@ -127,11 +127,12 @@ namespace PRIRORA.TempestDante.IODevice
 
         /// <summary>
         /// Stops monitoring for every name the keep-alive server tracks that no known driver uses
-        /// any more. Reads the field directly, so a server must have been registered first.
+        /// any more. Does nothing until a server has been registered.
         /// </summary>
         public void EnableAction()
         {
             // Remove old keepalive subscriptions
+            if (keepaliveServer == null) {return;}
             var knownNames = KnownDeviceNames;
             // The known names are captured once before the loop, so each stale name is checked
             // against a single snapshot.
