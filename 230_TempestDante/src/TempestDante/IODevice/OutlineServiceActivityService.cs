@@ -138,8 +138,12 @@ namespace PRIRORA.TempestDante.IODevice
         private void StopMonitoring(string deviceName)
         {
             PriroraAssert.Assert(deviceName != null);
-            // Keepalive must have been set before this is called; it is dereferenced without a
-            // null check.
+            if (Keepalive == null)
+            {
+                trace.TraceEvent(TraceEventType.Error, 0, "Keepalive Server is null.");
+                return;
+            }
+
             if (Keepalive.StopMonitoringDevice(deviceName))
             {
                 return;
@@ -150,6 +154,11 @@ namespace PRIRORA.TempestDante.IODevice
 
         public void HideStream()
         {
+            if (Keepalive == null)
+            {
+                return;
+            }
+
             HashSet<string> configuredNames = ConfiguredDeviceNames;
             // Stops monitoring any name the server still watches that no configured driver uses
             // any more.
