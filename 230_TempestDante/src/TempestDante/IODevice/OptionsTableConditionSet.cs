@@ -86,7 +86,9 @@ namespace PRIRORA.TempestDante.IODevice
         public void AttachResource()
         {
             // Stops monitoring any name the server watches that no longer belongs to a known
-            // driver. This reads the field directly, so it expects a server to be set.
+            // driver. Nothing is done while no server is set.
+            if (keepaliveServer == null)
+                return;
             HashSet<string> known = KnownDeviceNames;
             foreach (string name in keepaliveServer.DeviceNames.Where(deviceName => !known.Contains(deviceName)))
                 StopMonitoring(name);
@@ -94,6 +96,10 @@ namespace PRIRORA.TempestDante.IODevice
         private void StopMonitoring(string name)
         {
             PriroraAssert.Assert(name != null);
+            if (Server == null) {
+                Tracer.TraceEvent(TraceEventType.Error, 0, "Keepalive Server is null.");
+                return;
+            }
             if (Server.StopMonitoringDevice(name))
                 return;
             Tracer.TraceEvent(TraceEventType.Warning, 0, "Failed to stop keep-alive for Dante device \"{0}\".", name);
