@@ -40,10 +40,10 @@ namespace PRIRORA.TempestDante.IODevice
             driver.AddCommands(level);
         }
         /// <summary>
-        /// A non-Dante driver becomes null after the cast and then fails the assert in the handler.
+        /// A driver that is not a Dante driver is skipped by the handlers.
         /// </summary>
-        private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs args) => ExtractIcon(args.DeviceDriver as DanteDeviceDriver);
-        private void OnRemovedDevice(object sender, DeviceEventArgs args) => CloseAddin(args.DeviceDriver as DanteDeviceDriver);
+        private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs args) { if (args.DeviceDriver is DanteDeviceDriver driver) ExtractIcon(driver); }
+        private void OnRemovedDevice(object sender, DeviceEventArgs args) { if (args.DeviceDriver is DanteDeviceDriver driver) CloseAddin(driver); }
         public bool ExtractIcon(DanteDeviceDriver driver)
         {
             PriroraAssert.Assert(driver != null);
