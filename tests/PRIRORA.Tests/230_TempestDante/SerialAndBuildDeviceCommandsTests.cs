@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using PRIRORA.CmdInterp;
 using PRIRORA.IODevice;
 using PRIRORA.Severity;
@@ -65,6 +68,70 @@ namespace PRIRORA.Tests.TempestDanteIODevice
             finally
             {
                 root.RemoveCmd(deviceLevel);
+            }
+        }
+
+        private static object NewSerialConnection(Action onChanged)
+        {
+            var type = typeof(DanteDevicesHost).Assembly.GetType("PRIRORA.TempestDante.IODevice.SerialConnection", true);
+            var connection = Activator.CreateInstance(type, true);
+            type.GetEvent("ConnectionChanged").AddEventHandler(connection, new EventHandler((s, e) => onChanged()));
+            return connection;
+        }
+
+        private static void Call(object connection, string method, params object[] args) =>
+            connection.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(connection, args);
+
+        [Fact]
+        public void ASerialConnectionThatThePeerClosesReconnects()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int changes = 0;
+            var connection = NewSerialConnection(() => Interlocked.Increment(ref changes));
+            try
+            {
+                Call(connection, "Connect", "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                var first = listener.AcceptTcpClientAsync();
+                Assert.True(first.Wait(5000));
+                SpinWait.SpinUntil(() => Volatile.Read(ref changes) >= 1, 5000);
+                first.Result.Close();
+
+                var second = listener.AcceptTcpClientAsync();
+                Assert.True(second.Wait(5000));
+                second.Result.Close();
+                Assert.True(Volatile.Read(ref changes) >= 2);
+            }
+            finally
+            {
+                Call(connection, "Disconnect", false);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void DisconnectStopsTheRetriesOfASerialConnectionThatNeverConnected()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var connection = NewSerialConnection(() => { });
+            Call(connection, "Connect", "127.0.0.1", port);
+            Thread.Sleep(300);
+            Call(connection, "Disconnect", false);
+
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            try
+            {
+                Thread.Sleep(2000);
+                Assert.False(listener.Pending());
+            }
+            finally
+            {
+                Call(connection, "Disconnect", false);
+                listener.Stop();
             }
         }
 
