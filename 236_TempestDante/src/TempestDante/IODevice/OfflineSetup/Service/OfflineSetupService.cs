@@ -295,8 +295,12 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Service
             infoTrace.TraceEvent(TraceEventType.Information,
                 0, "Reconfiguring [{0}] with {1}.", specifiesOfflineDevice, capabilities);
 
-            // The result is not checked, so true is returned once the checks above pass.
-            deviceConfigurations.Reconfigure(uid, capabilities);
+            if (!deviceConfigurations.Reconfigure(uid, capabilities))
+            {
+                trace.TraceEvent(TraceEventType.Warning,
+                    0, "Failed to reconfigure device at configuration {0}.", uid);
+                return false;
+            }
 
             trace.TraceEvent(TraceEventType.Information,
                 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).",
