@@ -305,9 +305,11 @@ namespace TempestDante.IODevice.OfflineSetup.Service
 			Capabilities capabilities = new Capabilities(isNetworked: false, (int)inputCount,
 				(int)outputCount);
 			infoTraceSource.TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", offlineDeviceConfiguration, capabilities);
-			// The result of Reconfigure is not inspected. Once the checks above pass, the method
-			// reports success.
-			offlineDeviceConfigurator.Reconfigure(uid, capabilities);
+			if (!offlineDeviceConfigurator.Reconfigure(uid, capabilities))
+			{
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", uid);
+				return false;
+			}
 			traceSource.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", uid, inputCount, outputCount);
 			return true;
 		}
