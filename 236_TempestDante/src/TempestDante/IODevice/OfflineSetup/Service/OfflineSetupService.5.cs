@@ -309,9 +309,10 @@ namespace TempestDante.IODevice.OfflineSetup.Service {
             }
             Capabilities capabilities = new Capabilities(false, (int)inputCount, (int)outputCount);
             infoTrace.TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", configuration, capabilities);
-            // Reconfigure returns nothing, so success is reported once the call returns without
-            // throwing.
-            configurationManager.Reconfigure(configUId, capabilities);
+            if (!configurationManager.Reconfigure(configUId, capabilities)) {
+                trace.TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", configUId);
+                return false;
+            }
             trace.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", configUId, inputCount, outputCount);
             return true;
         }
