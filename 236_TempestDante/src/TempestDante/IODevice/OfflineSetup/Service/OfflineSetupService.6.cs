@@ -276,9 +276,11 @@ namespace TempestDante.IODevice.OfflineSetup.Service
             // numbers, for example 4294967295 becomes -1.
             Capabilities capabilities = new Capabilities(false, (int)inputCount, (int)outputCount);
             InfoTrace.TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", configuration, capabilities);
-            // Reconfigure reports no result, so this method returns true whenever the checks above
-            // pass.
-            offlineDeviceConfigurator.Reconfigure(configUid, capabilities);
+            if (!offlineDeviceConfigurator.Reconfigure(configUid, capabilities))
+            {
+                Trace.TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", configUid);
+                return false;
+            }
             Trace.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", configUid, inputCount, outputCount);
             return true;
         }
