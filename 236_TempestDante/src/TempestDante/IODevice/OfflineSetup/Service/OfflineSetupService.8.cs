@@ -322,9 +322,11 @@ namespace TempestDante.IODevice.OfflineSetup.Service
 			// negative.
 			var capabilities = new Capabilities(isNetworked: false, inputCount: (int)inputCount, outputCount: (int)outputCount);
 			infoTraceSource.TraceEvent(TraceEventType.Information, 0, "Reconfiguring [{0}] with {1}.", configuration, capabilities);
-			// The coordinator's result is not checked, so success is reported once the
-			// preconditions pass.
-			ConfigurationCoordinator.Reconfigure(uid, capabilities);
+			if(!ConfigurationCoordinator.Reconfigure(uid, capabilities))
+			{
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to reconfigure device at configuration {0}.", uid);
+				return false;
+			}
 			traceSource.TraceEvent(TraceEventType.Information, 0, "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).", uid, inputCount, outputCount);
 			return true;
 		}
