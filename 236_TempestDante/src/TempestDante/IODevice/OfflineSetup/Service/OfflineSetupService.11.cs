@@ -363,9 +363,11 @@ namespace TempestDante.IODevice.OfflineSetup.Service
 			var capabilities = new Capabilities(false, (int)inputCount, (int)outputCount);
 
 			SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information,0,"Reconfiguring [{0}] with {1}.",configuration,capabilities);
-			// Reconfigure returns no result, so this method reports success whenever the checks
-			// above pass.
-			OfflineSetupService.Configurator.Reconfigure(uid,capabilities);
+			if (!OfflineSetupService.Configurator.Reconfigure(uid,capabilities))
+			{
+				OfflineSetupService.traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to reconfigure device at configuration {0}.", uid);
+				return false;
+			}
 
 			OfflineSetupService.traceSource.TraceEvent(TraceEventType.Information,0,"Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).",uid,inputCount,outputCount);
 
