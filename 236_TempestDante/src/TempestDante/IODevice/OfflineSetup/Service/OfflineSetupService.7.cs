@@ -518,7 +518,14 @@ namespace TempestDante.IODevice.OfflineSetup.Service
                 "Reconfiguring [{0}] with {1}.", offlineDeviceConfig, r);
 
             // Now reconfigure...
-            valuesInstance.Reconfigure(offlineSetupUid, r);
+            if (!valuesInstance.Reconfigure(offlineSetupUid, r))
+            {
+                traceSource.TraceEvent(TraceEventType.Warning, 0,
+                    "Failed to reconfigure device at configuration {0}.",
+                    offlineSetupUid);
+
+                return false;
+            }
 
             traceSource.TraceEvent(TraceEventType.Information, 0,
                 "Reconfigured device at configuration {0} with {1} input(s) and {2} output(s).",
