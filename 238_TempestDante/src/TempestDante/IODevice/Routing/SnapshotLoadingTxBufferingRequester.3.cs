@@ -74,8 +74,9 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 #pragma warning restore IDE1006
 		{
 			// Loaders are subscribed only once, at construction; loaders registered later are
-			// never observed. The state follows whichever loader raised its event last.
+			// never observed. Buffering is requested while any of them is loading.
 			foreach (var snapshotLoader in snapshotLoaderRegistry.GetAllSnapshotLoaders()) {
+				snapshotLoaders.Add(snapshotLoader);
 				snapshotLoader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
 			}
 		}
@@ -83,6 +84,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private bool requestedState;
 		private EventHandler requestedStateChanged;
+		private readonly List<SnapshotLoader> snapshotLoaders = new List<SnapshotLoader>();
 
 		#region Private Functions
 
@@ -98,8 +100,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private void HandleIsLoadingSnapshotChanged(object sender, EventArgs e)
 		{
-			// The sender must be a SnapshotLoader, or the cast throws.
-			RequestedState = ((SnapshotLoader) sender).IsLoadingSnapshot;
+			RequestedState = snapshotLoaders.Exists(snapshotLoader => snapshotLoader.IsLoadingSnapshot);
 		}
 
 		#endregion
