@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
@@ -14,12 +15,14 @@ namespace PRIRORA.TempestDante.IODevice.Routing
     internal sealed class SnapshotLoadingTxBufferingRequester : IRequestsGlobalRenraTroTxBuffering
     {
         private bool requestedState;
+        private readonly List<SnapshotLoader> snapshotLoaders = new List<SnapshotLoader>();
 
         [ImportingConstructor]
         private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry snapshotLoaderRegistry)
         {
             foreach (var loader in snapshotLoaderRegistry.GetAllSnapshotLoaders())
             {
+                snapshotLoaders.Add(loader);
                 loader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
             }
         }
@@ -48,9 +51,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
         private void HandleIsLoadingSnapshotChanged(object sender, EventArgs eventArgs)
         {
-            // Last notifying loader wins: if one loader finishes while another is still loading,
-            // the request drops to false.
-            RequestedState = ((SnapshotLoader) sender).IsLoadingSnapshot;
+            // Requested while any loader is still loading.
+            RequestedState = snapshotLoaders.Exists(loader => loader.IsLoadingSnapshot);
         }
     }
 }
