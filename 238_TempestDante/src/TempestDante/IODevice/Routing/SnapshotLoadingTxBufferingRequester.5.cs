@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
@@ -13,6 +14,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 	internal sealed class SnapshotLoadingTxBufferingRequester : IRequestsGlobalRenraTroTxBuffering
 	{
 		private bool requestedState;
+		private readonly List<SnapshotLoader> snapshotLoaders = new List<SnapshotLoader>();
 		
 		[ImportingConstructor]
 		private SnapshotLoadingTxBufferingRequester(SnapshotLoaderRegistry snapshotLoaderRegistry)
@@ -20,7 +22,10 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 			// Subscribes only to loaders present at construction; loaders added later are not
 			// observed.
 			foreach (var loader in snapshotLoaderRegistry.GetAllSnapshotLoaders())
+			{
+				snapshotLoaders.Add(loader);
 				loader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
+			}
 		}
 
 		public bool RequestedState
@@ -46,9 +51,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private void HandleIsLoadingSnapshotChanged(object sender, EventArgs e)
 		{
-			// The last loader to report sets the state, so overlapping loads from several loaders
-			// are not combined.
-			RequestedState = ((SnapshotLoader) sender).IsLoadingSnapshot;
+			// Overlapping loads are combined: requested while any loader is still loading.
+			RequestedState = snapshotLoaders.Exists(loader => loader.IsLoadingSnapshot);
 		}
 	}
 }
