@@ -1,6 +1,7 @@
 #region Std Usings
 
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 #endregion
@@ -24,6 +25,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 		#region RequestedState
 
 		private bool requestedState;
+		private readonly List<SnapshotLoader> snapshotLoaders = new List<SnapshotLoader>();
 
 		public bool RequestedState
 		{
@@ -128,6 +130,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 			{
 				// Subscribes to loaders that exist at construction only; loaders added later are
 				// not watched.
+				snapshotLoaders.Add( snapshotLoader );
 				snapshotLoader.IsLoadingSnapshotChanged += HandleIsLoadingSnapshotChanged;
 			}
 		}
@@ -139,11 +142,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 		/// <param name="e">The event args.</param>
 		private void HandleIsLoadingSnapshotChanged(object sender, EventArgs e)
 		{
-			//Fetch the snapshotloader from which this event originated 
-			var snapshotLoader = (SnapshotLoader) sender;
-
-			//Sample it's state and determine whether buffering should occur.
-			RequestedState = snapshotLoader.IsLoadingSnapshot;
+			//Buffer while any watched snapshotloader is still loading.
+			RequestedState = snapshotLoaders.Exists( snapshotLoader => snapshotLoader.IsLoadingSnapshot );
 		}
 
 		#endregion
