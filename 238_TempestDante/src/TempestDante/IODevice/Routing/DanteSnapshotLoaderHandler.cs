@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.RoutingEngine.Snapshotting;
@@ -15,6 +16,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 	{
 		private bool _requestedState;
 		private EventHandler _requestedStateChanged;
+		private readonly List<SnapshotLoader> _loaders = new List<SnapshotLoader>();
 
 		[ImportingConstructor]
 		private DanteSnapshotLoaderHandler(SnapshotLoaderRegistry snapshotLoaderRegistry)
@@ -23,6 +25,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 			// observed.
 			foreach (SnapshotLoader loader in snapshotLoaderRegistry.GetAllSnapshotLoaders())
 			{
+				_loaders.Add(loader);
 				loader.IsLoadingSnapshotChanged += loader_IsLoadingSnapshotChanged;
 			}
 		}
@@ -58,9 +61,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private void loader_IsLoadingSnapshotChanged(object sender, System.EventArgs e)
 		{
-			// The requested state follows whichever loader raised the event last, so with several
-			// loaders one finishing clears the state even if another is still loading.
-			RequestedState = ((SnapshotLoader)sender).IsLoadingSnapshot;
+			// The state stays requested while any loader is still loading.
+			RequestedState = _loaders.Exists(loader => loader.IsLoadingSnapshot);
 		}
 	}
 }
