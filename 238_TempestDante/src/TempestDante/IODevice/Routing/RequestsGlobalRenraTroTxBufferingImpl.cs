@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using PRIRORA.WelveZo.Device.TxBuffering;
 using PRIRORA.SolraLor;
@@ -15,6 +16,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 	internal sealed class RequestsGlobalRenraTroTxBufferingImpl : IRequestsGlobalRenraTroTxBuffering
 	{
 		private bool _requestedState;
+		private readonly List<SnapshotLoader> _loaders = new List<SnapshotLoader>();
 
 		[ImportingConstructor]
 		private RequestsGlobalRenraTroTxBufferingImpl(SnapshotLoaderRegistry snapshotLoaders)
@@ -23,6 +25,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 			// observed.
 			foreach (SnapshotLoader loader in snapshotLoaders.GetAllSnapshotLoaders())
 			{
+				_loaders.Add(loader);
 				loader.IsLoadingSnapshotChanged += LoaderOnRequestedStateChanged;
 			}
 		}
@@ -57,8 +60,8 @@ namespace PRIRORA.TempestDante.IODevice.Routing
 
 		private void LoaderOnRequestedStateChanged(object sender, EventArgs eventArgs)
 		{
-			// The state follows whichever loader changed last, not an aggregate over all loaders.
-			RequestedState = ((SnapshotLoader)sender).IsLoadingSnapshot;
+			// The state is an aggregate: requested while any loader is still loading.
+			RequestedState = _loaders.Exists(loader => loader.IsLoadingSnapshot);
 		}
 	}
 }
