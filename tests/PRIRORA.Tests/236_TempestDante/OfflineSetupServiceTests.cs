@@ -24,10 +24,11 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupService
     public sealed class HandedConfigurations : IConfiguresOfflineDevices
     {
         public readonly List<ushort> Deleted = new List<ushort>();
+        public ISpecifiesOfflineDevice Held;
 
         public ISpecifiesOfflineDevice[] AllOfflineDeviceConfigurations => new ISpecifiesOfflineDevice[0];
         public ISpecifiesOfflineDevice GetOfflineDeviceConfiguration(DanteDeviceDriver danteDeviceDriver) => null;
-        public ISpecifiesOfflineDevice GetOfflineDeviceConfiguration(ushort configUid) => null;
+        public ISpecifiesOfflineDevice GetOfflineDeviceConfiguration(ushort configUid) => Held != null && Held.Uid == configUid ? Held : null;
         public ISpecifiesOfflineDevice AddDanteDevice(DanteDeviceDriver danteDeviceDriver, bool? overrideHasEverBeenBrowsed = null) => null;
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver) => false;
         public ISpecifiesOfflineDevice CreateConfiguration(DanteDeviceClassification danteDeviceClassification, Capabilities danteDeviceCapabilities = null) => throw new InvalidOperationException("not asked for");
@@ -45,6 +46,24 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupService
         public event EventHandler<ConfigurationChangeEventArgs> ConfigurationUpdated;
         public event EventHandler<ConfigurationEventArgs> ConfigurationPropertiesChanged;
         public event EventHandler ConfigurationCollectionChanged;
+    }
+
+    /// <summary>A generic, not networked configuration held by the handed configurations.</summary>
+    public sealed class HeldConfiguration : ISpecifiesOfflineDevice
+    {
+        public HeldConfiguration(ushort uid, DanteDeviceDriver linkedDevice)
+        {
+            Uid = uid;
+            LinkedDevice = linkedDevice;
+        }
+
+        public ushort Uid { get; }
+        public IDeviceLink DeviceLink => null;
+        public OfflineDeviceSettings Settings => null;
+        public DanteDeviceDriver LinkedDevice { get; }
+        public bool IsNetworked => false;
+        public bool WasEverNetworked => false;
+        public event EventHandler<ConfigurationEventArgs> IsNetworkedChanged;
     }
 
     /// <summary>
@@ -88,6 +107,19 @@ namespace PRIRORA.Tests.TempestDanteIODeviceOfflineSetupService
             {
                 host.Close();
             }
+        }
+
+        [Fact]
+        public void AGenericDeviceReconfigurationThatTheConfigurationsRefuseIsAnsweredFalse()
+        {
+            // HandedConfigurations.Reconfigure refuses every reconfiguration.
+            var configurations = new HandedConfigurations { Held = new HeldConfiguration(7, new TestUnitDriver(DanteDevicesHost.Instance, 23)) };
+            var container = new CompositionContainer(new AssemblyCatalog(typeof(SpecifiesOfflineDeviceExtensions).Assembly));
+            container.ComposeExportedValue<IConfiguresOfflineDevices>(configurations);
+            var descriptor = container.GetExportedValues<IDescribesService>().Single(d => d.ServiceContractType == typeof(IOfflineSetupService));
+            var service = (IOfflineSetupService)descriptor.CreateInstanceOfService();
+
+            Assert.False(service.ConfigureGenericDeviceConfiguration(7, 4, 4));
         }
     }
 }
