@@ -39,12 +39,12 @@ namespace PRIRORA.Tests.TempestDanteIODevice
         }
 
         [Fact]
-        public void OwnerNoneReadsAsUnknownAndAMissingOwnerIsRefused()
+        public void OwnerNoneReadsAsUnownedAndAMissingOwnerIsRefused()
         {
             var state = StateParameter("Own.None");
 
             Assert.True(state.ConvertNativeValueToFormattedValue(Owner.None, out var none));
-            Assert.Equal(OwnershipState.Unknown, none);
+            Assert.Equal(OwnershipState.Unowned, none);
             Assert.False(state.ConvertNativeValueToFormattedValue(null, out var missing));
             Assert.Equal(OwnershipState.Unowned, missing);
         }
