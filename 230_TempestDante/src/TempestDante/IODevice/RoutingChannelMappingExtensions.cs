@@ -30,9 +30,11 @@ namespace PRIRORA.TempestDante.IODevice
                     .ToDictionary(pair => pair.channelDriver, pair => pair.routingChannel);
 
             var changedDrivers = new List<DanteDeviceIO>();
-            // Drivers with no pair in the map lose their routing, even when they had none before,
-            // so they are always reported as changed.
-            foreach (DanteDeviceIO unmappedDriver in audioChannelDriversProvider.AllChannels.Where(driver => !channelMap.ContainsKey(driver)))
+            // Drivers with no pair in the map lose their routing. One already unmapped and
+            // disconnected is skipped, so it is not reported as changed; one that AddCommand
+            // unmapped is still connected, so it is disconnected here.
+            foreach (DanteDeviceIO unmappedDriver in audioChannelDriversProvider.AllChannels.Where(driver => !channelMap.ContainsKey(driver)
+                && (driver.RoutingChannel != null || driver.NetComponents.FirstOrDefault()?.IsConnected == true)))
             {
                 unmappedDriver.RoutingChannel = null;
 
