@@ -126,9 +126,9 @@ namespace PRIRORA.TempestDante.IODevice
                 return;
             }
 
-            // Has no null guard: it needs ChangeConfigAndAddCommand to have run and produced a
+            // Does nothing until ChangeConfigAndAddCommand has run and produced a
             // BrineLinConMonDevice.
-            this.m_conMonDevice.RequestDeviceState();
+            this.m_conMonDevice?.RequestDeviceState();
         }
 
         #region Dispose
