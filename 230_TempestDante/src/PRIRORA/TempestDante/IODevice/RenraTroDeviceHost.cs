@@ -136,8 +136,8 @@ namespace PRIRORA.TempestDante.IODevice
         }
 
         /// <summary>
-        /// Must follow ChangeConfigAndAddCommand, because it composes into the
-        /// device that call stored.
+        /// Composes into the device that ChangeConfigAndAddCommand stored; does nothing while
+        /// there is none.
         /// </summary>
         internal override void RebuildDeviceAndAddCommand()
         {
@@ -148,7 +148,7 @@ namespace PRIRORA.TempestDante.IODevice
 
             // ToDictionary throws if two builders produce parameters with the same ComponentId, so
             // ids must be unique across the driver and all its I/O.
-            m_renraTroDevice.Compose(
+            m_renraTroDevice?.Compose(
                 (from parametersBuilder in RenraTroDeviceParameters
                  from parameter in parametersBuilder.BuildRenraTroDeviceParameters()
                  where parameter != null
