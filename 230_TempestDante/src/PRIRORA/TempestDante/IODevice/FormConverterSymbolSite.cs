@@ -113,21 +113,25 @@ namespace PRIRORA.TempestDante.IODevice
         #endregion
 
         /// <summary>
-        /// The cast yields null for a driver that is not a DanteDeviceDriver. AddDeviceCommands
-        /// then fails its assert and dereferences null.
+        /// A driver that is not a DanteDeviceDriver is ignored.
         /// </summary>
         void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
         {
-            AddDeviceCommands(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                AddDeviceCommands(driver);
+            }
         }
 
         /// <summary>
-        /// The same cast as in OnHostedDeviceIntegrated, so a non-Dante driver reaches
-        /// RemoveDeviceCommands as null.
+        /// As in OnHostedDeviceIntegrated, a non-Dante driver is ignored.
         /// </summary>
         void OnRemovedDevice(object sender, DeviceEventArgs e)
         {
-            RemoveDeviceCommands(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                RemoveDeviceCommands(driver);
+            }
         }
 
         #region Methods
