@@ -58,13 +58,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
         {
-            // A driver that is not a Dante driver becomes null and fails when its index is read.
-            ResolveActivityAndClonePane(e.DeviceDriver as DanteDeviceDriver);
+            // A driver that is not a Dante driver is ignored.
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                ResolveActivityAndClonePane(driver);
+            }
         }
 
         private void OnRemovedDevice(object sender, DeviceEventArgs e)
         {
-            SortTeltanexAndClonePane(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                SortTeltanexAndClonePane(driver);
+            }
         }
 
         public bool ResolveActivityAndClonePane(DanteDeviceDriver driver)
