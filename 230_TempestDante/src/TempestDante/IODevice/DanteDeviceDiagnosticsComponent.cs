@@ -83,14 +83,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
         {
-            // A driver that is not a DanteDeviceDriver becomes null here, and AddDevice asserts
-            // against null.
-            AddDevice(e.DeviceDriver as DanteDeviceDriver);
+            // A driver that is not a DanteDeviceDriver is ignored.
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                AddDevice(driver);
+            }
         }
 
         private void OnRemovedDevice(object sender, DeviceEventArgs e)
         {
-            RemoveDevice(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                RemoveDevice(driver);
+            }
         }
 
         /// <summary>
