@@ -123,9 +123,11 @@ namespace PRIRORA.TempestDante.IODevice
     /// </param>
     private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
     {
-      // The cast yields null for a driver that is not a DanteDeviceDriver, and DeployTemplate
-      // asserts against null.
-      DeployTemplate(e.DeviceDriver as DanteDeviceDriver);
+      // A driver that is not a DanteDeviceDriver is ignored.
+      if (e.DeviceDriver is DanteDeviceDriver driver)
+      {
+        DeployTemplate(driver);
+      }
     }
 
     /// <summary>
@@ -139,8 +141,10 @@ namespace PRIRORA.TempestDante.IODevice
     /// </param>
     private void OnRemovedDevice(object sender, DeviceEventArgs e)
     {
-      // The cast has the same null case as on integration, and LoadStream asserts against it.
-      LoadStream(e.DeviceDriver as DanteDeviceDriver);
+      if (e.DeviceDriver is DanteDeviceDriver driver)
+      {
+        LoadStream(driver);
+      }
     }
 
     /// <summary>
