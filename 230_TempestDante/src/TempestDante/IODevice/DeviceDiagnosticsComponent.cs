@@ -99,14 +99,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)
         {
-            // A driver that is not a Dante driver arrives here as null and trips the assertion in
-            // AddDiagnostics.
-            AddDiagnostics(e.DeviceDriver as DanteDeviceDriver);
+            // A driver that is not a Dante driver is ignored.
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                AddDiagnostics(driver);
+            }
         }
 
         private void OnRemovedDevice(object sender, DeviceEventArgs e)
         {
-            RemoveDiagnostics(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                RemoveDiagnostics(driver);
+            }
         }
 
         /// <summary>
