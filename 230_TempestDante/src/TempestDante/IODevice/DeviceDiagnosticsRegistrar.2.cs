@@ -67,14 +67,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs args)
         {
-            // The as-cast yields null for non-Dante drivers, and AddDiagnostics reads
-            // driver.IndexOnHost without a null check.
-            AddDiagnostics(args.DeviceDriver as DanteDeviceDriver);
+            // Non-Dante drivers are ignored.
+            if (args.DeviceDriver is DanteDeviceDriver driver)
+            {
+                AddDiagnostics(driver);
+            }
         }
 
         private void OnRemovedDevice(object sender, DeviceEventArgs args)
         {
-            RemoveDiagnostics(args.DeviceDriver as DanteDeviceDriver);
+            if (args.DeviceDriver is DanteDeviceDriver driver)
+            {
+                RemoveDiagnostics(driver);
+            }
         }
 
         /// <summary>
