@@ -84,14 +84,19 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void OnHostedDeviceIntegrated(Object sender, DeviceEventArgs e)
         {
-            // A driver that is not a DanteDeviceDriver becomes null here and fails the assertion
-            // in AddDevice.
-            this.AddDevice(e.DeviceDriver as DanteDeviceDriver);
+            // A driver that is not a DanteDeviceDriver is ignored.
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                this.AddDevice(driver);
+            }
         }
 
         private void OnRemovedDevice(Object sender, DeviceEventArgs e)
         {
-            this.RemoveDevice(e.DeviceDriver as DanteDeviceDriver);
+            if (e.DeviceDriver is DanteDeviceDriver driver)
+            {
+                this.RemoveDevice(driver);
+            }
         }
 
         /// <summary>
