@@ -126,4 +126,21 @@ namespace PRIRORA.Tests.TempestDanteIODevice
             Assert.True(flag.IsReadOnly);
         }
     }
+
+    public class GainRangeShiftAccumulatorTests
+    {
+        [Fact]
+        public void AttachingASwitchThatIsAlreadyOnShiftsTheRangeAtOnce()
+        {
+            var pad = new SwitchDeviceParameter(ParameterHost.Context("Shift.Pad"), true);
+            pad.BuildNetParameter();
+
+            using (var accumulator = new GainRangeShiftAccumulator())
+            {
+                accumulator.AttachSwitchedRangeShifter((BoolParameter)pad.NetParameter, -20f);
+
+                Assert.Equal(-20f, accumulator.AccumulatedRangeShift);
+            }
+        }
+    }
 }
