@@ -129,7 +129,10 @@ namespace PRIRORA.TempestDante.IODevice
 			// Evaluated once, since the property builds a new set on each access.
 			var hostedDeviceNames = HostedDeviceNames;
 
-			// Uses the field directly, so this throws if no keepalive server has been set.
+			// Without a keepalive server nothing is monitored, so there is nothing to stop.
+			if (keepaliveServer == null)
+				return;
+
 			foreach (var deviceName in keepaliveServer.DeviceNames.Where(name => !hostedDeviceNames.Contains(name)))
 			{
 				StopMonitoringDevice(deviceName);
