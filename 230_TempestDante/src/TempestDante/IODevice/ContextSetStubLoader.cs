@@ -132,6 +132,12 @@ namespace PRIRORA.TempestDante.IODevice
 
         private void StopMonitoring(string deviceName)
         {
+            if (this.KeepaliveServer == null)
+            {
+                _log.TraceEvent(TraceEventType.Error, 0, "Keepalive Server is null.");
+                return;
+            }
+
             if (this.KeepaliveServer.StopMonitoringDevice(deviceName))
             {
                 return;
