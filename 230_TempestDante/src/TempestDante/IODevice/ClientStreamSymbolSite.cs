@@ -188,10 +188,10 @@ namespace PRIRORA.TempestDante.IODevice
                     // requested.
                     StartRetrying(connectedHost, connectedPort);
                 }
-                else
-                {
-                    StopRetrying();
-                }
+            }
+            if (!retry)
+            {
+                StopRetrying();
             }
         }
 
