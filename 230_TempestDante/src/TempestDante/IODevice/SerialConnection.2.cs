@@ -97,9 +97,10 @@ namespace PRIRORA.TempestDante.IODevice {
         if (reconnect == true) {
           // Reconnects to the last address that actually connected, not the last one requested.
           StartRetryThread(connectedAddress, connectedPort);
-        } else
-          StopRetries();
+        }
       }
+      if (reconnect == false)
+        StopRetries();
     }
 
     private void RetryConnectionLoop() {
