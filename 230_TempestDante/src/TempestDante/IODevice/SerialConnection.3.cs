@@ -193,9 +193,9 @@ namespace PRIRORA.TempestDante.IODevice
 				{
 					StartReconnecting(_connectedIpAddress, _connectedPort);
 				}
-				else
-					StopReconnects();
 			}
+			if (!reconnect)
+				StopReconnects();
 		}
 
 		private void MonitorConnection()
@@ -207,7 +207,7 @@ namespace PRIRORA.TempestDante.IODevice
                 bool prevConnected = false;
                 // The thread runs only while _doReconnect is true. After a successful connect the
                 // flag is cleared, so the thread ends.
-                while ((!LifetimeManagement.ApplicationIsShuttingDown) && _doReconnect)
+                while ((!LifetimeManagement.ApplicationIsShuttingDown) && ContinueReconnecting())
                 {
                     bool connected = ConnectionEstablished;
                     if (!connected)
@@ -246,20 +246,33 @@ namespace PRIRORA.TempestDante.IODevice
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Starting SerialConnection thread to address: {0}:{1}", ipAddress, port);
             _serverIpAddress = ipAddress;
             _serverPort = port;
-            _doReconnect = true;
-
-            // Only one monitor thread runs at a time. If one is still alive, the new address and
-            // flag are picked up on its next loop iteration.
-            if ((_reconnectThread == null) || (!_reconnectThread.IsAlive))
+            lock (_objLock)
             {
-                _reconnectThread = new Thread(MonitorConnection)
-                {
-                    IsBackground = true,
-                    Name = "Serial Retry Connection",
-                    Priority = ThreadPriority.Normal
-                };
+                _doReconnect = true;
 
-                _reconnectThread.Start();
+                // Only one monitor thread runs at a time. If one is still alive, the new address and
+                // flag are picked up on its next loop iteration.
+                if ((_reconnectThread == null) || (!_reconnectThread.IsAlive))
+                {
+                    _reconnectThread = new Thread(MonitorConnection)
+                    {
+                        IsBackground = true,
+                        Name = "Serial Retry Connection",
+                        Priority = ThreadPriority.Normal
+                    };
+
+                    _reconnectThread.Start();
+                }
+            }
+        }
+
+        private bool ContinueReconnecting()
+        {
+            lock (_objLock)
+            {
+                if (!_doReconnect && _reconnectThread == Thread.CurrentThread)
+                    _reconnectThread = null;
+                return _doReconnect;
             }
         }
 
