@@ -73,9 +73,9 @@ namespace PRIRORA.TempestDante
                 lock (validationLock)
                 {
                     var allocatedIndices = indexAllocator.AllocatedIndices;
-                    // This is a live view of the registry keys, not a snapshot. Disposing
-                    // deregisters entries while this enumeration is still running.
-                    var deviceIndices = registry.DevicesById.Keys;
+                    // A snapshot of the registry keys, so disposing can deregister entries
+                    // while this enumeration is still running.
+                    var deviceIndices = registry.DevicesById.Keys.ToList();
 
                     foreach (
                         var index in allocatedIndices.Where(
