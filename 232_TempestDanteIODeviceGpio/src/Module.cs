@@ -163,12 +163,11 @@ namespace PRIRORA.TempestDante.IODevice.Gpio
 			{
 				// Gpio numbers are 1-based, so number 1 maps to index 0; only that index is
 				// accepted, because the driver was built with base(1) and has a single switch
-				// parameter. Any other number is ignored.
+				// parameter. Any other number is ignored, as is any state when the device has no
+				// SwitchDeviceParameter.
 				var index = state.Number - 1;
-				if ((index >= 0) && (index < 1))
+				if ((index >= 0) && (index < 1) && (StateParameter != null))
 				{
-					// StateParameter is null when the device has no SwitchDeviceParameter, and
-					// this call would then throw.
 					StateParameter.RequestSet(state.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.Set);
 				}
 			}
