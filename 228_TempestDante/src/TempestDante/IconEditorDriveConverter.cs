@@ -754,17 +754,20 @@ namespace PRIRORA.TempestDante
 		{
 			// Clear queue in case more than one response has been queued
 			RequestResponse rr = null;
-			// Keeps only the last response. rr stays null when the queue is empty, and the state
-			// then waits under the timeout.
-			while (responses.Count > 0 && responses.TryDequeue(out rr))
+			// Keeps only the last response of the wanted request type. rr stays null when there is
+			// none, and the state then waits under the timeout.
+			RequestResponse next;
+			while (responses.TryDequeue(out next))
 			{
-				// throw out
+				// throw out any other request type, e.g. a late callback of a timed-out step
+				if (next.Request is T)
+					rr = next;
 			}
 
 			if (rr != null)
 			{
 				trace.TraceEvent(TraceEventType.Verbose, 0, "WaitForResponse got {0}", rr.Request);
-				// A response of another request type counts as a failure and stops the pass.
+				// A failed response stops the pass.
 				if (rr.Request is T && rr.Request.WasSuccessful)
 				{
 					// Stopped goes through StopStateMachine so the request and queue are cleared
