@@ -57,8 +57,9 @@ namespace TempestDante.IODevice.Gpio
             {
                 // Converts the one-based GPIO number to an index; number 1 gives index 0.
                 var gpioIndex = gpio.Number - 1;
-                // Any number other than 1 falls outside the single supported pin and is skipped.
-                if(gpioIndex < 0 || gpioIndex >= 1)
+                // Any number other than 1 falls outside the single supported pin and is skipped, as is
+                // any state when the device has no switch parameter.
+                if(gpioIndex < 0 || gpioIndex >= 1 || StateParameter == null)
                     continue;
                 // Requests the device switch be set; On maps to true, anything else to false.
                 StateParameter.RequestSet(gpio.Status == Gpio.State.On);
