@@ -68,7 +68,7 @@ namespace TempestDante.IODevice.Gpio
 
                 // Only index 0 passes, so GPIO 1 alone reaches the switch and numbers 0, 2 and
                 // above are ignored.
-                if (gpioIndex >= 0 && gpioIndex < 1)
+                if (gpioIndex >= 0 && gpioIndex < 1 && StateParameter != null)
                 {
                     // Set requests the switch on and any other status requests it off.
                     StateParameter.RequestSet(gpio.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.Set);
