@@ -75,7 +75,7 @@ namespace TempestDante.IODevice.Gpio
             foreach (var gpio in States.GpioList.WhereNotNull())
             {
                 var outNum = gpio.Number - 1;
-                if (outNum >= 0 && outNum < 1)
+                if (outNum >= 0 && outNum < 1 && StateParameter != null)
                 {
                     StateParameter.RequestSet(gpio.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.ON);
                 }
