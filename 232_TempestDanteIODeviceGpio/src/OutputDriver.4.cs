@@ -46,7 +46,7 @@ namespace TempestDante.IODevice.Gpio
             // GPIO numbers start at 1, so number 1 becomes index 0.
             var index = (int)gpio.Number - 1;
             // Only GPIO number 1 is applied; other numbers are ignored.
-            if(index >= 0 && index < 1)
+            if(index >= 0 && index < 1 && StateParameter != null)
                StateParameter.RequestSet(gpio.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.Closed);
          }
       }
