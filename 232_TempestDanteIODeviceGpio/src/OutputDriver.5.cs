@@ -53,7 +53,7 @@ namespace TempestDante.IODevice.Gpio
 
                 // Only index 0 exists, so any number other than 1 is ignored; for example, GPO 2
                 // gives index 1 and is skipped.
-                if (v < 0 || v >= 1)
+                if (v < 0 || v >= 1 || StateParameter == null)
                 {
                     continue;
                 }
