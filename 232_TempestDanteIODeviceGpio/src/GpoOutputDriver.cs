@@ -28,8 +28,7 @@ namespace TempestDante.IODevice.Gpio
         public GpoOutputDriver(DeviceIO deviceIO) : base(1)
         {
             DeviceIO = deviceIO;
-            // Without a switch parameter this stays null, and any routed state for channel 1 would
-            // then fail on RequestSet.
+            // Without a switch parameter this stays null, and routed states are then ignored.
             _stateParameter = deviceIO.DeviceParameters.OfType<SwitchDeviceParameter>().FirstOrDefault();
         }
 
@@ -59,7 +58,7 @@ namespace TempestDante.IODevice.Gpio
                 // Gpio numbers are 1-based; for example number 1 gives index 0, the only accepted
                 // slot for this single-channel driver.
                 var i = g.Number - 1;
-                if (i < 0 || i >= 1) continue;
+                if (i < 0 || i >= 1 || StateParameter == null) continue;
 
                 // The request is only sent toward the device; the parameter value changes when the
                 // device reports back.
