@@ -152,7 +152,7 @@ namespace TempestDante.IODevice.Gpio
                 // range check below, since the driver has one port. For example, Gpio 1 maps to 0
                 // and drives the switch, while Gpio 2 maps to 1 and is ignored.
                 num = gpio.Number - 1;
-                if (num >= 0 && num < 1)
+                if (num >= 0 && num < 1 && switchParameter != null)
                     switchParameter.RequestSet(gpio.Status == Gpio.State.High);
             }
         }
