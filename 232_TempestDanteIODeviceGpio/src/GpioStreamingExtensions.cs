@@ -88,9 +88,8 @@ namespace TempestDante.IODevice.Gpio
                 var index = gpio.Number - 1;
                 // Only index 0 is kept, because there is a single switch; any other number is
                 // ignored.
-                if (index < 0 || index >= 1) continue;
+                if (index < 0 || index >= 1 || shortSwitch == null) continue;
 
-                // If the device had no switch parameter, this throws when a GPIO 1 state arrives.
                 shortSwitch.RequestSet((gpio.Status == PRIRORA.NetworkTypes.GpioLib.Gpio.State.High));
             }
         }
