@@ -101,5 +101,19 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGpio
             Assert.Equal(dests, GpiIoRegistry.Instance.Dests.AllRoutables.Length);
             Assert.Contains(GpiIoRegistry.Instance.Sources.AllRoutables, s => s.Index == collection.Inputs.Single().NetIO.Index);
         }
+
+        [Fact]
+        public void An_output_whose_device_has_no_switch_parameter_ignores_its_states()
+        {
+            var subHost = new SubHost(RoutingFixture.Desk, 0x234, "GPO");
+            var collection = new DeviceIOCollection(subHost, 0, 1, Signals.Gpio);
+            NetManager.Instance.Domains.Register(subHost);
+            var before = GpiIoRegistry.Instance.Dests.AllRoutables;
+
+            new GpioPortDriver(collection).RegisterRoutableIO(GpiIoRegistry.Instance);
+            var output = (OutputDriverBase)GpiIoRegistry.Instance.Dests.AllRoutables.Except(before).Single();
+
+            Assert.Null(Record.Exception(() => output.ReapplyStates()));
+        }
     }
 }
