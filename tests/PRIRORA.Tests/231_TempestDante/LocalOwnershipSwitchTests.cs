@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.SolraLor.GenericControl.Grouping;
 using PRIRORA.SolraLor.Parameters;
 using PRIRORA.SolraLor.Permissions;
 using PRIRORA.TempestDante.IODevice.GenericControl;
@@ -72,6 +73,65 @@ namespace PRIRORA.Tests.TempestDanteIODeviceGenericControl
                 lock (typeof(Assigner))
                     s_theAssigner.SetValue(null, assignerBefore);
             }
+        }
+
+        [Fact]
+        public void A_slave_shown_again_gives_its_masters_its_ownership_back()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                Assigner assigner;
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    assigner = new TestAssigner();
+                }
+                var controller = new GroupedLocalOwnershipStateParameterController(new FunctionId("LocalOwnership B", AssignerRegularity.PerDspChan, 4, 0), AutoSection.NotSet);
+                var slave = new LocalOwnershipActionAssignerFunction(new FunctionId("LocalOwnershipAction B", AssignerRegularity.PerDspChan, 4, 0), controller);
+                var master = new LocalOwnershipActionAssignerFunction(new FunctionId("LocalOwnershipAction B", AssignerRegularity.PerChan, 4, 0), null);
+                ((IMasterSlaveGroupingComponent)slave).MasterSlaveGroupingProvider = new Grouping(master, null);
+                ((IMasterSlaveGroupingComponent)master).MasterSlaveGroupingProvider = new Grouping(null, slave);
+                var shown = new List<ValueEventArgs>();
+                var display = new EventAssignerControl("LocalOwnershipSwitchTests.Master", AssignerRegularity.PerConsole, 0, 0);
+                display.DisplayChanged += (s, e) => shown.Add(e);
+                assigner.AssignById(display, master.Id);
+                var device = new OwnershipSetter();
+                device.Report(OwnershipState.LocalHost);
+                var ownership = new EnumParameter<OwnershipState>("LocalOwnershipSwitchTests.Grouped", device);
+
+                ownership.Attach(controller, ControlLevel.Control);
+                ownership.Attach(controller, ControlLevel.None);
+                Assert.Equal(OwnershipState.Unknown, ((EnumValueEventArgs<OwnershipState>)shown.Last()).EnumValue);
+                ownership.Attach(controller, ControlLevel.Control);
+
+                Assert.Equal(OwnershipState.LocalHost, ((EnumValueEventArgs<OwnershipState>)shown.Last()).EnumValue);
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                    s_theAssigner.SetValue(null, assignerBefore);
+            }
+        }
+
+        private sealed class Grouping : IProvidesMasterSlaveGrouping
+        {
+            private readonly object m_master;
+            private readonly object m_slave;
+
+            public Grouping(object master, object slave)
+            {
+                m_master = master;
+                m_slave = slave;
+            }
+
+            public IEnumerable<T> GetMasters<T>() where T : IMasterSlaveGroupingComponent => new[] { m_master }.OfType<T>();
+
+            public IEnumerable<T> GetSlaves<T>() where T : IMasterSlaveGroupingComponent => new[] { m_slave }.OfType<T>();
+
+            public event System.EventHandler MastersChanged { add { } remove { } }
+
+            public event System.EventHandler SlavesChanged { add { } remove { } }
         }
 
         private sealed class OwnershipSetter : Parameter<OwnershipState>.ISetsValue
