@@ -883,19 +883,17 @@ namespace PRIRORA.TempestDante
         private static void WaitForResponse<T>(State nextState)
         {
             RequestCompleted request = null;
-            // Drains the whole completion queue and keeps only the last item, so a stale
-            // completion left over from an earlier request cannot be acted on after a newer one.
-            // The body is empty on purpose; the loop condition does the dequeue.
-            do
+            // Drains the whole completion queue and keeps only the last item of the expected
+            // request type, so a stale completion left over from an earlier request is dropped.
+            RequestCompleted item;
+            while (RequestCompletedQueue.TryDequeue(out item))
             {
-                // Clear the queue, we don't care what's in here, we've just finished all requests.
-            } while (RequestCompletedQueue.Count > 0 && RequestCompletedQueue.TryDequeue(out request));
+                if (item.Request is T) request = item;
+            }
             if (request != null)
             {
                 Trace.TraceEvent(TraceEventType.Verbose, 0, "WaitForResponse got {0}", request.Request);
-                // A completion counts only when it is of the request type expected in this state
-                // and it succeeded. Any other completion, including one of the wrong type, stops
-                // the pass.
+                // A completion counts only when it succeeded; a failed one stops the pass.
                 if (request.Request is T && request.Request.WasSuccessful)
                 {
                     // Stopped is never entered through ChangeState here, because reaching it must
