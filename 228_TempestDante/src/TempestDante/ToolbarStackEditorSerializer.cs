@@ -927,9 +927,11 @@ namespace PRIRORA.TempestDante
         private static void WaitForResponse<T>(State newState) where T : Request
         {
             ResponseItem queueItem = null;
-            do
+            ResponseItem next;
+            while (responses.TryDequeue(out next))
             {
-            } while (responses.Count > 0 && responses.TryDequeue(out queueItem));
+                if (next.Request is T) queueItem = next;
+            }
 
             if (queueItem != null)
             {
