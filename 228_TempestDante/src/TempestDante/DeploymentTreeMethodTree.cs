@@ -904,11 +904,13 @@ namespace PRIRORA.TempestDante
         {
             RequestResponse response = null;
 
-            // Drains every queued response and keeps only the last one. Earlier responses are
-            // discarded, so if two callbacks arrive before this poll, only the later request is
-            // checked against TRequest. A type mismatch or an unsuccessful result stops the pass.
-            while (_responses.Count > 0 && _responses.TryDequeue(out response))
+            // Drains every queued response and keeps only the last one of type TRequest; others,
+            // such as a late callback of a timed-out step, are discarded. An unsuccessful result
+            // stops the pass.
+            RequestResponse next;
+            while (_responses.TryDequeue(out next))
             {
+                if (next.Request is TRequest) response = next;
             }
 
             if (response != null)
