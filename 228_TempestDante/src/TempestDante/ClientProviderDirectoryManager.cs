@@ -821,16 +821,18 @@ namespace PRIRORA.TempestDante
 		}
 
 		/// <summary>
-		/// Drains the queue and keeps only the last response. Earlier ones are discarded. The pass
-		/// advances only if that response is of the expected request type and succeeded, and any
-		/// other response stops it.
+		/// Drains the queue and keeps only the last response of the expected request type; others
+		/// are discarded. The pass advances only if that response succeeded, and a failed one
+		/// stops it.
 		/// </summary>
 		private static void WaitForResponse<TRequest>(State nextState)
 		{
 			RequestResponse response = null;
-			do
+			RequestResponse next;
+			while (responses.TryDequeue(out next))
 			{
-			} while (responses.Count > 0 && responses.TryDequeue(out response));
+				if (next.Request is TRequest) response = next;
+			}
 			if (response != null)
 			{
 				trace.TraceEvent(TraceEventType.Verbose, 0, "WaitForResponse got {0}", response.Request);
