@@ -1102,21 +1102,21 @@ namespace PRIRORA.TempestDante
 		{
 			// Empty queue
 			DomainDomainHandlerRequest response = null;
-			// Drains the queue and keeps only the last response, so earlier responses are dropped.
-			// A pass issues one request at a time, so normally at most one response is present.
-			do
+			// Drains the queue and keeps only the last response of type T, so earlier responses
+			// and those of other types (a late callback of a timed-out step) are dropped.
+			DomainDomainHandlerRequest next;
+			while (domainHandlerRequestResponses.TryDequeue(out next))
 			{
-			} while (domainHandlerRequestResponses.Count > 0 &&
-				domainHandlerRequestResponses.TryDequeue(
-					out response));
+				if (next.Request is T) response = next;
+			}
 
 			if (response != null)
 			{
 				traceSource.TraceEvent(TraceEventType.Verbose,
 					0,
 					"WaitForResponse got {0}", response.Request);
-				// A response of the wrong type, or a failed one, ends the pass; it is not retried
-				// within the pass. nextState Stopped marks the final request of the pass.
+				// A failed response ends the pass; it is not retried within the pass. nextState
+				// Stopped marks the final request of the pass.
 				if (response.Request is T && response.Request.WasSuccessful)
 				{
 					if (nextState == State.Stopped)
