@@ -48,8 +48,7 @@ namespace TempestDante.IODevice.Gpio
     }
 
     /// <summary>
-    /// StateParameter is not null-checked here, so a device without a switch parameter will throw
-    /// once a pin numbered 1 arrives.
+    /// A device without a switch parameter ignores the states.
     /// </summary>
     protected override void UpdateHardware()
     {
@@ -60,7 +59,7 @@ namespace TempestDante.IODevice.Gpio
       {
         // Pin numbers start at 1; only pin 1 maps to index 0, and any other number is ignored.
         int index = state.Number - 1;
-        if (index >= 0 && index < 1)
+        if (index >= 0 && index < 1 && StateParameter != null)
         {
           // The same mapping as the input side: HIGH requests true, so the two directions stay
           // symmetric.
