@@ -41,10 +41,11 @@ namespace PRIRORA.TermMan
 				} catch (Exception ex) {
 					if (traceSource != null)
 						traceSource.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", ex);
-					// Errors are logged, and the loop resumes unless the process flag asks for a
-					// rethrow.
+					// Errors are logged and stop only this input's pump, unless the process flag
+					// asks for a rethrow.
 					if (ProcessUtil.AddEmulator)
 						throw;
+					return;
 				}
 			}
 		}
