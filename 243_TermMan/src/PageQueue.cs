@@ -23,12 +23,18 @@ namespace PRIRORA.TermMan
 		
 		public void PublishTreeNode(char chr)
 		{
-			m_data[m_ndx++] = chr;
+			lock (m_data)
+			{
+				m_data[m_ndx++] = chr;
+			}
 			semaphore.Release();
 		}
 		
 		public override int Peek()
 		{
+			// Waits until a char is published, and leaves it to Read.
+			semaphore.WaitOne();
+			semaphore.Release();
 			return m_data[m_firstNdx];
 		}
 
