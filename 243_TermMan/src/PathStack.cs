@@ -45,9 +45,11 @@ namespace PRIRORA.TermMan
 			{
 				try
 				{
-					// Read returns -1 at end of input; the cast makes it char 0xFFFF, which is
-					// still published and the loop keeps reading.
-					var ch = (char)loader.Reader.Read();
+					// Read returns -1 at end of input; the reader thread then ends.
+					var read = loader.Reader.Read();
+					if (read == -1)
+						return;
+					var ch = (char)read;
 					loader.Parent.PublishTreeNode(ch);
 				}
 				catch (Exception ex)
