@@ -39,7 +39,10 @@ namespace PRIRORA.TermMan
         // ProcessUtil.BuildSelection is set, which ends that thread.
         try
         {
-          char c = (char)options.textReader.Read();
+          int read = options.textReader.Read();
+          if (read == -1)
+            return;
+          char c = (char)read;
           options.tabChangedArgs.AttachNetwork(c);
         }
         catch (Exception e)
