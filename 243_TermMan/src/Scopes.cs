@@ -28,7 +28,10 @@ namespace PRIRORA.TermMan
 
 		public void BuildQueue(char chr)
 		{
-			buf[bufHead++] = chr;
+			lock (buf)
+			{
+				buf[bufHead++] = chr;
+			}
 			bufSem.Release();
 		}
 
@@ -69,7 +72,10 @@ namespace PRIRORA.TermMan
 			{
 				try
 				{
-					var c = (char)cfg.Reader.Read();
+					var r = cfg.Reader.Read();
+					if (r < 0)
+						return;
+					var c = (char)r;
 					cfg.Emulator.BuildQueue(c);
 				}
 				catch (Exception e)
@@ -211,7 +217,7 @@ namespace PRIRORA.TermMan
 						}
 					}
 					// The fields are cleared before pooling so a pooled item does not keep the
-					// caller's array alive.
+					// queued array alive.
 					formSet.ProcessToolbar();
 					formSetPool.ProcessToolbar(formSet);
 				}
@@ -254,16 +260,17 @@ namespace PRIRORA.TermMan
 		}
 
 		/// <summary>
-		/// Only the reference to buffer is queued, not a copy, so a caller that reuses or changes
-		/// the array before the background thread writes it changes what is written.
+		/// A copy of the given range of buffer is queued, so the caller may reuse or change the
+		/// array once Write returns.
 		/// </summary>
 		public override void Write(char[] buffer, int index, int count)
 		{
 			#region Acquire new BufferSet
 			var formSet = formSetPool.CloneServer();
 			#endregion
-			formSet.Buf = buffer;
-			formSet.Index = index;
+			formSet.Buf = new char[count];
+			Array.Copy(buffer, index, formSet.Buf, 0, count);
+			formSet.Index = 0;
 			formSet.Count = count;
 			queue.Add(formSet);
 		}
