@@ -12,6 +12,7 @@ namespace PRIRORA.TermMan
 		private byte readIndex;
 		private readonly char[] buffer = new char[256];
 		private readonly Semaphore available = new Semaphore(0, int.MaxValue);
+		private readonly Semaphore space = new Semaphore(256, 256);
 
 		public SymbolAttribute()
 		{
@@ -19,6 +20,7 @@ namespace PRIRORA.TermMan
 
 		public void CloneOptions(char currentFilter)
 		{
+			space.WaitOne();
 			buffer[writeIndex++] = currentFilter;
 			available.Release();
 		}
@@ -32,7 +34,9 @@ namespace PRIRORA.TermMan
 		{
 			// Blocks until a char has been stored; Peek does not wait.
 			available.WaitOne();
-			return buffer[readIndex++];
+			char c = buffer[readIndex++];
+			space.Release();
+			return c;
 		}
 	}
 }
