@@ -44,13 +44,16 @@ namespace PRIRORA.TermMan
         {
             Utils.ConfigService.UncheckDomain();
 
-            // The loop never exits on its own. An exception is logged and reading continues,
+            // The loop exits on its own only at end of stream. An exception is logged and reading continues,
             // except under TestDeployment, where the rethrow ends this thread.
             while (true)
             {
                 try
                 {
-                    char c = (char)context.Reader.Read();
+                    int read = context.Reader.Read();
+                    if (read == -1)
+                    { return; }
+                    char c = (char)read;
 
                     // This is the inherited char overload, which puts the character into the
                     // shared circular buffer.
