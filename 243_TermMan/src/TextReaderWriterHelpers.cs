@@ -26,14 +26,18 @@ namespace PRIRORA.TermMan
 		{
 			// The byte index wraps from 255 to 0, so the 256-char buffer acts as a ring; nothing
 			// here stops a writer from overwriting characters not yet read.
-			buffer[ writeIndex++ ] = ch;
-			available.Release( 1 );
+			lock( buffer )
+			{
+				buffer[ writeIndex++ ] = ch;
+				available.Release( 1 );
+			}
 		}
 
 		public override int Peek()
 		{
-			// Peek does not wait on the semaphore, so it returns whatever char sits at the read
-			// slot, even if nothing was queued.
+			// Peek waits until a character is queued, and leaves it to Read.
+			available.WaitOne();
+			available.Release( 1 );
 			return buffer[ readIndex ];
 		}
 
@@ -76,7 +80,10 @@ namespace PRIRORA.TermMan
 			{
 				try
 				{
-					var ch = (char)link.Source.Read();
+					var read = link.Source.Read();
+					if( read < 0 )
+						return;
+					var ch = (char)read;
 					link.Target.DisposeAction( ch );
 				}
 				catch( Exception e )
@@ -136,6 +143,7 @@ namespace PRIRORA.TermMan
 		readonly SymbolTable<Chunk> chunkPool = new SymbolTable<Chunk>();
 		readonly List<TextWriter> targets = new List<TextWriter>();
 		readonly BlockingCollection<Chunk> queue = new BlockingCollection<Chunk>();
+		int pending;
 
 		/// <summary>
 		/// All <paramref name="writers"/> get the same character stream from this writer. 
@@ -159,8 +167,8 @@ namespace PRIRORA.TermMan
 		public bool DisposeAction( int timeout )
 		{
 			int start = Environment.TickCount;
-			while( queue.Any() && Environment.TickCount < start + timeout ) Thread.Sleep( 100 );
-			return !queue.Any();
+			while( Thread.VolatileRead( ref pending ) > 0 && Environment.TickCount < start + timeout ) Thread.Sleep( 100 );
+			return Thread.VolatileRead( ref pending ) == 0;
 		}
 
 		/// <summary>
@@ -175,13 +183,20 @@ namespace PRIRORA.TermMan
 				{
 					// We took a buffer
 					var instance = queue.Take();
-					lock( this ) // protect writers here
+					try
 					{
-						foreach( var writer in targets )
+						lock( this ) // protect writers here
 						{
-							writer.Write( instance.Buf, instance.Index, instance.Count ); // Write the buffer to all writers
-							writer.Flush();
+							foreach( var writer in targets )
+							{
+								writer.Write( instance.Buf, instance.Index, instance.Count ); // Write the buffer to all writers
+								writer.Flush();
+							}
 						}
+					}
+					finally
+					{
+						Interlocked.Decrement( ref pending );
 					}
 					// release buffer on all write on queue
 					instance.CopyAddin();
@@ -209,11 +224,13 @@ namespace PRIRORA.TermMan
 		public override void Write( char[] buffer, int index, int count )
 		{
 			var data = chunkPool.DisposeWindow();
-			// The caller's array is queued, not copied, so changing it before WriteLoop writes it
-			// changes the output.
-			data.Buf = buffer;
-			data.Index = index;
+			// The caller's characters are copied before queuing, so changing the array afterwards
+			// does not change the output.
+			data.Buf = new char[ count ];
+			Array.Copy( buffer, index, data.Buf, 0, count );
+			data.Index = 0;
 			data.Count = count;
+			Interlocked.Increment( ref pending );
 			queue.Add( data );
 		}
 
