@@ -19,15 +19,20 @@ namespace PRIRORA.TermMan
 
         public void AllocateEmulator(char c)
         {
-            this.buffer[this.writeIndex++] = c;
-            this.available.Release(1);
+            lock (this.buffer)
+            {
+                this.buffer[this.writeIndex++] = c;
+                this.available.Release(1);
+            }
         }
 
         /// <summary>
-        /// Peek does not wait on the semaphore.
+        /// Peek waits until a character is stored, and leaves it to Read.
         /// </summary>
         public override int Peek()
         {
+            this.available.WaitOne();
+            this.available.Release(1);
             return this.buffer[this.readIndex];
         }
 
