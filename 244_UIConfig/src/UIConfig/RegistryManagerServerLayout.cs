@@ -293,7 +293,7 @@ namespace PRIRORA.UIConfig
                     .Concat(nextLock));
 
         /// <summary>
-        /// The Solo-family members join only on the live family.
+        /// The AFL-family members join only on the live family.
         /// </summary>
         private static readonly HashSet<AssignerRegularity> propStoreCache =
             new HashSet<AssignerRegularity>(
