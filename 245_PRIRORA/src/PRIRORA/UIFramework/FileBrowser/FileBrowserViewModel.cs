@@ -56,9 +56,9 @@ namespace PRIRORA.UIFramework.FileBrowser
             NewDirectory = new FileOperationViewModel(FileOperation.MakeNewDir, PaneType, "New Folder")
                            {Enabled = true};
             GoToParentDir = new FileOperationViewModel(FileOperation.GoToParentDir, PaneType, "\u2BA4");
+            SetPathNameValidationRules(null, null);
             CurrentDirectoryNode = new FileSystemNodeViewModel();
             CreateCommands();
-            SetPathNameValidationRules(null, null);
             // set initial sort 
             SetNodeSorter(new FileSorter(isSortingPersisted, persistedCfgKey));
         }
@@ -481,6 +481,7 @@ namespace PRIRORA.UIFramework.FileBrowser
             // The parameter text must parse as a FileBrowserSortParameters value and must also be
             // one of the sorter's ValidValueNames. Otherwise the click does nothing.
             if (sortOption.TryGetEnumValue(out FileBrowserSortParameters sortParameter)
+                && (NodeSorter != null)
                 && NodeSorter.ValidValueNames.Contains(sortOption))
             {
                 NodeSorter.ApplySorting(sortParameter);
