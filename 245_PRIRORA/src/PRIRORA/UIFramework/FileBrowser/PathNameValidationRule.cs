@@ -26,8 +26,8 @@ namespace PRIRORA.UIFramework.FileBrowser
         private IEnumerable<FileSystemNodeViewModel> _parentDirContents;
 
         /// <summary>
-        /// Reserved device names. The match is exact and case-sensitive, so "CON" or "con.txt"
-        /// passes this check.
+        /// Reserved device names. The match ignores case and any extension, so "CON" or "con.txt"
+        /// fails this check.
         /// </summary>
         private List<string> _additionalInvalidNames = new List<string>{
                                     "aux",
@@ -125,7 +125,7 @@ namespace PRIRORA.UIFramework.FileBrowser
             {
                 // Despite the names, each flag is true when the name passes that check.
                 bool hasInvalidChars = _totalInvalidFileNameChars.All(invalidChar => !nameString.Contains(invalidChar.ToString(CultureInfo.InvariantCulture)));
-                bool hasInvalidName = !_additionalInvalidNames.Contains(nameString);
+                bool hasInvalidName = !_additionalInvalidNames.Contains(nameString.Split('.')[0].Trim(), StringComparer.OrdinalIgnoreCase);
                 bool startsWithDot = !nameString.StartsWith(".");
 
                 return hasInvalidChars && hasInvalidName && startsWithDot;
