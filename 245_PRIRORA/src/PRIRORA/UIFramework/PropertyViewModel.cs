@@ -173,10 +173,11 @@ namespace PRIRORA.UIFramework
                 // ValueChanged is raised before the Value property notification.
                 OnValueChanged();
                 OnPropertyChanged("Value");
+                return true;
             }
 
-            // This returns true whether or not the value changed.
-            return true;
+            // This returns false when the value was already set.
+            return false;
         }
 
         /// <summary>
