@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace PRIRORA.UIFramework
 {
@@ -82,6 +83,8 @@ namespace PRIRORA.UIFramework
         {
             if(m_notificationsEnabled)
             {
+                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 // Reset carries no item details, so listeners must reread the whole collection.
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
