@@ -129,8 +129,7 @@ namespace PRIRORA.UIFramework
 				// assigned here; SetDisplayString rebuilds it.
 				double newValue = string.Equals ( value, "OFF", StringComparison.InvariantCultureIgnoreCase ) ? Minimum : double.Parse ( value );
 
-				SetInputValue ( newValue );
-				SetControlPosition ( ValueToControlPosition ( newValue ) );
+				InputValue = newValue;
 			}
 		}
 
@@ -382,6 +381,11 @@ namespace PRIRORA.UIFramework
 					// Only the position is recomputed. InputValue keeps the unclamped server
 					// value.
 					SetControlPosition ( ValueToControlPosition ( serverVal) );
+				}
+
+				if ( _law != null )
+				{
+					UpdateCross();
 				}
 
 				OnPropertyChanged ( "Law" );
