@@ -132,7 +132,7 @@ namespace PRIRORA.UIFramework.Sorter
 		/// Gets a value indicating whether values are filtered decreasing or increasing.
 		/// </summary>
 		/// <value><c>true</c> if this instance is currently filtered decreasing; otherwise, <c>false</c>.</value>
-		public bool IsReverseSort => NaturalSortComparer == NaturalSortComparer.Descending;
+		public bool IsReverseSort => NaturalSortComparer == NaturalSortComparer.Descending || NaturalSortComparer == NaturalSortComparer.DescendingCaseSensitive;
 
 		public void ApplySorting(TEnum parameter)
 		{
