@@ -87,6 +87,12 @@ namespace UIFramework
 
             lock (mNextMessageDict)
             {
+                // the display resources were disposed of, so the update is skipped
+                if ( null == mUpdateContainer || null == mPendingOutput )
+                {
+                    return false;
+                }
+
                 // unless queueing is forced, if we're already in the UI thread
                 // then just do the work inline instead of using a dispatcher
                 if ( !forceQueue && InsertBuilder.CheckAccess() )
