@@ -96,10 +96,11 @@ namespace UIFramework
         /// <param name="state">The new state to set.</param>
         /// <param name="id">The ID of this state change.</param>
         /// <param name="urgent">Selects the dispatcher priority used when the
-        /// change is queued.</param>
+        /// change is queued: true queues it at idle priority.</param>
         /// <param name="deferred">If true, the change is always queued to the
         /// dispatcher, even when called on the dispatcher's thread.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>True if the change was committed or queued; false once
+        /// this instance has been disposed.</returns>
         public bool BuildMethod<TState>(TState state, int id, bool urgent, bool deferred = false) where TState : class
         {
             // get the type of this state, we'll commit it based on its type
@@ -109,6 +110,9 @@ namespace UIFramework
             // one for the same type cannot run at the same time.
             lock (this.pendingStates)
             {
+                if (this.dispatcherCallback == null)
+                    return false;
+
                 // On the UI thread the change commits synchronously, inside the lock, and nothing
                 // is queued; pending entries for this type stay in the map and are skipped later
                 // only if their ids differ.
