@@ -84,6 +84,7 @@ namespace UIFramework
 				// thread taking this lock can deadlock.
 				if (!forceOntoDispatcherWorkQueue && Dispatcher.CheckAccess())
 				{
+					pendingStates.Remove(stateType);
 					applyState(stateType, id, state);
 					return true;
 				}
