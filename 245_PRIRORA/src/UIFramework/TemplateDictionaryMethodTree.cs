@@ -108,10 +108,12 @@ namespace UIFramework
                 if (!forceDispatch)
                 {
                     // When already on the dispatcher thread the state is applied at once and
-                    // nothing is stored, so any entry still pending for this type is left in place
-                    // and its callback will apply it later.
+                    // nothing is stored, and any entry still pending for this type is dropped
+                    // so its callback finds nothing to apply.
                     if (DisconnectBitmap.CheckAccess())
                     {
+                        stateCollection.Remove(key);
+
                         // We're on the right thread, so effect the state change synchronously
                         setStateMethod(key, id, state);
                         return true;
