@@ -43,6 +43,7 @@ namespace UIFramework
                 // Calls made on the UI thread run the callback at once, unless forceAsync is set.
                 if (!forceAsync && InsertPane.CheckAccess())
                 {
+                    pending.Remove(type);
                     callback(type, id, state);
                     return true;
                 }
