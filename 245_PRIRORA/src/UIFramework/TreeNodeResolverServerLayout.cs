@@ -121,6 +121,7 @@ namespace UIFramework
                 {
                     // The serializer runs while the lock is held, so other threads calling
                     // QuoteReference wait until it returns.
+                    this.pendingStates.Remove(stateType);
                     this.serializer(stateType, syncObjectCache, b);
                     return true;
                 }
