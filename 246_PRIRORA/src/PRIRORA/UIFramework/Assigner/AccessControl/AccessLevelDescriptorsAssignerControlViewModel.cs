@@ -19,7 +19,7 @@ namespace PRIRORA.UIFramework.Assigner.AccessControl
             {
                 // ObservableCollection compares by reference, so only a different instance
                 // notifies. Editing the current collection raises nothing here.
-                if (value.Equals(_value))
+                if (object.Equals(value, _value))
                 {
                     return;
                 }
