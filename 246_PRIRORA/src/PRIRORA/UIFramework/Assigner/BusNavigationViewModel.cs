@@ -208,7 +208,10 @@ namespace PRIRORA.UIFramework.Assigner
             dryPageSet = fleetFleetNum > dryPageOffset;
 
             // determine current bus page from index and fleet number (setting positive if dry)
-            pageIndex = dryPageSet ? (fleetFleetNum - dryPageOffset - 1) / DryBusPageSet.NumBusesPerBusPage : (fleetFleetNum - 1) / FullBusPageSet.NumBusesPerBusPage;
+            if (dryPageSet && DryBusPageSet == null)
+                pageIndex = 0;
+            else
+                pageIndex = dryPageSet ? (fleetFleetNum - dryPageOffset - 1) / DryBusPageSet.NumBusesPerBusPage : (fleetFleetNum - 1) / FullBusPageSet.NumBusesPerBusPage;
         }
 
         /// <summary>Converts a page index into a fleet number</summary>
