@@ -167,9 +167,8 @@ namespace PRIRORA.UIFramework.Assigner
                     BusPageData[pageIndex].IsSelected =
                         ContainsSelectedPage && (parentNavigationViewModel.SelectedBusPageIndex == navigationPageFirstBusIndex);
 
-                    // An int shift only uses the low five bits of the count, so bus page 32 tests
-                    // bit 0 again.
-                    BusPageData[pageIndex].IsSelectable = (pagesSelectable & (1 << navigationPageFirstBusIndex)) != 0;
+                    // The mask only holds 32 bits, so bus pages from 32 on have no selectable bit.
+                    BusPageData[pageIndex].IsSelectable = navigationPageFirstBusIndex < 32 && (pagesSelectable & (1 << navigationPageFirstBusIndex)) != 0;
                 }
                 else
                 {
