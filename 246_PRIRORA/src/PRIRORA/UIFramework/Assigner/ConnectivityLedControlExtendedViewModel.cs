@@ -92,9 +92,9 @@ namespace PRIRORA.UIFramework.Assigner
         /// <param name="ledStatus">Brightness</param>
         public void UpdateLedSettings(LedColourType ledColour, LedStatus ledStatus)
         {
-            // The result depends on previousColour, which nothing here ever assigns, so it stays
-            // at its default value.
+            // The result depends on previousColour, which holds the colour shown after the prior call.
             LedColourType displayColour = LedColour.GetDisplayColour(ledColour, previousColour);
+            previousColour = displayColour;
             // Any status other than Off counts as on, whatever the brightness.
             BoolLedState = ledStatus != LedStatus.Off;
             MainColour = displayColour;
