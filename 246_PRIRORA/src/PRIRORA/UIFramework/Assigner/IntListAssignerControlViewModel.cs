@@ -49,7 +49,7 @@ namespace PRIRORA.UIFramework.Assigner
         {
             if (values == null) { return; }
             // Sends only; CurrentValue changes when the value comes back through HandleDisplay.
-            EventAssignerControl.Send(new IntListValueEventArgs(values));
+            EventAssignerControl?.Send(new IntListValueEventArgs(values));
         }
     }
 }
