@@ -238,9 +238,15 @@ namespace PRIRORA.UIFramework.Assigner
                         gateway = LastReceivedArgs.Gateway;
                     }
 
-                    // Unlike the address and mask, a valid gateway keeps the text as typed, so a
-                    // different spelling of the same gateway counts as a change.
+                    // Like the address and mask, a valid gateway is replaced by its parsed form, so
+                    // a different spelling of the same gateway does not count as a change.
                     GatewayAddressValid = CheckIpAddrFormat(gateway);
+
+                    if (GatewayAddressValid)
+                    {
+                        _ = IPAddress.TryParse(gateway, out IPAddress ipAddrObj);
+                        gateway = ipAddrObj.ToString();
+                    }
 
                     OnPropertyChanged("GatewayAddressValid");
                     OnPropertyChanged("GatewayAddress");
