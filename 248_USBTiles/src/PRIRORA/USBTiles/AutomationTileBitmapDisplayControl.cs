@@ -10,10 +10,10 @@ namespace PRIRORA.USBTiles
     public class AutomationTileBitmapDisplayControl : TileBitmapDisplayControl
     {
         /// <summary>
-        /// The field is static, so every instance shares the display passed to the most recently
-        /// constructed control, and the layout in DisplayCueNames reads its size from it.
+        /// Each instance keeps the display passed to its own constructor, and the layout in
+        /// DisplayCueNames reads its size from it.
         /// </summary>
-        private static TileBitmapDisplay _tileBitmapDisplay;
+        private TileBitmapDisplay _tileBitmapDisplay;
 
         /// <summary>
         /// TileBitmapDisplayControl for Automation Cue Numbers. Regular assigner is current index, irregular is fixed cue number
