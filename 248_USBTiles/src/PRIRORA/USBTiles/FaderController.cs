@@ -159,6 +159,9 @@ namespace PRIRORA.USBTiles
                     "HandleTileDisconnect: Passing in un-touch on disconnection.");
                 HandleTouchEvent(0);
             }
+
+            // Drive current must be off while disconnected, whatever the touch state.
+            faderMotorEnable.Enable = false;
         }
 
         // NOTE: This code is not guaranteed to be called on the UI thread
