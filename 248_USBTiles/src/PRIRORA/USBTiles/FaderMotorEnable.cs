@@ -131,11 +131,14 @@ namespace PRIRORA.USBTiles
                     {
                         // This does not handle the pathological case where motor enables change
                         // faster than the timer interval.
-                        if ( fme.enable &&
-                             Stopwatch.GetTimestamp() - fme.disableTickStart > DisableAfterInStopwatchTicks )
+                        lock ( fme.m_lockObject )
                         {
-                            // Disable motor.
-                            fme.Enable = false;
+                            if ( fme.enable &&
+                                 Stopwatch.GetTimestamp() - fme.disableTickStart > DisableAfterInStopwatchTicks )
+                            {
+                                // Disable motor.
+                                fme.Enable = false;
+                            }
                         }
                     }
                 }
