@@ -23,6 +23,7 @@ namespace PRIRORA.USBTiles
 		private readonly List<RgbLedAssignerOutputHandler> m_ledRegistry = new List<RgbLedAssignerOutputHandler>();
 		private readonly List<IDisplaysLegend> m_displayLegend;
 		private readonly object m_inputControlSync = new object();
+		private readonly object m_touchSync = new object();
 		private readonly ValueDisplayStringGenerator m_colors;
 		private readonly Timer m_touchedTimer;
 
@@ -165,20 +166,23 @@ namespace PRIRORA.USBTiles
 			{
 			m_isTouched = touched;
 			Send(m_isTouched ? TouchValueEventArgs.TouchOn : TouchValueEventArgs.TouchOff);
-			if (!m_needTouchedRelease)
-				return;
+			lock (m_touchSync)
+				{
+				if (!m_needTouchedRelease)
+					return;
 
-			if (touched)
-				{
-				m_fireTimerCallback = false;
-				// A re-touch within the debounce window cancels the pending release, so blocking
-				// continues.
-				m_touchedTimer.Change(Timeout.Infinite, Timeout.Infinite);
-				}
-			else
-				{
-				m_fireTimerCallback = true;
-				m_touchedTimer.Change(c_debounceTouchDelayMs, Timeout.Infinite);
+				if (touched)
+					{
+					m_fireTimerCallback = false;
+					// A re-touch within the debounce window cancels the pending release, so blocking
+					// continues.
+					m_touchedTimer.Change(Timeout.Infinite, Timeout.Infinite);
+					}
+				else
+					{
+					m_fireTimerCallback = true;
+					m_touchedTimer.Change(c_debounceTouchDelayMs, Timeout.Infinite);
+					}
 				}
 			}
 
@@ -189,11 +193,14 @@ namespace PRIRORA.USBTiles
 				ThreadManager.AddAndSetDebugName("TouchedTimerCallback");
 				// A touch after the timer was armed clears this flag, so a callback that still
 				// runs does nothing.
-				if (!m_fireTimerCallback)
-					return;
+				lock (m_touchSync)
+					{
+					if (!m_fireTimerCallback)
+						return;
 
-				m_fireTimerCallback = false;
-				m_needTouchedRelease = false;
+					m_fireTimerCallback = false;
+					m_needTouchedRelease = false;
+					}
 				// Re-applies the last incoming value once the debounce ends, so the fader returns
 				// to the remote position; after a Prepare this is null and Display ignores it.
 				Display(m_prepareValues);
