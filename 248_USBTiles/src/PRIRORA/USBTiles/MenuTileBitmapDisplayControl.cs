@@ -79,16 +79,19 @@ namespace PRIRORA.USBTiles
             upFaderFlipAssigner.DisplayChanged += UpFaderLedChanged;
             tile.AddControl(upFaderFlipAssigner);
             
-            // These three assigners are wired to handlers but never added to the tile here, unlike
-            // the FlipToFader assigner.
+            // These three assigners are wired to handlers and added to the tile, like the
+            // FlipToFader assigner.
             var followDetailAssigner = new EventAssignerControl(name + ".ShowFollowDetail", regularity, regular, index);
             followDetailAssigner.DisplayChanged += FollowDetailLedChanged;
+            tile.AddControl(followDetailAssigner);
 
             var valueAssigner = new EventAssignerControl(name + ".QueriedPathLabel", regularity, regular, index);
             valueAssigner.DisplayChanged += ValueChanged;
+            tile.AddControl(valueAssigner);
 
             var singleQueryAssigner = new EventAssignerControl(name + ".QueryState", regularity, regular, index);
             singleQueryAssigner.DisplayChanged += SingleQueryLedChanged;
+            tile.AddControl(singleQueryAssigner);
             
             tile.AddControl(this);
         }
