@@ -149,8 +149,8 @@ namespace PRIRORA.USBTiles
     {
       if (canDisposeManagedResources)
       {
-        // Only the timer is released; the SurfaceIdChanged handler stays attached and keeps this
-        // object reachable from the connection manager.
+        // The SurfaceIdChanged handler is detached so the connection manager no longer holds this object.
+        NetworkConnectionManager.Instance.SurfaceIdChanged -= UpdateLocalSurfaceId;
         delayTimer.Dispose();
       }
     }
