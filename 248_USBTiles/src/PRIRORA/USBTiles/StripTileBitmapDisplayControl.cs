@@ -253,10 +253,12 @@ namespace PRIRORA.USBTiles
             {
                 var eventAssignerControlIsPathLocked = new EventAssignerControl(name + ".IsPathLocked", regularity, regular, index);
                 eventAssignerControlIsPathLocked.DisplayChanged += IsPathLocked_DisplayChanged;
+                tile.AddControl(eventAssignerControlIsPathLocked);
             }
 
             var eventAssignerControlQueryFaders = new EventAssignerControl(name + ".QueryFaders", regularity, regular, index);
             eventAssignerControlQueryFaders.DisplayChanged += QueryFaders_DisplayChanged;
+            tile.AddControl(eventAssignerControlQueryFaders);
 
             if (Options.Options.HasChannelNameOptionSetting)
             {
