@@ -239,9 +239,8 @@ namespace PRIRORA.USBTiles
             else
             {
                 var barWidth = segmentWidth * segmentCount + 2;
-                // Centring uses only width; x is never applied, so the bar is always positioned
-                // from column 0.
-                var barX = (width - barWidth) / 2;
+                // The bar is centred within width, offset from x.
+                var barX = x + (width - barWidth) / 2;
                 var segmentX = barX + 1;
                 DrawOutline(barX, y, barWidth, height);
                 for (var segmentIdx = 0; segmentIdx < segmentCount; segmentIdx++)
@@ -297,11 +296,11 @@ namespace PRIRORA.USBTiles
                 // The fixed tail sits flush right and the remainder fills the width to its left,
                 // aligned left. Both parts skip the upper-case conversion, so toUpper has no
                 // effect here.
-                ok = DrawString(fixedString, unfixedMaxWidth, y, fitWidth, maxHeight, font, false, StringAlignment.Center, StringAlignment.Center, true, false);
+                ok = DrawString(fixedString, x + unfixedMaxWidth, y, fitWidth, maxHeight, font, false, StringAlignment.Center, StringAlignment.Center, true, invertColour);
             }
 
             // Now lay-out unfixed string portion
-            ok &= DrawString(unfixedString, 0, y, unfixedMaxWidth, maxHeight, font, false, alignment, StringAlignment.Center, true, false);
+            ok &= DrawString(unfixedString, x, y, unfixedMaxWidth, maxHeight, font, false, alignment, StringAlignment.Center, true, invertColour);
 
             return ok;
         }
@@ -714,10 +713,10 @@ namespace PRIRORA.USBTiles
                 // band, so for a 128-wide bitmap, row 9 of column 5 lands in byte 128 + 5, bit 1.
                 for (int bitmapRow = 0; bitmapRow < colourBitmapData.Height; bitmapRow++)
                 {
-                    // Black&White:Luma = 0.3B + 0.59G + 0.11R
-                    bool isColourPixelOn = (int)(colourBitmapData.BitmapData[colourDataOffset + 1] * 0.30 +
-                        colourBitmapData.BitmapData[colourDataOffset + 2] * 0.59 +
-                        colourBitmapData.BitmapData[colourDataOffset + 3] * 0.11) < 127;
+                    // Black&White:Luma = 0.3R + 0.59G + 0.11B
+                    bool isColourPixelOn = (int)(colourBitmapData.BitmapData[colourDataOffset + 2] * 0.30 +
+                        colourBitmapData.BitmapData[colourDataOffset + 1] * 0.59 +
+                        colourBitmapData.BitmapData[colourDataOffset + 0] * 0.11) < 127;
                     if (isColourPixelOn)
                         octet |= bit;
                     // If the height is not a multiple of 8, the last partial byte of each column
