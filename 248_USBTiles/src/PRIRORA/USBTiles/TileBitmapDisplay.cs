@@ -12,6 +12,8 @@ namespace PRIRORA.USBTiles {
 		private readonly byte m_bitmapWidth;
 		private readonly int m_bitmapPages;
 		private byte[] m_oldDisplay;
+		private readonly object m_displayLock = new object();
+		private bool m_displayReset;
 		private TileBitmap m_bitmap;
 		private TileBitmap m_overrideBitmap;
 		private static readonly Queue<TileBitmapDisplay> sr_updateQueue;
@@ -70,7 +72,10 @@ namespace PRIRORA.USBTiles {
 		public override void Resend() {
 			// Clearing the previous buffer makes the next update send every page rather than only
 			// the changed ones.
-			m_oldDisplay = null;
+			lock (m_displayLock) {
+				m_oldDisplay = null;
+				m_displayReset = true;
+			}
 			IncreaseNode();
 		}
 
@@ -123,7 +128,11 @@ namespace PRIRORA.USBTiles {
 			byte[] newDisplay = TileBitmap.RenderColourBitmapDataToLcdBuffer(bitmap);
 			PriroraAssert.Assert(newDisplay.Length == (m_bitmapWidth * m_bitmapPages), "TileBitmapDisplay SendBuffer new buffer is incorrect size");
 
-			byte[] previousDisplay = m_oldDisplay;
+			byte[] previousDisplay;
+			lock (m_displayLock) {
+				previousDisplay = m_oldDisplay;
+				m_displayReset = false;
+			}
 
 			// If there is no previous display, then send the whole thing.
 			if (previousDisplay == null) {
@@ -144,8 +153,12 @@ namespace PRIRORA.USBTiles {
 			}
 
 			// Stored only after the pages are queued, so the next comparison is made against what
-			// was last handed over for sending.
-			m_oldDisplay = newDisplay;
+			// was last handed over for sending, unless a resend was requested meanwhile.
+			lock (m_displayLock) {
+				if (!m_displayReset) {
+					m_oldDisplay = newDisplay;
+				}
+			}
 		}
 
 		private static bool CompareLcdPage(byte[] page1, byte[] page2, int pageNum, byte lineLength) {
