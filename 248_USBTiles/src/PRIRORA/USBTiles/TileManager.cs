@@ -457,6 +457,7 @@ namespace PRIRORA.USBTiles
                 else
                 {
                     s_trace.TraceEvent(TraceEventType.Error, (int)SeverityMessageType.None, $"CreateTile: Ignoring already opened tile id 0x{tile.TileId:x4}");
+                    pendingTileData.Connection.Close();
                 }
             }
             else
