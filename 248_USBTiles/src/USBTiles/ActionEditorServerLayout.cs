@@ -177,7 +177,7 @@ namespace USBTiles
 	/// in a collection of numbers.</summary>
 	public class SymbolOptionsServerLayout : MemoryContextServerLayout
 	{
-		private static DomainManagerServerLayout numberCollection;
+		private readonly DomainManagerServerLayout numberCollection;
 		/// <summary>Constructor for NumberCollectionAssistant.</summary>
 		/// <param name="name">Help name for this assistant.</param>
 		/// <param name="parent">Parent to which this assistant is attached.</param>
@@ -188,8 +188,7 @@ namespace USBTiles
 			DomainManagerServerLayout display)
 			: base(name, parent, index, signalCount, display)
 		{
-			// This field is static, so the most recently constructed instance decides the size
-			// used by every instance.
+			// Each instance keeps its own display, which decides the size it draws at.
 			numberCollection = display;
 		}
 
@@ -210,7 +209,7 @@ namespace USBTiles
 		/// <summary>Constructs an image of some numbers with one of them selected, then shows the image.</summary>
 		/// <param name="value">The value used to construct the image.</param>
 		/// <returns>The constructed image.</returns>
-		private static ActivatorListServerLayout ReduceImage(LayerCueEventArgs value)
+		private ActivatorListServerLayout ReduceImage(LayerCueEventArgs value)
 		{
 			// The area is split into three equal rows, so at most three layer names are drawn.
 			// With one name it goes in the middle row, and with two they are centred by starting
@@ -434,12 +433,15 @@ namespace USBTiles
 
 			EventAssignerControl focdac = new EventAssignerControl(name + ".ShowFollowDetail", parent, index, signalCount);
 			focdac.DisplayChanged += DisconnectDevice;
+			owner.FormatDevice(focdac);
 
 			EventAssignerControl pdac = new EventAssignerControl(name + ".QueriedPathLabel", parent, index, signalCount);
 			pdac.DisplayChanged += ExitDatabase;
+			owner.FormatDevice(pdac);
 
 			EventAssignerControl qsdac = new EventAssignerControl(name + ".QueryState", parent, index, signalCount);
 			qsdac.DisplayChanged += EditAction;
+			owner.FormatDevice(qsdac);
 
 			_helper = new TreeNodeSerializerServerLayout(this);
 			owner.FormatDevice(this);
@@ -469,20 +471,19 @@ namespace USBTiles
 			if(led == null) return;
 
 			_followed = led.LedStatus == LedStatus.Red;
+			UnregisterToolbar();
 		}
 
 		#region FunctionInvokerServerLayout Members
 
 		/// <summary>
-		/// This override repeats the base logic without taking the lock in
+		/// This override runs the base logic under the lock in
 		/// MethodStreamServerLayout, so the prepare arguments are stored and the legends redrawn
 		/// whether or not a queue index is present.
 		/// </summary>
 		public override void FreeBuilder(PrepareEventArgs prep)
 		{
-			if(eventStore == null || !eventStore.Equals(prep))
-				eventStore = (PrepareEventArgs)prep.Clone();
-			SaveAction(prep);
+			base.FreeBuilder(prep);
 		}
 
 		/// <summary>Stores the prepare arguments and shows the legends if a queue index is present.</summary>
@@ -655,9 +656,9 @@ namespace USBTiles
 
 			public void FreeBuilder(PrepareEventArgs prep)
 			{
-				// Prepare events reach the parent only while a queue index is present, and
-				// ReplaceMethod checks the same flag again.
-				if(_parent._isQueueIndexPresent) _parent.ReplaceMethod(prep);
+				// Prepare events always reach the parent, and ReplaceMethod checks whether a
+				// queue index is present.
+				_parent.ReplaceMethod(prep);
 			}
 
 			/// <summary>
