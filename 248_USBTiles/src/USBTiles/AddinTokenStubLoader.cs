@@ -14,6 +14,8 @@ namespace USBTiles
     public abstract class AddinTokenStubLoader : TeltanexResolverStubLoader
     {
         private byte[] lastSentStatus = null;
+        private readonly object statusLock = new object();
+        private int statusGeneration;
         private readonly byte segmentSize;
         private readonly int segmentCount;
 
@@ -67,7 +69,11 @@ namespace USBTiles
         public override void SearchConfig()
         {
             // Clearing the last sent status makes the next send include every segment.
-            lastSentStatus = null;
+            lock (statusLock)
+            {
+                lastSentStatus = null;
+                statusGeneration++;
+            }
             QueueTransmission();
         }
 
@@ -132,7 +138,13 @@ namespace USBTiles
         private void SendBitmap(FormAttributeStubLoader.DomainTableStubLoader bitmapToSend)
         {
             byte[] newStatus = FormAttributeStubLoader.ExtractQueue(bitmapToSend);
-            var previousStatus = lastSentStatus;
+            byte[] previousStatus;
+            int generation;
+            lock (statusLock)
+            {
+                previousStatus = lastSentStatus;
+                generation = statusGeneration;
+            }
             if (previousStatus == null)
             {
                 // no previous status - send command for all segments
@@ -155,7 +167,13 @@ namespace USBTiles
                     }
                 }
             }
-            lastSentStatus = newStatus;
+            lock (statusLock)
+            {
+                if (generation == statusGeneration)
+                {
+                    lastSentStatus = newStatus;
+                }
+            }
         }
 
         private static bool SegmentEquals(byte[] previous, byte[] current, int segment, byte size)
