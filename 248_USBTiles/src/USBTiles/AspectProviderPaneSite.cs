@@ -54,6 +54,7 @@ namespace USBTiles
 		private bool jogging;
 		private int jogTrend;
 		private bool adjusting;
+		private readonly object jogLock = new object();
         
 		#endregion
 
@@ -199,6 +200,8 @@ namespace USBTiles
 		/// </summary>
 		public override void EnableComponent(int childHandler)
 		{
+			lock (jogLock)
+			{
 			// If we receive jogs of the wrong direction before we've received any jog at all, prioritise the most recent jogs, because they're probably the direction of travel.
 			if (!jogging)
 			{
@@ -254,6 +257,7 @@ namespace USBTiles
 
 			// Timeout the jogs.
 			StartJogTimeout();
+			}
 		}
 
 		#endregion
@@ -330,12 +334,16 @@ namespace USBTiles
 		// Reset the timers and state
 		private void ResetJogState()
 		{
+			lock (jogLock)
+			{
 			// Doesn't start changing the brightness straight away because we might have missed the first few jogs.
 			adjusting = false;
 			// Never jogged.
 			jogging = false;
+			jogTrend = 0;
 			// Stop timeout timer - rely on first event of new direction to restart the count.
 			jogTimer.Change(-1, -1);
+			}
 		}
 
 		#endregion
