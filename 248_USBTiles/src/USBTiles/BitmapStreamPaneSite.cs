@@ -54,11 +54,14 @@ namespace USBTiles
         /// </summary>
         public void SaveToolbox(ActivityListPaneSite handler)
         {
-            if (!this.testModeHandlers.Contains(handler))
+            lock (this.testModeHandlers)
             {
-                handler.JoinEmulator = this.IncreaseSymbol;
+                if (!this.testModeHandlers.Contains(handler))
+                {
+                    handler.JoinEmulator = this.IncreaseSymbol;
 
-                this.testModeHandlers.Add(handler);
+                    this.testModeHandlers.Add(handler);
+                }
             }
         }
 
@@ -128,7 +131,13 @@ namespace USBTiles
         /// </summary>
         private void CycleTestColour(object state)
         {
-            foreach (var tileTestModeHandler in this.testModeHandlers)
+            List<ActivityListPaneSite> handlers;
+            lock (this.testModeHandlers)
+            {
+                handlers = new List<ActivityListPaneSite>(this.testModeHandlers);
+            }
+
+            foreach (var tileTestModeHandler in handlers)
             {
                 tileTestModeHandler.ReduceToolbox(this.testColour);
             }
