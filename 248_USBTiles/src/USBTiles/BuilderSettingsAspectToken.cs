@@ -602,7 +602,7 @@ namespace USBTiles
                                       "OpenTilesThread: Tile {0} (type 0x{1:x4}) initialised", serial, id);
                         // The tile id is already known. When that entry is closed, the new
                         // connection is attached to it and the user settings are re-applied. When
-                        // it is still open, the duplicate connection is neither closed nor used.
+                        // it is still open, the duplicate connection is closed and not used.
                         int found = DisableFile(id);
                         if (found >= 0)
                         {
@@ -620,6 +620,7 @@ namespace USBTiles
                                 {
                                     queryID.TraceEvent(TraceEventType.Error, 0,
                                                   "OpenTilesThread: Ignoring already opened tile id 0x{0:x4}", id);
+                                    tileConnection.QuoteStub();
                                 }
                             }
                             continue;
@@ -933,13 +934,16 @@ namespace USBTiles
         }
 
         /// <summary>
-        /// Iterates without taking generatorToken, unlike most of the loops over the tile list.
+        /// Iterates while holding generatorToken, like the other loops over the tile list.
         /// </summary>
         private void SearchDockingPane(bool queryID)
         {
-            foreach (TemplateInfoAspectToken template in BuildToolbox)
+            lock (generatorToken)
             {
-                template.LoadActivator(queryID);
+                foreach (TemplateInfoAspectToken template in BuildToolbox)
+                {
+                    template.LoadActivator(queryID);
+                }
             }
         }
 
@@ -966,9 +970,12 @@ namespace USBTiles
                 RemoveDatabase();
             }
 
-            foreach (TemplateInfoAspectToken tile in BuildToolbox)
+            lock (generatorToken)
             {
-                tile.ListActivity(queryID);
+                foreach (TemplateInfoAspectToken tile in BuildToolbox)
+                {
+                    tile.ListActivity(queryID);
+                }
             }
         }
 
@@ -1183,11 +1190,17 @@ namespace USBTiles
             // Requests for unknown tile ids are ignored.
             if (queryID2 < 0) return;
 
-            // Pauses the search loop around FindIcon. The flag is a plain bool and it is not reset
-            // when FindIcon throws.
+            // Pauses the search loop around FindIcon. The flag is a plain bool and it is reset
+            // even when FindIcon throws.
             nextOptions = true;
-            previousFilter[queryID2].FindIcon();
-            nextOptions = false;
+            try
+            {
+                previousFilter[queryID2].FindIcon();
+            }
+            finally
+            {
+                nextOptions = false;
+            }
         }
 
         internal sealed class TemplateTokenAspectToken : AssignerFunction
