@@ -693,8 +693,9 @@ namespace USBTiles
                         }
                         break;
                     default:
-                        // A third release returns without StopRepeating. The active assigner is
-                        // simply dropped by the reset, so no stop command is sent.
+                        // A third release stops the active assigner, if any, and then resets the
+                        // counters and timers.
+                        StopRepeating();
                         ResetClicks();
                         return;
                 }
