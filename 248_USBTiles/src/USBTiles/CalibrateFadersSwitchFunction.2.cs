@@ -55,13 +55,14 @@ namespace USBTiles
                 // Redetection follows calibration so devices are picked up again afterwards.
                 PriroraDeviceDetector.PromptRedetection();
 
-                // This is reached only on success, so if calibration or redetection throws, the
-                // flag stays false and later requests never start another calibration.
+                // This is reached only on success; the catch below also sets the flag again, so a
+                // failed calibration does not stop later requests from starting another one.
                 allowUpdateHardware = true;
             }
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                allowUpdateHardware = true;
             }
             finally
             {
