@@ -76,13 +76,14 @@ namespace USBTiles
         // tiles get resent their state.
         PriroraDeviceDetector.PromptRedetection();
 
-        // Presses are accepted again only once calibration has returned and the redetection
-        // request has been made.
+        // Presses are accepted again once calibration has returned and the redetection
+        // request has been made, or once either has failed.
         updateEnabled = true;
       }
       catch (System.Exception ex)
       {
         parentLog.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+        updateEnabled = true;
       }
       finally
       {
