@@ -56,13 +56,14 @@ namespace USBTiles
             tileMan.CalibrateFaders();
             // USB devices are checked again once the faders have been calibrated.
             PRIRORA.FtdiComms.FtdiDeviceDetection.PromptRedetection();
-            // This is cleared only after both calibration and redetection have returned, so no
-            // second run can start before then.
+            // This is set again once calibration and redetection have returned, or in the catch
+            // below if either throws, so no second run can start before then.
             OkToRun = true;
          }
          catch (System.Exception ex)
          {
             ts.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+            OkToRun = true;
          }
          finally
          {
