@@ -59,6 +59,7 @@ namespace USBTiles
                 // The exception is logged, not rethrown, because nothing awaits or observes this
                 // task.
                 trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", x);
+                calibrationIdle = true;
             }
             finally
             {
