@@ -79,8 +79,11 @@ namespace USBTiles
 
         private void OnRefresh(object sender, EventArgs e)
         {
-            // Assigning the current status is a no-op because the setter only sends on change.
-            this.ReplacePage = this.status;
+            // Resend the current status to the device.
+            lock (this.containerInstance)
+            {
+                this.SendStatus();
+            }
         }
 
         #region properties
