@@ -134,6 +134,7 @@ namespace USBTiles
                     {
                         return readMsg;
                     }
+                    ToolbarTreeStubLoader.SplitStub(readMsg);
                 }
 
             } while ((Environment.TickCount - startTime) < 3000);   // timeout after three seconds
@@ -194,7 +195,13 @@ namespace USBTiles
         {
             ToolbarTreeStubLoader readMsg = AllocateOptions(tile, 5);
 
-            return (readMsg != null);
+            if (readMsg == null)
+            {
+                return false;
+            }
+            ToolbarTreeStubLoader.SplitStub(readMsg);
+
+            return true;
         }
 
 
@@ -565,14 +572,15 @@ namespace USBTiles
                     long receiveTimerEnd = Stopwatch.GetTimestamp();
 
                     // The message is released only after the timing check. The debug text below
-                    // reads only OpenActivator, which is copied into the format arguments.
+                    // uses only the message code, which is copied before the release.
+                    byte receivedCode = readMsg.OpenActivator;
                     ToolbarTreeStubLoader.SplitStub(readMsg);
 
                     // Slow handling is reported only in development mode, when processing takes
                     // more than 40 units as measured by ConnectWindow.
                     if (PRIRORA.UtilsLib.ProcessUtil.IsInDevelopmentMode && Utils.ConnectionScopeStubLoader.ConnectWindow(receiveTimerEnd - receiveTimerStart) > 40.0)
                     {
-                        StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new PRIRORA.NetworkTypes.DebugErrorMsgEventArgs(string.Format("USB RX took {0} to process {1}", Utils.ConnectionScopeStubLoader.ConnectWindow(receiveTimerEnd - receiveTimerStart), readMsg.OpenActivator), 15));
+                        StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new PRIRORA.NetworkTypes.DebugErrorMsgEventArgs(string.Format("USB RX took {0} to process {1}", Utils.ConnectionScopeStubLoader.ConnectWindow(receiveTimerEnd - receiveTimerStart), receivedCode), 15));
                     }
                 }
                 catch (Exception ex)
@@ -932,6 +940,10 @@ namespace USBTiles
                 {
                     // Messages that are not among the expected codes are read and discarded while
                     // waiting.
+                    if (readMsg != null)
+                    {
+                        ToolbarTreeStubLoader.SplitStub(readMsg);
+                    }
                     readMsg = readUsb.CloseNetwork(1);
                     if (readMsg != null)
                     {
@@ -1036,9 +1048,9 @@ namespace USBTiles
 
             // The version is taken from the 16 ASCII bytes just after the marker, up to the first
             // space. For example, "2.14 build..." gives "2.14". If no space appears within those
-            // 16 bytes, the result is 0. Fewer than 16 bytes after the marker makes GetString
-            // throw, which the caller's try does not cover.
-            string requiredSwVersionString = Encoding.ASCII.GetString(bytes, indexOfVersionString + VersionText.Length, 16);
+            // 16 bytes, the result is 0. If fewer than 16 bytes follow the marker, only those
+            // bytes are read.
+            string requiredSwVersionString = Encoding.ASCII.GetString(bytes, indexOfVersionString + VersionText.Length, Math.Min(16, bytes.Length - indexOfVersionString - VersionText.Length));
             int endOfFirstWord = requiredSwVersionString.IndexOf(' ');
             if (endOfFirstWord <= 0)
             {
