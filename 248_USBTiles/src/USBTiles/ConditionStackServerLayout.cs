@@ -670,7 +670,7 @@ namespace USBTiles
                 lock (lastReason)
                 {
                     // Only a closed tile takes the new connection; if the old one is still open
-                    // the new connection is left as it is.
+                    // the new connection is closed.
                     if (!previously.CleanContext())
                     {
                         firstKeywords.TraceEvent(TraceEventType.Information, 0,
@@ -689,6 +689,7 @@ namespace USBTiles
                         firstKeywords.TraceEvent(TraceEventType.Error, 0,
                                                             "CreateTile: Ignoring already opened tile id 0x{0:x4}",
                                                             previously.DisconnectFunction);
+                        nextPropStore.Connection.CleanAddin();
                     }
                 }
             }
@@ -890,9 +891,12 @@ namespace USBTiles
                 {
                     addin.InsertDialog(packedFlashState);
                 }
+            }
 
-                // Pending tiles already have a connection but no tile object yet, so the raw flash
-                // command is sent over their connection.
+            // Pending tiles already have a connection but no tile object yet, so the raw flash
+            // command is sent over their connection.
+            lock (lastUri)
+            {
                 foreach (var addin in lastUri.Values)
                 {
                     addin.DeployIcon(packedFlashState);
@@ -999,9 +1003,12 @@ namespace USBTiles
                 lastWrapper.DisableWindow(writeConfig);
             }
 
-            foreach (var tile in UnregisterAspect)
+            lock (lastReason)
             {
-                tile.OrderPackage(nextPropStore);
+                foreach (var tile in UnregisterAspect)
+                {
+                    tile.OrderPackage(nextPropStore);
+                }
             }
         }
 
