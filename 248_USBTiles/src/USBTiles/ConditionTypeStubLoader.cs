@@ -194,8 +194,8 @@ namespace USBTiles
                 long waitPeriod = tiles.Count > 0 || pendingTiles.Count > 0 ? 10000L : 15000L;
 
                 // Environment.TickCount is a signed millisecond count that wraps after about 24.9
-                // days, so this comparison can end early or late across a wrap.
-                while (Environment.TickCount < starting + waitPeriod)
+                // days, so the elapsed time is taken as a wrapping difference.
+                while (unchecked(Environment.TickCount - (int)starting) < waitPeriod)
                 {
                     TileTrace.TraceEvent(TraceEventType.Information, 0, "Waiting for tiles to be found...");
                     Thread.Sleep(1000);
@@ -459,8 +459,8 @@ namespace USBTiles
             {
                 lock (rootWindow)
                 {
-                    // If the existing tile still reports itself open, the new connection is left
-                    // as it is and the duplicate is only logged.
+                    // If the existing tile still reports itself open, the new connection is closed
+                    // and the duplicate is only logged.
                     if (!tile.AllocatePath())
                     {
                         // Something that was previously in existence has come back
@@ -472,7 +472,10 @@ namespace USBTiles
                         AllocateOptions();
                     }
                     else
+                    {
                         TileTrace.TraceEvent(TraceEventType.Error, 0, "CreateTile: Ignoring already opened tile id 0x{0:x4}", tile.BatchBuildRegistry);
+                        configEditor.Connection.RebuildImage();
+                    }
                 }
             }
             else
@@ -604,6 +607,9 @@ namespace USBTiles
             {
                 foreach (var toolbar in DeleteSolution)
                     toolbar.CopyReference(flash);
+            }
+            lock (pendingTiles)
+            {
                 // Tiles still queued for config generation also get flash updates through their
                 // bare connections.
                 foreach (var configEditor in pendingTiles.Values)
@@ -666,8 +672,11 @@ namespace USBTiles
 
         private void SetTilesLocked(bool locked)
         {
-            foreach (var tile in DeleteSolution)
-                tile.EnableResource(locked);
+            lock (rootWindow)
+            {
+                foreach (var tile in DeleteSolution)
+                    tile.EnableResource(locked);
+            }
         }
 
         /// <summary>
