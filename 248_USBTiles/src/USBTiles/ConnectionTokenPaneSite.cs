@@ -606,7 +606,7 @@ namespace USBTiles
 					"OpenTilesThread: Number of FTDI devices is {0}", funcCloseboxRef);
 
 						// Device information array to hold details of connected FTDI devices.
-						var funcInner = new FTDI.FT_DEVICE_INFO_NODE[16];
+						var funcInner = new FTDI.FT_DEVICE_INFO_NODE[funcCloseboxRef];
 
 				// Get the device list
 				funcInnerStart = funcHelperID.GetDeviceList(funcInner);
@@ -705,7 +705,7 @@ namespace USBTiles
 
 											// If RemoveNetwork returns true, the listed tile is
 											// treated as still open and the new connection is
-											// dropped without being closed. If it returns false,
+											// closed. If it returns false,
 											// the new connection replaces the old one and the
 											// global settings are reapplied.
 											if (this.lineSet[funcRegistryPositionRef].RemoveNetwork() == false)
@@ -721,6 +721,7 @@ namespace USBTiles
 													ConnectionTokenPaneSite.childHandler.TraceEvent(TraceEventType.Error, 0,
 														"OpenTilesThread: Ignoring already opened tile id 0x{0:x4}",
 														funcDisableIndexID);
+												funcPageNameID.UnregisterProcess();
 											}
 										}
 										finally
@@ -1201,9 +1202,19 @@ namespace USBTiles
 	/// <param name="childHandler">True: enable; false: disable</param>
 	private void CopyCondition(bool childHandler)
 	{
-	  // This reads EnableAddin without taking namesInitialized.
-	  foreach (var curId in this.EnableAddin)
-		curId.ClearProcess(childHandler);
+	  // This reads EnableAddin under namesInitialized.
+	  bool eventPos = false;
+	  try
+	  {
+		Monitor.Enter(this.namesInitialized, ref eventPos);
+		foreach (var curId in this.EnableAddin)
+		  curId.ClearProcess(childHandler);
+	  }
+	  finally
+	  {
+		if (eventPos)
+		  Monitor.Exit(this.namesInitialized);
+	  }
 	}
 	#endregion
 	#region Allow/Ignore Updates for Offline Scenario
@@ -1225,9 +1236,9 @@ namespace USBTiles
 	}
 
 	/// <summary>
-	/// Enables/disables polling and update of the tiles
+	/// Sets or clears the tiles' test mode; polling is stopped while it is set
 	/// </summary>
-	/// <param name="childHandler">True: enable; false: disable</param>
+	/// <param name="childHandler">True: test mode, polling stopped; false: polling restarted</param>
 	public void JoinEmulator(bool childHandler)
 	{
 	  // Poll
