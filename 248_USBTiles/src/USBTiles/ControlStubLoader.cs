@@ -22,6 +22,7 @@ namespace USBTiles {
     private readonly Timer activityTimer;
     private readonly List<PluginInvokerStubLoader> tiles = new List<PluginInvokerStubLoader>();
     private readonly object tilesLock = new object();
+    private readonly object stateLock = new object();
     private static readonly Dictionary<HibernationState, byte> stateLevels = new Dictionary<HibernationState, byte> {
       { HibernationState.None, 255 },
       { HibernationState.Partial, 25 },
@@ -37,6 +38,7 @@ namespace USBTiles {
     }
 
     public void SortForm(bool enabled) {
+     lock (stateLock) {
       if (enabled == activityMonitoringEnabled) return;
       
       activityMonitoringEnabled = enabled;
@@ -52,12 +54,14 @@ namespace USBTiles {
           QuoteSymbol();
         }
       }
+     }
     }
 
     private void ActivityTimerCallback(object state) {
       try {
         try {
           StoreEventArgsStubLoader.SplitStore("ActivityTimerCallback");
+         lock (stateLock) {
           // The flag is checked again here because a callback can already be running when the
           // timer is stopped.
           if (!activityMonitoringEnabled) return;
@@ -74,6 +78,7 @@ namespace USBTiles {
             hibernationState = newState;
             QuoteSymbol();
           }
+         }
         } catch (Exception e) {
           trace.TraceEvent(TraceEventType.Error, 0, "Unhandled exception in ActivityTimerCallback: {0}", e);
           // The exception is rethrown only when the process is set to end on unhandled exceptions.
