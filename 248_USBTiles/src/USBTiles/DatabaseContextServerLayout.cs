@@ -16,7 +16,7 @@ namespace USBTiles
     class DatabaseContextServerLayout : GenericFunction.ConnectionType
     {
         private readonly ConditionStackServerLayout uriPosition;
-        private bool nextNames;
+        private bool nextNames = true;
 
         public DatabaseContextServerLayout(string nextPropStore, PRIRORA.NetworkTypes.AssignerRegularity syncObjectCache, int activeManager, int wrapperDisposed, ConditionStackServerLayout firstName)
             : base(BoolValueEventArgs.False)
