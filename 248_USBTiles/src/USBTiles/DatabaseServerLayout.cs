@@ -261,10 +261,11 @@ namespace USBTiles
             tileRegistry.FormatDevice(this);
 
 
-            // This control is not passed to FormatDevice, unlike the others. Its handler only runs
-            // if the control is fed by some other path.
+            // This control is passed to FormatDevice like the others, so its handler receives
+            // console updates.
             var queryFaders = new EventAssignerControl(propertyPrefix + ".QueryFaders", regularity, userData, faderId);
             queryFaders.DisplayChanged += OnQueryFadersChanged;
+            tileRegistry.FormatDevice(queryFaders);
         }
 
         #endregion construction/destruction
