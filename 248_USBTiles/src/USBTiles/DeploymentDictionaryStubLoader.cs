@@ -89,6 +89,7 @@ namespace USBTiles
                 // happens.
                 graphics.DrawImage(cancelInitialized, new System.Drawing.Rectangle(0, 0, parentVersion, childUrl), 0, 0, cancelInitialized.Width, cancelInitialized.Height,
                     System.Drawing.GraphicsUnit.Pixel, imageAttributes);
+                imageAttributes.Dispose();
             }
 
             cancelInitialized = invertedFont;
