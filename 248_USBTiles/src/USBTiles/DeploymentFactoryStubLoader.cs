@@ -76,17 +76,20 @@ namespace USBTiles
 
             cancel = categoryID;
 
-            // chan2a, chan2c and chan2b are never registered with urlList, unlike chan1a.
+            // chan2a, chan2c and chan2b are registered with urlList, like chan1a.
             EventAssignerControl chan1a = new EventAssignerControl(cancelInitialized + ".FlipToFader", parentVersion, childUrl, userDataID);
             chan1a.DisplayChanged += TestMemory;
             urlList.SortWindow(chan1a);
 
             EventAssignerControl chan2a = new EventAssignerControl(cancelInitialized + ".ShowFollowDetail", parentVersion, childUrl, userDataID);
             chan2a.DisplayChanged += ShowActivator;
+            urlList.SortWindow(chan2a);
             EventAssignerControl chan2c = new EventAssignerControl(cancelInitialized + ".QueriedPathLabel", parentVersion, childUrl, userDataID);
             chan2c.DisplayChanged += UnregisterClient;
+            urlList.SortWindow(chan2c);
             EventAssignerControl chan2b = new EventAssignerControl(cancelInitialized + ".QueryState", parentVersion, childUrl, userDataID);
             chan2b.DisplayChanged += ViewFunction;
+            urlList.SortWindow(chan2b);
 
             // The nested connector redirects package updates into UncheckView, which draws only
             // while pathCount is set.
@@ -139,6 +142,8 @@ namespace USBTiles
             // A flashing LED swaps both lines for the fixed Follow and Detail text. It also blanks
             // the bottom cells on the next ReplaceStub call.
             firstNode = args.LedStatus == LedStatus.Flashing;
+
+            SelectDeployment();
         }
 
         public override void PublishClient(PrepareEventArgs urlList)
