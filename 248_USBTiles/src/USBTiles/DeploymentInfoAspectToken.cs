@@ -57,10 +57,13 @@ namespace USBTiles
         /// </summary>
         public void ReduceRegistry(TreeNodeInfoAspectToken queryID)
         {
-            if (!previousNames.Contains(queryID))
+            lock (previousNames)
             {
-                queryID.FormatActivity = BatchBuildEmulator;
-                previousNames.Add(queryID);
+                if (!previousNames.Contains(queryID))
+                {
+                    queryID.FormatActivity = BatchBuildEmulator;
+                    previousNames.Add(queryID);
+                }
             }
         }
 
@@ -102,8 +105,11 @@ namespace USBTiles
                 // ms; any other mode stops the cycle.
                 if (value == TileTestModeType.Auto)
                 {
-                    childPath = LedColourType.Red;
-                    CleanMethod(null);
+                    lock (previousNames)
+                    {
+                        childPath = LedColourType.Red;
+                        CleanMethod(null);
+                    }
                     RebuildLine();
                 }
                 else
@@ -129,22 +135,25 @@ namespace USBTiles
         /// </summary>
         private void CleanMethod(Object queryID)
         {
-            foreach (TreeNodeInfoAspectToken testGroup in previousNames)
+            lock (previousNames)
             {
-                testGroup.ToggleDatabase(childPath);
-            }
+                foreach (TreeNodeInfoAspectToken testGroup in previousNames)
+                {
+                    testGroup.ToggleDatabase(childPath);
+                }
 
-            switch (childPath)
-            {
-                case LedColourType.Red:
-                    childPath = LedColourType.Green;
-                    break;
-                case LedColourType.Green:
-                    childPath = LedColourType.Blue;
-                    break;
-                case LedColourType.Blue:
-                    childPath = LedColourType.Red;
-                    break;
+                switch (childPath)
+                {
+                    case LedColourType.Red:
+                        childPath = LedColourType.Green;
+                        break;
+                    case LedColourType.Green:
+                        childPath = LedColourType.Blue;
+                        break;
+                    case LedColourType.Blue:
+                        childPath = LedColourType.Red;
+                        break;
+                }
             }
 
 
