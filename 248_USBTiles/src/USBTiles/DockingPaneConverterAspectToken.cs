@@ -317,8 +317,8 @@ namespace USBTiles
         private bool namesInitialized;
         private bool variableList;
         /// <summary>
-        /// Raising this forces the off path and stops colour updates; lowering it restores the
-        /// defaults chosen at construction.
+        /// Raising this forces the off path and lets colour updates through; lowering it restores
+        /// the defaults chosen at construction.
         /// </summary>
         private bool variableEnabled;  // Used to force buttons off even in BooleanState, so FeedbackHandlers show their actual state as on or off internally
         private bool addressLength;
