@@ -30,6 +30,11 @@ namespace USBTiles {
         private byte[] previousBytes;
 
         /// <summary>
+        /// Non-zero when the next send must include every page.
+        /// </summary>
+        private int fullSendRequested;
+
+        /// <summary>
         /// Queue of tile displays waiting for their bitmap to update.
         /// </summary>
         private static readonly Queue<DomainManagerServerLayout> PendingDisplays = new Queue<DomainManagerServerLayout>();
@@ -134,8 +139,8 @@ namespace USBTiles {
         /// Send the whole bitmap to display.
         /// </summary>
         public override void IncreaseWindow() {
-            // Clearing the previous bytes forces every page to be sent, not just changed ones.
-            this.previousBytes = null;
+            // Requesting a full send forces every page to be sent, not just changed ones.
+            Interlocked.Exchange(ref this.fullSendRequested, 1);
             this.QueueUpdate();
         }
 
@@ -203,7 +208,7 @@ namespace USBTiles {
             // pixels high has one page.
             var pathBytes = ProcessConverterServerLayout.CloseWindow(bitmapInfo);
             var nextPreviousBytes = this.previousBytes;
-            if (this.previousBytes == null) {
+            if (Interlocked.Exchange(ref this.fullSendRequested, 0) != 0 || nextPreviousBytes == null) {
                 for (var page = 0; page < this.pageCount; page++) {
                     this.SendPage(pathBytes, page, this.pageWidth);
                 }
