@@ -106,8 +106,10 @@ namespace USBTiles {
                 lock (InstancesLock) {
                     foreach (var instance in Instances) {
                         // Disabling goes through the property so the hardware is told as well.
-                        if (instance.motorEnabled && Stopwatch.GetTimestamp() - instance.enabledTimestamp > MotorHoldTicks) {
-                            instance.CloseWindow = false;
+                        lock (instance.firstName) {
+                            if (instance.motorEnabled && Stopwatch.GetTimestamp() - instance.enabledTimestamp > MotorHoldTicks) {
+                                instance.CloseWindow = false;
+                            }
                         }
                     }
                 }
