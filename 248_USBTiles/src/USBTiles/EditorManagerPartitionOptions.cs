@@ -58,13 +58,14 @@ namespace USBTiles
                 tileManager.CalibrateFaders();
                 // Devices are detected again only after calibration has returned.
                 PriroraDeviceDetector.PromptRedetection("Fader calibration");
-                // Another request can start a calibration only after calibration and redetection
-                // both completed without throwing.
+                // Another request can start a calibration once calibration and redetection
+                // have finished, whether or not they threw.
                 this.canCalibrate = true;
             }
             catch (Exception ex)
             {
                 traceSource.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                this.canCalibrate = true;
             }
             finally
             {
