@@ -48,12 +48,14 @@ namespace USBTiles
         }
 
         /// <summary>
-        /// Resends the current flash mode; the setter ignores equal values, so this does nothing
-        /// unless JoinSymbol differs.
+        /// Resends the current flash mode, bypassing the setter, which ignores equal values.
         /// </summary>
         private void ResolveServer(object sender, EventArgs args)
         {
-            JoinSymbol = reasonInstance;
+            lock (pathCache)
+            {
+                ToggleDirectory();
+            }
         }
         public ControlDesignerAspectToken ToggleControl
         {
