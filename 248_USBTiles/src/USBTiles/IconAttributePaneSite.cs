@@ -269,6 +269,7 @@ namespace USBTiles
                             Release();
                             break;
                         default:
+                            Release();
                             ResetState();
                             break;
                     }//END BITCHSWITCH
