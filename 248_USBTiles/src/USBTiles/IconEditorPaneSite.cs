@@ -121,9 +121,9 @@ namespace USBTiles
         {
             LedValueEventArgs eHandler = sessionPosition as LedValueEventArgs;
             if (eHandler == null) return;
-            // Only sets the follow-detail flag; nothing is redrawn here, so the change shows on
-            // the next CopyProject.
+            // Sets the follow-detail flag and redraws so the change shows at once.
             outputHeader = eHandler.LedStatus == LedStatus.networkList;
+            CopyProject();
         }
 
         #region Overrides
