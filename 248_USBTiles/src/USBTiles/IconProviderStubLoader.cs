@@ -15,7 +15,7 @@ namespace USBTiles
     {
         private static readonly SeverityTraceSource userDataCollection = new SeverityTraceSource("CalibrateFadersSwitchFunction", true);
         private readonly ConditionTypeStubLoader currentNode;
-        private bool syncObjectHeader;
+        private bool syncObjectHeader = true;
 
         public IconProviderStubLoader(string urlList, AssignerRegularity cancelInitialized, int parentVersion, int childUrl, ConditionTypeStubLoader userDataID)
             : base(BoolValueEventArgs.False)
@@ -46,13 +46,14 @@ namespace USBTiles
                 StoreEventArgsStubLoader.SplitStore("CalibrateFadersSwitchFunction");
                 currentNode.GenerateReference();
                 currentNode.OrderLine();
-                // The flag is set back only on success, so after a failure further presses start
-                // no calibration.
+                // The flag is set back here on success and in the catch block on failure, so
+                // further presses can start a new calibration.
                 syncObjectHeader = true;
             }
             catch (System.Exception e)
             {
                 userDataCollection.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", e);
+                syncObjectHeader = true;
             }
             finally
             {
