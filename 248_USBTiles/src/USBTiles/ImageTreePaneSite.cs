@@ -53,6 +53,11 @@ namespace USBTiles
         private bool isLocked = false;
 
         /// <summary>
+        /// Whether a bitmap was held while sync was locked.
+        /// </summary>
+        private bool hasPending = false;
+
+        /// <summary>
         /// The last bitmap sent.
         /// </summary>
         private byte[] lastBitmap = null;
@@ -160,14 +165,18 @@ namespace USBTiles
         {
             // While the lock is held, a new bitmap only replaces the pending copy; the timer
             // callback sends the latest one, so a quick series of updates ends in one send.
-            if (this.isLocked)
+            lock (this.syncLock)
             {
-                childHandler.ChangeNetwork.CopyTo(this.pendingBitmap, 0);
-                return;
-            }
+                if (this.isLocked)
+                {
+                    childHandler.ChangeNetwork.CopyTo(this.pendingBitmap, 0);
+                    this.hasPending = true;
+                    return;
+                }
 
-            this.Bitmap = childHandler;
-            this.SendBitmap(this.Bitmap.ChangeNetwork);
+                this.Bitmap = childHandler;
+                this.SendBitmap(this.Bitmap.ChangeNetwork);
+            }
         }
 
         #endregion
@@ -310,10 +319,19 @@ namespace USBTiles
         /// </param>
         private void UnlockSync(object state)
         {
-            // The pending bitmap is sent even when nothing was held during the lock, so the last
-            // copy is resent, and sending it starts another lock.
-            this.isLocked = false;
-            this.SendBitmap(this.pendingBitmap);
+            // The pending bitmap is sent only when one was held during the lock, and sending it
+            // starts another lock.
+            lock (this.syncLock)
+            {
+                this.isLocked = false;
+                if (!this.hasPending)
+                {
+                    return;
+                }
+
+                this.hasPending = false;
+                this.SendBitmap(this.pendingBitmap);
+            }
         }
         #endregion
         
