@@ -86,7 +86,7 @@ namespace USBTiles
 
         /// <summary>
         /// Sends a single request and polls for up to 3000 ms for a reply with the same message id.
-        /// Replies with other ids are read and dropped, not freed or requeued. Returns null if the
+        /// Replies with other ids are read and released, not requeued. Returns null if the
         /// send fails or the wait times out. The caller owns the returned reply and must release
         /// it.
         /// </summary>
@@ -122,6 +122,8 @@ namespace USBTiles
                         // Got the message
                         return reply;
                     }
+
+                    FormSettingsServerLayout.DeployAspect(reply);
                 }
 
             } while (Environment.TickCount - startTime < 3000);
@@ -168,10 +170,16 @@ namespace USBTiles
         public static bool ExitBookmark(DomainServiceServerLayout link)
         {
             // Message id 5. Success only means some reply with that id arrived in time. Its
-            // contents are not checked and the reply is not released here.
+            // contents are not checked and the reply is released here.
             var reply = InsertOutline(link, 5);
+            if (reply == null)
+            {
+                return false;
+            }
 
-            return (reply != null);
+            FormSettingsServerLayout.DeployAspect(reply);
+
+            return true;
         }
 
         protected ConditionStackServerLayout ClearControl
@@ -579,6 +587,7 @@ namespace USBTiles
 
                             // The message is released here on every path, including after it was
                             // dropped because of the lock.
+                            var receivedId = message.NavigateMethod;
                             FormSettingsServerLayout.DeployAspect(message);
 
                             if (ProcessUtil.IsInDevelopmentMode)
@@ -588,7 +597,7 @@ namespace USBTiles
                                 {
                                     ToolboxScopeServerLayout.QuoteReference(
                                         new DebugErrorMsgEventArgs(
-                                            $"USB RX took {AspectHelperServerLayout.EnablePane(ticksReceiverDone - ticksReceiverBegin)} to process {message.NavigateMethod}", 15));
+                                            $"USB RX took {AspectHelperServerLayout.EnablePane(ticksReceiverDone - ticksReceiverBegin)} to process {receivedId}", 15));
                                 }
                             }
                         }
@@ -965,11 +974,15 @@ namespace USBTiles
                     14, 13, 4
                 };
                 var currentTime = Environment.TickCount;
-                FormSettingsServerLayout reply;
+                FormSettingsServerLayout reply = null;
                 // Waits up to 60 s for id 14 (success), 13 (failure) or 4 (error). Any other reply
-                // is read and dropped without being released.
+                // is read and released before the next read.
                 do
                 {
+                    if (reply != null)
+                    {
+                        FormSettingsServerLayout.DeployAspect(reply);
+                    }
                     reply = bootloader.DisposeOutline(1);
                     if (reply != null)
                     {
