@@ -162,6 +162,9 @@ namespace USBTiles
                 return;
 
             cancelCount = listHandler.LedStatus != LedStatus.off;
+
+            // Re-evaluate tile visibility
+            UncheckScrollbar();
             }
 
         private bool ExitImage
