@@ -43,10 +43,13 @@ namespace USBTiles
 		public void ViewImageAndTestStream(DirectoryInvokerStubLoader tile)
 		{
 			// A tile already in the list is not added twice or rehooked.
-			if (!tiles.Contains(tile))
+			lock (tiles)
 			{
-				tile.DisconnectSymbolAndTestStream = RebuildConnectionAndTestStream;
-				tiles.Add(tile);
+				if (!tiles.Contains(tile))
+				{
+					tile.DisconnectSymbolAndTestStream = RebuildConnectionAndTestStream;
+					tiles.Add(tile);
+				}
 			}
 		}
 
@@ -69,16 +72,22 @@ namespace USBTiles
 				else
 					ConditionTypeStubLoader.Instance.PrintVector(true);
 
-				foreach (DirectoryInvokerStubLoader tile in tiles)
+				lock (tiles)
 				{
-					tile.DisconnectSymbolAndTestStream = value;
+					foreach (DirectoryInvokerStubLoader tile in tiles)
+					{
+						tile.DisconnectSymbolAndTestStream = value;
+					}
 				}
 
 				// Shows green at once and then changes colour every two seconds.
 				if (value == TileTestModeType.FlashLed)
 				{
-					flashColour = LedColourType.PSOLedGreen;
-					FlashNext(null);
+					lock (tiles)
+					{
+						flashColour = LedColourType.PSOLedGreen;
+						FlashNext(null);
+					}
 					StartFlashing();
 				}
 				else
@@ -100,24 +109,27 @@ namespace USBTiles
 
 		private void FlashNext(object state)
 		{
-			foreach (DirectoryInvokerStubLoader tile in tiles)
+			lock (tiles)
 			{
-				// Runs on a timer thread while the tile list can be changed elsewhere.
-				tile.SearchComponentAndTestStream(flashColour);
-			}
+				foreach (DirectoryInvokerStubLoader tile in tiles)
+				{
+					// Runs on a timer thread while the tile list can be changed elsewhere.
+					tile.SearchComponentAndTestStream(flashColour);
+				}
 
-			// Cycles green, amber, red; any other colour is left as it is.
-			switch (flashColour)
-			{
-				case LedColourType.PSOLedGreen:
-					flashColour = LedColourType.PSOLedAmber;
-					break;
-				case LedColourType.PSOLedAmber:
-					flashColour = LedColourType.PSOLedRed;
-					break;
-				case LedColourType.PSOLedRed:
-					flashColour = LedColourType.PSOLedGreen;
-					break;
+				// Cycles green, amber, red; any other colour is left as it is.
+				switch (flashColour)
+				{
+					case LedColourType.PSOLedGreen:
+						flashColour = LedColourType.PSOLedAmber;
+						break;
+					case LedColourType.PSOLedAmber:
+						flashColour = LedColourType.PSOLedRed;
+						break;
+					case LedColourType.PSOLedRed:
+						flashColour = LedColourType.PSOLedGreen;
+						break;
+				}
 			}
 		}
 	}
