@@ -16,9 +16,8 @@ namespace USBTiles
         public OptionsStackServerLayout(string nextPropStore, PRIRORA.NetworkTypes.AssignerRegularity syncObjectCache, int activeManager, int wrapperDisposed, DomainManagerServerLayout firstName)
             : base(nextPropStore, syncObjectCache, activeManager, wrapperDisposed, firstName)
         {
-            // Static, so the last constructed instance decides which display every instance draws
-            // on.
-            OptionsStackServerLayout.controlTeltanex = firstName;
+            // Per instance, so each tile draws on the display it was constructed with.
+            this.controlTeltanex = firstName;
         }
         #endregion
         #region overrides
@@ -40,7 +39,7 @@ namespace USBTiles
         }
         #endregion
         #region data
-        static DomainManagerServerLayout controlTeltanex;
+        DomainManagerServerLayout controlTeltanex;
         #endregion
     }
 }
