@@ -66,9 +66,12 @@ namespace USBTiles
 
         void namesContext(object queryEngine)
             {
-            this.repaintForce = false;
+            lock(this.propStoreName)
+                {
+                this.repaintForce = false;
 
-            this.PathMaintainCalibNewZoneExhook(this.labelPascal);
+                this.PathMaintainCalibNewZoneExhook(this.labelPascal);
+                }
             }
 
         /// <summary>
@@ -85,16 +88,19 @@ namespace USBTiles
         /// <param name="queryEngine">The bitmap to send.</param>
         public void UncheckEmulator(DiskSettingsAspectToken queryEngine)
             {
-            if (this.repaintForce)
+            lock(this.propStoreName)
                 {
-                // Copies the bytes so later drawing into the source cannot change the pending
-                // frame.
-                queryEngine.SaveOptions.CopyTo(this.labelPascal, 0);
-                }
-            else
-                {
-                this.propStoreLength = queryEngine;
-                this.PathMaintainCalibNewZoneExhook(this.propStoreLength.SaveOptions);
+                if (this.repaintForce)
+                    {
+                    // Copies the bytes so later drawing into the source cannot change the pending
+                    // frame.
+                    queryEngine.SaveOptions.CopyTo(this.labelPascal, 0);
+                    }
+                else
+                    {
+                    this.propStoreLength = queryEngine;
+                    this.PathMaintainCalibNewZoneExhook(this.propStoreLength.SaveOptions);
+                    }
                 }
             }
 
