@@ -25,6 +25,7 @@ namespace USBTiles
 		private readonly List<ConnectionConverterStubLoader> displayStreams;
 		private readonly ValueDisplayStringGenerator stringGenerator;
 		private readonly object displayLock = new object();
+		private readonly object holdLock = new object();
 
 		private Timer holdTimer;
 
@@ -233,32 +234,38 @@ namespace USBTiles
 			holdRequested = hold;
 			Send(holdRequested ? TouchValueEventArgs.TouchOn : TouchValueEventArgs.TouchOff);
 
-			//This will let us do a Hold For 'n' Seconds
-			if (!holding)
-				return;
+			lock (holdLock)
+			{
+				//This will let us do a Hold For 'n' Seconds
+				if (!holding)
+					return;
 
-			if (hold)
-			{
-				releasePending = false;
-				holdTimer.Change(Timeout.Infinite, Timeout.Infinite);
-			}
-			else
-			{
-				releasePending = true;
-				// Release is deferred so a quick re-hold within the delay keeps the held value.
-				holdTimer.Change(holdReleaseDelay, Timeout.Infinite);
+				if (hold)
+				{
+					releasePending = false;
+					holdTimer.Change(Timeout.Infinite, Timeout.Infinite);
+				}
+				else
+				{
+					releasePending = true;
+					// Release is deferred so a quick re-hold within the delay keeps the held value.
+					holdTimer.Change(holdReleaseDelay, Timeout.Infinite);
+				}
 			}
 		}
 
 		private void OnHoldTimer(object state)
 		{
-			// A re-hold clears releasePending, so a timer that fires late does nothing.
-			if (releasePending)
+			lock (holdLock)
 			{
-				releasePending = false;
-				holding = false;
-				// Call Display with the CachedValue
-				Display(cachedValue);
+				// A re-hold clears releasePending, so a timer that fires late does nothing.
+				if (releasePending)
+				{
+					releasePending = false;
+					holding = false;
+					// Call Display with the CachedValue
+					Display(cachedValue);
+				}
 			}
 		}
 	}
