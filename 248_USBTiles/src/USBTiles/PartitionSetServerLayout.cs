@@ -17,9 +17,8 @@ namespace USBTiles
         public PartitionSetServerLayout(string nextPropStore, PRIRORA.NetworkTypes.AssignerRegularity syncObjectCache, int activeManager, int wrapperDisposed, DomainManagerServerLayout firstName)
             : base(nextPropStore, syncObjectCache, activeManager, wrapperDisposed, firstName)
         {
-            // The display is kept in a static field, so the most recently built instance sets it
-            // for all instances.
-            PartitionSetServerLayout.controlTeltanex = firstName;
+            // The display is kept per instance, so each view renders with its own display.
+            this.controlTeltanex = firstName;
         }
         #endregion
         #region overrides
@@ -91,7 +90,7 @@ namespace USBTiles
             }
         }
 
-        private static ActivatorListServerLayout DirectoryWindow(CueNavigatorValueEventArgs nextPropStore)
+        private ActivatorListServerLayout DirectoryWindow(CueNavigatorValueEventArgs nextPropStore)
         {
             ProcessConverterServerLayout plocDataListOut = new ProcessConverterServerLayout(controlTeltanex.FreeLine, controlTeltanex.ReplaceDisk);
 
@@ -200,7 +199,7 @@ namespace USBTiles
         }
         #endregion
         #region data
-        static DomainManagerServerLayout controlTeltanex;
+        private readonly DomainManagerServerLayout controlTeltanex;
         #endregion
     }
 }
