@@ -13,7 +13,7 @@ namespace USBTiles
 	 [ExcludeFromCodeCoverage]
 	 internal class PathResolverPaneSite : DiskFactory
 	 {
-		private bool readyToCalibrate;
+		private bool readyToCalibrate = true;
 		private readonly ConnectionTokenPaneSite faderController;
 
 		#region Local helper methods
