@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PRIRORA.DisplayUtils;
 using PRIRORA.NetworkTypes;
 
@@ -24,6 +25,27 @@ namespace USBTiles
         private bool orderMenu;
         private OutputValidity outputValidity = OutputValidity.Invalid;
         private InputValidity inputValidity = InputValidity.Invalid;
+        private static readonly List<WeakReference> refreshTargets = new List<WeakReference>();
+
+        static PluginTableStubLoader()
+        {
+            ConditionTypeStubLoader.syncObjectInitialized += OnRefreshAll;
+        }
+
+        private static void OnRefreshAll(object sender, EventArgs e)
+        {
+            List<WeakReference> targets;
+            lock (refreshTargets)
+            {
+                refreshTargets.RemoveAll(r => !r.IsAlive);
+                targets = new List<WeakReference>(refreshTargets);
+            }
+            foreach (var r in targets)
+            {
+                var target = r.Target as PluginTableStubLoader;
+                if (target != null) target.OnRefresh(sender, e);
+            }
+        }
 
         public PluginTableStubLoader(DomainStreamStubLoader output,
                                  TreeNodeConverterStubLoader options = TreeNodeConverterStubLoader.urlList)
@@ -33,9 +55,13 @@ namespace USBTiles
             ledOutput = output;
             output.AssignerOutputHandler = this;
 
-            // The subscription to this static event is never removed, so the event keeps every
-            // instance alive.
-            ConditionTypeStubLoader.syncObjectInitialized += OnRefresh;
+            // Instances are held weakly for the static refresh event, so discarded loaders can be
+            // collected.
+            lock (refreshTargets)
+            {
+                refreshTargets.RemoveAll(r => !r.IsAlive);
+                refreshTargets.Add(new WeakReference(this));
+            }
         }
 
         private void OnRefresh(object sender, EventArgs e)
