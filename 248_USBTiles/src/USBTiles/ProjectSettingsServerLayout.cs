@@ -380,8 +380,10 @@ namespace USBTiles
               }
             }
             break;
-          // A third release or more clears the sequence and returns before the Deactivate below.
+          // A third release or more turns off any active output, clears the sequence and returns
+          // before the Deactivate below.
           default:
+            Deactivate();
             ResetState();
             return;
         }
