@@ -136,52 +136,55 @@ namespace USBTiles
         /// </summary>
         public override void PrintWindow(int nextPropStore)
         {
-            if (!this.queryID)
+            lock (this.encoderGate)
             {
-                this.lockInstance = this.activeWrapper;
-            }
-
-            if (!this.captionMap)
-            {
-                // Detents in the same direction build up; a reversal restarts the count from this
-                // step.
-                if ((this.pathCache <= 0 && nextPropStore < 0) || (this.pathCache >= 0 && nextPropStore > 0))
+                if (!this.queryID)
                 {
-                    this.pathCache += nextPropStore;
-                }
-                else
-                {
-                    this.pathCache = nextPropStore;
+                    this.lockInstance = this.activeWrapper;
                 }
 
-                int absCount = Math.Abs(this.pathCache);
-                if (absCount >= 3)
+                if (!this.captionMap)
                 {
-                    this.captionMap = true;
-                    // Only the surplus past three detents passes through. With a count of 2 and a
-                    // step of +2, the count reaches 4 and the step becomes 2 + (3 - 4) = 1.
-                    nextPropStore = nextPropStore + (this.pathCache < 0 ? absCount - 3 : 3 - absCount);
-                    this.pathCache = 0;
+                    // Detents in the same direction build up; a reversal restarts the count from this
+                    // step.
+                    if ((this.pathCache <= 0 && nextPropStore < 0) || (this.pathCache >= 0 && nextPropStore > 0))
+                    {
+                        this.pathCache += nextPropStore;
+                    }
+                    else
+                    {
+                        this.pathCache = nextPropStore;
+                    }
+
+                    int absCount = Math.Abs(this.pathCache);
+                    if (absCount >= 3)
+                    {
+                        this.captionMap = true;
+                        // Only the surplus past three detents passes through. With a count of 2 and a
+                        // step of +2, the count reaches 4 and the step becomes 2 + (3 - 4) = 1.
+                        nextPropStore = nextPropStore + (this.pathCache < 0 ? absCount - 3 : 3 - absCount);
+                        this.pathCache = 0;
+                    }
                 }
+
+                if (this.captionMap && nextPropStore != 0)
+                {
+                    // Fine mode moves at one eighth of the travel multiplier.
+                    double multiplier = this.messageHeader ? this.childCancel / 8 : this.childCancel;
+                    this.lockInstance += (double)nextPropStore * multiplier;
+
+                    // The position is clamped to 0..96, so turning past an end sends the end value
+                    // again instead of going further.
+                    if (this.lockInstance < 0) this.lockInstance = 0;
+                    else if (this.lockInstance > userDataCollection) this.lockInstance = userDataCollection;
+
+                    base.Send(new RealValueEventArgs(this.PublishMenuItem(this.lockInstance)));
+                }
+
+                // Every movement rearms the 500 ms idle timer and marks the encoder as turning, which
+                // stops the resync from the display.
+                this.SortDisk();
             }
-
-            if (this.captionMap && nextPropStore != 0)
-            {
-                // Fine mode moves at one eighth of the travel multiplier.
-                double multiplier = this.messageHeader ? this.childCancel / 8 : this.childCancel;
-                this.lockInstance += (double)nextPropStore * multiplier;
-
-                // The position is clamped to 0..96, so turning past an end sends the end value
-                // again instead of going further.
-                if (this.lockInstance < 0) this.lockInstance = 0;
-                else if (this.lockInstance > userDataCollection) this.lockInstance = userDataCollection;
-
-                base.Send(new RealValueEventArgs(this.PublishMenuItem(this.lockInstance)));
-            }
-
-            // Every movement rearms the 500 ms idle timer and marks the encoder as turning, which
-            // stops the resync from the display.
-            this.SortDisk();
         }
 
         public void FormatForm(bool nextPropStore)
@@ -275,24 +278,42 @@ namespace USBTiles
 
         private void SaveContext(object nextPropStore)
         {
-            this.IncreaseTeltanex();
+            lock (this.encoderGate)
+            {
+                // A movement that rearmed the timer after this callback was queued keeps the
+                // encoder engaged; the timer is armed again for the time that remains.
+                int elapsed = unchecked(Environment.TickCount - this.lastMoveTicks);
+                if (this.queryID && elapsed >= 0 && elapsed < filterCount)
+                {
+                    this.activePropStore.Change(filterCount - elapsed, Timeout.Infinite);
+                    return;
+                }
+
+                this.IncreaseTeltanex();
+            }
         }
 
         private void SortDisk()
         {
+            this.lastMoveTicks = Environment.TickCount;
             this.activePropStore.Change(filterCount, Timeout.Infinite);
             this.queryID = true;
         }
 
         private void IncreaseTeltanex()
         {
-            this.captionMap = false;
-            this.queryID = false;
-            this.activePropStore.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (this.encoderGate)
+            {
+                this.captionMap = false;
+                this.queryID = false;
+                this.pathCache = 0;
+                this.activePropStore.Change(Timeout.Infinite, Timeout.Infinite);
+            }
         }
         #endregion
 
         #region data
+        private readonly object encoderGate = new object();
         private double valuesMap;
 
         private double lockInstance;
@@ -301,6 +322,7 @@ namespace USBTiles
         private System.Threading.Timer activePropStore;
 
         private bool queryID;
+        private int lastMoveTicks;
         private int pathCache;
         private bool captionMap;
         private bool currentCategory;
