@@ -215,6 +215,8 @@ namespace USBTiles
         /// <param name="state">Greater than zero when pressed</param>
         void XmlFileEventArgsAspectToken.SearchTeltanex(Int32 state)
         {
+            lock (this.syncRoot)
+            {
             // A gesture starts only at pressCount 0, so a press during an unfinished gesture sends
             // no second start event.
             if (state > 0)
@@ -357,8 +359,10 @@ namespace USBTiles
                     }
 
                     break;
-                // A release after a fourth press resets without sending an end event.
+                // A third or later release ends the pressed control, if any, and resets the
+                // gesture.
                 default:
+                    this.Release();
                     this.ResetGesture();
                     return;
             }
@@ -366,6 +370,7 @@ namespace USBTiles
             // Release does nothing when no control is active, so releases ahead of a timer
             // decision send no end event.
             this.Release();
+            }
         }
 
         /// <summary>Test whether the state of a control is shown on the tile</summary>
@@ -450,6 +455,8 @@ namespace USBTiles
         /// <param name="state">Timer state</param>
         private void OnDoubleTapHoldTimer(object state)
         {
+            lock (this.syncRoot)
+            {
             switch (this.pressCount)
             {
                 case 1:
@@ -487,12 +494,15 @@ namespace USBTiles
             }
 
             this.holdTimer.Stop();
+            }
         }
 
         /// <summary>Called when no second tap came in time</summary>
         /// <param name="state">Timer state</param>
         private void OnDoubleTapTimer(object state)
         {
+            lock (this.syncRoot)
+            {
             // With triple tap on, the triple tap timer decides instead; with hold on, the plain
             // press waits for the first release so a hold is not cut short.
             if (!this.gestures.HasFlag(MenuItemSerializerAspectToken.uriHandle) && this.pressCount == 1 && (!this.gestures.HasFlag(MenuItemSerializerAspectToken.activeFont) || this.releaseCount == 1))
@@ -506,12 +516,15 @@ namespace USBTiles
             }
 
             this.doubleTapTimer.Stop();
+            }
         }
 
         /// <summary>Called when no third tap came in time</summary>
         /// <param name="state">Timer state</param>
         private void OnTripleTapTimer(object state)
         {
+            lock (this.syncRoot)
+            {
             switch (this.pressCount)
             {
                 case 1:
@@ -555,6 +568,7 @@ namespace USBTiles
             }
 
             this.tripleTapTimer.Stop();
+            }
         }
 
         /// <summary>Tells a control that a gesture has begun</summary>
@@ -617,11 +631,11 @@ namespace USBTiles
         /// <summary>Abandons the current gesture</summary>
         private void ResetGesture()
         {
-            this.pressCount = 0;
-            this.releaseCount = 0;
-            // The counters are set outside the lock; only activeControl is guarded.
+            // The counters and activeControl are reset together under the lock.
             lock (this.syncRoot)
             {
+                this.pressCount = 0;
+                this.releaseCount = 0;
                 this.activeControl = null;
             }
 
