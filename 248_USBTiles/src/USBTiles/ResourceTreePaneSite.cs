@@ -186,6 +186,11 @@ namespace USBTiles
 				{
 					return latest;
 				}
+
+				if (latest != null)
+				{
+					DriveListPaneSite.ClearTextFile(latest);
+				}
 			}
 			while (DateTime.UtcNow < responseEnd);
 
@@ -261,6 +266,11 @@ namespace USBTiles
 		public static bool SplitImage(BitmapLayoutPaneSite childHandler)
 		{
 			var tileId = UncheckDisk(childHandler, 5);
+
+			if (tileId != null)
+			{
+				DriveListPaneSite.ClearTextFile(tileId);
+			}
 
 			// We don't care about the TileId result,
 			// just that we found the enumeration tile.
@@ -574,8 +584,8 @@ namespace USBTiles
 				data = childHandler.EditConfig();
 
 				// An id outside a list is ignored, so the number of entries created at
-				// construction limits which ids are stored. Ids are bytes, so they are never
-				// negative.
+				// construction limits which ids are stored. Ids are read unsigned, so they are
+				// never negative.
 				if (tileId < activeCancel.Count)
 				{
 					// Get swV and hwV
@@ -1673,15 +1683,20 @@ namespace USBTiles
 				// reboot still goes ahead without a result being logged.
 				var batchStart = DateTime.UtcNow.AddSeconds(60);
 
-				DriveListPaneSite receive;
+				DriveListPaneSite receive = null;
 
 				do
 				{
+					if (receive != null)
+					{
+						DriveListPaneSite.ClearTextFile(receive);
+					}
+
 					receive = sourceSite.RebuildMethod(1);
 
 					// When the loop times out, receive can still hold the last unrelated packet,
 					// which the default case below then reports as unverified. Non-matching
-					// packets met on earlier passes are never released through ClearTextFile.
+					// packets met on earlier passes are released through ClearTextFile.
 					if (receive != null && ackFromTile.Contains(receive.ExtractFunction))
 					{
 						break;
