@@ -127,7 +127,7 @@ namespace USBTiles
         /// <summary>
         /// The legend of the assigned control.
         /// </summary>
-        private string legend;
+        private string legend = string.Empty;
 
         /// <summary>
         /// Value indicating whether flip-to-fader is active.
