@@ -148,7 +148,7 @@ namespace USBTiles
                                                        RegistrySiteAspectToken.pathCache, 0.25, false, null);
                 @lock = prepareEventArgs.TravelMin;
 
-                if (parentName != null)
+                if (parentName != null && e.InputValid != InputValidity.FirmwareUpgradeRequired)
                 {
                     foreach (DatabaseEditorAspectToken faderLCD in parentName)
                     {
@@ -167,7 +167,7 @@ namespace USBTiles
             {
                 queryList.CheckForm(0);
 
-                if (parentName != null)
+                if (parentName != null && prepareEventArgs == null)
                 {
                     foreach (DatabaseEditorAspectToken faderLCD in parentName)
                     {
