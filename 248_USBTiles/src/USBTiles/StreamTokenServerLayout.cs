@@ -48,11 +48,14 @@ namespace USBTiles
     public void SelectNetwork( DomainServerLayout nextPropStore )
     {
       // Duplicates are ignored so a tile is not updated twice per tick.
-      if (previousUserDataAndsyncObjectCache.Contains( nextPropStore ))
-        return;
-      // A newly added tile takes the current mode at once.
-      nextPropStore.DeletePackage = EditPlugin;
-      previousUserDataAndsyncObjectCache.Add( nextPropStore );
+      lock (previousUserDataAndsyncObjectCache)
+      {
+        if (previousUserDataAndsyncObjectCache.Contains( nextPropStore ))
+          return;
+        // A newly added tile takes the current mode at once.
+        nextPropStore.DeletePackage = EditPlugin;
+        previousUserDataAndsyncObjectCache.Add( nextPropStore );
+      }
     }
     private void HideEmulator(object nextPropStore, ValueEventArgs syncObjectCache)
     {
@@ -110,7 +113,10 @@ namespace USBTiles
     {
       // Sends the current colour first and then advances, so the order is Red, DarkOrange,
       // YellowGreen, then Red again.
-      foreach (var dimmableControl in previousUserDataAndsyncObjectCache)
+      List<DomainServerLayout> tiles;
+      lock (previousUserDataAndsyncObjectCache)
+        tiles = new List<DomainServerLayout>( previousUserDataAndsyncObjectCache );
+      foreach (var dimmableControl in tiles)
       {
         dimmableControl.ReduceConnection( addressHeaderAndsyncObjectCache );
       }
