@@ -39,6 +39,7 @@ namespace USBTiles
 
     private HibernationState m_HibernationState;
     private bool m_Enable;
+    private readonly object m_stateLock = new object();
 
     private readonly Timer m_ActivityTimer;
     /// <summary>
@@ -69,25 +70,28 @@ namespace USBTiles
     /// </summary>
     public void ChangeActivityTimerState(bool enable)
     {
-      if (enable == m_Enable)
+      lock (m_stateLock)
       {
-        return;
-      }
-      m_Enable = enable;
-      if (enable)
-      {
-        TileInput.ResetInactivityCount();
-        m_ActivityTimer.Change(m_cycleTimeMs, m_cycleTimeMs);
-      }
-      else
-      {
-        // Period -1 stops the timer; a callback already running still returns early because
-        // m_Enable is false.
-        m_ActivityTimer.Change(-1, -1);
-        if (m_HibernationState != HibernationState.None)
+        if (enable == m_Enable)
         {
-          m_HibernationState = HibernationState.None;
-          SetCurrentHibernationValues();
+          return;
+        }
+        m_Enable = enable;
+        if (enable)
+        {
+          TileInput.ResetInactivityCount();
+          m_ActivityTimer.Change(m_cycleTimeMs, m_cycleTimeMs);
+        }
+        else
+        {
+          // Period -1 stops the timer; a callback already running still returns early because
+          // m_Enable is false.
+          m_ActivityTimer.Change(-1, -1);
+          if (m_HibernationState != HibernationState.None)
+          {
+            m_HibernationState = HibernationState.None;
+            SetCurrentHibernationValues();
+          }
         }
       }
     }
@@ -97,23 +101,26 @@ namespace USBTiles
       try
       {
         ThreadManager.AddAndSetDebugName("ActivityTimerCallback");
-        if (!m_Enable)
+        lock (m_stateLock)
         {
-          return;
-        }
-        int inactivityCount = TileInput.IncremementInactivityCount();
-        // Each tick adds one count, so 600 counts give 600*500/1000 = 300 s, the partial
-        // threshold; 3600 counts reach the full 1800 s.
-        double timeSinceLastActivityS = inactivityCount*(double)m_cycleTimeMs/1000;
+          if (!m_Enable)
+          {
+            return;
+          }
+          int inactivityCount = TileInput.IncremementInactivityCount();
+          // Each tick adds one count, so 600 counts give 600*500/1000 = 300 s, the partial
+          // threshold; 3600 counts reach the full 1800 s.
+          double timeSinceLastActivityS = inactivityCount*(double)m_cycleTimeMs/1000;
 
-        var newHibernationState = timeSinceLastActivityS < m_partialTimeoutS ? HibernationState.None : timeSinceLastActivityS < m_fullTimeoutS ? HibernationState.Partial : HibernationState.Full;
+          var newHibernationState = timeSinceLastActivityS < m_partialTimeoutS ? HibernationState.None : timeSinceLastActivityS < m_fullTimeoutS ? HibernationState.Partial : HibernationState.Full;
 
-        // Components are only told on a state change, not every tick.
-        if (m_HibernationState != newHibernationState)
-        {
-          SeverityTraces.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newHibernationState);
-          m_HibernationState = newHibernationState;
-          SetCurrentHibernationValues();
+          // Components are only told on a state change, not every tick.
+          if (m_HibernationState != newHibernationState)
+          {
+            SeverityTraces.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newHibernationState);
+            m_HibernationState = newHibernationState;
+            SetCurrentHibernationValues();
+          }
         }
       }
       catch (Exception ex)
