@@ -100,9 +100,13 @@ namespace USBTiles
         {
             lock (pathCache)
             {
-                // The equality check in the setter returns before sending, so this assignment
-                // resends nothing.
-                this.CleanStub = this.transportOn;
+                // The current state is sent directly, because the equality check in the setter
+                // would return before sending.
+                EmulatorOptionsAspectToken command = EmulatorOptionsAspectToken.ReplaceDeployment((byte)29);
+                command.GenerateReference((byte)uriHandle);
+                command.DeployAspect(transportOn);
+                command.CloseEmulator();
+                sessionCache.SearchConfig(this.EnableControl(29), command, false);
             }
         }
         #endregion USB refresh
