@@ -58,6 +58,10 @@ namespace USBTiles
 
 		private bool variableMap;
 
+		private readonly object tickLock = new object();
+
+		private int lastTickTime;
+
 		private readonly OptionsTableAspectToken windowHandle;
 
 		private readonly OptionsTableAspectToken containerSet;
@@ -179,6 +183,8 @@ namespace USBTiles
 			
 		public override void SearchTeltanex( int queryID )
 		{
+			lock ( tickLock )
+			{
 			// Outside the timeout window the position restarts from the last displayed real value.
 			if ( !idInstance )
 			{
@@ -236,6 +242,7 @@ namespace USBTiles
 
 			// Runs on every tick, even filtered ones, so the timeout window restarts on each tick.
 			SortDatabase();
+			}
 		} // SearchTeltanex
 
 		public override void Display( ValueEventArgs e )
@@ -300,7 +307,19 @@ namespace USBTiles
 
 		private void ListProject( object queryID )
 		{
-			AllocateLine();
+			lock ( tickLock )
+			{
+				// A tick that rearmed the timer after this callback was queued keeps its window;
+				// the timer is armed again for the time that remains.
+				int elapsed = unchecked( System.Environment.TickCount - lastTickTime );
+				if ( idInstance && ( elapsed >= 0 ) && ( elapsed < parentKeywords ) )
+				{
+					pathHandle.Change( parentKeywords - elapsed, (int)Timeout.Infinite );
+					return;
+				}
+
+				AllocateLine();
+			}
 		} // ListProject
 
 		/// <summary>
@@ -309,6 +328,7 @@ namespace USBTiles
 		private void SortDatabase()
 		{
 			// Ensure that we are showing new position
+			lastTickTime = System.Environment.TickCount;
 			pathHandle.Change( parentKeywords, (int)Timeout.Infinite );
 			idInstance = true;
 		} // SortDatabase
@@ -318,12 +338,15 @@ namespace USBTiles
 		/// </summary>
 		private void AllocateLine()
 		{
-			// Do NOT show new position
-			variableMap   = false;
+			lock ( tickLock )
+			{
+				// Do NOT show new position
+				variableMap   = false;
 
-			// Update display immediately
-			idInstance = false;
-			pathHandle.Change( (int)Timeout.Infinite, (int)Timeout.Infinite );
+				// Update display immediately
+				idInstance = false;
+				pathHandle.Change( (int)Timeout.Infinite, (int)Timeout.Infinite );
+			}
 		} // AllocateLine
 		
 		#endregion Private Methods
