@@ -50,6 +50,8 @@ namespace USBTiles
         private static readonly LedValueEventArgs previousReason = LedValueEventArgs.On;
         private RealPrepareEventArgs messageLength;
         private RealValueEventArgs propStoreDisposed;
+        private readonly object timerLock = new object();
+        private int lastRestartTicks;
         private readonly PluginTableStubLoader colorID;
         private ILaw managerSet;
         private bool colorCollection;
@@ -148,58 +150,61 @@ namespace USBTiles
         /// <param name="urlList">Amount to increment</param>
         public override void HideImage(int urlList)
         {
-            //  Allows tracking of last know state even after it has stopped moving
-            if (!handlerID)
+            lock (timerLock)
             {
-                // While idle, the position is resynced to the last displayed value so movement
-                // starts from where the function actually is.
-                nodeCount = containerToken;
-            }
-            if (!lineHandle)
-            {
-                // Zero counts as either direction, so the first step after a reset always
-                // accumulates.
-                if (timerInstance <= 0 && urlList < 0 || timerInstance >= 0 && urlList > 0)
-                {   //  Same direction - accumulate
-                    timerInstance += urlList;
-                }
-                else
-                {   //  New direction
-                    timerInstance = urlList;
-                }
-                var steps = Math.Abs(timerInstance);
-                if (steps >= nodeToken)
+                //  Allows tracking of last know state even after it has stopped moving
+                if (!handlerID)
                 {
-                    lineHandle = true;
-                    // Only the excess beyond the threshold moves the value: with an accumulated +4
-                    // the step becomes 4 - 3 + ... i.e. the step is reduced by the threshold, so
-                    // motion starts smoothly.
-                    urlList += timerInstance < 0 ? steps - nodeToken : nodeToken - steps;
-                    timerInstance = 0;
+                    // While idle, the position is resynced to the last displayed value so movement
+                    // starts from where the function actually is.
+                    nodeCount = containerToken;
                 }
-            }
-            if (lineHandle && urlList != 0)
-            {
-                // In fine mode each step is an eighth of the travel multiplier, e.g. a multiplier
-                // of 2 gives 0.25 per step.
-                var cardAvailable = colorCollection ? variableInitialized / propStoreInstance : variableInitialized;
+                if (!lineHandle)
+                {
+                    // Zero counts as either direction, so the first step after a reset always
+                    // accumulates.
+                    if (timerInstance <= 0 && urlList < 0 || timerInstance >= 0 && urlList > 0)
+                    {   //  Same direction - accumulate
+                        timerInstance += urlList;
+                    }
+                    else
+                    {   //  New direction
+                        timerInstance = urlList;
+                    }
+                    var steps = Math.Abs(timerInstance);
+                    if (steps >= nodeToken)
+                    {
+                        lineHandle = true;
+                        // Only the excess beyond the threshold moves the value: with an accumulated +4
+                        // the step becomes 4 - 3 + ... i.e. the step is reduced by the threshold, so
+                        // motion starts smoothly.
+                        urlList = timerInstance < 0 ? nodeToken - steps : steps - nodeToken;
+                        timerInstance = 0;
+                    }
+                }
+                if (lineHandle && urlList != 0)
+                {
+                    // In fine mode each step is an eighth of the travel multiplier, e.g. a multiplier
+                    // of 2 gives 0.25 per step.
+                    var cardAvailable = colorCollection ? variableInitialized / propStoreInstance : variableInitialized;
 
-                //  Update fader position
-                nodeCount += urlList * cardAvailable;
-                // Clamped to the 0 to 96 control range before conversion back to a function value.
-                if (nodeCount < propStoreAvailable)
-                {
-                    nodeCount = propStoreAvailable;
-                }
-                else if (nodeCount > versionLength)
-                {
-                    nodeCount = versionLength;
-                }
+                    //  Update fader position
+                    nodeCount += urlList * cardAvailable;
+                    // Clamped to the 0 to 96 control range before conversion back to a function value.
+                    if (nodeCount < propStoreAvailable)
+                    {
+                        nodeCount = propStoreAvailable;
+                    }
+                    else if (nodeCount > versionLength)
+                    {
+                        nodeCount = versionLength;
+                    }
 
-                Send(new RealValueEventArgs(QuoteDatabase(nodeCount)));
+                    Send(new RealValueEventArgs(QuoteDatabase(nodeCount)));
+                }
+                // Any step, even one below the threshold, restarts the idle timeout.
+                ToggleStore();
             }
-            // Any step, even one below the threshold, restarts the idle timeout.
-            ToggleStore();
         }
 
         public void GenerateActivity(bool urlList)
@@ -298,7 +303,16 @@ namespace USBTiles
         /// </summary>
         private void NavigateTeltanex(object urlList)
         {
-            DetachSelection();
+            lock (timerLock)
+            {
+                var elapsed = unchecked(Environment.TickCount - lastRestartTicks);
+                if (handlerID && elapsed >= 0 && elapsed < childFilter)
+                {
+                    currentKeywords.Change(childFilter - elapsed, -1);
+                    return;
+                }
+                DetachSelection();
+            }
         }
 
         /// <summary>
@@ -307,15 +321,22 @@ namespace USBTiles
         private void ToggleStore()
         {
             // One-shot: fires once after the idle time and does not repeat.
-            currentKeywords.Change(childFilter, -1);
-            handlerID = true;
+            lock (timerLock)
+            {
+                lastRestartTicks = Environment.TickCount;
+                currentKeywords.Change(childFilter, -1);
+                handlerID = true;
+            }
         }
 
         private void DetachSelection()
         {
-            lineHandle = false;
-            handlerID = false;
-            currentKeywords.Change(-1, -1);
+            lock (timerLock)
+            {
+                lineHandle = false;
+                handlerID = false;
+                currentKeywords.Change(-1, -1);
+            }
         }
     }
 }
