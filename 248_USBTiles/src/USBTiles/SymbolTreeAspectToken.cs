@@ -152,9 +152,9 @@ namespace USBTiles {
         return;
       }
 
-      // Unlike the other handlers, this one does not redraw, so the Follow/Detail text appears
-      // only on the next refresh triggered elsewhere.
+      // Like the other handlers, this one redraws so the Follow/Detail text appears at once.
       this.keywordsLength = e1.LedStatus == LedStatus.Latched;
+      this.RemoveDomain();
     }
 
     /// <summary>See base class docs.</summary>
@@ -243,7 +243,7 @@ namespace USBTiles {
       var stringListArgs = queryID as StringListValueEventArgs;
 
       if (stringListArgs != null) {
-        this.nameAvailable[0] = this.DeleteToolbar(new System.Collections.Generic.List<string>(stringListArgs.StringListValue), 0, 8, nodeID, 8, DialogInfoAspectToken.CommandAspectToken.sessionCache, true);
+        this.nameAvailable[0] = stringListArgs.StringListValue == null ? null : this.DeleteToolbar(new System.Collections.Generic.List<string>(stringListArgs.StringListValue), 0, 8, nodeID, 8, DialogInfoAspectToken.CommandAspectToken.sessionCache, true);
       } else {
         var txtValueEvent = queryID as TextValueEventArgs;
 
