@@ -3,6 +3,7 @@ namespace USBTiles
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Security.Cryptography;
@@ -147,7 +148,7 @@ namespace USBTiles
 
             RegistryContextAspectToken response;
             // Replies are polled for up to 3 seconds. Replies whose code differs from the request
-            // code are skipped and are not released here.
+            // code are skipped and released here.
             DateTime deadline = DateTime.UtcNow.AddSeconds(3);
             do
             {
@@ -155,6 +156,11 @@ namespace USBTiles
                 if (response != null && response.CloneMenu == activeFont)
                 {
                     return response;
+                }
+
+                if (response != null)
+                {
+                    RegistryContextAspectToken.UncheckEmulator(response);
                 }
             }
             while (DateTime.UtcNow < deadline);
@@ -200,9 +206,9 @@ namespace USBTiles
             uint version = 0;
             try
             {
-                var number = Convert.ToDouble(text);
+                var number = Convert.ToDouble(text, CultureInfo.InvariantCulture);
                 // The version text is parsed as a decimal and scaled by 1000, so "1.25" becomes
-                // 1250. Conversion uses the current culture, and unparsable text gives 0.
+                // 1250. Conversion uses the invariant culture, and unparsable text gives 0.
                 version = (uint)(number * 1000);
             }
             catch (Exception ex)
@@ -240,9 +246,15 @@ namespace USBTiles
         public static bool ConnectTreeNode(TemplateHelperAspectToken queryID)
         {
             RegistryContextAspectToken response = CloneAddin(queryID, 5);
-            // The reply to the exit command is not released here; only its presence counts as
+            // The reply to the exit command is released here; only its presence counts as
             // success.
-            return response != null;
+            if (response == null)
+            {
+                return false;
+            }
+
+            RegistryContextAspectToken.UncheckEmulator(response);
+            return true;
         }
 
         #endregion Connection
@@ -1822,13 +1834,18 @@ namespace USBTiles
 
                 // Get firmware update success/failure indication.
                 List<byte> doneCodes = new List<byte>(new[] { (byte)0x0E, (byte)0x0D, (byte)0x04 });
-                RegistryContextAspectToken response;
-                // The wait is polled for up to 60 seconds. Replies with other codes are not
-                // released inside the loop, and when time runs out the last reply, which may not
+                RegistryContextAspectToken response = null;
+                // The wait is polled for up to 60 seconds. Replies with other codes are released
+                // when the next poll starts, and when time runs out the last reply, which may not
                 // be a done code, reaches the default branch below.
                 DateTime deadline = DateTime.UtcNow.AddSeconds(60d);
                 do
                 {
+                    if (response != null)
+                    {
+                        RegistryContextAspectToken.UncheckEmulator(response);
+                    }
+
                     response = connection.ToggleMethod(1);
                     if (response != null && doneCodes.Contains(response.CloneMenu))
                     {
@@ -1934,7 +1951,7 @@ namespace USBTiles
             uint version = 0;
             try
             {
-                var number = Convert.ToDouble(versionText);
+                var number = Convert.ToDouble(versionText, CultureInfo.InvariantCulture);
                 // This uses the same scaling as SelectDirectory, so the required version and the
                 // tile version can be compared directly: "2.1" gives 2100.
                 version = (uint)(number * 1000);
