@@ -651,7 +651,7 @@ namespace USBTiles {
                 for (int y = 0; y < data.Height; y++) {
                     // Weighted brightness of the channel bytes. Values below 127 count as dark and
                     // light an LED.
-                    var grayscaleColor = (byte)(data.BitmapData[pixelIndex + 1] * 0.3 + data.BitmapData[pixelIndex + 2] * 0.59 + data.BitmapData[pixelIndex + 3] * 0.11);
+                    var grayscaleColor = (byte)(data.BitmapData[pixelIndex + 2] * 0.3 + data.BitmapData[pixelIndex + 1] * 0.59 + data.BitmapData[pixelIndex] * 0.11);
                     if (grayscaleColor < 127) patternByte |= bitOfInterest;
 
                     // Pixels in a final group shorter than eight rows are never stored.
