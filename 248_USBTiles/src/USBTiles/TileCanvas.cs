@@ -216,6 +216,7 @@ namespace USBTiles
         public bool DrawTextWithSuffix(string text, int suffixLength, int left, int top, int width, int height, DialogInfoAspectToken.CommandAspectToken fonts = DialogInfoAspectToken.CommandAspectToken.sessionCache, bool uppercase = true)
         {
 			int textWidth, textHeight;
+            if (uppercase) text = text?.ToUpper();
             DialogInfoAspectToken.UncheckRegistry(text, fonts, out textWidth, out textHeight);
             string mainText;
             int mainWidth;
@@ -242,10 +243,10 @@ namespace USBTiles
                 mainWidth = width - textWidth;
                 mainText = text.Substring(0, suffixStart);
                 alignment = StringAlignment.Near;
-                allDrawn = DrawText(suffix, mainWidth, top, textWidth, height, fonts, false);
+                allDrawn = DrawText(suffix, left + mainWidth, top, textWidth, height, fonts, uppercase);
             }
             // Both parts must be drawn completely for true to be returned.
-            allDrawn &= DrawText(mainText, 0, top, mainWidth, height, fonts, false, alignment);
+            allDrawn &= DrawText(mainText, left, top, mainWidth, height, fonts, uppercase, alignment);
 			return allDrawn;
         }
         /// <param name="text">Text to draw</param>
@@ -564,15 +565,15 @@ namespace USBTiles
 	                int bitCount = 0;
 	                byte pixelMask = 1;
 	                byte pixelBits = 0;
-	                // Four bytes per pixel in BGRA order, so offsets 1, 2 and 3 read green, red
-	                // and alpha rather than red, green and blue.
+	                // Four bytes per pixel in BGRA order, so offsets 2, 1 and 0 read red, green
+	                // and blue.
 	                int indexPixel = column*4;
 	                int bufferIndex = column;
 	                for (int row = 0; row < bitmap.Height; row++)
 	                {
 	                    // Pixels with a weighted brightness below 127 become set bits, so dark
 	                    // pixels are lit on the display.
-	                    int brightness = (int)(copyBits[indexPixel + 1]*0.3 + copyBits[indexPixel + 2]*0.59 + copyBits[indexPixel + 3]*0.11);
+	                    int brightness = (int)(copyBits[indexPixel + 2]*0.3 + copyBits[indexPixel + 1]*0.59 + copyBits[indexPixel]*0.11);
 	                    if (brightness < 127) pixelBits |= pixelMask;
 	                    if (++bitCount == BitsPerByte)
 	                    {
