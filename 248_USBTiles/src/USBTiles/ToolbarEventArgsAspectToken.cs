@@ -11,7 +11,7 @@ namespace USBTiles
 	{
 		private readonly BuilderSettingsAspectToken firstNames;
 
-		private bool urlHandle;
+		private bool urlHandle = true;
 
 		public ToolbarEventArgsAspectToken( string queryID, AssignerRegularity activeFont, int sessionCache, int uriHandle, BuilderSettingsAspectToken pathCache )
 			: base( BoolValueEventArgs.False )
@@ -32,7 +32,7 @@ namespace USBTiles
 		protected override void UpdateHardware()
 		{
 			// The flag guards against a second calibration run starting before the first one
-			// finishes; it starts false, so the first call does nothing until something sets it.
+			// finishes; it starts true, so the first call runs, and is set again when the run ends.
 			if ( urlHandle )
 			{
 				urlHandle = false;
@@ -47,8 +47,6 @@ namespace USBTiles
 				CommandTableAspectToken.UncheckRegistry( "CalibrateFadersSwitchFunction" );
 				firstNames.SaveAspect();
 				firstNames.DetachProject();
-				// Set again only on success; after an exception further calls are ignored.
-				urlHandle = true;
 			}
 			catch ( Exception exception )
 			{
@@ -58,6 +56,7 @@ namespace USBTiles
 			{
 				// Always runs, so the device is shown again even if calibration fails.
 				CommandTableAspectToken.ShowDevice();
+				urlHandle = true;
 			}
 		} // ClearCommand
 
