@@ -177,6 +177,7 @@ namespace USBTiles
                         imageGraphics.FillRectangle(NetworkListPaneSite.previousUserData, x, y, 1, 1);
                 }
             }
+            imageGraphics.Dispose();
         }
 
         public int OrderDisk
@@ -222,7 +223,9 @@ namespace USBTiles
             ia.SetColorMatrix(cm);
             imgGraphics.DrawImage(sessionPosition, new Rectangle(0, 0, idInstance, userDataAvailable), 0, 0, sessionPosition.Width, sessionPosition.Height, GraphicsUnit.Pixel, ia);
             imgGraphics.Dispose();
+            ia.Dispose();
 
+            sessionPosition.Dispose();
             sessionPosition = invertedImage;
             childHandler = !DisconnectServer;
         }
@@ -295,7 +298,7 @@ namespace USBTiles
 
         public override void Display(ValueEventArgs e)
         {
-            var intargs = (IntValueEventArgs)e;
+            var intargs = e as IntValueEventArgs;
             if (intargs == null)
                 return;
 
