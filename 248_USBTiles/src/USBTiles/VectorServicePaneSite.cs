@@ -257,6 +257,10 @@ namespace USBTiles
             if (this.sendThrottleTimer != null)
             {
                 this.changePending = false;
+                if (this.faderValueDisplays != null && this.currentValue != null)
+                {
+                    this.faderValuesUpdate.Set();
+                }
             }
         }
 
