@@ -107,9 +107,12 @@ namespace USBTiles
                     {
                         // A motor switches off between 500 and about 600 ms after it was last
                         // enabled, depending on where the timer tick falls.
-                        if (fader.motorEnabled && Stopwatch.GetTimestamp() - fader.motorEnabledTimestamp > motorTimeoutTicks)
+                        lock (fader.userDataID)
                         {
-                            fader.CloseNetwork = false;
+                            if (fader.motorEnabled && Stopwatch.GetTimestamp() - fader.motorEnabledTimestamp > motorTimeoutTicks)
+                            {
+                                fader.CloseNetwork = false;
+                            }
                         }
                     }
                 }
