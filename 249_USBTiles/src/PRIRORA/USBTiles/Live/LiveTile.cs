@@ -11,6 +11,7 @@ using PRIRORA.TempestSerialProtocol;
 using PRIRORA.UtilsLib;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using USBTiles.Live;
 using USBTiles.Live.TileIO.Displays;
@@ -306,9 +307,9 @@ namespace PRIRORA.USBTiles.Live
 
             try
             {
-                // A version string like "1.25" becomes 1250; parsing uses the current culture, and
+                // A version string like "1.25" becomes 1250; parsing uses the invariant culture, and
                 // any failure is logged and gives null.
-                var versionNumber = (uint) (Convert.ToDouble(versionString) * 1000.0);
+                var versionNumber = (uint) (Convert.ToDouble(versionString, CultureInfo.InvariantCulture) * 1000.0);
                 moduleVersions.Add(0, versionNumber);
             }
             catch (Exception ex)
@@ -657,7 +658,7 @@ namespace PRIRORA.USBTiles.Live
         {
             try
             {
-                return (uint) (Convert.ToDouble(versionString) * 1000.0);
+                return (uint) (Convert.ToDouble(versionString, CultureInfo.InvariantCulture) * 1000.0);
             }
             catch (Exception ex)
             {
