@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -347,7 +348,7 @@ namespace USBTiles.Live
             {
                 // The version text is read as a decimal number and scaled by 1000, so "1.25"
                 // becomes 1250; an unparseable string is logged and gives 0.
-                return (uint)(Convert.ToDouble(verResult) * 1000);
+                return (uint)(Convert.ToDouble(verResult, CultureInfo.InvariantCulture) * 1000);
             }
             catch (Exception ex)
             {
@@ -725,7 +726,7 @@ namespace USBTiles.Live
             try
             {
                 // Same scaling as CleanView: "2.1" becomes 2100, and any parse failure returns 0.
-                return (uint)(Convert.ToDouble(nextPropStore) * 1000);
+                return (uint)(Convert.ToDouble(nextPropStore, CultureInfo.InvariantCulture) * 1000);
             }
             catch (Exception ex)
             {
