@@ -59,9 +59,9 @@ namespace USBTiles.Live
 			// Menu
 			for (int index = 0; index < keywordsID; index++)
 			{
-				// Strip n reads switch entry n * 8 and lamp entry n * 8 + 1. Each later function
-				// shifts both by one, so input and lamp positions stay one apart up to Mute at 6
-				// and 7.
+				// Strip n reads switch entry n * 8 and lamp entry n * 8. Each later function
+				// starts its lamp one ahead of its switch, so input and lamp positions stay one
+				// apart from BottomLeft (1 and 2) up to Mute at 6 and 7.
 				new ProjectSettingsServerLayout(this, "ChanTile.Strip.TopLeftFPSwitch", AssignerRegularity.Strip, index + driveCollection, 0, containerCollection[containerIndex], outputSet[outputIndex]);
 				this.FormatDevice(new ActivityResolverServerLayout("ChanTile.Strip.TopLeftFPSwitch.Label", AssignerRegularity.Strip, index + driveCollection, 0, trackbarWrapperMapper, ActivityResolverServerLayout.AssistantHelperServerLayout.TopLeft));
 				containerIndex += previousKeywords;
