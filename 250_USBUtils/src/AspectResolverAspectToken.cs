@@ -177,6 +177,7 @@ namespace USBUtils {
 				} catch (Exception ex) {
 					sessionCache.TraceEvent(TraceEventType.Error, 0, "Send: Exception: " + ex.Message);
 					if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
+					return false;
 				}
 			}
 
@@ -215,6 +216,7 @@ namespace USBUtils {
 					}
 				} catch (Exception ex) {
 					sessionCache.TraceEvent(TraceEventType.Error, 0, "Flush: Exception: " + ex.Message);
+					return false;
 				}
 			}
 
@@ -245,7 +247,7 @@ namespace USBUtils {
 						return false;
 					}
 
-					if (num2 == 0) {
+					if (num2 < queryID) {
 						num = 0;
 						bool flag;
 						do {
@@ -282,7 +284,7 @@ namespace USBUtils {
 					fT_STATUS = FTDI.FT_STATUS.FT_OTHER_ERROR;
 					lock (reasonEnabled) {
 						if (queryLength is null) return false;
-						fT_STATUS = queryLength.Read(array, activeFont, ref num);
+						fT_STATUS = queryLength.Read(array, activeFont - num2, ref num);
 					}
 
 					if (fT_STATUS != 0) {
