@@ -153,9 +153,8 @@ namespace PRIRORA.ViewModel
                 busRouteAvailability = busFeedSourceRegularities.ToDictionary(regularity => regularity, regularity => canBusRoute(regularity));
                 OnBusFeedCopySourceRegularitiesChanged();
 
-                // True whenever the dictionary has any entry, including ones mapped to false; it
-                // tests that candidates exist, not that one routes.
-                BusFeedCopyIsAvailable = busRouteAvailability.Values.Any();
+                // True only when at least one candidate route is allowed for the source's kind.
+                BusFeedCopyIsAvailable = busRouteAvailability.Values.Any(canRoute => canRoute);
             }
         }
 
