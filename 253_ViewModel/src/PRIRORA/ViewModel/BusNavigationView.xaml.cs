@@ -363,16 +363,21 @@ namespace PRIRORA.ViewModel
       if (intArgs != null)
       {
         bool isDry;
-        // currentIndex and ContainsSelectedPage are written on the event thread. Only
-        // UpdateSelection, marshalled to the UI thread, reads them for display.
-        IndexToBusAndBusType(intArgs.IntValue, out currentIndex, out isDry);
+        int busPageIndex;
+        // currentIndex and ContainsSelectedPage are written on the UI thread together with
+        // UpdateSelection, which reads them for display.
+        IndexToBusAndBusType(intArgs.IntValue, out busPageIndex, out isDry);
 
-        // Exactly one set is flagged, so UpdateCurrentNavigationPage's FirstOrDefault finds the
-        // set that holds the selection.
-        FullBusPageSet.ContainsSelectedPage = !isDry;
-        DryBusPageSet.ContainsSelectedPage = isDry;
+        PRIRORA.UIFramework.ViewModel.UpdateUI(delegate
+          {
+            currentIndex = busPageIndex;
+            // Exactly one set is flagged, so UpdateCurrentNavigationPage's FirstOrDefault finds the
+            // set that holds the selection.
+            FullBusPageSet.ContainsSelectedPage = !isDry;
+            DryBusPageSet.ContainsSelectedPage = isDry;
 
-        PRIRORA.UIFramework.ViewModel.UpdateUI(UpdateSelection);
+            UpdateSelection();
+          });
       }
     }
 
