@@ -52,7 +52,7 @@ namespace PRIRORA.ViewModel.Channel
             }
             catch (Exception)
             {
-
+                throw;
             }
 
         }
