@@ -59,12 +59,12 @@ namespace PRIRORA.ViewModel.Channel
           kvp.Key.ConfigureAndLoadAssignerControl(assignerScope, kvp.Value);
 
         // This is reached only when both controls loaded. Any exception leaves the object unloaded
-        // and is swallowed without being reported to the caller.
+        // and is passed on to the caller.
         hasBeenLoaded = true;
       }
       catch(Exception)
       {
-        // ignore errors
+        throw;
       }
     }
 
