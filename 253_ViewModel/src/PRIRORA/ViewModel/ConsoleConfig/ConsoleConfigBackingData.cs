@@ -420,6 +420,9 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 				else
 				{
 					ProgramSwitch.TraceInformation("The number of paths in the collection ({0}) provided is not equal to the number of paths saved on the server.", backingDataCollection.PathsType.TypeName);
+
+					// dispose the temp pathCollection
+					collection.RemoveNumberingSchemeHandlers();
 				}
 
 				// check numbering schemes
