@@ -292,6 +292,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
                 if (value != _displayNumber)
                 {
                     _displayNumber = value;
+                    OnDisplayNumberChanged();
                     OnPropertyChanged("DisplayNumber");
                 }
             }
