@@ -190,6 +190,9 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             Regularity = backingDataPathTypeViewModel.Regularity;
             HasFeedPoint = backingDataPathTypeViewModel.HasFeedPoint;
             HasFormat = backingDataPathTypeViewModel.HasFormat;
+            CanDeallocateDsp = backingDataPathTypeViewModel.CanDeallocateDsp;
+            IsDspApplicable = backingDataPathTypeViewModel.IsDspApplicable;
+            CanEditSeparatePaths = backingDataPathTypeViewModel.CanEditSeparatePaths;
             PathProcessingType = backingDataProcessingTypeViewModel;
 
             // Copy first, then subscribe, so a change raised after this point is not missed. The
