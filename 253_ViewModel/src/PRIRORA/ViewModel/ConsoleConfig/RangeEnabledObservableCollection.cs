@@ -32,6 +32,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
         {
             // Items.Clear raises no event; the Reset raised by AddRange announces both the clear
             // and the adds.
+            CheckReentrancy();
             Items.Clear();
             AddRange(items);
         }
