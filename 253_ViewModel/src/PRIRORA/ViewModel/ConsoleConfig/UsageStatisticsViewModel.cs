@@ -67,7 +67,8 @@ namespace PRIRORA.ViewModel.ConsoleConfig
             {
                 if (value > MaxAvailableDspPaths)
                     _numOfEngagedInUsePaths = MaxAvailableDspPaths;
-                _numOfEngagedInUsePaths = value;
+                else
+                    _numOfEngagedInUsePaths = value;
 
                 // Same zero-maximum rule as in MaxAvailableDspPaths.
                 if (MaxAvailableDspPaths == 0)
