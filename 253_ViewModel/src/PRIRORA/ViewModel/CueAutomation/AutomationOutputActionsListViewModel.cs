@@ -131,7 +131,11 @@ namespace PRIRORA.ViewModel.CueAutomation
                 {
                     // The setter only edits the locally held cue actions and raises
                     // PropertyChanged; nothing is sent until SendFirePoint is called. If no cue
-                    // actions have arrived yet, m_selectedCueActions is null and this line throws.
+                    // actions have arrived yet, m_selectedCueActions is null and nothing is set.
+                    if (m_selectedCueActions == null)
+                    {
+                        return;
+                    }
                     m_selectedCueActions.OutputActionFirePoints[index - 1] = value;
                 }
                 OnPropertyChanged("SelectedActionFirePoint");
