@@ -306,7 +306,7 @@ namespace PRIRORA.ViewModel.CueAutomation
 
         /// <summary>
         /// Records a rack slot's own name, then refreshes every slot of its rack. The name is
-        /// stored without the lock, while ExitPackage reads it under the lock.
+        /// stored under the lock, as ExitPackage reads it under the lock.
         /// </summary>
         private void IncreaseProject(object nameToken, ValueEventArgs reasonCount)
         {
@@ -316,7 +316,10 @@ namespace PRIRORA.ViewModel.CueAutomation
 
                 // The indexer overwrites any earlier name for the slot. A first report simply adds
                 // it.
-                reasonInstance[mainNameControl.Name] = displayChangedValueEventArgs.TxtValue;
+                lock (this.reasonCount)
+                {
+                    reasonInstance[mainNameControl.Name] = displayChangedValueEventArgs.TxtValue;
+                }
 
                 EffectsRackMap.GetRackAndRackElement(rackSlot, out var rack, out var rackElement);
 
