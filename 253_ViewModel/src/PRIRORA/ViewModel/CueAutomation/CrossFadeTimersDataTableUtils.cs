@@ -363,6 +363,11 @@ namespace PRIRORA.ViewModel.CueAutomation
                 foreach (KeyValuePair<AutoSection, Dictionary<int, CrossfadeSettings>> outerArg in currentArgs.Value)
                 {
                     AutoSection section = outerArg.Key;
+                    // Disabled sections get no column at creation, so they are skipped here too.
+                    if (!serverData.AutoSectionIsEnabled(section))
+                    {
+                        continue;
+                    }
                     // This must match the name used at creation, which is section plus FIRST.
                     string columnName = MakeColumnName(section, AssignerRegularity.NotSet);
                     if (!row.Table.Columns.Contains(columnName))
