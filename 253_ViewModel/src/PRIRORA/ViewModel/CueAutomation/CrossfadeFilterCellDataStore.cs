@@ -176,7 +176,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 var text = Regularity.FullDisplayName();
                 // A Regular of -1 leaves the number out, e.g. "Name / Section" instead of "Name 3
                 // / Section".
-                if (Regular != -1)
+                if (Regular.HasValue && Regular != -1)
                 {
                     text += $" {Regular}";
                 }
