@@ -67,13 +67,16 @@ namespace PRIRORA.ViewModel.CueAutomation
         }
 
         /// <summary>
-        /// This reads both dictionaries without taking the lock, after the caller has released it.
+        /// This takes the lock again to read both dictionaries, after the caller has released it.
         /// </summary>
         private void DoPostSelectionProcessing()
         {
             // The counts are worked out again from every view model rather than kept as a running
             // total, so bulk changes and ClearAll stay consistent.
-            this.AnyRowColumnIsSelected = NumSelectedRows > 0 || NumSelectedColumns > 0;
+            lock (_syncObject)
+            {
+                this.AnyRowColumnIsSelected = NumSelectedRows > 0 || NumSelectedColumns > 0;
+            }
             RowOrColumnSelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -117,8 +120,8 @@ namespace PRIRORA.ViewModel.CueAutomation
 
         /// <summary>
         /// Returns null when the string cannot be parsed, and also when no column exists yet for
-        /// that section and regularity. Only the parse failure is logged. This lookup does not take
-        /// the lock.
+        /// that section and regularity. Only the parse failure is logged. This lookup takes the
+        /// lock.
         /// </summary>
         public ColumnSelectionViewModel GetColumnVmFromSectionRegularityInfoStr(string sectRegInfoStr)
         {
@@ -126,9 +129,12 @@ namespace PRIRORA.ViewModel.CueAutomation
             if (CrossFadeTimersDataTableUtils.TryGetSectionAndRegularityFromInfoStr(sectRegInfoStr, out var section, out var regularityFromInfoStr))
             {
                 var key = new FilterUpdateItem(null, regularityFromInfoStr, section);
-                if (_columnVmsByRegularityAndSection.TryGetValue(key, out var value))
+                lock (_syncObject)
                 {
-                    return value;
+                    if (_columnVmsByRegularityAndSection.TryGetValue(key, out var value))
+                    {
+                        return value;
+                    }
                 }
             }
             else
