@@ -149,8 +149,8 @@ namespace PRIRORA.ViewModel
             Dictionary<int, int> displayToRegularMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(activeSession);
             IReadOnlyList<int> displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(activeSession);
 
-            int numUsed = displayToRegularMap.Count;
-            // Assumes the visible display numbers list holds at least as many entries as the map.
+            int numUsed = Math.Min(displayToRegularMap.Count, displayNumbers.Count);
+            // Only as many entries as both the visible display numbers list and the map hold.
             // Position j-1 gives the j-th visible display number.
             for (int j = 1; j <= numUsed; j++)
             {
