@@ -112,7 +112,7 @@ namespace PRIRORA.ViewModel.Effects
             get
             {
                 // When the batch count equals the block count, no dotted line is shown.
-                if (this.Style == Batching.NotBatched) return 0;
+                if (this.Style != Batching.Batched) return 0;
 
                 // Assumes batches of equal size. For example, a total of 60% over 3 batches gives
                 // 60 - 20 = 40%.
