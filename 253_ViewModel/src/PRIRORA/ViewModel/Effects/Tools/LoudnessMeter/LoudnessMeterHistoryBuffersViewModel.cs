@@ -52,6 +52,7 @@ namespace PRIRORA.ViewModel.Effects.Tools.LoudnessMeter
         private readonly MeteredValue[] _accessCounters = new MeteredValue[MaxMeters];
         private readonly int[] _accessCounts = new int[MaxMeters];
         private readonly bool[] _combinedActiveStatus = new bool[MaxMeters];
+        private readonly object _bufferLock = new object();
 
         public LoudnessMeterHistoryBuffersViewModel(Type type)
         {
@@ -115,7 +116,10 @@ namespace PRIRORA.ViewModel.Effects.Tools.LoudnessMeter
                     continue;
                 }
                 _accessCounts[i] = newValue;
-                _buffers[i].Reset();
+                lock (_bufferLock)
+                {
+                    _buffers[i].Reset();
+                }
             }
         }
 
@@ -139,10 +143,13 @@ namespace PRIRORA.ViewModel.Effects.Tools.LoudnessMeter
                 {
                     continue;
                 }
-                _combinedActiveStatus[i] = newValue;
-                if (!_combinedActiveStatus[i])
+                lock (_bufferLock)
                 {
-                    _buffers[i].Stop();
+                    _combinedActiveStatus[i] = newValue;
+                    if (!_combinedActiveStatus[i])
+                    {
+                        _buffers[i].Stop();
+                    }
                 }
             }
         }
@@ -158,12 +165,15 @@ namespace PRIRORA.ViewModel.Effects.Tools.LoudnessMeter
             }
             for (int i = 0; i < MaxMeters; i++)
             {
-                if (!_combinedActiveStatus[i])
+                lock (_bufferLock)
                 {
-                    continue;
+                    if (!_combinedActiveStatus[i])
+                    {
+                        continue;
+                    }
+                    _accessCounters[i].Refresh();
+                    _buffers[i].WriteNewValue(_accessCounters[i].Value, DateTime.Now);
                 }
-                _accessCounters[i].Refresh();
-                _buffers[i].WriteNewValue(_accessCounters[i].Value, DateTime.Now);
             }
         }
 
