@@ -77,9 +77,8 @@ namespace PRIRORA.ViewModel.Effects.Tools.LoudnessMeter
         public static int? LoudnessToBinNumber(double loudness)
         {
             double argf = (loudness - HistogramStart) / HistogramBinWidth;
-            // The cast truncates toward zero, so -70.5 gives -0.5 and then 0 and lands in bin 0
-            // rather than null.
-            int lufs = (int)argf;
+            // Flooring sends -70.5 (argf -0.5) to -1, so it gives null rather than bin 0.
+            int lufs = (int)System.Math.Floor(argf);
             if (argf.Equals((double)lufs))
             {
                 --lufs;
