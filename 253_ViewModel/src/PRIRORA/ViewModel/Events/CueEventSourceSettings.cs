@@ -130,6 +130,7 @@ namespace PRIRORA.ViewModel.Events
                 {
                     m_cueUniqueId = newEventArgs.CueUniqueId;
                     OnPropertyChanged("Cue");
+                    OnPropertyChanged("OutputAction");
                 }
 
                 if (newEventArgs.OutputActionIndex != m_outputActionIndex)
