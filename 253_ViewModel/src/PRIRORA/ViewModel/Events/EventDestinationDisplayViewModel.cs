@@ -139,8 +139,12 @@ namespace PRIRORA.ViewModel.Events
                     // Updated before being assigned, so listeners of the change events see
                     // filled-in settings.
                     eventDestination.UpdateFromEventArgs(eventDestinationArgs);
-                    // The old destination is disposed but stays in the dictionary under its id, so
-                    // a later value for that id gets the disposed object back.
+                    // The old destination is disposed and removed from the dictionary, so
+                    // a later value for that id gets a new object.
+                    if (EventDestination != null)
+                    {
+                        m_destinationsByUniqueId.Remove(EventDestination.UniqueId);
+                    }
                     EventDestination?.Dispose();
                     EventDestination = eventDestination;
                 }
