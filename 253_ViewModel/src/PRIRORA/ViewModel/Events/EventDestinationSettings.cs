@@ -34,7 +34,9 @@ namespace PRIRORA.ViewModel.Events
                     // public parameterless constructor.
                     newModuleSettings = Activator.CreateInstance (thisAssembly.GetType (thisPackage + "." + eventArgs.SettingsClassName))
                         as EventDestinationSettings;
-                } catch (Exception) {
+                } catch (Exception ex) {
+                    s_trace.TraceEvent (TraceEventType.Warning, 0, "Could not build settings class {0}: {1}",
+                        eventArgs.SettingsClassName, ex);
                     // An unknown class name, a missing constructor or a class that is not an
                     // EventDestinationSettings all end here as null, and the caller gets null
                     // back.
