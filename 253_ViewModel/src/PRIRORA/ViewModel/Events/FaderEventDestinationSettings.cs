@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -187,7 +188,9 @@ namespace PRIRORA.ViewModel.Events
             // display changes from whichever control it first hooked, even if the routing ids
             // change afterwards.
             if (!m_hooked) {
-                s_pathNameControls[pathNameControlId].DisplayChanged += OnPathNameDisplayChanged;
+                WeakPathNameHandler handler
+                    = new WeakPathNameHandler (this, s_pathNameControls[pathNameControlId]);
+                s_pathNameControls[pathNameControlId].DisplayChanged += handler.Handle;
                 m_hooked = true;
             }
 
@@ -315,5 +318,32 @@ namespace PRIRORA.ViewModel.Events
         }
 
         private bool m_hooked = false;
+
+        /// <summary>
+        /// Forwards display changes to an instance without keeping it alive; once the instance is
+        /// gone the handler detaches itself from the shared control.
+        /// </summary>
+        private sealed class WeakPathNameHandler
+        {
+            private readonly WeakReference m_target;
+            private readonly EventAssignerControl m_control;
+
+            public WeakPathNameHandler (FaderEventDestinationSettings target, EventAssignerControl control)
+            {
+                m_target = new WeakReference (target);
+                m_control = control;
+            }
+
+            public void Handle (object sender, ValueEventArgs e)
+            {
+                FaderEventDestinationSettings target = m_target.Target as FaderEventDestinationSettings;
+
+                if (target != null) {
+                    target.OnPathNameDisplayChanged (sender, e);
+                } else {
+                    m_control.DisplayChanged -= Handle;
+                }
+            }
+        }
     }
 }
