@@ -123,8 +123,8 @@ namespace PRIRORA.ViewModel.Events
                 displayChangedHandlerSet = true;
             }
 
-            // NoneSpecified or a path number of zero or less means no path is linked, so the name
-            // stays empty; unlinking sends NoneSpecified and 0.
+            // NotSet or a path number of zero or less means no path is linked, so the name stays
+            // empty; unlinking sends NotSet and 0.
             if (Regularity != AssignerRegularity.NotSet && Regular > 0)
             {
                 Assigner.TheAssigner.AssignById(pathNameControlId, new NetworkFunctionId(
@@ -139,7 +139,7 @@ namespace PRIRORA.ViewModel.Events
         {
             NameDisplayValueEventArgs nameDisplay = e as NameDisplayValueEventArgs;
             // Other display events are ignored; only name displays carry a long name.
-            if (nameDisplay != null)
+            if (nameDisplay != null && Regularity != AssignerRegularity.NotSet && Regular > 0)
                 PathName = nameDisplay.LongName;
         }
 
@@ -177,8 +177,8 @@ namespace PRIRORA.ViewModel.Events
 
         public void SendNewSettingsFromUnlinking()
         {
-            // NoneSpecified with path 0 is the unlinked state that AssignPathNameControl treats as
-            // having no path name.
+            // NotSet with path 0 is the unlinked state that AssignPathNameControl treats as having
+            // no path name.
             FaderStartEventSourceSettingsValueEventArgs newSettings
                 = new FaderStartEventSourceSettingsValueEventArgs(EventRoutingId, ModuleRoutingId, IsEnabled, State,
                 AssignerRegularity.NotSet, 0, FaderIndex, IgnoreMute, SourceStatusIsIgnored);
