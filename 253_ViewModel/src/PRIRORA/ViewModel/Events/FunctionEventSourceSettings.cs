@@ -139,7 +139,7 @@ namespace PRIRORA.ViewModel.Events
         private void OnPathNameDisplayChanged(object sender, ValueEventArgs e)
         {
             NameDisplayValueEventArgs nameDisplay = e as NameDisplayValueEventArgs;
-            if (nameDisplay != null)
+            if (nameDisplay != null && IsSpecifiableRegularity(FunctionId) && FunctionId.Regular > 0)
                 PathName = nameDisplay.LongName;
         }
 
