@@ -162,18 +162,19 @@ namespace PRIRORA.ViewModel.IO
       // The first two cards aren't grouped, so number ports separately
       foreach (var port in AvailableCards
          .Take(2)
-         .SelectMany(card => card.BulkIOPorts)
-         .Select((cardPort, index) => new { port = cardPort, index }))
+         .SelectMany(card => card.BulkIOPorts.Select((cardPort, index) => new { port = cardPort, index })))
       {
         port.port.PortNumber = (short) (port.index + 1);
       }
 
-      // The next two cards are grouped as a pair
+      // The following cards are grouped in pairs
       foreach (var port in AvailableCards
          .Skip(2)
-         .Take(2)
-         .SelectMany(card => card.BulkIOPorts)
-         .Select((cardPort, index) => new { port = cardPort, index }))
+         .Select((card, cardIndex) => new { card, pair = cardIndex / 2 })
+         .GroupBy(entry => entry.pair)
+         .SelectMany(group => group
+            .SelectMany(entry => entry.card.BulkIOPorts)
+            .Select((cardPort, index) => new { port = cardPort, index })))
       {
         port.port.PortNumber = (short) (port.index + 1);
       }
