@@ -276,6 +276,7 @@ namespace PRIRORA.ViewModel.IO.Device
             DeviceViewModelBase two = CreateDeviceViewModel(devices[1]);
             if (two == null)
             {
+                one.Dispose();
                 DeviceElement = null;
                 return;
             }
