@@ -51,8 +51,8 @@ namespace PRIRORA.ViewModel.IO
             : base(null)
         {
             // Subscribes to the shared model singleton so the name and the I/O name prefixes
-            // follow the connected hardware model. Dispose below does not unsubscribe, so the
-            // singleton keeps this instance reachable.
+            // follow the connected hardware model. Dispose below unsubscribes, so the
+            // singleton releases this instance.
             this.index = index;
             ModelViewModel.Instance.CurrentChanged += OnCurrentModelChanged;
             // Runs after index is stored, because UpdateName reads Index through IndexAsAlpha on
@@ -472,6 +472,7 @@ namespace PRIRORA.ViewModel.IO
             {
                 if (disposing)
                 {
+                    ModelViewModel.Instance.CurrentChanged -= OnCurrentModelChanged;
                     IsFitted = null;
                     Settings = null;
                     ChangeSettings = null;
