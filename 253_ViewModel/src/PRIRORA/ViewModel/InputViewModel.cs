@@ -158,7 +158,7 @@ namespace PRIRORA.ViewModel
 					previousNode.TraceEvent(TraceEventType.Error,
 						 0,
                         "Send asked to send value of unknown type {0}",
-						 value.GetType());
+						 value == null ? null : value.GetType());
 				}
 			}
 		}
