@@ -146,11 +146,10 @@ namespace PRIRORA.ViewModel
 			var data = PathNumMapViewer.TheViewer.GetDisplayToRegular(queryHeader);
 			var visiblePathsDisplay = PathNumMapViewer.TheViewer
 								.GetVisibleDisplayNumbers(queryHeader);
-			var visiblePathsRegular = data.Count;
+			var visiblePathsRegular = visiblePathsDisplay.Count();
 			for (int regularNumber = 1; regularNumber <= visiblePathsRegular; regularNumber++)
 			{
-				// Assumes the visible display list has at least as many entries as the
-				// display-to-regular map; a shorter list throws here.
+				// Walks the visible display numbers in order; hidden paths are not listed.
 				int display = visiblePathsDisplay[regularNumber - 1];
 				// Translates the display number into the regular number, which is what the menu
 				// item and the label lookup use.
