@@ -283,9 +283,8 @@ namespace PRIRORA.ViewModel
             List<int> visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
             // This loop assumes that every visible display number has an entry in
-            // displayToRegular, and that there are at least as many visible numbers as map
-            // entries.
-            int count = displayToRegular.Count;
+            // displayToRegular.
+            int count = visibleDisplayNumbers.Count;
             for (int index = 0; index < count; index++)
             {
                 int displayNumber = visibleDisplayNumbers[index];
@@ -382,7 +381,7 @@ namespace PRIRORA.ViewModel
             Dictionary<int, int> displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             List<int> visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            int count = displayToRegular.Count;
+            int count = visibleDisplayNumbers.Count;
             for (int index = 0; index < count; index++)
             {
                 int displayNumber = visibleDisplayNumbers[index];
