@@ -80,6 +80,9 @@ namespace UIFramework
 			Type stateType = typeof(TState);
 			lock (pendingStates)
 			{
+				if (applyState == null)
+					return false;
+
 				// Applying inline happens inside the lock, so an applyState that blocks on another
 				// thread taking this lock can deadlock.
 				if (!forceOntoDispatcherWorkQueue && Dispatcher.CheckAccess())
