@@ -91,6 +91,7 @@ namespace UIFramework
 				// it must not wait on another thread that needs this lock.
 				if (!forceAsync && dispatcher.CheckAccess())
 				{
+					statesMap.Remove(stateType);
 					this.callback(stateType, id, state);
 					return true;
 				}
