@@ -54,10 +54,11 @@ namespace UIFramework
 
         if (!force)
         {
-          // Already on the UI thread, the state is delivered at once and the pending map is
-          // skipped, unless force asks for queuing.
+          // Already on the UI thread, the state is delivered at once and any pending entry for
+          // its type is dropped, unless force asks for queuing.
           if (Dispatcher.CheckAccess())
           {
+            serializer.Remove(typeof(T));
             this.invoker(typeof(T), messageCount, state);
             return true;
           }
