@@ -97,6 +97,7 @@ namespace UIFramework
                 // then just do the work inline instead of using a dispatcher
                 if ( !forceQueue && InsertBuilder.CheckAccess() )
                 {
+                    mNextMessageDict.Remove(stateType);
                     mUpdateContainer(stateType, id, newInfo);
 
                     return true;
