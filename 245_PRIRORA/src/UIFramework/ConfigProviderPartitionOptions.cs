@@ -90,10 +90,11 @@ namespace UIFramework
             lock (states)
             {
                 // On the dispatcher thread the handler runs at once, under the lock, and any
-                // pending entry of the same type stays queued and will be applied later by its
-                // callback.
+                // pending entry of the same type is dropped, so its callback finds nothing to
+                // apply.
                 if (!deferred && ConnectNode.CheckAccess())
                 {
+                    states.Remove(stateType);
                     // Для текущего потока обрабатываем сообщение сразу.
                     stateHandler(stateType, id, state);
                     return true;
