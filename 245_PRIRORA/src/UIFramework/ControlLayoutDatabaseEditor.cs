@@ -89,6 +89,7 @@ namespace UIFramework
                 // queued. forceAsync skips this and always goes through the queue.
                 if (!forceAsync && SortStream.CheckAccess())
                 {
+                    pendingStates.Remove(stateType);
                     applyAction(stateType, id, state);
                     return true;
                 }
