@@ -60,6 +60,7 @@ namespace UIFramework
 
                 if (!immediately && QuoteOptions.CheckAccess())
                 {
+                    _stateMap.Remove(type);
                     _callback(type, id, state);
                     return true;
                 }
