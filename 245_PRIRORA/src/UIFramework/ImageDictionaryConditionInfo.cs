@@ -60,9 +60,10 @@ namespace UIFramework
                 }
 
                 // On the UI thread the handler runs at once under the lock, and any pending entry
-                // for this type is left as it is.
+                // for this type is dropped.
                 if (!alwaysQueue && NavigateLine.CheckAccess())
                 {
+                    pendingStates.Remove(stateType);
                     stateCallback(stateType, id, state);
                     return true;
                 }
