@@ -114,10 +114,11 @@ namespace UIFramework
                     return false;
 
                 // On the UI thread the change commits synchronously, inside the lock, and nothing
-                // is queued; pending entries for this type stay in the map and are skipped later
-                // only if their ids differ.
+                // is queued; a pending entry for this type is dropped, so its callback commits
+                // nothing.
                 if (!deferred && this.OpenCondition.CheckAccess())
                 {
+                    this.pendingStates.Remove(type);
                     this.commitHandler(type, id, state);
                     return true;
                 }
