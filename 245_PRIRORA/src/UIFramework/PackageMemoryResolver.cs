@@ -94,6 +94,7 @@ namespace UIFramework
 
                 if (!deferred && ListProcess.CheckAccess())
                 {
+                    _pendingStates.Remove(stateType);
                     // The handler runs inside the lock, so a concurrent Dispose waits until it
                     // returns and cannot clear the handler mid-call.
                     _stateHandler(stateType, id, state);
