@@ -52,6 +52,7 @@ namespace UIFramework
                 // is queued; force makes it queue instead.
                 if (!force && DisconnectPage.CheckAccess())
                 {
+                    m_asyncOperationStates.Remove(type);
                     m_callback(type, id, state);
                     return true;
                 }
