@@ -64,6 +64,7 @@ namespace UIFramework
                 {
                     // On the dispatcher thread the handler runs synchronously while the lock is
                     // held, so it blocks posts from other threads until it returns.
+                    this.pendingStates.Remove(k);
                     stateHandler(k, id, state);
                     return true;
                 }
