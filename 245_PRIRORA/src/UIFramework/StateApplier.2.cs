@@ -74,7 +74,8 @@ namespace UIFramework
                 else
                 {
                     // On the UI thread the state is applied synchronously while the lock is held,
-                    // and any pending entry for the type is left in place.
+                    // and any pending entry for the type is dropped.
+                    this.pendingStates.Remove(stateType);
                     stateCallback(stateType, id, state);
                     return true; //Immediately invoked the state, return true
                 }
