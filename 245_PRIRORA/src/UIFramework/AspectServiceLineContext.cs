@@ -87,6 +87,9 @@ namespace UIFramework
 			Type stateType = typeof(T);
 			lock (statesMap)
 			{
+				if (this.callback == null)
+					return false;
+
 				// On the dispatcher thread the callback runs at once, still holding the lock, so
 				// it must not wait on another thread that needs this lock.
 				if (!forceAsync && dispatcher.CheckAccess())
