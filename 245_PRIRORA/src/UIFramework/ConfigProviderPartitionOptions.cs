@@ -89,6 +89,9 @@ namespace UIFramework
             Type stateType = typeof(TState);
             lock (states)
             {
+                if (stateHandler == null)
+                    return false;
+
                 // On the dispatcher thread the handler runs at once, under the lock, and any
                 // pending entry of the same type is dropped, so its callback finds nothing to
                 // apply.
