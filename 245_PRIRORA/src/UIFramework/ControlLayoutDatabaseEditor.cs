@@ -85,6 +85,9 @@ namespace UIFramework
 
             lock (pendingStates)
             {
+                if (applyAction == null)
+                    return false;
+
                 // On the dispatcher's thread the state is applied synchronously and nothing is
                 // queued. forceAsync skips this and always goes through the queue.
                 if (!forceAsync && SortStream.CheckAccess())
