@@ -48,6 +48,9 @@ namespace UIFramework
             // on two threads at once.
             lock (m_asyncOperationStates)
             {
+                if (m_callback == null)
+                    return false;
+
                 // On the dispatcher thread the callback runs at once, inside the lock, and nothing
                 // is queued; force makes it queue instead.
                 if (!force && DisconnectPage.CheckAccess())
