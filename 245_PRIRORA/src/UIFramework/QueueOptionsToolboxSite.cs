@@ -49,6 +49,9 @@ namespace UIFramework
             Type k = typeof (TState);
             lock (this.pendingStates)
             {
+                if (stateHandler == null)
+                    return false;
+
                 if (forceAsync || (!ChangeVector.CheckAccess()))
                 {
                     // A callback is queued only when this type has no pending entry or its id
