@@ -44,12 +44,15 @@ namespace UIFramework
         /// <param name="id">A unique ID that is returned in the callback</param>
         /// <param name="idlePriority">Post the state change with ApplicationIdle priority instead of Normal priority</param>
         /// <param name="alwaysPost">Post the state change to the UI thread even when called on the UI thread.</param>
-        /// <returns>Always true: either the state was applied immediately or the state change was posted to the UI thread.</returns>
+        /// <returns>True: either the state was applied immediately or the state change was posted to the UI thread; false once disposed.</returns>
         public bool ApplyState<T>(T state, int id, bool idlePriority, bool alwaysPost = false) where T : class
         {
             var stateType = typeof(T);
             lock (this.pendingStates)
             {
+                if (stateCallback == null)
+                    return false;
+
                 // Posting also happens on the UI thread when alwaysPost is set, so the callback
                 // never runs inside the caller.
                 if (alwaysPost || !CurrentDispatcher.CheckAccess())
