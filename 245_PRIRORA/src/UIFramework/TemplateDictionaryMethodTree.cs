@@ -94,7 +94,7 @@ namespace UIFramework
         /// <param name="id">Unique identifier of the related state change request</param>
         /// <param name="lowPriority">Queue the operation with application-idle priority instead of normal priority</param>
         /// <param name="forceDispatch">Dispatch the state even if dispatcher has the method</param>
-        /// <returns>Always true</returns>
+        /// <returns>True, or false once disposed</returns>
         public bool CopyConnection<T>(T state, int id, bool lowPriority, bool forceDispatch = false)
             where T : class
         {
@@ -105,6 +105,9 @@ namespace UIFramework
             // id.
             lock (stateCollection)
             {
+                if (setStateMethod == null)
+                    return false;
+
                 if (!forceDispatch)
                 {
                     // When already on the dispatcher thread the state is applied at once and
