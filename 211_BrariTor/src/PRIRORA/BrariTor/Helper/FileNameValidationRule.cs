@@ -60,9 +60,9 @@ namespace PRIRORA.BrariTor.Helper {
                 {
                     isValid = true;
                 }
-                // Reserved device names override the character check. The whole name is compared,
-                // ignoring case, so "CON" and "con" are both rejected.
-                if (invalidfileNames.Contains(fileName, StringComparer.OrdinalIgnoreCase)) {
+                // Reserved device names override the character check. The name before any
+                // extension is compared, ignoring case, so "CON" and "con.txt" are both rejected.
+                if (invalidfileNames.Contains(fileName.Split('.')[0].Trim(), StringComparer.OrdinalIgnoreCase)) {
                     isValid = false;
                 }
             }
