@@ -194,6 +194,21 @@ namespace PRIRORA.Tests.UIFramework.Assigner
             Assert.True(settings.SettingsChangeInProgress);
         }
 
+        [Fact]
+        public void IpSettingsDoNotSendTheReceivedGatewaySpelledAnotherWay()
+        {
+            var settings = new IpAddressSettingsViewModel();
+            settings.BuildAssignerControl(Scope(Unique("Network")), "Adapter");
+            var function = AssignEcho(settings);
+            function.SendToDisplays(new IpSettingsValueEventArgs { Mode = AdapterAddressMode.Fixed, IpAddress = "10.0.0.7", SubnetMask = "255.0.0.0", Gateway = "10.0.0.1", ConnectionName = "LAN", ConfigurationErrorString = "" });
+
+            settings.GatewayAddress = "10.0.0.001";
+            settings.SendSettingsCommand.Execute(null);
+
+            Assert.Equal("10.0.0.1", settings.GatewayAddress);
+            Assert.Empty(function.Inputs);
+        }
+
         private sealed class FileBrowser : FileBrowserAssignerViewModel
         {
             protected override void SendAssignerCommand(ValueEventArgs arg)
@@ -245,6 +260,24 @@ namespace PRIRORA.Tests.UIFramework.Assigner
             Assert.Equal(new[] { true, false, true, false }, navigation.FullBusPageData.Select(p => p.IsSelectable).ToArray());
             Assert.Equal(new[] { false, true, false, false }, navigation.FullBusPageData.Select(p => p.IsSelected).ToArray());
             Assert.Equal(17, ((IntValueEventArgs)paging.Inputs.Single()).IntValue);
+        }
+
+        [Fact]
+        public void BusNavigationWithoutADrySetSelectsNoPageForADryFleetNumber()
+        {
+            var navigation = new BusNavigationViewModel(new[] { new BusPageSetViewModel(8, 4, false) }, 64);
+            var prefix = Unique("Buses");
+            navigation.LoadInScope(Scope(prefix));
+            var numRegulars = new EchoFunction(Unique("NumRegulars"));
+            var paging = new EchoFunction(Unique("Paging"));
+            s_assigner.Value.AssignById(new ControlId(prefix + "BusNavigationPanel.FullNumRegulars", AssignerRegularity.PerConsole, 0, 0), numRegulars.Id);
+            s_assigner.Value.AssignById(new ControlId(prefix + "BusNavigationPanel.FullAndDryPaging", AssignerRegularity.PerConsole, 0, 0), paging.Id);
+
+            numRegulars.SendToDisplays(new IntValueEventArgs(20));
+            paging.SendToDisplays(new IntValueEventArgs(10));
+            paging.SendToDisplays(new IntValueEventArgs(70));
+
+            Assert.Equal(new[] { false, false, false, false }, navigation.FullBusPageData.Select(p => p.IsSelected).ToArray());
         }
 
         [Fact]
