@@ -329,6 +329,7 @@ namespace PRIRORA.USBTiles
                             }
                             default:
                             {
+                                Deactivate();
                                 ResetSequence();
                                 break;
                             }
