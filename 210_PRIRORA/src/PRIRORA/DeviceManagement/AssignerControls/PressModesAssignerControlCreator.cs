@@ -397,8 +397,9 @@ namespace PRIRORA.DeviceManagement.AssignerControls
                   }
                   break;
                 default:
-                  // Returns without the closing SendRelease; ResetState has already dropped
-                  // activeControl.
+                  // A third release ends the triple-tap control, if one is pressed, before the
+                  // reset.
+                  SendRelease(false);
                   ResetState();                  // Multiple releases not in a configured combination reset to initial state
                   return;
               }
