@@ -156,10 +156,11 @@ namespace USBTiles {
 			// The tile itself is registered after its path controls.
 			urlList.SortWindow(this);
 
-			// QueryFaders is never passed to SortWindow, so only its display event is wired; it
-			// drives timerDisposed.
+			// QueryFaders is passed to SortWindow like the others, so its display event drives
+			// timerDisposed.
 			var queryFadersControl = new EventAssignerControl(cancelInitialized + ".QueryFaders", parentVersion, childUrl, userDataID);
 			queryFadersControl.DisplayChanged += OnQueryFadersDisplayChanged;
+			urlList.SortWindow(queryFadersControl);
 
 
 			// Each channel name option in use triggers a path name redisplay, so a changed option
