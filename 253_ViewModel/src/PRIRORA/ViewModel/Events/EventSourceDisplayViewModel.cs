@@ -240,10 +240,14 @@ namespace PRIRORA.ViewModel.Events
 						s_trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Event {0} Source {1}: {2}", o.EventRoutingId, o.ModuleRoutingId, "sourceSettingsArgs");
 					}
 				}
-				// Switching to a different unique id disposes the current source first. The next
-				// source is then taken from the shared cache, or created and cached.
+				// Switching to a different unique id disposes the current source first and drops it
+				// from the shared cache. The next source is then taken from the shared cache, or
+				// created and cached.
 				int n = i.UniqueId;
 				if (EventSource == null || EventSource.UniqueId != n) {
+					if (EventSource != null) {
+						m_sourcesByUniqueId.Remove(EventSource.UniqueId);
+					}
 					EventSource?.Dispose();
 					if (m_sourcesByUniqueId.TryGetValue(n, out var s) == false) {
 						// The "_ESDVM" suffix gives this view's state control its own control
