@@ -32,8 +32,10 @@ namespace PRIRORA.ViewModel.Events
                     // EventSourceSettings gives null.
                     settings = assembly.CreateInstance(nameSpace + "." + eventArgs.SettingsClassName) as EventSourceSettings;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    s_trace.TraceEvent(TraceEventType.Warning, 0, "Could not build settings class {0}: {1}",
+                        eventArgs.SettingsClassName, ex);
                     // Any failure to create an instance gives null instead of an exception, so
                     // callers must check for null.
                     settings = null;
