@@ -174,9 +174,10 @@ namespace PRIRORA.Tests.ViewModel
             display.EventAssignerControl.Display(new EventDestinationValueEventArgs(51, EventDestinationType.AutomationInput, true, null));
             display.EventAssignerControl.Display(new EventDestinationValueEventArgs(50, EventDestinationType.AutomationInput, true, null));
 
-            Assert.Same(first, display.EventDestination);
-            Assert.Equal(EventDestinationType.AutomationInput, first.Type);
-            Assert.Equal(new[] { 50, 51 }, shared.Keys.OrderBy(k => k).ToArray());
+            // The destination left behind was disposed, so it went from the list and 50 came back new.
+            Assert.NotSame(first, display.EventDestination);
+            Assert.Equal(EventDestinationType.AutomationInput, display.EventDestination.Type);
+            Assert.Equal(new[] { 50 }, shared.Keys.OrderBy(k => k).ToArray());
             Assert.Equal(3, changed);
 
             display.EventAssignerControl.Display(new EventSourceValueEventArgs());
