@@ -68,5 +68,15 @@ namespace PRIRORA.Tests.ViewModel
             display.EventAssignerControl.Display(Content(EffectsRackType.NoType));
             Assert.Equal(string.Empty, display.FxDisplayText);
         }
+
+        [Fact]
+        public void ADspProfileWithNoBatchesYetShowsNoLatestBatchLine()
+        {
+            var profile = new PRIRORA.ViewModel.Effects.DspAllocationProfile(
+                new EffectsRackTypeDspUsageValueEventArgs.TypeDspUsageData(60D, 0D, 0, 3, 0, 0, 0, 0, 4));
+
+            Assert.Equal(PRIRORA.ViewModel.Effects.Batching.Unknown, profile.Style);
+            Assert.Equal(0D, profile.PercentageStartOfLatestBatch);
+        }
     }
 }

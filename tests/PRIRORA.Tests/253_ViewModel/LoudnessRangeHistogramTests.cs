@@ -90,5 +90,11 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Null(LoudnessRangeHistogramViewModel.LoudnessToBinNumber(-70));
             Assert.Equal(LoudnessRangeHistogramViewModel.NumHistogramBins - 1, LoudnessRangeHistogramViewModel.LoudnessToBinNumber(80));
         }
+
+        [Fact]
+        public void ALoudnessJustBelowTheHistogramStartFallsInNoBin()
+        {
+            Assert.Null(LoudnessRangeHistogramViewModel.LoudnessToBinNumber(-70.5));
+        }
     }
 }
