@@ -205,9 +205,9 @@ namespace ViewModel
 				var partitionGroup = PathNumMapViewer.TheViewer.GetDisplayToRegular(outputID);
 
 				var initialMetas = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(outputID);
-				var pairMetas = partitionGroup.Count;
-				// Display numbers are 1-based here but indexed from 0; this assumes the visible
-				// list holds at least as many entries as the display-to-regular map.
+				var pairMetas = initialMetas.Count;
+				// Display numbers are 1-based here but indexed from 0; only the visible ones are
+				// walked, so hidden paths get no entry.
 				for (var partition = 1; partition <= pairMetas; partition++)
 				{
 					var metamodelCaption = initialMetas[partition - 1];
