@@ -161,15 +161,14 @@ namespace ViewModel
                 var tagText = IncreaseAssembly(firstLog.LongLabel());
 
                 var displayNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(firstLog);
-                var count = displayNumbers.Count;
 
                 var inhibitions = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(firstLog);
+                var count = inhibitions.Count;
 
                 for (int i = 1; i <= count; i++)
                 {
                     // Display numbers are taken in visible order, so the i-th submenu follows the
-                    // i-th visible entry. If fewer visible numbers than mapped paths exist, this
-                    // index runs past the end.
+                    // i-th visible entry; hidden paths get no submenu.
                     var insertHeight = inhibitions[i - 1];
                     // Maps the visible display number to the regular path number. That regular
                     // number is the one passed to every function item built below.
