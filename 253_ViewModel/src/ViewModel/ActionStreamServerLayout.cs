@@ -212,11 +212,10 @@ namespace ViewModel
             var node = FormatDialog(regularity.LongLabel());
             var dictionary = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            int count = dictionary.Count;
+            int count = visibleDisplayNumbers.Count;
 
-            // Positions run from 1 to the map's count, and each one is read from the visible list
-            // at i - 1, so the visible list must hold at least as many entries as the
-            // display-to-regular map; a shorter list throws here.
+            // Positions run from 1 to the visible list's count, and each one is read from the
+            // visible list at i - 1; hidden paths get no entry.
             for (int i = 1; i <= count; i++)
             {
                 int displayNumber = visibleDisplayNumbers[i - 1];
