@@ -252,15 +252,15 @@ namespace ViewModel
 
 				var typeNode = CreateEmptyAuxNavigationMenuNode(AssignerRegularityNamesHelper.FullDisplayName(pathType));
 
-				// Pages are counted from the display-to-regular map, yet entries are read from the
-				// visible list, so the visible list must have at least as many entries as the map.
-				for ( int pageStart = 0; pageStart < displayNumberToRegular.Count; pageStart += AuxAuthoriseMenuPageSize )
+				// Pages are counted from the visible list, which the entries are read from; hidden
+				// paths get no entry.
+				for ( int pageStart = 0; pageStart < visibleDisplayNumbers.Count; pageStart += AuxAuthoriseMenuPageSize )
 				{
 					int pageEnd = pageStart + AuxAuthoriseMenuPageSize;
 					int pageRangeStart = pageStart + 1;
 					// The last page is clipped to the count, so with 30 entries the third page
 					// stops at 30 rather than 36.
-					int pageRangeStop = Math.Min( displayNumberToRegular.Count, pageEnd );
+					int pageRangeStop = Math.Min( visibleDisplayNumbers.Count, pageEnd );
 					AuxAuthoriseMenuNode pageNode = CreateEmptyAuxNavigationMenuNode( pageRangeStart + "-" + pageRangeStop );
 
 					for ( int i = pageRangeStart; i <= pageRangeStop; ++i )
