@@ -169,10 +169,9 @@ namespace ViewModel
                 PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             IReadOnlyList<int> displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // Walks display numbers 1..count by position; requires the visible display list to
-            // have at least as many entries as the display-to-regular map, and each visible number
-            // to be a key in it.
-            for (int index = 0, count = displayToRegularNumbers.Count, nextDisplayNumber = 1;
+            // Walks the visible display numbers 1..count by position; requires each visible
+            // number to be a key in the display-to-regular map.
+            for (int index = 0, count = displayNumbers.Count, nextDisplayNumber = 1;
                 nextDisplayNumber <= count;
                 nextDisplayNumber += 1, index += 1)
             {
