@@ -169,9 +169,9 @@ namespace ViewModel
                 var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-                // Display numbers are 1-based here. The visible list is indexed from zero and must
-                // hold at least as many entries as the display-to-regular map.
-                for (var index = 1; index <= displayToRegular.Count; index++)
+                // Display numbers are 1-based here. The visible list is indexed from zero; hidden
+                // paths get no entry.
+                for (var index = 1; index <= visibleDisplayNumbers.Count; index++)
                 {
                     var displayNumber = visibleDisplayNumbers[index - 1];
                     // Maps the visible display number back to the internal regular that the menu
