@@ -143,11 +143,10 @@ namespace ViewModel {
 
       Dictionary<int, int> rfMappings = PathNumMapViewer.TheViewer.GetDisplayToRegular(generatorList);
       var applicationText = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(generatorList);
-      int groupCountLimit = rfMappings.Count;
+      int groupCountLimit = applicationText.Count;
 
-      // Display numbers run from 1 to the count of the display-to-regular map, and entry i is read
-      // at index i - 1 of the visible list, so that list must hold at least as many entries as the
-      // map.
+      // Display numbers run from 1 to the count of the visible list, and entry i is read at index
+      // i - 1 of it; hidden paths get no entry.
       for (int trailingIndex = 1; trailingIndex <= groupCountLimit; trailingIndex++) {
         int vector = applicationText[trailingIndex - 1];
         // The visible display number is the key into the map; the regular number it yields is what
