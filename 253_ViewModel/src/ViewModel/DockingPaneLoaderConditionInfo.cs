@@ -173,9 +173,9 @@ namespace ViewModel
         Dictionary<int, int> displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
         ReadOnlyCollection<int> visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-        // The loop runs over the map's count and indexes the visible list with index - 1. This
-        // relies on the visible list holding at least as many entries as the map.
-        int count = displayToRegular.Count;
+        // The loop runs over the visible list's count and indexes it with index - 1; hidden
+        // paths get no entry.
+        int count = visibleDisplayNumbers.Count;
         for (int index = 1; index <= count; index++)
         {
           int displayNumber = visibleDisplayNumbers[index - 1];
