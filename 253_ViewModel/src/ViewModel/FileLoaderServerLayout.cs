@@ -203,9 +203,8 @@ namespace ViewModel
             var pathNumMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplays = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            var pathCount = pathNumMap.Count;
-            // Positions 1 to Count index visibleDisplays from zero, so this assumes the visible
-            // display list has at least as many entries as the map.
+            var pathCount = visibleDisplays.Count;
+            // Positions 1 to Count index visibleDisplays from zero; hidden paths get no entry.
             for (var number = 1; number <= pathCount; number++)
             {
                 var pathDisplay = visibleDisplays[number-1];
