@@ -166,10 +166,10 @@ namespace ViewModel
 
             MenuListNode thePath = FormatToolbox(containerInstance.LongLabel());
             // Maps display number to internal instance; the loop reads the visible display numbers
-            // by position, so it expects at least as many visible numbers as map entries.
+            // by position, so hidden paths get no entry.
             Dictionary<int, int> regularToDisplay = PathNumMapViewer.TheViewer.GetDisplayToRegular(containerInstance);
             IReadOnlyList<int> displayValues = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(containerInstance);
-            int countOfPaths = regularToDisplay.Count;
+            int countOfPaths = displayValues.Count;
             // Walks paths in visible display order: entry i - 1 gives the display number shown to
             // the operator, which is then mapped to the instance the items address.
             for (int i = 1; i <= countOfPaths; i++)
