@@ -149,9 +149,8 @@ namespace ViewModel
 
             // Iterate over the visible display numbers and look up the corresponding regular values in the path map.
             IReadOnlyList<int> displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(rgl);
-            // Assumes the visible display numbers list holds at least as many entries as the map,
-            // and that each one is a key of the map.
-            int displayCount = displayToRegularDictionary.Count;
+            // Assumes each visible display number is a key of the map.
+            int displayCount = displayNumbers.Count;
             for (int i = 1; i <= displayCount; i++)
             {
                 int displayNumber = displayNumbers[i - 1];
