@@ -135,9 +135,9 @@ namespace ViewModel
 
             Dictionary<int, int> displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             IReadOnlyList<int> visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // The loop assumes visibleNumbers holds at least as many entries as the map does, and
-            // that every visible number is a key in the map; otherwise the indexer throws.
-            int count = displayToRegular.Count;
+            // The loop assumes every visible number is a key in the map; otherwise the indexer
+            // throws.
+            int count = visibleNumbers.Count;
 
             for (int position = 1; position <= count; position++)
             {
