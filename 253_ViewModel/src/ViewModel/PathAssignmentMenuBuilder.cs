@@ -151,9 +151,8 @@ namespace ViewModel
             var node = RegisterTextFile(regularity.LongLabel());
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // This assumes visibleNumbers has at least as many entries as the display-to-regular
-            // map, and that every visible number is a key of that map.
-            var count = displayToRegular.Count;
+            // This assumes every visible number is a key of the display-to-regular map.
+            var count = visibleNumbers.Count;
             for (var position = 1; position <= count; position++)
             {
                 var displayNumber = visibleNumbers[position - 1];
