@@ -155,10 +155,9 @@ namespace ViewModel
                 var regulars = PathNumMapViewer.TheViewer.GetDisplayToRegular(captionID);
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(captionID);
 
-                var count = regulars.Count;
+                var count = visibleDisplayNumbers.Count;
 
-                // Assumes the visible display number list holds at least as many entries as the
-                // display-to-regular map; a shorter list would throw on the index.
+                // Walks the visible display numbers only; hidden paths get no entry.
                 for (var column = 1; column <= count; column++)
                 {
                     var displayNumber = visibleDisplayNumbers[column - 1];
