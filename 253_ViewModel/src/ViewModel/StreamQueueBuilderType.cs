@@ -177,11 +177,10 @@ namespace ViewModel
             Dictionary<int,int> displayToRegularMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             List<int> displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // Loops over the map's entry count but reads by position from the visible-number list,
-            // so the visible list must hold at least as many entries as the map; a shorter list
-            // throws ArgumentOutOfRangeException. Each visible display number must also be a key
-            // in the map, or the indexer throws KeyNotFoundException.
-            for(int i = 1; i <= displayToRegularMap.Count; i++)
+            // Loops over the visible-number list by position; hidden paths get no entry. Each
+            // visible display number must be a key in the map, or the indexer throws
+            // KeyNotFoundException.
+            for(int i = 1; i <= displayNumbers.Count; i++)
             {
                 var displayNumber = displayNumbers[i - 1];
                 var regularNumber = displayToRegularMap[displayNumber];
