@@ -210,9 +210,9 @@ namespace ViewModel
             var menu = UnregisterRegistry(regularity.LongLabel());
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visible = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // Index is one-based over the map count; visible numbers are read at index minus one,
-            // so the visible list must hold at least as many entries as the map.
-            for (int count = displayToRegular.Count, index = 1; index <= count; index++)
+            // Index is one-based over the visible count; visible numbers are read at index minus
+            // one, so hidden paths get no entry.
+            for (int count = visible.Count, index = 1; index <= count; index++)
             {
                 // The display number shown in order is mapped back to the regular number that the
                 // item assigns.
