@@ -160,10 +160,9 @@ namespace ViewModel
             // Maps visible display numbers to raw path indexes for this kind.
             Dictionary<int, int> displayToRegularMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             IReadOnlyList<int> atts = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // The loop runs once per entry in the display-to-raw map, yet indexes the visible list
-            // by position, so the visible list must hold at least as many numbers as the map has
-            // entries or atts[i - 1] throws.
-            for (int i = 1, iLim = displayToRegularMap.Count; i <= iLim; ++i)
+            // The loop runs once per visible display number, indexing the visible list by
+            // position; hidden paths get no entry.
+            for (int i = 1, iLim = atts.Count; i <= iLim; ++i)
             {
                 int visibleIndex = atts[i - 1];
                 // Visible display numbers are what the user sees; the raw index is what the
