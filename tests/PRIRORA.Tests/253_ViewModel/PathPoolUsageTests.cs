@@ -60,5 +60,17 @@ namespace PRIRORA.Tests.ViewModel
                     s_theAssigner.SetValue(null, assignerBefore);
             }
         }
+
+        [Fact]
+        public void AProcessingTypesUsageStopsAtItsMaximum()
+        {
+            var usage = new UsageStatisticsViewModel(ProcessingTypeName.Full);
+            usage.MaxAvailableDspPaths = 48;
+
+            usage.NumOfEngagedInUsePaths = 60;
+
+            Assert.Equal(48, usage.NumOfEngagedInUsePaths);
+            Assert.Equal(100d, usage.UsageLevelPercentageValue);
+        }
     }
 }

@@ -141,5 +141,17 @@ namespace PRIRORA.Tests.ViewModel
             Assert.Equal("Tablet", sent.Connections.Single().EndpointMachineName);
             Assert.Same(second, input.InputValue);
         }
+
+        [Fact]
+        public void AnInputClearedToNullSendsNothing()
+        {
+            var input = new PRIRORA.ViewModel.InputViewModel();
+            var function = Build(input, "Input");
+
+            input.OutputValue = null;
+            input.OutputValue = 3;
+
+            Assert.Equal(3, ((IntValueEventArgs)function.Inputs.Single()).IntValue);
+        }
     }
 }
