@@ -75,6 +75,7 @@ namespace USBTiles
             {
                 // Exceptions are logged here, because nothing observes the task's result.
                 Logger.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                calibrationAllowed = true;
             }
             finally
             {
