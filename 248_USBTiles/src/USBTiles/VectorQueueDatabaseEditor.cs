@@ -58,13 +58,14 @@ namespace USBTiles
                 // Redetection is requested only after calibration has returned without throwing.
                 FtdiDeviceDetection.PromptRedetection();
 				
-				// Cleared only after calibration and redetection both return; if either throws,
-				// the flag stays false and later requests start no new run.
+				// Set again once calibration and redetection both return, or in the catch below if
+				// either throws, so later requests can start a new run.
 				_firstLog = true;
             }
             catch (Exception ex)
             {
                 _trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                _firstLog = true;
             }
             finally
             {
