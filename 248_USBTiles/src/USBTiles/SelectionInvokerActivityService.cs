@@ -63,13 +63,14 @@ namespace USBTiles
                 // Tiles are searched for again only after calibration returns, so the search
                 // follows the calibration.
                 namePositionAndmanagerList.SearchForTiles();
-                // The flag is reset only on success, so after an exception no later request starts
-                // a new run.
+                // The flag is reset here on success and in the catch below after an exception, so
+                // a later request can start a new run.
                 nextPathAndmanagerList = true;
             }
             catch (Exception ex)
             {
                 containerInstance.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                nextPathAndmanagerList = true;
             }
             finally
             {
