@@ -57,13 +57,14 @@ namespace USBTiles
                 m_tileManager.CalibrateFaders();
 
                 PriroraDeviceDetector.PromptRedetection();
-                // Reached only on success; if calibration or redetection throws, m_apply stays
-                // false and no later press starts another calibration.
+                // Reached only on success; if calibration or redetection throws, the catch below
+                // sets m_apply instead, so a later press can start another calibration.
                 m_apply = true;
             }
             catch (Exception ex)
             {
                 m_trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                m_apply = true;
             }
             finally
             {
