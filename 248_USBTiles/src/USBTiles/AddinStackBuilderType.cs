@@ -62,13 +62,14 @@ namespace USBTiles
         m_tileManager.CalibrateFaders();
         m_tileManager.SearchForTiles();
 
-        // Not reached if calibration or search throws, so after a failure later presses start no
-        // new run.
+        // Not reached if calibration or search throws; the catch below then sets it, so later
+        // presses can start a new run.
         m_triggered = true;
       }
       catch (Exception ex)
       {
         Trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+        m_triggered = true;
       }
       finally
       {
