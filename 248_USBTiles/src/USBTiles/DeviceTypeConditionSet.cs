@@ -61,12 +61,13 @@ namespace USBTiles
 				FtdiDeviceDetection.PromptRedetection();
 				
 				// Only reached when calibration and redetection both succeed; after an exception
-				// this stays false and later presses start no new calibration.
+				// the catch below sets it, so later presses can start a new calibration.
 				_wrapperAvailable = true;
 			}
 			catch(Exception e)
 			{
 				Trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", e);
+				_wrapperAvailable = true;
 			}
 			finally
 			{
