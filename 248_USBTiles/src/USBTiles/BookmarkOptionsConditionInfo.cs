@@ -93,6 +93,7 @@ namespace USBTiles
                     0,
                     "UpdateHardware: {0}",
                     ex);
+                this.isRebuilding = true;
             }
             finally
             {
