@@ -47,13 +47,16 @@ namespace PRIRORA.DeviceManagement
         public void AddFunction(TileTestFunction function)
         {
             PriroraAssert.Assert(function != null);
-            if (_functions.Contains(function))
+            lock (_functions)
             {
-                return;
-            }
+                if (_functions.Contains(function))
+                {
+                    return;
+                }
 
-            function.TestMode = TestModeState;
-            _functions.Add(function);
+                function.TestMode = TestModeState;
+                _functions.Add(function);
+            }
         }
 
         /// <summary>
@@ -121,7 +124,13 @@ namespace PRIRORA.DeviceManagement
             try
             {
                 ThreadManager.AddAndSetDebugName(@"SoakTimerCallback");
-                foreach (var function in _functions)
+                List<TileTestFunction> functions;
+                lock (_functions)
+                {
+                    functions = new List<TileTestFunction>(_functions);
+                }
+
+                foreach (var function in functions)
                 {
                     function.UpdateSoakColour(_soakColour);
                 }
