@@ -28,12 +28,15 @@ namespace PRIRORA.USBTiles
         public void AddFunction(TileTestFunction function)
         {
             PriroraAssert.Assert(function != null);
-            if (!m_TestFunctionList.Contains(function))
+            lock (m_TestFunctionList)
             {
-                // New functions take the current mode so they match functions already added;
-                // duplicates are ignored.
-                function.TestMode = TestModeState;
-                m_TestFunctionList.Add(function);
+                if (!m_TestFunctionList.Contains(function))
+                {
+                    // New functions take the current mode so they match functions already added;
+                    // duplicates are ignored.
+                    function.TestMode = TestModeState;
+                    m_TestFunctionList.Add(function);
+                }
             }
         }
 
@@ -114,7 +117,13 @@ namespace PRIRORA.USBTiles
             try
             {
                 ThreadManager.AddAndSetDebugName("SoakTimerCallback");
-                foreach (var item in m_TestFunctionList)
+                List<TileTestFunction> items;
+                lock (m_TestFunctionList)
+                {
+                    items = new List<TileTestFunction>(m_TestFunctionList);
+                }
+
+                foreach (var item in items)
                 {
                     item.UpdateSoakColour(m_SoakColour);
                 }
