@@ -99,14 +99,17 @@ namespace PRIRORA.DeviceManagement.IO.Faders
         {
           foreach (var faderMotorEnable in instances)
           {
-            if (faderMotorEnable.enabled)
+            lock (faderMotorEnable.m_lockObject)
             {
-              var timeSinceChange = Stopwatch.GetTimestamp() - faderMotorEnable.lastEnableTimestamp;
-              if (timeSinceChange > disableTimeoutTicks)
+              if (faderMotorEnable.enabled)
               {
-                // Runs on the timer thread while holding instancesLock and then takes the
-                // instance's m_lockObject through the setter.
-                faderMotorEnable.Enable = false;
+                var timeSinceChange = Stopwatch.GetTimestamp() - faderMotorEnable.lastEnableTimestamp;
+                if (timeSinceChange > disableTimeoutTicks)
+                {
+                  // Runs on the timer thread while holding instancesLock and the instance's
+                  // m_lockObject, which the setter takes again.
+                  faderMotorEnable.Enable = false;
+                }
               }
             }
           }
