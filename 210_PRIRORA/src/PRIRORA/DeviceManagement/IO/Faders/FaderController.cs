@@ -139,7 +139,7 @@ namespace PRIRORA.DeviceManagement.IO.Faders
     /// <summary>
     /// A disconnected tile sends no release, so a held touch is released here to let the motor and
     /// listeners leave their touched state, and an ongoing calibration is marked cancelled so
-    /// EndCalibration keeps the old limits.
+    /// EndCalibration keeps the old limits. The motor drive is then switched off, touched or not.
     /// </summary>
     public void HandleTileDisconnect()
     {
@@ -153,6 +153,8 @@ namespace PRIRORA.DeviceManagement.IO.Faders
       {
         calibrationMode = CalibrationMode.Cancelled;
       }
+
+      motorEnable.Enable = false;
     }
 
     public void HandleTouchEvent(byte state)
