@@ -69,6 +69,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 		private readonly Timer _deTriggerCachedValueTimer;
 		private bool _useCachedValueOnNextTouchRelease;
 		private readonly object _lockCurrentOutputState = new Object();
+		private readonly object _lockReconnectState = new Object();
 		private static readonly LedValueEventArgs fader_position_assigner_out_color = LedValueEventArgs.On;
 		private const int reEnableReportingMs = 500;
 
@@ -219,13 +220,15 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 			Send(_beenTouched ? TouchValueEventArgs.TouchOn : TouchValueEventArgs.TouchOff);
 			// After a disconnection that happened while touched, position reports resume only once
 			// a release has lasted 500 ms. Touching again stops the pending re-enable.
-			if (_controlIsDisconnected) {
-				if (touched) {
-					_controlReconnectInitiallyDisconnected = false;
-					_reEnableReportingTimer.Change(-1, -1);
-				} else {
-					_controlReconnectInitiallyDisconnected = true;
-					_reEnableReportingTimer.Change(reEnableReportingMs, -1);
+			lock (_lockReconnectState) {
+				if (_controlIsDisconnected) {
+					if (touched) {
+						_controlReconnectInitiallyDisconnected = false;
+						_reEnableReportingTimer.Change(-1, -1);
+					} else {
+						_controlReconnectInitiallyDisconnected = true;
+						_reEnableReportingTimer.Change(reEnableReportingMs, -1);
+					}
 				}
 			}
 		}
@@ -242,7 +245,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 		{
 			try {
 				ThreadManager.AddAndSetDebugName("EnablePositionEventsAfterDisconnectTimerCallback");
-				{
+				lock (_lockReconnectState) {
 					if (_controlReconnectInitiallyDisconnected) {
 						_controlReconnectInitiallyDisconnected = false;
 						_controlIsDisconnected = false;
