@@ -5,6 +5,7 @@ using System.Linq;
 using PRIRORA.AssignerLib;
 using PRIRORA.DeviceManagement;
 using PRIRORA.DeviceManagement.IO;
+using PRIRORA.DeviceManagement.IO.Faders;
 using PRIRORA.NetworkTypes;
 using PRIRORA.Tests.DeviceManagement;
 using PRIRORA.USBTiles;
@@ -189,6 +190,22 @@ namespace PRIRORA.Tests.USBTiles
             adaptor.Display(LedValueEventArgs.Off);
 
             lock (leds) Assert.Equal(new[] { LedStatus.On, LedStatus.Off }, leds.ToArray());
+        }
+
+        [Fact]
+        public void AFaderDrivenToAPositionHasItsMotorSwitchedOffWhenItsTileDisconnects()
+        {
+            var tile = new TestTile(0x0249);
+            var motor = new FaderMotorEnable(tile, 1);
+            var fader = new FaderController(0, motor, tile.Fader);
+
+            fader.SetPosition(FaderController.MaxFaderPosition / 2);
+            Assert.True(motor.Enable);
+
+            fader.HandleTileDisconnect();
+
+            // left on, the fader board would drive the fader to one end when the tile comes back
+            Assert.False(motor.Enable);
         }
     }
 }
