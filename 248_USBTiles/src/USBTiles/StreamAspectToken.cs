@@ -218,6 +218,10 @@ namespace USBTiles
             if (variablePosition != null)
             {
                 lineEnabled = false;
+                if (parentName != null && wrapperSet != null)
+                {
+                    filterHandle.Set();
+                }
 
             }
         }
