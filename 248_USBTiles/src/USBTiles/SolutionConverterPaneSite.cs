@@ -276,6 +276,7 @@ namespace USBTiles
             // The state counts as active when the LED is anything other than on, so an off or
             // unknown LED status also switches the tile to show faders.
             this.queryShowFaders = queryFaders.LedStatus != LedStatus.LedIsOn;
+            this.RequestUpdate();
         }
 
         #region Properties
