@@ -229,7 +229,7 @@ namespace USBTiles
 				{
 					adjusting = true;
 					// Adjust the count so that the number of crossed slots is recorded.
-					childHandler += jogTrend < 0 ? (int)count - jogThreshold : jogThreshold - (int)count;
+					childHandler = jogTrend < 0 ? jogThreshold - (int)count : (int)count - jogThreshold;
 					jogTrend = 0;
 				}
 			}
