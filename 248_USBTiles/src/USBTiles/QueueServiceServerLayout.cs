@@ -161,8 +161,8 @@ namespace USBTiles
                     {
                         this.captionMap = true;
                         // Only the surplus past three detents passes through. With a count of 2 and a
-                        // step of +2, the count reaches 4 and the step becomes 2 + (3 - 4) = 1.
-                        nextPropStore = nextPropStore + (this.pathCache < 0 ? absCount - 3 : 3 - absCount);
+                        // step of +2, the count reaches 4 and the step becomes 4 - 3 = 1.
+                        nextPropStore = this.pathCache < 0 ? 3 - absCount : absCount - 3;
                         this.pathCache = 0;
                     }
                 }
