@@ -213,8 +213,8 @@ namespace USBTiles
 					// we also disable any more encoder valid encoder tick checking until realEncoderPos is called again 
 					variableMap = true;
 
-					// this adds to tick count to bring the valid number of ticks moved to 0.
-					queryID += ( reasonCollection < 0 ) ? absTickCount - lockCache : lockCache - absTickCount;
+					// only the ticks moved past the threshold move the position.
+					queryID = ( reasonCollection < 0 ) ? lockCache - absTickCount : absTickCount - lockCache;
 
 					// set tickCount to zero; ticks counted below that are invalid.
 					reasonCollection = 0;
