@@ -195,7 +195,7 @@ namespace PRIRORA.USBTiles
                 if (deltaCount >= maxPendingRotations)
                 {
                     m_canRotateFast = true;
-                    encoderDelta += (m_virtualAllOneDelta < 0) ? (deltaCount - maxPendingRotations) : (maxPendingRotations - deltaCount);
+                    encoderDelta = (m_virtualAllOneDelta < 0) ? (maxPendingRotations - deltaCount) : (deltaCount - maxPendingRotations);
                     m_virtualAllOneDelta = 0;
                 }
             }
