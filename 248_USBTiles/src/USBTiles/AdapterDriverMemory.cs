@@ -176,6 +176,7 @@ namespace PRIRORA.USBTiles {
                     if (glyphRow[x] != ' ') g.FillRectangle(TileBitmap.OnBrush, x, y, 1, 1);
                 }
             }
+            g.Dispose();
         }
         #endregion
         #region Instance data
@@ -220,8 +221,10 @@ namespace PRIRORA.USBTiles {
             ia.SetColorMatrix(cm);
             pen.DrawImage(Bitmap, new Rectangle(0, 0, width, height), 0, 0, Bitmap.Width, Bitmap.Height, GraphicsUnit.Pixel, ia);
             pen.Dispose();
+            ia.Dispose();
             // The previous bitmap is replaced, not modified. Calling this twice restores the
             // original colours, and IsInverted tracks the current state.
+            Bitmap.Dispose();
             Bitmap = bitmap;
             IsInverted = !IsInverted;
         }
