@@ -43,6 +43,7 @@ namespace USBTiles
                     }
                 }
             }
+            graphics.Dispose();
         }
 
         /// <summary>
@@ -94,9 +95,11 @@ namespace USBTiles
                 GraphicsUnit.Pixel, attributes);
 
             graphics.Dispose();
+            attributes.Dispose();
 
             // The flag is toggled, so calling this twice restores the original colours and sets
             // UncheckMethod back to false.
+            this.bitmap.Dispose();
             this.bitmap = negative;
             this.isNegative = !this.isNegative;
         }
