@@ -21,9 +21,7 @@ namespace USBTiles {
         }
 
         public override void Display(PRIRORA.NetworkTypes.ValueEventArgs e) {
-            // A direct cast throws on another argument type rather than giving null; the null
-            // check only covers a null argument.
-            var value = (PRIRORA.NetworkTypes.IntValueEventArgs)e;
+            var value = e as PRIRORA.NetworkTypes.IntValueEventArgs;
             if (value == null) {
                 return;
             }
