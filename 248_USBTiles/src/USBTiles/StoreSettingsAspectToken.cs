@@ -21,9 +21,8 @@ namespace USBTiles {
         /// </summary>
         public override void Prepare(PrepareEventArgs e) { }
         public override void Display(ValueEventArgs e) {
-            // A direct cast throws on other argument types. The null check below only catches a
-            // null e, and the value is truncated to 16 bits.
-            IntValueEventArgs e2 = (IntValueEventArgs)e;
+            // Other argument types are skipped, and the value is truncated to 16 bits.
+            IntValueEventArgs e2 = e as IntValueEventArgs;
             if (e2 == null) return;
             ((PaneServiceAspectToken)messageToken).DeployIcon = (ushort)e2.IntValue;
         }
