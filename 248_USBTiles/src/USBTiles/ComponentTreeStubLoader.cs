@@ -22,9 +22,7 @@ namespace USBTiles
         }
         public override void Display(ValueEventArgs e)
         {
-            // A direct cast throws on the wrong argument type instead of returning null, so the
-            // check below only catches a null argument.
-            var intValueEventArgs = (IntValueEventArgs)e;
+            var intValueEventArgs = e as IntValueEventArgs;
             if (intValueEventArgs == null)return;
 
             // Values outside the ushort range wrap when cast.
