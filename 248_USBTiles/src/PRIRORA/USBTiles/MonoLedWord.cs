@@ -21,9 +21,7 @@ namespace PRIRORA.USBTiles
 
         public override void Display(ValueEventArgs e)
         {
-            // A direct cast throws on any other argument type; the null check only covers a null
-            // argument.
-            var ledValueArgs = (IntValueEventArgs)e;
+            var ledValueArgs = e as IntValueEventArgs;
             if (ledValueArgs == null)
             {
                 return;
