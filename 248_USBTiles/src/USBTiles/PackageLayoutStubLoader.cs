@@ -9,9 +9,9 @@ namespace USBTiles
     public class PackageLayoutStubLoader : WindowLoaderStubLoader
     {
         /// <summary>
-        /// Static, so the most recently constructed instance's display is used by every instance.
+        /// Per instance, so each display control draws with its own display.
         /// </summary>
-        private static AddinTokenStubLoader cancel;
+        private readonly AddinTokenStubLoader cancel;
 
         public PackageLayoutStubLoader(string urlList, AssignerRegularity cancelInitialized, int parentVersion, int childUrl, AddinTokenStubLoader userDataID)
             : base(urlList, cancelInitialized, parentVersion, childUrl, userDataID)
@@ -102,7 +102,7 @@ namespace USBTiles
             }
         }
 
-        private static AssistantAttributeStubLoader ReduceReference(CueNavigatorValueEventArgs urlList)
+        private AssistantAttributeStubLoader ReduceReference(CueNavigatorValueEventArgs urlList)
         {
             var layout = new FormAttributeStubLoader(cancel.CloneDevice, cancel.ExtractQueue);
 
