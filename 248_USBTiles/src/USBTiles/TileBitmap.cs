@@ -270,12 +270,13 @@ namespace USBTiles {
          */
         public bool DrawTextWithSuffix(string text, int suffixLength, int left, int top, int width, int height, ProjectTableServerLayout.ControlOptionsServerLayout fonts = ProjectTableServerLayout.ControlOptionsServerLayout.activeManager, bool uppercase = true) {
             int fullTextWidth, dummy;
+            if (uppercase) text = text?.ToUpper();
             // Only the width is used here. The second output is ignored.
             ProjectTableServerLayout.DisableWindow(text, fonts, out fullTextWidth, out dummy);
             // suffixLength 0, or text that fits as a whole, falls back to the ordinary fitted
             // drawing.
             if (suffixLength == 0 || fullTextWidth <= width) {
-                return DrawText(text, 0, top, width, height, fonts, false, StringAlignment.Center, StringAlignment.Center, true);
+                return DrawText(text, left, top, width, height, fonts, false, StringAlignment.Center, StringAlignment.Center, true);
             } else {
                 var otherLinesStart = text.Length - suffixLength;
                 var remainder = text.Substring(otherLinesStart);
@@ -284,11 +285,11 @@ namespace USBTiles {
                 // returned.
                 if (fullTextWidth > width) return false;
                 // Example: width 40 with a suffix 12 pixels wide leaves 28 pixels. The prefix is
-                // fitted into columns 0 to 27, and the suffix is drawn starting at column 28.
+                // fitted into columns left to left+27, and the suffix is drawn from left+28.
                 var firstLineWidth = width - fullTextWidth;
                 var firstLine = text.Substring(0, otherLinesStart);
-                var ret = DrawText(remainder, firstLineWidth, top, fullTextWidth, height, fonts, false, StringAlignment.Center, StringAlignment.Center, true);
-                ret &= DrawText(firstLine, 0, top, firstLineWidth, height, fonts, false, StringAlignment.Near, StringAlignment.Center, true);
+                var ret = DrawText(remainder, left + firstLineWidth, top, fullTextWidth, height, fonts, false, StringAlignment.Center, StringAlignment.Center, true);
+                ret &= DrawText(firstLine, left, top, firstLineWidth, height, fonts, false, StringAlignment.Near, StringAlignment.Center, true);
                 return ret;
             }
         }
