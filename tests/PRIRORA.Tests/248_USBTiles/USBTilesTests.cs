@@ -81,6 +81,34 @@ namespace PRIRORA.Tests.USBTiles
         }
 
         [Fact]
+        public void ASegmentBarIsCentredInItsAreaFromTheGivenColumn()
+        {
+            using (var bitmap = new TileBitmap(48, 8))
+            {
+                // Three 6-pixel segments and the border make a 20-pixel bar, filling columns 24 to 43.
+                Assert.True(bitmap.DrawIndividualSegmentsBar(new[] { true, false, true }, false, 24, 0, 20, 8));
+
+                var lcd = Lcd(bitmap);
+                Assert.All(lcd.Take(24), column => Assert.Equal(0, column));
+                Assert.Equal(0xFF, lcd[24]);
+                Assert.Equal(0xFF, lcd[43]);
+            }
+        }
+
+        [Fact]
+        public void AColouredPixelIsLitByItsRedGreenAndBlueBrightness()
+        {
+            using (var bitmap = new TileBitmap(8, 8))
+            using (var red = new SolidBrush(Color.FromArgb(255, 0, 0)))
+            {
+                // Red weighs 0.3: a brightness of 76 is dark enough to light every pixel.
+                bitmap.FillRectangle(red, 0, 0, 8, 8);
+
+                Assert.Equal(Enumerable.Repeat((byte)0xFF, 8).ToArray(), Lcd(bitmap));
+            }
+        }
+
+        [Fact]
         public void StringsAreMeasuredWithTheFontsSpacingAndUnknownCharactersTakeTheBlockGlyph()
         {
             TileBitmapDisplayFonts.CalcStringDimensions("II", FontList.Small, out var width, out var height);
