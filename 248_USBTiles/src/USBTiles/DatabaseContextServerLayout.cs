@@ -34,7 +34,7 @@ namespace USBTiles
             SeverityTraces.UserActionTrace.TraceEvent(TraceEventType.Information, 0, "User requested fader calibration");
 
             // The guard keeps a second calibration from starting while one is still running; the
-            // flag is set back only after a run succeeds.
+            // flag is set back once a run ends, also after a failure.
             if (this.nextNames)
             {
                 this.nextNames = false;
@@ -60,6 +60,7 @@ namespace USBTiles
                 catch (Exception ex)
                 {
                     colorAvailable.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", ex);
+                    this.nextNames = true;
                 }
             }
             finally
