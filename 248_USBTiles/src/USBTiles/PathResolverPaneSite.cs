@@ -38,13 +38,13 @@ namespace USBTiles
 				Utils.ControlProviderPaneSite.CloseConfig("CalibrateFadersSwitchFunction");
 				faderController.FreeToolbar();
 				faderController.DeleteEmulator();
-				// Re-armed only on success; after an exception, calibration is not started again
-				// from this instance.
+				// Re-armed here on success, and in the catch below after an exception.
 				readyToCalibrate = true;
 			}
 			catch (Exception e)
 			{
 				trace.TraceEvent(TraceEventType.Error, 0, "UpdateHardware: {0}", e);
+				readyToCalibrate = true;
 			}
 			finally
 			{
