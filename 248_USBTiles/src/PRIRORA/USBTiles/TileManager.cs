@@ -209,7 +209,7 @@ namespace PRIRORA.USBTiles
                 // detected tile extends the wait. Example: a tile added at t=12s with a 10000ms
                 // window keeps the loop running until t=22s. Both sides use Environment.TickCount
                 // milliseconds, and the elapsed time is measured separately with Stopwatch.
-                while (Environment.TickCount < (startOfWaitForTilesTimestamp + lengthOfTimeToWaitForTilesToBeDetected))
+                while (unchecked(Environment.TickCount - (int)startOfWaitForTilesTimestamp) < lengthOfTimeToWaitForTilesToBeDetected)
                 {
                     var detectedDevices = Devices();
                     var pendingDevices = PendingDevices();
