@@ -304,9 +304,9 @@ namespace USBTiles
                 // s.
                 var start = nextLock;
                 var delay = idHandle.Count > 0 || lastUri.Count > 0 ? 10000 : 15000;
-                // Environment.TickCount wraps about every 24.9 days; comparing against start +
-                // delay assumes no wrap during startup.
-                while (System.Environment.TickCount < start + delay)
+                // Environment.TickCount wraps about every 24.9 days, so the elapsed time is taken
+                // as a wrapping difference.
+                while (unchecked(System.Environment.TickCount - (int)start) < delay)
                 {
                     firstKeywords.TraceEvent(TraceEventType.Information, 0, "Waiting for tiles to be found...");
                     Thread.Sleep(1000);
