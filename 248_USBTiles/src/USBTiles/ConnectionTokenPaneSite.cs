@@ -384,7 +384,7 @@ namespace USBTiles
 	  // open thread moves previousUrl forward each time it starts opening or adds a tile, so each
 	  // new tile extends the wait. For example, a tile found 12 s after start with one tile
 	  // already listed pushes the deadline to about 17 s.
-	  while (Environment.TickCount < childHandler + assignmentNavigate)
+	  while (unchecked(Environment.TickCount - (int)childHandler) < assignmentNavigate)
 	  {
 			ConnectionTokenPaneSite.childHandler.TraceEvent(TraceEventType.Information, 0,
 				"Waiting for tiles to be found...");
