@@ -303,8 +303,8 @@ namespace USBTiles
         {
             // Waits 15 s after the last tile find or open. Once at least one tile is in the list,
             // the wait drops to 5 s. Each new find moves messageSet forward and extends the wait.
-            // TickCount wraps after about 24.9 days, and this comparison assumes it has not
-            // wrapped.
+            // TickCount wraps after about 24.9 days, so the elapsed time is taken as a wrapping
+            // difference.
             long now = Environment.TickCount;
             long wait = 15000;
             lock (generatorToken)
@@ -315,7 +315,7 @@ namespace USBTiles
                     wait = 5000;
                 }
             }
-            while (Environment.TickCount < now + wait)
+            while (unchecked(Environment.TickCount - (int)now) < wait)
             {
                 queryID.TraceEvent(TraceEventType.Information, 0, "Waiting for tiles to be found...");
                 Thread.Sleep(1000);
