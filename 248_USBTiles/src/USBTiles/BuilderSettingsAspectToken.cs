@@ -525,9 +525,8 @@ namespace USBTiles
 
                     queryID.TraceEvent(TraceEventType.Verbose, 0, "OpenTilesThread: Number of FTDI devices is {0}", deviceCount);
 
-                    // Room for 16 nodes. deviceCount is not checked against this size, so a count
-                    // above 16 would index past the end of the array inside the loop below.
-                    var deviceList = new FTDI.FT_DEVICE_INFO_NODE[16];
+                    // Room for one node per device, so the loop below stays inside the array.
+                    var deviceList = new FTDI.FT_DEVICE_INFO_NODE[deviceCount];
 
                     checker = connection.GetDeviceList(deviceList);
                     if (checker != FTDI.FT_STATUS.FT_OK)
