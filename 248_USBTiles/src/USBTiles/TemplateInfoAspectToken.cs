@@ -1939,8 +1939,8 @@ namespace USBTiles
             }
 
             // The version is read from the 16 bytes after the marker text and cut at the first
-            // space. The read throws if fewer than 16 bytes follow the marker.
-            var versionText = Encoding.ASCII.GetString(firmware, position + sessionCache.Length, 16);
+            // space. If fewer than 16 bytes follow the marker, only those bytes are read.
+            var versionText = Encoding.ASCII.GetString(firmware, position + sessionCache.Length, Math.Min(16, firmware.Length - position - sessionCache.Length));
             int spaceIndex = versionText.IndexOf(' ');
             if (spaceIndex <= 0)
             {
