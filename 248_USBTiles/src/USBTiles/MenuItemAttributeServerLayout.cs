@@ -1088,9 +1088,9 @@ namespace USBTiles
                 return 0;
             }
 
-            // This read throws ArgumentException if fewer than 16 bytes follow the marker. A null
+            // If fewer than 16 bytes follow the marker, only those bytes are read. A null
             // firmware array fails earlier, in IndexOfSequence returning -1.
-            var verStr = Encoding.ASCII.GetString(firmware, verLocation + VersionMarker.Length, 16);
+            var verStr = Encoding.ASCII.GetString(firmware, verLocation + VersionMarker.Length, Math.Min(16, firmware.Length - verLocation - VersionMarker.Length));
             var spaceIndex = verStr.IndexOf(' ');
             // Returns 0 if no space falls in the 16 bytes, or if the text starts with a space.
             if (spaceIndex <= 0)
