@@ -1808,9 +1808,8 @@ namespace USBTiles
 
 			// Reads a fixed 16-byte window after the marker text and keeps only what comes before
 			// the first space, so the version must be followed by a space within those 16 bytes.
-			// The GetString call throws if fewer than 16 bytes follow the marker, and that
-			// exception is not caught here, so it reaches the constructor.
-			var versionString = System.Text.Encoding.ASCII.GetString(firmware, idx + idInstance.Length, 16);
+			// If fewer than 16 bytes follow the marker, only those bytes are read.
+			var versionString = System.Text.Encoding.ASCII.GetString(firmware, idx + idInstance.Length, Math.Min(16, firmware.Length - idx - idInstance.Length));
 			var whiteSpace = versionString.IndexOf(' ');
 
 			if (whiteSpace <= 0)
