@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.Linq.Expressions;
 
@@ -235,7 +236,7 @@ namespace USBTiles
 				// Scaled to thousandths the same way as the required version read from the
 				// firmware file, so the two can be compared directly. For example "2.1" becomes
 				// 2100, and an unparseable string gives 0.
-				versionInt = (uint)(Convert.ToDouble(version) * 1000.0);
+				versionInt = (uint)(Convert.ToDouble(version, CultureInfo.InvariantCulture) * 1000.0);
 			}
 			catch (Exception e)
 			{
@@ -1823,9 +1824,8 @@ namespace USBTiles
 			try
 			{
 				// The version is kept as thousandths, so "1.25" becomes 1250. The conversion uses
-				// the current culture, so a decimal separator other than '.' can fail or misread
-				// and give 0.
-				version = (uint)(Convert.ToDouble(versionString) * 1000.0);
+				// the invariant culture, so '.' is the decimal separator whatever the host culture.
+				version = (uint)(Convert.ToDouble(versionString, CultureInfo.InvariantCulture) * 1000.0);
 			}
 			catch (Exception e)
 			{
