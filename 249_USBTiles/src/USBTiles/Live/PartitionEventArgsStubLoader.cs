@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -283,7 +284,7 @@ namespace USBTiles.Live {
     // The reply is read as a decimal and scaled by 1000. For example, "1.25" becomes 1250. Text
     // that does not parse gives 0.
     try {
-      ver = (uint) (Convert.ToDouble(value)*1000);
+      ver = (uint) (Convert.ToDouble(value, CultureInfo.InvariantCulture)*1000);
     } catch (Exception e) {
       parentVersion.TraceEvent(TraceEventType.Error, 0, "GetSoftwareVersion error: " + e.Message);
       return 0;
@@ -621,7 +622,7 @@ namespace USBTiles.Live {
   /// </summary>
   protected override uint DisposePane(string urlList) {
     try {
-      return (uint) (Convert.ToDouble(urlList)*1000);
+      return (uint) (Convert.ToDouble(urlList, CultureInfo.InvariantCulture)*1000);
     } catch (Exception e) {
       parentVersion.TraceEvent(TraceEventType.Error, 0, "ToVersionNumber error: " + e.Message);
       return 0;
