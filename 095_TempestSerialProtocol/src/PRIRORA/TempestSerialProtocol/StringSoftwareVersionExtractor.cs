@@ -12,7 +12,7 @@ public sealed class StringSoftwareVersionExtractor : IExtractsSoftwareVersion
       {
          // A string such as "1.25" becomes 1250. Any fraction finer than a thousandth is dropped
          // when the value is truncated.
-         return (uint)(Convert.ToDouble(versionString) * 1000);
+         return (uint)(Convert.ToDouble(versionString, System.Globalization.CultureInfo.InvariantCulture) * 1000);
       }
       catch (FormatException)
       {
