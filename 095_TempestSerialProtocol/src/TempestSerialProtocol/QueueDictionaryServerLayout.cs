@@ -18,8 +18,8 @@ namespace TempestSerialProtocol
             // Convert to uint milliseconds:
             try
             {
-                // For example "1.5" gives 1500 ms; parsing uses the current culture.
-                return (uint)(Convert.ToDouble(s) * 1000);
+                // For example "1.5" gives 1500 ms; parsing uses the invariant culture.
+                return (uint)(Convert.ToDouble(s, System.Globalization.CultureInfo.InvariantCulture) * 1000);
             }
             catch (FormatException)
             {
