@@ -19,7 +19,7 @@ namespace TempestSerialProtocol
 			try
 			{
 				// Conversion to ms
-				return (uint)(Convert.ToDouble(context) * 1000.0);
+				return (uint)(Convert.ToDouble(context, System.Globalization.CultureInfo.InvariantCulture) * 1000.0);
 			}
 			catch (FormatException)
 			{
