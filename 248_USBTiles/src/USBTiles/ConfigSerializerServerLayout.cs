@@ -18,6 +18,7 @@ namespace USBTiles {
                 {HibernationState.Full, 0x0}};
         private readonly List<WindowResolverServerLayout> tiles = new List<WindowResolverServerLayout>();
         private readonly object tilesLock = new object();
+        private readonly object stateLock = new object();
 
         const int timerPeriodMs = 500, partialThresholdSeconds = 300, fullThresholdSeconds = 1800;
         private HibernationState state;
@@ -35,20 +36,22 @@ namespace USBTiles {
             activityTimer = new Timer(ActivityTimerCallback, null, timerPeriodMs, timerPeriodMs);
         }
         public void DisableWindow(bool enable) {
-            // Returns early when nothing changes, so the timer is not restarted and DeployIcon is
-            // not repeated.
-            if(enable == active) return;
-            active = enable;
-            if(enable) {
-                AddinQueueServerLayout.DeployIcon();
-                activityTimer.Change(timerPeriodMs, timerPeriodMs);
-            } else {
-                activityTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                // Disabling brings the tiles back to full brightness, but only pushes a level when
-                // they were dimmed or off.
-                if(state != HibernationState.None) {
-                    state = HibernationState.None;
-                    ApplyStateToAll();
+            lock(stateLock) {
+                // Returns early when nothing changes, so the timer is not restarted and DeployIcon is
+                // not repeated.
+                if(enable == active) return;
+                active = enable;
+                if(enable) {
+                    AddinQueueServerLayout.DeployIcon();
+                    activityTimer.Change(timerPeriodMs, timerPeriodMs);
+                } else {
+                    activityTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    // Disabling brings the tiles back to full brightness, but only pushes a level when
+                    // they were dimmed or off.
+                    if(state != HibernationState.None) {
+                        state = HibernationState.None;
+                        ApplyStateToAll();
+                    }
                 }
             }
         }
@@ -56,20 +59,22 @@ namespace USBTiles {
         private void ActivityTimerCallback(object timerState) {
             try {
                 ToolbarEventArgsServerLayout.DisableWindow("ActivityTimerCallback");
-                // A callback already queued may still run after disabling, so this check keeps it
-                // from changing state.
-                if(!active) return;
+                lock(stateLock) {
+                    // A callback already queued may still run after disabling, so this check keeps it
+                    // from changing state.
+                    if(!active) return;
 
-                int idleTicks = AddinQueueServerLayout.SearchPartition();
-                // Idle ticks are scaled by the timer period into seconds, e.g. 600 ticks * 500 ms
-                // = 300 s, which reaches Partial, and 3600 ticks = 1800 s, which reaches Full.
-                double idleSeconds = idleTicks * (double)timerPeriodMs/1000.0;
-                HibernationState newState = idleSeconds < partialThresholdSeconds ? HibernationState.None :
-                    idleSeconds < fullThresholdSeconds ? HibernationState.Partial : HibernationState.Full;
-                if(state != newState) {
-                    PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newState);
-                    state = newState;
-                    ApplyStateToAll();
+                    int idleTicks = AddinQueueServerLayout.SearchPartition();
+                    // Idle ticks are scaled by the timer period into seconds, e.g. 600 ticks * 500 ms
+                    // = 300 s, which reaches Partial, and 3600 ticks = 1800 s, which reaches Full.
+                    double idleSeconds = idleTicks * (double)timerPeriodMs/1000.0;
+                    HibernationState newState = idleSeconds < partialThresholdSeconds ? HibernationState.None :
+                        idleSeconds < fullThresholdSeconds ? HibernationState.Partial : HibernationState.Full;
+                    if(state != newState) {
+                        PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceInformation("Setting hibernation state to {0}", newState);
+                        state = newState;
+                        ApplyStateToAll();
+                    }
                 }
             } catch(Exception ex) {
                 trace.TraceEvent(TraceEventType.Error, 0, "Unhandled exception in ActivityTimerCallback: {0}", ex);
