@@ -971,13 +971,16 @@ namespace USBTiles
         }
 
         /// <summary>
-        /// Unlike the other per-tile loops this does not take the tile lock.
+        /// Like the other per-tile loops this takes the tile lock.
         /// </summary>
         private void RebuildPlugin(bool nextPropStore)
         {
-            foreach (var tile in UnregisterAspect)
+            lock (lastReason)
             {
-                tile.QuoteCommand(nextPropStore);
+                foreach (var tile in UnregisterAspect)
+                {
+                    tile.QuoteCommand(nextPropStore);
+                }
             }
         }
 
