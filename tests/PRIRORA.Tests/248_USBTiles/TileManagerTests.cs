@@ -118,6 +118,24 @@ namespace PRIRORA.Tests.USBTiles
             Assert.DoesNotContain(manager.Created, t => t.Serial == "TILEMGR-UNKNOWN");
         }
 
+        [Fact]
+        public void ASecondTileReportingTheIdOfAnOpenTileIsClosedAndTheFirstKeepsItsConnection()
+        {
+            var manager = s_manager.Value;
+            TileBed.Attach("TILEMGR-FADER3", tileId: Id(0x0102));
+            PriroraDeviceDetector.PromptRedetection("test");
+            Assert.True(TileBed.WaitUntil(() => manager.Created.Any(t => t.Serial == "TILEMGR-FADER3")));
+
+            var duplicate = TileBed.Attach("TILEMGR-FADER3-AGAIN", tileId: Id(0x0102));
+            PriroraDeviceDetector.PromptRedetection("test");
+
+            // opened, identified and initialised, then let go: the id already has its open tile
+            Assert.True(TileBed.WaitUntil(() => TileBed.Frames(duplicate).Any(f => f.Item1 == 5)));
+            Assert.True(TileBed.WaitUntil(() => !IsOpen("TILEMGR-FADER3-AGAIN")));
+            Assert.True(IsOpen("TILEMGR-FADER3"));
+            Assert.Single(manager.Tiles, t => t.TileId == 0x0102);
+        }
+
         private static bool IsOpen(string serial)
         {
             new FtdiDeviceDetector().DetectDevices(out List<PriroraDeviceCommunication> devices);
