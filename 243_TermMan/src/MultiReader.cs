@@ -83,6 +83,9 @@ namespace PRIRORA.TermMan {
             return;
           }
           multiReader.Write((char)c);
+        } catch (ObjectDisposedException) {
+          // A disposed source throws on every read, which ends this thread.
+          return;
         } catch (Exception ex) {
           if (ts != null) {
             ts.TraceEvent(TraceEventType.Error, 0, "Unhandled exception: {0}", ex);
