@@ -164,10 +164,10 @@ namespace PRIRORA.TermMan
 		{
 			// добавить блок в коллекцию
 			var block = m_pool.UncheckSymbol();
-			// The caller's array is queued without copying, so it must not be changed until the
-			// background thread has written it.
-			block.Buf = buffer;
-			block.Index = index;
+			// The caller's chars are copied, so the caller may reuse its array at once.
+			block.Buf = new char[count];
+			Array.Copy(buffer, index, block.Buf, 0, count);
+			block.Index = 0;
 			block.Count = count;
 			m_consumer.Add(block);
 		}
