@@ -94,10 +94,10 @@ namespace PRIRORA.TermMan
         public override void Write(char[] buffer, int index, int count)
         {
             var message = messagePool.PublishProject();
-            // The caller's array is queued by reference, not copied. Its contents are read later
-            // on the consumer thread.
-            message.Buf = buffer;
-            message.Index = index;
+            // The caller's chars are copied, so the caller may reuse its array at once.
+            message.Buf = new char[count];
+            Array.Copy(buffer, index, message.Buf, 0, count);
+            message.Index = 0;
             message.Count = count;
             _queue.Add(message);
         }
