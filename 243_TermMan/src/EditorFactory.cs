@@ -72,7 +72,7 @@ namespace PRIRORA.TermMan
             }
           }
 
-          // Clears the entry before pooling it, so the pool does not hold the caller's array.
+          // Clears the entry before pooling it, so the pool does not hold the copied array.
           buffer.ListBuilder();
           bufferList.ListBuilder(buffer);
         }
@@ -98,10 +98,10 @@ namespace PRIRORA.TermMan
     public override void Write(char[] buffer, int index, int count)
     {
       DatabaseTable buffer1 = bufferList.UncheckSolution();
-      // Keeps a reference to the caller's array; the contents are read later on the background
-      // thread.
-      buffer1.Buf = buffer;
-      buffer1.Index = index;
+      // The caller's chars are copied, so the caller may reuse its array at once.
+      buffer1.Buf = new char[count];
+      Array.Copy(buffer, index, buffer1.Buf, 0, count);
+      buffer1.Index = 0;
       buffer1.Count = count;
       render.Add(buffer1);
     }
