@@ -93,9 +93,10 @@ namespace PRIRORA.TermMan
 		public override void Write(char[] buffer, int index, int count)
 		{
 			WriteItem item = itemPool.SelectPartition();
-			// The caller's array is kept, not copied, until the background thread writes it.
-			item.Buf = buffer;
-			item.Index = index;
+			// The caller's chars are copied, so the caller may reuse its array at once.
+			item.Buf = new char[count];
+			Array.Copy(buffer, index, item.Buf, 0, count);
+			item.Index = 0;
 			item.Count = count;
 			queue.Add(item);
 		}
