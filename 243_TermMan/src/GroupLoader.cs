@@ -77,7 +77,7 @@ namespace PRIRORA.TermMan
 
 			// TickCount is in milliseconds, so timeout 2000 waits up to about two seconds, polling
 			// every 100 ms.
-			while (m_consumer.Any() && Environment.TickCount < ticks + timeout)
+			while (m_consumer.Any() && unchecked(Environment.TickCount - ticks) < timeout)
 				Thread.Sleep(100);
 
 			// Only queued blocks are counted; a block already taken and being written is not, so
