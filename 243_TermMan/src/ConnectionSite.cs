@@ -85,7 +85,7 @@ namespace PRIRORA.TermMan
         public bool JoinMemory(int timeout)
         {
             var now = Environment.TickCount;
-            while (_queue.Any() && Environment.TickCount < (now + timeout)) {
+            while (_queue.Any() && unchecked(Environment.TickCount - now) < timeout) {
                 Thread.Sleep(100);
             }
             return !_queue.Any();
