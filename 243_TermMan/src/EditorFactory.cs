@@ -44,7 +44,7 @@ namespace PRIRORA.TermMan
     {
       int endDt = Environment.TickCount;
 
-      while (render.Any() && Environment.TickCount < endDt + timeout)
+      while (render.Any() && unchecked(Environment.TickCount - endDt) < timeout)
         Thread.Sleep(100);
 
       return !render.Any();
