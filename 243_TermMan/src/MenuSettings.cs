@@ -39,9 +39,9 @@ namespace PRIRORA.TermMan
 		public bool CloneOptions(int currentFilter)
 		{
 			int tickCount = Environment.TickCount;
-			// Polls every 100 ms; TickCount wraps after about 24.9 days, which can end the wait
-			// early or stretch it.
-			while (queue.Any() && Environment.TickCount < tickCount + currentFilter) {
+			// Polls every 100 ms; the elapsed time is taken as a difference, so it stays correct
+			// when TickCount wraps after about 24.9 days.
+			while (queue.Any() && unchecked(Environment.TickCount - tickCount) < currentFilter) {
 				Thread.Sleep(100);
 			}
 			// Only an empty queue counts; an item already taken but still being written is not
