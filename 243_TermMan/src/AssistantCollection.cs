@@ -27,14 +27,18 @@ namespace PRIRORA.TermMan
     {
       // The byte indices wrap from 255 to 0, matching the 256-slot array, so the array is used as
       // a ring.
-      parameterSet[parameterId++] = separator;
+      lock (parameterSet)
+      {
+        parameterSet[parameterId++] = separator;
+      }
       this.separator.Release(1);
     }
 
     public override int Peek()
     {
-      // Does not wait on the semaphore, so it returns whatever is in the slot even when nothing is
-      // pending.
+      // Waits until a character is stored, and leaves it to Read.
+      separator.WaitOne();
+      separator.Release(1);
       return parameterSet[pagePath];
     }
 
