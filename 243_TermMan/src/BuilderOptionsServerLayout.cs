@@ -40,7 +40,9 @@ namespace PRIRORA.TermMan
         #region "consumer" methods called by MRTR's client(s)
         public override int Peek()
         {
-            // Does not wait on the semaphore and does not advance idxBottom.
+            // Waits until a character is pushed, and does not advance idxBottom.
+            sem.WaitOne();
+            sem.Release(1);
             return cb[idxBottom];
         }
 
