@@ -33,15 +33,20 @@ namespace PRIRORA.TermMan
         #region Methods (3)
         public void JoinMemory(char c)
         {
-            buffer[writeIndex++] = c;
+            lock (buffer)
+            {
+                buffer[writeIndex++] = c;
+            }
             available.Release();
         }
 
         /// <summary>
-        /// Returns the slot at the read position without waiting on the semaphore.
+        /// Waits until a character is written, and returns the slot at the read position.
         /// </summary>
         public override int Peek()
         {
+            available.WaitOne();
+            available.Release();
             return buffer[readIndex];
         }
 
