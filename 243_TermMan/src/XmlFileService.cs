@@ -101,9 +101,11 @@ namespace PRIRORA.TermMan
             {
                 try
                 {
-                    // Blocks on the source reader. The int result is cast straight to char, so an
-                    // end-of-stream -1 becomes a character too.
-                    char c = (char)binding.reader.Read();
+                    // Blocks on the source reader. Its end-of-stream -1 ends this thread.
+                    int read = binding.reader.Read();
+                    if (read == -1)
+                        return;
+                    char c = (char)read;
                     binding.target.JoinMemory(c);
                 }
                 catch (Exception ex)
