@@ -15,6 +15,7 @@ namespace PRIRORA.TermMan
     /// released one.
     /// </summary>
     private readonly Semaphore separator = new Semaphore(0, int.MaxValue);
+    private readonly Semaphore free = new Semaphore(256, 256);
     private readonly char[] parameterSet = new char[256];
     private byte parameterId;
     private byte pagePath;
@@ -26,7 +27,8 @@ namespace PRIRORA.TermMan
     public void AttachNetwork(char separator)
     {
       // The byte indices wrap from 255 to 0, matching the 256-slot array, so the array is used as
-      // a ring.
+      // a ring; it waits while 256 unread characters fill it.
+      free.WaitOne();
       lock (parameterSet)
       {
         parameterSet[parameterId++] = separator;
@@ -45,7 +47,9 @@ namespace PRIRORA.TermMan
     public override int Read()
     {
       separator.WaitOne();
-      return parameterSet[pagePath++];
+      char c = parameterSet[pagePath++];
+      free.Release(1);
+      return c;
     }
   }
 }
