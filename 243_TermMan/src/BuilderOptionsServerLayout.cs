@@ -22,12 +22,14 @@ namespace PRIRORA.TermMan
         /// Counts characters pushed but not yet read; Read blocks on it.
         /// </summary>
         private Semaphore sem = new Semaphore(0, Int32.MaxValue);
+        private Semaphore free = new Semaphore(256, 256);
         #endregion // member vars
 
         #region "producer" methods called by MRTR's combing thread
         public void Push(char ch)
         {
-            // After slot 255 the index wraps to 0, so the 257th push writes cb[0].
+            // After slot 255 the index wraps to 0; a push waits while 256 unread characters fill the ring.
+            free.WaitOne();
             // The combining threads of several sources push at once: one at a time, or two take one slot.
             lock (cb)
             {
@@ -50,7 +52,9 @@ namespace PRIRORA.TermMan
         {
             // Blocks until a character is pushed; this reader never returns -1.
             sem.WaitOne();
-            return cb[idxBottom++];
+            char ch = cb[idxBottom++];
+            free.Release(1);
+            return ch;
         }
         #endregion // "consumer" methods called by MRTR's client(s)
     }
