@@ -20,6 +20,7 @@ namespace PRIRORA.TermMan
         /// first character arrives.
         /// </summary>
         private Semaphore available = new Semaphore(0, int.MaxValue);
+        private Semaphore free = new Semaphore(256, 256);
         #endregion Fields
 
         #region Constructors (1)
@@ -33,6 +34,8 @@ namespace PRIRORA.TermMan
         #region Methods (3)
         public void JoinMemory(char c)
         {
+            // Waits while 256 unread characters fill the ring.
+            free.WaitOne();
             lock (buffer)
             {
                 buffer[writeIndex++] = c;
@@ -55,7 +58,9 @@ namespace PRIRORA.TermMan
             // Take one permit per character. This pairs each Read with exactly one earlier
             // JoinMemory.
             available.WaitOne();
-            return buffer[readIndex++];
+            char c = buffer[readIndex++];
+            free.Release();
+            return c;
         }
 
         #endregion Methods
