@@ -389,10 +389,10 @@ namespace PRIRORA.FtdiComms
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Flush: Exception: " + ex.Message);
+                return false;
             }
 
-            // Exceptions are logged but still return true, and a null device also returns true
-            // without writing anything.
+            // A null device returns true without writing anything.
             return true;
         }
 
@@ -460,12 +460,13 @@ namespace PRIRORA.FtdiComms
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "SendMessage: Exception: " + ex.Message);
-                // When the process is not configured to terminate, the exception is swallowed and
-                // the method falls through to return true.
+                // When the process is not configured to terminate, the exception is logged and the
+                // send is reported as failed.
                 if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                 {
                     throw;
                 }
+                return false;
             }
 
             return true;
@@ -525,7 +526,7 @@ namespace PRIRORA.FtdiComms
                         return false;
                     }
 
-                    if (numRxBytes == 0u)
+                    if (numRxBytes < byteCount)
                     {
                         var count = 0;
                         bool result;
@@ -578,10 +579,9 @@ namespace PRIRORA.FtdiComms
                         Monitor.Enter(userLock, ref locked);
                         if (FtdiDevice != null)
                         {
-                            // The Read asks for the full byteCount on every pass, even after a
-                            // partial read, and relies on the driver returning only what is
-                            // available.
-                            status = FtdiDevice.Read(transfer, byteCount, ref read);
+                            // The Read asks only for the bytes still missing, so a partial read
+                            // never takes bytes of the next message.
+                            status = FtdiDevice.Read(transfer, byteCount - totalRead, ref read);
                         }
                         else
                         {
