@@ -352,10 +352,10 @@ namespace PRIRORA.FtdiComms {
                     FT_STATUS ftStatus;
                     // must lock when reading as one may be reconfiguring the device in another task
                     lock (lockObject) {
-                        // Every read asks for the full numBytesToRead into the start of
+                        // Every read asks for the bytes still missing into the start of
                         // tempBuffer. Only numBytesRead of it is appended to dataBuffer at the
                         // running total. Each call can block for up to readTimeoutMs.
-                        ftStatus = ConnectionOpen ? FtdiDriver.Read(handle, tempBuffer, numBytesToRead, ref numBytesRead) : FT_STATUS.FT_INVALID_HANDLE;
+                        ftStatus = ConnectionOpen ? FtdiDriver.Read(handle, tempBuffer, numBytesToRead - iTotalBytesRead, ref numBytesRead) : FT_STATUS.FT_INVALID_HANDLE;
                     }
                     if (ftStatus != FT_STATUS.FT_OK) {
                         traceSource.TraceEvent(TraceEventType.Error, 0, $@"ReadData: Failed to read bytes with {ftStatus}");
