@@ -111,6 +111,29 @@ namespace PRIRORA.Tests.USBUtils
         }
 
         [Fact]
+        public void SendingFailsWhenTheWriteThrows()
+        {
+            var connection = Open("TILE-WRITE-THROWS", out var tile);
+            tile.OnHostWrite = written => throw new System.IO.IOException("tile gone");
+            var request = EmulatorOptionsAspectToken.ReplaceDeployment(5);
+            request.CloseEmulator();
+
+            Assert.False(connection.Exit(request));
+            EmulatorOptionsAspectToken.UncheckEmulator(request);
+            connection.QuoteStub();
+        }
+
+        [Fact]
+        public void FlushFailsWhenTheWriteThrows()
+        {
+            var connection = Open("TILE-FLUSH-THROWS", out var tile);
+            tile.OnHostWrite = written => throw new System.IO.IOException("tile gone");
+
+            Assert.False(connection.PrintWindow());
+            connection.QuoteStub();
+        }
+
+        [Fact]
         public void FlushWritesAFullBlockOfZeros()
         {
             var connection = Open("TILE-FLUSH", out var tile);
