@@ -25,6 +25,7 @@ namespace PRIRORA.TermMan
         readonly ObjectPool<Chunk> chunkPool = new ObjectPool<Chunk>();
         readonly List<TextWriter> writers = new List<TextWriter>();
         readonly BlockingCollection<Chunk> pending = new BlockingCollection<Chunk>();
+        int unwritten;
         static TraceSource traceSource;
         public MultiWriter(string threadName, params TextWriter[] targets)
         {
@@ -39,13 +40,12 @@ namespace PRIRORA.TermMan
             int start = Environment.TickCount;
             // Polls every 100 ms. TickCount is in milliseconds, so start 1000 with timeout 500
             // waits until 1500.
-            while (pending.Any() && unchecked(Environment.TickCount - start) < timeout)
+            while (Thread.VolatileRead(ref unwritten) > 0 && unchecked(Environment.TickCount - start) < timeout)
             {
                 Thread.Sleep(100);
             }
-            // A chunk already taken by the loop is no longer pending, so true can come before that
-            // chunk reaches the targets.
-            return !pending.Any();
+            // A chunk counts as unwritten until the loop has written it to every target.
+            return Thread.VolatileRead(ref unwritten) == 0;
         }
         void WriteLoop()
         {
@@ -57,12 +57,19 @@ namespace PRIRORA.TermMan
                     Chunk update = pending.Take();
                     // Holding the lock keeps Add, Remove and ReplaceWriter from changing the list
                     // while it is walked.
-                    lock (writers)
-                        foreach (TextWriter writer in writers)
-                        {
-                            writer.Write(update.Buf, update.Index, update.Count);
-                            writer.Flush();
-                        }
+                    try
+                    {
+                        lock (writers)
+                            foreach (TextWriter writer in writers)
+                            {
+                                writer.Write(update.Buf, update.Index, update.Count);
+                                writer.Flush();
+                            }
+                    }
+                    finally
+                    {
+                        Interlocked.Decrement(ref unwritten);
+                    }
                     // Clearing Buf drops the reference to the copied chars before the chunk is
                     // pooled.
                     update.Reset();
@@ -83,6 +90,7 @@ namespace PRIRORA.TermMan
             Array.Copy(buffer, index, update.Buf, 0, count);
             update.Index = 0;
             update.Count = count;
+            Interlocked.Increment(ref unwritten);
             pending.Add(update);
         }
         public override void Write(char chr)
