@@ -104,6 +104,19 @@ namespace PRIRORA.Tests.TermMan
         }
 
         [Fact]
+        public void AChunkStillBeingWrittenIsWaitedFor()
+        {
+            var slow = new BlockingWriter();
+            var writer = new MultiWriter("tests", slow);
+
+            writer.Write("one");
+            Thread.Sleep(200);
+
+            Assert.False(writer.WaitForOutputToBeWritten(300));
+            slow.Go.Set();
+        }
+
+        [Fact]
         public void TheTextGoesOutAsWrittenWhenTheCallerReusesItsArray()
         {
             var slow = new BlockingWriter();
