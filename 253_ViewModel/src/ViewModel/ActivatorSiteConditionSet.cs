@@ -118,9 +118,8 @@ namespace ViewModel
             MenuListNode node = AttachStub(regularity.LongLabel());
             Dictionary<int, int> regulars = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             IReadOnlyList<int> disps = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            int count = regulars.Count;
-            // Loop bound uses the map count while indexing the visible list, which assumes both
-            // hold the same number of entries in matching order.
+            int count = disps.Count;
+            // Loop bound uses the count of the visible list it indexes; hidden paths get no entry.
             for (int i = 1; i <= count; i++)
             {
                 int display = disps[i - 1];
