@@ -191,7 +191,7 @@ namespace ViewModel
                 var regularityParent = GenerateDockingPane(AssignerRegularityNamesHelper.FullDisplayName(regularity));
 
                 // By one row of buttons
-                for (int i = 0, count = displayToActual.Count; i < count; i += ButtonsPerRow)
+                for (int i = 0, count = visibleDisplayNumbers.Count; i < count; i += ButtonsPerRow)
                 {
                     int next = i + ButtonsPerRow;
                     int start = i + 1;
