@@ -177,13 +177,12 @@ namespace ViewModel
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
                 {
-                    var count = displayToRegular.Count;
+                    var count = visibleDisplayNumbers.Count;
 
                     for (var index = 1; index <= count; index++)
                     {
-                        // Counts come from displayToRegular but entries are read from
-                        // visibleDisplayNumbers by position, so the visible list must hold at
-                        // least as many entries as the map or this indexing throws.
+                        // Counts and entries both come from visibleDisplayNumbers, by position;
+                        // hidden paths get no entry.
                         var displayNumber = visibleDisplayNumbers[index - 1];
                         var regular = displayToRegular[displayNumber];
 
