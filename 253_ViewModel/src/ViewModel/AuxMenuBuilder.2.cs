@@ -213,7 +213,7 @@ namespace ViewModel {
                 // A regularity with no entries still gets an empty folder.
                 var homeFolder = MakeFolder(AssignerRegularityNamesHelper.FullDisplayName(regularity));
                 // Multiple 2nd-level subfolders, yielding up to entriesPerFolder entries per folder
-                var count = displayToRegular.Count;
+                var count = labelsDisplayed.Count;
                 // Folders hold entriesPerFolder entries each. With 30 entries this gives 1-12,
                 // 13-24 and 25-30.
                 for (var start = 0; start < count; start += entriesPerFolder) {
@@ -222,8 +222,7 @@ namespace ViewModel {
                     var lastPosition = Math.Min(count, start + entriesPerFolder);   // Inclusive
                     var subFolder = MakeFolder(firstPosition + "-" + lastPosition);
                     // Each entry is reached through visible display numbers up to count, where
-                    // count comes from the display-to-regular map. This assumes there are at least
-                    // as many visible entries as the map holds.
+                    // count comes from the visible list; hidden paths get no entry.
                     for (var position = firstPosition; position <= lastPosition; position++) {
                         var displayNumber = labelsDisplayed[position - 1];
                         var regularNumber = displayToRegular[displayNumber];
