@@ -163,9 +163,9 @@ namespace ViewModel
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(assignerRegularity);
                 var assignerRegularityBranch = CreateBranch(assignerRegularity.FullDisplayName());
 
-                // The loop is bounded by the map's count while indexing the visible list, so the
-                // visible list must hold at least that many entries.
-                var maxIndex = displayToRegular.Count;
+                // The loop is bounded by the visible list's count, which it indexes; hidden paths
+                // get no entry.
+                var maxIndex = visibleDisplayNumbers.Count;
                 for (var startIndex = 0; startIndex < maxIndex; startIndex += RangeSize)
                 {
                     var farEnd = startIndex + RangeSize;
