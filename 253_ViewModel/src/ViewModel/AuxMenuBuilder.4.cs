@@ -229,7 +229,7 @@ namespace ViewModel
                     CreateMenuNode(AssignerRegularityNamesHelper.FullDisplayName(regularity));
 
                 // Divide into menu pages
-                for (int count = displayToRegular.Count, start = 0; start < count; start += ItemsPerPage)
+                for (int count = visibleDisplayNumbers.Count, start = 0; start < count; start += ItemsPerPage)
                 {
                     int end = start + ItemsPerPage; //end is not inclusive, so adding here
                     int first = start + 1;
