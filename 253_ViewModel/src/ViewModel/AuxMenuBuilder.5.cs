@@ -197,7 +197,7 @@ namespace ViewModel
 
                 // Groups walk positions in steps of GroupSize, and the last group is cut short at
                 // count. With 30 entries the groups read "1-12", "13-24" and "25-30".
-                for ( int count = displayToRegular.Count, first = 0; first < count; first += GroupSize) {
+                for ( int count = visibleDisplayNumbers.Count, first = 0; first < count; first += GroupSize) {
                     int end = first + GroupSize;
                     int low = first + 1;
                     int high = Math.Min( count, end );
@@ -205,9 +205,8 @@ namespace ViewModel
 
                     AuxAuthoriseMenuNode groupNode = CreateMenuNode( range );
                     for ( int position = low; position <= high; position++ ) {
-                        // This reads visibleDisplayNumbers by the count of displayToRegular. So
-                        // the visible list must be at least as long as the dictionary, or this
-                        // indexing throws.
+                        // This reads visibleDisplayNumbers up to its own count; hidden paths get
+                        // no entry.
                         int displayNumber = visibleDisplayNumbers[position - 1];
                         int regular = displayToRegular[displayNumber];
                         string label = GetLabel(regularity, regular, displayNumber);
