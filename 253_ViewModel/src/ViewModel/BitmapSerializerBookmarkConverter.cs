@@ -189,10 +189,9 @@ namespace ViewModel
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // The loop runs to the count of displayToRegular but indexes visibleNumbers by
-            // position, so visibleNumbers must hold at least that many entries and every entry
-            // must be a key of displayToRegular, or this throws.
-            for (int count = displayToRegular.Count, i = 1; i <= count; i++)
+            // The loop runs to the count of visibleNumbers and indexes it by position; every
+            // entry must be a key of displayToRegular, or this throws.
+            for (int count = visibleNumbers.Count, i = 1; i <= count; i++)
             {
                 var displayNumber = visibleNumbers[i - 1];
                 var pathNumber = displayToRegular[displayNumber];
