@@ -182,14 +182,12 @@ namespace ViewModel
             var regularityMenu = DisposeBitmap(regularity.LongLabel());
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            var pathCount = displayToRegular.Count;
+            var pathCount = visibleDisplayNumbers.Count;
             // The loop index is 1-based, so it is offset by one when indexing the visible list.
             for (var index = 1; index <= pathCount; index++)
             {
-                // Display numbers come from the visible list, in display order, while the loop
-                // bound comes from displayToRegular. This assumes both collections hold the same
-                // count. A visible list shorter than the map throws here, and a longer one has its
-                // tail ignored.
+                // Display numbers come from the visible list, in display order, and so does the
+                // loop bound; hidden paths get no entry.
                 var displayNumber = visibleDisplayNumbers[index - 1];
                 // Items are keyed by the regular path number, while labels fall back to the
                 // display number.
