@@ -157,9 +157,8 @@ namespace ViewModel {
 			var menu = ClientLayoutStubLoader.AllocateCommand(regularity.LongLabel());
 			var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
 			var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-			var count = displayToRegular.Count;
-			// visibleNumbers must hold at least displayToRegular.Count entries, or the indexing
-			// below throws. Position index (1-based) picks a display number, and that display
+			var count = visibleNumbers.Count;
+			// Position index (1-based) picks a display number, and that display
 			// number is then mapped to the path's regular.
 			for (var index = 1; index <= count; index++) {
 				var displayNumber = visibleNumbers[index - 1];
