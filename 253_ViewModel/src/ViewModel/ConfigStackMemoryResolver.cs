@@ -155,10 +155,9 @@ namespace ViewModel
 
                 var regularityNode = CreateHeaderNode(AssignerRegularityNamesHelper.FullDisplayName(regularity));
 
-                // Groups are sized from the full map count, but their entries are indexed through
-                // the visible list. If fewer numbers are visible than are mapped, the later
-                // positions index past the end.
-                var count = displayToRegular.Count;
+                // Groups are sized from the visible list, which their entries are indexed through;
+                // hidden paths get no entry.
+                var count = visibleDisplayNumbers.Count;
                 for (var groupStart = 0; groupStart < count; groupStart += GroupSize)
                 {
                     var groupEnd = groupStart + GroupSize;
