@@ -176,9 +176,8 @@ namespace ViewModel
             var submenuNums = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // Runs over the count of the display-to-regular map but reads the visible list by
-            // position, so the visible list must hold at least that many entries.
-            for (int count = submenuNums.Count, index = 1; index <= count; index++)
+            // Runs over the count of the visible list and reads it by position.
+            for (int count = displayNumbers.Count, index = 1; index <= count; index++)
             {
                 var displayNumber = displayNumbers[index-1];
                 var regularityNumberIndex = submenuNums[displayNumber];
