@@ -161,10 +161,9 @@ namespace ViewModel
 				var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
 
 				var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-				var count = displayToRegular.Count;
+				var count = visibleNumbers.Count;
 				// Walks display positions 1..count in visible order and maps each display number
-				// back to its regular path number. This assumes visibleNumbers has at least as
-				// many entries as displayToRegular.
+				// back to its regular path number; hidden paths get no entry.
 				for (var index = 1; index <= count; index++)
 				{
 					var displayNumber = visibleNumbers[index - 1];
