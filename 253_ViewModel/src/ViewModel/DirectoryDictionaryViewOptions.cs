@@ -136,9 +136,8 @@ namespace ViewModel
 
             Dictionary<int, int> n = PathNumMapViewer.TheViewer.GetDisplayToRegular(nameToken);
             IReadOnlyList<int> o = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(nameToken);
-            // The loop counts the map's entries but reads the visible list by position, so both
-            // collections must hold the same number of entries.
-            int s = n.Count;
+            // The loop counts the visible list's entries and reads it by position.
+            int s = o.Count;
             for (int @as = 1; @as <= s; @as++)
             {
                 // The display number is looked up to find the regular index that the item and its
