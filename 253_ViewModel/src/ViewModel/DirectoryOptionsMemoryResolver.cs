@@ -118,9 +118,8 @@ namespace ViewModel
                 var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-                // Loops on the map's count but indexes the visible list, so that list must hold at
-                // least as many entries as the map.
-                for (var i = 1; i <= displayToRegular.Count; ++i)
+                // Loops on the visible list's count, which it indexes; hidden paths get no entry.
+                for (var i = 1; i <= visibleDisplayNumbers.Count; ++i)
                 {
                     var displayNumber = visibleDisplayNumbers[i - 1];
                     int regular = displayToRegular[displayNumber];
