@@ -199,7 +199,7 @@ namespace ViewModel
                 // visible list and maps each display number to its regular number; for example,
                 // visible displays 1, 2, 5 give three items, the third using the regular number
                 // mapped from display 5.
-                for (var pathIndex = 1; pathIndex <= nonContigMap.Count; pathIndex++)
+                for (var pathIndex = 1; pathIndex <= nonContigDisplayNumbers.Count; pathIndex++)
                 {
                     var visibleDisplayNum = nonContigDisplayNumbers[pathIndex - 1];
                     var regularNumber = nonContigMap[visibleDisplayNum];
