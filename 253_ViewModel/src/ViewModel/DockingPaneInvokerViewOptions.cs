@@ -180,9 +180,8 @@ namespace ViewModel
                 var displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(nameToken);
 
                 // Walks display numbers 1..Count, reading the visible number at each position and
-                // mapping it to its regular number; this assumes displayNumbers has at least as
-                // many entries as displayToRegular, otherwise the index throws.
-                for (int disp = 1; disp <= displayToRegular.Count; disp += 1)
+                // mapping it to its regular number; hidden paths get no entry.
+                for (int disp = 1; disp <= displayNumbers.Count; disp += 1)
                 {
 
                     int num = displayNumbers[disp - 1];
