@@ -293,7 +293,7 @@ namespace ViewModel
             var pathNumMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplays = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            var pathCount = pathNumMap.Count;
+            var pathCount = visibleDisplays.Count;
             for (var number = 1; number <= pathCount; number++)
             {
                 var pathDisplay = visibleDisplays[number - 1];
