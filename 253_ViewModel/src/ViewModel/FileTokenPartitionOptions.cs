@@ -241,10 +241,9 @@ namespace ViewModel
                 // regulars is the list of visible display numbers.
                 Dictionary<int, int> viewer = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
                 IReadOnlyList<int> regulars = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-                // The loop bound comes from the map's count but indexes the visible list. This
-                // assumes both hold the same number of entries; if the visible list is shorter,
-                // the indexing throws.
-                int num = viewer.Count;
+                // The loop bound comes from the visible list, which it indexes; hidden paths get
+                // no entry.
+                int num = regulars.Count;
                 for (int i = 1; i <= num; i++)
                 {
                     int display = regulars[i - 1];
