@@ -228,11 +228,9 @@ namespace ViewModel
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            var pathCount = displayToRegular.Count;
+            var pathCount = visibleDisplayNumbers.Count;
 
-            // Iterates over as many visible display numbers as the map has entries; this assumes
-            // the visible list is at least that long and that each of its entries is a key in the
-            // map.
+            // Iterates over every visible display number; each one must be a key in the map.
             for (var i = 1; i <= pathCount; ++i)
             {
                 // pathNumber = Display Path Number
@@ -333,7 +331,7 @@ namespace ViewModel
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            var pathCount = displayToRegular.Count;
+            var pathCount = visibleDisplayNumbers.Count;
 
             for (var i = 1; i <= pathCount; ++i)
             {
