@@ -123,9 +123,9 @@ namespace ViewModel
             MenuListNode menuListNode = DisposeAssembly(activeSession.LongLabel());
             Dictionary<int, int> displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(activeSession);
             IReadOnlyList<int> visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(activeSession);
-            int num = displayToRegular.Count;
-            // Display positions run from 1 to the map's size. This needs at least that many
-            // visible display numbers, each a key in the map, or indexing throws. Example: visible
+            int num = visibleDisplayNumbers.Count;
+            // Display positions run from 1 to the visible list's size. Each visible display
+            // number must be a key in the map, or indexing throws. Example: visible
             // [2,5,7] gives display 5 mapped to its regular path, labelled by that path or by "5".
             for (int activeSession2 = 1; activeSession2 <= num; activeSession2++)
             {
