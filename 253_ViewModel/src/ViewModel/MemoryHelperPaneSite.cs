@@ -283,7 +283,7 @@ namespace ViewModel
 			var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(childHandler);
 			// Pages of 12 paths each, using the idInstance constant as the step; 30 paths give
 			// pages "1-12", "13-24" and "25-30".
-			for (int count = displayToRegular.Count, start = 0; start < count; start += idInstance)
+			for (int count = visibleNumbers.Count, start = 0; start < count; start += idInstance)
 			{
 				var end = start + 12;
 				var first = start + 1;
@@ -398,7 +398,7 @@ namespace ViewModel
 			var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(childHandler);
 			// Same 12-per-page split as the input select pages; a regularity with zero paths gets
 			// a node with no pages.
-			for (int count = displayToRegular.Count, start = 0; start < count; start += 12)
+			for (int count = visibleNumbers.Count, start = 0; start < count; start += 12)
 			{
 				var end = start + 12;
 				var first = start + 1;
