@@ -780,9 +780,9 @@ namespace ViewModel
 
             var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // Walks display positions 1..lookup.Count. visibleDisplayNumbers must hold at least
-            // lookup.Count entries, and each display number must be a key in lookup.
-            for (int numOfItems = lookup.Count, regIndex = 1; regIndex <= numOfItems; regIndex++)
+            // Walks display positions 1..visibleDisplayNumbers.Count; each display number must be
+            // a key in lookup.
+            for (int numOfItems = visibleDisplayNumbers.Count, regIndex = 1; regIndex <= numOfItems; regIndex++)
             {
                 var displayNumber = visibleDisplayNumbers[regIndex - 1];
                 // Converts the number the user sees into the internal regular index, which is what
