@@ -239,10 +239,9 @@ namespace ViewModel
                     );
                 Dictionary<int, int> displayNumbers = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
                 var   visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-                // The loop runs over the map's count but reads the visible list by index, so the
-                // visible list needs at least that many entries, and each visible number must be a
-                // key of the map, or indexing throws.
-                var count = displayNumbers.Count;
+                // The loop runs over the visible list's count and reads it by index; each visible
+                // number must be a key of the map, or indexing throws.
+                var count = visibleDisplayNumbers.Count;
                 for (int i = 1; i <= count; ++i)
                 {
                     int displayNumber = visibleDisplayNumbers[i - 1];
