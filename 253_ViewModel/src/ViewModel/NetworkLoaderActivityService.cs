@@ -180,10 +180,9 @@ namespace ViewModel
             MenuListNode destMenu = DriveActivityService.FormatToolbox(AssignerRegularityHelper.LongLabel(regularity));
             var display2Reg = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // The item count comes from the display-to-regular map, and displayNumbers must hold
-            // at least that many entries. Each displayed number must also be a key in the map, or
-            // the lookup throws.
-            int numItems = display2Reg.Count;
+            // The item count comes from displayNumbers. Each displayed number must be a key in
+            // the map, or the lookup throws.
+            int numItems = displayNumbers.Count;
 
             for (int i = 1; i <= numItems; i++)
             {
