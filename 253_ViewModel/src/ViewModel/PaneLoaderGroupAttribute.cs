@@ -185,8 +185,8 @@ namespace ViewModel
                 var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
                 var regularityNode = CreateHeaderNode(AssignerRegularityNamesHelper.FullDisplayName(regularity));
                 // Pages cover twelve entries each; with 30 visible paths the pages are 1-12, 13-24
-                // and 25-30, and an empty map yields no pages.
-                for (int count = visibleToRegularDictionary.Count, pageOffset = 0; pageOffset < count; pageOffset += PageSize)
+                // and 25-30, and an empty list yields no pages.
+                for (int count = visibleNumbers.Count, pageOffset = 0; pageOffset < count; pageOffset += PageSize)
                 {
                     int end = pageOffset + PageSize;
                     int start = pageOffset + 1;
