@@ -218,10 +218,9 @@ namespace ViewModel
 			var displayNumbers
 				= PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-			var count = displayToRegular.Count;
-			// The loop runs over every mapped path, not only the visible ones, and indexes the
-			// visible display numbers by position; it assumes both collections have the same count
-			// and that the visible numbers are ordered to match.
+			var count = displayNumbers.Count;
+			// The loop runs over the visible paths only and indexes the visible display numbers
+			// by position; hidden paths get no entry.
 			for (var i = 1; i <= count; i++)
 			{
 				// Display numbers are one-based on the menu side while the list is zero-based, so
