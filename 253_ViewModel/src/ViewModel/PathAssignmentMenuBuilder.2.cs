@@ -129,9 +129,8 @@ namespace ViewModel
 			Dictionary<int, int> table = nameSpace.GetDisplayToRegular(regularity);
 			IReadOnlyList<int> visibleDisplayNumbers = nameSpace.GetVisibleDisplayNumbers(regularity);
 
-			// Loop runs over the count of the display-to-regular table but reads visible display
-			// numbers, so both must have at least that many entries.
-			int displaysLength = table.Count, displayIndex = 1; // 1-based.
+			// Loop runs over the count of the visible display numbers it reads.
+			int displaysLength = visibleDisplayNumbers.Count, displayIndex = 1; // 1-based.
 			while (displayIndex <= displaysLength)
 			{
 				int displayPathNumber = visibleDisplayNumbers[displayIndex - 1];
