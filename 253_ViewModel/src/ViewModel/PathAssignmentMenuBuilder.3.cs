@@ -121,7 +121,7 @@ namespace ViewModel
 			var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-			var n = displayToRegular.Count;
+			var n = visibleNumbers.Count;
 			// Walks the visible display numbers in order, mapping each to its regular path. Each
 			// visible number must be a key in displayToRegular.
 			for (var display = 1; display <= n; display++)
