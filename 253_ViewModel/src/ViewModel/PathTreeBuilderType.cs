@@ -128,9 +128,7 @@ namespace ViewModel
 
             // Order by the path's displayed number not the regular number
             var displayedPaths = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(parentName);
-            var numPaths = displayToRegular.Count;
-            // This assumes the visible display list is at least as long as the map; a shorter list
-            // would throw.
+            var numPaths = displayedPaths.Count;
             for (int i = 1; i <= numPaths; i++)
             {
                 var displayed = displayedPaths[i - 1];
