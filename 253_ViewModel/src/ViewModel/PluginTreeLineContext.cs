@@ -126,9 +126,9 @@ namespace ViewModel
 			Dictionary<Int32, Int32> actionRating = PathNumMapViewer.TheViewer.GetDisplayToRegular(captionID);
 			IReadOnlyList<Int32> logViewerInputLog = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(captionID);
 
-			// Walks display positions 1 to Count and assumes the visible-number list has at least
-			// as many entries as the map. A visible number missing from the map would throw.
-			for (Int32 topicTable = actionRating.Count, itemTable = 1; itemTable <= topicTable; ++itemTable)
+			// Walks display positions 1 to the visible-number list's Count. A visible number
+			// missing from the map would throw.
+			for (Int32 topicTable = logViewerInputLog.Count, itemTable = 1; itemTable <= topicTable; ++itemTable)
 			{
 				Int32 logDir = logViewerInputLog[itemTable - 1];
 				Int32 dynamicSource = actionRating[logDir];
