@@ -190,9 +190,9 @@ namespace ViewModel
 
 			var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(currentKeywords);
 
-			// displayNumber holds the map count here, not a display number. ordinal runs from 1 to
-			// that count and indexes the visible list from 0.
-			for (int displayNumber = configuredToRegularMap.Count, ordinal = 1; ordinal <= displayNumber;
+			// displayNumber holds the visible list's count here, not a display number. ordinal runs
+			// from 1 to that count and indexes the visible list from 0.
+			for (int displayNumber = visibleDisplayNumbers.Count, ordinal = 1; ordinal <= displayNumber;
 				++ordinal)
 			{
 				var currentUserData = visibleDisplayNumbers[ordinal - 1];
