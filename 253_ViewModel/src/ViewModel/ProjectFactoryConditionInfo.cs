@@ -166,10 +166,9 @@ namespace ViewModel
             // Display numbers are what users see; regular numbers address the path in commands.
             var pathMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(pathRegularity);
             var pathDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(pathRegularity);
-            int numberOfPaths = pathMap.Count;
-            // pathIndex is 1-based only to index the visible display numbers; it runs to
-            // pathMap.Count, so this assumes the visible list is at least as long as the
-            // display-to-regular map, or indexing past its end throws.
+            int numberOfPaths = pathDisplayNumbers.Count;
+            // pathIndex is 1-based only to index the visible display numbers; it runs to their
+            // count, so hidden paths get no entry.
             for (int pathIndex = 1; pathIndex <= numberOfPaths; pathIndex++)
             {
                 int displayNum = pathDisplayNumbers[pathIndex - 1];
