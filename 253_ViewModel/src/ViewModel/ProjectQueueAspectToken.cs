@@ -340,7 +340,7 @@ namespace ViewModel
             // Splits the visible paths into pages of sessionCache (12) entries each; with 30
             // visible paths the pages are "1-12", "13-24" and "25-30". Zero visible paths gives no
             // page, so the branch has no children.
-            for (int idx = blankDir.Count, indexInHome = 0; indexInHome < idx; indexInHome += sessionCache)
+            for (int idx = textMatch.Count, indexInHome = 0; indexInHome < idx; indexInHome += sessionCache)
             {
                 int advancedEnd = indexInHome + sessionCache;
 
@@ -486,7 +486,7 @@ namespace ViewModel
 
             // Uses the same paging as CleanStub, so a rebuilt branch keeps the same page captions
             // and item order for a given path count.
-            for (int idx = blankDir.Count, indexInHome = 0; indexInHome < idx; indexInHome += sessionCache)
+            for (int idx = textMatch.Count, indexInHome = 0; indexInHome < idx; indexInHome += sessionCache)
             {
                 int advancedEnd = indexInHome + sessionCache;
 
