@@ -136,9 +136,8 @@ namespace ViewModel
             var mainmenu = AllocateCommand(regularity.LongLabel());
             var rackToMenuIndexes = PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PRIRORA.RalneRen.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            // The loop length comes from the count of defined paths, but indexing uses the visible
-            // display numbers, so the visible list must have at least this many entries.
-            int visibleDefinedCount = rackToMenuIndexes.Count;
+            // The loop length comes from the visible display numbers, which indexing uses.
+            int visibleDefinedCount = visibleDisplayNumbers.Count;
             for (int menuIndex = 1; menuIndex <= visibleDefinedCount; ++menuIndex)
             {
                 // menuIndex runs from 1, so it is shifted down by one to index the zero-based list
