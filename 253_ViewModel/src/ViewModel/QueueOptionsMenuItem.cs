@@ -303,7 +303,7 @@ namespace ViewModel
                 var regularityNode = CreateTextNode(PRIRORA.DisplayUtils.AssignerRegularityNamesHelper.FullDisplayName(regularity));
                 // Splits the paths into groups of ItemsPerGroup; with 30 entries this gives groups
                 // 1-12, 13-24 and 25-30, and with none the regularity node has no children.
-                for (int count = displayToRegular.Count, start = 0; start < count; start += ItemsPerGroup)
+                for (int count = visibleDisplayNumbers.Count, start = 0; start < count; start += ItemsPerGroup)
                 {
                     // End is exclusive and clamped to count, while first and last are 1-based
                     // inclusive labels, so the last group may be shorter than ItemsPerGroup.
@@ -311,9 +311,7 @@ namespace ViewModel
                     var groupNode = CreateTextNode(first + "-" + last);
                     for (int index = first; index <= last; index++)
                     {
-                        // The loop runs to displayToRegular.Count, yet indexes
-                        // visibleDisplayNumbers; both lists must hold the same number of entries
-                        // for every index to resolve.
+                        // The loop runs to visibleDisplayNumbers.Count and indexes it.
                         var displayNumber = visibleDisplayNumbers[index - 1];
                         var regular = displayToRegular[displayNumber];
                         // Unlike the recent list, this item carries the 1-based position index
