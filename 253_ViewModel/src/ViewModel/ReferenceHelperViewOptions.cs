@@ -262,10 +262,9 @@ namespace ViewModel
             var maps = Viewer.TheViewer.GetDisplayToRegular( reasonCount );
             var weird = Viewer.TheViewer.GetVisibleDisplayNumbers( reasonCount );
 
-            // Walks the first maps.Count entries of the visible display list, so the visible list
-            // must hold at least that many numbers or weird[i-1] throws; display numbers are then
+            // Walks every entry of the visible display list; display numbers are then
             // mapped to path numbers through maps.
-            for( int i = 1, length = maps.Count; i <= length; ++i )
+            for( int i = 1, length = weird.Count; i <= length; ++i )
             {
                 var displayId0 = weird[ i-1 ];
 
