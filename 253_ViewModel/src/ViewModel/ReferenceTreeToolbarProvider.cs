@@ -216,7 +216,7 @@ namespace ViewModel
             var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            int count = displayToRegular.Count;
+            int count = visibleNumbers.Count;
 
             for (int l = 1; l <= count; l++)
             {
