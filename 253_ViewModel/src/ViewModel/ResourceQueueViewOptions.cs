@@ -135,7 +135,7 @@ namespace ViewModel
 
             var display2RegularPathNumberMap = PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibles = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
-            var numPaths = display2RegularPathNumberMap.Count;
+            var numPaths = visibles.Count;
 
             // Entries follow display order: the n-th visible display number is mapped to its
             // regular path, which the menu item carries.
