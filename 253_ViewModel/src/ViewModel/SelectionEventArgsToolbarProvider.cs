@@ -197,9 +197,8 @@ namespace ViewModel
 
                 AuxAuthoriseMenuNode path = CreateHeader(AssignerRegularityNamesHelper.FullDisplayName(pathRegularity));
 
-                // The page count comes from the mapping size while items are read from the visible
-                // list, so both are expected to have the same length.
-                int total = pathMapping.Count;
+                // The page count comes from the visible list, which items are read from.
+                int total = displayNumbers.Count;
 
                 // Paths are grouped in pages of twelve; with 30 paths the pages are "1-12",
                 // "13-24" and "25-30", and with no paths the kind gets no pages.
