@@ -387,10 +387,9 @@ namespace ViewModel
             var displayToRegular = PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = PRIRORA.RalneRen.Platform.PathNumberMapViewer.PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
 
-            // The loop bound is the number of display-to-regular entries, and
-            // visibleDisplayNumbers is indexed by position, so it must hold at least that many
-            // entries or indexing throws.
-            for (int displayNum = 1, dataID = displayToRegular.Count; displayNum <= dataID; displayNum++)
+            // The loop bound is the number of visible display numbers, and
+            // visibleDisplayNumbers is indexed by position.
+            for (int displayNum = 1, dataID = visibleDisplayNumbers.Count; displayNum <= dataID; displayNum++)
             {
                 // Position in the visible list maps to a display number, which then maps to the
                 // regular number used for the label and the fader item.
