@@ -215,10 +215,9 @@ namespace ViewModel
                 var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(inputRegularity);
 
                 var regularityNode = CreateAuxNode(inputRegularity.FullDisplayName());
-                // The loop runs over the map count but reads visible display numbers by position,
-                // so it relies on both lists having the same length. For example 30 paths give
-                // groups 1-12, 13-24 and 25-30.
-                for (int j = 0, numPaths = displayToRegular.Count; j < numPaths; j += pathsPerGroup)
+                // The loop runs over the visible count and reads visible display numbers by
+                // position. For example 30 paths give groups 1-12, 13-24 and 25-30.
+                for (int j = 0, numPaths = visibleDisplayNumbers.Count; j < numPaths; j += pathsPerGroup)
                 {
                     var groupEnd = j + pathsPerGroup;
                     var first = j + 1;
