@@ -186,11 +186,10 @@ namespace ViewModel
             // Get pairs of (display, regular)
             var displayToRegular = MapViewer.GetDisplayToRegular(regularity);
             var visibleDisplayNumbers = MapViewer.GetVisibleDisplayNumbers(regularity);
-            var numDisplays = displayToRegular.Count;
+            var numDisplays = visibleDisplayNumbers.Count;
 
-            // The count comes from displayToRegular but the index comes from
-            // visibleDisplayNumbers. The loop relies on there being at least that many visible
-            // display numbers, and visibleDisplayNumbers is indexed from 0.
+            // The count and the index both come from visibleDisplayNumbers, which is indexed
+            // from 0; hidden paths get no entry.
             for (int display = 1; display <= numDisplays; display++)
             {
                 var index = visibleDisplayNumbers[display - 1];
