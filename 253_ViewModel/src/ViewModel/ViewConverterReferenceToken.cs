@@ -203,7 +203,7 @@ namespace ViewModel
                     var displayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(regularity);
                     var regularityNode = CopyConnection(AssignerRegularityNamesHelper.FullDisplayName(regularity));
 
-                    var pathCount = displayNumberDictionary.Count;
+                    var pathCount = displayNumbers.Count;
                     // Paths are grouped into range nodes of twelve. For example, 30 paths give the
                     // nodes "1-12", "13-24" and "25-30", because the last end is capped at
                     // pathCount.
