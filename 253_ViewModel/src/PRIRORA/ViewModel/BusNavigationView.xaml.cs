@@ -682,9 +682,9 @@ namespace PRIRORA.ViewModel
             BusPageData[iter].Name = string.Format((type ? "*" : string.Empty) + "{0}-{1}", firstBusNum, lastBusNum);
             BusPageData[iter].IsSelected = ContainsSelectedPage && parent.currentIndex == index;
 
-            // Only bus pages 0 to 31 can be read from the int mask. The shift count wraps at 32,
-            // so higher pages reuse the low bits.
-            BusPageData[iter].IsSelectable = (busStatusVal & (1 << index)) != 0;
+            // Only bus pages 0 to 31 can be read from the int mask; higher pages have no
+            // selectable bit.
+            BusPageData[iter].IsSelectable = index < 32 && (busStatusVal & (1 << index)) != 0;
           }
           else
           {
