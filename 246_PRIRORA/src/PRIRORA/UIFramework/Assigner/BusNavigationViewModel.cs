@@ -251,19 +251,22 @@ namespace PRIRORA.UIFramework.Assigner
             // if the value is not null then to check if current page is selected
             if (argsLibValue != null)
             {
-                // selectedBusPageIndex is written here before the UI dispatch, so it and the
-                // ContainsSelectedPage flags change outside the UI thread and are read later by
-                // UpdateHandler.
-                FleetNumToPageIndex(argsLibValue.IntValue, out selectedBusPageIndex, out bool dryPage);
-                // Exactly one set is marked as holding the selection; when there is no dry set, a
-                // dry fleet number leaves neither set marked.
-                FullBusPageSet.ContainsSelectedPage = !dryPage;
-                if (DryBusPageSet != null)
-                    DryBusPageSet.ContainsSelectedPage = dryPage;
+                // selectedBusPageIndex and the ContainsSelectedPage flags are written on the UI
+                // thread together with UpdateHandler, which reads them.
+                FleetNumToPageIndex(argsLibValue.IntValue, out int pageIndex, out bool dryPage);
+                UpdateUI(() =>
+                {
+                    selectedBusPageIndex = pageIndex;
+                    // Exactly one set is marked as holding the selection; when there is no dry set,
+                    // a dry fleet number leaves neither set marked.
+                    FullBusPageSet.ContainsSelectedPage = !dryPage;
+                    if (DryBusPageSet != null)
+                        DryBusPageSet.ContainsSelectedPage = dryPage;
 
-                // Reselects the navigation page that holds the new selection and then refreshes
-                // every page's name, selected and selectable state.
-                UpdateUI(() => UpdateHandler());
+                    // Reselects the navigation page that holds the new selection and then
+                    // refreshes every page's name, selected and selectable state.
+                    UpdateHandler();
+                });
             }
         }
 
