@@ -143,6 +143,20 @@ namespace PRIRORA.ViewModel.Events
                 PathName = nameDisplay.LongName;
         }
 
+        /// <summary>
+        /// Unhooks this object from the shared name control, which would otherwise keep it alive.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && displayChangedHandlerSet)
+            {
+                foreach (EventAssignerControl control in s_pathNameControls.Values)
+                    control.DisplayChanged -= OnPathNameDisplayChanged;
+                displayChangedHandlerSet = false;
+            }
+            base.Dispose(disposing);
+        }
+
         public override bool IsCompatibleWithEventArgs(EventModuleSettingsValueEventArgs eventArgs)
         {
             return eventArgs is FunctionEventSourceSettingsValueEventArgs ? true : false;
