@@ -209,7 +209,7 @@ namespace PRIRORA.ViewModel.Events
         {
             NameDisplayValueEventArgs nameVal = e as NameDisplayValueEventArgs;
 
-            if (nameVal != null) {
+            if (nameVal != null && AssignerRegularity.NullRegularity != Regularity && Regular > 0) {
                 PathName = nameVal.LongName;
             }
         }
