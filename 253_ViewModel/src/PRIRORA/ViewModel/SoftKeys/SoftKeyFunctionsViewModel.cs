@@ -413,6 +413,8 @@ namespace PRIRORA.ViewModel.SoftKeys
             eventDestinationLayout.ClearMenu();
             // This function gets and subscribes to the Cue Navigator 
             SubscribeToCueNavigator();
+            // This function gets and subscribes to the Event List
+            SubscribeToEventList();
         }
 
         /// <summary>
