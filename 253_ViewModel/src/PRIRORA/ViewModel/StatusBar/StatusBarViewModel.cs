@@ -39,8 +39,8 @@ namespace PRIRORA.ViewModel.StatusBar
             _timer = null;
             _disposed = false;
 
-            // Subscribes to a static event, so this instance stays referenced after Dispose; there
-            // is no matching unsubscribe.
+            // Subscribes to a static event, so this instance stays referenced until Dispose
+            // unsubscribes.
             StatusBarListEntry.IsPersistentChanged += HidePersistentMessage;
         }
 
@@ -136,6 +136,7 @@ namespace PRIRORA.ViewModel.StatusBar
             {
                 if (disposing)
                 {
+                    StatusBarListEntry.IsPersistentChanged -= HidePersistentMessage;
                     lock (_timerLockObj)
                     {
                         if (_timer != null)
