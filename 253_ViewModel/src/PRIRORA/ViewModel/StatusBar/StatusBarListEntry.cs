@@ -14,8 +14,8 @@ namespace PRIRORA.ViewModel.StatusBar
         public string Text { get { return _text; } }
 
         /// <summary>
-        /// Static so a single subscription hears acknowledgements from every entry; subscribers are
-        /// never removed here, so they stay referenced for the life of the process.
+        /// Static so a single subscription hears acknowledgements from every entry; a subscriber
+        /// stays referenced until it unsubscribes, as the status bar does on Dispose.
         /// </summary>
         public static event EventHandler IsPersistentChanged;
 
