@@ -30,7 +30,7 @@ namespace PRIRORA.ViewModel
         private MenuListNode versionAvailable = null;
         /// <summary>
         /// Lock object for ChangeFunction, which replaces versionAvailable inside the lock.
-        /// ListPane reads versionAvailable without taking this lock.
+        /// ListPane also takes this lock to read versionAvailable.
         /// </summary>
         private readonly object nameCount = new object();
         private readonly FunctionId previousOptions = new FunctionId("SurfaceLockSwitch", AssignerRegularity.PerConsole, 0, 0);
@@ -164,9 +164,14 @@ namespace PRIRORA.ViewModel
                 // versionAvailable is a field that ChangeFunction may swap out. This reads
                 // whatever node is current when the tree is built; a later ChangeFunction call
                 // does not update trees that were already built.
-                if (versionAvailable != null)
+                MenuListNode fireScene;
+                lock (nameCount)
                 {
-                    movie.AddChild(versionAvailable);
+                    fireScene = versionAvailable;
+                }
+                if (fireScene != null)
+                {
+                    movie.AddChild(fireScene);
                 }
                 movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel, false)));
                 movie.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Group Mode", "Cue Navigator Group Mode", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.AudioServer, false)));
@@ -257,7 +262,7 @@ namespace PRIRORA.ViewModel
             lock (nameCount)
             {
                 // fireBranch
-                this.versionAvailable = DisposeAssembly("Fire Scene");
+                MenuListNode fireBranch = DisposeAssembly("Fire Scene");
 
                 // Each pass covers cues i+1 up to i+versionMap, 1-based for display.
                 for (int i = 0; i < activeSession.CueList.Count; i += versionMap)
@@ -285,8 +290,10 @@ namespace PRIRORA.ViewModel
                         menuListNode22.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(text2, "FireScene", AssignerRegularity.PerAutomationCue, routingId, 0, AssignerFunctionLocation.FrontPanel, false, text)));
                     }
 
-                    this.versionAvailable.AddChild(menuListNode22);
+                    fireBranch.AddChild(menuListNode22);
                 }
+
+                this.versionAvailable = fireBranch;
             }
         }
     }
