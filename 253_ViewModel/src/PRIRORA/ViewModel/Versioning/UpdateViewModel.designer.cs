@@ -258,7 +258,7 @@ namespace PRIRORA.ViewModel.Versioning
         private void OnIODoUpdateValidityChanged(object sender, System.EventArgs e)
         { 
             BookmarkScopeAspectToken control = sender as BookmarkScopeAspectToken;
-            interfaceUpdater.AllowUpdateOfRemoteComponents = (control.InputValidity == InputValidity.NotOk);
+            interfaceUpdater.AllowUpdateOfRemoteComponents = (control.InputValidity == InputValidity.Ok);
             RefreshDataTable();
         }
 
