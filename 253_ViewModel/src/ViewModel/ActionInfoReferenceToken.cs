@@ -369,9 +369,11 @@ namespace ViewModel
 
             m_currentSingleStrings.Clear(); // reuse this list, make sure to clear after using it again
             // ToArray materializes the filter first; the Contains check on m_currentSingleStrings
-            // is evaluated before any Add, so duplicates within reactIds are not removed by it.
+            // is evaluated before any Add, so duplicates within reactIds are skipped in the loop.
             foreach (var id in reactIds.SelectMany(idEnums => idEnums.Value.Keys).Where(id => !m_currentSingleStrings.Contains(id)).Where(id => !UnregisterSelection(filter, device, id)).ToArray())
             {
+                if (m_currentSingleStrings.Contains(id))
+                    continue;
                 m_currentSingleStrings.Add(id);
                 OrderMenu(filter, device, id);
             }
