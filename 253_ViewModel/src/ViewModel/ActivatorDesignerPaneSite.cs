@@ -415,6 +415,7 @@ namespace ViewModel
             // RebuildStore, so the bulk toggle never flips them.
             foreach (int idMap in idInstance.SelectMany(entry => SearchServer(childHandler, sessionPosition, entry)).ToArray())
             {
+                if (firstOptions.Contains(idMap)) continue;
                 firstOptions.Add(idMap);
                 CleanTextFile(childHandler, sessionPosition, idMap, false);   
             }
