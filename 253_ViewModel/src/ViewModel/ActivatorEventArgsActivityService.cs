@@ -131,10 +131,10 @@ namespace ViewModel
                         int muteGroup = displayToRegular[displayNumber];
                         // The mute group number goes in the video id slot while the console number
                         // stays the value, so one function name covers every group.
-                        SoftKeyFunctionMenuItem muteGroupItem = new SoftKeyFunctionMenuItem($"Mute Group {muteGroup}", "MuteGroupingMasterSwitch",
+                        SoftKeyFunctionMenuItem muteGroupItem = new SoftKeyFunctionMenuItem($"Mute Group {displayNumber}", "MuteGroupingMasterSwitch",
                             AssignerRegularity.Console, value: consoleNumber, videoId: muteGroup,
                             where: AssignerFunctionLocation.Event, tootltip: false,
-                            categoryHeader: null, dispName: null, tipName: $"{prefix}: MG{muteGroup}");
+                            categoryHeader: null, dispName: null, tipName: $"{prefix}: MG{displayNumber}");
                         workNode.AddChild(new FunctionMenuListNode(muteGroupItem));
                     }
 
