@@ -42,11 +42,14 @@ namespace ViewModel
 
         /// <summary>
         /// Clears the cached tree so the next EventSelectBranch read rebuilds it; this write
-        /// happens outside syncLock.
+        /// happens under syncLock.
         /// </summary>
         private void OnLabelsChanged(object sender, EventArgs e)
         {
-            eventSelectBranch = null;
+            lock (syncLock)
+            {
+                eventSelectBranch = null;
+            }
             OnEventSelectBranchChanged();
         }
 
