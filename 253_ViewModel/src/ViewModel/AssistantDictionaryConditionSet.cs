@@ -45,9 +45,12 @@ namespace ViewModel
 
 		private void OnLabelsChanged(object sender, EventArgs e)
 		{
-			// The assignment is made outside the lock, so a later read rebuilds the menu from the
+			// The assignment is made under the lock, so a later read rebuilds the menu from the
 			// new labels.
-			eventSelectMenu = null;
+			lock (syncObjectLock)
+			{
+				eventSelectMenu = null;
+			}
 			RaiseEventSelectChanged();
 		}
 
