@@ -377,8 +377,9 @@ namespace ViewModel
 					break;
 				}
 
-				// columnNumbers never holds WholeRowColumn, so a manual whole-row record for this
-				// regularity is also removed here.
+				// columnNumbers also holds WholeRowColumn, so a manual whole-row record for this
+				// regularity is kept here.
+				columnNumbers.Add(WholeRowColumn);
 				RemoveStaleManualEdits(PRIRORA.ViewModel.CueAutomation.AutomationStoreRecallFilterViewModelBase.FilterType.Store,
 					regularity, columnNumbers);
 				RemoveStaleManualEdits(PRIRORA.ViewModel.CueAutomation.AutomationStoreRecallFilterViewModelBase.FilterType.Recall,
@@ -416,11 +417,10 @@ namespace ViewModel
 
 			columnNumbers.Clear();
 			// ToArray evaluates the query before toggling, so columnNumbers stays empty while the
-			// filter runs and duplicate keys are not removed by it; the Contains check inside the
-			// loop would not catch them either.
+			// filter runs and duplicate keys are not removed by it; Distinct removes them instead.
 			foreach (var column in sections.SelectMany(section => section.Value.Keys
 				.Where(key => !columnNumbers.Contains(key))
-				.Where(key => !IsManualEdit(filterType, regularity, key))).ToArray())
+				.Where(key => !IsManualEdit(filterType, regularity, key))).Distinct().ToArray())
 			{
 				columnNumbers.Add(column);
 				ToggleCellEdit(filterType, regularity, column);
