@@ -232,9 +232,9 @@ namespace ViewModel
 				{
 					int displayNumber = visibleDisplayNumbers[ pair.Regular - 1 ];
 					var regular = displayNumberToRegular[ displayNumber ];
-					// The recent item carries the mapped regular, whereas page items below carry
+					// The recent item carries the one-based position, as page items below carry
 					// the one-based position i.
-					var auxSelection = new AuxSelectionMenuItem( GetPathDisplayLabel( pair.Regularity, regular, displayNumber ), pair.Regularity, regular, 0, TabletConnectionCommand.Select );
+					var auxSelection = new AuxSelectionMenuItem( GetPathDisplayLabel( pair.Regularity, regular, displayNumber ), pair.Regularity, pair.Regular, 0, TabletConnectionCommand.Select );
 					recentAuxSelections.AddChild( new AuxAuthoriseMenuNode( auxSelection ) );
 				}
 			}
