@@ -696,13 +696,13 @@ namespace ViewModel
             // number can appear in several sections of one assigner.
             this.logCache.Clear();
 
-            // ToArray runs the whole query before any flip. The duplicate filter then sees a list
-            // that is still empty, so it does not stop a channel that appears in more than one
-            // section from being flipped more than once.
+            // ToArray runs the whole query before any flip. Distinct keeps a channel that appears
+            // in more than one section from being flipped more than once.
             foreach (var index in
                     optionsCache.SelectMany(section => section.Value.Keys
                                     .Where(channel => !this.logCache.Contains(channel))
                                     .Where(channel => !this.FormatAssistant(activeSession, parentLock, channel)))
+                                    .Distinct()
                                     .ToArray())
             {
                 this.logCache.Add(index);
