@@ -534,6 +534,7 @@ namespace ViewModel
             foreach (int entry in
                 sections.SelectMany(dailyList => dailyList.Value.Keys.Where(this.IsNotHandled)
                                                           .Where(index => !this.IsSelected(filterType, uri, index)))
+                    .Distinct()
                     .ToArray())
             {
                 handledIndices.Add(entry);
