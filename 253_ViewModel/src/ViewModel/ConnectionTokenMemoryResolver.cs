@@ -74,11 +74,14 @@ namespace ViewModel
                 // node that is filled below.
                 consoleFunctionsBranches[eventMenuType] = menu;
 
-                // Every item below is added once per Regular26 value, so with N regulars the tree
+                // Every switch item below is added once per Regular26 value, so with N regulars the tree
                 // holds N copies of each switch, each bound to its own regular i.
+                bool firstRegular = true;
                 foreach (int i in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Regular26))
                 {
                     string console = "Console";
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
 
                     if (Options.Options.HasPerRecorderRehearseMode)
                     {
@@ -111,7 +114,7 @@ namespace ViewModel
 
                     // Tap tempo items appear only in the event destination tree; other menu types
                     // never get a Tempo Link submenu.
-                    if (eventMenuType == MenuListsManager.EventMenuType.EventDestination)
+                    if (addSharedMenus && eventMenuType == MenuListsManager.EventMenuType.EventDestination)
                     {
                         MenuListNode tempoLinkMenu = DisposeBitmap("Tempo Link");
 
@@ -126,8 +129,8 @@ namespace ViewModel
                     }
 
                     // Unlike the items above, these loudness items use regular 0 rather than i, so
-                    // each pass of the outer loop adds another identical Loudness Meters submenu.
-                    if (Options.Options.HasLoudnessMeters)
+                    // the Loudness Meters submenu is added only on the first pass of the outer loop.
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters)
                     {
                         MenuListNode loudnessMetersMenu = DisposeBitmap("Loudness Meters");
 
