@@ -406,7 +406,7 @@ namespace ViewModel
                     break;
                 }
                 // If the host returned data without this row, rowIndices stays empty. Every manual
-                // index for the row is then removed, including -1, which is never in rowIndices.
+                // sub-row index for the row is then removed; a whole-row -1 entry is kept.
                 RemoveStaleManualRows(AutomationStoreRecallFilterViewModelBase.FilterType.Store, row, rowIndices);
                 RemoveStaleManualRows(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, row, rowIndices);
             }
@@ -425,7 +425,7 @@ namespace ViewModel
             // Iterates over a copy because the list is modified in the loop.
             foreach (int index in manualRowEdits[filterType][row].ToArray())
             {
-                if (!validIndices.Contains(index))
+                if (index != -1 && !validIndices.Contains(index))
                 {
                     manualRowEdits[filterType][row].Remove(index);
                 }
@@ -439,11 +439,11 @@ namespace ViewModel
                 PublishEditor(filterType, row, -1);
             }
             rowIndices.Clear();
-            // rowIndices is filled while this query runs, so an index shared by several columns is
-            // toggled once. ToArray forces full evaluation before any toggle runs.
+            // Distinct ensures an index shared by several columns is toggled once. ToArray forces
+            // full evaluation before any toggle runs.
             foreach (int index in columns.SelectMany(pair => pair.Value.Keys
                                                               .Where(key => !rowIndices.Contains(key))
-                                                              .Where(key => !IsManualRowEdit(filterType, row, key))).ToArray())
+                                                              .Where(key => !IsManualRowEdit(filterType, row, key))).Distinct().ToArray())
             {
                 rowIndices.Add(index);
                 PublishEditor(filterType, row, index);
