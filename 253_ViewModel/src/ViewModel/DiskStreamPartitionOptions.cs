@@ -55,7 +55,10 @@ namespace ViewModel
         {
             // Dropping the cached node means the next rebuild starts from an empty Event Select
             // menu.
-            eventSelectMenu = null;
+            lock (syncLock)
+            {
+                eventSelectMenu = null;
+            }
             // Inform others via event
             OnEventSelectChanged();
         }
