@@ -56,8 +56,15 @@ namespace ViewModel
 
 		void PRIRORA.ViewModel.IO.IHostsRecorder.RequestSetRehearseModeState(bool state)
 		{
-			// Always runs the on command, so the state argument has no effect.
-			this.rehearseAssignerControlViewModel.ActualOnCommand.Execute(null);
+			// Runs the on command or sends an off, according to the requested state.
+			if (state)
+			{
+				this.rehearseAssignerControlViewModel.ActualOnCommand.Execute(null);
+			}
+			else
+			{
+				this.rehearseAssignerControlViewModel.SendOff();
+			}
 		}
 
 		void PRIRORA.ViewModel.IO.IHostsRecorder.RequestSetRecorderNumber(int number)
