@@ -16,11 +16,11 @@ namespace ViewModel
         /// Guards LoadActivity so the event control is created and assigned only once.
         /// </summary>
         private bool controlsBuilt = false;
-        private readonly Dictionary<int, string> eventLabels = new Dictionary<int, string>();
+        private volatile Dictionary<int, string> eventLabels = new Dictionary<int, string>();
 
         /// <summary>
-        /// Returns the live dictionary, not a copy; it is cleared and refilled on the Assigner
-        /// thread whenever a new event list arrives.
+        /// Returns the current dictionary, not a copy; it is replaced by a newly built one on the
+        /// Assigner thread whenever a new event list arrives.
         /// </summary>
         public Dictionary<int, string> AllLabels => eventLabels;
 
@@ -60,15 +60,16 @@ namespace ViewModel
             EventListValueEventArgs eventList = e as EventListValueEventArgs;
             if (eventList != null)
             {
-                // Clearing first makes the dictionary mirror the latest list, so events deleted on
-                // the console drop out; readers can briefly see it empty or half filled.
-                eventLabels.Clear();
+                // Building a new dictionary makes it mirror the latest list, so events deleted on
+                // the console drop out; readers only ever see a complete list.
+                Dictionary<int, string> labels = new Dictionary<int, string>();
                 foreach (EventValueEventArgs item in eventList.EventList)
                 {
                     // Keyed by routing id, so a duplicate id keeps the name of the last entry
                     // instead of throwing.
-                    eventLabels[item.RoutingId] = item.Name;
+                    labels[item.RoutingId] = item.Name;
                 }
+                eventLabels = labels;
                 // Let parent know it needs to update
                 RaiseLabelsChanged();
             }
