@@ -414,6 +414,10 @@ namespace ViewModel
             foreach (int number in sections.SelectMany(section => section.Value.Keys.Where(IsNotListed).
                 Where(key => !IsManualEdit(filterType, regularity, key))).ToArray())
             {
+                if (listedNumbers.Contains(number))
+                {
+                    continue;
+                }
                 listedNumbers.Add(number);
                 ClosePage(filterType, regularity, number, false);
             }
