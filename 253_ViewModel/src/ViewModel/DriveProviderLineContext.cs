@@ -127,8 +127,9 @@ namespace ViewModel
             // same node that receives the children below.
             uriMap[captionID] = consoleMenu;
 
-            // Every section below is added once per console regular, so two consoles give two
-            // copies of each branch under one root.
+            // Most sections below are added once per console regular, so two consoles give two
+            // copies of each such branch under one root.
+            bool loudnessMetersAdded = false;
             foreach (int console in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Console))
             {
                 string parentName = "Console";
@@ -239,8 +240,9 @@ namespace ViewModel
                     consoleMenu.AddChild(tempoLink);
                 }
 
-                if (Options.Options.HasLoudnessMeters)
+                if (Options.Options.HasLoudnessMeters && !loudnessMetersAdded)
                 {
+                    loudnessMetersAdded = true;
                     UIFramework.MenuListNode loudMeterMenu = RegisterTextFile("Loudness Meters");
 
                     OutlineDesignerLineContext<string, string>[] menuCommands =
