@@ -48,7 +48,10 @@ namespace ViewModel
         /// </summary>
         private void NavigateStub(object queryHeader, EventArgs currentKeywords)
         {
-            lockPosition = null;
+            lock (namesSet)
+            {
+                lockPosition = null;
+            }
             FreeNetwork();
         }
 
