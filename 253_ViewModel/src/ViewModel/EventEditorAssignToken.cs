@@ -218,9 +218,11 @@ namespace ViewModel {
             if (e is EventListValueEventArgs eventListValueEventArgs) {
                 // The whole label set is replaced on every list update, so events missing from the
                 // new list disappear. If a RoutingId appears twice, the later name wins.
-                AllLabels.Clear();
-                foreach (EventValueEventArgs v in eventListValueEventArgs.EventList) {
-                    AllLabels[v.RoutingId] = v.Name;
+                lock (AllLabels) {
+                    AllLabels.Clear();
+                    foreach (EventValueEventArgs v in eventListValueEventArgs.EventList) {
+                        AllLabels[v.RoutingId] = v.Name;
+                    }
                 }
                 RaiseLabelsChanged();
             }
@@ -261,10 +263,12 @@ namespace ViewModel {
 
         /// <summary>
         /// Dropping the cached branch makes the next EventSelectBranch read rebuild it from the new
-        /// labels. This write happens outside syncRoot.
+        /// labels. This write happens under syncRoot.
         /// </summary>
         private void OnLabelsChanged(object sender, EventArgs e) {
-            eventSelectBranch = null;
+            lock (syncRoot) {
+                eventSelectBranch = null;
+            }
             RaiseBranchChanged();
         }
 
@@ -276,6 +280,7 @@ namespace ViewModel {
             Dictionary<int, string> names = labelsSource.AllLabels;
             // With no labels yet, eventSelectBranch is left as it was, so the EventSelectBranch
             // getter can return null until labels arrive.
+            lock (names)
             if (names is { Count: > 0 }) {
                 if (eventSelectBranch == null) { eventSelectBranch = SaveIcon("Event Select"); }
                 foreach (KeyValuePair<int, string> nameInfo in names) {
