@@ -482,7 +482,7 @@ namespace ViewModel
                   {
                      // Only numbers with a display number (one other than -1) count as still
                      // valid. The column sentinel -1 is normally absent from the store values, so
-                     // the pruning below may also drop a hand-chosen column entry.
+                     // the pruning below keeps a hand-chosen column entry separately.
                      if (PathNumMapViewModel.Instance.GetDisplayNumber(assignerFilterValues.Key, filterValue.Key) != -1)
                      {
                         if (!this.numbers.Contains(filterValue.Key))
@@ -528,7 +528,7 @@ namespace ViewModel
          // enumeration.
          foreach (int number in this.manualSet[filterType][assignerType].ToArray())
          {
-            if (!validNumbers.Contains(number))
+            if (number != wrapperLength && !validNumbers.Contains(number))
             {
                this.manualSet[filterType][assignerType].Remove(number);
             }
@@ -557,7 +557,7 @@ namespace ViewModel
          // Numbers repeated across several sections are toggled only once. Without the distinct
          // check a number seen in two sections would flip twice and end up unchanged. The query is
          // materialised with ToArray because the numbers list is cleared and filled while it runs.
-         foreach (int number in values.SelectMany(n => n.Value.Keys).Where(
+         foreach (int number in values.SelectMany(n => n.Value.Keys).Distinct().Where(
             n => !this.numbers.Contains(n)).Where(n => !this.AttachResource(filterType, assignerType, n)).ToArray())
          {
             this.numbers.Add(number);
