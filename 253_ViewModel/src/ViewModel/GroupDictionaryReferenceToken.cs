@@ -167,7 +167,9 @@ namespace ViewModel
             result.AddChild(automation);
 
             // --- Scene Fire Root ---
-            if (fireSceneRoot != null) { automation.AddChild(fireSceneRoot); }
+            MenuListNode currentFireSceneRoot;
+            lock (syncRoot) { currentFireSceneRoot = fireSceneRoot; }
+            if (currentFireSceneRoot != null) { automation.AddChild(currentFireSceneRoot); }
             automation.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.PerformanceSetup)));
             automation.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Group Mode", "Cue Navigator Group Mode", AssignerRegularity.PerformanceSetup, 0, 0, AssignerFunctionLocation.Miscellaneous, false)));
             // --- Showfile
@@ -252,7 +254,7 @@ namespace ViewModel
          lock (syncRoot)
          {
             // --- Fire Scene
-            fireSceneRoot = SaveIcon("Fire Scene");
+            MenuListNode newFireSceneRoot = SaveIcon("Fire Scene");
             for (int i = 0; i < cueArgs.CueList.Count; i += childTimer)
             {
                int groupEnd = i + childTimer;
@@ -274,8 +276,9 @@ namespace ViewModel
                   groupNode.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(displayName, "FireScene", AssignerRegularity.SceneNamesNoAutomix, cueArgs.CueList[child - 1].RoutingId, 0, AssignerFunctionLocation.SoftKey, false, sceneName)));
 
                }
-               fireSceneRoot.AddChild(groupNode);
+               newFireSceneRoot.AddChild(groupNode);
             }
+            fireSceneRoot = newFireSceneRoot;
          }
       }
    }
