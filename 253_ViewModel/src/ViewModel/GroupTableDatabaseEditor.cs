@@ -14,7 +14,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
     {
         /// <summary>
         /// Guards the rebuild of childValues in SplitToolbox. JoinToolbox reads childValues without
-        /// taking this lock, so a rebuild running at the same time can be attached half-filled.
+        /// taking this lock, so the new branch is assigned to childValues only once it is complete.
         /// </summary>
         private readonly object colorLength = new object();
 
@@ -443,7 +443,7 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
         {
             lock (colorLength)
             {
-                this.childValues = IncreaseAssembly("Fire Scene");
+                MenuListNode fireScene = IncreaseAssembly("Fire Scene");
 
                 // Paging example: 30 cues with caption 12 give pages "1-12", "13-24" and "25-36".
                 // The last page holds only 25 to 30, because the page label uses num and not num3.
@@ -474,8 +474,9 @@ using SoftKeyFunctionMenuItem = PRIRORA.NetworkTypes.MiscAssignerArgs.SoftKeyFun
                                 dang: false,
                                 category:  typeNumber)));
                     }
-                    this.childValues.AddChild(callValue);
+                    fireScene.AddChild(callValue);
                 }
+                this.childValues = fireScene;
             }
         }
     }
