@@ -177,7 +177,7 @@ namespace ViewModel
                 }
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                     "External IO Version Data: {0}",
-                    updateList.Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
+                    updateList.WhereNotNull().Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
                 externalIOVersions[index] = updateList;
             }
             // The change is raised after the lock is released, so listeners that rebuild the table
@@ -203,7 +203,7 @@ namespace ViewModel
                 }
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                     "Blacklight 1 IO Version Data: {0}",
-                    updateList.Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
+                    updateList.WhereNotNull().Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
                 blacklight1IOVersions[index] = updateList;
             }
             OnDataChanged();
@@ -226,7 +226,7 @@ namespace ViewModel
                 }
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                     "Blacklight 2 IO Version Data: {0}",
-                    updateList.Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
+                    updateList.WhereNotNull().Aggregate("", (m, n) => m + "{" + n.Name + ": " + n.CurrentVersion + "} "));
                 blacklight2IOVersions[index] = updateList;
             }
             OnDataChanged();
