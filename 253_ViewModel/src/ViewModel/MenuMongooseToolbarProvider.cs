@@ -374,9 +374,12 @@ namespace ViewModel
 
             // fireSceneNode stays null until UncheckProcess has run at least once. Until then the
             // Automation menu has no Fire Scene branch.
-            if (fireSceneNode != null)
+            lock (syncRoot)
             {
-                snapshots.AddChild(fireSceneNode);
+                if (fireSceneNode != null)
+                {
+                    snapshots.AddChild(fireSceneNode);
+                }
             }
 
             snapshots.AddChild(
