@@ -44,12 +44,15 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// This runs from the label update without taking nextHandler, so it can race with the
-        /// getter. Subscribers are told to read the branch again.
+        /// This runs from the label update and clears the cache under nextHandler, so it waits for
+        /// a build in the getter. Subscribers are told to read the branch again.
         /// </summary>
         private void ReduceAssembly(object activeManager, EventArgs wrapperSet)
         {
-            childValues = null;
+            lock (nextHandler)
+            {
+                childValues = null;
+            }
             PrintDrive();
         }
 
