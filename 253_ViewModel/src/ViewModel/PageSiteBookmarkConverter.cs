@@ -509,12 +509,11 @@ namespace ViewModel
 
 			this.channelNumbers.Clear();
 
-			// ToArray runs the query once, before the loop adds to channelNumbers, so the distinct
-			// check only sees an empty list; a channel in two sections can therefore be toggled
-			// twice and end where it began.
+			// ToArray runs the query once, before the loop adds to channelNumbers, so Distinct
+			// keeps a channel found in two sections from being toggled twice.
 			foreach (int channelNumber
 				in sections.SelectMany(parent => parent.Value.Keys.Where(x => !this.channelNumbers.Contains(x))
-																				  .Where(x => !this.IsRowEditSet(filterType, console, x))).ToArray())
+																				  .Where(x => !this.IsRowEditSet(filterType, console, x))).Distinct().ToArray())
 			{
 				this.channelNumbers.Add(channelNumber);
 				this.QuoteResource(filterType, console, channelNumber);
