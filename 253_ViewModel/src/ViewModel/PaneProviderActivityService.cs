@@ -62,8 +62,11 @@ namespace ViewModel
         private void OnLabelsChanged(object sender, EventArgs e)
         {
             // Dropping the cached branch makes the next EventSelectBranch read rebuild it from the
-            // current labels; this runs on the Assigner thread without taking syncRoot.
-            eventSelectBranch = null;
+            // current labels; this runs on the Assigner thread, so it takes syncRoot.
+            lock (syncRoot)
+            {
+                eventSelectBranch = null;
+            }
             RaiseDisplayUpdate();
         }
 
@@ -78,6 +81,7 @@ namespace ViewModel
         public void QuoteGroup()
         {
             var allLabels = labelSource.AllLabels;
+            lock (syncRoot)
             if (allLabels != null && allLabels.Count > 0)
             {
                 // The Event Select menu branch
