@@ -45,8 +45,11 @@ namespace ViewModel
 
         private void OnLabelsChanged(object sender, EventArgs args)
         {
-            // This reset is done outside syncRoot.
-            eventSelectNode = null;
+            // This reset is done inside syncRoot.
+            lock (syncRoot)
+            {
+                eventSelectNode = null;
+            }
             OnEventSelectBranchChanged();
         }
 
