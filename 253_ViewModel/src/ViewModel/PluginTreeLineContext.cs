@@ -140,11 +140,15 @@ namespace ViewModel
 				}
 			}
 
-			// Only branches that received at least one fader item are stored, so a stale entry
-			// from an earlier build stays in place if the new build is empty.
+			// Only branches that received at least one fader item are stored; an empty build
+			// removes any entry from an earlier build.
 			if (routeMenuItem.HasSubMenu)
 			{
 				cancelEnabled[captionID] = routeMenuItem.FragmentNodeItems(logViewerInputLog, lastTimer);
+			}
+			else
+			{
+				cancelEnabled.Remove(captionID);
 			}
 		}
 		#endregion
