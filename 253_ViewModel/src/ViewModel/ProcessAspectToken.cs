@@ -426,9 +426,9 @@ namespace ViewModel
           // Iterates over a copy because entries are removed from the list during the loop.
           foreach (var rowAddress in this.manualRowEdits[filterType][database].ToArray())
           {
-            // The database marker -1 is never added to the row list, so a manual whole-database
-            // edit is also removed here.
-            if (!rows.Contains(rowAddress))
+            // The database marker -1 is never added to the row list, so it is kept here to
+            // preserve a manual whole-database edit.
+            if (rowAddress != queryID && !rows.Contains(rowAddress))
             {
               this.manualRowEdits[filterType][database].Remove(rowAddress);
             }
@@ -446,10 +446,9 @@ namespace ViewModel
           }
 
           this.rowAddresses.Clear();
-          // The sequence is copied to an array before the loop, so the duplicate check against
-          // rowAddresses runs before any row is added in the loop. A row present in several
-          // columns may then be toggled more than once. Manually edited rows are skipped.
-          foreach (var row in columns.SelectMany(x => x.Value.Keys.Where(key => !this.rowAddresses.Contains(key)).Where(key => !this.IsRowInEdit(filterType, database, key))).ToArray())
+          // The sequence is made distinct and copied to an array before the loop, so a row
+          // present in several columns is toggled once. Manually edited rows are skipped.
+          foreach (var row in columns.SelectMany(x => x.Value.Keys.Where(key => !this.rowAddresses.Contains(key)).Where(key => !this.IsRowInEdit(filterType, database, key))).Distinct().ToArray())
           {
             this.rowAddresses.Add(row);
             this.ClearPlugin(filterType, database, row);
