@@ -46,8 +46,11 @@ namespace ViewModel
 
         private void OnLabelsChanged(object sender, EventArgs e)
         {
-            // This runs on the label tracker's callback without taking syncRoot.
-            eventSelectNode = null;
+            // This runs on the label tracker's callback and clears the field under syncRoot.
+            lock (syncRoot)
+            {
+                eventSelectNode = null;
+            }
             OnMenuItemsRefreshed();
         }
 
