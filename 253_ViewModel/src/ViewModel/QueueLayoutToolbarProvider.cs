@@ -431,7 +431,7 @@ namespace ViewModel
             // ToArray copies the entries so removing from the list during the loop is allowed.
             foreach (int entry in manualRowEdits[filterType][regularity].ToArray())
             {
-                if (!values.Contains(entry))
+                if (entry != lockCache && !values.Contains(entry))
                 {
                     manualRowEdits[filterType][regularity].Remove(entry);
                 }
