@@ -55,12 +55,15 @@ namespace ViewModel
     #region Public methods
 
     /// <summary>
-    /// Puts the IO object into rehearse mode
+    /// Sets the rehearse mode state of the IO object
     /// </summary>
     void PRIRORA.ViewModel.IO.IHostsRecorder.RequestSetRehearseModeState(bool prm)
     {
-      // The requested state in prm is not used; the switch's on command runs on every call.
-      rehearseMode.ActualOnCommand.Execute(null);
+      // The requested state in prm selects whether the switch is sent on or off.
+      if (prm)
+        rehearseMode.ActualOnCommand.Execute(null);
+      else
+        rehearseMode.SendOff();
     }
     void PRIRORA.ViewModel.IO.IHostsRecorder.RequestSetRecorderNumber(int prm)
     {
