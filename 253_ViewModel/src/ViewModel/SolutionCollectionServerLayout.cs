@@ -298,7 +298,7 @@ namespace ViewModel
                 return;
             // Iterates over a copy because the loop removes items from the list it reads.
             foreach (int path in manualRowEdits[filterType][row].ToArray())
-                if (!paths.Contains(path))
+                if (path != nextPropStore && !paths.Contains(path))
                     manualRowEdits[filterType][row].Remove(path);
         }
 
