@@ -441,7 +441,7 @@ namespace ViewModel
                 }
 
                 // Both filter types are trimmed to the same visible channel set. A whole-row entry
-                // (-1) is also removed here, unless -1 itself appears among the kept channels.
+                // (-1) is always kept.
                 this.RemoveCellEditsNotIn(AutomationStoreRecallFilterViewModelBase.FilterType.Store, regularity, this.channelsToShow);
                 this.RemoveCellEditsNotIn(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, regularity, this.channelsToShow);
             }
@@ -467,7 +467,7 @@ namespace ViewModel
             // The loop runs over a copy because entries are removed from the live list inside it.
             foreach (int channel in this.rowAndCellList[filterType][deviceType].ToArray())
             {
-                if (!channelsToKeep.Contains(channel))
+                if (channel != AllChannels && !channelsToKeep.Contains(channel))
                 {
                     this.rowAndCellList[filterType][deviceType].Remove(channel);
                 }
