@@ -54,7 +54,10 @@ namespace ViewModel
         {
             // Drops the cached menu so the next read rebuilds it from the fresh labels, then tells
             // listeners.
-            syncObjectDisposed = null;
+            lock(valuesList)
+            {
+                syncObjectDisposed = null;
+            }
             CheckDisk();
         }
 
