@@ -250,7 +250,7 @@ namespace ViewModel
             // the field is replaced as a whole rather than edited in place.
             lock (syncRoot)
             {
-                fireSceneNode = FunctionCollectionConditionSet.AttachStub("Fire Scene");
+                MenuListNode node = FunctionCollectionConditionSet.AttachStub("Fire Scene");
                 // With an empty cue list no groups are made, and an empty Fire Scene stub is still
                 // stored.
                 for (int i = 0; i < wrapperLength.CueList.Count; i+=lastMessage)
@@ -274,8 +274,9 @@ namespace ViewModel
                         // scene and not a position in the list.
                         childCueListGroupStub.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(cuestubContent, "FireScene", AssignerRegularity.Cue, wrapperLength.CueList[j-1].RoutingId,0, AssignerFunctionLocation.ConsoleFunction,false, tn)));
                     }
-                    fireSceneNode.AddChild(childCueListGroupStub);
+                    node.AddChild(childCueListGroupStub);
                 }
+                fireSceneNode = node;
             }
         }
     }
