@@ -561,7 +561,7 @@ namespace ViewModel
             int[] array = columns
                 .SelectMany(pair => pair.Value.Keys
                     .Where(index => !rowIndices.Contains(index))
-                    .Where(index => !IsManualRowEdit(filterType, row, index))).ToArray();
+                    .Where(index => !IsManualRowEdit(filterType, row, index))).Distinct().ToArray();
             foreach (int num in array)
             {
                 rowIndices.Add(num);
