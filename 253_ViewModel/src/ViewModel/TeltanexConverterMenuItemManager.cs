@@ -60,7 +60,7 @@ namespace ViewModel
                 return false;
 
             // two characters ending in 'b' name a flat
-            if (instanceEntry.Length == 2 && instanceEntry[1] == 'b')
+            if (instanceEntry.Length == 2 && char.ToLowerInvariant(instanceEntry[1]) == 'b')
             {
                 // Any two-character name ending in 'b' must be a listed flat; "Cb", for example,
                 // is rejected.
