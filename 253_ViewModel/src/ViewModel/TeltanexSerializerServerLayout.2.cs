@@ -26,9 +26,9 @@ namespace ViewModel
             
 			if(muteGroupMasters != null)
 			{
-			    // Loops over the Assigner909 range yet looks up "MG Master" labels, so only
-			    // numbers in both ranges are bound.
-			    for(int index = AssignerRegularityHelper.Min(AssignerRegularity.Assigner909); index <= AssignerRegularityHelper.Max(AssignerRegularity.Assigner909); index++)
+			    // Loops over the Assigner3 range and looks up "MG Master" labels, so each
+			    // number in that range is bound.
+			    for(int index = AssignerRegularityHelper.Min(AssignerRegularity.Assigner3); index <= AssignerRegularityHelper.Max(AssignerRegularity.Assigner3); index++)
 				{
 					// Matched by label text, so a renamed item is skipped without any error.
 					SoftKeyFunctionMenuNode masterNode = SearchChildren(muteGroupMasters, "MG Master " + index);
