@@ -154,9 +154,12 @@ namespace ViewModel
 
         private void IncreaseStore(object sender, EventArgs e)
         {
-            // Cleared outside the lock, so a reader already inside the getter may still return the
-            // old branch; the next read rebuilds from the current labels.
-            _presetSelectBranch = null;
+            // Cleared under the lock, so a branch built by a reader inside the getter cannot
+            // survive the clear; the next read rebuilds from the current labels.
+            lock (_readActiveObject)
+            {
+                _presetSelectBranch = null;
+            }
             // Listeners are told after the branch is dropped, so if they read EventSelectBranch
             // they get a branch rebuilt from the new labels.
             NavigateTextFile();
