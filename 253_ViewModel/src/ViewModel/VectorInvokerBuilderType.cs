@@ -490,7 +490,7 @@ namespace ViewModel
 
 			var channels = sections.SelectMany(section => section.Value.Keys
 				.Where(channel => !clearedChannels.Contains(channel))
-				.Where(channel => !IsQueued(filterType, network, channel))).ToArray();
+				.Where(channel => !IsQueued(filterType, network, channel))).Distinct().ToArray();
 
 			foreach (var channel in channels)
 			{
@@ -549,7 +549,8 @@ namespace ViewModel
 		{
 			// True once any channel or header of the network has been toggled at least once,
 			// whether it is now checked or not.
-			return channelHeaderStates[filterType].ContainsKey(network);
+			return channelHeaderStates[filterType].ContainsKey(network) ||
+				networkHeaderStates[filterType].ContainsKey(network);
 		}
 
 		/// <summary>
