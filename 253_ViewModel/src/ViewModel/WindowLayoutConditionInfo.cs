@@ -63,9 +63,12 @@ namespace ViewModel
 
 		void IHostsRecorder.RequestSetRehearseModeState( bool activeManager )
 		{
-			// Issues the On command whatever state is requested; the recorder is updated only when
+			// Issues the On command when the on state is requested and an Off otherwise; the recorder is updated only when
 			// the LED state change comes back through ReplaceResourceAndDisconnectNetwork.
-			this.previousColorAndwindowHeader.ActualOnCommand.Execute( null );
+			if ( activeManager )
+				this.previousColorAndwindowHeader.ActualOnCommand.Execute( null );
+			else
+				this.previousColorAndwindowHeader.SendOff( );
 		}
 
 		void IHostsRecorder.RequestSetRecorderNumber( int activeManager )
