@@ -467,7 +467,7 @@ namespace ViewModel
 
             foreach (var modifierKey in editedExpandedRows[filterType][manualSet].ToArray())
             {
-                if (!autoPaths.Contains(modifierKey))
+                if (modifierKey != -1 && !autoPaths.Contains(modifierKey))
                 {
                     editedExpandedRows[filterType][manualSet].Remove(modifierKey);
                 }
@@ -488,7 +488,7 @@ namespace ViewModel
             }
             tempPaths.Clear();
 
-            var modifierKeys = autoPaths.SelectMany(pair => pair.Value).Select(pair => pair.Key).Where(modifierKey => !tempPaths.Contains(modifierKey)).Where(
+            var modifierKeys = autoPaths.SelectMany(pair => pair.Value).Select(pair => pair.Key).Distinct().Where(modifierKey => !tempPaths.Contains(modifierKey)).Where(
                                    modifierKey =>
                                        !GetRowEdit(filterType, manualSet, modifierKey)).ToArray();
 
