@@ -342,7 +342,7 @@ namespace PRIRORA.VirtualKeyboard
 
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
-            base.OnPreviewMouseLeftButtonUp(e);
+            base.OnMouseLeftButtonUp(e);
             // Releasing after dragging off the key does not type it.
             if (this.IsMouseOver)
             {
