@@ -59,15 +59,14 @@ namespace PRIRORA.VirtualKeyboard
             s_instance = this;
             InitializeComponent();
 
-            // These static delegates are appended to on every construction and never removed, so
-            // each new keyboard adds another handler and older instances stay reachable through
-            // them.
-            CancelShiftCallback       += OnCancelShift;
-            RefreshCopyEnabledCallback           += OnRefreshCopyEnabled;
-            RefreshPasteEnabledCallback          += OnRefreshPasteEnabled;
+            // These static delegates are replaced on every construction, so only the newest
+            // keyboard receives them and older instances are not kept reachable through them.
+            CancelShiftCallback       = OnCancelShift;
+            RefreshCopyEnabledCallback           = OnRefreshCopyEnabled;
+            RefreshPasteEnabledCallback          = OnRefreshPasteEnabled;
 
             // Drops any single-click action still pending from an earlier instance.
-            s_clickWaitTimer.Stop();
+            s_clickWaitTimer?.Stop();
         }
 
         static CommonKeyboard()
@@ -79,8 +78,7 @@ namespace PRIRORA.VirtualKeyboard
             ShiftEvent              = EventManager.RegisterRoutedEvent("Shift",              RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CommonKeyboard));
             CloseRequestedEvent     = EventManager.RegisterRoutedEvent("CloseRequested",     RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CommonKeyboard));
 
-            // No timer is created in the designer, so s_clickWaitTimer stays null there and any
-            // instance constructor that calls Stop on it would throw.
+            // No timer is created in the designer, so s_clickWaitTimer stays null there.
             if (!ProcessUtil.IsInDesignMode)
             {
                 // create a timer used to delay the caps lock single-click action
@@ -420,10 +418,13 @@ namespace PRIRORA.VirtualKeyboard
                 m_hasNextControl = false;
             }
 
-            // The title handler is added only for PrevNext contexts. Calling this again on the
-            // same box adds it again, while RaiseCloseRequestedEvent removes only one copy.
+            // The title handler is added only for PrevNext contexts. Any earlier copy on the same
+            // box is removed first, so RaiseCloseRequestedEvent removes the only copy.
             if (ContextType.PrevNext == type)
+            {
+                textbox.RemoveHandler(Context.KeyboardTitleChangedEvent, new RoutedEventHandler(UpdateKeyboardTitle));
                 textbox.AddHandler(Context.KeyboardTitleChangedEvent, new RoutedEventHandler(UpdateKeyboardTitle));
+            }
         }
 
         /// <summary>
@@ -658,7 +659,7 @@ namespace PRIRORA.VirtualKeyboard
         /// </summary>
         private void OnCapsLockKeyClickDelayExpired()
         {
-            if (Environment.TickCount - m_lastValidTouchTickCount > 1000)
+            if (unchecked((uint)(Environment.TickCount - m_lastValidTouchTickCount)) > 1000)
             {
                 FlipState();
             }
