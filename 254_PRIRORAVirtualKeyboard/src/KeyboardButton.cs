@@ -17,9 +17,14 @@ namespace PRIRORA.VirtualKeyboard
 
         public KeyboardButton()
         {
-            // Every instance subscribes to the shared static delegate and is never removed from
-            // it, so each key stays referenced for the life of the process.
-            s_touch += this.DetachMenu;
+            // Each instance subscribes to the shared static delegate while it is loaded and is
+            // removed from it when unloaded, so closed keys are not kept referenced.
+            this.Loaded += (sender, e) =>
+            {
+                s_touch -= this.DetachMenu;
+                s_touch += this.DetachMenu;
+            };
+            this.Unloaded += (sender, e) => s_touch -= this.DetachMenu;
         }
 
         public static readonly DependencyProperty AlternateBackgroundProperty =
