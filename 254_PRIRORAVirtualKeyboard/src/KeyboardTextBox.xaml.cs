@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -212,7 +213,7 @@ namespace PRIRORA.VirtualKeyboard
 
         public void DownSelect()
         {
-            if (this.KeyboardTextBox.GetLineIndexFromCharacterIndex(_selectToIndex) < this.KeyboardTextBox.LineCount)
+            if (this.KeyboardTextBox.GetLineIndexFromCharacterIndex(_selectToIndex) < this.KeyboardTextBox.LineCount - 1)
             {
                 Point currentPixel = this.KeyboardTextBox.GetRectFromCharacterIndex(_selectToIndex).Location;
 
@@ -265,7 +266,7 @@ namespace PRIRORA.VirtualKeyboard
             {
                 //If the input cannot be interpreted as a number, it stays as it is
 
-                if (!double.TryParse(currentInput, out double parsedInput))
+                if (!double.TryParse(currentInput, NumberStyles.Float | NumberStyles.AllowThousands, InputLanguageManager.GetInputLanguage(this.KeyboardTextBox), out double parsedInput))
                 {
                     // Text that does not parse is left untouched, and the caret stays where it
                     // was.
@@ -308,10 +309,11 @@ namespace PRIRORA.VirtualKeyboard
 
         public void PasteFromClipboard()
         {
-            this.KeyboardTextBox.Paste();
-            // Paste is sent to both boxes; in practice only the box that is shown is the one the
-            // user sees.
-            this.PasswordTextBox.Paste();
+            // Paste is sent only to the box that is shown.
+            if (this.PasswordTextBox.IsVisible)
+                this.PasswordTextBox.Paste();
+            else
+                this.KeyboardTextBox.Paste();
         }
 
         public WpfCustomControls.PriroraTextBox GetKeyboardTextBox => this.KeyboardTextBox;
