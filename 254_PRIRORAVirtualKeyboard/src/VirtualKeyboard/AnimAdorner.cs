@@ -12,6 +12,7 @@ namespace VirtualKeyboard
 
         public AnimAdorner(UIElement adornedElement) : base(adornedElement)
         {
+            Loaded += AnimAdorner_Loaded;
         }
 
         private void AnimAdorner_Loaded(object sender, RoutedEventArgs e)
