@@ -8,6 +8,7 @@ using PRIRORA.TempestDante.IODevice.Control;
 using PRIRORA.XLightBridge;
 using PRIRORA.XLightBridge.Driver;
 using PRIRORA.TempestDante.IODevice.Construction;
+using DiagnosticEvent = PRIRORA.XLightBridge.Driver.DiagnosticEvent;
 
 namespace XLightBridge.Driver
 {
