@@ -84,8 +84,15 @@ namespace PRIRORA.MelleNor.Controls.Live
             DetachViewModel();
             AttachViewModel();
 
+            if (dependencyPropertyChangedEventArgs.OldValue is MelleNorViewModel oldViewModel)
+                oldViewModel.RoutingGridData.PropertyChanged -= OnPageChanged;
+
             if (DataContext is MelleNorViewModel viewModel)
             {
+                XYColumnHeaderGrid.Children.Clear();
+                YXRowHeaderGrid.Children.Clear();
+                XYDataGrid.Children.Clear();
+
                 for (int i = 0; i < MaxNumCols; i++)
                 {
                     var colHeader = new MelleNorGridColumnHeader();
@@ -185,6 +192,7 @@ namespace PRIRORA.MelleNor.Controls.Live
 
                 // Registered once per view model so that a touch landing anywhere on the grid is
                 // captured; see XyControlGridOnTouchDown.
+                XYDataGrid.TouchDown -= XyControlGridOnTouchDown;
                 XYDataGrid.TouchDown += XyControlGridOnTouchDown;
 
                 // Any property change on RoutingGridData is treated as a page change. This drops
@@ -772,7 +780,7 @@ namespace PRIRORA.MelleNor.Controls.Live
 
                             // After paging down, this targets the top visible row of the same
                             // column.
-                            int index = (id.ColumnAddress - melleNorViewModel.GridProperties.FirstVisibleColumn) * melleNorViewModel.RoutingGridData.VisibleRows;
+                            int index = (id.ColumnAddress - melleNorViewModel.GridProperties.FirstVisibleColumn) * MaxNumRows;
                             if (!(XYDataGrid.Children[index] is XYDataGridCellView XYDataGridCellView))
                                 break;
 
@@ -783,7 +791,7 @@ namespace PRIRORA.MelleNor.Controls.Live
                             // instead of the top one.
                             if (rowId > info.RowAddress)
                             {
-                                int subId = (id.ColumnAddress - melleNorViewModel.GridProperties.FirstVisibleColumn) * melleNorViewModel.RoutingGridData.VisibleRows + (rowId - melleNorViewModel.GridProperties.FirstVisibleRow);
+                                int subId = (id.ColumnAddress - melleNorViewModel.GridProperties.FirstVisibleColumn) * MaxNumRows + (rowId - melleNorViewModel.GridProperties.FirstVisibleRow);
                                 XYDataGridCellView = (XYDataGridCellView)XYDataGrid.Children[subId];
                             }
                             SelectCell(XYDataGridCellView.DestinationCell, true);
@@ -807,7 +815,7 @@ namespace PRIRORA.MelleNor.Controls.Live
 
                             // After paging left, this targets the same row in the last of the 32
                             // column slots.
-                            if (!(XYDataGrid.Children[31 * melleNorViewModel.RoutingGridData.VisibleRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)] is XYDataGridCellView XYDataGridCellView))
+                            if (!(XYDataGrid.Children[31 * MaxNumRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)] is XYDataGridCellView XYDataGridCellView))
                                 break;
 
                             if (!(XYDataGridCellView.DataContext is MelleNorDestination info))
@@ -817,7 +825,7 @@ namespace PRIRORA.MelleNor.Controls.Live
                             // still visible and is reselected there.
                             if (info.ColumnAddress > columnId)
                             {
-                                XYDataGridCellView = (XYDataGridCellView)XYDataGrid.Children[(columnId - melleNorViewModel.GridProperties.FirstVisibleColumn) * melleNorViewModel.RoutingGridData.VisibleRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)];
+                                XYDataGridCellView = (XYDataGridCellView)XYDataGrid.Children[(columnId - melleNorViewModel.GridProperties.FirstVisibleColumn) * MaxNumRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)];
                             }
                             SelectCell(XYDataGridCellView.DestinationCell, true);
                         }
@@ -846,7 +854,7 @@ namespace PRIRORA.MelleNor.Controls.Live
                             // visible and is reselected.
                             if (info.ColumnAddress < columnId)
                             {
-                                XYDataGridCellView = (XYDataGridCellView)XYDataGrid.Children[(columnId - melleNorViewModel.GridProperties.FirstVisibleColumn) * melleNorViewModel.RoutingGridData.VisibleRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)];
+                                XYDataGridCellView = (XYDataGridCellView)XYDataGrid.Children[(columnId - melleNorViewModel.GridProperties.FirstVisibleColumn) * MaxNumRows + (id.RowAddress - melleNorViewModel.GridProperties.FirstVisibleRow)];
                             }
                             SelectCell(XYDataGridCellView.DestinationCell, true);
                         }
