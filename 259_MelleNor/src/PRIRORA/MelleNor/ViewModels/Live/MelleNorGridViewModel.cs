@@ -266,6 +266,8 @@ namespace PRIRORA.MelleNor.ViewModels.Live
             OnPropertyChanged("ColumnHeaders");
             OnPropertyChanged("RowHeaders");
             OnPropertyChanged("Cells");
+            OnPropertyChanged("VisibleColumns");
+            OnPropertyChanged("VisibleRows");
         }
 
         public void ClearData(bool raisePropertyChanged = true)
@@ -304,6 +306,8 @@ namespace PRIRORA.MelleNor.ViewModels.Live
                 OnPropertyChanged("ColumnHeaders");
                 OnPropertyChanged("RowHeaders");
                 OnPropertyChanged("Cells");
+                OnPropertyChanged("VisibleColumns");
+                OnPropertyChanged("VisibleRows");
             }
         }
 
