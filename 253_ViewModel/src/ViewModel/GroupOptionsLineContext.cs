@@ -173,11 +173,16 @@ namespace ViewModel
 			MenuListNode automationItem=ConditionServiceLineContext.RegisterTextFile("Automation");
 			solverMenuItem.AddChild(automationItem);
 			{
-				// Reads a field that EditPartition replaces under a lock, but this read takes no
-				// lock. It sees either the old branch or the new one.
-				if (lastAddress != null)
+				// Reads a field that EditPartition replaces under a lock, taking the same lock. It
+				// sees either the old branch or the new one, each complete.
+				MenuListNode fireScene;
+				lock (valuesList)
 				{
-					automationItem.AddChild(lastAddress);
+					fireScene = lastAddress;
+				}
+				if (fireScene != null)
+				{
+					automationItem.AddChild(fireScene);
 				}
 
 				automationItem.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.ExternalScreen, 0, 0, AssignerFunctionLocation.ExternalScreen)));
@@ -287,7 +292,7 @@ namespace ViewModel
 		{
 			lock (valuesList)
 			{
-				lastAddress = RegisterTextFile("Fire Scene");
+				MenuListNode fireBranch = RegisterTextFile("Fire Scene");
 
 				// Steps by firstContainer. Each sub-page covers cues i+1 to min(i+12, Count), but
 				// its title always shows the full range, for example "25-36".
@@ -315,8 +320,10 @@ namespace ViewModel
 							false,
 							tableVisual)));
 					}
-					lastAddress.AddChild(gameMapRecord);
+					fireBranch.AddChild(gameMapRecord);
 				}
+
+				lastAddress = fireBranch;
 			}
 		}
 
