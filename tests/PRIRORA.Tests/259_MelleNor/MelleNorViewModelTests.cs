@@ -134,5 +134,21 @@ namespace PRIRORA.Tests.MelleNor
             Assert.Null(RoutingFixture.Find(in2, out2));
             viewModel.AllowRefresh(false);
         }
+
+        [Fact]
+        public void UpdatingTheGridTellsItsNewCountOfVisibleColumnsAndRows()
+        {
+            var labels = new MelleNorLabelManager();
+            labels.SetLabels(new[] { "In 1", "In 2", "In 3" }, new MelleNorDestinationLabel[0]);
+            var grid = new MelleNorGridViewModel(new QueryResultsMelleNorViewModel(), labels, new MelleNorGridProperties());
+            var changed = new List<string>();
+            grid.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            grid.UpdateData();
+
+            Assert.Equal(3, grid.VisibleColumns);
+            Assert.Contains("VisibleColumns", changed);
+            Assert.Contains("VisibleRows", changed);
+        }
     }
 }
