@@ -148,7 +148,7 @@ namespace ViewModel
                 var displayNumber = visibleDisplayNumbers[item.Regular - 1];
                 var regularNumber = displayToRegular[displayNumber];
                 var selection = new AuxSelectionMenuItem(GetLabel(item.Regularity, regularNumber, displayNumber),
-                    item.Regularity, regularNumber, 0, ClientConnectionCommand.AcceptClientAuxSelection);
+                    item.Regularity, item.Regular, 0, ClientConnectionCommand.AcceptClientAuxSelection);
                 recent.AddChild(new AuxAuthoriseMenuNode(selection));
             }
 
@@ -179,8 +179,7 @@ namespace ViewModel
                     {
                         var displayNumber = visibleDisplayNumbers[displayIndex - 1];
                         var regularNumber = displayToRegular[displayNumber];
-                        // This item carries the 1-based display position, whereas Recent items
-                        // carry the regular number.
+                        // This item carries the 1-based display position, as Recent items do.
                         var selection = new AuxSelectionMenuItem(
                             GetLabel(assignerRegularity, regularNumber, displayNumber), assignerRegularity,
                             displayIndex, 0,
