@@ -178,7 +178,7 @@ namespace ViewModel
                     int regular = displayToRegular[displayNumber];
                     string label = GetLabel(items[i].Regularity, regular, displayNumber);
 
-                    var item = new AuxSelectionMenuItem( label, items[i].Regularity, regular, 0, ClientConnectionCommand.SetRecentAccess);
+                    var item = new AuxSelectionMenuItem( label, items[i].Regularity, items[i].Regular, 0, ClientConnectionCommand.SetRecentAccess);
                     recent.AddChild( new AuxAuthoriseMenuNode( item ) );
                 }
             }
@@ -212,8 +212,7 @@ namespace ViewModel
                         string label = GetLabel(regularity, regular, displayNumber);
 
                         // Here the item takes the one-based position, not the mapped regular,
-                        // while recent items take the mapped regular. So Regular means different
-                        // things in the two branches.
+                        // as recent items do. So Regular means the same thing in both branches.
                         var item = new AuxSelectionMenuItem(label, regularity, position, 0, ClientConnectionCommand.SetRecentAccess);
                         groupNode.AddChild(new AuxAuthoriseMenuNode(item));
                     }
