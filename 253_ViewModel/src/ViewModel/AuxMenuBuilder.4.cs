@@ -121,10 +121,11 @@ namespace ViewModel
         /// <param name="selection">the assigned item</param>
         public void AddRecentSelection(RegularAndRegularity selection)
         {
-            // AddRecentSelection rebuilds the menus but does not raise Changed. Listeners only
-            // learn of the rebuild on the next batched change.
+            // AddRecentSelection rebuilds the menus and raises Changed, so listeners learn of
+            // the rebuild at once.
             this.recentAssignedItems.AddNewElement(selection);
             this.BuildMenus();
+            this.OnChanged();
         }
         /// <summary>
         ///     Updates the display names of the items with a specific regular number when its path label has changed.
