@@ -148,17 +148,17 @@ namespace ViewModel
                     {
                         int bo = bl[bn];
 
-                        // The mute-group regular is passed as the index argument and in the label.
-                        // The item itself stays on the Global regularity.
+                        // The mute-group regular is passed as the index argument, the display
+                        // number is in the label. The item itself stays on the Global regularity.
                         var bp = new SoftKeyFunctionMenuItem(
-                                 "Mute Group " + bo,
+                                 "Mute Group " + bn,
                                  "MuteGroupingMasterSwitch",
                                  AssignerRegularity.Global,
                                  i,
                                  bo,
                                  AssignerFunctionLocation.RecentCalls,
                                  false,
-                                 displayPrefix: n + ": MG" + bo);
+                                 displayPrefix: n + ": MG" + bn);
 
                         d.AddChild(new FunctionMenuListNode(bp));
                     }
