@@ -56,16 +56,16 @@ namespace ViewModel
 
                     // Visible display numbers are used as keys into the map, and the item carries
                     // the mapped group number. For example, display 2 mapped to group 5 gives a
-                    // button labelled "Mute Group 5".
+                    // button labelled "Mute Group 2".
                     var displayToRegular = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.MuteGrouping);
                     var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.MuteGrouping);
                     foreach (int display in visibleDisplayNumbers)
                     {
                         var muteGroupNumber = displayToRegular[display];
 
-                        var muteGroup = new SoftKeyFunctionMenuItem("Mute Group " + muteGroupNumber, "MuteGroupingMasterSwitch",
+                        var muteGroup = new SoftKeyFunctionMenuItem("Mute Group " + display, "MuteGroupingMasterSwitch",
                                     AssignerRegularity.Console, consoleNumber, muteGroupNumber,
-                                    AssignerFunctionLocation.BigButtonGrid, false, nodeName + ": MG" + muteGroupNumber);
+                                    AssignerFunctionLocation.BigButtonGrid, false, nodeName + ": MG" + display);
                         consoleNode.AddChild(new SoftKeyFunctionMenuNode(muteGroup));
                     }
 
