@@ -128,8 +128,8 @@ namespace ViewModel
 
 
                     {
-                        // Display numbers map to regulars; the regular, not the display number,
-                        // goes into the caption and the item's second index. A display number
+                        // Display numbers map to regulars; the display number goes into the
+                        // caption and the regular into the item's second index. A display number
                         // missing from the mapper throws KeyNotFoundException.
                         Dictionary<int, int> mapper =
                             PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.PathMuteGroup);
@@ -138,11 +138,11 @@ namespace ViewModel
                         {
                             int trial = mapper[i];
 
-                            SoftKeyFunctionMenuItem i_ = new SoftKeyFunctionMenuItem("Mute Group " + trial,
+                            SoftKeyFunctionMenuItem i_ = new SoftKeyFunctionMenuItem("Mute Group " + i,
                                 "MuteGroupingMasterSwitch",
                                 AssignerRegularity.GlobalPortion1, numRegular, trial,
                                 AssignerFunctionLocation.Nav1Ch4Slots5To8,
-                                false, null, null, settingsString + ": MG" + trial);
+                                false, null, null, settingsString + ": MG" + i);
                             nodeAction.AddChild(new FunctionMenuListNode(i_));
                         }
 
