@@ -81,16 +81,16 @@ namespace ViewModel
                     }
                     var rackToMenuIndexes = PathNumMapViewer.TheViewer.GetDisplayToRegular(AssignerRegularity.assignerRegularityMasterMaster);
                     var visibleDisplayNumbers = PathNumMapViewer.TheViewer.GetVisibleDisplayNumbers(AssignerRegularity.assignerRegularityMasterMaster);
-                    // Mute groups follow visible display order, but the item shows and sends the
-                    // master regular found through the map, not the display number.
+                    // Mute groups follow visible display order; the item shows the display
+                    // number and sends the master regular found through the map.
                     foreach (var mgDisplayNumber in visibleDisplayNumbers)
                     {
                         var mgMasterId = rackToMenuIndexes[mgDisplayNumber];
                         var menuItem = new MiscAssignerArgs.SoftKeyFunctionMenuItem(
-                            "Mute Group "+mgMasterId, "MuteGroupingMasterSwitch",
+                            "Mute Group "+mgDisplayNumber, "MuteGroupingMasterSwitch",
                             AssignerRegularity.assignerRegularityNoIntegerData, consoleRegular, mgMasterId,
                             AssignerFunctionLocation.assignerFunctionLocButtonControl, false,
-                            consoleName+ ": MG" + mgMasterId, "");
+                            consoleName+ ": MG" + mgDisplayNumber, "");
                         consoleBranch.AddChild(new FunctionMenuListNode(menuItem));
                     }
                     if (Options.Options.HasLoudnessMeters)
