@@ -426,8 +426,8 @@ namespace ViewModel
 
         /// <summary>
         /// Trims the manual row picks of one regularity, for both filter types, to the rows that
-        /// are still in the selection and still have a display number. Because -1 is never
-        /// collected into rowNumbers, a manual group pick (-1) is also removed here.
+        /// are still in the selection and still have a display number. -1 is added to
+        /// rowNumbers, so a manual group pick (-1) is kept here.
         /// </summary>
         public void ConnectPath(AssignerRegularity regularity)
         {
@@ -461,6 +461,7 @@ namespace ViewModel
                     break;
                 }
 
+                rowNumbers.Add(-1);
                 RemoveObsoleteManualRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Store, regularity, rowNumbers);
                 RemoveObsoleteManualRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, regularity, rowNumbers);
             }
