@@ -302,8 +302,9 @@ namespace ViewModel
                 }
 
                 // Both Store and Recall filters are pruned against the same live instance list.
-                // The -1 whole-device entry is never in that list, so a pruned device always loses
-                // its whole-device filter entry too.
+                // The -1 whole-device entry is added to that list, so a pruned device keeps its
+                // whole-device filter entry.
+                rootWindow.Add(DeploymentConverterActivityService.categoryHeader);
                 QuoteView(AutomationStoreRecallFilterViewModelBase.FilterType.Store, categoryHeader, rootWindow);
                 QuoteView(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, categoryHeader, rootWindow);
             }
