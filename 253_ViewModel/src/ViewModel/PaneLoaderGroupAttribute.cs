@@ -167,7 +167,7 @@ namespace ViewModel
                     var toggleMenuItem = new AuxSelectionMenuItem(
                         GetLabel(recentDanteSource.Regularity, hdRegular, displayNumber),
                         recentDanteSource.Regularity,
-                        hdRegular,
+                        recentDanteSource.Regular,
                         0,
                         ClientConnectionCommand.SelectAssignerAux);
                     recentNode.AddChild(new AuxAuthoriseMenuNode(toggleMenuItem));
