@@ -139,12 +139,13 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// Records a selection as recent and rebuilds, but raises no change notification.
+        /// Records a selection as recent, rebuilds and raises the change notification.
         /// </summary>
         public void UpdateBitmap(RegularAndRegularity selection)
         {
             recentItems.AddNewElement(selection);
             RebuildMenus();
+            OnMenusChanged();
         }
 
         /// <summary>
@@ -223,7 +224,7 @@ namespace ViewModel
         public event EventHandler timerMap;
 
         /// <summary>
-        /// Raised only after batched rebuilds, once the new trees are in place.
+        /// Raised after batched rebuilds and recent selections, once the new trees are in place.
         /// </summary>
         private void OnMenusChanged()
         {
