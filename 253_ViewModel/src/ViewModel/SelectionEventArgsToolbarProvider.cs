@@ -177,7 +177,7 @@ namespace ViewModel
 
                     GetPathLabel(recentPath.Regularity, pathNumber, displayNumber),
                     recentPath.Regularity,
-                    pathNumber,
+                    recentPath.Regular,
                     0,
                     TabletConnectionCommand.AuxConnect);
 
