@@ -141,13 +141,14 @@ namespace ViewModel
         public event EventHandler previousName;
 
         /// <summary>
-        /// Each call adds the path to the recent list and rebuilds the menus, but listeners are not
-        /// notified, unlike after map or label changes.
+        /// Each call adds the path to the recent list, rebuilds the menus and notifies listeners,
+        /// as after map or label changes.
         /// </summary>
         public void DisconnectPackage(RegularAndRegularity recentPath)
         {
             this.recentItems.AddNewElement(recentPath);
             this.RebuildMenus();
+            this.OnMenusChanged();
         }
 
         void RebuildMenus()
