@@ -432,9 +432,13 @@ namespace ViewModel
 
             if (section.HasSubMenu)
             {
-                // A path type whose paths all came out empty stores nothing here, so an entry
-                // built by an earlier call stays in place rather than being cleared.
                 menus[regularity] = section.FragmentNodeItems(visibleNumbers, generatorInstance);
+            }
+            else
+            {
+                // A path type whose paths all came out empty has any entry built by an earlier
+                // call cleared.
+                menus.Remove(regularity);
             }
         }
     }
