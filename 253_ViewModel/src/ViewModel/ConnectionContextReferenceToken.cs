@@ -117,7 +117,7 @@ namespace ViewModel
 
         /// <summary>
         /// Rebuilds every configured regularity for one menu type. Regularities whose header ends
-        /// up with no children keep whatever entry was stored for them before.
+        /// up with no children lose whatever entry was stored for them before.
         /// </summary>
         public void UncheckActivity(EventMenuType eventMenu)
         {
@@ -410,9 +410,11 @@ namespace ViewModel
             }
 
             // Stored, split into groups, only when at least one path has functions. Otherwise the
-            // dictionary entry is left untouched rather than removed.
+            // dictionary entry is removed.
             if (regulariyNode.HasSubMenu)
                 regularityCollection[regularity] = regulariyNode.FragmentNodeItems(displayNumbers, cancelDisposed);
+            else
+                regularityCollection.Remove(regularity);
         }
     }
 }
