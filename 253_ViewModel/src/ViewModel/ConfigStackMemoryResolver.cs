@@ -138,7 +138,7 @@ namespace ViewModel
                 {
                     var displayNumber = displayNumbers[recentItem.Regular - 1];
                     var actualNumber = displayToRegular[displayNumber];
-                    var item = new AuxSelectionMenuItem(GetLabel(recentItem.Regularity, actualNumber, displayNumber), recentItem.Regularity, actualNumber, 0, (ClientConnectionCommand)2);
+                    var item = new AuxSelectionMenuItem(GetLabel(recentItem.Regularity, actualNumber, displayNumber), recentItem.Regularity, recentItem.Regular, 0, (ClientConnectionCommand)2);
                     recentNode.AddChild(new AuxAuthoriseMenuNode(item));
                 }
             }
@@ -175,7 +175,7 @@ namespace ViewModel
                         var regular = displayToRegular[displayNumber];
 
                         // The item stores the 1-based position, not the mapped regular. The recent
-                        // menu, by contrast, stores actualNumber.
+                        // menu stores the same position.
                         var item = new AuxSelectionMenuItem(GetLabel(regularity, regular, displayNumber), regularity, position, 0, (ClientConnectionCommand)2);
                         groupNode.AddChild(new AuxAuthoriseMenuNode(item));
                     }
