@@ -86,12 +86,15 @@ namespace ViewModel
                 MenuListNode consoleNode = IncreaseAssembly("Console Functions");
                 consoleNodes[menuType] = consoleNode;
 
-                // Every section below is added once per GlobalState regular, so with two regulars
-                // the tree holds two "Mute Group Masters" nodes, two "Solo Setup" nodes and so on,
-                // side by side.
+                // Every section below but Tempo Link and Loudness Meters is added once per
+                // GlobalState regular, so with two regulars the tree holds two "Mute Group Masters"
+                // nodes, two "Solo Setup" nodes and so on, side by side.
+                bool firstRegular = true;
                 foreach (int consFuncRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerConsole))
                 {
                     string consoleOrEvent = "Console";
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
 
                     //
                     // Rehearse Modes
@@ -168,7 +171,7 @@ namespace ViewModel
                     // Tempo Delay Tap Tempo
                     //
 
-                    if (menuType == MenuListsManager.EventMenuType.EventDestination)
+                    if (addSharedMenus && menuType == MenuListsManager.EventMenuType.EventDestination)
                     {
                         MenuListNode tempoNode = IncreaseAssembly("Tempo Link");
 
@@ -189,7 +192,7 @@ namespace ViewModel
                     //
                     // Loudness Meters
                     //
-                    if (Options.Options.HasLoudnessMeters)
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters)
                     {
                         MenuListNode loudnessNode = IncreaseAssembly("Loudness Meters");
                         var loudnessFuncs = new[]
@@ -200,8 +203,8 @@ namespace ViewModel
                         };
                         foreach (var loudnessFunc in loudnessFuncs)
                         {
-                            // Loudness items use regular 0 rather than consFuncRegular, so every
-                            // outer pass adds identical items.
+                            // Loudness items use regular 0 rather than consFuncRegular, so they
+                            // are added on the first outer pass only.
                             loudnessNode.AddChild(new FunctionMenuListNode(
                                 new SoftKeyFunctionMenuItem(loudnessFunc.DisplayName, loudnessFunc.FnName,
                                                             AssignerRegularity.PerConsole, 0, 0,
