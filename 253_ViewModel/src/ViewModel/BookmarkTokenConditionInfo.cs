@@ -81,10 +81,14 @@ namespace ViewModel
 
                 currentLock[activeManager] = d;
 
-                // Every item below is added again on each pass of this loop. If Global had more
-                // than one regular, the same menu would hold duplicate entries.
+                // Every item below but Tempo Link and Loudness Meters is added again on each pass
+                // of this loop. If Global had more than one regular, the same menu would hold
+                // duplicate entries.
+                bool firstRegular = true;
                 foreach (int i in AssignerRegularity.Global.AllRegulars())
                 {
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     string n = "Console";
 
                     SoftKeyFunctionMenuItem o;
@@ -165,7 +169,7 @@ namespace ViewModel
 
                     // Tap tempo items appear only in the event-destination menu, one for each
                     // effect rack from Min to Max inclusive.
-                    if (activeManager == MenuListsManager.EventMenuType.EventDestination)
+                    if (addSharedMenus && activeManager == MenuListsManager.EventMenuType.EventDestination)
                     {
                         MenuListNode bq = UnregisterRegistry("Tempo Link");
                         for (int br = AssignerRegularity.EffectRack.Min(); br <= AssignerRegularity.EffectRack.Max(); br++)
@@ -186,7 +190,7 @@ namespace ViewModel
                         d.AddChild(bq);
                     }
 
-                    if (Options.Options.HasLoudnessMeters)
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters)
                     {
                         MenuListNode bt = UnregisterRegistry("Loudness Meters");
 
