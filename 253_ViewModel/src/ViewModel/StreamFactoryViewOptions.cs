@@ -95,9 +95,12 @@ namespace ViewModel
 
                 // Start Assigner Functions
 
+                bool firstRegular = true;
                 foreach (var regular in
                     AssignerRegularityHelper.AllRegulars(AssignerRegularity.Read))
                 {
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     var category = "Console";
 
                     // When the legacy names option is set, rehearse mode is one flat
@@ -200,7 +203,7 @@ namespace ViewModel
                     }
 
                     // Tempo link only needs to be in the event destination menu
-                    if (menuType == MenuListsManager.EventMenuType.EventDestination)
+                    if (addSharedMenus && menuType == MenuListsManager.EventMenuType.EventDestination)
                     {
                         var tempoMenu = SaveClient("Tempo Link");
 
@@ -221,7 +224,7 @@ namespace ViewModel
                         menu.AddChild(tempoMenu);
                     }
 
-                    if (Options.Options.HasLoudnessMeters)
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters)
                     {
                         var loudnessMenu = SaveClient("Loudness Meters");
                         var loudnessFunctions =
@@ -234,8 +237,8 @@ namespace ViewModel
                         foreach (var function in loudnessFunctions)
                         {
                             // Loudness and solo items take their regular from the item table
-                            // rather than the outer loop, so each copy of these submenus is
-                            // identical.
+                            // rather than the outer loop, so loudness is added on the first pass
+                            // only.
                             loudnessMenu.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(
                                 function.DisplayName,
                                 function.FnName,
