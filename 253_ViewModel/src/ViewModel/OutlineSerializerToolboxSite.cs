@@ -96,9 +96,12 @@ namespace ViewModel
 
                 // One full set of groups is appended per momentary regular. With more than one
                 // regular the same submenus repeat in one flat list, differing only where an item
-                // carries "user".
+                // carries "user"; Tempo Link and Loudness Meters are appended once.
+                bool firstRegular = true;
                 foreach (int user in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Momentary))
                 {
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     var keywordStr = "Console";
 
                     // With legacy rehearse names there is a single global button. Otherwise there
@@ -175,7 +178,7 @@ namespace ViewModel
 
                     #region Tempo Link
                     
-                    if(queryHeader == MenuListsManager.EventMenuType.EventDestination)
+                    if(addSharedMenus && queryHeader == MenuListsManager.EventMenuType.EventDestination)
                     {
                         var tempoLinkMenu = ToggleDomain("Tempo Link");
                         // Both bounds are inclusive, so every delay rack from Min to Max gets its
@@ -198,7 +201,7 @@ namespace ViewModel
 
                     #endregion
                     #region Loudness
-                    if (Options.Options.HasLoudnessMeters)
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters)
                     {
                         var loudnessMeterControls = ToggleDomain("Loudness Meters");
                         foreach (var c in new[]
