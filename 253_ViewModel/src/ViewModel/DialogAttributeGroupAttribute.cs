@@ -81,11 +81,15 @@ namespace ViewModel
 
                 menusByType[menuType] = nodeAction;
 
-                // Everything below is repeated for each GlobalPortion1 regular and added to the
-                // same "Console Functions" node, so with more than one regular the same captions
-                // appear several times, told apart only by regular.
+                // Everything below but Tempo Link and Loudness Meters is repeated for each
+                // GlobalPortion1 regular and added to the same "Console Functions" node, so with
+                // more than one regular the same captions appear several times, told apart only
+                // by regular.
+                bool firstRegular = true;
                 foreach (int numRegular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.GlobalPortion1))
                 {
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     string settingsString = "Console";
 
                     // Each optional section is added only when its console option is set, so the
@@ -148,7 +152,7 @@ namespace ViewModel
 
                         // Tap tempo per effects rack is offered only in the event destination
                         // menu.
-                        if (menuType == MenuListsManager.EventMenuType.EventDestination)
+                        if (addSharedMenus && menuType == MenuListsManager.EventMenuType.EventDestination)
                         {
                             MenuListNode arrow =
                                 ExtractAction("Tempo Link");
@@ -168,7 +172,7 @@ namespace ViewModel
                             nodeAction.AddChild(arrow);
                         }
 
-                        if (Options.Options.HasLoudnessMeters)
+                        if (addSharedMenus && Options.Options.HasLoudnessMeters)
                         {
                             MenuListNode loudness_meters = ExtractAction("Loudness Meters");
                             foreach (RegistryLayoutGroupAttribute<string,string> lms in new RegistryLayoutGroupAttribute<string, string>[]
