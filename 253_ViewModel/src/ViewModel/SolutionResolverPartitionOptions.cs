@@ -75,10 +75,14 @@ namespace ViewModel
                 // cached node directly.
                 namesList[menuType] = consoleFunctions;
 
-                // Every section below is added once for each Global regular. With several
-                // regulars, the same headings repeat within one Console Functions node.
+                // Every section below but Tempo Link and Loudness Meters is added once for each
+                // Global regular. With several regulars, the same headings repeat within one
+                // Console Functions node.
+                bool firstRegular = true;
                 foreach (var regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.Global))
                 {
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     // Used as a prefix for dialogue text and as the store location, e.g. "Console:
                     // Rehearse" or "Console: MG2".
                     string storeLocation = "Console";
@@ -148,7 +152,7 @@ namespace ViewModel
 
                         // Tempo Link, Save Showfile, Automation and IO Functions are only added
                         // for EventDestination menus.
-                        if (menuType == EventMenuType.EventDestination)
+                        if (addSharedMenus && menuType == EventMenuType.EventDestination)
                         {
                             // Perform Tempo connection to routers
                             MenuListNode tempoLink = DisposeAssembly("Tempo Link");
@@ -162,7 +166,7 @@ namespace ViewModel
                             consoleFunctions.AddChild(tempoLink);
                         }
 
-                        if (Options.Options.HasLoudnessMeters)
+                        if (addSharedMenus && Options.Options.HasLoudnessMeters)
                         {
                             //  Loudness Meters
                             MenuListNode loudnessMeters = DisposeAssembly("Loudness Meters");
