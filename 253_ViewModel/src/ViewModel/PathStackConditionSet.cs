@@ -65,12 +65,16 @@ namespace ViewModel
 				// while the tree is still being filled.
 				eventMenus[eventMenuType] = consoleFunctions;
 
-				// Every section below is added once per GlobalControl regular, so with N regulars
-				// the menu holds N copies of each submenu in regular order.
+				// Every section below but Tempo Link and Loudness Meters is added once per
+				// GlobalControl regular, so with N regulars the menu holds N copies of each of
+				// those submenus in regular order.
 				IEnumerable<int> regulars = AssignerRegularityHelper.AllRegulars(AssignerRegularity.GlobalControl);
 
+				bool firstRegular = true;
 				foreach (int regular in regulars)
 				{
+					bool addSharedMenus = firstRegular;
+					firstRegular = false;
 					string eventName = "Console";
 					// The option flags are read on every build, so a menu cached earlier keeps
 					// whatever options were set when it was first built.
@@ -111,7 +115,7 @@ namespace ViewModel
 
 					// Only the event destination menu gets tap tempo items, with one item per
 					// iFX56ST rack from Min to Max inclusive.
-					if (eventMenuType == MenuListsManager.EventMenuType.EventDestination)
+					if (addSharedMenus && eventMenuType == MenuListsManager.EventMenuType.EventDestination)
 					{
 						MenuListNode tempoLink = AttachStub("Tempo Link");
 						for (int rack = AssignerRegularityHelper.Min(AssignerRegularity.iFX56ST); rack <= AssignerRegularityHelper.Max(AssignerRegularity.iFX56ST); rack++)
@@ -122,13 +126,13 @@ namespace ViewModel
 						consoleFunctions.AddChild(tempoLink);
 					}
 
-					if (Options.Options.HasLoudnessMeters)
+					if (addSharedMenus && Options.Options.HasLoudnessMeters)
 					{
 						MenuListNode loudnessMeters = AttachStub("Loudness Meters");
 						foreach (ProcessTypeConditionSet<string, string> entry in new ProcessTypeConditionSet<string, string>[] { new ProcessTypeConditionSet<string, string>("Global Start", "LoudnessMeterGlobalStart"), new ProcessTypeConditionSet<string, string>("Global Stop", "LoudnessMeterGlobalStop"), new ProcessTypeConditionSet<string, string>("Global Reset", "LoudnessMeterGlobalReset") })
 						{
-							// Loudness items always pass 0 for the regular, so every loop pass
-							// adds the same three functions.
+							// Loudness items always pass 0 for the regular, so they are added on
+							// the first loop pass only.
 							loudnessMeters.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(entry.DisplayName, entry.FnName, AssignerRegularity.GlobalControl, 0, 0, AssignerFunctionLocation.EventorAssignerDialog, false, "Loudness Meters")));
 						}
 						consoleFunctions.AddChild(loudnessMeters);
