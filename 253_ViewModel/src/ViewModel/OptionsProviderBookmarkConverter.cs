@@ -165,10 +165,14 @@ namespace ViewModel
             }
 
             // A regularity without faders gets no new entry here, and any branch built for it
-            // earlier is left as it was.
+            // earlier is removed.
             if (result.HasSubMenu)
             {
                 branchesByRegularity[regularity] = result.FragmentNodeItems(visibleNumbers, generatorInstance);
+            }
+            else
+            {
+                branchesByRegularity.Remove(regularity);
             }
         }
     }
