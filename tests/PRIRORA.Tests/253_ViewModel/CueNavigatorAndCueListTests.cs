@@ -165,5 +165,24 @@ namespace PRIRORA.Tests.ViewModel
                     s_theAssigner.SetValue(null, assignerBefore);
             }
         }
+
+        [Fact]
+        public void TogglingAllRowsFlipsAChannelThatTwoSectionsShareOnce()
+        {
+            // The automation filters' edit tracker, an internal class of the build.
+            var type = typeof(AutomationStoreRecallFilterViewModelBase).Assembly.GetType("ViewModel.ConditionLayoutPartitionOptions", true);
+            var tracker = Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.Instance, null, new object[] { null }, null);
+            var sections = new Dictionary<AutoSection, Dictionary<int, bool>>
+            {
+                { AutoSection.Format, new Dictionary<int, bool> { { 3, false } } },
+                { AutoSection.InputRoute, new Dictionary<int, bool> { { 3, false } } },
+            };
+            var store = AutomationStoreRecallFilterViewModelBase.FilterType.Store;
+
+            type.GetMethod("RegisterAssistant", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, sections });
+
+            Assert.True((bool)type.GetMethod("UncheckSelection").Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, 3 }));
+        }
     }
 }
