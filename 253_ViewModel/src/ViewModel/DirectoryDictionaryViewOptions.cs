@@ -77,7 +77,7 @@ namespace ViewModel
             {
                 e.Add(AssignerRegularity.MixMinus);
             }
-            { e.Add(AssignerRegularity.SoloBusCh); }
+            if (Options.Options.HasSoloBussesAndChans) { e.Add(AssignerRegularity.SoloBusCh); }
             optionsCache = e.ToArray();
         }
 
