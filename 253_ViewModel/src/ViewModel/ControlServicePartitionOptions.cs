@@ -13,7 +13,7 @@ namespace ViewModel
         /// <summary>
         /// All labels we have heard of.
         /// </summary>
-        private readonly Dictionary<int, string> allLabels = new Dictionary<int, string>();
+        private volatile Dictionary<int, string> allLabels = new Dictionary<int, string>();
 
         public Dictionary<int, string> AllLabels
         {
@@ -57,12 +57,13 @@ namespace ViewModel
             {
                 // The dictionary is replaced, not merged, so events missing from the latest list
                 // drop out of AllLabels.
-                this.allLabels.Clear();
+                var labels = new Dictionary<int, string>();
                 foreach (EventValueEventArgs eventValue in events.EventList)
                 {
                     // Keyed by routing id. When an id appears twice, the later name wins.
-                    this.allLabels[eventValue.RoutingId] = eventValue.Name;
+                    labels[eventValue.RoutingId] = eventValue.Name;
                 }
+                this.allLabels = labels;
 
                 OnAllLabelsChanged();
             }
