@@ -11,7 +11,7 @@ namespace ViewModel {
     /// </summary>
     internal sealed class ToolbarSetToolboxSite {
         private bool controlsBuilt;
-        private readonly Dictionary<int, string> labels = new Dictionary<int, string>();
+        private volatile Dictionary<int, string> labels = new Dictionary<int, string>();
 
         public ToolbarSetToolboxSite() {
         }
@@ -43,9 +43,10 @@ namespace ViewModel {
             // Other value types are ignored. A list replaces all earlier labels, so ids missing
             // from it disappear; with a duplicate id the last name wins.
             if (e is EventListValueEventArgs eventArgs) {
-                labels.Clear();
+                var newLabels = new Dictionary<int, string>();
                 foreach (EventValueEventArgs list in eventArgs.EventList)
-                    labels[list.RoutingId] = list.Name;
+                    newLabels[list.RoutingId] = list.Name;
+                labels = newLabels;
                 // Raised after every list, even when the labels are unchanged or the list is
                 // empty.
                 RaiseLabelsChanged();
