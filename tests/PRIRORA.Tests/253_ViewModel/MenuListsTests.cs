@@ -113,6 +113,47 @@ namespace PRIRORA.Tests.ViewModel
         }
 
         [Fact]
+        public void EventLabelsBeingReadStayWholeWhenANewEventListArrives()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var function = new UserKeysFunction();
+                var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.DockingPaneTreeActivityService", true);
+                var tracker = Activator.CreateInstance(type, true);
+                type.GetMethod("LoadActivity").Invoke(tracker, null);
+                Func<int, string, EventValueEventArgs> evt = (id, name) => new EventValueEventArgs(id, 100 + id, name, EventType.Generic, EventTriggerType.Any, true, false, true, true,
+                    new List<EventSourceType>(), new List<EventDestinationType>(), int.MinValue);
+                function.Show(new EventListValueEventArgs(new List<EventValueEventArgs> { evt(1, "Doors"), evt(2, "Lights") }));
+
+                var read = new List<string>();
+                foreach (var label in (Dictionary<int, string>)type.GetProperty("AllLabels").GetValue(tracker))
+                {
+                    read.Add(label.Value);
+                    if (read.Count == 1)
+                    {
+                        function.Show(new EventListValueEventArgs(new List<EventValueEventArgs> { evt(3, "Curtain") }));
+                    }
+                }
+
+                Assert.Equal(new[] { "Doors", "Lights" }, read);
+                Assert.Equal("Curtain", Assert.Single((Dictionary<int, string>)type.GetProperty("AllLabels").GetValue(tracker)).Value);
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, assignerBefore);
+                }
+            }
+        }
+
+        [Fact]
         public void MidiAutomationRangeMenuListBuildsTheModesOfEachBlock()
         {
             var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.MidiAutomationRangeMenuList", true);
