@@ -260,7 +260,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "External IO Version Data: {0}",
-                    versions.Aggregate(
+                    versions.WhereNotNull().Aggregate(
                         "",
                         (text, version) => text + "{" + version.Name + ": "
                                            + version.CurrentVersion + "} "));
@@ -296,7 +296,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "Blacklight 1 IO Version Data: {0}",
-                    versions.Aggregate(
+                    versions.WhereNotNull().Aggregate(
                         "",
                         (text, version) => text + "{" + version.Name + ": "
                                            + version.CurrentVersion + "} "));
@@ -329,7 +329,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "Blacklight 2 IO Version Data: {0}",
-                    versions.Aggregate(
+                    versions.WhereNotNull().Aggregate(
                         "",
                         (text, version) => text + "{" + version.Name + ": "
                                            + version.CurrentVersion + "} "));
