@@ -188,7 +188,7 @@ namespace SetupMenu.ViewModels.Live
 
                 // The versions are joined into one line like "{Name: Version} {Name: Version} ".
                 // An empty list logs an empty string.
-                traceSource.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", list.Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
+                traceSource.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", list.WhereNotNull().Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
                 this.bulkIo1RemoteVersions[index] = list;
             }
 
@@ -226,7 +226,7 @@ namespace SetupMenu.ViewModels.Live
                     return;
                 }
 
-                traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", list.Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
+                traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", list.WhereNotNull().Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
                 this.bulkIo2RemoteVersions[index] = list;
             }
 
@@ -262,7 +262,7 @@ namespace SetupMenu.ViewModels.Live
                     return;
                 }
 
-                traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", list.Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
+                traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", list.WhereNotNull().Aggregate(string.Empty, (s, v) => s + '{' + v.Name + ": " + v.CurrentVersion + "} "));
                 this.generalPurposeIo1RemoteVersions[index] = list;
             }
 
