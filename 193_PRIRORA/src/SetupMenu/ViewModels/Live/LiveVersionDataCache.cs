@@ -249,7 +249,7 @@ namespace SetupMenu.ViewModels.Live
                     TraceEventType.Information,
                     0,
                     "External IO Version Data: {0}",
-                    incomingCollection.Aggregate(
+                    incomingCollection.WhereNotNull().Aggregate(
                         string.Empty,
                         (s, v) =>
                         s + "{" + v.Name + ": " + v.CurrentVersion + "} "));
@@ -307,7 +307,7 @@ namespace SetupMenu.ViewModels.Live
                     TraceEventType.Information,
                     0,
                     "Blacklight 1 IO Version Data: {0}",
-                    incomingCollection.Aggregate(
+                    incomingCollection.WhereNotNull().Aggregate(
                         string.Empty,
                         (s, v) =>
                         s + "{" + v.Name + ": " + v.CurrentVersion + "} "));
@@ -360,7 +360,7 @@ namespace SetupMenu.ViewModels.Live
                     TraceEventType.Information,
                     0,
                     "Blacklight 2 IO Version Data: {0}",
-                    incomingCollection.Aggregate(
+                    incomingCollection.WhereNotNull().Aggregate(
                         string.Empty,
                         (s, v) =>
                         s + "{" + v.Name + ": " + v.CurrentVersion + "} "));
