@@ -141,7 +141,7 @@ namespace SetupMenu.ViewModels.Live
 					return;
 				Trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", new object[]
 				{
-					versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+					versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
 				});
 				externalIoVersions[index] = versions;
 			}
@@ -164,7 +164,7 @@ namespace SetupMenu.ViewModels.Live
 					return;
 				Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", new object[]
 				{
-					versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+					versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
 				});
 				blacklight1IoVersions[index] = versions;
 			}
@@ -185,7 +185,7 @@ namespace SetupMenu.ViewModels.Live
 					return;
 				Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", new object[]
 				{
-					versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+					versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
 				});
 				blacklight2IoVersions[index] = versions;
 			}
