@@ -137,7 +137,7 @@ var index = ((listener.ControlId.Regular - 1) * 4) + (listener.ControlId.Index -
                     return;
                 }
 
-                Trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", versions.Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                Trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", versions.WhereNotNull().Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
 
                 // Stored under the lock so AddToTable never reads a half-replaced slot; the change
                 // notification is raised after the lock is released.
@@ -170,7 +170,7 @@ var index = ((listener.ControlId.Regular - 1) * 4) + (listener.ControlId.Index -
                     return;
                 }
 
-                Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", versions.Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", versions.WhereNotNull().Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
 
                 this.blacklight1IoVersions[index] = versions;
             }
@@ -198,7 +198,7 @@ var index = listener.ControlId.Index - 1;
                     return;
                 }
 
-                Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", versions.Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                Trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", versions.WhereNotNull().Aggregate(string.Empty, (text, data) => text + "{" + data.Name + ": " + data.CurrentVersion + "} "));
 
                 this.blacklight2IoVersions[index] = versions;
             }
