@@ -203,7 +203,7 @@ namespace ViewModel
 
 				// The summary is built only after the equivalence check, so unchanged data costs
 				// no string building.
-				trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", val.Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
+				trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", val.WhereNotNull().Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
 				externalIOVersions[key] = val;
 			}
 
@@ -226,7 +226,7 @@ namespace ViewModel
 				if (VersionDataCache.CollectionsAreEquivalent(blacklight1Versions[key], val))
 				{ return; }
 
-				trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", val.Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
+				trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", val.WhereNotNull().Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
 
 				blacklight1Versions[key] = val;
 			}
@@ -248,7 +248,7 @@ namespace ViewModel
 				if (VersionDataCache.CollectionsAreEquivalent(blacklight2Versions[key], val))
 				{ return; }
 
-				trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", val.Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
+				trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", val.WhereNotNull().Aggregate("", (collection, current) => collection + "{" + current.Name + ": " + current.CurrentVersion + "} "));
 
 				blacklight2Versions[key] = val;
 			}
