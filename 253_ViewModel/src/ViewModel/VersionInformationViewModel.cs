@@ -219,7 +219,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "External IO Version Data: {0}",
-                    versionData.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                    versionData.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 this.madiVersions[index] = versionData;
             }
             // Raised outside the lock so handlers can call GetVersionDataTable without holding
@@ -248,7 +248,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "Blacklight 1 IO Version Data: {0}",
-                    versionData.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                    versionData.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 this.blacklight1Versions[index] = versionData;
             }
             this.OnVersionsChanged();
@@ -274,7 +274,7 @@ namespace ViewModel
                     TraceEventType.Information,
                     0,
                     "Blacklight 2 IO Version Data: {0}",
-                    versionData.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                    versionData.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 this.blacklight2Versions[index] = versionData;
             }
             this.OnVersionsChanged();
