@@ -220,7 +220,7 @@ namespace ViewModel
                 }
 
                 traceSource.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}",
-                    versions.Aggregate("", (text, version)
+                    versions.WhereNotNull().Aggregate("", (text, version)
                         => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 externalIOVersions[flatIndex] = versions;
             }
@@ -247,7 +247,7 @@ namespace ViewModel
                 }
 
                 traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}",
-                    versions.Aggregate("", (text, version)
+                    versions.WhereNotNull().Aggregate("", (text, version)
                         => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 blacklight1IOVersions[flatIndex] = versions;
             }
@@ -272,7 +272,7 @@ namespace ViewModel
                 }
 
                 traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}",
-                    versions.Aggregate("", (text, version)
+                    versions.WhereNotNull().Aggregate("", (text, version)
                         => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 blacklight2IOVersions[flatIndex] = versions;
             }
