@@ -220,7 +220,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", value.Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", value.WhereNotNull().Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
                 // The list is stored as received, so the cached entry is the same instance the
                 // event carried.
                 this.externalIoVersions[index] = value;
@@ -255,7 +255,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", value.Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", value.WhereNotNull().Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
                 this.blacklight1IoVersions[index] = value;
             }
 
@@ -286,7 +286,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", value.Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", value.WhereNotNull().Aggregate("", (s, data) => s + "{" + data.Name + ": " + data.CurrentVersion + "} "));
                 this.blacklight2IoVersions[index] = value;
             }
 
