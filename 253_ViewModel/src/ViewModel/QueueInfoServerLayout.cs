@@ -248,7 +248,7 @@ namespace ViewModel
                 }
                 // The log line is built before the list is stored, giving one Information event
                 // per real change, formatted as "{name: version} " for each entry.
-                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", newVersions.WhereNotNull().Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));
                 externalIOVersions[index] = newVersions;
             }
             // OnDataChanged is raised after the lock is released, so listeners that call
@@ -275,7 +275,7 @@ namespace ViewModel
                 {
                     return;
                 }
-                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", newVersions.WhereNotNull().Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
                 blacklight1Versions[index] = newVersions;
             }
             OnDataChanged();
@@ -299,7 +299,7 @@ namespace ViewModel
                     return;
                 }
 
-                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", newVersions.Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
+                PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", newVersions.WhereNotNull().Aggregate("", (text, versionData) => text + "{" + versionData.Name + ": " + versionData.CurrentVersion + "} "));                
                 blacklight2Versions[index] = newVersions;
             }
             OnDataChanged();
