@@ -181,7 +181,7 @@ namespace ViewModel
                 // actually differ.
                 if (VersionDataCache.CollectionsAreEquivalent(externalIOs[cardIndex], versions)) return;
 
-                trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", versions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", versions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 
                 externalIOs[cardIndex] = versions;
             }
@@ -205,7 +205,7 @@ namespace ViewModel
             {
                 if (VersionDataCache.CollectionsAreEquivalent(blacklight1IO[blacklightIndex], versions)) return;
 
-                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", versions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", versions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 
                 blacklight1IO[blacklightIndex] = versions;
             }
@@ -225,7 +225,7 @@ namespace ViewModel
             {
                 if (VersionDataCache.CollectionsAreEquivalent(blacklight2IO[blacklightIndex], versions)) return;
 
-                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", versions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+                trace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", versions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 
                 blacklight2IO[blacklightIndex] = versions;
             }
