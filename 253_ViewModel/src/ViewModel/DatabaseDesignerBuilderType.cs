@@ -218,7 +218,7 @@ namespace ViewModel
                 }
 
                 SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}",
-                                                           newVersions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                                                           newVersions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
 
                 this.externalIoVersions[containerIndex] = newVersions;
             }
@@ -251,7 +251,7 @@ namespace ViewModel
                 }
 
                 SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}",
-                                                           newVersions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                                                           newVersions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
 
                 this.blacklight1IoVersions[containerIndex] = newVersions;
             }
@@ -280,7 +280,7 @@ namespace ViewModel
                 }
 
                 SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}",
-                                                           newVersions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                                                           newVersions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
 
                 this.blacklight2IoVersions[containerIndex] = newVersions;
             }
