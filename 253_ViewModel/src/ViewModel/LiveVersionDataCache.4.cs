@@ -151,7 +151,7 @@ namespace ViewModel
 				// An unchanged list returns inside the lock, before logging or OnDataChanged, so
 				// repeated identical reports stay silent.
 				if (VersionDataCache.CollectionsAreEquivalent(externalIOVersions[index], list)) return;
-				traceSource.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", list.Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
+				traceSource.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", list.WhereNotNull().Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 				externalIOVersions[index] = list;
 			}
 
@@ -171,7 +171,7 @@ namespace ViewModel
 			lock (Lock)
 			{
 				if (VersionDataCache.CollectionsAreEquivalent(blacklight1IOVersions[index], list)) return;
-				traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", list.Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
+				traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", list.WhereNotNull().Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 				blacklight1IOVersions[index] = list;
 			}
 
@@ -187,7 +187,7 @@ namespace ViewModel
 			lock (Lock)
 			{
 				if (VersionDataCache.CollectionsAreEquivalent(blacklight2IOVersions[index], list)) return;
-				traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", list.Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
+				traceSource.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", list.WhereNotNull().Aggregate("", (c, d) => c + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 				blacklight2IOVersions[index] = list;
 			}
 
