@@ -158,7 +158,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", received.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "External IO Version Data: {0}", received.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 externalIOVersions[index] = received;
             }
 
@@ -187,7 +187,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", received.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", received.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 blacklight1IOVersions[index] = received;
             }
 
@@ -212,7 +212,7 @@ namespace ViewModel
                     return;
                 }
 
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", received.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", received.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} "));
                 blacklight2IOVersions[index] = received;
             }
 
