@@ -195,7 +195,7 @@ namespace ViewModel
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
                 PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}",
-                    datas.Aggregate("", (current, d) => string.Concat(current, "{", d.Name, ": ", d.CurrentVersion, "} ")));
+                    datas.WhereNotNull().Aggregate("", (current, d) => string.Concat(current, "{", d.Name, ": ", d.CurrentVersion, "} ")));
 
                 madiBufferVersions[index] = datas;
             }
@@ -224,7 +224,7 @@ namespace ViewModel
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
                 PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}",
-                    datas.Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
+                    datas.WhereNotNull().Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 
                 blacklight1Versions[index] = datas;
             }
@@ -249,7 +249,7 @@ namespace ViewModel
                 if (VersionDataCache.CollectionsAreEquivalent(currentDatas, datas)) return;
 
                 PRIRORA.Severity.SeverityTraces.SystemEventTrace.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}",
-                    datas.Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
+                    datas.WhereNotNull().Aggregate("", (current, d) => current + "{" + d.Name + ": " + d.CurrentVersion + "} "));
 
                 blacklight2Versions[index] = datas;
             }
