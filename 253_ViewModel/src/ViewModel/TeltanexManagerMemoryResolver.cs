@@ -198,7 +198,7 @@ namespace ViewModel {
                 }
                 SourceCache.TraceEvent(TraceEventType.Information, 0, "External IO Version Data: {0}", new object[]
                         {
-                            versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+                            versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
                         });
                 _externalIOVersions[index] = versions;
             }
@@ -225,7 +225,7 @@ namespace ViewModel {
                 }
                 SourceCache.TraceEvent(TraceEventType.Information, 0, "Blacklight 1 IO Version Data: {0}", new object[]
                         {
-                            versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+                            versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
                         });
                 _blacklight1IOVersions[index] = versions;
             }
@@ -250,7 +250,7 @@ namespace ViewModel {
                 }
                 SourceCache.TraceEvent(TraceEventType.Information, 0, "Blacklight 2 IO Version Data: {0}", new object[]
                         {
-                            versions.Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
+                            versions.WhereNotNull().Aggregate("", (text, version) => text + "{" + version.Name + ": " + version.CurrentVersion + "} ")
                         });
                 _blacklight2IOVersions[index] = versions;
             }
