@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using PRIRORA.AssignerLib;
 using PRIRORA.NetworkTypes;
+using PRIRORA.UIFramework.Assigner;
 using PRIRORA.UIFramework.Assigner.Versioning;
 using PRIRORA.ViewModel.Versioning;
 using Xunit;
@@ -23,6 +27,11 @@ namespace PRIRORA.Tests.ViewModel
             protected override void ConfigureAssignerControls() { }
 
             public override void DoUpdate(VersionedComponentSpecifier specifier) { }
+        }
+
+        private sealed class TestAssigner : LocalAssigner
+        {
+            public TestAssigner() : base(100, 100) { }
         }
 
         private static VersionData Version(string name, string current, bool updateRequired = false, int card = 0)
@@ -90,6 +99,35 @@ namespace PRIRORA.Tests.ViewModel
             Assert.False(VersionDataCache.CollectionsAreEquivalent(
                 new List<VersionData> { Version("A", "1.0"), Version("A", "1.0"), Version("B", "1.0") },
                 new List<VersionData> { Version("A", "1.0"), Version("B", "1.0"), Version("B", "1.0") }));
+        }
+
+        [Fact]
+        public void AnExternalPortsVersionListWithANullEntryIsKeptAndTold()
+        {
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                    new TestAssigner();
+            }
+            // The live cache with one external I/O port's slot, as its constructor makes one per bulk
+            // I/O port; the port is card 1, port 1, whose firmware list control tells the cache.
+            var live = typeof(global::ViewModel.LiveVersionDataCache);
+            var cache = (global::ViewModel.LiveVersionDataCache)FormatterServices.GetUninitializedObject(live);
+            typeof(ConsoleVersionDataCache).GetField("m_lock", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cache, new object());
+            live.GetField("externalIOVersions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cache, new List<List<VersionData>> { null });
+            var firmware = new VersionListAssignerControlViewModel();
+            firmware.BuildAssignerControl(new AssignerScope { Regularity = AssignerRegularity.PerConsole, Regular = 1, Index = 1, NamePrefix = "253vdc.ExternalIO." }, "Firmware");
+            firmware.ReceivedVersions += (EventHandler<VersionListValueEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<VersionListValueEventArgs>), cache,
+                live.GetMethod("OnExternalIOVersionsReceived", BindingFlags.NonPublic | BindingFlags.Instance));
+            int changes = 0;
+            cache.DataChanged += (sender, e) => changes++;
+
+            firmware.EventAssignerControl.Display(new VersionListValueEventArgs(Version("IO", "1.0"), null));
+            Assert.Equal(1, changes);
+
+            // The list was kept: the same list again is no change.
+            firmware.EventAssignerControl.Display(new VersionListValueEventArgs(Version("IO", "1.0"), null));
+            Assert.Equal(1, changes);
         }
     }
 }
