@@ -582,10 +582,12 @@ namespace ViewModel
 			}
 
 			// The cache entry is only written when at least one path produced items. A rebuild
-			// that produces nothing leaves whatever was stored before.
+			// that produces nothing removes whatever was stored before.
 			if (controlIndex.HasSubMenu)
 				currentRoot[currentKeywords] =
 					controlIndex.FragmentNodeItems(visibleDisplayNumbers, nodeLength);
+			else
+				currentRoot.Remove(currentKeywords);
 		}
 	}
 }
