@@ -867,12 +867,16 @@ namespace ViewModel
             }
 
             // The per-type menu is stored, split into pages at valuesPosition, only when at least
-            // one path has content. When no path has content, this call writes nothing for the
-            // type.
+            // one path has content. When no path has content, this call removes any earlier
+            // entry for the type.
             if (list.HasSubMenu)
             {
                 mainDisplays[regularity] =
                 MenuListExtensions.FragmentNodeItems(list, displayNumbers, valuesPosition);
+            }
+            else
+            {
+                mainDisplays.Remove(regularity);
             }
         }
     }
