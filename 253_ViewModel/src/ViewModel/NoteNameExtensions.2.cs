@@ -71,9 +71,9 @@ namespace ViewModel
 			{
 				return false;
 			}
-			// A flat needs a lowercase 'b' as second character. "Bb" maps to "A#", but "BB" is
-			// uppercased and not found.
-			if (text.Length == 2 && text[1] == 'b')
+			// A flat needs a 'b' as second character, in either case. "Bb" and "BB" both map to
+			// "A#".
+			if (text.Length == 2 && char.ToLowerInvariant(text[1]) == 'b')
 			{
 				if (!flatNoteNames.TryGetValue(text.ToLowerInvariant(), out name))
 				{
