@@ -48,9 +48,9 @@ namespace ViewModel
             if (name.Length == 0 || name.Length > 2)
                 return false;
 
-            // Only a lowercase 'b' in second place is treated as a flat; "Eb" maps through its
+            // A 'b' in second place, in either case, is treated as a flat; "Eb" maps through its
             // lowercased form to "D#".
-            if (name.Length == 2 && name[1] == 'b')
+            if (name.Length == 2 && char.ToLowerInvariant(name[1]) == 'b')
             {
                 if (!FlatToSharp.TryGetValue(name.ToLowerInvariant(), out currentNote.Note))
                     return false;
