@@ -59,8 +59,8 @@ namespace ViewModel
             // Throws on null; any other length outside one or two characters is rejected.
             if (text.Length == 0 || text.Length > 2) return false;
             string strNote;
-            // Only a lowercase b marks a flat, so "BB" is looked up as a sharp name and fails.
-            if ((text.Length == 2) && (text[1] == 'b'))
+            // A b in either case marks a flat, so "BB" is looked up as the flat "bb".
+            if ((text.Length == 2) && (char.ToLowerInvariant(text[1]) == 'b'))
             {
                 //Handle flats.
                 if (!FlatToSharp.TryGetValue(text.ToLowerInvariant(), out strNote))
