@@ -45,9 +45,9 @@ namespace ViewModel {
             if (name.Length == 0 || name.Length > 2) {
                 return false;
             }
-            // Only a lower-case 'b' in second place marks a flat. "Bb" is read as a flat, but "cb"
+            // A 'b' in second place, in either case, marks a flat. "Bb" is read as a flat, but "cb"
             // and "fb" are rejected.
-            if (name.Length == 2 && name[1] == 'b') {
+            if (name.Length == 2 && char.ToLowerInvariant(name[1]) == 'b') {
                 if (!FlatNoteNames.TryGetValue(name.ToLowerInvariant(), out mnaeinum)) {
                     return false;
                 }
