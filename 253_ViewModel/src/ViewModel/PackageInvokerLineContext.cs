@@ -39,8 +39,8 @@ namespace ViewModel
                 return false;
             }
             // Flats are resolved before upper-casing, because "bb" would otherwise become "BB". An
-            // upper-case 'B' second letter is not read as a flat and fails.
-            if (noteName.Length == 2 && noteName[1] == 'b')
+            // upper-case 'B' second letter is read as a flat too.
+            if (noteName.Length == 2 && char.ToLowerInvariant(noteName[1]) == 'b')
             {
                 if (!flatNoteNames.TryGetValue(noteName.ToLowerInvariant(), out i))
                 {
