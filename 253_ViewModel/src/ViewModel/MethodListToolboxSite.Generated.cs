@@ -61,9 +61,9 @@ namespace ViewModel
             if (freeCondition.Length == 0 || freeCondition.Length > 2)
                 return false;
 
-            // Only a lowercase 'b' marks a flat. "Bb" is a flat, while "BB" takes the sharp path
-            // and fails.
-            if (freeCondition.Length == 2 && freeCondition[1] == 'b')
+            // A 'b' in either case marks a flat, so "Bb" and "BB" are both read as the flat
+            // "bb".
+            if (freeCondition.Length == 2 && char.ToLowerInvariant(freeCondition[1]) == 'b')
             {
                 if (!MethodListToolboxSite.currentKeywords.TryGetValue(freeCondition.ToLowerInvariant(), out freeCondition))
                     return false;
