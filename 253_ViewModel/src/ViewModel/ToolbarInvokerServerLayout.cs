@@ -44,7 +44,7 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// Accepts one- or two-character names only; names ending in a lower-case 'b' must be known
+        /// Accepts one- or two-character names only; names ending in 'b' or 'B' must be known
         /// flats, and anything else is upper-cased and looked up exactly.
         /// </summary>
         public static bool QuoteReference(this string notation, out byte note)
@@ -56,7 +56,7 @@ namespace ViewModel
 
             var name = string.Empty;
 
-            if (notation.Length == 2 && notation[1] == 'b')
+            if (notation.Length == 2 && char.ToLowerInvariant(notation[1]) == 'b')
             {
                 if (!NoteAliases.TryGetValue(notation.ToLowerInvariant(), out name))
                     return false;
