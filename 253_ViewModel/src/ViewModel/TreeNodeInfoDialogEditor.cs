@@ -35,9 +35,9 @@ namespace ViewModel
 			note = 0;
 			// Only one- or two-character names are accepted, such as "C", "c#" or "Eb".
 			if (text.Length == 0 || text.Length > 2) { return false; }
-			// A lowercase 'b' marks a flat; the name is mapped to its sharp equivalent, so "Eb"
+			// A 'b' in either case marks a flat; the name is mapped to its sharp equivalent, so "Eb"
 			// matches "D#" and gives 3.
-			if(text.Length == 2 && text[1] == 'b')
+			if(text.Length == 2 && char.ToLowerInvariant(text[1]) == 'b')
 			{
 				if(!FlatNoteNames.TryGetValue(text.ToLowerInvariant(), out matcher.Name)) { return false; }
 			}
