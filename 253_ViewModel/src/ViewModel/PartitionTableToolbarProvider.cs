@@ -54,9 +54,9 @@ namespace ViewModel
             }
 
             string note;
-            // Only a lowercase 'b' in second place counts as a flat, so "BB" is upper-cased and
-            // then not found.
-            if (noteName.Length == 2 && noteName[1] == 'b')
+            // A 'b' in second place counts as a flat in either case, so "BB" is read as the flat
+            // "bb".
+            if (noteName.Length == 2 && char.ToLowerInvariant(noteName[1]) == 'b')
             {
                 if (!FlatAliases.TryGetValue(noteName.ToLowerInvariant(), out note))
                 {
