@@ -56,9 +56,9 @@ namespace ViewModel
             if (note.Length <= 0 || note.Length > 2)
                 return false;
 
-            // Only a lowercase 'b' second character is read as a flat. "BB" falls through to the
-            // sharp path and fails to match.
-            if (note.Length == 2 && note[1] == 'b')
+            // A 'b' second character is read as a flat in either case, so "BB" is read as the
+            // flat "bb".
+            if (note.Length == 2 && char.ToLowerInvariant(note[1]) == 'b')
             {
                 if (!FlatNoteAliases.TryGetValue(note.ToLowerInvariant(), out matcher.noteName))
                     return false;
