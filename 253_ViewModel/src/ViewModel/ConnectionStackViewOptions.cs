@@ -47,9 +47,9 @@ namespace ViewModel
             if (value.Length == 0 || value.Length > 2)
                 return false;
 
-            // A trailing lowercase 'b' marks a flat, which is mapped to its sharp name before
+            // A trailing 'b' in either case marks a flat, which is mapped to its sharp name before
             // lookup. "B" alone is one character and stays the note B.
-            if (value.Length == 2 && value[1] == 'b')
+            if (value.Length == 2 && char.ToLowerInvariant(value[1]) == 'b')
             {
                 if (!flatNames.TryGetValue(value.ToLowerInvariant(), out matcher.name))
                     return false;
