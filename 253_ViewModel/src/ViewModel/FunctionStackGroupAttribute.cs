@@ -66,9 +66,9 @@ namespace ViewModel
                 return false;
             }
 
-            // Only a lowercase 'b' second character is read as a flat, so "Bb" gives A#, and a
+            // A 'b' second character is read as a flat in either case, so "Bb" gives A#, and a
             // single "B" stays the note B.
-            if (noteName.Length == 2 && noteName[1] == 'b')
+            if (noteName.Length == 2 && char.ToLowerInvariant(noteName[1]) == 'b')
             {
                 if (!FlatNoteNames.TryGetValue(noteName.ToLowerInvariant(), out sharpName))
                 {
