@@ -63,9 +63,9 @@ namespace ViewModel
             }
 
 			string sharpName;
-            // A trailing lower-case 'b' marks a flat and is mapped to its sharp. An upper-case "B"
+            // A trailing 'b' in either case marks a flat and is mapped to its sharp. A single "B"
             // is left as the note B.
-            if ( name.Length == 2 && name[ 1 ] == 'b' ) {
+            if ( name.Length == 2 && char.ToLowerInvariant( name[ 1 ] ) == 'b' ) {
                 if ( !FlatToSharp.TryGetValue( name.ToLowerInvariant( ), out sharpName ) ) {
                     return false;
                 }
