@@ -951,11 +951,15 @@ namespace ViewModel
             if( startNode.HasSubMenu )
             {
                 // The map entry is written only when at least one path produced a function, so a
-                // kind whose paths all come out empty keeps whatever was stored for it before and
+                // kind whose paths all come out empty has its entry removed and
                 // is skipped by GenerateDomain.
                 map[ reasonCount ] =
                     PRIRORA.ViewModel.MenuLists.MenuListExtensions.FragmentNodeItems( startNode, weird, activeNames );
                     
+            }
+            else
+            {
+                map.Remove( reasonCount );
             }
 
         } // UncheckGroup
