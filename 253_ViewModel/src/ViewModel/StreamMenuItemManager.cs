@@ -69,12 +69,15 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// Rehearse requests go through the LED control's on-command rather than writing the
-        /// recorder directly.
+        /// Rehearse requests go through the LED control's on-command, or its off for a false
+        /// request, rather than writing the recorder directly.
         /// </summary>
         void PRIRORA.ViewModel.IO.IHostsRecorder.RequestSetRehearseModeState(bool rehearseModeState)
         {
-            _mcoRehearse.ActualOnCommand.Execute(null);
+            if (rehearseModeState)
+                _mcoRehearse.ActualOnCommand.Execute(null);
+            else
+                _mcoRehearse.SendOff();
         }
 
         /// <summary>
