@@ -48,8 +48,15 @@ namespace ViewModel
 
         void IHostsRecorder.RequestSetRehearseModeState(bool newState)
         {
-            // Executes the LED's on-command whatever newState holds.
-            rehearseMode.ActualOnCommand.Execute(null);
+            // Executes the LED's on-command when newState is true, and sends off otherwise.
+            if (newState)
+            {
+                rehearseMode.ActualOnCommand.Execute(null);
+            }
+            else
+            {
+                rehearseMode.SendOff();
+            }
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int num)
