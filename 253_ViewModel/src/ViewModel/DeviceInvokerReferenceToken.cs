@@ -49,12 +49,15 @@ namespace ViewModel
       }
 
       /// <summary>
-      /// The requested state is ignored. The control's on-command is executed whatever value is
-      /// passed in.
+      /// The control's on-command is executed for a true state, and an off is sent for a false
+      /// one.
       /// </summary>
       void IHostsRecorder.RequestSetRehearseModeState(bool state)
       {
-         rehearseModeControl.ActualOnCommand.Execute(null);
+         if (state)
+            rehearseModeControl.ActualOnCommand.Execute(null);
+         else
+            rehearseModeControl.SendOff();
       }
       void IHostsRecorder.RequestSetRecorderNumber(int number)
       {
