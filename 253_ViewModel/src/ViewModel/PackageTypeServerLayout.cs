@@ -52,8 +52,11 @@ namespace ViewModel
 
         void IHostsRecorder.RequestSetRehearseModeState(bool state)
         {
-            // The requested state is ignored; the command is simply executed.
-            rehearseModeState.ActualOnCommand.Execute(null);
+            // The requested state picks the on command or an off.
+            if (state)
+                rehearseModeState.ActualOnCommand.Execute(null);
+            else
+                rehearseModeState.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int number)
