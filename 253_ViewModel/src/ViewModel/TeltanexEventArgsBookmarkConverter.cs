@@ -42,8 +42,11 @@ namespace ViewModel
 
         void IHostsRecorder.RequestSetRehearseModeState(bool state)
         {
-            // The requested state is not passed on; this only executes the switch's on command.
-            rehearseModeStateControl.ActualOnCommand.Execute(null);
+            // The requested state picks the switch's on command or an off.
+            if (state)
+                rehearseModeStateControl.ActualOnCommand.Execute(null);
+            else
+                rehearseModeStateControl.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int number)
