@@ -57,12 +57,15 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// The state argument is ignored. The switch's on command runs every time.
+        /// The switch's on command runs for a true state; a false state sends an off.
         /// </summary>
         void IHostsRecorder.RequestSetRehearseModeState(
             bool state)
         {
-            _rehearseSwitch.ActualOnCommand.Execute(null);
+            if (state)
+                _rehearseSwitch.ActualOnCommand.Execute(null);
+            else
+                _rehearseSwitch.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(
