@@ -53,9 +53,12 @@ namespace ViewModel
             
         IHostsRecorder.RequestSetRehearseModeState(bool lockCache)
         {
-            // Executes the switch's on command and ignores the requested value, so this never
-            // turns the switch off.
-            this.rehearseModeState.ActualOnCommand.Execute((object) null);
+            // Executes the switch's on command for a true value and sends an off for a false
+            // one.
+            if (lockCache)
+                this.rehearseModeState.ActualOnCommand.Execute((object) null);
+            else
+                this.rehearseModeState.SendOff();
         }
 
         void 
