@@ -42,9 +42,11 @@ namespace ViewModel
 		NameViewModel IHostsRecorder.Name { get { return name; } }
 		void IHostsRecorder.RequestSetRehearseModeState(bool state)
 		{
-			// The requested state is not passed on; the control's on command is executed whatever
-			// value is asked for.
-			rehearseModeControl.ActualOnCommand.Execute(null);
+			// The requested state picks the control's on command or an off.
+			if (state)
+				rehearseModeControl.ActualOnCommand.Execute(null);
+			else
+				rehearseModeControl.SendOff();
 		}
 
 		void IHostsRecorder.RequestSetRecorderNumber(int number)
