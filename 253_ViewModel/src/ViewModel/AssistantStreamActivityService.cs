@@ -46,11 +46,14 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// The state argument is not used. The call only executes the control's on command.
+        /// The state argument picks the control's on command or an off.
         /// </summary>
         void IHostsRecorder.RequestSetRehearseModeState(bool state)
         {
-            rehearseModeState.ActualOnCommand.Execute(null);
+            if (state)
+                rehearseModeState.ActualOnCommand.Execute(null);
+            else
+                rehearseModeState.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int number)
