@@ -154,6 +154,54 @@ namespace PRIRORA.Tests.ViewModel
         }
 
         [Fact]
+        public void CueRecallMenuListWaitsForABuildBeforeDroppingTheBranch()
+        {
+            object assignerBefore = s_theAssigner.GetValue(null);
+            try
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, null);
+                    new TestAssigner();
+                }
+                var function = new UserKeysFunction();
+                var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.CueRecallMenuList", true);
+                var list = Activator.CreateInstance(type, true);
+                type.GetMethod("SetupMenu").Invoke(list, null);
+                var doors = new EventValueEventArgs(2, 102, "Doors", EventType.Generic, EventTriggerType.Any, true, false, true, true,
+                    new List<EventSourceType>(), new List<EventDestinationType>(), int.MinValue);
+                var lights = new EventValueEventArgs(3, 103, "Lights", EventType.Generic, EventTriggerType.Any, true, false, true, true,
+                    new List<EventSourceType>(), new List<EventDestinationType>(), int.MinValue);
+                function.Show(new EventListValueEventArgs(new List<EventValueEventArgs> { doors }));
+                Assert.NotNull(type.GetProperty("EventSelectBranch").GetValue(list));
+
+                // The branch's getter builds under syncRoot; a label change meanwhile must wait.
+                var node = type.GetField("eventSelectNode", BindingFlags.NonPublic | BindingFlags.Instance);
+                var syncRoot = type.GetField("syncRoot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+                var change = new System.Threading.Thread(() => function.Show(new EventListValueEventArgs(new List<EventValueEventArgs> { doors, lights })));
+                object nodeDuringBuild;
+                lock (syncRoot)
+                {
+                    change.Start();
+                    change.Join(500);
+                    nodeDuringBuild = node.GetValue(list);
+                }
+                change.Join();
+
+                Assert.NotNull(nodeDuringBuild);
+                var branch = (MenuListNode)type.GetProperty("EventSelectBranch").GetValue(list);
+                Assert.Equal(new[] { "Doors", "Lights" }, branch.ReadOnlyChildren.Cast<FunctionMenuListNode>().Select(n => n.Item.DisplayName));
+            }
+            finally
+            {
+                lock (typeof(Assigner))
+                {
+                    s_theAssigner.SetValue(null, assignerBefore);
+                }
+            }
+        }
+
+        [Fact]
         public void MidiAutomationRangeMenuListBuildsTheModesOfEachBlock()
         {
             var type = typeof(MenuListExtensions).Assembly.GetType("ViewModel.MidiAutomationRangeMenuList", true);
