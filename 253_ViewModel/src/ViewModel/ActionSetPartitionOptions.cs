@@ -59,12 +59,15 @@ namespace ViewModel
         NameViewModel IHostsRecorder.Name => nameViewModel;
 
         /// <summary>
-        /// The state argument is not read; the on command of the LED switch is run whatever value
-        /// is asked for.
+        /// The state argument selects whether the LED switch's on command is run or the switch
+        /// is sent off.
         /// </summary>
         void IHostsRecorder.RequestSetRehearseModeState(bool state)
         {
-            rehearseModeState.ActualOnCommand.Execute(null);
+            if (state)
+                rehearseModeState.ActualOnCommand.Execute(null);
+            else
+                rehearseModeState.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int number)
