@@ -48,9 +48,12 @@ namespace ViewModel
 
 		 void IHostsRecorder.RequestSetRehearseModeState( bool state )
 		 {
-			  // The requested state is ignored. This executes the switch's on command whatever the
-			  // value of state.
-			  rehearseSwitch.ActualOnCommand.Execute( null );
+			  // The requested state selects whether the switch's on command is executed or the
+			  // switch is sent off.
+			  if ( state )
+					rehearseSwitch.ActualOnCommand.Execute( null );
+			  else
+					rehearseSwitch.SendOff( );
 		 }
 
 		 void IHostsRecorder.RequestSetRecorderNumber( int number )
