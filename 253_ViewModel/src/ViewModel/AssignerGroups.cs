@@ -529,9 +529,12 @@ namespace ViewModel
 
         void IHostsRecorder.RequestSetRehearseModeState(bool state)
         {
-            // This always executes the control's On command. The state argument is not read, so a
-            // request to turn rehearse mode off also goes through that command.
-            this.rehearseModeState.ActualOnCommand.Execute(null);
+            // This executes the control's On command when the state argument asks for on, and
+            // sends the control off otherwise.
+            if (state)
+                this.rehearseModeState.ActualOnCommand.Execute(null);
+            else
+                this.rehearseModeState.SendOff();
         }
 
         void IHostsRecorder.RequestSetRecorderNumber(int number)
