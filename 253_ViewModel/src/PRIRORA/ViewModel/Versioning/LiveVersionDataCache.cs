@@ -196,7 +196,7 @@ namespace PRIRORA.ViewModel.Versioning
                     System.Diagnostics.TraceEventType.Information,
                     0,
 					"External IO Version Data: {0}",
-					newVersions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+					newVersions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 
 				this.externalIOVersions[index] = newVersions;
 			}
@@ -224,7 +224,7 @@ namespace PRIRORA.ViewModel.Versioning
                     System.Diagnostics.TraceEventType.Information,
                     0,
 					"Blacklight 1 IO Version Data: {0}",
-					newVersions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+					newVersions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 
 				this.blacklight1Versions[index] = newVersions;
 			}
@@ -251,7 +251,7 @@ namespace PRIRORA.ViewModel.Versioning
                      0,
 
 					"Blacklight 2 IO Version Data: {0}",
-					newVersions.Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
+					newVersions.WhereNotNull().Aggregate("", (x, y) => x + "{" + y.Name + ": " + y.CurrentVersion + "} "));
 				this.blacklight2Versions[index] = newVersions;
 			}
 			this.OnDataChanged();
