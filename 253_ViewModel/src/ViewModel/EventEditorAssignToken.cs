@@ -69,11 +69,14 @@ namespace ViewModel {
                 // build for this type while children are still being added.
                 menusByType[menuType] = consoleListNode;
 
-                // Every section below is added once per ConsoleManager regular, so with more than
-                // one regular the console menu holds repeated sections, each tied to its own
-                // regular.
+                // Every section below but Tempo Link and Loudness Meters is added once per
+                // ConsoleManager regular, so with more than one regular the console menu holds
+                // repeated sections, each tied to its own regular.
+                bool firstRegular = true;
                 foreach (int regular in AssignerRegularityHelper.AllRegulars(AssignerRegularity.ConsoleManager)) {
                     string parentMenuName = "Console";
+                    bool addSharedMenus = firstRegular;
+                    firstRegular = false;
                     if (Options.Options.HasPerRecorderRehearseMode) {
                         SoftKeyFunctionMenuItem functionItem = new SoftKeyFunctionMenuItem("Rehearse Mode", "GlobalRehearseMode", AssignerRegularity.ConsoleManager, regular,
                                                                                         0, AssignerFunctionLocation.EffectRack, false, null, null, parentMenuName + ": Rehearse");
@@ -131,7 +134,7 @@ namespace ViewModel {
 
                     // Tap tempo and cue automation are offered only when events are chosen as
                     // destinations.
-                    if (menuType == MenuListsManager.EventMenuType.EventDestination) {
+                    if (addSharedMenus && menuType == MenuListsManager.EventMenuType.EventDestination) {
                         MenuListNode tempoDelayListNode = SaveIcon("Tempo Link");
                         // Min and Max are read again on each pass; the range includes both ends.
                         for (int tempoRegular = AssignerRegularityHelper.Min(AssignerRegularity.EffectRackManager);
@@ -143,14 +146,15 @@ namespace ViewModel {
                         consoleListNode.AddChild(tempoDelayListNode);
                     }
 
-                    if (Options.Options.HasLoudnessMeters) {
+                    if (addSharedMenus && Options.Options.HasLoudnessMeters) {
                         MenuListNode loudnessMetersListNode = SaveIcon("Loudness Meters");
                         foreach (WindowReferenceToken<string, string> loudnessMeterItem in new[] {
                                                                                                     new WindowReferenceToken<string, string>("Global Start", "LoudnessMeterGlobalStart"),
                                                                                                     new WindowReferenceToken<string, string>("Global Stop", "LoudnessMeterGlobalStop"),
                                                                                                     new WindowReferenceToken<string, string>("Global Reset", "LoudnessMeterGlobalReset")
                                                                                             }) {
-                            // These items always use regular 0, whatever the loop regular is.
+                            // These items always use regular 0, whatever the loop regular is, so
+                            // they are added on the first pass only.
                             loudnessMetersListNode.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem(loudnessMeterItem.DisplayName, loudnessMeterItem.FnName,
                                                                                                                  AssignerRegularity.ConsoleManager, 0, 0, AssignerFunctionLocation.EffectRack, false, "Loudness Meters")));
                         }
