@@ -185,13 +185,13 @@ namespace ViewModel {
                 var displayNumber = labelsDisplayed[item.Regular - 1];
 
                 // The display number is mapped back to the regular number, which is then used for
-                // the label and the command.
+                // the label; the command carries the 1-based position, as the aux menu's items do.
                 var regularNumber = displayToRegular[displayNumber];
 
                 var allocation = new AuxSelectionMenuItem(
                     GetLabel(item.Regularity, regularNumber, displayNumber),
                     item.Regularity,
-                    regularNumber,
+                    item.Regular,
                     0,
                     ClientConnectionCommand.setRecentAux
                 );
