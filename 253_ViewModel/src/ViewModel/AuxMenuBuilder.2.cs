@@ -157,11 +157,12 @@ namespace ViewModel {
         /// </summary>
         /// <param name="selection">Aux connection just selected.</param>
         public void AddRecentSelection(RegularAndRegularity selection) {
-            // The menus are rebuilt but MenusChanged is not raised here, so subscribers only see
-            // the new recent list when they read it.
+            // The menus are rebuilt and MenusChanged is raised, so subscribers see the new recent
+            // list at once.
             recentItems.AddNewElement(selection);
 
             RebuildMenus();
+            RaiseMenusChanged();
         }
 
         /// <summary>Remakes the recent and aux menus.</summary>
