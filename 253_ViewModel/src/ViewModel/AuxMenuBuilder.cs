@@ -202,11 +202,11 @@ namespace ViewModel
 		/// <param name="assignable"></param>
 		public void SelectionMade( RegularAndRegularity assignable )
 		{
-			// The tree is rebuilt here but Changed is not raised, so listeners see the new recent
-			// list only when they next read RecentAuxSelections or after a later label or map
-			// change.
+			// The tree is rebuilt here and Changed is raised, so listeners see the new recent
+			// list at once.
 			m_recentAssignedPaths.AddNewElement( assignable );
 			UpdateAuxNavigationMenu( );
+			OnChanged();
 		}
 
 
