@@ -127,8 +127,9 @@ namespace ViewModel
         public void AddRecentSelection(RegularAndRegularity selection)
         {
             recentItems.AddNewElement(selection);
-            // Only the label and map handlers raise MenusChanged after a rebuild.
+            // Like the label and map handlers, this raises MenusChanged after a rebuild.
             RebuildMenus();
+            RaiseMenusChanged();
         }
 
         private void RebuildMenus()
