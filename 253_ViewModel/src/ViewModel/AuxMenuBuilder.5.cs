@@ -138,9 +138,10 @@ namespace ViewModel
 
         public void AddRecentItem( RegularAndRegularity item )
         {
-            // Adding a recent item rebuilds the menus but does not raise MenusChanged.
+            // Adding a recent item rebuilds the menus and raises MenusChanged.
             recentItems.AddNewElement(item);
             RebuildMenus();
+            OnMenusChanged();
         }
 
         /// <summary>
