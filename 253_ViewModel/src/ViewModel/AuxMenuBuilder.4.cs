@@ -205,7 +205,7 @@ namespace ViewModel
                         new AuxSelectionMenuItem(
                             displayName,
                             recentItems[i].Regularity,
-                            regular,
+                            recentItems[i].Regular,
                             0,
                             ClientConnectionCommand.ExecAux);
 
@@ -245,7 +245,7 @@ namespace ViewModel
                         string displayName = this.GetDisplayName(regularity, regular, displayNumber);
 
                         // Here the item stores the 1-based position, not the looked-up regular,
-                        // unlike the recent items. ChangeNode matches on Item.Regular, so it
+                        // as the recent items do. ChangeNode matches on Item.Regular, so it
                         // compares against this position.
                         AuxSelectionMenuItem item =
                             new AuxSelectionMenuItem(
