@@ -180,10 +180,10 @@ namespace ViewModel
                     }
 
                     // The position maps to a display number, and the display number maps to the
-                    // regular number that the menu item carries.
+                    // regular number that labels the menu item; the item carries the position.
                     var launchCount = displayNumbers[recentItem.Regular - 1];
                     var regularNumber = displayByRegularNumbers[launchCount];
-                    var authorizationsExpandTables = new AuxSelectionMenuItem(ListStream(recentItem.Regularity, regularNumber, launchCount), recentItem.Regularity, regularNumber, 0, TabletConnectionCommand.Select);
+                    var authorizationsExpandTables = new AuxSelectionMenuItem(ListStream(recentItem.Regularity, regularNumber, launchCount), recentItem.Regularity, recentItem.Regular, 0, TabletConnectionCommand.Select);
                     menuItem.AddChild(new AuxAuthoriseMenuNode(authorizationsExpandTables));
                 }
 
