@@ -156,6 +156,7 @@ namespace ViewModel
             // node.
             this.cancelDisposed.AddNewElement(outputCollection);
             this.OrderMenu();
+            this.ReduceAddin();
         }
 
         /// <summary>
