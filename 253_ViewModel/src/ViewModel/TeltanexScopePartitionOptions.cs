@@ -194,7 +194,7 @@ namespace ViewModel
                     // current map and a remapped path shows its new label.
                     var regular = displayToRegular[displayNumber];
                     var menuItem = new AuxSelectionMenuItem(GetPathDisplayName(recentAssignedItem.Regularity, regular, displayNumber),
-                        recentAssignedItem.Regularity, regular, 0, TabletConnectionCommand.SelectAux);
+                        recentAssignedItem.Regularity, recentAssignedItem.Regular, 0, TabletConnectionCommand.SelectAux);
                     recentNode.AddChild(new AuxAuthoriseMenuNode(menuItem));
                 }
             }
