@@ -168,9 +168,10 @@ namespace ViewModel
         public void IncreaseDeployment(RegularAndRegularity selection)
         {
             recentItems.AddNewElement(selection);
-            // Adding a recent item rebuilds without raising the rebuilt event, unlike the map and
-            // label handlers.
+            // Adding a recent item rebuilds and raises the rebuilt event, like the map and label
+            // handlers.
             RebuildMenu();
+            OnMenuRebuilt();
         }
 
         /// <summary>
