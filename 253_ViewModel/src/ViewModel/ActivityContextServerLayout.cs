@@ -170,7 +170,7 @@ namespace ViewModel
                     int actualRoomNumber = displayToActual[device];
                     string label = InsertSymbol(listOfRecents[i].Regularity, actualRoomNumber, device);
 
-                    var newItem = new MiscAssignerArgs.AuxSelectionMenuItem(label, listOfRecents[i].Regularity, actualRoomNumber, 0, ClientConnectionCommand.AuxSelect);
+                    var newItem = new MiscAssignerArgs.AuxSelectionMenuItem(label, listOfRecents[i].Regularity, listOfRecents[i].Regular, 0, ClientConnectionCommand.AuxSelect);
                     newRecentAuxSelectionsTree.AddChild(new AuxAuthoriseMenuNode(newItem));
                 }
             }
@@ -205,7 +205,7 @@ namespace ViewModel
                         int device = visibleDisplayNumbers[j - 1];
                         int actualRoomNumber = displayToActual[device];
                         string label2 = InsertSymbol(regularity, actualRoomNumber, device);
-                        // Unlike the Recent items, these items carry the 1-based visible position
+                        // Like the Recent items, these items carry the 1-based visible position
                         // j rather than the actual path number.
                         var item = new MiscAssignerArgs.AuxSelectionMenuItem(label2, regularity, j, 0, ClientConnectionCommand.AuxSelect);
                         childNode.AddChild(new AuxAuthoriseMenuNode(item));
