@@ -126,12 +126,13 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// Records a pick and rebuilds the trees, but raises no change event.
+        /// Records a pick, rebuilds the trees and raises the change event.
         /// </summary>
         public void CheckMenuItem(RegularAndRegularity selection)
         {
             selections.AddNewElement(selection);
             RegenerateAuxViewModel();
+            NotifyChange();
         }
         /// <summary>
         /// Walks the whole subtree and renames every item whose Regular matches, since the same
