@@ -155,7 +155,7 @@ namespace ViewModel
             // Registers these regularities with the label monitor so their label changes are
             // reported.
             PRIRORA.DisplayUtils.PathLabelsMonitor.MonitorRegularities(regularities);
-            // The initial build raises no MenuChanged; only batched path changes do.
+            // The initial build raises no MenuChanged; batched path changes and new recent items do.
             RebuildMenu();
         }
 
@@ -253,10 +253,11 @@ namespace ViewModel
         /// <param name="item">The item to add.</param>
         public void AddRecentItem(RegularAndRegularity item)
         {
-            // Adding a recent item rebuilds the menu but raises no MenuChanged, so listeners must
-            // read RecentAuxSelections themselves afterwards.
+            // Adding a recent item rebuilds the menu and raises MenuChanged, so listeners learn of
+            // the new RecentAuxSelections at once.
             recentItems.AddNewElement(item);
             RebuildMenu();
+            OnMenuChanged();
         }
 
         /// <summary>
