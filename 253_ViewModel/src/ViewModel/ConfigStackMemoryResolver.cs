@@ -114,13 +114,14 @@ namespace ViewModel
 
 
         /// <summary>
-        /// Records a recent selection and rebuilds. Unlike the batched handlers, it does not raise
-        /// the change event.
+        /// Records a recent selection and rebuilds. Like the batched handlers, it raises the
+        /// change event.
         /// </summary>
         public void JoinMemory(RegularAndRegularity previousKeywords)
         {
             recentItems.AddNewElement(previousKeywords);
             RebuildMenus();
+            RaiseMenusChanged();
         }
 
         private void RebuildMenus()
