@@ -281,13 +281,13 @@ namespace ViewModel
                 }
 
                 // The position maps to a display number, and the display number maps to the
-                // regular sent with the command, so the menu item carries the mapped regular, not
-                // the stored position.
+                // regular used for the label; the menu item carries the stored position, as it
+                // was sent.
                 var displayNumber = visibleDisplayNumbers[item.Regular - 1];
                 var regular = displayToRegular[displayNumber];
                 var menuItem = new PRIRORA.NetworkTypes.MiscAssignerArgs.AuxSelectionMenuItem(
                     GetDisplayName(item.Regularity, regular,
-                        displayNumber), item.Regularity, regular, 0, ClientConnectionCommand.TAKE_STREAM);
+                        displayNumber), item.Regularity, item.Regular, 0, ClientConnectionCommand.TAKE_STREAM);
                 recentNode.AddChild(new PRIRORA.ViewModel.Auxes.AuxAuthoriseMenuNode(menuItem));
             }
 
@@ -315,7 +315,7 @@ namespace ViewModel
                         // The loop runs to visibleDisplayNumbers.Count and indexes it.
                         var displayNumber = visibleDisplayNumbers[index - 1];
                         var regular = displayToRegular[displayNumber];
-                        // Unlike the recent list, this item carries the 1-based position index
+                        // Like the recent list, this item carries the 1-based position index
                         // rather than the mapped regular.
                         var menuItem = new PRIRORA.NetworkTypes.MiscAssignerArgs.AuxSelectionMenuItem(
                             GetDisplayName(
