@@ -502,9 +502,13 @@ namespace ViewModel
             if (regularityNode.HasSubMenu)
             {
 
-                // The stored menu is replaced only when the new one has entries. A rebuild that
-                // produces nothing leaves any earlier menu for this regularity and type in place.
+                // The stored menu is replaced when the new one has entries. A rebuild that
+                // produces nothing removes any earlier menu for this regularity and type.
                 menus[regularity] = regularityNode.FragmentNodeItems(visibleNumbers, currentTimer);
+            }
+            else
+            {
+                menus.Remove(regularity);
             }
         }
     }
