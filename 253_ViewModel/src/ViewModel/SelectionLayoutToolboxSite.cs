@@ -408,12 +408,16 @@ namespace ViewModel
             }
 
             // Only a node with children is stored; an existing entry for a regularity that now has
-            // none is left as it was.
+            // none is removed.
             if (pathNode.HasSubMenu)
             {
                 // The children are split into fragments of nodeLength (12) items, for example 30
                 // visible paths give sub-nodes of 12, 12 and 6.
                 pathNodes[regularity] = PRIRORA.ViewModel.MenuLists.MenuListExtensions.FragmentNodeItems(pathNode, visibleDisplayNumbers, classInstance);
+            }
+            else
+            {
+                pathNodes.Remove(regularity);
             }
         }
     }
