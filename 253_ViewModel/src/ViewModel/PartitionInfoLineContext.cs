@@ -883,6 +883,10 @@ namespace ViewModel
 					= regularityMenu.FragmentNodeItems(displayNumbers,
 											lastTimer);
 			}
+			else
+			{
+				regularityMenus.Remove(regularity);
+			}
 		}
 	}
 }
