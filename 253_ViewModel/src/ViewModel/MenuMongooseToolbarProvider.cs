@@ -814,10 +814,14 @@ namespace ViewModel
                 }
             }
             // Stores only nodes that have children, split into pages of currentTimer (12) items. A
-            // regularity with no fader items keeps whatever node was stored for it earlier.
+            // regularity with no fader items has any node stored for it earlier removed.
             if (handle.HasSubMenu)
             {
                 regularityNodes[regularity] = handle.FragmentNodeItems(visibleDisplayNumbers, currentTimer);
+            }
+            else
+            {
+                regularityNodes.Remove(regularity);
             }
         }
     }
