@@ -153,11 +153,15 @@ namespace ViewModel
                 }
             }
 
-            // A type with no faders keeps whatever menu it had before, because only a non-empty
-            // menu replaces the stored entry.
+            // A type with no faders has whatever menu it had before removed; only a non-empty
+            // menu is stored.
             if (i.HasSubMenu)
             {
                 optionsSet[nameToken] = i.FragmentNodeItems(o, activeNames);
+            }
+            else
+            {
+                optionsSet.Remove(nameToken);
             }
         }
     }
