@@ -159,9 +159,14 @@ namespace ViewModel
                         // fireSceneMenu is set only by ExitIcon. If no cue list has arrived before
                         // this menu is built, Automation has no Fire Scene entry. A later cue list
                         // does not add it to a tree built earlier.
-                        if (fireSceneMenu != null)
+                        MenuListNode fireScene;
+                        lock (LOCK)
                         {
-                            automationBranch.AddChild(fireSceneMenu);
+                            fireScene = fireSceneMenu;
+                        }
+                        if (fireScene != null)
+                        {
+                            automationBranch.AddChild(fireScene);
                         }
                         automationBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.Show, 0, 0, AssignerFunctionLocation.Unit1)));
                         //cue group mode
@@ -287,11 +292,11 @@ namespace ViewModel
         /// </summary>
         public void ExitIcon(CueNavigatorValueEventArgs cues)
         {
-            // The lock keeps two cue-list updates from interleaving while they build the shared
-            // fireSceneMenu.
+            // The lock keeps two cue-list updates from interleaving; the new menu is built in a
+            // local and stored in fireSceneMenu only once it is complete.
             lock (LOCK)
             {
-                fireSceneMenu=XmlFileViewOptions.SaveClient("Fire Scene");
+                var fireScene = XmlFileViewOptions.SaveClient("Fire Scene");
                 
                 
                 // chunk is a 0-based offset into CueList. begin and last are 1-based scene
@@ -316,8 +321,9 @@ namespace ViewModel
                             new SoftKeyFunctionMenuItem(itemTitle, "FireScene",AssignerRegularity.SceneFire,cues.CueList[i - 1].RoutingId, 0, AssignerFunctionLocation.Unit1, false, sceneName)));
                     }
 
-                    fireSceneMenu.AddChild(fromChunkMenu);
+                    fireScene.AddChild(fromChunkMenu);
                 }
+                fireSceneMenu = fireScene;
             }
         }
     }
