@@ -140,9 +140,14 @@ namespace ViewModel
                     // This is a reference to whatever branch DeletePage last built. A later
                     // DeletePage call creates a new node, and a tree that was already returned
                     // keeps the old one.
-                    if (fireSceneBranch != null)
+                    MenuListNode fireScene;
+                    lock (syncRoot)
                     {
-                        automationBranch.AddChild(fireSceneBranch);
+                        fireScene = fireSceneBranch;
+                    }
+                    if (fireScene != null)
+                    {
+                        automationBranch.AddChild(fireScene);
                     }
                     automationBranch.AddChild(new FunctionMenuListNode(new SoftKeyFunctionMenuItem("Scene Name", "RenameScene", AssignerRegularity.GlobalControls, 0, 0, AssignerFunctionLocation.Here)));
                     // The function name here contains spaces, unlike the other entries, and only
@@ -255,11 +260,11 @@ namespace ViewModel
         /// </summary>
         public void DeletePage(CueNavigatorValueEventArgs queryHeader)
         {
-            // Locks only against other calls to this method. SearchPartition reads the field
-            // without taking this lock.
+            // Locks against other calls to this method and against SearchPartition reading the
+            // field; the new branch is stored only once it is complete.
             lock (syncRoot)
             {
-                fireSceneBranch = ToggleDomain("Fire Scene");
+                var fireScene = ToggleDomain("Fire Scene");
                 // With an empty cue list the loop never runs, and Fire Scene is left as an empty
                 // branch.
                 for (var index = 0; index < queryHeader.CueList.Count; index += CuesPerPage)
@@ -283,8 +288,9 @@ namespace ViewModel
                                 queryHeader.CueList[cueIndex - 1].RoutingId, 0, AssignerFunctionLocation.Here, false,
                                 sceneName)));
                     }
-                    fireSceneBranch.AddChild(branch);
+                    fireScene.AddChild(branch);
                 }
+                fireSceneBranch = fireScene;
             }
         }
         #endregion
