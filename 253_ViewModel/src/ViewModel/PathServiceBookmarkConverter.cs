@@ -339,10 +339,15 @@ namespace ViewModel
 
             // The scene list may not have been received yet, in which case the Fire Scene entry is
             // skipped rather than added as null.
-            if (fireSceneBranch != null)
+            MenuListNode fireScene;
+            lock (syncLock)
+            {
+                fireScene = fireSceneBranch;
+            }
+            if (fireScene != null)
             {
                 //Fire Scene
-                automationBranch.AddChild(fireSceneBranch);
+                automationBranch.AddChild(fireScene);
             }
 
             //Rename
@@ -535,8 +540,8 @@ namespace ViewModel
             lock (syncLock)
             {
                 // A fresh branch replaces the old one entirely, so cues that have been removed do
-                // not linger in the menu.
-                fireSceneBranch = PublishAssembly("Fire Scene");
+                // not linger in the menu; it is stored only once it is complete.
+                var fireScene = PublishAssembly("Fire Scene");
 
                 for (int start = 0; start < parentUri.CueList.Count; start += firstVersion)
                 {
@@ -568,8 +573,10 @@ namespace ViewModel
                                 sceneName)));
                     }
 
-                    fireSceneBranch.AddChild(rangeBranch);
+                    fireScene.AddChild(rangeBranch);
                 }
+
+                fireSceneBranch = fireScene;
             }
         }
     }
