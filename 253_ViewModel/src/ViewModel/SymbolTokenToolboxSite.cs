@@ -510,8 +510,8 @@ namespace ViewModel
                 }
 
                 // Both filter types are pruned against the same set of valid indices. A row
-                // missing from Store leaves rowIndices empty, so every manual edit for that row is
-                // removed, including index -1.
+                // missing from Store leaves rowIndices empty, so every manual sub-row edit for that
+                // row is removed; the whole-row entry (index -1) is kept.
                 PruneManualRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Store,
                     row, rowIndices);
                 PruneManualRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Recall,
@@ -536,7 +536,7 @@ namespace ViewModel
             // The list is copied so items can be removed while iterating.
             foreach (int column in manualRowEdits[filterType][row].ToArray())
             {
-                if (!validIndices.Contains(column))
+                if (column != -1 && !validIndices.Contains(column))
                 {
                     manualRowEdits[filterType][row].Remove(column);
                 }
