@@ -445,8 +445,8 @@ namespace ViewModel
 					break;
 				}
 
-				// Removes queued entries missing from clearedChannels. That includes the
-				// parentName header entry unless -1 appears as a channel key.
+				// Removes queued entries missing from clearedChannels. The parentName header entry
+				// is kept.
 				RemoveStaleQueuedChannels(AutomationStoreRecallFilterViewModelBase.FilterType.Store, selectedNetwork, clearedChannels);
 				RemoveStaleQueuedChannels(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, selectedNetwork, clearedChannels);
 			}
@@ -468,7 +468,7 @@ namespace ViewModel
 			
 			foreach (var channel in removeChannels)
 			{
-				if (!validChannels.Contains(channel))
+				if (channel != parentName && !validChannels.Contains(channel))
 					queuedChannelEdits[filterType][network].Remove(channel);
 			}
 		}
