@@ -342,7 +342,7 @@ namespace ViewModel
 
         /// <summary>
         /// Removes recorded ids not in automationIds. It iterates a copy because it removes from
-        /// the live list. Note that -1 is dropped too unless the caller includes it.
+        /// the live list. The whole-device -1 entry is kept.
         /// </summary>
         private void IncreaseForm(AutomationStoreRecallFilterViewModelBase.FilterType filter, AssignerRegularity device, ICollection<int> automationIds)
         {
@@ -350,7 +350,7 @@ namespace ViewModel
                 return;
 
             foreach (var curAutoId in m_autoStoreIdRanges[filter][device].ToArray())
-                if (!automationIds.Contains(curAutoId))
+                if (curAutoId != m_idForAddins && !automationIds.Contains(curAutoId))
                     m_autoStoreIdRanges[filter][device].Remove(curAutoId);
         }
 
