@@ -341,7 +341,7 @@ namespace ViewModel
         /// <summary>
         /// Keeps only manual cell edits whose number still has a display number (not -1) for this
         /// row, in both filter types. If the row is missing from the store data the list stays
-        /// empty and all of its manual edits, including the -1 row entry, are dropped.
+        /// empty and all of its manual cell edits are dropped; the -1 row entry is kept.
         /// </summary>
         public void OrderWindow(AssignerRegularity regularity)
         {
@@ -389,7 +389,7 @@ namespace ViewModel
             if (!manualNumberEdits[filterType].ContainsKey(regularity)) return;
             foreach (var number in manualNumberEdits[filterType][regularity].ToArray())
             {
-                if (!numbers.Contains(number))
+                if (number != -1 && !numbers.Contains(number))
                 {
                     manualNumberEdits[filterType][regularity].Remove(number);
                 }
