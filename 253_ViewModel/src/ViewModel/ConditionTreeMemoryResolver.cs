@@ -475,7 +475,7 @@ namespace ViewModel
                 }
 
                 // If no entry matched, handledIndices is empty, so every selected index for this
-                // uri is removed. That includes the whole-row marker previousKeywords.
+                // uri is removed. The whole-row marker previousKeywords is kept.
                 RemoveUnlistedIndices(AutomationStoreRecallFilterViewModelBase.FilterType.Store, uri, this.handledIndices);
                 RemoveUnlistedIndices(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, uri, this.handledIndices);
             }
@@ -490,8 +490,8 @@ namespace ViewModel
         }
 
         /// <summary>
-        /// Removes from selectedIndices[filterType][uri] every index that is not in validIndices.
-        /// An unknown uri does nothing.
+        /// Removes from selectedIndices[filterType][uri] every index that is not in validIndices,
+        /// except the whole-row marker previousKeywords. An unknown uri does nothing.
         /// </summary>
         private void RemoveUnlistedIndices(
             AutomationStoreRecallFilterViewModelBase.FilterType filterType,
@@ -506,7 +506,7 @@ namespace ViewModel
             // Iterates over an array copy so that Remove can run on the live list inside the loop.
             foreach (var item in this.selectedIndices[filterType][uri].ToArray())
             {
-                if (!validIndices.Contains(item))
+                if (item != ConditionTreeMemoryResolver.previousKeywords && !validIndices.Contains(item))
                 {
                     this.selectedIndices[filterType][uri].Remove(item);
                 }
