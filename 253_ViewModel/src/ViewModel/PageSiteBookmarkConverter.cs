@@ -467,7 +467,7 @@ namespace ViewModel
 					break;
 				}
 
-				// The hand-set entry -1 for the whole console is removed too, because -1 is never
+				// The hand-set entry -1 for the whole console is kept, although -1 is never
 				// added to channelNumbers.
 				this.RemoveStaleRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Store, console, this.channelNumbers);
 				this.RemoveStaleRowEdits(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, console, this.channelNumbers);
@@ -488,7 +488,7 @@ namespace ViewModel
 			// Iterates a copy because entries are removed from the same list.
 			foreach (int entry in this.setRowEdits[filterType][console].ToArray())
 			{
-				if (!channels.Contains(entry))
+				if (entry != -1 && !channels.Contains(entry))
 				{
 					this.setRowEdits[filterType][console].Remove(entry);
 				}
