@@ -374,7 +374,7 @@ namespace ViewModel
                 }
 
                 // Both Store and Recall picks are pruned against the same code list. A stored -1
-                // assigner marker is also dropped, because the list only holds item codes.
+                // assigner marker is kept, although the list only holds item codes.
                 IncreasePane(AutomationStoreRecallFilterViewModelBase.FilterType.Store, childHandler, firstOptions);
                 IncreasePane(AutomationStoreRecallFilterViewModelBase.FilterType.Recall, childHandler, firstOptions);
             }
@@ -393,7 +393,7 @@ namespace ViewModel
             // directly would throw.
             foreach (int item in nameLength[childHandler][sessionPosition].ToArray())
             {
-                if (!idInstance.Contains(item))
+                if (item != -1 && !idInstance.Contains(item))
                     nameLength[childHandler][sessionPosition].Remove(item);
             }
         }
