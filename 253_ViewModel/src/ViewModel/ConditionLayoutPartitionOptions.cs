@@ -666,9 +666,9 @@ namespace ViewModel
             // being walked.
             foreach (var index in this.rootCategory[activeSession][parentLock].ToArray())
             {
-                // The -1 marker for a pinned whole assigner is never in the valid set, so this
-                // step also unpins the whole assigner.
-                if (!optionsCache.Contains(index))
+                // The -1 marker for a pinned whole assigner is never in the valid set, so it is
+                // kept here and the whole assigner stays pinned.
+                if (index != ConditionLayoutPartitionOptions.activeSession && !optionsCache.Contains(index))
                 {
                     this.rootCategory[activeSession][parentLock].Remove(index);
                 }
