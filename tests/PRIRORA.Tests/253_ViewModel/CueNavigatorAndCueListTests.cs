@@ -184,5 +184,21 @@ namespace PRIRORA.Tests.ViewModel
 
             Assert.True((bool)type.GetMethod("UncheckSelection").Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, 3 }));
         }
+
+        [Fact]
+        public void TrimmingPinnedRowsKeepsAPinnedWholeAssigner()
+        {
+            var type = typeof(AutomationStoreRecallFilterViewModelBase).Assembly.GetType("ViewModel.ConditionLayoutPartitionOptions", true);
+            var tracker = Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.Instance, null, new object[] { null }, null);
+            var store = AutomationStoreRecallFilterViewModelBase.FilterType.Store;
+
+            // Pins the whole assigner (-1), then trims its pinned rows to a set of shown channels.
+            type.GetMethod("RegisterAssistant", new[] { typeof(AutomationStoreRecallFilterViewModelBase.FilterType), typeof(AssignerRegularity), typeof(int), typeof(bool) })
+                .Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, -1, true });
+            type.GetMethod("JoinEditor", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, new List<int> { 3 } });
+
+            Assert.True((bool)type.GetMethod("FormatAssistant", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tracker, new object[] { store, AssignerRegularity.PerChan, -1 }));
+        }
     }
 }
