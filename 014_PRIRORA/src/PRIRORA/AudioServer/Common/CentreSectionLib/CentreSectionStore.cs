@@ -232,14 +232,20 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
 
             lock (m_rootLock)
             {
-                List<EventHandler> waitingCallbacks;
-                if (!m_regularAndRegularityWaitingCache.TryGetValue(centreSectionRegularityRegular, out waitingCallbacks))
+                m_regularAndRegularityCentreSectionCache.TryGetValue(centreSectionRegularityRegular, out centreSection);
+                if (centreSection == null)
                 {
-                    waitingCallbacks = new List<EventHandler>();
-                    m_regularAndRegularityWaitingCache.Add(centreSectionRegularityRegular, waitingCallbacks);
+                    List<EventHandler> waitingCallbacks;
+                    if (!m_regularAndRegularityWaitingCache.TryGetValue(centreSectionRegularityRegular, out waitingCallbacks))
+                    {
+                        waitingCallbacks = new List<EventHandler>();
+                        m_regularAndRegularityWaitingCache.Add(centreSectionRegularityRegular, waitingCallbacks);
+                    }
+                    waitingCallbacks.Add(theCallback);
                 }
-                waitingCallbacks.Add(theCallback);
             }
+
+            centreSection?.CallWhenFullyCreated(theCallback);
         }
     }
 }
