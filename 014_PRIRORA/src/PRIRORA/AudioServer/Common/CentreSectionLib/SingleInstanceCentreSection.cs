@@ -48,9 +48,9 @@ namespace PRIRORA.AudioServer.Common.CentreSectionLib
 
                 PriroraAssert.Assert(value != null, "SingleInstanceCentreSection.TheCentreSection called before CentreSection is ready");
 
-                // Returns the field itself, not the nulled local. After a failed assert the caller
-                // can still get a partly initialised instance or null.
-                return s_theCentreSection;
+                // Returns the local, so after a failed assert the caller gets null rather than a
+                // partly initialised instance.
+                return value;
             }
         }
 
