@@ -429,7 +429,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
                     // The range is taken from the corrected format, so a format replaced by mono
                     // covers no further Paths.
-                    rangeRemaining = newFormatId.NumComponents - 1;
+                    rangeRemaining = newFormatId.Equals(FormatId.NoFormatId) ? 0 : newFormatId.NumComponents - 1;
                 }
                 else
                 {
