@@ -111,7 +111,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			}
 		
 			public double GetPanningGain(FormatComponent destFormatComponent, int sourceLegIndex){
-				return ActivePanner.GetPanningGain(destFormatComponent, sourceLegIndex);
+				return ActivePanner?.GetPanningGain(destFormatComponent, sourceLegIndex) ?? 0.0;
 			}
 			public void SetPannerFolddownParams(IProvidesXyPannerFolddownParams folddownParams){
 				// The fold-down parameters go to every panner that exists, so an inactive panner
