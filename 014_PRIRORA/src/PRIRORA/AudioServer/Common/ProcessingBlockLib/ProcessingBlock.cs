@@ -148,6 +148,10 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			get => m_formatComponentInfo;
 			set
 			{
+				if (m_dontGroupLfe && m_formatComponentInfo != null)
+				{
+					m_formatComponentInfo.FormatComponentChangedEvent -= FormatComponentChanged;
+				}
 				m_formatComponentInfo = value;
 				FireFormatComponentInfoReady();
 			}
