@@ -112,7 +112,11 @@ namespace PRIRORA.Blacklight
             BlacklightDeviceStatusEventArgs e)
         {
             PriroraAssert.Assert(e != null, "BlacklightDeviceStatusEventArgs e is null.");
-            OnBlacklightDeviceDetected(e.BlacklightDeviceStatus.DeviceSpecification);
+            var deviceSpecification = e.BlacklightDeviceStatus.DeviceSpecification;
+            if (deviceSpecification != null)
+            {
+                OnBlacklightDeviceDetected(deviceSpecification);
+            }
         }
 
         /// <summary>
