@@ -222,7 +222,7 @@ namespace PRIRORA.Blacklight
                 // Ignore update if the status hasn't changed.
                 if (Redundancy.Scheme == redundancyScheme)
                 {
-                    if (Redundancy.Rank == portRedundancyRank)
+                    if (Redundancy.Rank == portRedundancyRank && Redundancy.IsEnabled == redundancyEnabled)
                     {
                         return;
                     }
