@@ -146,9 +146,9 @@ namespace PRIRORA.Blacklight
             // Update signal lock error states
             if (port.ErrorStateMonitor != null)
             {
-                // The pair check runs only when this port lost lock while in redundant mode; both
+                // The pair check runs on every lock change while in redundant mode; both
                 // partners get the same flag, true when their lock states differ.
-                if (this.blacklightPortDriversManager.IsRedundancyEnabled && (port.LockStatus == PortLock.Unlocked))
+                if (this.blacklightPortDriversManager.IsRedundancyEnabled)
                 {
                     // Also check against Blacklight port partner.
                     var partner = PluginService.GetBlacklightPortDriverPartner(this.blacklightPortDriversManager, port);
