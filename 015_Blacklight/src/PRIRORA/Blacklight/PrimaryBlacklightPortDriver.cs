@@ -496,6 +496,10 @@ namespace PRIRORA.Blacklight
                 // Listeners are dropped before the environment subscription is released.
                 SampleRateChanged = null;
 
+                var configuredPortMode = ConfiguredBlacklightPortMode;
+                if (configuredPortMode != null)
+                    configuredPortMode.BlacklightPortModeChanged -= HandleConfiguredBlacklightPortModeChanged;
+
                 var blacklightEnvironment = environment;
                 if (blacklightEnvironment == null)
                     return;
