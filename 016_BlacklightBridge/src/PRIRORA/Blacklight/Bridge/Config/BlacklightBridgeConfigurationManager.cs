@@ -248,9 +248,8 @@ namespace PRIRORA.Blacklight.Bridge.Config
                 {
                     log.TraceEvent(TraceEventType.Error, 0,
                                    $"Could not get {nameof(DeviceConfiguration)} for blacklight port {port}");
-                    // Returns rather than continues, so the first failing port also stops every
-                    // later port from being configured and notified.
-                    return;
+                    // Skips only this port; later ports are still configured and notified.
+                    continue;
                 }
 
                 configurations[port] = bc;
