@@ -127,12 +127,11 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// The instance is not stored, so the ModeIsInConflictFunction property is never assigned
-        /// in the shown code.
+        /// The instance is stored in the ModeIsInConflictFunction property.
         /// </summary>
         void IBuildsBlacklightPortDriverFunctions.BuildModeIsInConflictFunction()
         {
-            new ModeIsInConflictFunction(
+            ModeIsInConflictFunction = new ModeIsInConflictFunction(
                 FunctionIdBuilder.BuildFunctionId("ModeIsInConflict"),
                 BlacklightPortDriver);
         }
