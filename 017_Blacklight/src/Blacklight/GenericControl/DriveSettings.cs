@@ -86,9 +86,9 @@ namespace Blacklight.GenericControl
             get
             {
                 int min = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPortNumber), max = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPortNumber);
-                // Enumerable.Range takes a count, so with min 1 and max 8 the count is 7 and the
-                // set is 1 to 7; the maximum itself is left out.
-                int count = max - min;
+                // Enumerable.Range takes a count, so with min 1 and max 8 the count is 8 and the
+                // set is 1 to 8; the maximum itself is included.
+                int count = max - min + 1;
 
                 return Enumerable.Range(min, count);
             }
