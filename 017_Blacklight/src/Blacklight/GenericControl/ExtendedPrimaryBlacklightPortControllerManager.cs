@@ -74,8 +74,8 @@ namespace Blacklight.GenericControl
 
         public void List(UserArgumentValues userArgumentValues)
         {
-            // The index counts primary controllers only, so it can differ from the position in the
-            // full collection that Set uses.
+            // The index is the position in the full collection, which is the same index that Set
+            // uses.
             int index = 0;
 
             Dictionary<int, BlacklightPortMode> portModes =
@@ -83,8 +83,14 @@ namespace Blacklight.GenericControl
 
             // Secondary controllers are skipped because only primary drivers have the mode
             // functions.
-            foreach (var blacklightPortController in this.blacklightPortControllers.Where(c => c is PrimaryBlacklightPortController))
+            foreach (var blacklightPortController in this.blacklightPortControllers)
             {
+                if (!(blacklightPortController is PrimaryBlacklightPortController))
+                {
+                    index++;
+                    continue;
+                }
+
                 BlacklightPortMode tmp = ((PrimaryBlacklightPortDriver)blacklightPortController.BlacklightPortDriver).ConfiguredBlacklightPortMode.BlacklightPortMode;
                 portModes.Add(index++, tmp);
             }
@@ -165,15 +171,21 @@ namespace Blacklight.GenericControl
 
         public void List(UserArgumentValues userArgumentValues)
         {
-            // As with the mode list, this index counts primaries only and is not the index Set
-            // expects.
+            // As with the mode list, this index is the position in the full collection, the
+            // index Set expects.
             int index = 0;
 
             Dictionary<int, PhysicalPortMode> portModes =
                 new Dictionary<int, PhysicalPortMode>();
 
-            foreach (var blacklightPortController in this.blacklightPortControllers.Where(c => c is PrimaryBlacklightPortController))
+            foreach (var blacklightPortController in this.blacklightPortControllers)
             {
+                if (!(blacklightPortController is PrimaryBlacklightPortController))
+                {
+                    index++;
+                    continue;
+                }
+
                 PhysicalPortMode tmp = ((PrimaryBlacklightPortDriver)blacklightPortController.BlacklightPortDriver).PhysicalPortMode.PhysicalPortMode;
                 portModes.Add(index++, tmp);
             }
