@@ -72,7 +72,7 @@ namespace Blacklight.GenericControl
             {
                 var min = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPort);
                 var max = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort);
-                var count = max - min;
+                var count = max - min + 1;
                 return Enumerable.Range(min, count);
             }
         }
