@@ -62,8 +62,8 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// Enumerable.Range(min, max - min) leaves out max itself; with min 1 and max 3 it gives 1
-        /// and 2.
+        /// Enumerable.Range(min, max - min + 1) includes max itself; with min 1 and max 3 it gives 1,
+        /// 2 and 3.
         /// </summary>
         [NotNull]
         private static IEnumerable<int> ValidPortNumbers
@@ -71,7 +71,7 @@ namespace Blacklight.GenericControl
             get
             {
                 int min = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPort);
-                int count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min;
+                int count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min + 1;
                 return Enumerable.Range(min, count);
             }
         }
