@@ -77,9 +77,9 @@ namespace Blacklight.GenericControl
                 int startPortNumber = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPort);
                 int endPortNumber = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort);
 
-                // Enumerable.Range takes a count, not an end, so the sequence stops one below
-                // endPortNumber; for example Min 1 and Max 4 give 1, 2, 3.
-                int count = endPortNumber - startPortNumber;
+                // Enumerable.Range takes a count, not an end, so one is added to include
+                // endPortNumber; for example Min 1 and Max 4 give 1, 2, 3, 4.
+                int count = endPortNumber - startPortNumber + 1;
 
                 return Enumerable.Range(startPortNumber, count);
             }
