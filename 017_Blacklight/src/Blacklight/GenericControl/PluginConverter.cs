@@ -60,7 +60,7 @@ namespace Blacklight.GenericControl
             // Return values are ignored; both arguments are mandatory.
             userArgumentValues.GetInt32ValueForArgument("index", out int index);
             userArgumentValues.GetEnumValueForArgument("mode", out PhysicalPortMode mode);
-            // The index counts all controllers, secondary included, unlike the list command's
+            // The index counts primary controllers only, matching the list command's
             // indices.
             var blacklightPortController = this.FindElement(index);
             if (blacklightPortController == null)
@@ -91,7 +91,7 @@ namespace Blacklight.GenericControl
             {
                 // An out-of-range index, negative ones included, becomes a printed message and a
                 // null result.
-                generic = this.allGenericControllers.ElementAt(firstIndex);
+                generic = this.allGenericControllers.Where(c => c is OutlineLoader).ElementAt(firstIndex);
             }
             catch (ArgumentOutOfRangeException)
             {
