@@ -63,10 +63,10 @@ namespace Blacklight.GenericControl
 			get
 			{
 				var min = AssignerRegularity.Fourth.Min();
-				var max = AssignerRegularity.Fourth.Max() - min;
+				var max = AssignerRegularity.Fourth.Max() - min + 1;
 
-				// Range takes a count, so the upper value is excluded: with a minimum of 1 and a
-				// maximum of 8 the count is 7 and the ports are 1 to 7.
+				// Range takes a count, so one is added to include the upper value: with a minimum of 1 and a
+				// maximum of 8 the count is 8 and the ports are 1 to 8.
 				return Enumerable.Range(min, max);
 			}
 		}
