@@ -122,8 +122,8 @@ namespace PRIRORA.Blacklight.GenericControl
 		/// </summary>
 		public void ListConfiguredBlacklightPortModeOnAllBlacklights(UserArgumentValues args)
 		{
-			// The printed index counts only primary controllers, so it can differ from the index
-			// the Set command expects when secondary controllers come earlier in the sequence.
+			// The printed index counts only primary controllers, as does the index the Set
+			// command expects.
 			var portControllerConfiguration = 0;
 			var map = new Dictionary<int, BlacklightPortMode>();
 			// Only primary controllers are listed, since only their drivers carry a configured
@@ -196,8 +196,8 @@ namespace PRIRORA.Blacklight.GenericControl
 		/// </summary>
 		public void ListConfiguredPhysicalPortModeOnAllBlacklights(UserArgumentValues args)
 		{
-			// The printed index counts only primary controllers and may not match the Set
-			// command's index.
+			// The printed index counts only primary controllers, as does the Set command's
+			// index.
 			var portControllerConfiguration = 0;
 			var map = new Dictionary<int, PhysicalPortMode>();
 			// Only primary controllers are listed, since the cast below needs a
@@ -324,7 +324,7 @@ namespace PRIRORA.Blacklight.GenericControl
 			BlacklightPortMode blacklightPortMode;
 			args.GetEnumValueForArgument("mode", out blacklightPortMode);
 
-			// The index counts over all controllers, secondary ones included.
+			// The index counts over primary controllers only, as the list command does.
 			DeploymentSet portController = GetPortController(index);
 			if (portController == null)
 			{
@@ -338,7 +338,7 @@ namespace PRIRORA.Blacklight.GenericControl
 				return;
 			}
 
-			// A secondary controller is accepted silently: nothing is set and nothing is printed.
+			// Only primary controllers are returned by GetPortController.
 			var broadcastBlacklightController = portController as GroupDictionary;
 			if (broadcastBlacklightController != null)
 			{
@@ -354,7 +354,7 @@ namespace PRIRORA.Blacklight.GenericControl
 			{
 				// ElementAt throws ArgumentOutOfRangeException for a negative index or one past
 				// the end; that case prints a message and returns null.
-				controller = m_controllers.ElementAt(index);
+				controller = m_controllers.Where(x => x is GroupDictionary).ElementAt(index);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
@@ -425,7 +425,7 @@ namespace PRIRORA.Blacklight.GenericControl
 			PhysicalPortMode physicalPortMode;
 			args.GetEnumValueForArgument("mode", out physicalPortMode);
 
-			// The index counts over all controllers, secondary ones included.
+			// The index counts over primary controllers only, as the list command does.
 			DeploymentSet portController = GetPortController(index);
 			if (portController == null)
 			{
@@ -438,7 +438,7 @@ namespace PRIRORA.Blacklight.GenericControl
 				return;
 			}
 
-			// A secondary controller is accepted silently: nothing is set and nothing is printed.
+			// Only primary controllers are returned by GetPortController.
 			var broadcastBlacklightController = portController as GroupDictionary;
 			if (broadcastBlacklightController != null)
 			{
@@ -454,7 +454,7 @@ namespace PRIRORA.Blacklight.GenericControl
 			{
 				// ElementAt throws ArgumentOutOfRangeException for a negative index or one past
 				// the end; that case prints a message and returns null.
-				controller = m_controllers.ElementAt(index);
+				controller = m_controllers.Where(x => x is GroupDictionary).ElementAt(index);
 			}
 			catch (ArgumentOutOfRangeException)
 			{
