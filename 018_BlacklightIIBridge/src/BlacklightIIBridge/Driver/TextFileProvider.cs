@@ -6,7 +6,7 @@ namespace BlacklightIIBridge.Driver
     using PRIRORA.BlacklightIIBridge;
 
     using PRIRORA.IODevice.Control;
-    using PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
+    using static PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
 
     /// <summary>
     /// The device factory template event parameter provider.
