@@ -26,6 +26,7 @@ namespace PRIRORA.BlacklightIIBridge.DualDomain
             // Listens to name changes for every port, not just its own, so each rename re-resolves
             // all providers.
             BlacklightBridgeDeviceNameProvider.DeviceNameChanged += OnDeviceNameChanged;
+            UpdateHostId();
         }
 
         public event EventHandler HostIdChanged;
