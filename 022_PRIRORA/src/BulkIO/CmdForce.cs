@@ -81,8 +81,9 @@ internal sealed class CmdForce : CommandBase
     foreach (var port in portRange.PrimaryMadiPortDrivers)
     {
       // Settings are looked up again for every port and are not null-checked on this path. The
-      // message shows the range number, not the port.
-      Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, range);
+      // message shows the range number and the 1-based port position.
+      var location = string.Format("{0}.{1}", range, port.IndexOnHost + 1);
+      Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, location);
     }
   }
 
