@@ -74,8 +74,8 @@ namespace BulkIO
         }
 
         /// <summary>
-        /// Calls GetDeviceSettings again for each port, and does not null-check the result as
-        /// ForcePort does. Output shows the host number, not the port.
+        /// Looks up the settings once and null-checks the result as ForcePort does. Output shows
+        /// the host number and the one-based port number.
         /// </summary>
         private void ForcePortRange(int hostNumber, string deviceTypeName)
         {
@@ -83,11 +83,16 @@ namespace BulkIO
             if (portRange == null)
                 return;
 
+            DeviceSettings deviceSettings = GetDeviceSettings(deviceTypeName);
+            if (deviceSettings == null)
+                return;
+
             foreach (PrimaryMadiPortDriver port in portRange.PrimaryMadiPortDrivers)
             {
                 Console.WriteLine(DeviceManager.ForceDevice(
-                    GetDeviceSettings(deviceTypeName), port.GlobalIndex) ?
-                    "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName, hostNumber);
+                    deviceSettings, port.GlobalIndex) ?
+                    "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName,
+                    string.Format("{0}.{1}", hostNumber, port.IndexOnHost + 1));
             }
         }
 
