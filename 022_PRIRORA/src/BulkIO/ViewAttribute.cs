@@ -129,11 +129,12 @@ namespace BulkIO
             // result is not checked here.
             foreach (var port in portRange.PrimaryMadiPortDrivers)
             {
-                // The message shows the host, not the port, so each line reports the same
+                // The message shows the host and the port, so each line reports its own
                 // location.
                 Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
                                       ? "Forced {0} on {1}."
-                                      : "Failed to force {0} on {1}.", deviceType, host);
+                                      : "Failed to force {0} on {1}.", deviceType,
+                                  string.Format("{0}.{1}", host, port.IndexOnHost + 1));
             }
         }
 
