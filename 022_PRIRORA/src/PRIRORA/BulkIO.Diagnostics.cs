@@ -262,9 +262,8 @@ namespace PRIRORA
                 foreach (PrimaryMadiPortDriver port in range.PrimaryMadiPortDrivers)
                 {
                     // Settings are looked up again for every port and not null-checked, unlike the
-                    // single-port and all-port paths; the message prints the host number, not the
-                    // port.
-                    Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceTypeName), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName, hostNumber);
+                    // single-port and all-port paths.
+                    Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceTypeName), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName, string.Format("{0}.{1}", hostNumber, port.IndexOnHost + 1));
                 }
             }
 
