@@ -334,11 +334,11 @@ namespace PRIRORA.BulkIO
 
             // Device settings are looked up again for every port, and a null result is passed
             // straight to ForceDevice, unlike ForceOnPort and ForceOnAllPorts which stop on null.
-            // Messages show the range number, not the port.
+            // Messages show the range and port number.
             foreach (PrimaryMadiPortDriver port in bulkIoHost.PrimaryMadiPortDrivers)
                 Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
                     ? "Forced {0} on {1}."
-                    : "Failed to force {0} on {1}.", deviceType, rangeIndex);
+                    : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", rangeIndex, port.IndexOnHost + 1));
         }
 
         void ForceOnPort(int rangeIndex, int portIndex, string deviceType)
