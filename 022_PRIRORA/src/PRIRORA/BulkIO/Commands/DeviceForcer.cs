@@ -82,11 +82,11 @@ namespace PRIRORA.BulkIO.Commands
 			foreach (var port in madiPort.PrimaryMadiPortDrivers)
 			{
 				// Settings are looked up again for each port and may be null, unlike ForceChannel
-				// and ForceAll. The message shows the range index rather than the port.
+				// and ForceAll. The message shows the range and the port.
 				Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceName), port.GlobalIndex)
 					                  ? "Forced {0} on {1}."
 					                  : "Failed to force {0} on {1}.",
-					deviceName, rangeIndex);
+					deviceName, string.Format("{0}.{1}", rangeIndex, port.IndexOnHost + 1));
 			}
 		}
 
