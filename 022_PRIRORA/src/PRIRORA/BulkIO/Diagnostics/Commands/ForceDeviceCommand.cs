@@ -72,15 +72,19 @@ namespace PRIRORA.BulkIO.Diagnostics.Commands
             if(range == null)
                 return;
 
+            var deviceSettings = GetDeviceSettings(deviceType);
+            if(deviceSettings == null)
+                return;
+
             //order doesn't matter here
             foreach(PrimaryMadiPortDriver port in range.PrimaryMadiPortDrivers)
             {
-                // Settings are looked up again for each port and not checked for null here, unlike
-                // the single and all paths; the message shows the range number, not the port.
+                // Settings are looked up once and checked for null above, like the single and all
+                // paths; the message shows the range number and the one-based port index.
                 Console.WriteLine(
-                    DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
+                    DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex)
                         ? "Forced {0} on {1}."
-                        : "Failed to force {0} on {1}.", deviceType, rangeNumber);
+                        : "Failed to force {0} on {1}.", deviceType, $"{rangeNumber}.{port.IndexOnHost + 1}");
             }
         }
 
