@@ -77,12 +77,12 @@ namespace PRIRORA.BulkIO.Diagnostics
 			foreach (var port in range.PrimaryMadiPortDrivers)
 			{
 				// Settings are looked up again for every port, and a null result is passed
-				// straight to ForceDevice. The message shows the range number, not the individual
+				// straight to ForceDevice. The message shows the range number and the individual
 				// port.
 				Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceTypeName), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", new object[]
 				{
 					deviceTypeName,
-					rangeNumber
+					string.Format("{0}.{1}", rangeNumber, port.IndexOnHost + 1)
 				});
 			}
 		}
