@@ -88,14 +88,18 @@ namespace PRIRORA.BulkIO.Diagnostics
       {
         return;
       }
+      var deviceSetting = GetDeviceSettings(deviceType);
+      if (deviceSetting is null)
+      {
+        return;
+      }
       foreach (var primaryMadiPortDriver in madiPortRange.PrimaryMadiPortDrivers)
       {
-        // Settings are looked up again for each port and are not null-checked here, unlike
-        // ForcePort.
-        var forced = DeviceManager.ForceDevice(GetDeviceSettings(deviceType), primaryMadiPortDriver.GlobalIndex);
-        // Only the range number is printed, so lines for different ports in the same range look
-        // identical.
-        Console.WriteLine(forced ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, portRangeNumber);
+        // Settings are looked up once and null-checked before the loop, as in ForcePort.
+        var forced = DeviceManager.ForceDevice(deviceSetting, primaryMadiPortDriver.GlobalIndex);
+        // The full port address is printed so each port in the range can be told apart.
+        Console.WriteLine(forced ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType,
+                          FormatPortAddress(CreatePortPair(madiPortRange, primaryMadiPortDriver)));
       }
     }
 
