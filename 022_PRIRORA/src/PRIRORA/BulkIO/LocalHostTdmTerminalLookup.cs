@@ -38,7 +38,7 @@ namespace PRIRORA.BulkIO
                 throw new ArgumentException("Unsupported protocol", "communicationsProtocol");
             }
             // hostId is narrowed to short; values outside the short range would wrap.
-            return factory.GetLocalTerminal((short)hostId, SignalFlows.Unidirectional);
+            return factory.GetLocalTerminal((short)hostId, SignalFlows.Transmit);
 		}
 
 		Terminal ILooksUpLocalHostTdmTerminals.GetRxTerminal(TdmCommunicationsProtocol communicationsProtocol, int hostId)
