@@ -56,8 +56,9 @@ namespace PRIRORA.BulkIO
             // A null in-use set means no lookup was possible, and the allocation reports failure.
             var inUse = allocationSpecifier.Node.Exit(((AllocationSpecifier)allocationSpecifier).Connection);
             if(inUse == null) return false;
-            // Picks the lowest free slot from 0 to 55; if every slot is taken, FirstOrDefault
-            // yields 0 and the result is still true.
+            // Picks the lowest free slot from 0 to 55; if every slot is taken, the allocation
+            // reports failure.
+            if(System.Linq.Enumerable.Range(0, channelCount).Select(ToChannel).All(channel => inUse.Contains(channel))) return false;
             allocationSpecifier.OrderDisk = (short)System.Linq.Enumerable.Range(0, channelCount).Select(ToChannel).
                 FirstOrDefault(channel => !inUse.Contains(channel));
             return true;
