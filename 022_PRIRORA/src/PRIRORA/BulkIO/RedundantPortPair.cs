@@ -128,7 +128,7 @@ namespace PRIRORA.BulkIO
         /// <summary>Gets whether both devices in this pair are online</summary>
         private bool BothPortsAreOnline
         {
-            get { return this.MainPort.PortLockStatus == PortLock.Unlocked && this.BackupPort.PortLockStatus == PortLock.Unlocked; }
+            get { return this.MainPort.PortLockStatus == PortLock.Locked && this.BackupPort.PortLockStatus == PortLock.Locked; }
         }
 
         #endregion
@@ -149,7 +149,7 @@ namespace PRIRORA.BulkIO
         private void UpdateStatus()
         {
             // Off a console, unless PretendOnAConsole is set, Status is always reported as Online.
-            // On a console with active redundancy, it is Online only when both ports are Unlocked;
+            // On a console with active redundancy, it is Online only when both ports are Locked;
             // otherwise it is Error.
             if (!ProcessUtil.IsOnAConsole && !ProcessUtil.PretendOnAConsole)     // if not running on an ioNode...
                 this.Status = RedundantResourcesStatus.Online;                              // act like everything is online
