@@ -106,7 +106,7 @@ namespace BulkIO.GenericControl
             {
                 trace.TraceEvent(TraceEventType.Information, 0,
                                  "Failed to force \"{0}\" at {1}.{2}", deviceSetting.Classification, obstacle_host,
-                                 Index);
+                                 device_index_from_nullable_index(deviceSetting.Index));
             }
         }
 
