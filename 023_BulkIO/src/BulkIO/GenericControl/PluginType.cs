@@ -82,7 +82,7 @@ namespace BulkIO.GenericControl
                 traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information,
                                                 0,
                                                 "Failed to force \"{0}\" at {1}.{2}",
-                                                deviceSettings.Classification, host, Index);
+                                                deviceSettings.Classification, host, GetDeviceIndex(deviceSettings.Index));
             }
         }
 
