@@ -245,7 +245,7 @@ namespace BulkIO.GenericControl
             {
                 Logger.TraceEvent(TraceEventType.Information, 0,
                     "Failed to force \"{0}\" at {1}.{2}", settings.Classification, _host,
-                    Index);
+                    IndexOrDefault(settings.Index));
             }
         }
 
