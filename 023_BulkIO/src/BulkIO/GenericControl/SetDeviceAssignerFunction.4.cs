@@ -97,10 +97,9 @@ namespace BulkIO.GenericControl {
 				_trace.TraceEvent(TraceEventType.Information, 0, @"Forced ""{0}"" at {1}.{2}",
 					deviceSettings.Classification, _hostedDevices, index);
 			} else {
-				// The failure message shows the function's own Index, not the requested device
-				// index.
+				// The failure message shows the requested device index.
 				_trace.TraceEvent(TraceEventType.Information, 0, @"Failed to force ""{0}"" at {1}.{2}",
-					deviceSettings.Classification, _hostedDevices, base.Index);
+					deviceSettings.Classification, _hostedDevices, ValidateIndex(deviceSettings.Index));
 			}
 		}
 
