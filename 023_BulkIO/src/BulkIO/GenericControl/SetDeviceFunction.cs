@@ -112,9 +112,9 @@ namespace BulkIO.GenericControl
          }
          else
          {
-            // The failure trace shows the function's own Index, not the settings index used on
+            // The failure trace shows the settings index, the same one used on
             // success.
-            userActionTrace.TraceEvent(TraceEventType.Information, TraceEventId, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, devicesHost, base.Index);
+            userActionTrace.TraceEvent(TraceEventType.Information, TraceEventId, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, devicesHost, IntValue(settings.Index));
          }
       }
 
