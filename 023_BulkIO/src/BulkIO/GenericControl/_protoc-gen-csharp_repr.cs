@@ -256,7 +256,7 @@ namespace BulkIO.GenericControl
 				"Failed to force \"{0}\" at {1}.{2}", 
 				deviceSettings.Classification, 
 				this.host, 
-				Index);
+				IndexOrDefault(deviceSettings.Index));
 			}
 		}
 
