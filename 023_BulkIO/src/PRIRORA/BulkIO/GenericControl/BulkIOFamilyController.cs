@@ -38,9 +38,8 @@ namespace PRIRORA.BulkIO.GenericControl
         private readonly MadiIoRange madiIoRange;
 
         /// <summary>
-        /// The range's sample-rate event is subscribed here, before InitControl, so a change
-        /// arriving before init would reach UpdatePortNamesWithinRange while
-        /// MadiPortRangeControllers is still null.
+        /// The range's sample-rate event is subscribed here, before InitControl; a change
+        /// arriving before init leaves the port names to BeginInitControl.
         /// </summary>
         protected BulkIOFamilyController (
             MadiIoRange madiIoRange,
@@ -151,6 +150,8 @@ namespace PRIRORA.BulkIO.GenericControl
         {
             // Zip stops at the shorter sequence, so ports beyond the number of global names keep
             // their old name, and surplus names are ignored.
+            if (this.MadiPortRangeControllers == null)
+                return;
             var portNames = this.MadiPortRangeControllers.SelectMany(rangeController => rangeController.MadiPortRangeDriver.PrimaryMadiPortDrivers)
                 .Zip(this.GlobalPortNames, (portDriver, portName) => new PortNamePair<PrimaryMadiPortDriver,string>(portDriver, portName));
             foreach (var pair in portNames)
