@@ -95,9 +95,9 @@ namespace PRIRORA.BulkIO.GenericControl
                 return;
             }
 
-            // The failure text shows this function's own index rather than the requested slot.
+            // The failure text shows the requested slot.
             IconInfo.trace.TraceEvent(TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}",
-                settings.Classification, this.devicesHost, base.Index);
+                settings.Classification, this.devicesHost, IconInfo.IndexOrZero(settings.Index));
 		}
 
         private void ClearDeviceAt(int? index)
