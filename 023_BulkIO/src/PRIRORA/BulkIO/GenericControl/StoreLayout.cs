@@ -102,7 +102,7 @@ namespace PRIRORA.BulkIO.GenericControl
 				traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Forced \"{0}\" at {1}.{2}", settings.Classification, devicesHost, deviceIndex);
 				return;
 			}
-			traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, devicesHost, Index);
+			traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, devicesHost, ValueOrZero(settings.Index));
 		}
 
 		private void ClearDeviceAt(int? index)
