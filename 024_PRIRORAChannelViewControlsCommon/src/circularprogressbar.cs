@@ -334,9 +334,11 @@ namespace PRIRORA.ChannelView.Controls.Common
                 var y = progBar.Diameter / 2 - Math.Sin(angle2) * progBar.Radius;
 
                 progBar.ArcSegmentPoint = new Point(x, y);
-                // Only the forward delta is stored even for anticlockwise fill, so that branch's
-                // flag test compares a non-negative value with -180.
-                angle = deltaAngle;
+                // Anticlockwise fill stores its sweep as a negative value, so that branch's
+                // flag test compares it with -180.
+                angle = (progBar.SweepDirection == SweepDirection.Clockwise)
+                            ? deltaAngle
+                            : -((360 - (progBar.MaxAngle - progBar.MinAngle)) * progBar.FillPct * 0.01);
             }
 
             // IsLargeArc is False until the 50% complete position, where upon IsLargeArc is set to True.
