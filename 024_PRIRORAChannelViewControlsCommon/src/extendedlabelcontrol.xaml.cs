@@ -49,6 +49,7 @@ namespace PRIRORA.ChannelView.Controls.Common
                 viewModel.LabelValue2.LabelledFunctionInputValidityChanged += LabelledFunctionInputValidityChangedHandler;
 
                 eventViewModel = viewModel;
+                UpdateTextVisibility(this, EventArgs.Empty);
             }
         }
 
