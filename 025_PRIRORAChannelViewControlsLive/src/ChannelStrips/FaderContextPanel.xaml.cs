@@ -59,6 +59,11 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
         {
             SubstituteControlWithNull();
             SubstituteControlWithValidController();
+            if (IsLoaded)
+            {
+                UpdateLedState();
+                UpdateTalkBackStub();
+            }
         }
         /// <summary>
         /// Subscribes only when nothing is subscribed yet. This makes a repeat call from OnLoaded a
@@ -96,6 +101,8 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
             SubstituteControlWithValidController();
+            UpdateLedState();
+            UpdateTalkBackStub();
         }
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
