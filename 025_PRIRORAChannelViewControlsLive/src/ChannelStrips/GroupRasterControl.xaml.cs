@@ -113,6 +113,12 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
         /// </summary>
         private void DataContextFirstSet(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldContext = e.OldValue as GroupRasterControlViewModel;
+            if (oldContext != null)
+            {
+                oldContext.MappedItemsChanged -= UpdateLocalList;
+                oldContext.MappedDryItemsChanged -= UpdateLocalList;
+            }
             var dataContext = DataContext as GroupRasterControlViewModel;
             if (dataContext != null)
             {
