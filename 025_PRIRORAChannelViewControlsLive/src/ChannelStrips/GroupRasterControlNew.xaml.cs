@@ -47,6 +47,12 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
         {
             // Set the viewModel if the VM is legit
             global::ChannelView.ViewModels.Live.Common.GroupRasterControlViewModel vm;
+            global::ChannelView.ViewModels.Live.Common.GroupRasterControlViewModel oldVm = e.OldValue as global::ChannelView.ViewModels.Live.Common.GroupRasterControlViewModel;
+            if (oldVm != null)
+            {
+                oldVm.Items.DisplayChanged -= UpdateLocalList;
+                oldVm.DryItems.DisplayChanged -= UpdateLocalList;
+            }
             if ((vm = DataContext as global::ChannelView.ViewModels.Live.Common.GroupRasterControlViewModel) != null)
             {
                 pViewModel = vm;
