@@ -39,7 +39,7 @@ namespace ChannelView.Controls.Live {
     /// FunctionPanel
     /// </summary>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    internal class FunctionPanel : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+    internal partial class FunctionPanel : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
         
         
         #line 109 "..\..\..\..\..\..\channelstrips\function\FunctionPanel.xaml"
