@@ -44,7 +44,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ConsoleConfiguration
 
         /// <summary>
         /// With no feed points yet, waits for AvailableFeedPointsChanged; otherwise picks the first
-        /// feed point at once.
+        /// feed point at once unless the chosen one is among them.
         /// </summary>
         private void SubscribeToViewModel()
         {
@@ -56,7 +56,7 @@ namespace PRIRORA.ChannelView.Controls.Live.ConsoleConfiguration
                 {
                     pathCollectionVM.PathsType.AvailableFeedPointsChanged += PathsType_AvailableFeedPointsChanged;
                 }
-                else
+                else if (!pathCollectionVM.PathsType.AvailableFeedPoints.Contains(ChosenFeedPoint))
                 {
                     ChosenFeedPoint = pathCollectionVM.PathsType.AvailableFeedPoints[0];
                 }
