@@ -30,9 +30,12 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 
         private void DataContextSet(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // The handler unsubscribes itself, so only the first DataContext change is ever picked
-            // up and a later view model is ignored.
-            DataContextChanged -= DataContextSet;
+            // The handler stays subscribed, so each DataContext change moves tracking of the zero
+            // position from the previous view model to the current one.
+            if (propertyProviders != null)
+            {
+                propertyProviders.Level.RealValueViewModel.Value.ZeroPositionChanged -= ZeroPositionChanged;
+            }
 
             var vm = DataContext as BusSendsViewModel;
 
