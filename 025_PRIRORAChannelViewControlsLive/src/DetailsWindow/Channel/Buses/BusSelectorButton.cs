@@ -185,6 +185,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow.Channel.Buses
                 {
                     _busLabelVm.Label.ValueChanged -= OnVmValueChanged;
                     _busLabelVm = null;
+                    _indicatorText = FormattedTextUtils.MakeFormattedTextWithDefaults(this, "", _currentIndicatorTextBrush, IndicatorTextFontSize);
                 }
 
                 _busVm.InOut.BoolLedStateChanged -= OnVmValueChanged;
@@ -209,6 +210,8 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow.Channel.Buses
                 _busVm.InOut.BoolLedStateChanged += OnVmValueChanged;
                 _busVm.Name.ValueChanged += OnVmValueChanged;
                 _busVm.Name.OutputValidityChanged += NameOnOutputValidityChanged;
+
+                OnVmValueChanged(this, EventArgs.Empty);
             }
             else
             {
@@ -218,6 +221,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow.Channel.Buses
             // Called directly so visibility also follows a data context change, including a switch
             // to a non-bus context, which hides the button.
             NameOnOutputValidityChanged(this, EventArgs.Empty);
+            Redraw();
         }
 
         private void NameOnOutputValidityChanged(object sender, EventArgs eventArgs)
