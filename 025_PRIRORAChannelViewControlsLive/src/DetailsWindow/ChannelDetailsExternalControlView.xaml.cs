@@ -82,8 +82,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
                     };
 
                 button.Click += Item_Click;
-                // Both Click and TouchUp select, so on touch input one tap may send the press
-                // twice.
+                // TouchUp selects on touch input; Click skips the mouse input promoted from touch.
                 button.TouchUp += Item_TouchUp;
                 m_contextMenu.Items.Add(button);
             }
@@ -91,6 +90,9 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 
         private void Item_Click(object sender, RoutedEventArgs e)
         {
+            if (Stylus.CurrentStylusDevice != null)
+                return;
+
             SelectMappingArea(sender as MenuItem);
         }
 
