@@ -243,7 +243,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
         /// </summary>
         private void ResetVisible()
         {
-            CompSetup.Visibility = !GateCompButton.Checked ? Visibility.Visible : Visibility.Hidden;
+            CompSetup.Visibility = CompressorCompButton.Checked || !GateCompButton.Checked ? Visibility.Visible : Visibility.Hidden;
             CompFiltersGrid.Visibility = CompressorCompButton.Checked ? Visibility.Visible : Visibility.Hidden;
             CompFilterButtons.Visibility = !CompressorCompButton.Checked ? Visibility.Visible : Visibility.Hidden;
             GateSetup.Visibility = GateCompButton.Checked ? Visibility.Visible : Visibility.Hidden;
