@@ -59,6 +59,7 @@ namespace PRIRORA.ChannelView.Controls.Live.DetailsWindow
 				viewModel.InsertOut.BoolLedStateChanged += this.InsertOutOnBoolLedStateChanged;
 				viewModel.RackSlotContent.RackTypeChanged += this.ViewModel_OnRackTypeChanged;
 				_viewModel = viewModel;
+				UpdateManualRouteDisplayVisibility();
 			}
 		}
 
