@@ -153,8 +153,15 @@ namespace PRIRORA.CmdInterp
                     if (level == null)
                     {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", levelName);
+                        string baseName = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                        string uniqueName = baseName;
+                        for (int i = 1; this.IncreasePane(uniqueName) != null; i++)
+                        {
+                            uniqueName = baseName + "_" + i.ToString(CultureInfo.InvariantCulture);
+                        }
+
                         this.ToggleConnection(level = new AddinType(
-                            DateTime.Now.ToString(CultureInfo.InvariantCulture),
+                            uniqueName,
                             help ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
