@@ -41,7 +41,7 @@ namespace PRIRORA.CmdInterp
                             int end = Math.Min(f.Length, start + userDataAvailable - 1);
                             Console.Write("Press return to print results {0} to {1} or enter \"q\" to abort: ", start, end);
                             // Repeats the prompt until the input is empty or "q"; end of input
-                            // counts as invalid.
+                            // aborts like "q".
                             if (UncheckSymbol(ref stop)) break;
                             Console.WriteLine("Invalid input...");
                         }
@@ -66,13 +66,16 @@ namespace PRIRORA.CmdInterp
         }
 
         /// <summary>
-        /// Returns true for accepted input; sets the flag only for "q" after trimming.
+        /// Returns true for accepted input; sets the flag for "q" after trimming or at end of input.
         /// </summary>
         static bool UncheckSymbol(ref bool handlerCount)
         {
             var line = Console.ReadLine();
             if (line == null)
-                return false;
+            {
+                handlerCount = true;
+                return true;
+            }
             if (line.Length == 0)
                 return true;
             string m_input_supreme = line.Trim();
