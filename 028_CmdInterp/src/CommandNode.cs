@@ -500,7 +500,7 @@ namespace PRIRORA.CmdInterp {
         // Returns true if a valid command input
         private static bool PublishServer(ref bool currentData) {
             var input = Console.ReadLine();
-            if (input == null) { return false; }
+            if (input == null) { currentData = true; return true; }
             if (input.Length == 0) { return true; }
             var trimmedInput = input.Trim();
             if ((trimmedInput.Length == 1) && (trimmedInput[0] == 'q')) {
