@@ -64,9 +64,9 @@ namespace PRIRORA.CmdInterp
         private static bool IsBuiltIn(StubList entry)
         {
             string name = entry.Name;
-            // Exact-case comparison against the built-in names; the entries stored by the
-            // constructor use these same strings.
-            if (name == pathEnabled || name == ConnectionStream.node)
+            // Case-insensitive comparison against the built-in names, matching the dictionary
+            // comparer used for entries.
+            if (name.ToUpper() == pathEnabled.ToUpper() || name.ToUpper() == ConnectionStream.node.ToUpper())
             {
                 return true;
             }
