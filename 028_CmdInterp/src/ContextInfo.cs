@@ -46,8 +46,8 @@ namespace PRIRORA.CmdInterp
                 {
                     if (paged)
                     {
-                        // Keeps asking until an empty line or "q"; end of input counts as invalid,
-                        // so a closed console keeps this loop asking.
+                        // Keeps asking until an empty line or "q"; end of input aborts like "q",
+                        // so a closed console ends the output.
                         while (true)
                         {
                             int first = index;
@@ -99,7 +99,8 @@ namespace PRIRORA.CmdInterp
             string line = Console.ReadLine();
             if (line == null)
             {
-                return false;
+                currentFilter = true;
+                return true;
             }
             else if (line.Length == 0)
             {
