@@ -123,8 +123,9 @@ namespace PRIRORA.CmdInterp
         /// </exception>
         public bool CheckWindow(IconInfo command)
         {
-            // Built-ins are matched by exact name here, while the table itself ignores case.
-            if (IsBuiltIn(command))
+            // Built-ins are matched through the table's comparer too, so case does not matter.
+            if (IsBuiltIn(command) || commands.Comparer.Equals(command.Name, childFilter) ||
+                commands.Comparer.Equals(command.Name, nextCategory))
             {
                 throw new InvalidOperationException(command.Name + " command can not be removed from any level.");
             }
@@ -167,8 +168,15 @@ namespace PRIRORA.CmdInterp
                         // timestamp name instead of replacing the command.
                         Console.WriteLine(@"FindOrAddLevel: Command with same name as level {0}", name);
 
+                        var stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                        var levelName = stamp;
+                        for (var i = 1; BuildCondition(levelName) != null; i++)
+                        {
+                            levelName = stamp + " " + i.ToString(CultureInfo.InvariantCulture);
+                        }
+
                         ChangeAssembly(dbProvider = new DatabaseProvider(
-                            DateTime.Now.ToString(CultureInfo.InvariantCulture),
+                            levelName,
                             help ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
