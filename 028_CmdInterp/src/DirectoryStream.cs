@@ -79,11 +79,12 @@ namespace PRIRORA.CmdInterp
 
         private static bool ReadResponse(ref bool afterLast)
         {
-            // A null read at end of input counts as invalid, so the prompt repeats.
+            // A null read at end of input stops the output, as "q" does.
             string strResp = System.Console.ReadLine();
             if (strResp == null)
             {
-                return false;
+                afterLast = true;
+                return true;
             }
 
             // An empty line means continue; "q", after trimming, sets afterLast to stop. Anything
