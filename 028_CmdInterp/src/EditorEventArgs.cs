@@ -52,7 +52,7 @@ namespace PRIRORA.CmdInterp
                 {
                     var pos = tokens.IndexOf(token);
                     //remove the switch
-                    string tmp = token.Remove(token.IndexOf(SwitchChar));
+                    string tmp = token.Remove(token.IndexOf(SwitchChar), 1);
                     if (tmp.Length > 0)
                         //replace old token with new one
                         tokens[pos] = tmp;
