@@ -35,7 +35,7 @@ namespace PRIRORA.CmdInterp {
             while (true) {
               var beg = i;
               // Upper bound shown to the user, clamped to the result count.
-              var end = Math.Min (results.Length, i + chunk) - 1;
+              var end = Math.Min (results.Length, i + chunk - 1);
               Console.Write ("Press return to print results {0} to {1} or enter \"q\" to abort: ", beg, end);
               if (ReadContinue (ref done)) break;
               Console.WriteLine ("Invalid input...\n");
@@ -55,7 +55,7 @@ namespace PRIRORA.CmdInterp {
           }
           if (done) break;
 
-          Console.WriteLine ("{0} results remain", results.Length - i);
+          Console.WriteLine ("{0} results remain", results.Length - i + 1);
 
         }
       }
@@ -63,8 +63,10 @@ namespace PRIRORA.CmdInterp {
 
     private static bool ReadContinue (ref bool done) {
       var txt = Console.ReadLine();
-      // End of input counts as invalid, so the prompt repeats.
-      if (txt == null) return false;
+      // End of input stops paging.
+      if (txt == null) {
+        done = true; return true;
+      }
       // An empty line means continue with the next page.
       if (txt.Length == 0) return true;
       var trimmed = txt.Trim ();
