@@ -73,7 +73,7 @@ namespace PRIRORA.CmdInterp
                                 nFirst,
                                 nLast);
                             // The loop repeats the prompt until input is empty or "q"; end of
-                            // input counts as invalid, so a closed console keeps prompting.
+                            // input aborts like "q".
                             if (ReadPageResponse(ref dismiss))
                             {
                                 break;
@@ -130,7 +130,8 @@ namespace PRIRORA.CmdInterp
             string sInput = Console.ReadLine();
             if (sInput == null)
             {
-                return false;
+                dismiss = true;
+                return true;
             }
 
             // Only an exactly empty line means continue; a line of spaces is trimmed below and
