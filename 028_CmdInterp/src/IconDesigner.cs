@@ -300,9 +300,9 @@ namespace PRIRORA.CmdInterp
             int switchStart;
 
             // A switch section starts either at position 0 when the whole line begins with a dash,
-            // or at the first " -" pair. A dash inside a word such as "a-b" is not preceded by a
-            // space, so it stays part of the plain token.
-            switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : commandLine.IndexOf(" -", StringComparison.Ordinal);
+            // or at the first " -" pair outside quotes. A dash inside a word such as "a-b" is not
+            // preceded by a space, so it stays part of the plain token.
+            switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : FindSwitchStart(commandLine);
 
             if (switchStart == -1)
             {
@@ -347,6 +347,32 @@ namespace PRIRORA.CmdInterp
         private static void ReportIgnoredSwitch(string switches)
         {
             Console.WriteLine("Ignoring switch(es) \"{0}\"", switches);
+        }
+
+        private static int FindSwitchStart(string text)
+        {
+            var inQuotes = false;
+            var quote = '\0';
+
+            for (var i = 0; i < text.Length; i++)
+            {
+                var c = text[i];
+
+                if (c == '"' || c == '\'')
+                {
+                    if (!inQuotes)
+                    {
+                        inQuotes = true;
+                        quote = c;
+                    }
+                    else if (quote == c)
+                        inQuotes = false;
+                }
+                else if (!inQuotes && c == ' ' && i + 1 < text.Length && text[i + 1] == '-')
+                    return i;
+            }
+
+            return -1;
         }
     }
 }
