@@ -90,7 +90,7 @@ namespace PRIRORA.CmdInterp
 					int n = colorEnabled.IndexOf(str);
 					// Removes only the first occurrence of the letter; an emptied group is dropped
 					// from the list.
-					string tmp = str.Remove(str.IndexOf(SwitchChar));
+					string tmp = str.Remove(str.IndexOf(SwitchChar), 1);
 
 					if (tmp.Length > 0)
 					{
