@@ -67,7 +67,7 @@ namespace PRIRORA.CmdInterp.Csv {
       var builder =
           new StringBuilder().Append("sep=").AppendLine(Separator).AppendLine(string.Join(Separator, m_fields.ToArray()));
       foreach (var values in m_rows.Select(row =>
-          m_fields.Where(row.ContainsKey).Select(field => row.TryGetValueOrDefault(field)).ToArray())) {
+          m_fields.Select(field => row.TryGetValueOrDefault(field).MakeValueCsvFriendly()).ToArray())) {
         builder.AppendLine(string.Join(Separator, values));
       }
 
