@@ -143,10 +143,13 @@ namespace PRIRORA.CmdInterp
         {
             // Dispose only clears the lists; after it, tables have no columns.
             if (!disposing) return;
-            menuActions.Clear();
+            lock (syncRoot)
+            {
+                menuActions.Clear();
 
-            if (allActions != null)
-                allActions.Clear();
+                if (allActions != null)
+                    allActions.Clear();
+            }
         }
 
         private static MethodToken<string, string[], int> ToColumn(ConditionHelper<string, string[]> element)
