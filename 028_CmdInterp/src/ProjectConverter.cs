@@ -332,14 +332,33 @@ namespace PRIRORA.CmdInterp
                 yield return color.ToString().Trim();
         }
 
+        private static int FindUnquotedSwitch(string text)
+        {
+            var quoted = false;
+            var quoteChar = '\0';
+            for (int i = 0; i < text.Length; ++i)
+            {
+                char c = text[i];
+                if ((c == '"' || c == '\'') && (!quoted || quoteChar == c))
+                {
+                    quoted = !quoted;
+                    quoteChar = c;
+                    continue;
+                }
+                if (!quoted && c == ' ' && i + 1 < text.Length && text[i + 1] == '-')
+                    return i;
+            }
+            return -1;
+        }
+
         void BatchBuildNetwork(string nameInstance)
         {
             var tokens = new List<string>();
             var switches = new List<string>();
 
-            // Switches begin at a leading dash or at the first " -"; a dash inside a word such as
+            // Switches begin at a leading dash or at the first unquoted " -"; a dash inside a word such as
             // "a-b" does not start them.
-            int switchStart = (nameInstance.Length > 0 && nameInstance[0] == '-') ? 0 : nameInstance.IndexOf(" -", StringComparison.Ordinal);
+            int switchStart = (nameInstance.Length > 0 && nameInstance[0] == '-') ? 0 : FindUnquotedSwitch(nameInstance);
             if (switchStart == -1)
             {
                 tokens = RemoveView(nameInstance, ' ').ToList();
