@@ -91,7 +91,8 @@ namespace PRIRORA.CmdInterp
             var line = Console.ReadLine();
             if (line == null)
             {
-                return false;
+                operation = true;
+                return true;
             }
 
             if (line.Length == 0)
