@@ -95,9 +95,9 @@ namespace PRIRORA.CmdInterp
             var line = Console.ReadLine();
             if (line == null)
             {
-                // At end of input this returns false, and the prompt loop keeps repeating with
-                // "Invalid input...".
-                return false;
+                // At end of input no further answer can arrive, so printing stops.
+                abort = true;
+                return true;
             }
 
             if (line.Length == 0)
