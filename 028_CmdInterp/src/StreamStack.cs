@@ -328,8 +328,13 @@ namespace PRIRORA.CmdInterp
           // delimiter itself is then dropped.
           if (sb.Length > 0)
           {
-            yield return sb.ToString().Trim();
+            var token = sb.ToString().Trim();
             sb.Clear();
+            if (token.Length > 0)
+            {
+              yield return token;
+            }
+
             continue;
           }
         }
