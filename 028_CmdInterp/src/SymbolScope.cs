@@ -42,11 +42,10 @@ namespace PRIRORA.CmdInterp
 
 		private static bool IsBuiltIn(ToolbarStream command)
 		{
-			switch (command.Name)
+			NameComparer comparer = new NameComparer();
+			if (command.Name != null && (comparer.Equals(command.Name, keywordsCount) || comparer.Equals(command.Name, queryCache)))
 			{
-				case keywordsCount:
-				case queryCache:
-					return true;
+				return true;
 			}
 
 			return false;
@@ -116,11 +115,18 @@ namespace PRIRORA.CmdInterp
 					level = command as SymbolScope;
 
 					// A plain command already holds the name, so a level keyed by the current time
-					// is added instead and returned.
+					// (with a number added when that name is taken) is added instead and returned.
 					if (level == null)
 					{
 						System.Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", name);
-						HideMethod(level = new SymbolScope(DateTime.Now.ToString(CultureInfo.InvariantCulture), help ?? "Command with same name as level in FindOrAddLevel"));
+						string stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+						string levelName = stamp;
+						for (int i = 2; commands.ContainsKey(levelName); i++)
+						{
+							levelName = stamp + " " + i;
+						}
+
+						HideMethod(level = new SymbolScope(levelName, help ?? "Command with same name as level in FindOrAddLevel"));
 					}
 
 					if (help != null)
