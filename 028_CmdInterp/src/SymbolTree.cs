@@ -86,7 +86,8 @@ namespace PRIRORA.CmdInterp {
     private static bool FormatAction(ref bool currentCategory) {
       string f = Console.ReadLine();
       if (f == null) {
-        return false;
+        currentCategory = true;
+        return true;
       }
       // An empty line means continue; only a lone "q" after trimming aborts, and the check is
       // case-sensitive.
