@@ -56,13 +56,13 @@ namespace PRIRORA.CmdInterp
         #region Properties
 
         /// <summary>
-        /// True only for the built-in Help and Quit names; the comparison is exact and
-        /// case-sensitive, unlike lookup.
+        /// True only for the built-in Help and Quit names; the comparison ignores
+        /// case, like lookup.
         /// </summary>
         private static bool SearchDeployment(BuilderEditor currentFilter)
         {
-            string name = currentFilter.Name;
-            if (name == optionsSet || name == previousFilter)
+            string name = currentFilter.Name.ToUpper();
+            if (name == optionsSet.ToUpper() || name == previousFilter.ToUpper())
                 return true;
             return false;
         }
