@@ -104,7 +104,14 @@ namespace PRIRORA.CmdInterp
                     if (ret == null)
                     {
                         System.Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", name);
-                        ProcessMenuItem(ret = new ToolboxOptions(System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture), help ?? "Command with same name as level in FindOrAddLevel"));
+                        string stamp = System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        string levelName = stamp;
+                        for (int i = 2; commands.ContainsKey(levelName); i++)
+                        {
+                            levelName = stamp + " " + i;
+                        }
+
+                        ProcessMenuItem(ret = new ToolboxOptions(levelName, help ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
                     if (help != null)
@@ -197,12 +204,8 @@ namespace PRIRORA.CmdInterp
 
         private static bool IsBuiltIn(AssemblyDesigner command)
         {
-            switch (command.Name)
-            {
-                case lineDisposed:
-                case keywordsDisposed: return true;
-                default: return false;
-            }
+            var comparer = new NameComparer();
+            return comparer.Equals(command.Name, lineDisposed) || comparer.Equals(command.Name, keywordsDisposed);
         }
 
         private IEnumerable<string> CommandNames
