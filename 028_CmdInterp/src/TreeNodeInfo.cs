@@ -99,7 +99,9 @@ namespace PRIRORA.CmdInterp
         /// </summary>
         public bool DeleteImage(NetworkScope info)
         {
-            if (GenerateMenuItem(info))
+            if (GenerateMenuItem(info)
+                || commandMap.Comparer.Equals(info.Name, HelpCommandName)
+                || commandMap.Comparer.Equals(info.Name, BackCommandName))
             {
                 throw new InvalidOperationException(info.Name + " command can not be removed from any level.");
             }
