@@ -56,11 +56,11 @@ namespace PRIRORA.CmdInterp
                             // For 250 results and pageSize 100, the first prompt shows 1 to 100.
                             // The second prompt shows 101 to 200, the last value being the first
                             // plus pageSize minus one.
-                            int last = Math.Min(results.Length, first + pageSize) - 1;
+                            int last = Math.Min(results.Length, first + pageSize - 1);
                             Console.Write("Press return to print results {0} to {1} or enter \"q\" to abort: ",
                                 first, last);
                             // The prompt repeats until the response is valid. A closed input
-                            // stream returns false, so that case keeps prompting.
+                            // stream aborts paging.
                             if (ReadPageResponse(ref exitLoop))
                             {
                                 break;
@@ -93,9 +93,9 @@ namespace PRIRORA.CmdInterp
                         break;
                     }
 
-                    // This is one less than the number actually left, because k is one past the
-                    // last printed index.
-                    int remaining = results.Length - k;
+                    // k is one past the last printed index, so one is added back to count what
+                    // is left.
+                    int remaining = results.Length - k + 1;
                     Console.WriteLine(remaining + " results remain");
                 }
             }
@@ -104,15 +104,16 @@ namespace PRIRORA.CmdInterp
 
         #region Helper Methods
         /// <summary>
-        /// An empty line continues paging, and "q" (surrounding spaces allowed) sets abort. Both
-        /// count as valid, while anything else or end of input does not.
+        /// An empty line continues paging, and "q" (surrounding spaces allowed) or end of input
+        /// sets abort. These count as valid, while anything else does not.
         /// </summary>
         private static bool ReadPageResponse(ref bool abort)
         {
             string line = Console.ReadLine();
             if (line == null)
             {
-                return false;
+                abort = true;
+                return true;
             }
 
             if (line.Length == 0)
