@@ -55,9 +55,9 @@ namespace PRIRORA.CmdInterp
                 if (toke.Any(IsSwitchChar))
                 {
                     int i = switches.IndexOf(toke);
-                    // Removes everything from the first switch char onward, so "ab" with b as the
-                    // switch becomes "a". A token left empty is dropped.
-                    string newVal = toke.Remove(toke.IndexOf(SwitchChar));
+                    // Removes only the first switch char, so "abc" with b as the
+                    // switch becomes "ac". A token left empty is dropped.
+                    string newVal = toke.Remove(toke.IndexOf(SwitchChar), 1);
                     if (newVal.Length > 0)
                     {
                         switches[i] = newVal;
