@@ -136,8 +136,11 @@ namespace PRIRORA.CmdInterp
             {
                 // Lists are cleared, not set to null, so after Dispose a table has no columns
                 // instead of throwing.
-                switchTypes.Clear();
-                allTypes?.Clear();
+                lock (syncRoot)
+                {
+                    switchTypes.Clear();
+                    allTypes?.Clear();
+                }
             }
         }
 
