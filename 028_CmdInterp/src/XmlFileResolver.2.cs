@@ -186,10 +186,9 @@ namespace PRIRORA.CmdInterp
                 if (forwardSource.Any(CloseAction))
                 {
                     int forwardIndex = currentCategory.IndexOf(forwardSource);
-                    // Only the first occurrence of the character is cut, together with everything
-                    // after it, so for "-ab" and switch a the token becomes "-". A token left
-                    // empty is removed entirely.
-                    string forwardValue = forwardSource.Remove(forwardSource.IndexOf(SwitchChar));
+                    // Only the first occurrence of the character is cut, so for "-ab" and switch a
+                    // the token becomes "-b". A token left empty is removed entirely.
+                    string forwardValue = forwardSource.Remove(forwardSource.IndexOf(SwitchChar), 1);
                     if (forwardValue.Length > 0)
                     {
                         currentCategory[forwardIndex] = forwardValue;
