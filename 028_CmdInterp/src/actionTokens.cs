@@ -100,9 +100,9 @@ namespace PRIRORA.CmdInterp
                 if (flags.Any(c => c == SwitchChar))
                 {
                     var index = switches.IndexOf(flags);
-                    // Remove with a single index drops everything from the letter to the end, so
-                    // "abc" with letter 'b' leaves "a".
-                    var remaining = flags.Remove(flags.IndexOf(SwitchChar));
+                    // Remove with a count of one drops only the letter, so
+                    // "abc" with letter 'b' leaves "ac".
+                    var remaining = flags.Remove(flags.IndexOf(SwitchChar), 1);
                     if (remaining.Length > 0)
                     {
                         // The entry is replaced in place because removing and re-adding it would
@@ -136,7 +136,7 @@ namespace PRIRORA.CmdInterp
     public class NodeProvider : ActionToken
     {
         public NodeProvider(char switchChar, string name, string format, params object[] args)
-            : base(switchChar, name, string.Format(format, args))
+            : base(switchChar, name, format, args)
         {
         }
 
