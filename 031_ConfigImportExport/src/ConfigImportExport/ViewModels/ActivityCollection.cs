@@ -88,7 +88,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             StringBuilder sb = new StringBuilder();
 
             foreach (ViewScope viewModel in ColumnSelections)
-                sb.AppendFormat("[column {0} is {1}]s", viewModel.Index, viewModel.IsSelected);
+                sb.AppendFormat("[column {0} is {1}]", viewModel.Index, viewModel.IsSelected);
 
             return sb.ToString();
         }
