@@ -65,7 +65,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Once a leg fails, the short-circuit skips trimming for later legs, but their
                     // names are still collected.
                     allMatched = allMatched && TrimSuffixFromEnd(ref name, SuffixList[i]);
-                    name = name.Trim();
+                    name = (name ?? string.Empty).Trim();
                     baseNames.Add(name);
                 }
 
