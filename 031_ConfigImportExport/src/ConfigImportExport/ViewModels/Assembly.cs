@@ -54,7 +54,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // short-circuits and later legs are not trimmed, but the result is null
                     // anyway.
                     allMatched = allMatched && TrimSuffixFromEnd(ref name, SuffixList[i]);
-                    name = name.Trim();
+                    name = name?.Trim();
                     names.Add(name);
                 }
                 // Every base name is compared with the last leg's name. For example, "Pump_A" and
