@@ -62,6 +62,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                 lock (_lockObject)
                 {
                     ClearQuery();
+                    _doneEvent.Reset();
 
                     if ((pathDataList != null) && (pathDataList.Count > 0))
                     {
