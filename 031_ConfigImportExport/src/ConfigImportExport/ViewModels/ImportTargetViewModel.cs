@@ -66,6 +66,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             RegularityToImport = AssignerRegularity.PerConsole;
 
             _configurator.AddDspUsageChangedEventHandler(RegularityToImport, OnDspUsageChanged);
+            OnDspUsageChanged(this, EventArgs.Empty);
 
             CreateCommands();
         }
