@@ -106,7 +106,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Every name is still trimmed and collected after a failed match, so the
                     // base-name check below sees all legs.
                     allSuffixMatched = allSuffixMatched && ShowTreeNode(ref channelName, this.SuffixList[index]);
-                    channelName = channelName.Trim();
+                    channelName = channelName?.Trim();
                     names.Add(channelName);
                 }
 
