@@ -79,7 +79,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
 
                     // Trim the suffix from the end of the name to create the hop name
                     ok = ok && TrimSuffixFromEnd(ref hopName, SuffixList[i]);
-                    hopName = hopName.Trim();
+                    hopName = hopName?.Trim();
 
                     hopNames.Add(hopName);
                 }
