@@ -17,6 +17,10 @@ namespace ConfigImportExport.ViewModels
     {
         // Used to make the UI thread wait until a result has been obtained
         private readonly AutoResetEvent _resultReceived = new AutoResetEvent(false);
+        // Guards _awaitingResult and the results list between the caller and BuildResults
+        private readonly object _resultLock = new object();
+        // True only while BuildAndRunQuery is waiting for the result of its own query
+        private bool _awaitingResult;
         /// <summary>
         /// Upper bound on how long BuildAndRunQuery blocks the calling thread waiting for
         /// BuildResults; after this the call reports failure.
@@ -61,7 +65,12 @@ namespace ConfigImportExport.ViewModels
             {
                 // Cleared before Run so results from an earlier query are never counted;
                 // BuildResults logs an error and adds nothing if this list is not empty.
-                QueryResults = new List<RoutingQueryResult>();
+                lock (_resultLock)
+                {
+                    QueryResults = new List<RoutingQueryResult>();
+                    _resultReceived.Reset();
+                    _awaitingResult = true;
+                }
 
                 // Running an empty query breaks things, so don't allow it
                 if (pathLegAddressedSubjects != null && pathLegAddressedSubjects.Count == 0)
@@ -100,6 +109,10 @@ namespace ConfigImportExport.ViewModels
             {
                 // The session is stopped on every path, including timeout and exceptions, so each
                 // call starts and ends its own session.
+                lock (_resultLock)
+                {
+                    _awaitingResult = false;
+                }
                 AccessService(proxy => proxy.StopSession());
             }
             return resultValid && resultCountCorrect;
@@ -112,36 +125,46 @@ namespace ConfigImportExport.ViewModels
         /// <param name="subjectAndQueryResults">query results used to build the result</param>
         protected override void BuildResults(SubjectCollection subjects, SubjectAndQueryResults[] subjectAndQueryResults)
         {
-            // A non-empty list means a result arrived that BuildAndRunQuery did not clear, so it
-            // is not appended to the current results.
-            if (QueryResults.Any())
+            lock (_resultLock)
             {
-                Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: QueryResults was not cleared.");
-            }
-            else if (subjectAndQueryResults != null)
-            {
-                foreach (var subjectAndQueryResult in subjectAndQueryResults)
+                // A result that arrives when no query is waiting belongs to an earlier query.
+                if (!_awaitingResult)
                 {
-                    // Subjects that are not AddressedSubject are skipped, which makes the result
-                    // count fall short and BuildAndRunQuery return false.
-                    if (!(subjectAndQueryResult.Subject is AddressedSubject))
-                    {
-                        Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: Subject must be castable to AddressedSubject");
-                        continue;
-                    }
-
-                    // Only the first result per subject is kept; a subject with no results adds a
-                    // null entry and still counts toward the expected total.
-                    QueryResults.Add(subjectAndQueryResult.QueryResults.FirstOrDefault());
+                    Trace.TraceEvent(TraceEventType.Warning, 0, "BuildResults: ignored a result that arrived after its query ended.");
+                    return;
                 }
+
+                // A non-empty list means a result arrived that BuildAndRunQuery did not clear, so it
+                // is not appended to the current results.
+                if (QueryResults.Any())
+                {
+                    Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: QueryResults was not cleared.");
+                }
+                else if (subjectAndQueryResults != null)
+                {
+                    foreach (var subjectAndQueryResult in subjectAndQueryResults)
+                    {
+                        // Subjects that are not AddressedSubject are skipped, which makes the result
+                        // count fall short and BuildAndRunQuery return false.
+                        if (!(subjectAndQueryResult.Subject is AddressedSubject))
+                        {
+                            Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: Subject must be castable to AddressedSubject");
+                            continue;
+                        }
+
+                        // Only the first result per subject is kept; a subject with no results adds a
+                        // null entry and still counts toward the expected total.
+                        QueryResults.Add(subjectAndQueryResult.QueryResults.FirstOrDefault());
+                    }
+                }
+                else
+                {
+                    Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: subjectAndQueryResults was null");
+                }
+                // Set on every branch below the waiting check, including errors, so the waiting
+                // caller is released at once and does not sit out the full timeout.
+                _resultReceived.Set();
             }
-            else
-            {
-                Trace.TraceEvent(TraceEventType.Error, 0, "BuildResults: subjectAndQueryResults was null");
-            }
-            // Set on every branch, including errors, so the waiting caller is released at once and
-            // does not sit out the full timeout.
-            _resultReceived.Set();
         }
 
         protected override void OnConnectedToService()
