@@ -37,8 +37,8 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             DisplayFileName = metadata.DisplayName;
             Init(numRows, numColumns);
             // This runs after Init, so a data-invalid message replaces whatever Init set,
-            // including Init's own error text on failure.
-            UserInfoStr = metadata.DataValid ? "" : ErrStr;
+            // and Init's own error text on failure is kept.
+            UserInfoStr = metadata.DataValid && UserInfoStr != ErrStr ? "" : ErrStr;
         }
 
         #region Public Properties
@@ -252,10 +252,10 @@ namespace PRIRORA.ConfigImportExport.ViewModels
         {
             var toggledColumn = param as ViewScope;
             m_headerColumns.BuildDirectoryAndTestStream(toggledColumn);
-            // Validity is recomputed before trimming, and the trim can deselect rows afterward
-            // without recomputing it.
-            UpdateValidForImport();
+            // Validity is recomputed after trimming, so rows the trim deselects are taken into
+            // account.
             TrimSelectedRows();
+            UpdateValidForImport();
         }
 
         private void ToggleRow(object param)
