@@ -104,7 +104,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             var sb = new StringBuilder();
             foreach (var c in ColumnSelections)
             {
-                sb.AppendFormat("[column {0} is {1}]s", c.Index, c.IsSelected);
+                sb.AppendFormat("[column {0} is {1}]", c.Index, c.IsSelected);
             }
             return sb.ToString();
         }
