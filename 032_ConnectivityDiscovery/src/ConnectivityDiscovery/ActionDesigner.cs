@@ -171,15 +171,18 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
 
             //Release slots whose IP address is no longer connected
-            foreach (var slot in GetAssignedIpAddresses())
+            lock (stateLock)
             {
-                // This loop runs outside stateLock, and urlList is enumerated once for each
-                // assigned address.
-                if (!urlList.Any(info => String.Equals(info.IpAddress, slot)))
+                foreach (var slot in GetAssignedIpAddresses())
                 {
-                    //Slot not currently in use
-                    traceSource.TraceEvent(TraceEventType.Information, 0, "UpdateClientSlotData: Removing dead client IP address {0}", slot);
-                    TryDeassignIpAddress(slot);
+                    // This loop runs under stateLock, and urlList is enumerated once for each
+                    // assigned address.
+                    if (!urlList.Any(info => String.Equals(info.IpAddress, slot)))
+                    {
+                        //Slot not currently in use
+                        traceSource.TraceEvent(TraceEventType.Information, 0, "UpdateClientSlotData: Removing dead client IP address {0}", slot);
+                        TryDeassignIpAddress(slot);
+                    }
                 }
             }
         }
