@@ -37,6 +37,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // Initial mode comes from the physical model: a remote card starts in Remote, anything
             // else in Daw. Display handlers are subscribed by now, so this is published.
             InsertSymbol = (physicalModel == PhysicalModel.RemoteCard) ? ConnectivityMode.Remote : ConnectivityMode.Daw;
+            UpdateModeLeds();
         }
 
         private static readonly SeverityTraceSource SeveritySource =
@@ -168,15 +169,15 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     _remoteFunction.SetInputValidity(InputValidity.ValidActiveHigh, true);
             }
 
-            // The status message appears only on the transition to connected; any other event,
-            // including a repeat connect, clears the active flag.
+            // The status message appears only on the transition to connected; a disconnect
+            // clears the active flag.
             if (!CheckMenuItem && connected)
             {
                 CheckMenuItem = true;
                 StatusBar.ToolboxScopeServerLayout.QuoteReference(
                     new StatusMsgEventArgs("Connected to server OK.", 15)); // Give 15 seconds
             }
-            else
+            else if (!connected)
                 CheckMenuItem = false;
         }
         
