@@ -385,7 +385,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     StubEventArgs.QuoteStub.CheckForm(server);
 
                     // request new level 3 connection
-                    assignerClient.ConnectToServer(null, server.Password ?? "", false);
+                    assignerClient.ConnectToServer(server.Address, server.Password ?? "", false);
 
                 }
                 else if (server.ServerCommand == ServerConnectionCommand.Connect) {
