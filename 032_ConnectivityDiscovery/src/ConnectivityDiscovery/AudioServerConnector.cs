@@ -54,12 +54,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private void ConnectByIndex(DriveInfo command)
         {
             int value;
-            // The parse result is not checked, so a missing or invalid index leaves value at 0 and
-            // selects the first endpoint.
-            command.GetIntParameter("index", out value);
+            // A missing or invalid index yields null and is reported as a bad index.
+            bool parsed = command.GetIntParameter("index", out value);
             // Discovery runs again here, so the list may differ from the one last displayed; an
             // out-of-range or negative index yields null.
-            Uri uri = this.DiscoverUris().ElementAtOrDefault(value);
+            Uri uri = parsed ? this.DiscoverUris().ElementAtOrDefault(value) : null;
             if (uri != null)
             {
                 // Found a endpoint
