@@ -28,6 +28,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private readonly object _lockThis = new object();
 
+        private readonly object _fpStatusTaskLock = new object();
+
+        private Task _fpStatusTask = Task.Factory.StartNew(() => { });
+
         private readonly ConnectionContext _network = new ConnectionContext();
 
         private bool _connecteFrontPanel;
@@ -101,9 +105,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             var client = eventArgs.Connection as ClientConnectionData;
             SeveritySource.TraceEvent(TraceEventType.Information, 0, "OnAssignerServiceConnectionChanged with {0}", client);
-            // Handled on a worker task so the assigner event thread is not blocked; the lock in
-            // UpdateLocalFpStatus orders overlapping updates.
-            Task.Factory.StartNew(() => UpdateLocalFpStatus(client));
+            // Handled on a worker task so the assigner event thread is not blocked; each update is
+            // chained after the previous one so updates run in arrival order.
+            lock (_fpStatusTaskLock)
+            {
+                _fpStatusTask = _fpStatusTask.ContinueWith(t => UpdateLocalFpStatus(client));
+            }
         }
 
         private void OnServerNameChanged(string i)
@@ -175,6 +182,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             var switchValueEventArgs = eventArgs as SwitchValueEventArgs;
 
             if (switchValueEventArgs != null && switchValueEventArgs.SwitchValue == SwitchEventType.Press)
+            lock (_lockThis)
             {
                 // A press toggles the allowed flag; the next front panel connect or disconnect
                 // overwrites it again.
