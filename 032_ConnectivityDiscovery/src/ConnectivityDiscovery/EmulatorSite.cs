@@ -24,7 +24,18 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             lock (this.DeployMenuItem)
               {
                 // A fresh list per search keeps endpoints from separate searches apart.
-                this.discoveryClient.FindAsync(criteria, new List<EndpointDiscoveryMetadata>());
+                try
+                  {
+                    this.discoveryClient.FindAsync(criteria, new List<EndpointDiscoveryMetadata>());
+                  }
+                catch
+                  {
+                    lock (this)
+                      {
+                        this.idInstance = false;
+                      }
+                    throw;
+                  }
               }
           }
 
