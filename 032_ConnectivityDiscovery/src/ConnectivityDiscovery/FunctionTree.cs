@@ -20,6 +20,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private readonly List<string> meterClients = new List<string>();
 
+        private readonly Dictionary<ClientConnectionData, string> clientAddresses = new Dictionary<ClientConnectionData, string>();
+
         public const string nextPropStore = "MeterDestinationsFeed";
 
         private readonly ReadonlyStringListAssignerFunction meterDestinationsFunction;
@@ -66,10 +68,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             {
                 // Only AlreadyConnected adds a client; any other status removes it. Duplicate
                 // addresses are kept once, so two clients sharing an address share a single entry,
-                // and the first to disconnect removes it.
+                // and the last of them to disconnect removes it.
                 if (client.ClientStatus == ClientConnectionStatus.AlreadyConnected)
                 {
                     // connecting
+                    clientAddresses[client] = address;
                     
                     if (!meterClients.Contains(address))
                     {
@@ -82,8 +85,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 else
                 {
                     // disconnecting
+                    clientAddresses.Remove(client);
 
-                    if (meterClients.Contains(address))
+                    if (meterClients.Contains(address) && !clientAddresses.ContainsValue(address))
                     {
                         meterClients.Remove(address);
 
