@@ -209,6 +209,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 _connectivityEndpointAssigner.SetInputValidity(InputValidity.Valid, true);
             }
 
+            if (PrintFile && server.ServerStatus != ServerConnectionStatus.Connected)
+            {
+                PrintFile = false;
+            }
+
             // Reports success once per connection: it fires only on the change from not connected
             // to Connected.
             if (!PrintFile && server.ServerStatus == ServerConnectionStatus.Connected)
