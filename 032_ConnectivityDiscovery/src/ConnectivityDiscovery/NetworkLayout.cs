@@ -479,11 +479,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 if (current != null)
                 {
-                    // Any difference in user name or software version marks the connection
-                    // changed; when that happens the model is copied along with the other two
-                    // fields.
+                    // Any difference in user name, model or software version marks the connection
+                    // changed; when that happens all three fields are copied.
                     if (current.EndpointUserName != fileHelper.UserName      ||
-                            current.EndpointUserName != fileHelper.UserName  ||
+                            !Equals(current.ServerModel, fileHelper.ServerModel)  ||
                             current.ControlSoftwareVersion != fileHelper.SoftwareVersion)
                     {
                         current.EndpointUserName = fileHelper.UserName;
