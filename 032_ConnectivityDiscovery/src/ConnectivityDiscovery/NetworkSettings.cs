@@ -82,7 +82,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                   {
                      objdns["SubnetMask"] = new string[] { SubnetMask };
                      objdns["IPAddress"] = new string[] { ipAddress };
-                     objMO.InvokeMethod("EnableStatic", objdns, null);
+                     using (ManagementBaseObject result = objMO.InvokeMethod("EnableStatic", objdns, null))
+                     {
+                        uint code = Convert.ToUInt32(result["ReturnValue"]);
+                        if (code != 0)
+                           trace.TraceEvent(TraceEventType.Error, 0, "Setting IP addr {0} failed with result code {1}.", ipAddress, code);
+                     }
                   }
                }
             }
