@@ -457,7 +457,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // Only a Switch event toggles the discovery flag. Other switch events are ignored.
             if (activeFont is SwitchValueEventArgs && (activeFont as SwitchValueEventArgs).SwitchValue == SwitchEventType.Switch)
             {
-                Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate = !Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate;
+                if (Assigner.TheAssigner.DiscoveryService != null)
+                    Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate = !Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate;
                 DetachAssistant();
             }
         }
@@ -465,7 +466,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private void DetachAssistant()
         {
             ((AssignerFunction)activeNames).SetInputValidity(CleanDockingPane == FileCollection.activeFont ? InputValidity.Valid : InputValidity.Invalid);
-            activeNames.SendToDisplays(new LedValueEventArgs(Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate ? LedStatus.Green : LedStatus.Off, LedColourType.Green, LedColourType.Green));
+            activeNames.SendToDisplays(new LedValueEventArgs(Assigner.TheAssigner.DiscoveryService != null && Assigner.TheAssigner.DiscoveryService.BatchBuildTemplate ? LedStatus.Green : LedStatus.Off, LedColourType.Green, LedColourType.Green));
         }
 
         #endregion
@@ -706,6 +707,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         private readonly object pathHandle = new object();
 
+        private readonly object modeHandle = new object();
+
         private ServerNameService idInstance;
 
         // ReSharper restore MemberCanBePrivate.Global
@@ -720,7 +723,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// </summary>
             public void ReduceSelection()
             {
-                activeFont.ExitBuilder(queryID);
+                lock (activeFont.modeHandle)
+                {
+                    activeFont.ExitBuilder(queryID);
+                }
             }
         }
 
