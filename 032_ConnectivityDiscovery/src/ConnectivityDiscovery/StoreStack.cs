@@ -586,7 +586,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             if (e is SwitchValueEventArgs && (e as SwitchValueEventArgs).SwitchValue == SwitchEventType.Pressed)
             {
-                Assigner.TheAssigner.DiscoveryService.OrderDisk = !Assigner.TheAssigner.DiscoveryService.OrderDisk;
+                if (Assigner.TheAssigner.DiscoveryService != null)
+                    Assigner.TheAssigner.DiscoveryService.OrderDisk = !Assigner.TheAssigner.DiscoveryService.OrderDisk;
                 EnableOutline();
             }
         }
@@ -597,7 +598,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private void EnableOutline()
         {
             _memoryFunction.SetInputValidity(ViewIcon == OptionsService.sessionPosition ? InputValidity.Disabled : InputValidity.Ok);
-            _memoryFunction.SendToDisplays(new LedValueEventArgs(Assigner.TheAssigner.DiscoveryService.OrderDisk ? LedStatus.Off : LedStatus.On));
+            if (Assigner.TheAssigner.DiscoveryService != null)
+                _memoryFunction.SendToDisplays(new LedValueEventArgs(Assigner.TheAssigner.DiscoveryService.OrderDisk ? LedStatus.Off : LedStatus.On));
         }
 
         /// <summary>
