@@ -246,7 +246,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 if (connectionData != null)
                 {
                     if ((connectionData.EndpointUserName != details.UserName) ||
-                        (connectionData.EndpointUserName != details.UserName) ||
+                        (connectionData.ServerModel != details.ServerModel) ||
                         (connectionData.ControlSoftwareVersion != details.SoftwareVersion))
                     {
                         connectionData.EndpointUserName = details.UserName;
@@ -488,9 +488,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                                    })
                                    select data).ToList();
 // This takes care of previous connections and newly discovered servers
-                        added = actual.SkipWhile(delegate(EndpointDiscoveryMetadata item)
+                        added = actual.Where(delegate(EndpointDiscoveryMetadata item)
                         {
-                            return (current.Exists(delegate(ServerConnectionData data)
+                            return !(current.Exists(delegate(ServerConnectionData data)
                             {
                                 return (data.Address == item.Address.ToString());
                             }));
