@@ -163,9 +163,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             if (commandData != null)
             {
                 // _connections is null until the first discovery update, so a command arriving
-                // before then throws here. If no known server has the address, server is null:
+                // before then finds no server here. If no known server has the address, server is null:
                 // Remote then only logs an error, and Clear skips the discovery removal.
-                ServerConnectionData server = _connections.FirstOrDefault(
+                ServerConnectionData server = _connections?.FirstOrDefault(
                     m => m.EndPointIpAddress == args.CommandData.MachineIpAddr);
 
                 NavigateSolution(commandData.ConnectionCommand, server);
