@@ -561,11 +561,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     // the match is an exact, case-sensitive string comparison, so Address must
                     // keep the form CreateConnection gives it.
                     timedOut = potentiallyKeptConnections.Where(conn => !endpoints.Exists(endpoint => endpoint.AbsoluteUri == conn.Address)).ToList();
-                    // SkipWhile stops at the first endpoint with no matching connection and keeps
-                    // every endpoint after it, known or not, so this can hold addresses that
-                    // already have a connection; the Any check in the add loop below stops those
-                    // from being added twice.
-                    timedIn = endpoints.SkipWhile(endpoint => potentiallyKeptConnections.Exists(conn => conn.Address == endpoint.AbsoluteUri)).ToList();
+                    // Only endpoints with no matching connection are kept; the Any check in the
+                    // add loop below also stops an address from being added twice.
+                    timedIn = endpoints.Where(endpoint => !potentiallyKeptConnections.Exists(conn => conn.Address == endpoint.AbsoluteUri)).ToList();
                     // Only connections still listed as endpoints and marked Failed are picked; a
                     // connection that has timed out is never in this list, since its address
                     // matches no endpoint.
@@ -589,8 +587,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 }
 
                 // An endpoint reaches this list only when no kept connection has its address,
-                // which keeps one connection per address even though timedIn can hold known
-                // endpoints.
+                // which keeps one connection per address.
                 foreach (Uri endPoint in timedIn)
                 {
                     if (!potentiallyKeptConnections.Any(conn => conn.Address.Equals(endPoint.AbsoluteUri)))
