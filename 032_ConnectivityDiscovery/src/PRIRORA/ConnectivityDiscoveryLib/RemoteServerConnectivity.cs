@@ -130,15 +130,20 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                     if (taken)
                     {
-                        // discoveredConnections is only set by OnDiscoveryConnectionChanged; a
-                        // command that arrives before the first discovery update finds it null
-                        // here.
-                        ServerConnectionData actionable = args.thiz.discoveredConnections.FirstOrDefault(x => (x.EndPointIpAddress == args.message.CommandData.MachineIpAddr));
-                        args.thiz.DoServerConnectionCommand(args.serverCommandData.ConnectionCommand, actionable);
-
-                        // Exit is not in a finally block, so an exception from the command leaves
-                        // the lock held and every later command is then skipped by TryEnter.
-                        System.Threading.Monitor.Exit(args.thiz.parse);
+                        try
+                        {
+                            // discoveredConnections is only set by OnDiscoveryConnectionChanged; a
+                            // command that arrives before the first discovery update finds it null
+                            // here.
+                            ServerConnectionData actionable = args.thiz.discoveredConnections.FirstOrDefault(x => (x.EndPointIpAddress == args.message.CommandData.MachineIpAddr));
+                            args.thiz.DoServerConnectionCommand(args.serverCommandData.ConnectionCommand, actionable);
+                        }
+                        finally
+                        {
+                            // Exit is in a finally block, so an exception from the command still
+                            // releases the lock for later commands.
+                            System.Threading.Monitor.Exit(args.thiz.parse);
+                        }
                     }
                 });
             }
@@ -263,9 +268,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             Console.WriteLine("All available connections:");
             Console.WriteLine();
-            // Throws if run before any discovery update, since discoveredConnections is still
-            // null.
-            foreach (ServerConnectionData aServer in discoveredConnections)
+            // Before any discovery update discoveredConnections is still null, so nothing is
+            // listed.
+            foreach (ServerConnectionData aServer in discoveredConnections ?? new List<ServerConnectionData>())
             {
                 aServer.Show("    ");
                 Console.WriteLine();
@@ -276,8 +281,8 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             Console.WriteLine("Displayable connections:");
             Console.WriteLine();
-            // Same precondition as above: currentEntity is null until the first discovery update.
-            foreach (RemoteMachineData aDisplay in currentEntity)
+            // Same as above: currentEntity is null until the first discovery update, so nothing is listed.
+            foreach (RemoteMachineData aDisplay in currentEntity ?? new List<RemoteMachineData>())
             {
                 Console.WriteLine(aDisplay);
             }
