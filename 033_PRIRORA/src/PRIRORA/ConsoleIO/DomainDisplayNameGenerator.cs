@@ -108,7 +108,7 @@ namespace PRIRORA.ConsoleIO
                 return null;
 
             // Host type is shown only for hosts whose classification differs from the local one.
-            if (!LocalClassification.Equals(host.Classification))
+            if (LocalClassification.Equals(host.Classification))
                 hiddenFields.Add(DomainField.HostType);
 
             // The local host name is hidden, because local endpoints need no host prefix.
