@@ -237,13 +237,13 @@ namespace PRIRORA.ConsoleIO
 		public Domain Lookup(ITriggerSelriFen source)
 		{
 			// Returns null for types that are neither MIDI nor GPI instead of throwing.
-			if (source is IMidiSource)
-			{
-    			return MidiIoRegistry.Sources.GetDomain(source as IMidiSource);
-			}
-			else if (source is IGpiSource)
+			if (source is IGpiSource)
 			{
     			return GpiIoRegistry.Sources.GetDomain(source as IGpiSource);
+			}
+			else if (source is IMidiSource)
+			{
+    			return MidiIoRegistry.Sources.GetDomain(source as IMidiSource);
 			}
 
 			return null;
@@ -253,13 +253,13 @@ namespace PRIRORA.ConsoleIO
 		/// </summary>
 		public Domain Lookup(ITriggerSignalDest dest)
 		{
-			if (dest is IMidiDest)
-			{
-    			return MidiIoRegistry.Dests.GetDomain(dest as IMidiDest);
-			}
-			else if (dest is IGpiDest)
+			if (dest is IGpiDest)
 			{
     			return GpiIoRegistry.Dests.GetDomain(dest as IGpiDest);
+			}
+			else if (dest is IMidiDest)
+			{
+    			return MidiIoRegistry.Dests.GetDomain(dest as IMidiDest);
 			}
 
 			return null;
