@@ -86,7 +86,7 @@ namespace ConsoleRouting
 		private void OnDomainParametersChanged(object sender, ParametersEventArgs<Address> e)
 		{
 			Address address = e.Id;
-			foreach (Route route in ((Routes)this.routeDatabase.GetRoutesOfClient(this.ClientId)).WithinDomain(address, RoutingAssignerArgs.IoStyle.DestinationRouteToSources))
+			foreach (Route route in ((Routes)this.routeDatabase.GetRoutesOfClient(this.ClientId)).WithinDomain(address, RoutingAssignerArgs.IoStyle.Any))
 			{
 				this.linker.Reattach(route);
 			}
