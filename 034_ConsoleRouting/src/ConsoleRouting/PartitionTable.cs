@@ -39,7 +39,7 @@ namespace ConsoleRouting
             var autoRoutingContext = new QueueSettings(FunctionName + ".AutoRoutingContext");
             // Changing the auto-routing context restarts the auto-route query for the new
             // subjects.
-            autoRoutingContext.handlerInitialized += OnAutoRoutingContext;
+            autoRoutingContext.InputReceived += OnAutoRoutingContext;
         }
 
         public string Context
