@@ -36,11 +36,20 @@ namespace PRIRORA.ConsoleRouting.Lockdown
         }
 
         /// <summary>
-        /// Returns a shallow copy taken without the lock. The HashSet values are shared with the
-        /// registry and can change under the caller.
+        /// Returns a copy taken under the lock. The HashSet values are copies too and do not
+        /// change with the registry.
         /// </summary>
         public Dictionary<Address, HashSet<RoutingLockdownToken>> AllTokensByAddress
-            => new Dictionary<Address, HashSet<RoutingLockdownToken>>(m_tokensByAddress);
+        {
+            get
+            {
+                using (m_lock.Read())
+                {
+                    return m_tokensByAddress.ToDictionary(pair => pair.Key,
+                                                          pair => new HashSet<RoutingLockdownToken>(pair.Value));
+                }
+            }
+        }
 
         public bool AddressIsUnderLockdown
             (Address address)
@@ -172,8 +181,7 @@ namespace PRIRORA.ConsoleRouting.Lockdown
                     return;
                 }
 
-                // Each set is cleared as well as the map, so any copy from AllTokensByAddress,
-                // which shares these sets, also empties.
+                // Each set is cleared as well as the map.
                 foreach (var pair in m_tokensByAddress)
                 {
                     Log.TraceEvent(TraceEventType.Information, 0, 
