@@ -46,6 +46,10 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
 
     readonly FileHelperServerLayout m_DataCache;
 
+    // Requests waiting to run, in arrival order; guarded by locking the queue itself.
+    readonly Queue<RoutingValueEventArgs> m_PendingInputs = new Queue<RoutingValueEventArgs>();
+    bool m_Draining;
+
     AssignerRegularity[] f_SupportedRegularities;
     /// <summary>
     /// Shared by all instances and filled on first use; two threads may both assign it, which only
@@ -82,9 +86,34 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
       if (routingValueEventArgs == null)
         throw new ArgumentException(string.Format("Unsupported event args {0}", valueEventArgs.GetType()), "valueEventArgs");
       
-      // Work is queued rather than done inline, so requests can run at the same time and in no set
+      // Work is queued rather than done inline; requests run one at a time in arrival
       // order.
-      ThreadPool.QueueUserWorkItem(DoInput, routingValueEventArgs);
+      lock (m_PendingInputs)
+      {
+        m_PendingInputs.Enqueue(routingValueEventArgs);
+        if (m_Draining)
+          return;
+        m_Draining = true;
+      }
+      ThreadPool.QueueUserWorkItem(DrainInputs);
+    }
+
+    void DrainInputs(object state)
+    {
+      while (true)
+      {
+        RoutingValueEventArgs next;
+        lock (m_PendingInputs)
+        {
+          if (m_PendingInputs.Count == 0)
+          {
+            m_Draining = false;
+            return;
+          }
+          next = m_PendingInputs.Dequeue();
+        }
+        DoInput(next);
+      }
     }
 
     void ProcessInput(RoutingValueEventArgs input)
