@@ -350,7 +350,7 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
                     int index = (int) destinationFormat - 1;
                     // Each route overwrites its slave with a single name, so when several routes
                     // share a component the last one in order is what that slave shows.
-                    if (slaves.Length > index)
+                    if (index >= 0 && slaves.Length > index)
                     {
                         DomainNamesAssignerFunction function
                             = slaves[index].GetFunction(routePoint);
