@@ -67,6 +67,10 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
       base.CollatePrepareData();
     }
 
+    readonly object m_InputLock = new object();
+    readonly Queue<RoutingValueEventArgs> m_PendingInputs = new Queue<RoutingValueEventArgs>();
+    bool m_InputRunning;
+
     protected override void Input(ValueEventArgs valueEventArgs)
     {
       var routingValueEventArgs = valueEventArgs as RoutingValueEventArgs;
@@ -74,7 +78,34 @@ namespace PRIRORA.ConsoleRouting.RemoteClientSupport
       if (routingValueEventArgs == null)
         throw new ArgumentException(string.Format("Unsupported event args {0}", valueEventArgs.GetType()), "valueEventArgs");
 
-      ThreadPool.QueueUserWorkItem(DoInput, routingValueEventArgs);
+      lock (m_InputLock)
+      {
+        m_PendingInputs.Enqueue(routingValueEventArgs);
+        if (m_InputRunning)
+          return;
+        m_InputRunning = true;
+      }
+
+      ThreadPool.QueueUserWorkItem(DrainInputs);
+    }
+
+    // Processes queued requests one at a time, in the order they arrived.
+    void DrainInputs(object unused)
+    {
+      while (true)
+      {
+        RoutingValueEventArgs next;
+        lock (m_InputLock)
+        {
+          if (m_PendingInputs.Count == 0)
+          {
+            m_InputRunning = false;
+            return;
+          }
+          next = m_PendingInputs.Dequeue();
+        }
+        DoInput(next);
+      }
     }
 
     void ProcessInput(RoutingValueEventArgs input)
