@@ -169,19 +169,22 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 }
             }
 
-            // Called outside the lock, so the slots can change while the list is built. Any
-            // address that appears in none of validConnections is released afterwards.
-            var assignedAddresses = this.GetAssignedAddresses();
-
-            // For each assigned slot check to see if still valid, if not then remove
-            foreach (var ipAddress in assignedAddresses)
+            lock (this.syncObject)
             {
-                // With validConnections empty, every assigned slot is released and one vacated
-                // event is raised for each.
-                if (!validConnections.Any(s => ipAddress.Equals(s.IpAddress)))
+                // Called under the lock, so the slots cannot change while the list is built. Any
+                // address that appears in none of validConnections is released afterwards.
+                var assignedAddresses = this.GetAssignedAddresses();
+
+                // For each assigned slot check to see if still valid, if not then remove
+                foreach (var ipAddress in assignedAddresses)
                 {
-                    trace.TraceEvent(TraceEventType.Information, 0, "UpdateClientSlotData: Removing dead client IP address {0}", ipAddress);
-                    this.TryDeassignIpAddress(ipAddress);
+                    // With validConnections empty, every assigned slot is released and one vacated
+                    // event is raised for each.
+                    if (!validConnections.Any(s => ipAddress.Equals(s.IpAddress)))
+                    {
+                        trace.TraceEvent(TraceEventType.Information, 0, "UpdateClientSlotData: Removing dead client IP address {0}", ipAddress);
+                        this.TryDeassignIpAddress(ipAddress);
+                    }
                 }
             }
         }
