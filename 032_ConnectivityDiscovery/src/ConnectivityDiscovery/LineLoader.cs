@@ -36,7 +36,18 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             lock (PrintWindow)
             {
                 // A fresh list per call keeps each pass's endpoints separate.
-                discoveryClient.FindAsync(criteria, new List<EndpointDiscoveryMetadata>());
+                try
+                {
+                    discoveryClient.FindAsync(criteria, new List<EndpointDiscoveryMetadata>());
+                }
+                catch
+                {
+                    lock (this)
+                    {
+                        sessionCache = false;
+                    }
+                    throw;
+                }
             }
         }
     }
