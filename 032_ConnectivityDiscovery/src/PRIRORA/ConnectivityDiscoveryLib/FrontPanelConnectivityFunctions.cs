@@ -30,14 +30,17 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             serverConnectivity = new ClientToServerConnectivity();
 
             ActiveConnection = false;
-            // CreateSwitches runs while Mode still holds the base value Connected, so the initial
-            // LEDs and validity reflect Connected.
+            // CreateSwitches runs while Mode still holds the base value Connected; the LEDs and
+            // validity are set again once Mode is known.
             CreateSwitches();
             assignerClient.ConnectionChanged += OnAssignerClientConnectionChanged;
             // Mode is assigned directly, not through SetMode, so no connect or disconnect command
             // is sent here. A server-without-client model starts disconnected.
             Mode = PRIRORA.RalneRen.Platform.SettingsViewer.PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModelViewer.GetValue()
                  == PhysicalModel.TempestRack ? ConnectivityMode.RemoteSurface : ConnectivityMode.MainSurface;
+            UpdateSwitchLeds(Mode);
+            UpdateDisconnectedSwitchValidity(Mode);
+            UpdateConnectedSwitchValidity(Mode);
             Singleton<Connectivity>.Instance.NetworkMode.ModeChanged += OnNetworkModeChanged;
         }
 
