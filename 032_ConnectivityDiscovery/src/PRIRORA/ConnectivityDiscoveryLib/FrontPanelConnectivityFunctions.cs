@@ -153,7 +153,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 ActiveConnection = true;
                 StatusBar.SendMessage(new StatusMsgEventArgs("Connected to server OK.", NetworkTypes.MsgAssignerArgs.StatusMessageDuration.Long));
             }
-            else
+            else if (connected == false)
             {
                 ActiveConnection = false;
             }
