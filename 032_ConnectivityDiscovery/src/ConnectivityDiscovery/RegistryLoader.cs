@@ -236,14 +236,13 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private void UpdateActiveConnection(bool connected)
         {
             // A connected report is accepted only when no connection is marked active, so the OK
-            // message appears once per connection. A second connected report while active takes
-            // the else branch and clears the flag.
+            // message appears once per connection. A disconnect clears the flag.
             if (!ExtractBuilder && connected) // for when server restarts without a local restart first
             {
                 ExtractBuilder = true;
                 StatusBar.ServerDictionaryRegistryTree.DeployDeviceAndTestStream(new StatusMsgEventArgs("Connected to server OK.", 15));
             }
-            else
+            else if (!connected)
             {
                 ExtractBuilder = false;
             }
