@@ -39,8 +39,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             var displayMode = PhysicalModelSettingViewer.TheSettingsViewer.CurrentPhysicalModel.GetValue();
             // HiDef starts in Network mode; every other physical model starts in Local. The
-            // indicators are not refreshed here, only the mode status.
+            // indicators are refreshed for it too.
             HideMethod = (displayMode == PhysicalModel.HiDef) ? ConnectivityMode.Network : ConnectivityMode.Local;
+            SetIndicators(HideMethod);
 
             // A PrimaryFlex machine never subscribes to discovery, so networkAtLocal stays false
             // and the buttons stay limited by mode.
