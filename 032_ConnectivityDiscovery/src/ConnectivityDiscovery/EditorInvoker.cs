@@ -155,9 +155,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             if (commandData != null)
             {
                 // allConnections is null until the first discovery update, so a command received
-                // before then throws. If no address matches, connection stays null and the
+                // before then finds no connection. If no address matches, connection stays null and the
                 // ConnectToMachineIp branch logs an error.
-                ServerConnectionData connection = allConnections.FirstOrDefault(delegate (ServerConnectionData candidate)
+                ServerConnectionData connection = allConnections?.FirstOrDefault(delegate (ServerConnectionData candidate)
                 {
                     return candidate.EndPointIpAddress == args.CommandData.MachineIpAddr;
                 });
