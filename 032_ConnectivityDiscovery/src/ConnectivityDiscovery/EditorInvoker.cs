@@ -260,9 +260,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             Console.WriteLine();
 
-            // Throws if called before the first discovery update, while allConnections is still
-            // null.
-            foreach (ServerConnectionData connection in allConnections)
+            // Before the first discovery update allConnections is still null, so nothing is
+            // listed.
+            foreach (ServerConnectionData connection in allConnections ?? new List<ServerConnectionData>())
             {
                 connection.Show("    ");
 
@@ -276,7 +276,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             Console.WriteLine();
 
-            foreach (RemoteMachineData machine in displayedMachines)
+            foreach (RemoteMachineData machine in displayedMachines ?? new List<RemoteMachineData>())
             {
                 Console.WriteLine(machine);
             }
