@@ -516,7 +516,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                                                 .ToList();
 
                     // and then discard duplicated found endpoints that we already know
-                    var active = foundServers.SkipWhile(endpoint => _localServers.Exists(existing => existing.Address.ToString() == endpoint.Address.ToString()))
+                    var active = foundServers.Where(endpoint => !_localServers.Exists(existing => existing.Address.ToString() == endpoint.Address.ToString()))
                                              .Distinct()
                                              .ToList();
 
