@@ -403,7 +403,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     // is missing from the new result is removed.
                     List<EndpointDiscoveryMetadata> rem = services.Where(data => !source2.Exists(x => x.Address.ToString() == data.Address.ToString())).ToList();
 // add everything in new, that is not already in old
-                    List<EndpointDiscoveryMetadata> add = source2.SkipWhile(IsKnownService).Distinct().ToList();
+                    List<EndpointDiscoveryMetadata> add = source2.Where(metadata => !IsKnownService(metadata)).Distinct().ToList();
                     traceSource.TraceEvent(TraceEventType.Verbose, 0, "old={0} new={1} rem={2} add={3}",
                         services.Count,
                         source2.Count,
