@@ -262,7 +262,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             Console.WriteLine("All available connections:");
             Console.WriteLine();
-            foreach (ServerConnectionData connection in _connections)
+            foreach (ServerConnectionData connection in _connections ?? new List<ServerConnectionData>())
             {
                 connection.Show("    ");
                 Console.WriteLine();
@@ -273,7 +273,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             Console.WriteLine("Displayable connections:");
             Console.WriteLine();
-            foreach (RemoteMachineData machine in _displayedMachines)
+            foreach (RemoteMachineData machine in _displayedMachines ?? new List<RemoteMachineData>())
             {
                 Console.WriteLine(machine);
             }
