@@ -39,8 +39,8 @@ namespace PRIRORA.CmdInterp
                 {
                     if (displayThresholded)
                     {
-                        // Repeats the prompt until the reply is empty or "q". End of input also
-                        // counts as invalid, so the prompt repeats.
+                        // Repeats the prompt until the reply is empty or "q". End of input
+                        // aborts like "q".
                         while (true)
                         {
                             var first = count;
@@ -87,15 +87,16 @@ namespace PRIRORA.CmdInterp
         }
 
         /// <summary>
-        /// Returns true for an empty line, or for "q" with surrounding whitespace, which also sets
-        /// isEnded. Only lowercase q aborts.
+        /// Returns true for an empty line, or for "q" with surrounding whitespace or end of input,
+        /// which also set isEnded. Only lowercase q aborts.
         /// </summary>
         static bool TryReadLine(ref bool isEnded)
         {
             var input = Console.ReadLine();
             if (input == null)
             {
-                return false;
+                isEnded = true;
+                return true;
             }
 
             if (input.Length == 0)
