@@ -867,7 +867,7 @@ namespace PRIRORA.CmdInterp
                     // Only the first matching character is removed from the group. For example,
                     // removing "b" from "abc" leaves "ac". If the group becomes empty, it is
                     // removed from the list.
-                    string arg = x.Remove(x.IndexOf(SwitchChar));
+                    string arg = x.Remove(x.IndexOf(SwitchChar), 1);
                     if (arg.Length > 0)
                         param[index] = arg;
                     else
