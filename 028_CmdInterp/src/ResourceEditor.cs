@@ -494,7 +494,7 @@ namespace PRIRORA.CmdInterp {
                     int index = switches.IndexOf(theToken);
                     // Only the first occurrence of the switch character is removed from the group,
                     // for example "abc" becomes "ac" for 'b'. An emptied token is dropped.
-                    string remaining = theToken.Remove(theToken.IndexOf(SwitchChar));
+                    string remaining = theToken.Remove(theToken.IndexOf(SwitchChar), 1);
                     if (remaining.Length > 0) {
                         switches[index] = remaining;
                     } else {
