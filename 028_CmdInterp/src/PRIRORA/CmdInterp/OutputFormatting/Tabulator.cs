@@ -121,9 +121,11 @@ namespace PRIRORA.CmdInterp.OutputFormatting
         /// </summary>
         protected virtual void Dispose(bool disposing) {
             if(disposing) {
-                m_columnDefinitions.Clear();
-                if(m_verboseColumnDefinitions != null) {
-                    m_verboseColumnDefinitions.Clear();
+                lock(m_lock) {
+                    m_columnDefinitions.Clear();
+                    if(m_verboseColumnDefinitions != null) {
+                        m_verboseColumnDefinitions.Clear();
+                    }
                 }
             }
         }
