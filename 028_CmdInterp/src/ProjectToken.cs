@@ -156,11 +156,14 @@ namespace PRIRORA.CmdInterp
         {
             if (disposing)
             {
-                this.editors.Clear();
-
-                if (this.overrides != null)
+                lock (this.syncRoot)
                 {
-                    this.overrides.Clear();
+                    this.editors.Clear();
+
+                    if (this.overrides != null)
+                    {
+                        this.overrides.Clear();
+                    }
                 }
             }
         }
