@@ -106,11 +106,14 @@ namespace PRIRORA.CmdInterp
         {
             if (disposing)
             {
-                columns.Clear();
-
-                if (allColumns != null)
+                lock (syncRoot)
                 {
-                    allColumns.Clear();
+                    columns.Clear();
+
+                    if (allColumns != null)
+                    {
+                        allColumns.Clear();
+                    }
                 }
             }
         }
