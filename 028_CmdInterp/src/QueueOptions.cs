@@ -131,10 +131,13 @@ namespace PRIRORA.CmdInterp
 		{
 			if(dispose)
 			{
-				_dispInfoList.Clear();
+				lock(_lock)
+				{
+					_dispInfoList.Clear();
 
-				if(_dispInfoListCustom != null)
-					_dispInfoListCustom.Clear();
+					if(_dispInfoListCustom != null)
+						_dispInfoListCustom.Clear();
+				}
 			}
 		}
 	}
