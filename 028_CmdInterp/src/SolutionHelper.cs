@@ -59,8 +59,11 @@ namespace PRIRORA.CmdInterp
 		{
 			if (disposing)
 			{
-				loaders.Clear();
-				secondLoaders?.Clear();
+				lock (this.sync)
+				{
+					loaders.Clear();
+					secondLoaders?.Clear();
+				}
 			}
 		}
 
