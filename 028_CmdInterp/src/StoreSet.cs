@@ -129,9 +129,12 @@ namespace PRIRORA.CmdInterp
             if(nameInstance)
             {
                 // After disposal, tables have no columns, since both lists are emptied.
-                handlerHandle.Clear();
-                if(childOutput != null)
-                    childOutput.Clear();
+                lock(this.nameInstance)
+                {
+                    handlerHandle.Clear();
+                    if(childOutput != null)
+                        childOutput.Clear();
+                }
             }
         }
         #endregion
