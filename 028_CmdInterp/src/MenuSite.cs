@@ -67,9 +67,9 @@ namespace PRIRORA.CmdInterp {
     }
 
     private static bool BuildGroup(CmdBase currentCategory) {
-      string f = currentCategory.Name;
-      // This is an ordinal, case-sensitive check against the two built-in names.
-      if (f == optionsCache || f == fontEnabled) {
+      string f = currentCategory.Name.ToUpper();
+      // The check ignores case, as the command lookup does.
+      if (f == optionsCache.ToUpper() || f == fontEnabled.ToUpper()) {
         return true;
       }
       return false;
