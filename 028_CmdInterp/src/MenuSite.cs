@@ -152,8 +152,14 @@ namespace PRIRORA.CmdInterp {
           if (f == null) {
             Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", currentCategory);
             // When a plain command already holds the name, a new level is added under a timestamp
-            // name instead, and that level is what gets returned.
-            AddCmd(f = new CmdLevel(DateTime.Now.ToString(CultureInfo.InvariantCulture),
+            // name (with a number added when that name is taken) instead, and that level is what
+            // gets returned.
+            string stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+            string levelName = stamp;
+            for (int n = 2; categoryEnabled.ContainsKey(levelName); n++) {
+              levelName = stamp + " " + n;
+            }
+            AddCmd(f = new CmdLevel(levelName,
               generatorHeader ?? "Command with same name as level in FindOrAddLevel"));
           }
           if (generatorHeader != null) {
