@@ -58,14 +58,8 @@ namespace PRIRORA.CmdInterp
 
         private static bool IsDefaultCommand(SelectionConverter c)
         {
-            switch (c.Name)
-            {
-                case currentFilter:
-                case valuesHeader:
-                    return true;
-                default:
-                    return false;
-            }
+            var comparer = new IgnoreCaseComparer();
+            return comparer.Equals(c.Name, currentFilter) || comparer.Equals(c.Name, valuesHeader);
         }
 
         /// <summary>
