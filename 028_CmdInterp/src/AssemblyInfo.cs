@@ -138,7 +138,14 @@ namespace PRIRORA.CmdInterp
                     if (lvl == null)
                     {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", a_name);
-                        Edit(lvl = new AssemblyInfo(DateTime.Now.ToString(CultureInfo.InvariantCulture), a_help ?? "Command with same name as level in FindOrAddLevel"));
+                        var stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                        var levelName = stamp;
+                        for (int i = 2; commands.ContainsKey(levelName); i++)
+                        {
+                            levelName = stamp + " " + i;
+                        }
+
+                        Edit(lvl = new AssemblyInfo(levelName, a_help ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
                     if (a_help != null)
