@@ -67,10 +67,14 @@ namespace PRIRORA.CmdInterp {
         man = ResolveMethod (name);
         if (man != null) {
           // A plain command already owns the name, so a level is added under a timestamp name
-          // instead and returned.
+          // (with a number added when that name is taken) instead and returned.
           if ((result = man as DeploymentList) == null) {
             Console.WriteLine ("FindOrAddLevel: Command with same name as level {0}", name);
-            EditImage (result = new DeploymentList (System.DateTime.Now.ToString (CultureInfo.InvariantCulture),
+            String stamp = System.DateTime.Now.ToString (CultureInfo.InvariantCulture);
+            String levelName = stamp;
+            for (int i = 2; cmd_lvl.ContainsKey (levelName); i++)
+              levelName = stamp + " " + i;
+            EditImage (result = new DeploymentList (levelName,
                                                     help ?? "Command with same name as level in FindOrAddLevel"));
           }
           // Passing help updates the text of an existing level; null keeps it.
