@@ -65,9 +65,14 @@ namespace PRIRORA.CmdInterp {
 					level = existing as LineAttribute;
 					if (level == null) {
 						Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", name);
-						// On a name clash with a command, a new level named by the current time is
-						// added instead, so callers still get a level.
-						ConnectFunction(level = new LineAttribute(DateTime.Now.ToString(CultureInfo.InvariantCulture), help ?? "Command with same name as level in FindOrAddLevel"));
+						// On a name clash with a command, a new level named by the current time (with a
+						// number added when that name is taken) is added instead, so callers still get a level.
+						string stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+						string levelName = stamp;
+						for (int i = 2; commands.ContainsKey(levelName); i++) {
+							levelName = stamp + " " + i;
+						}
+						ConnectFunction(level = new LineAttribute(levelName, help ?? "Command with same name as level in FindOrAddLevel"));
 					}
 					if (help != null) {
 						level.Help = help;
