@@ -28,8 +28,7 @@ namespace PRIRORA.CmdInterp
 	public class DatabaseDictionary : TemplateQueue
 	{
 		/// <summary>
-		/// Reserved names added to every level. Lookups ignore case, but CopyStore compares these
-		/// names exactly.
+		/// Reserved names added to every level. Lookups and CopyStore ignore case.
 		/// </summary>
 		public const string colorToken = "Help";
 		public const string lastId = "Quit";
@@ -69,7 +68,8 @@ namespace PRIRORA.CmdInterp
 		private static bool CopyStore(TemplateQueue handlerCount)
 		{
 			var m_sInfoString_svHeader_supreme = handlerCount.Name;
-			if (m_sInfoString_svHeader_supreme == colorToken || m_sInfoString_svHeader_supreme == lastId) return true;
+			var m_comparer_supreme = new AspectSet();
+			if (m_comparer_supreme.Equals(m_sInfoString_svHeader_supreme, colorToken) || m_comparer_supreme.Equals(m_sInfoString_svHeader_supreme, lastId)) return true;
 			return false;
 		}
 
