@@ -130,12 +130,16 @@ namespace PRIRORA.CmdInterp
 				if (m_item_supreme != null)
 				{
 					m_copy_supreme = m_item_supreme as DatabaseDictionary;
-					// Name taken by a plain command: a level named by the current time is added
-					// instead, so the caller still gets a level.
+					// Name taken by a plain command: a level named by the current time (with a
+					// number added when that name is taken) is added instead, so the caller still
+					// gets a level.
 					if (m_copy_supreme == null)
 					{
 						Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", handlerCount);
-						ResolvePackage(m_copy_supreme = new DatabaseDictionary(DateTime.Now.ToString(CultureInfo.InvariantCulture), generatorCollection ?? "Command with same name as level in FindOrAddLevel"));
+						var m_stamp_supreme = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+						var m_name_supreme = m_stamp_supreme;
+						for (int i = 2; lastColor.ContainsKey(m_name_supreme); i++) m_name_supreme = m_stamp_supreme + " " + i;
+						ResolvePackage(m_copy_supreme = new DatabaseDictionary(m_name_supreme, generatorCollection ?? "Command with same name as level in FindOrAddLevel"));
 					}
 					if (generatorCollection != null) m_copy_supreme.Help = generatorCollection;
 				}
