@@ -307,8 +307,11 @@ namespace PRIRORA.CmdInterp
                     //We ignore unnecesary separators in general by assuming that when we encounter
                     //a separator character that we are at the end of a value.
                     if(argBuilder.Length > 0) {
-                        yield return argBuilder.ToString().Trim();
+                        var value = argBuilder.ToString().Trim();
                         argBuilder.Clear();
+                        if(value.Length > 0) {
+                            yield return value;
+                        }
                     }
                 }
                 else {
