@@ -328,8 +328,25 @@ namespace PRIRORA.CmdInterp
             }
         }
 
+        /// <returns>The index of the first occurrence of value outside quotes, or -1.</returns>
+        static int IndexOfUnquoted(string str, string value) {
+            bool inQuote = false;
+            char enclosingQuoteChar = '\0';
+            for(int i = 0; i < str.Length; i++) {
+                char c = str[i];
+                if((c == '\'' || c == '"') && (!inQuote || enclosingQuoteChar == c)) {
+                    inQuote = !inQuote;
+                    enclosingQuoteChar = c;
+                }
+                else if(!inQuote && string.CompareOrdinal(str, i, value, 0, value.Length) == 0) {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
         /// <summary>
-        /// Everything before the first " -" becomes space-separated arguments; everything from it
+        /// Everything before the first unquoted " -" becomes space-separated arguments; everything from it
         /// on becomes hyphen-separated switch groups. Example: "a b -x 1 -y" gives arguments
         /// "a","b" and switches "x 1","y".
         /// </summary>
@@ -341,7 +358,7 @@ namespace PRIRORA.CmdInterp
             //by a hyphen denotes the start of a swicth group.
             const string switchGroupSearchPfx = " -";
             //If the string starts with a hyphen we need to have a special check.
-            int i = userInput.Length > 0 && userInput[0] == '-' ? 0 : userInput.IndexOf(switchGroupSearchPfx, StringComparison.Ordinal);
+            int i = userInput.Length > 0 && userInput[0] == '-' ? 0 : IndexOfUnquoted(userInput, switchGroupSearchPfx);
             if(i == -1) {
                 //We can save some time here if there are no swiches
                 arguments = SplitInputArgumentValues(userInput, ' ').ToList();
