@@ -105,6 +105,11 @@ namespace PRIRORA.ChannelView.Controls.Live.ChannelStrips
 
         private void DataContextFirstSet(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is AssignedPathRegularsViewModel oldViewModel)
+            {
+                oldViewModel.MappedItemsChanged -= UpdateLocalList;
+                oldViewModel.MappedDryItemsChanged -= UpdateLocalList;
+            }
             // Any other DataContext type leaves m_viewModel null, and OnRender then draws nothing.
             if (DataContext is AssignedPathRegularsViewModel viewModel)
             {
