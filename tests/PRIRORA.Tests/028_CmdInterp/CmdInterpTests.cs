@@ -211,6 +211,26 @@ namespace PRIRORA.Tests.CmdInterp
             Assert.Contains("1 results remain", output);
             Assert.DoesNotContain("item third", output);
         }
+
+        [Fact]
+        public void PagingStopsWhenTheInputEnds()
+        {
+            bool finished = false;
+            var output = InterpTests.RunLines(interp =>
+            {
+                var paging = new System.Threading.Thread(() =>
+                {
+                    new[] { "first", "second", "third" }.PrintInBlocks(s => Console.WriteLine("item " + s), 2);
+                    finished = true;
+                }) { IsBackground = true };
+                paging.Start();
+                paging.Join(5000);
+            }, "");
+
+            Assert.True(finished);
+            Assert.Contains("item second", output);
+            Assert.DoesNotContain("item third", output);
+        }
     }
 
     public class OutputFormattingTests
