@@ -241,6 +241,11 @@ namespace PRIRORA.Tests.CmdInterp
             public int Count { get; set; }
         }
 
+        class Tally
+        {
+            public int Count { get; set; }
+        }
+
         [Fact]
         public void ATabulatorLinesUpHeadersAndValues()
         {
@@ -265,6 +270,14 @@ namespace PRIRORA.Tests.CmdInterp
             Assert.Equal("sep=,\nName,Count\na,1\nb,2\n", csv.Replace("\r\n", "\n"));
             Assert.Equal("\"say \"\"hi\"\", then go\"", "say \"hi\", then go".MakeValueCsvFriendly());
             Assert.Equal("out.csv", " out ".PrepareCsvFilePath());
+        }
+
+        [Fact]
+        public void CsvExportKeepsEachValueUnderItsHeader()
+        {
+            var csv = new CsvExport().AddRows(new object[] { new Row { Name = "a, b", Count = 1 }, new Tally { Count = 2 } }).Export();
+
+            Assert.Equal("sep=,\nName,Count\n\"a, b\",1\n,2\n", csv.Replace("\r\n", "\n"));
         }
     }
 }
