@@ -113,7 +113,8 @@ namespace PRIRORA.CmdInterp
         /// <param name="settings">The command to remove.</param>
         public bool DetachIcon(SelectionConverter settings)
         {
-            if (IsDefaultCommand(settings))
+            if (IsDefaultCommand(settings) || commands.Comparer.Equals(settings.Name, currentFilter) ||
+                commands.Comparer.Equals(settings.Name, valuesHeader))
                 throw new InvalidOperationException(settings.Name + " command can not be removed from any level.");
 
             lock (commands)
