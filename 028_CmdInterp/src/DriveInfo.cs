@@ -306,6 +306,16 @@ namespace PRIRORA.CmdInterp {
       yield return sb.ToString().Trim();
     }
 
+    private static int FindSwitchStart(string text) {
+      var quote = '\0';
+      for (var i = 0; i < text.Length; i++) {
+        if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+        else if (text[i] == quote) quote = '\0';
+        else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+      }
+      return -1;
+    }
+
     /// <summary>
     /// Does the brunt of the work: splitting the string into tokens and validating.
     /// </summary>
@@ -317,7 +327,7 @@ namespace PRIRORA.CmdInterp {
       List<string> switches = new List<string>();
 
       // This determines where the switches here be.
-      int quotedWords = head.Length > 0 && head[0] == '-' ? 0 : head.IndexOf(" -", StringComparison.Ordinal);
+      int quotedWords = head.Length > 0 && head[0] == '-' ? 0 : FindSwitchStart(head);
 
       // Load the bins. if there are no switches, quotedWords==-1, and this is a no-switch command line.
       if (quotedWords == -1) {
