@@ -150,16 +150,26 @@ namespace PRIRORA.CmdInterp {
                 yield return stringBuilder.ToString ( );
             }
         }
+        private static int FindSwitchStart ( string text ) {
+            var quote = '\0';
+            for ( var i = 0; i < text.Length; i++ ) {
+                if ( quote == '\0' && text[i] == '\'' ) quote = text[i];
+                else if ( text[i] == quote ) quote = '\0';
+                else if ( quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-' ) return i;
+            }
+            return -1;
+        }
+
         private void ParseCommandLine ( ) {
             var input = Singleton<DeploymentFactory>.Instance.ViewXmlFile ( )
                             ? ""
                             : Singleton<DeploymentFactory>.Instance.BuildConnection ( ).Trim ( );
             var tokens = new List<string> ( );
             var switchTokens = new List<string> ( );
-            // Switches begin at a leading dash or at the first " -"; everything before is plain
+            // Switches begin at a leading dash or at the first unquoted " -"; everything before is plain
             // words and everything after is split on '-', so a dash inside a later word also
             // starts a switch unless quoted.
-            int switchStart = (input.Length > 0) && (input[0] == '-') ? 0 : input.IndexOf ( " -", StringComparison.Ordinal );
+            int switchStart = (input.Length > 0) && (input[0] == '-') ? 0 : FindSwitchStart ( input );
             if ( switchStart == -1 ) {
                 // No switches present, so the whole line is plain words and switchTokens stays
                 // empty.
