@@ -259,6 +259,18 @@ namespace PRIRORA.CmdInterp
                 yield return buffer.ToString();
         }
 
+        private static int FindSwitchStart(string text)
+        {
+            var quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote == '\0' && text[i] == '\'') quote = text[i];
+                else if (text[i] == quote) quote = '\0';
+                else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+            }
+            return -1;
+        }
+
         private void ParseCommandLine()
         {
             //--- For now support "switching" at the end of the command line only.  I submit that arguments at the beginning are
@@ -266,9 +278,9 @@ namespace PRIRORA.CmdInterp
             string commandLine = Singleton<ControlToken>.Instance.FreeActivator() ? "" : Singleton<ControlToken>.Instance.DeployDevice().Trim();
             List<string> tokens = new List<string>();
             List<string> switches = new List<string>();
-            // Switches start either at the very first character or at the first " -"; a hyphen
+            // Switches start either at the very first character or at the first unquoted " -"; a hyphen
             // inside a word such as "a-b" does not start them.
-            int switchPos = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : commandLine.IndexOf(" -", StringComparison.Ordinal);
+            int switchPos = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : FindSwitchStart(commandLine);
             if (switchPos == -1)
                 //--- This is just a list of user defined switches, add them ALL to the normal list
                 tokens = FindDockingPane(commandLine, ' ').ToList();
