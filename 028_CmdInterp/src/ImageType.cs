@@ -269,6 +269,18 @@ namespace PRIRORA.CmdInterp
 		}
 
 		// -----------------
+		private static int FindSwitchStart(string text)
+		{
+			var quote = '\0';
+			for (var i = 0; i < text.Length; i++)
+			{
+				if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+				else if (text[i] == quote) quote = '\0';
+				else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+			}
+			return -1;
+		}
+
 		private void CopyMemory(string commandLine)
 		{
 			var currentEventArgs = new BuilderEventArgs
@@ -279,12 +291,12 @@ namespace PRIRORA.CmdInterp
 			};
 
 			// An empty line gets -1 (all tokens, none found); a line opening with '-' starts
-			// options at 0; otherwise options start at the first " -", and -1 means no options at
+			// options at 0; otherwise options start at the first unquoted " -", and -1 means no options at
 			// all.
 			int firstIx = 0 == commandLine.Length
 				? -1
 				: 0 == commandLine.Length || '-' != commandLine[0]
-					? commandLine.IndexOf(" -", System.StringComparison.Ordinal)
+					? FindSwitchStart(commandLine)
 					: 0;
 
 			if (-1 == firstIx)
