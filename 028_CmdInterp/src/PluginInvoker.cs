@@ -370,6 +370,18 @@ namespace PRIRORA.CmdInterp
 
         #region Split Arguments
 
+        private static int FindSwitchStart(string text)
+        {
+            var quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+                else if (text[i] == quote) quote = '\0';
+                else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+            }
+            return -1;
+        }
+
         /// <summary>Split user arguments either using spaces or, if there are switches, by spaces, dashes unless in quotes</summary>
         /// Splits user arguments by spaces unless there are dash switches. If there are dash switches then the user
         /// arguments are split by these switches.
@@ -377,9 +389,9 @@ namespace PRIRORA.CmdInterp
         {
             var tokens = new List<string>();
             var switches = new List<string>();
-            // Switches start either at the first character or at the first " -"; a dash inside a
+            // Switches start either at the first character or at the first unquoted " -"; a dash inside a
             // word, as in "a-b", does not start them.
-            var index = context.Length > 0 && context[0] == '-' ? 0 : context.IndexOf(" -", StringComparison.Ordinal);
+            var index = context.Length > 0 && context[0] == '-' ? 0 : FindSwitchStart(context);
             if (index == -1)
             {
                 tokens = ClearContext(context, ' ').ToList();
