@@ -352,6 +352,18 @@ namespace PRIRORA.CmdInterp
         }
 
         // only splits out tokens on spaces and switch specifiers on dashes
+        private static int FindSwitchStart(string text)
+        {
+            var quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+                else if (text[i] == quote) quote = '\0';
+                else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+            }
+            return -1;
+        }
+
         private void DisconnectEmulator(string commandLine)
         {
             var tokens = new List<string>();
@@ -360,7 +372,7 @@ namespace PRIRORA.CmdInterp
             // then dash); a dash inside a word such as "a-b" does not start one. Everything from
             // that point on is switch text, everything before it is plain tokens. Empty input
             // gives -1, so no switches and no tokens.
-            int switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : commandLine.IndexOf(" -", StringComparison.Ordinal);
+            int switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : FindSwitchStart(commandLine);
             // get tokens and switches
             if (switchStart == -1)
             {
