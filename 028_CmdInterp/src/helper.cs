@@ -208,6 +208,18 @@ namespace PRIRORA.CmdInterp
             }
         }
 
+        private static int FindSwitchStart(string text)
+        {
+            var quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote == '\0' && text[i] == '\'') quote = text[i];
+                else if (text[i] == quote) quote = '\0';
+                else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+            }
+            return -1;
+        }
+
         private void ParseCommandLine()
         {
             // When ListDisk is true, the command line is treated as empty, so there are no tokens
@@ -220,9 +232,9 @@ namespace PRIRORA.CmdInterp
             var tokens = new List<string>();
             var switches = new List<string>();
 
-            // Switches begin either at the start or at the first " -"; a dash inside a word such
+            // Switches begin either at the start or at the first unquoted " -"; a dash inside a word such
             // as "a-b" does not start them.
-            var switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : commandLine.IndexOf(" -", StringComparison.Ordinal);
+            var switchStart = commandLine.Length > 0 && commandLine[0] == '-' ? 0 : FindSwitchStart(commandLine);
 
             if (switchStart == -1)
             {
