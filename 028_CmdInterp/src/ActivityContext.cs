@@ -228,14 +228,26 @@ namespace PRIRORA.CmdInterp
 				yield return tmp.ToString().Trim();
 		}
 
+		private static int FindSwitchStart(string text)
+		{
+			var quote = '\0';
+			for (var i = 0; i < text.Length; i++)
+			{
+				if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+				else if (text[i] == quote) quote = '\0';
+				else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+			}
+			return -1;
+		}
+
 		void ParseArguments( string s )
 		{
 			var valueStrings = new List<string>();
 			var switchStrings = new List<string>();
 
-			// A switch section starts at a leading '-' or at the first " -". For example, "a b -x
+			// A switch section starts at a leading '-' or at the first unquoted " -". For example, "a b -x
 			// 1 -y" gives values ["a","b"] and switches ["x 1","y"].
-			int firstHyphenIndex = s.Length > 0 && s[0] == '-' ? 0 : s.IndexOf( " -", StringComparison.Ordinal );
+			int firstHyphenIndex = s.Length > 0 && s[0] == '-' ? 0 : FindSwitchStart(s);
 
 			if(firstHyphenIndex == -1)
 				valueStrings = CopyStore( s, ' ' ).ToList();
