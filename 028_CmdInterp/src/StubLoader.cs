@@ -367,6 +367,18 @@ namespace PRIRORA.CmdInterp
             }
         }
 
+        private static int FindSwitchStart(string text)
+        {
+            var quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote == '\0' && (text[i] == '"' || text[i] == '\'')) quote = text[i];
+                else if (text[i] == quote) quote = '\0';
+                else if (quote == '\0' && text[i] == ' ' && i + 1 < text.Length && text[i + 1] == '-') return i;
+            }
+            return -1;
+        }
+
         /// <summary>
         /// Pulls apart and interprets the argument values provided
         /// </summary>
@@ -377,10 +389,10 @@ namespace PRIRORA.CmdInterp
             List<string> options = new List<string>();
 
             // Switches start at the first character when the line begins with '-', otherwise at
-            // the first " -"; a '-' inside a word such as "a-b" does not start them.
+            // the first unquoted " -"; a '-' inside a word such as "a-b" does not start them.
             int switchBegin = commandLine.Length > 0 && commandLine[0] == '-'
                 ? 0
-                : commandLine.IndexOf(" -", StringComparison.Ordinal);
+                : FindSwitchStart(commandLine);
 
             if (switchBegin == -1)
             {
