@@ -78,11 +78,16 @@ namespace BulkIO
                 return;
             }
 
+            var settings = GetDeviceSettings(deviceType);
+            if(settings == null)
+            {
+                return;
+            }
+
             foreach (var port in hostRange.PrimaryMadiPortDrivers)
             {
-                // Settings are rebuilt for each port and not null-checked here, unlike the port
-                // and all paths; the message shows the host index, not the port.
-                System.Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, hostIndex);
+                var location = string.Format("{0}.{1}", hostIndex, port.IndexOnHost + 1);
+                System.Console.WriteLine(DeviceManager.ForceDevice(settings, port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, location);
             }
         }
 
