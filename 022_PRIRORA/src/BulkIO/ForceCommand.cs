@@ -93,15 +93,16 @@ namespace BulkIO
             MadiPortRangeDriver registration = GetMadiPortRange(rangeNumber);
             if (registration == null)
                 return;
-            // Settings are rebuilt for each port and, unlike the other paths, are not checked for
-            // null first.
+            DeviceSettings deviceSettings = GetDeviceSettings(deviceType);
+            if (deviceSettings == null)
+                return;
             foreach (var port in registration.PrimaryMadiPortDrivers)
                 Console.WriteLine(
-                    DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ?
+                    DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex) ?
                         "Forced {0} on {1}." :
                         "Failed to force {0} on {1}.",
                     deviceType,
-                    rangeNumber);
+                    string.Format("{0}.{1}", rangeNumber, port.IndexOnHost + 1));
         }
 
         private void ForceOnPort(int rangeNumber, int portNumber, string deviceType)
