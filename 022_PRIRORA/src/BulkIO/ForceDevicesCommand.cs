@@ -73,11 +73,14 @@ namespace BulkIO
 			{
 				return;
 			}
+			DeviceSettings settings = base.GetDeviceSettings(deviceType);
+			if (settings == null)
+			{
+				return;
+			}
 			foreach (PrimaryMadiPortDriver item in portRange.PrimaryMadiPortDrivers)
 			{
-				// Settings are looked up again for each port, and the message shows only the range
-				// number, not the port.
-				Console.WriteLine(base.DeviceManager.ForceDevice(base.GetDeviceSettings(deviceType), item.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, rangeNumber);
+				Console.WriteLine(base.DeviceManager.ForceDevice(settings, item.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", rangeNumber, item.IndexOnHost + 1));
 			}
 		}
 		private void ForcePort(int rangeNumber, int portNumber, string deviceType)
