@@ -88,11 +88,15 @@ namespace BulkIO
                 return;
             }
 
+            var deviceSettings = GetDeviceSettings(deviceType);
+            if (deviceSettings is null)
+            {
+                return;
+            }
+
             foreach (var port in tdmPortRange.PrimaryMadiPortDrivers)
             {
-                // Unlike the single-port and all-ports paths, settings are fetched per port with
-                // no null check, and the message names only the range index, not the port.
-                Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, tdmPortIndex);
+                Console.WriteLine(DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", tdmPortIndex, port.IndexOnHost + 1));
             }
         }
 
