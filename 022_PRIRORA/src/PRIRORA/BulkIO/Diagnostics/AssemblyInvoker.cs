@@ -84,13 +84,12 @@ namespace PRIRORA.BulkIO.Diagnostics
         void ForceRange(int rangeNumber, string deviceTypeString)
         {
             MadiPortRangeDriver madiPortRange = this.GetMadiPortRange(rangeNumber);
-            if (madiPortRange != null)
+            DeviceSettings deviceSettings = madiPortRange != null ? this.GetDeviceSettings(deviceTypeString) : null;
+            if (deviceSettings != null)
             {
                 foreach (PrimaryMadiPortDriver primaryMadiPortDriver in madiPortRange.PrimaryMadiPortDrivers)
                 {
-                    // Settings are looked up again for every port, and the message shows the range
-                    // number, not the port.
-                    Console.WriteLine(this.DeviceManager.ForceDevice(this.GetDeviceSettings(deviceTypeString), primaryMadiPortDriver.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeString, rangeNumber);
+                    Console.WriteLine(this.DeviceManager.ForceDevice(deviceSettings, primaryMadiPortDriver.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeString, string.Format("{0}.{1}", rangeNumber, primaryMadiPortDriver.IndexOnHost + 1));
                 }
             }
         }
