@@ -94,20 +94,22 @@ namespace PRIRORA.BulkIO.Diagnostics
 			// A card that GetCard cannot find ends the command with no output.
 			if (card == null) return;
 
+			PRIRORA.NetworkTypes.IODevice.DeviceSettings
+				 settings = GetDeviceSettings(deviceType);
+
+			if (settings == null) return;
+
 			foreach (
 				 PrimaryPort
 					  port in card.PrimaryPorts)
 			{
-				// Device settings are looked up again for each port, and a null result is passed
-				// straight to ForceDevice. Unlike ForcePort, each message shows only the card
-				// number.
 				Console.WriteLine(
-					 DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
+					 DeviceManager.ForceDevice(settings, port.GlobalIndex)
 						  ?
 						  "Forced {0} on {1}."
 						  :
 						  "Failed to force {0} on {1}.",
-					 deviceType, cardNumber);
+					 deviceType, string.Format("{0}.{1}", cardNumber, port.IndexOnCard + 1));
 			}
 		}
 
