@@ -79,10 +79,6 @@ namespace PRIRORA.BulkIO.Diagnostics
       }
     }
 
-    /// <summary>
-    /// Device settings are looked up again for each port and are not null-checked here, unlike the
-    /// other two paths.
-    /// </summary>
     void InsertBuilder(int host, string deviceType)
     {
       var madiPortRange = GetMadiPortRange(host);
@@ -90,15 +86,19 @@ namespace PRIRORA.BulkIO.Diagnostics
       {
         return;
       }
+      var deviceSettings = GetDeviceSettings(deviceType);
+      if (deviceSettings == null)
+      {
+        return;
+      }
       foreach (var port in madiPortRange.PrimaryMadiPortDrivers)
       {
-        // The message names the host, not the individual port, so each port prints the same text.
         Console.WriteLine(
-          DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ?
+          DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex) ?
             "Forced {0} on {1}." :
             "Failed to force {0} on {1}.",
           deviceType,
-          host);
+          String.Format("{0}.{1}", host, port.IndexOnHost + 1));
       }
     }
 
