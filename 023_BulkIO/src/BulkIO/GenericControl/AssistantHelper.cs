@@ -84,7 +84,7 @@ namespace BulkIO.GenericControl
 	        }
 	        else
 	        {
-		        s_DeviceTrace.TraceEvent(TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, m_Device, Index);
+		        s_DeviceTrace.TraceEvent(TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, m_Device, GetIndexOrDefault(settings.Index));
 	        }
         }
 
