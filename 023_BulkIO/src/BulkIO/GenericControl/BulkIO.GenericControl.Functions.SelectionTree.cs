@@ -131,8 +131,7 @@ namespace BulkIO.GenericControl
 			}
 			else
 			{
-				// This trace prints this.Index rather than the settings index.
-				tracer.TraceEvent(TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, this.devicesHost, this.Index);
+				tracer.TraceEvent(TraceEventType.Information, 0, "Failed to force \"{0}\" at {1}.{2}", settings.Classification, this.devicesHost, IndexOrDefault(settings.Index));
 			}
 		}
 
