@@ -104,7 +104,7 @@ namespace ConfigImportExport.ViewModels
 			var sb = new StringBuilder();
 			foreach (var col in this.ColumnSelections)
 			{
-				sb.AppendFormat("[column {0} is {1}]s", col.Index, col.IsSelected);
+				sb.AppendFormat("[column {0} is {1}]", col.Index, col.IsSelected);
 			}
 
 			return sb.ToString();
