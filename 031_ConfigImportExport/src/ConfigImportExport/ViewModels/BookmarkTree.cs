@@ -53,7 +53,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Once one leg fails, the && skips ExtractComponent for later legs, so their
                     // names keep their suffix, but the result is null either way.
                     res = res && ExtractComponent(ref name, SuffixList[suffixIndex]);
-                    name = name.Trim();
+                    name = name?.Trim();
                     names.Add(name);
                 }
                 // Every base name is compared with the last leg's, so all legs must reduce to the
