@@ -84,7 +84,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Short-circuit: once a leg lacks its suffix, later legs are not trimmed. They
                     // are still added to the list, but the result is then always null.
                     isComplete = isComplete && TrimSuffixFromEnd(ref matcher.Name, SuffixList[i] );
-                    matcher.Name = matcher.Name.Trim();
+                    matcher.Name = matcher.Name?.Trim();
                     list.Add(matcher.Name);
                 }
                 // Every trimmed leg is compared with the last leg's name still held in
