@@ -69,10 +69,10 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                 {
                     sTemp = formats[offset + iLeg];
                     // The && short-circuits after the first mismatch, so later legs are not
-                    // suffix-stripped, but the loop still runs and Trim still needs a non-null
-                    // name.
+                    // suffix-stripped, but the loop still runs; a null name stays null and fails
+                    // the match.
                     fMatched = fMatched && CheckMenu(ref sTemp, SuffixList[iLeg]);
-                    sTemp = sTemp.Trim();
+                    sTemp = sTemp?.Trim();
                     sList.Add(sTemp);
                 }
 
