@@ -80,7 +80,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Once one leg fails, the short-circuit skips trimming the remaining names.
                     // The result is already no match, so their untrimmed values do not matter.
                     result = result && TrimSuffixFromEnd(ref pointName, SuffixList[i]);
-                    pointName = pointName.Trim();
+                    pointName = pointName?.Trim();
                     pointParts.Add(pointName);
                 }
 
