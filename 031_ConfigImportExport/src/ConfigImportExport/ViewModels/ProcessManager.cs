@@ -79,7 +79,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels {
                     allSuffixesFound = allSuffixesFound && TrimSuffixFromEnd(ref name, SuffixList[leg]);
                     // Also trims lines whose suffix was not removed, so their names are compared
                     // without surrounding spaces.
-                    name = name.Trim();
+                    name = name?.Trim();
                     legNames.Add(name); // extract name "dta_pathpower"
                 } // all collected names must be the same
 
