@@ -46,7 +46,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                     // Once a leg fails, && stops further JoinCondition calls, so later names keep
                     // their suffixes. The result is still null.
                     matched = matched && JoinCondition(ref wrapper.name, SuffixList[i]);
-                    wrapper.name = wrapper.name.Trim();
+                    wrapper.name = wrapper.name?.Trim();
                     trimmedList.Add(wrapper.name);
                 }
                 // Each trimmed base is compared, case-sensitively, with the last leg's base. For
