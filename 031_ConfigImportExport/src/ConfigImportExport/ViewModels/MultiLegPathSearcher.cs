@@ -152,7 +152,7 @@ namespace ConfigImportExport.ViewModels
                     pathIsMatched = pathIsMatched && TrimSuffixFromEnd(ref filteredName, SuffixList[i]);
 
                     // filteredName no longer contains leading space which was part of the TrimSuffixFromEnd
-                    filteredName = filteredName.Trim();
+                    filteredName = filteredName?.Trim();
 
                     trimmedPathList.Add(filteredName);
                 }
