@@ -69,7 +69,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             {
                name = fullPathList[startPos + i];
                match = match && TrimSuffixFromEnd(ref name, SuffixList[i]);
-               name = name.Trim();
+               name = name?.Trim();
                nameParts.Add(name);
             }
             // Each part is compared with the last leg's base name, e.g. "Vox L", "Vox R" both give
