@@ -75,6 +75,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             try
             {
                 QueryResults = new List<QueryResult>();
+                m_syncQueryResults.Reset();
                 
                 // our routing queries are going to always use AddressedSubject objects.
                 if (pathLegAddressedSubjects != null && pathLegAddressedSubjects.Count == 0)
