@@ -57,7 +57,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
             this.InitSelectableData(maxRows, maxCols);
             // A file whose metadata is not valid shows the error text straight away; a failure in
             // InitSelectableData also sets it.
-            this.UserInfoStr = mData.DataValid ? "" : ErrStr;
+            this.UserInfoStr = mData.DataValid && this.UserInfoStr != ErrStr ? "" : ErrStr;
         }
         #endregion
         
