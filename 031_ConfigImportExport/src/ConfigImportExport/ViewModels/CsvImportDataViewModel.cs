@@ -84,7 +84,7 @@ namespace ConfigImportExport.ViewModels
 			this.m_csvData = mData.CsvData;
 			this.DisplayFileName = mData.DisplayName;
 			this.Init(maxRows, maxCols);
-			this.UserInfoStr = mData.DataValid ? string.Empty : ErrStr;
+			this.UserInfoStr = mData.DataValid && this.UserInfoStr != ErrStr ? string.Empty : ErrStr;
 		}
 
 		/// <summary>
