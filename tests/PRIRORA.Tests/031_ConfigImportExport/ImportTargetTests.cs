@@ -44,5 +44,13 @@ namespace PRIRORA.Tests.ConfigImportExportViewModels
             Assert.Equal(new[] { "Vox", "Kick" }, collection.Imported.ConvertAll(path => path.Name));
             Assert.Equal(2, collection.Imported[0].FormatIdData.NumComponents);
         }
+
+        [Fact]
+        public void TheFreeDspPathCountIsReadWhenTheTargetIsMade()
+        {
+            var target = new ImportTargetViewModel(new Collection());
+
+            Assert.Equal(8, target.FreeDspPaths);
+        }
     }
 }
