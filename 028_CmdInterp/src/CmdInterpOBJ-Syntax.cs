@@ -135,9 +135,9 @@ namespace PRIRORA.CmdInterp
                 if (a.Contains(SwitchChar))
                 {
                     var i = args.IndexOf(a);
-                    // Everything from the switch character to the end of the token is cut off:
-                    // "ab-x" becomes "ab", and "-x" becomes empty and is removed.
-                    var s = a.Remove(a.IndexOf(SwitchChar));
+                    // Only the switch character is cut out: "abc" with b becomes "ac", and a
+                    // token of the switch alone becomes empty and is removed.
+                    var s = a.Remove(a.IndexOf(SwitchChar), 1);
                     if (s.Length > 0)
                     {
                         args[i] = s;
