@@ -215,8 +215,10 @@ namespace PRIRORA.CmdInterp
 					}
 					if(tmp.Length > 0)
 					{
-						yield return tmp.ToString().Trim();
+						string token = tmp.ToString().Trim();
 						tmp.Clear();
+						if(token.Length > 0)
+							yield return token;
 						continue;
 					}
 					continue;
