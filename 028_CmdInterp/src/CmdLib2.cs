@@ -334,8 +334,12 @@ namespace PRIRORA.CmdInterp
                     }
                     else if (part.Length > 0)
                     {
-                        yield return part.ToString().Trim();
+                        string value = part.ToString().Trim();
                         part.Clear();
+                        if (value.Length > 0)
+                        {
+                            yield return value;
+                        }
                     }
                 }
                 else
