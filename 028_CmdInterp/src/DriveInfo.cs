@@ -287,8 +287,9 @@ namespace PRIRORA.CmdInterp {
 
           // Runs of separators produce no empty tokens.
           if (sb.Length > 0) {
-            yield return sb.ToString().Trim();
+            string token = sb.ToString().Trim();
             sb.Clear();
+            if (token.Length > 0) yield return token;
           }
 
           continue;
