@@ -251,8 +251,9 @@ namespace PRIRORA.CmdInterp
 					if (sb.Length > 0)
 					{
 						string copy = sb.ToString().Trim();
-						yield return copy;
 						sb.Clear();
+						if (copy.Length > 0)
+							yield return copy;
 					}
 				}
 				else
