@@ -352,8 +352,10 @@ namespace PRIRORA.CmdInterp
                         token.Append(character);
                     else if (token.Length > 0)
                     {
-                        yield return token.ToString().Trim();
+                        var text = token.ToString().Trim();
                         token.Clear();
+                        if (text.Length > 0)
+                            yield return text;
                     }
                 }
                 else
