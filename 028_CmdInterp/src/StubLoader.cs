@@ -348,8 +348,12 @@ namespace PRIRORA.CmdInterp
                     {
                         // Unquoted values are trimmed, and an empty builder yields nothing, which
                         // makes repeated separators act as one.
-                        yield return builder.ToString().Trim();
+                        string value = builder.ToString().Trim();
                         builder.Clear();
+                        if (value.Length > 0)
+                        {
+                            yield return value;
+                        }
                     }
 
                     continue;
