@@ -318,8 +318,10 @@ namespace PRIRORA.CmdInterp
                         // skipped.
                         if(color.Length > 0)
                         {
-                            yield return color.ToString().Trim();
+                            var token = color.ToString().Trim();
                             color.Clear();   // re-use the builder
+                            if(token.Length > 0)
+                                yield return token;
                         }
                     }
                     continue;
