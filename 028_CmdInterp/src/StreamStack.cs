@@ -354,6 +354,30 @@ namespace PRIRORA.CmdInterp
     }
 
     /// <summary>
+    /// The index of the first " -" outside quotes, or -1.
+    /// </summary>
+    private static int FindUnquotedSwitch(string commandLine)
+    {
+      bool inQuotes = false;
+      char quote = '\0';
+      for (int i = 0; i < commandLine.Length; i++)
+      {
+        char c = commandLine[i];
+        if ((c == '"' || c == '\'') && (!inQuotes || quote == c))
+        {
+          inQuotes = !inQuotes;
+          quote = c;
+        }
+        else if (!inQuotes && c == ' ' && i + 1 < commandLine.Length && commandLine[i + 1] == '-')
+        {
+          return i;
+        }
+      }
+
+      return -1;
+    }
+
+    /// <summary>
     /// Convert the option into something we can pass off with confidence.
     /// </summary>
     /// <param name="commandLine">The command line parameters in string form as a single string.</param>
@@ -367,11 +391,11 @@ namespace PRIRORA.CmdInterp
       matcher.arguments = new List<string>();
       matcher.switches = new List<string>();
 
-      // When the line does not open with '-', switches start at the first " -"; tokens before it
+      // When the line does not open with '-', switches start at the first unquoted " -"; tokens before it
       // are loose arguments. Example: "a b -x 1" gives switchStart 3, arguments "a","b" and switch
       // text "-x 1". A '-' inside a token, as in "a-b", does not start switches.
       switchStart = (commandLine.Length <= 0 || commandLine[0] != '-')
-        ? commandLine.IndexOf(" -", StringComparison.Ordinal)
+        ? FindUnquotedSwitch(commandLine)
         : 0;
 
       if (switchStart == -1)
