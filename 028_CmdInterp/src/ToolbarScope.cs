@@ -161,9 +161,17 @@ namespace PRIRORA.CmdInterp
                     {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", currentFilter);
                         // When the name is already taken by a command, the new level is named
-                        // after the current time in invariant culture, so it can be added beside
-                        // that command without a key clash.
-                        level = new ToolbarScope(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        // after the current time in invariant culture (with a number added when
+                        // that name is taken too), so it can be added beside that command without
+                        // a key clash.
+                        string stamp = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        string levelName = stamp;
+                        for (int i = 2; rootSession.ContainsKey(levelName); i++)
+                        {
+                            levelName = stamp + " " + i;
+                        }
+
+                        level = new ToolbarScope(levelName,
                            wrapperList ?? "Command with same name as level in FindOrAddLevel");
                         UnregisterNode(level);
                     }
