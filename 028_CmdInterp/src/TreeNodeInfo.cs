@@ -114,8 +114,8 @@ namespace PRIRORA.CmdInterp
 
         /// <summary>
         /// Returns the existing level of that name, or adds a new one. When a plain command already
-        /// uses the name, a level named with the current time is added instead, so the command
-        /// stays reachable.
+        /// uses the name, a level named with the current time (with a number added when that name
+        /// is taken) is added instead, so the command stays reachable.
         /// </summary>
         public TreeNodeInfo SplitEditor(string levelname, string helpText = null)
         {
@@ -129,9 +129,16 @@ namespace PRIRORA.CmdInterp
                     if (current == null)
                     {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", levelname);
+                        var stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                        var uniqueName = stamp;
+                        for (var i = 2; commandMap.ContainsKey(uniqueName); i++)
+                        {
+                            uniqueName = stamp + " " + i;
+                        }
+
                         OrderAspect(
                             current = new TreeNodeInfo(
-                                DateTime.Now.ToString(CultureInfo.InvariantCulture),
+                                uniqueName,
                                 helpText ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
