@@ -219,7 +219,7 @@ namespace PRIRORA.CmdInterp
     public class SwitchValueArgument : SwitchArgument
     {
         public SwitchValueArgument(Char currentCategory, string generatorHeader, string filterInitialized, params object[] firstUserData)
-            : base(currentCategory, generatorHeader, string.Format(filterInitialized, firstUserData))
+            : base(currentCategory, generatorHeader, filterInitialized, firstUserData)
         {
         }
 
