@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
+using static PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
 
 using PRIRORA.IODevice.Control;
 
