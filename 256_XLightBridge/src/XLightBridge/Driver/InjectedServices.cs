@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRIRORA.IODevice.Control;
-using PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
+using static PRIRORA.TempestDante.IODevice.Control.EventCountDeviceParameter;
 using PRIRORA.XLightBridge;
 
 #pragma warning disable 1591
