@@ -51,8 +51,8 @@ namespace Blacklight.GenericControl
         static readonly SeverityTraceSource trace = new SeverityTraceSource("ForceBlacklightDeviceCommand", SourceLevels.Information);
 
         /// <summary>
-        /// Enumerable.Range excludes the end, so Max itself is not offered: Min 1 and Max 5 give
-        /// ports 1 to 4.
+        /// Enumerable.Range takes a count, so one is added to offer Max itself: Min 1 and Max 5
+        /// give ports 1 to 5.
         /// </summary>
         private static IEnumerable<int> MinPortToMaxPort
         {
@@ -60,7 +60,7 @@ namespace Blacklight.GenericControl
             {
                 var minPort = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight);
                 var maxPort = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight);
-                var count = maxPort - minPort;
+                var count = maxPort - minPort + 1;
                 return Enumerable.Range(minPort, count);
             }
         }
