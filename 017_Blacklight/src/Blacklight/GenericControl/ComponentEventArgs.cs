@@ -102,8 +102,8 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// Enumerable.Range counts values, so with a Min of 1 and a Max of 4 this yields 1, 2 and
-        /// 3; the Max value itself is excluded.
+        /// Enumerable.Range counts values, so with a Min of 1 and a Max of 4 this yields 1, 2, 3
+        /// and 4; the Max value itself is included.
         /// </summary>
         private static System.Collections.Generic.IEnumerable<int> ValidBlacklightPortNumbers
         {
@@ -111,7 +111,7 @@ namespace Blacklight.GenericControl
             {
                 // The port number range is the Medium regularity range.
                 var firstValue = AssignerRegularityHelper.Min(AssignerRegularity.Medium);
-                var numberOfValues = AssignerRegularityHelper.Max(AssignerRegularity.Medium) - firstValue;
+                var numberOfValues = AssignerRegularityHelper.Max(AssignerRegularity.Medium) - firstValue + 1;
                 return Enumerable.Range(firstValue, numberOfValues);
             }
         }
