@@ -66,10 +66,10 @@ namespace Blacklight.GenericControl
 			get
 			{
 				int start = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightSerialPort);
-				int limit = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightSerialPort) - start;
+				int limit = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightSerialPort) - start + 1;
 
-				// Range takes a count, not an end value, so this yields start through Max minus
-				// one. For example, Min 1 and Max 9 give 1 to 8.
+				// Range takes a count, not an end value, so one is added to yield start through
+				// Max. For example, Min 1 and Max 9 give 1 to 9.
 				return Enumerable.Range(start, limit);
 			}
 		}
