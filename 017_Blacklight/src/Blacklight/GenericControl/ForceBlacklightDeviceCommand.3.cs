@@ -57,9 +57,9 @@ namespace Blacklight.GenericControl
 			get 
 			{
 				int min = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight1);
-				// Range takes a count, so this yields min through max - 1; for example, min 1 and
-				// max 9 give ports 1 to 8.
-				int count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight1) - min;
+				// Range takes a count, so one is added to yield min through max; for example, min 1
+				// and max 9 give ports 1 to 9.
+				int count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight1) - min + 1;
 				return Enumerable.Range(min, count);
 			}
 		}
