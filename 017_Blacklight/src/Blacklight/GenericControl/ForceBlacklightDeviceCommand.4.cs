@@ -64,15 +64,15 @@ namespace Blacklight.GenericControl
         #endregion //ICmdContainer Members
 
         /// <summary>
-        /// Range(min, max - min) yields max - min values starting at min, so max itself is left
-        /// out: min 1 and max 9 give ports 1 to 8.
+        /// Range(min, max - min + 1) yields max - min + 1 values starting at min, so max itself is
+        /// included: min 1 and max 9 give ports 1 to 9.
         /// </summary>
         private static IEnumerable<int> PortNumbers
         {
             get
             {
                 int min = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight);
-                int count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - min;
+                int count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - min + 1;
                 return Enumerable.Range(min, count);
             }
         }
