@@ -65,14 +65,14 @@ namespace Blacklight.GenericControl
     }
 
     /// <summary>
-    /// Range(min, Max - min) leaves out Max itself; for example, min 1 and Max 5 give 1 to 4.
+    /// Range(min, Max - min + 1) includes Max itself; for example, min 1 and Max 5 give 1 to 5.
     /// </summary>
     private static System.Collections.Generic.IEnumerable<int> ValidPortNumbers
     {
       get
       {
         int min = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPort);
-        int count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min;
+        int count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min + 1;
         return Enumerable.Range(min, count);
       }
     }
