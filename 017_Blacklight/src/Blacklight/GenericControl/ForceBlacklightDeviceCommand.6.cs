@@ -52,13 +52,13 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// The range starts at the minimum and has Max minus Min entries, so Max itself is
-        /// excluded. For example, Min 1 and Max 5 give ports 1 to 4.
+        /// The range starts at the minimum and has Max minus Min plus one entries, so Max itself
+        /// is included. For example, Min 1 and Max 5 give ports 1 to 5.
         /// </summary>
         private static System.Collections.Generic.IEnumerable<int> BlacklightPortNumbers {
             get {
                 var minimumPortNumber = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight);
-                var numberOfPorts = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - minimumPortNumber;
+                var numberOfPorts = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - minimumPortNumber + 1;
                 return Enumerable.Range(minimumPortNumber, numberOfPorts);
             }
         }
