@@ -51,9 +51,9 @@ namespace Blacklight.GenericControl
             get
             {
                 var min = AssignerRegularityHelper.Min(AssignerRegularity.Blacklight);
-                var count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - min;
-                // Range takes a start and a count, so Max itself is left out. For example, Min 1
-                // and Max 9 give ports 1 through 8.
+                var count = AssignerRegularityHelper.Max(AssignerRegularity.Blacklight) - min + 1;
+                // Range takes a start and a count, so one is added to include Max. For example,
+                // Min 1 and Max 9 give ports 1 through 9.
                 return Enumerable.Range(min, count);
             }
         }
