@@ -52,15 +52,15 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// Range(min, Max - min) excludes the max value itself; with min 1 and max 4 it gives 1, 2
-        /// and 3.
+        /// Range(min, Max - min + 1) includes the max value itself; with min 1 and max 4 it gives 1,
+        /// 2, 3 and 4.
         /// </summary>
         private static IEnumerable<int> ValidBlacklightPortNumbers
         {
             get
             {
                 var min = AssignerRegularityHelper.Min(AssignerRegularity.BlacklightPort);
-                var count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min;
+                var count = AssignerRegularityHelper.Max(AssignerRegularity.BlacklightPort) - min + 1;
                 return Enumerable.Range(min, count);
             }
         }
