@@ -57,8 +57,7 @@ namespace Blacklight.Cli.Method
             PhysicalPortMode physicalPortMode;
             argumentValues.GetEnumValueForArgument("mode", out physicalPortMode);
 
-            // The index counts all controllers, secondary ones included, unlike the List command
-            // numbering.
+            // The index counts primary controllers only, matching the List command numbering.
             MemoryOptions controller = GetController(index);
             if (controller == null)
             {
@@ -72,7 +71,7 @@ namespace Blacklight.Cli.Method
                 return;
             }
 
-            // A secondary controller at the index is skipped without any message.
+            // The index only reaches primary controllers.
             var physicalController = controller as EditorDesigner;
             if (physicalController != null)
             {
@@ -89,7 +88,7 @@ namespace Blacklight.Cli.Method
             MemoryOptions controller = null;
             try
             {
-                controller = _controllers.ElementAt(index);
+                controller = _controllers.Where(c => c is EditorDesigner).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
