@@ -38,8 +38,8 @@ namespace Blacklight.GenericControl
         }
 
         /// <summary>
-        /// The index is the position among all controllers, primary and secondary alike; a
-        /// secondary index is accepted but changes nothing and prints nothing.
+        /// The index is the position among primary controllers only, as the list command
+        /// numbers them.
         /// </summary>
         public void SetMode(UserArgumentValues args)
         {
@@ -85,7 +85,7 @@ namespace Blacklight.GenericControl
 
             try
             {
-                cardController = controllers.ElementAt(index);
+                cardController = controllers.Where(c => c is SymbolStream).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
