@@ -52,7 +52,7 @@ namespace Blacklight.GenericControl
             UserArgumentValues userArgumentValues)
         {
             int index;
-            // The index counts every controller, primary and secondary, unlike the List command.
+            // The index counts primary controllers only, as the List command does.
             userArgumentValues.GetInt32ValueForArgument("index", out index);
             BlacklightPortMode blacklightPortMode;
             userArgumentValues.GetEnumValueForArgument("mode", out blacklightPortMode);
@@ -69,7 +69,7 @@ namespace Blacklight.GenericControl
             }
 
             NetworkSite primaryController;
-            // A secondary controller at this index is ignored with no message.
+            // The index only reaches primary controllers.
             if ((primaryController = blacklightPortController as NetworkSite) != null)
             {
                 ((PrimaryBlacklightPortDriver)primaryController.SplitDockingPaneAndPublishAssistant).ConfiguredBlacklightPortMode.BlacklightPortMode = blacklightPortMode;
@@ -84,7 +84,7 @@ namespace Blacklight.GenericControl
             // becomes null here.
             try
             {
-                blacklightPortController = _blacklightPortControllers.ElementAt(index);
+                blacklightPortController = _blacklightPortControllers.Where(c => c is NetworkSite).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
