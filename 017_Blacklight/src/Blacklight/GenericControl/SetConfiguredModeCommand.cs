@@ -58,8 +58,8 @@ namespace Blacklight.GenericControl
       BlacklightPortMode mode;
       arguments.GetEnumValueForArgument("mode", out mode);
 
-      // Looked up among all controllers, secondary ones included, so the same number can pick a
-      // different port than in the List command.
+      // Looked up among primary controllers only, so the number picks the port the List command
+      // shows.
       BlacklightPortController controller = GetController(index);
 
       if (controller == null)
@@ -77,8 +77,7 @@ namespace Blacklight.GenericControl
 
       var primaryController = controller as PrimaryBlacklightPortController;
 
-      // A secondary controller at this index is accepted, but nothing changes and nothing is
-      // printed.
+      // The index only reaches primary controllers.
       if (primaryController != null)
       {
         ((PrimaryBlacklightPortDriver) primaryController.Driver).ConfiguredBlacklightPortMode.BlacklightPortMode = mode;
@@ -97,7 +96,7 @@ namespace Blacklight.GenericControl
 
       try
       {
-        controller = controllers.ElementAt(index);
+        controller = controllers.Where(c => c is PrimaryBlacklightPortController).ElementAt(index);
       }
       catch (ArgumentOutOfRangeException)
       {
