@@ -50,8 +50,7 @@ namespace Blacklight.GenericControl
             UserArgumentValues userArgumentValues)
         {
             int index;
-            // The index counts every controller, so it may not match the index shown by the List
-            // command.
+            // The index counts primary controllers only, as the List command does.
             userArgumentValues.GetInt32ValueForArgument("index", out index);
             PhysicalPortMode physicalPortMode;
             userArgumentValues.GetEnumValueForArgument("mode", out physicalPortMode);
@@ -69,8 +68,7 @@ namespace Blacklight.GenericControl
             }
 
             NetworkSite primaryController;
-            // Setting applies only to primary controllers; a secondary at this index is ignored
-            // silently.
+            // Setting applies only to primary controllers, the only ones the index reaches.
             if ((primaryController = blacklightPortController as NetworkSite) != null)
             {
                 ((PrimaryBlacklightPortDriver)primaryController.SplitDockingPaneAndPublishAssistant).PhysicalPortMode.PhysicalPortMode = physicalPortMode;
@@ -84,7 +82,7 @@ namespace Blacklight.GenericControl
             try
             {
                 // Any out-of-range index, negative or too large, is caught and turned into null.
-                blacklightPortController = _blacklightPortControllers.ElementAt(index);
+                blacklightPortController = _blacklightPortControllers.Where(c => c is NetworkSite).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
