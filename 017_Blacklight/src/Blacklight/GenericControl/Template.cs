@@ -63,8 +63,8 @@ namespace Blacklight.GenericControl
             // relied on to supply them.
             userArgumentValues.GetInt32ValueForArgument("index", out int index);
             userArgumentValues.GetEnumValueForArgument("mode", out BlacklightPortMode mode);
-            // The index counts all controllers, secondary ones included, unlike the indices
-            // printed by the list command.
+            // The index counts primary controllers only, matching the indices printed by the
+            // list command.
             var blacklightPortOutlineLoader = this.FindElement(index);
             if (blacklightPortOutlineLoader == null)
             {
@@ -78,7 +78,7 @@ namespace Blacklight.GenericControl
                 return;
             }
 
-            // A secondary controller at the index is silently ignored, with no message.
+            // The index only reaches primary controllers.
             if (blacklightPortOutlineLoader is OutlineLoader outlineLoader)
             {
                 ((PrimaryBlacklightPortDriver)outlineLoader.BlacklightPortDriver).ConfiguredBlacklightPortMode.BlacklightPortMode = mode;
@@ -93,7 +93,7 @@ namespace Blacklight.GenericControl
             {
                 // ElementAt throws ArgumentOutOfRangeException for negative or too-large indices,
                 // which becomes a printed message and a null result.
-                generic = this.allGenericControllers.ElementAt(firstIndex);
+                generic = this.allGenericControllers.Where(c => c is OutlineLoader).ElementAt(firstIndex);
             }
             catch (ArgumentOutOfRangeException)
             {
