@@ -81,8 +81,8 @@ namespace PRIRORA.Blacklight.GenericControl
         public void RebuildServer(UserArgumentValues args)
         {
             int index;
-            // The index is a position in the whole controller collection, secondary controllers
-            // included.
+            // The index is a position among the primary controllers, as the list command numbers
+            // them.
             args.GetInt32ValueForArgument("index", out index);
 
             BlacklightPortMode mode;
@@ -106,7 +106,7 @@ namespace PRIRORA.Blacklight.GenericControl
             DirectoryProvider directoryProvider =
                 controller as DirectoryProvider;
 
-            // A secondary controller at this index is ignored without any message.
+            // The index only reaches primary controllers.
             if (directoryProvider != null)
             {
                 ((PrimaryBlacklightPortDriver)directoryProvider.SelectQueueAndPublishLine).ConfiguredBlacklightPortMode.BlacklightPortMode = mode;
@@ -131,7 +131,7 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 // ElementAt throws ArgumentOutOfRangeException for a negative index or one past
                 // the end; this is turned into a null result.
-                controller = blacklightPortControllers.ElementAt(index);
+                controller = blacklightPortControllers.Where(c => c is DirectoryProvider).ElementAt(index);
             }
             catch (System.ArgumentOutOfRangeException)
             {
