@@ -78,7 +78,7 @@ namespace PRIRORA.Blacklight.GenericControl
         public void RebuildServer(UserArgumentValues args)
         {
             int index;
-            // The index counts every controller, including secondary ones.
+            // The index counts primary controllers only, as the list command does.
             args.GetInt32ValueForArgument("index", out index);
 
             PhysicalPortMode mode;
@@ -100,7 +100,7 @@ namespace PRIRORA.Blacklight.GenericControl
             DirectoryProvider directoryProvider =
                 controller as DirectoryProvider;
 
-            // A secondary controller at the index is skipped silently.
+            // The index only reaches primary controllers.
             if (directoryProvider != null)
             {
                 ((PrimaryBlacklightPortDriver)directoryProvider.SelectQueueAndPublishLine).PhysicalPortMode.PhysicalPortMode = mode;
@@ -128,7 +128,7 @@ namespace PRIRORA.Blacklight.GenericControl
             try
             {
                 // An out-of-range index, including a negative one, gives null after a message.
-                controller = blacklightPortControllers.ElementAt(index);
+                controller = blacklightPortControllers.Where(c => c is DirectoryProvider).ElementAt(index);
             }
             catch (System.ArgumentOutOfRangeException)
             {
