@@ -48,8 +48,7 @@ namespace PRIRORA.Blacklight.GenericControl
         {
             commandLineArguments.GetInt32ValueForArgument("index", out int index);
             commandLineArguments.GetEnumValueForArgument("mode", out BlacklightPortMode blacklightPortMode);
-            // Index counts all controllers, secondaries included. After the lookups, a secondary
-            // index validates and then silently does nothing.
+            // Index counts primary controllers only, as the list command does.
             BlacklightPortControllerBase blacklightPortController = GetBlacklightPortControllerAtIndex(index);
             if (blacklightPortController == null)
             {
@@ -80,7 +79,7 @@ namespace PRIRORA.Blacklight.GenericControl
             BlacklightPortControllerBase blacklightPortController;
             try
             {
-                blacklightPortController = _allAvailableBlacklightPortControllers.ElementAt(index);
+                blacklightPortController = _allAvailableBlacklightPortControllers.Where(c => c is BlacklightPortController).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
