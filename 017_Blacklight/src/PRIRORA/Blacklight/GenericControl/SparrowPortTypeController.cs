@@ -61,8 +61,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 return;
             }
 
-            // Secondary controllers pass every check but are never updated, and nothing is printed
-            // for them.
+            // Only primary controllers are reached by the index.
             if (blacklightPortController is BlacklightPortController primaryBlacklightPortController)
             {
                 ((PrimaryBlacklightPortDriver)primaryBlacklightPortController.BlacklightPortDriver).PhysicalPortMode.PhysicalPortMode = physicalPortMode;
@@ -79,7 +78,7 @@ namespace PRIRORA.Blacklight.GenericControl
             BlacklightPortControllerBase blacklightPortController;
             try
             {
-                blacklightPortController = _allAvailableBlacklightPortControllers.ElementAt(index);
+                blacklightPortController = _allAvailableBlacklightPortControllers.Where(c => c is BlacklightPortController).ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {
