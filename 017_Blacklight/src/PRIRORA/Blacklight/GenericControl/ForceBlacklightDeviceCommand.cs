@@ -121,13 +121,13 @@ namespace PRIRORA.Blacklight.GenericControl
         /// </summary>
         private static System.Collections.Generic.IEnumerable<Int32> PortNumberRange
         {
-            // The upper bound is exclusive, and the width is max minus min. For example, min 1 and
-            // max 5 gives 1, 2, 3, 4, so max itself is excluded.
+            // The width is max minus min plus one. For example, min 1 and max 5 gives 1, 2, 3, 4,
+            // 5, so max itself is included.
             get
             {
                 var rangeMin = AssignerRegularityHelper.Min(AssignerRegularity.PerBlacklightCard);
                 var rangeMax = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
-                var rangeWidth = rangeMax - rangeMin;
+                var rangeWidth = rangeMax - rangeMin + 1;
 
                 return Enumerable.Range(rangeMin, rangeWidth);
             }
