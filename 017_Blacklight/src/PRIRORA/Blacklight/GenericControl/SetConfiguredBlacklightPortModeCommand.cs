@@ -95,8 +95,8 @@ namespace PRIRORA.Blacklight.GenericControl
         }
 
         /// <summary>
-        /// The index is a position in the full collection, which includes secondary controllers. A
-        /// valid index that points at a secondary controller does nothing and prints nothing.
+        /// The index is a position among the primary controllers, as the list command numbers
+        /// them.
         /// </summary>
         public void SetMode(
             UserArgumentValues userArgumentValues)
@@ -153,6 +153,7 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 blacklightPortController =
                     m_BlacklightPortControllers
+                        .Where(o => o is PrimaryBlacklightPortController)
                         .ElementAt(blacklightPortIndex);
             }
             catch (ArgumentOutOfRangeException)
