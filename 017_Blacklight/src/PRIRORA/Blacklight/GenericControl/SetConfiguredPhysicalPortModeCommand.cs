@@ -92,8 +92,7 @@ namespace PRIRORA.Blacklight.GenericControl
         }
 
         /// <summary>
-        /// The index counts all controllers. Secondary controllers are skipped silently, with no
-        /// message.
+        /// The index counts primary controllers only, as the list command numbers them.
         /// </summary>
         public void SetMode(
             UserArgumentValues userArgumentValues)
@@ -149,6 +148,7 @@ namespace PRIRORA.Blacklight.GenericControl
             {
                 blacklightPortController =
                     m_BlacklightPortControllers
+                        .Where(o => o is PrimaryBlacklightPortController)
                         .ElementAt(blacklightPortIndex);
             }
             catch (ArgumentOutOfRangeException)
