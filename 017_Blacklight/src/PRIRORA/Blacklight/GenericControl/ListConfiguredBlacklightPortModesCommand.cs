@@ -73,8 +73,7 @@ namespace PRIRORA.Blacklight.GenericControl
         }
 
         /// <summary>
-        /// Indices here count only primary controllers, so they can differ from the indices used by
-        /// the Set command, which counts every controller.
+        /// Indices here count only primary controllers, as the Set command does.
         /// </summary>
         public void ListModes(
             UserArgumentValues userArgumentValues)
