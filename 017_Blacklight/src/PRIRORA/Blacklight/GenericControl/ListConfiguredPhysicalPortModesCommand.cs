@@ -73,8 +73,7 @@ namespace PRIRORA.Blacklight.GenericControl
         }
 
         /// <summary>
-        /// Indices count only primary controllers, not positions in the full collection that the
-        /// Set command uses.
+        /// Indices count only primary controllers, as the Set command does.
         /// </summary>
         public void ListModes(
             UserArgumentValues userArgumentValues)
