@@ -327,6 +327,24 @@ namespace PRIRORA.Tests.Blacklight
         }
 
         [Fact]
+        public void A_pushed_status_of_an_unlisted_HC_type_is_ignored()
+        {
+            var detections = new List<BlacklightDeviceSpecification>();
+            EventHandler<BlacklightDeviceSpecificationEventArgs> recorded = (sender, e) => detections.Add(e.BlacklightDeviceSpecification);
+            BlacklightDeviceDetectionAnnouncer.Instance.DetectedDeviceChanged += recorded;
+            try
+            {
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(0x8000, 0, (HcDeviceType)99));
+                Assert.Empty(detections);
+            }
+            finally
+            {
+                BlacklightDeviceDetectionAnnouncer.Instance.DetectedDeviceChanged -= recorded;
+                BlacklightFixture.Hardware.Push(BlacklightFixture.Status(0, 0, HcDeviceType.None));
+            }
+        }
+
+        [Fact]
         public void The_protocol_carries_256_audio_channels_up_to_96kHz_on_a_live_console()
         {
             var protocol = BlacklightCommunicationsProtocol.Instance;
