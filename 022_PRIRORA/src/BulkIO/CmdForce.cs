@@ -78,12 +78,17 @@ internal sealed class CmdForce : CommandBase
       return;
     }
 
+    var settings = GetDeviceSettings(deviceType);
+    if (settings is null)
+    {
+      return;
+    }
+
     foreach (var port in portRange.PrimaryMadiPortDrivers)
     {
-      // Settings are looked up again for every port and are not null-checked on this path. The
-      // message shows the range number and the 1-based port position.
+      // The message shows the range number and the 1-based port position.
       var location = string.Format("{0}.{1}", range, port.IndexOnHost + 1);
-      Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, location);
+      Console.WriteLine(DeviceManager.ForceDevice(settings, port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, location);
     }
   }
 
