@@ -125,13 +125,19 @@ namespace BulkIO
                 return;
             }
 
-            // The settings are looked up again for every port, and, unlike the other paths, a null
-            // result is not checked here.
+            // The settings are looked up once, and, like the other paths, a null result stops here.
+            var settings = GetDeviceSettings(deviceType);
+
+            if (settings == null)
+            {
+                return;
+            }
+
             foreach (var port in portRange.PrimaryMadiPortDrivers)
             {
                 // The message shows the host and the port, so each line reports its own
                 // location.
-                Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
+                Console.WriteLine(DeviceManager.ForceDevice(settings, port.GlobalIndex)
                                       ? "Forced {0} on {1}."
                                       : "Failed to force {0} on {1}.", deviceType,
                                   string.Format("{0}.{1}", host, port.IndexOnHost + 1));
