@@ -259,11 +259,11 @@ namespace PRIRORA
             {
                 MadiPortRangeDriver range = GetMadiPortRange(hostNumber);
                 if (range == null) return;
+                NetworkTypes.IODevice.DeviceSettings deviceSettings = GetDeviceSettings(deviceTypeName);
+                if (deviceSettings == null) return;
                 foreach (PrimaryMadiPortDriver port in range.PrimaryMadiPortDrivers)
                 {
-                    // Settings are looked up again for every port and not null-checked, unlike the
-                    // single-port and all-port paths.
-                    Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceTypeName), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName, string.Format("{0}.{1}", hostNumber, port.IndexOnHost + 1));
+                    Console.WriteLine(DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceTypeName, string.Format("{0}.{1}", hostNumber, port.IndexOnHost + 1));
                 }
             }
 
