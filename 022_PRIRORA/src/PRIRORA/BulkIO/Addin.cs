@@ -332,11 +332,13 @@ namespace PRIRORA.BulkIO
             if (bulkIoHost == null)
                 return;
 
-            // Device settings are looked up again for every port, and a null result is passed
-            // straight to ForceDevice, unlike ForceOnPort and ForceOnAllPorts which stop on null.
+            DeviceSettings deviceSettings = GetDeviceSettings(deviceType);
+            if (deviceSettings == null)
+                return;
+
             // Messages show the range and port number.
             foreach (PrimaryMadiPortDriver port in bulkIoHost.PrimaryMadiPortDrivers)
-                Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceType), port.GlobalIndex)
+                Console.WriteLine(DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex)
                     ? "Forced {0} on {1}."
                     : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", rangeIndex, port.IndexOnHost + 1));
         }
