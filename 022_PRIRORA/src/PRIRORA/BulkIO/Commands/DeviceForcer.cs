@@ -79,11 +79,17 @@ namespace PRIRORA.BulkIO.Commands
 				return;
 			}
 
+			var settings = GetDeviceSettings(deviceName);
+
+			if (settings == null)
+			{
+				return;
+			}
+
 			foreach (var port in madiPort.PrimaryMadiPortDrivers)
 			{
-				// Settings are looked up again for each port and may be null, unlike ForceChannel
-				// and ForceAll. The message shows the range and the port.
-				Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceName), port.GlobalIndex)
+				// The message shows the range and the port.
+				Console.WriteLine(DeviceManager.ForceDevice(settings, port.GlobalIndex)
 					                  ? "Forced {0} on {1}."
 					                  : "Failed to force {0} on {1}.",
 					deviceName, string.Format("{0}.{1}", rangeIndex, port.IndexOnHost + 1));
