@@ -74,12 +74,15 @@ namespace PRIRORA.BulkIO.Diagnostics
 			{
 				return;
 			}
+			var deviceSettings = GetDeviceSettings(deviceTypeName);
+			if (deviceSettings == null)
+			{
+				return;
+			}
 			foreach (var port in range.PrimaryMadiPortDrivers)
 			{
-				// Settings are looked up again for every port, and a null result is passed
-				// straight to ForceDevice. The message shows the range number and the individual
-				// port.
-				Console.WriteLine(DeviceManager.ForceDevice(GetDeviceSettings(deviceTypeName), port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", new object[]
+				// The message shows the range number and the individual port.
+				Console.WriteLine(DeviceManager.ForceDevice(deviceSettings, port.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", new object[]
 				{
 					deviceTypeName,
 					string.Format("{0}.{1}", rangeNumber, port.IndexOnHost + 1)
