@@ -67,11 +67,15 @@ namespace PRIRORA.BulkIO.Diagnostics
 			{
 				return;
 			}
+			DeviceSettings o = this.GetDeviceSettings(deviceType);
+			if (o == null)
+			{
+				return;
+			}
 			foreach (PrimaryMadiPortDriver n in m.PrimaryMadiPortDrivers)
 			{
-                // Device settings are looked up again for every port, and the message shows the
-                // range index and the port.
-                Console.WriteLine(base.DeviceManager.ForceDevice(this.GetDeviceSettings(deviceType), n.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", rangeIndex, n.IndexOnHost + 1));
+                // The message shows the range index and the port.
+                Console.WriteLine(base.DeviceManager.ForceDevice(o, n.GlobalIndex) ? "Forced {0} on {1}." : "Failed to force {0} on {1}.", deviceType, string.Format("{0}.{1}", rangeIndex, n.IndexOnHost + 1));
 			}
 		}
 		private void			ForcePort(int rangeIndex, int portIndex, string deviceType)
