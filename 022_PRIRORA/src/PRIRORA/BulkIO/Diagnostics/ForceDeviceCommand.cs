@@ -107,8 +107,8 @@ namespace PRIRORA.BulkIO.Diagnostics
 																																					select new DomainResolver<MadiPortRangeDriver, PrimaryMadiPortDriver>(portRange, madiPort)).Where((DomainResolver<MadiPortRangeDriver, PrimaryMadiPortDriver> candidate) => !base.DeviceManager.ForceDevice(m, candidate.port.GlobalIndex))
                                                                                       select entry)
 			{
-				// Reported numbers are one-based, unlike the zero-based indices typed for a single
-				// port or range.
+				// Reported numbers are one-based, like the numbers typed for a single port or
+				// range.
 				Console.WriteLine("Failed to force device on {0}.", string.Format("{0}.{1}", port.portRange.GlobalIndex + 1, port.port.IndexOnHost + 1));
 			}
 		}
