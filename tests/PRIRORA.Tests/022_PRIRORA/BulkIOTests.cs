@@ -233,6 +233,22 @@ namespace PRIRORA.Tests.BulkIO
         }
 
         [Fact]
+        public void Forcing_a_device_on_a_port_range_names_each_port_of_the_range()
+        {
+            try
+            {
+                var output = Type("IO.DEVice.FORCE \"Generic MADI\" 1");
+                Assert.Contains("Forced Generic MADI on 1.1.", output);
+                Assert.Contains("Forced Generic MADI on 1.2.", output);
+            }
+            finally
+            {
+                Devices.ClearAllDevices(Port(1, 1).GlobalIndex, DeviceCollection.RemovalPolicy.Force);
+                Devices.ClearAllDevices(Port(1, 2).GlobalIndex, DeviceCollection.RemovalPolicy.Force);
+            }
+        }
+
+        [Fact]
         public void Unaccounted_control_memory_of_an_active_port_is_handed_to_the_detectors()
         {
             DeviceDetectorRegistry.Instance.Register(new MarkerDetector());
