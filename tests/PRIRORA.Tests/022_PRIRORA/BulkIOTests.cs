@@ -249,6 +249,15 @@ namespace PRIRORA.Tests.BulkIO
         }
 
         [Fact]
+        public void Forcing_an_unknown_type_on_a_port_range_stops_after_the_message()
+        {
+            var output = Type("IO.DEVice.FORCE Mystery 1");
+            Assert.Contains("Unable to resolve device type: \"Mystery\"", output);
+            Assert.DoesNotContain("Encountered an error", output);
+            Assert.Empty(Port(1, 1).DevicesHost.HostedDevices);
+        }
+
+        [Fact]
         public void Unaccounted_control_memory_of_an_active_port_is_handed_to_the_detectors()
         {
             DeviceDetectorRegistry.Instance.Register(new MarkerDetector());
