@@ -62,6 +62,15 @@ namespace PRIRORA.Tests.Blacklight.GenericControl
         }
 
         [Fact]
+        public void FORCEBLacklight_takes_the_highest_Blacklight_port_number()
+        {
+            var top = AssignerRegularityHelper.Max(AssignerRegularity.PerBlacklightCard);
+            var output = RunOnLevel(level => level.AddCmd(((IBlacklightDiagnostic)Activator.CreateInstance(T("ForceBlacklightDeviceCommand"), true)).Cmd),
+                                    "BlPortModeTest.FORCEBLacklight " + top + " Twin");
+            Assert.DoesNotContain("Invalid Blacklight port number.", output);
+        }
+
+        [Fact]
         public void Only_port_two_of_the_listed_models_starts_on_the_XLight_connector()
         {
             Assert.Equal(PhysicalPortMode.XLight, PhysicalPortModeFunction.GetInitValue(2, Model.L100));
