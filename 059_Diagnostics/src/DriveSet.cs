@@ -111,8 +111,6 @@ namespace PRIRORA.Diagnostics
 			StringBuilder builder = new StringBuilder()
 				.AppendLine("sep=" + DriveSet.Delimiter)
 				.AppendLine(string.Join(DriveSet.Delimiter, this.columns.ToArray()));
-			// Cells are taken only for columns present in the row, so a record missing a column
-			// shifts its later cells left under the wrong headers.
 			foreach (var row in from r in this.records select this.GetCells(r))
 			{
 				builder.AppendLine(string.Join(DriveSet.Delimiter, row));
@@ -162,7 +160,7 @@ namespace PRIRORA.Diagnostics
 		private object[] GetCells(Dictionary<string, object> row)
 		{
 			return
-				this.columns.Where(row.ContainsKey).Select(key => NetworkType.UnregisterMemory<string, object>(row, key, null).CloneLine()).ToArray();
+				this.columns.Select(key => NetworkType.UnregisterMemory<string, object>(row, key, null).CloneLine()).ToArray();
 		}
 	}
 }
