@@ -135,9 +135,7 @@ namespace PRIRORA.Diagnostics
 
       private object[] GetRowValues(Dictionary<string, object> row)
       {
-          // Headings missing from a row are skipped rather than left blank, so a row with fewer
-          // keys shifts its later values into earlier columns.
-          return this.columnHeadings.Where(row.ContainsKey).Select(heading => Utils.PaneProvider.DisposeMenu(row, heading, (object)null)).ToArray();
+          return this.columnHeadings.Select(heading => Utils.PaneProvider.DisposeMenu(row, heading, (object)null)).ToArray();
       }
 
       /// <summary>
