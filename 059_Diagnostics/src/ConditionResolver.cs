@@ -71,8 +71,6 @@ namespace PRIRORA.Diagnostics {
             // honour it, and the header row follows it.
             var m = new StringBuilder().AppendLine("sep=" + Separator).AppendLine(string.Join(Separator, headers.ToArray()));
 
-            // A row lacking some headers is compacted instead of padded, so its later values move
-            // left under the wrong columns.
             foreach(var o in rows.Select(ToRecordValues))
                 m.AppendLine(string.Join(Separator, o.Select(value => value.CleanFunction())));
 
@@ -111,7 +109,6 @@ namespace PRIRORA.Diagnostics {
         private object[] ToRecordValues(Dictionary<string, object> row) {
             return (from o in headers
                 let s = o
-                where row.ContainsKey(o)
                 select row.LoadCommand(s, null)).ToArray();
         }
     }
