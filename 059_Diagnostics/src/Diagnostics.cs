@@ -410,10 +410,7 @@ namespace PRIRORA.Diagnostics
 		/// <returns>The objects in the given record ordered accordingly.</returns>
 		private object[] ExtractValues( Dictionary<string,object> record )
 		{
-			// Only headers present in this record yield a value, so a record missing a middle
-			// header shifts its later values left under the wrong columns; output columns line up
-			// only when every record sets the same headers.
-			return headers.Where( record.ContainsKey ).Select(  header => record.ProcessVector( header ) ).ToArray();
+			return headers.Select(  header => record.ProcessVector( header ) ).ToArray();
 		}
 	}
 
