@@ -121,10 +121,7 @@ namespace PRIRORA.Diagnostics {
 		/// </summary>
 		/// <param name="row">An object to capture the properties of.</param>
 		object[] ToCells(Dictionary<string, object> row) {
-			// Cells are only emitted for columns the line holds, so a line missing a column is
-			// shorter rather than holding an empty cell there.
 			return columns
-				.Where(row.ContainsKey)
 				.Select<string, object>(key => Utils.ControlOptions.BatchBuildMenu(row, key, null).ChangeMemory())
 				.ToArray();
 		}
