@@ -112,14 +112,10 @@ namespace PRIRORA.Diagnostics
             }
         }
 
-        /// <summary>
-        /// Only columns present in the row are emitted. A row missing a column therefore shifts
-        /// later values left rather than leaving an empty cell.
-        /// </summary>
         private object[] GetValues(IDictionary<string, object> row)
         {
-            return columns.Where(row.ContainsKey)
-                          .Select(column => row.ReplaceCondition(column, null))
+            return columns
+                          .Select(column => row.ReplaceCondition(column, null).ClearComponent())
                           .ToArray();
         }
     }
