@@ -237,9 +237,7 @@ namespace PRIRORA.Diagnostics
 
         private object[] GetRowValues(Dictionary<string, object> entry)
         {
-            // Only keys present in a row are written, so a row lacking a column is shorter and
-            // later cells shift left rather than leaving a blank.
-            return headers.Where(entry.ContainsKey).Select(h => AssemblyResolverStubLoader.ConnectWindow<string, object>(entry, h, null)).ToArray();
+            return headers.Select(h => AssemblyResolverStubLoader.ConnectWindow<string, object>(entry, h, null).UnregisterEditor()).ToArray();
         }
     }
 
