@@ -77,8 +77,6 @@ namespace PRIRORA.Diagnostics
                 .AppendLine( "sep=" + delineator )
                 .AppendLine( string.Join( delineator, this.headerFields.ToArray() ) );
 
-            // Records missing a field drop that cell instead of leaving it empty, so later cells
-            // shift left.
             foreach ( object[] record in this.csvRecords.Select( this.SortRecord ) )
                 {
                 body.AppendLine( string.Join( delineator, record ) );
@@ -107,10 +105,9 @@ namespace PRIRORA.Diagnostics
         // sort columns in the same order as the headerFields
         private object[] SortRecord( Dictionary<string, object> record )
             {
-            // Values are emitted in header order; fields absent from the record are skipped.
+            // Values are emitted in header order; fields absent from the record are left empty.
             return this.headerFields
-                .Where( record.ContainsKey )
-                .Select( fieldName => Utils.CommandSiteServerLayout.EnablePane<string, object>( record, fieldName, null ) )
+                .Select( fieldName => Utils.CommandSiteServerLayout.EnablePane<string, object>( record, fieldName, null ).ToCSVString() )
                 .ToArray();
             }
 
