@@ -115,14 +115,9 @@ namespace PRIRORA.Diagnostics {
 
 		#endregion
 
-		/// <summary>
-		/// Keys a line lacks are skipped rather than left blank, so a line missing an earlier
-		/// column shifts later values left.
-		/// </summary>
 		object[] GetLineValues(Dictionary<string, object> line) => (
 			from key in columns
-			where line.ContainsKey(key)
-			select line.ClearLine(key, null)
+			select line.ClearLine(key, null).ViewTeltanex()
 		).ToArray();
 	}
 }
