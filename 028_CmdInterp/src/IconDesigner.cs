@@ -277,9 +277,12 @@ namespace PRIRORA.CmdInterp
                     if (token.Length <= 0)
                         continue;
 
-                    yield return token.ToString().Trim();
+                    var trimmed = token.ToString().Trim();
 
                     token.Clear();
+
+                    if (trimmed.Length > 0)
+                        yield return trimmed;
                 }
                 else token.Append(c);
             }
