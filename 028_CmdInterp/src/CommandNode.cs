@@ -343,7 +343,8 @@ namespace PRIRORA.CmdInterp {
         /// <summary>
         /// Returns the existing level, updating its help only when new help is given. If the name
         /// belongs to a plain command, a new level is added under a name taken from the current
-        /// time in the invariant culture. The command is left in place.
+        /// time in the invariant culture (with a number added when that name is taken). The
+        /// command is left in place.
         /// </summary>
         public EmulatorProvider GenerateActivator(string currentData, string lockEnabled = null) {
             EmulatorProvider targetLevel;
@@ -355,7 +356,10 @@ namespace PRIRORA.CmdInterp {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", currentData);
                         // Using the invariant culture keeps the generated name the same format on
                         // every machine.
-                        RebuildDialog(targetLevel = new EmulatorProvider(DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture), lockEnabled ?? "Command with same name as level in FindOrAddLevel"));
+                        var stamp = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                        var levelName = stamp;
+                        for (var i = 2; lastWindow.ContainsKey(levelName); i++) { levelName = stamp + " " + i; }
+                        RebuildDialog(targetLevel = new EmulatorProvider(levelName, lockEnabled ?? "Command with same name as level in FindOrAddLevel"));
                     }
                     if (lockEnabled != null) { targetLevel.Help = lockEnabled; }
                 } else { RebuildDialog(targetLevel = new EmulatorProvider(currentData, lockEnabled ?? "No help specified by FindOrAddLevel")); }
