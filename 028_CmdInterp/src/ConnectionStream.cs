@@ -153,8 +153,16 @@ namespace PRIRORA.CmdInterp
                     {
                         Console.WriteLine("FindOrAddLevel: Command with same name as level {0}", nameInstance);
                         // On a clash with a command, the new level is stored under the current
-                        // time string instead of the requested name.
-                        BatchBuildNetwork(level = new ConnectionStream(DateTime.Now.ToString(CultureInfo.InvariantCulture), handlerHandle ?? "Command with same name as level in FindOrAddLevel"));
+                        // time string (with a number added when that name is taken) instead of the
+                        // requested name.
+                        string stamp = DateTime.Now.ToString(CultureInfo.InvariantCulture);
+                        string levelName = stamp;
+                        for (int i = 2; entries.ContainsKey(levelName); i++)
+                        {
+                            levelName = stamp + " " + i;
+                        }
+
+                        BatchBuildNetwork(level = new ConnectionStream(levelName, handlerHandle ?? "Command with same name as level in FindOrAddLevel"));
                     }
 
                     if (handlerHandle != null)
