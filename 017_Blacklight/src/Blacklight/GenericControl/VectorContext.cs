@@ -37,8 +37,7 @@ namespace Blacklight.GenericControl
 
         public void ListModes(UserArgumentValues args)
         {
-            // Index counts only primary-port controllers, so it can differ from the position used
-            // by the Set command.
+            // Index counts only primary-port controllers, as the Set command does.
             var index = 0;
 
             var modeReport = new Dictionary<int, BlacklightPortMode>();
