@@ -28,8 +28,8 @@ namespace ControlSurface
             // change of state in any supply is reported.
             foreach (var psuStatusAssignerFunction in this.PsuStatusAssignerFunctions)
             {
-                psuStatusAssignerFunction.OnPsuGood += this.HandlePsuGood;
-                psuStatusAssignerFunction.OnPsuBad  += this.HandlePsuBad;
+                psuStatusAssignerFunction.OnPsuGood += HandlePsuGood;
+                psuStatusAssignerFunction.OnPsuBad  += HandlePsuBad;
             }
         }
 
