@@ -67,12 +67,15 @@ namespace ControlSurfaceInfo
 
 		private void TileShow()
 		{
-			// Reads tilesDisplay without tilesLock while the task may be adding to it. The header
-			// prints once per tile, so an empty list prints nothing.
-			foreach(KeyValuePair<int, ClientEventArgs> kvPair in tilesDisplay)
+			// Reads tilesDisplay under tilesLock since the task may be adding to it. The header
+			// prints once, before the tiles.
+			lock(tilesLock)
 			{
 				Console.WriteLine("TileId  BayIndex");
-				Console.WriteLine("{0,-8} {1,-10}", kvPair.Key, kvPair.Value.BatchBuildTemplate);
+				foreach(KeyValuePair<int, ClientEventArgs> kvPair in tilesDisplay)
+				{
+					Console.WriteLine("{0,-8} {1,-10}", kvPair.Key, kvPair.Value.BatchBuildTemplate);
+				}
 			}
 		}
 		
