@@ -77,10 +77,13 @@ namespace ControlSurfaceInfo
 
         private void ShowTileList()
         {
-            foreach (var vdp in tileInfoDictionary)
+            lock (this.tileCheckTaskSync)
             {
                 Console.WriteLine("TileId");
-                Console.WriteLine("{0,-8}", vdp.Key);
+                foreach (var vdp in tileInfoDictionary)
+                {
+                    Console.WriteLine("{0,-8}", vdp.Key);
+                }
             }
         }
 
