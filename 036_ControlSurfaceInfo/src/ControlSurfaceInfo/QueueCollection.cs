@@ -113,12 +113,14 @@ namespace ControlSurfaceInfo
 
         private void CloseConfig()
         {
-            // The header line is printed once per entry, not once for the whole list. An empty
-            // list prints nothing.
-            foreach (KeyValuePair<int, PackageLayout> pair in sessionPosition)
+            // The header line is printed once for the whole list.
+            lock (idInstance)
             {
                 Console.WriteLine("TileId  BayIndex");
-                Console.WriteLine("{0,-8} {1,-10}", pair.Key, pair.Value.OrderDisk);
+                foreach (KeyValuePair<int, PackageLayout> pair in sessionPosition)
+                {
+                    Console.WriteLine("{0,-8} {1,-10}", pair.Key, pair.Value.OrderDisk);
+                }
             }
         }
 
