@@ -151,13 +151,14 @@ namespace ControlSurfaceInfo
 
 		private void ShowTileList()
         {
-            // Reads the map without the lock, so a listing that runs during a tile check can throw
-            // because the collection changed.
-            foreach (var pair in services)
+            // Reads the map under the lock, so a listing never runs during a tile check.
+            lock (servicesLockObj)
             {
-
-                Console.WriteLine("TileId");             
-                Console.WriteLine("{0,-8}", pair.Key);     
+                Console.WriteLine("TileId");
+                foreach (var pair in services)
+                {
+                    Console.WriteLine("{0,-8}", pair.Key);
+                }
             }
         }
 
