@@ -93,11 +93,14 @@ namespace PRIRORA.ControlSurfaceInfo
         private void DeployCommand()
         {
             Console.WriteLine(@"TileId");
-            // Enumerates without taking _syncObject, so it can run while a tile check is adding
+            // Enumerates under _syncObject, so it cannot run while a tile check is adding
             // entries.
-            foreach (var entry in _addedTiles)
+            lock (_syncObject)
             {
-                Console.WriteLine("{0,-8}", entry.Key);
+                foreach (var entry in _addedTiles)
+                {
+                    Console.WriteLine("{0,-8}", entry.Key);
+                }
             }
         }
 
