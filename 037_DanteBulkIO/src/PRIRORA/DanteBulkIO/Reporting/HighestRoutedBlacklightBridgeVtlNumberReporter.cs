@@ -83,9 +83,12 @@ namespace PRIRORA.DanteBulkIO.Reporting
             var madiPairAbsoluteNumbers = AudioEngineLib.AudioEngine.RemoteMadiConnectorIndices
                 .Select(index => index + 1)
                 .ToArray();
-            // IndexOf gives -1 for a slot that is not a remote connector; the range check below
-            // only rejects it if the final sum is still negative.
+            // IndexOf gives -1 for a slot that is not a remote connector; no number is derived then.
             int madiPairAbsoluteNumber = Array.IndexOf(madiPairAbsoluteNumbers, address.Slot);
+            if (madiPairAbsoluteNumber < 0)
+            {
+                return null;
+            }
 
             while (madiPairAbsoluteNumber >= 8)
             {
