@@ -88,7 +88,8 @@ namespace PRIRORA.DanteZenbeniaVendor.Device
                 // A new set command restarts the delay instead of adding a second timer, so the
                 // window is measured from the latest command.
                 validationTimer?.Dispose();
-                validationTimer = new Timer(OnValidationTimerElapsed, null, ValidationDelayMilliseconds, Timeout.Infinite);
+                validationTimer = new Timer(OnValidationTimerElapsed);
+                validationTimer.Change(ValidationDelayMilliseconds, Timeout.Infinite);
             }
         }
 
@@ -159,11 +160,8 @@ namespace PRIRORA.DanteZenbeniaVendor.Device
                 ThreadManager.AddAndSetDebugName("ZenbeniaConMonDevice.StartValidationTask");
 
                 // Status is requested before the timer is cleared, so the reply cannot be
-                // processed before the window closes; if the request throws, the timer stays set
-                // and processing remains blocked.
+                // processed before the window closes.
                 RequestDeviceState();
-                // Set without taking validationLock and without disposing the finished timer.
-                validationTimer = null;
             }
             catch (Exception ex)
             {
@@ -171,6 +169,16 @@ namespace PRIRORA.DanteZenbeniaVendor.Device
             }
             finally
             {
+                // Cleared under validationLock, also when the request throws, and only if no newer
+                // set command replaced this timer.
+                lock (validationLock)
+                {
+                    if (ReferenceEquals(validationTimer, state))
+                    {
+                        validationTimer.Dispose();
+                        validationTimer = null;
+                    }
+                }
                 ThreadManager.ClearDebugName();
             }
         }
