@@ -63,6 +63,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation
 
                     channel = data[MessageSizeMinimum];
                     var gainL = data[MessageSizeMinimum + 1];
+                    gain = gainL;
                 }
                 else if (version == 1 || version == 2)
                 {
@@ -116,6 +117,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation
                         }
 
                         var gainL = data[MessageSizeMinimum + j];
+                        gain = gainL;
                     }
                     else if (version == 1 || version == 2)
                     {
