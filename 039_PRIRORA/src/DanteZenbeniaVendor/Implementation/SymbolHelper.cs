@@ -71,6 +71,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation
                     if (byte0 == (byte)Constants.MessageType.New)
                     {
                         lvLsb = data[ZenbeNiaCommandIndex + i * 2];
+                        Level = lvLsb;
                     }
                     else if (byte0 == (byte)Constants.MessageType.ConsoleToExternalVendor ||
                         byte0 == (byte)Constants.MessageType.ExtarnalVendorToConsole)
@@ -89,7 +90,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation
                     }
                     channelMessages[i] = new ChannelMessage((byte)i, Level, generated, isMute);
                 }
-                var deviceMessage = new DeviceMessage(channelMessages.Count(), channelMessages);
+                var deviceMessage = new DeviceMessage((ushort)channelMessages.Count(), channelMessages);
                 return new DeviceMessageEventArgs(messageHeader, deviceMessage, rxMessage.Head.SourceDeviceId, channelType, channelDirection);
             }
             else if (byte1 == (byte)Constants.Command.Heartbeat)
