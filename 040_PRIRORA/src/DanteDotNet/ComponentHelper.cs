@@ -396,6 +396,7 @@ namespace PRIRORA.DanteDotNet
                             base.Trace.TraceEvent(TraceEventType.Verbose, 0, "SubmitRequestWork - flushing runtime work after : {0} {1}", action.Target, action.Method);
                         }
 
+                        ++count;
                         break;
                     }
                 }
