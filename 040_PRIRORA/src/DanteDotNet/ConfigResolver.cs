@@ -41,8 +41,9 @@ namespace PRIRORA.DanteDotNet
 				// Nothing to do with nothing.
 				var count = this.flowCountGetter();
 				if (count == 0) {
+					Boolean hadFlows = this.flows.Count > 0;
 					this.flows.Clear();
-					return false;
+					return hadFlows;
 				}
 
 				Dictionary<UInt32, T0> newFlows = new Dictionary<UInt32, T0>();
@@ -62,12 +63,13 @@ namespace PRIRORA.DanteDotNet
 					T0 flow;
 					if (this.flows.ContainsKey(i)) {
 						flow = this.flows[i];
-						// Same index with a different handle builds a new flow, yet leaves
-						// modified unchanged here; only a property refresh or a new index sets it.
+						// Same index with a different handle builds a new flow and sets modified,
+						// as do a property refresh and a new index.
 						if (flow.GetId() == flowHandle) {
 							modified |= flow.RefreshProperties();
 						}
 						else {
+							modified = true;
 							flow = this.factory(flowHandle);
 						}
 					}
@@ -81,7 +83,7 @@ namespace PRIRORA.DanteDotNet
 
 				// With nothing changed the old cache is kept, so existing flow objects and their
 				// state survive.
-				if (!modified) {
+				if (!modified && newFlows.Count == this.flows.Count) {
 					return false;
 				}
 
