@@ -81,12 +81,13 @@ namespace PRIRORA.DanteDotNet
             lock (this.syncRoot)
             {
                 ushort flowCount = this.flowCounter();
-                // With no flows the cache is emptied, yet false comes back even if flows were
+                // With no flows the cache is emptied, and true comes back only if flows were
                 // removed.
                 if (flowCount == 0)
                 {
+                    bool hadFlows = this.flows.Count > 0;
                     this.flows.Clear();
-                    return false;
+                    return hadFlows;
                 }
 
                 // Built from scratch so indices that no longer exist drop out when it replaces the
@@ -115,9 +116,9 @@ namespace PRIRORA.DanteDotNet
                         }
                         else
                         {
-                            // A different handle at a known index makes a new flow but does not
-                            // set flowsChanged, so if nothing else changed the old flow stays
-                            // cached.
+                            // A different handle at a known index makes a new flow and counts
+                            // as a change.
+                            flowsChanged = true;
                             flow = this.flowInitializer(flowHandle);
                         }
                     }
@@ -131,7 +132,7 @@ namespace PRIRORA.DanteDotNet
 
                 // Keeps the old dictionary when nothing changed, so callers keep the same flow
                 // instances.
-                if (!flowsChanged)
+                if (!flowsChanged && updated.Count == this.flows.Count)
                 {
                     return false;
                 }
