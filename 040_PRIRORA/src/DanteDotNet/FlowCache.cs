@@ -38,8 +38,8 @@ namespace PRIRORA.DanteDotNet
         }
 
         /// <summary>
-        /// Returns true only when the stored list was replaced. A zero count clears the cache yet
-        /// returns false.
+        /// Returns true only when the stored list was replaced. A zero count clears the cache and
+        /// returns true only if flows were held.
         /// </summary>
         public bool Refresh()
         {
@@ -47,11 +47,12 @@ namespace PRIRORA.DanteDotNet
             {
                 var count = this.getFlowCount();
 
-                // No flows: drop everything. Callers get false even if flows existed before.
+                // No flows: drop everything. Callers get true only if flows existed before.
                 if (count == 0)
                 {
+                    var hadFlows = this.flows.Count > 0;
                     this.flows.Clear();
-                    return false;
+                    return hadFlows;
                 }
 
                 // Built aside and swapped in only on change, so a no-change pass keeps the current
@@ -88,6 +89,7 @@ namespace PRIRORA.DanteDotNet
                     flowsById.Add(index, flow);
                 }
 
+                changed |= flowsById.Count != this.flows.Count;
                 if (!changed)
                 {
                     return false;
