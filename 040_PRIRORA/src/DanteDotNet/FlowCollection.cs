@@ -37,13 +37,14 @@ namespace PRIRORA.DanteDotNet
         {
             lock (syncRoot)
             {
-                // A count of zero empties the collection and reports no change, even if flows were
+                // A count of zero empties the collection and reports a change only if flows were
                 // present before.
                 var count = getFlowCount.Invoke();
                 if (count == 0)
                 {
+                    var hadFlows = flows.Count > 0;
                     flows.Clear();
-                    return false;
+                    return hadFlows;
                 }
 
                 var newFlows = new Dictionary<uint, TFlow>();
@@ -73,6 +74,7 @@ namespace PRIRORA.DanteDotNet
                         }
                         else // A different SRC is now in this position (in 'EmbList<Src>').  We will create a new object to represent it.  Shouldn't ever happen.
                         {
+                            changed = true;
                             flow = this.createFlow.Invoke(handle);
                         }
                     }
@@ -87,7 +89,7 @@ namespace PRIRORA.DanteDotNet
 
                 // When nothing changed, the old dictionary stays in place and the newly built one
                 // is discarded.
-                if (!changed) // Nothing was added and nothing was removed.
+                if (!changed && newFlows.Count == flows.Count) // Nothing was added and nothing was removed.
                 {
                     return false; // Nothing changed.
                 }
