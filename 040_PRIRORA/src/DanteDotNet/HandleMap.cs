@@ -113,13 +113,15 @@ namespace PRIRORA.DanteDotNet
 				//  Invoke the network call. This will return the size of the collection.
 				ushort count = this.getCount();
 
-				// An empty network collection always reports false, even when items held entries
-				// that are now discarded.
+				// An empty network collection discards all held entries and reports whether any
+				// were removed.
 				if (count == 0)
 				{
+					bool removed = items.Count != 0;
+
 					items.Clear();
 
-					return false;
+					return removed;
 				}
 
 				Dictionary<uint, TFlow> newItems = new Dictionary<uint, TFlow>();
