@@ -418,8 +418,9 @@ namespace PRIRORA.DanteDotNet
                         }
 
                         // A flush item ends this pass right after it runs, even with slots and
-                        // time left, so later items wait for the next event. Because of the break,
-                        // it is not counted in requestCount.
+                        // time left, so later items wait for the next event. It is counted in
+                        // requestCount before the break.
+                        requestCount++;
                         break;
                     }
                 }
@@ -559,16 +560,17 @@ namespace PRIRORA.DanteDotNet
         /// </summary>
         public bool SortStream()
         {
-            // Returns false when the count is zero even if entries were just cleared, so callers
-            // are not told about the change.
+            // Returns true when the count is zero and entries were just cleared, so callers
+            // are told about the change.
             lock (myLock)
             {
                 var itemCountVal = itemCount();
                 if (itemCountVal == 0)
                 {
                     // No items left
+                    var hadItems = outputInfo.Count > 0;
                     outputInfo.Clear();
-                    return false;
+                    return hadItems;
                 }
 
                 // Use temporary dictionary so we don't detroy underlying handles stored in current dictionary
@@ -608,8 +610,9 @@ namespace PRIRORA.DanteDotNet
                             // Even if handle is the same, the underlying item properties may have changed. We flag rebuild if necessary.
                             rebuild_needed |= itemObj.RefreshProperties ();
                         } else {
-                            // A different handle at a known index gets a new object, but that by
-                            // itself does not set rebuild_needed.
+                            // A different handle at a known index gets a new object and
+                            // sets rebuild_needed.
+                            rebuild_needed = true;
                             itemObj = this.objectFactory (flowHandle);
                         }
                     }
@@ -624,7 +627,7 @@ namespace PRIRORA.DanteDotNet
 
                 // When nothing changed, the old dictionary and its objects are kept, and tmp,
                 // including any new objects made above, is thrown away.
-                if (!rebuild_needed)
+                if (!rebuild_needed && tmp.Count == outputInfo.Count)
                 {
                     return false;
                 }
