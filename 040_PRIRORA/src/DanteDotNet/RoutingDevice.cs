@@ -39,16 +39,17 @@ namespace PRIRORA.DanteDotNet
             {
                 var usageCount = usageCounter();
 
-                // No flows: cache cleared and false returned, even if it held entries before.
+                // No flows: cache cleared and true returned only if it held entries before.
                 if (usageCount == 0)
                 {
+                    var hadInstances = _latestInstances.Count > 0;
                     _latestInstances.Clear();
-                    return false;
+                    return hadInstances;
                 }
 
                 var newConnectionInstances = new Dictionary<uint, T0>();
 
-                var firstChange = false;
+                var firstChange = _latestInstances.Count > usageCount;
 
                 for (ushort i = 0; i < usageCount; i++)
                 {
@@ -74,8 +75,9 @@ namespace PRIRORA.DanteDotNet
                         }
                         else
                         {
-                            // A new handle at a known index replaces the object but is not by
-                            // itself marked as a change.
+                            // A new handle at a known index replaces the object and is
+                            // marked as a change.
+                            firstChange = true;
                             connections = deviceDetail(identifier);
                         }
                     }
