@@ -50,12 +50,13 @@ namespace PRIRORA.DanteDotNet
             lock (this.syncRoot)
             {
                 ushort count = this.countProvider();
-                // An empty count clears the cache but reports no change, even if flows were held
+                // An empty count clears the cache and reports a change only if flows were held
                 // before.
                 if (count == 0)
                 {
+                    bool hadFlows = this.flows.Count > 0;
                     this.flows.Clear();
-                    return false;
+                    return hadFlows;
                 }
 
                 Dictionary<uint, T0> objects = new();
@@ -77,14 +78,14 @@ namespace PRIRORA.DanteDotNet
                     {
                         obj = this.flows[i];
                         // When the same index now holds a different handle, a new object replaces
-                        // the old one. This path does not set hasChanged, so if nothing else
-                        // changed, the old object is kept.
+                        // the old one and the change is reported.
                         if (obj.GetId() == id)
                         {
                             hasChanged |= obj.RefreshProperties();
                         }
                         else
                         {
+                            hasChanged = true;
                             obj = this.flowBuilder(id);
                         }
                     }
@@ -98,7 +99,7 @@ namespace PRIRORA.DanteDotNet
 
                 // The new map replaces the old one only when something changed, so callers keep
                 // the same instances otherwise.
-                if (!hasChanged)
+                if (!hasChanged && objects.Count == this.flows.Count)
                 {
                     return false;
                 }
