@@ -146,9 +146,11 @@ namespace PRIRORA.DanteDotNet.ConMon
 			{
 				DiagnosticSummary();
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
-				// An exception ends the loop silently. The finally block still stops the summary.
+				// An exception ends the loop and is logged. The finally block still stops the summary.
+				s_traceSource.TraceEvent(TraceEventType.Error, 0,
+					"Diagnostic summary loop failed with {0}", e);
 				return;
 			}
 			finally
