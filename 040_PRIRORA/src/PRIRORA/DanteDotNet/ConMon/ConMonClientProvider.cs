@@ -33,9 +33,9 @@ namespace PRIRORA.DanteDotNet.ConMon
 
             _provider = provider;
 
-            // Forwards the inner provider's event by adding this instance's handlers, so only
-            // subscribers present at registration see later notifications.
-            _provider.ClientAvailable += ClientAvailable;
+            // Forwards the inner provider's event to whoever is subscribed to this instance when
+            // it fires.
+            _provider.ClientAvailable += (sender, e) => CallbackClientAvailable();
 
             // If the client is already up, subscribers are told now, because the inner event will
             // not fire again for it.
