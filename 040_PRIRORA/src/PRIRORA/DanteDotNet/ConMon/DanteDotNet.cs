@@ -594,6 +594,11 @@ namespace PRIRORA.DanteDotNet.ConMon
                 {
                     Trace.TraceEvent(TraceEventType.Error, 0, "Timed out waiting for {0}", description);
                 }
+                else
+                {
+                    // The queued action has already set the event and does not touch it again.
+                    completionEvent.Dispose();
+                }
             }
             catch (Exception)
             {
