@@ -35,9 +35,9 @@ namespace PRIRORA.DanteDotNet.ConMon
 
         private bool TooManySubscriptions
         {
-            // Uses equality rather than greater-or-equal, so the check reads true only when the
-            // count lands exactly on the maximum.
-            get { return Client.NumSubscriptions == Client.MaxSubscriptions; }
+            // Uses greater-or-equal, so the check still reads true once the count has passed the
+            // maximum.
+            get { return Client.NumSubscriptions >= Client.MaxSubscriptions; }
         }
 
         public ClientSubscription[] AllSubscriptions
