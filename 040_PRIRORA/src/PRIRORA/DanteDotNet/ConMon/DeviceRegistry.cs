@@ -146,15 +146,17 @@ namespace PRIRORA.DanteDotNet.ConMon
                     return true;
                 }
 
-                if (deviceId == null)
+                var list = deviceId != null ? onlineDevices.TryGetValueOrDefault(deviceId) : null;
+                if (list == null || !list.Contains(device))
                 {
-                    return false;
-                }
-
-                var list = onlineDevices.TryGetValueOrDefault(deviceId);
-                if (list == null)
-                {
-                    return false;
+                    // The id may have changed since registration, so find the group that holds the device.
+                    var entry = onlineDevices.FirstOrDefault(pair => pair.Value.Contains(device));
+                    if (entry.Value == null)
+                    {
+                        return false;
+                    }
+                    deviceId = entry.Key;
+                    list = entry.Value;
                 }
 
                 device.DeviceIdChanged -= OnDeviceIdChanged;
