@@ -54,7 +54,22 @@ namespace PRIRORA.DanteDotNet
             // This creates the lazy DAPI environment singleton if it does not exist yet. It runs
             // outside InstanceLock, though Instance still holds that lock while it waits for this
             // constructor to return.
-            _danteRuntime = new DanteRuntime(DapiEnvironmentAccessor.Instance.DapiEnvironment, _traceSource);
+            try
+            {
+                _danteRuntime = new DanteRuntime(DapiEnvironmentAccessor.Instance.DapiEnvironment, _traceSource);
+            }
+            catch
+            {
+                lock (InstanceLock)
+                {
+                    if (ReferenceEquals(_instance, this))
+                    {
+                        _instance = null;
+                    }
+                }
+
+                throw;
+            }
         }
 
         /// <summary>
