@@ -181,6 +181,10 @@ namespace PRIRORA.DanteDotNet.Domains
                     {
                         trace.TraceEvent(TraceEventType.Error, 0, "Timed out waiting for current domain info request response");
                     }
+                    else
+                    {
+                        mre.Dispose();
+                    }
                 }
                 catch (Exception)
                 {
