@@ -443,6 +443,12 @@ namespace PRIRORA.DanteDotNet.Network
                         {
                             traceSource.TraceEvent(TraceEventType.Warning, 0, "Failed to configure the required number of CMM interfaces.");
                         }
+                        // No match at all ends as null, and this method returns false.
+                        if (!configuredInterfaces.Any())
+                        {
+                            traceSource.TraceEvent(TraceEventType.Error, 0, "Failed to configure any of the requested CMM interfaces.");
+                            configuredInterfaces = null;
+                        }
 
                         traceSource.TraceEvent(TraceEventType.Information, 0, "Configured CMM to use n/w interfaces ({0}).", configuredInterfaces != null ? configuredInterfaces.AsString() : "*none*");
                         configurationIsDone = true;
