@@ -41,7 +41,7 @@ namespace PRIRORA.DanteDotNet.Routing
             {
                 // Snapshot of the remote addresses before the update, compared afterwards to find
                 // readdressed interfaces.
-                var network = Connections.Select(pair => pair.Value.RemoteInterfaceStatus.IpAddress)
+                var network = Connections.Select(pair => pair.Value.RemoteInterfaceStatus?.IpAddress)
                     .ToArray();
 
                 var changedConnections =
@@ -70,14 +70,14 @@ namespace PRIRORA.DanteDotNet.Routing
 
                     OnStatusChanged();
 
-                    var second = Connections.Select(pair => pair.Value.RemoteInterfaceStatus.IpAddress)
+                    var second = Connections.Select(pair => pair.Value.RemoteInterfaceStatus?.IpAddress)
                         .ToArray();
 
                     // A slot counts as changed only if it had a non-default address that now
                     // differs; the first address learned after the default does not force a
                     // reconnect.
                     if (network.Length != second.Length
-                        || !network.Zip(second, (before, after) => NetworkInterfaceStatus.IpAddressIsDefault(before) || before.Equals(after)).All(same => same))
+                        || !network.Zip(second, (before, after) => before == null || NetworkInterfaceStatus.IpAddressIsDefault(before) || before.Equals(after)).All(same => same))
                     {
                         // Devices that are still only discovered or opening keep going;
                         // established ones close the changed connections so they reconnect on the
