@@ -560,7 +560,7 @@ namespace PRIRORA.DanteDotNet.Routing
                     var countAfter = queue.Count;
 
                     if (DiagLog.Switch.Level == SourceLevels.Warning)
-                        DiagLog.TraceEvent(TraceEventType.Warning, 0, "Queue compaction removed {0} items ({1}%)",countBefore - countAfter,(float)countAfter / countBefore * 100);
+                        DiagLog.TraceEvent(TraceEventType.Warning, 0, "Queue compaction removed {0} items ({1}%)",countBefore - countAfter,(float)(countBefore - countAfter) / countBefore * 100);
                 }
                 else
                 {
