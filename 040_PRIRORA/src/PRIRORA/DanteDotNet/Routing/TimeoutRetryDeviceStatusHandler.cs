@@ -225,7 +225,12 @@ namespace PRIRORA.DanteDotNet.Routing
 		private int AttemptInterval(int interval)
 		{
 			// Multiplier lies in [0.9, 1.1). Example: 10000 gives between 9000 and 11000 ms.
-			double jitterMultiplier = 1.0 + (Random.NextDouble() - 0.5) * 0.2;
+			double sample;
+			lock (Random)
+			{
+				sample = Random.NextDouble();
+			}
+			double jitterMultiplier = 1.0 + (sample - 0.5) * 0.2;
 			return (int)(interval * jitterMultiplier);
 		}
 	}
