@@ -161,6 +161,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
       else if ( repeat )
       {
         //Calculate number of repeats:
+        if ( txChannels.Length == 0 ) { Console.WriteLine( "FAILED: no TX channels specified to repeat for {0} RX channels." , rxChannels.Length ) ; return ; }
         int repeatCount = rxChannels.Length/txChannels.Length + 1 ;
         //Paste TX channels enough times for requested RX channels:
         var repeated = Enumerable.Repeat( txChannels , repeatCount ) ;
@@ -278,7 +279,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
       //Get specified TX channel index:
       int channelIndex ;
-      args.DisconnectDialog( TxChannelArg.Name , out channelIndex ) ;
+      if ( !args.DisconnectDialog( TxChannelArg.Name , out channelIndex ) ) { channel = null ; return false ; }
       TxChannel tx = device.DeviceTxChannels.GetChannelByIndex( ( uint )channelIndex ) ;
       if ( tx == null )
       {
