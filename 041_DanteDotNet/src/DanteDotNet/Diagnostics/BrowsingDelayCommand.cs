@@ -49,8 +49,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
 
             int ms;
-            // The parsed int is cast to UInt32 below, so a negative value wraps to a large delay.
+            // The parsed int is cast to UInt32 below, so a negative value is refused first.
             Singleton<Interp>.Instance.GetInt(out ms);
+            if (ms < 0)
+            {
+                Console.WriteLine("Time in ms must not be negative");
+                return;
+            }
 
             // Set it.
             BrowserProvider.Instance.Browser.SetBrowsingThreadDiagnosticDelay((UInt32)ms);
