@@ -98,8 +98,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			if (!args.GetValueForArgument("HostnameOrIpAddress", out host)) return;
 			uint port32;
 			if (!args.GetUInt32ValueForArgument("Port", out port32)) return;
-			// The cast keeps only the low 16 bits, so a value above 65535 wraps rather than being
-			// rejected; 65536 becomes port 0 and 70000 becomes 4464.
+			// A value above 65535 is not a valid port and is rejected.
+			if (port32 > ushort.MaxValue)
+			{
+				Console.WriteLine("Port {0} is out of range (0-{1})", port32, ushort.MaxValue);
+				return;
+			}
 			ushort port = (ushort) port32;
 
 			DomainHandler domains = DanteAPI.DomainHandler;
@@ -388,9 +392,16 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			{
 				string interfacesString;
 
-				// With no SetActiveInterfaces value the command returns here, inside the try, so
-				// the trace level is still restored but no manager client is created.
-				if (!args.GetValueForArgument(SetActiveInterfacesArgument.Name, out interfacesString)) return;
+				// With no SetActiveInterfaces value the command prints the status and returns here,
+				// inside the try, so the trace level is still restored.
+				if (!args.GetValueForArgument(SetActiveInterfacesArgument.Name, out interfacesString))
+				{
+					using (ConMonManagerClient statusClient = DanteAPI.CreateConMonManagerClientInstance())
+					{
+						ManagerPrinter.PrintManager(statusClient);
+					}
+					return;
+				}
 
 				// The manager client is disposed when the block ends, after the status has been
 				// printed, so each run opens and releases its own instance.
