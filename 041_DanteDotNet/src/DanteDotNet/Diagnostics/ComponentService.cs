@@ -1,6 +1,6 @@
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
-    using PRIRORA.DanteDotNet.DanteAPI;
+    using static PRIRORA.DanteDotNet.DanteAPI;
     using PRIRORA.CmdInterp;
 
     internal class ComponentService
