@@ -29,6 +29,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 {
                 channel
                 });
+                return;
             }
             var txMessageRequest = new TxMessageRequest(new TxMessage(ConMon.Command.JalveVikId, new MessagePayload(data), "Diagnostics.MonitoringCommand"))
             {
