@@ -18,10 +18,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         protected void SendMonitoringMessage(ChannelType channel, byte[] data)
         {
-            // Control logs a warning but execution continues, so the request below is still
+            // Control logs a warning and returns, so the request below is not
             // issued.
             if (channel == ChannelType.Control)
+            {
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "{0} is invalid for monitoring messages; message not sent.", channel);
+                return;
+            }
 
             // No destination device is given, so the message is addressed by channel only.
             var request = new TxMessageRequest(new TxMessage(JalveVikId, new MessagePayload(data), "Diagnostics.MonitoringCommand")) { Callback = OnMonitoringMessageResponse, };
