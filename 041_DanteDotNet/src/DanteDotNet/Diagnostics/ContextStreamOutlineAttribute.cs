@@ -37,22 +37,20 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			try
 			{
 				string interfaceNames;
-				// Without SetActiveInterfaces nothing is done and nothing is printed, although the
-				// description says no args shows status.
-				if (args.GetValueForArgument(setActiveInterfacesArgument.Name, out interfaceNames))
+				// The manager client is disposed after printing, so each call opens and closes
+				// its own connection.
+				using (var conMonManagerClient = DanteAPI.CreateConMonManagerClientInstance())
 				{
-					// The manager client is disposed after printing, so each call opens and closes
-					// its own connection.
-					using (var conMonManagerClient = DanteAPI.CreateConMonManagerClientInstance())
+					// Without SetActiveInterfaces only the status is printed.
+					if (args.GetValueForArgument(setActiveInterfacesArgument.Name, out interfaceNames))
 					{
-						// Empty entries are dropped before trimming, so an entry of only spaces
-						// survives as an empty string; e.g. "primary, secondary" gives ["primary",
-						// "secondary"].
-						var interfaces = interfaceNames.Split(',').Where(entry => entry.Length > 0).Select(entry => entry.Trim()).ToArray();
+						// Entries are trimmed before empty ones are dropped; e.g. "primary, secondary"
+						// gives ["primary", "secondary"].
+						var interfaces = interfaceNames.Split(',').Select(entry => entry.Trim()).Where(entry => entry.Length > 0).ToArray();
 						Console.WriteLine("Setting interfaces to {0}...", EnumerableExtensions.AsString(interfaces, false, true));
 						conMonManagerClient.SetActiveInterfaces(interfaces);
-						ManagerPrinter.PrintManager(conMonManagerClient);
 					}
+					ManagerPrinter.PrintManager(conMonManagerClient);
 				}
 			}
 			finally
