@@ -60,10 +60,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // The false argument asks for no acknowledgement, so the success printed next only
             // means the request was handed over; any error comes through the callback.
-            Client.RequestSendControlMessage(request, false);
+            bool result = Client.RequestSendControlMessage(request, false);
                 // Never acknowledge it.
             StandardPrintResult("Request to send control message to " + deviceName,
-                            true);
+                            result);
         }
 
         /// <summary>
