@@ -37,7 +37,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         {
             // The limit is parsed as a signed integer and cast to uint further down.
             if (!args.GetInt32ValueForArgument("limit",
-                                               out int limit))
+                                               out int limit) || limit < 0)
             {
                 Console.WriteLine("Please specify a number for the request limit.");
 
