@@ -50,22 +50,27 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             try
             {
-                // Without SetActiveInterfaces the command returns straight away, although the
+                // Without SetActiveInterfaces the command only prints the manager status, and the
                 // finally block still restores the trace level.
                 if (!arguments.GetValueForArgument(SetActiveInterfacesArgument.Name, out string interfacesString))
                 {
+                    using (var statusClient = DanteAPI.CreateConMonManagerClientInstance())
+                    {
+                        ManagerPrinter.PrintManager(statusClient);
+                    }
+
                     return;
                 }
 
                 // The manager client is disposed when this block ends.
                 using (var managerClient = DanteAPI.CreateConMonManagerClientInstance())
                 {
-                    // The filter removes only entries that are empty before trimming, so "a, ,b"
-                    // still gives an empty name from " ".
+                    // The filter removes entries that are empty after trimming, so "a, ,b"
+                    // gives no empty name from " ".
                     string[] interfaces = interfacesString
                         .Split(',')
-                        .Where(name => name.Length > 0)
                         .Select(name => name.Trim())
+                        .Where(name => name.Length > 0)
                         .ToArray();
 
                     Console.WriteLine(
