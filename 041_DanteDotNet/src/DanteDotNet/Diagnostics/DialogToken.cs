@@ -8,14 +8,14 @@ namespace PRIRORA.DanteDotNet.Diagnostics
     internal sealed class DialogToken
     {
         /// <summary>
-        /// One shared table layout for timing records; the durations are shown as raw ticks even
-        /// though the header says ms.
+        /// One shared table layout for timing records; the durations are shown in milliseconds,
+        /// as the header says.
         /// </summary>
         private static readonly Tabulator<TimedWorkRecord> table = new Tabulator<TimedWorkRecord>(
                                                  new ColumnDefinition<TimedWorkRecord>(
                                                          "start", s => s.StartTimeTicks),
                                                  new ColumnDefinition<TimedWorkRecord>(
-                                                         "duration ms", s => s.DurationTicks),
+                                                         "duration ms", s => s.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
                                                  new ColumnDefinition<TimedWorkRecord>(
                                                          "context", s => s.CallingContext)
                                          );
