@@ -94,12 +94,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             if (!values.GetValueForArgument("HostnameOrIpAddress", out string hostname))
                 return;
 
-            if (!values.GetUInt32ValueForArgument("Port", out uint port))
+            if (!values.GetUInt32ValueForArgument("Port", out uint port) || port > ushort.MaxValue)
                 return;
 
             DomainHandler domainHandler = DanteAPI.DomainHandler;
-            // The port is parsed as a 32-bit value and cast to ushort, so values above 65535 wrap
-            // rather than being rejected; 65536 becomes 0.
+            // The port is parsed as a 32-bit value and cast to ushort; values above 65535 have
+            // already ended the command above.
             var request = new SetManualDdmRequest(hostname, (ushort)port)
                           {
                               Callback = completed => Console.WriteLine("Request ({0}) {1}", completed,
