@@ -51,10 +51,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             };
             // Sent without acknowledgement, so the success printed next reflects only that the
             // request was handed over.
-            Client.RequestSendControlMessage(request, false);
+            bool sent = Client.RequestSendControlMessage(request, false);
                 // Never acknowledge it.
             StandardPrintResult("Request to send identify message to " + deviceName,
-                                true);
+                                sent);
         }
 
         /// <summary>
