@@ -34,19 +34,23 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // exception leaves the method.
             try
             {
-                // Without SetActiveInterfaces nothing is changed or printed.
+                // Without SetActiveInterfaces nothing is changed; only the status is printed.
                 if (!values.GetValueForArgument(interfacesArgument.Name, out string csv))
+                {
+                    using (ConMonManagerClient statusClient = DanteAPI.CreateConMonManagerClientInstance())
+                        ManagerPrinter.PrintManager(statusClient);
                     return;
+                }
 
                 // A new manager client is created per call and disposed once the interfaces are
                 // set and printed.
                 using (ConMonManagerClient pmmClient = DanteAPI.CreateConMonManagerClientInstance())
                 {
-                    // Empty entries are removed before trimming, so an entry of only spaces
-                    // survives as an empty string; "a, b" becomes ["a", "b"].
+                    // Entries are trimmed before empty ones are removed, so an entry of only spaces
+                    // is dropped; "a, b" becomes ["a", "b"].
                     var networks = csv.Split(',')
-                                       .Where(n => n.Length > 0)
                                        .Select(n => n.Trim())
+                                       .Where(n => n.Length > 0)
                                        .ToArray();
 
                     Console.WriteLine("Setting interfaces to {0}...", networks.AsString(false, true));
