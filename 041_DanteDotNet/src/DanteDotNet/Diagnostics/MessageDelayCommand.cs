@@ -43,11 +43,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
 
             var diagnosticDelayMs = 0;
-            // The parse result is ignored, so unparsable input sends whatever value GetInt leaves,
-            // possibly zero.
             Singleton<Interp>.Instance.GetInt(out diagnosticDelayMs);
-            // A negative entry is cast to uint and becomes a very large delay, e.g. -1 becomes
-            // 4294967295 ms.
+            // A negative entry is reported rather than cast to uint.
+            if (diagnosticDelayMs < 0)
+            {
+                Console.WriteLine("Time in ms parameter must not be negative");
+                return;
+            }
             Client.SetMessageThreadDiagnosticDelay((uint)diagnosticDelayMs);
         }
     }
