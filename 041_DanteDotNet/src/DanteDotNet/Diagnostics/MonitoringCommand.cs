@@ -30,8 +30,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// <param name="data">Byte array containing any data to send.</param>
         protected void SendMonitoringMessage(ChannelType channelType, byte[] data)
         {
-            // An invalid channel only triggers a warning; execution continues and the request
-            // below is still sent.
+            // An invalid channel triggers a warning and no request is sent.
             if ((channelType == ChannelType.Invalid))
             {
                 Trace.TraceEvent(
@@ -39,6 +38,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                     0,
                     "{0} is invalid for monitoring messages; message not sent.",
                     channelType);
+                return;
             }
 
             // No destination device is given, unlike the control message, because monitoring
