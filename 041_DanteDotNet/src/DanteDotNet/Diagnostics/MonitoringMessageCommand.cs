@@ -17,6 +17,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             if (channel == ChannelType.Control)
             {
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "{0} is invalid for monitoring messages; message not sent.", channel);
+                return;
             }
 
             // The channel is not part of the message. It is passed when the request is sent.
