@@ -29,8 +29,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
             int delayMs;
             Singleton<Interp>.Instance.GetInt(out delayMs);
-            // The cast to uint turns a negative entry into a large delay; for example -1 becomes
-            // 4294967295.
+            // Negative entries are refused, as the cast to uint would turn them into a large delay;
+            // for example -1 would become 4294967295.
+            if (delayMs < 0)
+            {
+                Console.WriteLine("Time in ms must not be negative");
+                return;
+            }
             Client.SetMessageThreadDiagnosticDelay((uint) delayMs);
         }
     }
