@@ -45,12 +45,17 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
 
             Subscription subscription;
-            // Any failure to resolve the TX side, including omitted TX arguments, falls back to
-            // clearing the subscription instead of aborting.
+            // Omitted TX arguments clear the subscription; a TX side that was named but cannot be
+            // resolved ends the command.
             if (TryGetTxChannel(arguments, out var txDevice, out var txChannel))
                 subscription = new Subscription(txDevice.Names.ActualName, txChannel.Name);
             else
+            {
+                arguments.GetValueForArgument(TxDeviceArgument.Name, out string txDeviceName);
+                if (!string.IsNullOrEmpty(txDeviceName))
+                    return;
                 subscription = NoSubscription;
+            }
 
             // For example "NULL -> rxdev\@ch3" when clearing; Describe gives "NULL" whenever the
             // TX lookup failed.
