@@ -18,8 +18,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         private void Execute(UserArgumentValues args)
         {
-            // Parsed as a signed integer, not unsigned, so a negative value passes this check.
-            if (!args.GetInt32ValueForArgument("limit", out var requestLimit))
+            // Parsed as a signed integer, not unsigned, so a negative value is rejected here.
+            if (!args.GetInt32ValueForArgument("limit", out var requestLimit) || requestLimit < 0)
             {
                 Console.WriteLine("Please specify a number for the request limit.");
                 return;
