@@ -139,12 +139,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 SubscribeChannels(rxChannels, txChannels);
             }
-            else if (repeatTxChannels)
+            else if (repeatTxChannels && txChannels.Length > 0)
             {
                 // One extra repetition guarantees the cycled sequence is at least as long as the
                 // RX list. For 5 RX and 2 TX, 3 copies give 6 entries and Zip stops after 5.
                 int repeatCount = (rxChannels.Length / txChannels.Length) + 1;
-                // If txChannels is empty this divides by zero.
+                // An empty txChannels never reaches this branch.
                 IEnumerable<TxChannel> repeatedTxChannels = Enumerable.SelectMany(Enumerable.Repeat<TxChannel[]>(txChannels, repeatCount), channels => channels);
                 SubscribeChannels(rxChannels, repeatedTxChannels);
             }
