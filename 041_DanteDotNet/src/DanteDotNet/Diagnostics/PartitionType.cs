@@ -67,10 +67,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             Subscription recordName;
 
-            // If the TX device or channel cannot be recovered, including when both are omitted,
-            // the shared empty subscription is used, which clears the RX channel's subscription.
+            // If the TX device is omitted, the shared empty subscription is used, which clears the
+            // RX channel's subscription; a TX device or channel that is given but cannot be recovered stops the command.
             if (FormatXmlFile(outputCollection, out var uriCollection, out var optional))
                 recordName = new Subscription(uriCollection.Names.ActualName, optional.Name);
+            else if (outputCollection.GetValueForArgument(filterDisposed.Name, out var txDeviceGiven))
+                return;
             else
                 recordName = currentNames;
 
