@@ -85,7 +85,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         SubscribeOneToOne(rxChannels, txChannels);
         return;
       }
-      if (repeatTxChannels)
+      if (repeatTxChannels && txChannels.Length > 0)
       {
         // One extra repeat makes sure the repeated sequence is at least as long as the receive
         // range; e.g. 5 receive over 2 transmit gives 3 repeats, 6 channels.
