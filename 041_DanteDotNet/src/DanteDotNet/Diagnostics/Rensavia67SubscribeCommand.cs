@@ -61,6 +61,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
+            if (slot < ushort.MinValue || slot > ushort.MaxValue)
+            {
+                Console.WriteLine($"Slot must be between {ushort.MinValue} and {ushort.MaxValue}.");
+                return;
+            }
+
             Sdp sdp = null;
             // The comparison is ordinal and case-sensitive; when several descriptors share the
             // name, the last match wins because the loop does not break.
@@ -80,7 +86,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // Built before the request so the message reads as channel@device <- slot@name.
             string description = $"{channel}@{device}" + " <- " + $"{slot}@{name}";
-            // Casting to ushort wraps values outside 0 to 65535, so slot -1 becomes 65535.
+            // The slot was checked above to lie within 0 to 65535, so the cast keeps its value.
             device.SetSubscription(channel, new Rensavia67Subscription(sdp.Guid, ((ushort) slot)));
             // Only reports that the request was made, not that the device applied it.
             Console.WriteLine("Requested " + description);
