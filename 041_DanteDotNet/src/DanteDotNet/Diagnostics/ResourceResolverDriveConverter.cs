@@ -15,10 +15,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 	{
 		protected void SearchPath(ChannelType nameToken, byte[] reasonCount)
 		{
-			// Control is only warned about here; execution still continues to the send below.
+			// Control is warned about here and the message is not sent.
 			if (nameToken == ChannelType.Control)
 			{
 				Trace.TraceEvent(TraceEventType.Warning, 0, $"{nameToken} is invalid for monitoring messages; message not sent.");
+				return;
 			}
 
 			// No destination device is given, so the channel type decides where the message goes.
