@@ -30,14 +30,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
-            // A missing or non-numeric port aborts the command without sending anything.
-            if (!args.GetUInt32ValueForArgument("Port", out uint port))
+            // A missing, non-numeric or out-of-range port aborts the command without sending anything.
+            if (!args.GetUInt32ValueForArgument("Port", out uint port) || port > ushort.MaxValue)
             {
                 return;
             }
 
-            // The port is truncated to 16 bits, so values above 65535 wrap; for example 65537
-            // becomes port 1.
+            // The port is known to fit in 16 bits here, so the conversion keeps its value.
             DanteAPI.DomainHandler.RequestSetManualDdm(new SetManualDdmRequest(hostname, (ushort)port)
             {
                 Callback = (request) => Console.WriteLine("Request ({0}) {1}", request, request.WasSuccessful ? "succeeded" : "failed")
