@@ -314,6 +314,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			// Repeat the TX channel sequence only if a flag for that purpose was provided:
 			if(containerDisposed)
 			{
+				if(cancelAvailable.Length == 0)
+				{
+					System.Console.WriteLine("FAILED: the TX channel range is empty, so it can not be repeated over {0} RX channels.",
+						parentUri.Length);
+					return;
+				}
+
 				// Adding one extra copy makes the repeated TX sequence at least as long as the RX
 				// range, and Zip stops at the RX end. With 5 RX and 2 TX channels, attempts = 5 /
 				// 2 + 1 = 3, giving 6 TX entries, of which 5 are used.
