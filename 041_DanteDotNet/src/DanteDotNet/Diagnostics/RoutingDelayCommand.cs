@@ -34,8 +34,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
-            // A negative value is cast to uint and wraps round, so -1 becomes 4294967295 ms.
+            // A negative value is rejected, as casting it to uint would wrap round.
             Singleton<Interp>.Instance.GetInt(out int msec);
+            if (msec < 0)
+            {
+                Console.WriteLine("Time in ms must not be negative");
+                return;
+            }
             DeviceFactory.SetDevicesRoutingThreadDiagnosticDelay((uint)msec);
         }
     }
