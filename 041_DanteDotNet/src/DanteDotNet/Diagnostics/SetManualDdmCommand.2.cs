@@ -27,11 +27,10 @@ internal sealed class SetManualDdmCommand : PRIRORA.DanteDotNet.Diagnostics.Doma
 		}
 		uint value2;
 		// When the port is not a valid unsigned number, nothing is sent and no message is printed.
-		if (args.GetUInt32ValueForArgument("Port", out value2))
+		if (args.GetUInt32ValueForArgument("Port", out value2) && value2 <= ushort.MaxValue)
 		{
 			PRIRORA.DanteDotNet.Domains.DomainHandler domainHandler = PRIRORA.DanteDotNet.DanteAPI.DomainHandler;
-			// The port is parsed as a 32-bit value and cast down, so anything above 65535 wraps
-			// silently instead of being rejected.
+			// The port is parsed as a 32-bit value and cast down once it is known to fit in 16 bits.
 			SolteRen.Domains.SetManualDdmRequest requestWithCallback = new SolteRen.Domains.SetManualDdmRequest(value, (ushort)value2);
 			requestWithCallback.Callback = ReportResult;
 			domainHandler.RequestSetManualDdm(requestWithCallback);
