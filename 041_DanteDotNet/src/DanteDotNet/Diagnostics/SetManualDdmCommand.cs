@@ -43,11 +43,15 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			{
 				return;
 			}
+			if(port > ushort.MaxValue)
+			{
+				Console.WriteLine("Port {0} is out of range (0-{1})", port, ushort.MaxValue);
+				return;
+			}
 
 			DomainHandler domainHandler = DanteAPI.DomainHandler;
 
-            // The ushort cast keeps only the low 16 bits, so 65536 becomes 0 and 70000 becomes
-            // 4464.
+            // The port has been checked to fit in 16 bits, so the ushort cast keeps its value.
             SetManualDdmRequest request = new(hostnameOrIpAddress, (ushort)port);
             request.Callback = (r) => Console.WriteLine("Request ({0}) {1}", r, r.WasSuccessful ? "succeeded" : "failed");
             domainHandler.RequestSetManualDdm(request);
