@@ -15,18 +15,18 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         private void Execute(UserArgumentValues args)
         {
-            // Non-numeric input is reported here; the parsed value is signed and is converted to
+            // Non-numeric or negative input is reported here; the parsed value is signed and is converted to
             // uint below.
-            if (!args.GetInt32ValueForArgument("limit", out int limit))
+            if (!args.GetInt32ValueForArgument("limit", out int limit) || limit < 0)
             {
-                Console.WriteLine("Please specify a number for the request limit.");
+                Console.WriteLine("Please specify a non-negative number for the request limit.");
             }
             else
             {
                 if (DanteAPI.DevicesExists)
                 {
-                    // The cast to uint does not check the sign, so a negative limit reaches the
-                    // request unchanged in its bits; nothing is sent when the devices object is
+                    // The cast to uint does not check the sign, so negative limits are rejected
+                    // above; nothing is sent when the devices object is
                     // absent.
                     DanteAPI.Devices.RequestSetRequestLimit(new ValueRequest<uint>((uint) limit) {Callback = OnRequestLimitSet});
                 }
