@@ -29,16 +29,15 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         private void HandleCommand(UserArgumentValues args)
         {
             int value;
-            if (!args.GetInt32ValueForArgument("limit", out value))
+            if (!args.GetInt32ValueForArgument("limit", out value) || value < 0)
             {
-                Console.WriteLine("Please specify a number for the request limit.");
+                Console.WriteLine("Please specify a non-negative number for the request limit.");
                 return;
             }
 
             if (DanteAPI.DevicesExists)
             {
-                // The value is cast to uint, so a negative input such as -1 becomes 4294967295
-                // rather than being refused.
+                // The value is cast to uint; negative input has already been refused above.
                 DanteAPI.Devices.RequestSetRequestLimit(
                     new ValueRequest<uint>((uint)value) { Callback = OnRequestLimitSet });
             }
