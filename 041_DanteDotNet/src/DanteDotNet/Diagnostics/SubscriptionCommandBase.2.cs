@@ -73,7 +73,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 Publish(rxChannels, txChannels);
             }
-            else if (repeatTxChannels)
+            else if (repeatTxChannels && txChannels.Length > 0)
             {
                 // Enough repeats to cover every RX channel; for example 5 RX and 2 TX gives 3
                 // copies, 6 TX, and Zip drops the extra one.
