@@ -102,11 +102,16 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 SubscribeOneToOne(rxChannels, txChannels);
             }
+            else if(repeatTxChannels && txChannels.Length == 0)
+            {
+                Console.WriteLine("FAILED: a repeated TX channel sequence was requested but the TX channel range is empty ({0} RX channels), so can not perform subscriptions.",
+                                  rxChannels.Length);
+            }
             else if(repeatTxChannels)
             {
                 // One extra repeat guarantees the TX sequence is at least as long as RX; e.g. 5 RX
                 // and 2 TX gives 3 repeats, 6 TX, and Zip drops the surplus. A TX range of zero
-                // length would divide by zero here.
+                // length is rejected above.
                 int numRepeats = (rxChannels.Length / txChannels.Length) + 1;
 
                 var repeated = Enumerable.Repeat(txChannels, numRepeats)
