@@ -157,7 +157,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
-            if (repeat)
+            if (repeat && txChannels.Length > 0)
             {
                 // Repeats the TX sequence enough times to cover every RX channel; e.g. 10 RX and 4
                 // TX gives 3 repetitions (12 entries), and Zip ignores the extra entries. If there
