@@ -167,6 +167,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
             else if ( replaceTxChannels)
             {
+                if ( firstTxChannel.Length == 0)
+                {
+                    Console.WriteLine( "FAILED: TX channel range is empty, so can not repeat it to match {0} RX channels.", firstRxChannelData.Length);
+                    return;
+                }
                 // Repeat the TX channels to match the RX channel list
                 var replicatedInfradata = (firstRxChannelData.Length / firstTxChannel.Length) + 1;
                 // One extra copy makes the repeated TX sequence at least as long as the RX list;
