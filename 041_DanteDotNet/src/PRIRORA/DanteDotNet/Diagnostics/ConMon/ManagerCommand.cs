@@ -121,11 +121,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon {
            userArgs.GetValueForArgument(activeInterfaceArg.Name,
            out string interfaceList)) {
          
-            // Empty pieces are dropped before trimming, so a whitespace-only piece survives as an
-            // empty string: "primary, ,secondary" gives "primary", "", "secondary".
+            // Pieces that are empty after trimming are dropped: "primary, ,secondary" gives
+            // "primary", "secondary".
             string[] interfaces =
               (from str in interfaceList.Split(',')
-               where str.Length > 0
+               where str.Trim().Length > 0
                select str.Trim()).ToArray();
 
             Console.WriteLine(
