@@ -210,7 +210,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             new ColumnDefinition<TimedWorkRecord>("start",
                 timedWorkRecord => timedWorkRecord.StartTimeTicks),
             new ColumnDefinition<TimedWorkRecord>("duration ms",
-                timedWorkRecord => timedWorkRecord.DurationTicks),
+                timedWorkRecord => timedWorkRecord.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
             new ColumnDefinition<TimedWorkRecord>("context",
                 timedWorkRecord => timedWorkRecord.CallingContext)
             );
