@@ -76,8 +76,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics.Network
             {
                 // Reading the property starts the countdown, so the delay is counted from the
                 // first query, not from construction. Start has no effect once the timer is
-                // already running, but it restarts the timer after it has fired.
-                availabilityTimer.Start();
+                // already running, and it is not called once the provider is ready.
+                if (!isReady)
+                {
+                    availabilityTimer.Start();
+                }
                 return isReady;
             }
 
