@@ -99,11 +99,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 SubscribeOneToOne(rxChannels, txChannels);
             }
-            else if (repeatTxChannels)
+            else if (repeatTxChannels && txChannels.Length > 0)
             {
                 // One extra repetition guarantees at least as many TX channels as RX; Zip drops
                 // the surplus. For example, 5 RX and 2 TX give 3 repeats, which is 6 TX. An empty
-                // TX array here divides by zero.
+                // TX array is reported as a mismatch instead.
                 int repeatCount = (rxChannels.Length / txChannels.Length) + 1;
                 var requestedTx = Enumerable.Repeat(txChannels, repeatCount).SelectMany(c => c);
 
