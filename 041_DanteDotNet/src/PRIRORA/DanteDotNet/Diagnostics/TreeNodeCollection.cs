@@ -48,9 +48,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                             Count = device.ChangeFlagCount((DeviceChangeFlag)f)
                         });
                 OutputHelper.WriteLine("Statistics for device : " + device.DebugName);
-                // The table is always drawn with asciiOnly false; the asciiOnly parameter is not
-                // applied here.
-                OutputHelper.WriteLine(flagTable.Tabulate(flagStatistics, false));
+                // The table is drawn with the caller's asciiOnly setting.
+                OutputHelper.WriteLine(flagTable.Tabulate(flagStatistics, asciiOnly));
                 if (resetCounts) {
                     // Reset comes only after the table has been written, so the printed counts are
                     // the values from before the reset.
