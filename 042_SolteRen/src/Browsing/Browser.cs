@@ -287,9 +287,14 @@ namespace SolteRen.Browsing
 
         unsafe void DisposeDapiResources()
         {
+            if (m_dapiResourceId == IntPtr.Zero)
+            {
+                return;
+            }
             var dapiResourceId = (db_browse*)m_dapiResourceId;
             Module1.db_browse_delete(dapiResourceId);
             Instances.Deregister(m_dapiResourceId);
+            m_dapiResourceId = IntPtr.Zero;
         }
 
         /// <summary>
