@@ -47,7 +47,7 @@ namespace SolteRen.Browsing
                 // The first match wins, and a match on any single criterion is enough. Revalidate
                 // removes the entry from InvalidatedInstances, but the loop returns immediately
                 // after, so the list is never enumerated after being changed.
-                foreach (Device invalidated in InvalidatedInstances)
+                foreach (Device invalidated in GetAllInvalidatedDevices())
                 {
                     if (string.Equals(invalidated.Name, name) || string.Equals(invalidated.DefaultName, defaultName) || Module1.IsSameDanteDevice(invalidated, dapiResourceId))
                     {
@@ -635,9 +635,12 @@ namespace SolteRen.Browsing
                     Browser.Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Device \"{0}\" is not invalidated.", this.m_name);
                 }
 
-                if (!InvalidatedInstances.Remove(this))
+                lock (InvalidatedInstances)
                 {
-                    Browser.Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Device \"{0}\" has been revalidated but is not in the list of invalidated devices.", this.m_name);
+                    if (!InvalidatedInstances.Remove(this))
+                    {
+                        Browser.Trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "Device \"{0}\" has been revalidated but is not in the list of invalidated devices.", this.m_name);
+                    }
                 }
 
                 m_dapiResourceId = newDapiResourceId;
@@ -668,7 +671,10 @@ namespace SolteRen.Browsing
                     // Zeroing the pointer is what makes IsInvalidated true.
                     m_dapiResourceId = IntPtr.Zero;
 
-                    InvalidatedInstances.Add(this);
+                    lock (InvalidatedInstances)
+                    {
+                        InvalidatedInstances.Add(this);
+                    }
                 }
             }
         }
