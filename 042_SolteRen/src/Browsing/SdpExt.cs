@@ -49,7 +49,10 @@ namespace SolteRen.Browsing
 		/// </summary>
 		public static IEnumerable<Sdp> GetAllInvalidSdpDescriptors()
 		{
-			return InvalidatedInstances.ToArray();
+			lock (InvalidatedInstances)
+			{
+				return InvalidatedInstances.ToArray();
+			}
 		}
 
 		/// <summary>
@@ -154,7 +157,10 @@ namespace SolteRen.Browsing
 					return;
 				}
 
-				InvalidatedInstances.Add(this);
+				lock (InvalidatedInstances)
+				{
+					InvalidatedInstances.Add(this);
+				}
 				if (!Instances.Deregister(m_dapiResourceId))
 				{
 					throw new ApplicationException("SDP has been invalidated but deregistration failed.");
