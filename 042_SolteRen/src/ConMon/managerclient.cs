@@ -212,7 +212,7 @@ namespace SolteRen.ConMon
                 // IndexOf uses ManagerInterface equality. For example, available [A, B, C] and
                 // configured [B, A] give "[A [secondary]] [B [primary]] [C]". Index 2 and above,
                 // or -1, add no tag.
-                int numIndex = configuredInterfaces.IndexOf(iface);
+                int numIndex = configuredInterfaces != null ? configuredInterfaces.IndexOf(iface) : -1;
                 switch (numIndex)
                 {
                     case 0:  summary.Append(" [primary]");   break;
@@ -520,10 +520,11 @@ namespace SolteRen.ConMon
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // The native client is released only on the disposing path; a call with false does
-            // nothing.
-            if (disposing)
+            // The native client is released only on the disposing path, and only once; a call with
+            // false does nothing.
+            if (disposing && !m_disposed)
             {
+                m_disposed = true;
                 ReleaseClient();
             }
         }
@@ -569,6 +570,7 @@ namespace SolteRen.ConMon
         private ConMonManagerClientConnectionState m_lastKnownConnectionState;
         private volatile bool m_running;
         private volatile bool m_aborted;
+        private bool m_disposed;
 
         #endregion
     }
