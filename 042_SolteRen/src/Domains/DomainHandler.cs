@@ -92,8 +92,8 @@ namespace SolteRen.Domains
         /// <param name="newState">State after event</param>
         protected virtual void HandleStateChanged(DomainHandlerState oldState, DomainHandlerState newState)
         {
-            // If SetTrace was never called, s_traceSource is null and these default hooks throw.
-            s_traceSource.TraceEvent(TraceEventType.Information, 0, "State changed from {0} to {1}",
+            // If SetTrace was never called, s_traceSource is null and this hook traces nothing.
+            s_traceSource?.TraceEvent(TraceEventType.Information, 0, "State changed from {0} to {1}",
                 oldState, newState);
         }
 
