@@ -68,7 +68,7 @@ namespace ZenleLin.Driver
         public override DomainId? OwnershipDomainId => DomainId.I2OwnershipDomain;
 
         /// <summary>
-        /// The enforcer is disposed without a null check, unlike the null-tolerant OwnershipContext
+        /// The enforcer is disposed only when set, like the null-tolerant OwnershipContext
         /// getter.
         /// </summary>
         protected override void Dispose(bool disposing)
@@ -77,7 +77,7 @@ namespace ZenleLin.Driver
             {
                 if (disposing)
                 {
-                    this.ownershipEnforcer.Dispose();
+                    this.ownershipEnforcer?.Dispose();
                 }
             }
             finally
