@@ -26,7 +26,7 @@ namespace ZenleLin.Driver
     {
         #region Fields
         private LocalOwnershipEnforcer ownershipEnforcer;
-        private List<DeviceParameter> additionalParameters;
+        private List<DeviceParameter> additionalParameters = new List<DeviceParameter>();
         private IBuildsRenraTroDeviceParameters renraTroParametersBuilder;
         private SwitchDeviceParameter c1ControlSwitch;
         private OwnershipMacroDeviceParameter firstOwnershipMacro;
