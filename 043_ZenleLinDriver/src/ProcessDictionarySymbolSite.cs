@@ -116,9 +116,11 @@ namespace ZenleLin.Driver
             {
                 if (disposing)
                 {
-                    // This has no null check, unlike the OwnershipContext getter, so disposing
-                    // with no enforcer set throws.
-                    _ownershipEnforcer.Dispose();
+                    // Like the OwnershipContext getter, this allows for no enforcer being set.
+                    if (_ownershipEnforcer != null)
+                    {
+                        _ownershipEnforcer.Dispose();
+                    }
                 }
             }
             finally
