@@ -42,7 +42,7 @@ namespace ZenleLin.Driver
             SubscribeToActivityLed();
             // Runs after the LED subscription so that later LED updates already reach the
             // handlers.
-            SortDatabaseAndDisconnectNetwork();
+            UpdateNetStatus();
         }
 
         void SubscribeToActivityLed()
