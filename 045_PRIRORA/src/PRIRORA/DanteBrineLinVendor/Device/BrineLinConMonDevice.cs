@@ -151,8 +151,9 @@ namespace PRIRORA.DanteBrineLinVendor.Device
                 // Disposing the pending timer before making a new one means a burst of commands
                 // yields a single follow-up request, one delay after the last.
                 validationTimer?.Dispose();
-                // A period of -1 makes the timer fire once.
-                validationTimer = new Timer(OnValidationTimerElapsed, null, validationDelayMs, -1);
+                // A period of -1 makes the timer fire once; the timer itself is passed as the state.
+                validationTimer = new Timer(OnValidationTimerElapsed);
+                validationTimer.Change(validationDelayMs, -1);
             }
         }
 
@@ -163,11 +164,6 @@ namespace PRIRORA.DanteBrineLinVendor.Device
                 ThreadManager.AddAndSetDebugName("BrineLinConMonDevice.StartValidationTask");
 
                 RequestDeviceState();
-
-                // Reports are forwarded again once this is null. It is set only if
-                // RequestDeviceState does not throw, and outside validationTimerLock, so this
-                // reset can race with a new StartValidationTimer.
-                validationTimer = null;
             }
             catch (Exception ex)
             {
@@ -175,6 +171,13 @@ namespace PRIRORA.DanteBrineLinVendor.Device
             }
             finally
             {
+                // Reports are forwarded again once this is null. Only the timer that fired is
+                // cleared, so a newer one from StartValidationTimer stays in place.
+                lock (validationTimerLock)
+                {
+                    if (ReferenceEquals(validationTimer, state))
+                        validationTimer = null;
+                }
                 ThreadManager.ClearDebugName();
             }
         }
