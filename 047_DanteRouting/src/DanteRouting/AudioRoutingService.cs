@@ -186,7 +186,9 @@ namespace PRIRORA.DanteRouting
         public static IEnumerable<IDanteAudioDest> CheckAction(this IEnumerable<IDanteAudioDest> availableDests, IDanteAudioSource routable)
         {
             var hostTxChannel = routable.TxChannel;
-            // TxChannel is assumed non-null here, unlike in SearchDevice.
+            // A missing TxChannel yields no dests, as in SearchDevice.
+            if (hostTxChannel == null)
+                return Enumerable.Empty<IDanteAudioDest>();
             var device = hostTxChannel.HostDevice;
             if (device == null)
                 return Enumerable.Empty<IDanteAudioDest>();
