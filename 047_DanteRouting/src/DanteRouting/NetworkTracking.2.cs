@@ -363,9 +363,20 @@ namespace PRIRORA.DanteRouting
       // the two still gets queued rather than lost.
       StartMonitoringSubscriptionChanges(dest);
 
-      // This first sync runs on the registering thread, not through the queue, and it is not
-      // wrapped in the try/catch that guards the queued updates.
-      tracker_.UpdateRouterUsingCurrentSubscription(dest);
+      // This first sync runs on the registering thread, not through the queue, and its errors are
+      // logged and swallowed like those of the queued updates.
+      try
+      {
+        tracker_.UpdateRouterUsingCurrentSubscription(dest);
+      }
+      catch (Exception ex)
+      {
+        Trace.TraceEvent(TraceEventType.Error,
+                         0,
+                         "Encountered error handling registration of {0}: {1}",
+                         dest,
+                         ex.Message);
+      }
     }
 
     private void HandleSourceDeregistered(object _, RegistrationEventArgs<IDanteAudioDest> e)
