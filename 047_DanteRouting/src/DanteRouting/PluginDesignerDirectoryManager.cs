@@ -117,7 +117,7 @@ Router.Instance.RoutesRefresher.InitialiseLocalRoutes("dests registered: " + Con
                         }
                         // When one address holds both extremes, the summary is a single bracketed
                         // address.
-                        return lowest.Equals(highest) ? string.Format("[{0}]", lowest) : string.Format("[{0}]-[{1}]", lowest.ToDecoratedString(), highest.ToDecoratedString());
+                        return lowest.Equals(highest) ? string.Format("[{0}]", lowest.ToDecoratedString()) : string.Format("[{0}]-[{1}]", lowest.ToDecoratedString(), highest.ToDecoratedString());
                     }
                 }
             }
