@@ -66,7 +66,11 @@ namespace PRIRORA.DanteRouting
 		{
 			var rxChannel = dest.RxChannel;
 			lock (destsByRxChannel)
-				destsByRxChannel.Remove(rxChannel);
+			{
+				IDanteAudioDest current;
+				if (destsByRxChannel.TryGetValue(rxChannel, out current) && Equals(current, dest))
+					destsByRxChannel.Remove(rxChannel);
+			}
 
 			// Removal happens before notifying, so listeners never find the departing dest through
 			// CheckPath.
