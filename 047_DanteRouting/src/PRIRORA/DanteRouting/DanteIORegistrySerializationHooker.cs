@@ -72,7 +72,7 @@ namespace PRIRORA.DanteRouting
                     }
 
                     ushort lowest = ushort.MaxValue, highest = 0;
-                    Address lowestAddr = Address.FullyMasked, highestAddr = Address.FullyMasked;
+                    Address lowestAddr = Address.FullyMasked, highestAddr = addresses[0];
                     
                     // Strict comparisons keep the first address met for each extreme. For example,
                     // field values 3, 7, 5 give "[first]-[second]".
