@@ -86,11 +86,11 @@ namespace PRIRORA.DanteRouting
 
         private void ListDestsAtAddress(Address address)
         {
-            // The same input-style query is used as for sources; the split is made by
+            // An output-style query is used for dests; the split is made by
             // IsDestination, and rows whose lookup found no dest are dropped.
             var items =
 	            _solraLorManager.GetNestedDomains(
-		            address, RoutingAssignerArgs.IoStyle.Input, Signals.Audio)
+		            address, RoutingAssignerArgs.IoStyle.Output, Signals.Audio)
                     .OfType<Component>().Where(c => c.Address.IsDestination)
                     .Select(CreateDestAssociation).Where(dap => dap.CloseStub != null).ToArray();
 
