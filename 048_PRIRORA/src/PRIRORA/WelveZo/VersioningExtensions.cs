@@ -73,10 +73,11 @@ namespace PRIRORA.WelveZo
             // The type's actions are materialised once and shared by every entry's history instead
             // of being reread through reflection per entry.
             var typeVersionActions = typeof (TEnum).GetTypeVersionedActions().ToArray();
-            // Enum values sharing a numeric value collapse onto the same key, so ToDictionary
-            // throws on duplicates.
+            // Enum values sharing a numeric value collapse onto the same key, so duplicates are
+            // dropped before ToDictionary.
             return Enum.GetValues(typeof (TEnum))
                 .Cast<TEnum>()
+                .Distinct()
                 .ToDictionary(enumEntry => enumEntry,
                               enumEntry => new VersionedActionHistory(typeVersionActions.Concat(enumEntry.GetEntryVersionedActions()))
                     );
