@@ -48,7 +48,8 @@ namespace PRIRORA.WelveZo
             foreach (ParameterId parameterId in
                 ParameterIdHelpers.Defined.GroupBy(id => ParameterIdHelpers.IsDereferencedByChannel(id))
                     .OrderBy(group => group.Key)
-                    .SelectMany(group => group.AsEnumerable()))
+                    .SelectMany(group => group.AsEnumerable())
+                    .Where(IsNotYetAdded))
             {
                 AddWithDependencies(parameterId, visiting);
             }
