@@ -78,7 +78,7 @@ namespace PRIRORA.WelveZo
             // not dereferenced by channel are navigated first.
             foreach (var i in ParameterIdHelpers.Defined
                 .GroupBy(c => ParameterIdHelpers.IsDereferencedByChannel(c)).OrderBy(c => c.Key)
-                .SelectMany(c => c.AsEnumerable()))
+                .SelectMany(c => c.AsEnumerable()).Where(IsNotListed))
                 Navigate(i, parents); // navigate object and its dependent children
         }
 
