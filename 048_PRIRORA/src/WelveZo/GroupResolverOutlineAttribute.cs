@@ -48,7 +48,7 @@ namespace PRIRORA.WelveZo
                 from member in idGroup
                 select member)
             {
-                Resolve(id, visiting);
+                if (IsUnresolved(id)) Resolve(id, visiting);
             }
         }
         private void Resolve(ParameterId parameterId, ICollection<ParameterId> visiting)
@@ -64,8 +64,8 @@ namespace PRIRORA.WelveZo
                 foreach (ParameterId dependency in dependencies.Where(IsUnresolved))
                     Resolve(dependency, visiting);
 
-                // Removed once its dependencies are done, so a later Resolve of the same ID,
-                // including the direct one from ResolveAll, is not reported as circular.
+                // Removed once its dependencies are done, so a later Resolve of the same ID
+                // is not reported as circular.
                 visiting.Remove(parameterId);
             }
             // Added only after all its dependencies, which gives the dependency-first order.
