@@ -34,7 +34,9 @@ namespace PRIRORA.WelveZo
                 .OrderBy(c => c.Key)
                 .SelectMany(c => c.AsEnumerable() )
             ) {
-                AddParameter( id, chain );
+                if( IsNotPresent( id ) ) {
+                    AddParameter( id, chain );
+                }
             }
         }
 
