@@ -67,9 +67,9 @@ namespace PRIRORA.WelveZo
                 .OrderBy(group => group.Key)
                 .SelectMany(group => group.AsEnumerable());
 
-            // Each ID starts its own depth-first pass. The shared parents list is empty again
+            // Each ID not yet sorted starts its own depth-first pass. The shared parents list is empty again
             // between passes, because every call removes what it added.
-            foreach (ParameterId id in orderedIds)
+            foreach (ParameterId id in orderedIds.Where(IsNotSorted))
                 SortDependants(id, parents);
         }
 
