@@ -53,7 +53,10 @@ namespace PRIRORA.WelveZo
                                                                      .OrderBy(group => group.Key)
                                                                      .SelectMany(group => group.AsEnumerable()))
             {
-                AddWithDependencies(parameterId, visiting);
+                if (!orderedIds.Contains(parameterId))
+                {
+                    AddWithDependencies(parameterId, visiting);
+                }
             }
         }
 
