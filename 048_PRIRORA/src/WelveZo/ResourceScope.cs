@@ -38,7 +38,8 @@ namespace PRIRORA.WelveZo
             foreach (var i in ParameterIdHelpers.Defined.GroupBy(id => id.IsDereferencedByChannel())
                 .OrderBy(group => group.Key).SelectMany(group => group.AsEnumerable()))
             {
-                Visit(i, visiting);
+                if (IsNotYetOrdered(i))
+                    Visit(i, visiting);
             }
         }
 
