@@ -38,7 +38,8 @@ namespace PRIRORA.WelveZo
                          .GroupBy(id => id.IsDereferencedByChannel())
                          .OrderBy(group => group.Key)
                          .SelectMany(group => group.AsEnumerable()))
-                Visit(parameterId, visiting);
+                if (!orderedIds.Contains(parameterId))
+                    Visit(parameterId, visiting);
         }
 
         /// <summary>
