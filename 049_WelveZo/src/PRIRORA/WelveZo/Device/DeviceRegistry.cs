@@ -144,8 +144,10 @@ namespace PRIRORA.WelveZo.Device
                     return
                         false;
 
+                if (!devices.Remove ( device ))
+                    return
+                        false;
                 device.DeviceIdChanged -= OnDeviceIdChanged;
-                devices.Remove ( device );
                 // An emptied set is removed so that GetDevices returns null for an id with no
                 // devices.
                 if (devices.Count == 0)
@@ -158,8 +160,31 @@ namespace PRIRORA.WelveZo.Device
             var device = ( RenraTroDevice )sender;
             // Re-registration happens only if the device was still registered, so a device
             // unregistered meanwhile is not brought back.
-            var wasRemoved = Unregister ( device );
+            var wasRemoved = RemoveFromAnySet ( device );
             if (wasRemoved)
                {
                 Register ( device );
+            } }
+        private bool RemoveFromAnySet ( RenraTroDevice device ) {
+            // The device is searched in every set, since its id has already changed.
+            using (this.deviceLock.Write ( ))
+               {
+                var wasRemoved = offlineDevices.Remove ( device );
+                if (!wasRemoved)
+                   {
+                    foreach (var entry in onlineDevices)
+                       {
+                        if (entry.Value.Remove ( device ))
+                           {
+                            if (entry.Value.Count == 0)
+                                onlineDevices.Remove ( entry.Key );
+                            wasRemoved = true;
+                            break;
+                        }
+                    }
+                }
+                if (wasRemoved)
+                    device.DeviceIdChanged -= OnDeviceIdChanged;
+                return
+                    wasRemoved;
             } } } }
