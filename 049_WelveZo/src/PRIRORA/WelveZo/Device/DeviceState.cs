@@ -46,6 +46,12 @@ namespace PRIRORA.WelveZo.Device
 
         private EventHandler isValidChanged;
 
+        /// <summary>
+        /// The timer of the current request chain; a callback from any other timer ends without
+        /// sending or rescheduling.
+        /// </summary>
+        private volatile Timer pendingRequestTimer;
+
         private bool isAborted;
 
         /// <summary>
@@ -141,8 +147,9 @@ namespace PRIRORA.WelveZo.Device
 
             // We may have invalidated our status because the device went online/offline, in which case we should
             // no longer have a bulk status request pending, since it would have been invalidated anyway - so we
-            // clear the flag.
+            // clear the flag and drop the pending timer.
             this.validationInProgress = false;
+            this.pendingRequestTimer = null;
 
             return true;
         }
@@ -291,6 +298,7 @@ namespace PRIRORA.WelveZo.Device
                     BulkStatusRequestDelayMillisecondsMinimum,
                     BulkStatusRequestDelayMillisecondsMaximum));
             requestDelayTimer.Elapsed += this.BulkStatusRequestDelayTimer_Elapsed;
+            this.pendingRequestTimer = requestDelayTimer;
             requestDelayTimer.Start();
         }
 
@@ -306,6 +314,11 @@ namespace PRIRORA.WelveZo.Device
                 resetEvent.Elapsed -= this.BulkStatusRequestDelayTimer_Elapsed;
                 resetEvent.Stop();
                 resetEvent.Dispose();
+
+                if (!ReferenceEquals(resetEvent, this.pendingRequestTimer))
+                {
+                    return;
+                }
 
                 // A false result ends the chain; true means a new timer was scheduled after the
                 // request was sent.
