@@ -181,25 +181,30 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(currentThreadId);
             }
 
-            foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> deviceComponentPair in deviceComponentPairs)
+            try
             {
-                RenraTroDeviceComponent component = deviceComponentPair.Key;
-                if (component == null)
+                foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> deviceComponentPair in deviceComponentPairs)
                 {
-                    continue;
+                    RenraTroDeviceComponent component = deviceComponentPair.Key;
+                    if (component == null)
+                    {
+                        continue;
+                    }
+
+                    // The ignore flag is passed on to each component, which decides whether unknown
+                    // identifiers inside its data raise an error.
+                    component.DisposeIcon(deviceComponentPair.Value, ignoreUnknownComponentIds);
+                    component.SetReceivedStateDependencyThread(null);
                 }
-
-                // The ignore flag is passed on to each component, which decides whether unknown
-                // identifiers inside its data raise an error.
-                component.DisposeIcon(deviceComponentPair.Value, ignoreUnknownComponentIds);
-                component.SetReceivedStateDependencyThread(null);
             }
-
-            // Clears the thread tag again for every component, including any left tagged when the
-            // loop above stopped partway.
-            foreach (RenraTroDeviceComponent component in deviceComponentPairs.Select(kvp => kvp.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                // Clears the thread tag again for every component, including any left tagged when the
+                // loop above stopped partway.
+                foreach (RenraTroDeviceComponent component in deviceComponentPairs.Select(kvp => kvp.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
