@@ -178,22 +178,27 @@ namespace PRIRORA.WelveZo.Device
 				component.SetReceivedStateDependencyThread(currentThread);
 			}
 
-			foreach (var kvp in mappedParameterData)
+			try
 			{
-				var component	= kvp.Key;
-				var parameters	= kvp.Value;
+				foreach (var kvp in mappedParameterData)
+				{
+					var component	= kvp.Key;
+					var parameters	= kvp.Value;
 
-				// Ids without a matching component give a null key and are skipped.
-				component?.ReducePackage(parameters, childWrapper);
+					// Ids without a matching component give a null key and are skipped.
+					component?.ReducePackage(parameters, childWrapper);
 
-				component?.SetReceivedStateDependencyThread(null);
+					component?.SetReceivedStateDependencyThread(null);
+				}
 			}
-
-			// Clears the mark again for every component, including those not reached if an apply
-			// threw part-way.
-			foreach (var component in mappedParameterData.Select(x => x.Key).WhereNotNull())
+			finally
 			{
-				component.SetReceivedStateDependencyThread(null);
+				// Clears the mark again for every component, including those not reached if an apply
+				// threw part-way.
+				foreach (var component in mappedParameterData.Select(x => x.Key).WhereNotNull())
+				{
+					component.SetReceivedStateDependencyThread(null);
+				}
 			}
 		}
 
