@@ -277,6 +277,8 @@ namespace PRIRORA.WelveZo.Device
                 // CancelValidation re-enters validationLock, which Monitor allows on the same
                 // thread.
                 CancelValidation();
+                if (disposed)
+                    return;
                 // Reuses the timer when possible; Change returning false leads to a fresh timer.
                 // Period -1 makes it fire once.
                 if (validationTimer == null || !validationTimer.Change((long)validationTimeoutMs, -1))
@@ -332,6 +334,12 @@ namespace PRIRORA.WelveZo.Device
             finally
             {
                 disposed = true;
+                lock (validationLock)
+                {
+                    validationScheduled = false;
+                    validationTimer?.Dispose();
+                    validationTimer = null;
+                }
             }
         }
 
