@@ -477,10 +477,8 @@ namespace PRIRORA.WelveZo.Device
 
             lock (this.componentStateSyncRoot)
             {
-                this.PushOutLastRequestedState();
+                return this.PushOutLastRequestedState();
             }
-
-            return true;
         }
 
         /// <summary>
@@ -783,6 +781,11 @@ namespace PRIRORA.WelveZo.Device
                 {
                     this.LastReceivedData = null;
                     this.LastRequestedState = null;
+                }
+
+                if (this.bufferingSupplier != null)
+                {
+                    this.bufferingSupplier.IsOnlineChanged -= this.OnHostIsOnlineChanged;
                 }
 
                 this.bufferingSupplier = null;
