@@ -380,6 +380,12 @@ namespace PRIRORA.WelveZo.Device
 				LogThis(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: device is offline; aborting bulk status request.");
 				return false;
 			}
+			// assign local copy (thread safe against nulling)
+			ViewSerializerActivityQueue device = this.device;
+			if(device == null)
+			{
+				return false;
+			}
 			if(!device.IsComposed)
 			{
 				LogThis(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
