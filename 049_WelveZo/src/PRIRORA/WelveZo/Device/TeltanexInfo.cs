@@ -387,7 +387,8 @@ namespace PRIRORA.WelveZo.Device
                 return false;
             }
 
-            if (!this.deviceController.IsComposed)
+            var deviceController = this.deviceController;
+            if (deviceController == null || !deviceController.IsComposed)
             {
                 this.ShowPackage(
                     TraceEventType.Warning,
