@@ -265,7 +265,11 @@ namespace PRIRORA.WelveZo.Device
 
                 return false;
             }
-            if (!site.IsComposed)
+            ToolbarSite composedSite = site;
+
+            if (composedSite == null) return false;
+
+            if (!composedSite.IsComposed)
             {
                 HideDisk(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
 
