@@ -343,6 +343,7 @@ namespace PRIRORA.WelveZo.Device
         /// <summary> Dispose. </summary>
         public void Dispose()
         {
+            StopTimer();
             Unsubscribe(true);
         }
 
