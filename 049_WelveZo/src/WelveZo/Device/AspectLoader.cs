@@ -233,22 +233,26 @@ namespace PRIRORA.WelveZo.Device
 
 		private void SendBulkStatusRequestIfRequired()
 		{
-			// Every early return below ends the retry loop without clearing the in-progress flag,
-			// so Validate keeps answering true and schedules nothing new until Invalidate or a
-			// bulk status response resets it.
+			// When the device is missing, offline or not composed, the retry loop ends and the
+			// in-progress flag is cleared so a later Validate can schedule a fresh request.
 			var connectionInfo = ConnectionInfo;
 			if (connectionInfo == null)
+			{
+				_validationInProgress = false;
 				return;
+			}
 
 			if (!connectionInfo.IsOnline)
 			{
 				Trace(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: device is offline; aborting bulk status request.");
+				_validationInProgress = false;
 				return;
 			}
 
 			if (!_activityList.IsComposed)
 			{
 				Trace(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
+				_validationInProgress = false;
 				return;
 			}
 
