@@ -83,8 +83,8 @@ internal sealed class BitmapCollectionSymbolSite : IDisposable, IBuffersTxCompon
 
         try
         {
-            // The outer loop only restarts enumeration; any exception ends the thread for good
-            // after it is logged, and no instance is processed after that.
+            // The outer loop only restarts enumeration; an exception from one instance is logged
+            // and the thread carries on with the next instance.
             while (true)
             {
                 // This loop uses a blocking enumerator
@@ -93,7 +93,14 @@ internal sealed class BitmapCollectionSymbolSite : IDisposable, IBuffersTxCompon
                 foreach (var _m in queue.GetConsumingEnumerable())
                 {
                     PriroraAssert.Assert(_m != null);
-                    _m.Process();
+                    try
+                    {
+                        _m.Process();
+                    }
+                    catch (Exception _ex)
+                    {
+                        traceSource.TraceEvent(TraceEventType.Error, 0, "TxManager.Process failed: {0}", _ex);
+                    }
                 }
             }
         }
@@ -263,9 +270,10 @@ internal sealed class BitmapCollectionSymbolSite : IDisposable, IBuffersTxCompon
         }
         finally
         {
-            // Set even if unsubscribing throws, so Process stops either way. A timer that is
-            // already running is not disposed here.
+            // Set even if unsubscribing throws, so Process stops either way. A pending validation
+            // timer is disposed as well.
             disposed = true;
+            StopValidationTimer();
         }
     }
 
