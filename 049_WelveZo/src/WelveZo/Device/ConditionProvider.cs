@@ -60,12 +60,20 @@ namespace PRIRORA.WelveZo.Device
             try
             {
                 // The outer loop re-enters the enumeration if it ever completes. An exception from
-                // any Transmit ends the thread for good after it is traced.
+                // any Transmit is traced and the thread moves on to the next manager.
                 while (true)
                 {
                     foreach (ConditionProvider txManager in transmitQueue.GetConsumingEnumerable())
                     {
-                        txManager.Transmit();
+                        try
+                        {
+                            txManager.Transmit();
+                        }
+                        catch (Exception ex)
+                        {
+                            traceSource.TraceEvent(TraceEventType.Error, 0,
+                                                    "TxManager.Transmit encountered unhandled exception: {0}", ex);
+                        }
                     }
                 }
             }
