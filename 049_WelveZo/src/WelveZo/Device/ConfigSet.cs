@@ -163,6 +163,9 @@ namespace PRIRORA.WelveZo.Device
 			// The request is not sent now but after a timer delay, and each send schedules the
 			// next one, so requests repeat until the state becomes valid, the device goes offline,
 			// or something else stops the chain.
+			if (validationInProgress)
+				return true;
+
 			ScheduleBulkStatusRequest();
 
 			return true;
@@ -327,6 +330,7 @@ namespace PRIRORA.WelveZo.Device
 			t.Stop();
 			t.Dispose();
 
+			validationInProgress = false;
 			this.SendBulkStatusRequestIfRequired();
 		}
 
