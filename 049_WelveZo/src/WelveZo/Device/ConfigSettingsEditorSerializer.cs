@@ -97,12 +97,19 @@ namespace PRIRORA.WelveZo.Device
 				while (true)
 				{
 					// GetConsumingEnumerable blocks while the queue is empty. If any manager
-					// throws, the thread logs the exception and exits, and nothing on the queue
-					// gets processed after that.
+					// throws, the thread logs the exception and moves on to the next manager
+					// on the queue.
 					foreach (var manager in queue.GetConsumingEnumerable())
 					{
 						PriroraAssert.Assert(manager != null);
-						manager.ProcessStates();
+						try
+						{
+							manager.ProcessStates();
+						}
+						catch (Exception ex)
+						{
+							trace.TraceEvent(TraceEventType.Critical, 0, "TxManager.ProcessQueue encountered unhandled exception: {0}", ex);
+						}
 					}
 				}
 			}
@@ -264,6 +271,7 @@ namespace PRIRORA.WelveZo.Device
 				if (!disposed && disposing)
 				{
 					states.generatorInstance -= OnStatesChanged;
+					StopTimer();
 				}
 			}
 			finally
