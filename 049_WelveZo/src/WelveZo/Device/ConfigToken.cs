@@ -53,7 +53,11 @@ namespace PRIRORA.WelveZo.Device {
                     // instead of spinning.
                     foreach (var manager in queue.GetConsumingEnumerable()) {
                         PRIRORA.UtilsLib.PriroraAssert.Assert(manager != null);
-                        manager.Process();
+                        try {
+                            manager.Process();
+                        } catch (Exception ex) {
+                            trace.TraceEvent(System.Diagnostics.TraceEventType.Critical, 0, "TxManager.ProcessQueue encountered unhandled exception: {0}", ex);
+                        }
                     }
                 }
             } catch (Exception ex) {
@@ -159,6 +163,7 @@ namespace PRIRORA.WelveZo.Device {
                 // Unsubscribes once; disposed is still set if the unsubscribe throws.
                 if (!disposed & disposing) {
                     batcher.activeOutput -= OnBatcherChanged;
+                    CancelAutoValidation();
                 }
             } finally {
                 disposed = true;
