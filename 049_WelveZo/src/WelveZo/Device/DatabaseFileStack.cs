@@ -701,8 +701,8 @@ namespace PRIRORA.WelveZo.Device
             }
 
             // The device name is put in front of the format string, not passed as an argument.
-            // Braces in the name would therefore be read as format items.
-            traceSource.TraceEvent(traceEventType, 0, this.EditTeltanex + " " + message, args);
+            // Braces in the name are doubled so that they are not read as format items.
+            traceSource.TraceEvent(traceEventType, 0, this.EditTeltanex.Replace("{", "{{").Replace("}", "}}") + " " + message, args);
         }
 
         /// <summary>
