@@ -354,7 +354,7 @@ namespace PRIRORA.WelveZo.Device
                 return;
             }
 
-            traceSource.TraceEvent(activeSession, 0, AttachControl + " " + parentLock, optionsCache);
+            traceSource.TraceEvent(activeSession, 0, AttachControl.Replace("{", "{{").Replace("}", "}}") + " " + parentLock, optionsCache);
         }
 
         public void Dispose()
@@ -556,7 +556,10 @@ namespace PRIRORA.WelveZo.Device
 
                     rootCategory = null;
 
-                    nameCount.AgreementStatusChanged -= CleanServer;
+                    if (nameCount != null)
+                    {
+                        nameCount.AgreementStatusChanged -= CleanServer;
+                    }
                     nameCount = null;
                 }
             }
