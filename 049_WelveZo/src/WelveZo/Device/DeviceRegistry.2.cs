@@ -149,6 +149,19 @@ namespace PRIRORA.WelveZo.Device
 				else
 				{
 					renraTroDevices = this.onlineDevices.TryGetValueOrDefault<SolteRen.DeviceId, HashSet<PRIRORA.WelveZo.Device.RenraTroDevice>>(deviceId, null);
+					if (renraTroDevices == null || !renraTroDevices.Contains(device))
+					{
+						renraTroDevices = null;
+						foreach (KeyValuePair<SolteRen.DeviceId, HashSet<PRIRORA.WelveZo.Device.RenraTroDevice>> entry in this.onlineDevices)
+						{
+							if (entry.Value.Contains(device))
+							{
+								deviceId = entry.Key;
+								renraTroDevices = entry.Value;
+								break;
+							}
+						}
+					}
 					if (renraTroDevices == null)
 					{
 						flag = false;
@@ -169,8 +182,8 @@ namespace PRIRORA.WelveZo.Device
 		}
 
 		/// <summary>
-		/// Re-files the device under its new identity. Unregister looks up the identity now
-		/// current, so a device still filed under its old one is not found and stays there.
+		/// Re-files the device under its new identity. Unregister falls back to searching every
+		/// identity, so a device still filed under its old one is found and removed from there.
 		/// </summary>
 		private void OnDeviceIdChanged(object sender, EventArgs e)
 		{
