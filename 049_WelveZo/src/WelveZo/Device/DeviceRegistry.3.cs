@@ -148,8 +148,8 @@ namespace PRIRORA.WelveZo.Device
         }
 
         /// <summary>
-        /// The id is read before the lock, so the device is looked up under the id it had when the
-        /// call began, which is the id it was filed under when called from an id change.
+        /// The device is looked up under its current id first; if it is not filed there, as after
+        /// an id change, the online sets are searched for the id it was filed under.
         /// </summary>
         public bool Unregister(RenraTroDevice device)
         {
@@ -161,14 +161,16 @@ namespace PRIRORA.WelveZo.Device
                     device.DeviceIdChanged -= OnDeviceIdChanged;
                     return true;
                 }
-                // A device with a null id can only be in the offline set, so there is nothing more
-                // to check.
-                if (deviceId == null)
-                    return false;
-                HashSet<RenraTroDevice> devicesWithId =
+                // A device whose id changed may still be filed under its previous id.
+                HashSet<RenraTroDevice> devicesWithId = deviceId == null ? null :
                     AssemblyResolverStubLoader.ConnectWindow(this.onlineDevices, deviceId, null);
-                if (devicesWithId == null)
-                    return false;
+                if (devicesWithId == null || !devicesWithId.Contains(device))
+                {
+                    deviceId = this.onlineDevices.FirstOrDefault(pair => pair.Value.Contains(device)).Key;
+                    if (deviceId == null)
+                        return false;
+                    devicesWithId = this.onlineDevices[deviceId];
+                }
                 device.DeviceIdChanged -= OnDeviceIdChanged;
                 devicesWithId.Remove(device);
                 // Empty sets are dropped so the map never keeps an id with no devices.
