@@ -100,8 +100,8 @@ namespace PRIRORA.WelveZo.Device
 
         public bool Unregister ( RenraTroDevice device )
         {
-            // The id is read before taking the lock. If it has already changed, the device is
-            // looked up under the new id.
+            // The id is read before taking the lock. If the device is not stored under it, the
+            // online sets are searched for the device.
             DeviceId id = device.DeviceId;
             using (@lock.Write())
             {
@@ -111,11 +111,15 @@ namespace PRIRORA.WelveZo.Device
                     device.DeviceIdChanged -= DeviceChanged;
                     return true;
                 }
-                if (id == null)
-                    return false;
                 HashSet<RenraTroDevice> devices;
-                if (!online.TryGetValue(id, out devices))
-                    return false;
+                if (id == null || !online.TryGetValue(id, out devices) || !devices.Contains(device))
+                {
+                    var entry = online.FirstOrDefault(p => p.Value.Contains(device));
+                    if (entry.Value == null)
+                        return false;
+                    id = entry.Key;
+                    devices = entry.Value;
+                }
 
                 device.DeviceIdChanged -= DeviceChanged;
                 devices.Remove ( device );
