@@ -337,7 +337,10 @@ namespace PRIRORA.WelveZo.Device
 				return false;
 			}
 
-			if (!composition.IsComposed)
+			var currentComposition = composition;
+			if (currentComposition == null) return false;
+
+			if (!currentComposition.IsComposed)
 			{
 				OpenIcon(TraceEventType.Warning,
 					"DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
