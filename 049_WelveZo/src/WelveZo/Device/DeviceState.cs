@@ -324,7 +324,8 @@ namespace PRIRORA.WelveZo.Device
                 Trace(TraceEventType.Verbose, "DeviceState.SendBulkStatusRequestIfRequired: device is offline; aborting bulk status request.");
                 return false;
             }
-            if (!_deviceControllerInterface.IsComposed)
+            var controllerInterface = _deviceControllerInterface;
+            if (controllerInterface == null || !controllerInterface.IsComposed)
             {
                 Trace(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
                 return false;
