@@ -248,15 +248,24 @@ namespace PRIRORA.WelveZo.Device
             try
             {
                 // GetConsumingEnumerable blocks while the queue is empty. The outer loop only
-                // matters if that enumeration ever completes. Any exception thrown by Process ends
-                // the worker thread for every manager, after it is logged.
+                // matters if that enumeration ever completes. Any exception thrown by Process is
+                // logged and the worker thread continues with the next manager.
                 while (true)
                 {
                     foreach (var txManager in queue.GetConsumingEnumerable())
                     {
                         PriroraAssert.Assert(txManager != null);
 
-                        txManager.Process();
+                        try
+                        {
+                            txManager.Process();
+                        }
+                        catch (Exception exception)
+                        {
+                            trace.TraceEvent(TraceEventType.Critical, 0,
+                                "TxManager.ProcessQueue encountered unhandled exception: {0}",
+                                exception);
+                        }
                     }
                 }
                 // ReSharper disable once FunctionNeverReturns
@@ -445,8 +454,9 @@ namespace PRIRORA.WelveZo.Device
             {
                 // Setting the flag in finally means Process ignores this instance even if
                 // unsubscribing throws. Queued entries are dropped when they are dequeued. The
-                // timer is not stopped here.
+                // timer is stopped here.
                 disposed = true;
+                StopAutoValidateTimer();
             }
         }
 
