@@ -121,13 +121,20 @@ namespace PRIRORA.WelveZo.Device
             try
             {
                 // The outer loop restarts enumeration if GetConsumingEnumerable ever completes.
-                // Any exception from a session ends the thread for all sessions.
+                // An exception from one session is logged and the thread keeps serving the others.
                 while (true)
                 {
                     foreach (var session in cache.GetConsumingEnumerable())
                     {
-                        PriroraAssert.Assert(session != null);
-                        session.SendComponentStates();
+                        try
+                        {
+                            PriroraAssert.Assert(session != null);
+                            session.SendComponentStates();
+                        }
+                        catch (Exception sessionExe)
+                        {
+                            trace.TraceEvent(TraceEventType.Error, 0, "TxManager.ProcessQueue failed to send for a session: {0}", sessionExe);
+                        }
                     }
                 }
             }
@@ -297,6 +304,7 @@ namespace PRIRORA.WelveZo.Device
             finally
             {
                 isDisposed = true;
+                PauseAutoValidateTimer();
             }
         }
         #endregion // Methods
