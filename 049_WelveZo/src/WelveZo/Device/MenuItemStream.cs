@@ -167,11 +167,9 @@ namespace PRIRORA.WelveZo.Device
                 return;
             }
 
-            object state = State;
-
             // Cleared before raising the event so a handler can schedule a new request without it
             // being discarded.
-            State = null;
+            object state = Interlocked.Exchange(ref this.state, null);
 
             OnCallback(new AddinDictionary(state));
         }
@@ -186,10 +184,18 @@ namespace PRIRORA.WelveZo.Device
                 while (true)
                 {
                     // GetConsumingEnumerable blocks while the queue is empty; an exception thrown
-                    // by a handler ends the loop and the thread, after which queued items are no
-                    // longer processed.
+                    // by a handler is logged and the loop continues with the next queued item.
                     foreach (MenuItemStream item in queue.GetConsumingEnumerable())
-                        item.ProcessQueue();
+                    {
+                        try
+                        {
+                            item.ProcessQueue();
+                        }
+                        catch (Exception ex)
+                        {
+                            traceSource.TraceEvent(TraceEventType.Critical, 0, "Scheduler.ProcessQueue encountered unhandled exception: {0}", ex);
+                        }
+                    }
                 }
             }
             catch (Exception ex)
