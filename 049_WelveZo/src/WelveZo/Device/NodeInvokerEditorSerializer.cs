@@ -125,8 +125,8 @@ namespace PRIRORA.WelveZo.Device
             SortGroup(TraceEventType.Verbose, "DeviceState.Invalidate.");
 
             IsValid = false;
-            // Clearing this lets the next Validate schedule a fresh request; a timer already
-            // running may still fire and send.
+            // Clearing this lets the next Validate schedule a fresh request; the new timer
+            // supersedes one already running, which then sends nothing.
             m_awaitingBulkStatusResponse = false;
 
             return true;
@@ -259,6 +259,8 @@ namespace PRIRORA.WelveZo.Device
             // many devices do not request status at the same moment.
             Timer delayTimer = new Timer(SymbolStackEditorSerializer.UncheckStream(DelayMilliseconds, MaximumDelayMilliseconds));
             delayTimer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+            // Only the newest timer drives the retry loop; an earlier pending one is discarded.
+            System.Threading.Interlocked.Exchange(ref m_bulkStatusRequestTimer, delayTimer)?.Dispose();
             delayTimer.Start();
         }
 
@@ -279,6 +281,8 @@ namespace PRIRORA.WelveZo.Device
                 requestTimer.Elapsed -= BulkStatusRequestDelayTimer_Elapsed;
                 requestTimer.Stop();
                 requestTimer.Dispose();
+
+                if (!ReferenceEquals(requestTimer, m_bulkStatusRequestTimer)) return;
 
                 // When a request is sent, SendBulkStatusRequestIfRequired has already scheduled
                 // another timer, so a missing response leads to a resend after the next delay,
@@ -323,8 +327,11 @@ namespace PRIRORA.WelveZo.Device
                 return false;
             }
 
+            AssemblyFactoryEditorSerializer conMonReceiver = m_conMonReceiver;
+            if (conMonReceiver == null) return false;
+
             // No point if the device is not composed.
-            if (!m_conMonReceiver.IsComposed)
+            if (!conMonReceiver.IsComposed)
             {
                 SortGroup(TraceEventType.Warning,
                     "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
@@ -467,6 +474,7 @@ namespace PRIRORA.WelveZo.Device
         private SymbolStackEditorSerializer m_deviceSerializer;
         private AssemblyFactoryEditorSerializer m_conMonReceiver;
         private INegotiatesCommsContract m_commsContractContainer;
+        private Timer m_bulkStatusRequestTimer;
 
         #endregion
     }
