@@ -111,7 +111,14 @@ namespace PRIRORA.WelveZo.Device
                     foreach (NodeListDirectoryManager manager in queue.GetConsumingEnumerable())
                     {
                         PriroraAssert.Assert(manager != null);
-                        manager.ProcessTx();
+                        try
+                        {
+                            manager.ProcessTx();
+                        }
+                        catch (Exception ex)
+                        {
+                            traceSource.TraceEvent(TraceEventType.Error, 0, "TxManager.ProcessTx encountered unhandled exception: {0}", ex);
+                        }
                     }
                 }
             }
@@ -297,6 +304,7 @@ namespace PRIRORA.WelveZo.Device
                 }
 
                 parameterManager.lastTimer -= OnParametersChanged;
+                StopValidationTimer();
             }
             finally
             {
