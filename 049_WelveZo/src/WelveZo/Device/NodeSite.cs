@@ -357,7 +357,13 @@ namespace PRIRORA.WelveZo.Device
                 return false;
             }
 
-            if (!activatorToken.IsComposed)
+            var token = activatorToken;
+            if (token == null)
+            {
+                return false;
+            }
+
+            if (!token.IsComposed)
             {
                 AttachDisk(TraceEventType.Warning, "DeviceState.SendBulkStatusRequestIfRequired: device is not composed.");
                 return false;
