@@ -189,7 +189,10 @@ namespace SolteRen.Browsing
                 {
                     // An invalidated descriptor is kept in a static list and never removed from
                     // it.
-                    InvalidatedInstances.Add(this);
+                    lock (InvalidatedInstances)
+                    {
+                        InvalidatedInstances.Add(this);
+                    }
 
                     // The handle must be registered at this point; a failed deregistration means
                     // the registry and this instance disagree.
@@ -491,8 +494,12 @@ namespace SolteRen.Browsing
         /// <see cref="SolteRen.Browsing.Sdp.GetAllValidSdpDescriptors"/>
         public static IEnumerable<Sdp> GetAllInvalidSdpDescriptors()
         {
-            // Returns the live static list, which is not locked and grows with each invalidation.
-            return InvalidatedInstances;
+            // Returns a copy taken under the list's lock, so callers do not iterate it while
+            // Invalidate is appending to it.
+            lock (InvalidatedInstances)
+            {
+                return InvalidatedInstances.ToArray();
+            }
         }
 
         /// <summary>
