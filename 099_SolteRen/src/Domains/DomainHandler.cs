@@ -186,7 +186,7 @@ namespace SolteRen.Domains
         protected virtual void HandleStateChanged(DomainHandlerState oldState, DomainHandlerState newState)
         {
             object[] messageArgs = { oldState, newState };
-            s_traceSource.TraceEvent(TraceEventType.Information, 0, "State changed from {0} to {1}", messageArgs);
+            s_traceSource?.TraceEvent(TraceEventType.Information, 0, "State changed from {0} to {1}", messageArgs);
         }
 
         ///<summary>
