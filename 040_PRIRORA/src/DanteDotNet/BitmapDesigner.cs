@@ -325,8 +325,8 @@ namespace PRIRORA.DanteDotNet
                                              "SubmitRequestWork - flushing runtime work after : {0} {1}",
                                              workItem.Target, workItem.Method);
                         }
-                        // Leaves before itemCount++, so a flush item is not counted in this tick's
-                        // statistics.
+                        // A flush item is counted in this tick's statistics before it leaves.
+                        itemCount++;
                         break;
                     }
                 }
