@@ -33,7 +33,22 @@ namespace PRIRORA.DanteDotNet
             }
             // The environment is created after the lock is released, so it is not built while
             // other callers wait on the lock.
-            _Environment = new Environment();
+            try
+            {
+                _Environment = new Environment();
+            }
+            catch
+            {
+                lock (_syncRoot)
+                {
+                    if (ReferenceEquals(_instance, this))
+                    {
+                        _instance = null;
+                    }
+                }
+
+                throw;
+            }
         }
 
         private static readonly object _syncRoot = new object();
