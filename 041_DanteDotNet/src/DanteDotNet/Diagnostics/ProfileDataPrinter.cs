@@ -33,12 +33,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         }
 
         /// <summary>
-        /// The "duration ms" column shows DurationTicks as it stands, and "start" shows
-        /// StartTimeTicks; neither value is converted here.
+        /// The "duration ms" column shows DurationTicks (stopwatch ticks) in milliseconds, and
+        /// "start" shows StartTimeTicks as it stands.
         /// </summary>
         private static readonly Tabulator<TimedWorkRecord> tabulator = new Tabulator<TimedWorkRecord>(
             new ColumnDefinition<TimedWorkRecord>("start", record => record.StartTimeTicks),
-            new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks),
+            new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
             new ColumnDefinition<TimedWorkRecord>("context", record => record.CallingContext));
     }
 }
