@@ -17,7 +17,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 record => record.StartTimeTicks),
             new ColumnDefinition<TimedWorkRecord>(
                 "duration ms",
-                record => record.DurationTicks),
+                record => record.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
             new ColumnDefinition<TimedWorkRecord>(
                 "context",
                 record => record.CallingContext));
