@@ -13,11 +13,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 		#region Static Fields and Constants
 
 		/// <summary>
-		/// The "duration ms" column shows DurationTicks unconverted, so the values are ticks
-		/// despite the header.
+		/// The "duration ms" column shows DurationTicks (stopwatch ticks) in milliseconds, as the
+		/// header says.
 		/// </summary>
 		private static readonly Tabulator<TimedWorkRecord> outputCollection = new Tabulator<TimedWorkRecord>(new ColumnDefinition<TimedWorkRecord>("start", outputCollection => outputCollection.StartTimeTicks),
-			new ColumnDefinition<TimedWorkRecord>("duration ms", outputCollection => outputCollection.DurationTicks),
+			new ColumnDefinition<TimedWorkRecord>("duration ms", outputCollection => outputCollection.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
 			new ColumnDefinition<TimedWorkRecord>("context", outputCollection => outputCollection.CallingContext));
 
 		#endregion
