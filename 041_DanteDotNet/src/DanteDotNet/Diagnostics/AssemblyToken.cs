@@ -18,7 +18,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         private static readonly Tabulator<TimedWorkRecord> tabulator =
             new Tabulator<TimedWorkRecord>(
                 new ColumnDefinition<TimedWorkRecord>("start", record => record.StartTimeTicks),
-                new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks),
+                new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
                 new ColumnDefinition<TimedWorkRecord>("context", record => record.CallingContext));
 
         public static void PublishAssistant(IEnumerable<TimedWorkRecord> records)
