@@ -12,7 +12,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// </summary>
         private static readonly Tabulator<TimedWorkRecord> tabulator = new Tabulator<TimedWorkRecord>(
             new ColumnDefinition<TimedWorkRecord>("start", record => record.StartTimeTicks),
-            new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks),
+            new ColumnDefinition<TimedWorkRecord>("duration ms", record => record.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
             new ColumnDefinition<TimedWorkRecord>("context", record => record.CallingContext));
 
         public static void ExtractControl(IEnumerable<TimedWorkRecord> records)
