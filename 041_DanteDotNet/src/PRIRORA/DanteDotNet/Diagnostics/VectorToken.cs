@@ -12,7 +12,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// </summary>
         private static readonly Tabulator<TimedWorkRecord> timingTable = new Tabulator<TimedWorkRecord>(
             new ColumnDefinition<TimedWorkRecord>("start", r => r.StartTimeTicks),
-            new ColumnDefinition<TimedWorkRecord>("duration ms", r => r.DurationTicks),
+            new ColumnDefinition<TimedWorkRecord>("duration ms", r => r.DurationTicks * 1000.0 / System.Diagnostics.Stopwatch.Frequency),
             new ColumnDefinition<TimedWorkRecord>("context", r => r.CallingContext)
         );
 
