@@ -49,21 +49,25 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             try
             {
-                // Without the interface argument nothing further happens; only the trace level
+                // Without the interface argument only the status is printed, and the trace level
                 // change is undone.
                 if (!args.GetValueForArgument(SetActiveInterfacesArgument.Name, out string interfaceString))
                 {
+                    using (var statusManager = DanteAPI.CreateConMonManagerClientInstance())
+                    {
+                        ManagerPrinter.PrintManager(statusManager);
+                    }
+
                     return;
                 }
 
                 // The manager client is disposed once the interfaces are set and printed.
                 using (var manager = DanteAPI.CreateConMonManagerClientInstance())
                 {
-                    // Empty pieces are dropped before trimming, so a piece of only spaces survives
-                    // as an empty name; for example "a, ,b" gives "a", "", "b".
+                    // Pieces are trimmed before empty ones are dropped, so "a, ,b" gives "a", "b".
                     string[] interfaces = interfaceString.Split(',')
-                        .Where(iface => iface.Length > 0)
                         .Select(iface => iface.Trim())
+                        .Where(iface => iface.Length > 0)
                         .ToArray();
 
                     Console.WriteLine("Setting interfaces to {0}...", interfaces.AsString(false, true, " "));
