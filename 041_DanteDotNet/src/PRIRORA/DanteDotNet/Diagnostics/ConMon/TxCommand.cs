@@ -10,11 +10,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 	{
 		protected void SendMonitoringMessage(ChannelType channelType, byte[] bytes)
 		{
-			// An invalid type only triggers a warning, and the send below still goes ahead.
+			// An invalid type triggers a warning, and nothing is sent.
 			if (channelType == ChannelType.None)
 			{
 				ConMon.Command.Trace.TraceEvent(TraceEventType.Warning, 0,
 					"{0} is invalid for monitoring messages; message not sent.", channelType);
+				return;
 			}
 
 			// The payload is wrapped with the vendor ID from ConMon.Command.
