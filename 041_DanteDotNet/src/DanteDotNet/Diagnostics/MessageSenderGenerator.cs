@@ -37,10 +37,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         protected void SendMonitoringMessage(ChannelType channel, byte[] data)
         {
-            // Only a warning is traced here; execution does not return, so the request below is
-            // still built and submitted.
+            // A warning is traced here and nothing is sent.
             if (channel == ChannelType.Unspecified)
+            {
                 Trace.TraceEvent(TraceEventType.Warning, 0, "{0} is invalid for monitoring messages; message not sent.", channel);
+                return;
+            }
 
             // Monitoring messages are always sent with JalveVikId; the payload is the user's
             // optional data.
