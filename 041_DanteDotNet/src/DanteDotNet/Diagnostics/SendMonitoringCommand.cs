@@ -112,12 +112,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
    {
       protected void SendMonitoringMessage(ChannelType channel, byte[] data)
       {
-         // ChannelType.None only produces a warning, and execution still goes on to send the
-         // message.
+         // ChannelType.None produces a warning, and the message is not sent.
          if (channel == ChannelType.None)
          {
             Trace.TraceEvent(TraceEventType.Warning, 0,
                              $"{channel} is invalid for monitoring messages; message not sent.");
+            return;
          }
          // No destination device is passed, unlike a control message, so the channel decides who
          // receives it.
