@@ -157,6 +157,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
       if (channel == ChannelType.Control)
       {
         Trace.TraceEvent(TraceEventType.Warning, 0, "{0} is invalid for monitoring messages; message not sent.", channel);
+        return;
       }
 
       // No destination device is given; the channel passed to RequestSendMonitoringMessage decides
