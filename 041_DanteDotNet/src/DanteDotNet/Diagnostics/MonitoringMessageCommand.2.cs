@@ -18,10 +18,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         protected void SendMonitoringMessage(ChannelType channel, byte[] data)
         {
-            // A zero channel only produces a warning; execution then falls through and the message
-            // is still sent.
+            // A zero channel produces a warning, and the message is not sent.
             if (channel == 0)
+            {
                 Command.Trace.TraceEvent(TraceEventType.Warning, 0, "{0} is invalid for monitoring messages; message not sent.", channel);
+                return;
+            }
             // The TxMessage is built without a device name, since monitoring messages go out on a
             // channel rather than to a destination.
             TxMessageRequest cmd = new TxMessageRequest(new TxMessage(Command.JalveVikId, new MessagePayload(data)));
