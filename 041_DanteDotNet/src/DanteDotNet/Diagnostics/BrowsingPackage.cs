@@ -35,9 +35,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
          // The result of GetInt is not checked, so delayMs keeps whatever GetInt left in it when
          // the text is not a number.
          Singleton<Interp>.Instance.GetInt(out delayMs);
+         if (delayMs < 0)
+         {
+            Console.WriteLine("Time in ms must not be negative");
+            return;
+         }
 
-         // The cast reinterprets the bits, so a negative entry becomes a very large delay, e.g. -1
-         // becomes 4294967295.
          BrowserProvider.Instance.Browser.SetBrowsingThreadDiagnosticDelay((uint)delayMs);
       }
    }
