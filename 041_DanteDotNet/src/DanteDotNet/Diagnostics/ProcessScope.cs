@@ -33,7 +33,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
       }
       int delayMs;
       Singleton<Interp>.Instance.GetInt(out delayMs);
-      // The signed value is cast to unsigned, so a negative entry becomes a very large delay.
+      // A negative entry is refused, as the cast to unsigned would make it a very large delay.
+      if(delayMs < 0)
+      {
+        Console.WriteLine("Time in ms must not be negative");
+        return;
+      }
       Client.SetMessageThreadDiagnosticDelay((uint)delayMs);
     }
   }
