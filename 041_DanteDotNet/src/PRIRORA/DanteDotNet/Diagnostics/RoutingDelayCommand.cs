@@ -47,8 +47,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             int delayMs;
             Singleton<Interp>.Instance.GetInt(out delayMs);
-            // The signed value is cast to uint, so a negative input wraps to a large delay; for
-            // example, -1 becomes 4294967295.
+            // A negative input is refused, as the cast to uint would wrap it to a large delay.
+            if (delayMs < 0)
+            {
+                Console.WriteLine("Time in ms must not be negative");
+                return;
+            }
             DeviceFactory.SetDevicesRoutingThreadDiagnosticDelay((uint)delayMs);
         }
     }
