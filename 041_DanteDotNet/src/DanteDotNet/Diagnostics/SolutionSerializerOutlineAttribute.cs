@@ -22,10 +22,9 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			// Both arguments must parse; if either fails, no request is sent and nothing is
 			// printed.
 			if (args.GetValueForArgument("HostnameOrIpAddress", out hostnameOrIpAddress) &&
-			    args.GetUInt32ValueForArgument("Port", out port))
+			    args.GetUInt32ValueForArgument("Port", out port) && port <= ushort.MaxValue)
 			{
-				// Port is parsed as a 32-bit value but cast to ushort, so values above 65535 wrap,
-				// e.g. 65536 becomes 0.
+				// Port is parsed as a 32-bit value and cast to ushort once it is known to fit.
 				DanteAPI.DomainHandler.RequestSetManualDdm(new SetManualDdmRequest(hostnameOrIpAddress, (ushort) port)
 				{
 					Callback = request => System.Console.WriteLine("Request ({0}) {1}", request, request.WasSuccessful ? "succeeded" : "failed")
