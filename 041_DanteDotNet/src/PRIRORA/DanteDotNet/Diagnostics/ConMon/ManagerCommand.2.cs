@@ -106,9 +106,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
 					string interfaces;
 					if (args.QuoteOptions(ActiveInterfaces.Name, out interfaces))
 					{
-						// Empty pieces are dropped before trimming, so "a, ,b" still gives a
-						// whitespace-only entry that becomes "".
-						var parts = interfaces.Split(',').Where(s => s.Length > 0).Select(s => s.Trim()).ToArray();
+						// Pieces are trimmed before empty ones are dropped, so "a, ,b" gives "a", "b".
+						var parts = interfaces.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
 						Console.WriteLine("Setting interfaces to {0}...", ProcessEventArgsStubLoader.DetachBookmark(parts, false, true, " "));
 						managerClient.SetActiveInterfaces(parts);
 					}
