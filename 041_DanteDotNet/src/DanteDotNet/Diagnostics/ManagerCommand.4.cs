@@ -62,14 +62,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
                     string interfaces;
                     // Input such as "primary, , secondary" yields primary and secondary; pieces
-                    // empty before trimming are dropped, but a piece of only spaces survives as an
-                    // empty name because trimming happens after the filter.
+                    // are trimmed before empty ones are dropped.
                     if (args.GetValueForArgument(SetActiveInterfacesArgument.Name, out interfaces))
                     {
                         var avail =
                             interfaces.Split(',')
-                                .Where(name => name.Length > 0)
                                 .Select(name => name.Trim())
+                                .Where(name => name.Length > 0)
                                 .ToArray();
                         Console.WriteLine("Setting interfaces to {0}...", avail.AsString(false, true, " "));
                         client.SetActiveInterfaces(avail);
