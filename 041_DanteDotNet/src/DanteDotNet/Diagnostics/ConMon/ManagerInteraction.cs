@@ -129,12 +129,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics.ConMon
                     string interfacesValue;
                     if (args.GetValueForArgument(setActiveInterfacesArgument.Name, out interfacesValue))
                     {
-                        // Empty pieces are dropped before trimming, so ", ," keeps a blank entry;
-                        // only pieces of zero length, as in "a,,b", are removed.
+                        // Pieces are trimmed before empty ones are dropped, so ", ," and "a,,b"
+                        // leave no blank entry.
                         var interfaces =
                             interfacesValue.Split(',')
-                                .Where(x => x.Length > 0)
                                 .Select(x => x.Trim())
+                                .Where(x => x.Length > 0)
                                 .ToArray();
                         Console.WriteLine("Setting interfaces to {0}...", interfaces.AsString());
                         manager.SetActiveInterfaces(interfaces);
