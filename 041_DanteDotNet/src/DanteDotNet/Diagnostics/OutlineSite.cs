@@ -55,11 +55,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
           string interfacesValue;
           if (args.GetValueForArgument(setActiveInterfacesArgument.Name, out interfacesValue))
           {
-            // Empty parts are dropped before trimming, so a part made only of spaces stays as an
-            // empty name.
+            // Parts are trimmed before empty ones are dropped, so a part made only of spaces
+            // leaves no empty name.
             var interfaces = interfacesValue.Split(',')
-              .Where(part => part.Length > 0)
               .Select(part => part.Trim())
+              .Where(part => part.Length > 0)
               .ToArray();
 
             Console.WriteLine("Setting interfaces to {0}...", interfaces.AsString(false, true, " "));
