@@ -146,11 +146,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			{
 				ApplySubscriptions(rxChannels, txChannels);
 			}
-			else if (repeatTxChannels)
+			else if (repeatTxChannels && txChannels.Length > 0)
 			{
 				// One extra repetition guarantees enough TX entries; Zip drops the surplus.
 				// Example: 5 RX, 2 TX gives 3 repeats, 6 entries, 5 used. An empty TX array
-				// divides by zero here.
+				// never reaches this branch.
 				int repeatCount = rxChannels.Length / txChannels.Length + 1;
 
 				var repeatedTxChannels = Enumerable.Repeat(txChannels, repeatCount).SelectMany(sequence => sequence);
