@@ -159,7 +159,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 SubscribeChannels(rxChannels, txChannels);
             }
-            else if (repeat)
+            else if (repeat && txChannels.Length > 0)
             {
                 // Adding one guarantees enough repeated TX channels to cover every RX channel. For
                 // example, 10 RX and 4 TX give 3 copies, which is 12 entries. Zip then drops the
