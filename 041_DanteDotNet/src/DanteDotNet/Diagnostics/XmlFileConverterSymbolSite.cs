@@ -213,7 +213,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 SubscribeChannels(rxChannels, txChannels);
             }
-            else if (repeat)
+            else if (repeat && txChannels.Length > 0)
             {
                 // One extra copy guarantees at least as many TX channels as RX channels. Example:
                 // 10 RX, 4 TX gives 3 copies, 12 entries, of which Zip uses the first 10.
