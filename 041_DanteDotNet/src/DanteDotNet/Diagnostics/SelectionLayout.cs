@@ -33,6 +33,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // A slot that does not parse as an integer ends the command without any message.
             if (!arguments.GetValueForArgument(slotArgument.Name, out string packetSlotString) ||
                 !int.TryParse(packetSlotString, out var slot)) return;
+            if (slot < ushort.MinValue || slot > ushort.MaxValue)
+            {
+                Console.WriteLine($"Slot must be between {ushort.MinValue} and {ushort.MaxValue}.");
+                return;
+            }
 
             SolteRen.Browsing.Sdp sdp = null;
             // The session name is matched exactly and case-sensitively. Every match replaces the
