@@ -54,6 +54,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
+            if (slot < ushort.MinValue || slot > ushort.MaxValue)
+            {
+                Console.WriteLine($"Slot must be between {ushort.MinValue} and {ushort.MaxValue}.");
+                return;
+            }
+
             Sdp _sdp = null;
 
             // Session names are matched case-sensitively, and when several SDPs match, the last
@@ -75,8 +81,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // Built before the request so the log line reads as "rx@device <- slot@session".
             string subscriptionDescription = $"{rxChannel}@{device}" + " <- " + $"{slot}@{sessionName}";
 
-            // The cast to ushort wraps values that fall outside 0–65535; for example, -1 becomes
-            // 65535.
+            // The slot was checked above to lie within 0–65535, so the cast keeps its value.
             device.SetSubscription(rxChannel, new Rensavia67Subscription(_sdp.Guid, (ushort)slot));
 
             Console.WriteLine($"Requested {subscriptionDescription}");
