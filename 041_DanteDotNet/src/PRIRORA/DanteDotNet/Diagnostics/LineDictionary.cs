@@ -45,6 +45,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 || !int.TryParse(slotNumberArg, out slotNumber)) {
                 return;
             }
+            if (slotNumber < ushort.MinValue || slotNumber > ushort.MaxValue) {
+                OutputHelper.WriteLine($"Slot must be between {ushort.MinValue} and {ushort.MaxValue}.");
+                return;
+            }
 
             Sdp? sdp = null;
             // No break: if several valid SDPs share the session name, the last one listed wins.
@@ -62,8 +66,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // Built before the request so the echo shows what was asked, for example "3@Session1".
             string summaryMessage = $"{rxChannel}@{rxDevice}" + " <- " + $"{slotNumber}@{sessionName}";
-            // The slot is cast to ushort, so values outside 0..65535 wrap; for example 65537
-            // becomes 1.
+            // The slot was checked above to lie within 0..65535, so the cast keeps its value.
             rxDevice.SetSubscription(rxChannel, new Rensavia67Subscription(sdp.Guid, (ushort)slotNumber));
             OutputHelper.WriteLine("Requested " + summaryMessage);
         }
