@@ -45,11 +45,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             RoutingDevice txDevice;
             TxChannel txChannel;
-            // A TX side that fails to resolve, including one that was left out, falls back to
-            // NullSubscription, so a mistyped TX name clears the subscription instead of failing.
+            // A TX side that was left out falls back to NullSubscription, which clears the
+            // subscription; a named TX side that fails to resolve ends the command.
             var subscription = this.TryGetTxChannel(arg, out txDevice, out txChannel)
                 ? new Subscription(txDevice.Names.ActualName, txChannel.Name)
                 : NullSubscription;
+            if (txChannel == null && arg.ArgumentIsPresent(TxDeviceArg.Name))
+                return;
 
             // Describe turns an unresolved TX side into "NULL", for example "NULL -> rx1\@ch2" for
             // a clear.
