@@ -54,6 +54,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 subscription = new Subscription(txDevice.Names.ActualName, txChannel.Name);
             }
+            else if (args.ArgumentIsPresent(TxDeviceArgument.Name))
+            {
+                return;
+            }
             else
             {
                 subscription = NoSubscription;
