@@ -65,12 +65,14 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             RoutingDevice txDevice;
             TxChannel txChannel;
 
-            // Any failure to resolve the TX side, including an unknown TX channel index, falls
-            // back to clearing the RX subscription rather than aborting.
+            // An omitted TX side clears the RX subscription; a named TX side that fails to
+            // resolve, including an unknown TX channel index, ends the command.
             Subscription subscription =
                 TryGetTxChannel(args, out txDevice, out txChannel) ?
                 new Subscription(txDevice.Names.ActualName, txChannel.Name) :
                 emptySubscription;
+            if (txChannel == null && args.ArgumentIsPresent(txDeviceArg.Name))
+                return;
 
             // DescribeChannel prints NULL for an unresolved TX side, so clearing shows as NULL ->
             // device@channel.
