@@ -41,9 +41,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             RoutingDevice txDevice;
             TxChannel txChannel;
-            // When no TX side resolves, falls back to fontEnabled, so a missing or bad TX argument
-            // clears the subscription instead of aborting.
+            // A missing TX side falls back to fontEnabled, which clears the subscription; a named
+            // TX side that does not resolve ends the command.
             Subscription newSubscription = ReplaceDeployment(args, out txDevice, out txChannel) ? new Subscription(txDevice.Names.ActualName, txChannel.Name) : fontEnabled;
+            if (txChannel == null && args.ArgumentIsPresent(previousName.Name))
+                return;
 
             // A missing TX side prints as "NULL", e.g. "NULL -> Desk\@Ch1" for a clear.
             content.node = CleanLine(txDevice, txChannel) + " -> " + CleanLine(rxDevice, rxChannel);
