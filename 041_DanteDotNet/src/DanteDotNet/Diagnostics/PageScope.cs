@@ -90,11 +90,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
-            if (repeat)
+            if (repeat && txChannels.Length > 0)
             {
                 // One extra cycle guarantees there are at least as many TX channels as RX
                 // channels. For example, 10 RX and 4 TX give 3 repeats, that is 12 TX, and Zip
-                // stops after 10. An empty TX range here throws DivideByZeroException.
+                // stops after 10. An empty TX range never reaches this branch.
                 var repeatCount = rxChannels.Length/txChannels.Length + 1;
                 var repeatedTxChannels = Enumerable.Repeat(txChannels, repeatCount).SelectMany(z => z);
                 SubscribeOneToOne(rxChannels, repeatedTxChannels);
