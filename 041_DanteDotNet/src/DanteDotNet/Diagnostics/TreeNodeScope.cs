@@ -116,7 +116,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
             }
 
-            if (previousLine)
+            if (previousLine && childWrapper.Length > 0)
             {
                 // This will provide a repeating sequence of TX channels that is the same length as, or longer than, the RX channel sequence
                 var newItem = outputCollection.Length / childWrapper.Length + 1;
