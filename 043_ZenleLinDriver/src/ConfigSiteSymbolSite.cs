@@ -27,7 +27,7 @@ namespace ZenleLin.Driver
     {
         private LocalOwnershipEnforcer _ownershipEnforcer;
 
-        private List<DeviceParameter> _netDevicesToken;
+        private List<DeviceParameter> _netDevicesToken = new List<DeviceParameter>();
 
         private IBuildsRenraTroDeviceParameters _builder;
         private SwitchDeviceParameter _isActiveVariable;
