@@ -27,7 +27,7 @@ namespace ZenleLin.Driver
         {
             base.BuildAndRegisterIO(netHost);
             this.SubscribeToSplitStream();
-            this.BatchBuildAssemblyAndJoinDirectory();
+            this.UpdateSwitchSubHostStatus();
         }
 
         /// <summary>
