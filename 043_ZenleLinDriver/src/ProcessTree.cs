@@ -29,7 +29,7 @@ namespace ZenleLin.Driver
       base.BuildAndRegisterIO(netHost);
       PrintMemoryAndExtractControl();
       // Sets the output status once at start, since both events only report later changes.
-      AllocateStoreAndExtractControl();
+      ShowCommandAndExtractControl();
     }
 
     /// <summary>
