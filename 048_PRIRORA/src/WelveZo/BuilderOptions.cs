@@ -38,7 +38,7 @@ namespace PRIRORA.WelveZo
             // Sorting the groups by key puts false before true, so parameters applied through a
             // channel come after all the others.
             foreach (var id in ParameterIdHelpers.Defined.GroupBy(parameter => parameter.IsDereferencedByChannel())
-                .OrderBy(group => group.Key).SelectMany(group => group.AsEnumerable()))
+                .OrderBy(group => group.Key).SelectMany(group => group.AsEnumerable()).Where(IsNotOrdered))
             {
                 Visit(id, visiting);
             }
