@@ -102,8 +102,12 @@ namespace PRIRORA.DanteRouting
 
 			lock (this.destsByRxChannel)
 			{
-				// Removing an unknown channel is a no-op.
-				this.destsByRxChannel.Remove((FacadeRxChannel)rxChannel);
+				// Removing an unknown channel is a no-op, and so is removing a channel that another
+				// dest has since taken.
+				if (this.destsByRxChannel.TryGetValue((FacadeRxChannel)rxChannel, out IDanteAudioDest current) && Equals(current, audioDest))
+				{
+					this.destsByRxChannel.Remove((FacadeRxChannel)rxChannel);
+				}
 			}
 
 			// Raised after removal, so a subscription change that arrives afterwards finds no dest
