@@ -77,7 +77,7 @@ namespace PRIRORA.DanteRouting.AutoAdjustment
 					ushort lowestValue = ushort.MaxValue;
 					var lowestAddress = Address.FullyMasked;
 					ushort highestValue = 0;
-					var highestAddress = Address.FullyMasked;
+					var highestAddress = addresses[0];
 
 					// Example: next-field values 3, 7, 5 give lowest 3 and highest 7, printed as
 					// "[a3]-[a7]"; the first address holding each extreme wins ties.
