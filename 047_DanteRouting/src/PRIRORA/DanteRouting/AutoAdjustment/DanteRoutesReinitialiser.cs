@@ -100,7 +100,7 @@ namespace PRIRORA.DanteRouting.AutoAdjustment
 					// address.
 					if (lowestAddress.Equals(highestAddress))
 					{
-						return String.Format("[{0}]", lowestAddress);
+						return String.Format("[{0}]", lowestAddress.ToDecoratedString());
 					}
 
 					return "[" + lowestAddress.ToDecoratedString() + "]-[" + highestAddress.ToDecoratedString() + "]";
