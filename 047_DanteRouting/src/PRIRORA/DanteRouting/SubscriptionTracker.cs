@@ -175,7 +175,19 @@ namespace PRIRORA.DanteRouting
 			// subscribed.
 			if (audioDest.IsSubscribed())
 			{
-				this.modelUpdater.UpdateRouterUsingCurrentSubscription(audioDest);
+				try
+				{
+					this.modelUpdater.UpdateRouterUsingCurrentSubscription(audioDest);
+				}
+				catch (Exception ex)
+				{
+					TraceSource.TraceEvent(
+						TraceEventType.Error,
+						0,
+						@"Encountered error handling addition of {0}: {1}",
+						audioDest,
+						ex.Message);
+				}
 			}
 		}
 
