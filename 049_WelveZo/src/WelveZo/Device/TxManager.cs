@@ -334,8 +334,8 @@ namespace PRIRORA.WelveZo.Device
 
         public void Dispose() => Dispose(true);
         /// <summary>
-        /// Only detaches from the batcher; the validation timer is left running and isDisposed is
-        /// set even if unhooking throws.
+        /// Detaches from the batcher and cancels a pending validation; isDisposed is set even if
+        /// unhooking throws.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -346,6 +346,7 @@ namespace PRIRORA.WelveZo.Device
                     // Unsubscribing with a new delegate instance works because delegates compare
                     // by target and method.
                     batcher.StatesBuffered -= new System.EventHandler(HandleStatesBuffered);
+                    lock (validationLock) { CancelPendingValidation(); validationTimer?.Dispose(); }
                 }
             }
             finally
