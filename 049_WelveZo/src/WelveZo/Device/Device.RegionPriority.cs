@@ -43,7 +43,7 @@ namespace PRIRORA.WelveZo.Device
             var traceSource = tracingContext.TraceSource;
             if (traceSource == null) return;
 
-            traceSource.TraceEvent(eventType, 0, TracePrefix + " " + format, args);
+            traceSource.TraceEvent(eventType, 0, TracePrefix.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
         }
 
         #region Implementation of IDisposable
