@@ -37,6 +37,7 @@ namespace PRIRORA.WelveZo.Device
         private bool forceBulkStatusRequest;
         private EventHandler isValidChanged;
         private bool isAborted;
+        private Timer bulkStatusRequestTimer;
 
         internal DeploymentStateMachine(DevicesController controller, ComponentManager lookup, INegotiatesCommsContract negotiator)
         {
@@ -254,6 +255,8 @@ namespace PRIRORA.WelveZo.Device
             // to AutoReset, so it would fire again if not stopped.
             var timer = new Timer(DevicesController.GenerateRandomisedRequestDelayMilliseconds(MinRequestDelayMilliseconds, MaxRequestDelayMilliseconds));
             timer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+            // Only the newest timer drives the request chain; an earlier pending one is discarded.
+            System.Threading.Interlocked.Exchange(ref bulkStatusRequestTimer, timer)?.Dispose();
             timer.Start();
         }
 
@@ -268,6 +271,7 @@ namespace PRIRORA.WelveZo.Device
                 tempTimerInstance.Elapsed -= BulkStatusRequestDelayTimer_Elapsed;
                 tempTimerInstance.Stop();
                 tempTimerInstance.Dispose();
+                if (!ReferenceEquals(tempTimerInstance, bulkStatusRequestTimer)) return;
                 // A true result means a new request was sent and another check is already
                 // scheduled.
                 awaitingBulkStatusResponse = SendBulkStatusRequestIfRequired();
