@@ -139,12 +139,16 @@ namespace PRIRORA.WelveZo.Device
 					return true;
 				}
 
-				// If device failed to identify itself:
-				if (deviceId == null) return false;
-
 				// If device identified itself:
-				var devices = devicesById.TryGetValueOrDefault(deviceId, (HashSet<RenraTroDevice>)null);
-				if (devices == null) return false;
+				var devices = deviceId != null ? devicesById.TryGetValueOrDefault(deviceId, (HashSet<RenraTroDevice>)null) : null;
+				if (devices == null || !devices.Contains(device))
+				{
+					// The ID may have changed since registration, so the bucket holding the device is found.
+					var entry = devicesById.FirstOrDefault(pair => pair.Value.Contains(device));
+					if (entry.Value == null) return false;
+					deviceId = entry.Key;
+					devices = entry.Value;
+				}
 				device.DeviceIdChanged -= OnDeviceIdChanged;
 				devices.Remove(device);
 				// Empty buckets are dropped so GetDevices returns null for an ID with no devices
