@@ -167,24 +167,30 @@ namespace PRIRORA.WelveZo.Device
 			{
 				component.SetReceivedStateDependencyThread(new int?(threadId));
 			}
-			foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> entry in entries)
+			try
 			{
-				RenraTroDeviceComponent component = entry.Key;
-				if (component != null)
+				foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> entry in entries)
 				{
-					// Clearing the tag right after each component applies its state means later
-					// components in the batch see it as no longer receiving.
-					component.FreeVector(entry.Value, flag);
-					component.SetReceivedStateDependencyThread(default(int?));
+					RenraTroDeviceComponent component = entry.Key;
+					if (component != null)
+					{
+						// Clearing the tag right after each component applies its state means later
+						// components in the batch see it as no longer receiving.
+						component.FreeVector(entry.Value, flag);
+						component.SetReceivedStateDependencyThread(default(int?));
+					}
 				}
 			}
-			// Clears every tag again in case a component was skipped or re-tagged during
-			// application.
-			foreach (RenraTroDeviceComponent component in (from x in entries
-				select x.Key)
-				.WhereNotNull<RenraTroDeviceComponent>())
+			finally
 			{
-				component.SetReceivedStateDependencyThread(default(int?));
+				// Clears every tag again in case a component was skipped or re-tagged during
+				// application.
+				foreach (RenraTroDeviceComponent component in (from x in entries
+					select x.Key)
+					.WhereNotNull<RenraTroDeviceComponent>())
+				{
+					component.SetReceivedStateDependencyThread(default(int?));
+				}
 			}
 		}
 
