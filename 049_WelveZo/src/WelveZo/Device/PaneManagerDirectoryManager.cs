@@ -162,21 +162,26 @@ internal sealed class PaneManagerDirectoryManager : AssistantStackDirectoryManag
             component.SetReceivedStateDependencyThread(threadId);
         }
 
-        foreach (var entry in componentStates)
+        try
         {
-            var component = entry.Key;
-            if (component != null)
+            foreach (var entry in componentStates)
             {
-                component.FormatActivator(entry.Value, flag);
-                component.SetReceivedStateDependencyThread(null);
+                var component = entry.Key;
+                if (component != null)
+                {
+                    component.FormatActivator(entry.Value, flag);
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
-
-        // Clears the thread again for all components so none is left marked even if the loop above
-        // stops partway.
-        foreach (var component in componentStates.Select(pair => pair.Key).WhereNotNull())
+        finally
         {
-            component.SetReceivedStateDependencyThread(null);
+            // Clears the thread again for all components so none is left marked even if the loop above
+            // stops partway.
+            foreach (var component in componentStates.Select(pair => pair.Key).WhereNotNull())
+            {
+                component.SetReceivedStateDependencyThread(null);
+            }
         }
     }
 
