@@ -176,21 +176,26 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(threadId);
             }
 
-            foreach (var pair in componentStates)
+            try
             {
-                var component = pair.Key;
-                if (component != null)
+                foreach (var pair in componentStates)
                 {
-                    // Each component's mark is cleared right after its state is applied; the final
-                    // loop clears it again for all of them.
-                    component.CloseResource(pair.Value, force);
-                    component.SetReceivedStateDependencyThread(null);
+                    var component = pair.Key;
+                    if (component != null)
+                    {
+                        // Each component's mark is cleared right after its state is applied; the final
+                        // loop clears it again for all of them.
+                        component.CloseResource(pair.Value, force);
+                        component.SetReceivedStateDependencyThread(null);
+                    }
                 }
             }
-
-            foreach (var component in componentStates.Select(pair => pair.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                foreach (var component in componentStates.Select(pair => pair.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
