@@ -205,23 +205,28 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(currentThreadId);
             }
 
-            foreach (var pair in list)
+            try
             {
-                var component = pair.Key;
-
-                if (component != null)
+                foreach (var pair in list)
                 {
-                    component.HideTemplate(pair.Value, flag);
-                    // Each component is cleared as soon as its own update is done.
-                    component.SetReceivedStateDependencyThread(null);
+                    var component = pair.Key;
+
+                    if (component != null)
+                    {
+                        component.HideTemplate(pair.Value, flag);
+                        // Each component is cleared as soon as its own update is done.
+                        component.SetReceivedStateDependencyThread(null);
+                    }
                 }
             }
-
-            // Clears the marker again for every component, as a pass separate from the
-            // per-component clear above.
-            foreach (var component in list.Select(pair => pair.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                // Clears the marker again for every component, as a pass separate from the
+                // per-component clear above.
+                foreach (var component in list.Select(pair => pair.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
