@@ -113,15 +113,17 @@ namespace PRIRORA.WelveZo.Device {
             foreach(var interestingComponent in stateSets.Select(state => state.Key).WhereNotNull())
                 interestingComponent.SetReceivedStateDependencyThread(threadId); // Tell all to expect imminent new notifications.
             #endregion
-            foreach(var g in stateSets) { RenraTroDeviceComponent c = g.Key; if(c == null) continue; // The device has a component of which we are not aware.
-                c.SplitPackage(g.Value, UpdateSnapshot);
-                // Each component is released right after its own update. The final loop releases
-                // them all again.
-                c.SetReceivedStateDependencyThread(null);
-            }
-            foreach(var interestingComponent in stateSets.Select(state => state.Key).WhereNotNull())
-                interestingComponent.SetReceivedStateDependencyThread(null); // Tell all to expect no further notifications.
-        }
+            try {
+                foreach(var g in stateSets) { RenraTroDeviceComponent c = g.Key; if(c == null) continue; // The device has a component of which we are not aware.
+                    c.SplitPackage(g.Value, UpdateSnapshot);
+                    // Each component is released right after its own update. The final loop releases
+                    // them all again.
+                    c.SetReceivedStateDependencyThread(null);
+                } }
+            finally {
+                foreach(var interestingComponent in stateSets.Select(state => state.Key).WhereNotNull())
+                    interestingComponent.SetReceivedStateDependencyThread(null); // Tell all to expect no further notifications.
+            } }
         #region IDisposable Support
 
         private void HandleAgreementStatusChanged(object s, System.EventArgs c) => UpdateValidationStatusOfComponents();
