@@ -242,6 +242,22 @@ namespace PRIRORA.Tests.WelveZoDevice
         }
 
         [Fact]
+        public void ADeviceThatChangesItsIdIsListedUnderItsNewIdOnly()
+        {
+            using (var bed = new DeviceBed(compose: false))
+            {
+                var newId = DeviceBed.NewDeviceId(new byte[] { 0, 0x1D, 0xC1, 0x49, 0xFE, 0, 0, 1 });
+                bed.Device.ApplyDeviceId(newId);
+                Assert.Equal(new[] { bed.Device }, DeviceRegistry.PublicInstance.GetDevices(newId));
+                Assert.Null(DeviceRegistry.PublicInstance.GetDevices(bed.DeviceId));
+
+                DeviceBed.Gateway.RemoveDevice(bed.Device);
+                Assert.Null(DeviceRegistry.PublicInstance.GetDevices(newId));
+                Assert.DoesNotContain(bed.Device, DeviceRegistry.PublicInstance.AllDevices);
+            }
+        }
+
+        [Fact]
         public void ABulkStatusAgreesTheContractAndValidatesTheDeviceAndItsComponents()
         {
             using (var bed = new DeviceBed())
