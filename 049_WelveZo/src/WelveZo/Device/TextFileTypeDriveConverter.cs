@@ -149,18 +149,25 @@ namespace PRIRORA.WelveZo.Device
             // the tag is in place across the whole batch.
             foreach (var deviceComponent in componentStates.Select(x => x.Key).WhereNotNull())
                 deviceComponent.SetReceivedStateDependencyThread(currentManagedThreadId);
-            foreach (var componentState in componentStates)
+            try
             {
-                var deviceComponent = componentState.Key;
-                if (deviceComponent != null)
+                foreach (var componentState in componentStates)
                 {
-                    deviceComponent.ProcessReceivedState(componentState.Value, flag);
-                    deviceComponent.SetReceivedStateDependencyThread(null);
+                    var deviceComponent = componentState.Key;
+                    if (deviceComponent != null)
+                    {
+                        deviceComponent.ProcessReceivedState(componentState.Value, flag);
+                        deviceComponent.SetReceivedStateDependencyThread(null);
+                    }
                 }
             }
-            // Clears the tag again for all components, so none keeps it after the batch.
-            foreach (var deviceComponent in componentStates.Select(x => x.Key).WhereNotNull())
-                deviceComponent.SetReceivedStateDependencyThread(null);
+            finally
+            {
+                // Clears the tag again for all components, so none keeps it after the batch,
+                // even when a state application throws.
+                foreach (var deviceComponent in componentStates.Select(x => x.Key).WhereNotNull())
+                    deviceComponent.SetReceivedStateDependencyThread(null);
+            }
         }
 
         private void OnAgreementStatusChanged(object sender, EventArgs e)
