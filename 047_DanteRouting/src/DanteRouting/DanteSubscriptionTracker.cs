@@ -129,7 +129,8 @@ namespace PRIRORA.DanteRouting
             {
                 // Removing an unknown channel is a no-op, but SubscriptionCancelled is still
                 // raised for it.
-                audioDests.Remove(rxChannel);
+                if (audioDests.TryGetValue(rxChannel, out IDanteAudioDest current) && Equals(current, audioDest))
+                    audioDests.Remove(rxChannel);
             }
 
             OnSubscriptionCancelled(new RegistrationEventArgs<IDanteAudioDest>(audioDest));
