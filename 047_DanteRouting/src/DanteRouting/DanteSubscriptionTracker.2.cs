@@ -106,7 +106,11 @@ namespace PRIRORA.DanteRouting
 
             lock (audioDests)
             {
-                audioDests.Remove(rxChannel);
+                IDanteAudioDest current;
+                if (audioDests.TryGetValue(rxChannel, out current) && Equals(current, audioDest))
+                {
+                    audioDests.Remove(rxChannel);
+                }
             }
 
             // Handlers run after removal, so a lookup from inside them returns null.
