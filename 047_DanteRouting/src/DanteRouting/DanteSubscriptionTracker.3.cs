@@ -92,7 +92,8 @@ namespace PRIRORA.DanteRouting
 			PriroraAssert.Assert(rxChannel != null, scope: "rxChannel != null");
 
 			lock (destsByChannel)
-				destsByChannel.Remove(rxChannel);
+				if (destsByChannel.TryGetValue(rxChannel, out IDanteAudioDest? current) && Equals(current, audioDest))
+					destsByChannel.Remove(rxChannel);
 
 			// Listeners are told after removal, so later SubscriptionChanged events for this
 			// channel find no dest and are dropped.
