@@ -79,7 +79,9 @@ namespace PRIRORA.DanteRouting
       lock (this.destsByChannel) {
         // The channel is removed before DestDeregistered is raised, so lookups during the handler
         // already return null.
-        this.destsByChannel.Remove(rxChannel);
+        if (this.destsByChannel.TryGetValue(rxChannel, out var current) && Equals(current, audioDest)) {
+          this.destsByChannel.Remove(rxChannel);
+        }
       }
 
       this.RaiseDestDeregistered(new RegistrationEventArgs<IDanteAudioDest>(audioDest));
