@@ -86,10 +86,14 @@ namespace PRIRORA.DanteRouting
 		{
 			var rxChannel = dest.RxChannel;
 
-			// Removal goes by channel alone, so if another dest has since taken this channel, that
-			// entry is removed instead.
+			// The entry is removed only while this dest still holds the channel, so a dest that has
+			// since taken the channel keeps its entry.
 			lock (destsByChannel)
-				destsByChannel.Remove(rxChannel);
+			{
+				IDanteAudioDest current;
+				if (destsByChannel.TryGetValue(rxChannel, out current) && Equals(current, dest))
+					destsByChannel.Remove(rxChannel);
+			}
 			// Stopped fires after removal, so handlers no longer find the dest by its channel.
 			OnDestMonitoringStopped(
 				new RegistrationEventArgs<IDanteAudioDest>(
