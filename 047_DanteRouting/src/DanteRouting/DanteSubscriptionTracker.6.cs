@@ -58,7 +58,8 @@ namespace PRIRORA.DanteRouting
         {
             var rxChannel = dest.RxChannel;
             lock (this.destsByChannel)
-                this.destsByChannel.Remove(rxChannel);
+                if (this.destsByChannel.TryGetValue(rxChannel, out var current) && Equals(current, dest))
+                    this.destsByChannel.Remove(rxChannel);
             OnDestRemoved(new RegistrationEventArgs<IDanteAudioDest>(dest));
         }
 
