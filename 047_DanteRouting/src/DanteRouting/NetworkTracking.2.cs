@@ -498,7 +498,10 @@ namespace PRIRORA.DanteRouting
       {
         // The dest is removed before the deregistration event is raised, so a late subscription
         // change finds no dest and is ignored.
-        destsByChannel_.Remove(rxChannel);
+        if (destsByChannel_.TryGetValue(rxChannel, out IDanteAudioDest current) && Equals(current, audioDest))
+        {
+          destsByChannel_.Remove(rxChannel);
+        }
       }
 
       RaiseWatchDeregistered(new RegistrationEventArgs<IDanteAudioDest>(audioDest));
