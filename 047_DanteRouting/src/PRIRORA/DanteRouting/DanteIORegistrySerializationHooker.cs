@@ -86,7 +86,7 @@ namespace PRIRORA.DanteRouting
                     // single distinct value repeated.
                     if (lowestAddr.Equals(highestAddr))
                     {
-                        return string.Format("[{0}]", lowestAddr);
+                        return string.Format("[{0}]", lowestAddr.ToDecoratedString());
                     }
                     else
                     {
