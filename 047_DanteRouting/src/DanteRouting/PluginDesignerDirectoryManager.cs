@@ -95,13 +95,13 @@ Router.Instance.RoutesRefresher.InitialiseLocalRoutes("dests registered: " + Con
                     }
                     else
                     {
-                        // Lowest starts at the maximum and highest at zero, so the first address
-                        // always replaces both. For values 3, 7 and 5 the summary is [3]-[7] in
-                        // decorated form.
+                        // Lowest starts at the maximum and highest at zero on the first address, so
+                        // both start from the first address. For values 3, 7 and 5 the summary is
+                        // [3]-[7] in decorated form.
                         var lowestValue = ushort.MaxValue;
                         var lowest = Address.FullyMasked;
                         ushort highestValue = 0;
-                        var highest = Address.FullyMasked;
+                        var highest = addressArray[0];
                         foreach (var address in addressArray)
                         {
                             if (address[scope.Field] < lowestValue)
