@@ -92,7 +92,7 @@ namespace MadiBridge.Driver
 			try
 			{
 				if (disposing)
-					ownershipEnforcer.Dispose();
+					ownershipEnforcer?.Dispose();
 			}
 			finally
 			{
