@@ -88,7 +88,7 @@ namespace MadiBridge.Driver
             {
                 if (disposing)
                 {
-                    this.ownershipEnforcer.Dispose();
+                    this.ownershipEnforcer?.Dispose();
                 }
             }
 
