@@ -152,8 +152,8 @@ namespace PRIRORA.DanteStageBox.Driver
             {
                 if ( disposing )
                 {
-                    // Dereferenced without a null check, unlike OwnershipContext.
-                    m_localOwnershipEnforcer.Dispose();
+                    // Disposed only when set, like OwnershipContext.
+                    m_localOwnershipEnforcer?.Dispose();
                 }
             }
             finally
