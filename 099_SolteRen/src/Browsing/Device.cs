@@ -64,7 +64,7 @@ namespace SolteRen.Browsing
             }
             // Invalidated devices are checked first, so a device that went away and came back gets
             // its old object back instead of a duplicate.
-            foreach (var dev in InvalidatedInstances)
+            foreach (var dev in GetAllInvalidatedDevices())
             {
                 // Any one of the name, default name or native identity check is enough for a
                 // match; the first match wins.
@@ -402,9 +402,12 @@ namespace SolteRen.Browsing
                     Browser.Trace.TraceEvent(TraceEventType.Warning, 0, "Device \"{0}\" is not invalidated.", m_name);
                 }
                 // Removed before re-registering so the device is never in both collections.
-                if (!InvalidatedInstances.Remove(this))
+                lock (InvalidatedInstances)
                 {
-                    Browser.Trace.TraceEvent(TraceEventType.Warning, 0, "Device \"{0}\" has been revalidated but is not in the list of invalidated devices.", m_name);
+                    if (!InvalidatedInstances.Remove(this))
+                    {
+                        Browser.Trace.TraceEvent(TraceEventType.Warning, 0, "Device \"{0}\" has been revalidated but is not in the list of invalidated devices.", m_name);
+                    }
                 }
                 m_dapiResourceId = newDapiResourceId;
                 ValidInstances.Register(m_dapiResourceId, this);
@@ -432,7 +435,10 @@ namespace SolteRen.Browsing
                     // The handle is zeroed only after deregistering, since the old value is the
                     // registry key.
                     m_dapiResourceId = 0;
-                    InvalidatedInstances.Add(this);
+                    lock (InvalidatedInstances)
+                    {
+                        InvalidatedInstances.Add(this);
+                    }
                 }
             }
         }
