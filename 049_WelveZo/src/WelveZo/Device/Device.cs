@@ -518,23 +518,28 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(currentThreadId);
             }
 
-            foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> c in comp_values)
+            try
             {
-                var component = c.Key;
-                if (component == null)
+                foreach (KeyValuePair<RenraTroDeviceComponent, ParameterData> c in comp_values)
                 {
-                    continue;
+                    var component = c.Key;
+                    if (component == null)
+                    {
+                        continue;
+                    }
+
+                    component.DetachControl(c.Value, parentLock);
+                    component.SetReceivedStateDependencyThread(null);
                 }
-
-                component.DetachControl(c.Value, parentLock);
-                component.SetReceivedStateDependencyThread(null);
             }
-
-            // The thread is cleared again for every component, including any whose state was not
-            // applied in the loop above.
-            foreach (RenraTroDeviceComponent component in comp_values.Select(c => c.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                // The thread is cleared again for every component, including any whose state was not
+                // applied in the loop above.
+                foreach (RenraTroDeviceComponent component in comp_values.Select(c => c.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
