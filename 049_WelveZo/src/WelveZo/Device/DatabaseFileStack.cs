@@ -996,24 +996,29 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(threadId);
             }
 
-            foreach (var pair in action)
+            try
             {
-                var component = pair.Key;
-                if (null != component)
+                foreach (var pair in action)
                 {
-                    // This component's thread tag is cleared as soon as its own state has been
-                    // applied, even though the other components may still be pending.
-                    component.ListAspect(pair.Value, receivedState);
-                    component.SetReceivedStateDependencyThread(null);
+                    var component = pair.Key;
+                    if (null != component)
+                    {
+                        // This component's thread tag is cleared as soon as its own state has been
+                        // applied, even though the other components may still be pending.
+                        component.ListAspect(pair.Value, receivedState);
+                        component.SetReceivedStateDependencyThread(null);
+                    }
                 }
             }
-
-            // Clears every tag a second time. A component that appears more than once in the
-            // action list gets its tag back cleared here.
-            foreach (var component in
-                action.Select(pair => pair.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                // Clears every tag a second time. A component that appears more than once in the
+                // action list gets its tag back cleared here.
+                foreach (var component in
+                    action.Select(pair => pair.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
