@@ -153,22 +153,27 @@ namespace PRIRORA.WelveZo.Device
 				component.SetReceivedStateDependencyThread(threadId);
 			}
 
-			foreach (var state in states)
+			try
 			{
-				RenraTroDeviceComponent component = state.Key;
-
-				// Ids that match no component resolve to null and are skipped.
-				if (component != null)
+				foreach (var state in states)
 				{
-					component.UncheckComponent(state.Value, isBulkUpdate);
-					component.SetReceivedStateDependencyThread(null);
+					RenraTroDeviceComponent component = state.Key;
+
+					// Ids that match no component resolve to null and are skipped.
+					if (component != null)
+					{
+						component.UncheckComponent(state.Value, isBulkUpdate);
+						component.SetReceivedStateDependencyThread(null);
+					}
 				}
 			}
-
-			// Clears the thread for every resolved component.
-			foreach (RenraTroDeviceComponent component in states.Select(pair => pair.Key).WhereNotNull())
+			finally
 			{
-				component.SetReceivedStateDependencyThread(null);
+				// Clears the thread for every resolved component.
+				foreach (RenraTroDeviceComponent component in states.Select(pair => pair.Key).WhereNotNull())
+				{
+					component.SetReceivedStateDependencyThread(null);
+				}
 			}
 		}
 
