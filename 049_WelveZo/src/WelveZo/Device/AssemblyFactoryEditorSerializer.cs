@@ -257,26 +257,31 @@ namespace PRIRORA.WelveZo.Device
                 component.SetReceivedStateDependencyThread(thread);
             }
 
-            // Update all the known Components to the most recent
-            // value received from the Device.
-            foreach (var changed in data)
+            try
             {
-                var component = changed.Key;
-                if (component == null)
+                // Update all the known Components to the most recent
+                // value received from the Device.
+                foreach (var changed in data)
                 {
-                    continue;
+                    var component = changed.Key;
+                    if (component == null)
+                    {
+                        continue;
+                    }
+
+                    component.ClearOptions(changed.Value, isBulkStatus);
+                    // Each component is released right after its own update, and released again in the
+                    // loop below.
+                    component.SetReceivedStateDependencyThread(null);
                 }
-
-                component.ClearOptions(changed.Value, isBulkStatus);
-                // Each component is released right after its own update, and released again in the
-                // loop below.
-                component.SetReceivedStateDependencyThread(null);
             }
-
-            // Release the thread dependency of all the Components.
-            foreach (var component in data.Select(d => d.Key).WhereNotNull())
+            finally
             {
-                component.SetReceivedStateDependencyThread(null);
+                // Release the thread dependency of all the Components.
+                foreach (var component in data.Select(d => d.Key).WhereNotNull())
+                {
+                    component.SetReceivedStateDependencyThread(null);
+                }
             }
         }
 
