@@ -37,7 +37,7 @@ namespace PRIRORA.WelveZo.Device
 				TraceSource traceSource = context.TraceSource;
 				if (traceSource != null)
 				{
-					traceSource.TraceEvent(eventType, 0, ConnectPane + " " + format, args);
+					traceSource.TraceEvent(eventType, 0, ConnectPane.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
 				}
 			}
 		}
