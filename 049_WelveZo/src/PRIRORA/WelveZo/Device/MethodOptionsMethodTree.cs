@@ -50,7 +50,7 @@ namespace PRIRORA.WelveZo.Device
 		    var traceSource = tracingContext.TraceSource;
 		    if (traceSource == null) { return; }
 
-		    traceSource.TraceEvent(outputCollection, 0, this.GenerateControl + " " + childWrapper, previousLine);
+		    traceSource.TraceEvent(outputCollection, 0, this.GenerateControl.Replace("{", "{{").Replace("}", "}}") + " " + childWrapper, previousLine);
 	    }
 
 		#endregion
