@@ -54,7 +54,7 @@ namespace PRIRORA.WelveZo.Device
 			{
 				return;
 			}
-			traceSource.TraceEvent(eventType, 0, PublishDialog + " " + format, args);
+			traceSource.TraceEvent(eventType, 0, PublishDialog.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
 		}
 
 		public void Dispose()
