@@ -53,9 +53,9 @@ namespace PRIRORA.WelveZo.Device
 			System.Diagnostics.TraceSource traceSource = context.TraceSource;
 			if (traceSource != null)
 			{
-				// The name is prefixed to the format string, so braces in the name would be read
-				// as format items.
-				traceSource.TraceEvent(eventType, 0, this.TraceName + " " + format, args);
+				// The name is prefixed to the format string; braces in the name are doubled so that
+				// they are not read as format items.
+				traceSource.TraceEvent(eventType, 0, this.TraceName.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
 			}
 		}
 
