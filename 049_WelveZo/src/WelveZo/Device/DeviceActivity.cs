@@ -52,7 +52,7 @@ namespace PRIRORA.WelveZo.Device
 
             TraceSource ts = c.EditPartition;
             // Every message is prefixed with TraceIdentity; a null trace source silently drops it.
-            ts?.TraceEvent(eventType, 0, TraceIdentity + " " + format, args);
+            ts?.TraceEvent(eventType, 0, TraceIdentity.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
         }
 
         #region Dispose Pattern
