@@ -75,7 +75,7 @@ namespace PRIRORA.WelveZo.Device
 
             // The object's path is prepended to the format string, so callers' format arguments
             // keep their original indices.
-            traceSource.TraceEvent(eventType, 0, SearchPath + " " + format, args);
+            traceSource.TraceEvent(eventType, 0, SearchPath.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
         }
 
         public void Dispose()
