@@ -106,7 +106,7 @@ namespace PRIRORA.WelveZo.Device
 
             // The instance name is prefixed so several instances tracing into one source can be
             // told apart; the event id is always 0.
-            traceSource.TraceEvent(eventType, 0, this.TraceName + " " + message, values);
+            traceSource.TraceEvent(eventType, 0, this.TraceName.Replace("{", "{{").Replace("}", "}}") + " " + message, values);
         }
 
         #endregion
