@@ -46,7 +46,7 @@ namespace PRIRORA.WelveZo.Device
             {
                 // The name is prefixed to the format string, so the args still line up with the
                 // caller's placeholders.
-                traceSource.TraceEvent(eventType, 0, TraceName + " " + format, args);
+                traceSource.TraceEvent(eventType, 0, TraceName.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
             }
         }
 
