@@ -40,7 +40,7 @@ namespace PRIRORA.WelveZo.Device
 				return;
 			var traceSource = connection.TraceSource;
 			if (traceSource != null)
-                traceSource.TraceEvent(eventType, 0, TraceName + " " + format, args);
+                traceSource.TraceEvent(eventType, 0, TraceName.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
 		}
 		public void Dispose()
 		{
