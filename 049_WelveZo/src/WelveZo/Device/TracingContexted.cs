@@ -39,7 +39,7 @@ namespace PRIRORA.WelveZo.Device
 			if (context == null) return;
 			var traceSource = context.TraceSource;
 			if (null != traceSource)
-				traceSource.TraceEvent(eventType, 0, this.TraceName + " " + format, args);
+				traceSource.TraceEvent(eventType, 0, this.TraceName.Replace("{", "{{").Replace("}", "}}") + " " + format, args);
 		}
 
 		#region IDisposable implementation
