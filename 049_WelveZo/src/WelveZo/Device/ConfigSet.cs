@@ -52,6 +52,11 @@ namespace PRIRORA.WelveZo.Device
 		private volatile bool validationInProgress;
 
 		/// <summary>
+		/// The timer of the current request chain; an earlier pending one is discarded.
+		/// </summary>
+		private Timer bulkStatusRequestTimer;
+
+		/// <summary>
 		/// Event that is raised when the validity state changes between
 		/// <see cref="IsValid"/> is true and <see cref="IsValid"/> is false.
 		/// </summary>
@@ -318,6 +323,7 @@ namespace PRIRORA.WelveZo.Device
 			// new timer is made for every retry.
 			Timer t = new Timer(Requesttime);
 			t.Elapsed += this.OnBulkStatusTimerElapsed;
+			System.Threading.Interlocked.Exchange(ref bulkStatusRequestTimer, t)?.Dispose();
 			t.Start();
 		}
 
@@ -329,6 +335,8 @@ namespace PRIRORA.WelveZo.Device
 			t.Elapsed -= this.OnBulkStatusTimerElapsed;
 			t.Stop();
 			t.Dispose();
+			if (!ReferenceEquals(t, bulkStatusRequestTimer))
+				return;
 
 			validationInProgress = false;
 			this.SendBulkStatusRequestIfRequired();
