@@ -39,6 +39,7 @@ namespace PRIRORA.WelveZo.Device
         /// </summary>
         private bool _resendInProgress;
         private bool _isAborted;
+        private Timer _bulkStatusRequestTimer;
         private readonly ExpBackoffThrottler _throttleBulkStatusRequest = new ExpBackoffThrottler();
 
         #region Init
@@ -269,6 +270,8 @@ namespace PRIRORA.WelveZo.Device
             // handler.
             var bulkStatusRequestDelayEnforcer = new Timer(VendorDevice.GetRequestDelay(BulkStatusRequestMinDelayMs, BulkStatusRequestMaxDelayMs));
             bulkStatusRequestDelayEnforcer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+            // Only the newest timer drives the request cycle; an earlier pending one is discarded.
+            System.Threading.Interlocked.Exchange(ref _bulkStatusRequestTimer, bulkStatusRequestDelayEnforcer)?.Dispose();
             bulkStatusRequestDelayEnforcer.Start();
         }
 
@@ -284,6 +287,10 @@ namespace PRIRORA.WelveZo.Device
                 timer.Elapsed -= BulkStatusRequestDelayTimer_Elapsed;
                 timer.Stop();
                 timer.Dispose();
+                if (!ReferenceEquals(timer, _bulkStatusRequestTimer))
+                {
+                    return;
+                }
 
                 // A false result ends the cycle; a true result means another timer has already
                 // been scheduled to check for the response.
