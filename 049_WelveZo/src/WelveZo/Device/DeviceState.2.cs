@@ -48,6 +48,7 @@ namespace PRIRORA.WelveZo.Device
 		private readonly ExpBackoffThrottler requestThrottler = new ExpBackoffThrottler();
 
 		private NodeDesigner bulkStatusRequester;
+		private Timer bulkStatusRequestTimer;
 
 		private PageSettings composition;
 
@@ -154,9 +155,8 @@ namespace PRIRORA.WelveZo.Device
 			OpenIcon(TraceEventType.Verbose, "DeviceState.Invalidate.");
 			IsValid = false;
 
-			// Cancels further repetition: the next timer tick sees the cleared flag overwritten
-			// only by its own result, but SendBulkStatusRequestIfRequired skips sending when not
-			// forced and the device stays invalid only if checks fail.
+			// Clearing this lets the next Validate schedule a fresh request; the new timer
+			// supersedes one already running, which then sends nothing.
 			isAwaitingBulkStatusResponse = false;
 			return true;
 		}
@@ -294,6 +294,8 @@ namespace PRIRORA.WelveZo.Device
 			var bulkStatusRequestDelayTimer =
 				new Timer(NodeDesigner.PublishGroup((Int32) BulkStatusRequestDelay, (Int32) BulkStatusRequestAdditionalDelay));
 			bulkStatusRequestDelayTimer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+			// Only the newest timer drives the request chain; an earlier pending one is discarded.
+			Interlocked.Exchange(ref bulkStatusRequestTimer, bulkStatusRequestDelayTimer)?.Dispose();
 			bulkStatusRequestDelayTimer.Start();
 		}
 
@@ -306,6 +308,7 @@ namespace PRIRORA.WelveZo.Device
 				timer.Elapsed -= BulkStatusRequestDelayTimer_Elapsed;
 				timer.Stop();
 				timer.Dispose();
+				if (!ReferenceEquals(timer, bulkStatusRequestTimer)) return;
 				// The flag stays set only while another request has been scheduled; any early
 				// return here clears it, so a later Validate call can start again instead of
 				// seeing a request still awaited.
