@@ -238,6 +238,8 @@ namespace PRIRORA.WelveZo.Device
             // Each call makes its own one-off timer; the handler unsubscribes, stops and disposes
             // it.
             tmr.Elapsed += OnBulkStatusRequestDelayTimerElapsed;
+            // Only the newest timer drives the request cycle; an earlier pending one is discarded.
+            System.Threading.Interlocked.Exchange(ref m_bulkStatusRequestTimer, tmr)?.Dispose();
             tmr.Start();
         }
 
@@ -253,6 +255,7 @@ namespace PRIRORA.WelveZo.Device
                 timerBulkStatusRequestDelay.Elapsed -= OnBulkStatusRequestDelayTimerElapsed;
                 timerBulkStatusRequestDelay.Stop();
                 timerBulkStatusRequestDelay.Dispose();
+                if (!ReferenceEquals(timerBulkStatusRequestDelay, m_bulkStatusRequestTimer)) { return; }
 
                 // True means a request went out and a further delayed round is scheduled; false
                 // ends the cycle until Validate is called again.
@@ -375,5 +378,6 @@ namespace PRIRORA.WelveZo.Device
         private volatile bool m_blInProgress;
         private bool m_blRequiresFollowUp;
         private bool m_blIsAborted;
+        private Timer m_bulkStatusRequestTimer;
     }
 } // namespace WelveZo.Device
