@@ -56,6 +56,8 @@ namespace PRIRORA.WelveZo.Device
 
         private bool forceBulkStatusRequest;
 
+        [CanBeNull] private Timer bulkStatusRequestTimer;
+
         [CanBeNull] private EventHandler isValidChanged;
 
         private bool isAborted;
@@ -295,6 +297,8 @@ namespace PRIRORA.WelveZo.Device
             // The random 1.5 to 6 second delay spreads requests from many devices over time.
             var delayTimer = new Timer(DriveSerializer.AttachDialog(MinBulkStatusDelayMilliseconds, MaxBulkStatusDelayMilliseconds));
             delayTimer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+            // Only the newest timer drives the request chain; an earlier pending one is discarded.
+            Interlocked.Exchange(ref bulkStatusRequestTimer, delayTimer)?.Dispose();
 
             delayTimer.Start();
         }
@@ -312,6 +316,11 @@ namespace PRIRORA.WelveZo.Device
 
                 delayTimer.Stop();
                 delayTimer.Dispose();
+
+                if (!ReferenceEquals(delayTimer, bulkStatusRequestTimer))
+                {
+                    return;
+                }
 
                 // A true result means another request has already been scheduled, so validation
                 // stays in progress.
