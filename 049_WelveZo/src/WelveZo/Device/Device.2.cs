@@ -163,6 +163,7 @@ namespace PRIRORA.WelveZo.Device
 		[NotNull] private INegotiatesCommsContract      contractNegotiator;
 		private volatile bool bulkStatusRequestPending;
 		private bool forceBulkStatusRequest;
+		private Timer bulkStatusRequestTimer;
 
 		#endregion // variables
 
@@ -229,8 +230,8 @@ namespace PRIRORA.WelveZo.Device
 			ShowEmulator( TraceEventType.Verbose, "DeviceState.Invalidate." );
 
 			IsValid = false;
-			// Clearing the pending flag does not stop a timer already started; when it fires, its
-			// send checks run again against the new state.
+			// Clearing the pending flag lets the next Validate schedule a fresh request; the new
+			// timer supersedes one already started, which then sends nothing.
 			bulkStatusRequestPending = false;
 
 			return true;
@@ -345,6 +346,8 @@ namespace PRIRORA.WelveZo.Device
 			// all send their bulk status request at the same moment.
 			var t = new Timer( ResourceContextMethodTree.CheckDatabase( MinBulkStatusDelayMilliseconds, MaxBulkStatusDelayMilliseconds ) );
 			t.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
+			// Only the newest timer drives the request chain; an earlier pending one is discarded.
+			System.Threading.Interlocked.Exchange( ref bulkStatusRequestTimer, t )?.Dispose();
 			t.Start();
 		}
 
@@ -360,6 +363,8 @@ namespace PRIRORA.WelveZo.Device
 				t.Elapsed -= BulkStatusRequestDelayTimer_Elapsed;
 				t.Stop();
 				t.Dispose();
+				if( !ReferenceEquals( t, bulkStatusRequestTimer ) )
+					return;
 
 				// A false result ends the repeat cycle; ValidationInProgress then reports false
 				// until Validate schedules again.
