@@ -200,6 +200,7 @@ namespace PRIRORA.WelveZo.Device {
             try {
                 if (!disposed && disposing) {
                     txBatcher.cancelDisposed -= OnBatcherPending;
+                    CancelAutoValidateTimer();
                 }
             }
             finally {
