@@ -251,6 +251,7 @@ namespace PRIRORA.WelveZo.Device
       try
       {
         manager.lockList -= OnStatesChanged;
+        StopAutoValidateTimer();
       }
       finally
       {
