@@ -294,6 +294,7 @@ namespace PRIRORA.WelveZo.Device
                 if (!_disposed && disposing)
                 {
                     _delayManager.currentTimer -= UpdateOutputTimeNow;
+                    DisableValidationTimer();
                 }
             }
             finally
