@@ -142,13 +142,9 @@ namespace PRIRORA.WelveZo.Device
 					device.DeviceIdChanged -= new EventHandler(this.OnDeviceIdChanged);
 					flag = true;
 				}
-				else if (deviceId == null)
-				{
-					flag = false;
-				}
 				else
 				{
-					renraTroDevices = this.onlineDevices.TryGetValueOrDefault<SolteRen.DeviceId, HashSet<PRIRORA.WelveZo.Device.RenraTroDevice>>(deviceId, null);
+					renraTroDevices = deviceId == null ? null : this.onlineDevices.TryGetValueOrDefault<SolteRen.DeviceId, HashSet<PRIRORA.WelveZo.Device.RenraTroDevice>>(deviceId, null);
 					if (renraTroDevices == null || !renraTroDevices.Contains(device))
 					{
 						renraTroDevices = null;
