@@ -50,6 +50,7 @@ namespace PRIRORA.WelveZo.Device
 		/// whether the next bulk status request is sent even if the state is already valid.
 		/// </summary>
 		private bool forceBulkStatusRequest;
+		private Timer bulkStatusRequestTimer;
 		/// <summary>
 		/// whether the device state is aborted.
 		/// </summary>
@@ -312,6 +313,8 @@ namespace PRIRORA.WelveZo.Device
 			// handler detaches and disposes it after one firing.
 			Timer bulkStatusRequestDelayTimer = new Timer(DevicesController.GenerateRandomisedRequestDelayMilliseconds(MinBulkStatusRequestDelayMs, MaxBulkStatusRequestDelayMs));
 			bulkStatusRequestDelayTimer.Elapsed += BulkStatusRequestDelayTimerElapsed;
+			// Only the newest timer drives the request chain; an earlier pending one is discarded.
+			System.Threading.Interlocked.Exchange(ref bulkStatusRequestTimer, bulkStatusRequestDelayTimer)?.Dispose();
 			bulkStatusRequestDelayTimer.Start();
 		}
 
@@ -330,6 +333,10 @@ namespace PRIRORA.WelveZo.Device
 				bulkStatusRequestDelayTimer.Elapsed -= BulkStatusRequestDelayTimerElapsed;
 				bulkStatusRequestDelayTimer.Stop();
 				bulkStatusRequestDelayTimer.Dispose();
+				if (!ReferenceEquals(bulkStatusRequestDelayTimer, bulkStatusRequestTimer))
+				{
+					return;
+				}
 
 				// A true result means another request was rescheduled, so validation stays in
 				// progress until a bulk status arrives or the state is invalidated or aborted.
