@@ -100,7 +100,7 @@ internal sealed class ComponentProviderDirectoryManager : AssistantStackDirector
         this.UpdateView(TraceEventType.Verbose, "DeviceState.Invalidate.");
         this.IsValid = false;
         // Clearing the flag lets the next Validate call schedule a fresh request instead of
-        // reporting one as pending; a timer that is still running will carry on regardless.
+        // reporting one as pending; the new timer supersedes one still running, which then sends nothing.
         this.validationInProgress = false;
         return true;
     }
@@ -221,6 +221,8 @@ internal sealed class ComponentProviderDirectoryManager : AssistantStackDirector
         // timer, which disposes itself on its first elapse.
         var timer = new System.Timers.Timer(NetworkProviderDirectoryManager.SortStore(ComponentProviderDirectoryManager.MinWaitMilliseconds, ComponentProviderDirectoryManager.MaxWaitMilliseconds));
         timer.Elapsed += this.OnBulkStatusRequestDelayTimerElapsed;
+        // Only the newest timer drives the request chain; an earlier pending one is discarded.
+        System.Threading.Interlocked.Exchange(ref this.bulkStatusRequestTimer, timer)?.Dispose();
         timer.Start();
     }
 
@@ -233,6 +235,11 @@ internal sealed class ComponentProviderDirectoryManager : AssistantStackDirector
             timer.Elapsed -= this.OnBulkStatusRequestDelayTimerElapsed;
             timer.Stop();
             timer.Dispose();
+            if (!ReferenceEquals(timer, this.bulkStatusRequestTimer))
+            {
+                return;
+            }
+
             // True means a request went out and another timer was scheduled, so the state stays in
             // progress until a bulk status arrives or a check below fails.
             this.validationInProgress = this.SendBulkStatusRequestIfRequired();
@@ -392,5 +399,6 @@ internal sealed class ComponentProviderDirectoryManager : AssistantStackDirector
     private volatile bool validationInProgress;
     private bool forceRequest;
     private bool isAborted;
+    private Timer bulkStatusRequestTimer;
 }
 }
