@@ -46,6 +46,8 @@ namespace PRIRORA.WelveZo.Device
 
         private bool isAborted;
 
+        private System.Timers.Timer bulkStatusRequestTimer;
+
         internal ActivityStream(IconQueue messageSender, ToolbarSite site, INegotiatesCommsContract contractNegotiator)
         {
             PriroraAssert.Assert(messageSender != null);
@@ -212,6 +214,9 @@ namespace PRIRORA.WelveZo.Device
             // interval.
             timer.Elapsed += BulkStatusRequestDelayTimer_Elapsed;
 
+            // Only the newest timer drives the request chain; an earlier pending one is discarded.
+            Interlocked.Exchange(ref bulkStatusRequestTimer, timer)?.Dispose();
+
             // Fire it up.
             timer.Start();
         }
@@ -230,6 +235,8 @@ namespace PRIRORA.WelveZo.Device
                 timer.Stop();
 
                 timer.Dispose();
+
+                if (!ReferenceEquals(timer, bulkStatusRequestTimer)) return;
 
                 // True means another delayed request was scheduled; a reply marking the state
                 // valid ends the loop at the next tick.
