@@ -59,6 +59,11 @@ namespace PRIRORA.WelveZo.Device
         private bool _isAborted;
 
         /// <summary>
+        /// The timer of the current request chain; an earlier pending one is discarded.
+        /// </summary>
+        private Timer _bulkStatusRequestTimer;
+
+        /// <summary>
         /// Here it only decides whether a request is logged; the request itself is sent either way.
         /// </summary>
         private readonly ExpBackoffThrottler _throttler = new ExpBackoffThrottler();
@@ -157,8 +162,8 @@ namespace PRIRORA.WelveZo.Device
             HideResource(TraceEventType.Verbose, "DeviceState.Invalidate.");
 
             IsValid = false;
-            // Clearing _busy lets the next Validate schedule a new request. A timer that is
-            // already running still fires and checks the state for itself.
+            // Clearing _busy lets the next Validate schedule a new request. The new timer
+            // supersedes one already running, which then sends nothing.
             _busy = false;
 
             return true;
@@ -283,6 +288,9 @@ namespace PRIRORA.WelveZo.Device
             // over time.
             delayTimer.Elapsed += DelayTimerOnElapsed;
 
+            // Only the newest timer drives the request chain; an earlier pending one is discarded.
+            System.Threading.Interlocked.Exchange(ref _bulkStatusRequestTimer, delayTimer)?.Dispose();
+
             delayTimer.Start();
         }
 
@@ -300,6 +308,11 @@ namespace PRIRORA.WelveZo.Device
 
                 timer.Stop();
                 timer.Dispose();
+
+                if (!ReferenceEquals(timer, _bulkStatusRequestTimer))
+                {
+                    return;
+                }
 
                 // True means another round was scheduled; false ends the validation chain.
                 _busy = SendBulkStatusRequestIfRequired();
