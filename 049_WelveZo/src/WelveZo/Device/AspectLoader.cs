@@ -216,6 +216,8 @@ namespace PRIRORA.WelveZo.Device
 			// fires at most once.
 			var timer = new Timer(timeoutMilliseconds);
 			timer.Elapsed += OnTimerElapsed;
+			// Only the newest timer drives the retry loop; an earlier pending one is discarded.
+			Interlocked.Exchange(ref _bulkStatusRequestTimer, timer)?.Dispose();
 			timer.Start();
 		}
 
@@ -227,6 +229,8 @@ namespace PRIRORA.WelveZo.Device
 			timer.Elapsed -= OnTimerElapsed;
 			timer.Stop();
 			timer.Dispose();
+			if (!ReferenceEquals(timer, _bulkStatusRequestTimer))
+				return;
 
 			SendBulkStatusRequestIfRequired();
 		}
@@ -314,6 +318,7 @@ namespace PRIRORA.WelveZo.Device
 		private volatile bool _validationInProgress;
 		private EventHandler _isValidChangedHandler;
 		private bool _isAborted;
+		private Timer _bulkStatusRequestTimer;
 
 		private readonly ExpBackoffThrottler _traceEnableThrottler = new ExpBackoffThrottler();
 
