@@ -37,6 +37,7 @@ namespace PRIRORA.WelveZo.Device
         private bool isRevalidationRequired;
         private EventHandler isValidChanged;
         private bool isAborted;
+        private Timer bulkStatusRequestTimer;
 
         /// <summary>
         /// Manages state of RenraTroDeviceComponents in a device and sending bulk status requests to the device.
@@ -327,6 +328,8 @@ namespace PRIRORA.WelveZo.Device
             // stop it on the first tick.
             var delayTimer = new Timer(TreeNodeSite.CopyResource(BulkStatusRequestMinDelayMilliseconds, BulkStatusRequestMaxDelayMilliseconds));
             delayTimer.Elapsed += this.BulkStatusRequestDelayTimer_Elapsed;
+            // Only the newest timer drives the request chain; an earlier pending one is discarded.
+            Interlocked.Exchange(ref this.bulkStatusRequestTimer, delayTimer)?.Dispose();
             delayTimer.Start();
         }
 
@@ -342,6 +345,10 @@ namespace PRIRORA.WelveZo.Device
                 delayTimer.Elapsed -= this.BulkStatusRequestDelayTimer_Elapsed;
                 delayTimer.Stop();
                 delayTimer.Dispose();
+                if (!ReferenceEquals(delayTimer, this.bulkStatusRequestTimer))
+                {
+                    return;
+                }
 
                 // The result keeps the in-progress flag true only while the request-and-reschedule
                 // loop goes on.
