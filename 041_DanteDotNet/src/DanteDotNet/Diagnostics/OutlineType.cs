@@ -52,7 +52,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             else
             {
                 arguments.GetValueForArgument(TxDeviceArgument.Name, out string txDeviceName);
-                if (!string.IsNullOrEmpty(txDeviceName))
+                if (!string.IsNullOrEmpty(txDeviceName) && (txDevice == null || arguments.ArgumentIsPresent(TxChannelArgument.Name)))
                     return;
                 subscription = NoSubscription;
             }
@@ -86,7 +86,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return false;
             }
 
-            arguments.GetInt32ValueForArgument(TxChannelArgument.Name, out int channelIndex);
+            if (!arguments.GetInt32ValueForArgument(TxChannelArgument.Name, out int channelIndex))
+            {
+                channel = null;
+                return false;
+            }
             // The signed index is cast to uint, so a negative value turns into a very large index
             // that no channel matches.
             channel = device.DeviceTxChannels.GetChannelByIndex((uint) channelIndex);
