@@ -89,7 +89,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // Extract TX channel index from command line
             int index;
-            args.GetInt32ValueForArgument(txChannelArg.Name, out index);
+            if (!args.GetInt32ValueForArgument(txChannelArg.Name, out index))
+            {
+                channel = null;
+                return false;
+            }
             // The index is cast to uint, so a negative value becomes a very large index that
             // normally finds no channel.
             channel = device.DeviceTxChannels.GetChannelByIndex((uint)index);
