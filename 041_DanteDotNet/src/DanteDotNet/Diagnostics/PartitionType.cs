@@ -67,11 +67,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             Subscription recordName;
 
-            // If the TX device is omitted, the shared empty subscription is used, which clears the
+            // If the TX device or channel is omitted, the shared empty subscription is used, which clears the
             // RX channel's subscription; a TX device or channel that is given but cannot be recovered stops the command.
             if (FormatXmlFile(outputCollection, out var uriCollection, out var optional))
                 recordName = new Subscription(uriCollection.Names.ActualName, optional.Name);
-            else if (outputCollection.GetValueForArgument(filterDisposed.Name, out var txDeviceGiven))
+            else if (outputCollection.GetValueForArgument(filterDisposed.Name, out var txDeviceGiven) && (uriCollection == null || outputCollection.ArgumentIsPresent(namesInstance.Name)))
                 return;
             else
                 recordName = currentNames;
@@ -117,9 +117,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return false;
             }
 
-            // An omitted or unparsed index leaves num at its default, and a negative value wraps
-            // when cast to uint, so the lookup returns whatever channel the wrapped index selects.
-            outputCollection.GetInt32ValueForArgument(namesInstance.Name, out var num);
+            // An omitted index means clearing, and a negative value wraps when cast to uint, so
+            // the lookup returns whatever channel the wrapped index selects.
+            if (!outputCollection.GetInt32ValueForArgument(namesInstance.Name, out var num))
+            {
+                previousLine = null;
+                return false;
+            }
             previousLine = childWrapper.DeviceTxChannels.GetChannelByIndex((uint)num);
 
             if (previousLine != null)
