@@ -50,7 +50,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             var subscription = this.TryGetTxChannel(arg, out txDevice, out txChannel)
                 ? new Subscription(txDevice.Names.ActualName, txChannel.Name)
                 : NullSubscription;
-            if (txChannel == null && arg.ArgumentIsPresent(TxDeviceArg.Name))
+            if (txChannel == null && arg.ArgumentIsPresent(TxDeviceArg.Name) && (txDevice == null || arg.ArgumentIsPresent(TxChannelIndexArg.Name)))
                 return;
 
             // Describe turns an unresolved TX side into "NULL", for example "NULL -> rx1\@ch2" for
@@ -78,9 +78,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
 
             int channelIndex;
-            // The parse result is ignored, so an unparsed index falls back to whatever the out
-            // value holds.
-            arg.GetInt32ValueForArgument(TxChannelIndexArg.Name, out channelIndex);
+            // With the TX channel omitted, the command is a clear.
+            if (!arg.GetInt32ValueForArgument(TxChannelIndexArg.Name, out channelIndex))
+            {
+                channel = null;
+                return false;
+            }
             // A negative index wraps in the uint cast, for example -1 becomes 4294967295, and then
             // matches no channel.
             channel = device.DeviceTxChannels.GetChannelByIndex((uint)channelIndex);
