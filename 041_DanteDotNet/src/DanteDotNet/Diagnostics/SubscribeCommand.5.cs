@@ -54,7 +54,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 subscription = new Subscription(txDevice.Names.ActualName, txChannel.Name);
             }
-            else if (args.ArgumentIsPresent(TxDeviceArgument.Name))
+            else if (args.ArgumentIsPresent(TxDeviceArgument.Name) && (txDevice == null || args.ArgumentIsPresent(TxChannelArgument.Name)))
             {
                 return;
             }
@@ -89,7 +89,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return false;
             }
 
-            args.GetInt32ValueForArgument(TxChannelArgument.Name, out int txChannelIndex);
+            if (!args.GetInt32ValueForArgument(TxChannelArgument.Name, out int txChannelIndex))
+            {
+                channel = null;
+                return false;
+            }
             // Negative indexes wrap to large uint values, so the lookup returns null and an error
             // is printed.
             channel = device.DeviceTxChannels.GetChannelByIndex((uint)txChannelIndex);
