@@ -71,7 +71,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 TryGetTxChannel(args, out txDevice, out txChannel) ?
                 new Subscription(txDevice.Names.ActualName, txChannel.Name) :
                 emptySubscription;
-            if (txChannel == null && args.ArgumentIsPresent(txDeviceArg.Name))
+            if (txChannel == null && args.ArgumentIsPresent(txDeviceArg.Name) && (txDevice == null || args.ArgumentIsPresent(txChannelArg.Name)))
                 return;
 
             // DescribeChannel prints NULL for an unresolved TX side, so clearing shows as NULL ->
@@ -107,9 +107,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             Int32 channelIndex;
 
-            // The parse result is not checked, so an omitted or unparsable index leaves the
-            // default, usually 0.
-            args.GetInt32ValueForArgument(txChannelArg.Name, out channelIndex);
+            // An omitted TX channel index selects clearing.
+            if (!args.GetInt32ValueForArgument(txChannelArg.Name, out channelIndex))
+            {
+                txChannel = null;
+                return false;
+            }
 
             // A negative index wraps to a large unsigned value, which the lookup then fails to
             // find.
