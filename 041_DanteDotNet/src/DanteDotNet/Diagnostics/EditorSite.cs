@@ -44,7 +44,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // A missing TX side falls back to fontEnabled, which clears the subscription; a named
             // TX side that does not resolve ends the command.
             Subscription newSubscription = ReplaceDeployment(args, out txDevice, out txChannel) ? new Subscription(txDevice.Names.ActualName, txChannel.Name) : fontEnabled;
-            if (txChannel == null && args.ArgumentIsPresent(previousName.Name))
+            if (txChannel == null && args.ArgumentIsPresent(previousName.Name) && (txDevice == null || args.ArgumentIsPresent(nodeDisposed.Name)))
                 return;
 
             // A missing TX side prints as "NULL", e.g. "NULL -> Desk\@Ch1" for a clear.
@@ -73,8 +73,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             }
 
             int txChannelNumber;
-            // An absent channel argument leaves the index at 0, so channel 0 is used by default.
-            args.GetInt32ValueForArgument(nodeDisposed.Name, out txChannelNumber);
+            // An absent channel argument clears the subscription.
+            if (!args.GetInt32ValueForArgument(nodeDisposed.Name, out txChannelNumber))
+            {
+                keywordList = null;
+                return false;
+            }
             // A negative index cast to uint becomes a very large value, e.g. -1 becomes
             // 4294967295, which no lookup matches.
             keywordList = resultsDevice.DeviceTxChannels.GetChannelByIndex((uint)txChannelNumber);
