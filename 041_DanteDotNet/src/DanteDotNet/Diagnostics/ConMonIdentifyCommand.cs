@@ -41,8 +41,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             {
                 Callback = new System.Action<TxMessageRequest>(CleanDeployment)
             };
-            ConMonClient.RequestSendControlMessage(txMessageRequest, false);
-            ConMon.Command.StandardPrintResult("Request to send identify message to " + mandatoryDeviceName, true);
+            bool sent = ConMonClient.RequestSendControlMessage(txMessageRequest, false);
+            ConMon.Command.StandardPrintResult("Request to send identify message to " + mandatoryDeviceName, sent);
         }
 
         /// <summary>
