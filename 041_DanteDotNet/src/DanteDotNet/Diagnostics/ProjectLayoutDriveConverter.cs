@@ -46,10 +46,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 				Callback = RemoveResource
 			};
 
-			// Reported as sent straight away; the actual outcome is only logged later by the
+			// Whether it was sent is reported straight away; the actual outcome is only logged later by the
 			// callback.
-			ConMonClient.RequestSendControlMessage(directory, false);
-			StandardPrintResult($"Request to send control message to {nameToken1}", true);
+			bool sent = ConMonClient.RequestSendControlMessage(directory, false);
+			StandardPrintResult($"Request to send control message to {nameToken1}", sent);
 		}
 
 		/// <summary>
