@@ -126,10 +126,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
           "Diagnostics.ControlCommand"))
       { Callback = SendControlCallback };
 
-      // The printed result reports only that the request was handed over. The outcome is logged
+      // The printed result reports only whether the request was handed over. The outcome is logged
       // later by SendControlCallback.
-      ConMonClient.RequestSendControlMessage(request, false);
-      StandardPrintResult("Request to send control message to " + deviceName, true);
+      bool sent = ConMonClient.RequestSendControlMessage(request, false);
+      StandardPrintResult("Request to send control message to " + deviceName, sent);
     }
 
     /// <summary>
@@ -219,8 +219,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics
       var request = new TxMessageRequest(new IdentifyQueryMessageFactory().BuildMessage(deviceName))
       { Callback = IdentifyCallback };
 
-      ConMonClient.RequestSendControlMessage(request, false);
-      StandardPrintResult("Request to send identify message to " + deviceName, true);
+      bool sent = ConMonClient.RequestSendControlMessage(request, false);
+      StandardPrintResult("Request to send identify message to " + deviceName, sent);
     }
 
     /// <summary>
