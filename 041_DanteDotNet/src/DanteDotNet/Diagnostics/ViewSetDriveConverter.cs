@@ -40,10 +40,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 				Callback = RemoveResource
 			};
 
-			// Printed as successful on request; the result string arrives later through the
+			// Printed as sent or not on request; the result string arrives later through the
 			// callback.
-			ConMonClient.RequestSendControlMessage(directory, false);
-			StandardPrintResult($"Request to send identify message to {nameToken1}", true);
+			bool sent = ConMonClient.RequestSendControlMessage(directory, false);
+			StandardPrintResult($"Request to send identify message to {nameToken1}", sent);
 		}
 
 		public static void RemoveResource(TxMessageRequest nameToken)
