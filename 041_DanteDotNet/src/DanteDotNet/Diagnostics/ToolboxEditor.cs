@@ -22,9 +22,9 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 Callback = AttachFile
             };
 
-            ConMonClient.RequestSendControlMessage(transmitMessageRequest, false);
-            // Always reports the request as made; the device's reply comes through AttachFile.
-            StandardPrintResult($@"Request to send identify message to {tagStore}", true);
+            bool sent = ConMonClient.RequestSendControlMessage(transmitMessageRequest, false);
+            // Reports whether the request was made; the device's reply comes through AttachFile.
+            StandardPrintResult($@"Request to send identify message to {tagStore}", sent);
         }
 
         public static void AttachFile(TxMessageRequest messageRequest)
