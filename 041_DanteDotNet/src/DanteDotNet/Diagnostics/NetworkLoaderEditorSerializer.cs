@@ -34,10 +34,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
 
             var request = new TxMessageRequest(new IdentifyQueryMessageFactory().BuildMessage(deviceName)) { Callback = OnIdentifyResponse, };
-            // Sent via the control-message path; the printed success is unconditional and the real
+            // Sent via the control-message path; the printed result says only whether it was sent and the real
             // result arrives in OnIdentifyResponse.
-            ConMonClient.RequestSendControlMessage(request, false);
-            StandardPrintResult("Request to send identify message to " + deviceName, true);
+            bool sent = ConMonClient.RequestSendControlMessage(request, false);
+            StandardPrintResult("Request to send identify message to " + deviceName, sent);
         }
 
         /// <summary>
