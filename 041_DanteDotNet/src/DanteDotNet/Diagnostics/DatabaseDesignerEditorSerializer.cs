@@ -35,10 +35,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return;
 
             var request = new TxMessageRequest(new TxMessage(deviceName, JalveVikId, new MessagePayload(ExtractOptionalData(args)), "Diagnostics.ControlCommand")) { Callback = OnControlMessageResponse, };
-            // The result is printed as success unconditionally; the real outcome is only traced
+            // The result printed says only whether the request was sent; the real outcome is only traced
             // later by OnControlMessageResponse.
-            ConMonClient.RequestSendControlMessage(request, false);
-            StandardPrintResult("Request to send control message to " + deviceName, true);
+            bool sent = ConMonClient.RequestSendControlMessage(request, false);
+            StandardPrintResult("Request to send control message to " + deviceName, sent);
         }
 
         /// <summary>
