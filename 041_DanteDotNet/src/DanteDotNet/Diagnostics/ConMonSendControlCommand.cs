@@ -41,10 +41,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             };
             // The send is only requested here; its outcome is reported asynchronously through
             // CleanDeployment.
-            ConMonClient.RequestSendControlMessage(txMessageRequest, false);
-            // This line reports only that the request was issued. The device's answer comes later
+            bool sent = ConMonClient.RequestSendControlMessage(txMessageRequest, false);
+            // This line reports only whether the request was issued. The device's answer comes later
             // through the callback.
-            ConMon.Command.StandardPrintResult("Request to send control message to " + mandatoryDeviceName, true);
+            ConMon.Command.StandardPrintResult("Request to send control message to " + mandatoryDeviceName, sent);
         }
 
         public static void CleanDeployment(TxMessageRequest request)
