@@ -36,10 +36,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // This goes through the control-message path, and the result arrives in
             // OnIdentifyResponse.
-            ConMonClient.RequestSendControlMessage(request);
+            bool sent = ConMonClient.RequestSendControlMessage(request);
 
             // Success here only means the request was queued, not that the device answered.
-            StandardPrintResult($"Request to send identify message to {deviceName}", true);
+            StandardPrintResult($"Request to send identify message to {deviceName}", sent);
         }
 
         public static void OnIdentifyResponse(TxMessageRequest request)
