@@ -25,10 +25,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // The false argument is passed through as the code stands; the control message goes
             // only to the named device.
-            ConMonClient.RequestSendControlMessage(transmitMessageRequest, false);
-            // This always reports the request as sent; the real result arrives only later in
+            bool sent = ConMonClient.RequestSendControlMessage(transmitMessageRequest, false);
+            // This reports only whether the request was sent; the real result arrives only later in
             // AttachFile.
-            StandardPrintResult($@"Request to send control message to {tagStore}", true);
+            StandardPrintResult($@"Request to send control message to {tagStore}", sent);
         }
 
         public static void AttachFile(TxMessageRequest messageRequest)
