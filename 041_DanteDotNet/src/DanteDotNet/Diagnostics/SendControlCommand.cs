@@ -37,11 +37,10 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             };
 
             // Sending is asynchronous, and the delivery result arrives through OnControlResponse.
-            ConMonClient.RequestSendControlMessage(request);
+            bool sent = ConMonClient.RequestSendControlMessage(request);
 
-            // Success is printed unconditionally, since it only confirms that the request was
-            // queued.
-            StandardPrintResult($"Request to send control message to {deviceName}", true);
+            // Success only confirms that the request was queued.
+            StandardPrintResult($"Request to send control message to {deviceName}", sent);
         }
 
         public static void OnControlResponse(TxMessageRequest request)
