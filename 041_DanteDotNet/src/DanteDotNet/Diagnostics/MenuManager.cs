@@ -174,7 +174,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
             // The address shown is the remote interface's as reported in its status, which is why
             // a device can show a primary address and no secondary one.
-            return connection.RemoteInterfaceStatus.IpAddress;
+            return connection.RemoteInterfaceStatus?.IpAddress;
         }
 
         /// <summary>
