@@ -175,7 +175,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 return null;
             }
 
-            return conn.RemoteInterfaceStatus.IpAddress;
+            return conn.RemoteInterfaceStatus?.IpAddress;
         }
 
         /// <summary>
