@@ -123,7 +123,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
          if (!r.HasResourceForNetwork(networkId)) return null;
 
          DeviceConnection c = r[networkId];
-         return c == null ? (Object) null : c.RemoteInterfaceStatus.IpAddress;
+         return c == null || c.RemoteInterfaceStatus == null ? (Object) null : c.RemoteInterfaceStatus.IpAddress;
       }
 
       /// <summary>
