@@ -173,9 +173,9 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // The network may have an entry whose connection is still null, for example before the
             // connection is made, hence the null-conditional on the next line.
             DeviceConnection connection = connections[network];
-            // Only the connection itself is null-checked; RemoteInterfaceStatus is read directly
-            // once a connection exists.
-            return connection?.RemoteInterfaceStatus.IpAddress;
+            // RemoteInterfaceStatus stays null until the device reports it, so it is null-checked
+            // too.
+            return connection?.RemoteInterfaceStatus?.IpAddress;
         }
 
         /// <summary>
