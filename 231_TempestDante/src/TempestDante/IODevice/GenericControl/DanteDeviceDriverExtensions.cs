@@ -19,7 +19,7 @@ namespace TempestDante.IODevice.GenericControl
 
             if (deviceDriver.IsOnline)
             {
-                selectIpAddress = ip => ip != null && ip.RemoteInterfaceStatus.IsUp ? ip.RemoteInterfaceStatus.IpAddress.ToString() : string.Empty;
+                selectIpAddress = ip => ip != null && ip.RemoteInterfaceStatus != null && ip.RemoteInterfaceStatus.IsUp ? ip.RemoteInterfaceStatus.IpAddress.ToString() : string.Empty;
             }
             else
             {
