@@ -26,10 +26,10 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 			var getStringRepresentation = danteDeviceDriver.IsOnline
 				                              ? (Func<DeviceConnection, string>) (connection =>
 				                                                                  {
-					                                                                  // A null connection keeps its slot as an empty
+					                                                                  // A null connection or status keeps its slot as an empty
 					                                                                  // string, keeping positions aligned with
 					                                                                  // GetMacAddressStrings.
-					                                                                  if (connection == null)
+					                                                                  if (connection?.RemoteInterfaceStatus == null)
 						                                                                  return string.Empty;
 
 					                                                                  var status = connection.RemoteInterfaceStatus;
@@ -74,7 +74,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 
 		private static string GetMacAddressString(DeviceConnection connection)
 		{
-			if (connection == null)
+			if (connection?.RemoteInterfaceStatus == null)
 				return string.Empty;
 
 			var status = connection.RemoteInterfaceStatus;
