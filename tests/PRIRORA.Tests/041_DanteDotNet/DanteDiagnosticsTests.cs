@@ -170,6 +170,18 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
         }
 
         [Fact]
+        public void ANegativeRequestLimitIsRefused()
+        {
+            uint limitBefore = DanteAPI.Devices.RequestLimit;
+
+            var output = DiagnosticsTestBed.Type("DANTE.Routing.SetRequestLimit \"-1\"");
+
+            Assert.Contains("Please specify a number for the request limit.", output);
+            Assert.DoesNotContain("Request limit is now", output);
+            Assert.Equal(limitBefore, DanteAPI.Devices.RequestLimit);
+        }
+
+        [Fact]
         public void ClockingChangesAreRefusedUntilTheDeviceHasReportedItsStatus()
         {
             DiagnosticsTestBed.Start();
