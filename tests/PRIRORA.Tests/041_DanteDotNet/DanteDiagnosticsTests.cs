@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using PRIRORA.DanteDotNet;
+using PRIRORA.DanteDotNet.Diagnostics.Network;
+using PRIRORA.DanteDotNet.Network;
 using PRIRORA.DanteDotNet.Routing;
 using PRIRORA.Tests.DanteDotNet;
 using SolteRen.ConMon;
@@ -214,6 +216,27 @@ namespace PRIRORA.Tests.DanteDotNetDiagnostics
             var output = DiagnosticsTestBed.Type("DANTE.Domains.State");
 
             Assert.Contains("State is: " + DanteAPI.DomainHandler.State, output);
+        }
+    }
+
+    public class NetworkAdapterConfigurationDiagnosticsTests
+    {
+        [Fact]
+        public void TheLateProviderBecomesReadyOnceThoughItIsAskedAgain()
+        {
+            var names = PerNetworkResources<string>.BuildFrom(new[] { "eth0", "eth1" });
+            using (var provider = new LateAvailabilityNetworkAdapterConfigurationProvider(names, 50))
+            {
+                int raised = 0;
+                provider.SpecificationBecameReady += (sender, e) => raised++;
+
+                Assert.False(provider.SpecificationIsReady);
+                DanteTestBed.WaitFor(() => raised == 1, "the provider ready");
+                Assert.True(provider.SpecificationIsReady);
+                System.Threading.Thread.Sleep(300);
+
+                Assert.Equal(1, raised);
+            }
         }
     }
 }
