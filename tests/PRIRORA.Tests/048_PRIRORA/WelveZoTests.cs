@@ -66,6 +66,23 @@ namespace PRIRORA.Tests.WelveZo
             Assert.False(typeof(Outer.Inner).IsPresentInVersion(new Version(1, 5)));
             Assert.True(typeof(Outer.Inner).IsPresentInVersion(new Version(2, 0)));
         }
+
+        [VersionAction(1, 0, VersionedAction.Add)]
+        private enum Aliased
+        {
+            First = 1,
+            Second = 2,
+            AlsoSecond = 2
+        }
+
+        [Fact]
+        public void AnEnumWithTwoNamesForOneValueGetsOneHistoryPerValue()
+        {
+            var histories = VersioningExtensions.GetVersionedActionHistories<Aliased>();
+
+            Assert.Equal(2, histories.Count);
+            Assert.True(histories[Aliased.AlsoSecond].ResolveVersion(new Version(1, 0)));
+        }
     }
 
     public class ParameterIdHelpersTests
