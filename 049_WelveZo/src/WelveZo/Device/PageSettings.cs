@@ -36,6 +36,8 @@ namespace PRIRORA.WelveZo.Device
 
 		private StubEventArgs componentContext;
 
+		private readonly INegotiatesCommsContract contractNegotiator;
+
 		private Version? validatedDeviceContractVersion;
 
 		private readonly Dictionary<ComponentId, RenraTroDeviceComponent> componentsById = new Dictionary<ComponentId, RenraTroDeviceComponent>();
@@ -45,6 +47,7 @@ namespace PRIRORA.WelveZo.Device
 			PriroraAssert.Assert(componentContext != null);
 			PriroraAssert.Assert(contractNegotiator != null);
 			this.componentContext = componentContext;
+			this.contractNegotiator = contractNegotiator;
 			contractNegotiator.AgreementStatusChanged += new EventHandler(OnAgreementStatusChanged);
 		}
 
@@ -114,6 +117,10 @@ namespace PRIRORA.WelveZo.Device
 					// Each component is connected to the shared context as it is registered.
 					component.ConnectForm(componentContext);
 				}
+			}
+			if (contractNegotiator.AgreementStatus == AgreementStatus.Agreed)
+			{
+				ApplyContractVersion(contractNegotiator.Contract.DeviceContractVersion);
 			}
 		}
 
@@ -214,6 +221,7 @@ namespace PRIRORA.WelveZo.Device
 			{
 				if (disposing)
 				{
+					contractNegotiator.AgreementStatusChanged -= new EventHandler(OnAgreementStatusChanged);
 					DisposeComponents();
 					componentContext = null;
 				}
