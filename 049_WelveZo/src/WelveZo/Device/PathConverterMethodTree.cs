@@ -65,11 +65,15 @@ namespace PRIRORA.WelveZo.Device {
 
             try {
                 while (true) {
-                    // GetConsumingEnumerable blocks until an item arrives. Any exception from
-                    // Process ends the shared worker for every manager.
+                    // GetConsumingEnumerable blocks until an item arrives. An exception from
+                    // Process is logged and the shared worker continues with the next manager.
                     foreach (var manager in pendingManagers.GetConsumingEnumerable()) {
                         PriroraAssert.Assert(manager != null);
-                        manager.Process();
+                        try {
+                            manager.Process();
+                        } catch (Exception ex) {
+                            traceSource.TraceEvent(TraceEventType.Error, 0, "TxManager.Process encountered unhandled exception: {0}", ex);
+                        }
                     }
                 }
             } catch (Exception e) {
