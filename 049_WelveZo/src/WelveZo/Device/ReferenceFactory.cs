@@ -84,14 +84,22 @@ namespace PRIRORA.WelveZo.Device
 
       try
       {
-        // GetConsumingEnumerable blocks while the queue is empty. Any exception from
-        // ProcessPending leaves the loop and ends the shared worker for good.
+        // GetConsumingEnumerable blocks while the queue is empty. An exception from
+        // ProcessPending is logged and the worker moves on to the next factory.
         while (true)
         {
           foreach (var factory in PendingQueue.GetConsumingEnumerable())
           {
             PriroraAssert.Assert(factory != null);
-            factory.ProcessPending();
+            try
+            {
+              factory.ProcessPending();
+            }
+            catch (Exception ex)
+            {
+              TraceLog.TraceEvent(TraceEventType.Error, 0,
+                "TxManager.ProcessQueue failed to process a factory: {0}", ex);
+            }
           }
         }
       }
