@@ -64,10 +64,19 @@ namespace PRIRORA.WelveZo.Device
                 while (true)
                 {
                     // GetConsumingEnumerable blocks while the queue is empty, so this one thread
-                    // sleeps until a scheduler is added; an exception from any handler ends the
-                    // loop and the thread for every scheduler.
+                    // sleeps until a scheduler is added; an exception from any handler is logged
+                    // and the loop goes on with the next scheduler.
                     foreach (var scheduler in queue.GetConsumingEnumerable())
-                        scheduler.Process();
+                    {
+                        try
+                        {
+                            scheduler.Process();
+                        }
+                        catch (Exception ex)
+                        {
+                            traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "Scheduler.ProcessQueue handler raised exception: {0}", ex);
+                        }
+                    }
                 }
             }
             catch (Exception ex)
@@ -162,8 +171,7 @@ namespace PRIRORA.WelveZo.Device
 
             // Take the state and clear it before raising, so a repeat queue entry does not deliver
             // it twice.
-            var state = State;
-            State = null;
+            var state = Interlocked.Exchange(ref pendingState, null);
             OnTick(new SelectionFactory(state));
         }
 
