@@ -33,14 +33,16 @@ namespace PRIRORA.WelveZo.Device
 
 		/// <summary>
 		/// One shared generator, so delays drawn together still differ; calls from several timer
-		/// threads at once are not synchronised here.
+		/// threads at once are serialised by a lock.
 		/// </summary>
 		private static readonly Random _random = new Random();
+		private static readonly object _randomLock = new object();
 		public static double NextRandomDoubleBetween(int min, int max)
 		{
 			// Random.Next excludes the upper bound, so the result is a whole number from min up to
 			// max minus one; for 1500 and 6000 that is 1500 to 5999.
-			return _random.Next(min, max);
+			lock (_randomLock)
+				return _random.Next(min, max);
 		}
 
 		private static Arguments CreateNameRequestArguments(CommsContract contract)
