@@ -50,9 +50,9 @@ using PRIRORA.WelveZo.Implementation.Messaging;
 
             // isSet false composes queries rather than changes, unlike the control command.
             var messages = MessageComposer.Instance.ComposeMessages(operation, command, traceSource: "Diagnostics.SendMonitoringMessageCommand", isSet: false, destinationDevice: destinationDevice);
-            // A named device selects the copper channel; with no device the messages go out on the
-            // fiber channel.
-            var channelType = destinationDevice != null ? ChannelType.Copper : ChannelType.Fiber;
+            // A named device selects the unicast channel; with no device the messages go out on the
+            // multicast channel.
+            var channelType = destinationDevice != null ? ChannelType.Unicast : ChannelType.Multicast;
 
             foreach (var message in messages)
             {
