@@ -259,10 +259,12 @@ namespace PRIRORA.WelveZo.Diagnostics
             if (!args.GetValueForArgument(Command.OperationNameArgumentName, out nameArg))
                 return null;
 
-            // Matching is by substring of the type name, so a short name like "Get" selects
+            // An exact operation name (with or without the "Operation" suffix) is preferred;
+            // otherwise matching is by substring of the type name, so a short name like "Get" selects
             // whichever matching operation the container enumerates first; an empty name matches
             // the first operation.
-            Operation operation = this.operationContainer.FirstOrDefault(m => m.GetType().Name.Contains(nameArg));
+            Operation operation = this.operationContainer.FirstOrDefault(m => m.GetType().Name == nameArg || m.GetType().Name.Replace("Operation", string.Empty) == nameArg)
+                                  ?? this.operationContainer.FirstOrDefault(m => m.GetType().Name.Contains(nameArg));
 
             if (operation == null)
             {
