@@ -53,13 +53,20 @@ namespace PRIRORA.WelveZo.Implementation
 
 		private Instruction DecodeSinglePart(DeploymentToken multiPartMessagingInfo, ByteStream logContext, DeviceId sourceDeviceId)
 		{
-			if (!operationContainer.TryGetOperation(multiPartMessagingInfo.dataInitialized, out var operation))
+			Arguments arguments;
+			try
 			{
-				return null;
+				if (!operationContainer.TryGetOperation(multiPartMessagingInfo.dataInitialized, out var operation))
+				{
+					return null;
+				}
+				CommsContract commsContract = new CommsContract(multiPartMessagingInfo.categoryHeader, multiPartMessagingInfo.containerInstance);
+				arguments = operation.DecodeByteStream(logContext, commsContract);
 			}
-			CommsContract commsContract = new CommsContract(multiPartMessagingInfo.categoryHeader, multiPartMessagingInfo.containerInstance);
-			Arguments arguments = operation.DecodeByteStream(logContext, commsContract);
-			logContext.Dispose();
+			finally
+			{
+				logContext.Dispose();
+			}
 			if (arguments == null)
 			{
 				return null;
