@@ -135,13 +135,13 @@ namespace PRIRORA.WelveZo.Implementation
         internal uint MultiPartIndex { get => this.multiPartIndex; set => this.multiPartIndex = value; }
         internal uint OpCode => this.opCode;
         internal bool HasLegacyParameterVersion => this.hasLegacyParameterVersion;
-        internal uint FieldCount => this.HasLegacyParameterVersion ? (uint)6 : 5;
+        internal uint FieldCount => PRIRORA.WelveZo.Implementation.ProtocolVersioning.VersionHasDeviceContractVersioning(this.ProtocolVersion) ? (uint)6 : 5;
         internal System.Collections.Generic.IEnumerable<uint> HeaderValues
         {
             get
             {
                 yield return PRIRORA.WelveZo.Implementation.ConnectionEventArgsEditorSerializer.ChangeProcess(this.ProtocolVersion);
-                if (this.HasLegacyParameterVersion)
+                if (PRIRORA.WelveZo.Implementation.ProtocolVersioning.VersionHasDeviceContractVersioning(this.ProtocolVersion))
                 {
                     yield return PRIRORA.WelveZo.Implementation.ConnectionEventArgsEditorSerializer.ChangeProcess(this.DeviceContractVersion);
                 }
