@@ -19,9 +19,9 @@ namespace PRIRORA.WelveZo.Implementation
 
         public override IEnumerable<UInt32> Encode(object obj)
         {
-            // The boxed value is unboxed as int first, so only a boxed int encodes here; the cast
-            // then reinterprets its bits as unsigned.
-            yield return (UInt32)(int)obj;
+            // A boxed uint is taken as is; otherwise the boxed value must be an int, whose bits
+            // the cast reinterprets as unsigned.
+            yield return obj is UInt32 ? (UInt32)obj : (UInt32)(int)obj;
         }
 
         public override object Decode(BinaryReader reader, UInt32 maxWords)
