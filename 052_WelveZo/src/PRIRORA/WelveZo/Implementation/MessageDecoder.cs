@@ -41,9 +41,13 @@ namespace PRIRORA.WelveZo.Implementation
                 return null;
 
             if (!header.IsProtocolVersionSupported)
+            {
+                if (body != null)
+                    body.Dispose();
                 return new Instruction(sourceDeviceId,
                     new Arguments(Result.UnsupportedProtocolVersion, null)
                 );
+            }
 
             if (body == null)
                 return null;
@@ -59,7 +63,10 @@ namespace PRIRORA.WelveZo.Implementation
         {
             Operation operation;
             if (!operations.TryGetOperation(header.opCode, out operation))
+            {
+                body.Dispose();
                 return null;
+            }
             var commsContract = new CommsContract(header.protocolVersion, header.receivedProtocolVersion);
             Arguments arguments = operation.DecodeByteStream(body, commsContract);
             body.Dispose();
@@ -87,7 +94,10 @@ namespace PRIRORA.WelveZo.Implementation
                 Operation operation;
 
                 if (!operations.TryGetOperation(header.opCode, out operation))
+                {
+                    body.Dispose();
                     return false;
+                }
 
                 inFlightMessages[messageKey] = partialMessage = new StubInvoker(header.protocolVersion, messageKey)
                 {
