@@ -48,15 +48,23 @@ namespace PRIRORA.WelveZo.Implementation.Operations {
         /// Message ids start at 1 and increase by one per call.
         /// </summary>
         private static uint s_nextMultiPartMessageId = 1u;
+
+        /// <summary>
+        /// Guards access to s_nextMultiPartMessageId.
+        /// </summary>
+        private static readonly object s_multiPartMessageIdLock = new object();
         
         /// <summary>
         /// Helpful method when using MultiPart Messages.
         /// </summary>
         public static uint GetNewMultiPartMessageId()
         {
-            // The increment is not atomic, so concurrent callers may receive the same id. After
+            // The increment is done under a lock, so concurrent callers receive distinct ids. After
             // uint.MaxValue the value wraps to 0.
-            return s_nextMultiPartMessageId++;
+            lock (s_multiPartMessageIdLock)
+            {
+                return s_nextMultiPartMessageId++;
+            }
         }
 
         /// <summary>
