@@ -53,16 +53,22 @@ namespace PRIRORA.WelveZo.Implementation
         private Instruction AttemptOperationExecution(ActivatorSettingsConditionSet acs, ByteStream bs, SolteRen.DeviceId deviceId)
         {
             Operation operation;
-            if (!OperationContainer.Instance.TryGetOperation(acs.ContainerOpCode, out operation))
+            try
             {
-                return null;
+                if (!OperationContainer.Instance.TryGetOperation(acs.ContainerOpCode, out operation))
+                {
+                    return null;
+                }
+                CommsContract cc = new CommsContract(acs.VesrionProtocol, acs.PeerVersion);
+                Arguments args = operation.DecodeByteStream(bs, cc);
+                return args != null ? new Instruction(deviceId, args) : null;
             }
-            CommsContract cc = new CommsContract(acs.VesrionProtocol, acs.PeerVersion);
-            Arguments args = operation.DecodeByteStream(bs, cc);
-            // A single-part stream is disposed here once decoded; multi-part streams stay held by
-            // the collector.
-            bs.Dispose();
-            return args != null ? new Instruction(deviceId, args) : null;
+            finally
+            {
+                // A single-part stream is always disposed here; multi-part streams stay held by
+                // the collector.
+                bs.Dispose();
+            }
         }
 
         private Instruction AttemptOperationExecution(OutlineServiceConditionSet outlineService, ActivatorSettingsConditionSet acs, ByteStream bs)
