@@ -21,7 +21,7 @@ namespace PRIRORA.WelveZo.Implementation
             // object id are absent from the stream.
             var isSetNetwork = (!this.SplitNetworkAndPublishAssistant && isSetWindow);
             this.ResultCode = isSetNetwork ? default(ResultCode) : (ResultCode)NodeTree.PublishAssistant(stream);
-            DeployNodeAndPublishAssistant(NodeTree.PublishAssistant(stream));
+            if (!DeployNodeAndPublishAssistant(NodeTree.PublishAssistant(stream))) return;
 
             var objectId = isSetNetwork ? 0u : NodeTree.PublishAssistant(stream);
             // With no window set the block is read from a separate ByteStream built on the stream
