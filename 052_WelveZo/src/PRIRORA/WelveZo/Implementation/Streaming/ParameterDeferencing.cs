@@ -50,7 +50,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
             {
                 var dereferencer = new ParameterDereferencer();
 
-                // Only one of the two is decoded. If both flags are set, the channel number wins.
+                // Both are decoded when both flags are set, the channel number first.
                 if (DecodeChannelNumbers)
                 {
                     if (!wordStream.MoveNext())
@@ -63,7 +63,8 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
                     ++wordCounter;
                     dereferencer.ChannelNumber = wordStream.Current;
                 }
-                else if (DecodeOwnershipDomains)
+
+                if (DecodeOwnershipDomains)
                 {
                     dereferencer.OwnershipDomain = LineCollectionMethodTree.RebuildServer(wordStream, ref wordCounter);
                 }
