@@ -26,9 +26,9 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
         /// <inheritdoc cref="TypeCodec.Encode(object)"/>
         public override IEnumerable<uint> Encode(object obj)
         {
-            // The unboxing cast needs a boxed int; a boxed uint or any other type throws
+            // The unboxing cast needs a boxed uint or int; any other type throws
             // InvalidCastException. A negative int keeps its bits, so -1 encodes as 0xFFFFFFFF.
-            yield return ((uint)(int)obj);
+            yield return (obj is uint ? (uint)obj : (uint)(int)obj);
         }
 
 
@@ -42,8 +42,8 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
                 throw (new InvalidOperationException());
             }
             uint value = words.Current;
-            // The value is boxed as uint, so decoding does not give back the int that Encode
-            // takes.
+            // The value is boxed as uint, so decoding does not give back an int that was passed
+            // to Encode.
             output = value;
             return (1u);
         }
