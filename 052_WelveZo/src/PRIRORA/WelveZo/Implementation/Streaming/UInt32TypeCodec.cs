@@ -15,14 +15,14 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
     internal sealed class UInt32TypeCodec : TypeCodec
     {
         /// <summary>
-        /// Unboxes as int first, so the boxed value must be an int; a boxed uint here throws
-        /// InvalidCastException. Negative ints keep their bit pattern, so -1 becomes 0xFFFFFFFF.
+        /// A boxed uint is taken as is; any other value is unboxed as int.
+        /// Negative ints keep their bit pattern, so -1 becomes 0xFFFFFFFF.
         /// </summary>
         public override IEnumerable<System.UInt32> Encode(object obj)
         {
             // No conversion here - like retrieving the data as an
             // int, whereas in C++ we'd retrieve it as a byte array.
-            yield return (System.UInt32)(int)obj;
+            yield return obj is System.UInt32 u ? u : (System.UInt32)(int)obj;
         }
 
         public override uint Decode(IEnumerator<System.UInt32> words, uint maxWords, out object output)
