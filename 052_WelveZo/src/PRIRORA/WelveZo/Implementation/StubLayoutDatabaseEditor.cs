@@ -52,13 +52,18 @@ namespace PRIRORA.WelveZo.Implementation {
 
 		private Instruction DecodeSinglePart(XmlFileTokenDatabaseEditor header, ByteStream stream, DeviceId sourceDeviceId) {
 			if (!OperationContainer.Instance.TryGetOperation(header.idAvailable, out Operation operation)) {
+				stream.Dispose();
 				return null;
 			}
 			CommsContract commsContract = new CommsContract(header.outputID, header.firstLog);
-			Arguments arguments = operation.DecodeByteStream(stream, commsContract);
-			// The single-part stream is disposed here once decoded; multi-part streams are handed
-			// to the pending entry instead.
-			stream.Dispose();
+			Arguments arguments;
+			try {
+				arguments = operation.DecodeByteStream(stream, commsContract);
+			} finally {
+				// The single-part stream is disposed here once decoded; multi-part streams are handed
+				// to the pending entry instead.
+				stream.Dispose();
+			}
 			if (arguments == null) {
 				return null;
 			}
