@@ -24,9 +24,9 @@ namespace PRIRORA.WelveZo.Implementation
 		/// <returns>Array of words.</returns>
 		public override IEnumerable<uint> Encode(object obj)
 		{
-			// The value is unboxed as int before the cast, so a boxed uint would throw
-			// InvalidCastException; negative ints wrap, e.g. -1 becomes 0xFFFFFFFF.
-			yield return (uint) (int) obj;
+			// A boxed uint is unboxed directly; other values are unboxed as int
+			// before the cast, so negative ints wrap, e.g. -1 becomes 0xFFFFFFFF.
+			yield return obj is uint ? (uint) obj : (uint) (int) obj;
 		}
 
 		public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
@@ -37,7 +37,7 @@ namespace PRIRORA.WelveZo.Implementation
 			}
 
 			var result = words.Current;
-			// Decoded as a uint, unlike Encode, which expects an int.
+			// Decoded as a uint, which Encode also accepts.
 			output = result;
 			return 1;
 		}
