@@ -24,8 +24,7 @@ namespace PRIRORA.WelveZo.Implementation
         }
 
         /// <summary>
-        /// The working packet counts only when it holds data, yet Messages always yields it, even
-        /// when empty.
+        /// The working packet counts only when it holds data, and Messages yields it only then.
         /// </summary>
         public ushort MessageCount
         {
@@ -57,7 +56,10 @@ namespace PRIRORA.WelveZo.Implementation
                         yield return dataList;
                     }
                 }
-                yield return _workingPayload;
+                if (_workingPayload.Count > 0)
+                {
+                    yield return _workingPayload;
+                }
             }
         }
 
