@@ -319,6 +319,7 @@ namespace PRIRORA.WelveZo.Implementation
                             parameterStates.Add(CreateParameterData(dereferencer, resultCode, value));
                         }
                     }
+                    else if (!isIndexCollection) reader.BaseStream.Seek(header.Size * 4, SeekOrigin.Current);
                 }
                 else reader.BaseStream.Seek(header.Size * 4, SeekOrigin.Current);
 
