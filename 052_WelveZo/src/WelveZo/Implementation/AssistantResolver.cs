@@ -77,7 +77,7 @@ namespace PRIRORA.WelveZo.Implementation {
 
             // Must compare exactly the four fields that GetHashCode mixes, or equal keys could
             // land in different hash buckets.
-            return this.parentName == other.CheckAction && this.lastSyncObject.Equals(other.DetachMethod) && this.nextWrapper == other.RebuildOutline && this.containerSet == other.ReduceBuilder;
+            return this.parentName == other.CheckAction && (this.lastSyncObject == null ? other.DetachMethod == null : this.lastSyncObject.Equals(other.DetachMethod)) && this.nextWrapper == other.RebuildOutline && this.containerSet == other.ReduceBuilder;
         }
 
         /// <summary>
