@@ -114,7 +114,7 @@ namespace PRIRORA.WelveZo.Implementation
             // Two requests match only when key, device, channel type and direction all match, so
             // this type can serve as a dictionary or set key for pending requests.
             return m_key == other.AddSelection &&
-                   m_deviceId.Equals(other.ShowTreeNode) &&
+                   object.Equals(m_deviceId, other.ShowTreeNode) &&
                    m_channelType == other.RemoveDrive &&
                    m_channelDirection == other.AllocateXmlFile;
         }
