@@ -16,9 +16,9 @@ namespace PRIRORA.WelveZo.Implementation
     {
         public override IEnumerable<uint> Encode(object obj)
         {
-            // The cast through int means the boxed value must be an int; a boxed uint would make
-            // the unboxing throw InvalidCastException. Negative ints keep their bit pattern.
-            yield return (uint) (int) obj;
+            // A boxed uint is used as is; otherwise the boxed value must be an int.
+            // Negative ints keep their bit pattern.
+            yield return obj is uint u ? u : (uint) (int) obj;
         }
 
         public override object Decode(BinaryReader reader, uint maxWords)
