@@ -18,9 +18,8 @@ namespace PRIRORA.WelveZo.Implementation {
 
 
     public override IEnumerable<uint> Encode(object obj) {
-      // The box must hold an int, because unboxing a boxed uint as int throws
-      // InvalidCastException. Negative ints keep their bit pattern, so -1 becomes 0xFFFFFFFF.
-      uint value = (uint)(int)obj;
+      // The box may hold a uint or an int. Negative ints keep their bit pattern, so -1 becomes 0xFFFFFFFF.
+      uint value = obj is uint ? (uint)obj : (uint)(int)obj;
 
       yield return value;
     }
@@ -64,7 +63,8 @@ namespace PRIRORA.WelveZo.Implementation {
     /// <param name="reader">The reader.</param>
 
     public override object Decode(BinaryReader reader, uint maxWords) {
-      // No word is read from the reader, even though Encode writes one.
+      // The one zero word that Encode writes is read and dropped.
+      reader.ReadUInt32BigEndian();
       return 0;
     }
     #endregion methods
