@@ -69,9 +69,9 @@ namespace PRIRORA.WelveZo.Implementation
     {
         public override IEnumerable<uint> Encode(object obj)
         {
-            // This unboxes obj as an int, so a boxed uint throws InvalidCastException. A negative
+            // A boxed uint is unboxed directly, and a boxed int is unboxed as an int. A negative
             // int wraps, for example -1 becomes 0xFFFFFFFF.
-            yield return (uint)(int)obj;
+            yield return obj is int ? (uint)(int)obj : (uint)obj;
         }
 
         public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
