@@ -366,6 +366,7 @@ namespace PRIRORA.WelveZo.Implementation
             {
                 // For an incomprehensible version, the returned context holds only that version
                 // and the stream output is set to null.
+                stream.Dispose();
                 stream = null;
             }
 
