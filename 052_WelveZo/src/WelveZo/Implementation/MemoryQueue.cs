@@ -17,8 +17,8 @@ namespace PRIRORA.WelveZo.Implementation {
     }
 
     public override IEnumerable<uint> Encode( object obj ) {
-      // The value is unboxed as int before the cast, so a boxed uint argument would throw here.
-      yield return ( uint )( int )obj;
+      // A boxed int is unboxed as int before the cast; any other value is unboxed as uint.
+      yield return obj is int ? ( uint )( int )obj : ( uint )obj;
     }
 
     /// <summary>
