@@ -186,7 +186,11 @@ namespace PRIRORA.WelveZo.Implementation
                     new Arguments(Result.UnsupportedProtocolVersion));
             }
 
-            OperationContainer.Instance.TryGetOperation(header.OpCode, out var operation);
+            if (!OperationContainer.Instance.TryGetOperation(header.OpCode, out var operation))
+            {
+                return new Instruction(deviceId,
+                    new Arguments(Result.DataAssumedCorrupt));
+            }
 
             CommsContract commsContract = 
                 new CommsContract(header.ProtocolVersion, header.DeviceContractVersion);
