@@ -152,6 +152,9 @@ namespace PRIRORA.WelveZo.Implementation
 			}
 
 			Arguments arguments = operation.DecodeByteStream(combinedStream, contract);
+
+			combinedStream.Dispose();
+
 			if (arguments == null)
 			{
 				return null;
@@ -169,6 +172,11 @@ namespace PRIRORA.WelveZo.Implementation
 					lock (parts)
 					{
 						CommsContract = null;
+						foreach (ByteStream part in parts.Values)
+						{
+							part.Dispose();
+						}
+
 						parts.Clear();
 					}
 				}
@@ -388,12 +396,19 @@ namespace PRIRORA.WelveZo.Implementation
 		{
 			pendingMessages.Remove(pending.BatchBuildAddinAndDisconnectNetwork);
 
-			if (!operations.TryGetOperation(pending.OpCode, out Operation operation))
+			try
 			{
-				return null;
-			}
+				if (!operations.TryGetOperation(pending.OpCode, out Operation operation))
+				{
+					return null;
+				}
 
-			return pending.HideBitmapAndDisconnectNetwork(pending.CommsContract, operation);
+				return pending.HideBitmapAndDisconnectNetwork(pending.CommsContract, operation);
+			}
+			finally
+			{
+				pending.Dispose();
+			}
 		}
 	}
 
