@@ -121,7 +121,7 @@ namespace PRIRORA.WelveZo.Implementation
 
                     // Checked before formatting so the decoded message is only turned into text
                     // when verbose tracing is on.
-                    if (traceSource.Switch.ShouldTrace(TraceEventType.Verbose))
+                    if (rxMessage != null && traceSource.Switch.ShouldTrace(TraceEventType.Verbose))
                     {
                         var parameterMessages = rxMessage.OperationArguments.ParameterStates;
                         // Only messages carrying at least one defined parameter id are traced.
