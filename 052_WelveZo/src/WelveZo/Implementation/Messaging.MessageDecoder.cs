@@ -86,21 +86,28 @@ namespace PRIRORA.WelveZo.Implementation
             // Replies for an opcode with no registered operation are dropped as null.
             if (!operationContainer.TryGetOperation(payloadHeader.optionsPosition, out operation))
             {
+                parameterBytes.Dispose();
                 return null;
             }
 
             var commsContract = new CommsContract(payloadHeader.parentName, payloadHeader.lastSyncObject);
 
-            var operationArguments = operation.DecodeByteStream(parameterBytes, commsContract);
-            // The stream is disposed once decoded; it must not be read after this.
-            parameterBytes.Dispose();
-
-            if (operationArguments == null)
+            try
             {
-                return null;
-            }
+                var operationArguments = operation.DecodeByteStream(parameterBytes, commsContract);
 
-            return new Instruction(sourceDeviceId, operationArguments);
+                if (operationArguments == null)
+                {
+                    return null;
+                }
+
+                return new Instruction(sourceDeviceId, operationArguments);
+            }
+            finally
+            {
+                // The stream is disposed once decoded; it must not be read after this.
+                parameterBytes.Dispose();
+            }
         }
 
         private Instruction DecodeMultiPart(
