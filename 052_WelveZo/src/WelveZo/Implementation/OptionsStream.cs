@@ -8,9 +8,9 @@ namespace PRIRORA.WelveZo.Implementation {
     [PRIRORA.WelveZo.Type(typeof(UInt32), false)]
     sealed class OptionsStream : TypeCodec {
         public override IEnumerable<UInt32> Encode(object obj) {
-            // The unboxing cast requires a boxed int; a boxed UInt32 throws InvalidCastException.
+            // A boxed UInt32 is unboxed directly; a boxed int is unboxed and then cast.
             // Negative ints wrap, so -1 becomes 4294967295.
-            yield return (UInt32)(int)obj;
+            yield return obj is UInt32 ? (UInt32)obj : (UInt32)(int)obj;
         }
 
         public override UInt32 Decode(IEnumerator<UInt32> words, UInt32 maxWords, out object output) {
