@@ -75,7 +75,7 @@ namespace PRIRORA.WelveZo.Implementation
 
         static bool HasNullStates(ParameterStateCollection collection)
         {
-            return collection.States == null;
+            return collection == null || collection.States == null;
         }
 
         static IEnumerable<ParameterData> GetStates(ParameterStateCollection collection)
