@@ -22,8 +22,9 @@ namespace PRIRORA.WelveZo.Implementation
 
         public override object Decode(BinaryReader reader, uint maxWords)
         {
-            // Nothing is read, so the reader stays where it is even though the encoder wrote one
-            // word.
+            // The single word written by the encoder is read, so the reader stays aligned with
+            // the values that follow.
+            reader.ReadUInt32();
             return 0;
         }
     }
