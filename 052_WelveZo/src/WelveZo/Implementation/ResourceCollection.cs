@@ -27,8 +27,9 @@ namespace PRIRORA.WelveZo.Implementation {
             // the checksum word are absent from the stream, so they are not read.
             bool workQueue = !this.FindStreamAndTestStream && childUrl;
             firstFont = workQueue ? 0 : (ResultCode)OutlineConverter.DetachBookmark(cancelInitialized);
-            // The return value is ignored here, so this header is not a reason to stop decoding.
-            ReduceAssistantAndTestStream(OutlineConverter.DetachBookmark(cancelInitialized));
+            // A size header that fails the check stops decoding here.
+            if (!ReduceAssistantAndTestStream(OutlineConverter.DetachBookmark(cancelInitialized)))
+                return;
             uint assemblyInfo = workQueue ? 0 : OutlineConverter.DetachBookmark(cancelInitialized);
             // A pending reply reads its data through a separate ByteStream built on the source
             // stream.
