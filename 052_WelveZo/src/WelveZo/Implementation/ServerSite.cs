@@ -58,6 +58,7 @@ namespace PRIRORA.WelveZo.Implementation
         private PRIRORA.WelveZo.Implementation.Instruction DecodeSinglePart(ActionContext context, ByteStream stream, SolteRen.DeviceId sourceDeviceId) {
             Operation operation;
             if (!OperationContainer.Instance.TryGetOperation(context.namesHeader, out operation)) {
+                stream.Dispose();
                 return null;
             }
             
