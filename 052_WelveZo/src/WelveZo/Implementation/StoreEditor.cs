@@ -64,9 +64,9 @@ namespace PRIRORA.WelveZo.Implementation
                         yield return payload;
                 }
 
-                // The working payload is always yielded, even when empty, so this can list one
-                // more than PayloadCount.
-                yield return _workingPayload;
+                // An empty working payload is not yielded, so this lists as many as PayloadCount.
+                if (_workingPayload.Count > 0)
+                    yield return _workingPayload;
             }
         }
 
