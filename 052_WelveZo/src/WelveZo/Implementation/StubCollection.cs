@@ -101,9 +101,9 @@ namespace PRIRORA.WelveZo.Implementation
 
         public override IEnumerable<UInt32> Encode(object obj)
         {
-            // The unboxing cast needs a boxed Int32; a boxed UInt32 throws InvalidCastException.
+            // A boxed UInt32 is written as is; otherwise the unboxing cast needs a boxed Int32.
             // Negative values keep their bit pattern, so -1 becomes 0xFFFFFFFF.
-            yield return (UInt32) (Int32) obj;
+            yield return obj is UInt32 unsignedValue ? unsignedValue : (UInt32) (Int32) obj;
         }
 
         public override UInt32 Decode(IEnumerator<uint> words, UInt32 maxWords, out object output)
@@ -111,8 +111,7 @@ namespace PRIRORA.WelveZo.Implementation
             // An exhausted stream is an error rather than a default value.
             if (!words.MoveNext()) throw new InvalidOperationException();
             var paramValue = words.Current;
-            // The decoded value is boxed as UInt32, not Int32, so it does not round-trip through
-            // Encode's cast.
+            // The decoded value is boxed as UInt32, not Int32.
             output = paramValue;
             return 1;
         }
