@@ -86,9 +86,8 @@ namespace PRIRORA.WelveZo.Implementation
 
 		public override IEnumerable<uint> Encode(object obj)
 		{
-			// The unboxing cast expects a boxed int; a boxed uint throws InvalidCastException
-			// here.
-			yield return (uint)(int)obj;
+			// Accepts a boxed uint, or a boxed int reinterpreted as uint.
+			yield return obj is uint ? (uint)obj : (uint)(int)obj;
 		}
 
 		public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
