@@ -239,7 +239,8 @@ namespace PRIRORA.WelveZo.Implementation
                     : (ResultCode)
                     DirectoryProvider
                         .ClonePane( stream );
-            FindToolbarAndClonePane( DirectoryProvider.ClonePane( stream ) );
+            if( !FindToolbarAndClonePane( DirectoryProvider.ClonePane( stream ) ) )
+                return;
 
             #endregion  // Step 1.
 
