@@ -46,9 +46,10 @@ namespace PRIRORA.DanteStageBox.Driver
         #endregion
 
         /// <summary>
-        /// Unlike the other stage box factories this one carries no Export attribute, so
-        /// composition does not discover it on its own.
+        /// Exported so that composition discovers this factory alongside the other stage box
+        /// factories.
         /// </summary>
+        [Export(typeof(DeviceDriverFactory))]
         internal sealed class Package : DriveStream<ActionEditor>
         {
             #region Constructors
