@@ -94,14 +94,14 @@ namespace PRIRORA.DanteStageBox.Driver
         }
 
         /// <summary>
-        /// The enforcer is disposed without a null check, unlike OwnershipContext. The finally
+        /// The enforcer is disposed only when set, as in OwnershipContext. The finally
         /// block makes sure base disposal runs even if this throws.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             try
             {
-                if (disposing)
+                if (disposing && this.ownershipEnforcer != null)
                 {
                     this.ownershipEnforcer.Dispose();
                 }
