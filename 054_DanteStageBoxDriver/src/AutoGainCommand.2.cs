@@ -131,8 +131,15 @@ namespace PRIRORA.DanteStageBox.Driver
             int duration;
             if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out duration))
             {
-                // A negative value wraps around to a very large unsigned duration when cast,
-                // rather than failing the duration check.
+                // A negative value is refused here, since it would wrap around to a very large
+                // unsigned duration when cast.
+                if (duration < 0)
+                {
+                    Console.WriteLine("Sweep duration must not be negative.");
+                    this.programme = null;
+                    return;
+                }
+
                 this.programme.SweepDuration = (uint)duration;
             }
 
