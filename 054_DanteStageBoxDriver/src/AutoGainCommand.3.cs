@@ -131,9 +131,10 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
 
-            // Stop is called but not Dispose, so the timer is released only when garbage
-            // collected.
+            // Stop is followed by Dispose, so the timer is released straight away.
             programme.Stop();
+
+            programme.Dispose();
 
             programme = null;
 
