@@ -97,9 +97,10 @@ namespace PRIRORA.DanteStageBox.Driver
                     return;
                 }
 
-                // Stop does not dispose the programme, so its timer is released only when it is
-                // collected.
+                // Stop does not dispose the programme, so it is disposed here to release its
+                // timer.
                 this.programme.Stop();
+                this.programme.Dispose();
                 this.programme = null;
                 Console.WriteLine("Programme stopped.");
             }
