@@ -100,14 +100,14 @@ namespace PRIRORA.DanteStageBox.Driver
             programme = new AutomatedGainChangeProgramme(devices);
 
             int duration;
-            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out duration))
+            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out duration) && duration >= 0)
             {
-                // The cast to uint turns a negative duration into a very large positive value.
+                // A negative duration is ignored, so the cast to uint cannot wrap.
                 programme.SweepDuration = (uint) duration;
             }
 
             int steps;
-            if (arguments.GetInt32ValueForArgument(StepCountArgument, out steps))
+            if (arguments.GetInt32ValueForArgument(StepCountArgument, out steps) && steps >= 0)
             {
                 programme.StepCount = (uint) steps;
             }
