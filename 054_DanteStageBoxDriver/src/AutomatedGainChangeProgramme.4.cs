@@ -48,6 +48,7 @@ namespace PRIRORA.DanteStageBox.Driver
         private uint stepCount = 500;
         private float highGain = 1;
         private readonly Timer timer;
+        private readonly object stepLock = new object();
 
         public double SweepDuration
         {
@@ -179,7 +180,10 @@ namespace PRIRORA.DanteStageBox.Driver
                 // Ticks arrive on thread-pool threads, so the debug name is set per tick and
                 // cleared in finally.
                 ThreadManager.AddAndSetDebugName("Timer_Elapsed");
-                Step();
+                lock (stepLock)
+                {
+                    Step();
+                }
             }
             catch (Exception ex)
             {
