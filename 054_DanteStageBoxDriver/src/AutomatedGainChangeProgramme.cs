@@ -51,11 +51,14 @@ namespace PRIRORA.DanteStageBox.Driver
             {
                 // Must be above 1; with 1 the step would cross the whole range in a single tick.
                 PriroraAssert.Assert(value > 1);
-                stepCount = value;
-                // Unlike SweepDuration, this setter does not check whether the programme is
-                // running.
-                timer.Interval = StepInterval;
-                UpdateStepSize();
+                lock (syncRoot)
+                {
+                    stepCount = value;
+                    // Unlike SweepDuration, this setter does not check whether the programme is
+                    // running.
+                    timer.Interval = StepInterval;
+                    UpdateStepSize();
+                }
             }
         }
 
@@ -67,15 +70,18 @@ namespace PRIRORA.DanteStageBox.Driver
             get { return lowGain; }
             set
             {
-                lowGain = value;
-                // Keeps HighGain at least 1 above LowGain; setting LowGain to 5 while HighGain is
-                // 5.5 raises HighGain to 6.
-                if (lowGain >= highGain - 1)
+                lock (syncRoot)
                 {
-                    highGain = lowGain + 1;
-                }
+                    lowGain = value;
+                    // Keeps HighGain at least 1 above LowGain; setting LowGain to 5 while HighGain is
+                    // 5.5 raises HighGain to 6.
+                    if (lowGain >= highGain - 1)
+                    {
+                        highGain = lowGain + 1;
+                    }
 
-                UpdateStepSize();
+                    UpdateStepSize();
+                }
             }
         }
 
@@ -87,15 +93,18 @@ namespace PRIRORA.DanteStageBox.Driver
             get { return highGain; }
             set
             {
-                highGain = value;
-                // Keeps the 1 dB gap from the other side; setting HighGain to 0.5 while LowGain is
-                // 0 lowers LowGain to -0.5.
-                if (highGain <= lowGain + 1)
+                lock (syncRoot)
                 {
-                    lowGain = highGain - 1;
-                }
+                    highGain = value;
+                    // Keeps the 1 dB gap from the other side; setting HighGain to 0.5 while LowGain is
+                    // 0 lowers LowGain to -0.5.
+                    if (highGain <= lowGain + 1)
+                    {
+                        lowGain = highGain - 1;
+                    }
 
-                UpdateStepSize();
+                    UpdateStepSize();
+                }
             }
         }
 
@@ -151,7 +160,11 @@ namespace PRIRORA.DanteStageBox.Driver
         private void UpdateStepSize()
         {
             // With the defaults, (1 - 0) / 500 gives 0.002 per tick.
-            gainStep = (HighGain - LowGain) / StepCount;
+            lock (syncRoot)
+            {
+                var step = (HighGain - LowGain) / StepCount;
+                gainStep = gainStep < 0 ? -step : step;
+            }
         }
 
         /// <summary>
@@ -181,23 +194,26 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void Step()
         {
-            var gain = currentGain + gainStep;
-
-            // When a limit is reached, the gain is held at the limit and the direction reverses,
-            // so it ping-pongs between LowGain and HighGain.
-            if (gain >= HighGain)
+            lock (syncRoot)
             {
-                gainStep *= -1;
-                gain = HighGain;
-            }
-            else if (gain <= LowGain)
-            {
-                gainStep *= -1;
-                gain = LowGain;
-            }
+                var gain = currentGain + gainStep;
 
-            SetGains(gain);
-            currentGain = gain;
+                // When a limit is reached, the gain is held at the limit and the direction reverses,
+                // so it ping-pongs between LowGain and HighGain.
+                if (gain >= HighGain)
+                {
+                    gainStep *= -1;
+                    gain = HighGain;
+                }
+                else if (gain <= LowGain)
+                {
+                    gainStep *= -1;
+                    gain = LowGain;
+                }
+
+                SetGains(gain);
+                currentGain = gain;
+            }
         }
 
         private void SetGains(float gain)
@@ -212,6 +228,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private readonly ConditionServiceDirectoryManager[] devices;
         private volatile bool disposed;
+        private readonly object syncRoot = new object();
         private float lowGain = 0;
         private float highGain = 1;
         private readonly Timer timer;
