@@ -70,29 +70,30 @@ namespace PRIRORA.DanteStageBox.Driver
 
       Console.WriteLine("Using devices: {0}", targetDrivers.Select(d => d.Name).AsString(false, true));
 
-      // The sweeper is stored before its settings are applied, so a failing setter leaves
-      // m_sweeper set and blocks later starts until stop is run.
-      m_sweeper = new AutomatedGainSweeper(targetDrivers);
+      // The sweeper is stored only once its settings are applied and it has started, so a
+      // failing setter does not block later starts.
+      var sweeper = new AutomatedGainSweeper(targetDrivers);
 
       int intValue;
-      // Durations are parsed as integer milliseconds, and a negative value wraps when cast to
-      // uint.
+      // Durations are parsed as integer milliseconds, and a negative value is rejected when cast
+      // to uint.
       if (argValues.GetInt32ValueForArgument(SweepDurationArgName, out intValue))
-        m_sweeper.SweepDurationMs = (uint)intValue;
+        sweeper.SweepDurationMs = checked((uint)intValue);
 
       if (argValues.GetInt32ValueForArgument(StepArgName, out intValue))
-        m_sweeper.NumStepsPerSweep = (uint)intValue;
+        sweeper.NumStepsPerSweep = checked((uint)intValue);
 
       double doubleValue;
       // The low gain is applied before the high gain, so the high value wins when the 1 dB spacing
       // rule adjusts the other limit.
       if (argValues.GetDoubleValueForArgument(LowGainArgName, out doubleValue))
-        m_sweeper.MinGain = (float)doubleValue;
+        sweeper.MinGain = (float)doubleValue;
 
       if (argValues.GetDoubleValueForArgument(HighGainArgName, out doubleValue))
-        m_sweeper.MaxGain = (float)doubleValue;
+        sweeper.MaxGain = (float)doubleValue;
 
-      m_sweeper.StartSweepProgramme();
+      sweeper.StartSweepProgramme();
+      m_sweeper = sweeper;
     }
 
 
@@ -132,11 +133,18 @@ namespace PRIRORA.DanteStageBox.Driver
       }
 
       Console.WriteLine("Using device names: {0}", names.AsString(false, true));
-      // Names that match no driver are dropped without a message, so the result can be empty.
-      return names
+      // Names that match no driver are dropped; if none match, nothing is returned.
+      var drivers = names
         .Select(ReturnDriverWithThisName)
         .WhereNotNull()
         .ToArray();
+      if (drivers.Length == 0)
+      {
+        Console.WriteLine("No matching Stagebox devices found.");
+        return null;
+      }
+
+      return drivers;
     }
 
     private StageBoxDeviceDriver ReturnDriverWithThisName(string deviceName)
