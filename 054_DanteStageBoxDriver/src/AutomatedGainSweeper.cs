@@ -148,7 +148,8 @@ namespace PRIRORA.DanteStageBox.Driver
         // The timer fires on a pool thread, so the debug name is set for each tick and cleared in
         // the finally block.
         ThreadManager.AddAndSetDebugName("Timer_Elapsed");
-        UpdateEmulators();
+        lock (m_updateLock)
+          UpdateEmulators();
       }
       catch (Exception exc)
       {
@@ -216,6 +217,7 @@ namespace PRIRORA.DanteStageBox.Driver
     }
 
     private volatile bool m_cleanedUp;
+    private readonly object m_updateLock = new object();
     private readonly StageBoxDeviceDriver[] m_targets;
     private float m_currentSweepGain;
     private readonly Timer m_updateTimer;
