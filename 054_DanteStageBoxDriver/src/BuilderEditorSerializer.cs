@@ -75,9 +75,11 @@ namespace PRIRORA.DanteStageBox.Driver
             set
             {
                 // Values of 0 and 1 are rejected only by the assert. The tick interval and gain
-                // step are not recomputed here.
+                // step are recomputed for the new step count.
                 PriroraAssert.Assert(value > 1);
                 stepCount = value;
+                timer.Interval = TickInterval;
+                UpdateGainStep();
             }
         }
         /// <summary>
