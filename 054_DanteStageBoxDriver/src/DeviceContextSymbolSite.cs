@@ -304,7 +304,7 @@ namespace PRIRORA.DanteStageBox.Driver
             programme.CleanProcess();
         }
         /// <summary>
-        /// Dropping the reference lets a later AUTOGAIN start afresh; the stopped programme is not
+        /// Dropping the reference lets a later AUTOGAIN start afresh; the stopped programme is
         /// disposed here.
         /// </summary>
         private void StopProgramme()
@@ -315,6 +315,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
             programme.CloseProject();
+            programme.Dispose();
             programme = null;
             Console.WriteLine("Programme stopped.");
         }
