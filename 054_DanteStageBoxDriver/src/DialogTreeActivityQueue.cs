@@ -62,7 +62,7 @@ namespace PRIRORA.DanteStageBox.Driver
             try
             {
                 if (disposing)
-                    ownershipEnforcer.Dispose();
+                    ownershipEnforcer?.Dispose();
             }
             finally
             {
