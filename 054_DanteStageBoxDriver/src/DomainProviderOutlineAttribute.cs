@@ -56,9 +56,9 @@ namespace PRIRORA.DanteStageBox.Driver
         {
             PriroraAssert.Assert(slot != null, "slot != null");
 
-            // Channel numbers start at 1, so a count of 4 yields channels 1, 2, 3 and 4. A count
-            // of 0 yields an empty array.
-            var returnValue = Enumerable.Range(1, count)
+            // Channel numbers start at firstIndex, so a first index of 1 and a count of 4 yields
+            // channels 1, 2, 3 and 4. A count of 0 yields an empty array.
+            var returnValue = Enumerable.Range(firstIndex, count)
                     .Select(channelNumber => new DomainProviderOutlineAttribute(slot, channelNumber))
                     .ToArray();
             PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
