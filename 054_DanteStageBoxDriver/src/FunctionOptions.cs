@@ -21,7 +21,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private readonly LocalOwnershipEnforcer<GpiOutputParameterId> ownershipEnforcer;
 
-        public FunctionOptions(Slot slot, int channel, ParameterRangeBuilder rangeBuilder) : base(new GpiChannelDomainsBuilder(slot, channel, IoStyle.Input), rangeBuilder)
+        public FunctionOptions(Slot slot, int channel, ParameterRangeBuilder rangeBuilder) : base(new GpiChannelDomainsBuilder(slot, channel, IoStyle.Output), rangeBuilder)
         {
             // The enforcer is built after the base constructor so that it can bind to this
             // object's parameters.
