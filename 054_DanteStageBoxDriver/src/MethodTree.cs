@@ -511,7 +511,8 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             programme.Stop();
-            // The programme is stopped but not disposed, so its timer stays allocated.
+            programme.Dispose();
+            // The programme is stopped and disposed, which releases its timer.
             programme = null;
             Console.WriteLine("Programme stopped.");
         }
