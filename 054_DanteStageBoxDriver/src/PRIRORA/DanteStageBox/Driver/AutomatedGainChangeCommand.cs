@@ -89,8 +89,14 @@ namespace PRIRORA.DanteStageBox.Driver
 
             if (argVals.GetInt32ValueForArgument(SweepDurationArg, out int sweepDurationMs))
             {
-                // A negative int becomes a huge uint here, so out-of-range values are not caught
-                // as negatives.
+                // A negative int would become a huge uint here, so negatives are refused first.
+                if (sweepDurationMs < 0)
+                {
+                    Console.WriteLine("Sweep duration must not be negative.");
+                    programme = null;
+                    return;
+                }
+
                 programme.SweepDurationMs = (uint)sweepDurationMs;
             }
 
@@ -147,9 +153,16 @@ namespace PRIRORA.DanteStageBox.Driver
 
             Console.WriteLine("Using device names: {0}", stageboxNames.AsString(false, true, " "));
 
-            // Names matching no hosted stagebox are silently dropped, which can leave an empty
-            // array that still starts a programme.
-            return stageboxNames.Select(FindStagebox).WhereNotNull().ToArray();
+            // Names matching no hosted stagebox are silently dropped; if none match, nothing is
+            // returned.
+            var matchedStageboxes = stageboxNames.Select(FindStagebox).WhereNotNull().ToArray();
+            if (matchedStageboxes.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return matchedStageboxes;
         }
 
         private ConditionServiceDirectoryManager? FindStagebox(string deviceName)
