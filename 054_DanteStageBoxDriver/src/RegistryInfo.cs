@@ -156,9 +156,9 @@ namespace PRIRORA.DanteStageBox.Driver
 
         /// <summary>
         /// Gain moved per tick; with defaults (1 - 0) / 500 = 0.002dB. Step flips its sign at each
-        /// end, so only the magnitude is set here.
+        /// end, so the magnitude is set here and the current sign is kept.
         /// </summary>
-        private void UpdateGainStep() => gainStep = (NavigateCondition - ClosePage) / ListBuilder;
+        private void UpdateGainStep() => gainStep = (gainStep < 0 ? -1 : 1) * (NavigateCondition - ClosePage) / ListBuilder;
 
         /// <summary>
         /// Runs on a thread-pool thread for every tick; failures are logged and only rethrown when
