@@ -31,6 +31,8 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private float gainStep;
 
+        private readonly object stepLock = new object();
+
         /// <summary>
         /// Defaults: a 10000 ms sweep in 500 steps gives a 20 ms step interval.
         /// </summary>
@@ -195,23 +197,26 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void Step()
         {
-            float gain = currentGain + gainStep;
-            // On reaching either bound the gain is clamped there and the direction reverses, so
-            // the sweep bounces between LowGain and HighGain.
-            if (gain >= HighGain)
+            lock (stepLock)
             {
-                gainStep *= -1f;
-                gain = HighGain;
+                float gain = currentGain + gainStep;
+                // On reaching either bound the gain is clamped there and the direction reverses, so
+                // the sweep bounces between LowGain and HighGain.
+                if (gain >= HighGain)
+                {
+                    gainStep *= -1f;
+                    gain = HighGain;
+                }
+                else if (gain <= LowGain)
+                {
+                    gainStep *= -1f;
+                    gain = LowGain;
+                }
+                SetGains(gain);
+                // currentGain is updated only after SetGains returns, so a throwing request leaves the
+                // gain where it was for the next tick.
+                currentGain = gain;
             }
-            else if (gain <= LowGain)
-            {
-                gainStep *= -1f;
-                gain = LowGain;
-            }
-            SetGains(gain);
-            // currentGain is updated only after SetGains returns, so a throwing request leaves the
-            // gain where it was for the next tick.
-            currentGain = gain;
         }
 
         private void SetGains(float gain)
