@@ -62,6 +62,11 @@ namespace PRIRORA.DanteStageBox.Driver
 			PartitionEventArgs[] selectedDevices = GetSelectedDevices(args);
 			if (selectedDevices == null)
 				return;
+			if (selectedDevices.Length == 0)
+			{
+				Console.WriteLine("No matching devices found.");
+				return;
+			}
 			Console.WriteLine("Using devices: {0}", selectedDevices.Select(device => device.Name).AsString(false, true, " "));
 			// Switch values are applied before starting because the sweep duration cannot change
 			// while the timer runs.
