@@ -40,7 +40,8 @@ namespace PRIRORA.DanteStageBox.Driver
             device.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.DisarmGainCompensationComponents)
                 .RegisterSwitchParameters(device.DanteDeviceIO.OfType<AudioInputChannel<AnalogueInputParameterId>>()
                     .SelectMany(channel =>
-                      from s in channel.GetSourceParametersIdentifiedUsing(channel.Key)
+                      from id in compensatedInputIds
+                      from s in channel.GetSourceParametersIdentifiedUsing(id)
                       where (s is BoolDeviceParameter<bool>)
                       select (BoolDeviceParameter<bool>)s).ToArray());
         }
