@@ -56,6 +56,7 @@ namespace PRIRORA.DanteStageBox.Driver
         private float lowGain;
         [NotNull] private readonly Timer timer;
         private float gainStep;
+        [NotNull] private readonly Object gainLock = new Object();
 
 
         /// <summary>
@@ -116,16 +117,19 @@ namespace PRIRORA.DanteStageBox.Driver
             }
             set
             {
-                lowGain = value;
-                // Keeps HighGain at least 1 above LowGain by moving HighGain up. Example: high 1,
-                // low set to 0.5, so high becomes 1.5.
-                if (lowGain >= highGain - 1)
+                lock (gainLock)
                 {
-                    highGain = lowGain + 1;
+                    lowGain = value;
+                    // Keeps HighGain at least 1 above LowGain by moving HighGain up. Example: high 1,
+                    // low set to 0.5, so high becomes 1.5.
+                    if (lowGain >= highGain - 1)
+                    {
+                        highGain = lowGain + 1;
+                    }
+                    // Recomputing resets the sign of the step to positive, even partway through a
+                    // downward sweep.
+                    UpdateGainStep();
                 }
-                // Recomputing resets the sign of the step to positive, even partway through a
-                // downward sweep.
-                UpdateGainStep();
             }
         }
 
@@ -140,13 +144,16 @@ namespace PRIRORA.DanteStageBox.Driver
             }
             set
             {
-                highGain = value;
-                // Keeps the same gap of at least 1 by moving LowGain down instead.
-                if (highGain <= lowGain + 1)
+                lock (gainLock)
                 {
-                    lowGain = highGain - 1;
+                    highGain = value;
+                    // Keeps the same gap of at least 1 by moving LowGain down instead.
+                    if (highGain <= lowGain + 1)
+                    {
+                        lowGain = highGain - 1;
+                    }
+                    UpdateGainStep();
                 }
-                UpdateGainStep();
             }
         }
 
@@ -212,7 +219,10 @@ namespace PRIRORA.DanteStageBox.Driver
         {
             // This is always positive when computed, because HighGain is kept at least 1 above
             // LowGain.
-            gainStep = (HighGain - LowGain) / StepCount;
+            lock (gainLock)
+            {
+                gainStep = (HighGain - LowGain) / StepCount;
+            }
         }
 
         private void Timer_Elapsed(Object sender, ElapsedEventArgs e)
@@ -241,22 +251,25 @@ namespace PRIRORA.DanteStageBox.Driver
         {
             // The gain is clamped at either end and the direction flipped, giving a triangle wave.
             // The end value is held for one tick.
-            Single gain = currentGain + gainStep;
-            if (gain >= HighGain)
+            lock (gainLock)
             {
-                gainStep *= -1;
-                gain = HighGain;
-            }
-            else if (gain <= LowGain)
-            {
-                gainStep *= -1;
-                gain = LowGain;
-            }
+                Single gain = currentGain + gainStep;
+                if (gain >= HighGain)
+                {
+                    gainStep *= -1;
+                    gain = HighGain;
+                }
+                else if (gain <= LowGain)
+                {
+                    gainStep *= -1;
+                    gain = LowGain;
+                }
 
-            ApplyGain(gain);
-            // Stored only after the gain is applied, so if ApplyGain throws, the next tick retries
-            // from the same gain.
-            currentGain = gain;
+                ApplyGain(gain);
+                // Stored only after the gain is applied, so if ApplyGain throws, the next tick retries
+                // from the same gain.
+                currentGain = gain;
+            }
         }
 
         private void ApplyGain(float gain)
