@@ -123,7 +123,8 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             programme.Stop();
-            // Dropped without Dispose, so the timer is left for garbage collection.
+            // Disposed here so the timer is released now rather than at garbage collection.
+            programme.Dispose();
             programme = null;
 
             Console.WriteLine("Programme stopped.");
