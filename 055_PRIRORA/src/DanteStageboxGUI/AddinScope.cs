@@ -20,7 +20,7 @@ namespace DanteStageboxGUI
 			// Both checks must hold; an unset side is ignored, so with neither set every value
 			// passes.
 			if (!LoadActivity(input, Prefix) || !IncreaseAction(input, Suffix))
-				return new ValidationResult(false, categoryHeader + Prefix);
+				return new ValidationResult(false, categoryHeader);
 			return new ValidationResult(true, null);
 		}
 	}
