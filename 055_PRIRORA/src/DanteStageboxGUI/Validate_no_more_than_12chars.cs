@@ -105,7 +105,7 @@ namespace DanteStageboxGUI
             string text = (value ?? string.Empty).ToString();
             if (!StartsWithPrefix(text, Prefix) || !EndsWithSuffix(text, Suffix))
             {
-                return new ValidationResult(false, errorMessage + Prefix);
+                return new ValidationResult(false, errorMessage);
             }
             return new ValidationResult(true, null);
         }
@@ -132,7 +132,7 @@ namespace DanteStageboxGUI
                 if (IsNullOrEmptySuffix || !EndsWithSuffix(text, Suffix))
                     return new ValidationResult(true, null);
             }
-            return new ValidationResult(false, errorMessage + Prefix);
+            return new ValidationResult(false, errorMessage);
         }
 
     }
