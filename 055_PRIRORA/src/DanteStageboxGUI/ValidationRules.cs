@@ -102,7 +102,7 @@ namespace DanteStageboxGUI
             if (!StartsWithPrefix(wrapperValue, Prefix) ||
                 !EndsWithSuffix(wrapperValue, Suffix))
             {
-                return new ValidationResult(false, failureMessage + Prefix);
+                return new ValidationResult(false, failureMessage);
             }
 
             return new ValidationResult(true, null);
@@ -130,7 +130,7 @@ namespace DanteStageboxGUI
             if (!IsNullOrEmptyPrefix && StartsWithPrefix(wrapperValue, Prefix) ||
                 (!IsNullOrEmptySuffix && EndsWithSuffix(wrapperValue, Suffix)))
             {
-                return new ValidationResult(false, failureMessage + Prefix);
+                return new ValidationResult(false, failureMessage);
             }
 
             return new ValidationResult(true, null);
