@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 using PRIRORA.NetworkTypes;
 using PRIRORA.TempestDante.IODevice.ViewModels;
 using PRIRORA.UIFramework.Assigner;
@@ -22,12 +24,15 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.FocusInputChannel {
             if (e.OriginalSource is PriroraTextBox priroraTextBox) {
                 // Unparseable text sends nothing; parsing follows the current culture's number
                 // format.
-                if (double.TryParse(priroraTextBox.Text, out value)) {
-                    if (this.DataContext is IHasGain gainDataContext) {
-                        // With no current gain, no request is sent.
-                        gainDataContext.CurrentGain?.RealValueViewModel.RequestSetInServer(value);
+                // The text is read once the typed character has been applied to the box.
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
+                    if (double.TryParse(priroraTextBox.Text, out value)) {
+                        if (this.DataContext is IHasGain gainDataContext) {
+                            // With no current gain, no request is sent.
+                            gainDataContext.CurrentGain?.RealValueViewModel.RequestSetInServer(value);
+                        }
                     }
-                }
+                }));
             }
         }
     }
