@@ -39,6 +39,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.ParametersViews
 
             DataContextChanged += GainCompensationView_DataContextChanged;
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
 
             
         }
@@ -55,6 +56,17 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.ParametersViews
         }
 
         /// <summary>
+        /// Restores the subscriptions dropped on unload and refreshes the state from the current
+        /// DataContext.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+        {
+            DataContextChanged -= GainCompensationView_DataContextChanged;
+            DataContextChanged += GainCompensationView_DataContextChanged;
+            GainCompensationView_DataContextChanged(this, new DependencyPropertyChangedEventArgs(DataContextProperty, null, DataContext));
+        }
+
+        /// <summary>
         /// Drops the old subscription first, so switching channels never leaves the handler
         /// attached to two switches.
         /// </summary>
@@ -62,6 +74,8 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.ParametersViews
         {
             if (_currentOwnableViewModel != null)
                 _currentOwnableViewModel.Ownership.LocalOwnershipSwitch.BoolLedStateChanged -= Owned_PropertyChanged;
+            _currentClipBoolState = false;
+            _currentCompensationState = false;
 
             // Each gain view model type below repeats the same step: watch its clip flags'
             // ownership switch, read its current state and record whether it is compensated.
@@ -210,8 +224,8 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews.ParametersViews
                 }
             }
 
-            // Also runs for a DataContext of no listed type; the LED then keeps whatever state the
-            // earlier fields still hold.
+            // Also runs for a DataContext of no listed type; the LED is then off, as both
+            // fields were reset above.
             IsCompensatedClipLedVisible = _currentCompensationState ||_currentClipBoolState;
         }
 
