@@ -16,7 +16,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews
             InitializeComponent();
             // Hooked on the items view so additions or removals can restore a selection while the
             // list is shown.
-            InputsViewListBox.Items.CollectionChanged += OnCollectionChanged;
+            ( ( INotifyCollectionChanged )InputsViewListBox.Items ).CollectionChanged += OnCollectionChanged;
         }
 
         private void OnCollectionChanged( object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs )
