@@ -15,7 +15,7 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews
         {
             InitializeComponent();
             // Item changes trigger a selection check while the list is visible.
-            OutputsViewListBox.Items.CollectionChanged += OnCollectionChanged;
+            ( ( INotifyCollectionChanged )OutputsViewListBox.Items ).CollectionChanged += OnCollectionChanged;
         }
 
         private void OnCollectionChanged( object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs )
