@@ -141,9 +141,9 @@ namespace PRIRORA.DanteStageboxGUI.FocusViews
 				if (coreDevices != null && coreDevices.HasItems)
 				{
 					UpdateStateVector(coreDevices.Items.Count - 1);
-					// Selects the last item but stores Count, one past the end, so the next right
-					// step goes past the end again and moves on to the next stagebox.
-					NewChannelIndex = coreDevices.Items.Count;
+					// Selects and stores the last item, so the next right step goes past the end
+					// and moves on to the next stagebox.
+					NewChannelIndex = coreDevices.Items.Count - 1;
 				}
 
 				SelectRightMostChannel = false;
