@@ -93,7 +93,7 @@ namespace PRIRORA.DanteStageboxGUI
             if (visibleIndices == null || !visibleIndices.Any()) return;
 
             // If the selected item is not among the visible indices this is -1; Right then picks
-            // visibleIndices[0], and Left reads index -2 and throws.
+            // visibleIndices[0], and Left picks the first visible device.
             var navigationIndex = visibleIndices.IndexOf( deviceListBox.SelectedIndex );
 
             var nextFirstIndex = 0;
@@ -102,7 +102,7 @@ namespace PRIRORA.DanteStageboxGUI
             // navigation.
             if (currentButton.Name.Equals( "NetworkViewLeft" ))
             {
-                nextFirstIndex = navigationIndex != 0 ? visibleIndices[ navigationIndex - 1 ] : visibleIndices.First();
+                nextFirstIndex = navigationIndex > 0 ? visibleIndices[ navigationIndex - 1 ] : visibleIndices.First();
             }
             else if (currentButton.Name.Equals( "NetworkViewRight" ))
             {
