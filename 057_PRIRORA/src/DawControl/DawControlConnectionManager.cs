@@ -33,9 +33,9 @@ namespace DawControl
         public DawControlConnectionManager(IDawControlInterface parent)
         {
             Controller = parent;
-            // A due time and period of int.MaxValue keep the timer dormant until UpdateTimer arms
+            // A due time and period of Timeout.Infinite keep the timer dormant until UpdateTimer arms
             // it.
-            connectionProcessingTimer = new Timer(CheckForDawReplies, null, int.MaxValue, int.MaxValue);
+            connectionProcessingTimer = new Timer(CheckForDawReplies, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         #endregion
@@ -134,6 +134,7 @@ namespace DawControl
                         // Respond to a device query
                         if(challengeId == McuSysEx.deviceQuery) {
                             traceSource.TraceEvent(TraceEventType.Information, (int)TraceEvents.General, "CheckForDawReplies got device query from DAW - sending connection challenge message.");
+                            CompletedConnection = false;
                             SendDirectionChallengeMessage(DawControlMessage.ConnectionQuery);
                         }
 
@@ -143,10 +144,9 @@ namespace DawControl
                                 CompletedConnection = true;
                                 traceSource.TraceEvent(TraceEventType.Information, (int)TraceEvents.General, "CheckForDawReplies got authenticated reply from DAW.");
                                 SendDirectionChallengeMessage(DawControlMessage.QueryResponseOk);
-                                // Re-arms the timer with period int.MaxValue once
-                                // CompletedConnection is true, which ends the periodic resending
-                                // of the query.
-                                UpdateTimer();
+                                // Stops the timer once CompletedConnection is true, which ends the
+                                // periodic resending of the query.
+                                connectionProcessingTimer.Change(Timeout.Infinite, Timeout.Infinite);
                             } else {
                                 traceSource.TraceEvent(TraceEventType.Warning, (int)TraceEvents.General, "CheckForDawReplies got bad reply from DAW.");
                                 SendDirectionChallengeMessage(DawControlMessage.QueryResponseError);
@@ -212,13 +212,13 @@ namespace DawControl
 
             // Suspend timer processing
             if(connectionProcessingState == ConnectionIniitialisationState.ConnectionManagerSuspended) {
-                dueTime = int.MaxValue;
-                period = int.MaxValue;
+                dueTime = Timeout.Infinite;
+                period = Timeout.Infinite;
             } else {
 
                 // Manager is enabled, place timer back on queue
 
-                period = CompletedConnection ? int.MaxValue : backoffMilliseconds;
+                period = CompletedConnection ? Timeout.Infinite : backoffMilliseconds;
                 dueTime = 0;
             }
 
