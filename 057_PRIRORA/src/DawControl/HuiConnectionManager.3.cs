@@ -20,8 +20,8 @@ namespace DawControl
         private static readonly SeverityTraceSource trace = new SeverityTraceSource("HuiConnectionManager", SourceLevels.Error);
 
         /// <summary>
-        /// All timeouts are compared against differences of GetTimestamp values, so they share its
-        /// unit.
+        /// All timeouts are in milliseconds and are compared against differences of GetTimestamp
+        /// values converted to milliseconds.
         /// </summary>
         private const int ReplyTimeout = 8000;
         private const int FirstReplyTimeout = 500;
@@ -167,7 +167,7 @@ namespace DawControl
 
         private long TimeSinceLastReply()
         {
-            return GetTimestamp() - lastReceivedTime;
+            return (GetTimestamp() - lastReceivedTime) / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace DawControl
         /// </summary>
         public void SendActiveSense()
         {
-            if (GetTimestamp() - lastSentTime > PollInterval)
+            if ((GetTimestamp() - lastSentTime) / TimeSpan.TicksPerMillisecond > PollInterval)
             {
                 lastSentTime = GetTimestamp();
 
