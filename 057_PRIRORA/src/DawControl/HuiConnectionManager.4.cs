@@ -128,7 +128,7 @@ namespace DawControl
 
         private long SinceLast()
         {
-            return Timestamp() - lastDawSentMessageTimestamp;
+            return (Timestamp() - lastDawSentMessageTimestamp) / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace DawControl
         /// </summary>
         public void SendActiveSensing()
         {
-            if(Timestamp() - lastActiveSenseSentTimestamp > ActiveSensingInterval) {
+            if((Timestamp() - lastActiveSenseSentTimestamp) / TimeSpan.TicksPerMillisecond > ActiveSensingInterval) {
                 lastActiveSenseSentTimestamp = Timestamp();
                 Controller.DawProtocolHandler.SendMessage(0, DawControlMessage.ActiveSensing, sensingMessageValue);
             }
