@@ -197,12 +197,12 @@ namespace DawControl
     }
 
     /// <summary>
-    /// This is wall-clock time in milliseconds: ticks divided by 10000. A system clock change
-    /// shifts all elapsed-time comparisons.
+    /// This is monotonic time in milliseconds from the high-resolution timer. A system clock change
+    /// does not affect elapsed-time comparisons.
     /// </summary>
     public long CurrentTime()
     {
-      return DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+      return Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000);
     }
 
     public bool Disposed
