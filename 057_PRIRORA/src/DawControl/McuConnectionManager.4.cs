@@ -212,7 +212,7 @@ namespace DawControl {
 
                         // Type 2 is the DAW's connection reply. It is only handled while not yet
                         // connected.
-                        if ( !IsConnected && lastMessageType == 2 && lastSendTime - lastReceiveTime < ReplyWindow ) {
+                        if ( !IsConnected && lastMessageType == 2 && lastReceiveTime - lastSendTime < ReplyWindow ) {
                             if ( IsConnectionAccepted() ) {
                                 IsConnected = true;
                                 Log.TraceEvent( TraceEventType.Information, 0, "CheckForDawReplies got authenticated reply from DAW." );
