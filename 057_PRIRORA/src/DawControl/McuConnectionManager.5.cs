@@ -19,9 +19,9 @@ namespace DawControl
         private const int QueryInterval = 1000;
         private const int ReplyTimeout = 300;
         /// <summary>
-        /// Passing int.MaxValue as dueTime or period to Timer.Change leaves the timer stopped.
+        /// Passing Timeout.Infinite as dueTime or period to Timer.Change leaves the timer stopped.
         /// </summary>
-        private const int Never = int.MaxValue;
+        private const int Never = Timeout.Infinite;
 
         private readonly Timer checkTimer;
         private readonly object syncRoot = new object();
@@ -225,6 +225,10 @@ namespace DawControl
                 if (processingState != newState)
                 {
                     processingState = newState;
+                    if (newState == ProcessingState.Running)
+                    {
+                        authenticated = false;
+                    }
                     UpdateTimer();
                     OnProcessingStateChanged();
                 }
