@@ -251,6 +251,7 @@ namespace DawControl
         if (processingState != newState)
         {
           processingState = newState;
+          authenticated = false;
           UpdateTimer();
 
           OnProcessingStateChanged();
