@@ -126,7 +126,7 @@ namespace PRIRORA.DawControl
                 var payloadBytesLeft = this.Payload.Count - payloadIndex;
                 // The loop exits with one to six bytes left, so a remainder of exactly six reaches
                 // this assertion; for example a 12-byte payload leaves six here.
-                PriroraAssert.Assert(payloadBytesLeft >= 1 && payloadBytesLeft <= 5, "payloadBytesLeft should be between 1 and 5 only.");
+                PriroraAssert.Assert(payloadBytesLeft >= 1 && payloadBytesLeft <= 6, "payloadBytesLeft should be between 1 and 6 only.");
                 var umpSysExMessageLast = MidiV2.UmpSysExMessageBuilder.MakeUmpSysExMessage(
                     0,
                     MidiV2.UmpSysExStatus.End,
