@@ -134,6 +134,9 @@ namespace PRIRORA.DawControl
                 // interleaves with incoming values.
                 lock (this.updateSyncObject)
                 {
+                    if (Disposed)
+                        return;
+
                     ulong ts = EnvironmentEx.TickCount64;
                     bool wantMore = false;
 
@@ -224,9 +227,10 @@ namespace PRIRORA.DawControl
                 // Taking the lock waits for a decay pass that is already running to finish before
                 // the timer is disposed.
                 lock (this.updateSyncObject)
+                {
+                    Disposed = true;
                     UpdateTimer.Dispose();
-
-                Disposed = true;
+                }
             }
         }
         #endregion
