@@ -462,7 +462,7 @@ namespace PRIRORA.DawControl
 		/// </param>
 		private void TraceUnhandledSysExMessage(byte[] data)
         {
-			traceSource.TraceEvent(TraceEventType.Information, 0, "HandleConfigurationMessage got ID of 0x{0}", data[4]);
+			traceSource.TraceEvent(TraceEventType.Information, 0, "TraceUnhandledSysExMessage got ID of 0x{0:X2}", data[4]);
         }
 
 		/// <summary>
