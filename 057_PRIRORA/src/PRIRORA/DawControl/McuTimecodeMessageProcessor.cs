@@ -234,8 +234,8 @@ namespace PRIRORA.DawControl
         }
 
         /// <summary>
-        /// In bars and beats mode leading zeros and the last field are dropped, and zeros
-        /// following a separator are shown as spaces.
+        /// In bars and beats mode leading zeros and the last field are dropped, and leading
+        /// zeros of a field following a separator are shown as spaces.
         /// </summary>
         /// <param name="vector"></param>
         /// <returns></returns>
@@ -264,7 +264,7 @@ namespace PRIRORA.DawControl
                         {
                             chars[nextIndex] = ' ';
                         }
-                        if (nextNextIndex < chars.Length && chars[nextNextIndex] == '0')
+                        if (nextNextIndex < chars.Length && chars[nextIndex] == ' ' && chars[nextNextIndex] == '0')
                         {
                             chars[nextNextIndex] = ' ';
                         }
