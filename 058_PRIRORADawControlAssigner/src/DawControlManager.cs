@@ -80,9 +80,9 @@ namespace PRIRORA.DawControl.Assigner
 
         public IDawControlInterface GetDawControlInterface(int portNum)
         {
-            // This locks the dictionary object itself, not dawControlInterfacesLock as every other
-            // access does, so it does not exclude the writers in SetPortDawType.
-            lock (dawControlInterfaces)
+            // This locks dawControlInterfacesLock, as every other access does, so it excludes the
+            // writers in SetPortDawType.
+            lock (dawControlInterfacesLock)
             {
                 if (!dawControlInterfaces.TryGetValue(portNum, out var currInterface))
                     s_trace.TraceEvent(TraceEventType.Error, 0,
