@@ -199,9 +199,8 @@ namespace PRIRORA.Diagnostics
             if (stop)
             {
                 Console.WriteLine("Monitor stopped");
-                // Due time 0 fires the callback once more immediately and then stops, since period
-                // 0 disables repeats.
-                parentPropStore.Change(0, 0);
+                // Infinite due time and period stop the timer without firing the callback again.
+                parentPropStore.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
             // Start
@@ -412,6 +411,7 @@ namespace PRIRORA.Diagnostics
                     {
                         activeData.TraceEvent(TraceEventType.Information, 0, "Memory use back to {0} below the normal upper level of {1}", EditView(sourceLoad), EditView(namesInstance));
                         generatorDisposed = false;
+                        valuesCount = false;
                         // Resetting the warning time lets a later maximum check pass its grace
                         // period immediately if no new high warning comes first.
                         previousFilter = 0;
