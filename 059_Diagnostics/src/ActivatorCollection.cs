@@ -131,10 +131,12 @@ namespace PRIRORA.Diagnostics
                 if (this.displayBookmark == value)
                     return;
 
-                this.displayBookmark = value;
                 // Timer.Interval takes milliseconds and throws for zero or negative values, so a
                 // zero duration fails here.
-                this.wrapper.Interval = this.displayBookmark.TotalMilliseconds;
+                this.wrapper.Interval = value.TotalMilliseconds;
+                this.displayBookmark = value;
+                if (this.resetStart.HasValue)
+                    this.resetStart = DateTime.Now;
             }
         }
 
