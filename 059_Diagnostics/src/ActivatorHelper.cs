@@ -53,9 +53,10 @@ namespace PRIRORA.Diagnostics
 			// LatencySample, which only that thread writes to. The console commands read and reset
 			// the samples from another thread without locking.
 			foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
-			{
                 latencyStats.Add(priority, new LatencySample());
 
+			foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+			{
                 Thread thread = new Thread(MeasureLatency);
                 thread.IsBackground = true;
                 thread.Priority = priority;
@@ -353,7 +354,7 @@ namespace PRIRORA.Diagnostics
 		private class LatencySample
 		{
 			private long total;
-			private int count;
+			private long count;
 			/// <summary>
 			/// minimum and maximum start at the extremes, so the first sample replaces both. If no
 			/// sample has been taken, ToString shows these sentinel values converted.
@@ -371,8 +372,6 @@ namespace PRIRORA.Diagnostics
 				if (x < minimum) minimum = x;
 				if (x > maximum) maximum = x;
 				total += x;
-				// count is an int. At about 1000 samples a second, it overflows after roughly 24
-				// days without a Reset.
 				count++;
 			}
 
