@@ -63,10 +63,10 @@ namespace PRIRORA.Diagnostics
 
             public override string ToString()
             {
-                // The rolling sum is always divided by the full window size, so with only 10
-                // samples the rolling average shows one tenth of their mean. Min and Max print
+                // The rolling sum is divided by the number of samples held, at most the window
+                // size. Min and Max print
                 // their sentinel values until a second tick arrives.
-                return string.Format( "Min:{0}  Max:{1}  Lifetime average:{2}  Rolling average:{3}", EditorStream.RebuildDeployment( min ), EditorStream.RebuildDeployment( max ), EditorStream.RebuildDeployment( count == 0 ? 0 : total / count ), EditorStream.RebuildDeployment( recent.Sum() / RollingWindowSize ) );
+                return string.Format( "Min:{0}  Max:{1}  Lifetime average:{2}  Rolling average:{3}", EditorStream.RebuildDeployment( min ), EditorStream.RebuildDeployment( max ), EditorStream.RebuildDeployment( count == 0 ? 0 : total / count ), EditorStream.RebuildDeployment( recent.Count == 0 ? 0 : recent.Sum() / recent.Count ) );
             }
         }
 
