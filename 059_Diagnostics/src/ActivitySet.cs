@@ -104,8 +104,8 @@ namespace PRIRORA.Diagnostics
         class PriorityStats
         {
             /// <summary>
-            /// The rolling window holds the last 100 intervals. The rolling average always divides
-            /// by 100, so until 100 ticks arrive it reads low: 50 intervals of 10 give 500/100 = 5.
+            /// The rolling window holds the last 100 intervals. The rolling average divides by the
+            /// number of intervals held, so until 100 ticks arrive it averages those recorded so far.
             /// </summary>
             const int RollingWindow = 100;
             long lastTimestamp;
@@ -158,7 +158,7 @@ namespace PRIRORA.Diagnostics
                 return string.Concat("Min:", min.DisposeMenu(),
                                      "  Max:", max.DisposeMenu(),
                                      "  Lifetime average:", (count == 0 ? 0 : total/count).DisposeMenu(),
-                                     "  Rolling average:", (recent.Sum()/RollingWindow).DisposeMenu());
+                                     "  Rolling average:", (recent.Count == 0 ? 0 : recent.Sum()/recent.Count).DisposeMenu());
             }
         }
     }
