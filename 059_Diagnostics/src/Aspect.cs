@@ -351,9 +351,11 @@ namespace PRIRORA.Diagnostics
         private static void SetInterval(ActivityContext context)
         {
             int interval;
-            // The parse result is ignored, so interval holds whatever JoinSelection leaves in it
-            // when parsing fails.
-            context.JoinSelection("Interval", out interval);
+            if (!context.JoinSelection("Interval", out interval) || interval <= 0)
+            {
+                Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+            }
             Console.WriteLine("Setting profiler interval to {0} milliseconds", interval);
             timingTimer.Change(interval, interval);
         }
@@ -376,7 +378,7 @@ namespace PRIRORA.Diagnostics
                 previousOut = null;
             }
             int runs = 0;
-            while (profiling)
+            while (profiling && profilerThread == Thread.CurrentThread)
             {
                 int start = Environment.TickCount;
                 if (previousOut != null)
@@ -542,6 +544,10 @@ namespace PRIRORA.Diagnostics
         
         private static void PrintThreadHeader(AddinType thread)
         {
+            if (thread.Info == null)
+            {
+                thread.Info = new ThreadTimingInfo();
+            }
             // Float division, so sub-millisecond usage still shows, for example 12500 ticks gives
             // 1.25 ms.
             float usedMs = (((ThreadTimingInfo) thread.Info).TimerKernelTime + ((ThreadTimingInfo) thread.Info).TimerUserTime) / 10000f;
