@@ -968,6 +968,12 @@ namespace PRIRORA.Diagnostics
         /// <param name="userDataMap"></param>
         static private void FormatActivator(ClientQueue userDataMap)
             {
+            // Create the info block
+            if (userDataMap.Info == null)
+                {
+                userDataMap.Info = new PluginManager();
+                }
+
             // Convert time into ms
             float eventArgs =
                 ((PluginManager)userDataMap.Info).TimerKernelTime +
