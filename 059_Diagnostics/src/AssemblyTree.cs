@@ -77,7 +77,8 @@ namespace PRIRORA.Diagnostics
             var desired = (uint)threshold;
             // Reads back the property after assignment; the profiler may store a different value
             // than requested, which is reported as a failure.
-            var achieved = profiler.LaggyCompletionTimeThresholdMilliseconds = desired;
+            profiler.LaggyCompletionTimeThresholdMilliseconds = desired;
+            var achieved = profiler.LaggyCompletionTimeThresholdMilliseconds;
 
             if (achieved == desired) {
                 Console.WriteLine("Set threshold to {0}ms.", desired);
