@@ -266,7 +266,7 @@ namespace PRIRORA.Diagnostics
             List<Utils.PluginScope> tpe = Utils.ConfigService.UncheckActivity();
 
             if (running)
-                tpe = FilterBusy(tpe, false);
+                tpe = FilterBusy(tpe, true);
 
             PrintThreadList(tpe);
         }
@@ -396,7 +396,7 @@ namespace PRIRORA.Diagnostics
             }
 
             int runs = 0;
-            while (profilerRunning)
+            while (profilerRunning && profilerThread == Thread.CurrentThread)
             {
                 int start = Environment.TickCount;
 
