@@ -147,6 +147,7 @@ namespace PRIRORA.Diagnostics
             // already in flight skip Reset.
             this.Enabled = false;
             this.m_resettable = null;
+            this.m_timer.Dispose();
          }
       }
    }
