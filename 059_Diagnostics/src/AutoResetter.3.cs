@@ -196,6 +196,7 @@ namespace PRIRORA.Diagnostics
             {
                 // turn to false to stop the timer and release referenced resources
                 AutoReset = false;
+                timer.Dispose();
 
                 // release reference to target entity
                 target = null;
