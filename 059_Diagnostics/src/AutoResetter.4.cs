@@ -136,6 +136,7 @@ namespace PRIRORA.Diagnostics
                 // is dropped.
                 Enabled = false;
                 target = null;
+                timer.Dispose();
             }
         }
     }
