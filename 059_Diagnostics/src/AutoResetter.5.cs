@@ -128,6 +128,7 @@ namespace PRIRORA.Diagnostics
             // because touching other managed objects during finalization is not reliable.
             if (!disposing) return;
             this.Enabled = false;
+            this.tmrAutoReset.Dispose();
             this.resettable = null;
         }
     }
