@@ -101,8 +101,9 @@ namespace PRIRORA.Diagnostics
 
 		private void ResetTarget()
 		{
-			if( target != null )
-				target.Reset();
+			IResettable currentTarget = target;
+			if( currentTarget != null )
+				currentTarget.Reset();
 			lastReset = DateTime.Now;
 		}
 
