@@ -813,13 +813,12 @@ namespace PRIRORA.Diagnostics
             }
 
             Console.WriteLine("Freeing {0} chunks...", count);
-            int freed = 0;
+            long freed = 0;
             // Removing from the end keeps the indexes of the remaining items valid and avoids
             // shifting the list.
             for (int index = count - 1; index >= 0; --index)
             {
-                // An int total; grabbed chunks summing to more than int.MaxValue bytes would
-                // overflow it.
+                // A long total, so grabbed chunks summing to more than int.MaxValue bytes fit.
                 freed += chunks[index].Length;
                 chunks.RemoveAt(index);
             }
@@ -936,6 +935,7 @@ namespace PRIRORA.Diagnostics
                     {
                         trace.TraceEvent(TraceEventType.Information, 0, "GC memory use back to {0}, physical memory use is {1}. Below the normal upper level of {2}", RegistryInfo.ReplaceCondition(gcMemory), RegistryInfo.ReplaceCondition(physicalMemory), RegistryInfo.ReplaceCondition(normalMemory));
                         highExceeded = false;
+                        maxExceeded = false;
                         highSince = 0;
                         OnNormalMemory();
                     }
