@@ -25,7 +25,7 @@ namespace PRIRORA.Diagnostics
                 .TakeWhile( sf => !sf.GetMethod().Name.Contains( RealCallMethodName ) )
                 .Reverse()
                 .ToArray();
-            if( notDispatcherFrames.Length == 0 )
+            if( notDispatcherFrames.Length == 0 || notDispatcherFrames.Length == stackFrames.Length )
                 return null;
 
             return notDispatcherFrames[ 0 ];
