@@ -109,6 +109,8 @@ namespace PRIRORA.Diagnostics
                 // Applies at once even while running; System.Timers.Timer restarts its count when
                 // Interval changes.
                 _Timer.Interval = _Interval.TotalMilliseconds;
+                if( _Timer.Enabled )
+                    _LastReset = DateTime.Now;
             }
         }
 
