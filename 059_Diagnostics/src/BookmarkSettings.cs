@@ -160,7 +160,7 @@ namespace PRIRORA.Diagnostics
                                         MethodOptions.ProcessVector(minTicks),
                                         MethodOptions.ProcessVector(maxTicks),
                                         MethodOptions.ProcessVector(count == 0 ? 0 : totalTicks / count),
-                                        MethodOptions.ProcessVector(recentTicks.Sum() / MaxEntries));
+                                        MethodOptions.ProcessVector(recentTicks.Count == 0 ? 0 : recentTicks.Sum() / recentTicks.Count));
             }
         }
         #endregion
