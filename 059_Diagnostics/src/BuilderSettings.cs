@@ -45,7 +45,7 @@ namespace PRIRORA.Diagnostics
         public BuilderSettings(DispatcherOperation operation)
         {
             // Invalid marks an operation that never completed, and OnCompleted overwrites it with
-            // the last observed priority.
+            // the priority the operation had when it completed.
             PriorityAtExecution = DispatcherPriority.Invalid;
             this.logSet = Stopwatch.GetTimestamp();
             this.operation = operation;
@@ -245,9 +245,9 @@ namespace PRIRORA.Diagnostics
         [UsedImplicitly]
         private void OnCompleted(object sender, EventArgs e)
         {
-            // The priority at execution is the last one seen by UpdatePendingState, which is not
-            // necessarily the operation's current Priority.
-            this.PriorityAtExecution = this.lastPriority;
+            // The priority at execution is the operation's Priority at completion, which may differ
+            // from the last one seen by UpdatePendingState.
+            this.PriorityAtExecution = this.operation.Priority;
             this.Unsubscribe();
             // This throws if the operation completes twice, which keeps the completion timestamp
             // from being overwritten.
