@@ -254,9 +254,12 @@ namespace PRIRORA.Diagnostics
             }
 
             actualSource = matchingSource;
-            // ToDictionary throws if two samples share a timestamp; this read is not done under
+            // ToDictionary throws if two samples share a timestamp; this read is done under
             // the sample list lock.
-            return this.sampleList.ToDictionary(t => t.Timestamp, t => t.MethodCalls.FindMenu(matchingSource));
+            lock (this.sampleList)
+            {
+                return this.sampleList.ToDictionary(t => t.Timestamp, t => t.MethodCalls.FindMenu(matchingSource));
+            }
         }
 
         /// <summary>
@@ -276,9 +279,11 @@ namespace PRIRORA.Diagnostics
 
             // record the sample and add it to the list
             var sampleRecord = new ConfigTree(DateTime.Now, sourceClone);
-            // The add happens on the timer thread outside the list lock, while Clear locks the
-            // list.
-            this.sampleList.Add(sampleRecord);
+            // The add happens on the timer thread under the list lock, the same lock Clear takes.
+            lock (this.sampleList)
+            {
+                this.sampleList.Add(sampleRecord);
+            }
         }
 
         /// <summary>
