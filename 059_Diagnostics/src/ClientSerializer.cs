@@ -36,6 +36,7 @@ namespace PRIRORA.Diagnostics
         {
             private long total;
             private int count;
+            private readonly object sync = new object();
             /// <summary>
             /// Starting at the extremes makes the first Add set both bounds. Before any Add, they
             /// print as these sentinel values.
@@ -48,7 +49,7 @@ namespace PRIRORA.Diagnostics
             /// </summary>
             public long Maximum
             {
-                get { return maximum; }
+                get { lock (sync) { return maximum; } }
             }
 
             /// <summary>
@@ -57,18 +58,21 @@ namespace PRIRORA.Diagnostics
             /// <param name="time">Time in stopwatch time</param>
             public void Add(long time)
             {
-                if (time < this.minimum)
+                lock (sync)
                 {
-                    this.minimum = time;
-                }
+                    if (time < this.minimum)
+                    {
+                        this.minimum = time;
+                    }
 
-                if (time > maximum)
-                {
-                    maximum = time;
-                }
+                    if (time > maximum)
+                    {
+                        maximum = time;
+                    }
 
-                total += time;
-                count++;
+                    total += time;
+                    count++;
+                }
             }
 
             /// <summary>
@@ -76,10 +80,13 @@ namespace PRIRORA.Diagnostics
             /// </summary>
             public void Clear()
             {
-                minimum = long.MaxValue;
-                maximum = long.MinValue;
-                total = 0;
-                count = 0;
+                lock (sync)
+                {
+                    minimum = long.MaxValue;
+                    maximum = long.MinValue;
+                    total = 0;
+                    count = 0;
+                }
             }
 
             /// <summary>
@@ -89,7 +96,10 @@ namespace PRIRORA.Diagnostics
             public override string ToString()
             {
                 // count == 0 guards the average against division by zero after Clear.
-                return "Min " + EditorStream.RebuildDeployment(minimum) + " Max " + EditorStream.RebuildDeployment(maximum) + " Ave " + EditorStream.RebuildDeployment(count == 0 ? 0 : total / count);
+                lock (sync)
+                {
+                    return "Min " + EditorStream.RebuildDeployment(minimum) + " Max " + EditorStream.RebuildDeployment(maximum) + " Ave " + EditorStream.RebuildDeployment(count == 0 ? 0 : total / count);
+                }
             }
         }
 
@@ -282,7 +292,7 @@ namespace PRIRORA.Diagnostics
                     waitable.WaitOne(1);
 
                     var now = Stopwatch.GetTimestamp();
-                    // Statistics is written from its own thread without a lock, while Show and
+                    // Statistics is written from its own thread under its internal lock, while Show and
                     // Reset read it from the console thread.
                     statistics[priority].Add(now - stopwatch);
 
