@@ -128,6 +128,7 @@ namespace PRIRORA.Diagnostics
                 lock (sampleLock)
                 {
                     currentDevice.Free();
+                    currentDevice = Device.SortClient();
                 }
             }
 
