@@ -137,9 +137,9 @@ namespace PRIRORA.Diagnostics {
 				// Zero samples gives 0 instead of dividing by zero; min and max then print their
 				// sentinel extremes.
 				long lifetimeAverage = sampleCount == 0 ? 0 : totalLatency/sampleCount;
-				// Divides by the full window size, so before 100 samples the rolling average is
-				// understated: 10 intervals of 50 ticks show 5.
-				return "Min:" + ConnectionScopeStubLoader.ConnectWindow(minLatency) + "  Max:" + ConnectionScopeStubLoader.ConnectWindow(maxLatency) + "  Lifetime average:" + ConnectionScopeStubLoader.ConnectWindow(lifetimeAverage) + "  Rolling average:" + ConnectionScopeStubLoader.ConnectWindow(recentLatencies.Sum()/ConditionService.LatencyStats.RollingWindowSize);
+				// Divides by the number of stored intervals, so before 100 samples the rolling
+				// average covers only the intervals recorded so far.
+				return "Min:" + ConnectionScopeStubLoader.ConnectWindow(minLatency) + "  Max:" + ConnectionScopeStubLoader.ConnectWindow(maxLatency) + "  Lifetime average:" + ConnectionScopeStubLoader.ConnectWindow(lifetimeAverage) + "  Rolling average:" + ConnectionScopeStubLoader.ConnectWindow(recentLatencies.Sum()/Math.Max(1, recentLatencies.Count));
 			}
 		}
 	}
