@@ -82,7 +82,8 @@ namespace PRIRORA.Diagnostics
       // The value read back is the tracker's result after assignment, so the threshold the tracker
       // actually applied can differ from the one requested; any mismatch is reported instead of
       // being hidden.
-      uint achievedThreshold = mDispatcherProfiler.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+      mDispatcherProfiler.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+      uint achievedThreshold = mDispatcherProfiler.LaggyCompletionTimeThresholdMilliseconds;
       if (achievedThreshold == newThreshold)
       {
         Console.WriteLine("Set threshold to {0}ms.", newThreshold);
