@@ -134,6 +134,7 @@ namespace PRIRORA.Diagnostics
             // Turning auto-reset off first stops the timer and detaches the handler before the
             // processor reference is dropped.
             this.HideActivity = false;
+            this.resetTimer.Dispose();
             this.processor = null;
         }
 
