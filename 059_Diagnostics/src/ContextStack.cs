@@ -80,7 +80,8 @@ namespace PRIRORA.Diagnostics
             var       threshold         = ( uint ) milliseconds;
             // The property is read back after assignment, so the tracker may store a value
             // different from the one requested, which is then reported.
-            var       achievedThreshold = laggyTracker.LaggyCompletionTimeThresholdMilliseconds = threshold;
+            laggyTracker.LaggyCompletionTimeThresholdMilliseconds = threshold;
+            var       achievedThreshold = laggyTracker.LaggyCompletionTimeThresholdMilliseconds;
 
             if( achievedThreshold == threshold )
                 Console.WriteLine( "Set threshold to {0}ms.", threshold );
