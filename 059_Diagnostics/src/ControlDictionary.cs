@@ -209,7 +209,7 @@ namespace PRIRORA.Diagnostics
                 return "Min:" + OptionsOptions.RemoveImage(minLatency)
                     + "  Max:" + OptionsOptions.RemoveImage(maxLatency)
                     + "  Lifetime average:" + OptionsOptions.RemoveImage(this.count == 0 ? 0 : totalLatency / this.count)
-                    + "  Rolling average:" + OptionsOptions.RemoveImage(rolling.Sum() / RollingCount);
+                    + "  Rolling average:" + OptionsOptions.RemoveImage(this.rolling.Count == 0 ? 0 : rolling.Sum() / this.rolling.Count);
             }
         }
     }
