@@ -400,7 +400,11 @@ namespace PRIRORA.Diagnostics
         private static void SetInterval(PRIRORA.CmdInterp.StubLoader command)
         {
             int interval;
-            command.OpenProject("Interval", out interval);
+            if (!command.OpenProject("Interval", out interval) || interval <= 0)
+            {
+                System.Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+            }
             System.Console.WriteLine("Setting profiler interval to {0} milliseconds", interval);
             // Changes the period of the sampling timer that feeds all CPU figures; the profiler
             // screen itself still redraws about every 1000 ms.
