@@ -242,7 +242,7 @@ namespace PRIRORA.Diagnostics {
             List<XmlFileEditorAspectToken> threads = CommandTableAspectToken.SaveStub();
 
             if (running) {
-                threads = FilterActiveThreads(threads, false);
+                threads = FilterActiveThreads(threads, true);
             }
 
             PrintThreadList(threads);
