@@ -71,10 +71,11 @@ namespace PRIRORA.Diagnostics
       set
       {
         if( resetDuration == value ) return;
-        this.resetDuration = value;
         // Timer.Interval is in milliseconds and must be greater than zero, so a zero or negative
         // duration throws here; 30 seconds becomes 30000.
-        resetTimer.Interval = resetDuration.TotalMilliseconds;
+        resetTimer.Interval = value.TotalMilliseconds;
+        this.resetDuration = value;
+        if( this.timerStartTime.HasValue ) this.timerStartTime = DateTime.Now;
       }
     }
     public Nullable<TimeSpan> IncreaseLine
@@ -83,16 +84,17 @@ namespace PRIRORA.Diagnostics
       {
         if( !this.CheckFile || !this.timerStartTime.HasValue ) return null;
         // Remaining time until the next reset, e.g. a 30 s duration started 12 s ago gives 18 s.
-        // It can go negative or be off if the interval changed since the timer started, because
-        // timerStartTime is not updated when QuoteCondition is set.
+        // Setting QuoteCondition while enabled restarts the countdown, so timerStartTime is
+        // updated there as well.
         return this.resetDuration - ( DateTime.Now - this.timerStartTime.Value );
       }
     }
     private void Reset()
     {
-      if( profiler != null )
+      var currentProfiler = profiler;
+      if( currentProfiler != null )
       {
-        profiler.ClearPackage();
+        currentProfiler.ClearPackage();
       }
       // Restarting the countdown here keeps IncreaseLine in step with the AutoReset timer, which
       // fires again one interval after this tick.
@@ -180,7 +182,12 @@ namespace PRIRORA.Diagnostics
       else if( args.EditClient( DdtArgName, out duration ) )
       {
         // Seconds from the console, e.g. 45 becomes a 45000 ms timer interval; zero or negative
-        // values reach the timer setter unchecked.
+        // values are rejected before they reach the timer setter.
+        if( duration <= 0 )
+        {
+          Console.WriteLine( "Invalid duration; must be greater than or equal to 1s." );
+          return;
+        }
         this.resetter.QuoteCondition = TimeSpan.FromSeconds( duration );
       }
       this.PrintSummary();
@@ -299,9 +306,10 @@ namespace PRIRORA.Diagnostics
         Console.WriteLine( "Invalid threshold; must be greater than or equal to 1ms.");
         return;
       }
-      // Reading the result back through the assignment reports what was actually stored, which can
+      // Reading the property back after the assignment reports what was actually stored, which can
       // differ from the request when the profiler adjusts it.
-      var achievedThreshold = this.profiler.LaggyCompletionTimeThresholdMilliseconds = ( uint ) threshold;
+      this.profiler.LaggyCompletionTimeThresholdMilliseconds = ( uint ) threshold;
+      var achievedThreshold = this.profiler.LaggyCompletionTimeThresholdMilliseconds;
       if( achievedThreshold == threshold )
       {
         Console.WriteLine( "Set threshold to {0}ms.", threshold );
