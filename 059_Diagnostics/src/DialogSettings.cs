@@ -160,9 +160,10 @@ namespace PRIRORA.Diagnostics
                 this.log.Clear();
                 lock (this.currentLogLocker)
                 {
-                    // The live profile is freed but stays assigned to currentLog, so calls
-                    // recorded after this go into the same object.
+                    // The live profile is freed and replaced, so calls recorded after this go
+                    // into a fresh object.
                     this.currentLog.Free();
+                    this.currentLog = AddinLayout.JoinEmulator();
                 }
             }
 
@@ -247,7 +248,10 @@ namespace PRIRORA.Diagnostics
             // One entry per sample keyed by its timestamp. Two samples with the same DateTime.Now
             // value would make ToDictionary throw an ArgumentException. Samples where the method
             // was not called give 0.
-            return this.log.ToDictionary(BuildCondition, hints.RegisterPath);
+            lock (this.log)
+            {
+                return this.log.ToDictionary(BuildCondition, hints.RegisterPath);
+            }
         }
 
         /// <summary>
@@ -269,11 +273,14 @@ namespace PRIRORA.Diagnostics
                 this.currentLog = AddinLayout.JoinEmulator();
             }
 
-            // Create a structure we can add to the log.
-            TeltanexOptions newSample = new TeltanexOptions(DateTime.Now, tempCurrentLog);
-            // Only this method adds to the log and it runs on the timer thread, so entries go in
-            // timestamp order. The log lock is not taken here.
-            this.log.Add(newSample);
+            lock (this.log)
+            {
+                // Create a structure we can add to the log.
+                TeltanexOptions newSample = new TeltanexOptions(DateTime.Now, tempCurrentLog);
+                // Only this method adds to the log and it takes the log lock, so entries go in
+                // timestamp order.
+                this.log.Add(newSample);
+            }
         }
 
         /// <summary>
