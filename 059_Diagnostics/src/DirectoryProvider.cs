@@ -189,9 +189,12 @@ namespace PRIRORA.Diagnostics
 
             methodName = match;
             // ToDictionary throws on two samples with the same DateTime.Now value.
-            return this.samples.ToDictionary(
-                sample => sample.userDataMap, 
-                sample => sample.MethodCalls.JoinMemory(match));
+            lock (this.samples)
+            {
+                return this.samples.ToDictionary(
+                    sample => sample.userDataMap, 
+                    sample => sample.MethodCalls.JoinMemory(match));
+            }
         }
 
         /// <summary>
@@ -208,7 +211,10 @@ namespace PRIRORA.Diagnostics
             }
 
             var sample = new DomainTable(DateTime.Now, calls);
-            this.samples.Add(sample);
+            lock (this.samples)
+            {
+                this.samples.Add(sample);
+            }
         }
 
         /// <summary>
