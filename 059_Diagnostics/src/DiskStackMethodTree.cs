@@ -83,8 +83,11 @@ namespace PRIRORA.Diagnostics
                 _resetTimespan = value;
 
                 // Setting Interval on a System.Timers.Timer restarts its count, so the next reset
-                // is a full new interval away; _lastReset is not moved here.
+                // is a full new interval away; _lastReset is moved to now while running.
                 _resetTimer.Interval = _resetTimespan.TotalMilliseconds;
+                if(_resetTimer.Enabled) {
+                    _lastReset = DateTime.Now;
+                }
             }
         }
 
@@ -146,6 +149,7 @@ namespace PRIRORA.Diagnostics
             if(disposing) {
                 // Stops the timer and detaches Elapsed before the resettable is dropped.
                 OrderToolbar = false;
+                _resetTimer.Dispose();
                 _resettable = null;
             }
         }
