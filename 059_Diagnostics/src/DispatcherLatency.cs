@@ -210,7 +210,7 @@ namespace PRIRORA.Diagnostics
             return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(m_min) + 
                "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(m_max) +
                "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(m_count == 0 ? 0 : m_lifetimeSum/m_count) +
-               "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(m_history.Sum()/MaxHistorySize);
+               "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(m_history.Count == 0 ? 0 : m_history.Sum()/m_history.Count);
          }
       }
    }
