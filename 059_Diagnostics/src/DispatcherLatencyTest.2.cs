@@ -97,10 +97,10 @@ namespace PRIRORA.Diagnostics
             {
                 // The lifetime average is 0 when there are no ticks, avoiding a divide by zero.
                 long lifetimeAverage = tickCount == 0 ? 0 : totalLatency / tickCount;
-                // The rolling sum is always divided by 100; with 20 samples of 10 ms each this
-                // reports 2 ms. With no ticks, min and max still hold long.MaxValue and
+                // The rolling sum is divided by the number of recent samples, and is 0 when
+                // there are none. With no ticks, min and max still hold long.MaxValue and
                 // long.MinValue.
-                return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(minLatency) + "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(maxLatency) + "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(lifetimeAverage) + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentLatencies.Sum() / RecentSampleCount);
+                return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(minLatency) + "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(maxLatency) + "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(lifetimeAverage) + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentLatencies.Count == 0 ? 0 : recentLatencies.Sum() / recentLatencies.Count);
             }
         }
 
