@@ -58,7 +58,7 @@ namespace PRIRORA.Diagnostics
                     $"Min:{this.min.TimestampTicksToMilliseconds()}" +
                     $"  Max:{this.max.TimestampTicksToMilliseconds()}" +
                     $"  Lifetime average:{(this.count == 0 ? 0 : this.total / this.count).TimestampTicksToMilliseconds()}" +
-                    $"  Rolling average:{(this.recentSamples.Sum() / SamplesForRollingAverage).TimestampTicksToMilliseconds()}";
+                    $"  Rolling average:{(this.recentSamples.Count == 0 ? 0 : this.recentSamples.Sum() / this.recentSamples.Count).TimestampTicksToMilliseconds()}";
             }
         }
         private readonly Dispatcher dispatcher;
