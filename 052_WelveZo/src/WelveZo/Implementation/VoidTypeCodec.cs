@@ -19,10 +19,11 @@ namespace PRIRORA.WelveZo.Implementation
         }
 
         /// <summary>
-        /// Reads nothing from the stream, whatever maxWords is.
+        /// Reads and drops the one zero word that Encode writes.
         /// </summary>
         public override object Decode(BinaryReader reader, uint maxWords)
 		{
+			reader.ReadUInt32BigEndian();
 			return 0;
 		}
     }
