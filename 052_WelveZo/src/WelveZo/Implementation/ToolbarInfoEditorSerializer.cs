@@ -19,8 +19,8 @@ namespace PRIRORA.WelveZo.Implementation
         public override IEnumerable<uint> Encode(object obj) { yield return 0; }
 
         /// <summary>
-        /// Consumes nothing from the reader.
+        /// Reads and drops the one zero word that Encode writes.
         /// </summary>
-        public override object Decode(BinaryReader reader, uint maxWords) { return 0; }
+        public override object Decode(BinaryReader reader, uint maxWords) { reader.ReadUInt32BigEndian(); return 0; }
     }
 }
