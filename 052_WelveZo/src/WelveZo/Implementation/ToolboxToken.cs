@@ -25,12 +25,13 @@ namespace PRIRORA.WelveZo.Implementation
         }
 
         /// <summary>
-        /// Reports zero words consumed, so the stream position does not move, and output is always
+        /// Takes the one zero word that Encode writes and reports it consumed; output is always
         /// zero.
         /// </summary>
         public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output) {
+            words.MoveNext();
             output = 0;
-            return 0;
+            return 1;
         }      
     }
 }
