@@ -21,11 +21,12 @@ namespace PRIRORA.WelveZo.Implementation {
     }
 
     /// <summary>
-    /// Decoding consumes no words even though encoding writes one, and yields the boxed int zero.
+    /// Decoding consumes the one word that encoding writes, and yields the boxed int zero.
     /// </summary>
     public override uint Decode( IEnumerator<uint> words, uint maxWords, out object output ) {
+      words.MoveNext();
       output = 0;
-      return 0;
+      return 1;
     }
   }
 }
