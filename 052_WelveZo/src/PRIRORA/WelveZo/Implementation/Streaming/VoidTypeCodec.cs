@@ -21,9 +21,9 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
         public override uint Decode(IEnumerator<UInt32> words, uint maxWords, out object output)
         {
             output = 0;
-            // Reads nothing and reports zero words, although encode wrote one; output is a boxed
-            // int 0.
-            return 0;
+            // Reads the one word that encode wrote and reports it; output is a boxed int 0.
+            words.MoveNext();
+            return 1;
         }
     }
 }
