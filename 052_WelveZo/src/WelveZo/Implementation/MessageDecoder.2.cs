@@ -162,7 +162,10 @@ namespace PRIRORA.WelveZo.Implementation
             }
 
             Operation operation;
-            OperationContainer.Instance.TryGetOperation(header.OpCode, out operation);
+            if (!OperationContainer.Instance.TryGetOperation(header.OpCode, out operation))
+            {
+                return new Instruction(deviceId, new Arguments(Result.DataAssumedCorrupt));
+            }
 
             CommsContract commsContract = new CommsContract(header.ProtocolVersion, header.DeviceContractVersion);
 
