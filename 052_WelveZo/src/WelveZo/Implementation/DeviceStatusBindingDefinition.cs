@@ -170,7 +170,10 @@ namespace PRIRORA.WelveZo.Implementation
             }
 
             Operation operationProperties;
-            OperationContainer.Instance.TryGetOperation(messageHeader.OpCode, out operationProperties);
+            if (!OperationContainer.Instance.TryGetOperation(messageHeader.OpCode, out operationProperties))
+            {
+                return new Instruction(deviceId, new Arguments(Result.DataAssumedCorrupt, null));
+            }
 
             var commsContract =
                 new CommsContract(messageHeader.ProtocolVersion,
