@@ -412,7 +412,10 @@ namespace PRIRORA.WelveZo.Implementation
 			{
 				return new Instruction(deviceId, new Arguments(Result.UnsupportedProtocolVersion, null));
 			}
-			OperationContainer.Instance.TryGetOperation(scope.Header.OpCode, out Operation operation);
+			if (!OperationContainer.Instance.TryGetOperation(scope.Header.OpCode, out Operation operation))
+			{
+				return new Instruction(deviceId, new Arguments(Result.DataAssumedCorrupt, null));
+			}
 			CommsContract commsContract = new CommsContract(scope.Header.ProtocolVersion, scope.Header.DeviceContractVersion);
 			IEnumerable<byte> body = messagePayload.Data.Skip((int)input.Position);
 			Instruction result = null;
