@@ -104,7 +104,8 @@ namespace PRIRORA.WelveZo.Implementation {
             if (!ProtocolVersioning.VersionIsComprehensible(header.ProtocolVersion))
                 return new Instruction(cancelAvailable, new Arguments(Result.UnsupportedProtocolVersion));
             Operation m;
-            OperationContainer.Instance.TryGetOperation(header.OpCode, out m);
+            if (!OperationContainer.Instance.TryGetOperation(header.OpCode, out m))
+                return new Instruction(cancelAvailable, new Arguments(Result.DataAssumedCorrupt));
             CommsContract n = new CommsContract(header.ProtocolVersion, header.DeviceContractVersion);
             IEnumerable<byte> o = parentUri.Data.Skip((int)j.Position);
             Instruction p = null;
