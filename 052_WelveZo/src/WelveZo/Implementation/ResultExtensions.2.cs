@@ -32,7 +32,7 @@ namespace PRIRORA.WelveZo.Implementation
 			{
                 // The collection is materialized once so it is enumerated only a single time.
                 var states = parameterStates.ToArray();
-				if (ExpectsCompleteParameterStates(source) && (states.Any(c => c.States == null) || states.SelectMany(c => c.States).Any(s => s == null)))
+				if (ExpectsCompleteParameterStates(source) && (states.Any(c => c == null || c.States == null) || states.SelectMany(c => c.States).Any(s => s == null)))
 				{
 					throw new ArgumentException(nameof(parameterStates));
 				}
