@@ -55,7 +55,7 @@ namespace PRIRORA.WelveZo.Implementation
 			{
 				// Any null States array or null state inside one is rejected for results needing
 				// complete states.
-				if (parameterStateCollections.Any(collection => collection.States == null)
+				if (parameterStateCollections.Any(collection => collection == null || collection.States == null)
 					|| parameterStateCollections.SelectMany(collection => collection.States.AsEnumerable()).Any(state => state == null))
 				{
 					throw new ArgumentException("parameterStates");
