@@ -35,7 +35,7 @@ namespace PRIRORA.WelveZo.Implementation {
 
             // Ensure no state collection has null parameter states collection
             if (RequiresNonNullStates(result)) {
-                if (states.Any(j => j.States == null) || states.SelectMany(j => j.States).Any(j => j == null))
+                if (states.Any(j => j == null || j.States == null) || states.SelectMany(j => j.States).Any(j => j == null))
                     throw new ArgumentException(nameof(parameterStates));
             }
         }
