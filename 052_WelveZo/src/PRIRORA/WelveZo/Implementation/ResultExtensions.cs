@@ -53,7 +53,7 @@ namespace PRIRORA.WelveZo.Implementation
 
                 if (RequiresCompleteParameterStates(result))
                 {
-                    if (states.Any(collection => collection.States == null)
+                    if (states.Any(collection => collection == null || collection.States == null)
                         || states.SelectMany(collection => collection.States).Any(state => state == null)
                     )
                     {
