@@ -57,7 +57,7 @@ namespace PRIRORA.WelveZo.Implementation
             {
                 // Materialised once so the sequence is not enumerated twice by the checks below.
                 var psArray = parameterStates.ToArray();
-                if (RequiresValidParameterStates(r) && (psArray.Any(ps => ps.States == null) || psArray.SelectMany(ps => ps.States).Any(p => p == null)))
+                if (RequiresValidParameterStates(r) && (psArray.Any(ps => ps == null || ps.States == null) || psArray.SelectMany(ps => ps.States).Any(p => p == null)))
                 {
                     throw new ArgumentException("parameterStates");
                 }
