@@ -42,6 +42,7 @@ namespace PRIRORA.WelveZo.Implementation {
 			// it.
 			XmlFileTokenDatabaseEditor result = EnableQueue(byteStream, out bool success);
 			if (!success) {
+				byteStream.Dispose();
 				byteStream = null;
 			}
 
