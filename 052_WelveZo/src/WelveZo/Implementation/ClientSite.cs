@@ -64,6 +64,7 @@ namespace PRIRORA.WelveZo.Implementation
             // still returns a token, with no stream.
             if (!status)
             {
+                byteStream.Dispose();
                 byteStream = null;
             }
             return token;
