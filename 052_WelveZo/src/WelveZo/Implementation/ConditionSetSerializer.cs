@@ -52,6 +52,7 @@ namespace PRIRORA.WelveZo.Implementation
             // The stream is only handed back when a full set was read.
             if (!isComplete)
             {
+                stream.Dispose();
                 stream = null;
             }
             return conditionSet;
