@@ -71,6 +71,7 @@ namespace PRIRORA.WelveZo.Implementation
             // payload.
             if (!consistent)
             {
+                byteEnumerator.Dispose();
                 byteEnumerator = null;
             }
 
