@@ -55,7 +55,10 @@ namespace PRIRORA.WelveZo.Implementation
       var commandStream = IncreaseProcess(byteStream, out comprehensible);
 
       if (!comprehensible)
+      {
+        byteStream.Dispose();
         byteStream = null;
+      }
 
       return commandStream;
     }
