@@ -70,6 +70,7 @@ namespace PRIRORA.WelveZo.Implementation
             {
                 // An incomprehensible version still returns a header carrying that version, but
                 // with a null stream so the body is not decoded.
+                stream.Dispose();
                 stream = null;
             }
 
