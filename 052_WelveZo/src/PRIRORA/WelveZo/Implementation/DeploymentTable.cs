@@ -76,7 +76,7 @@ namespace PRIRORA.WelveZo.Implementation
 				{
 					Instruction instruction = multiPartMessageManagementAgent.IncreaseAction(txMessage.Payload, deviceId, ChannelType.Multicast, ChannelDirection.In);
 					PriroraAssert.Assert(instruction != null, "TxMessage can not be decoded: " + txMessage);
-					if (!trace.Switch.ShouldTrace(TraceEventType.Verbose) || !instruction.OperationArguments.ParameterStates.Any((ParameterStateCollection m) => m.ParameterId != ParameterId.None))
+					if (instruction == null || !trace.Switch.ShouldTrace(TraceEventType.Verbose) || !instruction.OperationArguments.ParameterStates.Any((ParameterStateCollection m) => m.ParameterId != ParameterId.None))
 					{
 						continue;
 					}
