@@ -44,7 +44,7 @@ namespace PRIRORA.WelveZo.Implementation.Messaging
                 {
                     Instruction instruction = messageDecoder.DecodePayload(message.Payload, deviceId, ChannelType.RealTime, ChannelDirection.Tx);
                     PriroraAssert.Assert(instruction != null, "TxMessage can not be decoded: " + message);
-                    if (EvveRoverndorImplementationMessagingMessagecomposerTraceSource.Switch.ShouldTrace(TraceEventType.Verbose))
+                    if (instruction != null && EvveRoverndorImplementationMessagingMessagecomposerTraceSource.Switch.ShouldTrace(TraceEventType.Verbose))
                         if (instruction.OperationArguments.ParameterStates.Any(state => state.ParameterId != 0))
                             EvveRoverndorImplementationMessagingMessagecomposerTraceSource.TraceEvent(TraceEventType.Verbose, 0, "Decoded TxMessage bound for {0}: {1}", deviceName, instruction);
                 }
