@@ -6,7 +6,7 @@ using PRIRORA.WelveZo.Implementation.Streaming;
 namespace PRIRORA.WelveZo.Implementation
 {
     /// <summary>
-    /// Codec for the empty type: writes one filler word and reads nothing back.
+    /// Codec for the empty type: writes one filler word and reads it back.
     /// </summary>
     [Type(typeof(void))]
     internal sealed class PathSiteDirectoryManager : TypeCodec
@@ -24,7 +24,8 @@ namespace PRIRORA.WelveZo.Implementation
 
         public override object Decode(BinaryReader reader, UInt32 maxWords)
         {
-            // No words are consumed from the reader, whatever maxWords says.
+            // The one filler word that Encode writes is read and dropped.
+            reader.ReadUInt32();
             return 0; //void
         }
     }
