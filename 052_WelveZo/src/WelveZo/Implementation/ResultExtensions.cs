@@ -49,7 +49,7 @@ namespace PRIRORA.WelveZo.Implementation {
                 if (HasArguments(result)) {
                     // Short-circuit ordering matters. Null States is tested first so SelectMany
                     // never dereferences a null array.
-                    if ((states.Any(state => state.States == null) 
+                    if ((states.Any(state => state == null || state.States == null) 
                                 || states.SelectMany(state => state.States.AsEnumerable()).Any(data => data == null))) {
                         throw new ArgumentException("parameterStates");
                     }
