@@ -167,6 +167,15 @@ namespace PRIRORA.Tests.WelveZoImplementation
         }
 
         [Fact]
+        public void APayloadWithAnUnregisteredOpCodeIsReportedAsCorrupt()
+        {
+            var data = new[] { 2u, FloatWord(1f) };
+            var unknownOpCode = Payload(0x00010004u, 0x00010000u, 0u, 0u, 0u, 99u, (uint)ParameterId.MicGain, 2u, Checksum(data), data[0], data[1]);
+
+            Assert.Equal(Result.DataAssumedCorrupt, Decode(unknownOpCode).OperationArguments.Result);
+        }
+
+        [Fact]
         public void MultiPartUpdatesAreDecodedWhenTheirLastPartArrives()
         {
             var first = new[] { 4u, FloatWord(1f), 0u };
