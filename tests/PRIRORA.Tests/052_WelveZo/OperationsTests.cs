@@ -51,6 +51,13 @@ namespace PRIRORA.Tests.WelveZoImplementation
         }
 
         [Fact]
+        public void ArgumentsRejectANullCollectionForSetAndUpdate()
+        {
+            Assert.Throws<ArgumentException>(() => new Arguments(Result.Set, new ParameterStateCollection[] { null }));
+            Assert.Throws<ArgumentException>(() => new Arguments(Result.Update, new ParameterStateCollection[] { null }));
+        }
+
+        [Fact]
         public void ArgumentsHandOutACopyOfTheirStates()
         {
             var arguments = new Arguments(Result.Set, ParameterId.MicGain, 3.5f);
