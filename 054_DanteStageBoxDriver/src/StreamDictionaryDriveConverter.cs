@@ -84,8 +84,8 @@ namespace PRIRORA.DanteStageBox.Driver
         public override DomainId? OwnershipDomainId => DomainId.GpioOutput;
 
         /// <summary>
-        /// The base Dispose runs even if disposing the enforcer throws. Without the null check used
-        /// by OwnershipContext, disposal throws when no enforcer was set.
+        /// The base Dispose runs even if disposing the enforcer throws. The enforcer is disposed only
+        /// when set, as in OwnershipContext.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -93,7 +93,7 @@ namespace PRIRORA.DanteStageBox.Driver
             {
                 if (disposing)
                 {
-                    OwnershipEnforcer.Dispose();
+                    OwnershipEnforcer?.Dispose();
                 }
             }
             finally
