@@ -82,9 +82,9 @@ internal sealed class ConfigInfoDriveConverter : LineServiceDriveConverter, IOwn
         // Checked once, before any channel is constructed.
         PriroraAssert.Assert(slot != null, "slot != null");
 
-        // Channel numbers start at 1, so count 4 gives channels 1, 2, 3 and 4, each built on the
-        // same slot. A count of 0 gives an empty array.
-        var returnValue = Enumerable.Range(1, count).Select(index => new ConfigInfoDriveConverter(slot, index)).ToArray();
+        // Channel numbers start at the given first index, so 1 and count 4 give channels 1, 2, 3
+        // and 4, each built on the same slot. A count of 0 gives an empty array.
+        var returnValue = Enumerable.Range(reserved, count).Select(index => new ConfigInfoDriveConverter(slot, index)).ToArray();
 
         PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
         // Every element comes from a constructor call, so this only confirms the array was filled.
