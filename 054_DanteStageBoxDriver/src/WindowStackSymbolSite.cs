@@ -52,10 +52,10 @@ namespace PRIRORA.DanteStageBox.Driver
 		{
 			PriroraAssert.Assert (slot != null, "slot != null");
 
-			// Channels are numbered from 1, not 0, so a count of 4 gives drivers for channels 1,
-			// 2, 3 and 4. A count of zero gives an empty array.
+			// Channels are numbered from id, so an id of 1 and a count of 4 give drivers for
+			// channels 1, 2, 3 and 4. A count of zero gives an empty array.
 			WindowStackSymbolSite[] drivers =
-				Enumerable.Range(1, count)
+				Enumerable.Range(id, count)
 					.Select(channel => new WindowStackSymbolSite(slot, channel)).ToArray();
 
 			PriroraAssert.Assert(drivers.Length == count, "returnValue.Length == count");
