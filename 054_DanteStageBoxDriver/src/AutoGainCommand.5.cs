@@ -78,8 +78,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
             EditorConverter[] devices = ResolveDevices(arguments);
-            // Null means names were given but none could be parsed; an empty array still creates
-            // and starts a programme that changes nothing.
+            // Null means names were given but none could be parsed or none matched a device.
             if (devices == null)
             {
                 return;
@@ -89,13 +88,13 @@ namespace PRIRORA.DanteStageBox.Driver
             int sweepDuration;
             // Settings are applied before Start because SweepDuration throws while the timer is
             // running.
-            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out sweepDuration))
+            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out sweepDuration) && sweepDuration >= 0)
             {
-                // A negative integer cast to uint wraps to a very large value.
+                // A negative integer is ignored, so the cast to uint cannot wrap.
                 programme.SweepDuration = (uint)sweepDuration;
             }
             int stepCount;
-            if (arguments.GetInt32ValueForArgument(StepCountArgument, out stepCount))
+            if (arguments.GetInt32ValueForArgument(StepCountArgument, out stepCount) && stepCount >= 0)
             {
                 programme.StepCount = (uint)stepCount;
             }
@@ -121,9 +120,9 @@ namespace PRIRORA.DanteStageBox.Driver
                 Console.WriteLine("No programme underway.");
                 return;
             }
-            // The programme is stopped and dropped but not disposed, so its timer is never
-            // released here.
+            // The programme is stopped and disposed, so its timer is released here.
             programme.Stop();
+            programme.Dispose();
             programme = null;
             Console.WriteLine("Programme stopped.");
         }
@@ -151,10 +150,16 @@ namespace PRIRORA.DanteStageBox.Driver
                 return null;
             }
             Console.WriteLine("Using device names: {0}", names.AsString(false, true, " "));
-            // Names that match no hosted device are silently dropped; the comparison is exact and
-            // case sensitive.
-            return (from name in names
+            // Names that match no hosted device are dropped; if none match, nothing is returned.
+            // The comparison is exact and case sensitive.
+            EditorConverter[] matched = (from name in names
             select this.FindDevice(name)).WhereNotNull<EditorConverter>().ToArray<EditorConverter>();
+            if (matched.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+            return matched;
         }
 
         private EditorConverter FindDevice(string name)
