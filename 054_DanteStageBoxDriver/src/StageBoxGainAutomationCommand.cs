@@ -58,8 +58,7 @@ namespace PRIRORA.DanteStageBox.Driver
 				return;
 			}
 
-			// Null means no names could be parsed. An empty array is still used, and then the
-			// programme has no devices to drive.
+			// Null means no names could be parsed or none matched a hosted device.
 			ContextQueueConditionSet[] devices = GetDevices(arguments);
 
 			if (devices == null) return;
@@ -70,10 +69,10 @@ namespace PRIRORA.DanteStageBox.Driver
 			int sweepDuration;
 			// Values are applied in this order: duration, step count, low gain, high gain. A later
 			// high gain can move the low gain already set.
-			if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out sweepDuration)) programme.SweepDurationMs = (uint)sweepDuration;
+			if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out sweepDuration) && sweepDuration >= 0) programme.SweepDurationMs = (uint)sweepDuration;
 
 			int stepCount;
-			if (arguments.GetInt32ValueForArgument(TxPeriodArgument, out stepCount)) programme.StepCount = (uint)stepCount;
+			if (arguments.GetInt32ValueForArgument(TxPeriodArgument, out stepCount) && stepCount >= 0) programme.StepCount = (uint)stepCount;
 
 			double lowGain;
 			if (arguments.GetDoubleValueForArgument(LowGainArgument, out lowGain)) programme.LowGain = (float)lowGain;
@@ -93,6 +92,7 @@ namespace PRIRORA.DanteStageBox.Driver
 			}
 
 			programme.Stop();
+			programme.Dispose();
 			// Cleared so the next AUTOGAIN call can create a new programme.
 			programme = null;
 
@@ -116,9 +116,17 @@ namespace PRIRORA.DanteStageBox.Driver
 
 			Console.WriteLine("Using device names: {0}", names.AsString(false, true, " "));
 
-			// Names that match no hosted device are dropped without a message. Matching is exact
-			// and case-sensitive after spaces are trimmed.
-			return names.Select(FindDevice).WhereNotNull().ToArray();
+			// Names that match no hosted device are dropped; if none match, nothing is returned.
+			// Matching is exact and case-sensitive after spaces are trimmed.
+			ContextQueueConditionSet[] matched = names.Select(FindDevice).WhereNotNull().ToArray();
+
+			if (matched.Length == 0)
+			{
+				Console.WriteLine("No matching devices found.");
+				return null;
+			}
+
+			return matched;
 		}
 
 		private ContextQueueConditionSet FindDevice(string name)
