@@ -103,12 +103,12 @@ namespace PRIRORA.DanteStageBox.Driver
             this.programme = new BuilderEditorSerializer(devices);
 
             int duration;
-            if (args.GetInt32ValueForArgument(DurationArg, out duration))
+            if (args.GetInt32ValueForArgument(DurationArg, out duration) && duration >= 0)
             {
                 this.programme.AllocateEditor = (uint)duration;
             }
             int steps;
-            if (args.GetInt32ValueForArgument(StepsArg, out steps))
+            if (args.GetInt32ValueForArgument(StepsArg, out steps) && steps >= 0)
             {
                 this.programme.LoadAssistant = (uint)steps;
             }
@@ -139,6 +139,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
             this.programme.CloseRegistry();
+            this.programme.Dispose();
             this.programme = null;
             Console.WriteLine("Programme stopped.");
         }
@@ -164,11 +165,17 @@ namespace PRIRORA.DanteStageBox.Driver
 
             Console.WriteLine("Using device names: {0}", deviceNames.AsString(false, true, " "));
 
-            // Names that match no stage box are dropped without a message, so the array can be
-            // empty.
-            return deviceNames.Select(this.FindDevice)
+            // Names that match no stage box are dropped; if none match, nothing is returned.
+            var devices = deviceNames.Select(this.FindDevice)
                 .WhereNotNull()
                 .ToArray();
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return devices;
         }
         private ContextFactoryEditorSerializer FindDevice(string name)
         {
