@@ -122,6 +122,7 @@ namespace PRIRORA.DanteStageBox.Driver
         }
 
         private readonly Timer timer;
+        private readonly object stepLock = new object();
 
         public bool IsRunning => timer.Enabled;
 
@@ -175,9 +176,12 @@ namespace PRIRORA.DanteStageBox.Driver
             try
             {
                 ThreadManager.AddAndSetDebugName(nameof(Timer_Elapsed));
-                // Elapsed fires on a thread-pool thread; with AutoReset set, a slow StepGain can
-                // overlap the next tick.
-                StepGain();
+                // Elapsed fires on a thread-pool thread; with AutoReset set, a slow StepGain could
+                // overlap the next tick, so ticks take turns.
+                lock (stepLock)
+                {
+                    StepGain();
+                }
             }
             catch (Exception ex)
             {
