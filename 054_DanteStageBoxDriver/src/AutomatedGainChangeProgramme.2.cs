@@ -23,6 +23,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		private readonly ContextQueueConditionSet[] devices;
 		private float lowGain;
 		private readonly Timer timer;
+		private readonly object stepLock = new object();
 		private float currentGain;
 		private float gainStep;
 		private double sweepDurationMs = 10000.0;
@@ -145,7 +146,10 @@ namespace PRIRORA.DanteStageBox.Driver
 			try
 			{
 				ThreadManager.AddAndSetDebugName("Timer_Elapsed");
-				Step();
+				lock (stepLock)
+				{
+					Step();
+				}
 			}
 			catch (Exception ex)
 			{
