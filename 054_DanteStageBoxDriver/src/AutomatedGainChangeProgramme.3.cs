@@ -53,6 +53,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// The timer
         /// </summary>
         private readonly Timer timer;
+        private readonly object stepLock = new object();
         
         /// <summary>
         /// The gain
@@ -276,7 +277,10 @@ namespace PRIRORA.DanteStageBox.Driver
                 // The thread is named only for the length of this tick and cleared in the finally
                 // block.
                 ThreadManager.AddAndSetDebugName("Timer_Elapsed");
-                this.StepGain();
+                lock (this.stepLock)
+                {
+                    this.StepGain();
+                }
             }
             catch (Exception ex)
             {
