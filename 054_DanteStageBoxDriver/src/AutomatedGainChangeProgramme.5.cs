@@ -34,6 +34,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// The timer which drives each gain step.
         /// </summary>
         private readonly Timer timer;
+        private readonly object stepLock = new object();
 
         /// <summary>
         /// Whether this instance has been disposed.
@@ -282,7 +283,10 @@ namespace PRIRORA.DanteStageBox.Driver
                 // Timer callbacks run on thread-pool threads, so a debug name is given for the
                 // length of the callback and cleared in finally.
                 ThreadManager.AddAndSetDebugName("Timer_Elapsed");
-                this.Step();
+                lock (this.stepLock)
+                {
+                    this.Step();
+                }
             }
             catch (Exception ex)
             {
