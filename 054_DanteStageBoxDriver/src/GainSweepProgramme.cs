@@ -24,6 +24,7 @@ namespace PRIRORA.DanteStageBox.Driver
         private float lowGain;
         private float highGain = 1f;
         private readonly Timer timer;
+        private readonly object stepLock = new object();
         private float currentGain;
         private float gainStep;
 
@@ -155,7 +156,10 @@ namespace PRIRORA.DanteStageBox.Driver
         }
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            Step();
+            lock (stepLock)
+            {
+                Step();
+            }
         }
         private void Step()
         {
