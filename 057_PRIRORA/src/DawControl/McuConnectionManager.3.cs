@@ -81,7 +81,7 @@ namespace DawControl
         {
             this.Controller = controller;
             this.handshakingNotStarted = true;
-            this.pollTimer = new Timer(this.CheckForDawReplies, null, int.MaxValue, int.MaxValue);
+            this.pollTimer = new Timer(this.CheckForDawReplies, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         /// <summary>
@@ -198,6 +198,7 @@ namespace DawControl
                                 TraceEventType.Information,
                                 0,
                                 "CheckForDawReplies got device query from DAW - sending connection challenge message.");
+                            this.IsAuthorised = false;
                             this.SendConnectionMessage(DawControlMessage.ConnectionQuery);
                         }
 
@@ -213,7 +214,7 @@ namespace DawControl
                                     0,
                                     "CheckForDawReplies got authenticated reply from DAW.");
                                 this.SendConnectionMessage(DawControlMessage.QueryResponseOk);
-                                UpdatePollInterval();
+                                this.pollTimer?.Change(Timeout.Infinite, Timeout.Infinite);
                             }
                             else
                             {
@@ -302,13 +303,13 @@ namespace DawControl
             if (this.handshakingNotStarted || this.processingState == 0)
             {
                 // Handshaking not started yet or have stopped - ensure no connection messages are sent
-                period = int.MaxValue;
-                dueTime = int.MaxValue;
+                period = Timeout.Infinite;
+                dueTime = Timeout.Infinite;
             }
             else
             {
                 // Start the regular DAW discovery and timing check polls.
-                period = this.IsAuthorised ? int.MaxValue : PollInterval;
+                period = this.IsAuthorised ? Timeout.Infinite : PollInterval;
                 dueTime = 0;
             }
 
