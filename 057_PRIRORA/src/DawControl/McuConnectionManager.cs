@@ -56,9 +56,9 @@ namespace DawControl
         {
             this.Controller = dawControl;
             this.awaitingHandshakeStart = true;
-            // An int.MaxValue due time and period keep the timer from firing until handshaking
+            // A Timeout.Infinite due time and period keep the timer from firing until handshaking
             // starts and the timer is rearmed.
-            this.handshakeTimer = new Timer(TimerEvent, null, int.MaxValue, int.MaxValue);
+            this.handshakeTimer = new Timer(TimerEvent, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         public override void StartConnectionHandshaking()
@@ -162,6 +162,7 @@ namespace DawControl
                         if (this.lastResponseTypeFromDaw == 0)
                         {
                             Stream.TraceEvent(TraceEventType.Information, 0, "CheckForDawReplies got device query from DAW - sending connection challenge message.");
+                            this.IsDawValidated = false;
                             this.SendMessage(DawControlMessage.ConnectionQuery);
                         }
 
@@ -176,7 +177,7 @@ namespace DawControl
                                 this.IsDawValidated = true;
                                 Stream.TraceEvent(TraceEventType.Information, 0, "CheckForDawReplies got authenticated reply from DAW.");
                                 this.SendMessage(DawControlMessage.QueryResponseOk);
-                                StartResponseTimer();
+                                this.handshakeTimer?.Change(Timeout.Infinite, Timeout.Infinite);
                             }
                             else
                             {
@@ -267,14 +268,14 @@ namespace DawControl
             // challenges are sent.
             if (this.awaitingHandshakeStart || this.connectionStatus == ConnectionStatus.Idle)
             {
-                dueTime = int.MaxValue;
-                period = int.MaxValue;
+                dueTime = Timeout.Infinite;
+                period = Timeout.Infinite;
             }
             else
             {
                 // Once the DAW is validated, the timer is parked; until then it fires every
                 // KTimerPeriodMs.
-                dueTime = this.IsDawValidated ? int.MaxValue : McuConnectionManager.KTimerPeriodMs;
+                dueTime = this.IsDawValidated ? Timeout.Infinite : McuConnectionManager.KTimerPeriodMs;
                 period = 0;
             }
 
