@@ -43,7 +43,7 @@ namespace DawControl
         public McuConnectionManager(IDawControlInterface controller)
         {
             Controller = controller;
-            timer = new Timer(CheckForDawReplies, null, int.MaxValue, int.MaxValue);
+            timer = new Timer(CheckForDawReplies, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         public override void StartConnectionHandshaking()
@@ -144,6 +144,7 @@ namespace DawControl
                         {
                             Log.TraceEvent(TraceEventType.Information, 0,
                                 "CheckForDawReplies got device query from DAW - sending connection challenge message.");
+                            Connected = false;
                             SendToDaw(DawControlMessage.ConnectionQuery);
                         }
 
@@ -158,7 +159,7 @@ namespace DawControl
                                 Log.TraceEvent(TraceEventType.Information, 0,
                                     "CheckForDawReplies got authenticated reply from DAW.");
                                 SendToDaw(DawControlMessage.QueryResponseOk);
-                                UpdateTimer();
+                                timer?.Change(Timeout.Infinite, Timeout.Infinite);
                             }
                             else
                             {
@@ -234,14 +235,14 @@ namespace DawControl
 
             if (notStarted || processingState == ProcessingState.Stopped)
             {
-                period = int.MaxValue;
-                dueTime = int.MaxValue;
+                period = Timeout.Infinite;
+                dueTime = Timeout.Infinite;
             }
             else
             {
                 if (Connected)
                 {
-                    period = int.MaxValue;
+                    period = Timeout.Infinite;
                 }
                 else
                 {
