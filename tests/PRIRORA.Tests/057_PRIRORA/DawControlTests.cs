@@ -262,6 +262,35 @@ namespace PRIRORA.Tests.DawControl
             }
         }
 
+        /// <summary>Answers the surface's query with the DAW's reply until the surface confirms.</summary>
+        private static byte[] Handshake(DawOnPort daw)
+        {
+            byte[] confirmation = null;
+            for (int attempt = 0; attempt < 5 && confirmation == null; attempt++)
+            {
+                daw.Port.Clear();
+                if (daw.Port.WaitFor(b => b.Length > 5 && b[5] == 0x01, 3000) == null) return null;
+                daw.Midi.RxSingleMessage(new byte[] { 0xF0, 0x00, 0x00, 0x66, 0x15, 0x02, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x33, 0x05, 0x06, 0x07, 0x08, 0xF7 });
+                confirmation = daw.Port.WaitFor(b => b.Length > 5 && b[5] == 0x03, 1500);
+            }
+            return confirmation;
+        }
+
+        [Fact]
+        public void NoQueryFollowsTheConfirmation()
+        {
+            using (var daw = new DawOnPort(new McuInterface(false, DawType.McuCubase)))
+            {
+                daw.Interface.DawControlProtocolConnectionManager.StartConnectionHandshaking();
+                Assert.NotNull(Handshake(daw));
+
+                Thread.Sleep(500);
+                var sent = daw.Port.Sent;
+                int confirmed = Array.FindIndex(sent, b => b.Length > 5 && b[5] == 0x03);
+                Assert.DoesNotContain(sent.Skip(confirmed + 1), b => b.Length > 5 && b[5] == 0x01);
+            }
+        }
+
         [Fact]
         public void EachDawsCodesOverrideTheSharedOnes()
         {
