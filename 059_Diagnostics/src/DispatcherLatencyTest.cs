@@ -167,7 +167,7 @@ namespace PRIRORA.Diagnostics
                 return "Min:" + minDelta.TimestampTicksToMilliseconds() +
                        "  Max:" + maxDelta.TimestampTicksToMilliseconds() +
                        "  Lifetime average:" + (sampleCount == 0 ? 0 : totalDelta/sampleCount).TimestampTicksToMilliseconds() +
-                       "  Rolling average:" + (recentDeltas.Sum()/RollingWindowSize).TimestampTicksToMilliseconds();
+                       "  Rolling average:" + (recentDeltas.Count == 0 ? 0 : recentDeltas.Sum()/recentDeltas.Count).TimestampTicksToMilliseconds();
             }
         }
     }
