@@ -91,9 +91,10 @@ namespace PRIRORA.Diagnostics
             }
 
             var requested = (uint)threshold;
-            // The value read back is the one just assigned, so it always equals the requested
-            // value and the failure message cannot be printed.
-            var achieved = operationsTracker.LaggyCompletionTimeThresholdMilliseconds = requested;
+            // The value is read back from the tracker, so a stored value that differs from the
+            // request is reported.
+            operationsTracker.LaggyCompletionTimeThresholdMilliseconds = requested;
+            var achieved = operationsTracker.LaggyCompletionTimeThresholdMilliseconds;
 
             if (achieved == requested)
             {
