@@ -41,8 +41,10 @@ namespace PRIRORA.Diagnostics
         interval = value;
 
         // Changing System.Timers.Timer.Interval on a running timer restarts the countdown, so the
-        // next reset is a full new interval away.
+        // next reset is a full new interval away; lastResetTime is moved to now while running.
         timer.Interval = interval.TotalMilliseconds;
+        if (timer.Enabled)
+          lastResetTime = DateTime.Now;
       }
     }
 
@@ -173,6 +175,7 @@ namespace PRIRORA.Diagnostics
       {
         // Goes through the Enabled setter so the handler is detached as well as the timer stopped.
         Enabled = false; // Ensure timer disabled
+        timer.Dispose();
 
         resettable = null;
       }
