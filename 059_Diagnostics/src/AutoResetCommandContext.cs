@@ -53,7 +53,12 @@ internal sealed class AutoResetCommandContext
       }
       else if (arguments.GetInt32ValueForArgument(DurationArgumentName, out int duration))
       {
-        // Negative or zero seconds are passed through unchecked.
+        // Negative or zero seconds are rejected before they reach the timer's interval.
+        if (duration <= 0)
+        {
+          Console.WriteLine("Invalid duration; must be greater than or equal to 1s.");
+          return;
+        }
         autoResetter.Interval = TimeSpan.FromSeconds(duration);
       }
       PrintSummary();
