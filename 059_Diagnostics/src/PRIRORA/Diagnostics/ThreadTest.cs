@@ -87,6 +87,7 @@ namespace PRIRORA.Diagnostics
             /// The state starts as STOP so that the first StartThreads call launches a thread.
             /// </summary>
             private LatencyThreadState threadState = LatencyThreadState.STOP;
+            private readonly object sync = new object();
 
             public long Maximum => timeStampMaximum;
 
@@ -96,20 +97,23 @@ namespace PRIRORA.Diagnostics
 
             public void AddSample(long value)
             {
-                if (value < timeStampMin)
+                lock (sync)
                 {
-                    timeStampMin = value;
-                }
+                    if (value < timeStampMin)
+                    {
+                        timeStampMin = value;
+                    }
 
-                if (value > timeStampMaximum)
-                {
-                    timeStampMaximum = value;
-                }
+                    if (value > timeStampMaximum)
+                    {
+                        timeStampMaximum = value;
+                    }
 
-                // Samples are Stopwatch timestamp differences, not milliseconds. They are
-                // converted only when displayed.
-                timeStampSum += value;
-                ++count;
+                    // Samples are Stopwatch timestamp differences, not milliseconds. They are
+                    // converted only when displayed.
+                    timeStampSum += value;
+                    ++count;
+                }
             }
 
             /// <summary>
@@ -118,24 +122,30 @@ namespace PRIRORA.Diagnostics
             /// </summary>
             public void Reset()
             {
-                timeStampMin = long.MaxValue;
-                timeStampMaximum = long.MinValue;
-                timeStampSum = 0L;
-                count = 0;
+                lock (sync)
+                {
+                    timeStampMin = long.MaxValue;
+                    timeStampMaximum = long.MinValue;
+                    timeStampSum = 0L;
+                    count = 0;
+                }
             }
 
             public override string ToString()
             {
-                if (count == 0)
+                lock (sync)
                 {
-                    return $"No data. (ThreadState: {ThreadState})";
-                }
+                    if (count == 0)
+                    {
+                        return $"No data. (ThreadState: {ThreadState})";
+                    }
 
-                return $"Min {timeStampMin.TimestampTicksToMilliseconds(),5:0.000}, " +
-                       $"Max {timeStampMaximum.TimestampTicksToMilliseconds(),9:####0.000}, " +
-                       $"Ave {(timeStampSum / count).TimestampTicksToMilliseconds(),5:0.000}, " +
-                       $"Count {count}, " +
-                       $"ThreadState {ThreadState}";
+                    return $"Min {timeStampMin.TimestampTicksToMilliseconds(),5:0.000}, " +
+                           $"Max {timeStampMaximum.TimestampTicksToMilliseconds(),9:####0.000}, " +
+                           $"Ave {(timeStampSum / count).TimestampTicksToMilliseconds(),5:0.000}, " +
+                           $"Count {count}, " +
+                           $"ThreadState {ThreadState}";
+                }
             }
         }
 
