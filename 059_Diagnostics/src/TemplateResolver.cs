@@ -124,7 +124,7 @@ namespace PRIRORA.Diagnostics
         // long.MinValue.
         return "Min:" + ConnectionContext.ClearLine(this.min) + "  Max:" + ConnectionContext.ClearLine(this.max) + "  Lifetime average:" +
                ConnectionContext.ClearLine(this.count == 0 ? 0L : this.total / this.count) + "  Rolling average:" +
-               ConnectionContext.ClearLine(this.window.Sum() / WindowSize);
+               ConnectionContext.ClearLine(this.window.Count == 0 ? 0L : this.window.Sum() / this.window.Count);
       }
 
       #endregion
