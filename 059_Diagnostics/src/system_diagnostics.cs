@@ -622,7 +622,7 @@ namespace PRIRORA.Diagnostics
 
                     "  Lifetime average:", AspectHelperServerLayout.EnablePane(CumulativeAmount/Measurenments),
 
-                    "  Rolling average:", AspectHelperServerLayout.EnablePane(Last100.Sum()/RollingWindowSize));
+                    "  Rolling average:", AspectHelperServerLayout.EnablePane(Last100.Count == 0 ? 0 : Last100.Sum()/Last100.Count));
             }
         }
     }
