@@ -146,7 +146,7 @@ namespace PRIRORA.Diagnostics
                 return "Min:" + this._min.TimestampTicksToMilliseconds()
                     + "  Max:" + this._max.TimestampTicksToMilliseconds()
                     + "  Lifetime average:" + (this._count == 0 ? 0 : this._sum / this._count).TimestampTicksToMilliseconds()
-                    + "  Rolling average:" + (this._recent.Sum() / SIZE).TimestampTicksToMilliseconds();
+                    + "  Rolling average:" + (this._recent.Count == 0 ? 0 : this._recent.Sum() / this._recent.Count).TimestampTicksToMilliseconds();
             }
         }
     }
