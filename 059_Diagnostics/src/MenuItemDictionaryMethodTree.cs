@@ -80,7 +80,7 @@ namespace PRIRORA.Diagnostics
                 return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(_min)
                     + "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(_max)
                     + "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(lifetimeAverage)
-                    + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds((_recentDurations.Sum()) / RollingCount);
+                    + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(_recentDurations.Count == 0 ? 0 : (_recentDurations.Sum()) / _recentDurations.Count);
             }
         }
 
