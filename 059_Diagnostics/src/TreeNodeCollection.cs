@@ -105,8 +105,7 @@ namespace PRIRORA.Diagnostics
             private readonly Queue<long> recent = new Queue<long>();
 
             /// <summary>
-            /// The rolling average always divides by this value, even when fewer gaps are held. For
-            /// example, 10 gaps of 1000 give an average of 100.
+            /// The rolling average keeps at most this many gaps and divides by the number held.
             /// </summary>
             private const int RollingWindow = 100;
 
@@ -159,7 +158,7 @@ namespace PRIRORA.Diagnostics
                 return "Min:" + Utils.PackageSettings.LoadCommand(min) +
                        "  Max:" + Utils.PackageSettings.LoadCommand(max) +
                        "  Lifetime average:" + Utils.PackageSettings.LoadCommand(count != 0 ? total / count : 0L) +
-                       "  Rolling average:" + Utils.PackageSettings.LoadCommand(recent.Sum() / RollingWindow);
+                       "  Rolling average:" + Utils.PackageSettings.LoadCommand(recent.Count != 0 ? recent.Sum() / recent.Count : 0L);
             }
         }
     }
