@@ -76,7 +76,7 @@ namespace PRIRORA.Diagnostics
           "Min:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(min),
           "  Max:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(max),
           "  Lifetime average:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(count == 0 ? 0 : sum / count),
-          "  Rolling average:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentIntervals.Sum() / RollingCount));
+          "  Rolling average:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentIntervals.Count == 0 ? 0 : recentIntervals.Sum() / recentIntervals.Count));
       }
     }
 
