@@ -96,7 +96,7 @@ namespace PRIRORA.Diagnostics {
 				return "Min:" + Utils.DomainAttribute.BatchBuildMenu(min) +
 					"  Max:" + Utils.DomainAttribute.BatchBuildMenu(max) +
 					"  Lifetime average:" + Utils.DomainAttribute.BatchBuildMenu(count == 0 ? 0L : total / count) +
-					"  Rolling average:" + Utils.DomainAttribute.BatchBuildMenu(rolling.Sum() / RollingCount);
+					"  Rolling average:" + Utils.DomainAttribute.BatchBuildMenu(rolling.Count == 0 ? 0L : rolling.Sum() / rolling.Count);
 			}
 		}
 	}
