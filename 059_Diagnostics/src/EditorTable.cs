@@ -148,7 +148,7 @@ namespace PRIRORA.Diagnostics
                     "Min:" + OutlineEventArgs.ReplaceCondition(min) +
                     "  Max:" + OutlineEventArgs.ReplaceCondition(max) +
                     "  Lifetime average:" + OutlineEventArgs.ReplaceCondition(count == 0 ? 0 : total / count) +
-                    "  Rolling average:" + OutlineEventArgs.ReplaceCondition(recent.Sum() / RollingWindowSize);
+                    "  Rolling average:" + OutlineEventArgs.ReplaceCondition(recent.Count == 0 ? 0 : recent.Sum() / recent.Count);
             }
         }
     }
