@@ -153,7 +153,7 @@ namespace PRIRORA.Diagnostics
 				return  "Min:"               + StopwatchHelperFunctions.TimestampTicksToMilliseconds( min )
 					    + "  Max:"               + StopwatchHelperFunctions.TimestampTicksToMilliseconds( max )
 					    + "  Lifetime average:"  + StopwatchHelperFunctions.TimestampTicksToMilliseconds( count == 0 ? 0 : total / count )
-					    + "  Rolling average:"   + StopwatchHelperFunctions.TimestampTicksToMilliseconds( recent.Sum() / RollingWindowSize );
+					    + "  Rolling average:"   + StopwatchHelperFunctions.TimestampTicksToMilliseconds( recent.Count == 0 ? 0 : recent.Sum() / recent.Count );
 			}
 		}
 	}
