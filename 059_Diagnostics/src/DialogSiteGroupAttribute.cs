@@ -90,7 +90,8 @@ namespace PRIRORA.Diagnostics
                 var threshold = (UInt32)thresholdMilliseconds;
                 // Reads back through the property so a setter that adjusted the value would be
                 // reported as a failure.
-                var achieved = this.operationsTracker.LaggyCompletionTimeThresholdMilliseconds = threshold;
+                this.operationsTracker.LaggyCompletionTimeThresholdMilliseconds = threshold;
+                var achieved = this.operationsTracker.LaggyCompletionTimeThresholdMilliseconds;
 
                 if (achieved == threshold)
                 {
