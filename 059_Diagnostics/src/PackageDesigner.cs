@@ -74,9 +74,10 @@ namespace PRIRORA.Diagnostics
             return;
          }
          uint newThreshold = (uint)threshold;
-         // Reads back the assigned value; with the shown property setter it always equals the
-         // requested one.
-         uint actualThreshold = this._profiler.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+         // Reads the property back after the assignment, so a value the setter changed is
+         // reported.
+         this._profiler.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+         uint actualThreshold = this._profiler.LaggyCompletionTimeThresholdMilliseconds;
 
          if (actualThreshold == newThreshold)
          {
