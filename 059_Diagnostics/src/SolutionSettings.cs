@@ -154,7 +154,8 @@ namespace PRIRORA.Diagnostics
             var v = (uint)value;
             // Reads the value back through the property, which may adjust it; a mismatch is
             // reported as a failure.
-            var result = this.interpreter.LaggyCompletionTimeThresholdMilliseconds = v;
+            this.interpreter.LaggyCompletionTimeThresholdMilliseconds = v;
+            var result = this.interpreter.LaggyCompletionTimeThresholdMilliseconds;
             if (result == v)
             {
                 Console.WriteLine("Set threshold to {0}ms.", v);
