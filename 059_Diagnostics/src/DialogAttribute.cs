@@ -61,7 +61,8 @@ namespace PRIRORA.Diagnostics
             }
 
             var value = (uint) currentFilter;
-            uint wrapperList = propStoreMap.LaggyCompletionTimeThresholdMilliseconds = value;
+            propStoreMap.LaggyCompletionTimeThresholdMilliseconds = value;
+            uint wrapperList = propStoreMap.LaggyCompletionTimeThresholdMilliseconds;
             // Compares with the value read back from the assignment in case the setter adjusts it.
             if (wrapperList == value)
             {
