@@ -79,7 +79,8 @@ namespace PRIRORA.Diagnostics
             var requested = (uint)threshold;
             // The value read back after the assignment can differ from the one requested, and that
             // difference is reported.
-            uint achieved = this.options.LaggyCompletionTimeThresholdMilliseconds = requested;
+            this.options.LaggyCompletionTimeThresholdMilliseconds = requested;
+            uint achieved = this.options.LaggyCompletionTimeThresholdMilliseconds;
             Console.WriteLine(requested == achieved ? "Set threshold to {0}ms." : "Failed to set threshold to {0}ms (achieved {1}ms).", requested, achieved);
         }
 
