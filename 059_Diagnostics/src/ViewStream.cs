@@ -81,7 +81,8 @@ namespace PRIRORA.Diagnostics
             var threshold_ = (uint)threshold;
             // Reads the threshold back after assigning it, because the table may store a different
             // value than the one requested; a mismatch is reported.
-            var threshold__ = m_table.LaggyCompletionTimeThresholdMilliseconds = threshold_;
+            m_table.LaggyCompletionTimeThresholdMilliseconds = threshold_;
+            var threshold__ = m_table.LaggyCompletionTimeThresholdMilliseconds;
             if( threshold__ == threshold_ )
                 Console.WriteLine( "Set threshold to {0}ms.", threshold_ );
             else
