@@ -77,7 +77,8 @@ namespace PRIRORA.Diagnostics
             var threshold = (uint)currentData;
             // The property setter stores the value unchanged, so the failure branch is reached
             // only if the setter changes.
-            uint result = windowHeader.LaggyCompletionTimeThresholdMilliseconds = threshold;
+            windowHeader.LaggyCompletionTimeThresholdMilliseconds = threshold;
+            uint result = windowHeader.LaggyCompletionTimeThresholdMilliseconds;
             if (result == threshold)
             {
                 Console.WriteLine("Set threshold to {0}ms.", threshold);
