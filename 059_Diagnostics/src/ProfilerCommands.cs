@@ -494,7 +494,8 @@ namespace PRIRORA.Diagnostics
             var newThreshold = (uint)threshold;
             // The value is read back through the property because the monitor may store a
             // different value than the one requested; a mismatch is reported as a failure.
-            uint actualThreshold = this.dispatchMonitor.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+            this.dispatchMonitor.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+            uint actualThreshold = this.dispatchMonitor.LaggyCompletionTimeThresholdMilliseconds;
 
             if (actualThreshold == newThreshold)
             {
