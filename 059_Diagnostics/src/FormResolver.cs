@@ -81,7 +81,8 @@ namespace PRIRORA.Diagnostics
             {
                 uint value = (uint) threshold;
                 // Sets laggy threshold
-                uint achieved = profiler.LaggyCompletionTimeThresholdMilliseconds = value;
+                profiler.LaggyCompletionTimeThresholdMilliseconds = value;
+                uint achieved = profiler.LaggyCompletionTimeThresholdMilliseconds;
                 // Are they the same?
                 if (achieved == value)
                 {
