@@ -78,7 +78,8 @@ namespace PRIRORA.Diagnostics
             var requestedMilliseconds = (uint) threshold;
             // Reads back the value after assignment. The setter stores it unchanged, so today the
             // failure branch cannot run.
-            var achieved = _operationsTracker.LaggyCompletionTimeThresholdMilliseconds = requestedMilliseconds;
+            _operationsTracker.LaggyCompletionTimeThresholdMilliseconds = requestedMilliseconds;
+            var achieved = _operationsTracker.LaggyCompletionTimeThresholdMilliseconds;
 
             if (achieved == requestedMilliseconds)
             {
