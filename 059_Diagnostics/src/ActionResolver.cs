@@ -84,7 +84,8 @@ namespace PRIRORA.Diagnostics
                 var updatedThreshold = (UInt32)threshold;
                 // The assignment's value is boxed, so the comparison below uses Equals on two
                 // UInt32 values rather than reference equality.
-                Object achievedThreshold = _operationRecords.LaggyCompletionTimeThresholdMilliseconds = updatedThreshold;
+                _operationRecords.LaggyCompletionTimeThresholdMilliseconds = updatedThreshold;
+                Object achievedThreshold = _operationRecords.LaggyCompletionTimeThresholdMilliseconds;
                 if (achievedThreshold.Equals(updatedThreshold))
                 {
                     Console.WriteLine("Set threshold to {0}ms.", updatedThreshold);
