@@ -73,9 +73,10 @@ namespace PRIRORA.Diagnostics
             }
 
             uint newThreshold = (uint) threshold;
-            // Reads back the value just assigned, so the failure branch is reached only if the
-            // setter stores something different.
-            uint actualValue = operationsTracker.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+            // Reads the property back after the assignment, so a value the setter changed is
+            // reported.
+            operationsTracker.LaggyCompletionTimeThresholdMilliseconds = newThreshold;
+            uint actualValue = operationsTracker.LaggyCompletionTimeThresholdMilliseconds;
 
             if (actualValue == newThreshold)
             {
