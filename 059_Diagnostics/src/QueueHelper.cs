@@ -116,9 +116,10 @@ namespace PRIRORA.Diagnostics
 
             var requested = (uint)threshold;
 
-            // The assignment expression yields the assigned value, so actual always equals
-            // requested here.
-            var actual = this.tracker.LaggyCompletionTimeThresholdMilliseconds = requested;
+            // Reads the property back after the assignment, so a value the setter changed is
+            // reported.
+            this.tracker.LaggyCompletionTimeThresholdMilliseconds = requested;
+            var actual = this.tracker.LaggyCompletionTimeThresholdMilliseconds;
             if (actual == requested)
             {
                 Console.WriteLine("Set threshold to {0}ms.", requested);
