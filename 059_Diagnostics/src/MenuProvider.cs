@@ -88,7 +88,8 @@ namespace PRIRORA.Diagnostics
             uint newT = (uint)newThreshold;
             // The value read back from the setter may differ from the value requested; any
             // difference is reported as a failure.
-            uint currentT = this.controlTree.LaggyCompletionTimeThresholdMilliseconds = newT;
+            this.controlTree.LaggyCompletionTimeThresholdMilliseconds = newT;
+            uint currentT = this.controlTree.LaggyCompletionTimeThresholdMilliseconds;
             if ( currentT == newT )
                 {
                 Console.WriteLine( "Set threshold to {0}ms.", newT );
