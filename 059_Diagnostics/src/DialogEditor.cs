@@ -102,11 +102,11 @@ namespace PRIRORA.Diagnostics
             }
 
             var thresholdMilliseconds = (uint)threshold;
-            // The value of an assignment expression is the assigned value, not a re-read of the
-            // property, so this comparison always succeeds.
+            // The property is read back after the assignment, so a value the setter changed is
+            // reported.
+            _operationsTracker.LaggyCompletionTimeThresholdMilliseconds = thresholdMilliseconds;
             var achievedThresholdMilliseconds =
-                _operationsTracker.LaggyCompletionTimeThresholdMilliseconds =
-                    thresholdMilliseconds;
+                _operationsTracker.LaggyCompletionTimeThresholdMilliseconds;
             if (achievedThresholdMilliseconds == thresholdMilliseconds)
             {
                 Console.WriteLine("Set threshold to {0}ms.",
