@@ -342,7 +342,10 @@ namespace PRIRORA.Diagnostics {
         private static void SetIntervalCommand(PluginTable args) {
             int interval;
 
-            args.ShowDevice("Interval", out interval);
+            if (!args.ShowDevice("Interval", out interval) || interval <= 0) {
+                Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+            }
             Console.WriteLine("Setting profiler interval to {0} miliseconds", interval);
 
             // Only changes the sampling timer; ProfilerLoop still refreshes on the
