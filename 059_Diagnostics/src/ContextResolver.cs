@@ -79,10 +79,10 @@ namespace PRIRORA.Diagnostics
                 if (this.resetDuration == value) return;
 
                 this.resetDuration = value;
-                // Changing the interval on a running System.Timers.Timer restarts its count, but
-                // lastReset is not moved, so the reported time to the next reset can be off until
-                // the next elapsed event.
+                // Changing the interval on a running System.Timers.Timer restarts its count, so
+                // lastReset is moved to now while running.
                 this.resetTimer.Interval = this.resetDuration.TotalMilliseconds;
+                if (this.resetTimer.Enabled) this.lastReset = DateTime.Now;
             }
         }
 
