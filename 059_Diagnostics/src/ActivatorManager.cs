@@ -50,9 +50,14 @@ namespace PRIRORA.Diagnostics
             }
             else {
                 int duration;
-                // Duration is seconds; zero or negative values are passed through unchecked.
-                if (cmdArgs.DisconnectDialog(DurationArg, out duration))
+                // Duration is seconds; zero or negative values are rejected.
+                if (cmdArgs.DisconnectDialog(DurationArg, out duration)) {
+                    if (duration <= 0) {
+                        Console.WriteLine("Invalid duration; must be greater than or equal to 1s.");
+                        return;
+                    }
                     profiler.QuoteOptions = TimeSpan.FromSeconds(duration);
+                }
             }
 
             PrintInformative();
