@@ -69,9 +69,13 @@ namespace PRIRORA.Diagnostics
 					return;
 				}
 				this.interval = value;
-				// Applies immediately to a running timer; lastReset is not moved, so PrintStream
-				// measures the new interval from the previous reset.
+				// Applies immediately to a running timer and restarts its count, so lastReset is
+				// moved to now while running.
 				this.timer.Interval = this.interval.TotalMilliseconds;
+				if (this.timer.Enabled)
+				{
+					this.lastReset = new DateTime?(DateTime.Now);
+				}
 			}
 		}
 
