@@ -393,5 +393,17 @@ namespace PRIRORA.Tests.Diagnostics
             Assert.Contains("Reset Dispatcher profiling.", output);
             Assert.Contains("Invalid mode \"sometimes\"", output);
         }
+
+        [Fact]
+        public void AnAutoResetDurationOfZero_IsRefusedAndTheDurationKept()
+        {
+            var output = Console59.Type("DISPatcher.AUTOreset -d 45", "DISPatcher.AUTOreset -d 0", "DISPatcher.AUTOreset");
+
+            Assert.Contains("Invalid duration; must be greater than or equal to 1s.", output);
+            Assert.DoesNotContain("exception", output);
+            Assert.DoesNotContain("Auto-reset duration is 00:00:00.", output);
+            var last = output.Substring(output.LastIndexOf("Auto-reset duration is", StringComparison.Ordinal));
+            Assert.StartsWith("Auto-reset duration is 00:00:45.", last);
+        }
     }
 }
