@@ -370,6 +370,28 @@ namespace PRIRORA.Tests.Diagnostics
         }
     }
 
+    public class DispatcherLatencyTestTests
+    {
+        // The per-priority statistics of the dispatcher latency test, fed tick times directly
+        // (its dispatcher timers do not tick under Mono).
+        [Fact]
+        public void BeforeAHundredGaps_TheRollingAverageIsTheAverageOfTheGapsHeld()
+        {
+            var statsType = typeof(DispatcherProfiler).Assembly.GetType("PRIRORA.Diagnostics.DispatcherLatencyTest+LatencyStats", true);
+            var stats = System.Activator.CreateInstance(statsType, true);
+            var addSample = statsType.GetMethod("AddSample");
+            var tick = System.Diagnostics.Stopwatch.Frequency / 100;
+            for (long i = 1; i <= 11; i++)
+                addSample.Invoke(stats, new object[] { i * tick });
+
+            var text = stats.ToString();
+            var lifetime = text.Substring(text.IndexOf("Lifetime average:", StringComparison.Ordinal) + "Lifetime average:".Length).Split(' ')[0];
+            var rolling = text.Substring(text.IndexOf("Rolling average:", StringComparison.Ordinal) + "Rolling average:".Length).Trim();
+
+            Assert.Equal(lifetime, rolling);
+        }
+    }
+
     [Collection("Console")]
     public class DispatcherProfilingCommandsTests
     {
