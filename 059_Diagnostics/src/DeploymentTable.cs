@@ -250,9 +250,8 @@ namespace PRIRORA.Diagnostics
             }
             if (runningOnly)
             {
-                // With includeRunning false, only threads that used CPU in the last timer period
-                // are kept.
-                list = DeploymentTable.FilterBusy(list, false);
+                // Keeps threads that used CPU in the last timer period and threads now running.
+                list = DeploymentTable.FilterBusy(list, true);
             }
             DeploymentTable.PrintThreadList(list);
         }
