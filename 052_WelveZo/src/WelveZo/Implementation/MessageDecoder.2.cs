@@ -129,6 +129,10 @@ namespace PRIRORA.WelveZo.Implementation
                             dataList.Add(CreateParameterData(dereferencer, resultCode, value));
                         }
                     }
+                    else if (!isUndefinedUpdate)
+                    {
+                        reader.BaseStream.Seek(header.Size * 4, SeekOrigin.Current);
+                    }
                 }
                 else
                 {
