@@ -385,6 +385,10 @@ namespace PRIRORA.WelveZo.Implementation
 							value.Add(CreateParameterData(dereferencer, resultCode, data));
 						}
 					}
+					else if (!isUpdateHeader)
+					{
+						reader.BaseStream.Seek(symbolStreamSymbolSite.Size * 4, SeekOrigin.Current);
+					}
 				}
 				else
 				{
