@@ -84,6 +84,9 @@ namespace PRIRORA.WelveZo.Implementation {
                                 s.Add(DisconnectPage(v, u, w));
                             }
                         }
+                        else if (!q) {
+                            k.BaseStream.Seek(p.Size * 4, SeekOrigin.Current);
+                        }
                     }
                     else {
                         k.BaseStream.Seek(p.Size * 4, SeekOrigin.Current);
