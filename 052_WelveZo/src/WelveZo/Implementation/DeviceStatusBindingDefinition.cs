@@ -133,6 +133,10 @@ namespace PRIRORA.WelveZo.Implementation
                             parameterList.Add(CreateParameterData(parameterDereferencer, resultCode, decodedParameterData));
                         }
                     }
+                    else if (!noParameterDataField)
+                    {
+                        payloadReader.BaseStream.Seek((long)(parameter.Size * 4u), SeekOrigin.Current);
+                    }
                 }
                 else
                 {
