@@ -42,7 +42,8 @@ namespace PRIRORA.WelveZo.Implementation
                     foreach (List<byte> payload in this.completedPayloads)
                         yield return payload;
                 }
-                yield return this.workingPayload;
+                if (this.workingPayload.Count > 0)
+                    yield return this.workingPayload;
             }
         }
 
