@@ -98,9 +98,11 @@ namespace PRIRORA.WelveZo.Implementation
                     }
                 }
 
-                // The working payload is always yielded last, even when empty, so callers get at
-                // least one payload.
-                yield return m_workingPayload;
+                // The working payload is yielded last, only when it holds data.
+                if (m_workingPayload.Count > 0)
+                {
+                    yield return m_workingPayload;
+                }
             }
         }
 
