@@ -50,9 +50,11 @@ namespace PRIRORA.WelveZo.Implementation
                     }
                 }
 
-                // The current part is always yielded, so an empty trailing part appears even when
-                // PartCount does not count it.
-                yield return currentPart;
+                // The current part is yielded only when it holds data, as PartCount counts it.
+                if (currentPart.Count > 0)
+                {
+                    yield return currentPart;
+                }
             }
         }
 
