@@ -59,8 +59,10 @@ namespace PRIRORA.WelveZo.Implementation {
 						}
 					}
 				}
-				// The working payload is always yielded last, even when empty.
-				yield return workingPayload;
+				// The working payload is yielded last, only when it holds data.
+				if (workingPayload.Count > 0) {
+					yield return workingPayload;
+				}
 			}
 		}
 
