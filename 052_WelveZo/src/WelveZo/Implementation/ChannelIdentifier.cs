@@ -60,7 +60,7 @@ namespace PRIRORA.WelveZo.Implementation
 			if (ReferenceEquals(other, this))
 				return true;
 			return channelNumber.Equals(other.ChannelNumber) &&
-				   deviceId.Equals(other.DeviceId) &&
+				   deviceId == other.DeviceId &&
 				   channelType == other.ChannelType &&
 				   direction == other.Direction;
 		}
