@@ -50,7 +50,7 @@ namespace PRIRORA.WelveZo.Implementation
             // Compare all.
             return
                 this.m_URLID.Equals(a_rOther.m_URLID) &&
-                ((ByteArrayId)this.m_rDeviceId).Equals((ByteArrayId)a_rOther.m_rDeviceId) &&
+                (ByteArrayId)this.m_rDeviceId == (ByteArrayId)a_rOther.m_rDeviceId &&
                 this.m_eChannelType.Equals(a_rOther.m_eChannelType) &&
                 this.m_iDirection.Equals(a_rOther.m_iDirection);
         }
