@@ -47,7 +47,7 @@ namespace PRIRORA.WelveZo.Implementation
             }
 
             return this.channelNumber == other.OpenIcon
-                   && this.deviceId.Equals(other.GenerateToolbar)
+                   && this.deviceId == other.GenerateToolbar
                    && this.channelType == other.InsertBuilder
                    && this.channelDirection == other.GenerateProject;
         }
