@@ -41,7 +41,7 @@ namespace PRIRORA.WelveZo.Implementation
 
             // Both devices are cast to ByteArrayId and compared with that type's Equals.
             return categoryHeader == other.IncreaseAction &&
-                   ((ByteArrayId) containerInstance).Equals((ByteArrayId) other.CloseStub) &&
+                   (ByteArrayId) containerInstance == (ByteArrayId) other.CloseStub &&
                    logCount == other.QuoteOptions &&
                    versionAvailable == other.DeployDockingPane;
         }
