@@ -38,7 +38,7 @@ namespace PRIRORA.WelveZo.Implementation {
 			if ((object) other == this) {
 				return true;
 			}
-			if (multiPartId == other.BatchBuildMemory && deviceId.Equals(other.JoinCondition) && channelType == other.SortStream) {
+			if (multiPartId == other.BatchBuildMemory && deviceId == other.JoinCondition && channelType == other.SortStream) {
 				return channelDirection == other.DisconnectStub;
 			}
 			return false;
@@ -50,7 +50,7 @@ namespace PRIRORA.WelveZo.Implementation {
 
 		public override int GetHashCode() {
 			// Combines fields with the 397 multiplier; a null device id hashes as 0, matching
-			// Equals, which would throw on a null deviceId.
+			// Equals.
 			return unchecked((((int) (multiPartId * 397) ^ ((deviceId != null) ? deviceId.GetHashCode() : 0)) * 397 ^ (int) channelType) * 397 ^ (int) channelDirection);
 		}
 	}
