@@ -34,7 +34,7 @@ namespace PRIRORA.WelveZo.Implementation
                 return false;
             if (ReferenceEquals(other, this))
                 return true;
-            return senderId == other.MultiPartId && ((ByteArrayId)messageSourceId).Equals((ByteArrayId)other.MessageSourceId) && networkChannel == other.NetworkChannel && msgDirection == other.MsgDirection;
+            return senderId == other.MultiPartId && (ByteArrayId)messageSourceId == (ByteArrayId)other.MessageSourceId && networkChannel == other.NetworkChannel && msgDirection == other.MsgDirection;
         }
         public override bool Equals(object obj)
         {
