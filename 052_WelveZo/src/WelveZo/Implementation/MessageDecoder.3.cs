@@ -31,7 +31,11 @@ namespace PRIRORA.WelveZo.Implementation
                 return null;
 
             if (!header.IsVersionComprehensible)
+            {
+                if (stream != null)
+                    stream.Dispose();
                 return new Instruction( deviceId , new Arguments( Result.UnsupportedProtocolVersion , null ) );
+            }
 
             if (stream == null)
                 return null;
@@ -47,7 +51,10 @@ namespace PRIRORA.WelveZo.Implementation
         {
             Operation operation;
             if (!OperationContainer.Instance.TryGetOperation( header.OpCode , out operation ))
+            {
+                stream.Dispose();
                 return null;
+            }
 
             CommsContract contract = new CommsContract( header.ProtocolVersion , header.AlternateVersion );
             Arguments arguments = operation.DecodeByteStream( stream , contract );
@@ -77,7 +84,10 @@ namespace PRIRORA.WelveZo.Implementation
             {
                 Operation operation;
                 if (!OperationContainer.Instance.TryGetOperation( header.OpCode , out operation ))
+                {
+                    stream.Dispose();
                     return false;
+                }
                 assembler = new MultiPartMessageAssembler( header.ProtocolVersion , key )
                 {
                     CommsContract = new CommsContract( header.ProtocolVersion , header.AlternateVersion) , OpCode = header.OpCode
