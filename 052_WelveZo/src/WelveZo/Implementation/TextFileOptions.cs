@@ -50,6 +50,10 @@ namespace PRIRORA.WelveZo.Implementation
 			// before the stream is examined.
 			if (!header.LoadControl)
 			{
+				if (byteStream != null)
+				{
+					byteStream.Dispose();
+				}
 				return new Instruction(sourceDeviceId, new Arguments(Result.UnsupportedProtocolVersion));
 			}
 
@@ -80,6 +84,7 @@ namespace PRIRORA.WelveZo.Implementation
 			Operation operation;
 			if (!this.operations.TryGetOperation(header.categoryID, out operation))
 			{
+				byteStream.Dispose();
 				return null;
 			}
 
@@ -126,6 +131,7 @@ namespace PRIRORA.WelveZo.Implementation
 				Operation operation;
 				if (!this.operations.TryGetOperation(header.categoryID, out operation))
 				{
+					byteStream.Dispose();
 					return false;
 				}
 
