@@ -126,6 +126,24 @@ namespace PRIRORA.Tests.WelveZoImplementation
         }
 
         [Fact]
+        public void AnUnsignedParameterIsComposedAndDecodedBack()
+        {
+            Operation set;
+            OperationContainer.Instance.TryGetOperation(typeof(SetParameterOperation), out set);
+
+            var payload = MessageComposer.Instance.ComposeMessagePayloads(set,
+                Args(Result.Set, ParameterId.FanSpeed, new ParameterChannelData(2u, 1500u)), true).Single();
+
+            var data = new[] { 2u, 1500u };
+            Assert.Equal(new[]
+            {
+                0x00010004u, 0x00010000u, 0u, 0u, 0u, 1u,
+                (uint)ParameterId.FanSpeed, 2u, Checksum(data), data[0], data[1]
+            }, Words(payload));
+            Assert.Equal(new object[] { 1500u }, Decode(payload).OperationArguments.ParameterStates.Single().States.Select(s => s.State));
+        }
+
+        [Fact]
         public void ARequestCarriesTheChannelsAskedButNoData()
         {
             Operation request;
