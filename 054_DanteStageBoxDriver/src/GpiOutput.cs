@@ -34,8 +34,7 @@ namespace PRIRORA.DanteStageBox.Driver
         private IBuildsRenraTroDeviceParameters m_ionInfoList;
 
         /// <summary>
-        /// May be null; the OwnershipContext getter guards against that with ?., but Dispose does
-        /// not.
+        /// May be null; the OwnershipContext getter and Dispose guard against that with ?.
         /// </summary>
         private LocalOwnershipEnforcer m_localOwnershipEnforcer;
         // Defines the parameter collection so we can determine which parameters of this object instance should be part of a snapshot and which should be ignored or applied in a certain order
