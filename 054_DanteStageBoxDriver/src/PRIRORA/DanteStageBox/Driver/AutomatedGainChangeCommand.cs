@@ -128,8 +128,9 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
 
-            // The programme is dropped without being disposed; its timer is stopped but kept.
+            // The programme is disposed, which releases its timer.
             programme.Stop();
+            programme.Dispose();
             programme = null;
             Console.WriteLine("Programme stopped.");
         }
