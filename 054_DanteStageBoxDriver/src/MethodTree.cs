@@ -332,9 +332,9 @@ namespace PRIRORA.DanteStageBox.Driver
         private void CalculateIncrement()
         {
             // Gain moved per tick. With the defaults, (1 - 0) / 500 gives 0.002 dB per tick. The
-            // sign flips at each end of the sweep, so a setter that recalculates this while
-            // running sets it positive again.
-            increment = (HighGain - LowGain)/StepCount;
+            // sign flips at each end of the sweep, and a setter that recalculates this while
+            // running keeps it.
+            increment = (increment < 0 ? -1 : 1) * (HighGain - LowGain)/StepCount;
         }
 
         private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -362,26 +362,31 @@ namespace PRIRORA.DanteStageBox.Driver
             }
         }
 
+        private readonly object stepLock = new object();
+
         private void IncrementGainSetting()
         {
-            var gain = currentGain + increment;
+            lock (stepLock)
+            {
+                var gain = currentGain + increment;
 
-            // Clamp at either end and reverse direction, so the gain bounces between LowGain and
-            // HighGain. Each end is held for one tick before the gain moves back.
-            if (gain >= HighGain)
-            {
-                increment *= -1f;
-                gain = HighGain;
+                // Clamp at either end and reverse direction, so the gain bounces between LowGain and
+                // HighGain. Each end is held for one tick before the gain moves back.
+                if (gain >= HighGain)
+                {
+                    increment *= -1f;
+                    gain = HighGain;
+                }
+                else if (gain <= LowGain)
+                {
+                    increment *= -1f;
+                    gain = LowGain;
+                }
+                // Devices are set before currentGain is stored, so if a request throws, the next tick
+                // retries from the same gain.
+                UpdateStageBoxGains(gain);
+                currentGain = gain;
             }
-            else if (gain <= LowGain)
-            {
-                increment *= -1f;
-                gain = LowGain;
-            }
-            // Devices are set before currentGain is stored, so if a request throws, the next tick
-            // retries from the same gain.
-            UpdateStageBoxGains(gain);
-            currentGain = gain;
         }
 
         private void UpdateStageBoxGains(float gain)
@@ -463,11 +468,16 @@ namespace PRIRORA.DanteStageBox.Driver
                 return;
             }
 
-            // A null result means the device list could not be parsed; an empty array still starts
-            // a programme that sets nothing.
+            // A null result means the device list could not be parsed; an empty array starts no
+            // programme.
             var stageBoxes = GetStageBoxes(arguments);
             if (stageBoxes == null)
             {
+                return;
+            }
+            if (stageBoxes.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
                 return;
             }
 
@@ -477,7 +487,13 @@ namespace PRIRORA.DanteStageBox.Driver
             int duration;
             if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out duration))
             {
-                // A negative value wraps to a huge uint rather than being rejected.
+                // A negative value would wrap to a huge uint, so it is refused first.
+                if (duration < 0)
+                {
+                    Console.WriteLine("Sweep duration must not be negative.");
+                    programme = null;
+                    return;
+                }
                 programme.SweepDuration = (uint)duration;
             }
 
