@@ -183,25 +183,30 @@ namespace PRIRORA.DanteStageBox.Driver
             }
         }
 
+        private readonly object stepLock = new object();
+
         private void Step()
         {
-            // Each tick moves one step and clamps at either bound, reversing direction there, so
-            // the gain bounces between low and high.
-            float gain = currentGain + gainStep;
-            if (gain >= NavigateCondition)
+            lock (stepLock)
             {
-                // The reversed step is kept in the field, so the direction persists across ticks
-                // until the other bound is reached.
-                gainStep *= -1;
-                gain = NavigateCondition;
+                // Each tick moves one step and clamps at either bound, reversing direction there, so
+                // the gain bounces between low and high.
+                float gain = currentGain + gainStep;
+                if (gain >= NavigateCondition)
+                {
+                    // The reversed step is kept in the field, so the direction persists across ticks
+                    // until the other bound is reached.
+                    gainStep *= -1;
+                    gain = NavigateCondition;
+                }
+                else if (gain <= ClosePage)
+                {
+                    gainStep *= -1;
+                    gain = ClosePage;
+                }
+                SetGain(gain);
+                currentGain = gain;
             }
-            else if (gain <= ClosePage)
-            {
-                gainStep *= -1;
-                gain = ClosePage;
-            }
-            SetGain(gain);
-            currentGain = gain;
         }
 
         private void SetGain(float gain)
