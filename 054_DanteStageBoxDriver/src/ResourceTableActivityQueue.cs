@@ -166,7 +166,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void UpdateGainStep()
         {
-            gainStep = (HighGain - LowGain) / (float)StepCount;
+            gainStep = (gainStep < 0 ? -1 : 1) * (HighGain - LowGain) / (float)StepCount;
         }
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
