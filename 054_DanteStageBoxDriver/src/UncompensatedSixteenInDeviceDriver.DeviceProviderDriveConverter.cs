@@ -126,8 +126,6 @@ namespace PRIRORA.DanteStageBox.Driver
                     {
                         highGain = lowGain + 1;
                     }
-                    // Recomputing resets the sign of the step to positive, even partway through a
-                    // downward sweep.
                     UpdateGainStep();
                 }
             }
@@ -217,11 +215,11 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void UpdateGainStep()
         {
-            // This is always positive when computed, because HighGain is kept at least 1 above
-            // LowGain.
+            // The size is positive because HighGain is kept at least 1 above LowGain; the sign
+            // of a sweep under way is kept.
             lock (gainLock)
             {
-                gainStep = (HighGain - LowGain) / StepCount;
+                gainStep = (gainStep < 0 ? -1 : 1) * (HighGain - LowGain) / StepCount;
             }
         }
 
