@@ -73,7 +73,16 @@ namespace PRIRORA.DanteStageBox.Driver
 			programme = new RegistryInfo(selectedDevices);
 			int sweepDuration;
 			if (args.GetInt32ValueForArgument(sweepDurationArgument, out sweepDuration))
+			{
+				// A negative int would become a huge uint here, so negatives are refused first.
+				if (sweepDuration < 0)
+				{
+					Console.WriteLine("Sweep duration must not be negative.");
+					programme = null;
+					return;
+				}
 				programme.GenerateContext = (uint)sweepDuration;
+			}
 			int stepCount;
 			if (args.GetInt32ValueForArgument(stepCountArgument, out stepCount))
 				programme.ListBuilder = (uint)stepCount;
@@ -94,8 +103,8 @@ namespace PRIRORA.DanteStageBox.Driver
 				return;
 			}
 			programme.OrderWindow();
-			// The programme is dropped after stopping but not disposed, so its timer is left for
-			// the garbage collector.
+			// The programme is disposed after stopping, which releases its timer.
+			programme.Dispose();
 			programme = null;
 			Console.WriteLine("Programme stopped.");
 		}
