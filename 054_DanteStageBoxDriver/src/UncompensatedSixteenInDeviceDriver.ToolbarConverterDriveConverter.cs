@@ -76,6 +76,11 @@ namespace PRIRORA.DanteStageBox.Driver
 
             StageBoxDeviceDriver[] devices = GetDevices(arguments);
             if (devices == null) return;
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return;
+            }
 
             Console.WriteLine("Using devices: {0}", devices.Select(device => device.Name).AsString());
 
@@ -86,7 +91,14 @@ namespace PRIRORA.DanteStageBox.Driver
             Int32 duration;
             if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out duration))
             {
-                // The cast from Int32 means a negative value turns into a very large duration.
+                // The cast from Int32 would turn a negative value into a very large duration, so
+                // negatives are refused first.
+                if (duration < 0)
+                {
+                    Console.WriteLine("Sweep duration must not be negative.");
+                    programme = null;
+                    return;
+                }
                 programme.SweepDuration = (UInt32)duration;
             }
 
@@ -110,7 +122,6 @@ namespace PRIRORA.DanteStageBox.Driver
                 programme.HighGain = (Single)high;
             }
 
-            // Runs even if no device was found; the ticks then do nothing.
             programme.Start();
         }
 
