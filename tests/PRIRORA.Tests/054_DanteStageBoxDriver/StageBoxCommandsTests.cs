@@ -60,5 +60,23 @@ namespace PRIRORA.Tests.DanteStageBoxDriver
 
             Assert.Contains("No programme underway.", Type("SBTEST.STAGEbox.AUTOGAIN -s"));
         }
+
+        [Fact]
+        public void AutoGainStartsNoProgrammeWhenNoNamedStageBoxIsHosted()
+        {
+            var output = Type("SBTEST.STAGEbox.AUTOGAIN NOSUCHBOX");
+            string stopOutput;
+            try
+            {
+                Assert.Contains("No matching devices found.", output);
+            }
+            finally
+            {
+                stopOutput = Type("SBTEST.STAGEbox.AUTOGAIN -s");
+            }
+
+            // Nothing was started, so there is nothing to stop.
+            Assert.Contains("No programme underway.", stopOutput);
+        }
     }
 }
