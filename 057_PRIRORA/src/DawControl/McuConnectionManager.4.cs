@@ -97,9 +97,9 @@ namespace DawControl {
             Controller      = controller;
             handshakingNotStarted = true;
 
-            // The due time and period of int.MaxValue ms, about 24.8 days, hold the timer off
-            // until UpdateTimer changes it.
-            checkTimer = new Timer( CheckForDawReplies, null, int.MaxValue, int.MaxValue );
+            // The due time and period of Timeout.Infinite hold the timer off until UpdateTimer
+            // changes it.
+            checkTimer = new Timer( CheckForDawReplies, null, Timeout.Infinite, Timeout.Infinite );
         }
 
         /// <summary>
@@ -207,6 +207,7 @@ namespace DawControl {
                         if ( lastMessageType == 0 ) {
                             // The DAW is asking who we are by sending a 'device query'
                             Log.TraceEvent( TraceEventType.Information, 0, "CheckForDawReplies got device query from DAW - sending connection challenge message." );
+                            IsConnected = false;
                             SendMessage( DawControlMessage.ConnectionQuery );
                         }
 
@@ -217,9 +218,8 @@ namespace DawControl {
                                 IsConnected = true;
                                 Log.TraceEvent( TraceEventType.Information, 0, "CheckForDawReplies got authenticated reply from DAW." );
                                 SendMessage( DawControlMessage.QueryResponseOk );
-                                // Once connected, the period becomes int.MaxValue, but a due time
-                                // of 0 still schedules one more run.
-                                UpdateTimer();
+                                // Once connected, the timer is stopped.
+                                checkTimer?.Change( Timeout.Infinite, Timeout.Infinite );
                             } else {
                                 Log.TraceEvent( TraceEventType.Warning, 0, "CheckForDawReplies got bad reply from DAW." );
                                 SendMessage( DawControlMessage.QueryResponseError );
@@ -232,8 +232,6 @@ namespace DawControl {
                     } else {
                         // Send the challenge message again.
                         Log.TraceEvent( TraceEventType.Verbose, 0, "CheckForDawReplies sending connection challenge message." );
-                        // This branch also runs on the one extra tick after connecting, which
-                        // repeats the connection query.
                         SendMessage( DawControlMessage.ConnectionQuery );
                     }
                 }
@@ -305,10 +303,10 @@ namespace DawControl {
             int period, dueTime;
 
             if ( handshakingNotStarted || processingState == ProcessingState.Disabled ) {
-                period = int.MaxValue;
-                dueTime = int.MaxValue;
+                period = Timeout.Infinite;
+                dueTime = Timeout.Infinite;
             } else {
-                period      = IsConnected ? int.MaxValue : TimerPeriod;
+                period      = IsConnected ? Timeout.Infinite : TimerPeriod;
                 dueTime      = 0;
             }
 
