@@ -148,6 +148,7 @@ namespace DawControl
                         {
                             ((TraceSource)trace).TraceEvent(TraceEventType.Information, 0, "CheckForDawReplies got device query from DAW - sending connection challenge message.");
 
+                            IsAuthenticated = false;
                             SendMessage(PRIRORA.DawControl.DawControlMessage.ConnectionQuery);
                         }
                         // Authentication is accepted only for type 2, only before authentication
@@ -162,9 +163,9 @@ namespace DawControl
                                 ((TraceSource)trace).TraceEvent(TraceEventType.Information, 0, "CheckForDawReplies got authenticated reply from DAW.");
 
                                 SendMessage(PRIRORA.DawControl.DawControlMessage.QueryResponseOk);
-                                // Now authenticated, so UpdateTimer fires the timer once more with
-                                // no repeat period. This ends the periodic queries.
-                                UpdateTimer();
+                                // Now authenticated, so the timer is stopped. This ends the periodic
+                                // queries.
+                                checkTimer.Change(Never, Never);
                             }
                             else
                             {
