@@ -44,13 +44,13 @@ namespace DawControl
     private bool disposed;
 
     /// <summary>
-    /// The timer is created effectively dormant, with int.MaxValue for both periods. UpdateTimer
+    /// The timer is created dormant, with Timeout.Infinite for both periods. UpdateTimer
     /// arms it once processing is switched on or a connection message arrives.
     /// </summary>
     public McuConnectionManager(IDawControlInterface controller)
     {
       Controller = controller;
-      checkTimer = new Timer(CheckForDawReplies, null, int.MaxValue, int.MaxValue);
+      checkTimer = new Timer(CheckForDawReplies, null, Timeout.Infinite, Timeout.Infinite);
     }
 
     // Raised when the processing state has changed
@@ -149,6 +149,7 @@ namespace DawControl
             {
               Trace.TraceEvent(TraceEventType.Information, 0,
                 "CheckForDawReplies got device query from DAW - sending connection challenge message.");
+              IsAuthenticated = false;
               SendConnectionMessage(DawControlMessage.ConnectionQuery);
             }
 
@@ -167,7 +168,7 @@ namespace DawControl
                   Trace.TraceEvent(TraceEventType.Information, 0,
                     "CheckForDawReplies got authenticated reply from DAW.");
                   SendConnectionMessage(DawControlMessage.QueryResponseOk);
-                  UpdateTimer();
+                  checkTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
                 else
                 {
@@ -267,12 +268,12 @@ namespace DawControl
       // stops.
       if (processingState == ProcessingState.Off)
       {
-        timeout = int.MaxValue;
-        repeat = int.MaxValue;
+        timeout = Timeout.Infinite;
+        repeat = Timeout.Infinite;
       }
       else
       {
-        timeout = IsAuthenticated ? int.MaxValue : QueryInterval;
+        timeout = IsAuthenticated ? Timeout.Infinite : QueryInterval;
         repeat = 0;
       }
 
