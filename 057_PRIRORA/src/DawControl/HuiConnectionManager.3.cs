@@ -194,12 +194,12 @@ namespace DawControl
         }
 
         /// <summary>
-        /// Local wall-clock ticks. A clock change shifts every elapsed-time comparison made with
-        /// this value.
+        /// Monotonic time in ticks, at millisecond resolution, from the high-resolution timer. A
+        /// clock change does not affect elapsed-time comparisons made with this value.
         /// </summary>
         public long GetTimestamp()
         {
-            return DateTime.Now.Ticks;
+            return Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000) * TimeSpan.TicksPerMillisecond;
         }
 
         public bool Disposed
