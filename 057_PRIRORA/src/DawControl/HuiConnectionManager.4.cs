@@ -153,9 +153,9 @@ namespace DawControl
 
         public long Timestamp()
         {
-            // Local wall-clock ticks, so a change to the system clock shifts every interval
-            // measured from it.
-            return DateTime.Now.Ticks;
+            // Monotonic ticks, at millisecond resolution, so a change to the system clock does not
+            // shift any interval measured from it.
+            return Stopwatch.GetTimestamp() / (Stopwatch.Frequency / 1000) * TimeSpan.TicksPerMillisecond;
         }
 
         #region Properties
