@@ -89,8 +89,7 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             var devices = GetDevices(arguments);
-            // Null means the names given could not be parsed. An empty array still starts a
-            // programme that touches no boxes.
+            // Null means the names given could not be parsed or none matched a hosted box.
             if (devices == null)
             {
                 return;
@@ -138,8 +137,8 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             programme.Stop();
-            // The programme is stopped and released but not disposed, so its timer stays
-            // allocated.
+            // The programme is stopped and disposed, so its timer is released here.
+            programme.Dispose();
             programme = null;
             Console.WriteLine("Programme stopped.");
         }
@@ -163,8 +162,15 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             Console.WriteLine("Using device names: {0}", names.AsString(false, true, " "));
-            // Names with no matching hosted box are dropped without a message.
-            return names.Select(FindDevice).WhereNotNull().ToArray();
+            // Names with no matching hosted box are dropped; if none match, nothing is returned.
+            var devices = names.Select(FindDevice).WhereNotNull().ToArray();
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return devices;
         }
 
         private ConditionServiceDirectoryManager FindDevice(string name)
