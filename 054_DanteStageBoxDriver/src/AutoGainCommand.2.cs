@@ -112,8 +112,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
             var devices = this.GetDevices(arguments);
 
-            // A null result means no names could be read; an empty array is different and still
-            // creates a programme that runs with no devices.
+            // A null result means no names could be read or none matched a device.
             if (devices == null)
             {
                 return;
@@ -147,7 +146,14 @@ namespace PRIRORA.DanteStageBox.Driver
             if (arguments.GetInt32ValueForArgument(StepCountArgument, out count))
             {
                 // The step count is set before the gains, so the gains below recompute the
-                // increment with the new count.
+                // increment with the new count. A negative count is refused, since it would wrap.
+                if (count < 0)
+                {
+                    Console.WriteLine("Step count must not be negative.");
+                    this.programme = null;
+                    return;
+                }
+
                 this.programme.StepCount = (uint)count;
             }
 
@@ -180,8 +186,9 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             this.programme.Stop();
-            // The timer is stopped but not disposed, and dropping the reference allows a new
-            // programme to start.
+            // The programme is disposed, and dropping the reference allows a new programme to
+            // start.
+            this.programme.Dispose();
             this.programme = null;
             Console.WriteLine("Programme stopped.");
         }
@@ -211,8 +218,14 @@ namespace PRIRORA.DanteStageBox.Driver
 
             Console.WriteLine("Using device names: {0}", splitNames.AsString(false, true, " "));
 
-            return
-                splitNames.Select(this.FindDevice).WhereNotNull().ToArray();
+            var devices = splitNames.Select(this.FindDevice).WhereNotNull().ToArray();
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return devices;
         }
 
         /// <summary>
