@@ -73,8 +73,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
             PluginProvider[] drivers = GetStageBoxDrivers(args);
 
-            // Null means name parsing failed; an empty array still creates and starts a programme
-            // with no drivers.
+            // Null means name parsing failed or no name matched a driver.
             if (drivers == null)
             {
                 return;
@@ -90,15 +89,15 @@ namespace PRIRORA.DanteStageBox.Driver
 
             int duration;
 
-            if (args.GetInt32ValueForArgument(SweepDurationArgument, out duration))
+            if (args.GetInt32ValueForArgument(SweepDurationArgument, out duration) && duration >= 0)
             {
-                // A negative value wraps to a large unsigned number when cast to uint.
+                // A negative value is ignored, so the cast to uint cannot wrap.
                 programme.SweepDuration = (uint) duration;
             }
 
             int stepCount;
 
-            if (args.GetInt32ValueForArgument(TxPeriodArgument, out stepCount))
+            if (args.GetInt32ValueForArgument(TxPeriodArgument, out stepCount) && stepCount >= 0)
             {
                 // The "c" switch, labelled TX period, sets the number of steps per sweep.
                 programme.StepCount = (uint) stepCount;
@@ -153,7 +152,7 @@ namespace PRIRORA.DanteStageBox.Driver
             }
 
             // Names are separated by commas and trimmed of spaces; names that match no device are
-            // silently dropped.
+            // dropped, and if none match, nothing is returned.
             string[] names = deviceNames.Split(',').Select(h => h.Trim(' ')).ToArray();
 
             // Split always returns at least one element, so this branch is never taken.
@@ -165,7 +164,15 @@ namespace PRIRORA.DanteStageBox.Driver
 
             Console.WriteLine("Using device names: {0}", names.AsString(false, true, " "));
 
-            return names.Select(FindStageBoxDriver).WhereNotNull().ToArray();
+            PluginProvider[] drivers = names.Select(FindStageBoxDriver).WhereNotNull().ToArray();
+
+            if (drivers.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return drivers;
         }
 
         private PluginProvider FindStageBoxDriver(
