@@ -113,8 +113,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 }
 
                 var hostedDevices = this.GetDevicesToUse(control);
-                // Null means no device names could be parsed. An empty array is still passed on,
-                // giving a programme with no devices.
+                // Null means no device names could be parsed or none matched a device.
                 if (hostedDevices == null)
                 {
                     return;
@@ -123,14 +122,14 @@ namespace PRIRORA.DanteStageBox.Driver
                 Console.WriteLine("Using devices: {0}", hostedDevices.Select(device => device.Name).AsString(false, true, " "));
                 this.programme = new AutomatedGainChangeProgramme(hostedDevices);
                 int sweepDurationMs;
-                if (control.GetInt32ValueForArgument(SweepDurationArgument, out sweepDurationMs))
+                if (control.GetInt32ValueForArgument(SweepDurationArgument, out sweepDurationMs) && sweepDurationMs >= 0)
                 {
-                    // A negative input wraps into a large uint when cast.
+                    // A negative input is ignored, so the cast to uint cannot wrap.
                     this.programme.SweepDurationMs = (uint)sweepDurationMs;
                 }
 
                 int txPeriodMs;
-                if (control.GetInt32ValueForArgument(TxPeriodArgument, out txPeriodMs))
+                if (control.GetInt32ValueForArgument(TxPeriodArgument, out txPeriodMs) && txPeriodMs >= 0)
                 {
                     this.programme.StepsPerSweep = (uint)txPeriodMs;
                 }
@@ -183,9 +182,16 @@ namespace PRIRORA.DanteStageBox.Driver
 
             Console.WriteLine("Using device names: {0}", inputDevicesToUse.AsString(false, true, " "));
 
-            // Unknown names are dropped silently. A name given twice selects the same device
-            // twice.
-            return inputDevicesToUse.Select(this.FindDeviceByName).WhereNotNull().ToArray();
+            // Unknown names are dropped; if none match, nothing is returned. A name given twice
+            // selects the same device twice.
+            var devices = inputDevicesToUse.Select(this.FindDeviceByName).WhereNotNull().ToArray();
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+
+            return devices;
         }
 
         /// <summary>
