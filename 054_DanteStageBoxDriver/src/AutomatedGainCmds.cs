@@ -105,8 +105,10 @@ namespace PRIRORA.DanteStageBox.Driver
         return;
       }
 
-      // Stopping does not dispose the sweeper; the reference is simply dropped.
+      // Stopping does not dispose the sweeper, so it is disposed here before the reference is
+      // dropped.
       m_sweeper.StopSweepProgramme();
+      m_sweeper.Dispose();
       m_sweeper = null;
       Console.WriteLine("Programme stopped.");
     }
