@@ -59,8 +59,8 @@ namespace PRIRORA.DanteStageBox.Driver
                 System.Console.WriteLine("Programme already underway.");
                 return;
             }
-            // A null result means the device names could not be parsed; an empty array still
-            // starts a programme with no channels.
+            // A null result means the device names could not be parsed or none matched a
+            // stagebox.
             DiskAttributeActivityQueue[] array = GetDevices(arguments);
             if (array == null)
             {
@@ -68,13 +68,12 @@ namespace PRIRORA.DanteStageBox.Driver
             }
             System.Console.WriteLine("Using devices: {0}", array.Select((DiskAttributeActivityQueue device) => device.Name).AsString());
             programme = new ResourceTableActivityQueue(array);
-            // The integer is cast to uint, so a negative value wraps to a very large duration or
-            // step count.
-            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out var duration))
+            // A negative value is ignored, so the cast to uint cannot wrap.
+            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out var duration) && duration >= 0)
             {
                 programme.SweepDuration = (uint)duration;
             }
-            if (arguments.GetInt32ValueForArgument(StepCountArgument, out var steps))
+            if (arguments.GetInt32ValueForArgument(StepCountArgument, out var steps) && steps >= 0)
             {
                 programme.StepCount = (uint)steps;
             }
@@ -98,8 +97,9 @@ namespace PRIRORA.DanteStageBox.Driver
                 System.Console.WriteLine("No programme underway.");
                 return;
             }
-            // The programme's timer is stopped but never disposed here.
+            // The programme is stopped and disposed, so its timer is released here.
             programme.Stop();
+            programme.Dispose();
             programme = null;
             System.Console.WriteLine("Programme stopped.");
         }
@@ -121,9 +121,15 @@ namespace PRIRORA.DanteStageBox.Driver
                 return null;
             }
             System.Console.WriteLine("Using device names: {0}", array.AsString());
-            // Names that match no hosted stagebox are silently dropped.
-            return (from name in array
+            // Names that match no hosted stagebox are dropped; if none match, nothing is returned.
+            DiskAttributeActivityQueue[] devices = (from name in array
                     select FindDevice(name)).WhereNotNull().ToArray();
+            if (devices.Length == 0)
+            {
+                System.Console.WriteLine("No matching devices found.");
+                return null;
+            }
+            return devices;
         }
 
         private DiskAttributeActivityQueue FindDevice(string name)
