@@ -284,12 +284,13 @@ namespace PRIRORA.DanteStageBox.Driver
             Console.WriteLine("Using devices: {0}", devices.Select(d => d.Name).AsString(false));
             programme = new DeviceContextSymbolSite(devices);
             // Optional switches are applied in this order; the high-gain setter runs last, so it
-            // wins when both limits clash.
-            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out int durationMs))
+            // wins when both limits clash. A negative duration or step count is ignored, so the
+            // cast to uint cannot wrap.
+            if (arguments.GetInt32ValueForArgument(SweepDurationArgument, out int durationMs) && durationMs >= 0)
             {
                 programme.ProcessDrive = (uint)durationMs;
             }
-            if (arguments.GetInt32ValueForArgument(StepCountArgument, out int steps))
+            if (arguments.GetInt32ValueForArgument(StepCountArgument, out int steps) && steps >= 0)
             {
                 programme.ReduceAction = (uint)steps;
             }
@@ -321,7 +322,7 @@ namespace PRIRORA.DanteStageBox.Driver
         }
         /// <summary>
         /// With no device list every hosted stage box is used; names that match no device are
-        /// dropped, so the result may be empty.
+        /// dropped, and if none match, null is returned.
         /// </summary>
         private AssistantCollectionSymbolSite[] GetDevices(UserArgumentValues arguments)
         {
@@ -338,7 +339,13 @@ namespace PRIRORA.DanteStageBox.Driver
                 return null;
             }
             Console.WriteLine("Using device names: {0}", deviceNames.AsString(false));
-            return deviceNames.Select(FindDevice).WhereNotNull().ToArray();
+            AssistantCollectionSymbolSite[] devices = deviceNames.Select(FindDevice).WhereNotNull().ToArray();
+            if (devices.Length == 0)
+            {
+                Console.WriteLine("No matching devices found.");
+                return null;
+            }
+            return devices;
         }
         private AssistantCollectionSymbolSite FindDevice(string name)
         {
