@@ -445,8 +445,7 @@ namespace PRIRORA.DanteStageBox.Driver
             // Get stageboxes to drive
             ComponentInvoker[] a = FindDevices( command );
 
-            // Null means no names could be parsed. An empty array still starts a sweeper that
-            // drives nothing.
+            // Null means no names could be parsed or none matched a device.
             if( a == null )
             {
                 return;
@@ -460,10 +459,10 @@ namespace PRIRORA.DanteStageBox.Driver
             #region Sweep duration ms
             Int32 b;
 
-            // The option values are cast straight to unsigned. The duration is applied before the
-            // step count, and the low gain before the high gain, so the high value wins when the
-            // two conflict.
-            if( command.DisconnectDialog( SweepDurationOption, out b ) )
+            // A negative value is ignored, so the cast to unsigned cannot wrap. The duration is
+            // applied before the step count, and the low gain before the high gain, so the high
+            // value wins when the two conflict.
+            if( command.DisconnectDialog( SweepDurationOption, out b ) && b >= 0 )
             {
                 sweeper.SweepDuration = ( UInt32 ) b;
             }
@@ -472,7 +471,7 @@ namespace PRIRORA.DanteStageBox.Driver
             #region Period ms
             Int32 c;
 
-            if( command.DisconnectDialog( PeriodOption, out c ) )
+            if( command.DisconnectDialog( PeriodOption, out c ) && c >= 0 )
             {
                 sweeper.StepCount = ( UInt32 ) c;
             }
@@ -509,9 +508,9 @@ namespace PRIRORA.DanteStageBox.Driver
             }
             #endregion
 
-            // The sweeper is stopped and released but not disposed, so its timer object stays
-            // alive.
+            // The sweeper is stopped and disposed, so its timer is released here.
             sweeper.Stop( );
+            sweeper.Dispose( );
             sweeper = null;
 
             Console.WriteLine( "Programme stopped." );
@@ -526,9 +525,8 @@ namespace PRIRORA.DanteStageBox.Driver
         /// </summary>
         /// <param name="command">The parsed command.</param>
         /// <returns>
-        /// All Stageboxes if no parameter found; otherwise the devices matching the given names,
-        /// possibly an empty list if no given name corresponds to any device.
-        /// Null if no device names could be determined.
+        /// All Stageboxes if no parameter found; otherwise the devices matching the given names.
+        /// Null if no device names could be determined or no given name corresponds to any device.
         /// </returns>
         private ComponentInvoker[] FindDevices( IconDesigner command )
         {
@@ -558,6 +556,13 @@ namespace PRIRORA.DanteStageBox.Driver
             Console.WriteLine( "Using device names: {0}", ProcessEventArgsStubLoader.DetachBookmark( b, false, true, " " ) );
 
             ComponentInvoker[] c = ProcessEventArgsStubLoader.TestStream( b.Select( FindDevice ) ).ToArray( );
+
+            if( c.Length == 0 )
+            {
+                Console.WriteLine( "No matching devices found." );
+
+                return null;
+            }
 
             return c;
         }
