@@ -95,7 +95,14 @@ namespace PRIRORA.WelveZo.Device
                     foreach (var delegateInstance in ProcessQueue.GetConsumingEnumerable())
                     {
                         PriroraAssert.Assert(delegateInstance != null);
-                        delegateInstance.DoTransmitQueue();
+                        try
+                        {
+                            delegateInstance.DoTransmitQueue();
+                        }
+                        catch (Exception ex)
+                        {
+                            trace.TraceEvent(TraceEventType.Error, 0, "TxManager.DoTransmitQueue failed with exception: {0}", ex);
+                        }
                     }
                 }
             }
