@@ -44,8 +44,8 @@ namespace PRIRORA.WelveZo.Device
         #endregion
         #region Add/Remove devices and Monitoring threads handling
         /// <summary>
-        /// Adding a manager again only wakes the thread; pending auto-validation is cancelled only
-        /// on first registration, as new data is coming.
+        /// Adding a manager wakes the thread; pending auto-validation is cancelled on every
+        /// registration, as new data is coming.
         /// </summary>
         private static void StartMonitoring(TxManager manager)
         {
@@ -57,10 +57,10 @@ namespace PRIRORA.WelveZo.Device
                 {
                     manager.isMonitored = true;
 
-                    manager.CancelPendingValidation();
-
                     monitoredManagers.Add(manager);
                 }
+
+                manager.CancelPendingValidation();
 
                 processingSignal.Set();
 
