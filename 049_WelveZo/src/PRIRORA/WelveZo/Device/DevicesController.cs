@@ -18,10 +18,11 @@ namespace PRIRORA.WelveZo.Device
     public sealed class DevicesController
     {
         /// <summary>
-        /// One shared Random for all controllers. System.Random is not thread-safe, so concurrent
-        /// calls can corrupt its state.
+        /// One shared Random for all controllers. System.Random is not thread-safe, so calls are
+        /// serialised by a lock.
         /// </summary>
         private static readonly Random random = new Random();
+        private static readonly object randomLock = new object();
 
         private readonly Client client;
 
@@ -39,7 +40,9 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(minDelayMilliseconds < maxDelayMilliseconds, "minDelayMilliseconds < maxDelayMilliseconds");
             // The upper bound is exclusive. For example, (100, 200) yields a value from 100 to
             // 199.
-            var next = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
+            int next;
+            lock (randomLock)
+                next = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
             PriroraAssert.Assert(next >= 1, "returnValue >= 1");
             return next;
         }
