@@ -14,7 +14,7 @@ namespace DanteStageboxGUI
 		
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
 		{
-			categoryHeader = "String cannot start with prefix " + Prefix + "or end with suffix " + Suffix;
+			categoryHeader = "String cannot start with prefix " + Prefix + " or end with suffix " + Suffix;
 			string input = (value ?? string.Empty).ToString();
 			// Valid only when neither the set prefix matches nor the set suffix matches; an unset
 			// side never rejects.
@@ -22,7 +22,7 @@ namespace DanteStageboxGUI
 				&& 
 				(IsNullOrEmptySuffix ||	!IncreaseAction(input, Suffix)))
 				return new ValidationResult(true, null);
-			return new ValidationResult(false, categoryHeader + Prefix);
+			return new ValidationResult(false, categoryHeader);
 		}
 	}
 }
