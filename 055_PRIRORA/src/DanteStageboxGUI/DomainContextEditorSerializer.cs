@@ -32,7 +32,7 @@ namespace DanteStageboxGUI
         /// <seealso cref="System.Windows.Controls.ValidationRule.Validate(object, CultureInfo)"/>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            this.errorMessage = "String cannot start with prefix " + $"{this.Prefix}" + "or end with suffix " + $"{this.Suffix}";
+            this.errorMessage = "String cannot start with prefix " + $"{this.Prefix}" + " or end with suffix " + $"{this.Suffix}";
             string text = (value ?? string.Empty).ToString();
             // The text is rejected if it starts with the prefix. An empty prefix never rejects, so
             // only the suffix check remains.
@@ -46,9 +46,7 @@ namespace DanteStageboxGUI
                 }
             }
 
-          // The prefix is appended after the message, and no space is inserted before "or". With
-          // prefix "A" and suffix "Z" this gives "...prefix Aor end with suffix ZA".
-          return new ValidationResult(false, $"{this.errorMessage}{this.Prefix}");
+          return new ValidationResult(false, this.errorMessage);
         }
     }
 }
