@@ -43,9 +43,7 @@ namespace DanteStageboxGUI
                 return new ValidationResult(true, null);
             }
 
-            // The prefix is appended again after the message, so with prefix "A" and suffix "Z"
-            // the text ends "...suffix ZA".
-            return new ValidationResult(false, $"{this.errorMessage}{this.Prefix}");
+            return new ValidationResult(false, this.errorMessage);
         }
     }
 }
