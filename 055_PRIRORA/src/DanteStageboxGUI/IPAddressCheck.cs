@@ -83,7 +83,7 @@ namespace DanteStageboxGUI
             // and "abc" fails.
             if (!StartsWithPrefix(valueString, this.Prefix) || !EndsWithSuffix(valueString, this.Suffix))
             {
-                return new ValidationResult(false, errorMessage + this.Prefix);
+                return new ValidationResult(false, errorMessage);
             }
             else
             {
@@ -103,17 +103,17 @@ namespace DanteStageboxGUI
 
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
-            errorMessage = "String cannot start with prefix " + this.Prefix + "or end with suffix " + this.Suffix;
+            errorMessage = "String cannot start with prefix " + this.Prefix + " or end with suffix " + this.Suffix;
             string valueString = (value ?? string.Empty).ToString();
             // The empty-prefix test is needed because StartsWithPrefix returns true when Prefix is
             // empty, which would reject every value.
             if (!IsNullOrEmptyPrefix && StartsWithPrefix(valueString, this.Prefix))
             {
-                return new ValidationResult(false, errorMessage + this.Prefix);
+                return new ValidationResult(false, errorMessage);
             }
             else if (!IsNullOrEmptySuffix && EndsWithSuffix(valueString, this.Suffix))
             {
-                return new ValidationResult(false, errorMessage + this.Prefix);
+                return new ValidationResult(false, errorMessage);
             }
             else
             {
