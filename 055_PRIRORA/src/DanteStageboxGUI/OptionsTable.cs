@@ -15,7 +15,7 @@ namespace DanteStageboxGUI
             string test = ( value ?? string.Empty ).ToString();
             // The value passes only when both the start and end checks hold, and null is treated
             // as empty.
-            return !LoadCondition(test, Prefix) || !FormatLine(test, Suffix) ? new ValidationResult(false, ErrorMessage + Prefix) : new ValidationResult(true, null);
+            return !LoadCondition(test, Prefix) || !FormatLine(test, Suffix) ? new ValidationResult(false, ErrorMessage) : new ValidationResult(true, null);
         }
     }
 }
