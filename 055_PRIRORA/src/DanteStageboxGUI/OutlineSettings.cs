@@ -18,7 +18,7 @@ class OutlineSettings : ReferenceContext
         // Fails if either the required start or the required end is missing.
         if(!StartsWithPrefix(text, Prefix) || !EndsWithSuffix(text, Suffix))
         {
-            return new ValidationResult(false, errorMessage+Prefix);
+            return new ValidationResult(false, errorMessage);
         }
         return new ValidationResult(true, null);
     }
