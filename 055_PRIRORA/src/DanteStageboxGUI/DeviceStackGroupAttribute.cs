@@ -9,7 +9,7 @@ namespace DanteStageboxGUI {
         }
 
         public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo) {
-            error = "String cannot start with prefix " + Prefix + "or end with suffix " + Suffix;
+            error = "String cannot start with prefix " + Prefix + " or end with suffix " + Suffix;
 
             string stringValue = (value ?? string.Empty).ToString();
 
