@@ -164,7 +164,7 @@ namespace PRIRORA.DanteStageboxGUI
                 deviceListBox = foundStageBoxListBox;
 
                 // Reselects the first visible device whenever items are added or removed.
-                deviceListBox.Items.CollectionChanged += NetworkView_CollectionChanged;
+                ( ( System.Collections.Specialized.INotifyCollectionChanged )deviceListBox.Items ).CollectionChanged += NetworkView_CollectionChanged;
 
                 listScrollViewer = GuiNavigation.FindChild<ScrollViewer>( foundStageBoxListBox, "" );
 
