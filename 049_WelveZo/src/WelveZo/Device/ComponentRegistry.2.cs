@@ -17,6 +17,8 @@ namespace PRIRORA.WelveZo.Device
 
         private StubStream host;
 
+        private readonly INegotiatesCommsContract contractNegotiator;
+
         private Version? validatedDeviceContractVersion;
 
         private readonly
@@ -30,6 +32,7 @@ namespace PRIRORA.WelveZo.Device
         public ComponentRegistry(StubStream host, INegotiatesCommsContract contractNegotiator)
         {
             this.host = host;
+            this.contractNegotiator = contractNegotiator;
 
             contractNegotiator.AgreementStatusChanged += OnAgreementStatusChanged;
         }
@@ -101,6 +104,10 @@ namespace PRIRORA.WelveZo.Device
                     // Each component is attached to the host as it is stored.
                     component.HideMethod(this.host);
                 }
+            }
+            if (this.contractNegotiator.AgreementStatus == AgreementStatus.Agreed)
+            {
+                this.ValidateContractVersion(this.contractNegotiator.Contract.DeviceContractVersion);
             }
         }
 
@@ -192,6 +199,7 @@ namespace PRIRORA.WelveZo.Device
             {
                 if (disposing)
                 {
+                    this.contractNegotiator.AgreementStatusChanged -= OnAgreementStatusChanged;
                     this.ClearComponents();
                     this.host = null;
                 }
