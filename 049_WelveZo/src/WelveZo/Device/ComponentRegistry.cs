@@ -18,6 +18,8 @@ namespace PRIRORA.WelveZo.Device
 
 		private DirectoryProvider directoryProvider;
 
+		private readonly PRIRORA.WelveZo.Device.INegotiatesCommsContract contractNegotiator;
+
 		private PRIRORA.WelveZo.Version? validatedDeviceContractVersion;
 
 		public PRIRORA.WelveZo.Version? ValidatedDeviceContractVersion
@@ -35,6 +37,7 @@ namespace PRIRORA.WelveZo.Device
 		public ComponentRegistry(DirectoryProvider directoryProvider, PRIRORA.WelveZo.Device.INegotiatesCommsContract contractNegotiator)
 		{
 			this.directoryProvider = directoryProvider;
+			this.contractNegotiator = contractNegotiator;
 			contractNegotiator.AgreementStatusChanged += new EventHandler(this.OnAgreementStatusChanged);
 		}
 
@@ -182,6 +185,10 @@ namespace PRIRORA.WelveZo.Device
 					Monitor.Exit(this.components);
 				}
 			}
+			if (this.contractNegotiator.AgreementStatus == PRIRORA.WelveZo.Device.AgreementStatus.Agreed)
+			{
+				this.ApplyContractVersion(this.contractNegotiator.Contract.DeviceContractVersion);
+			}
 		}
 
 		protected override void Dispose(bool disposing)
@@ -190,6 +197,7 @@ namespace PRIRORA.WelveZo.Device
 			{
 				if (disposing)
 				{
+					this.contractNegotiator.AgreementStatusChanged -= new EventHandler(this.OnAgreementStatusChanged);
 					this.DisposeComponents();
 					this.directoryProvider = null;
 				}
