@@ -22,6 +22,7 @@ namespace PRIRORA.WelveZo.Device
 		private PRIRORA.WelveZo.Version? validatedDeviceContractVersion;
 		private readonly Dictionary<ComponentId, RenraTroDeviceComponent> registeredComponents = new Dictionary<ComponentId, RenraTroDeviceComponent>();
 		private ActionInvoker actionInvoker;
+		private readonly INegotiatesCommsContract contractNegotiator;
 
         public PartitionEventArgs(
             ActionInvoker actionInvoker,
@@ -31,9 +32,9 @@ namespace PRIRORA.WelveZo.Device
 			PriroraAssert.Assert(contractNegotiator != null);
 
             this.actionInvoker = actionInvoker;
+            this.contractNegotiator = contractNegotiator;
 
-            // The handler stays subscribed for the life of the negotiator; disposal does not
-            // unsubscribe it.
+            // The handler is unsubscribed on disposal.
             contractNegotiator.AgreementStatusChanged += OnAgreementStatusChanged;
         }
 
@@ -125,6 +126,10 @@ namespace PRIRORA.WelveZo.Device
 				    component.RemoveAspect(actionInvoker);
                 }
 			}
+            if (contractNegotiator.AgreementStatus == AgreementStatus.Agreed)
+            {
+                ApplyContractVersion(contractNegotiator.Contract.DeviceContractVersion);
+            }
         }
 
         private void DisposeComponents()
@@ -221,6 +226,7 @@ namespace PRIRORA.WelveZo.Device
             {
                 if(disposing)
                 {
+                    contractNegotiator.AgreementStatusChanged -= OnAgreementStatusChanged;
                     // Disposes every registered component, not only the references held here.
                     DisposeComponents();
                     actionInvoker = null;
