@@ -18,9 +18,11 @@ namespace PRIRORA.WelveZo.Device
         
 		private readonly Dictionary<ComponentId, RenraTroDeviceComponent> components = new Dictionary<ComponentId, RenraTroDeviceComponent>();
 		private Version? validatedDeviceContractVersion;
+		private readonly INegotiatesCommsContract contractNegotiator;
         public RenraTroDeviceComponentRepository(ViewService viewService, INegotiatesCommsContract contractNegotiator)
         {
             this.viewService = viewService;
+            this.contractNegotiator = contractNegotiator;
             contractNegotiator.AgreementStatusChanged += OnAgreementStatusChanged;
         }
 
@@ -90,6 +92,8 @@ namespace PRIRORA.WelveZo.Device
 					// Each component gets its activator from the view service as it is added.
 					component.BuildActivator(viewService);
 				}
+			if (contractNegotiator.AgreementStatus == AgreementStatus.Agreed)
+				ValidateComponents(contractNegotiator.Contract.DeviceContractVersion);
 		}
 
 		private void ClearComponents()
@@ -144,6 +148,7 @@ namespace PRIRORA.WelveZo.Device
 			{
 				if (disposing)
 				{
+					contractNegotiator.AgreementStatusChanged -= OnAgreementStatusChanged;
 					ClearComponents();
 					viewService = null;
 				}
