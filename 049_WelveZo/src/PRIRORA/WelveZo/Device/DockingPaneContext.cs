@@ -19,6 +19,7 @@ namespace PRIRORA.WelveZo.Device
         /// </summary>
         private readonly Dictionary<ComponentId, RenraTroDeviceComponent> components = new Dictionary<ComponentId, RenraTroDeviceComponent>();
         private TreeNodeSettings deviceDefinition;
+        private readonly INegotiatesCommsContract commsContractIndicator;
         /// <summary>
         /// Null until the first agreed contract has been applied to the components.
         /// </summary>
@@ -30,6 +31,7 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(commsContractIndicator != null);
 
             this.deviceDefinition = deviceDefinition;
+            this.commsContractIndicator = commsContractIndicator;
             // Validity of components is refreshed only when the contract reaches the agreed state;
             // other status changes are ignored.
             commsContractIndicator.AgreementStatusChanged += this.OnAgreementStatusChanged;
@@ -93,6 +95,10 @@ namespace PRIRORA.WelveZo.Device
                     // held.
                     component.RemoveVector(this.deviceDefinition);
                 }
+            }
+            if (this.commsContractIndicator.AgreementStatus == AgreementStatus.Agreed)
+            {
+                this.RefreshContractualValidity(this.commsContractIndicator.Contract.DeviceContractVersion);
             }
         }
 
@@ -232,6 +238,7 @@ namespace PRIRORA.WelveZo.Device
                 {
                     // Only the managed path releases components; the finalizer path leaves them
                     // alone.
+                    this.commsContractIndicator.AgreementStatusChanged -= this.OnAgreementStatusChanged;
                     this.DisposeComponents();
                     this.deviceDefinition = null;
                 }
