@@ -94,14 +94,21 @@ namespace PRIRORA.WelveZo.Device
             try
             {
                 // After the collection completes, this loop would keep re-entering
-                // GetConsumingEnumerable. Any exception from a batch ends the worker for good,
-                // after it is logged.
+                // GetConsumingEnumerable. An exception from a batch is logged and the worker
+                // goes on with the next batcher.
                 while (true)
                 {
                     foreach (var batcher in queue.GetConsumingEnumerable())
                     {
                         PriroraAssert.Assert(batcher != null);
-                        batcher.ProcessBatch();
+                        try
+                        {
+                            batcher.ProcessBatch();
+                        }
+                        catch (Exception ex)
+                        {
+                            trace.TraceEvent(TraceEventType.Error, 0, "TxManager.ProcessBatch encountered unhandled exception: {0}", ex);
+                        }
                     }
                 }
             }
