@@ -80,10 +80,10 @@ namespace PRIRORA.WelveZo.Device
                 if (!manager.isPending)
                 {
                     manager.isPending = true;
-                    // New work arrives, so any idle validation pending for this device is dropped.
-                    manager.CancelValidation();
                     pendingManagers.Add(manager);
                 }
+                // New work arrives, so any idle validation pending for this device is dropped.
+                manager.CancelValidation();
                 workSignal.Set();
                 manager.isProcessing = false;
             }
