@@ -29,7 +29,9 @@ namespace PRIRORA.WelveZo.Device
 		{
 			PriroraAssert.Assert(minDelayMilliseconds >= 1, "minDelayMilliseconds >= 1");
 			PriroraAssert.Assert(minDelayMilliseconds < maxDelayMilliseconds, "minDelayMilliseconds < maxDelayMilliseconds");
-			int delay = NodeDesigner.random.Next(minDelayMilliseconds, maxDelayMilliseconds);
+			int delay;
+			lock (NodeDesigner.random)
+				delay = NodeDesigner.random.Next(minDelayMilliseconds, maxDelayMilliseconds);
 			PriroraAssert.Assert(delay >= 1, "returnValue >= 1");
 			return (double)delay;
 		}
