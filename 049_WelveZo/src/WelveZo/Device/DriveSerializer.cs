@@ -39,7 +39,9 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(minDelayMilliseconds >= 1, "minDelayMilliseconds >= 1");
             PriroraAssert.Assert(minDelayMilliseconds < maxDelayMilliseconds, "minDelayMilliseconds < maxDelayMilliseconds");
 
-            var returnValue = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
+            int returnValue;
+            lock (random)
+                returnValue = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
             PriroraAssert.Assert(returnValue >= 1, "returnValue >= 1");
             return returnValue;
         }
