@@ -37,7 +37,9 @@ internal sealed class NetworkProviderDirectoryManager
     {
         PriroraAssert.Assert(min >= 1, "minDelayMilliseconds >= 1");
         PriroraAssert.Assert(min < max, "minDelayMilliseconds < maxDelayMilliseconds");
-        var rnd = NetworkProviderDirectoryManager._randomGenerator.Next(min, max);
+        int rnd;
+        lock (NetworkProviderDirectoryManager._randomGenerator)
+            rnd = NetworkProviderDirectoryManager._randomGenerator.Next(min, max);
         PriroraAssert.Assert(rnd >= 1, "returnValue >= 1");
         return rnd;
     }
