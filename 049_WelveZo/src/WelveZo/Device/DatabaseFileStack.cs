@@ -1150,7 +1150,9 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(minDelayMilliseconds < maxDelayMilliseconds, "minDelayMilliseconds < maxDelayMilliseconds");
 
             // Get random delay in the range specified for batch.
-            var outcome =
+            int outcome;
+            lock (DatabaseLoader.random)
+                outcome =
                 DatabaseLoader.random.Next(
                     minDelayMilliseconds,
                     maxDelayMilliseconds);
