@@ -33,8 +33,7 @@ namespace PRIRORA.WelveZo.Device
         }
 
         /// <summary>
-        /// Shared by all instances and not locked; System.Random is not thread-safe, so concurrent
-        /// callers can corrupt its state.
+        /// Shared by all instances and locked on use, as System.Random is not thread-safe.
         /// </summary>
         private static readonly Random random = new Random();
 
@@ -44,7 +43,8 @@ namespace PRIRORA.WelveZo.Device
         /// </summary>
         public static double LoadCondition(int minValue, int maxValue)
         {
-            return random.Next(minValue, maxValue);
+            lock (random)
+                return random.Next(minValue, maxValue);
         }
 
         private static Arguments CreateArguments(CommsContract contract)
