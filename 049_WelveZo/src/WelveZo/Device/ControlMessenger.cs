@@ -48,7 +48,8 @@ namespace PRIRORA.WelveZo.Device
 		/// </summary>
 		public static double GetRandomBetween(int minValue, int maxValue)
 		{
-			return random.Next(minValue, maxValue);
+			lock (random)
+				return random.Next(minValue, maxValue);
 		}
 
 		/// <summary>
