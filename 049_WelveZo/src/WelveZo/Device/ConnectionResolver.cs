@@ -48,7 +48,9 @@ namespace PRIRORA.WelveZo.Device
             PriroraAssert.Assert(minDelayMilliseconds >= 1, "minDelayMilliseconds >= 1");
             PriroraAssert.Assert(minDelayMilliseconds < maxDelayMilliseconds, "minDelayMilliseconds < maxDelayMilliseconds");
 
-            int retVal = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
+            int retVal;
+            lock (random)
+                retVal = random.Next(minDelayMilliseconds, maxDelayMilliseconds);
             PriroraAssert.Assert(retVal >= 1, "retVal >= 1");
             return retVal;
         }
