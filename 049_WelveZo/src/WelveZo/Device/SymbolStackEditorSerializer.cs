@@ -50,7 +50,9 @@ namespace PRIRORA.WelveZo.Device
 
             // Random.Next excludes the upper bound, so the delay falls in [min, max - 1]; with the
             // device state's 1500 and 6000 that is 1500 to 5999 ms.
-            int returnValue = m_randomForDelay.Next(minDelayMilliseconds,
+            int returnValue;
+            lock (m_randomForDelay)
+                returnValue = m_randomForDelay.Next(minDelayMilliseconds,
                 maxDelayMilliseconds);
 
             PriroraAssert.Assert(returnValue >= 1, "returnValue >= 1");
