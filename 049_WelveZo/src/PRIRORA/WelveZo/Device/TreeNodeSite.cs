@@ -22,8 +22,8 @@ namespace PRIRORA.WelveZo.Device
     internal sealed class TreeNodeSite
     {
         /// <summary>
-        /// Shared across all instances; a System.Random instance is not thread-safe, so concurrent
-        /// callers can corrupt its state.
+        /// Shared across all instances and locked on use, as a System.Random instance is not
+        /// thread-safe.
         /// </summary>
         private static readonly Random randomizer = new Random();
         private readonly Client conMonClient;
@@ -53,7 +53,9 @@ namespace PRIRORA.WelveZo.Device
 
             // The upper bound is exclusive. For example, 1500 and 6000 give a whole number from
             // 1500 to 5999.
-            int result = randomizer.Next(minDelayMilliseconds, maxDelayMilliseconds);
+            int result;
+            lock (randomizer)
+                result = randomizer.Next(minDelayMilliseconds, maxDelayMilliseconds);
             // Holds whenever the first assertion holds, since the result is never below the
             // minimum.
             PriroraAssert.Assert(result >= 1, "retVal >= 1");
