@@ -318,9 +318,7 @@ namespace PRIRORA.Diagnostics
             if (isStop)
             {
                 Console.WriteLine("Monitor stopped");
-                // A period of 0 with a due time of 0 fires the callback once more immediately and
-                // then stops.
-                monitorTimer.Change(0, 0);
+                monitorTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
 
@@ -514,7 +512,6 @@ namespace PRIRORA.Diagnostics
                                currentUsage.ToPrefixedBytes(),
                                physicalUsage.ToPrefixedBytes(),
                                maximumMemoryLimit.ToPrefixedBytes());
-                            // Never cleared, so this event fires at most once for this instance.
                             maximumExceededReported = true;
                             OnMaximumMemoryUseExceeded();
                         }
@@ -529,6 +526,7 @@ namespace PRIRORA.Diagnostics
                            physicalUsage.ToPrefixedBytes(),
                            normalMemoryLimit.ToPrefixedBytes());
                         highMemoryReported = false;
+                        maximumExceededReported = false;
                         highMemoryStartTime = 0;
                         OnReturnedToNormalMemoryUse();
                     }
