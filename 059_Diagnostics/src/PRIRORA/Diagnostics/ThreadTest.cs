@@ -80,7 +80,7 @@ namespace PRIRORA.Diagnostics
         private class LatencyStats
         {
             private long timeStampSum;
-            private int count;
+            private long count;
             private long timeStampMin = long.MaxValue;
             private long timeStampMaximum = long.MinValue;
             /// <summary>
@@ -161,7 +161,10 @@ namespace PRIRORA.Diagnostics
                 {
                     _threadMaxMin.Add(priority, new LatencyStats());
                 }
+            }
 
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
                 // Starts only entries in STOP. This means a thread that is still finishing from
                 // STOPPING is not duplicated.
                 if (_threadMaxMin[priority].ThreadState == LatencyThreadState.STOP)
