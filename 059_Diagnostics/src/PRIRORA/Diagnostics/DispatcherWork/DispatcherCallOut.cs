@@ -10,7 +10,7 @@ namespace PRIRORA.Diagnostics.DispatcherWork
         public const string DispatcherWorkMethodCallName = "InternalRealCall";
 
         /// <summary>
-        /// Returns null when there are no frames, or when the first frame already has the
+        /// Returns null when there are no frames, or when no frame or the first frame has the
         /// dispatcher call name.
         /// </summary>
         public static StackFrame GetCurrent()
@@ -22,7 +22,7 @@ namespace PRIRORA.Diagnostics.DispatcherWork
             }
             // remove the junk on the top of the stack (maybe not all of it)
             StackFrame[] realcallers = frames.TakeWhile(frame => !frame.GetMethod().Name.Contains(DispatcherWorkMethodCallName)).Reverse().ToArray();
-            if (realcallers.Length == 0)
+            if (realcallers.Length == 0 || realcallers.Length == frames.Length)
             {
                 return null;
             }
