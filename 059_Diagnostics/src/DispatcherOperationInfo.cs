@@ -270,9 +270,7 @@ namespace PRIRORA.Diagnostics
         /// <param name="e">N/A</param>
         private void OnCompleted(object sender, EventArgs e)
         {
-            // lastPriority comes from the last UpdateState call, so it is current only if Update
-            // was called as the priority changed.
-            PriorityAtExecution = lastPriority;
+            PriorityAtExecution = operation.Priority;
             Unsubscribe();
             // Completion throws if raised twice; unsubscribing first means the handler cannot run
             // again.
