@@ -219,9 +219,7 @@ namespace PRIRORA.Diagnostics {
 
             if (stop) {
                 Console.WriteLine(@"Monitor stopped");
-                // Due time and period of 0 fire the callback once right away, so stopping prints
-                // one final line.
-                monitorTimer.Change(0, 0);
+                monitorTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
 
@@ -457,7 +455,7 @@ namespace PRIRORA.Diagnostics {
                     }
 
                     // Requires high memory to have been reported more than 30 s earlier. It is
-                    // raised at most once per instance and never cleared. If max is exceeded
+                    // raised at most once per high-use episode. If max is exceeded
                     // without crossing high first, highMemorySince is 0 and the check compares
                     // against process-uptime ticks.
                     if (gcMemory > maxMemory || workingSet > maxMemory) {
@@ -483,6 +481,7 @@ namespace PRIRORA.Diagnostics {
                             TeltanexAttribute.LoadCommand(workingSet),
                             TeltanexAttribute.LoadCommand(normalMemory));
                         highMemoryReported = false;
+                        maxMemoryExceeded = false;
                         highMemorySince = 0;
                         RaiseNormalMemory();
                     }
