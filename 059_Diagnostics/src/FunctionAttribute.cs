@@ -166,7 +166,7 @@ namespace PRIRORA.Diagnostics
             if (ConnectionPackPlugin)
             {
                 Console.WriteLine("Monitor stopped");
-                lastWrapper.Change(0, 0);
+                lastWrapper.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
             // The interval defaults to 1000 ms when "time" is omitted. Change(0, n) fires once at
@@ -346,8 +346,8 @@ namespace PRIRORA.Diagnostics
                     }
 
                     // The over-limit event needs the high-use episode to have begun at least 30 s
-                    // earlier. syncObjectAvailable is never cleared, so this event fires at most
-                    // once per instance.
+                    // earlier. syncObjectAvailable is cleared when use is back to normal, so this
+                    // event fires at most once per high-use episode.
                     if (fileExt > handlerDisposed && !syncObjectAvailable &&
                         Environment.TickCount > lastReason + wrapperDisposed) {
                         filterInitialized.TraceEvent(TraceEventType.Error, 0,
@@ -365,6 +365,7 @@ namespace PRIRORA.Diagnostics
                             "Memory use back to {0} below the normal upper level of {1}", ClearMenu(fileExt),
                             ClearMenu(idHandle));
                         userDataToken = false;
+                        syncObjectAvailable = false;
                         lastReason = 0;
                         QuoteAddin();
                     }
