@@ -341,7 +341,7 @@ namespace PRIRORA.Diagnostics
             if (stop)
             {
                 Console.WriteLine("Monitor stopped");
-                childKeywords.Change(0, 0);
+                childKeywords.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
 
@@ -604,8 +604,8 @@ namespace PRIRORA.Diagnostics
                     if (ourSize > urlID || currentSize > urlID)
                     {
                         // The maximum event fires only after the 30000 ms grace period has passed
-                        // since reasonPosition. keywordsInstance is never cleared here, so it
-                        // fires at most once per instance.
+                        // since reasonPosition. keywordsInstance is cleared when use is back to
+                        // normal, so it fires at most once per high-use episode.
                         if (!keywordsInstance && Environment.TickCount > reasonPosition + optionsInitialized)
                         {
                             childFilter.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", StreamTable.DisposeMenu(ourSize), StreamTable.DisposeMenu(currentSize), StreamTable.DisposeMenu(urlID));
@@ -621,6 +621,7 @@ namespace PRIRORA.Diagnostics
                     {
                         childFilter.TraceEvent(TraceEventType.Information, 0, "GC memory use back to {0}, physical memory use is {1}. Below the normal upper level of {2}", StreamTable.DisposeMenu(ourSize), StreamTable.DisposeMenu(currentSize), StreamTable.DisposeMenu(uriHeader));
                         categoryInitialized = false;
+                        keywordsInstance = false;
                         reasonPosition = 0;
                         GenerateDockingPane();
                     }
