@@ -199,9 +199,7 @@ namespace PRIRORA.Diagnostics
             if (stop)
             {
                 Console.WriteLine("Monitor stopped");
-                // Change(0, 0) fires the callback once at once and does not repeat, so stopping
-                // still prints one final line.
-                memMonitorTimer.Change(0, 0);
+                memMonitorTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
             int time = 1000;
@@ -364,8 +362,8 @@ namespace PRIRORA.Diagnostics
                     }
                     if (mem > maxMemory || phyMem > maxMemory)
                     {
-                        // Fires at most once per instance, since wasMemoryVeryHigh is never
-                        // cleared; the maximum must stay exceeded 30 s after the high warning
+                        // Fires once per high-use episode, since wasMemoryVeryHigh is cleared when
+                        // use is back to normal; the maximum must stay exceeded 30 s after the high warning
                         // began. With warningStartTime still 0 the grace is measured from system
                         // start.
                         if (!wasMemoryVeryHigh
@@ -386,6 +384,7 @@ namespace PRIRORA.Diagnostics
                             ts.TraceEvent(TraceEventType.Information, 0, "GC memory use back to {0}, physical memory use is {1}. Below the normal upper level of {2}",
                                 TreeNode.ClearLine(mem), TreeNode.ClearLine(phyMem), TreeNode.ClearLine(normalMemory));
                             isMemoryHigh = false;
+                            wasMemoryVeryHigh = false;
                             // Also reopens the grace window for the next high episode.
                             warningStartTime = 0;
                             OnMemoryNormal();
