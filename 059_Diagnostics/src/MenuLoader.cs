@@ -109,8 +109,8 @@ namespace PRIRORA.Diagnostics
 		#region Private Member Variables
 		private List<byte[]> containerCollection = new List<byte[]>();
 		/// <summary>
-		/// Set once when the maximum is exceeded past the grace period and never cleared, so the
-		/// maximum event fires at most once per instance.
+		/// Set once when the maximum is exceeded past the grace period and cleared when use is back
+		/// to normal, so the maximum event fires at most once per high-use episode.
 		/// </summary>
 		private bool keywordsPosition; //Maximum exceeded has been reported
 		/// <summary>
@@ -236,9 +236,7 @@ namespace PRIRORA.Diagnostics
 			if(stop)
 			{
 				System.Console.WriteLine("Monitor stopped");
-				// Due time 0 fires the callback once more immediately before the period of 0 stops
-				// it.
-				wrapperLength.Change(0, 0);
+				wrapperLength.Change(Timeout.Infinite, Timeout.Infinite);
 				return;
 			}
 
@@ -486,6 +484,7 @@ namespace PRIRORA.Diagnostics
 					{ //Two treshold mechanism to prevent toggling back and forth
 						keywordsCount.TraceEvent(TraceEventType.Verbose, 0, "GC memory use back to {0}, physical memory use is {1}. Below the normal upper level of {2}", StringUtil.ConnectWindow(nowUsedMemory), StringUtil.ConnectWindow(lastWorkingSet), StringUtil.ConnectWindow(variableCollection));
 						filterInitialized = false;
+						keywordsPosition = false;
 						// Resets the grace start so a later exceedance outside the red zone is
 						// timed from tick count 0.
 						uriToken = 0;
