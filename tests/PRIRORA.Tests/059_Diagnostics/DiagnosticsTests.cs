@@ -153,6 +153,30 @@ namespace PRIRORA.Tests.Diagnostics
             lock (Events)
                 Assert.Equal(new[] { "high" }, Events);
         }
+
+        [Fact]
+        public void MonitorStop_PrintsNoFurtherMemoryReport()
+        {
+            Assert.NotNull(Monitor);
+            var oldOut = Console.Out;
+            var late = new StringWriter();
+            string output;
+            try
+            {
+                // The timer callback may print after the command returns, so the console is
+                // watched a little longer.
+                Console.SetOut(late);
+                output = Console59.Type("Garbage.MONitor stop");
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+
+            Assert.Contains("Monitor stopped", output);
+            Assert.DoesNotContain("Memory used", output + late);
+        }
     }
 
     [Collection("Console")]
