@@ -381,6 +381,12 @@ namespace PRIRORA.Tests.Diagnostics
         }
 
         [Fact]
+        public void DispatcherCallOut_WithoutADispatcherCallOnTheStack_IsNull()
+        {
+            Assert.Null(DispatcherCallOut.GetCurrent());
+        }
+
+        [Fact]
         public void ASecondProfilerForTheSameDispatcher_IsRefused()
         {
             OnDispatcherThread(dispatcher =>
