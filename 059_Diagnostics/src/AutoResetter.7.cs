@@ -38,11 +38,10 @@ namespace PRIRORA.Diagnostics
         if (interval == value)
           return;
 
-        interval = value;
-
         // Changing System.Timers.Timer.Interval on a running timer restarts the countdown, so the
         // next reset is a full new interval away; lastResetTime is moved to now while running.
-        timer.Interval = interval.TotalMilliseconds;
+        timer.Interval = value.TotalMilliseconds;
+        interval = value;
         if (timer.Enabled)
           lastResetTime = DateTime.Now;
       }
