@@ -37,6 +37,7 @@ namespace PRIRORA.WelveZo.Implementation
 			}
 			if (!multiPartMessagingInfo.QuoteOptions)
 			{
+				byteStream?.Dispose();
 				return new Instruction(sourceDeviceId, new Arguments(Result.UnsupportedProtocolVersion));
 			}
 			if (byteStream == null)
@@ -96,6 +97,7 @@ namespace PRIRORA.WelveZo.Implementation
 			{
 				if (!operationContainer.TryGetOperation(multiPartMessagingHeaderAndBody.dataInitialized, out var operation))
 				{
+					multiPartMessageBody.Dispose();
 					return false;
 				}
 				multiPartMessage = (multiPartMessages[multiPartMessagingInfo] = new FormTree(multiPartMessagingHeaderAndBody.categoryHeader, multiPartMessagingInfo)
