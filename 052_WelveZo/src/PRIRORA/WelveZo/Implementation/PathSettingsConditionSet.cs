@@ -33,6 +33,7 @@ namespace PRIRORA.WelveZo.Implementation
             }
             if (!acs.IsProtocolComprehensible)
             {
+                bs?.Dispose();
                 return new Instruction(deviceId, new Arguments(Result.UnsupportedProtocolVersion, null));
             }
             // The protocol check comes first so an unsupported version is reported even without a
@@ -95,6 +96,7 @@ namespace PRIRORA.WelveZo.Implementation
                 Operation operation;
                 if (!OperationContainer.Instance.TryGetOperation(acs.ContainerOpCode, out operation))
                 {
+                    bs.Dispose();
                     return false;
                 }
                 _actionInfoDictionary[outlineService] = aic = new ActionInfoConditionSet(acs.VesrionProtocol, outlineService)
