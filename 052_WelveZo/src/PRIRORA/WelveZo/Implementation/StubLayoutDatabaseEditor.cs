@@ -36,6 +36,7 @@ namespace PRIRORA.WelveZo.Implementation {
 			// A header that fails this check yields an UnsupportedProtocolVersion reply to the
 			// sender instead of null.
 			if (!xmlFileTokenDatabaseEditor.SortStream) {
+				byteStream?.Dispose();
 				return new Instruction(sourceDeviceId, new Arguments(Result.UnsupportedProtocolVersion, null));
 			}
 			if (byteStream == null) {
@@ -90,6 +91,7 @@ namespace PRIRORA.WelveZo.Implementation {
 			if (!pendingMessages.TryGetValue(key, out entry)) {
 				// An unknown opcode drops the part without creating an entry.
 				if (!OperationContainer.Instance.TryGetOperation(header.idAvailable, out Operation operation)) {
+					stream.Dispose();
 					return false;
 				}
 				Dictionary<SelectionStreamDatabaseEditor, TextFileTreeDatabaseEditor> dictionary = pendingMessages;
