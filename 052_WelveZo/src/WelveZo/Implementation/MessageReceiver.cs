@@ -313,6 +313,7 @@ namespace PRIRORA.WelveZo.Implementation
 
 			if (!header.NavigateLine)
 			{
+				payloadStream?.Dispose();
 				return new Instruction(sourceDeviceId, new Arguments(Result.UnsupportedProtocolVersion, null));
 			}
 
@@ -334,6 +335,7 @@ namespace PRIRORA.WelveZo.Implementation
 		{
 			if (!operations.TryGetOperation(header.childContainer, out var operation))
 			{
+				payloadStream.Dispose();
 				return null;
 			}
 
@@ -374,6 +376,7 @@ namespace PRIRORA.WelveZo.Implementation
 			{
 				if (!operations.TryGetOperation(header.childContainer, out Operation operation))
 				{
+					payloadStream.Dispose();
 					return false;
 				}
 
