@@ -122,7 +122,7 @@ namespace PRIRORA.WelveZo.Implementation
     {
         /// <summary>
         /// This component of the byte stream carries no value to represent type void; it is encoded as a single 
-        /// zero word and decoded from no words.
+        /// zero word and decoded from that one word.
         /// </summary>
         public VoidTypeCodec() { }
 
@@ -134,9 +134,10 @@ namespace PRIRORA.WelveZo.Implementation
 
         public override UInt32 Decode(IEnumerator<uint> words, UInt32 maxWords, out object output)
         {
-            // Consumes no words and reports zero words used, even though Encode writes one.
+            // Consumes the one word Encode writes and reports it used.
+            words.MoveNext();
             output = 0;
-            return 0;
+            return 1;
         }
     }
 }
