@@ -96,7 +96,8 @@ namespace PRIRORA.WelveZo.Implementation
         public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
         {
             output = 0;
-            return 0;
+            words.MoveNext();
+            return 1;
         }
     }
     
