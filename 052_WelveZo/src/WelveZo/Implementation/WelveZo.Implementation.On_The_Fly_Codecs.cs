@@ -113,16 +113,16 @@ namespace PRIRORA.WelveZo.Implementation
 
 		public override IEnumerable<uint> Encode(object obj)
 		{
-			// Encodes one zero word, yet Decode consumes none, so a void value is not symmetric on
-			// the wire.
+			// Encodes one zero word, which Decode consumes.
 			yield return 0;
 		}
 
 		public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
 		{
-			// Reads nothing from the stream and reports zero words used.
+			// Reads the one zero word that Encode writes and reports it used.
+			words.MoveNext();
 			output = 0;
-			return 0;
+			return 1;
 		}
 	}
 }
