@@ -51,7 +51,7 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
 
 
     /// <summary>
-    /// Converts void input to a single zero word and reads back no words.
+    /// Converts void input to a single zero word and reads back that one word.
     /// </summary>
     [Export(typeof(TypeCodec))]
     [TypeAttribute(typeof(void), false)]
@@ -80,10 +80,11 @@ namespace PRIRORA.WelveZo.Implementation.Streaming
         /// <inheritdoc cref="TypeCodec.Decode"/>
         public override uint Decode(IEnumerator<uint> words, uint maxWords, out object output)
         {
-            // Nothing is read, so the zero word written by Encode has to be skipped by the caller;
-            // the output is a boxed int 0, not null.
+            // The zero word written by Encode is read and reported; the output is a boxed int 0,
+            // not null.
+            words.MoveNext();
             output = 0;
-            return (0u);
+            return (1u);
         }
     }
 }
