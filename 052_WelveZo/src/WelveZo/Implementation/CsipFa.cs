@@ -358,7 +358,7 @@ namespace PRIRORA.WelveZo.Implementation {
 
           // For these results every collection needs non-null States, and each state must itself
           // be non-null.
-          if (resultsArray.Any(r => r.States == null) || resultsArray.SelectMany(r => r.States).Any(s => s == null)) {
+          if (resultsArray.Any(r => r == null || r.States == null) || resultsArray.SelectMany(r => r.States).Any(s => s == null)) {
             throw new ArgumentException("parameterStates");
           }
         }
