@@ -151,6 +151,10 @@ namespace PRIRORA.WelveZo.Implementation
                                     state));
                         }
                     }
+                    else if (!isDefaultInstruction)
+                    {
+                        br.BaseStream.Seek(paramInstruction.Size * sizeof(uint), SeekOrigin.Current);
+                    }
                 }
                 else
                 {
