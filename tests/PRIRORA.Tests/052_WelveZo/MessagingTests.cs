@@ -156,6 +156,17 @@ namespace PRIRORA.Tests.WelveZoImplementation
         }
 
         [Fact]
+        public void ADecodedRequestGivesTheParameterAsked()
+        {
+            Operation request;
+            OperationContainer.Instance.TryGetOperation(typeof(RequestParameterOperation), out request);
+            var payload = MessageComposer.Instance.ComposeMessagePayloads(request,
+                Args(Result.Get, ParameterId.MicGain, new ParameterChannelData(3u)), false).Single();
+
+            Assert.Equal(ParameterId.MicGain, Decode(payload).OperationArguments.ParameterStates.Single().ParameterId);
+        }
+
+        [Fact]
         public void AnUpdateReadsItsResultCodeAndAnOwnershipDomain()
         {
             var domain = new[] { (uint)DomainId.AnalogueInputChannel, 3u, 1u };
