@@ -223,7 +223,7 @@ namespace PRIRORA.Diagnostics
             }
             if (running)
             {
-                threads = Aspect.FilterActive(threads, false);
+                threads = Aspect.FilterActive(threads, true);
             }
             Aspect.PrintThreadList(threads);
         }
