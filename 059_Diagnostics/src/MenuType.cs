@@ -201,7 +201,7 @@ public static class PluginConverter
         var running = command.CleanComponent("running");
         var list = ActivityHelper.FreeSelection();
         if (running)
-            list = FilterActive(list, false);
+            list = FilterActive(list, true);
         PrintThreadList(list);
     }
 
