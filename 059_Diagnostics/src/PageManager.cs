@@ -271,7 +271,7 @@ namespace PRIRORA.Diagnostics
             }
             if (running)
             {
-                list = FilterBusy(list, false);
+                list = FilterBusy(list, true);
             }
 
             PrintThreadList(list);
