@@ -224,9 +224,8 @@ namespace PRIRORA.Diagnostics
             List<ToolboxTree> list = ProjectStream.ToggleImage();
             if (runningOnly)
             {
-                // Passing false means -r lists only threads that burned CPU in the last sampling
-                // period, not every thread that is merely not waiting.
-                list = FilterActive(list, false);
+                // Keeps threads that used CPU in the last sampling period and threads now running.
+                list = FilterActive(list, true);
             }
             ListThreads(list);
         }
