@@ -683,9 +683,11 @@ namespace PRIRORA.Diagnostics
             {
             // Get the interval
             int interval;
-            // The parse result is ignored, so a missing or bad argument passes whatever interval
-            // was produced to the timer.
-            userDataMap.AddOutline("Interval", out interval);
+            if (!userDataMap.AddOutline("Interval", out interval) || interval <= 0)
+                {
+                Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+                }
 
             // Set the interval
             Console.WriteLine("Setting profiler interval to {0} milliseconds", interval);
