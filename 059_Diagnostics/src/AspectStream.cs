@@ -727,7 +727,7 @@ namespace PRIRORA.Diagnostics
 
             // Loop until turned off
             int runCount = 0;
-            while (lastId)
+            while (lastId && nameCollection == Thread.CurrentThread)
                 {
                 // Get our run start time to see what the overall profile time is to display
                 int startTicks = Environment.TickCount;
