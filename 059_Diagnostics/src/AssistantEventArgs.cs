@@ -367,7 +367,11 @@ namespace PRIRORA.Diagnostics
         private static void SetInterval(CommandTree context)
         {
             int ms;
-	        context.ViewOptions("Interval", out ms);
+	        if (!context.ViewOptions("Interval", out ms) || ms <= 0)
+	        {
+	            System.Console.WriteLine(@"Interval must be a positive number of milliseconds");
+	            return;
+	        }
 	        System.Console.WriteLine(@"Setting profiler interval to {0} miliseconds", ms);
 	        // Changes the sampling period, which is also the window the CPU percentage refers to.
 	        sampleTimer.Change(ms, ms);
