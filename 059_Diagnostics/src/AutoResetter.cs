@@ -137,9 +137,13 @@ namespace PRIRORA.Diagnostics
                 }
 
                 interval = value;
-                // Changing Interval on a running Timer restarts its countdown, while lastCall is
-                // left as it was, so SortForm can be off until the next tick.
+                // Changing Interval on a running Timer restarts its countdown, so lastCall is
+                // moved to now while running.
                 timer.Interval = interval.TotalMilliseconds;
+                if (timer.Enabled)
+                {
+                    lastCall = DateTime.Now;
+                }
             }
         }
         #endregion
