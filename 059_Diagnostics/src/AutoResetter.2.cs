@@ -77,9 +77,11 @@ namespace PRIRORA.Diagnostics
                return;
             
             this.m_timeout = value;
-            // Changing Interval on a running System.Timers.Timer restarts its count, but
-            // m_lastReset is not updated, so TimeRemaining can be off until the next reset.
+            // Changing Interval on a running System.Timers.Timer restarts its count, so
+            // m_lastReset is moved to now while running.
             this.m_timer.Interval = this.m_timeout.TotalMilliseconds;
+            if(this.m_timer.Enabled)
+               m_lastReset = System.DateTime.Now;
          }
       }
 
