@@ -64,10 +64,11 @@ namespace PRIRORA.Diagnostics
             {
                 if (this.interval == value) return;
                 this.interval = value;
-                // Setting Interval on a running System.Timers.Timer restarts its countdown, but
-                // lastResetTime is not moved, so TimeUntilNextReset can be off until the next
-                // reset.
+                // Setting Interval on a running System.Timers.Timer restarts its countdown, so
+                // lastResetTime is moved to now while running.
                 this.tmrAutoReset.Interval = this.interval.TotalMilliseconds;
+                if (this.tmrAutoReset.Enabled)
+                    this.lastResetTime = DateTime.Now;
             }
         }
         public TimeSpan? TimeUntilNextReset
