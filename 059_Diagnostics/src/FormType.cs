@@ -213,7 +213,7 @@ namespace PRIRORA.Diagnostics
                     }
                 }
             }
-            // Updated on every call, so OnCompleted reports the last priority that was seen.
+            // Updated on every call, so the next call compares against the last priority seen.
             lastPriority = newPriority;
         }
 
@@ -227,7 +227,7 @@ namespace PRIRORA.Diagnostics
         {
             // The priority is captured before unsubscribing; MarkCompleted throws if the operation
             // completes twice.
-            PriorityAtExecution = lastPriority;
+            PriorityAtExecution = operation.Priority;
             Unsubscribe();
             MarkCompleted();
         }
