@@ -149,8 +149,7 @@ namespace PRIRORA.Diagnostics
             else
                 if( currentIsEnabled )        ProcessingPendingTimestamp = Stopwatch.GetTimestamp();
 
-            // Stored so the next change, and PriorityAtExecution on completion, see the last
-            // observed priority.
+            // Stored so the next change sees the last observed priority.
             previousPriority = currentPriority;
         }
 
@@ -164,9 +163,7 @@ namespace PRIRORA.Diagnostics
         #region Callbacks
         private void    OnCompleted( object sender, EventArgs e )
         {
-            // The last priority observed is recorded as the execution priority, so a change not
-            // reported through SaveDialog is missed.
-            PriorityAtExecution = previousPriority;
+            PriorityAtExecution = operation.Priority;
 
             // Unsubscribes before MarkCompleted so that a throw from a second completion leaves no
             // handlers attached.
