@@ -262,9 +262,7 @@ namespace PRIRORA.Diagnostics
         /// </summary>
         private void Operation_Completed(object sender, EventArgs args)
         {
-            // Records the last priority seen before completion, which is not necessarily the
-            // operation's current priority.
-            PriorityAtExecution = lastPriority;
+            PriorityAtExecution = operation.Priority;
             Unsubscribe();
             // Throws if Completed fires twice for one tracker.
             CompleteExecution();
