@@ -264,9 +264,7 @@ namespace PRIRORA.Diagnostics
 
     void OnCompleted(object sender, System.EventArgs e)
     {
-      // The priority recorded at completion is the last one seen, which is only current if every
-      // priority change was reported.
-      PriorityAtExecution = currentPriority;
+      PriorityAtExecution = operation.Priority;
 
       Unsubscribe();
 
