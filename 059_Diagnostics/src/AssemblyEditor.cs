@@ -330,8 +330,7 @@ namespace PRIRORA.Diagnostics
 
     private void OnCompleted(object sender, EventArgs e)
     {
-      // The priority in force at completion is taken from the last value seen by UpdatePriority.
-      this.PriorityAtExecution = this.lastPriority;
+      this.PriorityAtExecution = this.operation.Priority;
       this.Unhook();
       // Unhook comes before MarkCompleted so that no further events reach this instance even if
       // MarkCompleted throws on a repeat.
