@@ -492,9 +492,8 @@ namespace PRIRORA.Diagnostics
             // Keep just the running threads
             if (previousCategory)
                 {
-                // Passing false means only threads with measured CPU in the last period are shown;
-                // merely runnable but idle threads are excluded.
-                activeLine = OrderAspect(activeLine.ToList(), false);
+                // Keeps threads that used CPU in the last period and threads now running.
+                activeLine = OrderAspect(activeLine.ToList(), true);
                 }
 
             ClearContext(activeLine.ToList());
