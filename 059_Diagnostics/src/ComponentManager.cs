@@ -155,9 +155,9 @@ namespace PRIRORA.Diagnostics
 		{
 			if (disposing)
 			{
-				// Stops the timer through the property so the handler is detached; the timer
-				// itself is not disposed here.
+				// Stops the timer through the property so the handler is detached, then disposes it.
 				this.EditAssistant = false;
+				this.timer.Dispose();
 				this.resettable = null;
 			}
 		}
