@@ -12,7 +12,7 @@ namespace PRIRORA.WelveZo.Implementation
     using PRIRORA.WelveZo.Implementation.Streaming;
     using PRIRORA.UtilsLib;
     /// <summary>
-    /// Codec for the void type: it writes a single zero word and reads nothing.
+    /// Codec for the void type: it writes a single zero word and reads it back.
     /// </summary>
     [TypeAttribute(typeof(void))]
     internal sealed class ToolboxToken : TypeCodec
