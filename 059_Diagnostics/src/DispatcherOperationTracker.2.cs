@@ -337,16 +337,22 @@ namespace PRIRORA.Diagnostics
     void Dispose(bool disposing)
     {
       // This should be idempotent and thread-safe
-      if (disposing && !isDisposed)
+      if (disposing)
       {
-        // The flag is set before unsubscribing, so a second call returns early.
-        isDisposed = true;
+        lock (this)
+        {
+          if (isDisposed)
+            return;
 
-        Unsubscribe();
+          // The flag is set before unsubscribing, so a second call returns early.
+          isDisposed = true;
 
-        operation = null;
-        methodName = null;
-        method = null;
+          Unsubscribe();
+
+          operation = null;
+          methodName = null;
+          method = null;
+        }
       }
     }
 
