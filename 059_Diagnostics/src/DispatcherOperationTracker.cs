@@ -253,8 +253,11 @@ namespace PRIRORA.Diagnostics
 
         private void Unsubscribe()
         {
-            operation.Completed -= Operation_Completed;
-            operation.Aborted -= Operation_Aborted;
+            DispatcherOperation op = operation;
+            if (op == null)
+                return;
+            op.Completed -= Operation_Completed;
+            op.Aborted -= Operation_Aborted;
         }
 
         /// <summary>
