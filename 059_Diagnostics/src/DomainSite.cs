@@ -326,6 +326,11 @@ namespace PRIRORA.Diagnostics
             {
                 trace.TraceEvent(TraceEventType.Error, 0, "Latency checking thread exits due to {0}", e);
             }
+            finally
+            {
+                lastSecondCounter?.Dispose();
+                maxCounter?.Dispose();
+            }
         }
 
         private void ShowLatencyMessage(string message)
