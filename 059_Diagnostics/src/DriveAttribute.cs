@@ -78,8 +78,19 @@ namespace PRIRORA.Diagnostics
                 // a cell ending with a quote character keeps its closing quote
                 if ( str.EndsWith( "\"" ) == true )
                     {
-                    // Cuts to 30000 characters and re-adds the closing quote, giving 30001.
-                    str = str.Substring( 0, 30000 ) + "\"";
+                    // Cuts to 30000 characters, drops a half of a doubled quote left at the end,
+                    // and re-adds the closing quote.
+                    var cut = str.Substring( 0, 30000 );
+                    int run = 0;
+                    while ( run < cut.Length - 1 && cut[cut.Length - 1 - run] == '"' )
+                        {
+                        run++;
+                        }
+                    if ( run % 2 == 1 )
+                        {
+                        cut = cut.Substring( 0, cut.Length - 1 );
+                        }
+                    str = cut + "\"";
                     }
                 else
                     {
