@@ -78,9 +78,11 @@ namespace PRIRORA.Diagnostics
 
                     interval = value;
 
-                    // Changing the interval on a running timer restarts its countdown, but
-                    // lastResetTime is not updated.
+                    // Changing the interval on a running timer restarts its countdown, so
+                    // lastResetTime is updated to match.
                     timer.Interval = interval.TotalMilliseconds;
+                    if( timer.Enabled )
+                        lastResetTime = DateTime.Now;
                 }
         }
 
