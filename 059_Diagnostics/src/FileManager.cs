@@ -57,6 +57,9 @@ namespace PRIRORA.Diagnostics
 			foreach( ThreadPriority priority in System.Enum.GetValues( typeof( ThreadPriority ) ) )
 			{ 
 				latencies.Add( priority , new LatencyStats() ); 
+			}
+			foreach( ThreadPriority priority in System.Enum.GetValues( typeof( ThreadPriority ) ) )
+			{
 
 				Thread t = new Thread( MonitorLatency ) { IsBackground = true , Priority = priority , Name = "EventThreadtest " + priority };
 				t.Start( priority );
