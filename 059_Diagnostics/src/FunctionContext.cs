@@ -61,7 +61,16 @@ namespace PRIRORA.Diagnostics
             {
                 // Don't simply truncate because we could slice in the middle of an escaped value
                 if( str.EndsWith( "\"" ) )
-                    str = str.Substring( 0, 30000 ) + "\"";
+                {
+                    var cut = str.Substring( 0, 30000 );
+                    // Inner quotes come in pairs, so an odd run of trailing quotes means a pair was split
+                    int trailing = 0;
+                    while( trailing < cut.Length - 1 && cut[cut.Length - 1 - trailing] == '"' )
+                        trailing++;
+                    if( trailing % 2 == 1 )
+                        cut = cut.Substring( 0, cut.Length - 1 );
+                    str = cut + "\"";
+                }
                 else
                     str = str.Substring( 0, 30000 );
             }
