@@ -446,8 +446,9 @@ namespace PRIRORA.Diagnostics
         {
             /// <summary>
             /// Add runs on the measuring thread while Reset and ToString run on the command thread,
-            /// with no lock between them.
+            /// so all of them take the same lock.
             /// </summary>
+            private readonly object sync = new object();
             private long total;
             private int count;
             private long min = long.MaxValue;
@@ -459,11 +460,13 @@ namespace PRIRORA.Diagnostics
 
             public long Max
             {
-                get { return this.max; }
+                get { lock (this.sync) { return this.max; } }
             }
 
             public void Add(long latency)
             {
+                lock (this.sync)
+                {
                 if (latency < this.min)
                 {
                     this.min = latency;
@@ -476,18 +479,24 @@ namespace PRIRORA.Diagnostics
 
                 this.total += latency;
                 this.count++;
+                }
             }
 
             public void Reset()
             {
+                lock (this.sync)
+                {
                 this.min = long.MaxValue;
                 this.max = long.MinValue;
                 this.total = 0;
                 this.count = 0;
+                }
             }
 
             public override string ToString()
             {
+                lock (this.sync)
+                {
                 // Checked first so the average never divides by a zero count.
                 if (this.count == 0)
                 {
@@ -499,6 +508,7 @@ namespace PRIRORA.Diagnostics
                 return "Min " + PackageSettings.LoadCommand(this.min) + " Max "
                        + PackageSettings.LoadCommand(this.max) + " Ave "
                        + PackageSettings.LoadCommand(this.total / this.count);
+                }
             }
         }
     }
