@@ -71,14 +71,17 @@ namespace PRIRORA.Diagnostics
 
             this.startDelay = categorySet;
 
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
+                latencies.Add(priority, new LatencyStats());
+            }
+
             // Starts one background monitor thread per priority, so the process can exit without
             // them and each thread measures its own priority's wake-up delay.
             foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
 			{
 				// The entry is added before its thread starts, because MonitorLatency indexes
 				// latencies[priority] straight away.
-				latencies.Add(priority, new LatencyStats());
-
 				Thread analyser = new Thread(MonitorLatency);
                 analyser.IsBackground = true;
                 analyser.Priority = priority;
@@ -242,7 +245,7 @@ namespace PRIRORA.Diagnostics
 
                 long maxLat = Int64.MinValue;
 
-				AutoResetEvent processEvent = new AutoResetEvent(false);
+				using (AutoResetEvent processEvent = new AutoResetEvent(false))
 				while(!ProcessUtil.DisconnectPlugin)
 				{
 					// Nothing ever sets this event, so WaitOne always times out after 1 ms; the
@@ -298,6 +301,11 @@ namespace PRIRORA.Diagnostics
 			catch(Exception e)
 			{
 				severity.TraceEvent(TraceEventType.Error, 0, "Latency checking thread exits due to {0}", e);
+			}
+			finally
+			{
+				if (minGauge != null) minGauge.Dispose();
+				if (maxGauge != null) maxGauge.Dispose();
 			}
 		}
 		#endregion
