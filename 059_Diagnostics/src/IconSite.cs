@@ -348,8 +348,8 @@ namespace PRIRORA.Diagnostics
 
 			Console.WriteLine("Freeing {0} chunks...", chunkCount);
 
-			// This is an int sum, so it overflows if the chunks freed add up to more than 2 GB.
-			var freedBytes = 0;
+			// This is a long sum, so chunks freed adding up to more than 2 GB are counted correctly.
+			var freedBytes = 0L;
 			// Removing from the end backwards keeps the lower indices valid and avoids shifting
 			// the list.
 			for (var index = chunkCount - 1; index >= 0; --index)
@@ -513,7 +513,7 @@ namespace PRIRORA.Diagnostics
 						// The max report waits 30s after the high-memory report. If
 						// highMemorySince is 0 because high was never reached, the grace period is
 						// effectively already over.
-						if (maxMemoryReported == false && Environment.TickCount > highMemorySince + GracePeriodMs	)
+						if (maxMemoryReported == false && unchecked(Environment.TickCount - (int) highMemorySince) > GracePeriodMs	)
 						{
 							traceSource.CopyComponent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", ComponentEventArgs.RemoveImage(total), ComponentEventArgs.RemoveImage(workingSet), ComponentEventArgs.RemoveImage(maxMemory));
 
