@@ -68,13 +68,26 @@ namespace PRIRORA.Diagnostics
                 text = "\"" + text.Replace("\"", "\"\"") + "\"";
             }
 
-            // Over 30000 characters, the text is cut to 30000, plus one closing quote if it was
-            // quoted. That keeps it under the 32767 limit checked below.
+            // Over 30000 characters, the text is cut to at most 30000 without splitting a doubled
+            // quote, plus one closing quote if it was quoted. That keeps it under the 32767 limit
+            // checked below.
             if (text.Length > 30000)
             {
                 if (text.EndsWith("\""))
                 {
-                    text = text.Substring(0, 30000) + "\"";
+                    string cut = text.Substring(0, 30000);
+                    int run = 0;
+                    while (run < cut.Length - 1 && cut[cut.Length - 1 - run] == '"')
+                    {
+                        run++;
+                    }
+
+                    if (run % 2 == 1)
+                    {
+                        cut = cut.Substring(0, cut.Length - 1);
+                    }
+
+                    text = cut + "\"";
                 }
                 else
                 {
