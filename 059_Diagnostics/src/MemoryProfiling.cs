@@ -255,9 +255,10 @@ namespace PRIRORA.Diagnostics
          matchedMethodName = matched;
          lock(m_samplesLock)
          {
-            // ToDictionary throws on a duplicate key, which would happen if two samples had the
-            // same DateTime.Now value.
-            return m_samples.ToDictionary(sample => sample.Timestamp, sample => sample.MethodCalls.GetCallCount(matched));
+            // Samples that share the same DateTime.Now value are merged by adding their counts,
+            // since each timestamp can appear only once as a key.
+            return m_samples.GroupBy(sample => sample.Timestamp).ToDictionary(group => group.Key,
+               group => group.Aggregate(0u, (total, sample) => total + sample.MethodCalls.GetCallCount(matched)));
          }
       }
 
