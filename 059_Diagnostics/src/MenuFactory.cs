@@ -67,8 +67,9 @@ namespace PRIRORA.Diagnostics
         bool _ReportedAboveMaxMemory;
         bool _ReportedHighMem;
         /// <summary>
-        /// Environment.TickCount when high use was last reported; 0 when not in the high state. The
-        /// max-memory event waits GracePeriod after this.
+        /// Environment.TickCount when high use was last reported, or when the maximum was first
+        /// exceeded without high use being reported; 0 otherwise. The max-memory event waits
+        /// GracePeriod after this.
         /// </summary>
         long _HighMemReportTime;
         static bool _ShowGCMessages;
@@ -533,9 +534,10 @@ namespace PRIRORA.Diagnostics
                     if( gcMemory > _MaxMemory || physicalMemory > _MaxMemory )
                     {
                         // Raised at most once per process. The flag is never cleared, so a later
-                        // overflow is not reported. If high use was never reported,
-                        // _HighMemReportTime is 0 and the grace check compares against TickCount
-                        // alone.
+                        // overflow is not reported. If high use was never reported, the grace
+                        // period starts when the maximum is first exceeded.
+                        if( _HighMemReportTime == 0 )
+                            _HighMemReportTime = Environment.TickCount;
                         if( !_ReportedAboveMaxMemory && Environment.TickCount > _HighMemReportTime + GracePeriod )
                         {
                             _Trace.TraceEvent( TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
@@ -544,6 +546,8 @@ namespace PRIRORA.Diagnostics
                             IncreaseBookmark();
                         }
                     }
+                    else if( !_ReportedHighMem )
+                        _HighMemReportTime = 0;
 
                     // Both values must drop below the normal level, which sits under the high
                     // mark, so values hovering near the high mark do not keep toggling the state.
