@@ -120,9 +120,8 @@ namespace PRIRORA.Diagnostics
 			}
 			if( stop ) {
 				Console.WriteLine( "Monitor stopped" );
-				// A period of zero fires the callback once immediately and then stops it. It does
-				// not cancel the timer outright.
-				monitorTimer.Change( 0, 0 );
+				// An infinite due time and period cancel the timer outright.
+				monitorTimer.Change( Timeout.Infinite, Timeout.Infinite );
 				return;
 			}
 			// The default period is one second. A "time" of 0 gives a single report.
