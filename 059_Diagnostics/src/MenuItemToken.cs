@@ -159,9 +159,19 @@ namespace PRIRORA.Diagnostics
                 return new Dictionary<DateTime, uint>();
             }
             foundName = hit;
-            // Keys are snapshot times, so two snapshots with the same DateTime.Now value throw on
-            // this line.
-            return snapshots.ToDictionary(snapshot => snapshot.queryID, snapshot => snapshot.MethodCalls.JoinXmlFile(hit));
+            // Keys are snapshot times; snapshots sharing the same DateTime.Now value have their
+            // counts added together.
+            lock (snapshots)
+            {
+                var result = new Dictionary<DateTime, uint>();
+                foreach (FormSettings snapshot in snapshots)
+                {
+                    uint count;
+                    result.TryGetValue(snapshot.queryID, out count);
+                    result[snapshot.queryID] = count + snapshot.MethodCalls.JoinXmlFile(hit);
+                }
+                return result;
+            }
         }
         
 
@@ -180,8 +190,9 @@ namespace PRIRORA.Diagnostics
             
             var cache = new FormSettings(DateTime.Now, domainHelper);
 
-            // Runs on a timer thread and adds without a lock.
-            snapshots.Add(cache);
+            // Runs on a timer thread and adds under the snapshots lock.
+            lock (snapshots)
+                snapshots.Add(cache);
         }
 
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
