@@ -31,23 +31,27 @@ namespace PRIRORA.Diagnostics
             public long Max { get { return max; } }
             public void Add(long ticks)
             {
-                if (ticks < this.min)
-                    this.min = ticks;
-                if (ticks > this.max)
-                    this.max = ticks;
+                lock (this)
+                {
+                    if (ticks < this.min)
+                        this.min = ticks;
+                    if (ticks > this.max)
+                        this.max = ticks;
 
-                this.total += ticks;
-                this.count++;
-
+                    this.total += ticks;
+                    this.count++;
+                }
             }
 
             public void Reset()
             {
-                this.min = Int64.MaxValue;
-                this.max = Int64.MinValue;
-                this.total = 0;
-                this.count = 0;
-
+                lock (this)
+                {
+                    this.min = Int64.MaxValue;
+                    this.max = Int64.MinValue;
+                    this.total = 0;
+                    this.count = 0;
+                }
             }
 
             /// <summary>
@@ -87,8 +91,9 @@ namespace PRIRORA.Diagnostics
             // One background tester thread per priority level, so each level's wake-up delay is
             // measured independently.
             foreach (ThreadPriority p in Enum.GetValues(typeof(ThreadPriority)))
-            {
                 this.latencies.Add(p, new LatencyStats());
+            foreach (ThreadPriority p in Enum.GetValues(typeof(ThreadPriority)))
+            {
                 var latencyTester
                     = new Thread(this.LatencyThread)
                     {
