@@ -94,10 +94,13 @@ namespace PRIRORA.Diagnostics
 
 				samples.Clear();
 
-				// The current counts are freed but still referenced; later increments land in the
-				// pooled instance.
+				// The current counts are freed and replaced, so later increments land in a fresh
+				// instance.
 				lock( currentCountsLock )
+				{
 					currentCounts.Free();
+					currentCounts = MethodCallCounts.Allocate();
+				}
 			}
 
 			lock( knownMethods )
@@ -143,9 +146,10 @@ namespace PRIRORA.Diagnostics
 			}
 
 			matchedName = name;
-			// Reads samples without its lock while the timer thread may add to it; a repeated
+			// Reads samples under its lock so the timer thread cannot add to it meanwhile; a repeated
 			// timestamp would make ToDictionary throw.
-			return samples.ToDictionary( sample => sample.Timestamp, sample => sample.MethodCalls.GetCount( name ) );
+			lock( samples )
+				return samples.ToDictionary( sample => sample.Timestamp, sample => sample.MethodCalls.GetCount( name ) );
 		}
 
 		private void TakeSample()
@@ -161,7 +165,8 @@ namespace PRIRORA.Diagnostics
 
 			var sample = new MethodCallSample( DateTime.Now, counts );
 			// Samples accumulate without limit until Clear is called.
-			samples.Add( sample );
+			lock( samples )
+				samples.Add( sample );
 		}
 
 		private void OnSamplingTimerElapsed( object sender, ElapsedEventArgs e )
