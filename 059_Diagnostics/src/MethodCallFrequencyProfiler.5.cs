@@ -114,9 +114,9 @@ namespace PRIRORA.Diagnostics
         // Clear the current sample
         lock (currentSampleLock)
         {
-          // The live sample goes back to the pool but currentSample still refers to it, so later
-          // increments land in an instance the pool may reuse.
+          // The live sample goes back to the pool and a fresh one takes its place.
           currentSample.Free();
+          currentSample = MethodCallCounts.Get();
         }
       }
 
@@ -173,8 +173,9 @@ namespace PRIRORA.Diagnostics
 
       // Keys are sample times, so two samples taken at the same DateTime.Now value would make
       // ToDictionary throw.
-      return samples.ToDictionary(sample => sample.Time,
-        sample => sample.MethodCalls.GetCount(foundMethodName));
+      lock (samples)
+        return samples.ToDictionary(sample => sample.Time,
+          sample => sample.MethodCalls.GetCount(foundMethodName));
     }
 
     void TakeSample()
@@ -193,7 +194,8 @@ namespace PRIRORA.Diagnostics
       var sample = new MethodCallSample(System.DateTime.Now, lastSample);
 
       // Add the sample to the list of samples
-      samples.Add(sample);
+      lock (samples)
+        samples.Add(sample);
     }
 
     void SamplingTimer_Elapsed(object sender, ElapsedEventArgs e)
