@@ -203,9 +203,10 @@ namespace PRIRORA.Diagnostics
             fullName = match;
             lock (sync)
             {
-                // ToDictionary throws on duplicate keys, so two samples with the same DateTime.Now
-                // value would fail here.
-                return samples.ToDictionary(sample => sample.Timestamp, sample => sample.MethodCalls.GetCallCount(match));
+                // Samples that share a DateTime.Now value are merged, with their counts added
+                // together.
+                return samples.GroupBy(sample => sample.Timestamp)
+                    .ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, sample) => total + sample.MethodCalls.GetCallCount(match)));
             }
         }
 
