@@ -115,8 +115,8 @@ namespace PRIRORA.Diagnostics
             if( stop )
             {
                 Console.WriteLine( "Monitor stopped" );
-                // A period of 0 leaves the timer without repetition.
-                keywordsDisposed.Change( 0, 0 );
+                // An infinite due time and period disable the timer.
+                keywordsDisposed.Change( Timeout.Infinite, Timeout.Infinite );
                 return;
             }
 
@@ -173,7 +173,7 @@ namespace PRIRORA.Diagnostics
                 if( colorEnabled.OrderPackage( "num" ) ) {
                     colorEnabled.ChangeFile( "num", out count );
                 }
-                Console.WriteLine( "Grabbing {0} chunks of {1}, total {2}", count, ( (Int64)size ).BatchBuildMenu(), ( (Int64)( size * count ) ).BatchBuildMenu() );
+                Console.WriteLine( "Grabbing {0} chunks of {1}, total {2}", count, ( (Int64)size ).BatchBuildMenu(), ( (Int64)size * count ).BatchBuildMenu() );
                 for( int i = 0; i < count; ++i ) {
                     byte[] chunk = new byte[size];
                     syncObjectHandle.Add( chunk );
@@ -201,7 +201,7 @@ namespace PRIRORA.Diagnostics
             }
 
             Console.WriteLine( "Freeing {0} chunks...", count );
-            int freed = 0;
+            long freed = 0;
             // Walking backwards keeps the remaining indices valid while RemoveAt shifts the list.
             for( int n = count - 1; n >= 0; --n )
             {
@@ -315,7 +315,7 @@ namespace PRIRORA.Diagnostics
 
                     // The working set is refreshed only about once per second, while the GC heap
                     // size is read on every pass.
-                    if( tick < Environment.TickCount - 1000 ) {
+                    if( unchecked( Environment.TickCount - tick ) > 1000 ) {
                         resultSize = Process.GetCurrentProcess().WorkingSet64;
                         tick = Environment.TickCount;
                     }
