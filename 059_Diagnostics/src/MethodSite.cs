@@ -160,7 +160,10 @@ namespace PRIRORA.Diagnostics
             fullMethodName = methodNames;
             // Keys are bucket start times; two buckets closed with the same DateTime.Now would
             // throw on duplicate key.
-            return this.queues.ToDictionary(q => q.currentFilter, q => q.MethodCalls.CloneOptions(methodNames));
+            lock (queues)
+            {
+                return this.queues.ToDictionary(q => q.currentFilter, q => q.MethodCalls.CloneOptions(methodNames));
+            }
         }
         #endregion
         #region Private methods
@@ -177,8 +180,11 @@ namespace PRIRORA.Diagnostics
             }
             // The bucket is stamped with the time it was closed, not when it started filling.
             var bookkeeping = new FunctionQueue(DateTime.Now, queueToDispose);
-            // Added without locking queues, unlike SearchDeployment and DisposeVector's readers.
-            queues.Add(bookkeeping);
+            // Added under the queues lock, like SearchDeployment and DisposeVector's readers.
+            lock (queues)
+            {
+                queues.Add(bookkeeping);
+            }
         }
         private void SamplingTimerElapsed(object sender, ElapsedEventArgs e)
         {
