@@ -473,11 +473,14 @@ namespace PRIRORA.Diagnostics
         private static void s_SetInterval(ProjectConverter env)
         {
             int newInterval;
-            env.ExitMethod("Interval", out newInterval);
+            if (!env.ExitMethod("Interval", out newInterval) || newInterval <= 0)
+            {
+                Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+            }
+
             Console.WriteLine("Setting profiler interval to {0} milliseconds", newInterval);
-            // ExitMethod's result is ignored, so a failed parse passes whatever newInterval holds
-            // to Change. A value of -1 (Timeout.Infinite) stops sampling; other negative values
-            // throw.
+            // Only an interval that parsed and is positive reaches Change.
             s_timer.Change(newInterval, newInterval);
         }
 
@@ -702,6 +705,11 @@ namespace PRIRORA.Diagnostics
         /// <param name="t">The thread</param>
         private static void s_WriteCliStack(NetworkManager t)
         {
+            if (t.Info == null)
+            {
+                t.Info = new ThreadInfo();
+            }
+
             // The sample is given in ms as a float, so a 150,000 unit delta shows as 15ms.
             float sampleMs = ((((ThreadInfo)t.Info).TimerKernelTime + ((ThreadInfo)t.Info).TimerUserTime) / 10000f);
             Console.WriteLine("{0} {1} \"{2}\" {3} {4} {5} {6} {7}ms {8}", 
@@ -1065,8 +1073,11 @@ namespace PRIRORA.Diagnostics
         /// </summary>
         public void Reset()
         {
-            // This Clear runs without the lock that the other members take around the dictionary.
-            this.suppressionCounts.Clear();
+            // This Clear takes the same lock that the other members take around the dictionary.
+            lock (this.suppressionCounts)
+            {
+                this.suppressionCounts.Clear();
+            }
         }
 
         /// <summary>
