@@ -56,13 +56,17 @@ namespace PRIRORA.Diagnostics
 			// Set before the threads start, because each thread reads it straight away.
 			this.expectedThreshold = expectedThreshold;
 
+			// Every priority is added before any thread starts, so the dictionary is not
+			// changed while the threads run and their reads need no lock.
+			foreach (ThreadPriority proirity in Enum.GetValues(typeof(ThreadPriority)))
+			{
+				this.priorityStatistics.Add(proirity, new LatencyStatistics());
+			}
+
 			// One background thread per priority value; each owns its own statistics entry, so
 			// writes to each entry come from one thread.
 			foreach (ThreadPriority proirity in Enum.GetValues(typeof(ThreadPriority)))
 			{
-				// Every priority is added before its thread starts, so the dictionary is not
-				// changed after the loop and reads from the threads need no lock.
-				this.priorityStatistics.Add(proirity, new LatencyStatistics());
 				var thread = new Thread(new ParameterizedThreadStart(this.MeasureLatency));
 				// Background threads do not keep the process alive at shutdown.
 				thread.IsBackground = true;
