@@ -65,8 +65,11 @@ namespace PRIRORA.Diagnostics
         
         public void Reset()
         {
-            // Not locked, unlike the other members.
-            this.counts.Clear();
+            // Locked, like the other members.
+            lock (this.counts)
+            {
+                this.counts.Clear();
+            }
         }
         
         public void Free()
