@@ -61,7 +61,14 @@ namespace PRIRORA.Diagnostics.Csv
             if (text.Length > 30000)
             {
                 if (text.EndsWith("\""))
-                    text = text.Substring(0, 30000) + "\"";
+                {
+                    var cut = text.Substring(0, 30000);
+                    // Keep doubled quotes whole so the closing quote is not read as an inner one.
+                    var trailingQuotes = cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length;
+                    if (trailingQuotes % 2 == 1)
+                        cut = cut.Substring(0, cut.Length - 1);
+                    text = cut + "\"";
+                }
                 else
                     text = text.Substring(0, 30000);
             }
