@@ -93,9 +93,9 @@ namespace PRIRORA.Diagnostics
         /// <returns></returns>
         private string CreateHeader(int maxLength, char fillCharacter, string message = null)
         {
-            // A message longer than maxLength is cut to exactly maxLength, with no spaces or fill
+            // A message at least maxLength long is cut to exactly maxLength, with no spaces or fill
             // characters.
-            if (message != null && message.Length > maxLength)
+            if (message != null && message.Length >= maxLength)
             {
                 // Message too big for the header length, return it truncated to the header length.
                 return message.Substring(0, maxLength);
