@@ -43,10 +43,10 @@ namespace PRIRORA.Diagnostics
 
         private static void PrintQueues(System.Collections.Generic.List<QueueManager.QueueInfo> queues, int? nameLengthLimit = null, bool depthOrder = false)
         {
-            // Picks the queue with the longest thread name to size the name column. Aggregate
-            // throws on an empty list, and a null Queue on any item other than the running best
-            // throws too.
-            var nameWidth = queues.Aggregate((current, item) => (current.Queue?.ThreadName.Length > item.Queue.ThreadName.Length) ? current : item).Queue.ThreadName.Length;
+            // Picks the queue with the longest thread name to size the name column. An empty
+            // list uses the width of the header label, and a null Queue on any item other than
+            // the running best throws.
+            var nameWidth = queues.Count == 0 ? "Name:".Length : queues.Aggregate((current, item) => (current.Queue?.ThreadName.Length > item.Queue.ThreadName.Length) ? current : item).Queue.ThreadName.Length;
 
             if (nameLengthLimit != null)
             {
