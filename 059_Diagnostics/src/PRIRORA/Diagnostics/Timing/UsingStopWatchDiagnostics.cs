@@ -97,7 +97,7 @@ namespace PRIRORA.Diagnostics.Timing
 		public void LogProfilingData(PRIRORA.Severity.SeverityTraceSource traceSource)
 		{
 			// Don't log if trace source is below the information level.
-			if (traceSource != null && traceSource.Switch.Level < SourceLevels.Information)
+			if (traceSource != null && (traceSource.Switch.Level & SourceLevels.Information) != SourceLevels.Information)
 				return;
 
 			var got = false;
