@@ -418,9 +418,12 @@ namespace PRIRORA.Diagnostics
         private static void SetInterval(ImageType args)
         {
             int interval;
-            // The parse result is ignored. On failure, interval keeps the value ExtractNetwork
-            // leaves in it, and that value is passed to the timer.
-            args.ExtractNetwork("Interval", out interval);
+            // A missing, non-numeric, zero or negative value is reported and the timer is left as it is.
+            if (!args.ExtractNetwork("Interval", out interval) || interval <= 0)
+            {
+                Console.WriteLine("Interval must be a positive number of milliseconds");
+                return;
+            }
             Console.WriteLine("Setting profiler interval to {0} milliseconds", interval);
             profileTimer.Change(interval, interval);
         }
@@ -445,7 +448,7 @@ namespace PRIRORA.Diagnostics
                 fileWriter = null;
             }
             var run = 0;
-            while (profiling)
+            while (profiling && profilerThread == Thread.CurrentThread)
             {
                 var startTime = System.Environment.TickCount;
                 if (fileWriter != null)
@@ -608,6 +611,10 @@ namespace PRIRORA.Diagnostics
 
         private static void PrintThreadHeader(ActivityInfo activity)
         {
+            if (activity.Info == null)
+            {
+                activity.Info = new ThreadStats();
+            }
             var now = ((ThreadStats)activity.Info).TimerKernelTime + ((ThreadStats)activity.Info).TimerUserTime;
             // Float division keeps fractions, so 15,000 ticks prints as 1.5 ms.
             var currentKernel = now / (float)TicksPerMillisecond;
