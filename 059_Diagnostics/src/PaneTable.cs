@@ -234,10 +234,13 @@ namespace PRIRORA.Diagnostics
 
             matchedName = match;
 
-            return this.stamps
-                .ToDictionary(
-                p => p.currentCategory,
-                p => p.MethodCalls.FreeClient(match));
+            lock (this.stamps)
+            {
+                return this.stamps
+                    .ToDictionary(
+                    p => p.currentCategory,
+                    p => p.MethodCalls.FreeClient(match));
+            }
         }
 
         /// <summary>
@@ -258,7 +261,10 @@ namespace PRIRORA.Diagnostics
             // The time is taken after the swap, so each stamp marks the end of the interval it
             // covers.
             var stamp = new BookmarkTable(DateTime.Now, pageQueue);
-            this.stamps.Add(stamp);
+            lock (this.stamps)
+            {
+                this.stamps.Add(stamp);
+            }
         }
 
         /// <summary>
