@@ -353,7 +353,11 @@ namespace PRIRORA.Diagnostics
         private static void SetIntervalCommand(EmulatorList args)
         {
             int interval;
-            args.SelectDomain("Interval", out interval);
+            if (!args.SelectDomain("Interval", out interval) || interval <= 0)
+            {
+                Console.WriteLine("Interval must be a positive number of miliseconds");
+                return;
+            }
             Console.WriteLine("Setting profiler interval to {0} miliseconds", interval);
             intervalTimer.Change(interval, interval);
         }
@@ -535,9 +539,13 @@ namespace PRIRORA.Diagnostics
 
         private static void PrintThreadHeader(ToolboxTree thread)
         {
+            if (thread.Info == null)
+            {
+                thread.Info = new ThreadTimes();
+            }
             ThreadTimes times = (ThreadTimes)thread.Info;
             // Dividing by 10000f converts 100 ns units to ms with a fraction, so 15000 prints
-            // 1.5ms. Info must already be set when this is called.
+            // 1.5ms. Info is created here when the timer has not sampled the thread yet.
             float ms = (times.TimerKernelTime + times.TimerUserTime) / 10000f;
             Console.WriteLine("{0} {1} \"{2}\" {3} {4} {5} {6} {7}ms {8}", thread.ManagedThread.ManagedThreadId, thread.NativeId, thread.ManagedThread.Name ?? ((thread.DebugName == null) ? "<No Name>" : ("[" + thread.DebugName + "]")), thread.ManagedThread.IsAlive ? "Alive" : "DEAD", thread.ManagedThread.IsAlive ? thread.ManagedThread.Priority.ToString() : "", thread.ManagedThread.IsThreadPoolThread ? "Threadpool" : "", thread.ManagedThread.IsAlive ? thread.ManagedThread.GetApartmentState().ToString() : "", ms, thread.ManagedThread.ThreadState);
         }
