@@ -202,8 +202,8 @@ namespace PRIRORA.Diagnostics
         {
             foreach (ContextEventArgs time in this.times.Values)
             {
-                // Resets min, max, total and count while the measuring threads may still be
-                // writing to the same objects.
+                // Resets min, max, total and count under each object's lock, so samples the
+                // measuring threads write meanwhile are not torn.
                 time.HideActivity();
             }
         }
@@ -506,6 +506,11 @@ namespace PRIRORA.Diagnostics
         private class ContextEventArgs
         {
             /// <summary>
+            /// Guards the timing fields against concurrent update and reset.
+            /// </summary>
+            private readonly object sync = new object();
+
+            /// <summary>
             /// Accumulated times in ticks.
             /// </summary>
             private long accumulatedTimes;
@@ -513,7 +518,7 @@ namespace PRIRORA.Diagnostics
             /// <summary>
             /// Timer cycles.
             /// </summary>
-            private int cycles;
+            private long cycles;
 
             /// <summary>
             /// The minimum time.
@@ -540,23 +545,26 @@ namespace PRIRORA.Diagnostics
             /// <param name="time">The new time in ticks.</param>
             public void SearchMenuItem(long time)
             {
-                // minTime starts at long.MaxValue and maxTime at long.MinValue, so the first
-                // sample sets both.
-                if (time < this.minTime)
+                lock (this.sync)
                 {
-                    this.minTime = time;
+                    // minTime starts at long.MaxValue and maxTime at long.MinValue, so the first
+                    // sample sets both.
+                    if (time < this.minTime)
+                    {
+                        this.minTime = time;
+                    }
+
+                    if (time > this.maxTime)
+                    {
+                        this.maxTime = time;
+                    }
+
+                    this.accumulatedTimes += time;
+
+                    // The count is a long, so it does not overflow in practice on a thread that
+                    // never stops.
+                    this.cycles++;
                 }
-
-                if (time > this.maxTime)
-                {
-                    this.maxTime = time;
-                }
-
-                this.accumulatedTimes += time;
-
-                // The int count can overflow on a thread that never stops. With one sample per
-                // millisecond it passes int.MaxValue after about 24.8 days.
-                this.cycles++;
             }
 
             /// <summary>
@@ -564,10 +572,13 @@ namespace PRIRORA.Diagnostics
             /// </summary>
             public void HideActivity()
             {
-                this.minTime = long.MaxValue;
-                this.maxTime = long.MinValue;
-                this.accumulatedTimes = 0;
-                this.cycles = 0;
+                lock (this.sync)
+                {
+                    this.minTime = long.MaxValue;
+                    this.maxTime = long.MinValue;
+                    this.accumulatedTimes = 0;
+                    this.cycles = 0;
+                }
             }
 
             /// <summary>
@@ -578,9 +589,12 @@ namespace PRIRORA.Diagnostics
             {
                 // Checks cycles for zero first, so the average never divides by zero. The average
                 // uses integer division: 10 ticks over 3 cycles gives 3.
-                return this.cycles == 0
-                           ? "No data"
-                           : "Min " + SelectionStack.DisposeMenu(this.minTime) + " Max " + SelectionStack.DisposeMenu(this.maxTime) + " Ave " + SelectionStack.DisposeMenu(this.accumulatedTimes / this.cycles);
+                lock (this.sync)
+                {
+                    return this.cycles == 0
+                               ? "No data"
+                               : "Min " + SelectionStack.DisposeMenu(this.minTime) + " Max " + SelectionStack.DisposeMenu(this.maxTime) + " Ave " + SelectionStack.DisposeMenu(this.accumulatedTimes / this.cycles);
+                }
             }
         }
 
