@@ -459,50 +459,51 @@ namespace PRIRORA.Diagnostics
         /// would return 4KB</para></returns>
         public static string ViewTeltanex(long lastLine)
         {
-            // Only the "-" prefix uses the sign. Every threshold test is ">=" on the signed value,
-            // so negative inputs always fall through to the plain byte format.
+            // Only the "-" prefix uses the sign. Every threshold test is ">=" on the magnitude,
+            // so negative inputs are scaled the same way as positive ones.
             string prefix = (lastLine < 0) ? "-" : "";
+            ulong size = (lastLine < 0) ? (ulong)(-(lastLine + 1)) + 1UL : (ulong)lastLine;
 
             double num;
             string suffix;
-            if (lastLine >= 1024L * 1024L * 1024L * 1024L * 1024L * 1024L)
+            if (size >= 1024L * 1024L * 1024L * 1024L * 1024L * 1024L)
             {
                 suffix = "EB";
                 // Each branch shifts by 10 bits fewer than the unit and then divides by 1024.0,
                 // keeping three fractional digits. For example, 1572864 >> 10 = 1536, and
                 // 1536/1024 = 1.5, giving "1.5MB".
-                num = (lastLine >> 50);
+                num = (size >> 50);
             }
-            else if (lastLine >= 1024L * 1024L * 1024L * 1024L * 1024L)
+            else if (size >= 1024L * 1024L * 1024L * 1024L * 1024L)
             {
                 suffix = "PB";
-                num = (lastLine >> 40);
+                num = (size >> 40);
             }
-            else if (lastLine >= 1024L * 1024L * 1024L * 1024L)
+            else if (size >= 1024L * 1024L * 1024L * 1024L)
             {
                 suffix = "TB";
-                num = (lastLine >> 30);
+                num = (size >> 30);
             }
-            else if (lastLine >= 1024L * 1024L * 1024L)
+            else if (size >= 1024L * 1024L * 1024L)
             {
                 suffix = "GB";
-                num = (lastLine >> 20);
+                num = (size >> 20);
             }
-            else if (lastLine >= 1024L * 1024L)
+            else if (size >= 1024L * 1024L)
             {
                 suffix = "MB";
-                num = (lastLine >> 10);
+                num = (size >> 10);
             }
-            else if (lastLine >= 1024L)
+            else if (size >= 1024L)
             {
                 suffix = "KB";
-                num = (lastLine >> 0);
+                num = (size >> 0);
             }
             else
             {
-                // The prefix sits inside the custom format string. For values below 1024 it
+                // The prefix is placed before the formatted magnitude. For values below 1024 it
                 // prints, for example, 512 as "512 B".
-                return lastLine.ToString(prefix + "0 B");
+                return prefix + size.ToString("0 B");
             }
             num = num / 1024.0;
             return prefix + num.ToString("0.###") + suffix;
