@@ -80,9 +80,13 @@ namespace PRIRORA.Diagnostics
             // priority, so the results can be compared side by side.
             foreach (ThreadPriority p in Enum.GetValues(typeof(ThreadPriority)))
             {
-                // Every priority gets its store before its thread starts, so the lookup in
-                // MeasureLatency always finds it.
                 this.threadStore.Add(p, new StoreCollection());
+            }
+
+            foreach (ThreadPriority p in Enum.GetValues(typeof(ThreadPriority)))
+            {
+                // Every priority gets its store before any thread starts, so the lookup in
+                // MeasureLatency always finds it.
                 Thread t = new Thread(this.MeasureLatency)
                 {
                     IsBackground = true,
@@ -447,7 +451,7 @@ namespace PRIRORA.Diagnostics
             /// <summary>
             /// The number of measurements taken
             /// </summary>
-            private int count;
+            private long count;
 
             /// <summary>
             /// The minimul latency measured
