@@ -209,6 +209,8 @@ namespace PRIRORA.Diagnostics
 				// Free the managed object.
 				this.ToggleImage = false;
 
+				this.resetTimer.Dispose();
+
 				this.invoker = null;
 			}
 		}
