@@ -37,7 +37,7 @@ namespace PRIRORA.Diagnostics
       StackFrame[] outerFrames = stackFrames.TakeWhile(frame => !frame.GetMethod().Name.Contains(currentData)).Reverse().ToArray();
       // An empty result means either the very first frame matched or the stack is empty, and both
       // give null.
-      if (outerFrames.Length == 0)
+      if (outerFrames.Length == 0 || outerFrames.Length == stackFrames.Length)
         return null;
 
       // Once reversed, index 0 is the outermost frame that was kept, not the frame next to the
