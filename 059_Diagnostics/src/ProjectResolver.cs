@@ -38,7 +38,7 @@ namespace PRIRORA.Diagnostics
                 {
                     // Only the first handler is printed in full, and the rest are summarized as a
                     // count; for example, 3 handlers give the first plus "2 more".
-                    fullHandlers.Append(" + ").Append(@count - 1).Append(@" more\n");
+                    fullHandlers.Append(" + ").Append(@count - 1).Append(" more\n");
                 }
             }
 
