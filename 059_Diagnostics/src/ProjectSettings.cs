@@ -141,6 +141,7 @@ namespace PRIRORA.Diagnostics
 				lock (userDataID) 
                 {
 					rootHandler.Free ();
+					rootHandler = LineService.DisposeWindow();
 				}
 			}
 			lock(firstGenerator)
@@ -191,9 +192,12 @@ namespace PRIRORA.Diagnostics
 				return new Dictionary<DateTime, uint>();
 			}
             userDataID = result;
-			// Duplicate DateTime keys would make ToDictionary throw. Reading the list here takes
-			// no lock while the timer adds to it.
-			return this.lastLine.ToDictionary(ResolveMethod, (s) => s.MethodCalls.DisposeAction(result ));
+			// Duplicate DateTime keys would make ToDictionary throw. The list is read here under
+			// its lock while the timer adds to it.
+			lock (this.lastLine)
+			{
+				return this.lastLine.ToDictionary(ResolveMethod, (s) => s.MethodCalls.DisposeAction(result ));
+			}
 		}
 
 
@@ -209,8 +213,11 @@ namespace PRIRORA.Diagnostics
 				peek = rootHandler;
 				rootHandler = LineService.DisposeWindow();
 			}
-			// The list is changed here without lock(lastLine), while FindConfig locks it.
-			this.lastLine.Add (new RegistryOptions (DateTime.Now, peek));
+			// The list is changed here under lock(lastLine), as FindConfig locks it.
+			lock (this.lastLine)
+			{
+				this.lastLine.Add (new RegistryOptions (DateTime.Now, peek));
+			}
 		}
 		
 		private void EditImage (object o, ElapsedEventArgs e) 
