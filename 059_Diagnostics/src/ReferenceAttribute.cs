@@ -285,9 +285,9 @@ namespace PRIRORA.Diagnostics
                     num = grabbedChunks.Count;
             }
             Console.WriteLine("Freeing {0} chunks...", num);
-            // An int, so the total wraps if the freed chunks add up to more than int.MaxValue
+            // A long, so the total holds when the freed chunks add up to more than int.MaxValue
             // bytes.
-            int freedBytes = 0;
+            long freedBytes = 0;
             for (int i = num - 1; i >= 0; i--)
             {
                 freedBytes += grabbedChunks[i].Length;
