@@ -109,6 +109,7 @@ namespace PRIRORA.Diagnostics
                 lock (syncRoot)
                 {
                     currentInfo.Free();
+                    currentInfo = TemplateCollection.PublishAssembly();
                 }
             }
 
