@@ -343,32 +343,38 @@ namespace PRIRORA.Diagnostics
             /// <value>The max.</value>
             public long ClearComponent
             {
-                get { return handlerHandle; }
+                get { lock (syncLock) { return handlerHandle; } }
             }
             #endregion Properties
             #region Public Methods
 
             public void CloseDirectory(long nameInstance)
             {
-                // The sentinels MaxValue and MinValue mean the first sample becomes both minimum
-                // and maximum.
-                if (nameInstance < this.nameInstance)
-                    this.nameInstance = nameInstance;
+                lock (syncLock)
+                {
+                    // The sentinels MaxValue and MinValue mean the first sample becomes both minimum
+                    // and maximum.
+                    if (nameInstance < this.nameInstance)
+                        this.nameInstance = nameInstance;
 
-                if (nameInstance > handlerHandle)
-                    handlerHandle = nameInstance;
+                    if (nameInstance > handlerHandle)
+                        handlerHandle = nameInstance;
 
-                // The sum is a long of ticks; it can overflow only after an extremely long run.
-                childOutput += nameInstance;
-                queryMap++;
+                    // The sum is a long of ticks; it can overflow only after an extremely long run.
+                    childOutput += nameInstance;
+                    queryMap++;
+                }
             }
 
             public void ViewAction()
             {
-                nameInstance = Int64.MaxValue;
-                handlerHandle = Int64.MinValue;
-                childOutput = 0;
-                queryMap = 0;
+                lock (syncLock)
+                {
+                    nameInstance = Int64.MaxValue;
+                    handlerHandle = Int64.MinValue;
+                    childOutput = 0;
+                    queryMap = 0;
+                }
             }
             #endregion Public Methods
 
@@ -376,14 +382,17 @@ namespace PRIRORA.Diagnostics
 
             public override string ToString()
             {
-                // Avoids dividing by zero before any sample arrives.
-                if (queryMap == 0)
-                    return "No data";
+                lock (syncLock)
+                {
+                    // Avoids dividing by zero before any sample arrives.
+                    if (queryMap == 0)
+                        return "No data";
 
-                return string.Format("Min {0,5:0.000}, ", OutlineEventArgs.ReplaceCondition(nameInstance)) +
-                        string.Format("Max {0,9:####0.000}, ", OutlineEventArgs.ReplaceCondition(handlerHandle)) +
-                        string.Format("Ave {0,5:0.000}, ", OutlineEventArgs.ReplaceCondition(childOutput / queryMap)) +
-                        string.Format("Count {0}", queryMap);
+                    return string.Format("Min {0,5:0.000}, ", OutlineEventArgs.ReplaceCondition(nameInstance)) +
+                            string.Format("Max {0,9:####0.000}, ", OutlineEventArgs.ReplaceCondition(handlerHandle)) +
+                            string.Format("Ave {0,5:0.000}, ", OutlineEventArgs.ReplaceCondition(childOutput / queryMap)) +
+                            string.Format("Count {0}", queryMap);
+                }
             }
             #endregion Private Methods
 
@@ -392,6 +401,7 @@ namespace PRIRORA.Diagnostics
             private int queryMap;
             private long nameInstance = Int64.MaxValue;
             private long handlerHandle = Int64.MinValue;
+            private readonly object syncLock = new object();
             #endregion Fields
         }
         #endregion
