@@ -238,8 +238,11 @@ namespace PRIRORA.Diagnostics
       lastSyncObject = absoluteWrapName;
       // Each recorded period is keyed by its rollover time. Two rollovers with the same
       // DateTime.Now would throw on the duplicate key.
-      return accumulators.ToDictionary(accum => accum.parentName,
-        accum => accum.MethodCalls.UncheckForm(absoluteWrapName));
+      lock (accumulators)
+      {
+        return accumulators.ToDictionary(accum => accum.parentName,
+          accum => accum.MethodCalls.UncheckForm(absoluteWrapName));
+      }
     }
     
 
@@ -259,7 +262,10 @@ namespace PRIRORA.Diagnostics
       
       // Store the samples in a new accumulator which we'll store in Accumulators collection
       var newAccumulator = new ServerDictionary(DateTime.Now, swappedContainer);
-      accumulators.Add(newAccumulator);
+      lock (accumulators)
+      {
+        accumulators.Add(newAccumulator);
+      }
     }    
 
     #region SamplingTimer functions
