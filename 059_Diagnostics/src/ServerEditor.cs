@@ -331,7 +331,7 @@ namespace PRIRORA.Diagnostics
           {
             // The tick is set when high memory begins; if high memory has not started, the tick is
             // 0 and the grace period counts from system start.
-            if (Environment.TickCount > highMemoryStartTick + GracePeriodMilliseconds)
+            if (unchecked((UInt32)(Environment.TickCount - (Int32)highMemoryStartTick)) > GracePeriodMilliseconds)
             {
               trace.TraceEvent(TraceEventType.Error, 0,
                 "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.",
