@@ -169,6 +169,7 @@ namespace PRIRORA.Diagnostics
       if( disposing )
       {
         BuildSymbol = false;
+        timer.Dispose();
         editor = null;
       }
     }
