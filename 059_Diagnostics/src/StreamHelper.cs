@@ -161,9 +161,10 @@ namespace PRIRORA.Diagnostics
                 this._samples.Clear();
                 lock (this._currentFramesLock)
                 {
-                    // The current frame is freed but the field is not replaced, so later calls
-                    // still use the same instance.
+                    // The current frame is freed and replaced with a fresh pooled one, so later
+                    // calls never use the freed instance.
                     this._currentFrames.Free();
+                    this._currentFrames = GroupTree.GetFromPool();
                 }
             }
             lock( this._methodNames )
@@ -222,9 +223,12 @@ namespace PRIRORA.Diagnostics
             matchedMethodName = methodName;
             // ToDictionary throws on duplicate keys, so two samples with the same DateTime.Now
             // value would make this fail.
-            return this._samples.ToDictionary( 
-                se => se.Timestamp, 
-                se => se.MethodCalls.GetCallCount( methodName ) );
+            lock( this._samples )
+            {
+                return this._samples.ToDictionary( 
+                    se => se.Timestamp, 
+                    se => se.MethodCalls.GetCallCount( methodName ) );
+            }
         }
 
         void TakeSnapshot()
@@ -241,8 +245,11 @@ namespace PRIRORA.Diagnostics
 
             var solutionService = new SolutionService( DateTime.Now, frames );
 
-            // Runs on the timer thread and appends to the list without taking the _samples lock.
-            this._samples.Add( solutionService );
+            // Runs on the timer thread and appends to the list under the _samples lock.
+            lock( this._samples )
+            {
+                this._samples.Add( solutionService );
+            }
         }
 
 		void SamplingTimer_Elapsed( object sender, ElapsedEventArgs e )
