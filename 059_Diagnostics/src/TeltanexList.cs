@@ -480,7 +480,7 @@ public static class TeltanexList
 			writer = null;
 		}
 
-		while (profilerRunning)
+		while (profilerRunning && profilerThread == Thread.CurrentThread)
 		{
 			// Get just the threads at this point in time (those running)
 			int timeStart = Environment.TickCount;
@@ -604,8 +604,13 @@ public static class TeltanexList
 				return;
 			}
 
-			// Info may be null if the timer has not sampled this thread yet. The resulting
-			// exception is reported by the catch block.
+			// Info may be null if the timer has not sampled this thread yet. In that case an
+			// empty entry is created so that the stack is still printed.
+			if (thread.Info == null)
+			{
+				thread.Info = new ProfilingInformation();
+			}
+
 			var info = (ProfilingInformation) thread.Info;
 
 			// Include the total updated time of the thread
