@@ -500,8 +500,9 @@ namespace PRIRORA.Diagnostics
             if (profilerRunning)
             {
                 profilerRunning = false;
-                // Clearing the flag is enough to stop the loop. The thread exits after its current
-                // pass and sleep, and it is never joined.
+                // Clearing the flag stops the loop. The thread exits after its current pass and
+                // sleep, and it is joined so that a new start cannot overlap it.
+                profilerThread.Join();
                 profilerThread = null;
             }
             else
