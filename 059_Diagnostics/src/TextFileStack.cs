@@ -173,8 +173,13 @@ namespace PRIRORA.Diagnostics
             // five values, from Lowest to Highest.
             foreach (ThreadPriority priority in Enum.GetValues(typeof (ThreadPriority)))
             {
-                // The entry is added before the thread starts, so its first Add always finds it.
+                // Every entry is added before any thread starts, so no thread reads the
+                // dictionary while it is still changing.
                 this.latencies.Add(priority, new Solution());
+            }
+
+            foreach (ThreadPriority priority in Enum.GetValues(typeof (ThreadPriority)))
+            {
 
                 // IsBackground stops these endless loops from keeping the process alive on exit.
                 var thread = new Thread(this.LatencyThread)
