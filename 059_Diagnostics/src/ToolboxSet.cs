@@ -374,7 +374,11 @@ namespace PRIRORA.Diagnostics
 		private static void SetIntervalCommand(StreamStack args)
 		{
 			int interval;
-			args.RegisterMenu("Interval", out interval);
+			if (!args.RegisterMenu("Interval", out interval) || interval <= 0)
+			{
+				Console.WriteLine("Interval must be a positive number of miliseconds");
+				return;
+			}
 
 			Console.WriteLine("Setting profiler interval to {0} miliseconds", interval);
 			// Changes only the sampling period of CPU deltas; the screen redraw stays once a
@@ -401,7 +405,7 @@ namespace PRIRORA.Diagnostics
 			}
 
 			var runs = 0;
-			while (profiling)
+			while (profiling && profilerThread == Thread.CurrentThread)
 			{
 				var started = Environment.TickCount;
 
@@ -490,7 +494,7 @@ namespace PRIRORA.Diagnostics
 			DatabaseFactory.DetachPane();
 
 			// Loops with no delay between passes, suspending every live thread in turn.
-			while (watchingDepth)
+			while (watchingDepth && depthWatcherThread == Thread.CurrentThread)
 			{
 				var lst = DatabaseFactory.ToggleDevice();
 
