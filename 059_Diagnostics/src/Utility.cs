@@ -290,11 +290,15 @@ namespace PRIRORA.Diagnostics
                 // Substring matching means one call can remove several roots; for example, "Foo"
                 // removes both "Foo" and "FooBar".
                 var toRemove = lockEnabled.OfType<AssistantOptions>().Where(menuHelper.RemovePlugin).ToArray();
+                if (toRemove.Length == 0)
+                {
+                    return false;
+                }
                 var newArray = lockEnabled.Except(toRemove).ToArray();
                 // Keeps the invariant that an empty tree is null.
                 lockEnabled = newArray.Length != 0 ? newArray : null;
             }
-            // Returns true even when no root matched, as long as the tree was not empty.
+            // Returns true only when at least one root matched and was removed.
             return true;
         }
 
