@@ -69,7 +69,7 @@ namespace PRIRORA.Diagnostics
 
                 samples.Clear();
 
-                lock (bufferLock) currentBuffer.Free();
+                lock (bufferLock) { currentBuffer.Free(); currentBuffer = ComponentList.UncheckSolution(); }
             }
 
             lock (methodNames) methodNames.Clear();
@@ -125,7 +125,7 @@ namespace PRIRORA.Diagnostics
 
                 // Each snapshot becomes one entry keyed by its timestamp, and two snapshots with
                 // equal timestamps make ToDictionary throw.
-                return samples.ToDictionary(x => x.colorEnabled, x => x.MethodCalls.AttachNetwork(match));
+                lock (samples) return samples.ToDictionary(x => x.colorEnabled, x => x.MethodCalls.AttachNetwork(match));
             }
         }
 
@@ -144,7 +144,7 @@ namespace PRIRORA.Diagnostics
 
             PageHelper mcfp = new PageHelper(DateTime.Now, methodCalls);
 
-            samples.Add(mcfp);
+            lock (samples) samples.Add(mcfp);
         }
 
         /// <summary>
