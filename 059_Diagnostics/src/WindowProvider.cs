@@ -62,6 +62,7 @@ namespace PRIRORA.Diagnostics {
 				elapsedDuration = value;
 				// Changing Timer.Interval resets Elapsed.
 				timer.Interval = elapsedDuration.TotalMilliseconds;
+				if (autoResetMode) lastReset = DateTime.Now;
 			}
 		}
 
