@@ -64,7 +64,7 @@ namespace PRIRORA.Diagnostics
                         return;
                     }
                 }
-            else if ( options.ExitActivator( durationParam, out durationInSeconds ) == true )
+            if ( options.ExitActivator( durationParam, out durationInSeconds ) == true )
                 {
                 // Not validated here; zero or a negative duration goes straight to the timer
                 // interval.
