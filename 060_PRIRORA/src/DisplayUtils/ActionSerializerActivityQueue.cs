@@ -106,7 +106,7 @@ namespace PRIRORA.DisplayUtils
                         displayValue = 1e+12;
                 }
 
-                if (args.TravelMin < -1e+11)
+                if (!displayValue.HasValue && args.TravelMin < -1e+11)
                 {
                     displayValue = MatchInfinity(double.NegativeInfinity, text);
                     if ((displayValue.HasValue) && (!double.IsNegativeInfinity(args.TravelMin)))
