@@ -83,8 +83,8 @@ namespace PRIRORA.DisplayUtils
                     break;
             }
 
-            // Infinity labels are checked only when no format-specific value was found, and a
-            // negative match overwrites a positive one.
+            // Infinity labels are checked only when no format-specific value was found, and the
+            // negative label is checked only when the positive one did not match.
             if (!displayValue.HasValue)
             {
                 bool isPlainText = prepareArgs.DisplayAs == DisplayAs.PlainText;
@@ -99,7 +99,7 @@ namespace PRIRORA.DisplayUtils
                     }
                 }
 
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPlainText && prepareArgs.TravelMin < -1e+11))
+                if (!displayValue.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPlainText && prepareArgs.TravelMin < -1e+11)))
                 {
                     displayValue = text.ResolveInfinityLabelForValue(double.NegativeInfinity);
                     if (isPlainText && displayValue.HasValue)
@@ -111,13 +111,12 @@ namespace PRIRORA.DisplayUtils
 
             if (!displayValue.HasValue)
             {
-                // Keeps only digits, dots and minus signs; a culture using a comma decimal
-                // separator loses its separator here, and text with no digits throws
-                // FormatException.
-                string numericText = Regex.Replace(text, "[^.0-9-]", string.Empty);
+                // The culture's decimal separator becomes a dot, then only digits, dots and minus
+                // signs are kept; text with no digits throws FormatException.
+                string numericText = Regex.Replace(text.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), "[^.0-9-]", string.Empty);
                 try
                 {
-                    displayValue = double.Parse(numericText, CultureInfo.CurrentCulture) * multiplier;
+                    displayValue = double.Parse(numericText, CultureInfo.InvariantCulture) * multiplier;
                 }
                 catch (FormatException)
                 {
