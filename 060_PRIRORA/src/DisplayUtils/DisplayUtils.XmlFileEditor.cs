@@ -105,9 +105,9 @@ namespace PRIRORA.DisplayUtils
                     if (isAngle && displayValue.HasValue)
                         displayValue = 1000000000000;
                 }
-                // This check runs after the positive one and overwrites its result, so when both
-                // bounds are infinite only text matching negative infinity keeps a value.
-                if (double.IsNegativeInfinity(args.TravelMin) || (isAngle && (args.TravelMin < -100000000000)))
+                // This check runs only when the positive one found no match, so when both bounds
+                // are infinite text matching either infinity keeps a value.
+                if (!displayValue.HasValue && (double.IsNegativeInfinity(args.TravelMin) || (isAngle && (args.TravelMin < -100000000000))))
                 {
                     displayValue = MatchInfinity(double.NegativeInfinity, text);
                     if (isAngle && displayValue.HasValue)
