@@ -109,8 +109,9 @@ namespace PRIRORA.DisplayUtils
                 // negative-infinity entry takes precedence.
                 if (double.IsNegativeInfinity(replaceAll.TravelMin) || (cameraInput && replaceAll.TravelMin < -100000000000))
                 {
-                    solutionMonitor = PublishSelection(double.NegativeInfinity, text);
-                    if (cameraInput && solutionMonitor.HasValue)
+                    double? negativeEntry = PublishSelection(double.NegativeInfinity, text);
+                    solutionMonitor = negativeEntry ?? solutionMonitor;
+                    if (cameraInput && negativeEntry.HasValue)
                     {
                         solutionMonitor = -1e12;
                     }
@@ -120,8 +121,8 @@ namespace PRIRORA.DisplayUtils
             if (!solutionMonitor.HasValue)
             {
                 // Drops units and other letters but keeps digits, dots and minus signs, so "12.5
-                // dB" parses as 12.5. A comma decimal separator is removed too.
-                string internalNotify = Regex.Replace(text, @"[^.0-9-]", string.Empty);
+                // dB" parses as 12.5. The culture's decimal separator is kept; other commas are removed.
+                string internalNotify = Regex.Replace(text, @"[^.0-9-" + Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) + "]", string.Empty);
                 try
                 {
                     solutionMonitor = double.Parse(internalNotify, CultureInfo.CurrentCulture) * multiply;
