@@ -61,8 +61,8 @@ namespace PRIRORA.DisplayUtils
 
 
             // Infinity is only tried when the type-specific parsers left no value. A
-            // negative-infinite minimum is checked last, so its result overwrites the positive
-            // check.
+            // negative-infinite minimum is checked last, only when the positive check found no
+            // value.
             if (!parsedValue.HasValue)
             {
                 var isString = prepareArgs.DisplayAs == DisplayAs.String;
@@ -76,7 +76,7 @@ namespace PRIRORA.DisplayUtils
                         parsedValue = 1e+12;
                     }
                 }
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isString && prepareArgs.TravelMin < -1E+11))
+                if (!parsedValue.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isString && prepareArgs.TravelMin < -1E+11)))
                 {
                     parsedValue = ParseInfinity(double.NegativeInfinity, text);
                     if (isString && parsedValue.HasValue)
@@ -180,6 +180,11 @@ namespace PRIRORA.DisplayUtils
                 // Stores the right side as a percentage of the total. Example: "3:1" gives 100*1/4
                 // = 25. "0:0" divides zero by zero and gives NaN, not an exception.
                 value = (100.0*right)/(left + right);
+                if (double.IsNaN(value.Value))
+                {
+                    value = null;
+                    return false;
+                }
             }
             catch (FormatException)
             {
