@@ -69,7 +69,7 @@ namespace PRIRORA.DisplayUtils
 					}
 				}
 
-				if (double.IsNegativeInfinity(value.TravelMin) || (dbMap && value.TravelMin < -100e9)) {
+				if ( ! parsed.HasValue && (double.IsNegativeInfinity(value.TravelMin) || (dbMap && value.TravelMin < -100e9))) {
 					parsed = ParseInfinity(double.NegativeInfinity, s);
 					if (dbMap && parsed.HasValue) {
 						parsed = -1e12;
