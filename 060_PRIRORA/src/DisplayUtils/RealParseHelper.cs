@@ -78,6 +78,7 @@ namespace PRIRORA.DisplayUtils
                         break;
                     }
                 case DisplayAs.Real:
+                    break;
                 case DisplayAs.Pan:
                     {
                         // Percentage with fullValue -1 at 100 and zeroValue 1 at 0: "50" gives 1 +
@@ -142,9 +143,8 @@ namespace PRIRORA.DisplayUtils
                         displayValue = 1e+12;
                     }
                 }
-                // This runs after the positive check and can overwrite its result with null when
-                // the text does not match negative infinity.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || positiveInfinity && prepareArgs.TravelMin < -1e+11)
+                // This runs after the positive check only when that check found no match.
+                if (!displayValue.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || positiveInfinity && prepareArgs.TravelMin < -1e+11))
                 {
                     displayValue = MatchInfinity(double.NegativeInfinity, text);
                     if (positiveInfinity && displayValue.HasValue)
@@ -157,10 +157,10 @@ namespace PRIRORA.DisplayUtils
             if (!displayValue.HasValue)
             {
                 // get the digits and any decimal point
-                var s = Regex.Replace(text, @"[^.0-9-]", "");
+                var s = Regex.Replace(text, "[^0-9" + Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) + "-]", "");
 
                 double parsedResult;
-                // Only digits, '.' and '-' are kept, so "1.5 kHz" becomes "1.5" and the scale from
+                // Only digits, the culture's decimal separator and '-' are kept, so "1.5 kHz" becomes "1.5" and the scale from
                 // the "k" is applied. This parse uses the current culture.
                 if (double.TryParse(s, out parsedResult))
                 {
