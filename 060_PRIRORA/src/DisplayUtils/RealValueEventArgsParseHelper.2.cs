@@ -116,7 +116,7 @@ namespace PRIRORA.DisplayUtils
 				// remove all non-character, non-number, characters from string then  convert to a value.
 
 				var sSpecialGenericChars =
-					Regex.Replace(text, @"[^.0-9-]", "");
+					Regex.Replace(text, @"[^.,0-9-]", "");
 
 				try
 				{
@@ -234,6 +234,10 @@ namespace PRIRORA.DisplayUtils
 				// Share of the second part as a percentage; e.g. "1:3" gives 75. "0:0" divides
 				// zero by zero.
 				travelValue = 100d * sProt / (prot + sProt);
+				if (double.IsNaN(travelValue.Value))
+				{
+					return false;
+				}
 			}
 			catch (FormatException)
 			{
