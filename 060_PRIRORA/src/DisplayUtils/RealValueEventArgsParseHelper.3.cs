@@ -104,9 +104,9 @@ namespace PRIRORA.DisplayUtils
                         value = 1000000000000.0;
                     }
                 }
-                // This check runs after the positive one and always assigns, so on a range open at
-                // both ends a failed negative match overwrites a positive match with null.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPseudoInfinite && prepareArgs.TravelMin < -100000000000.0))
+                // This check runs after the positive one and only when that one found no match, so
+                // on a range open at both ends a positive match is kept.
+                if (!value.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPseudoInfinite && prepareArgs.TravelMin < -100000000000.0)))
                 {
                     value = MatchInfinity(double.NegativeInfinity, text);
                     if (isPseudoInfinite && value.HasValue)
