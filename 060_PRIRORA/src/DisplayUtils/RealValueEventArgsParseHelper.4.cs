@@ -135,9 +135,9 @@ namespace PRIRORA.DisplayUtils
                     }
                 }
 
-                // This check runs after the positive one and overwrites its result, so when both
-                // bounds are infinite only text matching negative infinity gives a value.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isInfinite && prepareArgs.TravelMin < -1e11))
+                // This check runs only when the positive one gave no value, so when both bounds
+                // are infinite text matching either infinity gives a value.
+                if (!value.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isInfinite && prepareArgs.TravelMin < -1e11)))
                 {
                     value = MatchInfinity(double.NegativeInfinity, input);
                     if (isInfinite && value.HasValue)
@@ -156,9 +156,9 @@ namespace PRIRORA.DisplayUtils
                 try
                 {
                     // Text with no digits left, or with several dots or dashes, throws
-                    // FormatException here and gives false. double.Parse also follows the current
-                    // culture's decimal separator.
-                    value = double.Parse(converted) * multiplier;
+                    // FormatException here and gives false. double.Parse reads '.' as the decimal
+                    // separator in every culture.
+                    value = double.Parse(converted, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 }
                 catch (FormatException)
                 {
@@ -258,6 +258,10 @@ namespace PRIRORA.DisplayUtils
             {
                 double left = double.Parse(leftText);
                 double right = double.Parse(rightText);
+                if (left + right == 0)
+                {
+                    return false;
+                }
 
                 // The wet share as a percentage. For example, "30:70" gives 100·70/100 = 70.
                 value = 100.0 * right / (left + right);
