@@ -78,9 +78,9 @@ namespace PRIRORA.DisplayUtils
                     }
                 }
 
-                // This test runs even when the positive check already matched. A string matching
-                // both symbols ends up with the negative result.
-                if (double.IsNegativeInfinity(initialArgs.TravelMin) || (extendedMode && (initialArgs.TravelMin < -1e+11)))
+                // This test runs only when the positive check did not match, so a positive match
+                // is kept.
+                if (value == null && (double.IsNegativeInfinity(initialArgs.TravelMin) || (extendedMode && (initialArgs.TravelMin < -1e+11))))
                 {
                     value = ParseInfinity(double.NegativeInfinity, s);
                     if (extendedMode && value.HasValue)
