@@ -84,10 +84,10 @@ namespace PRIRORA.DisplayUtils {
                     if (isInfiniteRatio && parsedValue != null)
                         parsedValue = 1e12;
                 }
-                // When both bounds are infinite this check runs second and overwrites parsedValue,
-                // so text that matches only the positive form ends up null here.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) ||
-                    (isInfiniteRatio && prepareArgs.TravelMin < -1e11)) {
+                // When both bounds are infinite this check runs second and only when the positive
+                // form did not match.
+                if (!parsedValue.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) ||
+                    (isInfiniteRatio && prepareArgs.TravelMin < -1e11))) {
                     parsedValue = MatchInfinity(double.NegativeInfinity, text);
                     if (isInfiniteRatio && parsedValue != null)
                         parsedValue = -1e12;
