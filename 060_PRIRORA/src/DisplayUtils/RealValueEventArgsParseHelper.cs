@@ -76,9 +76,9 @@ namespace PRIRORA.DisplayUtils
                         displayValue = 1e+12;
                 }
 
-                // This can overwrite a positive infinity found above when both bounds are huge. At
-                // most one will match, because each check compares against the start of the text.
-                if (prepareEventArgs.TravelMin < -1e+11)
+                // This only runs when no positive infinity was found above. At most one will match,
+                // because each check compares against the start of the text.
+                if (displayValue == null && prepareEventArgs.TravelMin < -1e+11)
                 {
                     displayValue = ParseInfinity(double.NegativeInfinity, text);
                     if (displayValue != null && !double.IsNegativeInfinity(prepareEventArgs.TravelMin))
@@ -88,9 +88,10 @@ namespace PRIRORA.DisplayUtils
 
             if (displayValue == null)
             {
-	            // Strips units and labels but keeps '.', digits and '-'. For example, "-12.5 dB"
-	            // becomes "-12.5". Grouping commas are dropped too.
-	            var digits = Regex.Replace(text, "[^.0-9-]", "");
+	            // Strips units and labels but keeps the culture's decimal separator, digits and '-'.
+	            // For example, "-12.5 dB" becomes "-12.5". Grouping separators are dropped too.
+	            var decimalSeparator = Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
+	            var digits = Regex.Replace(text, "[^" + decimalSeparator + "0-9-]", "");
 	            if (double.TryParse(digits, out var parsed))
                 {
                     // The multiplier is only other than 1 for frequency text; see
