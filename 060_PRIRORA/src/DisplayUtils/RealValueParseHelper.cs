@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using PRIRORA.DisplayUtils;
 using PRIRORA.DisplayUtils.DisplayStrings;
@@ -100,9 +101,9 @@ namespace PRIRORA.DisplayUtils
                         value = 1000000000000;
                     }
                 }
-                // This runs after the positive check and overwrites value, so a control that is
-                // infinite at both ends only accepts the negative infinity text.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPseudoInfinite && prepareArgs.TravelMin < -100000000000))
+                // This runs after the positive check and only when that check found nothing, so a
+                // control that is infinite at both ends accepts either infinity text.
+                if (value == null && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isPseudoInfinite && prepareArgs.TravelMin < -100000000000)))
                 {
                     value = ParseInfinity(double.NegativeInfinity, text);
                     if (isPseudoInfinite && value.HasValue)
@@ -117,10 +118,10 @@ namespace PRIRORA.DisplayUtils
                 // Strips everything except digits, '.' and '-', so units such as "dB" or "Hz" are
                 // ignored. Text with two dots or a stray minus then fails the parse and returns
                 // false.
-                string digits = Regex.Replace(text, "[^.0-9-]", "");
+                string digits = Regex.Replace(text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."), "[^.0-9-]", "");
                 try
                 {
-                    value = (double.Parse(digits) * multiplier);
+                    value = (double.Parse(digits, CultureInfo.InvariantCulture) * multiplier);
                 }
                 catch (FormatException)
                 {
