@@ -127,8 +127,8 @@ namespace PRIRORA.DisplayUtils
 					}
 				}
 				// The next check duplicates the previous one for the negative end of the range.
-				if (double.IsNegativeInfinity(source.TravelMin) ||
-					(usesPseudoInfinity && source.TravelMin < -PSEUDO_INFINITY_THRESHOLD))
+				if (!tempValue.HasValue && (double.IsNegativeInfinity(source.TravelMin) ||
+					(usesPseudoInfinity && source.TravelMin < -PSEUDO_INFINITY_THRESHOLD)))
 				{
 					tempValue = ReduceSelection(double.NegativeInfinity, format);
 					if (usesPseudoInfinity && tempValue.HasValue)
