@@ -133,9 +133,8 @@ namespace PRIRORA.DisplayUtils
                     }
                 }
 
-                // Runs after the positive check, so if the text matches both symbols the negative
-                // result wins.
-                if (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isFraction && (prepareArgs.TravelMin < -1e11)))
+                // Runs after the positive check, and only if the positive check found no match.
+                if (!value.HasValue && (double.IsNegativeInfinity(prepareArgs.TravelMin) || (isFraction && (prepareArgs.TravelMin < -1e11))))
                 {
                     value = ParseInfinity(double.NegativeInfinity, text);
 
