@@ -143,12 +143,15 @@ namespace PRIRORA.DisplayUtils
 		/// <returns>The output value</returns>
 		public override double CalculateOutputValueDb(double inputPosition)
 		{
-			// The same derivation as in CalculatePlotData, but done outside DataLock, so it can
-			// read values that another thread is changing.
-			var slope = double.IsInfinity(ratio) ? 0.0 : 1.0 / ratio;
-			var syncObjectLength = Knee > 0 ? (slope - 1) / (2 * Knee) : 0;
-			var kneeStartPoint = (Knee / 2) - Threshold; //xPosInDb + kneeStartPoint
-			return InsertControl(GetInputLevel(inputPosition), slope, syncObjectLength, kneeStartPoint);
+			// The same derivation as in CalculatePlotData, done under DataLock so the values
+			// read stay consistent with each other.
+			lock (DataLock)
+			{
+				var slope = double.IsInfinity(ratio) ? 0.0 : 1.0 / ratio;
+				var syncObjectLength = Knee > 0 ? (slope - 1) / (2 * Knee) : 0;
+				var kneeStartPoint = (Knee / 2) - Threshold; //xPosInDb + kneeStartPoint
+				return InsertControl(GetInputLevel(inputPosition), slope, syncObjectLength, kneeStartPoint);
+			}
 		}
 	}
 }
