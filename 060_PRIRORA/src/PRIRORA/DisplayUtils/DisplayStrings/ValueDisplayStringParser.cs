@@ -53,7 +53,7 @@ namespace PRIRORA.DisplayUtils.DisplayStrings
 
                         newValueEventArgs = new IntValueEventArgs(intValue);
                     }
-                    catch (FormatException)
+                    catch (Exception e) when (e is FormatException || e is OverflowException)
                     {
                         
                     }
