@@ -267,9 +267,9 @@ namespace PRIRORA.DisplayUtils
                     if (phases != null) phases[biquadIndex, j] = phase;
                 }
 
-                // A negative Frequency skips this step; otherwise the two grid points either side
-                // of the stage frequency may be replaced.
-                if (bq.Frequency >= 0.0)
+                // A negative Frequency, or one outside the plotted range, skips this step; otherwise
+                // the two grid points either side of the stage frequency may be replaced.
+                if (bq.Frequency >= 0.0 && bq.Frequency >= minFreq && bq.Frequency <= maxFreq)
                 {
                     var nearestValueIdx = Array.BinarySearch(freq, bq.Frequency);
                     // BinarySearch returns the complement of the insertion point when there is no
