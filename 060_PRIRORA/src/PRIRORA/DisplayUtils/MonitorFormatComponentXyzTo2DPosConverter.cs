@@ -75,12 +75,12 @@ namespace PRIRORA.DisplayUtils
             if (normalisedZ.Equals(filteredLower))
                 return new[] { normalisedX, normalisedY };
 
-            // Factor and offset are both scaled by z, so at z 1 the point is fully collapsed and
-            // smaller z moves it toward the origin. Example: x 1, y 1, z 1, factor 0.6 and default
+            // Factor and offset are both interpolated by z, so at z 1 the point is fully collapsed and
+            // smaller z moves it toward its uncollapsed position. Example: x 1, y 1, z 1, factor 0.6 and default
             // offset 0.2 give (0.8, 0.8).
-            var zCollapseXFactor = normalisedZ * collapseXFactor;
+            var zCollapseXFactor = 1.0 + normalisedZ * (collapseXFactor - 1.0);
             var zCollapseXOffset = normalisedZ * collapseXOffset;
-            var zCollapseYFactor = normalisedZ * collapseYFactor;
+            var zCollapseYFactor = 1.0 + normalisedZ * (collapseYFactor - 1.0);
             var zCollapseYOffset = normalisedZ * collapseYOffset;
 
             return new double[]
