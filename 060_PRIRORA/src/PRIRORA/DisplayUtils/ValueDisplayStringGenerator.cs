@@ -67,11 +67,11 @@ namespace PRIRORA.DisplayUtils
         {
             // Both limits set gives the smaller, e.g. (10, 7) gives 7. Only the excluding-units
             // limit set gives that limit, e.g. (null, 7) gives 7. Only the full limit set gives
-            // null, e.g. (10, null) gives null.
+            // that limit, e.g. (10, null) gives 10.
             return desiredMaxChars != null
                 ? desiredMaxCharsExcludingUnits != null
                     ? Math.Min(desiredMaxChars.Value, desiredMaxCharsExcludingUnits.Value)
-                    : (int?)null
+                    : desiredMaxChars
                 : desiredMaxCharsExcludingUnits;
         }
 
