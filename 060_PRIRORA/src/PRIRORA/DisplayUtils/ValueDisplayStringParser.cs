@@ -69,6 +69,10 @@ namespace PRIRORA.DisplayUtils
 				{
 					// Just return a null
 				}
+				catch (System.OverflowException)
+				{
+					// Just return a null
+				}
 			}
 
 			// set is a long name edit
