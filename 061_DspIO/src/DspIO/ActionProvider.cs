@@ -83,9 +83,8 @@ namespace DspIO
             unchecked
             {
                 // The 397 multiplier spreads the input hash before the XOR, so swapped pairs hash
-                // differently. This line throws if either member is null, even though Equals
-                // accepts nulls.
-                return (input.GetHashCode()*397) ^ output.GetHashCode();
+                // differently. A null member hashes as zero, matching Equals, which accepts nulls.
+                return ((input != null ? input.GetHashCode() : 0)*397) ^ (output != null ? output.GetHashCode() : 0);
             }
         }
     }
