@@ -116,7 +116,7 @@ namespace DspIO
             {
                 foreach (FormQueueServerLayout<ActionEventArgs> input in ToolboxOptionsServerLayout.LoadPage(map.SelectMany(SelectInputs)))
                 {
-                    sourcesByInput.PrintStub(input.RegisterStore);
+                    sourcesByInput.PrintStub(input.RegisterStore, input.ReduceEmulator);
                 }
             }
 
@@ -226,13 +226,14 @@ namespace DspIO
                 FormQueueServerLayout<GroupService> existing = sourcesByInput.SearchPartition(value.RegisterStore, value.ReduceEmulator);
                 // If the input was fed by another source before, it is taken out of that source's
                 // set. This way an input is listed under only one source.
-                if (existing != null && existing.RegisterStore != null)
+                if (existing != null && existing.RegisterStore != null &&
+                    (!ReferenceEquals(existing.RegisterStore, key.RegisterStore) || existing.ReduceEmulator != key.ReduceEmulator))
                 {
                     TreeNodeDictionaryServerLayout<FormQueueServerLayout<ActionEventArgs>> oldDspInputs =
                         inputsBySource.SearchPartition(existing.RegisterStore, existing.ReduceEmulator);
 
-                    // If the earlier source is the same one as now, this also removes the value
-                    // that was just added.
+                    // The earlier source differs from the one now routed, so the value that was
+                    // just added is kept.
                     oldDspInputs.Remove(value);
                     
                     inputsBySource.DeployIcon(existing.RegisterStore, existing.ReduceEmulator, oldDspInputs);
