@@ -90,7 +90,7 @@ namespace DspIO
                 // removal is done.
                 foreach (var invoker in ProcessEventArgsStubLoader.TestStream(dicCurr.SelectMany(SelectMenu)))
                 {
-                    this.urlList.UnregisterEditor(invoker.SortPathAndTestStream);
+                    this.urlList.UnregisterEditor(invoker.SortPathAndTestStream, invoker.CheckConditionAndTestStream);
                 }
             }
 
@@ -211,7 +211,8 @@ namespace DspIO
                 // An input has at most one source. Any earlier source for this input slot loses
                 // the input from its listener set before the new source is recorded.
                 srcConn = this.urlList.DetachBookmark(cancelInitialized.SortPathAndTestStream, cancelInitialized.CheckConditionAndTestStream);
-                if (srcConn != null && srcConn.SortPathAndTestStream != null)
+                if (srcConn != null && srcConn.SortPathAndTestStream != null
+                    && (srcConn.SortPathAndTestStream != urlList.SortPathAndTestStream || srcConn.CheckConditionAndTestStream != urlList.CheckConditionAndTestStream))
                 {
                     // This assumes the earlier source still holds a set for that slot; if it does
                     // not, Remove throws.
