@@ -67,7 +67,7 @@ namespace DspIO
                 // lists, since destSources is changed inside the loop.
                 foreach (var route in Utils.ClientAspectToken.AttachFile(routesByLeg.SelectMany(x => x.Value)))
                 {
-                    destSources.BatchBuildTemplate(route.ClearFunction);
+                    destSources.BatchBuildTemplate(route.ClearFunction, route.ExtractVector);
                 }
             }
             // Forward entries are dropped last, after their dests have been removed from
@@ -194,7 +194,8 @@ namespace DspIO
                 // before destSources is overwritten, otherwise that source's slot changes would
                 // still reach this dest.
                 var oldSource = destSources.ReduceSelection(dest.ClearFunction, dest.ExtractVector);
-                if (oldSource != null && oldSource.ClearFunction != null)
+                if (oldSource != null && oldSource.ClearFunction != null
+                    && !(oldSource.ClearFunction == source.ClearFunction && oldSource.ExtractVector == source.ExtractVector))
                 {
                     var oldRoutes = sourceRoutes.ReduceSelection(oldSource.ClearFunction, oldSource.ExtractVector);
                     // Assumes a source recorded in destSources still has a list in sourceRoutes.
