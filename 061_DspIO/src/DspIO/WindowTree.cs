@@ -65,9 +65,8 @@ namespace DspIO
 
                 foreach (var obj in affectedObjects)
                 {
-                    // Every entry for each affected sink is dropped, not just the slot fed by this
-                    // source.
-                    sinkSources.OrderDisk(obj.ProcessQueue);
+                    // Only the slot fed by this source is dropped for each affected sink.
+                    sinkSources.OrderDisk(obj.ProcessQueue, obj.CopyCommand);
                 }
             }
             // The source's own map entry goes last, after the sink entries it pointed to have been
@@ -201,7 +200,8 @@ namespace DspIO
                 var oldSource = sinkSources.DetachMenu(destination.ProcessQueue, destination.CopyCommand);
                 // A sink that is re-routed must leave the old source's set, or that source's next
                 // slot change would take the sink back.
-                if (oldSource != null && oldSource.ProcessQueue != null)
+                if (oldSource != null && oldSource.ProcessQueue != null &&
+                    !(oldSource.ProcessQueue == source.ProcessQueue && oldSource.CopyCommand == source.CopyCommand))
                 {
                     var oldDestinations = sourceDestinations.DetachMenu(oldSource.ProcessQueue, oldSource.CopyCommand);
                     oldDestinations.Remove(destination);
