@@ -93,8 +93,8 @@ namespace PRIRORA.DspIO
                 var routedDestinations = routableMap.Values.SelectMany(x => x).WhereNotNull();
                 foreach (var dest in routedDestinations)
                 {
-                    // The whole destination is removed from sourceByDest, not only the routed leg.
-                    this.sourceByDest.Remove(dest.Routable);
+                    // Only the routed leg is removed from sourceByDest, so legs fed by other sources stay.
+                    this.sourceByDest.Remove(dest.Routable, dest.Leg);
                 }
             }
 
