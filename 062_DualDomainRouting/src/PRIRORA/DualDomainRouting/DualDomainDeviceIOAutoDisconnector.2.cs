@@ -79,26 +79,35 @@ namespace PRIRORA.DualDomainRouting
 			var deviceConfiguration = args.DeviceConfiguration;
 
 			var routingDevice = danteDevice.DanteRoutingDeviceHost;
-			// The handler is attached before the readiness check, so a ready event raised between
-			// the check and the pending insert is not missed.
+			lock (_pendingConfiguredDevices)
+			{
+				// The indexer overwrites, so a second detection of the same device keeps only
+				// the latest configuration.
+				_pendingConfiguredDevices[danteDevice] = deviceConfiguration;
+			}
+
+			// The entry is stored before the handler is attached and readiness is checked, so a
+			// ready event raised at any point finds it.
 			routingDevice.ReadyForAudioRouting += this.OnDanteRoutingDeviceReadyForAudioRouting;
 
 			if (!routingDevice.IsReadyForAudioRouting)
 			{
-				lock (_pendingConfiguredDevices)
-				{
-					// The indexer overwrites, so a second detection of the same device keeps only
-					// the latest configuration.
-					_pendingConfiguredDevices[danteDevice] = deviceConfiguration;
-				}
-
 				return;
 			}
 
 			// Already ready: the subscription is undone and the configuration is applied right
 			// away instead of waiting for an event.
 			routingDevice.ReadyForAudioRouting -= this.OnDanteRoutingDeviceReadyForAudioRouting;
-			danteDevice.ApplyDualDomainChannelsConfiguration(deviceConfiguration);
+			bool claimed;
+			lock (_pendingConfiguredDevices)
+			{
+				claimed = _pendingConfiguredDevices.Remove(danteDevice);
+			}
+
+			if (claimed)
+			{
+				danteDevice.ApplyDualDomainChannelsConfiguration(deviceConfiguration);
+			}
 		}
 
 		/// <summary>
