@@ -62,7 +62,20 @@ namespace PRIRORA.DualDomainRouting
                     this._pendingDeployments[danteDeviceDriver] = dualDomainDeviceConfiguration;
                 }
 
-                return;
+                if (!danteRoutingDeviceHost.IsReadyForAudioRouting)
+                {
+                    return;
+                }
+
+                // The host became ready before the entry was stored, so the entry is taken back
+                // here unless the ready handler has already applied it.
+                lock (this._pendingDeployments)
+                {
+                    if (!this._pendingDeployments.Remove(danteDeviceDriver))
+                    {
+                        return;
+                    }
+                }
             }
 
             // The host is already ready, so the handler is detached again and the configuration is
