@@ -45,8 +45,8 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
         }
 
         /// <summary>
-        /// Handles both push kinds and release for every switch built above; a function whose
-        /// regular has no list is ignored.
+        /// Handles both push kinds for every switch built above; a release changes no LED, so the
+        /// pressed switch stays lit. A function whose regular has no list is ignored.
         /// </summary>
         private void OnSwitchChange(EventSwitchAssignerFunction function, SwitchValueEventArgs args)
         {
@@ -63,11 +63,6 @@ namespace PRIRORA.Effects.ViewModels.Dynamics.DynamicEQ
                         // which keeps a single lit switch per group.
                         other.SendToDisplays(other == function ? LedValueEventArgs.On : LedValueEventArgs.Off);
                     }
-                }
-                else if (args.SwitchValue == SwitchEventType.Release)
-                {
-                    // turn LED back off if the switch is released without changing.
-                    function.SendToDisplays(LedValueEventArgs.Off);
                 }
             }
         }
