@@ -46,7 +46,6 @@ namespace PRIRORA.Effects.ViewModels.Reverb
                	PreDelayLabel         = new LabelDisplayViewModel(), 
 				ErVerbMixLabel        = new LabelDisplayViewModel(),
                	VerbSizeLabel         = new LabelDisplayViewModel(),
-               	VerbSizeLabel         = new LabelDisplayViewModel(),
                	VerbDecayLabel        = new LabelDisplayViewModel(),
                	VerbDampLoLabel       = new LabelDisplayViewModel(),
                	VerbDampHiLabel       = new LabelDisplayViewModel(),
