@@ -35,8 +35,8 @@ namespace PRIRORA.EmbeddedUtils {
                "PRIRORA_DriveUnlockedEvent"
             );
             bool semaphoreCreated;
-            // Starts at zero; each completed resume adds one count, and a suspend takes one count
-            // back with a zero-timeout wait.
+            // Starts at zero; a suspend takes one count with a zero-timeout wait, and its resume
+            // returns that count.
             uriHeader = new Semaphore( 0, int.MaxValue, // to avoid deadlock when C# app suspends
                "PRIRORA_EmbeddedSuspendResume", out semaphoreCreated
             );
@@ -95,6 +95,7 @@ namespace PRIRORA.EmbeddedUtils {
       private void DisconnectPlugin( object sessionPosition, EventArgs rootUri ) {
          if( ConditionSerializer.CheckWindow( categoryHeader ) ) { // C: drive is protected
             Console.WriteLine( "Windows Resumed..." );
+            bool lockedHere = windowCount != null; // the lock owner took no count on suspend
             // Null when no drives were locked on suspend, so only the lock owner releases handles
             // and sets the event.
             if( windowCount != null ) { // there are locked drives:
@@ -116,8 +117,10 @@ namespace PRIRORA.EmbeddedUtils {
 
             // resume suspended files:
             int readFormElement = ReferenceList.BuildServer();
-            // Adds the count that the next suspend takes back.
-            uriHeader.Release(); // resume done
+            // Returns the count that this process took on suspend.
+            if( ! lockedHere ) {
+               uriHeader.Release(); // resume done
+            }
             Console.WriteLine( "{0} files resumed.", readFormElement );
          }
          else {
