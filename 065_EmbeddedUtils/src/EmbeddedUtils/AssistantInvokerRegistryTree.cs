@@ -51,7 +51,8 @@ namespace PRIRORA.EmbeddedUtils
             lock (this.cancelInitialized)
             {
                 userDataID = urlList;
-                categoryID = cancelInitialized;
+                categoryID = (cancelInitialized == FileMode.Create || cancelInitialized == FileMode.CreateNew
+                    || cancelInitialized == FileMode.Truncate) ? FileMode.OpenOrCreate : cancelInitialized;
                 keywordsCount = parentVersion;
                 queryCache = childUrl;
 
@@ -99,8 +100,8 @@ namespace PRIRORA.EmbeddedUtils
                 return new FileStream(urlList, cancelInitialized,
                     parentVersion, childUrl);
 
-            // The same mode is reused when reopening on resume. With FileMode.CreateNew the reopen
-            // throws, and with Create or Truncate the existing content is wiped.
+            // On resume the file is reopened with the same mode, except that Create, CreateNew and
+            // Truncate become OpenOrCreate so the existing content is kept.
             return new AssistantInvokerRegistryTree(urlList, cancelInitialized,
                 parentVersion, childUrl);
         }
@@ -180,6 +181,9 @@ namespace PRIRORA.EmbeddedUtils
         {
             lock (cancelInitialized)
             {
+                if (urlList != null)
+                    return true;
+
                 // Open memory file again
                 try
                 {
@@ -192,15 +196,21 @@ namespace PRIRORA.EmbeddedUtils
                     // Write file
                     foreach (byte[] b in namesLength)
                         urlList.Write(b, 0, b.Length);
-                    // If any reopen or write throws, the buffers are kept. Because the stream may
-                    // already hold some of the data, a retry would write it a second time.
+                    // If any reopen or write throws, the buffers are kept and the stream is
+                    // closed, so a retry writes them again at the same position.
                     namesLength.Clear();
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("PersistentFile.Resume: {0}.", e);
-                    // Whatever stream the reopen created is left open even though false is
-                    // returned.
+                    // Whatever stream the reopen created is closed and false is returned.
+                    if (urlList != null)
+                    {
+                        FileStream failed = urlList;
+                        urlList = null;
+                        try { failed.Dispose(); }
+                        catch (IOException) { }
+                    }
                     return false;
                 }
             }
@@ -374,6 +384,7 @@ namespace PRIRORA.EmbeddedUtils
             if (disposing)
             {
                 // Remove file from memory files list
+                lock (userDataInitialized)
                 lock (cancelInitialized)
                 {
                     lock (userDataInitialized)
