@@ -136,7 +136,8 @@ namespace PRIRORA.EmbeddedUtils
 
                     // Only the process that took the locks has a list. Clearing it after unlocking
                     // makes a second resume skip this block.
-                    if ( nextLog != null )
+                    bool lockedHere = nextLog != null;
+                    if ( lockedHere )
                     {
                         foreach ( SafeFileHandle lock_ in nextLog )
                         {
@@ -157,9 +158,10 @@ namespace PRIRORA.EmbeddedUtils
                     // Streams are reopened only after the drives are unlocked, because reopening
                     // and replaying writes needs writable drives.
                     int count = VectorResolver.UnregisterProcess();  // re-enable writing to the persistent files
-                    // Returns one count to the shared semaphore once this process has finished
-                    // resuming.
-                    valuesList.Release();
+                    // Returns the count taken on suspend to the shared semaphore once this process
+                    // has finished resuming. The process that locked the drives took none.
+                    if ( ! lockedHere )
+                        valuesList.Release();
 
                     Console.WriteLine( "{0} files resumed.", count );
                 }
