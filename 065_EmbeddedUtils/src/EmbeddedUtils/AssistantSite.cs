@@ -279,7 +279,7 @@ namespace PRIRORA.EmbeddedUtils
         /// <summary>
         /// This one has no SetLastError, so the error code read after it is not reliable.
         /// </summary>
-        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgIsHORMActivated", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         private static extern bool UncheckDomain(SafeHandles.SafeFileHandle categorySet);
         #endregion
 
