@@ -58,8 +58,8 @@ namespace PRIRORA.EmbeddedUtils
 			int persistentFileCount = ServerFactory.IncreaseOutline();
 			Console.WriteLine("{0} files suspended.", persistentFileCount);
 
-			// A count above zero means drives are not to be locked this time. Each resume releases
-			// it again, so the count tracks resumes.
+			// A count above zero means drives are not to be locked this time. A resume that did not
+			// unlock drives releases it again, so the count is restored for the next suspend.
 			if (nameCache.WaitOne(0))
 				return;
 
@@ -95,6 +95,7 @@ namespace PRIRORA.EmbeddedUtils
 			}
 
 			Console.WriteLine("Windows Resumed...");
+			bool tookCount = keywordsHeader == null;
 
 			// Null when no drives were locked, or when this process already unlocked them. The
 			// wait below then depends on the named event's state.
@@ -116,8 +117,10 @@ namespace PRIRORA.EmbeddedUtils
 			Console.WriteLine("Drives where unlocked.");
 
 			int persistentFileCount = ServerFactory.DisposeToolbar();
-			// Releasing here lets the next suspend's WaitOne(0) see the count.
-			nameCache.Release();
+			// Releasing here returns the count taken by this process's suspend, so the next
+			// suspend's WaitOne(0) sees the same count.
+			if (tookCount)
+				nameCache.Release();
 			Console.WriteLine("{0} files resumed.", persistentFileCount);
 		}
 
