@@ -35,7 +35,7 @@ namespace PRIRORA.EmbeddedUtils
         [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrDeactivateHORM", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern bool EwfMgrDeactivateHorm(SafeFileHandle device);
 
-        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgIsHORMActivated", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         private static extern bool EwfMgrIsHormActivated(SafeFileHandle device);
 
         [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrEnable", CharSet = CharSet.Auto, SetLastError = true)]
