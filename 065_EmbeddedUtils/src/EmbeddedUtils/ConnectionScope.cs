@@ -129,6 +129,7 @@ namespace PRIRORA.EmbeddedUtils
                     Console.WriteLine("Windows Resumed...");
                     // Only the process that took the locks holds the handles; it releases them and
                     // signals the other processes.
+                    bool tookLocks = this.containerCount != null;
                     if (this.containerCount != null)
                     {
                         foreach (SafeFileHandle aLock in this.containerCount)
@@ -147,10 +148,11 @@ namespace PRIRORA.EmbeddedUtils
 
 
                     {
-                        // Files are reopened only after the drives are unlocked, and the slot is
-                        // returned so the next suspend can lock them again.
+                        // Files are reopened only after the drives are unlocked, and a slot taken at
+                        // suspend is returned so the next suspend can lock them again.
                         int aCount = GroupQueue.ClearPackage();
-                        this.windowToken.Release();
+                        if (!tookLocks)
+                            this.windowToken.Release();
                         Console.WriteLine("{0} files resumed.", aCount);
                     }
                 }
