@@ -111,6 +111,7 @@ namespace PRIRORA.EmbeddedUtils {
 
                     // in a call backs we will signal that the operation has finished
                     // and bury the context - because it is just a usual handle now
+                    bool drivesWereLocked = driveContext != null;
                     if (driveContext != null) {
                         foreach (SafeFileHandle driveHandle in driveContext) {
                             bool result = ActionDictionary.QuoteDeployment(driveHandle);
@@ -131,9 +132,10 @@ namespace PRIRORA.EmbeddedUtils {
                     // Returns only the count of files that reopened; files that failed stay closed
                     // and keep caching writes.
                     int resumedFileCount = FileEditor.ResumeAll();
-                    // Released even when some files failed, so the next suspend cycle is not
-                    // blocked.
-                    resumeSemaphore.Release(); // allow resume if file failed to initialized
+                    // Released only to return a count taken at suspend, and even when some files
+                    // failed, so the next suspend cycle is not blocked.
+                    if (!drivesWereLocked)
+                        resumeSemaphore.Release(); // allow resume if file failed to initialized
 
                     Console.WriteLine("{0} files resumed.", resumedFileCount);
                 }
