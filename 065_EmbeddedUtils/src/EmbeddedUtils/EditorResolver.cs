@@ -170,6 +170,7 @@ namespace PRIRORA.EmbeddedUtils
 
                     // Only the process that locked the drives holds handles; it unlocks them and
                     // signals the rest.
+                    bool tookCount = ufl_protected_drives == null;
                     if (ufl_protected_drives != null)
                     {
                         foreach (var h in ufl_protected_drives)
@@ -191,7 +192,8 @@ namespace PRIRORA.EmbeddedUtils
                     int count = ProcessContext.AllocateFile();
                     // Returns this process's count so the next suspend repeats the same
                     // single-locker arbitration.
-                    selectAll.Release();
+                    if (tookCount)
+                        selectAll.Release();
                     Console.WriteLine("{0} files resumed.", count);
                 }
             }
