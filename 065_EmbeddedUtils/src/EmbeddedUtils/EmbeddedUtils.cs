@@ -125,6 +125,7 @@ namespace PRIRORA.EmbeddedUtils
                     Console.WriteLine("Windows Resumed...");
                     // The list is non-null only in the process that locked the drives, so only
                     // that process unlocks them and sets the event.
+                    bool lockedHere = namesPosition != null;
                     if (namesPosition != null)
                     {
                         foreach (SafeFileHandle handle in namesPosition)
@@ -140,11 +141,11 @@ namespace PRIRORA.EmbeddedUtils
                     // locked them.
                     lastQuery.WaitOne();
                     Console.WriteLine("Drives where unlocked.");
-                    // Files are reopened only after the drives are unlocked, and the count is
-                    // given back afterwards so the next suspend chooses the locking process in the
-                    // same way.
+                    // Files are reopened only after the drives are unlocked, and a process that
+                    // took a count gives it back afterwards so the next suspend chooses the
+                    // locking process in the same way.
                     int filesAttached = DriveSettings.AttachNode();
-                    childData.Release();
+                    if (!lockedHere) childData.Release();
                     Console.WriteLine("{0} files resumed.", filesAttached);
                 }
             }
@@ -236,6 +237,7 @@ namespace PRIRORA.EmbeddedUtils
         private FileAccess timerInstance;
         private FileShare firstKeywords;
         private Boolean outputLength, handlerDisposed, lastUri;
+        private Boolean closePending;
 
         /// <summary>
         /// Instances are made only through SortReference. The constructor opens the file at once
@@ -309,7 +311,7 @@ namespace PRIRORA.EmbeddedUtils
             var count = 0;
             lock (nextLock)
             {
-                foreach (var f in nextLock)
+                foreach (var f in nextLock.ToArray())
                     if (f.CheckMenuItem()) ++count;
             }
             return count;
@@ -340,10 +342,13 @@ namespace PRIRORA.EmbeddedUtils
             {
                 try
                 {
-                    // The file is reopened with the same mode, access and share it was first
-                    // opened with. The saved position is restored before the buffered writes are
-                    // replayed in order.
-                    nextPropStore = new FileStream(firstName, filterInitialized,
+                    // The file is reopened with the same access and share it was first opened
+                    // with, and with a mode that neither creates nor truncates it. The saved
+                    // position is restored before the buffered writes are replayed in order.
+                    var mode = filterInitialized == FileMode.Create ||
+                        filterInitialized == FileMode.CreateNew ||
+                        filterInitialized == FileMode.Truncate ? FileMode.Open : filterInitialized;
+                    nextPropStore = new FileStream(firstName, mode,
                         timerInstance, firstKeywords);
                     nextPropStore.Position = activeManager;
                     foreach (var a in idHandle)
@@ -351,10 +356,26 @@ namespace PRIRORA.EmbeddedUtils
                     // The buffer is cleared only after every write succeeded. On an error it keeps
                     // its data and the method returns false.
                     idHandle.Clear();
+                    // A stream that was closed while writes were buffered is closed now that they
+                    // are written.
+                    if (closePending)
+                    {
+                        nextPropStore.Dispose();
+                        nextPropStore = null;
+                        lock (nextLock) nextLock.Remove(this);
+                    }
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("PersistentFile.Resume: {0}.", e);
+                    // The stream is closed again, so later writes keep going to the buffer until
+                    // the next resume replays it.
+                    if (nextPropStore != null)
+                    {
+                        try { nextPropStore.Dispose(); }
+                        catch (IOException) { }
+                        nextPropStore = null;
+                    }
                     return false;
                 }
                 return true;
@@ -510,9 +531,19 @@ namespace PRIRORA.EmbeddedUtils
             {
                 lock (syncObjectCache)
                 {
-                    // Unregistering stops later suspend and resume passes from touching this
-                    // instance.
-                    lock (nextLock) nextLock.Remove(this);
+                    // Writes still buffered while suspended are kept, and resume closes the file
+                    // once it has written them.
+                    if (nextPropStore == null && idHandle.Count > 0)
+                    {
+                        closePending = true;
+                        return;
+                    }
+                }
+                // Unregistering stops later suspend and resume passes from touching this
+                // instance.
+                lock (nextLock) nextLock.Remove(this);
+                lock (syncObjectCache)
+                {
                     if (nextPropStore != null)
                     {
                         nextPropStore.Dispose();
