@@ -29,8 +29,8 @@ namespace PRIRORA.EmbeddedUtils {
         static readonly List<FileEditor> stack
           = new List<FileEditor>();
         /// <summary>
-        /// Per-instance lock guarding actualPersistent and the cache. It is always taken before the
-        /// static stack lock, which keeps lock order consistent with Dispose.
+        /// Per-instance lock guarding actualPersistent and the cache. Dispose does not hold it while
+        /// taking the static stack lock, which keeps lock order consistent with SuspendAll.
         /// </summary>
         readonly object stackLock
           = new object();
@@ -38,6 +38,9 @@ namespace PRIRORA.EmbeddedUtils {
         // Writes made while the file is suspended are cached here.
         readonly List<byte[]> persistentCache
           = new List<byte[]>();
+        // Position at which each cached write belongs.
+        readonly List<long> persistentCachePositions
+          = new List<long>();
 
         /// <summary>
         /// If the FileStream constructor throws, the instance is never added to stack, so it is
@@ -139,20 +142,30 @@ namespace PRIRORA.EmbeddedUtils {
         private bool Resume() {
             lock ( stackLock ) {
                 try {
-                    // Reopens with the original mode; a mode that truncates or creates anew would
+                    // Reopens with Open instead of a mode that truncates or creates anew, which would
                     // discard existing contents before the position is restored.
+                    FileMode m = persistentMode == FileMode.Create || persistentMode == FileMode.Truncate
+                      || persistentMode == FileMode.CreateNew ? FileMode.Open : persistentMode;
                     actualPersistent
-                      = new FileStream( persistentPath, persistentMode, persistentAccess, persistentShare );
-                    // Cached writes replay from the saved position in their original order, so
-                    // writes made while suspended land where they would have gone.
+                      = new FileStream( persistentPath, m, persistentAccess, persistentShare );
+                    // Cached writes replay at the positions they were made at, in their original
+                    // order, so writes made while suspended land where they would have gone.
+                    for ( int i = 0; i < persistentCache.Count; i++ ) {
+                        actualPersistent.Position = persistentCachePositions[i];
+                        actualPersistent.Write( persistentCache[i], 0, persistentCache[i].Length );
+                    }
                     actualPersistent.Position = persistentPosition;
-                    foreach ( byte[] b in persistentCache )
-                        actualPersistent.Write( b, 0, b.Length );
                     // On a failed replay the cache is not cleared, so a later successful Resume
                     // writes it all again.
                     persistentCache.Clear();
+                    persistentCachePositions.Clear();
                 }
                 catch ( Exception exc ) {
+                    if ( actualPersistent != null ) {
+                        FileStream f = actualPersistent;
+                        actualPersistent = null;
+                        try { f.Dispose(); } catch ( Exception ) { }
+                    }
                     Console.WriteLine( "PersistentFile.Resume: {0}.", exc );
                     return false;
                 }
@@ -276,6 +289,10 @@ namespace PRIRORA.EmbeddedUtils {
                         byte[] b = new byte[count];
                         Array.Copy( buffer, offset, b, 0, count );
                         persistentCache.Add( b );
+                        persistentCachePositions.Add( persistentPosition );
+                        persistentPosition += count;
+                        if ( persistentPosition > persistentLength )
+                            persistentLength = persistentPosition;
                     }
                 }
                 else
@@ -294,9 +311,9 @@ namespace PRIRORA.EmbeddedUtils {
         protected override void Dispose( bool disposing ) {
             base.Dispose( disposing );
             if ( disposing ) {
+                lock ( stack )
+                    stack.Remove( this );
                 lock ( stackLock ) {
-                    lock ( stack )
-                        stack.Remove( this );
                     if ( actualPersistent != null )
                         actualPersistent.Dispose();
                 }
