@@ -20,6 +20,7 @@ namespace PRIRORA.EmbeddedUtils
         private FileShare keywordsList;
         private bool parentLock, activeTimer, activeOutput;
         private List<byte[]> currentOptions = new List<byte[]>();
+        private List<long> queuedPositions = new List<long>();
 
         /// <summary>
         /// Only files on a lettered drive other than C on an embedded process are wrapped; UNC
@@ -112,8 +113,8 @@ namespace PRIRORA.EmbeddedUtils
         }
 
         /// <summary>
-        /// Reopens with the original mode, access and share, seeks to the saved position and writes
-        /// the queued buffers in the order they arrived.
+        /// Reopens with the original access and share, writes the queued buffers in the order they
+        /// arrived, each at the position saved with it, and seeks to the saved position.
         /// </summary>
         private bool EditImage()
         {
@@ -121,19 +122,24 @@ namespace PRIRORA.EmbeddedUtils
             {
                 try
                 {
-                    // Reopening with FileMode.Create or Truncate clears the existing contents
-                    // again.
-                    this.lastLine = new System.IO.FileStream(this.firstGenerator, this.timerInstance, this.lastData,
+                    // Reopening keeps the existing contents; the file is neither truncated nor
+                    // opened for append.
+                    this.lastLine = new System.IO.FileStream(this.firstGenerator,
+                        this.timerInstance == FileMode.Open ? FileMode.Open : FileMode.OpenOrCreate, this.lastData,
                         this.keywordsList);
                     // Example: at position 100, with 10 and 20 bytes queued while suspended, the
                     // data lands at bytes 100 to 129.
-                    this.lastLine.Position = this.fontID;
-                    // The queued buffers are not cleared, so each later resume writes them again
-                    // at the position then saved.
+                    // Each queued buffer is written at the position saved with it, and the queue
+                    // is then cleared.
+                    int i = 0;
                     foreach (byte[] aData in this.currentOptions)
                     {
+                        this.lastLine.Position = this.queuedPositions[i++];
                         this.lastLine.Write(aData, 0, aData.Length);
                     }
+                    this.currentOptions.Clear();
+                    this.queuedPositions.Clear();
+                    this.lastLine.Position = this.fontID;
                 }
                 catch (System.Exception e)
                 {
@@ -215,7 +221,7 @@ namespace PRIRORA.EmbeddedUtils
                     else
                     {
                         // While suspended, setting the position only changes the saved value,
-                        // which is where the queued writes land on reopen.
+                        // which is where the next queued write lands on reopen.
                         this.fontID = value;
                     }
                 }
@@ -268,6 +274,10 @@ namespace PRIRORA.EmbeddedUtils
                         Array.Copy(buffer, offset, aData, 0, count);
 
                         currentOptions.Add(aData);
+                        queuedPositions.Add(this.fontID);
+                        this.fontID += count;
+                        if (this.fontID > this.rootHandler)
+                            this.rootHandler = this.fontID;
                     }
                 }
                 else
@@ -286,10 +296,10 @@ namespace PRIRORA.EmbeddedUtils
             base.Dispose(disposing);
             if (disposing)
             {
+                lock (containerCount)
+                    containerCount.Remove(this);
                 lock (this.userDataID)
                 {
-                    lock (containerCount)
-                        containerCount.Remove(this);
                     if (this.lastLine != null)
                         this.lastLine.Dispose();
                 }
