@@ -37,6 +37,11 @@ namespace PRIRORA.EmbeddedUtils
         private System.Threading.Semaphore categoryPosition;
 
         /// <summary>
+        /// True while this instance holds a count taken from the semaphore on suspend.
+        /// </summary>
+        private bool suspendCountTaken;
+
+        /// <summary>
         /// <para>Signal on while suspending to block thread where
         /// Resume() has been called.</para>
         /// <para>Signaled when resume process is done.
@@ -110,9 +115,11 @@ namespace PRIRORA.EmbeddedUtils
                 int count = AssistantInvokerRegistryTree.RebuildImage();
                 Console.WriteLine("{0} files suspended.", count);
 
-                // Takes a count without waiting. A count left by an earlier resume or another
-                // instance means drive locking is skipped for this suspend.
-                if (!categoryPosition.WaitOne(0))
+                // Takes a count without waiting. A count left by another instance means drive
+                // locking is skipped for this suspend.
+                if (!suspendCountTaken && categoryPosition.WaitOne(0))
+                    suspendCountTaken = true;
+                else if (!suspendCountTaken)
                 {
                     // Lock storage devices            
                     previousColor = new List<SafeFileHandle>();
@@ -186,9 +193,12 @@ namespace PRIRORA.EmbeddedUtils
 
                 // Resume in-memory files
                 int count = AssistantInvokerRegistryTree.ResolveDockingPane();
-                // Each resume adds one count. The next suspend consumes it and skips locking, so
-                // suspends that lock and suspends that skip take turns.
-                categoryPosition.Release();
+                // A count taken on suspend is given back, so the next suspend behaves the same.
+                if (suspendCountTaken)
+                {
+                    suspendCountTaken = false;
+                    categoryPosition.Release();
+                }
 
                 Console.WriteLine("{0} files resumed.", count);
             }
