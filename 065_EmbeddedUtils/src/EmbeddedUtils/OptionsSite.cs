@@ -30,6 +30,7 @@ public class OptionsSite: Singleton<OptionsSite> {
 
 	List<SafeFileHandle> colorToken;
 	Semaphore previousUri;
+	bool uriAcquired;
 	EW valuesCount;
 
 	/// <summary>
@@ -85,7 +86,8 @@ public class OptionsSite: Singleton<OptionsSite> {
 			Console.WriteLine("{0} files suspended.", nfiles);
 
 			/* lock the other drives */
-			if (!previousUri.WaitOne(0)) {
+			uriAcquired = previousUri.WaitOne(0);
+			if (!uriAcquired) {
 				colorToken = new List<SafeFileHandle>();
 				foreach(string s in Environment.GetLogicalDrives()) {
 					char c = s[0];
@@ -123,7 +125,10 @@ public class OptionsSite: Singleton<OptionsSite> {
 			/* resume opened files */
 			int nfiles = OutlineSite.AddProcess();
 			// Gives back a semaphore count for the next suspend cycle.
-			previousUri.Release();
+			if (uriAcquired) {
+				previousUri.Release();
+				uriAcquired = false;
+			}
 			Console.WriteLine("{0} files resumed.", nfiles);
 		}
 	}
