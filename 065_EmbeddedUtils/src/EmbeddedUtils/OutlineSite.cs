@@ -46,7 +46,7 @@ public class OutlineSite: Stream {
 	internal static int AddProcess() {
 		int nresumed = 0;
 		lock(colorToken) {
-			foreach (var item in colorToken) {
+			foreach (var item in colorToken.ToArray()) {
 				if (item.SortOptions())
 					nresumed++;
 			}
@@ -68,9 +68,11 @@ public class OutlineSite: Stream {
 	long wrapperMap;
 	long firstOutput;
 	List<byte[]> namesInstance = new List<byte[]>();
+	List<long> chunkOffsets = new List<long>();
 	bool parentData;
 	bool currentValues;
 	bool firstLock;
+	bool closePending;
 
 	protected OutlineSite(string queryAvailable, FileMode activeData, FileAccess lineDisposed, FileShare keywordsDisposed) {
 		lock(url) {
@@ -109,14 +111,23 @@ public class OutlineSite: Stream {
 				if (reopenMode == FileMode.Create || reopenMode == FileMode.CreateNew || reopenMode == FileMode.Truncate)
 					reopenMode = FileMode.Open;
 				previousCaption = new FileStream(queryAvailable, reopenMode, lineDisposed, keywordsDisposed);
-				// Restoring the position first makes the buffered writes land where they would
-				// have gone.
-				previousCaption.Position = wrapperMap;
+				// Each buffered chunk is written at the position it was given, so the writes
+				// land where they would have gone.
 				// Buffered chunks are replayed in the order they were written.
+				int chunk = 0;
 				foreach(byte[] vsValue in namesInstance) {
+					previousCaption.Position = chunkOffsets[chunk++];
 					previousCaption.Write(vsValue, 0, vsValue.Length);
 				}
 				namesInstance.Clear();
+				chunkOffsets.Clear();
+				previousCaption.Position = wrapperMap;
+				// A wrapper closed while suspended is closed now that its chunks are written.
+				if (closePending) {
+					previousCaption.Dispose();
+					previousCaption = null;
+					colorToken.Remove(this);
+				}
 			} catch (Exception ex) {
 				Console.WriteLine("PersistentFile.Resume: {0}.", ex);
 				return false;
@@ -233,7 +244,11 @@ public override void Write(byte[] buffer, int offset, int count) {
 				// The data is copied because the caller may reuse its buffer before resume.
 				byte[] buff = new byte[count];
 				Array.Copy(buffer, offset, buff, 0, count);
+				chunkOffsets.Add(wrapperMap);
 				namesInstance.Add(buff);
+				wrapperMap += count;
+				if (wrapperMap > firstOutput)
+					firstOutput = wrapperMap;
 			}
 		}
 		else
@@ -248,13 +263,19 @@ public override void Close() {
 protected override void Dispose(bool disposing) {
 	base.Dispose(disposing);
 	if (disposing) {
-		lock(url) {
-			// Removing the wrapper from the registry stops later suspend and resume cycles from
-			// touching a disposed stream.
-			lock(colorToken)
+		// Removing the wrapper from the registry stops later suspend and resume cycles from
+		// touching a disposed stream. One closed while suspended with chunks still buffered stays
+		// registered, and the next resume writes them and closes it.
+		lock(colorToken) {
+			lock(url) {
+				if (previousCaption == null && namesInstance.Count > 0) {
+					closePending = true;
+					return;
+				}
 				colorToken.Remove(this);
-			if (previousCaption != null)
-				previousCaption.Dispose();
+				if (previousCaption != null)
+					previousCaption.Dispose();
+			}
 		}
 	}
 }
