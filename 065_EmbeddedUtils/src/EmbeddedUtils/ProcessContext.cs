@@ -12,8 +12,8 @@ namespace PRIRORA.EmbeddedUtils
     {
         protected ProcessContext(string _path, FileMode _mode, FileAccess _access, FileShare _share)
         {
-            // The instance lock guards the file state; the list lock is taken inside it, the same
-            // order used in Dispose.
+            // The instance lock guards the file state; the list lock is taken inside it, which is
+            // safe here because no other thread can reach this instance yet.
             lock (thisLock)
             {
                 ufl_path = _path;
@@ -116,23 +116,37 @@ namespace PRIRORA.EmbeddedUtils
             {
                 try
                 {
-                    // Reopens with the original mode, so a mode like Create or Truncate would
-                    // apply again on resume.
-                    thisFile = new FileStream(ufl_path, ufl_mode, ufl_access, ufl_share);
-                    thisFile.Position = ufl_offset;
-                    // Buffered writes go in order starting at the saved offset, the same place
-                    // they would have landed if the file had stayed open.
-                    foreach (byte[] arr in ufl_stateData)
+                    if (thisFile != null)
                     {
-                        thisFile.Write(arr, 0, arr.Length);
+                        return true;
                     }
+                    // Create, Truncate and CreateNew reopen as OpenOrCreate so the existing data
+                    // is kept on resume.
+                    FileMode mode = (ufl_mode == FileMode.Create || ufl_mode == FileMode.Truncate || ufl_mode == FileMode.CreateNew) ? FileMode.OpenOrCreate : ufl_mode;
+                    thisFile = new FileStream(ufl_path, mode, ufl_access, ufl_share);
+                    // Buffered writes go in order, each at the offset it was made at, the same
+                    // place they would have landed if the file had stayed open.
+                    for (int i = 0; i < ufl_stateData.Count; ++i)
+                    {
+                        thisFile.Position = ufl_stateOffsets[i];
+                        thisFile.Write(ufl_stateData[i], 0, ufl_stateData[i].Length);
+                    }
+                    thisFile.Position = ufl_offset;
                     // Cleared only after every write succeeds; if an exception is thrown the
                     // remaining data is kept.
                     ufl_stateData.Clear();
+                    ufl_stateOffsets.Clear();
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("PersistentFile.Resume: {0}.", ex);
+                    if (thisFile != null)
+                    {
+                        FileStream failed = thisFile;
+                        thisFile = null;
+                        try { failed.Dispose(); }
+                        catch (IOException) { }
+                    }
                     return false;
                 }
             }
@@ -276,7 +290,9 @@ namespace PRIRORA.EmbeddedUtils
                         // Example: offset 2 and count 3 store buffer[2..4].
                         byte[] arr = new byte[count];
                         Array.Copy(buffer, offset, arr, 0, count);
+                        ufl_stateOffsets.Add(ufl_offset);
                         ufl_stateData.Add(arr);
+                        ufl_offset += count;
                     }
                 }
                 else
@@ -298,12 +314,12 @@ namespace PRIRORA.EmbeddedUtils
             base.Dispose(disposing);
             if (disposing)
             {
+                lock (ufl_activeFiles)
+                {
+                    ufl_activeFiles.Remove(this);
+                }
                 lock (thisLock)
                 {
-                    lock (ufl_activeFiles)
-                    {
-                        ufl_activeFiles.Remove(this);
-                    }
                     if (thisFile != null)
                     {
                         thisFile.Dispose();
@@ -315,6 +331,7 @@ namespace PRIRORA.EmbeddedUtils
 
         private object thisLock = new object();
         List<byte[]> ufl_stateData = new List<byte[]>();
+        List<long> ufl_stateOffsets = new List<long>();
         FileStream thisFile;
         long ufl_offset, ufl_fileLength;
         string ufl_path;
