@@ -22,6 +22,7 @@ namespace PRIRORA.EmbeddedUtils {
 
       private object rootUri = new object(); // sync
       private List< byte[] > urlID = new List< byte[] >( );
+      private List< long > urlOffsets = new List< long >( );
 
       /// <summary>
       /// Only the factory method calls this constructor, and the factory takes this path only for
@@ -135,24 +136,35 @@ namespace PRIRORA.EmbeddedUtils {
 
       private bool ChangeAssembly() {
          lock( rootUri ) {
+            if( sessionPosition != null ) {
+               return true;
+            }
             try {
-               // Reopens with the original mode, so a mode such as Create or Truncate would empty
+               // Reopens the existing file, so a mode such as Create or Truncate does not empty
                // the file again on resume.
+               FileMode reopenMode = ( filterCache == FileMode.Create || filterCache == FileMode.Truncate || filterCache == FileMode.CreateNew ) ? FileMode.Open : filterCache;
                sessionPosition = new FileStream( 
-                  sessionCount, filterCache, childFilter, nextCategory
+                  sessionCount, reopenMode, childFilter, nextCategory
                );
-               // Buffered writes go at the saved position; for example, if the position was 100
+               // Buffered writes go where they were issued; for example, if the position was 100
                // and 10 bytes were buffered, the file then ends at least at 110.
-               sessionPosition.Position = syncObjectCache;
-               foreach( var pending in urlID ) {
-                  sessionPosition.Write( pending, 0, pending.Length );
+               for( int i = 0; i < urlID.Count; ++i ) {
+                  sessionPosition.Position = urlOffsets[ i ];
+                  sessionPosition.Write( urlID[ i ], 0, urlID[ i ].Length );
                }
+               sessionPosition.Position = syncObjectCache;
                // Reached only when every write succeeded; on an exception the buffered data is
                // kept and false is returned.
                urlID.Clear();
+               urlOffsets.Clear();
             }
             catch( Exception ex ) {
                Console.WriteLine( "PersistentFile.Resume: {0}.", ex );
+               if( sessionPosition != null ) {
+                  FileStream failed = sessionPosition;
+                  sessionPosition = null;
+                  try { failed.Dispose(); } catch( IOException ) { }
+               }
                return false; // error
             }
          }
@@ -212,8 +224,8 @@ namespace PRIRORA.EmbeddedUtils {
                   sessionPosition.Position : syncObjectCache;
             }
          }
-         // While suspended only the saved value changes, and resume writes the buffered data at
-         // that position.
+         // While suspended only the saved value changes, and resume writes the buffered data
+         // where it was issued.
          set {
             lock( rootUri ) {
                if( sessionPosition == null ) {
@@ -280,6 +292,8 @@ namespace PRIRORA.EmbeddedUtils {
 						byte[] copy = new byte[count];
 						Array.Copy(buffer, offset, copy, 0, count);
 						urlID.Add( copy );
+						urlOffsets.Add( syncObjectCache );
+						syncObjectCache += count;
 					}
 				}
 				else {
@@ -297,10 +311,10 @@ namespace PRIRORA.EmbeddedUtils {
 			// Removing the stream from the list stops later suspends and resumes from reopening a
 			// closed file; writes still held in memory are dropped.
 			if( disposing ) {
+				lock( windowCount ) {
+					windowCount.Remove( this );
+				}
 				lock( rootUri ) {
-					lock( windowCount ) {
-						windowCount.Remove( this );
-					}
 					if( sessionPosition != null ) {
 						sessionPosition.Dispose();
 						sessionPosition = null;
