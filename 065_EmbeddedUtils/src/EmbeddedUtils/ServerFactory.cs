@@ -36,8 +36,8 @@ namespace PRIRORA.EmbeddedUtils
 				this.currentFilter = childCategory;
 				this.valuesHeader = filterMap;
 				this.colorEnabled = new FileStream(colorEnabled, handlerMap, childCategory, filterMap);
-				// Taken inside the instance lock. Dispose uses the same order, instance lock first
-				// and registry lock second.
+				// Taken inside the instance lock, which is safe because no other thread can reach
+				// this instance yet.
 				lock (keywordsHeader)
 				{
 					keywordsHeader.Add(this);
@@ -121,11 +121,14 @@ namespace PRIRORA.EmbeddedUtils
 		{
 			lock (handlerMap)
 			{
+				if (colorEnabled != null)
+					return false;
 				try
 				{
-					// Reopened with the original FileMode. Buffered blocks are written starting at
+					// Reopened with the original FileMode, except that a creating or truncating mode
+					// opens the existing file instead. Buffered blocks are written starting at
 					// the saved position, so a seek made while suspended moves where they land.
-					colorEnabled = new FileStream(nextValues, firstLog, currentFilter, valuesHeader);
+					colorEnabled = new FileStream(nextValues, firstLog == FileMode.Create || firstLog == FileMode.CreateNew || firstLog == FileMode.Truncate ? FileMode.OpenOrCreate : firstLog, currentFilter, valuesHeader);
 					colorEnabled.Position = childCategory;
 					foreach (var block in cancelToken)
 						colorEnabled.Write(block, 0, block.Length);
@@ -135,6 +138,13 @@ namespace PRIRORA.EmbeddedUtils
 				}
 				catch (Exception exception)
 				{
+					var failedStream = colorEnabled;
+					colorEnabled = null;
+					if (failedStream != null)
+					{
+						try { failedStream.Dispose(); }
+						catch (IOException) { }
+					}
 					Console.WriteLine("PersistentFile.Resume: {0}.", exception);
 					return false;
 				}
@@ -250,14 +260,14 @@ namespace PRIRORA.EmbeddedUtils
 			if (!disposing)
 				return;
 
-			// Unregistered under the instance lock, so a concurrent suspend or resume never
-			// touches a stream that is half disposed.
+			// Unregistered before the instance lock is taken, so a concurrent suspend or resume
+			// never touches a stream that is half disposed.
+			lock (keywordsHeader)
+			{
+				keywordsHeader.Remove(this);
+			}
 			lock (handlerMap)
 			{
-				lock (keywordsHeader)
-				{
-					keywordsHeader.Remove(this);
-				}
 				if (colorEnabled != null)
 					colorEnabled.Dispose();
 			}
