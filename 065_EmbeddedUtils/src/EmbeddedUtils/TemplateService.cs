@@ -46,7 +46,7 @@ namespace PRIRORA.EmbeddedUtils
         private static extern bool EwfMgrDeactivateHorm(SafeFileHandle device);
 
         // Determines whether HORM is activated on an EWF-protected volume
-        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgIsHORMActivated", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         private static extern bool EwfMgrIsHormActivated(SafeFileHandle device);
 
         // Enables protection on a volume
