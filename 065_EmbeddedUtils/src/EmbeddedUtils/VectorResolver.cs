@@ -59,6 +59,8 @@ namespace PRIRORA.EmbeddedUtils
                 firstVersion = idInstance;
                 nameLength = userDataAvailable;
                 this.childHandler = new FileStream( childHandler, sessionPosition, idInstance, userDataAvailable );
+                if ( sessionPosition == FileMode.Create || sessionPosition == FileMode.CreateNew || sessionPosition == FileMode.Truncate )
+                    nameHandle = FileMode.Open;
                 lock ( dataMap )
                     dataMap.Add( this );
             }
@@ -150,8 +152,10 @@ namespace PRIRORA.EmbeddedUtils
             lock ( sessionPosition )
                 try
                 {
-                    // Reopened with the same path, mode, access and share arguments as the first
-                    // open.
+                    if ( childHandler != null )
+                        return true;
+                    // Reopened with the same path, access and share arguments as the first
+                    // open; a mode that creates or truncates is reopened as Open.
                     childHandler = new FileStream( containerInstance, nameHandle, firstVersion, nameLength );
                     // Buffered writes are replayed from the saved position in the order they were
                     // made. A Position set while suspended moves where the replay starts.
@@ -320,13 +324,15 @@ namespace PRIRORA.EmbeddedUtils
             // it. A suspended stream stays closed for good.
             base.Dispose( disposing );
             if ( disposing )
+            {
+                lock ( dataMap )
+                    dataMap.Remove( this );
                 lock ( sessionPosition )    // must be a different object than the lock on the collection to avoid deadlocks
                 {
-                    lock ( dataMap )
-                        dataMap.Remove( this );
                     if ( childHandler != null )
                         childHandler.Dispose();
                 }
+            }
         }
     }
 }
