@@ -46,6 +46,11 @@ namespace PRIRORA.EmbeddedUtils
 		List<byte[]> buffers = new List<byte[]>();
 
 		/// <summary>
+		/// Position at which each buffered write was made.
+		/// </summary>
+		List<long> bufferPositions = new List<long>();
+
+		/// <summary>
 		/// File Mode.
 		/// </summary>
 		FileMode mode;
@@ -63,6 +68,11 @@ namespace PRIRORA.EmbeddedUtils
 		bool canRead;
 		bool canSeek;
 		bool canWrite;
+
+		/// <summary>
+		/// Disposed while suspended with buffered writes; resume writes them and then closes the file.
+		/// </summary>
+		bool closePending;
 
 		/// <summary>
 		/// Constructor.
@@ -137,7 +147,7 @@ namespace PRIRORA.EmbeddedUtils
 		{
 			int resumedCount = 0;
 			lock (instances) {
-				foreach (PersistentFile stream in instances) {
+				foreach (PersistentFile stream in instances.ToArray()) {
 					// A file that fails to reopen stays closed and keeps its buffered writes; it
 					// is not counted.
 					if (stream.PublishQueue()) {
@@ -175,18 +185,26 @@ namespace PRIRORA.EmbeddedUtils
 		{
 			lock (syncRoot) {
 				try {
-					// Reopens with the original mode; with a truncating or creating mode such as
-					// Create this recreates the file instead of appending to it.
-					fileStream = new FileStream(path, mode, access, share);
-					// Buffered writes are replayed from the position saved at suspend, or from one
-					// set while suspended.
-					fileStream.Position = position;
-					foreach (byte[] buffer in buffers) {
-						fileStream.Write(buffer, 0, buffer.Length);
+					// Reopens with the original mode, except that truncating or creating modes
+					// open the existing file so its contents are kept.
+					FileMode reopenMode = (mode == FileMode.Create || mode == FileMode.CreateNew || mode == FileMode.Truncate) ? FileMode.OpenOrCreate : mode;
+					fileStream = new FileStream(path, reopenMode, access, share);
+					// Each buffered write is replayed at the position it was made at, then the
+					// current position is restored.
+					for (int i = 0; i < buffers.Count; ++i) {
+						fileStream.Position = bufferPositions[i];
+						fileStream.Write(buffers[i], 0, buffers[i].Length);
 					}
+					fileStream.Position = position;
 					// Buffers are cleared only after every write succeeded, so on failure nothing
 					// is lost from memory.
 					buffers.Clear();
+					bufferPositions.Clear();
+					if (closePending) {
+						fileStream.Dispose();
+						fileStream = null;
+						instances.Remove(this);
+					}
 				} catch (Exception ex) {
 					Console.WriteLine("PersistentFile.Resume: {0}.", ex);
 					return false;
@@ -354,6 +372,11 @@ namespace PRIRORA.EmbeddedUtils
 						byte[] frame = new byte[count];
 						Array.Copy(buffer, offset, frame, 0, count);
 						buffers.Add(frame);
+						bufferPositions.Add(position);
+						position += count;
+						if (position > length) {
+							length = position;
+						}
 					}
 				} else {
 					fileStream.Write(buffer, offset, count);
@@ -373,15 +396,19 @@ namespace PRIRORA.EmbeddedUtils
 		{
 			base.Dispose(disposing);
 			if (disposing) {
-				lock (syncRoot) {
-					// A stream disposed while suspended is left in the instance list and will be
-					// reopened on the next resume.
-					if (fileStream != null) {
-						// Not currently suspended.
-						lock (instances) {
-							instances.Remove(this);
+				lock (instances) {
+					lock (syncRoot) {
+						// A stream disposed while suspended with buffered writes stays in the
+						// instance list until resume has written them; otherwise it is removed.
+						if (fileStream == null && buffers.Count > 0) {
+							closePending = true;
+							return;
 						}
-						fileStream.Dispose();
+						instances.Remove(this);
+						if (fileStream != null) {
+							// Not currently suspended.
+							fileStream.Dispose();
+						}
 					}
 				}
 			}
