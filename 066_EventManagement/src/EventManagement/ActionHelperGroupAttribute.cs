@@ -73,6 +73,8 @@ namespace EventManagement
 
                 this.midiDest.DetectedMessage -= this.OnMessageDetected;
             }
+
+            this.StopPulseTimer();
             base.Destroy();
         }
 
