@@ -51,7 +51,7 @@ namespace EventManagement{
                 if (RebuildNetwork is BoolValueEventArgs)
                     isOn = (RebuildNetwork as BoolValueEventArgs).BoolValue;
                 if (isOn)
-                    RegisterView().Fire(null);
+                    firstKeywords.Fire(null);
             }
         }
         /// <summary>
