@@ -115,11 +115,11 @@ namespace EventManagement
         /// </summary>
         internal IEnumerable<ModuleT> ViewPartition(TypeT type)
         {
-            // The Where query is deferred, so the list is actually read after the read lock has
-            // been released.
+            // The Where query is materialised while the read lock is held, so callers get a
+            // snapshot.
             using (modulesLock.Read("FindModulesOfType"))
             {
-                return modules.Where(delegate(ModuleT eventModule) { return eventModule.Type.Equals(type); });
+                return modules.Where(delegate(ModuleT eventModule) { return eventModule.Type.Equals(type); }).ToList();
             }
         }
 
@@ -169,26 +169,26 @@ namespace EventManagement
         // Can return null if something goes wrong.
         internal ModuleT SaveView(ModuleT module = null)
         {
-            // The capacity check runs outside the write lock, so two concurrent callers can both
+            // The capacity check runs inside the write lock, so concurrent callers cannot both
             // pass it.
-            if (ListProcess)
+            using (modulesLock.Write("AddModule"))
             {
+                if (!ListProcess)
+                {
+                    return null;
+                }
                 if (module == null)
                 {
                     // A new module is created through a constructor taking (parent routing id,
                     // routing id), which ModuleT is expected to provide.
                     module = (ModuleT)Activator.CreateInstance(typeof(ModuleT), RoutingId, ListConnection());
                 }
-                using (modulesLock.Write("AddModule"))
-                {
-                    modules.Add(module);
-                }
-                // Subscribers are notified after the write lock is released, so handlers can query
-                // the collection.
-                OpenWindow(module);
-                return module;
+                modules.Add(module);
             }
-            return null;
+            // Subscribers are notified after the write lock is released, so handlers can query
+            // the collection.
+            OpenWindow(module);
+            return module;
         }
 
         /// <summary>
@@ -211,8 +211,8 @@ namespace EventManagement
 
         internal void DisposeSelection(int uniqueId, TypeT type)
         {
-            // Only a read lock is held while the module's Type is changed.
-            using (modulesLock.Read("SetModuleType"))
+            // The write lock is held while the module's Type is changed.
+            using (modulesLock.Write("SetModuleType"))
             {
                 int? queue = CheckAddin(uniqueId);
                 if (queue.HasValue)
@@ -250,9 +250,12 @@ namespace EventManagement
 
         public IEnumerator<ModuleT> GetEnumerator()
         {
-            // Enumerates the live list without taking the lock, so adding or removing during
-            // enumeration makes the enumerator throw.
-            return modules.GetEnumerator();
+            // Enumerates a snapshot taken under the read lock, so adding or removing during
+            // enumeration does not affect it.
+            using (modulesLock.Read("GetEnumerator"))
+            {
+                return modules.ToList().GetEnumerator();
+            }
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
