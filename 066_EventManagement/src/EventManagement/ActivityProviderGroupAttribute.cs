@@ -28,9 +28,9 @@ namespace EventManagement
         {
             base.Build();
 
-            // The trigger is looked up only when none is held, so a changed positive target id
-            // keeps the old trigger until Destroy clears it.
-            if (displayTrigger == null && targetProviderID > 0)
+            // The trigger is looked up for the current positive target id, so a changed target id
+            // takes effect on the next Build.
+            if (targetProviderID > 0)
             {
                 displayTrigger = Singleton<EventManager>.Instance.CleanAddinAndClearServer(targetProviderID);
             }
