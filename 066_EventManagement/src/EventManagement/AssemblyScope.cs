@@ -94,9 +94,8 @@ namespace EventManagement
                 }
                 if (fire)
                 {
-                    // The action is looked up again here, not taken from m_inputAction, so it can
-                    // be null if the provider changed after the build.
-                    LoadActivity().Fire(null);
+                    // The action found at build time is used here.
+                    m_inputAction.Fire(null);
                 }
             }
         }
