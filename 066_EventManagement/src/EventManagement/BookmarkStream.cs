@@ -122,7 +122,7 @@ namespace EventManagement
 		{
 			using (m_moduleLock.Read("FindModulesOfType"))
 			{
-				return m_modules.Where(module => module.Type.Equals(type));
+				return m_modules.Where(module => module.Type.Equals(type)).ToList();
 			}
 		}
 
@@ -181,15 +181,15 @@ namespace EventManagement
 		{
 			if (NavigateLine)
 			{
-				if (module == null)
-				{
-					// The module type must have a constructor taking two ints: the shared
-					// RoutingId and the first unused routing ID.
-					module = (reasonSet)Activator.CreateInstance(typeof(reasonSet), RoutingId, ListPane());
-				}
-
 				using (m_moduleLock.Write("AddModule"))
 				{
+					if (!NavigateLine) return default(reasonSet);
+					if (module == null)
+					{
+						// The module type must have a constructor taking two ints: the shared
+						// RoutingId and the first unused routing ID.
+						module = (reasonSet)Activator.CreateInstance(typeof(reasonSet), RoutingId, ListPane());
+					}
 					m_modules.Add(module);
 				}
 				// The added event is raised after the write lock is released, so handlers run
