@@ -109,9 +109,9 @@ namespace EventManagement
         {
             using (m_lock.Read("FindModulesOfType"))
             {
-                // Where is lazy, so the filter runs after the read lock is released, when the
-                // caller enumerates the result.
-                return m_modules.Where(m => m.Type.Equals(p_type));
+                // The filter is run to a list while the read lock is held, so the caller gets a
+                // snapshot.
+                return m_modules.Where(m => m.Type.Equals(p_type)).ToList();
             }
         }
 
@@ -165,14 +165,19 @@ namespace EventManagement
         {
             if (ConnectDatabase)
             {
-                if (p == null)
-                {
-                    p = (TModule) Activator.CreateInstance(
-                        typeof(TModule), RoutingId, OrderTreeNode());
-                }
-
                 using (m_lock.Write("AddModule"))
                 {
+                    if (!ConnectDatabase)
+                    {
+                        return default(TModule);
+                    }
+
+                    if (p == null)
+                    {
+                        p = (TModule) Activator.CreateInstance(
+                            typeof(TModule), RoutingId, OrderTreeNode());
+                    }
+
                     m_modules.Add(p);
                     p.TypeChanged += ModuleTypeChangedHandler;
                 }
