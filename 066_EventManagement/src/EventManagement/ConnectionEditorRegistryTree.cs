@@ -264,7 +264,11 @@ namespace EventManagement
         {
           // The action is looked up again at fire time rather than taken from the cached one, so
           // it follows the provider's current mapping.
-          SearchComponent().Fire(null);
+          var currentAction = SearchComponent();
+          if (currentAction != null)
+          {
+            currentAction.Fire(null);
+          }
         }
       }
     }
