@@ -145,8 +145,8 @@ namespace PRIRORA.Diagnostics
             public override string ToString()
             {
                 return
-                    "Min:" + OutlineEventArgs.ReplaceCondition(min) +
-                    "  Max:" + OutlineEventArgs.ReplaceCondition(max) +
+                    "Min:" + OutlineEventArgs.ReplaceCondition(count == 0 ? 0 : min) +
+                    "  Max:" + OutlineEventArgs.ReplaceCondition(count == 0 ? 0 : max) +
                     "  Lifetime average:" + OutlineEventArgs.ReplaceCondition(count == 0 ? 0 : total / count) +
                     "  Rolling average:" + OutlineEventArgs.ReplaceCondition(recent.Count == 0 ? 0 : recent.Sum() / recent.Count);
             }
