@@ -538,7 +538,7 @@ namespace PRIRORA.Diagnostics
             else
             {
                 // Values below 1 KB, including all negative values, are printed as whole bytes.
-                return nextPropStore.ToString(lastDoc + "0 B");
+                return nextPropStore.ToString("0 B");
             }
 
             doubleTree /= 1024;
