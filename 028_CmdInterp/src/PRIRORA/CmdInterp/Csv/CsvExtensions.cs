@@ -68,7 +68,12 @@ namespace PRIRORA.CmdInterp.Csv {
       // 40000-character quoted value becomes 30001 characters.
       if (s.Length > 30000) {
         if (s.EndsWith("\"", StringComparison.Ordinal)) {
-          s = s.Substring(0, 30000) + "\"";
+          var cut = s.Substring(0, 30000);
+          // A doubled quote split by the cut loses its dangling half.
+          if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1) {
+            cut = cut.Substring(0, cut.Length - 1);
+          }
+          s = cut + "\"";
         }
         else {
           s = s.Substring(0, 30000);
