@@ -167,7 +167,10 @@ namespace PRIRORA.Diagnostics {
             // A long value is cut to 30000 characters, and a closing quote is added back if the
             // value was quoted.
             if(m.Length > 30000) {
-                m = m.EndsWith("\"") ? m.Substring(0, 30000) + "\"" : m.Substring(0, 30000);
+                var cut = m.Substring(0, 30000);
+                // A doubled quote split by the cut loses its dangling half.
+                if(m.EndsWith("\"") && (cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1) cut = cut.Substring(0, cut.Length - 1);
+                m = m.EndsWith("\"") ? cut + "\"" : cut;
             }
 
             // After the cut above the value is at most 30001 characters, so this limit is never
