@@ -483,8 +483,13 @@ namespace PRIRORA.Diagnostics
 			if ( s.Length > maxQuotedLength ) {
 				// A quoted value that is cut loses its closing quote, so one is re-appended; the
 				// result is then 30001 characters, still under the cell limit checked next.
-				if ( s.EndsWith( "\"" ) )
-					s = s.Substring( 0, maxQuotedLength ) + "\"";
+				if ( s.EndsWith( "\"" ) ) {
+					var cut = s.Substring( 0, maxQuotedLength );
+					// A doubled quote split by the cut loses its dangling half.
+					if ( ( cut.Length - 1 - cut.Substring( 1 ).TrimEnd( '"' ).Length ) % 2 == 1 )
+						cut = cut.Substring( 0, cut.Length - 1 );
+					s = cut + "\"";
+				}
 				else
 					s = s.Substring( 0, maxQuotedLength );
 			}
