@@ -94,7 +94,13 @@ namespace PRIRORA.Diagnostics
 			{
 				if (text.EndsWith("\""))
 				{
-					text = text.Substring(0, maxLength) + "\"";
+					var cut = text.Substring(0, maxLength);
+					// A doubled quote split by the cut loses its dangling half.
+					if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1)
+					{
+						cut = cut.Substring(0, cut.Length - 1);
+					}
+					text = cut + "\"";
 				}
 				else
 				{
