@@ -181,7 +181,11 @@ namespace PRIRORA.Diagnostics {
 			if (str.Length > 30000) {
 				//Excel supports 32,767 characters
 				if (str.EndsWith("\"")) {
-					str = str.Substring(0, 30000) + "\"";
+					var cut = str.Substring(0, 30000);
+					// A doubled quote split by the cut loses its dangling half.
+					if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1)
+						cut = cut.Substring(0, cut.Length - 1);
+					str = cut + "\"";
 				} else
 					str = str.Substring(0, 30000);
 			}
