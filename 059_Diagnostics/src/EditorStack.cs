@@ -52,7 +52,12 @@ namespace PRIRORA.Diagnostics {
 			if (str.Length > 30000) { // Excel's max char length/cell with leeway
 				// The closing quote is re-added after cutting, so a quoted value stays quoted at
 				// 30001 characters.
-				if (str.EndsWith("\"")) str = str.Substring(0, 30000) + '"';
+				if (str.EndsWith("\"")) {
+					var cut = str.Substring(0, 30000);
+					// A doubled quote split by the cut loses its dangling half.
+					if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1) cut = cut.Substring(0, cut.Length - 1);
+					str = cut + '"';
+				}
 				else str = str.Substring(0, 30000);
 			}
 			if (str.Length > 32767) return str.Substring(0, 32767);
