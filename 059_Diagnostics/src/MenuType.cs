@@ -325,7 +325,7 @@ public static class PluginConverter
         }
 
         var loop = 0;
-        while (profilerRunning)
+        while (profilerRunning && profilerThread == Thread.CurrentThread)
         {
             var start = Environment.TickCount;
             if (previous != null)
@@ -414,6 +414,8 @@ public static class PluginConverter
 
             if (skipEmpty && string.IsNullOrWhiteSpace(stacktrace))
                 return;
+            if (thread.Info == null)
+                thread.Info = new ThreadTimes();
             var info = (ThreadTimes)thread.Info;
             // Milliseconds as a float, so sub-millisecond usage in the window still shows.
             var totalCPUTime = (info.TimerKernelTime + info.TimerUserTime) / 10000f; //100 nanosecond to millisecond
