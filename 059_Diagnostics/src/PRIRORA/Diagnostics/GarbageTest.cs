@@ -469,7 +469,9 @@ namespace PRIRORA.Diagnostics
 					}
 					memoryUsage = currentUsage;
 
-					long physicalUsage = Process.GetCurrentProcess().WorkingSet64;
+					long physicalUsage;
+					using (Process currentProcess = Process.GetCurrentProcess())
+						physicalUsage = currentProcess.WorkingSet64;
 
                     // If memory use changed by at least the trace delta tell about it
                     if ((currentUsage > (lastReportedGcMemory + gcMemoryDelta) || currentUsage < (lastReportedGcMemory - gcMemoryDelta)) ||
