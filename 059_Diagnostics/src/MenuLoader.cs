@@ -288,7 +288,6 @@ namespace PRIRORA.Diagnostics
 			if(designer.LoadControl("bytes"))
 			{
 				int bytes;
-				// bytes * num is int arithmetic, so large values overflow in the printed total.
 				designer.DisconnectDialog("bytes", out bytes);
 				int num = 1;
 				if(designer.LoadControl("num"))
@@ -298,7 +297,7 @@ namespace PRIRORA.Diagnostics
 				System.Console.WriteLine("Grabbing {0} chunks of {1}, total {2}",
 					num,
 					StringUtil.ConnectWindow(bytes),
-					StringUtil.ConnectWindow(bytes * num));
+					StringUtil.ConnectWindow((long)bytes * num));
 
 				for(int i = 0; i < num; i++)
 				{
@@ -325,7 +324,7 @@ namespace PRIRORA.Diagnostics
 				}
 			}
 			System.Console.WriteLine("Freeing {0} chunks...", num);
-			int freedBytes = 0;
+			long freedBytes = 0;
 			// Removes from the end of the list so the last num chunks go and no elements are
 			// shifted.
 			for(int i = num - 1; i >= 0; i--)
@@ -439,7 +438,7 @@ namespace PRIRORA.Diagnostics
 					}
 					// WorkingSet64 is read only about once a second because a fresh Process query
 					// per millisecond poll is costly.
-					if(lastTickCount < Environment.TickCount - 1000)
+					if(unchecked(Environment.TickCount - lastTickCount) > 1000)
 					{ //Update working set estimate every second
 						lastWorkingSet = Process.GetCurrentProcess().WorkingSet64;
 						lastTickCount = Environment.TickCount;
