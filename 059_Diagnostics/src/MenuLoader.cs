@@ -467,8 +467,10 @@ namespace PRIRORA.Diagnostics
 
 					if(nowUsedMemory > namesLength || lastWorkingSet > namesLength)
 					{
-						// While not in the red zone uriToken is 0, so the grace check compares
-						// against 30 seconds after tick count 0, not after red zone entry.
+						// Outside the red zone the grace period starts when the maximum is first
+						// exceeded.
+						if(uriToken == 0)
+							uriToken = Environment.TickCount;
 						if(!keywordsPosition && Environment.TickCount > uriToken + childUrl)
 						{
 							keywordsCount.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", StringUtil.ConnectWindow(nowUsedMemory), StringUtil.ConnectWindow(lastWorkingSet), StringUtil.ConnectWindow(namesLength));
@@ -476,6 +478,8 @@ namespace PRIRORA.Diagnostics
 							ListMemory();
 						}
 					}
+					else if(!filterInitialized)
+						uriToken = 0;
 
 					// Leaving needs both measures below the normal level, which is meant to lie
 					// under the high level, so use between the two levels changes no state.
@@ -485,7 +489,7 @@ namespace PRIRORA.Diagnostics
 						filterInitialized = false;
 						keywordsPosition = false;
 						// Resets the grace start so a later exceedance outside the red zone is
-						// timed from tick count 0.
+						// timed from when it begins.
 						uriToken = 0;
 						DeleteToolbox();
 					}
