@@ -456,9 +456,10 @@ namespace PRIRORA.Diagnostics {
 
                     // Requires high memory to have been reported more than 30 s earlier. It is
                     // raised at most once per high-use episode. If max is exceeded
-                    // without crossing high first, highMemorySince is 0 and the check compares
-                    // against process-uptime ticks.
+                    // without crossing high first, the grace period starts then.
                     if (gcMemory > maxMemory || workingSet > maxMemory) {
+                        if (highMemorySince == 0)
+                            highMemorySince = Environment.TickCount;
                         if (!maxMemoryExceeded &&
                             Environment.TickCount > highMemorySince + GracePeriodMs) {
                             traceSource.TraceEvent(TraceEventType.Error, 0,
@@ -470,6 +471,8 @@ namespace PRIRORA.Diagnostics {
                             RaiseMaxMemoryExceeded();
                         }
                     }
+                    else if (!highMemoryReported)
+                        highMemorySince = 0;
 
                     // Both measures must be below normal, and only after a high report, so this
                     // event always pairs with an earlier high event.
