@@ -419,7 +419,7 @@ namespace PRIRORA.Diagnostics {
 
                     // Working set is costly to read, so it is refreshed about once a second while
                     // GC memory is read every poll.
-                    if (lastWorkingSetCheck < Environment.TickCount - 1000) {
+                    if (unchecked(Environment.TickCount - lastWorkingSetCheck) > 1000) {
                         workingSet =
                             Process.GetCurrentProcess().WorkingSet64; // only do this every second
                         lastWorkingSetCheck = Environment.TickCount;
