@@ -925,7 +925,10 @@ namespace PRIRORA.Diagnostics
                     // Check maximum memory mark
                     if (gcMemory > maxMemory || physicalMemory > maxMemory)
                     {
-                        // Only report once the grace period has passed.
+                        // Only report once the grace period has passed. Without a high report
+                        // the grace period starts when the maximum is first exceeded.
+                        if (highSince == 0)
+                            highSince = Environment.TickCount;
                         if (!maxExceeded && Environment.TickCount > highSince + GracePeriod)
                         {
                             trace.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", RegistryInfo.ReplaceCondition(gcMemory), RegistryInfo.ReplaceCondition(physicalMemory), RegistryInfo.ReplaceCondition(maxMemory));
@@ -933,6 +936,8 @@ namespace PRIRORA.Diagnostics
                             OnMaxMemoryExceeded();
                         }
                     }
+                    else if (!highExceeded)
+                        highSince = 0;
 
                     // Check if we are no longer in a bad mode.
                     if (gcMemory < normalMemory && physicalMemory < normalMemory && highExceeded)
