@@ -251,8 +251,12 @@ namespace PRIRORA.Diagnostics {
 						this.SaveDialog();
 					}
                     // Raised at most once, because propStoreSet is never reset. It also needs the
-                    // high-use time in nameHandle to be more than 30000 ms old. Before the first
-                    // high-use warning nameHandle is 0, so only the tick count is checked.
+                    // high-use time in nameHandle to be more than 30000 ms old. Without a high-use
+                    // warning the grace period starts when the maximum is first exceeded.
+                    if (memUsedNow > cancelList && nameHandle == 0)
+                        nameHandle = Environment.TickCount;
+                    if (memUsedNow <= cancelList && !namesDisposed)
+                        nameHandle = 0;
                     if (memUsedNow > cancelList && !propStoreSet && Environment.TickCount > nameHandle + DomainFactory.uriHandle) {
                         uriCache.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.",
                             DeployBuilder(memUsedNow),
