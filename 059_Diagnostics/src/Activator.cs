@@ -397,7 +397,12 @@ namespace PRIRORA.Diagnostics
                     }
 
                     // Too high? Maybe just before system destabilizes and crashes?
-                    // Give the app some time to start doing this
+                    // Give the app some time to start doing this; without a high warning the
+                    // grace period starts when the maximum is first exceeded
+                    if (sourceLoad > currentValues && previousFilter == 0)
+                        previousFilter = Environment.TickCount;
+                    if (sourceLoad <= currentValues && !generatorDisposed)
+                        previousFilter = 0;
                     if (sourceLoad > currentValues && !valuesCount && Environment.TickCount > previousFilter + firstOutput)
                     {
                         activeData.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.", EditView(sourceLoad), EditView(currentValues));
@@ -412,8 +417,8 @@ namespace PRIRORA.Diagnostics
                         activeData.TraceEvent(TraceEventType.Information, 0, "Memory use back to {0} below the normal upper level of {1}", EditView(sourceLoad), EditView(namesInstance));
                         generatorDisposed = false;
                         valuesCount = false;
-                        // Resetting the warning time lets a later maximum check pass its grace
-                        // period immediately if no new high warning comes first.
+                        // Resetting the warning time lets a later maximum check time its grace
+                        // period afresh.
                         previousFilter = 0;
 
                         // Inform apps that they can resume normal activity
