@@ -364,8 +364,9 @@ namespace PRIRORA.Diagnostics
                         // Uses the tick time from when the high-memory state was entered. The
                         // maximum is only reported once memory has stayed high for
                         // userDataAvailable (30000 ms = 30 s). If the high state was never
-                        // entered, activeOptions is 0, so this compares against 30 s after the
-                        // tick counter's zero point.
+                        // entered, the wait starts when the maximum is first exceeded.
+                        if (activeOptions == 0)
+                            activeOptions = Environment.TickCount;
                         if (Environment.TickCount > (activeOptions + ProcessType.userDataAvailable))
                         {
                             nameHandle.TraceEvent(TraceEventType.Error, 0,
@@ -378,6 +379,8 @@ namespace PRIRORA.Diagnostics
                             ExtractToolbar();
                         }
                     }
+                    else if (bytes <= firstOptions && !parentWindow)
+                        activeOptions = 0;
                     // Leaving the high state also zeroes the grace-period start time.
                     if (bytes < idMap
                         && parentWindow)
