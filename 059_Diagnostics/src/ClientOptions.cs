@@ -254,11 +254,11 @@ namespace PRIRORA.Diagnostics
             }
 
             actualSource = matchingSource;
-            // ToDictionary throws if two samples share a timestamp; this read is done under
-            // the sample list lock.
+            // Samples that share a timestamp are merged, with their counts added together; this
+            // read is done under the sample list lock.
             lock (this.sampleList)
             {
-                return this.sampleList.ToDictionary(t => t.Timestamp, t => t.MethodCalls.FindMenu(matchingSource));
+                return this.sampleList.GroupBy(t => t.Timestamp).ToDictionary(g => g.Key, g => g.Aggregate(0u, (total, t) => total + t.MethodCalls.FindMenu(matchingSource)));
             }
         }
 
