@@ -225,9 +225,9 @@ namespace PRIRORA.Diagnostics
             Dictionary<DateTime, uint> dictionary;
             lock (this.listLock)
             {
-                // One entry per sample, keyed by its timestamp; two samples with the same
-                // DateTime.Now would make ToDictionary throw.
-                dictionary = this.list.ToDictionary(tuple => tuple.Timestamp, tuple => tuple.MethodCalls.PublishTreeNode(key));
+                // One entry per timestamp; samples with the same DateTime.Now are merged, with
+                // their counts added together.
+                dictionary = this.list.GroupBy(tuple => tuple.Timestamp).ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, tuple) => total + tuple.MethodCalls.PublishTreeNode(key)));
             }
 
             return dictionary;
