@@ -241,9 +241,9 @@ namespace PRIRORA.Diagnostics
             Dictionary<DateTime, uint> result;
             lock (samplesLock)
             {
-                // Keys are sample timestamps from DateTime.Now. Two samples with the same
-                // timestamp would make ToDictionary throw.
-                result = samples.ToDictionary(sample => sample.Timestamp, sample => sample.MethodCalls.GetCount(foundName));
+                // Keys are sample timestamps from DateTime.Now. Samples with the same timestamp
+                // are merged, with their counts added together.
+                result = samples.GroupBy(sample => sample.Timestamp).ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, sample) => total + sample.MethodCalls.GetCount(foundName)));
             }
             return result;
         }
