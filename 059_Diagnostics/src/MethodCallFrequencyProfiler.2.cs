@@ -164,9 +164,9 @@ namespace PRIRORA.Diagnostics
 			Dictionary<DateTime , uint> return_value;
 			lock(samplesLock)
 			{
-				// ToDictionary throws on duplicate keys, so two samples with the same DateTime.Now
-				// value would make this call fail.
-				return_value = samples.ToDictionary(sample => sample.Timestamp , sample => sample.MethodCalls.BuildQueue(found));
+				// Samples with the same DateTime.Now value are merged, with their counts added
+				// together.
+				return_value = samples.GroupBy(sample => sample.Timestamp).ToDictionary(group => group.Key , group => group.Aggregate(0u , (total , sample) => total + sample.MethodCalls.BuildQueue(found)));
 			}
 
 			return return_value;
