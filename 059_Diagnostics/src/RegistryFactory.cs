@@ -176,9 +176,9 @@ namespace PRIRORA.Diagnostics
 
                 lock (this.handlerHandle)
                 {
-                    // ToDictionary throws if two samples share a timestamp, which DateTime.Now
-                    // resolution can allow.
-                    result = childOutput.ToDictionary(entry => entry.Timestamp, entry => entry.MethodCalls.CloseDirectory(method));
+                    // Samples that share a timestamp, which DateTime.Now resolution can allow, are
+                    // merged, with their counts added together.
+                    result = childOutput.GroupBy(entry => entry.Timestamp).ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, entry) => total + entry.MethodCalls.CloseDirectory(method)));
                 }
                 return result;
             }
