@@ -198,8 +198,9 @@ namespace PRIRORA.Diagnostics
             matchedName = x.matchedName;
             lock (samples)
             {
-                // ToDictionary throws if two samples share the same DateTime.Now value.
-                return samples.ToDictionary(GetTime, x.Count);
+                // Samples that share the same DateTime.Now value are merged, with their counts
+                // added together.
+                return samples.GroupBy(GetTime).ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, sample) => total + x.Count(sample)));
             }
         }
         #endregion timing control and capture
