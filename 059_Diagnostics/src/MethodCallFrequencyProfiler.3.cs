@@ -134,9 +134,9 @@ namespace PRIRORA.Diagnostics
             resultantMethodName = requestData.ResultantMethodName;
             lock (this.dataLock)
             {
-                // ToDictionary throws if two entries share the same DateTime.Now timestamp, which
-                // can happen with very short intervals given the clock resolution.
-                return this.actionStream.ToDictionary(a => a.Timestamp, requestData.GetCallCount);
+                // Entries that share the same DateTime.Now timestamp, which can happen with very
+                // short intervals given the clock resolution, are merged, with their counts added.
+                return this.actionStream.GroupBy(a => a.Timestamp).ToDictionary(group => group.Key, group => group.Aggregate(0u, (total, a) => total + requestData.GetCallCount(a)));
             }
         }
         private void CreateNewMethodCallList()
