@@ -114,6 +114,16 @@ namespace PRIRORA.Tests.Diagnostics
                 Assert.Equal("sep=,\r\nx,y\r\n1,\r\n,\r\n".Replace("\r\n", Environment.NewLine), export.Export());
             }
         }
+
+        [Fact]
+        public void ALongQuotedValueCutInsideADoubledQuote_StaysOneClosedCell()
+        {
+            // Quoted, the value is a quote, 29998 letters and a doubled quote, so the cut at
+            // 30000 characters falls between the two quotes of the pair.
+            var value = new string('a', 29998) + "\"b";
+
+            Assert.Equal("\"" + new string('a', 29998) + "\"", value.MakeValueCsvFriendly());
+        }
     }
 
     [Collection("Console")]
