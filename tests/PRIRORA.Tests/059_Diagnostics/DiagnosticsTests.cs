@@ -326,6 +326,18 @@ namespace PRIRORA.Tests.Diagnostics
             Assert.True(start >= 0 && start < first && first < second && second < end);
             Assert.Contains(new string('#', 37) + " First section " + new string('#', 38), output);
         }
+
+        [Fact]
+        public void DumpInfo_WithANameAsLongAsTheHeader_ShowsTheNameAsTheHeader()
+        {
+            var name = new string('N', 90);
+            Singleton<ExportReport>.Instance.RegisterInfoAction(name, () => Console.WriteLine("long name info"));
+
+            var output = Console59.Type("ExportReport.DumpInfo");
+
+            Assert.Contains(name + Environment.NewLine + "long name info", output);
+            Assert.Contains(" EXPORT REPORT INFO DUMP COMPLETE ", output);
+        }
     }
 
     [Collection("Console")]
