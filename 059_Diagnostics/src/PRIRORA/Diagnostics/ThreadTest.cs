@@ -95,6 +95,23 @@ namespace PRIRORA.Diagnostics
                 set => threadState = value;
             }
 
+            /// <summary>
+            /// Moves to the new state only from one of the given states, in one step under the lock.
+            /// </summary>
+            public bool ChangeState(LatencyThreadState newState, params LatencyThreadState[] fromStates)
+            {
+                lock (sync)
+                {
+                    if (!threadState.IsIn(fromStates))
+                    {
+                        return false;
+                    }
+
+                    threadState = newState;
+                    return true;
+                }
+            }
+
             public void AddSample(long value)
             {
                 lock (sync)
@@ -195,10 +212,7 @@ namespace PRIRORA.Diagnostics
             foreach (var o in _threadMaxMin)
             {
                 // Threads already in STOPPING or STOP are left as they are.
-                if (o.Value.ThreadState.IsIn(LatencyThreadState.RUNNING, LatencyThreadState.NOT_RUNNING))
-                {
-                    o.Value.ThreadState = LatencyThreadState.STOPPING;
-                }
+                o.Value.ChangeState(LatencyThreadState.STOPPING, LatencyThreadState.RUNNING, LatencyThreadState.NOT_RUNNING);
             }
         }
 
@@ -210,9 +224,9 @@ namespace PRIRORA.Diagnostics
             delaySeconds = 0;
             StartThreads();
 
-            // Blocks until every priority reports RUNNING. If a thread exits early, for example
-            // during shutdown, this loop never ends.
-            while (_threadMaxMin.Where(kvp => kvp.Value.ThreadState == LatencyThreadState.RUNNING).Select(kvp => kvp.Value.ThreadState).ToList().Count < Enum.GetValues(typeof(ThreadPriority)).Length)
+            // Blocks until no priority is still in NOT_RUNNING. A thread that exits early, for
+            // example during shutdown, moves to STOP and so also ends the wait.
+            while (_threadMaxMin.Any(kvp => kvp.Value.ThreadState == LatencyThreadState.NOT_RUNNING))
             {
                 Console.Write(".");
                 Thread.Sleep(1000);
@@ -263,10 +277,13 @@ namespace PRIRORA.Diagnostics
         /// <param name="arguments">The worker and completion port minimums.</param>
         private void SetPoolMin(UserArgumentValues arguments)
         {
-            // Same as above. The return values of the parse calls and of SetMinThreads are not
-            // checked.
-            arguments.GetInt32ValueForArgument("worker min", out int minWorkerThreads);
-            arguments.GetInt32ValueForArgument("completion port min", out int minCompletionPortThreads);
+            // The return value of SetMinThreads is not checked.
+            if (!arguments.GetInt32ValueForArgument("worker min", out int minWorkerThreads) ||
+                !arguments.GetInt32ValueForArgument("completion port min", out int minCompletionPortThreads))
+            {
+                Console.WriteLine("Worker and completion port minimums must be whole numbers.");
+                return;
+            }
             ThreadPool.SetMinThreads(minWorkerThreads, minCompletionPortThreads);
         }
 
@@ -342,14 +359,12 @@ namespace PRIRORA.Diagnostics
                 Thread.Sleep(delaySeconds * 1000);
 
                 var timestamp = Stopwatch.GetTimestamp();
-                var e = new AutoResetEvent(false);
-
+                using (var e = new AutoResetEvent(false))
                 // If StopThreads moved the entry to STOPPING during the delay, the loop is skipped
-                // and the state goes straight to STOP.
-                if (_threadMaxMin[priorityThread].ThreadState == LatencyThreadState.NOT_RUNNING)
+                // and the state goes straight to STOP. The check and the move to RUNNING are one
+                // step, so a stop issued meanwhile is not overwritten.
+                if (_threadMaxMin[priorityThread].ChangeState(LatencyThreadState.RUNNING, LatencyThreadState.NOT_RUNNING))
                 {
-                    _threadMaxMin[priorityThread].ThreadState = LatencyThreadState.RUNNING;
-
                     while (!LifetimeManagement.ApplicationHasBegunShuttingDown && _threadMaxMin[priorityThread].ThreadState == LatencyThreadState.RUNNING)
                     {
                         // Each iteration asks for a 1ms wait. Anything measured beyond about 1ms
@@ -388,7 +403,6 @@ namespace PRIRORA.Diagnostics
                     }
                 }
 
-                e.Dispose();
                 // Only this thread sets STOP on a normal exit, which is what StopCommand waits
                 // for.
                 _threadMaxMin[priorityThread].ThreadState = LatencyThreadState.STOP;
