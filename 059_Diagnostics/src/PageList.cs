@@ -434,7 +434,7 @@ namespace PRIRORA.Diagnostics
             }
 
             Console.WriteLine("Freeing {0} chunks...", num);
-            int total = 0;
+            long total = 0;
 
             // Removes the first num chunks. Walking backwards keeps the remaining indices valid
             // while removing.
