@@ -429,7 +429,7 @@ namespace PRIRORA.Diagnostics
                 previousOut = null;
             }
             int runCount = 0;
-            while (DeploymentTable.profilerRunning)
+            while (DeploymentTable.profilerRunning && DeploymentTable.profilerThread == Thread.CurrentThread)
             {
                 int tickCount = Environment.TickCount;
                 if (previousOut != null)
@@ -585,6 +585,10 @@ namespace PRIRORA.Diagnostics
 
         private static void PrintThreadSummary(ReferenceLayout thread)
         {
+            if (thread.Info == null)
+            {
+                thread.Info = new DeploymentTable.ThreadTiming();
+            }
             // Float division, so the milliseconds can be fractional.
             float usedMilliseconds = (float)(((DeploymentTable.ThreadTiming)thread.Info).TimerKernelTime + ((DeploymentTable.ThreadTiming)thread.Info).TimerUserTime) / 10000f;
             System.Console.WriteLine("{0} {1} \"{2}\" {3} {4} {5} {6} {7}ms {8}", new object[]
