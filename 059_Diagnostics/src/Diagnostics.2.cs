@@ -371,7 +371,7 @@ namespace PRIRORA.Diagnostics {
 
             int runCount = 0;
 
-            while (profiling) {
+            while (profiling && profilerThread == Thread.CurrentThread) {
                 int startTick = Environment.TickCount;
                 if (previousOut != null)
                     Console.Clear();
@@ -444,8 +444,9 @@ namespace PRIRORA.Diagnostics {
                 if (skipIdle && string.IsNullOrWhiteSpace(text)) // Skip useless stacktraces
                     return;
 
-                // Info may be null for a thread the timer has not sampled yet; the cast then
-                // throws and the catch reports it.
+                // Info is null for a thread the timer has not sampled yet; it is created here.
+                if (thread.Info == null)
+                    thread.Info = new ThreadTimeInfo();
                 long timerKernelTime = ((ThreadTimeInfo)thread.Info).TimerKernelTime + ((ThreadTimeInfo)thread.Info).TimerUserTime;
                 
                 Console.WriteLine(
