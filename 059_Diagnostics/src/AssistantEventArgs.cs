@@ -483,8 +483,9 @@ namespace PRIRORA.Diagnostics
                 if (skipEmpty && string.IsNullOrWhiteSpace(stackInfo))
                     return;
 
-                // Info is not null-checked here; if no sample has run yet the cast-and-read throws
-                // and the catch below reports it.
+                // Info is null if no sample has run yet; it is created here.
+                if (info.Info == null)
+                    info.Info = new ThreadTimes();
                 float ms = (((ThreadTimes)info.Info).TimerKernelTime + ((ThreadTimes)info.Info).TimerUserTime) / 10000f;
                 System.Console.WriteLine("{0} {1} \"{2}\" {3} {4} {5} {6} {7}ms {8}",
                     info.ManagedThread.ManagedThreadId,
