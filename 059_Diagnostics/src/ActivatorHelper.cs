@@ -51,7 +51,7 @@ namespace PRIRORA.Diagnostics
 
 			// One measuring thread is started per ThreadPriority value. Each gets its own
 			// LatencySample, which only that thread writes to. The console commands read and reset
-			// the samples from another thread without locking.
+			// the samples from another thread under the sample's lock.
 			foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
                 latencyStats.Add(priority, new LatencySample());
 
@@ -70,9 +70,12 @@ namespace PRIRORA.Diagnostics
 		private void SetPoolMinimum( StreamStream arguments )
 		{
 			int worker;
-			arguments.DisableNode("worker min", out worker);
 			int portCompletion;
-			arguments.DisableNode("completion port min", out portCompletion);
+			if (!arguments.DisableNode("worker min", out worker) || !arguments.DisableNode("completion port min", out portCompletion))
+			{
+				Console.WriteLine("Worker and completion port minimums must be whole numbers.");
+				return;
+			}
 			ThreadPool.SetMinThreads(worker, portCompletion);
 		}
 
@@ -208,7 +211,7 @@ namespace PRIRORA.Diagnostics
 				long previous = Stopwatch.GetTimestamp();						// estimate the loop time (for accurate latency measure)
 				long previousSec = Stopwatch.GetTimestamp();
 				long maxPeriod = long.MinValue;
-				AutoResetEvent evt = new AutoResetEvent(false);
+				using (AutoResetEvent evt = new AutoResetEvent(false))
 
 				while (!ProcessUtil.ApplicationIsShuttingDown)					// Run until the application exits
 				{
@@ -362,34 +365,45 @@ namespace PRIRORA.Diagnostics
 			private long minimum = long.MaxValue;									// Minimum latency observed
 			private long maximum = long.MinValue;									// Maximum latency observed
 
+			private readonly object sync = new object();
+
 			public long Maximum
 			{
-				get { return maximum; }
+				get { lock (sync) { return maximum; } }
 			}
 
 			public void AddSample(long x)                                          // sample each data points worth
 			{
-				if (x < minimum) minimum = x;
-				if (x > maximum) maximum = x;
-				total += x;
-				count++;
+				lock (sync)
+				{
+					if (x < minimum) minimum = x;
+					if (x > maximum) maximum = x;
+					total += x;
+					count++;
+				}
 			}
 
 			// Reset the sample
 			public void Reset()
 			{
-				minimum = long.MaxValue;
-				maximum = long.MinValue;
-				total = 0;
-				count = 0;
+				lock (sync)
+				{
+					minimum = long.MaxValue;
+					maximum = long.MinValue;
+					total = 0;
+					count = 0;
+				}
 			}
 
 			// Return latency stats
 			public override string ToString()
 			{
-				return "Min " + DeviceConverterPaneSite.LoadMenuItem(minimum) +
-					   " Max " + DeviceConverterPaneSite.LoadMenuItem(maximum) +
-					   " Ave " + DeviceConverterPaneSite.LoadMenuItem(count == 0 ? 0 : total/count);
+				lock (sync)
+				{
+					return "Min " + DeviceConverterPaneSite.LoadMenuItem(minimum) +
+						   " Max " + DeviceConverterPaneSite.LoadMenuItem(maximum) +
+						   " Ave " + DeviceConverterPaneSite.LoadMenuItem(count == 0 ? 0 : total/count);
+				}
 			}
 		}
 	}
