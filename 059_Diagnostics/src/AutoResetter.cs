@@ -243,6 +243,7 @@ namespace PRIRORA.Diagnostics
                 // The timer is stopped before target is cleared, and CyclicPoll tolerates a null
                 // target for a tick already in flight.
                 FormatFile = false;
+                timer.Dispose();
                 target = null;
             }
         }
