@@ -149,6 +149,7 @@ namespace PRIRORA.Diagnostics
 				// Disabling first stops and unsubscribes the timer, so no further resets reach the
 				// target after it is released.
 				Enabled = false;
+				timer.Dispose();
 
 				target = null;
 			}
