@@ -130,6 +130,7 @@ namespace PRIRORA.Diagnostics
         // Going through the property stops the timer and detaches the handler before the profiler
         // reference is dropped, so no tick can clear a profiler after Dispose.
         this.CheckFile = false; // disable timer
+        this.resetTimer.Dispose();
         this.profiler = null;
       }
     }
