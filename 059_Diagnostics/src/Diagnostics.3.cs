@@ -215,15 +215,12 @@ namespace PRIRORA.Diagnostics
       if( frames == null ) return null;
       // Frames run from the current method outward, so TakeWhile keeps the frames called after the
       // first frame whose method name contains MethodToIgnore, and Reverse puts the one nearest
-      // that frame first. If no frame matches, every frame is kept and the outermost frame of the
-      // whole stack is returned; if the very first frame matches, the result is empty and null is
-      // returned.
-      StackFrame first = frames
+      // that frame first. If no frame matches, or the very first frame matches, null is returned.
+      StackFrame[] kept = frames
         .TakeWhile( IsNotMethodToIgnore )
         .Reverse()
-        .ToArray()
-        .ElementAtOrDefault( 0 ) // result could be null if all frames are skipped
-        ;
+        .ToArray();
+      StackFrame first = kept.Length == frames.Length ? null : kept.ElementAtOrDefault( 0 ); // result could be null if all frames are skipped
       return first;
     }
     private static Boolean IsNotMethodToIgnore( StackFrame frame )
