@@ -33,7 +33,7 @@ namespace PRIRORA.Diagnostics
                     TakeWhile(
                         y => !y.GetMethod().Name.Contains(categorySet))
                     .Reverse().ToArray();
-            return callerFrames.Length == 0 ? null : callerFrames[0];
+            return callerFrames.Length == 0 || callerFrames.Length == frames.Length ? null : callerFrames[0];
         }
     }
 }
