@@ -23,9 +23,9 @@ namespace PRIRORA.Diagnostics
                 .TakeWhile(frame => !frame.GetMethod().Name.Contains(currentCategory))
                 .Reverse()
                 .ToArray();
-            // Empty when the innermost frame itself matches the marker; the caller then gets null,
-            // not a frame.
-            if (callerMethodFrames.Length == 0)
+            // Empty when the innermost frame itself matches the marker, and the whole stack when no
+            // frame matches; the caller then gets null, not a frame.
+            if (callerMethodFrames.Length == 0 || callerMethodFrames.Length == frames.Length)
                 return null;
 
             StackFrame callerFrame = callerMethodFrames[0];
