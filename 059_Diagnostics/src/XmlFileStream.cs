@@ -22,8 +22,8 @@ namespace PRIRORA.Diagnostics
             var     trackedFrames =  frames.TakeWhile( frame => !frame.GetMethod().Name.Contains( queryID ) )
                                            .Reverse()
                                            .ToArray();
-            // Empty when the very first frame already matches the marker.
-            if( trackedFrames.Length == 0 )
+            // Empty when the very first frame already matches the marker; the whole stack when none does.
+            if( trackedFrames.Length == 0 || trackedFrames.Length == frames.Length )
                 return  null;
 
             return  trackedFrames[0];
