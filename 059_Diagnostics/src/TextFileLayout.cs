@@ -20,13 +20,12 @@ namespace PRIRORA.Diagnostics
                 return null;
 
             // Keeps the frames above the first method whose name contains the marker, then
-            // reverses them. If no frame matches, the whole stack is reversed and index 0 becomes
-            // the outermost frame.
+            // reverses them. If no frame matches, the whole stack is kept and null is returned.
             var adjustedFrames = stackFrames.TakeWhile(o => !o.GetMethod().Name.Contains(userDataMap))
                                             .Reverse().ToArray();
 
             // Empty when this method's own name contains the marker string.
-            if(adjustedFrames.Length == 0)
+            if(adjustedFrames.Length == 0 || adjustedFrames.Length == stackFrames.Length)
                 return null;  // Context is effectively equal to the immediate enclosing context.
 
             return adjustedFrames[0];  // Immediate 'real' caller (as per above).
