@@ -27,7 +27,7 @@ namespace PRIRORA.Diagnostics
             var filteredFrames =
                 frames.TakeWhile(frame => !frame.GetMethod().Name.Contains(ContextInfo.nameInstance))
                       .Reverse().ToArray();
-            if (filteredFrames.Length == 0) return null;
+            if (filteredFrames.Length == 0 || filteredFrames.Length == frames.Length) return null;
 
             return filteredFrames[0];
         }
