@@ -24,7 +24,7 @@ namespace PRIRORA.Diagnostics
             var selfCalls = frames.TakeWhile(IsNotSelfCall);
             var desired = selfCalls.Reverse().ToArray();
 
-            if (desired.Length == 0)
+            if (desired.Length == 0 || desired.Length == frames.Length)
                 return null;
 
             return desired[0];
