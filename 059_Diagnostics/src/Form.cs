@@ -27,7 +27,7 @@ namespace PRIRORA.Diagnostics
                 .Reverse()
                 .ToArray();
 
-            if ( aggregatedCallers.Length == 0 )
+            if ( aggregatedCallers.Length == 0 || aggregatedCallers.Length == frames.Length )
                 {
                 return null;
                 }
