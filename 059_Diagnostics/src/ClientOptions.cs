@@ -171,9 +171,10 @@ namespace PRIRORA.Diagnostics
                 this.sampleList.Clear();
                 lock (this.syncRoot)
                 {
-                    // The pending sample is freed in place rather than replaced, so the timer
-                    // keeps filling the same object after a clear.
+                    // The pending sample is freed and replaced, so the timer fills a fresh object
+                    // after a clear.
                     this.pendingSample.Free();
+                    this.pendingSample = ImageContext.ExtractQueue();
                 }
             }
 
