@@ -123,6 +123,7 @@ namespace PRIRORA.Diagnostics
                 lock (this.currentLock)
                 {
                     this.current.Free();
+                    this.current = TemplateResolver.PublishProject();
                 }
             }
 
