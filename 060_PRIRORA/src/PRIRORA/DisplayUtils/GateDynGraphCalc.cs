@@ -89,8 +89,11 @@ namespace PRIRORA.DisplayUtils
         /// <returns>The output point calculated.</returns>
         public override double CalculateOutputValueDb(double inputPosition)
         {
-            GetDiffCoeffsAndConst(out var dynAScale, out var dynBScale, out var dynCConst);
-            return DoGateOutput(GetInputLevel(inputPosition), dynAScale, dynBScale, dynCConst);
+            lock (DataLock)
+            {
+                GetDiffCoeffsAndConst(out var dynAScale, out var dynBScale, out var dynCConst);
+                return DoGateOutput(GetInputLevel(inputPosition), dynAScale, dynBScale, dynCConst);
+            }
         }
 
         /// <summary>
