@@ -116,12 +116,12 @@ namespace PRIRORA.DisplayUtils
             {
                 // Strip all characters except for minus, period, and 0-9 and
                 // convert the resulting numeric string.
-                var numericString = Regex.Replace(input, "[^.0-9-]", "");
+                var numericString = Regex.Replace(input.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), "[^.0-9-]", "");
                 try
                 {
-                    // double.Parse uses the current culture, so under a culture with a comma
-                    // decimal separator the period kept here may be read differently.
-                    val = double.Parse(numericString) * multiplier;
+                    // The culture's decimal separator became a period above, and double.Parse
+                    // reads the period as the decimal separator in every culture.
+                    val = double.Parse(numericString, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 }
                 catch (FormatException)
                 {
