@@ -201,8 +201,12 @@ namespace PRIRORA.DisplayUtils
                 var n1 = double.Parse(firstNum);
                 var n2 = double.Parse(secondNum);
                 // Example: "25:75" gives 100 * 75 / 100 = 75. This is the inverse of FormatBPM.
-                // "0:0" divides zero by zero and gives NaN.
+                // "0:0" divides zero by zero and gives NaN, which is rejected.
                 val = 100.0 * n2 / (n1 + n2);
+                if (double.IsNaN(val.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
