@@ -73,12 +73,12 @@ namespace PRIRORA.DisplayUtils
             {
                 // Stripping everything but digits, dots and minus lets unit suffixes pass, so "3.5
                 // kHz" parses as 3.5 and the scale makes it 3500.
-                var numericPart             = Regex.Replace(displayString, "[^.0-9-]", ""); // remove non-numeric parts.
+                var numericPart             = Regex.Replace(displayString.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), "[^.0-9-]", ""); // remove non-numeric parts.
                 try
                 {
                     // A string with two dots or a stray minus still throws FormatException here
                     // and returns false.
-                    displayAsValue = Double.Parse(numericPart)*displayAsScale;
+                    displayAsValue = Double.Parse(numericPart, System.Globalization.CultureInfo.InvariantCulture)*displayAsScale;
                 }
                 catch (FormatException)
                 {
