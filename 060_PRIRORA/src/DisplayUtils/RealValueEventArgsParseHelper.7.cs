@@ -149,6 +149,8 @@ namespace PRIRORA.DisplayUtils
                 var ratio2      = Double.Parse(string2);
                 // Inverse of FormatRatio: "25:75" gives 100*75/100 = 75.
                 displayAsValue   = 100.0*ratio2/(ratio1+ratio2);
+                if (Double.IsNaN(displayAsValue.Value))
+                    return (false);
             }
             catch (FormatException)
             {
