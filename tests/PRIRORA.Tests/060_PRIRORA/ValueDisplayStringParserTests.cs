@@ -57,5 +57,13 @@ namespace PRIRORA.Tests.DisplayUtils
             Assert.False(Parse("loud", gain, out value));
             Assert.Null(value);
         }
+
+        [Fact]
+        public void AnIntegerTooLargeForItsTypeGivesNothingInsteadOfThrowing()
+        {
+            var level = new IntPrepareEventArgs { TravelMin = 0, TravelMax = 100 };
+            Assert.False(Parse("99999999999", level, out var value));
+            Assert.Null(value);
+        }
     }
 }
