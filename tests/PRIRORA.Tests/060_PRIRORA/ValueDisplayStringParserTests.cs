@@ -65,5 +65,22 @@ namespace PRIRORA.Tests.DisplayUtils
             Assert.False(Parse("99999999999", level, out var value));
             Assert.Null(value);
         }
+
+        [Fact]
+        public void ADecimalTypedWithTheCulturesCommaSeparatorKeepsItsValue()
+        {
+            var old = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var gain = new RealPrepareEventArgs { DisplayAs = DisplayAs.DisplayAsGain, TravelMin = -100, TravelMax = 10 };
+                Assert.True(ValueDisplayStringParser.ParseString("-6,5dB", gain, out var value));
+                Assert.Equal(-6.5, ((RealValueEventArgs)value).RealValue);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = old;
+            }
+        }
     }
 }
