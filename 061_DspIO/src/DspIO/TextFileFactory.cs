@@ -53,8 +53,8 @@ namespace DspIO
             unchecked
             {
                 // Multiplying by the odd prime 397 before the XOR makes (a,b) and (b,a) hash
-                // apart. Both fields must be non-null or this throws.
-                return (source.GetHashCode() * 397) ^ sink.GetHashCode();
+                // apart. A null field hashes as zero, as Equals accepts nulls.
+                return ((source != null ? source.GetHashCode() : 0) * 397) ^ (sink != null ? sink.GetHashCode() : 0);
             }
         }
     }
