@@ -60,9 +60,9 @@ namespace DspIO
 
         public override int GetHashCode()
         {
-            // Throws if either member is null, although Equals tolerates nulls. 397 is an odd
+            // A null member hashes as zero, as Equals tolerates nulls. 397 is an odd
             // prime multiplier that spreads the two hashes.
-            return (source.GetHashCode() * 397) ^ dest.GetHashCode();
+            return ((source != null ? source.GetHashCode() : 0) * 397) ^ (dest != null ? dest.GetHashCode() : 0);
         }
     }
 }
