@@ -61,9 +61,9 @@ namespace DspIO
         {
             unchecked
             {
-                // The fields are assumed not to be null; a null output or input throws here. For
+                // A null output or input hashes as zero, as Equals accepts nulls. For
                 // example, with hashes 2 and 5 the result is (2*397)^5 = 794^5 = 799.
-                return (urlList.GetHashCode() * 397) ^ cancelInitialized.GetHashCode();
+                return ((urlList != null ? urlList.GetHashCode() : 0) * 397) ^ (cancelInitialized != null ? cancelInitialized.GetHashCode() : 0);
             }
         }
         #endregion
