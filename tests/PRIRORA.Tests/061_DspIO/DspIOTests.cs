@@ -56,6 +56,36 @@ namespace PRIRORA.Tests.DspIO
             }
         }
 
+        /// <summary>A DSP destination of two legs, each taking its own slot.</summary>
+        private sealed class TwoLegDest : IDspDest
+        {
+            public readonly int[] Slots = { Silence, Silence };
+
+            public int Index => 100;
+
+            public RoutingPoint RoutingPoint => RoutingPoint.OutputPort;
+
+            public string RouteName => "Two legs";
+
+            public ILabelsFormat FormatLabeller => null;
+
+            public int NumLegs() => 2;
+
+            public event System.EventHandler<PRIRORA.RoutingEngine.IO.LegsConfigChangeEventArgs> NumLegsChanged { add { } remove { } }
+
+            public bool MakeInputRoute(int inputSlot, int leg = 0)
+            {
+                Slots[leg] = inputSlot;
+                return true;
+            }
+
+            public bool ClearInputRoute(int leg = 0)
+            {
+                Slots[leg] = Silence;
+                return true;
+            }
+        }
+
         /// <summary>The audio engine's DSP card, whose I/O the connectors index.</summary>
         private sealed class TestCard : IHasIndexedIO
         {
@@ -161,6 +191,37 @@ namespace PRIRORA.Tests.DspIO
             Assert.True(DspIoRegistry.Instance.Sources.Deregister(second.Source));
             Card.Inputs[3].Connect(31);
             Assert.Equal(IoStartSlot + 30, Card.Outputs[2].InputRoute);
+        }
+
+        [Fact]
+        public void A_deregistered_source_leaves_the_other_legs_of_its_destination_to_their_sources()
+        {
+            var first = AddCardIo(0x6A, 10);
+            var second = AddCardIo(0x6B, 11);
+            var third = AddCardIo(0x6C, 12);
+            Card.Inputs[10].Connect(60);
+            Card.Inputs[11].Connect(70);
+            Card.Inputs[12].Connect(80);
+            var subHost = new SubHost(Dsp, 0x6D, "Two legs");
+            var outIo = new Io(new Slot(subHost, 1, "1"), 2, IoStyle.Destination, "Out", Signals.Audio, 2);
+            var leg0 = new Component(outIo, 1, "1", Signals.Audio, 1);
+            var leg1 = new Component(outIo, 2, "2", Signals.Audio, 1);
+            NetManager.Instance.Domains.Register(subHost);
+            var dest = new TwoLegDest();
+            Assert.True(DspIoRegistry.Instance.Dests.Register(dest, outIo));
+            IStreamsSignalTypes streamer = Streamer;
+            var dspId = Dsp.Address.HostID;
+
+            Assert.Equal(Result.Ok, streamer.ConfigureInternal(StateChange.Start, new InternalStream(dspId, dspId, Signals.Audio, first.Input.Address, leg0.Address)));
+            Assert.Equal(Result.Ok, streamer.ConfigureInternal(StateChange.Start, new InternalStream(dspId, dspId, Signals.Audio, second.Input.Address, leg1.Address)));
+            Assert.Equal(new[] { IoStartSlot + 60, IoStartSlot + 70 }, dest.Slots);
+
+            // The source of leg 0 goes; leg 1 is still fed by the second input, so feeding it anew
+            // from the third takes it from the second, whose next slot no longer reaches it.
+            Assert.True(DspIoRegistry.Instance.Sources.Deregister(first.Source));
+            Assert.Equal(Result.Ok, streamer.ConfigureInternal(StateChange.Start, new InternalStream(dspId, dspId, Signals.Audio, third.Input.Address, leg1.Address)));
+            Card.Inputs[11].Connect(71);
+            Assert.Equal(IoStartSlot + 80, dest.Slots[1]);
         }
 
         [Fact]
