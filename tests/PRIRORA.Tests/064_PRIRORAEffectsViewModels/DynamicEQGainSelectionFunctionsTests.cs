@@ -66,5 +66,43 @@ namespace PRIRORA.Tests.Effects.ViewModels
             Assert.False(Lit(lastStatic));
             Assert.True(Lit(firstStatic));
         }
+
+        [Fact]
+        public void APressedGainSelectionSwitchStaysLitWhenReleased()
+        {
+            lock (typeof(Assigner))
+            {
+                if (Assigner.TheAssigner == null)
+                {
+                    new TestAssigner();
+                }
+            }
+            new DynamicEQGainSelectionFunctions(EffectsRackType.DynamicEQ);
+
+            int slot = AssignerRegularity.PerRackSlot.Min();
+            var shown = new Dictionary<EventAssignerControl, List<ValueEventArgs>>();
+            EventAssignerControl Switch(string name)
+            {
+                var control = new EventAssignerControl("DynamicEQGainSelectionReleaseTest", AssignerRegularity.PerRackSlot, slot, shown.Count);
+                shown[control] = new List<ValueEventArgs>();
+                control.DisplayChanged += (s, e) => shown[control].Add(e);
+                Assigner.TheAssigner.AssignById(control, new FunctionId(name, AssignerRegularity.PerRackSlot, slot, 0));
+                return control;
+            }
+            bool Lit(EventAssignerControl control) => ((LedValueEventArgs)shown[control].Last()).LedStatus != LedStatus.Off;
+
+            var staticGain = Switch("DynamicEQ.Band3.SelectStaticGain");
+            var gain = Switch("DynamicEQ.Band3.SelectGain");
+
+            // A press and its release: the pressed switch stays the slot's one lit switch.
+            staticGain.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            staticGain.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+            Assert.True(Lit(staticGain));
+
+            gain.Send(new SwitchValueEventArgs(SwitchEventType.Press, 0));
+            gain.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+            Assert.True(Lit(gain));
+            Assert.False(Lit(staticGain));
+        }
     }
 }
