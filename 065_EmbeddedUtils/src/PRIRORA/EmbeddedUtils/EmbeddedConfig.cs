@@ -28,7 +28,7 @@ namespace PRIRORA.EmbeddedUtils
 		List<SafeFileHandle> fileHandles;
 
 		/// <summary>
-		/// Signalled once the first resume has completed.
+		/// Holds one count for each other process, so that only one process locks the drives.
 		/// </summary>
 		Semaphore initialSemaphore;
 
@@ -114,6 +114,7 @@ namespace PRIRORA.EmbeddedUtils
 		{
 			if (WindowsEmbedded.IsDriveProtected(SystemDrive)) {
 				Console.WriteLine("Windows Resumed...");
+				bool lockedHere = fileHandles != null;
 				// Unlock Drives.
 				if (fileHandles != null) {
 					foreach (SafeFileHandle fileHandle in fileHandles) {
@@ -132,8 +133,9 @@ namespace PRIRORA.EmbeddedUtils
 				// Resume persistent file operation.
 				int resumeCount = PersistentFile.BuildImage();
 
-				// Set semaphore indicating resume is completed at least once.
-				initialSemaphore.Release();
+				// Give back the count taken on suspend; the process that locked the drives took none.
+				if (!lockedHere)
+					initialSemaphore.Release();
 				Console.WriteLine("{0} files resumed.", resumeCount);
 			} else {
 				Console.WriteLine("Error: Drive {0} not protected.", SystemDrive);
