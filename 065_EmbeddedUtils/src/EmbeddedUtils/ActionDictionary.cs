@@ -27,7 +27,7 @@ namespace PRIRORA.EmbeddedUtils
         [DllImport("Ewfapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern bool EwfMgrDeactivateHORM(SafeFileHandle ewfHandle);
 
-        [DllImport("Ewfapi.dll", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         private static extern bool EwfMgIsHORMActivated(SafeFileHandle ewfHandle);
 
         [DllImport("Ewfapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
