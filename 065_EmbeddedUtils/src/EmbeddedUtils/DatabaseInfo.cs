@@ -43,7 +43,7 @@ namespace PRIRORA.EmbeddedUtils
     [DllImport("Ewfapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
     static extern bool EwfMgrDeactivateHORM(SafeFileHandle hVolume);
 
-    [DllImport("Ewfapi.dll", CharSet = CharSet.Auto)]
+    [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
     static extern bool EwfMgIsHORMActivated(SafeFileHandle hVolume);
 
     [DllImport("Ewfapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
