@@ -295,7 +295,7 @@ namespace PRIRORA.EmbeddedUtils
         SafeFileHandle Handle
     );
 
-    [DllImport("Ewfapi.dll", CharSet = CharSet.Auto)]
+    [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
     static extern bool EwfMgIsHORMActivated(
         SafeFileHandle Handle
     );
