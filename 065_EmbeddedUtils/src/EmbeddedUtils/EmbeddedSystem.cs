@@ -37,7 +37,7 @@ namespace PRIRORA.EmbeddedUtils {
         /// the call fails to bind at runtime. SetLastError is not set, so GetLastWin32Error is not
         /// meaningful after this call.
         /// </summary>
-        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgIsHORMActivated", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         private static extern bool EwfMgrIsHORMActivated(SafeFileHandle device);
 
         [DllImport("Ewfapi.dll", CharSet = CharSet.Auto, SetLastError = true)]
