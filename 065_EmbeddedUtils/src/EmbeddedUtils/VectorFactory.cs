@@ -281,7 +281,7 @@ namespace PRIRORA.EmbeddedUtils
         /// The exported name differs from the managed name, so EntryPoint is required. There is no
         /// SetLastError here, so GetLastWin32Error after this call does not reflect it.
         /// </summary>
-        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgIsHORMActivated", CharSet = CharSet.Auto)]
+        [DllImport("Ewfapi.dll", EntryPoint = "EwfMgrIsHORMActivated", CharSet = CharSet.Auto)]
         static extern bool EwfMgrIsHORMActivated(SafeFileHandle device);
         
         [DllImport("Ewfapi.dll", SetLastError = true, CharSet = CharSet.Auto)]
