@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using PRIRORA.CmdInterp;
 using PRIRORA.EmbeddedUtils;
 using PRIRORA.UtilsLib;
@@ -26,6 +27,14 @@ namespace PRIRORA.Tests.EmbeddedUtils
         public void Dispose()
         {
             File.Delete(path);
+        }
+
+        /// <summary>
+        /// Runs the suspend or resume routine that EmbeddedConfig calls for every open persistent file.
+        /// </summary>
+        private static void RunForAllFiles(string routine)
+        {
+            typeof(PersistentFile).GetMethod(routine, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         }
 
         [Fact]
@@ -80,6 +89,20 @@ namespace PRIRORA.Tests.EmbeddedUtils
             {
             }
             Assert.Equal(new byte[] { 2, 3 }, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void AFileOpenedWithCreateKeepsItsDataAcrossSuspendAndResume()
+        {
+            using (var stream = new OpenedPersistentFile(path, FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                RunForAllFiles("DeleteFunction");
+                stream.Write(new byte[] { 4 }, 0, 1);
+                RunForAllFiles("BuildImage");
+            }
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(path));
         }
     }
 }
