@@ -104,5 +104,21 @@ namespace PRIRORA.Tests.EmbeddedUtils
 
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(path));
         }
+
+        [Fact]
+        public void AFileClosedWhileSuspendedWritesItsDataOnResumeAndReleasesTheFile()
+        {
+            var stream = new OpenedPersistentFile(path, FileMode.Open, FileAccess.Write, FileShare.None);
+            stream.Write(new byte[] { 1, 2 }, 0, 2);
+            RunForAllFiles("DeleteFunction");
+            stream.Write(new byte[] { 3 }, 0, 1);
+            stream.Dispose();
+            RunForAllFiles("BuildImage");
+
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+        }
     }
 }
