@@ -69,6 +69,7 @@ namespace EventManagement
                 m_signalDest.DetectedMessage -= OnDetectedMessage;
             }
 
+            StopPulseTimer();
             base.Destroy();
         }
 
