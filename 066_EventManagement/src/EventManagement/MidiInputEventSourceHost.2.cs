@@ -69,6 +69,7 @@ namespace EventManagement {
                 LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.EventSource, m_eventRoutingId) { Dests = new[] { m_signalDest } });
                 m_signalDest.DetectedMessage -= OnMidiMessage;
             }
+            StopPulseTimer();
             base.Destroy();
         }
 
