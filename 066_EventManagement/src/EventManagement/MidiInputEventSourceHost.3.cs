@@ -101,6 +101,7 @@ namespace EventManagement
                 signalDest.DetectedMessage -= new EventHandler<MidiInputEventArgs>(OnMidiMessageDetected);
             }
 
+            StopPulseTimer();
             base.Destroy();
         }
 
