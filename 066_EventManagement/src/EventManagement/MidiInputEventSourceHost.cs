@@ -93,6 +93,7 @@ namespace EventManagement
                 signalDest.DetectedMessage -= this.OnDetectedMessage;
             }
 
+            CancelPulseFireTimer();
             base.Destroy();
         }
 
