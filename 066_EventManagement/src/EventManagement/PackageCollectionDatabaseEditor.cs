@@ -84,6 +84,7 @@ namespace EventManagement
                 @switch.DeregisterRange(triggerValue); 
                 midiDest.DetectedMessage -= OnDetectedMessage; 
             }
+            StopPulseTimer();
             base.Destroy(); 
         }
         private MidiSignalDest midiDest;
