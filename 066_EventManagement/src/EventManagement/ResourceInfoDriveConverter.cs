@@ -100,6 +100,7 @@ namespace EventManagement
 
                 midiDest.DetectedMessage -= OnMidiMessageDetected;
             }
+            DisposePulseTimer();
             base.Destroy();
         }
 
