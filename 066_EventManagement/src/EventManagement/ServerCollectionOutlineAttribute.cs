@@ -130,6 +130,7 @@ namespace EventManagement
 					});
 				midiSignalDest.DetectedMessage -= OnDetectedMessage;
 			}
+			StopPulseTimer();
 			base.Destroy();
 		}
 
