@@ -84,6 +84,7 @@ namespace EventManagement
 				propStoreDisposed.DetectedMessage -= MidiMessageReceived;
 			}
 
+			DetachAspect();
 			base.Destroy();
 		}
 
