@@ -126,6 +126,7 @@ namespace PRIRORA.EventManagement
             m_midiDest.DetectedMessage -= OnMidiMessage;
          }
 
+         StopTouchTimer();
          base.Destroy();
       }
 
