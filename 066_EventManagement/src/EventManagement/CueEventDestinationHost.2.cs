@@ -57,9 +57,7 @@ namespace EventManagement
                 // Only the on transition fires; off and non-boolean statuses do nothing.
                 if (on)
                 {
-                    // The action is looked up again rather than using the cached one, so it may be
-                    // null if the cue changed after Build.
-                    FindInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
