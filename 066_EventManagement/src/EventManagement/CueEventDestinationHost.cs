@@ -115,9 +115,7 @@ namespace EventManagement
                 }
                 if (on)
                 {
-                    // The action is looked up again here rather than taken from the cached
-                    // m_ioAction.
-                    GetInputAction().Fire(null);
+                    m_ioAction.Fire(null);
                 }
             }
         }
