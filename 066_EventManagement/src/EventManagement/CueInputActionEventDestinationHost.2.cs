@@ -86,9 +86,7 @@ namespace EventManagement
                 }
                 if (on)
                 {
-                    // The action is looked up once more at fire time, not taken from
-                    // m_inputAction.
-                    FindInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
