@@ -44,8 +44,7 @@ namespace EventManagement
         {
             Destroy();
             base.Build();
-            // The action is looked up once per build; Fire only checks that this cached action
-            // exists.
+            // The action is looked up once per build; Fire uses this cached action.
             m_inputAction = FindInputAction();
         }
 
@@ -61,9 +60,7 @@ namespace EventManagement
                 }
                 if (e)
                 {
-                    // The action is looked up again here rather than taken from the cached
-                    // m_inputAction, so it has to still exist at fire time.
-                    FindInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
