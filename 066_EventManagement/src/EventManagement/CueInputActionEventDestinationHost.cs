@@ -86,7 +86,7 @@ namespace EventManagement
 
                 // Only the on edge fires; an off status sends nothing to the cue.
                 if (onOff)
-                    FindInputAction().Fire((InputDataEventArgs)null);
+                    m_inputAction.Fire((InputDataEventArgs)null);
             }
         }
 
