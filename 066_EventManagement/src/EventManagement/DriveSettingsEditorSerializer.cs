@@ -74,8 +74,7 @@ namespace EventManagement
 
             base.Build();
 
-            // The cached action only decides whether Fire runs at all; Fire looks the action up
-            // again.
+            // Fire uses the cached action.
             queryHeader = TestAction();
         }
 
@@ -92,9 +91,7 @@ namespace EventManagement
 
                 if (l)
                 {
-                    // The action is looked up again here, so if it has gone since Build this
-                    // returns null and the call throws.
-                    TestAction().Fire( null);
+                    queryHeader.Fire( null);
                 }
             }
         }
