@@ -344,8 +344,7 @@ namespace EventManagement
 
 			base.Update();
 
-			// The action is cached only to tell whether one exists. Fire looks it up again, so a
-			// removed action is not fired after being replaced.
+			// The action is cached here; Fire uses it.
 			m_iaToFire = FindInputAction();
 		}
 
@@ -367,10 +366,8 @@ namespace EventManagement
 					fire = statusArgs.BoolValue;
 				}
 
-				// The action is looked up again at fire time. If it has disappeared since Update,
-				// this dereference throws.
 				if (fire)
-					FindInputAction().Fire(null);
+					m_iaToFire.Fire(null);
 			}
 
 		}
