@@ -791,9 +791,8 @@ namespace EventManagement
 
         protected override void Fire()
         {
-            // The stored action only decides whether to fire; the action that fires is looked up
-            // again, and only a status of true fires, while false or a non-bool status does
-            // nothing.
+            // The stored action is the one that fires; only a status of true fires, while false
+            // or a non-bool status does nothing.
             if (m_inputAction != null)
             {
                 bool on = false;
@@ -804,7 +803,7 @@ namespace EventManagement
 
                 if (on)
                 {
-                    FindInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
