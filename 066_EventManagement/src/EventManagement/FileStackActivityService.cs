@@ -58,8 +58,7 @@ namespace EventManagement
         #region PRIRORAEventDestinationHost Protected Methods
         protected override void Fire()
         {
-            // Checks the action cached at Build, but Fire looks it up again, so the action used is
-            // the current match.
+            // Fires the action cached at Build.
             if (optionsInstance != null)
             {
                 var controlOn = false;
@@ -71,7 +70,7 @@ namespace EventManagement
                 // Only a true status fires; false and non-boolean statuses do nothing.
                 if (controlOn)
                 {
-                    PrintToolbar().Fire(null);
+                    optionsInstance.Fire(null);
                 }
             }
         }
