@@ -64,8 +64,7 @@ namespace EventManagement
 
 				if (state)
 				{
-					// The action is looked up again at fire time, not taken from activeLine.
-					EnableIcon().Fire(null);
+					activeLine.Fire(null);
 				}
 			}
 		}
