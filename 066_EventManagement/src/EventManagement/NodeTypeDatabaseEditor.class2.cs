@@ -85,9 +85,7 @@ namespace EventManagement
 
                 if (On)
                 {
-                    // The action is looked up again at fire time rather than using the cached one,
-                    // so a lookup returning null here throws.
-                    FindInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
