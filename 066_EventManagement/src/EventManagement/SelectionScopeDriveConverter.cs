@@ -78,9 +78,7 @@ namespace EventManagement
                 // action has no off state.
                 if (switchOn)
                 {
-                    // Looked up again rather than using m_inputAction, so the action fired is the
-                    // one current now; if it has just gone, this returns null.
-                    GetInputAction().Fire(null);
+                    m_inputAction.Fire(null);
                 }
             }
         }
