@@ -85,7 +85,7 @@ namespace EventManagement
         {
             Destroy();
             base.Build();
-            // The cached lookup only decides whether Fire acts at all.
+            // Fire uses the cached lookup.
             variableToken = PrintPlugin();
         }
 
@@ -101,9 +101,7 @@ namespace EventManagement
                 }
                 if (executeIterator)
                 {
-                    // The action is looked up again at fire time; this call throws if that lookup
-                    // now returns null.
-                    PrintPlugin().Fire(null);
+                    variableToken.Fire(null);
                 }
             }
         }
