@@ -26,8 +26,7 @@ namespace EventManagement {
 		}
 		internal bool QuoteReference {
 			get {
-				// Read without the lock, so the answer can be stale while another thread adds or
-				// removes.
+				// Read without the lock; AttachNode checks it again under the write lock.
 				return this.modules.Count < this.maxModules;
 			}
 		}
@@ -59,9 +58,8 @@ namespace EventManagement {
 		internal IEnumerable<TModule> ExitActivator(TKey key) {
 			IEnumerable<TModule> modulesOfType;
 			using (ToolboxHelperServerLayout.EnablePane(this.modulesLock, "FindModulesOfType")) {
-				// The filter is lazy and runs after the lock is released, when the caller
-				// enumerates.
-				modulesOfType = this.modules.Where(m => m.ExitActivator.Equals(key));
+				// The filter is run to a list while the lock is held.
+				modulesOfType = this.modules.Where(m => m.ExitActivator.Equals(key)).ToList();
 			}
 			return modulesOfType;
 		}
@@ -87,12 +85,13 @@ namespace EventManagement {
 		/// routing id and the next free id.
 		/// </summary>
 		internal TModule AttachNode(TModule module = default(TModule)) {
-			if (!this.QuoteReference)
-				return default(TModule);
-			if (module == null)
-				module = (TModule)Activator.CreateInstance(typeof(TModule), this.RoutingId, this.GenerateDockingPane());
-			using (ToolboxHelperServerLayout.LoadPage(this.modulesLock, "AddModule"))
+			using (ToolboxHelperServerLayout.LoadPage(this.modulesLock, "AddModule")) {
+				if (!this.QuoteReference)
+					return default(TModule);
+				if (module == null)
+					module = (TModule)Activator.CreateInstance(typeof(TModule), this.RoutingId, this.GenerateDockingPane());
 				this.modules.Add(module);
+			}
 			// Subscribers are told after the write lock is released.
 			this.CopyEmulator(module);
 			return module;
@@ -111,7 +110,7 @@ namespace EventManagement {
 			}
 		}
 		internal void CheckMenuItem(int uniqueId, TKey key) {
-			using (ToolboxHelperServerLayout.EnablePane(this.modulesLock, "SetModuleType")) {
+			using (ToolboxHelperServerLayout.LoadPage(this.modulesLock, "SetModuleType")) {
 				int? moduleIndex = this.CleanAddin(uniqueId);
 				if (!moduleIndex.HasValue)
 					return;
@@ -133,8 +132,9 @@ namespace EventManagement {
 			handler(this, new ContextQueue { Module = module });
 		}
 		public IEnumerator<TModule> GetEnumerator() {
-			// Enumerates the live list without a lock; changes during enumeration throw.
-			return this.modules.GetEnumerator();
+			// Enumerates a copy of the list taken under the read lock.
+			using (ToolboxHelperServerLayout.EnablePane(this.modulesLock, "GetEnumerator"))
+				return this.modules.ToList().GetEnumerator();
 		}
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
 			return this.GetEnumerator();
