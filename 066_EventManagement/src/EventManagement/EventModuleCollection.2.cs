@@ -156,7 +156,7 @@ namespace EventManagement
         {
             using (m_lock.Read("FindModulesOfType"))
             {
-                return m_modules.Where(module => module.Type.Equals(type));
+                return m_modules.Where(module => module.Type.Equals(type)).ToList();
             }
         }
 
@@ -210,11 +210,13 @@ namespace EventManagement
         {
             if (CanCreateModule)
             {
-                // Without a module to add, one is built through a constructor taking this
-                // collection's routing id and a fresh id.
-                eventModule = eventModule ?? (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, NextUniqueId());
                 using (m_lock.Write("AddModule"))
                 {
+                    if (!CanCreateModule)
+                        return default(TModule);
+                    // Without a module to add, one is built through a constructor taking this
+                    // collection's routing id and a fresh id.
+                    eventModule = eventModule ?? (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, NextUniqueId());
                     m_modules.Add(eventModule);
                     // Monitor for a change in the module type, so that we can replace it.
                     eventModule.TypeChanged += HandleModuleTypeChanged;
@@ -258,7 +260,7 @@ namespace EventManagement
 
         internal void SetModuleType(int uniqueId, TType type)
         {
-            using (m_lock.Read("SetModuleType"))
+            using (m_lock.Write("SetModuleType"))
             {
                 var index = FindModuleIndexByUniqueId(uniqueId);
                 if (index.HasValue)
@@ -282,9 +284,13 @@ namespace EventManagement
         #region IEnumerable implementation
 
         /// <summary>
-        /// Enumerates the list itself without taking the lock.
+        /// Enumerates a copy of the list taken under the read lock.
         /// </summary>
-        public IEnumerator<TModule> GetEnumerator() => m_modules.GetEnumerator();
+        public IEnumerator<TModule> GetEnumerator()
+        {
+            using (m_lock.Read("GetEnumerator"))
+                return m_modules.ToList().GetEnumerator();
+        }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
