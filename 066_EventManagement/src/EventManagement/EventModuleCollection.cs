@@ -91,9 +91,8 @@ namespace EventManagement
         {
             using (m_lock.Read("FindModulesOfType"))
             {
-                // Where is lazy, so the filter runs after the read lock is released, when the
-                // caller enumerates.
-                return m_modules.Where(module => module.Type.Equals(type));
+                // The filter is run to a list while the read lock is held.
+                return m_modules.Where(module => module.Type.Equals(type)).ToList();
             }
         }
 
@@ -141,14 +140,18 @@ namespace EventManagement
         {
             if (CanAddModule)
             {
-                if (module == null)
-                {
-                    // The free id is picked before the write lock is taken, so two concurrent adds
-                    // could pick the same id.
-                    module = (TModule) Activator.CreateInstance(typeof(TModule), RoutingId, GetFreeRoutingId());
-                }
                 using (m_lock.Write("AddModule"))
                 {
+                    if (!CanAddModule)
+                    {
+                        return default(TModule);
+                    }
+                    if (module == null)
+                    {
+                        // The free id is picked under the write lock, so two concurrent adds
+                        // cannot pick the same id.
+                        module = (TModule) Activator.CreateInstance(typeof(TModule), RoutingId, GetFreeRoutingId());
+                    }
                     m_modules.Add(module);
                     module.TypeChanged += OnModuleTypeChanged;
                 }
@@ -185,9 +188,8 @@ namespace EventManagement
 
         internal void SetModuleType(int uniqueId, TType type)
         {
-            // Only the list lookup is guarded; the Type setter and any ModuleTypeChanged it raises
-            // run under the read lock.
-            using (m_lock.Read("SetModuleType"))
+            // The Type setter and any ModuleTypeChanged it raises run under the write lock.
+            using (m_lock.Write("SetModuleType"))
             {
                 int? index = FindModuleIndexByUniqueId(uniqueId);
                 if (index.HasValue)
@@ -231,9 +233,11 @@ namespace EventManagement
 
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Enumerates the live list without the lock; adding or deleting during enumeration
-            // makes the enumerator throw.
-            return m_modules.GetEnumerator();
+            // Enumerates a copy taken under the read lock.
+            using (m_lock.Read("GetEnumerator"))
+            {
+                return m_modules.ToList().GetEnumerator();
+            }
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
