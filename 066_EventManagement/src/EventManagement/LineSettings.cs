@@ -124,17 +124,15 @@ namespace EventManagement
 
         /// <summary>
         /// Finds all modules of a given type.
-        /// Note, uses a read lock, the reading of the list is performed through Linq
-        ///       and is thus affected by deferred execution.
+        /// Note, uses a read lock; the result is a list filled while it is held.
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
         internal IEnumerable<TModule> EnableAspect(TKey type)
         {
-            // The lock is released when the method returns, before Where runs, so enumerating the
-            // result reads the list without the lock.
+            // The filter is run to a list while the read lock is held.
             using (m_rwLock.Read("FindModulesOfType"))
-                return m_modules.Where(module => module.Type.Equals(type));
+                return m_modules.Where(module => module.Type.Equals(type)).ToList();
         }
 
         /// <summary>
@@ -197,11 +195,14 @@ namespace EventManagement
             // returned.
             if (RebuildOutline)
             {
-                if (module == null)
-                    module = (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, ListBookmark());
-
                 using (m_rwLock.Write("AddModule"))
+                {
+                    if (!RebuildOutline)
+                        return default(TModule);
+                    if (module == null)
+                        module = (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, ListBookmark());
                     m_modules.Add(module);
+                }
                 // The event is raised after the write lock is released, so handlers can read or
                 // change the list.
                 ViewGroup(module);
@@ -242,9 +243,8 @@ namespace EventManagement
         /// <param name="type"></param>
         internal void PrintPage(int uniqueId, TKey type)
         {
-            // Only a read lock is held, because the list itself is not changed, only a field of
-            // one module.
-            using (m_rwLock.Read("SetModuleType"))
+            // The write lock is held while the module's type is changed.
+            using (m_rwLock.Write("SetModuleType"))
             {
                 var index = DeleteFunction(uniqueId);
                 if (index != null)
@@ -313,9 +313,9 @@ namespace EventManagement
         /// <returns></returns>
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Returns the list's own enumerator with no lock, so adding or deleting during
-            // enumeration makes it throw.
-            return m_modules.GetEnumerator();
+            // Enumerates a copy of the list taken under the read lock.
+            using (m_rwLock.Read("GetEnumerator"))
+                return m_modules.ToList().GetEnumerator();
         }
 
         /// <summary>
