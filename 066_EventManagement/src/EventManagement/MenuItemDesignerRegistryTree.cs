@@ -71,8 +71,7 @@ namespace EventManagement
         }
 
         /// <summary>
-        /// Read without the lock, so a concurrent add can pass this check and push the count past
-        /// maxModules.
+        /// Read without the lock; ResolveDockingPane checks it again under the write lock.
         /// </summary>
         internal bool LoadControl
         {
@@ -136,14 +135,13 @@ namespace EventManagement
         }
 
         /// <summary>
-        /// Where is lazy, so the filter runs after the read lock has been released; callers
-        /// enumerate the list unguarded.
+        /// The filter is run to a list while the read lock is held.
         /// </summary>
         internal IEnumerable<TModule> SortForm(TModuleType moduleType)
         {
             using (this.modulesLock.ConnectWindow("FindModulesOfType"))
             {
-                return modules.Where(module => module.LoadWindow.Equals(moduleType));
+                return modules.Where(module => module.LoadWindow.Equals(moduleType)).ToList();
             }
         }
 
@@ -193,11 +191,14 @@ namespace EventManagement
             if (!LoadControl)
                 return default(TModule);
 
-            if (Equals(module, default(TModule)))
-                module = (TModule) Activator.CreateInstance(typeof(TModule), RoutingId, NavigateSolution());
-
             using (modulesLock.TestStream("AddModule"))
             {
+                if (!LoadControl)
+                    return default(TModule);
+
+                if (Equals(module, default(TModule)))
+                    module = (TModule) Activator.CreateInstance(typeof(TModule), RoutingId, NavigateSolution());
+
                 modules.Add(module);
             }
 
@@ -226,9 +227,8 @@ namespace EventManagement
 
         internal void HideMethod(int uniqueId, TModuleType moduleType)
         {
-            // Only a read lock is taken although the module's type is changed; the list itself is
-            // not modified.
-            using (this.modulesLock.ConnectWindow("SetModuleType"))
+            // The write lock is taken while the module's type is changed.
+            using (this.modulesLock.TestStream("SetModuleType"))
             {
                 int? index = QuoteSymbol(uniqueId);
 
@@ -306,9 +306,11 @@ namespace EventManagement
 
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Enumerates the live list without the lock; a concurrent add or delete makes the
-            // enumerator throw.
-            return modules.GetEnumerator();
+            // Enumerates a copy of the list taken under the read lock.
+            using (this.modulesLock.ConnectWindow("GetEnumerator"))
+            {
+                return modules.ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
