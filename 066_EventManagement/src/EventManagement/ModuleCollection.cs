@@ -44,7 +44,7 @@ namespace EventManagement
         }
 
         /// <summary>
-        /// Read without the lock, so a concurrent add can still let the count pass maxModules.
+        /// Read without the lock; AddModule checks it again under the write lock.
         /// </summary>
         internal bool CanAddModule => modules.Count < maxModules;
 
@@ -96,9 +96,8 @@ namespace EventManagement
         {
             using (modulesLock.Read("FindModulesOfType"))
             {
-                // Where is deferred, so the filter runs when the caller enumerates, after the read
-                // lock has been released.
-                return modules.Where(module => module.Type.Equals(type));
+                // The filter is run to a list while the read lock is held.
+                return modules.Where(module => module.Type.Equals(type)).ToList();
             }
         }
 
@@ -135,15 +134,16 @@ namespace EventManagement
         {
             if (CanAddModule)
             {
-                if (module == null)
-                {
-                    // Without a supplied module, one is built through a constructor taking (parent
-                    // routing id, new routing id); TModule must have that constructor.
-                    module = (TModule)Activator.CreateInstance(typeof(TModule), new object[] { RoutingId, NextFreeRoutingId() });
-                }
-
                 using (modulesLock.Write("AddModule"))
                 {
+                    if (!CanAddModule)
+                        return null;
+                    if (module == null)
+                    {
+                        // Without a supplied module, one is built through a constructor taking (parent
+                        // routing id, new routing id); TModule must have that constructor.
+                        module = (TModule)Activator.CreateInstance(typeof(TModule), new object[] { RoutingId, NextFreeRoutingId() });
+                    }
                     modules.Add(module);
                     module.TypeChanged += Module_TypeChanged;
                 }
@@ -180,8 +180,8 @@ namespace EventManagement
 
         internal void SetModuleType(int uniqueId, TType type)
         {
-            // Type is changed under a read lock only; the list itself is not modified.
-            using (modulesLock.Read("SetModuleType"))
+            // Type is changed under the write lock.
+            using (modulesLock.Write("SetModuleType"))
             {
                 var index = FindModuleIndexByUniqueId(uniqueId);
                 if (index.HasValue)
@@ -232,8 +232,9 @@ namespace EventManagement
 
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Enumerates the underlying list without taking the lock.
-            return modules.GetEnumerator();
+            // Enumerates a copy of the list taken under the read lock.
+            using (modulesLock.Read("GetEnumerator"))
+                return modules.ToList().GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
