@@ -48,7 +48,7 @@ namespace EventManagement
 
         internal bool IncreaseWindow
         {
-            // Read without the lock, so the answer can be stale by the time a module is added.
+            // Read without the lock; PublishContext checks it again under the write lock.
             get { return m_modules.Count < m_maxModules; }
         }
 
@@ -102,9 +102,8 @@ namespace EventManagement
         {
             using (m_lock.Read("FindModulesOfType"))
             {
-                // The Where is lazy and runs after the read lock is released, so the filter is
-                // evaluated unguarded against the live list.
-                return m_modules.Where(module => module.Type.Equals(type));
+                // The filter is run to a list while the read lock is held.
+                return m_modules.Where(module => module.Type.Equals(type)).ToList();
             }
         }
 
@@ -152,15 +151,20 @@ namespace EventManagement
         {
             if (IncreaseWindow)
             {
-                if (module == null)
-                {
-                    // TModule must have a constructor taking (int, int) in that order, or
-                    // Activator throws.
-                    module = (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, EnableTeltanex());
-                }
-
                 using (m_lock.Write("AddModule"))
                 {
+                    if (!IncreaseWindow)
+                    {
+                        return default(TModule);
+                    }
+
+                    if (module == null)
+                    {
+                        // TModule must have a constructor taking (int, int) in that order, or
+                        // Activator throws.
+                        module = (TModule)Activator.CreateInstance(typeof(TModule), RoutingId, EnableTeltanex());
+                    }
+
                     m_modules.Add(module);
                     module.TypeChanged += OnModuleTypeChanged;
                 }
@@ -202,9 +206,8 @@ namespace EventManagement
 
         internal void UnregisterReference(int uniqueId, TType type)
         {
-            // Setting Type takes only the read lock; the list itself is not changed, but
-            // TypeChanged handlers run from inside it.
-            using (m_lock.Read("SetModuleType"))
+            // Setting Type takes the write lock; TypeChanged handlers run from inside it.
+            using (m_lock.Write("SetModuleType"))
             {
                 var index = PublishDialog(uniqueId);
                 if (index != null)
@@ -247,9 +250,11 @@ namespace EventManagement
 
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Enumerates the live list without the lock, so a concurrent add or delete can make
-            // the enumerator throw.
-            return m_modules.GetEnumerator();
+            // Enumerates a copy of the list taken under the read lock.
+            using (m_lock.Read("GetEnumerator"))
+            {
+                return m_modules.ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
