@@ -75,8 +75,7 @@ namespace EventManagement
         {
             get
             {
-                // Read without the lock, so a concurrent add can pass the check and push the count
-                // past the maximum.
+                // Read without the lock; AddModule checks it again under the write lock.
                 return this.m_modules.Count < this.m_maxModules;
             }
         }
@@ -162,10 +161,9 @@ namespace EventManagement
         {
             using (this.m_lock.Read("FindModulesOfType"))
             {
-                // Where is deferred, so the filter runs after the read lock is released, when the
-                // caller enumerates.
+                // The filter is run to a list while the read lock is held.
                 return this.m_modules.Where(
-                    delegate(TModule module) { return module.Type.Equals(moduleType); });
+                    delegate(TModule module) { return module.Type.Equals(moduleType); }).ToList();
             }
         }
 
@@ -233,18 +231,23 @@ namespace EventManagement
             // When the factory is full, nothing is created or added and null is returned.
             if (this.CanAddModule)
             {
-                if (module == null)
-                {
-                    // The module type must have a public constructor taking (routing ID, unique
-                    // ID) in that order, or CreateInstance throws.
-                    module = (TModule)
-                        Activator.CreateInstance(typeof(TModule),
-                            this.RoutingId,
-                            this.NextUniqueId());
-                }
-
                 using (this.m_lock.Write("AddModule"))
                 {
+                    if (!this.CanAddModule)
+                    {
+                        return default(TModule);
+                    }
+
+                    if (module == null)
+                    {
+                        // The module type must have a public constructor taking (routing ID, unique
+                        // ID) in that order, or CreateInstance throws.
+                        module = (TModule)
+                            Activator.CreateInstance(typeof(TModule),
+                                this.RoutingId,
+                                this.NextUniqueId());
+                    }
+
                     this.m_modules.Add(module);
                     module.TypeChanged += OnModuleTypeChanged;
                 }
@@ -301,9 +304,9 @@ namespace EventManagement
         /// <param name="moduleType">The new module type</param>
         internal void SetModuleType(int uniqueId, TModuleType moduleType)
         {
-            // The type change happens under a read lock; its TypeChanged handler raises
+            // The type change happens under the write lock; its TypeChanged handler raises
             // ModuleTypeChanged while the lock is still held.
-            using (this.m_lock.Read("SetModuleType"))
+            using (this.m_lock.Write("SetModuleType"))
             {
                 var moduleIndex = this.FindModuleIndexByUniqueId(uniqueId);
                 if (moduleIndex.HasValue)
@@ -392,9 +395,11 @@ namespace EventManagement
 
         public IEnumerator<TModule> GetEnumerator()
         {
-            // Hands out the live list enumerator without the lock; adding or deleting during
-            // enumeration throws.
-            return this.m_modules.GetEnumerator();
+            // Hands out an enumerator of a copy taken under the read lock.
+            using (this.m_lock.Read("GetEnumerator"))
+            {
+                return this.m_modules.ToList().GetEnumerator();
+            }
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
