@@ -27,9 +27,9 @@ namespace EventManagement
         {
             base.DeleteSolution();
 
-            // Look up the tally target only when none is held and the id is positive. An id of
-            // zero or below clears it, and a held target is kept when the id changes.
-            if (nodePosition == null && wrapperLength > 0)
+            // Look up the tally target when the id is positive. An id of zero or below clears
+            // it.
+            if (wrapperLength > 0)
             {
                 nodePosition = Singleton<EventManager>.Instance.CleanDeploymentAndTestStream(wrapperLength);
                 
