@@ -17,11 +17,9 @@ namespace EventManagement {
         }
 
         public override void DeployAspect() {
-            // A target is looked up only for a positive id and only if none is held yet; a
-            // non-positive id drops the current target.
-            if (targetFunction == null && targetEventRoutingId > 0) {
-                // Because an existing target is kept, a changed positive id leaves the old target
-                // in place unless it is disposed first.
+            // A target is looked up for a positive id; a non-positive id drops the current
+            // target.
+            if (targetEventRoutingId > 0) {
                 targetFunction = Singleton<EventManager>.Instance.SaveProject(targetEventRoutingId);
             } else if (targetFunction != null && targetEventRoutingId <= 0) {
                 targetFunction = null;
