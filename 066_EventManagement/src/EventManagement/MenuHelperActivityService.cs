@@ -41,9 +41,8 @@ namespace EventManagement
         {
             base.Build();
 
-            // The function is looked up only when none is held and a positive id is set; a later
-            // change of id does not replace an already held function.
-            if (outputCache == null && this.lastLock > 0)
+            // The function is looked up whenever a positive id is set.
+            if (this.lastLock > 0)
             {
                 outputCache = (Singleton<EventManager>.Instance).EditDriveAndClonePane(lastLock);
             }
