@@ -29,8 +29,8 @@ namespace EventManagement
 		{
 			base.Build();
 
-			// The target function is looked up only once; a target id of zero or less clears it.
-			if (m_targetFunction == null && m_targetEventRoutingId > 0)
+			// The target function is looked up for the current id; a target id of zero or less clears it.
+			if (m_targetEventRoutingId > 0)
 			{
 				m_targetFunction = Singleton<EventManager>.Instance.DisconnectLineAndDisconnectNetwork(m_targetEventRoutingId);
 			}
