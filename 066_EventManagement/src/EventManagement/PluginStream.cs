@@ -23,9 +23,8 @@ namespace EventManagement
         public override void Build()
         {
             base.Build();
-            // The target is looked up only while none is held, so changing the routing id after a
-            // lookup keeps the old target until Destroy clears it.
-            if ((targetFunction == null) && (targetEventRoutingId > 0))
+            // The target is looked up for the current routing id on every build.
+            if (targetEventRoutingId > 0)
             {
                 targetFunction = Singleton<EventManager>.Instance.UnregisterPackageAndClearCommand(targetEventRoutingId);
             }
