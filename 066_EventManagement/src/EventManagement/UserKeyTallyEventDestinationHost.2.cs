@@ -37,7 +37,7 @@ namespace EventManagement
 			base.Build();
 			// The target function is looked up once per id; a non-positive id clears it, and Fire
 			// then sends nothing.
-			if (targetFunction == null && targetEventRoutingId > 0)
+			if (targetEventRoutingId > 0)
 			{
 				targetFunction = Singleton<PRIRORA.EventManagement.EventManager>.Instance.DisposeMenuItem(targetEventRoutingId);
 			}
