@@ -25,9 +25,9 @@ namespace EventManagement
 		public override void Build()
 		{
 			base.Build();
-			// A function is looked up only when none is held and the target id is positive; a
-			// target id of zero or below drops it.
-			if (m_targetFunction == null && m_targetEventRoutingId > 0)
+			// A function is looked up for a positive target id; a target id of zero or below
+			// drops it.
+			if (m_targetEventRoutingId > 0)
 			{
 				m_targetFunction = Singleton<EventManager>.Instance.CloseOutlineAndJoinDirectory(m_targetEventRoutingId);
 			}
