@@ -54,16 +54,14 @@ namespace EventManagement
         {
             base.Build();
 
-            // The target function is looked up only when none is held and the ID is positive; a
-            // non-positive ID clears any held target.
-            if (targetFunction == null && targetEventRoutingId > 0)
+            // The target function is looked up for a positive ID; a non-positive ID clears any
+            // held target.
+            if (targetEventRoutingId > 0)
             {
                 targetFunction = Singleton<EventManager>.Instance.DeployConnection(targetEventRoutingId);
             }
             else if (targetFunction != null && targetEventRoutingId <= 0)
             {
-                // A held function is not looked up again when the ID changes to another positive
-                // value, because Destroy is not called here.
                 targetFunction = null;
             }
         }
