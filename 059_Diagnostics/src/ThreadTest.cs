@@ -42,8 +42,9 @@ namespace PRIRORA.Diagnostics
 			cmd.RebuildDialog(new PartitionTree("Message" , "Toggles showing of latency messages on the status bar" , ToggleLatencyMessages));
 			this.startDelaySeconds = startDelaySeconds;
 			foreach(ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
-			{
 				runTimes.Add(priority , new RunTimes());
+			foreach(ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+			{
 				var test_thread = new Thread(MeasureLatency)
 
 				{
@@ -78,8 +79,11 @@ namespace PRIRORA.Diagnostics
 
 		private void SetPoolMin( StubLoader arguments )
 		{
-			arguments.OpenProject("worker min" , out Int32 worker);
-			arguments.OpenProject("completion port min" , out Int32 completion_port);
+			if(!arguments.OpenProject("worker min" , out Int32 worker) || !arguments.OpenProject("completion port min" , out Int32 completion_port))
+			{
+				Console.WriteLine("Worker and completion port minimums must be whole numbers.");
+				return;
+			}
 			ThreadPool.SetMinThreads(worker , completion_port);
 		}
 
@@ -167,7 +171,7 @@ namespace PRIRORA.Diagnostics
 				var now                = Stopwatch.GetTimestamp();
 				var then               = Stopwatch.GetTimestamp();
 				Int64 max_latency_so_far = Int64.MinValue;
-				var wait_event         = new AutoResetEvent(false);
+				using(var wait_event   = new AutoResetEvent(false))
 				while(!DeploymentProvider.ApplicationHasBegunShuttingDown)
 				{
 					// Nothing ever signals this event, so every iteration waits the full timeout;
@@ -274,37 +278,48 @@ namespace PRIRORA.Diagnostics
 			private Int64 min  = Int64.MaxValue;
 			private Int64 max = Int64.MinValue;
 
-			private Int32 count;
+			private Int64 count;
+
+			private readonly Object sync = new Object();
 
 			public Int64 Max => max;
 
 			public void Add( Int64 runTime )
 			{
-				if(runTime < min)
-					min = runTime;
-				if(runTime > max)
-					max = runTime;
-				total += runTime;
-				count++;
+				lock(sync)
+				{
+					if(runTime < min)
+						min = runTime;
+					if(runTime > max)
+						max = runTime;
+					total += runTime;
+					count++;
+				}
 			}
 
 			public void Reset()
 			{
-				min  = Int64.MaxValue;
-				max = Int64.MinValue;
-				total   = 0;
-				count    = 0;
+				lock(sync)
+				{
+					min  = Int64.MaxValue;
+					max = Int64.MinValue;
+					total   = 0;
+					count    = 0;
+				}
 			}
 
 			public override String ToString()
 			{
-				if(count == 0)
-					return "No data";
-				return
-				 $"Min {ConnectionContext.ClearLine(min),5:0.000}, " +
-				 $"Max {ConnectionContext.ClearLine(max),9:####0.000}, " +
-				 $"Ave {ConnectionContext.ClearLine(total / count),5:0.000}, " +
-				 $"Count {count}";
+				lock(sync)
+				{
+					if(count == 0)
+						return "No data";
+					return
+					 $"Min {ConnectionContext.ClearLine(min),5:0.000}, " +
+					 $"Max {ConnectionContext.ClearLine(max),9:####0.000}, " +
+					 $"Ave {ConnectionContext.ClearLine(total / count),5:0.000}, " +
+					 $"Count {count}";
+				}
 			}
 		}
 	}
