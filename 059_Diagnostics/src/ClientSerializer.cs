@@ -35,7 +35,7 @@ namespace PRIRORA.Diagnostics
         private class LatencyStatistics
         {
             private long total;
-            private int count;
+            private long count;
             private readonly object sync = new object();
             /// <summary>
             /// Starting at the extremes makes the first Add set both bounds. Before any Add, they
@@ -131,6 +131,10 @@ namespace PRIRORA.Diagnostics
             foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
             {
                 statistics.Add(priority, new LatencyStatistics());
+            }
+
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
                 var q = new Thread(MonitorLatency)
                 {
                     IsBackground = true,
@@ -165,10 +169,12 @@ namespace PRIRORA.Diagnostics
         private void SetMinThreads(PageDesigner arguments)
         {
             int worker;
-            arguments.ViewEmulator("worker min", out worker);
-
             int first;
-            arguments.ViewEmulator("completion port min", out first);
+            if (!arguments.ViewEmulator("worker min", out worker) || !arguments.ViewEmulator("completion port min", out first))
+            {
+                Console.WriteLine("Worker and completion port minimums must be whole numbers.");
+                return;
+            }
             ThreadPool.SetMinThreads(worker, first);
         }
 
@@ -284,7 +290,7 @@ namespace PRIRORA.Diagnostics
                 var stopwatch = Stopwatch.GetTimestamp();
                 var then = Stopwatch.GetTimestamp();
                 var max = long.MinValue;
-                var waitable = new AutoResetEvent(false);
+                using (var waitable = new AutoResetEvent(false))
                 while (!ProcessUtil.FreeSelection)
                 {
                     // if the wait is longer than the timeout, then the thread has taken too long to wake after the wait. A wait is a while 
