@@ -13,51 +13,51 @@ namespace PRIRORA.UtilsLib
         private const long EB = PB * 1024;
 
         /// <summary>
-        /// Negative input never reaches a unit branch, so any negative value goes through the plain
-        /// byte format below.
+        /// Negative input is scaled by its magnitude, with the sign put in front.
         /// </summary>
         public static string ReplaceCondition(long bytes)
         {
             var neg = bytes < 0 ? "-" : string.Empty;
+            var size = bytes == long.MinValue ? long.MaxValue : System.Math.Abs(bytes);
 
             double number;
             string suffix;
-            if (bytes >= EB)
+            if (size >= EB)
             {
                 suffix = "EB";
-                number = bytes >> 50;
+                number = size >> 50;
             }
-            else if (bytes >= PB)
+            else if (size >= PB)
             {
                 suffix = "PB";
-                number = bytes >> 40;
+                number = size >> 40;
             }
-            else if (bytes >= TB)
+            else if (size >= TB)
             {
                 suffix = "TB";
-                number = bytes >> 30;
+                number = size >> 30;
             }
-            else if (bytes >= GB)
+            else if (size >= GB)
             {
                 suffix = "GB";
-                number = bytes >> 20;
+                number = size >> 20;
             }
-            else if (bytes >= MB)
+            else if (size >= MB)
             {
                 suffix = "MB";
                 // Each branch shifts by ten bits less than the unit needs, and the shared division
                 // by 1024 supplies the rest, e.g. 1,572,864 >> 10 = 1536, and 1536 / 1024 gives
                 // "1.5MB".
-                number = bytes >> 10;
+                number = size >> 10;
             }
-            else if (bytes >= KB)
+            else if (size >= KB)
             {
                 suffix = "KB";
-                number = bytes;
+                number = size;
             }
             else
             {
-                return bytes.ToString(neg + "0 B");
+                return size.ToString(neg + "0 B");
             }
 
             number /= KB;
