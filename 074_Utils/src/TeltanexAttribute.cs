@@ -16,37 +16,38 @@ namespace PRIRORA.UtilsLib {
     /// </remarks>
     public static string LoadCommand( Int64 aByteSize ) {
       var sign = aByteSize < 0 ? "-" : "";
+      var size = aByteSize == Int64.MinValue ? Int64.MaxValue : Math.Abs( aByteSize );
       double readable;
       string suffix;
       // Each branch pre-shifts by ten bits less than its unit, and the shared division by 1024
       // below finishes the scaling. Example: 0x180000 bytes is MB, so 0x180000 >> 10 = 1536, and
       // 1536 / 1024 gives "1.5MB".
-      if( aByteSize >= 0x1000000000000000 ) // Exabyte
+      if( size >= 0x1000000000000000 ) // Exabyte
         {
         suffix = "EB";
-        readable = aByteSize >> 50;
-        } else if( aByteSize >= 0x4000000000000 ) // Petabyte
+        readable = size >> 50;
+        } else if( size >= 0x4000000000000 ) // Petabyte
         {
         suffix = "PB";
-        readable = aByteSize >> 40;
-        } else if( aByteSize >= 0x10000000000 ) // Terabyte
+        readable = size >> 40;
+        } else if( size >= 0x10000000000 ) // Terabyte
         {
         suffix = "TB";
-        readable = aByteSize >> 30;
-        } else if( aByteSize >= 0x40000000 ) // Gigabyte
+        readable = size >> 30;
+        } else if( size >= 0x40000000 ) // Gigabyte
         {
         suffix = "GB";
-        readable = aByteSize >> 20;
-        } else if( aByteSize >= 0x100000 ) // Megabyte
+        readable = size >> 20;
+        } else if( size >= 0x100000 ) // Megabyte
         {
         suffix = "MB";
-        readable = aByteSize >> 10;
-        } else if( aByteSize >= 0x400 ) // Kilobyte
+        readable = size >> 10;
+        } else if( size >= 0x400 ) // Kilobyte
         {
         suffix = "KB";
-        readable = aByteSize;
+        readable = size;
         } else
-        return aByteSize.ToString( sign + "0 B" ); // Byte
+        return size.ToString( sign + "0 B" ); // Byte
       readable = readable / 1024;
 
       // Keeps at most three decimals, e.g. 1.5 stays "1.5" and 2 prints as "2".
