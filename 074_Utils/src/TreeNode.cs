@@ -10,44 +10,44 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public static string ClearLine(long bytes)
         {
-            // Negative values never reach a unit branch; they fall to the byte case with a leading
-            // "-".
+            // Negative values are scaled by their magnitude, with a leading "-".
             string formatStr = bytes < 0 ? "-" : "";
+            long size = bytes == long.MinValue ? long.MaxValue : Math.Abs(bytes);
             double d;
             string suffix;
-            if (bytes >= 0x1000000000000000) // Exabyte
+            if (size >= 0x1000000000000000) // Exabyte
             {
                 suffix = "EB";
-                d = (double)(bytes >> 50);
+                d = (double)(size >> 50);
             }
-            else if (bytes >= 0x4000000000000) // Petabyte
+            else if (size >= 0x4000000000000) // Petabyte
             {
                 suffix = "PB";
-                d = (double)(bytes >> 40);
+                d = (double)(size >> 40);
             }
-            else if (bytes >= 0x10000000000) // Terabyte
+            else if (size >= 0x10000000000) // Terabyte
             {
                 suffix = "TB";
-                d = (double)(bytes >> 30);
+                d = (double)(size >> 30);
             }
-            else if (bytes >= 0x40000000) // Gigabyte
+            else if (size >= 0x40000000) // Gigabyte
             {
                 suffix = "GB";
-                d = (double)(bytes >> 20);
+                d = (double)(size >> 20);
             }
-            else if (bytes >= 0x100000) // Megabyte
+            else if (size >= 0x100000) // Megabyte
             {
                 suffix = "MB";
-                d = (double)(bytes >> 10);
+                d = (double)(size >> 10);
             }
-            else if (bytes >= 0x400) // Kilobyte
+            else if (size >= 0x400) // Kilobyte
             {
                 suffix = "KB";
-                d = (double)bytes;
+                d = (double)size;
             }
             else
             {
-                return bytes.ToString(formatStr + "0 B"); // Byte
+                return size.ToString(formatStr + "0 B"); // Byte
             }
             d /= 1024;
             return formatStr + d.ToString("0.###") + suffix;
