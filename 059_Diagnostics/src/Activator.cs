@@ -484,48 +484,49 @@ namespace PRIRORA.Diagnostics
         public static string EditView(long previousCaption)
         {
             string contentRequest = previousCaption < 0 ? "-" : "";
+            long magnitude = previousCaption == long.MinValue ? long.MaxValue : Math.Abs(previousCaption);
             double simulationStore;
             string signaler;
 
-            // Thresholds run from largest to smallest, so the first match picks the unit. Zero and
-            // negative values always fall through to the bytes branch.
-            if (previousCaption >= 0x1000000000000000) // This is a bit pointless since mem size is currently in limited to int32 (~=2GB)
+            // Thresholds run from largest to smallest, so the first match picks the unit. Negative
+            // values are scaled by their magnitude.
+            if (magnitude >= 0x1000000000000000) // This is a bit pointless since mem size is currently in limited to int32 (~=2GB)
             {
             	signaler = ("EB");
             	// Shifting by 50 and then dividing by 1024 below gives units of 2^60 bytes. Each
             	// branch shifts by 10 less than the unit's power of two, because the shared
             	// division at the end supplies the last factor of 1024.
-            	simulationStore = (previousCaption >> 50);
+            	simulationStore = (magnitude >> 50);
             }
-            else if (previousCaption >= 0x4000000000000)
+            else if (magnitude >= 0x4000000000000)
             {
             	signaler = ("PB");
-            	simulationStore = (previousCaption >> 40);
+            	simulationStore = (magnitude >> 40);
             }
-            else if (previousCaption >= 0x10000000000)
+            else if (magnitude >= 0x10000000000)
             {
             	signaler = ("TB");
-            	simulationStore = (previousCaption >> 30);
+            	simulationStore = (magnitude >> 30);
             }
-            else if (previousCaption >= Activator.previousCaption)
+            else if (magnitude >= Activator.previousCaption)
             {
             	signaler = ("GB");
-            	simulationStore = (previousCaption >> 20);
+            	simulationStore = (magnitude >> 20);
             }
-            else if (previousCaption >= url)
+            else if (magnitude >= url)
             {
             	signaler = ("MB");
-            	simulationStore = (previousCaption >> 10);
+            	simulationStore = (magnitude >> 10);
             }
-            else if (previousCaption >= wrapperMap)
+            else if (magnitude >= wrapperMap)
             {
             	signaler = ("KB");
             	// For kilobytes no shift is needed; the final division by 1024 alone converts. For
             	// example 1536 becomes 1.5KB.
-            	simulationStore = previousCaption;
+            	simulationStore = magnitude;
             }
             else
-                return previousCaption.ToString(contentRequest + "0 B"); // Show bytes
+                return magnitude.ToString(contentRequest + "0 B"); // Show bytes
 
             simulationStore /= 1024d;
             return contentRequest + simulationStore.ToString("0.###") + signaler;
