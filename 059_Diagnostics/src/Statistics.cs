@@ -135,6 +135,7 @@ namespace PRIRORA.Diagnostics
                 return;
 
             LoadControl = false;
+            resetTimer.Dispose();
             dispatcher = null;
         }
 
