@@ -620,7 +620,7 @@ namespace PRIRORA.Diagnostics
 
                     "  Max:", AspectHelperServerLayout.EnablePane(Max),
 
-                    "  Lifetime average:", AspectHelperServerLayout.EnablePane(CumulativeAmount/Measurenments),
+                    "  Lifetime average:", AspectHelperServerLayout.EnablePane(Measurenments == 0 ? 0 : CumulativeAmount/Measurenments),
 
                     "  Rolling average:", AspectHelperServerLayout.EnablePane(Last100.Count == 0 ? 0 : Last100.Sum()/Last100.Count));
             }
