@@ -33,7 +33,6 @@ internal sealed class AutoResetCommandContext
     }
     private void Execute(UserArgumentValues arguments)
     {
-      // Mode takes precedence; when both are given, the duration is ignored.
       if (arguments.GetValueForArgument(ModeArgumentName, out string modeString))
       {
         switch (modeString.ToLower())
@@ -51,7 +50,7 @@ internal sealed class AutoResetCommandContext
           return;
         }
       }
-      else if (arguments.GetInt32ValueForArgument(DurationArgumentName, out int duration))
+      if (arguments.GetInt32ValueForArgument(DurationArgumentName, out int duration))
       {
         // Negative or zero seconds are rejected before they reach the timer's interval.
         if (duration <= 0)
