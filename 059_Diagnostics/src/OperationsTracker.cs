@@ -72,9 +72,13 @@ internal sealed class OperationMonitors
         }
         else
         {
-          // Removes every monitor whose description contains the text, possibly several or none;
-          // returns true even if none matched.
+          // Removes every monitor whose description contains the text, possibly several;
+          // returns false if none matched.
           var selected = monitors.OfType<ToolbarAttribute>().Where(monitor => monitor.FreeFile.Contains(callOutDescription)).ToArray();
+          if (selected.Length == 0)
+          {
+            return false;
+          }
           var remaining = monitors.Except(selected).ToArray();
           // An empty array is stored as null to keep the no-monitor state single.
           monitors = (remaining.Length > 0) ? remaining : null;
