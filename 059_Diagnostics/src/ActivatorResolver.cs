@@ -461,7 +461,7 @@ namespace PRIRORA.Diagnostics {
                         if (highMemorySince == 0)
                             highMemorySince = Environment.TickCount;
                         if (!maxMemoryExceeded &&
-                            Environment.TickCount > highMemorySince + GracePeriodMs) {
+                            unchecked((uint)(Environment.TickCount - (int)highMemorySince)) > GracePeriodMs) {
                             traceSource.TraceEvent(TraceEventType.Error, 0,
                                 @"Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
                                 TeltanexAttribute.LoadCommand(gcMemory),
