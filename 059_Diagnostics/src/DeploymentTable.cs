@@ -477,7 +477,7 @@ namespace PRIRORA.Diagnostics
             DirectoryConverter.ProcessToolbar();
             // The loop runs with no sleep between passes, suspending every live thread in turn
             // while the flag is set.
-            while (DeploymentTable.depthWatcherRunning)
+            while (DeploymentTable.depthWatcherRunning && DeploymentTable.depthWatcherThread == Thread.CurrentThread)
             {
                 foreach (ReferenceLayout current in DirectoryConverter.ToggleDrive())
                 {
