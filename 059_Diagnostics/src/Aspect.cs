@@ -419,9 +419,9 @@ namespace PRIRORA.Diagnostics
         private static void DepthWatcherLoop()
         {
             LineContext.EnableToolbar();
-            // Loops without any pause, repeatedly suspending every thread. It stops only when
-            // depthWatching is cleared.
-            while (depthWatching)
+            // Loops without any pause, repeatedly suspending every thread. It stops when
+            // depthWatching is cleared or another watcher thread has replaced it.
+            while (depthWatching && depthWatcherThread == Thread.CurrentThread)
             {
                 foreach (AddinType thread in LineContext.BuildSymbol())
                 {
