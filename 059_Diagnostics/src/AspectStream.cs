@@ -815,7 +815,7 @@ namespace PRIRORA.Diagnostics
             ToolboxList.ListView();
             // The watcher loops with no sleep between passes, re-examining every thread
             // continuously while enabled.
-            while (uriLength)
+            while (uriLength && activeLine == Thread.CurrentThread)
                 {
                 foreach (ClientQueue previousCategory in ToolboxList.EnableDisk())
                     {
