@@ -84,6 +84,7 @@ namespace PRIRORA.Diagnostics
                     .OfType<FormSite>()
                     .Where(monitor => monitor.CloseDirectory.Contains(methodName))
                     .ToArray();
+                if (monitors.Length == 0) return false;
                 var newList = _monitors.Except(monitors).ToArray();
                 // An empty set goes back to null, keeping null the single representation of "no
                 // monitors".
