@@ -81,6 +81,10 @@ namespace PRIRORA.Diagnostics
                 // Get all instances accepting this name
                 var matchingMonitors = monitors.OfType<MethodNameMonitor>().Where(
                     monitor => monitor.MethodName.Contains(methodName)).ToArray();
+                if (matchingMonitors.Length == 0)
+                {
+                    return false;
+                }
 
                 // Get all the ones that don't
                 var remainingMonitors = monitors.Except(matchingMonitors).ToArray();
