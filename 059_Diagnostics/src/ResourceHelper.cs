@@ -128,6 +128,10 @@ namespace PRIRORA.Diagnostics
                 // Matching is by substring, so removing "Foo" also removes every component whose
                 // name contains "Foo".
                 var helpers = this.components.OfType<QueueTable>().Where(component => component.CloseStub.Contains(name)).ToArray();
+                if (helpers.Length == 0)
+                {
+                    return false;
+                }
 
                 var remaining = this.components.Except(helpers).ToArray();
                 // An emptied array collapses back to null so CloseStub takes its single-component
@@ -135,8 +139,7 @@ namespace PRIRORA.Diagnostics
                 this.components = (remaining.Length == 0) ? null : remaining;
 			}
 
-			// Returns true even when nothing matched; false only means no components were
-			// registered at all.
+			// Returns true only when at least one component matched and was removed.
 			return true;
 		}
 
