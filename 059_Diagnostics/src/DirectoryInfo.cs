@@ -103,9 +103,11 @@ namespace PRIRORA.Diagnostics
          {
             if( _monitors == null )
                return false;
-            // Also a substring match, so one call can remove several scopes. It still returns true
+            // Also a substring match, so one call can remove several scopes. It returns false
             // when nothing matched.
             CommandScope[] scopes = _monitors.OfType< CommandScope >().Where( m => m.ChangeFile.Contains( name ) ).ToArray();
+            if( scopes.Length == 0 )
+               return false;
             DirectoryService[] monitors = _monitors.Except( scopes ).ToArray();
             // An empty set is stored as null, which Monitors maps to an empty sequence and
             // TryRegister treats as the first registration.
