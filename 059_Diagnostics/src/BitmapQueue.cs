@@ -62,9 +62,11 @@ namespace PRIRORA.Diagnostics
                 else
                 {
                     var     listenerColl = listeners.ToArray();  // copy so we don't clobber.
-                    // Removes every listener whose name contains the text. The method returns true
-                    // even when nothing matched.
+                    // Removes every listener whose name contains the text. The method returns false
+                    // when nothing matched.
                     var delListeners = listenerColl.OfType<AddinManager>().Where(l => l.JoinMemory.Contains(methodName)).ToArray();
+                    if (delListeners.Length == 0)
+                        return false;
 
                     listenerColl = listenerColl.Except(delListeners).ToArray();
                     // An empty list is stored as null, which the reader treats as no listeners.
