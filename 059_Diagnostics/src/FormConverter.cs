@@ -84,12 +84,16 @@ namespace PRIRORA.Diagnostics
                     _monitors.OfType<MenuAttribute>()
                              .Where(monitor => monitor.FreeClient.Contains(partialMethodName))
                              .ToArray();
+                if (monitorsToRemove.Length == 0)
+                {
+                    return false;
+                }
                 var newMonitors =
                     _monitors.Except(monitorsToRemove).ToArray();
                 // An empty result is stored as null so Monitors falls back to an empty sequence.
                 _monitors = newMonitors.Length > 0 ? newMonitors : null;
             }
-            // Returns true even when nothing matched; only a null list reports false.
+            // Returns true only when at least one monitor matched and was removed.
             return true;
         }
 
