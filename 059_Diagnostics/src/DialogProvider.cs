@@ -79,13 +79,17 @@ namespace PRIRORA.Diagnostics
                 }
 
                 var toRemove = this.handlers.OfType<AddinHelper>().Where(z => z.CloneOptions.Contains(name)).ToArray();
+                if (toRemove.Length == 0)
+                {
+                    return false;
+                }
                 var remaining = this.handlers.Except(toRemove).ToArray();
                 // An empty result goes back to null, so later calls treat the registry as never
                 // populated.
                 this.handlers = remaining.Length == 0 ? null : remaining;
             }
 
-            // This returns true even when nothing matched and no handler was removed.
+            // This returns true only when at least one handler was removed.
             return true;
         }
 
