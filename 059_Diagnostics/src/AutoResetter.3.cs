@@ -109,8 +109,10 @@ namespace PRIRORA.Diagnostics
 
                 timeout = value;
                 // System.Timers.Timer restarts its countdown when Interval is changed on a running
-                // timer, so a pending reset is delayed by the full new interval.
+                // timer, so the countdown is restarted from now.
                 timer.Interval = timeout.TotalMilliseconds;
+                if (timer.Enabled)
+                    lastReset = DateTime.Now;
             }
         }
 
