@@ -69,6 +69,8 @@ namespace PRIRORA.Diagnostics
                     return;
                 interval = value;
                 timer.Interval = interval.TotalMilliseconds;
+                if (timer.Enabled)
+                    lastReset = DateTime.Now;
             }
         }
 
