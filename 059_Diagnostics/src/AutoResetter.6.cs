@@ -82,8 +82,10 @@ namespace PRIRORA.Diagnostics
 
 				interval = value;
 				// Changing Interval on a running System.Timers.Timer restarts its count, so
-				// lastReset may no longer match the next firing.
+				// lastReset is moved to now.
 				timer.Interval = interval.TotalMilliseconds;
+				if( timer.Enabled )
+					lastReset = DateTime.Now;
 			}
 		}
 
