@@ -67,10 +67,11 @@ namespace PRIRORA.Diagnostics
                     return;
 
                 m_autoResetDuration      = value;
-                // Changing Interval on a running timer restarts its countdown, but
-                // m_lastAutoResetTime is not updated, so the reported time until the next reset
-                // can be off until the next Elapsed.
+                // Changing Interval on a running timer restarts its countdown, so
+                // m_lastAutoResetTime is moved to now.
                 m_autoResetTimer.Interval = m_autoResetDuration.TotalMilliseconds;
+                if( m_autoResetTimer.Enabled )
+                    m_lastAutoResetTime = DateTime.Now;
             }
         }
         public TimeSpan? TimeUntilNextAutoReset
