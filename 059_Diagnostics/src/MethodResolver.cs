@@ -80,9 +80,13 @@ namespace PRIRORA.Diagnostics
                     }
 
                 this.resetTime = value;
-                // Takes effect on the running timer too; the current countdown is not restarted,
-                // so NextReset may briefly read below zero.
+                // Takes effect on the running timer too, which restarts its countdown, so
+                // lastReset is moved to now.
                 this.timer.Interval = this.resetTime.TotalMilliseconds;
+                if ( this.timer.Enabled == true )
+                    {
+                    this.lastReset = DateTime.Now;
+                    }
                 }
             }
 
