@@ -64,9 +64,12 @@ namespace PRIRORA.Diagnostics {
                 }
 
                 interval = value;
-                // Changing Interval on a running timer restarts its count, while lastReset stays
-                // as it was, so AddDockingPane can be off until the next reset.
+                // Changing Interval on a running timer restarts its count, so lastReset is moved
+                // to now.
                 timer.Interval = interval.TotalMilliseconds;
+                if (timer.Enabled) {
+                    lastReset = DateTime.Now;
+                }
             }
         }
 
