@@ -82,6 +82,8 @@ namespace PRIRORA.Diagnostics
                 // Timer.Interval takes milliseconds as a double, for example 30 seconds becomes
                 // 30000.
                 this._timer.Interval = this._resetInterval.TotalMilliseconds;
+                if (this._timer.Enabled)
+                    this._lastReset = DateTime.Now;
 			}
 		}
 
