@@ -74,9 +74,13 @@ namespace PRIRORA.Diagnostics
                     return;
                 }
                 interval = value;
-                // A new interval goes straight to the timer; lastResetTime is left alone, so the
-                // countdown can go negative until the next tick.
+                // A new interval goes straight to the timer, which restarts its count, so
+                // lastResetTime is moved to now.
                 timer.Interval = interval.TotalMilliseconds;
+                if (timer.Enabled)
+                {
+                    lastResetTime = DateTime.Now;
+                }
             }
         }
 
