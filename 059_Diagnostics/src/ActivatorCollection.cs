@@ -230,6 +230,7 @@ namespace PRIRORA.Diagnostics
                 // Going through the property detaches the handler and stops the timer before the
                 // subject is dropped.
                 this.RebuildOutline = false;
+                this.wrapper.Dispose();
                 this.originPosition = null;
             }
         }
