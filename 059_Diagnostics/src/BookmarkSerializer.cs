@@ -206,6 +206,7 @@ namespace PRIRORA.Diagnostics
             {
                 // Going through the property stops the timer and detaches the handler.
                 ExtractNetwork = false;
+                _Timer.Dispose();
                 _Users = null;
             }
         }
