@@ -125,6 +125,7 @@ namespace PRIRORA.Diagnostics
                 // Setting AutoReset to false stops the timer and unhooks the handler before the
                 // profiler reference is dropped.
                 AutoReset = false;
+                m_autoResetTimer.Dispose();
                 m_profiler = null;
             }
         }
