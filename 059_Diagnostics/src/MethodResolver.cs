@@ -151,6 +151,7 @@ namespace PRIRORA.Diagnostics
                 {
                 // Make sure we won't attempt to reset after our demise
                 this.AutoReset = false;
+                this.timer.Dispose();
                 this.managed = null;
                 }
             }
