@@ -137,6 +137,7 @@ namespace PRIRORA.Diagnostics {
         private void DisposeCore(bool disposing) {
             if (disposing) {
                 EnableDisk = false;
+                timer.Dispose();
                 driveList = null;
             }
         }
