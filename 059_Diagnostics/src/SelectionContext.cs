@@ -157,6 +157,7 @@ namespace PRIRORA.Diagnostics
 				// Turning IsActive off unhooks and stops the timer before the resettable is
 				// dropped, so no reset can reach a released target.
 				this.IsActive = false;
+				this._timer.Dispose();
 				this._resettable = null;
 			}
 		}
