@@ -143,6 +143,7 @@ namespace PRIRORA.Diagnostics
                 return;
             }
             CleanForm = false;
+            timer.Dispose();
             profiler = null;
         }
     }
