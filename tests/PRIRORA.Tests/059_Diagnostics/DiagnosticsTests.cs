@@ -479,5 +479,14 @@ namespace PRIRORA.Tests.Diagnostics
             var last = output.Substring(output.LastIndexOf("Auto-reset duration is", StringComparison.Ordinal));
             Assert.StartsWith("Auto-reset duration is 00:00:45.", last);
         }
+
+        [Fact]
+        public void AModeAndADurationInOneCommand_AreBothTaken()
+        {
+            var output = Console59.Type("DISPatcher.AUTOreset -d 45", "DISPatcher.AUTOreset off -d 60");
+
+            var last = output.Substring(output.LastIndexOf("Auto-reset duration is", StringComparison.Ordinal));
+            Assert.StartsWith("Auto-reset duration is 00:01:00.", last);
+        }
     }
 }
