@@ -403,7 +403,7 @@ namespace PRIRORA.Diagnostics
                         previousFilter = Environment.TickCount;
                     if (sourceLoad <= currentValues && !generatorDisposed)
                         previousFilter = 0;
-                    if (sourceLoad > currentValues && !valuesCount && Environment.TickCount > previousFilter + firstOutput)
+                    if (sourceLoad > currentValues && !valuesCount && unchecked((uint)(Environment.TickCount - (int)previousFilter)) > firstOutput)
                     {
                         activeData.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.", EditView(sourceLoad), EditView(currentValues));
                         valuesCount = true;
