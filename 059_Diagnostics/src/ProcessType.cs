@@ -367,7 +367,7 @@ namespace PRIRORA.Diagnostics
                         // entered, the wait starts when the maximum is first exceeded.
                         if (activeOptions == 0)
                             activeOptions = Environment.TickCount;
-                        if (Environment.TickCount > (activeOptions + ProcessType.userDataAvailable))
+                        if (unchecked((uint)(Environment.TickCount - (int)activeOptions)) > ProcessType.userDataAvailable)
                         {
                             nameHandle.TraceEvent(TraceEventType.Error, 0,
                                 "Maximum memory use exceeded for longer than the grace period. Memory used {0} "
