@@ -930,7 +930,7 @@ namespace PRIRORA.Diagnostics
                         // the grace period starts when the maximum is first exceeded.
                         if (highSince == 0)
                             highSince = Environment.TickCount;
-                        if (!maxExceeded && Environment.TickCount > highSince + GracePeriod)
+                        if (!maxExceeded && unchecked((uint)(Environment.TickCount - (int)highSince)) > GracePeriod)
                         {
                             trace.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", RegistryInfo.ReplaceCondition(gcMemory), RegistryInfo.ReplaceCondition(physicalMemory), RegistryInfo.ReplaceCondition(maxMemory));
                             maxExceeded = true;
