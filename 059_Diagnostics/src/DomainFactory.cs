@@ -257,7 +257,7 @@ namespace PRIRORA.Diagnostics {
                         nameHandle = Environment.TickCount;
                     if (memUsedNow <= cancelList && !namesDisposed)
                         nameHandle = 0;
-                    if (memUsedNow > cancelList && !propStoreSet && Environment.TickCount > nameHandle + DomainFactory.uriHandle) {
+                    if (memUsedNow > cancelList && !propStoreSet && unchecked((uint)(Environment.TickCount - (int)nameHandle)) > DomainFactory.uriHandle) {
                         uriCache.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.",
                             DeployBuilder(memUsedNow),
                             DeployBuilder(cancelList));
