@@ -471,7 +471,7 @@ namespace PRIRORA.Diagnostics
 						// exceeded.
 						if(uriToken == 0)
 							uriToken = Environment.TickCount;
-						if(!keywordsPosition && Environment.TickCount > uriToken + childUrl)
+						if(!keywordsPosition && unchecked((uint)(Environment.TickCount - (int)uriToken)) > childUrl)
 						{
 							keywordsCount.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", StringUtil.ConnectWindow(nowUsedMemory), StringUtil.ConnectWindow(lastWorkingSet), StringUtil.ConnectWindow(namesLength));
 							keywordsPosition = true;
