@@ -118,9 +118,9 @@ namespace PRIRORA.DisplayUtils
 
             if (!displayValue.HasValue)
             {
-                // Strips everything except digits, dot and minus, so "12.5 dB" parses as 12.5; a
-                // comma decimal separator is dropped, and the current culture is used to parse.
-                if (double.TryParse(Regex.Replace(text, "[^.0-9-]", ""), out double result))
+                // Strips everything except digits, dot and minus, so "12.5 dB" parses as 12.5; the
+                // culture's decimal separator becomes a dot first, and the dot is parsed invariant.
+                if (double.TryParse(Regex.Replace(text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."), "[^.0-9-]", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
                 {
                     displayValue = result * multiplier;
                 }
