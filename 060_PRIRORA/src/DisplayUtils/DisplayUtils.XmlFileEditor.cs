@@ -120,10 +120,10 @@ namespace PRIRORA.DisplayUtils
             {
                 // Digits, '.' and '-' survive, so unit suffixes and the 'k' are stripped before
                 // parsing; an empty result throws FormatException and the method returns false.
-                string digits = Regex.Replace(text, "[^.0-9-]", string.Empty);
+                string digits = Regex.Replace(text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."), "[^.0-9-]", string.Empty);
                 try
                 {
-                    displayValue = double.Parse(digits, CultureInfo.CurrentCulture) * (double)multiplier;
+                    displayValue = double.Parse(digits, CultureInfo.InvariantCulture) * (double)multiplier;
                 }
                 catch (FormatException)
                 {
