@@ -90,11 +90,11 @@ namespace PRIRORA.DisplayUtils
                 // Keeps digits, the decimal point and the minus sign, so unit text like "dB" or
                 // "kHz" is dropped. Example: "-3.5 dB" becomes "-3.5". An empty result makes
                 // double.Parse throw FormatException, which gives false.
-                var digits = Regex.Replace(text, @"[^.0-9-]", "");
+                var digits = Regex.Replace(text.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), @"[^.0-9-]", "");
                 try
                 {
                     // multiplier is 1000 when ParseFrequency saw a "k", so "2.5k" parses as 2500.
-                    parsedValue = double.Parse(digits)*multiplier;
+                    parsedValue = double.Parse(digits, System.Globalization.CultureInfo.InvariantCulture)*multiplier;
                 }
                 catch (FormatException)
                 {
