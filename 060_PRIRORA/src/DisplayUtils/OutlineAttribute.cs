@@ -82,10 +82,10 @@ namespace PRIRORA.DisplayUtils
 				// or several dots still fail to parse and return false.
 				var pattern = "[^.0-9-]";
 				// Strip off any chars (like % and dB) that we can't handle
-				var withoutUnits = Regex.Replace(s, pattern, "");
+				var withoutUnits = Regex.Replace(s.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), pattern, "");
 				try {
 					// Parse the results
-					parsed = double.Parse(withoutUnits) * factor;
+					parsed = double.Parse(withoutUnits, System.Globalization.CultureInfo.InvariantCulture) * factor;
 				}
 				catch (FormatException) {
 					return false;
