@@ -120,12 +120,12 @@ namespace PRIRORA.DisplayUtils
                 // Everything except digits, dots and minus signs is removed, so units like "dB" or
                 // "Hz" pass through. Text with two dots or a minus sign inside the number fails to
                 // parse and returns false.
-                var digits = Regex.Replace(text, "[^.0-9-]", "");
+                var digits = Regex.Replace(text.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), "[^.0-9-]", "");
                 try
                 {
                     // The multiplier is 1000 only when frequency text contains "k", so "2.5k"
                     // parses as 2500.
-                    value = double.Parse(digits) * multiplier;
+                    value = double.Parse(digits, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 }
                 catch (FormatException)
                 {
