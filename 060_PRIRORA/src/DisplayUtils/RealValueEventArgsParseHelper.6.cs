@@ -96,12 +96,12 @@ namespace PRIRORA.DisplayUtils
 
                 // Keeps only digits, '.' and '-', so units such as "dB" or "kHz" are stripped.
                 // "-3.5dB" parses as -3.5, but "1e3" loses its exponent.
-                numericRegionValue = Regex.Replace(s, @"[^.0-9-]", string.Empty);
+                numericRegionValue = Regex.Replace(s.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), @"[^.0-9-]", string.Empty);
                 try
                 {
                     // For frequency, bmultiplier is 1000 when the text held a 'k', so "2.5kHz"
                     // gives 2500.
-                    value = double.Parse(numericRegionValue) * bmultiplier;
+                    value = double.Parse(numericRegionValue, System.Globalization.CultureInfo.InvariantCulture) * bmultiplier;
                 }
                 catch (FormatException)
                 {
