@@ -98,13 +98,13 @@ namespace PRIRORA.DisplayUtils {
             if (!parsedValue.HasValue) {
                 // Strip any extra stuff
                 var strippedText = Regex.Replace(
-                    text,
+                    text.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."),
                     "[^.0-9-]",
                     "");
                 try {
-                    // double.Parse follows the current culture, so a comma decimal separator will
-                    // not work here because commas are stripped.
-                    parsedValue = double.Parse(strippedText) * multiplier;
+                    // The culture's decimal separator became a dot above, and the dot is parsed
+                    // invariant, so a comma decimal separator works here too.
+                    parsedValue = double.Parse(strippedText, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 } catch (FormatException) {
                     return false;
                 }
