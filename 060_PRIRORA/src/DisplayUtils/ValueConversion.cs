@@ -146,11 +146,11 @@ namespace PRIRORA.DisplayUtils
 			if (!tempValue.HasValue)
 			{
 				// remove any non-numeric characters and try again
-				string numberString = System.Text.RegularExpressions.Regex.Replace(format, @"[^.0-9-]", "");
+				string numberString = System.Text.RegularExpressions.Regex.Replace(format.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."), @"[^.0-9-]", "");
 				try
 				{
 					// NOTE : at this point there should only be a number. Apply the multiplier determined while parsing.
-					tempValue = (double.Parse(numberString) * multiplier);
+					tempValue = (double.Parse(numberString, System.Globalization.CultureInfo.InvariantCulture) * multiplier);
 				}
 				catch (FormatException)
 				{		// eat it here
