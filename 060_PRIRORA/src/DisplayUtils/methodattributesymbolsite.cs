@@ -150,7 +150,7 @@ namespace PRIRORA.DisplayUtils
             {
                 // Every character other than digits, '.' and '-' is dropped before parsing, so
                 // unit text such as "1.5 s" parses as 1.5; the factor then rescales it.
-                if (double.TryParse(Regex.Replace(text, "[^.0-9-]", string.Empty), out var parsed))
+                if (double.TryParse(Regex.Replace(text.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."), "[^.0-9-]", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed))
                 {
                     value = parsed * factor;
                 }
