@@ -341,8 +341,9 @@ namespace PRIRORA.DisplayUtils
                 double f = double.Parse(header1, CultureInfo.CurrentCulture);
                 double g = double.Parse(header2, CultureInfo.CurrentCulture);
                 // Gives the second part's share as a percentage: "1:3" yields 75; "0:0" divides to
-                // NaN rather than throwing.
+                // NaN, which is rejected.
                 value = 100 * g / (f + g);
+                if (double.IsNaN(value.Value)) return false;
             }
             catch (FormatException)
             {
