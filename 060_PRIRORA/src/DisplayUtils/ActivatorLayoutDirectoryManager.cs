@@ -208,8 +208,12 @@ namespace PRIRORA.DisplayUtils
                 double wCompNum = double.Parse(wCompPart, CultureInfo.CurrentCulture);
                 double hCompNum = double.Parse(hCompPart, CultureInfo.CurrentCulture);
                 // Yields the height share as a percent: "3:1" gives 100 * 1 / 4 = 25. Equal zero
-                // parts give 0/0, which is NaN, not an exception.
+                // parts give 0/0, which is NaN and is rejected.
                 value = 100.0 * hCompNum / (wCompNum + hCompNum);
+                if (double.IsNaN(value.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
