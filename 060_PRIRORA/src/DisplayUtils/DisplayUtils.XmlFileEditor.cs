@@ -207,6 +207,8 @@ namespace PRIRORA.DisplayUtils
                 // The result is the right-hand share as a percent, e.g. "1:3" gives 100 * 3 / 4 =
                 // 75.
                 result = 100 * right / (left + right);
+                if (double.IsNaN(result.Value))
+                    return false;
             }
             catch (FormatException)
             {
