@@ -213,8 +213,12 @@ namespace PRIRORA.DisplayUtils
                 double markerDownload = double.Parse(testTypeDS, CultureInfo.CurrentCulture);
                 double lockPingVendor = double.Parse(serverStreamCoordinates, CultureInfo.CurrentCulture);
                 // Ratio a:b becomes the second part's share in percent, so 1:3 gives 75. With 0:0
-                // the division yields NaN rather than throwing.
+                // the division yields NaN, which is rejected.
                 detachChange = 100 * lockPingVendor / (markerDownload + lockPingVendor);
+                if (double.IsNaN(detachChange.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
