@@ -171,8 +171,11 @@ namespace PRIRORA.DisplayUtils
 				var a = double.Parse(pLeftOfColon);
 				var b = double.Parse(pRightOfColon);
 				// "30:70" gives 100 * 70 / 100 = 70, the percentage of the right-hand part; "0:0"
-				// gives NaN rather than an error.
+				// gives NaN, which is rejected.
 				value = 100.0 * b / (a + b);
+				if (double.IsNaN(value.Value)) {
+					return false;
+				}
 			}
 			catch (FormatException) {
 				return false;
