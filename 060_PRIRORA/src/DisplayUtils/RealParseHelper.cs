@@ -312,8 +312,13 @@ namespace PRIRORA.DisplayUtils
                 var parsedMaxValue = double.Parse(e, CultureInfo.CurrentCulture);
                 var d3 = double.Parse(rangeText, CultureInfo.CurrentCulture);
 
-                // "3:1" gives 100 * 1 / (3 + 1) = 25. "0:0" divides zero by zero and gives NaN.
+                // "3:1" gives 100 * 1 / (3 + 1) = 25. "0:0" divides zero by zero and gives NaN,
+                // which is rejected.
                 value = 100 * d3 / (parsedMaxValue + d3);
+                if (double.IsNaN(value.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
