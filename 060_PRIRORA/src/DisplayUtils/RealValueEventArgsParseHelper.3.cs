@@ -214,6 +214,10 @@ namespace PRIRORA.DisplayUtils
                 // "a:b" gives the share of the second part. For example, "25:75" gives 100*75/100
                 // = 75, the same split that FormatHighVsLow writes.
                 value = 100 * second / (first + second);
+                if (double.IsNaN(value.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
