@@ -215,6 +215,10 @@ namespace PRIRORA.DisplayUtils
                 // "a:b" becomes the second share in percent. For example, "30:70" gives 100 * 70 /
                 // 100 = 70. This is the inverse of RatioDisplayString.
                 result = 100 * secondNumber / (firstNumber + secondNumber);
+                if (double.IsNaN(result.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
