@@ -182,6 +182,8 @@ namespace PRIRORA.DisplayUtils {
                 var num1 = double.Parse(firstPart);
                 var num2 = double.Parse(secondPart);
                 valueFound = 100.0D * num2 / (num1 + num2);
+                if (double.IsNaN(valueFound.Value))
+                    return false;
             } catch (FormatException) {
                 return false;
             }
