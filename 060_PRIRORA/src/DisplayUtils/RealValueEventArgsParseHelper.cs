@@ -282,8 +282,9 @@ namespace PRIRORA.DisplayUtils
                 var left = double.Parse(leftText, CultureInfo.CurrentCulture);
                 var right = double.Parse(rightText, CultureInfo.CurrentCulture);
                 // This is the right share as a percent. For example, "3:1" gives 100·1/4 = 25.
-                // "0:0" gives NaN rather than throwing.
+                // "0:0" gives NaN, which is rejected.
                 value = 100.0 * right / (left + right);
+                if (double.IsNaN(value.Value)) return false;
             }
             catch (FormatException)
             {
