@@ -238,6 +238,10 @@ namespace PRIRORA.DisplayUtils
 				// For example "10:50" gives 100 * 50 / 60 = 83.33. This is the inverse of
 				// UncheckAction, which shows 83 as "17:83".
 				output = 100 * secondValue / (firstValue + secondValue);
+				if (double.IsNaN(output.Value))
+				{
+					return false;
+				}
 					
 			}
 			catch (FormatException)
