@@ -303,6 +303,10 @@ namespace PRIRORA.DisplayUtils
                 var secondValue = double.Parse(second, CultureInfo.CurrentCulture);
                 // Gives the second part as a share of the whole: "1:3" gives 100 * 3 / 4 = 75.
                 value = 100.0 * secondValue / (firstValue + secondValue);
+                if (double.IsNaN(value.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
