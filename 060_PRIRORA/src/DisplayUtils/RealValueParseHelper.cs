@@ -205,6 +205,10 @@ namespace PRIRORA.DisplayUtils
                 // Returns the right-hand share as a percentage. "1:3" gives 100 * 3 / 4 = 75,
                 // which FormatRatio shows again as "25:75".
                 value = (100 * right) / (left + right);
+                if (double.IsNaN(value.Value))
+                {
+                    return false;
+                }
             }
             catch (FormatException)
             {
