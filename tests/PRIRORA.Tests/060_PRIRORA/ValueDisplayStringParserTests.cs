@@ -67,6 +67,14 @@ namespace PRIRORA.Tests.DisplayUtils
         }
 
         [Fact]
+        public void ARatioWithBothPartsZeroIsRejected()
+        {
+            var ratio = new RealPrepareEventArgs { DisplayAs = DisplayAs.DisplayAsPercentRatio, TravelMin = 0, TravelMax = 100 };
+            Assert.False(Parse("0:0", ratio, out var value));
+            Assert.Null(value);
+        }
+
+        [Fact]
         public void ADecimalTypedWithTheCulturesCommaSeparatorKeepsItsValue()
         {
             var old = Thread.CurrentThread.CurrentCulture;
