@@ -29,10 +29,11 @@ namespace PRIRORA.EmbeddedUtils
         /// </summary>
         private object cancelInitialized = new object();
         /// <summary>
-        /// Writes made while suspended, in order. They are replayed starting at the saved position
-        /// on resume and then cleared.
+        /// Writes made while suspended, in order. They are replayed on resume, each at the position
+        /// it was made at, and then cleared.
         /// </summary>
         private List<byte[]> namesLength = new List<byte[]>();
+        private List<long> namesPositions = new List<long>();
 
         /// <summary>
         /// All open wrapped files on unprotected drives. Only Dispose(true) removes an entry, so a
@@ -189,16 +190,18 @@ namespace PRIRORA.EmbeddedUtils
                 {
                     urlList = new FileStream(userDataID, categoryID,
                         keywordsCount, queryCache);
-                    // The position may have been moved while suspended through the Position
-                    // setter. Replayed writes start at that position, not at the end of the file.
+                    // Write file: each buffer at the position it was written at, then the
+                    // position saved while suspended is restored.
+                    for (int i = 0; i < namesLength.Count; i++)
+                    {
+                        urlList.Position = namesPositions[i];
+                        urlList.Write(namesLength[i], 0, namesLength[i].Length);
+                    }
                     urlList.Position = parentVersion;
-
-                    // Write file
-                    foreach (byte[] b in namesLength)
-                        urlList.Write(b, 0, b.Length);
                     // If any reopen or write throws, the buffers are kept and the stream is
-                    // closed, so a retry writes them again at the same position.
+                    // closed, so a retry writes them again at the same positions.
                     namesLength.Clear();
+                    namesPositions.Clear();
                 }
                 catch (Exception e)
                 {
@@ -274,8 +277,6 @@ namespace PRIRORA.EmbeddedUtils
                 {
                     if (urlList == null)
                         return childUrl;
-                    // While suspended, the saved length does not include buffered writes, so it
-                    // can be less than the final size after resume.
                     return urlList.Length;
                 }
             }
@@ -363,6 +364,10 @@ namespace PRIRORA.EmbeddedUtils
                         byte[] b = new byte[count];
                         Array.Copy(buffer, offset, b, 0, count);
                         namesLength.Add(b);
+                        namesPositions.Add(parentVersion);
+                        parentVersion += count;
+                        if (parentVersion > childUrl)
+                            childUrl = parentVersion;
                     }
                 }
                 else
