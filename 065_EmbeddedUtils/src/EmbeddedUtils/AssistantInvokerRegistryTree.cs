@@ -34,6 +34,10 @@ namespace PRIRORA.EmbeddedUtils
         /// </summary>
         private List<byte[]> namesLength = new List<byte[]>();
         private List<long> namesPositions = new List<long>();
+        /// <summary>
+        /// Disposed while suspended with buffered writes; resume writes them and then closes the file.
+        /// </summary>
+        private bool closePending;
 
         /// <summary>
         /// All open wrapped files on unprotected drives. Only Dispose(true) removes an entry, so a
@@ -139,7 +143,7 @@ namespace PRIRORA.EmbeddedUtils
             {
                 // A file whose reopen fails is not counted. It stays suspended and keeps its
                 // buffered writes for the next attempt.
-                foreach (AssistantInvokerRegistryTree fstm in userDataInitialized)
+                foreach (AssistantInvokerRegistryTree fstm in userDataInitialized.ToArray())
                     if (fstm.HideMethod())
                         n++;
             }
@@ -202,6 +206,12 @@ namespace PRIRORA.EmbeddedUtils
                     // closed, so a retry writes them again at the same positions.
                     namesLength.Clear();
                     namesPositions.Clear();
+                    if (closePending)
+                    {
+                        urlList.Dispose();
+                        urlList = null;
+                        userDataInitialized.Remove(this);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -392,11 +402,16 @@ namespace PRIRORA.EmbeddedUtils
                 lock (userDataInitialized)
                 lock (cancelInitialized)
                 {
+                    // A file disposed while suspended with buffered writes stays listed until
+                    // resume has written them.
+                    if (urlList == null && namesLength.Count > 0)
+                    {
+                        closePending = true;
+                        return;
+                    }
                     lock (userDataInitialized)
                         userDataInitialized.Remove(this);
 
-                    // A file disposed while suspended drops its buffered writes without writing
-                    // them.
                     if (urlList != null)
                     {
                         // File currently open
