@@ -141,6 +141,8 @@ namespace PRIRORA.EmbeddedUtils {
         // Attempt to reopen the physical file.
         private bool Resume() {
             lock ( stackLock ) {
+                if ( actualPersistent != null )
+                    return true;
                 try {
                     // Reopens with Open instead of a mode that truncates or creates anew, which would
                     // discard existing contents before the position is restored.
