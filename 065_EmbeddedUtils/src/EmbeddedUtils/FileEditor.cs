@@ -41,6 +41,8 @@ namespace PRIRORA.EmbeddedUtils {
         // Position at which each cached write belongs.
         readonly List<long> persistentCachePositions
           = new List<long>();
+        // Disposed while suspended with cached writes; Resume writes them and then closes the file.
+        bool closePending;
 
         /// <summary>
         /// If the FileStream constructor throws, the instance is never added to stack, so it is
@@ -114,7 +116,7 @@ namespace PRIRORA.EmbeddedUtils {
         internal static int ResumeAll() {
             int c = 0;
             lock ( stack ) {
-                foreach ( FileEditor ps in stack ) {
+                foreach ( FileEditor ps in stack.ToArray() ) {
                     if ( ps.Resume() )
                         c++;
                 }
@@ -161,6 +163,12 @@ namespace PRIRORA.EmbeddedUtils {
                     // writes it all again.
                     persistentCache.Clear();
                     persistentCachePositions.Clear();
+                    if ( closePending ) {
+                        actualPersistent.Dispose();
+                        actualPersistent = null;
+                        lock ( stack )
+                            stack.Remove( this );
+                    }
                 }
                 catch ( Exception exc ) {
                     if ( actualPersistent != null ) {
@@ -308,11 +316,18 @@ namespace PRIRORA.EmbeddedUtils {
 
         /// <summary>
         /// Unregisters before closing the physical stream so SuspendAll and ResumeAll never touch a
-        /// disposed instance.
+        /// disposed instance. One disposed while suspended with cached writes stays registered, and
+        /// the next Resume writes them and closes it.
         /// </summary>
         protected override void Dispose( bool disposing ) {
             base.Dispose( disposing );
             if ( disposing ) {
+                lock ( stackLock ) {
+                    if ( actualPersistent == null && persistentCache.Count > 0 ) {
+                        closePending = true;
+                        return;
+                    }
+                }
                 lock ( stack )
                     stack.Remove( this );
                 lock ( stackLock ) {
