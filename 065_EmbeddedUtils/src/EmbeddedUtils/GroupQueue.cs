@@ -120,6 +120,8 @@ namespace PRIRORA.EmbeddedUtils
         {
             lock (this.userDataID)
             {
+                if (this.lastLine != null)
+                    return true;
                 try
                 {
                     // Reopening keeps the existing contents; the file is neither truncated nor
