@@ -146,6 +146,14 @@ namespace PRIRORA.EmbeddedUtils
                 catch (System.Exception e)
                 {
                     System.Console.WriteLine("PersistentFile.Resume: {0}.", e);
+                    // The stream is closed again, so later writes keep going to the queue until the
+                    // next resume writes it.
+                    if (this.lastLine != null)
+                    {
+                        try { this.lastLine.Dispose(); }
+                        catch (System.IO.IOException) { }
+                        this.lastLine = null;
+                    }
                     return false;
                 }
 
