@@ -21,6 +21,8 @@ namespace PRIRORA.EmbeddedUtils
         private bool parentLock, activeTimer, activeOutput;
         private List<byte[]> currentOptions = new List<byte[]>();
         private List<long> queuedPositions = new List<long>();
+        // Disposed while suspended with queued writes; resume writes them and then closes the file.
+        private bool closePending;
 
         /// <summary>
         /// Only files on a lettered drive other than C on an embedded process are wrapped; UNC
@@ -82,7 +84,7 @@ namespace PRIRORA.EmbeddedUtils
             int aCount = 0;
             lock (containerCount)
             {
-                foreach (GroupQueue f in containerCount)
+                foreach (GroupQueue f in containerCount.ToArray())
                 {
                     if (f.EditImage())
                         aCount++;
@@ -142,6 +144,13 @@ namespace PRIRORA.EmbeddedUtils
                     this.currentOptions.Clear();
                     this.queuedPositions.Clear();
                     this.lastLine.Position = this.fontID;
+                    if (this.closePending)
+                    {
+                        this.lastLine.Dispose();
+                        this.lastLine = null;
+                        lock (containerCount)
+                            containerCount.Remove(this);
+                    }
                 }
                 catch (System.Exception e)
                 {
@@ -302,10 +311,19 @@ namespace PRIRORA.EmbeddedUtils
         protected override void Dispose(bool disposing)
         {
             // The base Stream.Close routes into Dispose(true), so this is also where closing
-            // unregisters the wrapper and releases the inner stream.
+            // unregisters the wrapper and releases the inner stream. One closed while suspended
+            // with queued writes stays registered, and the next resume writes them and closes it.
             base.Dispose(disposing);
             if (disposing)
             {
+                lock (this.userDataID)
+                {
+                    if (this.lastLine == null && this.currentOptions.Count > 0)
+                    {
+                        this.closePending = true;
+                        return;
+                    }
+                }
                 lock (containerCount)
                     containerCount.Remove(this);
                 lock (this.userDataID)
