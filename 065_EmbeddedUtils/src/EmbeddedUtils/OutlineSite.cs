@@ -104,6 +104,8 @@ public class OutlineSite: Stream {
 
 	bool SortOptions() {
 		lock(url) {
+			if (previousCaption != null)
+				return true;
 			try {
 				FileMode reopenMode = activeData;
 				// Reopening with the original mode would empty an existing file or fail on it, so
