@@ -132,6 +132,12 @@ public class OutlineSite: Stream {
 				}
 			} catch (Exception ex) {
 				Console.WriteLine("PersistentFile.Resume: {0}.", ex);
+				// The stream is closed again, so later writes keep being buffered until the next
+				// resume writes them.
+				if (previousCaption != null) {
+					try { previousCaption.Dispose(); } catch (IOException) { }
+					previousCaption = null;
+				}
 				return false;
 			}
 		}
