@@ -293,6 +293,7 @@ namespace PRIRORA.EmbeddedUtils
                         ufl_stateOffsets.Add(ufl_offset);
                         ufl_stateData.Add(arr);
                         ufl_offset += count;
+                        if (ufl_offset > ufl_fileLength) ufl_fileLength = ufl_offset;
                     }
                 }
                 else
