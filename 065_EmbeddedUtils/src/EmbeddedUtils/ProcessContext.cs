@@ -78,7 +78,7 @@ namespace PRIRORA.EmbeddedUtils
             int i = 0;
             lock (ufl_activeFiles)
             {
-                foreach (ProcessContext tlt in ufl_activeFiles)
+                foreach (ProcessContext tlt in ufl_activeFiles.ToArray())
                 {
                     // Only files that reopen and replay successfully count, so this can be less
                     // than the number suspended.
@@ -136,6 +136,15 @@ namespace PRIRORA.EmbeddedUtils
                     // remaining data is kept.
                     ufl_stateData.Clear();
                     ufl_stateOffsets.Clear();
+                    if (ufl_closePending)
+                    {
+                        thisFile.Dispose();
+                        thisFile = null;
+                        lock (ufl_activeFiles)
+                        {
+                            ufl_activeFiles.Remove(this);
+                        }
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -311,10 +320,19 @@ namespace PRIRORA.EmbeddedUtils
         protected override void Dispose(bool disposing)
         {
             // Base Dispose runs first; with disposing true the stream also leaves the active list
-            // so a later suspend or resume skips it.
+            // so a later suspend or resume skips it. One disposed while suspended with buffered
+            // writes stays in the list until resume has written them.
             base.Dispose(disposing);
             if (disposing)
             {
+                lock (thisLock)
+                {
+                    if (thisFile == null && ufl_stateData.Count > 0)
+                    {
+                        ufl_closePending = true;
+                        return;
+                    }
+                }
                 lock (ufl_activeFiles)
                 {
                     ufl_activeFiles.Remove(this);
@@ -333,6 +351,8 @@ namespace PRIRORA.EmbeddedUtils
         private object thisLock = new object();
         List<byte[]> ufl_stateData = new List<byte[]>();
         List<long> ufl_stateOffsets = new List<long>();
+        // Disposed while suspended with buffered writes; resume writes them and then closes the file.
+        bool ufl_closePending;
         FileStream thisFile;
         long ufl_offset, ufl_fileLength;
         string ufl_path;
