@@ -294,6 +294,9 @@ namespace PRIRORA.EmbeddedUtils {
 						urlID.Add( copy );
 						urlOffsets.Add( syncObjectCache );
 						syncObjectCache += count;
+						if (syncObjectCache > optionsInitialized) {
+							optionsInitialized = syncObjectCache;
+						}
 					}
 				}
 				else {
