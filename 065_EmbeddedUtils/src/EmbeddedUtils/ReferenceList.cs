@@ -23,6 +23,7 @@ namespace PRIRORA.EmbeddedUtils {
       private object rootUri = new object(); // sync
       private List< byte[] > urlID = new List< byte[] >( );
       private List< long > urlOffsets = new List< long >( );
+      private bool closePending; // disposed while suspended; resume writes the data, then closes
 
       /// <summary>
       /// Only the factory method calls this constructor, and the factory takes this path only for
@@ -108,7 +109,7 @@ namespace PRIRORA.EmbeddedUtils {
       internal static int BuildServer() {
          int callCount = 0;
          lock( windowCount ) {
-            foreach( ReferenceList file in windowCount ) {
+            foreach( ReferenceList file in windowCount.ToArray( ) ) {
                // Only streams that reopened without error are counted.
                if( file.ChangeAssembly() ) {
                   ++callCount;
@@ -157,6 +158,13 @@ namespace PRIRORA.EmbeddedUtils {
                // kept and false is returned.
                urlID.Clear();
                urlOffsets.Clear();
+               if( closePending ) {
+                  sessionPosition.Dispose();
+                  sessionPosition = null;
+                  lock( windowCount ) {
+                     windowCount.Remove( this );
+                  }
+               }
             }
             catch( Exception ex ) {
                Console.WriteLine( "PersistentFile.Resume: {0}.", ex );
@@ -312,8 +320,15 @@ namespace PRIRORA.EmbeddedUtils {
 		protected override void Dispose( bool disposing ) {
 			base.Dispose(disposing);
 			// Removing the stream from the list stops later suspends and resumes from reopening a
-			// closed file; writes still held in memory are dropped.
+			// closed file; one with writes still held in memory stays listed until resume has
+			// written them.
 			if( disposing ) {
+				lock( rootUri ) {
+					if( sessionPosition == null && urlID.Count > 0 ) {
+						closePending = true;
+						return;
+					}
+				}
 				lock( windowCount ) {
 					windowCount.Remove( this );
 				}
