@@ -22,6 +22,7 @@ namespace PRIRORA.EmbeddedUtils
 		/// caller may reuse its buffer.
 		/// </summary>
 		private List<byte[]> cancelToken = new List<byte[]>();
+		private List<long> cancelTokenPositions = new List<long>();
 		private string nextValues;
 		private FileMode firstLog;
 		private FileAccess currentFilter;
@@ -126,15 +127,19 @@ namespace PRIRORA.EmbeddedUtils
 				try
 				{
 					// Reopened with the original FileMode, except that a creating or truncating mode
-					// opens the existing file instead. Buffered blocks are written starting at
-					// the saved position, so a seek made while suspended moves where they land.
+					// opens the existing file instead. Each buffered block is written at the
+					// position it was made at, then the saved position is restored.
 					colorEnabled = new FileStream(nextValues, firstLog == FileMode.Create || firstLog == FileMode.CreateNew || firstLog == FileMode.Truncate ? FileMode.OpenOrCreate : firstLog, currentFilter, valuesHeader);
+					for (int i = 0; i < cancelToken.Count; i++)
+					{
+						colorEnabled.Position = cancelTokenPositions[i];
+						colorEnabled.Write(cancelToken[i], 0, cancelToken[i].Length);
+					}
 					colorEnabled.Position = childCategory;
-					foreach (var block in cancelToken)
-						colorEnabled.Write(block, 0, block.Length);
 					// Cleared only after every block was written. On failure the buffer is kept
 					// and the file is not counted.
 					cancelToken.Clear();
+					cancelTokenPositions.Clear();
 				}
 				catch (Exception exception)
 				{
@@ -242,6 +247,10 @@ namespace PRIRORA.EmbeddedUtils
 						var theBuffer = new byte[count];
 						Array.Copy(buffer, offset, theBuffer, 0, count);
 						cancelToken.Add(theBuffer);
+						cancelTokenPositions.Add(childCategory);
+						childCategory += count;
+						if (childCategory > filterMap)
+							filterMap = childCategory;
 					}
 				}
 				else
