@@ -23,6 +23,10 @@ namespace PRIRORA.EmbeddedUtils
 		/// </summary>
 		private List<byte[]> cancelToken = new List<byte[]>();
 		private List<long> cancelTokenPositions = new List<long>();
+		/// <summary>
+		/// Disposed while suspended with buffered writes; resume writes them and then closes the file.
+		/// </summary>
+		private bool closePending;
 		private string nextValues;
 		private FileMode firstLog;
 		private FileAccess currentFilter;
@@ -89,7 +93,7 @@ namespace PRIRORA.EmbeddedUtils
 			int persistentFileCount = 0;
 			lock (keywordsHeader)
 			{
-				foreach (var persistentFile in keywordsHeader)
+				foreach (var persistentFile in keywordsHeader.ToArray())
 				{
 					if (persistentFile.Edit())
 						persistentFileCount++;
@@ -140,6 +144,15 @@ namespace PRIRORA.EmbeddedUtils
 					// and the file is not counted.
 					cancelToken.Clear();
 					cancelTokenPositions.Clear();
+					if (closePending)
+					{
+						colorEnabled.Dispose();
+						colorEnabled = null;
+						lock (keywordsHeader)
+						{
+							keywordsHeader.Remove(this);
+						}
+					}
 				}
 				catch (Exception exception)
 				{
@@ -269,6 +282,16 @@ namespace PRIRORA.EmbeddedUtils
 			if (!disposing)
 				return;
 
+			// A stream disposed while suspended with buffered writes stays registered until resume
+			// has written them.
+			lock (handlerMap)
+			{
+				if (colorEnabled == null && cancelToken.Count > 0)
+				{
+					closePending = true;
+					return;
+				}
+			}
 			// Unregistered before the instance lock is taken, so a concurrent suspend or resume
 			// never touches a stream that is half disposed.
 			lock (keywordsHeader)
