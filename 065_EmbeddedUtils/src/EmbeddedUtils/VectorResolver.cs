@@ -170,6 +170,14 @@ namespace PRIRORA.EmbeddedUtils
                 catch ( Exception ex )
                 {
                     Console.WriteLine( "PersistentFile.Resume: {0}.", ex );
+                    // The stream is closed again, so later writes keep being queued until the next
+                    // resume writes them.
+                    if ( childHandler != null )
+                    {
+                        try { childHandler.Dispose(); }
+                        catch ( IOException ) { }
+                        childHandler = null;
+                    }
                     return false;
                 }
             return true;
