@@ -46,6 +46,7 @@ namespace PRIRORA.EmbeddedUtils
         private bool firstOptions;               // Saved seek state
         private bool activeCancel;              // Saved write state
         private List<byte[]> idMap = new List<byte[]>();   // Saved written data with offset 0, while the file is suspended
+        private List<long> idMapPositions = new List<long>();   // Position each saved write was made at
 
         // One should use the static method to open this type of stream
         protected VectorResolver( string childHandler, FileMode sessionPosition, FileAccess idInstance, FileShare userDataAvailable )
@@ -157,15 +158,18 @@ namespace PRIRORA.EmbeddedUtils
                     // Reopened with the same path, access and share arguments as the first
                     // open; a mode that creates or truncates is reopened as Open.
                     childHandler = new FileStream( containerInstance, nameHandle, firstVersion, nameLength );
-                    // Buffered writes are replayed from the saved position in the order they were
-                    // made. A Position set while suspended moves where the replay starts.
+                    // Buffered writes are replayed in the order they were made, each at the
+                    // position it was made at; then the saved position is restored.
+                    for ( int i = 0; i < idMap.Count; i++ )
+                    {
+                        childHandler.Position = idMapPositions[ i ];
+                        childHandler.Write( idMap[ i ], 0, idMap[ i ].Length );
+                    }
                     childHandler.Position = idInstance;
-
-                    foreach ( byte[] buffer in idMap )
-                        childHandler.Write( buffer, 0, buffer.Length );
                     // Cleared only after every buffer is written. If a write throws, the data
                     // stays queued and false is returned.
                     idMap.Clear();
+                    idMapPositions.Clear();
                 }
                 catch ( Exception ex )
                 {
@@ -315,6 +319,10 @@ namespace PRIRORA.EmbeddedUtils
                         Array.Copy( buffer, offset, copy, 0, count );
 
                         idMap.Add( copy );  // for later use after Resume is called
+                        idMapPositions.Add( idInstance );
+                        idInstance += count;
+                        if ( idInstance > userDataAvailable )
+                            userDataAvailable = idInstance;
                     }
                 }
                 else
