@@ -18,7 +18,8 @@ namespace PRIRORA.EmbeddedUtils
     /// back buffered changes, so that no data is lost.
     /// The FindDockingPane method can be called repeatedly for a previously suspended stream; it will just
     /// return the stream, as FileStream itself would do.
-    /// If you call Dispose() on a suspended file, the file is not re-opened, and it will never be.
+    /// If you call Dispose() on a suspended file with buffered changes, the next resume writes them
+    /// back and then closes the file; a suspended file without buffered changes is not re-opened.
     /// Users should take care of suspending and resuming. Running multiple instances of interactive
     /// apps or non-trivial batch files on Embedded systems without coordination may result in issues.
     /// This class also has a couple of static methods, CleanTextFile and
@@ -47,6 +48,7 @@ namespace PRIRORA.EmbeddedUtils
         private bool activeCancel;              // Saved write state
         private List<byte[]> idMap = new List<byte[]>();   // Saved written data with offset 0, while the file is suspended
         private List<long> idMapPositions = new List<long>();   // Position each saved write was made at
+        private bool closePending;              // Disposed while suspended with saved data
 
         // One should use the static method to open this type of stream
         protected VectorResolver( string childHandler, FileMode sessionPosition, FileAccess idInstance, FileShare userDataAvailable )
@@ -123,7 +125,7 @@ namespace PRIRORA.EmbeddedUtils
             int count = 0;
 
             lock ( dataMap )
-                foreach ( VectorResolver stream in dataMap )
+                foreach ( VectorResolver stream in dataMap.ToArray() )
                     if ( stream.ToggleConnection() )
                         ++count;
             return count;
@@ -170,6 +172,13 @@ namespace PRIRORA.EmbeddedUtils
                     // stays queued and false is returned.
                     idMap.Clear();
                     idMapPositions.Clear();
+                    if ( closePending )
+                    {
+                        childHandler.Dispose();
+                        childHandler = null;
+                        lock ( dataMap )
+                            dataMap.Remove( this );
+                    }
                 }
                 catch ( Exception ex )
                 {
@@ -337,10 +346,16 @@ namespace PRIRORA.EmbeddedUtils
         protected override void Dispose( bool disposing )
         {
             // Once disposed, the stream is removed from the registry, so no later resume reopens
-            // it. A suspended stream stays closed for good.
+            // it. A suspended stream with saved data stays registered until resume has written it.
             base.Dispose( disposing );
             if ( disposing )
             {
+                lock ( sessionPosition )
+                    if ( childHandler == null && idMap.Count > 0 )
+                    {
+                        closePending = true;
+                        return;
+                    }
                 lock ( dataMap )
                     dataMap.Remove( this );
                 lock ( sessionPosition )    // must be a different object than the lock on the collection to avoid deadlocks
