@@ -340,6 +340,7 @@ namespace PRIRORA.EmbeddedUtils
         {
             lock (syncObjectCache)
             {
+                if (nextPropStore != null) return true;
                 try
                 {
                     // The file is reopened with the same access and share it was first opened
