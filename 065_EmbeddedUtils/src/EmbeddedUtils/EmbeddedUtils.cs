@@ -221,6 +221,8 @@ namespace PRIRORA.EmbeddedUtils
 
         // A list to cache writings while Windows is suspended.
         private List<Byte[]> idHandle = new List<Byte[]>();
+        // The position each cached writing was made at.
+        private List<Int64> idHandlePositions = new List<Int64>();
 
         // All instances of this class are registered. See the corresponding
         // two methods below.
@@ -344,19 +346,24 @@ namespace PRIRORA.EmbeddedUtils
                 try
                 {
                     // The file is reopened with the same access and share it was first opened
-                    // with, and with a mode that neither creates nor truncates it. The saved
-                    // position is restored before the buffered writes are replayed in order.
+                    // with, and with a mode that neither creates nor truncates it. The buffered
+                    // writes are replayed in order, each at the position it was made at, and the
+                    // saved position is restored afterwards.
                     var mode = filterInitialized == FileMode.Create ||
                         filterInitialized == FileMode.CreateNew ||
                         filterInitialized == FileMode.Truncate ? FileMode.Open : filterInitialized;
                     nextPropStore = new FileStream(firstName, mode,
                         timerInstance, firstKeywords);
+                    for (var i = 0; i < idHandle.Count; ++i)
+                    {
+                        nextPropStore.Position = idHandlePositions[i];
+                        nextPropStore.Write(idHandle[i], 0, idHandle[i].Length);
+                    }
                     nextPropStore.Position = activeManager;
-                    foreach (var a in idHandle)
-                        nextPropStore.Write(a, 0, a.Length);
                     // The buffer is cleared only after every write succeeded. On an error it keeps
                     // its data and the method returns false.
                     idHandle.Clear();
+                    idHandlePositions.Clear();
                     // A stream that was closed while writes were buffered is closed now that they
                     // are written.
                     if (closePending)
@@ -514,6 +521,9 @@ namespace PRIRORA.EmbeddedUtils
                         var data = new byte[count];
                         Array.Copy(buffer, offset, data, 0, count);
                         idHandle.Add(data);
+                        idHandlePositions.Add(activeManager);
+                        activeManager += count;
+                        if (activeManager > wrapperDisposed) wrapperDisposed = activeManager;
                     }
                 }
                 else nextPropStore.Write(buffer, offset, count);
