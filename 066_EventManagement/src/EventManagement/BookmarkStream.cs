@@ -231,7 +231,7 @@ namespace EventManagement
 		/// <param name="type">The new module type.</param>
 		internal void OrderWindow(int uniqueId, nextHandler type)
 		{
-			using (m_moduleLock.Read("SetModuleType"))
+			using (m_moduleLock.Write("SetModuleType"))
 			{
 				Int32? idx = ClosePage(uniqueId);
 				if (idx != null) m_modules[idx.Value].Type = type;
