@@ -271,7 +271,11 @@ namespace EventManagement
 
 		public System.Collections.Generic.IEnumerator<reasonSet> GetEnumerator()
 		{
-			return m_modules.GetEnumerator();
+			// Enumerates a copy taken under the read lock.
+			using (m_moduleLock.Read("GetEnumerator"))
+			{
+				return m_modules.ToList().GetEnumerator();
+			}
 		}
 
 		#endregion
