@@ -217,9 +217,9 @@ namespace EventManagement
 
         internal void AttachSolution( int p_uniqueId, TType p_type)
         {
-            // Only a read lock is held while the type is set; the list itself is not changed, but
-            // the module's TypeChanged handlers run under this lock.
-            using (m_lock.Read("SetModuleType"))
+            // The write lock is held while the type is set, and the module's TypeChanged handlers
+            // run under it.
+            using (m_lock.Write("SetModuleType"))
             {
                 int? p = QuoteResource(p_uniqueId);
                 if (p.HasValue)
