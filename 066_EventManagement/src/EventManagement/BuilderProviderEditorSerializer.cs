@@ -287,12 +287,15 @@ namespace EventManagement
         #region IEnumerable<Module> Implementation
 
         /// <summary>
-        /// The list's enumerator is returned without taking the lock, so adds or deletes during
-        /// enumeration make it throw.
+        /// Enumerates a copy of the list taken under the read lock, so adds or deletes during
+        /// enumeration do not affect it.
         /// </summary>
         public IEnumerator<TModule> GetEnumerator()
         {
-            return m_modules.GetEnumerator();
+            using (m_lock.Read("GetEnumerator"))
+            {
+                return m_modules.ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
