@@ -184,6 +184,9 @@ namespace PRIRORA.EmbeddedUtils
 		bool PublishQueue()
 		{
 			lock (syncRoot) {
+				if (fileStream != null) {
+					return true;
+				}
 				try {
 					// Reopens with the original mode, except that truncating or creating modes
 					// open the existing file so its contents are kept.
