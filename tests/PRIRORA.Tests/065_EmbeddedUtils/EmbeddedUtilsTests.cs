@@ -120,5 +120,18 @@ namespace PRIRORA.Tests.EmbeddedUtils
             }
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
         }
+
+        [Fact]
+        public void AResumeWhileTheFileIsStillOpenKeepsWritingWhereItWas()
+        {
+            using (var stream = new OpenedPersistentFile(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+            {
+                stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                RunForAllFiles("BuildImage");
+                stream.Write(new byte[] { 4 }, 0, 1);
+            }
+
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(path));
+        }
     }
 }
