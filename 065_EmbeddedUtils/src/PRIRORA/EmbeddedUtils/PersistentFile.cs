@@ -210,6 +210,12 @@ namespace PRIRORA.EmbeddedUtils
 					}
 				} catch (Exception ex) {
 					Console.WriteLine("PersistentFile.Resume: {0}.", ex);
+					// The file is closed again, so later writes keep being buffered until the next
+					// resume writes them.
+					if (fileStream != null) {
+						try { fileStream.Dispose(); } catch (IOException) { }
+						fileStream = null;
+					}
 					return false;
 				}
 			}
