@@ -506,6 +506,9 @@ namespace PRIRORA.Diagnostics
 
                     if (currentUsage > maximumMemoryLimit || physicalUsage > maximumMemoryLimit)
                     {
+                        // Without a high warning the grace period starts when the maximum is first exceeded
+                        if (highMemoryStartTime == 0)
+                            highMemoryStartTime = Environment.TickCount;
                         // If maximum memory use has been exceeded for a while, tell us about it now
                         if (!maximumExceededReported && Environment.TickCount > highMemoryStartTime + MaximumMemoryGracePeriod)
                         {
@@ -518,6 +521,8 @@ namespace PRIRORA.Diagnostics
                             OnMaximumMemoryUseExceeded();
                         }
                     }
+                    else if (!highMemoryReported)
+                        highMemoryStartTime = 0;
 
                     // If memory use dropped below normal after having been high, trigger a returned to normal event
                     if (currentUsage < normalMemoryLimit && physicalUsage < normalMemoryLimit && highMemoryReported)
