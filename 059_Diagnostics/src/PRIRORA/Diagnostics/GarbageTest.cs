@@ -510,7 +510,7 @@ namespace PRIRORA.Diagnostics
                         if (highMemoryStartTime == 0)
                             highMemoryStartTime = Environment.TickCount;
                         // If maximum memory use has been exceeded for a while, tell us about it now
-                        if (!maximumExceededReported && Environment.TickCount > highMemoryStartTime + MaximumMemoryGracePeriod)
+                        if (!maximumExceededReported && unchecked((uint)(Environment.TickCount - (int)highMemoryStartTime)) > MaximumMemoryGracePeriod)
                         {
                             trace.TraceEvent(TraceEventType.Error, 0,
                                "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
