@@ -364,8 +364,9 @@ namespace PRIRORA.Diagnostics
                     {
                         // Fires once per high-use episode, since wasMemoryVeryHigh is cleared when
                         // use is back to normal; the maximum must stay exceeded 30 s after the high warning
-                        // began. With warningStartTime still 0 the grace is measured from system
-                        // start.
+                        // began, or after the maximum was first exceeded if no high warning came.
+                        if (warningStartTime == 0)
+                            warningStartTime = Environment.TickCount;
                         if (!wasMemoryVeryHigh
                             && Environment.TickCount > warningStartTime + highMemoryGracePeriod)
                         {
@@ -375,6 +376,8 @@ namespace PRIRORA.Diagnostics
                             OnMaxMemoryExceeded();
                         }
                     }
+                    else if (!isMemoryHigh)
+                        warningStartTime = 0;
                     // Both counters must be below the normal level, so the gap between normal and
                     // high keeps the state from flapping.
                     if (mem < normalMemory && phyMem < normalMemory)
