@@ -368,7 +368,7 @@ namespace PRIRORA.Diagnostics
                         if (warningStartTime == 0)
                             warningStartTime = Environment.TickCount;
                         if (!wasMemoryVeryHigh
-                            && Environment.TickCount > warningStartTime + highMemoryGracePeriod)
+                            && unchecked((uint)(Environment.TickCount - (int)warningStartTime)) > highMemoryGracePeriod)
                         {
                             ts.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
                                 TreeNode.ClearLine(mem), TreeNode.ClearLine(phyMem), TreeNode.ClearLine(maxMemory));
