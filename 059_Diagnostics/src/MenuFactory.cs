@@ -538,7 +538,7 @@ namespace PRIRORA.Diagnostics
                         // period starts when the maximum is first exceeded.
                         if( _HighMemReportTime == 0 )
                             _HighMemReportTime = Environment.TickCount;
-                        if( !_ReportedAboveMaxMemory && Environment.TickCount > _HighMemReportTime + GracePeriod )
+                        if( !_ReportedAboveMaxMemory && unchecked( (UInt32)( Environment.TickCount - (Int32)_HighMemReportTime ) ) > GracePeriod )
                         {
                             _Trace.TraceEvent( TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
                                                TextFileLayout.ProcessVector( gcMemory ), TextFileLayout.ProcessVector( physicalMemory ), TextFileLayout.ProcessVector( _MaxMemory ) );
