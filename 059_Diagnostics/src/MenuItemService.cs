@@ -477,8 +477,11 @@ namespace PRIRORA.Diagnostics
 						}
 					}
 					if( gcMemory > maxMemoryUse || workingSet > maxMemoryUse ) {
-						// The grace period counts from the high-memory event, so max should be at
-						// least high. Once raised, the maximum event is never raised again.
+						// The grace period counts from the high-memory event, or from when the
+						// maximum is first exceeded without one. Once raised, the maximum event is
+						// never raised again.
+						if( highMemorySince == 0L )
+							highMemorySince = Environment.TickCount;
 						if( !maxExceededRaised && Environment.TickCount > highMemorySince + GracePeriodMs ) {
 							TRACE.TraceEvent( TraceEventType.Error, 0,
 								"Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
@@ -488,6 +491,8 @@ namespace PRIRORA.Diagnostics
 							RaiseMaxMemoryExceeded();
 						}
 					}
+					else if( !highMemoryRaised )
+						highMemorySince = 0L;
 					// Both measures must be below the normal level, and only after a high event.
 					if( gcMemory < normalMemoryUse && workingSet < normalMemoryUse && highMemoryRaised ) {
 						TRACE.TraceEvent( TraceEventType.Information, 0,
