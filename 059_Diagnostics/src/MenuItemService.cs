@@ -482,7 +482,7 @@ namespace PRIRORA.Diagnostics
 						// never raised again.
 						if( highMemorySince == 0L )
 							highMemorySince = Environment.TickCount;
-						if( !maxExceededRaised && Environment.TickCount > highMemorySince + GracePeriodMs ) {
+						if( !maxExceededRaised && unchecked( (uint)( Environment.TickCount - (int)highMemorySince ) ) > GracePeriodMs ) {
 							TRACE.TraceEvent( TraceEventType.Error, 0,
 								"Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
 								StubStream.UnregisterMemory( gcMemory ), StubStream.UnregisterMemory( workingSet ),
