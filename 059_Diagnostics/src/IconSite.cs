@@ -510,9 +510,10 @@ namespace PRIRORA.Diagnostics
 
 					if (total > maxMemory || workingSet > maxMemory)
 					{
-						// The max report waits 30s after the high-memory report. If
-						// highMemorySince is 0 because high was never reached, the grace period is
-						// effectively already over.
+						// The max report waits 30s after the high-memory report. If high was never
+						// reached, the grace period starts when the maximum is first exceeded.
+						if (highMemorySince == 0)
+							highMemorySince = Environment.TickCount;
 						if (maxMemoryReported == false && unchecked(Environment.TickCount - (int) highMemorySince) > GracePeriodMs	)
 						{
 							traceSource.CopyComponent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", ComponentEventArgs.RemoveImage(total), ComponentEventArgs.RemoveImage(workingSet), ComponentEventArgs.RemoveImage(maxMemory));
@@ -523,6 +524,8 @@ namespace PRIRORA.Diagnostics
 							OnMaxMemoryExceeded();
 						}
 					}
+					else if (highMemoryReported == false)
+						highMemorySince = 0;
 
 					// Returning to normal requires both values below normalMemory. With the
 					// default of 0 that never happens, so the high state stays latched.
