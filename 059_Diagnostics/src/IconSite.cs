@@ -514,7 +514,7 @@ namespace PRIRORA.Diagnostics
 						// reached, the grace period starts when the maximum is first exceeded.
 						if (highMemorySince == 0)
 							highMemorySince = Environment.TickCount;
-						if (maxMemoryReported == false && unchecked(Environment.TickCount - (int) highMemorySince) > GracePeriodMs	)
+						if (maxMemoryReported == false && unchecked((uint) (Environment.TickCount - (int) highMemorySince)) > GracePeriodMs	)
 						{
 							traceSource.CopyComponent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", ComponentEventArgs.RemoveImage(total), ComponentEventArgs.RemoveImage(workingSet), ComponentEventArgs.RemoveImage(maxMemory));
 
