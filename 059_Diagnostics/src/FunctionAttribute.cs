@@ -346,8 +346,13 @@ namespace PRIRORA.Diagnostics
                     }
 
                     // The over-limit event needs the high-use episode to have begun at least 30 s
-                    // earlier. syncObjectAvailable is cleared when use is back to normal, so this
-                    // event fires at most once per high-use episode.
+                    // earlier; without a high warning the grace period starts when the maximum is
+                    // first exceeded. syncObjectAvailable is cleared when use is back to normal, so
+                    // this event fires at most once per high-use episode.
+                    if (fileExt > handlerDisposed && lastReason == 0)
+                        lastReason = Environment.TickCount;
+                    if (fileExt <= handlerDisposed && !userDataToken)
+                        lastReason = 0;
                     if (fileExt > handlerDisposed && !syncObjectAvailable &&
                         Environment.TickCount > lastReason + wrapperDisposed) {
                         filterInitialized.TraceEvent(TraceEventType.Error, 0,
