@@ -354,7 +354,7 @@ namespace PRIRORA.Diagnostics
                     if (fileExt <= handlerDisposed && !userDataToken)
                         lastReason = 0;
                     if (fileExt > handlerDisposed && !syncObjectAvailable &&
-                        Environment.TickCount > lastReason + wrapperDisposed) {
+                        unchecked((uint)(Environment.TickCount - (int)lastReason)) > wrapperDisposed) {
                         filterInitialized.TraceEvent(TraceEventType.Error, 0,
                             "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.",
                             ClearMenu(fileExt), ClearMenu(handlerDisposed));
