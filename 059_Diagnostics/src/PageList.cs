@@ -605,7 +605,10 @@ namespace PRIRORA.Diagnostics
                     {
                         // The maximum event fires only after the 30000 ms grace period has passed
                         // since reasonPosition. keywordsInstance is cleared when use is back to
-                        // normal, so it fires at most once per high-use episode.
+                        // normal, so it fires at most once per high-use episode. Without a high
+                        // event the grace period starts when the maximum is first exceeded.
+                        if (reasonPosition == 0)
+                            reasonPosition = Environment.TickCount;
                         if (!keywordsInstance && Environment.TickCount > reasonPosition + optionsInitialized)
                         {
                             childFilter.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", StreamTable.DisposeMenu(ourSize), StreamTable.DisposeMenu(currentSize), StreamTable.DisposeMenu(urlID));
@@ -613,6 +616,8 @@ namespace PRIRORA.Diagnostics
                             ReplaceConnection();
                         }
                     }
+                    else if (!categoryInitialized)
+                        reasonPosition = 0;
 
                     // Both measures must be below the normal level, and a high episode must be
                     // active. This clears the episode and its start time before raising the
