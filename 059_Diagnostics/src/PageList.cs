@@ -609,7 +609,7 @@ namespace PRIRORA.Diagnostics
                         // event the grace period starts when the maximum is first exceeded.
                         if (reasonPosition == 0)
                             reasonPosition = Environment.TickCount;
-                        if (!keywordsInstance && Environment.TickCount > reasonPosition + optionsInitialized)
+                        if (!keywordsInstance && unchecked((uint)(Environment.TickCount - (int)reasonPosition)) > optionsInitialized)
                         {
                             childFilter.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.", StreamTable.DisposeMenu(ourSize), StreamTable.DisposeMenu(currentSize), StreamTable.DisposeMenu(urlID));
                             keywordsInstance = true;
