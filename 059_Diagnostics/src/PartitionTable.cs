@@ -65,7 +65,7 @@ namespace PRIRORA.Diagnostics
         /// </summary>
         private bool categoryInstance;
         /// <summary>
-        /// Environment.TickCount when the high state began, or 0 when not high.
+        /// Environment.TickCount when the high state began (or the maximum was first exceeded), else 0.
         /// </summary>
         private long currentUserData;
 
@@ -370,9 +370,13 @@ namespace PRIRORA.Diagnostics
                         currentUserData = Environment.TickCount;
                         EditBitmap();
                     }
-                    // When currentUserData is 0 (never high), TickCount must exceed 30000, which
-                    // is nearly always true. TickCount wraps after about 24.9 days, which can make
-                    // the comparison fail.
+                    // Without a high warning the grace period starts when the maximum is first
+                    // exceeded. TickCount wraps after about 24.9 days, which can make the
+                    // comparison fail.
+                    if (mem > activeTimer && currentUserData == 0)
+                        currentUserData = Environment.TickCount;
+                    if (mem <= activeTimer && !categoryInstance)
+                        currentUserData = 0;
                     if (mem > activeTimer && !previousSyncObject && Environment.TickCount >
                         (currentUserData + rootHandler))
                     {
