@@ -371,14 +371,13 @@ namespace PRIRORA.Diagnostics
                         EditBitmap();
                     }
                     // Without a high warning the grace period starts when the maximum is first
-                    // exceeded. TickCount wraps after about 24.9 days, which can make the
-                    // comparison fail.
+                    // exceeded.
                     if (mem > activeTimer && currentUserData == 0)
                         currentUserData = Environment.TickCount;
                     if (mem <= activeTimer && !categoryInstance)
                         currentUserData = 0;
-                    if (mem > activeTimer && !previousSyncObject && Environment.TickCount >
-                        (currentUserData + rootHandler))
+                    if (mem > activeTimer && !previousSyncObject &&
+                        unchecked((uint)(Environment.TickCount - (int)currentUserData)) > rootHandler)
                     {
                         timerInstance.TraceEvent(TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. Memory used {0} Maximum is {1}.",
                             ViewTeltanex(mem), ViewTeltanex(activeTimer));
