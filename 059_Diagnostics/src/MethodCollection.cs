@@ -345,6 +345,9 @@ namespace PRIRORA.Diagnostics
                     if (memory > cancelToken || resultSize > cancelToken)
                     {
                         // may happen for a short while when program is loading
+                        // without a high warning the grace period starts when the maximum is first exceeded
+                        if (keywordsInstance == 0)
+                            keywordsInstance = Environment.TickCount;
                         if (!categoryDisposed && Environment.TickCount > keywordsInstance + filterMap)
                         {
                             currentFilter.TraceEvent( TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
@@ -356,6 +359,8 @@ namespace PRIRORA.Diagnostics
                             CloseDevice();
                         }   
                     }
+                    else if( !previousVariable )
+                        keywordsInstance = 0;
 
                     // The separate lower threshold gives hysteresis. With the default nameCache of
                     // 0, memory is never below it, so the recovery is never reported.
