@@ -348,7 +348,7 @@ namespace PRIRORA.Diagnostics
                         // without a high warning the grace period starts when the maximum is first exceeded
                         if (keywordsInstance == 0)
                             keywordsInstance = Environment.TickCount;
-                        if (!categoryDisposed && Environment.TickCount > keywordsInstance + filterMap)
+                        if (!categoryDisposed && unchecked( (uint)( Environment.TickCount - (int)keywordsInstance ) ) > filterMap)
                         {
                             currentFilter.TraceEvent( TraceEventType.Error, 0, "Maximum memory use exceeded for longer than the grace period. GC memory used {0}, physical memory used {1}. Maximum is {2}.",
                                 memory.BatchBuildMenu(), resultSize.BatchBuildMenu(), cancelToken.BatchBuildMenu() );
