@@ -327,10 +327,14 @@ namespace PRIRORA.Diagnostics
             this.OnHighMemory();
           }
 
+          // The tick is set when high memory begins; if high memory has not started, the grace
+          // period starts when the maximum is first exceeded.
+          if (numBytes > maxMemory && highMemoryStartTick == 0)
+            highMemoryStartTick = Environment.TickCount;
+          if (numBytes <= maxMemory && !highMemoryActive)
+            highMemoryStartTick = 0;
           if (numBytes > maxMemory && !maxMemoryExceeded)
           {
-            // The tick is set when high memory begins; if high memory has not started, the tick is
-            // 0 and the grace period counts from system start.
             if (unchecked((UInt32)(Environment.TickCount - (Int32)highMemoryStartTick)) > GracePeriodMilliseconds)
             {
               trace.TraceEvent(TraceEventType.Error, 0,
