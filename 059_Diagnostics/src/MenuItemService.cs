@@ -170,7 +170,7 @@ namespace PRIRORA.Diagnostics
 
 		/// <summary>
 		/// Chunks are kept in the list so they stay reachable until freed. Large values of bytes
-		/// times count can overflow in the message total, and can also throw OutOfMemoryException.
+		/// times count can throw OutOfMemoryException.
 		/// </summary>
 		private void Grab( ActivityContext context ) {
 			if( context.CloneLine( "bytes" ) ) {
@@ -181,7 +181,7 @@ namespace PRIRORA.Diagnostics
 					context.JoinSelection( "num", out count );
 				}
 				Console.WriteLine( "Grabbing {0} chunks of {1}, total {2}", count,
-					StubStream.UnregisterMemory( bytes ), StubStream.UnregisterMemory( bytes * count ) );
+					StubStream.UnregisterMemory( bytes ), StubStream.UnregisterMemory( (long)bytes * count ) );
 				for( int i = 0; i < count; i++ ) {
 					var chunk = new byte[bytes];
 					grabbedChunks.Add( chunk );
@@ -204,7 +204,7 @@ namespace PRIRORA.Diagnostics
 				}
 			}
 			Console.WriteLine( "Freeing {0} chunks...", count );
-			int freed = 0;
+			long freed = 0;
 			// This frees the first count chunks by index, walking downward.
 			for( int i = count - 1; i >= 0; i-- ) {
 				freed += grabbedChunks[i].Length;
