@@ -300,7 +300,11 @@ public static class PluginConverter
     private static void SetInterval(PageDesigner command)
     {
         int interval;
-        command.ViewEmulator("Interval", out interval);
+        if (!command.ViewEmulator("Interval", out interval) || interval <= 0)
+        {
+            Console.WriteLine("Interval must be a positive number of miliseconds");
+            return;
+        }
         Console.WriteLine("Setting profiler interval to {0} miliseconds", interval);
         // Changes both the delay and the period of sampling. CPU% then covers this many
         // milliseconds, while the display still refreshes about once a second.
