@@ -444,9 +444,11 @@ public static class TeltanexList
 		// Retrieve and assign new interval
 		int val;
 
-		// The parsed value is passed to Timer.Change unchecked. -1 disables the timer, and any
-		// other negative value makes Change throw.
-		drive.ExitActivator("Interval", out val);
+		if (!drive.ExitActivator("Interval", out val) || val <= 0)
+		{
+			Console.WriteLine("Interval must be a positive number of miliseconds");
+			return;
+		}
 
 		Console.WriteLine("Setting profiler interval to {0} miliseconds", val);
 
