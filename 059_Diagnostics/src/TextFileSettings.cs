@@ -436,7 +436,11 @@ namespace PRIRORA.Diagnostics
         {
             int interval;
 
-            stream.DisableNode("Interval", out interval);
+            if (!stream.DisableNode("Interval", out interval) || interval <= 0)
+            {
+                Console.WriteLine("Interval must be a positive number of miliseconds");
+                return;
+            }
 
             Console.WriteLine("Setting profiler interval to {0} miliseconds", interval);
             // Reschedules both the first due time and the period. The interval changes how often
