@@ -409,8 +409,8 @@ namespace PRIRORA.Diagnostics
         {
             if (s_profilerRunning)
             {
-                // Stopping only clears the flag; the thread leaves its loop on its own, and until
-                // then a quick restart can have two profiler loops printing.
+                // Stopping only clears the flag; the thread leaves its loop on its own, and a
+                // quick restart's new thread takes over, since a loop runs only on its own thread.
                 s_profilerRunning = false;
                 s_profilerThread = null;
             }
@@ -508,7 +508,7 @@ namespace PRIRORA.Diagnostics
             int run = 0;
             // s_profilerRunning is a plain bool read across threads without a lock, so a stop may
             // only take effect after the run and sleep in progress.
-            while (s_profilerRunning)
+            while (s_profilerRunning && s_profilerThread == Thread.CurrentThread)
             {
                 int startTick = Environment.TickCount;
                 if (realOut != null)
@@ -565,7 +565,7 @@ namespace PRIRORA.Diagnostics
 
             // This loop has no sleep, so the watcher rescans and suspends every known thread back
             // to back while s_depthRunning is true.
-            while (s_depthRunning)
+            while (s_depthRunning && s_depthThread == Thread.CurrentThread)
             {
                 foreach (NetworkManager suspender in TextFileContext.FormatFile())
                 {
