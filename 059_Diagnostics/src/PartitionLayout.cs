@@ -381,7 +381,7 @@ namespace PRIRORA.Diagnostics
                 previousOut = null;
             }
             int run = 0;
-            while (profilerRunning)
+            while (profilerRunning && profileThread == Thread.CurrentThread)
             {
                 int tickCount = Environment.TickCount;
 
@@ -423,7 +423,7 @@ namespace PRIRORA.Diagnostics
         private static void DepthWatcherLoop()
         {
             ProjectStream.CheckPartition();
-            while (depthWatcherRunning)
+            while (depthWatcherRunning && depthWatcherThread == Thread.CurrentThread)
             {
                 foreach (ToolboxTree current in ProjectStream.ToggleImage())
                 {
