@@ -494,7 +494,7 @@ namespace PRIRORA.Diagnostics
 
             // There is no sleep between passes, so every registered thread is suspended repeatedly
             // while watching is on.
-            while (depthWatching)
+            while (depthWatching && depthWatcherThread == Thread.CurrentThread)
             {
                 foreach (var v in StoreCollection.Publish())
                 {
