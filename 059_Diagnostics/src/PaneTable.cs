@@ -156,6 +156,7 @@ namespace PRIRORA.Diagnostics
                 lock (this.profilerLock)
                 {
                     this.currentProfiler.Free();
+                    this.currentProfiler = ToolboxQueue.FormatAction();
                 }
             }
 
