@@ -100,14 +100,15 @@ namespace PRIRORA.Diagnostics
             {
                 foreach (var queueOptions in queues.Select(q => q.MethodCalls))
                 {
-                    // Each bucket's store is freed before the list is dropped, and the active
-                    // bucket is freed in place rather than replaced.
+                    // Each bucket's store is freed before the list is dropped; the active
+                    // bucket is freed and replaced below.
                     queueOptions.Free();
                 }
                 queues.Clear();
                 lock (queueLock)
                 {
                     activeQueue.Free();
+                    activeQueue = QueueOptions.SelectPartition();
                 }
             }
 
