@@ -167,6 +167,7 @@ namespace PRIRORA.Diagnostics
         lock (samplesLock)
         {
           samples.Free();
+          samples = PartitionFactory.EnablePackage();
         }
       }
 
