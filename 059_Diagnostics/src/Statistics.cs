@@ -287,8 +287,13 @@ namespace PRIRORA.Diagnostics
             // Long cells are cut to 30000 characters, re-adding a closing quote if the value was
             // quoted; a final cap at 32767 matches Excel's per-cell character limit.
             if (result.Length > 30000) {
-                if (result.EndsWith("\""))
-                    result = result.Substring(0, 30000) + "\"";
+                if (result.EndsWith("\"")) {
+                    var cut = result.Substring(0, 30000);
+                    // Keep doubled quotes whole so the closing quote is not read as an inner one.
+                    if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1)
+                        cut = cut.Substring(0, cut.Length - 1);
+                    result = cut + "\"";
+                }
                 else
                     result = result.Substring(0, 30000);
             }
