@@ -200,7 +200,13 @@ namespace PRIRORA.Diagnostics
             if (inputString.Length > 30000)
             {
               // Retain a closing double-quote if necessary.
-              if (inputString.EndsWith("\"")) inputString = inputString.Substring(0, 30000) + "\"";
+              if (inputString.EndsWith("\""))
+              {
+                // Drop half of a doubled quote left at the cut, so the closing quote stays one.
+                string cut = inputString.Substring(0, 30000);
+                if ((cut.Length - 1 - cut.Substring(1).TrimEnd('"').Length) % 2 == 1) cut = cut.Substring(0, cut.Length - 1);
+                inputString = cut + "\"";
+              }
               else inputString = inputString.Substring(0, 30000);
             }
             // This cap is 32767, Excel's cell limit, but after the 30000 cut above a string can be
