@@ -504,6 +504,9 @@ namespace PRIRORA.Diagnostics
         public static string ClearMenu(long nextPropStore)
         {
             var lastDoc = nextPropStore < 0 ? "-" : "";
+            // A negative count is scaled by its magnitude, with the sign put in front.
+            if (nextPropStore < 0)
+                nextPropStore = nextPropStore == long.MinValue ? long.MaxValue : -nextPropStore;
             double doubleTree;
             string fileLength;
 
@@ -542,8 +545,8 @@ namespace PRIRORA.Diagnostics
             }
             else
             {
-                // Values below 1 KB, including all negative values, are printed as whole bytes.
-                return nextPropStore.ToString("0 B");
+                // Values below 1 KB are printed as whole bytes.
+                return lastDoc + nextPropStore.ToString("0 B");
             }
 
             doubleTree /= 1024;
