@@ -414,8 +414,10 @@ namespace PRIRORA.Diagnostics
 
     public static string BatchBuildXmlFile(Int64 bytes)
     {
-      // The unit checks only match non-negative values, so negatives always print in bytes.
+      // A negative count is scaled by its magnitude, with the sign put in front.
       var sign = bytes < 0 ? "-" : "";
+      if (bytes < 0)
+        bytes = bytes == Int64.MinValue ? Int64.MaxValue : -bytes;
 
       Double value;
       String suffix;
@@ -454,9 +456,7 @@ namespace PRIRORA.Diagnostics
       }
       else
       {
-        // The sign goes into the format string; for negatives the format's own minus is used and
-        // the extra "-" is a literal.
-        return bytes.ToString(sign + "0 B");
+        return sign + bytes.ToString("0 B");
       }
 
       value /= 1024;
