@@ -118,10 +118,14 @@ namespace PRIRORA.Diagnostics
             startDelaySeconds = nextPropStore;
 
             // One stats entry and one background thread per ThreadPriority value. The dictionary
-            // is filled only here, so later lookups by priority always find an entry.
+            // is filled before any thread starts, so no thread reads it while it is still changing.
             foreach (ThreadPriority tp in Enum.GetValues(typeof(ThreadPriority)))
             {
                 stats.Add(tp, new RunTimeStats());
+            }
+
+            foreach (ThreadPriority tp in Enum.GetValues(typeof(ThreadPriority)))
+            {
 
                 // IsBackground lets the process exit without waiting for these endless loops.
                 Thread thread = new Thread(new ParameterizedThreadStart(MeasureLatency)) { IsBackground = true, Priority = tp, Name = "EventThreadtest " + tp };
