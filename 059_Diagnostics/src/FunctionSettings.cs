@@ -125,6 +125,12 @@ namespace PRIRORA.Diagnostics
             foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
             {
                 this.latencies.Add(priority, new LatencyStats());
+            }
+
+            // Every entry is added before any thread starts, so no thread reads the dictionary
+            // while it is still changing.
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
                 // Background threads do not keep the process alive on exit.
                 var thread = new Thread(this.MeasureLatency) { IsBackground = true, 
                         Priority = priority, Name = "EventThreadtest " + priority };
