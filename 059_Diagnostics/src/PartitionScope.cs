@@ -66,12 +66,17 @@ namespace PRIRORA.Diagnostics
 
             this.initialDelayInSecs = initialDelayInSecs;
 
+            // Every entry is added before any thread starts, so no thread reads the dictionary
+            // while it is still changing.
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
+                this.times.Add(priority, new ContextEventArgs());
+            }
+
             // Starts one background thread per priority. Being background threads, they do not
             // keep the process alive.
             foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
             {
-                this.times.Add(priority, new ContextEventArgs());
-
                 // The priority is passed to Start as well as set here, because LoadClient reads it
                 // from its object argument.
                 Thread helmert = new Thread(this.LoadClient)
