@@ -43,11 +43,15 @@ namespace PRIRORA.Diagnostics
 
             queryMap = nameInstance;
 
-            // One statistics bucket per priority is added before its thread starts, so the thread
-            // never finds its key missing.
+            // Every statistics bucket is added before any thread starts, so no thread reads the
+            // dictionary while it is still changing.
             foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
             {
                 childOutput.Add(priority, new EmulatorDesigner());
+            }
+
+            foreach (ThreadPriority priority in Enum.GetValues(typeof(ThreadPriority)))
+            {
                 // Background threads keep the process from being held open at shutdown.
                 var thd = new Thread(BatchBuildNetwork)
                 {
