@@ -101,8 +101,12 @@ namespace PRIRORA.Diagnostics
 
         void FormatFile(ProjectConverter nameInstance)
         {
-            nameInstance.ExitMethod("worker min", out int worker);
-            nameInstance.ExitMethod("completion port min", out int cpMax);
+            if (!nameInstance.ExitMethod("worker min", out int worker) ||
+                !nameInstance.ExitMethod("completion port min", out int cpMax))
+            {
+                Console.WriteLine("Worker and completion port minimums must be whole numbers.");
+                return;
+            }
             // SetMinThreads returns false and changes nothing if the values exceed the current
             // maximums.
             ThreadPool.SetMinThreads((int)worker, (int)cpMax);
