@@ -75,6 +75,8 @@ namespace PRIRORA.Diagnostics
                     return;
                 resetTimerDuration = value;
                 resetTimer.Interval = resetTimerDuration.TotalMilliseconds;
+                if (resetTimer.Enabled)
+                    lastAutoResetTime = DateTime.Now;
             }
         }
 
