@@ -91,10 +91,11 @@ namespace PRIRORA.Diagnostics
                     return;
 
                 this.resetInterval = value;
-                // Changing the interval takes effect on the running timer; the countdown reported
-                // by AttachContext still uses lastResetTime, so it can jump when the interval
-                // changes.
+                // Changing the interval restarts the running timer's countdown, so lastResetTime,
+                // which AttachContext counts from, is moved to match.
                 this.resetTimer.Interval = this.resetInterval.TotalMilliseconds;
+                if (this.resetTimer.Enabled)
+                    this.lastResetTime = DateTime.Now;
             }
         }
 
