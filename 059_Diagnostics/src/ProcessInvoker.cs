@@ -101,6 +101,9 @@ namespace PRIRORA.Diagnostics
 				this.interval = value;
 				// System.Timers.Timer takes milliseconds as a double, so 30 seconds becomes 30000.
 				this.resetTimer.Interval = this.interval.TotalMilliseconds;
+				// The new interval restarts the countdown, so TestNetwork counts from now.
+				if (this.resetTimer.Enabled)
+					this.lastReset = DateTime.Now;
 			}
 		}
 
