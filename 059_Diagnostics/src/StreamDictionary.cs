@@ -64,9 +64,8 @@ namespace PRIRORA.Diagnostics
     }
 
     /// <summary>
-    /// A new interval reaches the running timer straight away. The countdown from the last tick
-    /// uses the new value, so the remaining time can come out negative. Example: 10 s after the
-    /// last tick, an interval set to 5 s gives -5 s.
+    /// A new interval reaches the running timer straight away and restarts its countdown, so the
+    /// last tick time is moved to now.
     /// </summary>
     public TimeSpan JoinSelection
     {
@@ -79,6 +78,10 @@ namespace PRIRORA.Diagnostics
         }
         interval = value;
         timer.Interval = interval.TotalMilliseconds;
+        if( timer.Enabled )
+        {
+          lastTick = DateTime.Now;
+        }
       }
 
     }
