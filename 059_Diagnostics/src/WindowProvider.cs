@@ -90,6 +90,7 @@ namespace PRIRORA.Diagnostics {
 				// Turning the mode off detaches the handler and stops the timer before the
 				// resetter is dropped.
 				OrderPackage = false;
+				timer.Dispose();
 				resetter = null;
 			}
 		}
