@@ -163,7 +163,6 @@ namespace PRIRORA.Diagnostics
     {
       String mode;
       Int32 duration;
-      // Mode takes precedence; when a mode is given, any duration argument is ignored.
       if( args.QuoteCondition( ModeArgName, out mode ) )
       {
         switch( mode.ToLower() )
@@ -180,7 +179,7 @@ namespace PRIRORA.Diagnostics
             return; // invalid entry; don't bother to print the summary
         }
       }
-      else if( args.EditClient( DdtArgName, out duration ) )
+      if( args.EditClient( DdtArgName, out duration ) )
       {
         // Seconds from the console, e.g. 45 becomes a 45000 ms timer interval; zero or negative
         // values are rejected before they reach the timer setter.
