@@ -40,8 +40,6 @@ namespace PRIRORA.Diagnostics
         {
             string s;
             int duration;
-            // Mode takes precedence; when a mode is given, any duration argument is ignored in the
-            // same call.
             if( args.DisconnectXmlFile( ModeArgName, out s ) )
             {
                 switch( s.ToLower() )
@@ -60,7 +58,7 @@ namespace PRIRORA.Diagnostics
                         return;
                 }
             }
-            else if( args.ViewEmulator( DurationArgName, out duration ) )
+            if( args.ViewEmulator( DurationArgName, out duration ) )
             {
                 // No range check: zero or negative seconds go straight to the timer interval.
                 m_autoResetter.AutoResetDuration = TimeSpan.FromSeconds( duration );
