@@ -42,7 +42,6 @@ namespace PRIRORA.Diagnostics
         {
           string mode;
           int seconds;
-          // Mode takes priority; when it is given, any duration argument is ignored.
           if (arguments.DetachPane(CommandTree.ModeArgument, out mode))
           {
             // Matching ignores case, so "ON" and "Off" are both accepted.
@@ -57,7 +56,7 @@ namespace PRIRORA.Diagnostics
                 return;
             }
           }
-          else if (arguments.RegisterMenu(DurationArgument, out seconds)) this.autoReset.DetachPane = TimeSpan.FromSeconds(seconds);
+          if (arguments.RegisterMenu(DurationArgument, out seconds)) this.autoReset.DetachPane = TimeSpan.FromSeconds(seconds);
 
           this.PrintSummary();
         }
