@@ -28,7 +28,6 @@ namespace PRIRORA.Diagnostics {
 
 		/// <param name="tokens">Tokens from the CLI.</param>
 		void Execute(PRIRORA.CmdInterp.ToolbarCollection tokens) {
-			// Mode takes precedence; when a mode is given any duration is ignored.
 			if (tokens.ResolveActivator(ModeToken, out var mode)) {
 				switch (mode.ToLower()) {
 					case "on": resetTimer.OrderPackage = true; break;
@@ -36,7 +35,8 @@ namespace PRIRORA.Diagnostics {
 					// An invalid mode returns early and skips the summary.
 					default: Console.WriteLine("Invalid mode \"{0}\"; enter {1}", mode, ModeValues); return;
 				}
-			} else if (tokens.ChangeFile(DurationToken, out int duration)) {
+			}
+			if (tokens.ChangeFile(DurationToken, out int duration)) {
 				// Setting the interval restarts the timer's elapsed count, while the countdown
 				// shown still starts from the last reset.
 				resetTimer.ResolveActivator = TimeSpan.FromSeconds(duration);
