@@ -62,8 +62,7 @@ namespace PRIRORA.Diagnostics
         /// reset" of the data collected by the profiler. We expect a command 
         /// line like "AUTOreset on". 
         /// <para />
-        /// If the user doesn't specify the "on/off" as the first argument, we 
-        /// look for a duration value from the "-duration" switch argument to change the duration. You can 
+        /// We also look for a duration value from the "-duration" switch argument to change the duration. You can 
         /// specify the value in seconds. 
         /// <para />
         /// Afterwards we echo the current state of "auto reset", along with the duration 
@@ -87,17 +86,15 @@ namespace PRIRORA.Diagnostics
                         break;
 
                     default:
-                        // Returning here skips the summary, and the duration switch is ignored
-                        // whenever a mode argument is given.
+                        // Returning here skips the summary.
                         Console.WriteLine("Invalid mode \"{0}\"; enter {1}", mode, VectorProvider.ModeValues);
                         return;
                 }
             }
-            else if (arguments.GetInt32ValueForArgument(DurationArgument, out seconds))
+            if (arguments.GetInt32ValueForArgument(DurationArgument, out seconds))
             {
-                // The duration is applied only when no mode is given; the seconds value goes to
-                // TimeSpan.FromSeconds unchecked, so zero or negative values reach the resetter as
-                // given.
+                // The seconds value goes to TimeSpan.FromSeconds unchecked, so zero or negative
+                // values reach the resetter as given.
                 this.resetter.IncreaseWindow = TimeSpan.FromSeconds(seconds);
             }
 
