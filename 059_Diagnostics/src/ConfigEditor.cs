@@ -26,7 +26,6 @@ namespace PRIRORA.Diagnostics
 
       private void ExtractComponent(UserArgumentValues uav)
       {
-         // Mode wins; a duration given alongside a mode is ignored.
          if (uav.GetValueForArgument(ConfigEditor.ModeArg, out String mode))
          {
             switch (mode.ToLower())
@@ -44,7 +43,7 @@ namespace PRIRORA.Diagnostics
                   return;
             }
          }
-         else if (uav.GetInt32ValueForArgument(ConfigEditor.DurationArg, out int seconds))
+         if (uav.GetInt32ValueForArgument(ConfigEditor.DurationArg, out int seconds))
          {
             // Seconds are not range-checked here; zero or negative values are passed through.
             this._profiler.ListConnection = TimeSpan.FromSeconds(seconds);
