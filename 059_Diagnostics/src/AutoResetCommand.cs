@@ -30,8 +30,6 @@ namespace PRIRORA.Diagnostics
         {
             string mode;
 
-            // A mode takes precedence: when both a mode and a duration are given, the duration is
-            // ignored.
             if (arguments.GetValueForArgument(ModeArgumentName, out mode))
             {
                 // The comparison ignores case, so "ON" and "On" are both accepted. An invalid mode
@@ -50,16 +48,14 @@ namespace PRIRORA.Diagnostics
                         return;
                 }
             }
-            else
-            {
-                int duration;
 
-                if (arguments.GetInt32ValueForArgument(DurationArgumentName, out duration))
-                {
-                    // No range check is made here, so zero or negative seconds are passed straight
-                    // to the resetter.
-                    autoResetter.Duration = TimeSpan.FromSeconds(duration);
-                }
+            int duration;
+
+            if (arguments.GetInt32ValueForArgument(DurationArgumentName, out duration))
+            {
+                // No range check is made here, so zero or negative seconds are passed straight
+                // to the resetter.
+                autoResetter.Duration = TimeSpan.FromSeconds(duration);
             }
 
             PrintSummary();
