@@ -45,8 +45,8 @@ namespace PRIRORA.Diagnostics
         }
 
         /// <summary>
-        /// Mode wins over duration: if both are given, the duration is ignored. A summary is
-        /// printed afterwards in every case except an invalid mode.
+        /// A mode and a duration given together are both applied. A summary is printed afterwards
+        /// in every case except an invalid mode.
         /// </summary>
         private void Execute(CommandTree tree)
         {
@@ -70,13 +70,10 @@ namespace PRIRORA.Diagnostics
                         return;
                 }
             }
-            else
+            if (tree.ViewOptions(DurationOption, out duration))
             {
-                if (tree.ViewOptions(DurationOption, out duration))
-                {
-                    // only gets here if duration option specified and a valid integer provided for it
-                    autoResetter.UncheckDomain = TimeSpan.FromSeconds(duration);
-                }
+                // only gets here if duration option specified and a valid integer provided for it
+                autoResetter.UncheckDomain = TimeSpan.FromSeconds(duration);
             }
             PrintSummary();
         }
