@@ -162,10 +162,9 @@ namespace PRIRORA.Diagnostics
 
             public override string ToString()
             {
-                // Right after a reset with no new ticks, Min and Max show long.MaxValue and
-                // long.MinValue converted.
-                return "Min:" + minDelta.TimestampTicksToMilliseconds() +
-                       "  Max:" + maxDelta.TimestampTicksToMilliseconds() +
+                // With no gap recorded since a reset, Min and Max show 0 rather than their sentinels.
+                return "Min:" + (sampleCount == 0 ? 0 : minDelta).TimestampTicksToMilliseconds() +
+                       "  Max:" + (sampleCount == 0 ? 0 : maxDelta).TimestampTicksToMilliseconds() +
                        "  Lifetime average:" + (sampleCount == 0 ? 0 : totalDelta/sampleCount).TimestampTicksToMilliseconds() +
                        "  Rolling average:" + (recentDeltas.Count == 0 ? 0 : recentDeltas.Sum()/recentDeltas.Count).TimestampTicksToMilliseconds();
             }
