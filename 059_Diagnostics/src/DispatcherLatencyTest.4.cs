@@ -73,8 +73,8 @@ namespace PRIRORA.Diagnostics
       public override string ToString()
       {
         return string.Concat(
-          "Min:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(min),
-          "  Max:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(max),
+          "Min:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(count == 0 ? 0 : min),
+          "  Max:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(count == 0 ? 0 : max),
           "  Lifetime average:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(count == 0 ? 0 : sum / count),
           "  Rolling average:", StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentIntervals.Count == 0 ? 0 : recentIntervals.Sum() / recentIntervals.Count));
       }
