@@ -98,9 +98,8 @@ namespace PRIRORA.Diagnostics
                 // The lifetime average is 0 when there are no ticks, avoiding a divide by zero.
                 long lifetimeAverage = tickCount == 0 ? 0 : totalLatency / tickCount;
                 // The rolling sum is divided by the number of recent samples, and is 0 when
-                // there are none. With no ticks, min and max still hold long.MaxValue and
-                // long.MinValue.
-                return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(minLatency) + "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(maxLatency) + "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(lifetimeAverage) + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentLatencies.Count == 0 ? 0 : recentLatencies.Sum() / recentLatencies.Count);
+                // there are none. With no ticks, min and max show 0 rather than their sentinels.
+                return "Min:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(tickCount == 0 ? 0 : minLatency) + "  Max:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(tickCount == 0 ? 0 : maxLatency) + "  Lifetime average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(lifetimeAverage) + "  Rolling average:" + StopwatchHelperFunctions.TimestampTicksToMilliseconds(recentLatencies.Count == 0 ? 0 : recentLatencies.Sum() / recentLatencies.Count);
             }
         }
 
