@@ -55,8 +55,8 @@ namespace PRIRORA.Diagnostics
             public override string ToString()
             {
                 return
-                    $"Min:{this.min.TimestampTicksToMilliseconds()}" +
-                    $"  Max:{this.max.TimestampTicksToMilliseconds()}" +
+                    $"Min:{(this.count == 0 ? 0 : this.min).TimestampTicksToMilliseconds()}" +
+                    $"  Max:{(this.count == 0 ? 0 : this.max).TimestampTicksToMilliseconds()}" +
                     $"  Lifetime average:{(this.count == 0 ? 0 : this.total / this.count).TimestampTicksToMilliseconds()}" +
                     $"  Rolling average:{(this.recentSamples.Count == 0 ? 0 : this.recentSamples.Sum() / this.recentSamples.Count).TimestampTicksToMilliseconds()}";
             }
