@@ -442,6 +442,18 @@ namespace PRIRORA.Tests.Diagnostics
 
             Assert.Equal(lifetime, rolling);
         }
+
+        [Fact]
+        public void WithNoGapRecorded_MinAndMaxShowZero()
+        {
+            var statsType = typeof(DispatcherProfiler).Assembly.GetType("PRIRORA.Diagnostics.DispatcherLatencyTest+LatencyStats", true);
+            var stats = System.Activator.CreateInstance(statsType, true);
+            statsType.GetMethod("AddSample").Invoke(stats, new object[] { System.Diagnostics.Stopwatch.Frequency });
+
+            var text = stats.ToString();
+
+            Assert.StartsWith("Min:0  Max:0  ", text);
+        }
     }
 
     [Collection("Console")]
