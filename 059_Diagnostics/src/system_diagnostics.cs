@@ -942,19 +942,25 @@ namespace PRIRORA.Diagnostics
 
         private void Dispose(bool disposing)
         {
-            // If you need thread safety, use a lock around these so the disposed flag is updated and checked atomically.
-            if (disposing && !this._disposed)
+            // The lock makes the disposed check and update one step, so a second call returns early.
+            if (disposing)
             {
-                this._disposed = true;
+                lock (this)
+                {
+                    if (this._disposed)
+                        return;
 
-                // dispose-only, i.e. non-finalizable logic
+                    this._disposed = true;
 
-                this.Unsubscribe();
-                // After this, every member that calls ThrowIfDisposed throws
-                // ObjectDisposedException.
-                this._operation = null;
-                this._name = null;
-                this._method = null;
+                    // dispose-only, i.e. non-finalizable logic
+
+                    this.Unsubscribe();
+                    // After this, every member that calls ThrowIfDisposed throws
+                    // ObjectDisposedException.
+                    this._operation = null;
+                    this._name = null;
+                    this._method = null;
+                }
             }
         }
 
