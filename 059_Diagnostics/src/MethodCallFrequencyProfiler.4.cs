@@ -146,10 +146,11 @@ namespace PRIRORA.Diagnostics
 			}
 
 			matchedName = name;
-			// Reads samples under its lock so the timer thread cannot add to it meanwhile; a repeated
-			// timestamp would make ToDictionary throw.
+			// Reads samples under its lock so the timer thread cannot add to it meanwhile; samples
+			// that share a timestamp are merged, with their counts added together.
 			lock( samples )
-				return samples.ToDictionary( sample => sample.Timestamp, sample => sample.MethodCalls.GetCount( name ) );
+				return samples.GroupBy( sample => sample.Timestamp )
+					.ToDictionary( group => group.Key, group => group.Aggregate( 0u, ( total, sample ) => total + sample.MethodCalls.GetCount( name ) ) );
 		}
 
 		private void TakeSample()
