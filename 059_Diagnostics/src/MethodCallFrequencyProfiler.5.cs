@@ -171,11 +171,11 @@ namespace PRIRORA.Diagnostics
 
       methodName = foundMethodName;
 
-      // Keys are sample times, so two samples taken at the same DateTime.Now value would make
-      // ToDictionary throw.
+      // Keys are sample times; samples taken at the same DateTime.Now value are merged, with
+      // their counts added together.
       lock (samples)
-        return samples.ToDictionary(sample => sample.Time,
-          sample => sample.MethodCalls.GetCount(foundMethodName));
+        return samples.GroupBy(sample => sample.Time).ToDictionary(group => group.Key,
+          group => group.Aggregate(0u, (total, sample) => total + sample.MethodCalls.GetCount(foundMethodName)));
     }
 
     void TakeSample()
