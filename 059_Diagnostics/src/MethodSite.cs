@@ -159,11 +159,12 @@ namespace PRIRORA.Diagnostics
                 return new Dictionary<DateTime, uint>();
             }
             fullMethodName = methodNames;
-            // Keys are bucket start times; two buckets closed with the same DateTime.Now would
-            // throw on duplicate key.
+            // Keys are bucket start times; buckets closed with the same DateTime.Now are merged,
+            // with their counts added together.
             lock (queues)
             {
-                return this.queues.ToDictionary(q => q.currentFilter, q => q.MethodCalls.CloneOptions(methodNames));
+                return this.queues.GroupBy(q => q.currentFilter)
+                    .ToDictionary(g => g.Key, g => g.Aggregate(0u, (total, q) => total + q.MethodCalls.CloneOptions(methodNames)));
             }
         }
         #endregion
