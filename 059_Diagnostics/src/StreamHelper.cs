@@ -221,13 +221,13 @@ namespace PRIRORA.Diagnostics
             }
 
             matchedMethodName = methodName;
-            // ToDictionary throws on duplicate keys, so two samples with the same DateTime.Now
-            // value would make this fail.
+            // Samples that share a DateTime.Now value are merged, with their counts added
+            // together.
             lock( this._samples )
             {
-                return this._samples.ToDictionary( 
-                    se => se.Timestamp, 
-                    se => se.MethodCalls.GetCallCount( methodName ) );
+                return this._samples.GroupBy( se => se.Timestamp ).ToDictionary( 
+                    g => g.Key, 
+                    g => g.Aggregate( 0u, ( total, se ) => total + se.MethodCalls.GetCallCount( methodName ) ) );
             }
         }
 
