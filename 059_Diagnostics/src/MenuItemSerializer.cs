@@ -37,8 +37,8 @@ namespace PRIRORA.Diagnostics {
 				}
 			}
 			if (tokens.ChangeFile(DurationToken, out int duration)) {
-				// Setting the interval restarts the timer's elapsed count, while the countdown
-				// shown still starts from the last reset.
+				// Setting the interval restarts the timer's elapsed count, and the countdown
+				// shown with it.
 				resetTimer.ResolveActivator = TimeSpan.FromSeconds(duration);
 			}
 
