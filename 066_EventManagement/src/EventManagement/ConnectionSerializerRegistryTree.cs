@@ -233,11 +233,13 @@ namespace EventManagement
             if (eventSourceParameters != null)
             {
                 // The fader index and the mute flag are stored before RebuildConfig. A change only
-                // to these does not rewire, so existing assigners keep their old names until the
-                // next rewire.
+                // to the mute flag does not rewire; a change only to the fader index rewires here.
+                bool faderOnlyChanged = variableAvailable != eventSourceParameters.ReplaceResource && keywordsCount == eventSourceParameters.FreeConfig && queryCache == eventSourceParameters.JoinComponent;
                 variableAvailable = eventSourceParameters.ReplaceResource;
                 queryCollection = eventSourceParameters.SortTextFile;
                 RebuildConfig(eventSourceParameters.FreeConfig, eventSourceParameters.JoinComponent);
+                if (faderOnlyChanged)
+                    DeleteSolution();
             }
         }
 
@@ -247,9 +249,12 @@ namespace EventManagement
             var eventSourceParameters = MixEventParameters as FaderStartEventSourceSettingsValueEventArgs;
             if (eventSourceParameters != null)
             {
+                bool faderOnlyChanged = variableAvailable != eventSourceParameters.FaderIndex && keywordsCount == eventSourceParameters.Regularity && queryCache == eventSourceParameters.Regular;
                 variableAvailable = eventSourceParameters.FaderIndex;
                 queryCollection = eventSourceParameters.IgnoreMute;
                 RebuildConfig(eventSourceParameters.Regularity, eventSourceParameters.Regular);
+                if (faderOnlyChanged)
+                    DeleteSolution();
             }
         }
 
