@@ -22,9 +22,9 @@ namespace EventManagement
 
         protected OutputAction outputAction;
         /// <summary>
-        /// The handler that was on DoFire before this host replaced it. It is captured once and
-        /// kept across rebuilds, so a second Build never stores OnDoFire as the "original" and so
-        /// never calls itself.
+        /// The handler that was on DoFire before this host replaced it. It is cleared on Destroy
+        /// only after being put back on the action, so a second Build never stores OnDoFire as the
+        /// "original" and so never calls itself.
         /// </summary>
         private OutputAction.DoFireFn originalDoFire;
 
@@ -115,6 +115,8 @@ namespace EventManagement
             if (outputAction != null)
             {
                 outputAction.DoFire = originalDoFire;
+                originalDoFire = null;
+                outputAction = null;
             }
 
             base.Destroy();
