@@ -18,7 +18,7 @@ namespace EventManagement
         protected PRIRORA.TalbeVik.OutputActionLib.OutputAction m_outputAction;
         /// <summary>
         /// The DoFire delegate found on the action before this source replaced it. It is captured
-        /// only once, so a later Update never records this source's own handler as the original.
+        /// when the hook is installed and cleared when Destroy removes the hook.
         /// </summary>
         private PRIRORA.TalbeVik.OutputActionLib.OutputAction.DoFireFn m_originalDoFire;
 
@@ -104,8 +104,8 @@ namespace EventManagement
 
             if (m_outputAction != null)
             {
-                // When Update runs again on the same action, DoFire already points at
-                // OnOutputActionFired. Capturing it again would make FireEvent call itself.
+                // Destroy has already put the original delegate back and cleared the captured one,
+                // so this captures the delegate of the action found now.
                 if (m_originalDoFire == null)
                     m_originalDoFire = m_outputAction.DoFire;
 
@@ -120,9 +120,11 @@ namespace EventManagement
         /// </summary>
         public override void Destroy()
         {
-            // Puts the captured delegate back. m_originalDoFire is kept, so a later Update on the
-            // same action will not capture this source's own handler.
+            // Puts the captured delegate back and forgets the action and the delegate, so the next
+            // Update captures the delegate of whichever action it finds.
             if (m_outputAction != null) m_outputAction.DoFire = m_originalDoFire;
+            m_outputAction = null;
+            m_originalDoFire = null;
 
             base.Destroy();
         }
