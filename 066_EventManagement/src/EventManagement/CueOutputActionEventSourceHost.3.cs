@@ -57,8 +57,8 @@ namespace EventManagement
             _OutputAction = FindOutputAction();
             if (_OutputAction != null)
             {
-                // Keep the original delegate only once, so a repeated Build never stores our own
-                // wrapper as the "original" and loops.
+                // Destroy has put the original delegate back and cleared it, so a repeated Build
+                // never stores our own wrapper as the "original" and loops.
                 if (_OutputDoFire == null)
                     _OutputDoFire = _OutputAction.DoFire;
                 _OutputAction.DoFire = new OutputAction.DoFireFn(_OutputActionDoFire);
@@ -70,7 +70,11 @@ namespace EventManagement
             // Put the original DoFire back so the output action behaves as before once this source
             // is gone.
             if (_OutputAction != null)
+            {
                 _OutputAction.DoFire = _OutputDoFire;
+                _OutputAction = null;
+                _OutputDoFire = null;
+            }
 
             base.Destroy();
         }
