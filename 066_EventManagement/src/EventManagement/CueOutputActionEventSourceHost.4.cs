@@ -60,8 +60,8 @@ namespace EventManagement
 
             outputActionToExecute = FindOutputAction();
             if (outputActionToExecute != null) {
-                // Saved only once, so a second Build on the same action cannot capture this host's
-                // own handler and make it call itself forever.
+                // Destroy has put the saved delegate back and cleared it, so a second Build cannot
+                // capture this host's own handler and make it call itself forever.
                 if (storedOutputActionDoFireFn == null) {
                     storedOutputActionDoFireFn = outputActionToExecute.DoFire;
                 }
@@ -77,6 +77,8 @@ namespace EventManagement
             // hooked.
             if (outputActionToExecute != null) {
                 outputActionToExecute.DoFire = storedOutputActionDoFireFn;
+                storedOutputActionDoFireFn = null;
+                outputActionToExecute = null;
             }
             base.Destroy();
         }
