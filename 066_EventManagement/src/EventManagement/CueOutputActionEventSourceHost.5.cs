@@ -65,9 +65,9 @@ namespace EventManagement
 
             if (m_outputAction != null)
             {
-                // Only the first capture is kept, so a rebuild on the same action never stores
-                // this host's own OnDoFire as the previous handler, which would make Fire call
-                // itself.
+                // Destroy has put the previous handler back and cleared it, so a rebuild never
+                // stores this host's own OnDoFire as the previous handler, which would make Fire
+                // call itself.
                 if (m_previousDoFire == null)
                 {
                     m_previousDoFire = m_outputAction.DoFire;
@@ -84,6 +84,8 @@ namespace EventManagement
                 // Restores the handler captured in Build so the output action no longer reports to
                 // this host once it is torn down.
                 m_outputAction.DoFire = m_previousDoFire;
+                m_outputAction = null;
+                m_previousDoFire = null;
             }
 
             base.Destroy();
