@@ -108,7 +108,11 @@ namespace EventManagement
 
 		protected override void Update()
 		{
+			int cueUniqueId = m_cueUniqueId;
+			int outputActionIndex = m_outputActionIndex;
 			Destroy();
+			m_cueUniqueId = cueUniqueId;
+			m_outputActionIndex = outputActionIndex;
 			base.Update();
 			m_outputAction = FindOutputAction();
 
