@@ -67,6 +67,7 @@ namespace EventManagement
 			if (m_trigger == null)
 			{
 				m_trigger = Singleton<EventManager>.Instance.CreateTriggerFunction(m_eventRoutingId);
+				if (m_event != null) SetTriggerEvent(m_event);
 			}
 			
 			if (m_event == null)
@@ -140,8 +141,8 @@ namespace EventManagement
 							isPressAndHold = System.Diagnostics.Stopwatch.GetTimestamp() - m_lLastPressTimestamp > System.Diagnostics.Stopwatch.Frequency * MouseTouchSettings.PressHoldDuration / 1000.0;
 						}
 
-						// In PressAndHold mode a release that comes before the hold time is
-						// skipped, so a short tap latches on; a longer hold turns it off on
+						// In PressAndHold mode a release that comes after the hold time is
+						// skipped, so a long hold stays latched on; a short tap turns it off on
 						// release.
 						if (isPress || m_eKeyAction != UserKeyAction.PressAndHold || !isPressAndHold)
 						{
