@@ -78,9 +78,9 @@ namespace EventManagement
 
         public override void InvokeTest(bool on)
         {
-            // A test sends the stored message itself, so the source turns on whatever the value of
-            // on; with no message stored it turns off.
-            MidiInputEventArgs args = new MidiInputEventArgs(wrapperHeader);
+            // A test with on sends the stored message itself, so the source turns on; with off, or
+            // with no message stored, it turns off.
+            MidiInputEventArgs args = new MidiInputEventArgs(on ? wrapperHeader : null);
             BatchBuildPackage(valuesDisposed, args);
         }
 
