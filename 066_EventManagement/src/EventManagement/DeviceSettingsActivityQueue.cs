@@ -37,10 +37,11 @@ namespace EventManagement
         /// </summary>
         public static void FreeCondition(Event queryHeader)
         {
-            // Removing does not unsubscribe from NameChanged, so a later rename of this event
-            // reaches JoinCommand, finds no slot and logs an error.
+            // Removing also unsubscribes from NameChanged, so a later rename of this event
+            // no longer reaches JoinCommand.
             PriroraAssert.Assert(queryHeader != null);
             currentKeywords.Remove(queryHeader);
+            queryHeader.NameChanged -= ConnectEmulator;
         }
 
         private static void ConnectEmulator(object queryHeader, System.EventArgs currentKeywords)
