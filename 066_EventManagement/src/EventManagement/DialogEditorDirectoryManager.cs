@@ -88,9 +88,9 @@ internal class DialogEditorDirectoryManager : EventSourceHost
         outputAction = LookupOutputAction();
         if (outputAction != null)
         {
-            // Only the first callback seen is kept, so rebuilding never captures this module's own
-            // wrapper as the original. Once Build has run, later builds against a different action
-            // still restore this first callback.
+            // Destroy has put the callback back and cleared it, so rebuilding never captures this
+            // module's own wrapper as the original, and a build against a different action keeps
+            // that action's own callback.
             if (originalDoFire == null)
             {
                 originalDoFire = outputAction.DoFire;
@@ -105,6 +105,8 @@ internal class DialogEditorDirectoryManager : EventSourceHost
         {
             // Hands back the callback that was there before wrapping.
             outputAction.DoFire = originalDoFire;
+            outputAction = null;
+            originalDoFire = null;
         }
         base.Destroy();
     }
