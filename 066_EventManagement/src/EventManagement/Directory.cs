@@ -54,6 +54,10 @@ namespace EventManagement
 			if( m_trigger == null )
 			{
 				m_trigger = Singleton<EventManager>.Instance.UnregisterPackageAndClearCommand( m_eventRoutingId );
+				if( m_triggeringEvent != null )
+				{
+					AttachToEvent( m_triggeringEvent );
+				}
 			}
 
 			if( m_triggeringEvent == null )
