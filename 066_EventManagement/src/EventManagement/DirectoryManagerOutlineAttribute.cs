@@ -180,7 +180,7 @@ namespace EventManagement
 		{
 			// Data from version 1.1 or earlier is remapped: None becomes plain Fixed, Pulse
 			// becomes inverted Fixed, Fixed becomes Switch, and Switch becomes inverted Switch.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				if (outputAction == GpiOutputAction.None)
 				{
