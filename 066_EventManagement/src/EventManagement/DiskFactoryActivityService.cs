@@ -258,7 +258,7 @@ namespace EventManagement
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
             // Settings saved by version 1.1 or earlier with no option are treated as PressRelease.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 &&
+            if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) &&
                 timerCollection == FunctionDestinationOption.Unknown)
             {
                 timerCollection = FunctionDestinationOption.PressRelease;
