@@ -229,9 +229,19 @@ namespace EventManagement
             {
                 // Fader index and ignoreMute are set before DisposeAssembly so a rebuild uses them
                 // for function names and status.
+                bool indexChanged = faderIndex != hostMemento.CloseStore;
                 faderIndex = hostMemento.CloseStore;
                 ignoreMute = hostMemento.ListResource;
-                DisposeAssembly(hostMemento.IncreaseProcess, hostMemento.RegisterStore);
+                if (indexChanged)
+                {
+                    regularity = hostMemento.IncreaseProcess;
+                    number = hostMemento.RegisterStore;
+                    Build();
+                }
+                else
+                {
+                    DisposeAssembly(hostMemento.IncreaseProcess, hostMemento.RegisterStore);
+                }
             }
         }
 
@@ -242,9 +252,19 @@ namespace EventManagement
             if (valueArgs != null)
             {
                 // Set before DisposeAssembly for the same reason as in ConfigureFromMemento.
+                bool indexChanged = faderIndex != valueArgs.FaderIndex;
                 faderIndex = valueArgs.FaderIndex;
                 ignoreMute = valueArgs.IgnoreMute;
-                DisposeAssembly(valueArgs.Regularity, valueArgs.Regular);
+                if (indexChanged)
+                {
+                    regularity = valueArgs.Regularity;
+                    number = valueArgs.Regular;
+                    Build();
+                }
+                else
+                {
+                    DisposeAssembly(valueArgs.Regularity, valueArgs.Regular);
+                }
             }
         }
 
