@@ -63,7 +63,11 @@ namespace EventManagement
 			// Destroy first so the previous output action's ExternalActionFire hook is dropped
 			// before a new one is looked up. Otherwise the old action would keep firing this
 			// source.
+			int savedCueUniqueId = cueUniqueId;
+			int savedOutputActionIndex = outputActionIndex;
 			Destroy();
+			cueUniqueId = savedCueUniqueId;
+			outputActionIndex = savedOutputActionIndex;
 
 			base.Update();
 
