@@ -63,8 +63,8 @@ namespace EventManagement
             activeLine = EnableIcon();
             if (activeLine != null)
             {
-                // The handler is captured only once, so a rebuild never stores RemoveLine as the
-                // handler to restore or chain to.
+                // The handler is captured only while no handler is held, so a rebuild never stores
+                // RemoveLine as the handler to restore or chain to.
                 if (addressHeader == null)
                 {
                     addressHeader = activeLine.DoFire;
@@ -77,9 +77,11 @@ namespace EventManagement
         {
             if (activeLine != null)
             {
-                // Restores the handler captured in Build. If this differs from the action that was
-                // hooked first, it receives that first action's handler.
+                // Restores the handler captured in Build for this action, then forgets both so the
+                // next Build captures the handler of whichever action it hooks.
                 activeLine.DoFire = addressHeader;
+                activeLine = null;
+                addressHeader = null;
             }
             base.Destroy();
         }
