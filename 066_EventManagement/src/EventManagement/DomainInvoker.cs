@@ -46,6 +46,7 @@ namespace EventManagement
         protected AssignerRegularity m_regularity;
         protected int m_regular;
         protected int m_faderIndex;
+        private int m_builtFaderIndex;
         protected bool m_ignoreMute;
         protected FaderStartAction m_action;
 
@@ -106,6 +107,7 @@ namespace EventManagement
         {
             Destroy();
             base.Build();
+            m_builtFaderIndex = m_faderIndex;
 
             // An unmapped path is reset to no path, so controls are never assigned to a path that
             // no longer exists.
@@ -217,9 +219,9 @@ namespace EventManagement
 
         public void UncheckForm(AssignerRegularity regularity, int regular)
         {
-            // Rebuilds only when the path changes. Fader index and ignore-mute are set by the
-            // callers before this, so a change to only those does not reassign the controls.
-            if (m_regularity != regularity || m_regular != regular)
+            // Rebuilds when the path or the fader index changes. Ignore-mute is set by the
+            // callers before this, so a change to only that does not reassign the controls.
+            if (m_regularity != regularity || m_regular != regular || m_faderIndex != m_builtFaderIndex)
             {
                 m_regular = regular;
                 m_regularity = regularity;
