@@ -281,9 +281,9 @@ namespace EventManagement
         /// <param name="oldMinorVersion">The old minor version.</param>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // This only applies to data whose old major and minor versions are both 1 or lower;
+            // This only applies to data saved with version 1.1 or earlier;
             // the obsolete Listen option is mapped to FirePress.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (option == FunctionDestinationOption.Listen)
                     option = FunctionDestinationOption.FirePress;
