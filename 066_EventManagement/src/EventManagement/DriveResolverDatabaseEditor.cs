@@ -83,9 +83,9 @@ namespace EventManagement
             querySet = IncreaseAssembly();
             if (querySet != null)
             {
-                // Only the first captured delegate is kept. Capturing again after a rebuild on the
-                // same action would store RemoveDisk itself, so each fire would call back into
-                // this host without end.
+                // The delegate is captured only while none is held. Capturing again after a rebuild
+                // on the same action would store RemoveDisk itself, so each fire would call back
+                // into this host without end.
                 if (keywordsCount == null)
                 {
                     keywordsCount = querySet.DoFire;
@@ -100,10 +100,11 @@ namespace EventManagement
         {
             if (querySet != null)
             {
-                // Puts back the delegate captured in Build. keywordsCount is never cleared, so
-                // after a switch to another cue's action that action is given the first action's
-                // delegate.
+                // Puts back the delegate captured in Build, then forgets it so the next Build
+                // captures the delegate of whichever action it hooks.
                 querySet.DoFire = keywordsCount;
+                keywordsCount = null;
+                querySet = null;
             }
             base.Destroy();
         }
