@@ -55,6 +55,12 @@ namespace EventManagement
             {
                 // Stash the virtual IO
                 this.triggerAssigner = Singleton<EventManager>.Instance.DeployConnection(this.m_eventRoutingId); 
+                if (this.owningEvent != null)
+                {
+                    var configuredEvent = this.owningEvent;
+                    this.owningEvent = null;
+                    AttachToEvent(configuredEvent);
+                }
                 
             }
 
