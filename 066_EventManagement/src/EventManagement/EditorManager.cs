@@ -232,7 +232,7 @@ namespace EventManagement
 		{
 			// Settings from version 1.1 or older had a separate alternate toggle, which is folded
 			// into Toggle.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				if (m_option == FunctionDestinationOption.ToggleAlt)
 				{
