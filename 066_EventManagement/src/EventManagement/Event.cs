@@ -96,6 +96,10 @@ namespace EventManagement
         /// control display handlers and cleared by Destroy.
         /// </summary>
         private readonly object eventListLock = new object();
+        /// <summary>
+        /// Paths whose InUseChanged event Update subscribed to, so Destroy can detach each one.
+        /// </summary>
+        private readonly List<IEventManagerAccessiblePath> subscribedPaths = new List<IEventManagerAccessiblePath>();
 
         #region Properties
 
@@ -273,6 +277,7 @@ namespace EventManagement
                             #region Setup/Subscribe to a Path.
                             // Lets the host rebuild when this path's in-use state changes.
                             path.InUseChanged += PathWentInuseHandler;
+                            subscribedPaths.Add(path);
                             #endregion // Setup/Subscribe to a Path.
                         }
                     }
@@ -300,9 +305,14 @@ namespace EventManagement
                     regular,
                     fader);
 
-            // Only the path for the configured fader is unsubscribed here.
+            // The configured fader's path and every path that Update subscribed to are unsubscribed here.
             if (path != null)
                 path.InUseChanged -= PathWentInuseHandler;
+
+            foreach (var subscribedPath in subscribedPaths)
+                subscribedPath.InUseChanged -= PathWentInuseHandler;
+
+            subscribedPaths.Clear();
 
             // clean up gains configuration.
             foreach (var assignerControl in gainControls.Values)
