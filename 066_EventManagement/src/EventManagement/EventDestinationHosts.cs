@@ -352,6 +352,7 @@ namespace EventManagement
 			{
 				LocalTriggerIORegistry.Instance.DeregisterRange(
 					new TriggerSlotIORange(SubHostID.EventTriggers, m_eventRoutingId) {Sources = new[] {m_midiSelriFen}});
+				m_midiSelriFen = null;
 			}
 
 			base.Destroy();
