@@ -73,6 +73,9 @@ namespace EventManagement
 
     private readonly List<int> m_faderNumbers = new List<int>();
 
+    // paths whose InUseChanged event currently has our handler attached.
+    private readonly List<IEventManagerAccessiblePath> m_hookedPaths = new List<IEventManagerAccessiblePath>();
+
     private readonly object m_lock = new object();
 
     /// <summary>
@@ -188,6 +191,7 @@ namespace EventManagement
           Assigner.TheAssigner.AssignById(pMuteControl, muteFunction, AssignerFunctionLocation.EventManager);
 
           path.InUseChanged += OnPathInUseChanged;
+          m_hookedPaths.Add(path);
         }
       }
 
@@ -202,11 +206,10 @@ namespace EventManagement
 
     public override void Destroy()
     {
-      // Only the path for the single target is unhooked, even when handlers were attached to every
-      // regular.
-      IEventManagerAccessiblePath path = EventManager.Instance.PathAccessor.GetPath(m_fTargetReg, m_fTarget);
-      if (path != null)
+      // Every path that had a handler attached is unhooked.
+      foreach (IEventManagerAccessiblePath path in m_hookedPaths)
         path.InUseChanged -= OnPathInUseChanged;
+      m_hookedPaths.Clear();
 
       foreach (EventAssignerControl pFaderControl in m_FaderControls.Values)
       {
