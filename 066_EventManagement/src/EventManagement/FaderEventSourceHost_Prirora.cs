@@ -39,6 +39,10 @@ namespace EventManagement
     /// </summary>
     readonly List<int> m_triggeredRegulars = new List<int>();
     readonly object m_lock = new object();
+    /// <summary>
+    /// Paths whose InUseChanged event currently has OnPathInUseChanged attached.
+    /// </summary>
+    readonly List<IEventManagerAccessiblePath> m_watchedPaths = new List<IEventManagerAccessiblePath>();
 
     public FaderEventSourceHost_Prirora( int eventRoutingId, int trackId, SeverityTraceSource debugTraceSource
     )
@@ -179,9 +183,10 @@ namespace EventManagement
           muteControl.DisplayChanged += OnMuteDisplayChanged;
           Assigner.TheAssigner.AssignById( muteControl, muteFunctionId );
 
-          // This handler is attached for each watched path, but Destroy detaches it only from the
-          // path at m_regular.
+          // This handler is attached for each watched path, and Destroy detaches it from each of
+          // them.
           path.InUseChanged += OnPathInUseChanged;
+          m_watchedPaths.Add( path );
         }
       }
 
@@ -197,14 +202,13 @@ namespace EventManagement
 
     public override void Destroy()
     {
-      // Only the path for m_regular is looked up here, even when all paths of the regularity were
-      // watched.
-      IEventManagerAccessiblePath path = Singleton<EventManager>.Instance.PathAccessor.GetPath( m_regularity, m_regular );
-
-      if( path != null )
+      // Every path that was watched is detached here, including all paths of the regularity.
+      foreach( var path in m_watchedPaths )
       {
         path.InUseChanged -= OnPathInUseChanged;
       }
+
+      m_watchedPaths.Clear();
 
 
       foreach( var gain in m_gainControls.Values )
