@@ -26,6 +26,7 @@ namespace EventManagement
         protected bool ignoreMute;
         protected FaderStartAction action;
         private bool isMuted;
+        private IEventManagerAccessiblePath attachedPath;
         protected List<EventAssignerControl> gainControls = new List<EventAssignerControl>();
         protected List<EventAssignerControl> muteControls = new List<EventAssignerControl>();
         /// <summary>
@@ -118,15 +119,16 @@ namespace EventManagement
                 muteControls.Add(switcher);
                 // update the whole EventModuleHost icon when this device is added or removed
                 path.InUseChanged += OnPathInUseChanged;
+                attachedPath = path;
             }
         }
 
         public override void Destroy()
         {
-            // Looks the path up again from the current regularity and regular. SetPath changes
-            // these before Build, so the handler attached for the old path is not the one found
-            // here.
-            IEventManagerAccessiblePath path = Singleton<EventManager>.Instance.PathAccessor.GetPath(regularity, regular);
+            // Uses the path the handler was attached to in the last Build, which may differ from
+            // the current regularity and regular after SetPath.
+            IEventManagerAccessiblePath path = attachedPath;
+            attachedPath = null;
             if (path != null)
                 path.InUseChanged -= OnPathInUseChanged;
 
