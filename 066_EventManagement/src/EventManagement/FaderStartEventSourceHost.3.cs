@@ -29,6 +29,7 @@ namespace EventManagement
         protected List<EventAssignerControl> controls = new List<EventAssignerControl>();
         protected List<EventAssignerControl> muteControls = new List<EventAssignerControl>();
         protected int faderIndex;
+        private int builtFaderIndex;
         protected bool ignoreMuteClosed;
         private bool isMuteClosed;
         /// <summary>
@@ -106,6 +107,7 @@ namespace EventManagement
             // handlers or controls.
             Destroy();
             base.Build();
+            builtFaderIndex = faderIndex;
 
             // An unmapped path clears the assignment, so the next check skips creating controls.
             if (!IsMapped())
@@ -234,9 +236,9 @@ namespace EventManagement
 
         public void RequestUpdateAssignment(AssignerRegularity regularity, int regular)
         {
-            // Rebuilds only when the assignment actually changes, which avoids tearing down the
-            // controls unnecessarily.
-            if ((this.regularity != regularity) || (this.regular != regular))
+            // Rebuilds only when the assignment or the fader index actually changes, which avoids
+            // tearing down the controls unnecessarily.
+            if ((this.regularity != regularity) || (this.regular != regular) || (faderIndex != builtFaderIndex))
             {
                 this.regular = regular;
                 this.regularity = regularity;
@@ -251,8 +253,7 @@ namespace EventManagement
             if (faderMemento != null)
             {
                 // faderIndex and ignoreMuteClosed are set before RequestUpdateAssignment, because
-                // Build reads faderIndex. If the assignment is unchanged, no rebuild happens, so a
-                // new fader index does not take effect until the next Build.
+                // Build reads faderIndex.
                 faderIndex = faderMemento.FaderIndex;
                 ignoreMuteClosed = faderMemento.IgnoreMute;
                 RequestUpdateAssignment(faderMemento.StartRegularity, faderMemento.StartRegular);
