@@ -323,8 +323,8 @@ namespace EventManagement
         /// <param name="oldMinorVersion"></param>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Both parts must be at most 1: 1.1 and 0.5 qualify, while 1.2 and 2.0 do not.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            // The version must be at most 1.1: 1.1 and 0.5 qualify, while 1.2 and 2.0 do not.
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 // Older data without a set option is moved to FunctionDestinationOption.FIRE_ONLY
                 if (propStoreList == FunctionDestinationOption.NONE)
