@@ -140,7 +140,7 @@ namespace EventManagement
                         {
                             if (value == true)
                             {
-                                SwitchFunctionOn();
+                                SwitchFunctionOff();
                             }
                         }
                         break;
