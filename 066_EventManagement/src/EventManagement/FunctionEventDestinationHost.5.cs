@@ -209,7 +209,7 @@ namespace EventManagement
 		public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
 		{
 			//older versions stored a pulse, which is now a press
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && option == FunctionDestinationOption.Pulse)
+			if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) && option == FunctionDestinationOption.Pulse)
 			{
 				option = FunctionDestinationOption.OnPtoP;
 			}
