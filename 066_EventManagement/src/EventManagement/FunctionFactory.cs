@@ -99,8 +99,13 @@ namespace EventManagement
 
 		public override void InvokeTest( bool on )
 		{
-			// The test sends the configured message itself, so it always drives the event on
-			// whatever the value of on, unless the message is unset.
+			if( !on )
+			{
+				CurrentStatus = BoolValueEventArgs.False;
+				return;
+			}
+			// The test sends the configured message itself, so switching on drives the event on
+			// unless the message is unset.
 			var args = new MidiInputEventArgs( m_message );
 			OnDetectedMessage( m_trigger, args );
 		}
