@@ -36,9 +36,12 @@ namespace EventManagement
         public static void UncheckStream(Event p_event)
         {
             PriroraAssert.Assert(p_event != null);
-            // Only the map entry is removed; the NameChanged handler stays attached, so later
-            // renames reach UpdateSlotName and log an error there.
-            s_slots.Remove(p_event);
+            // The map entry is removed and the NameChanged handler is detached, so later
+            // renames no longer reach UpdateSlotName.
+            if (s_slots.Remove(p_event))
+            {
+                p_event.NameChanged -= EventNameChangedHandler;
+            }
         }
 
         private static void EventNameChangedHandler(object sender, System.EventArgs e)
