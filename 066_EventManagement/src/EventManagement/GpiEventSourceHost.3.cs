@@ -213,10 +213,10 @@ namespace EventManagement
 
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Both the major and the minor version must be 1 or less. Data from 0.5 is converted
+            // The version must be 1.1 or earlier. Data from 0.5 is converted
             // here, but data from 2.0 or 1.2 is not.
-            if ((oldMajorVersion <= 1) &&
-                (oldMinorVersion <= 1))
+            if ((oldMajorVersion < 1) ||
+                ((oldMajorVersion == 1) && (oldMinorVersion <= 1)))
             {
                 // In such data, Unknown becomes NonLatchingPress and NonLatchingPress becomes
                 // LatchingPress. The two checks are chained with else, so no value is converted
