@@ -169,7 +169,7 @@ namespace EventManagement {
         /// where Activate is now used. Each value is remapped once to keep its old behaviour.
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion) {
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1) {
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) {
                 if (m_action == GpiInputAction.Undefined) {
                     m_action = GpiInputAction.Activate;
                 } else if (m_action == GpiInputAction.Activate) {
