@@ -213,7 +213,7 @@ namespace EventManagement
         {
             // Settings saved by version 1.1 or older are mapped to new action values:
             // Press_Release becomes Toggle and Toggle becomes Hold.
-            if(oldMajorVersion <= 1 && oldMinorVersion <=1)
+            if(oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (_inputAction == GpiInputAction.Press_Release)
                     _inputAction = GpiInputAction.Toggle;
