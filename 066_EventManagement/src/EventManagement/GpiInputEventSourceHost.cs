@@ -218,7 +218,7 @@ namespace EventManagement
             // Settings saved by version 1.1 or earlier are migrated: Invalid becomes Momentary and
             // Momentary becomes Latch. The order of the two checks matters, because an Invalid
             // value moved to Momentary must not then also be turned into Latch.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (this.action == GpiInputAction.Invalid)
                 {
