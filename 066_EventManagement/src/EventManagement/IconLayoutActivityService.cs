@@ -31,9 +31,11 @@ namespace EventManagement
         public static void IncreaseAction(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            // Only drops the slot mapping; the NameChanged handler stays attached, so a later
-            // rename reaches OnEventNameChanged and traces an error.
-            m_managers.Remove(evt);
+            // Drops the slot mapping and detaches the NameChanged handler.
+            if (m_managers.Remove(evt))
+            {
+                evt.NameChanged -= OnEventNameChanged;
+            }
         }
 
         private static void OnEventNameChanged(object sender, EventArgs e)
