@@ -90,9 +90,9 @@ namespace EventManagement
                 {
                     syncObjectCache = this.rootCategory.DoFire;
                 }
-                // The cue's output action is hooked by replacing its DoFire delegate. The original
-                // delegate is captured only once, so repeated Updates never capture this class's
-                // own handler as the original.
+                // The cue's output action is hooked by replacing its DoFire delegate. Destroy puts
+                // the original back and clears it first, so repeated Updates never capture this
+                // class's own handler as the original.
                 this.rootCategory.DoFire = new OutputAction.DoFireFn(this.CheckNetwork);
             }
         }
@@ -104,6 +104,8 @@ namespace EventManagement
                 // The captured original delegate is put back so the cue fires normally once this
                 // source is torn down.
                 this.rootCategory.DoFire = this.syncObjectCache;
+                this.rootCategory = null;
+                this.syncObjectCache = null;
             }
             base.Destroy();
         }
@@ -794,7 +796,7 @@ namespace EventManagement
             // ActivateToDeactivate, and the old ActivateToDeactivate becomes
             // HoldActiveDeactivateReleased. Each value is remapped at most once because the checks
             // are chained with else-if.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (this.rootCategory == PRIRORA.NetworkTypes.Events.GpiInputAction.ToggleAll)
                 {
