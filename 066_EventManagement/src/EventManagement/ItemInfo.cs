@@ -112,7 +112,10 @@ namespace EventManagement
 
         // Binding happens before the action is set, because the handler reads the action only when
         // a key event arrives.
-        BuildFor(owner);
+        if (m_userKeyEvent == null && m_userKeySource != null)
+        {
+          BuildFor(owner);
+        }
 
         m_userKeyAction = m.UserKeyAction;
       }
@@ -381,8 +384,14 @@ namespace EventManagement
 
         // In these args, FaderIndex carries the channel, IgnoreMute carries the when-muted option,
         // and Regular carries the fader index.
+        bool channelChanged = m_faderChannel != a.FaderIndex;
         m_faderChannel = a.FaderIndex;
         m_faderWhenMuted = a.IgnoreMute;
+
+        if (channelChanged && m_faderType == a.Regularity && m_faderIndex == a.Regular)
+        {
+          Build();
+        }
 
         SetActiveFader(a.Regularity, a.Regular);
       }
