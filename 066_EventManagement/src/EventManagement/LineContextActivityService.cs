@@ -215,10 +215,24 @@ namespace EventManagement
             FaderStartEventSourceSettingsValueEventArgs eventArgs = args as FaderStartEventSourceSettingsValueEventArgs;
             if (eventArgs != null)
             {
+                bool bFaderChanged = m_nFaderIndex != eventArgs.FaderIndex;
+                bool bMuteChanged = m_bIgnoreMute != eventArgs.IgnoreMute;
                 m_nFaderIndex      = eventArgs.FaderIndex;
                 m_bIgnoreMute = eventArgs.IgnoreMute;
 
-                this.AssignControlIds(eventArgs.Regularity, eventArgs.Regular);
+                if (bFaderChanged && m_eRegularity == eventArgs.Regularity && m_nRegular == eventArgs.Regular)
+                {
+                    Build();
+                }
+                else
+                {
+                    this.AssignControlIds(eventArgs.Regularity, eventArgs.Regular);
+                }
+
+                if (bMuteChanged)
+                {
+                    UpdateStatus();
+                }
             }
         }
 
