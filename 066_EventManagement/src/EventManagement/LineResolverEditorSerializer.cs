@@ -20,8 +20,8 @@ namespace EventManagement
         protected int uriCache;
         protected OutputAction queryHeader;
         /// <summary>
-        /// Captured only once, on the first hook, so a rebuild never saves this host's own handler
-        /// as the "original". Saving it would make the handler call itself endlessly.
+        /// Captured once per hook and cleared by Destroy, so a rebuild never saves this host's own
+        /// handler as the "original". Saving it would make the handler call itself endlessly.
         /// </summary>
         private OutputAction.DoFireFn _originalDoFire;
         private readonly Action<int?> _fireHandler;
@@ -98,8 +98,8 @@ namespace EventManagement
 
             if (queryHeader != null)
             {
-                // _originalDoFire is never reset. After a rebuild onto a different action, that
-                // action would chain to the first action's handler.
+                // _originalDoFire is cleared by Destroy, so each hooked action chains to its own
+                // handler.
                 if (_originalDoFire == null)
                 {
                     _originalDoFire = queryHeader.DoFire;
@@ -119,6 +119,8 @@ namespace EventManagement
                 // Puts back the handler that was captured. This only works while Build has set
                 // queryHeader.
                 queryHeader.DoFire = _originalDoFire;
+                _originalDoFire = null;
+                queryHeader = null;
             }
 
             base.Destroy();
