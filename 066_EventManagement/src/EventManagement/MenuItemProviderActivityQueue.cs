@@ -136,7 +136,7 @@ namespace EventManagement
             if (args is SwitchValueEventArgs e && e.SwitchValue != SwitchEventType.ReleaseOnly
                                                && e.SwitchValue != SwitchEventType.PressOnly)
             {
-                var activates = e.SwitchValue == SwitchEventType.ReleaseAfterPressAndHold
+                var activates = e.SwitchValue == SwitchEventType.Press
                                 || e.SwitchValue == SwitchEventType.ShortPulse;
                 // Only release-type events measure hold time, against the press timestamp.
                 // Example: with PressHoldDuration 500 and a Frequency of 10,000,000 ticks/s, the
@@ -146,7 +146,7 @@ namespace EventManagement
                     Stopwatch.Frequency * MouseTouchSettings.PressHoldDuration / 1000d;
                 var state = CurrentStatus is BoolValueEventArgs status && status.BoolValue;
 
-                // In On mode each release toggles the state and every other event leaves it as it
+                // In On mode each press or short pulse toggles the state and every other event leaves it as it
                 // is.
                 if (action == UserKeyAction.On)
                 {
