@@ -122,8 +122,13 @@ namespace EventManagement
 
         public override void InvokeTest(bool on)
         {
-            // The test sends the configured message itself, so it normally matches. The value of
-            // on is not read, so a test only ever turns the status on.
+            // The test sends the configured message itself, so it normally matches. A test with
+            // on false switches the status off directly.
+            if (!on)
+            {
+                CurrentStatus = BoolValueEventArgs.False;
+                return;
+            }
             var args = new MidiInputEventArgs(message);
             OnDetectedMessage(signalDest, args);
         }
