@@ -84,6 +84,10 @@ namespace EventManagement
             {
                 // Get DeploymentService Reference
                 deploymentService = Singleton<EventManager>.Instance.SaveProject(nextPropStore);
+                if (generalPurposeInputService != null)
+                {
+                    FreeNode(generalPurposeInputService);
+                }
             }
 
             if (generalPurposeInputService == null)
