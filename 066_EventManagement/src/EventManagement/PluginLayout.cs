@@ -92,9 +92,9 @@ namespace EventManagement
 			firstKeywords = RegisterView ();
 			if (null != firstKeywords)
 			{
-				// The original DoFire is captured only once, so a second deploy never records
-				// NavigateStream as the "original" and loops back into itself.
-				if (null == urlMap)
+				// The original DoFire of the allocated action is captured on each deploy, but never
+				// NavigateStream itself, so a redeploy does not loop back into itself.
+				if (firstKeywords.DoFire != (OutputAction.DoFireFn) NavigateStream)
 					urlMap = firstKeywords.DoFire;
 				
 				// Hooking DoFire routes every fire of this output action through this source
