@@ -39,6 +39,7 @@ namespace EventManagement
         private bool m_muteOn;
         protected List<EventAssignerControl> m_gainControls = new List<EventAssignerControl>();
         protected List<EventAssignerControl> m_muteControls = new List<EventAssignerControl>();
+        private readonly List<IEventManagerAccessiblePath> m_hookedPaths = new List<IEventManagerAccessiblePath>();
         /// <summary>
         /// Starts far below any realistic gain, so with no display update yet an "above" trigger
         /// reads false and a "below" trigger reads true.
@@ -201,6 +202,7 @@ namespace EventManagement
                     // Subscribes per routed path so removal of any routed member triggers a
                     // rebuild.
                     path.InUseChanged += OnPathInUseChanged;
+                    m_hookedPaths.Add(path);
 
 
 
@@ -221,13 +223,18 @@ namespace EventManagement
         /// </summary>
         public override void Destroy()
         {
-            // Only the path for the stored regular is unhooked; Build subscribes per routed
-            // regular, so with a whole group this single lookup covers one path.
+            // Unhooks the path for the stored regular and every path Build subscribed to, one
+            // per routed regular.
             IEventManagerAccessiblePath path = EventManager.Instance.PathAccessor.GetPath(m_regularity, m_regular);
             if (path != null)
             {
                 path.InUseChanged -= OnPathInUseChanged;
             }
+            foreach (IEventManagerAccessiblePath hookedPath in m_hookedPaths)
+            {
+                hookedPath.InUseChanged -= OnPathInUseChanged;
+            }
+            m_hookedPaths.Clear();
 
             foreach (EventAssignerControl control in m_gainControls)
             {
