@@ -156,7 +156,7 @@ namespace EventManagement
         {
             // Settings saved at 1.1 or earlier are mapped to the current action values: old Latch
             // becomes HoldDown and old HoldDown becomes PressAndHold.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (activeLine == GpiInputAction.Latch)
                     activeLine = GpiInputAction.HoldDown;
