@@ -82,8 +82,8 @@ namespace EventManagement
             m_outputAction = LoadOutputAction();
             if (m_outputAction != null)
             {
-                // Saved only once, so a repeat Build never records OnDoFire itself as the delegate
-                // to restore.
+                // Destroy has put back and cleared any earlier hook, so this saves the new action's
+                // own delegate, never OnDoFire.
                 if (m_originalDoFire == null)
                 {
                     m_originalDoFire = m_outputAction.DoFire;
@@ -97,6 +97,8 @@ namespace EventManagement
             if (m_outputAction != null)
             {
                 m_outputAction.DoFire = m_originalDoFire;
+                m_outputAction = null;
+                m_originalDoFire = null;
             }
             base.Destroy();
         }
