@@ -115,7 +115,7 @@ namespace EventManagement
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            if ((oldMajorVersion <= 1) && (oldMinorVersion <= 1))       // settings saved by V1.1 or earlier
+            if ((oldMajorVersion < 1) || ((oldMajorVersion == 1) && (oldMinorVersion <= 1)))       // settings saved by V1.1 or earlier
             {
                 if (action == GpiOutputAction.OutputTally)
                 {
