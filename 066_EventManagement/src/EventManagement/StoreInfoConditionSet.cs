@@ -227,6 +227,10 @@ namespace EventManagement
 			}
 			else
 			{
+				if (null == idPosition)
+				{
+					return;
+				}
 				// Simulated release: a NoteOff for a NoteOn trigger, otherwise a NoteOn with
 				// velocity 0, on the trigger's channel and note.
 				evtArgs = new MidiInputEventArgs(
@@ -249,8 +253,14 @@ namespace EventManagement
 				sessionInitialized = event_source_memento.CopyResource;
 				containerHeader = event_source_memento.GenerateOptions;
 				CreationType = ModuleCreationType.AssistedLearning;
-				// Any running pulse belongs to the old settings and is cancelled.
+				// Any running pulse belongs to the old settings and is cancelled; the source is
+				// switched off in its place.
+				bool pulsePending = null != nodeInitialized;
 				DetachAspect();
+				if (pulsePending)
+				{
+					CloseEditor();
+				}
 			}
 		}
 
@@ -263,7 +273,12 @@ namespace EventManagement
 				idPosition = midiarg.Message;
 				sessionInitialized = midiarg.RespondToAllChannels;
 				containerHeader = midiarg.PulseFire;
+				bool pulsePending = null != nodeInitialized;
 				DetachAspect();
+				if (pulsePending)
+				{
+					CloseEditor();
+				}
 			}
 		}
 
