@@ -62,9 +62,9 @@ namespace EventManagement
 			loggerId = PrintToolbar();
 			if (loggerId != null)
 			{
-				// Only the first hooked delegate is kept, so repeated Builds never capture
-				// QuoteGroup as the delegate to chain to.
-				if (versionToken == null)
+				// The action's current delegate is kept unless it is already QuoteGroup, so
+				// repeated Builds never capture QuoteGroup as the delegate to chain to.
+				if (loggerId.DoFire != (OutputAction.DoFireFn)QuoteGroup)
 					versionToken = loggerId.DoFire;
 				// From here on every fire of the output action goes through this host, which
 				// raises the event and then calls the saved delegate.
@@ -74,7 +74,7 @@ namespace EventManagement
 
 		public override void Destroy()
 		{
-			// Puts back the delegate saved at the first Build; loggerId stays set, so a later
+			// Puts back the delegate saved at the last Build; loggerId stays set, so a later
 			// Destroy restores it again.
 			if (loggerId != null)
 				loggerId.DoFire = versionToken;
