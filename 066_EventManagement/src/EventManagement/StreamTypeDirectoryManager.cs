@@ -25,6 +25,9 @@ namespace EventManagement
         private bool isMuted;
         protected List<EventAssignerControl> gainControls = new List<EventAssignerControl>();
         protected List<EventAssignerControl> muteControls = new List<EventAssignerControl>();
+        private List<IEventManagerAccessiblePath> subscribedPaths = new List<IEventManagerAccessiblePath>();
+        private int builtFaderIndex;
+        private bool builtIgnoreRegular;
         /// <summary>
         /// Starts far below any real gain, so an "above" trigger stays false until the first
         /// display value arrives.
@@ -95,6 +98,8 @@ namespace EventManagement
             // attached twice.
             Destroy();
             base.Build();
+            builtFaderIndex = this.faderIndex;
+            builtIgnoreRegular = this.ignoreRegular;
             // With ignoreRegular set, every regular of the regularity is watched; otherwise only
             // the configured one.
             IEnumerable<int> regulars = this.ignoreRegular ? AssignerRegularityHelper.AllRegulars(this.regularity) : new int[] {this.regular};
@@ -128,6 +133,7 @@ namespace EventManagement
                     muteControls.Add(muteControl);
 
                     path.InUseChanged += OnPathInUseChanged;
+                    subscribedPaths.Add(path);
 
                 }
             }
@@ -144,13 +150,20 @@ namespace EventManagement
 
         public override void Destroy()
         {
-            // Only the path for the current regular is unsubscribed, so handlers added to other
-            // paths under ignoreRegular stay attached.
+            // The path for the current regular and every path subscribed by the last build are
+            // unsubscribed.
             IEventManagerAccessiblePath path = Singleton<EventManager>.Instance.PathAccessor.GetPath(regularity, regular);
             if (path != null)
             {
                 path.InUseChanged -= OnPathInUseChanged;
             }
+
+            foreach (IEventManagerAccessiblePath subscribedPath in subscribedPaths)
+            {
+                subscribedPath.InUseChanged -= OnPathInUseChanged;
+            }
+
+            subscribedPaths.Clear();
 
             foreach (EventAssignerControl gainControl in gainControls)
             {
@@ -236,9 +249,9 @@ namespace EventManagement
             this.triggerGainValue = triggerGainValue;
             this.triggerGainAbove = triggerGainAbove;
 
-            // A rebuild happens only when the path changes; trigger-only changes take effect on
-            // the next gain or mute update.
-            if (this.regularity != regularity || this.regular != regular)
+            // A rebuild happens only when the path, fader index or ignoreRegular changes;
+            // trigger-only changes take effect on the next gain or mute update.
+            if (this.regularity != regularity || this.regular != regular || this.faderIndex != builtFaderIndex || this.ignoreRegular != builtIgnoreRegular)
             {
                 this.regular = regular;
                 this.regularity = regularity;
