@@ -126,8 +126,16 @@ namespace EventManagement
 
         public void DisposeTemplate()
         {
-            SourceManager.ExtractBuilder();
+            ClearSources();
             DestinationManager.ExtractBuilder();
+        }
+
+        private void ClearSources()
+        {
+            foreach (AspectTreeRegistryTree source in SourceManager.ToList())
+                source.keywordsCount -= FormatQueue;
+            lock (namesLength) categoryEnabled.Clear();
+            SourceManager.ExtractBuilder();
         }
 
         /// <summary>
@@ -149,13 +157,13 @@ namespace EventManagement
                 }
                 else if (urlList == EventType.Take)
                 {
-                    SourceManager.ExtractBuilder();
+                    ClearSources();
                     AspectTreeRegistryTree loadWindow = SourceManager.ResolveDockingPane(null);
                     loadWindow.LoadWindow = EventSourceType.SalvoN;
                 }
                 else if (urlList == EventType.SourceLocked)
                 {
-                    SourceManager.ExtractBuilder();
+                    ClearSources();
                     AspectTreeRegistryTree loadWindow = SourceManager.ResolveDockingPane(null);
                     loadWindow.LoadWindow = EventSourceType.SrcLock;
                 }
@@ -261,6 +269,7 @@ namespace EventManagement
         private void FormatQueue(object urlList, EventArgs cancelInitialized)
         {
             bool statusChanged = false;
+            bool newStatus = false;
             var source = urlList as AspectTreeRegistryTree;
             var valueEvent = cancelInitialized as BoolValueEventArgs;
 
@@ -284,6 +293,7 @@ namespace EventManagement
                     if (statusValue != lineList)
                     {
                         lineList = statusValue;
+                        newStatus = statusValue;
                         statusChanged = true;
                     }
                 }
@@ -299,7 +309,7 @@ namespace EventManagement
                     destTable = DestinationManager.ToList();
                 }
                 foreach (var dest in destTable)
-                    dest.RebuildImage(new BoolValueEventArgs(lineList));
+                    dest.RebuildImage(new BoolValueEventArgs(newStatus));
             }
         }
 
