@@ -56,7 +56,7 @@ internal class TeltanexLayoutDirectoryManager : EventDestinationHost
     }
 
     /// <summary>
-    /// Returns null before the first Build, because the selrifen is created there.
+    /// Returns null before the first Build and after Destroy, because the selrifen exists only between them.
     /// </summary>
     public override IRoutable GetRoutable()
     {
@@ -77,10 +77,11 @@ internal class TeltanexLayoutDirectoryManager : EventDestinationHost
     public override void Destroy()
     {
         // The range is keyed by routing id and the source, so deregistering needs the current
-        // source; skipped when Build has never run.
+        // source; skipped when no source is currently registered.
         if (selriFen != null)
         {
             LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.PictureLayoutDirectoryManager, m_eventRoutingId) { Sources = new MidiSelriFen[] { selriFen } });
+            selriFen = null;
         }
         base.Destroy();
     }
@@ -92,7 +93,7 @@ internal class TeltanexLayoutDirectoryManager : EventDestinationHost
         {
             // Status is only checked here, so a null message is passed through as it stands.
             MidiOutputActionEventArgs outargs = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
-            selriFen.GenerateOutput(outargs);
+            selriFen?.GenerateOutput(outargs);
         }
 
     }
