@@ -236,10 +236,10 @@ namespace EventManagement
         /// <param name="oldMinorVersion">The old minor version.</param>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Only data with both old version numbers at 1 or lower is upgraded. Legacy Pulse and
+            // Only data from a version before 1.2 is upgraded. Legacy Pulse and
             // Latch actions are split into an action and an invert flag: Pulse_Open becomes
             // TakeControl with inverted set.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (action == GpiOutputAction.Pulse_Close)
                 {
