@@ -165,7 +165,7 @@ namespace EventManagement
 		{
 			// At one point the GpiInputAction Enum was changed from Bi-directional to having BiDirectional defined
 			// as GpiInputActivated
-			if( oldMajorVersion <= 1 && oldMinorVersion <= 1 )
+			if( oldMajorVersion < 1 || ( oldMajorVersion == 1 && oldMinorVersion <= 1 ) )
 			{
 				if( m_action == GpiInputAction.GpiInputActivated )
 				{
