@@ -190,7 +190,7 @@ namespace EventManagement
                     else
                     {
                         m_statusBeforePress = bValue;
-                        bValue = isRelease;
+                        bValue = !isRelease;
                         m_pressTimestamp = Stopwatch.GetTimestamp();
                     }
 
