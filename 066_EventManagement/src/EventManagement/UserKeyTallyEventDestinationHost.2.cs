@@ -84,8 +84,8 @@ namespace EventManagement
 			UserKeyTallyEventDestinationHost.UserKeyTallyEventDestinationHostMemento mem = memento as UserKeyTallyEventDestinationHost.UserKeyTallyEventDestinationHostMemento;
 			if (mem != null)
 			{
-				// Build runs after the id changes, but it only looks up the function when none is
-				// held, so an existing target function stays in place.
+				// The held function is dropped so that Build looks up the new target.
+				targetFunction = null;
 				targetEventRoutingId = mem.TargetEventRoutingId;
 				Build();
 			}
@@ -99,6 +99,7 @@ namespace EventManagement
 			var settings = args as UserKeyTallyEventDestinationSettingsValueEventArgs;
 			if (settings != null)
 			{
+				targetFunction = null;
 				targetEventRoutingId = settings.TargetEventRoutingId;
 				Build();
 			}
