@@ -180,6 +180,8 @@ namespace EventManagement
             if (lineList != cueId || namesLength != outputActionIndex)
             {
                 OpenActivator();
+                userDataInitialized = null;
+                nextUri = null;
 
                 lineList = cueId;
                 namesLength = outputActionIndex;
