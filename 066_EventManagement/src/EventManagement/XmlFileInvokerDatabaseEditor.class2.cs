@@ -58,9 +58,13 @@ namespace EventManagement
         public static void Unregister(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            // Only the map entry is removed; the NameChanged handler stays attached, so a later
-            // rename reaches UpdateSlotName and traces an error.
-            EventDomainNameUpdater.s_eventSlots.Remove(evt);
+            // The map entry is removed and the NameChanged handler is detached, so a later
+            // rename no longer reaches UpdateSlotName.
+            if (EventDomainNameUpdater.s_eventSlots.Remove(evt) == true)
+            {
+                evt.NameChanged -=
+                                new EventHandler(OnEventNameChanged);
+            }
         }
         #endregion Public Methods
 
