@@ -373,9 +373,9 @@ namespace PRIRORA.EventManagement
         protected void TraceEvent(TraceEventType eventType, int id, string format, params object[] args)
         {
             var sb = new StringBuilder();
-            // The prefix, for example "Mic Live (Event 5): ", puts braces in the format string if
-            // Name contains any, which will make the formatting throw.
-            sb.Append(string.Format("{0} ({1} {2}): ", Name, GetType().Name, RoutingId));
+            // The prefix, for example "Mic Live (Event 5): ", has any braces from Name doubled so
+            // they stay literal in the format string.
+            sb.Append(string.Format("{0} ({1} {2}): ", Name, GetType().Name, RoutingId).Replace("{", "{{").Replace("}", "}}"));
             sb.Append(format);
             Trace.TraceEvent(eventType, id, sb.ToString(), args);
         }
