@@ -554,7 +554,7 @@ namespace PRIRORA.EventManagement
             {
                 using (eventListLock.Read("EventIds"))
                 {
-                    return eventList.Select(evt => evt.UniqueId);
+                    return eventList.Select(evt => evt.UniqueId).ToList();
                 }
             }
         }
@@ -736,6 +736,7 @@ namespace PRIRORA.EventManagement
 
                         // Destroy is called before RemoveAt so the event can release its resources
                         // while it is still in the list.
+                        int previousSelectedIndex = SelectedEventIndex;
                         eventList[eventIndex.Value].Destroy();
                         eventList.RemoveAt(eventIndex.Value);
 
@@ -744,6 +745,8 @@ namespace PRIRORA.EventManagement
                         // becomes -1, which reads back as 0.
                         if (eventIndex.Value == SelectedEventIndex && SelectedEventIndex > LastEditableEventIndex)
                             SelectedEventIndex = LastEditableEventIndex;
+                        else if (eventIndex.Value < previousSelectedIndex)
+                            rawSelectedEventIndex = previousSelectedIndex - 1;
                     }
 
                     RequestDisplayUpdate(requiredUpdates.ToArray());
@@ -1774,7 +1777,9 @@ namespace PRIRORA.EventManagement
 
         private void OnAddSource()
         {
-            UpdateTextFile(SelectedEvent.UniqueId);
+            Event selectedEvent = SelectedEvent;
+            if (selectedEvent != null)
+                UpdateTextFile(selectedEvent.UniqueId);
         }
 
         private void OnAddDestination()
@@ -1784,9 +1789,11 @@ namespace PRIRORA.EventManagement
 
         private void OnRemoveSource()
         {
-            // This assumes a selected event with at least one source. UpdateFunctionValidity marks
-            // the function Bad otherwise, but it does not block the call.
-            NavigateForm(SelectedEvent.UniqueId, SelectedEvent.GetEventSourceAtIndex(SelectedEventSourceIndex).UniqueId);
+            // This needs a selected event with at least one source. UpdateFunctionValidity marks
+            // the function Bad otherwise, and the call is skipped here.
+            Event selectedEvent = SelectedEvent;
+            if (selectedEvent != null && selectedEvent.EventSourceCount() > 0)
+                NavigateForm(selectedEvent.UniqueId, selectedEvent.GetEventSourceAtIndex(SelectedEventSourceIndex).UniqueId);
         }
 
         private void OnRemoveDestination()
@@ -2756,9 +2763,14 @@ namespace PRIRORA.EventManagement
 
                 if (AllowEventModuleUpdates)
                 {
-                    // Hosts are updated here without the event list lock.
-                    eventList.SelectMany(evt => evt.GetEventSourcesCopy()).ForEach(source => source?.Host?.UpdateIfAllowed());
-                    eventList.SelectMany(evt => evt.GetEventDestinationsCopy()).ForEach(destination => destination?.Host?.UpdateIfAllowed());
+                    // The list is copied under the event list lock; hosts are updated outside it.
+                    List<Event> eventsCopy;
+                    using (eventListLock.Read("OnCommandModeChanged"))
+                    {
+                        eventsCopy = new List<Event>(eventList);
+                    }
+                    eventsCopy.SelectMany(evt => evt.GetEventSourcesCopy()).ForEach(source => source?.Host?.UpdateIfAllowed());
+                    eventsCopy.SelectMany(evt => evt.GetEventDestinationsCopy()).ForEach(destination => destination?.Host?.UpdateIfAllowed());
                 }
             }
         }
