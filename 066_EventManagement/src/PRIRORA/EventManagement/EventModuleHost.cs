@@ -123,7 +123,7 @@ namespace PRIRORA.EventManagement
                     using (m_statusLock.Write("CurrentStatus"))
                     {
                         m_currentStatus = value;
-                        TraceEvent(TraceEventType.Information, 0, "Updating CurrentStatus to {0}", m_currentStatus.ToString());
+                        TraceEvent(TraceEventType.Information, 0, "Updating CurrentStatus to {0}", m_currentStatus?.ToString());
                     }
                     // Order matters: handlers see the new value first, then the display is
                     // refreshed, then EndSourceStatusChange balances the earlier BeginSourceStatusChange.
