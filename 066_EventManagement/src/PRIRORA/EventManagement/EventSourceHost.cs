@@ -265,14 +265,14 @@ namespace PRIRORA.EventManagement
                     ThreadManager.Add(m_statusChangedThread);
                     startNewThread = true;
                 }
+                // The auto-reset event collapses bursts: several changes before the worker wakes
+                // produce one notification with the latest status.
+                m_statusChangedSignal.Set();
             }
             if (startNewThread)
             {
                 m_statusChangedThread.Start();
             }
-            // The auto-reset event collapses bursts: several changes before the worker wakes
-            // produce one notification with the latest status.
-            m_statusChangedSignal.Set();
         }
 
         private void SourceStatusChangedThread()
@@ -321,10 +321,14 @@ namespace PRIRORA.EventManagement
                     // After five idle waits (about five seconds) the thread exits; the next status
                     // change starts a new one. Clearing the field under the lock lets
                     // OnStatusChanged see it is gone.
-                    if (m_isBeingDeleted || (idleCount >= 5))
+                    if (m_isBeingDeleted || (idleCount >= 5 && !m_statusChangedSignal.WaitOne(0)))
                     {
                         finished = true;
                         m_statusChangedThread = null;
+                    }
+                    else if (idleCount >= 5)
+                    {
+                        m_statusChangedSignal.Set();
                     }
                 }
             }
