@@ -329,10 +329,25 @@ namespace PRIRORA.EventManagement
             {
                 // FaderIndex in these event args is the host number; the fader index itself comes
                 // from Regular.
+                bool hostChanged = (currentHost != FE.FaderIndex);
+                bool muteChanged = (ignoreMute != FE.IgnoreMute);
+
                 currentHost = FE.FaderIndex;
                 ignoreMute = FE.IgnoreMute;
 
-                SetFaderAssignment(FE.Regularity, FE.Regular);
+                if (hostChanged && (m_FaderRegularity == FE.Regularity) && (m_FaderIndex == FE.Regular))
+                {
+                    Build();
+                }
+                else
+                {
+                    SetFaderAssignment(FE.Regularity, FE.Regular);
+                }
+
+                if (muteChanged)
+                {
+                    TriggerOn();
+                }
             }
         }
         #endregion
