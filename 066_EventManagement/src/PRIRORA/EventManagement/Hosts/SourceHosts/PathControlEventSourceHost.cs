@@ -290,6 +290,13 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 // function.
                 Assigner.TheAssigner.AssignById(controlId, Assigner.TheAssigner.NoFunction.Id);
                 controlIds.Remove(assignment);
+
+                // Unsubscribe from event changes
+                if (attachedEvent != null)
+                {
+                    attachedEvent.NameChanged -= EventOnNameChanged;
+                    attachedEvent.EventTallyStateChanged -= EventOnEventTallyStateChanged;
+                }
             }
             else
             {
@@ -298,19 +305,12 @@ namespace PRIRORA.EventManagement.Hosts.SourceHosts
                 TraceEvent(TraceEventType.Verbose, 0, string.Format("Failed to detach assigned path control {0} from event {1}", assignment, attachedEvent != null ? attachedEvent.Name : "Null"));
             }
 
-            // This resets the validity and legends even while other controls are still attached.
-            if (eventTriggerAssignerFunction != null)
+            // This resets the validity and legends once no other controls are still attached.
+            if (eventTriggerAssignerFunction != null && controlIds.Count == 0)
             {
                 eventTriggerAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
                 eventTriggerAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 eventTriggerAssignerFunction.ResetLegends();
-            }
-
-            // Unsubscribe from event changes
-            if (attachedEvent != null)
-            {
-                attachedEvent.NameChanged -= EventOnNameChanged;
-                attachedEvent.EventTallyStateChanged -= EventOnEventTallyStateChanged;
             }
         }
 
