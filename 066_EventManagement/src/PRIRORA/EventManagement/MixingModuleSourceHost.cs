@@ -49,6 +49,7 @@ namespace PRIRORA.EventManagement
         /// </summary>
         private readonly List<int> _isTriggered = new List<int>();
         private readonly Object _lockIsTriggered = new Object();
+        private readonly List<IEventManagerAccessiblePath> _subscribedPaths = new List<IEventManagerAccessiblePath>();
 
         public DiskOptionsDriveConverter(int eventNumber, int srcNumber, SeverityTraceSource ts)
             : base(eventNumber, srcNumber, ts)
@@ -183,6 +184,7 @@ namespace PRIRORA.EventManagement
                         Assigner.TheAssigner.AssignById(muteControl, muteFunctionId);
                         // Subscribes to the path so that losing it causes a rebuild.
                         p.InUseChanged += MyRoute_IsRoutedChanged;
+                        _subscribedPaths.Add(p);
                     }
                 }
             }
@@ -202,12 +204,19 @@ namespace PRIRORA.EventManagement
         /// </summary>
         public override void Destroy()
         {
-            // Only the path for CurrentRegular is unsubscribed here.
+            // The path for CurrentRegular and every path subscribed in Update are unsubscribed here.
             IEventManagerAccessiblePath p = Singleton<EventManager>.Instance.PathAccessor.GetPath(CurrentRegularity, CurrentRegular);
             if (p != null)
             {
                 p.InUseChanged -= MyRoute_IsRoutedChanged;
             }
+
+            foreach (IEventManagerAccessiblePath subscribed in _subscribedPaths)
+            {
+                subscribed.InUseChanged -= MyRoute_IsRoutedChanged;
+            }
+
+            _subscribedPaths.Clear();
 
             foreach (EventAssignerControl fader in Gains.Values)
             {
