@@ -42,6 +42,10 @@ namespace PRIRORA.EventManagement
 
         private void Initialise(Event parent)
         {
+            if (eventAssignedTo != null)
+            {
+                eventAssignedTo.NameChanged -= HandleParentNameChange;
+            }
             eventAssignedTo = parent;
 
             // Wiring happens only when both the assigner function and the parent are present;
@@ -56,8 +60,9 @@ namespace PRIRORA.EventManagement
                 assignerFunction.SetInputValidity(InputValidity.PressRelease, updateFunctionName: true);
                 assignerFunction.SetOutputValidity(OutputValidity.Press, updateFunctionName: true);
 
-                // Initialise can run more than once through the Configure methods and Build, and
-                // each run adds another Triggered and NameChanged subscription.
+                // Initialise can run more than once through the Configure methods and Build, so
+                // any earlier Triggered subscription is removed before adding it again.
+                assignerFunction.Triggered -= AssignerFunction_Triggered;
                 assignerFunction.Triggered += AssignerFunction_Triggered;
             }
         }
