@@ -68,8 +68,8 @@ namespace PRIRORA.EventManagement
 
             m_eventBeingFollowed = evt;
             // Handlers are attached only when a switch component already exists. If configuration
-            // runs before Build, the event is stored but left unwired, and Build's null check then
-            // skips wiring.
+            // runs before Build, the event is stored and Build wires it when it creates the switch
+            // component.
             if (m_switchComponent != null && m_eventBeingFollowed != null)
             {
                m_eventBeingFollowed.NameChanged += TransmitEventNameToDisplay;
@@ -97,6 +97,11 @@ namespace PRIRORA.EventManagement
                   m_eventRoutingId,
                   EventSourceType.UserKey,
                   0);
+
+            // An event stored by configuration before Build is wired now.
+            var storedEvent = m_eventBeingFollowed;
+            m_eventBeingFollowed = null;
+            SetupEventConnection(storedEvent);
          }
 
          // When no event came from configuration, Build looks it up by the routing id.
@@ -213,10 +218,10 @@ namespace PRIRORA.EventManagement
             }
             else
             {
-               // The fallback branch sets the status to pushedReady, saves the value before it for
+               // The fallback branch sets the status to !pushedReady, saves the value before it for
                // a later revert, and stamps the time.
                m_lastCommandValue = value;
-               value = pushedReady;
+               value = !pushedReady;
                m_lastRemoveTimer = Stopwatch.GetTimestamp();
             }
 
