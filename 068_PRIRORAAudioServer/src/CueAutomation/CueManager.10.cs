@@ -205,12 +205,6 @@ namespace PRIRORA.AudioServer.CueAutomation
                     m_previewProjectMemento = null;
                 }
 
-                // Restart background save and check
-                ((Server)ProjectHolder.Instance.TheServer).BackgroundCtrl.SuspendBackgroundCheckAndSave(false, "Preview");
-                // DSP permission is given back last, after all state has been restored.
-                m_previewForcesDspDisconnect = false;
-                this.DspConnectionPermittedChanged?.Invoke();
-
                 long endMemorySize = Process.GetCurrentProcess().PrivateMemorySize64;
 
                 var intTimeEnd = Environment.TickCount;
@@ -223,9 +217,14 @@ namespace PRIRORA.AudioServer.CueAutomation
             finally
             {
                 AllowDisplay();
-            }
 
-            m_isExitingPreview = false;
+                // Restart background save and check
+                ((Server)ProjectHolder.Instance.TheServer).BackgroundCtrl.SuspendBackgroundCheckAndSave(false, "Preview");
+                // DSP permission is given back last, after all state has been restored.
+                m_previewForcesDspDisconnect = false;
+                this.DspConnectionPermittedChanged?.Invoke();
+                m_isExitingPreview = false;
+            }
             m_exitViaHomeBtn = false;
             // These are reset to 0 only after a full exit. Any later use before the next entry
             // reads cue 0.
@@ -451,7 +450,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             int beganWaiting = Environment.TickCount;
             while (Firing())
             {
-                if (Environment.TickCount > beganWaiting + WaitForAutoStoreTimeoutMs)
+                if (Environment.TickCount - beganWaiting > WaitForAutoStoreTimeoutMs)
                 {
                     s_trace.TraceEvent(TraceEventType.Error, 0, "WaitForPreviewFire: Timed out waiting for Firing to complete.");
                     break;
