@@ -166,6 +166,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				// Without a protect filter the global filter is used directly, and the combiners
 				// below see its changes through their own events.
 				m_globalAndProtectFilter = m_globalFilter;
+				m_globalAndProtectFilter.FilterChanged += FlagGlobalAndProtectFilterHasChanged;
 			}
 			// All three combiners share the global-and-protect filter as their primary, which is
 			// why it must exist before they are built. Each one gets its scene filter later as a
