@@ -913,9 +913,8 @@ public partial class CueManager : IProjectItem, IProjectCallback, IIOActionProvi
 			{
 				if (x.CueNumber == null && y.CueNumber == null) return 0;
 				if (x.CueNumber == null) return -1; // x goes first
-				// Treating a null right-hand number as equal, while a null left-hand number sorts
-				// first, makes this comparison asymmetric.
-				if (y.CueNumber == null) return 0;
+				// A null right-hand number sorts first as well, so this comparison stays symmetric.
+				if (y.CueNumber == null) return 1;
 
 				return x.CueNumber.CompareTo(y.CueNumber);
 			});
