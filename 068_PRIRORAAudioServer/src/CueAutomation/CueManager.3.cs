@@ -536,6 +536,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     else
                     {
                         s_trace.TraceEvent(TraceEventType.Error, 0, "FireCue: could not find index for Cue to fire.");
+                        IndicateFiring(false);
                     }
                 }
 
