@@ -1059,7 +1059,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         //
         public bool InsertIntoCueList(int index, Cue cue)
         {
-            using (m_cueListLock.Read("InsertIntoCueList"))
+            using (m_cueListLock.Write("InsertIntoCueList"))
             {
                 // An index equal to Count is allowed and appends to the list.
                 if (index < 0 || index > m_cueList.Count)
