@@ -164,9 +164,12 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         private void PurgeDuplicatesCmd()
         {
-            foreach (var cue in m_cueList)
+            using (m_cueListLock.Read())
             {
-                Console.WriteLine("Purged {0} duplicates from \"{1}\"", cue.Scene.AllPurgeDuplicates(false), cue.Scene.Name);
+                foreach (var cue in m_cueList)
+                {
+                    Console.WriteLine("Purged {0} duplicates from \"{1}\"", cue.Scene.AllPurgeDuplicates(false), cue.Scene.Name);
+                }
             }
         }
 
@@ -176,6 +179,12 @@ namespace PRIRORA.AudioServer.CueAutomation
         {
             using (m_cueListLock.Read())
             {
+                if (m_cueList.Count == 0)
+                {
+                    Console.WriteLine("No cues in the list.");
+                    return;
+                }
+
                 // The filter settings are taken from the first cue's Scene. They are then applied
                 // to every cue in the list, including that first cue itself.
                 SceneFilterValueEventArgs a = m_cueList[0].Scene.Filter.GetSceneFilterValueEventArgs(true);
@@ -252,7 +261,11 @@ namespace PRIRORA.AudioServer.CueAutomation
             if (args.ArgumentIsPresent("regularity"))
                 args.GetEnumValueForArgument("regularity", ref ard);
             // idx is used directly as a position in the list.
-            m_cueList[idx].Scene.CrossfadeFilter.Show(ard);
+            Cue cue = FindCueByIndex(idx);
+            if (cue != null)
+                cue.Scene.CrossfadeFilter.Show(ard);
+            else
+                Console.WriteLine("No such cue. Use idx shown in the first column of the CUELIST cmd.");
         }
 
         private void CrBypassCmd()
