@@ -30,9 +30,9 @@ namespace PRIRORA.AudioServer.CueAutomation
                 Console.WriteLine("Current cue has changes .. {0}", CurrentCueHasPendingChanges);
                 Console.WriteLine("Last current cue id ...... {0}", m_lastCurrentCueUniqueId);
                 Console.WriteLine("Selected cue idx ......... {0}", SelectedCueIndex);
-                // This indexes the list with SelectedCueIndex, so the list must hold an entry at
-                // that index while the lock is held.
-                Console.WriteLine("Selected cue's group ID .. {0}", m_cueList[SelectedCueIndex].GroupId);
+                // This looks up SelectedCueIndex with ElementAtOrDefault, so an empty list or no
+                // selection prints a blank group ID.
+                Console.WriteLine("Selected cue's group ID .. {0}", m_cueList.ElementAtOrDefault(SelectedCueIndex)?.GroupId);
                 Console.WriteLine("Merge type ............... {0}", MergeType);
                 Console.WriteLine("Group edit bypass ........ {0}", GroupEditBypass);
                 Console.WriteLine("Group edit all ........... {0}", GroupEditAll);
@@ -356,7 +356,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             }
             else
             {
-                Console.WriteLine("Showing all Cue filters:\\n");
+                Console.WriteLine("Showing all Cue filters:\n");
                 // i counts cues in list order, so the printed number is the list index used by
                 // CUELIST.
                 int i = 0;
