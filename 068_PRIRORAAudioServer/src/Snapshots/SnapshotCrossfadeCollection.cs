@@ -93,8 +93,11 @@ namespace PRIRORA.AudioServer.Snapshots
             TransitionStyle transitionStyle,
             double percent = 0.0)
         {
-            // Unlike Add, this does not collapse regular to 0 for unbounded regularities. Callers
-            // must pass 0 themselves, or the index throws for any regular above 0.
+            // Like Add, this collapses regular to 0 for unbounded regularities.
+            if (NetworkTypes.AssignerRegularityHelper.Max(regularity) == int.MaxValue)
+            {
+                regular = 0;
+            }
             if ( m_snapshottables[(int)transitionStyle, (int)regularity, (int)section] != null && m_snapshottables[(int)transitionStyle , (int)regularity, (int)section][regular] != null)
             {
                 foreach (ISnapshottable snapshottable in m_snapshottables[(int)transitionStyle , (int)regularity, (int)section][regular])
@@ -125,7 +128,7 @@ namespace PRIRORA.AudioServer.Snapshots
         // Number of items in the list of mementos interested in this crossfade event.
         public int NumSnapShottables(AssignerRegularity regularity, int regular, AutoSection section, TransitionStyle transitionStyle)
         {
-            // There is no regular collapse here either, so a bounded regular above Max throws.
+            // There is no regular collapse here, so a bounded regular above Max throws.
             if (m_snapshottables[(int)transitionStyle, (int)regularity, (int)section] != null && m_snapshottables[(int)transitionStyle, (int)regularity, (int)section][regular] != null)
             {
                 return m_snapshottables[(int)transitionStyle , (int)regularity, (int)section][regular].Count;
