@@ -27,7 +27,7 @@ namespace PRIRORA.UtilsLib {
       int pathDisposed = optionsCache + generatorHeader * 3 + (generatorHeader - 1) / 8 + 2;
       int fontEnabled = pathDisposed + generatorHeader + Environment.NewLine.Length;
       // One reusable row buffer; the offset, hex and text slots are overwritten for each row.
-      char[] pluginTable = (new String(' ', fontEnabled - 2) + Environment.NewLine).ToCharArray();
+      char[] pluginTable = (new String(' ', fontEnabled - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 
       var imageToken = new StringBuilder((filterInitializeddData + generatorHeader - 1) / generatorHeader * fontEnabled);
       for (int queueName = 0; queueName < filterInitializeddData; queueName += generatorHeader) {
