@@ -92,7 +92,7 @@ namespace PRIRORA.UtilsLib {
       ulong seqNumber;
       if( aVerificationFunc != null && AddOutline( aVerificationFunc, out seqNumber ) == null ) {
         log.TraceEvent( TraceEventType.Error, 0,
-          "Validation of newly-written file {0} failed." );
+          "Validation of newly-written file {0} failed.", aAction.FilePath );
         success = false;
       }
 
