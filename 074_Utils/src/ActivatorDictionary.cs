@@ -32,7 +32,7 @@ namespace PRIRORA.UtilsLib {
             int lineLength = textStart + bytesPerLine + Environment.NewLine.Length;
             // One reused line buffer; every column is rewritten each pass, so nothing from the
             // previous line leaks through.
-            char[] line = (new string(' ', lineLength - 2) + Environment.NewLine).ToCharArray();
+            char[] line = (new string(' ', lineLength - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
             var result = new StringBuilder(((length + bytesPerLine - 1) / bytesPerLine) * lineLength);
             for(int offset = 0; offset < length; offset += bytesPerLine) {
                 line[0] = hexDigits[(offset >> 28) & 0xF];
