@@ -294,6 +294,12 @@ namespace PRIRORA.UtilsLib
                         // Cleared under _syncTask so the next NavigateForm sees it and starts a
                         // new task.
                         _isRunning = false;
+
+                        // Dispose left the event to this last run of the task.
+                        if (_batch == null)
+                        {
+                            _moreData.Dispose();
+                        }
                     }
                 }
             }
@@ -339,6 +345,15 @@ namespace PRIRORA.UtilsLib
 
             // A task already holding its local copy of the action may still invoke it once.
             _batchAction = null;
+
+            // A running task still waits on the event; its continuation disposes it then.
+            lock (_syncTask)
+            {
+                if (!_isRunning)
+                {
+                    _moreData.Dispose();
+                }
+            }
         }
     }
 }
