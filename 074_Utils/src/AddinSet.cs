@@ -39,7 +39,7 @@ namespace PRIRORA.UtilsLib
 
 			// The template line is reused for every line; the spaces carry the fixed gaps between
 			// the offset and the other columns.
-			var newLine = (new string(' ', totalLength - 2) + Environment.NewLine).ToCharArray();
+			var newLine = (new string(' ', totalLength - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 			int lines = (end + bytesPerLine - 1) / bytesPerLine;
 
 			var result = new StringBuilder(lines * totalLength);
