@@ -51,12 +51,12 @@ namespace PRIRORA.UtilsLib
 
         public float QuoteCondition
         {
-            get { return ActivatorSite.InsertLine(minTicks); }
+            get { return intervalCount > 0 ? ActivatorSite.InsertLine(minTicks) : 0; }
         }
 
         public float IncreaseLine
         {
-            get { return ActivatorSite.InsertLine(maxTicks); }
+            get { return intervalCount > 0 ? ActivatorSite.InsertLine(maxTicks) : 0; }
         }
 
         public float ViewTextFile
