@@ -27,7 +27,7 @@ namespace PRIRORA.UtilsLib
         public delegate void FileOptions(object sender, EventArrivedEventArgs e);
 
         /// <summary>
-        /// Keyed by handler, so registering the same handler twice throws from Dictionary.Add.
+        /// Keyed by handler, so registering the same handler twice throws ArgumentException.
         /// </summary>
         private readonly Dictionary<FileOptions, WatcherPair> watchers = new Dictionary<FileOptions, WatcherPair>();
 
@@ -35,6 +35,10 @@ namespace PRIRORA.UtilsLib
         {
             // Each handler gets its own pair of watchers, one for creation events and one for
             // deletion events.
+            if (watchers.ContainsKey(handler))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
             WatcherPair package = new WatcherPair(CreateAttachWatcher(handler), CreateDetachWatcher(handler));
             watchers.Add(handler, package);
         }
