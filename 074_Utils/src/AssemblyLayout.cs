@@ -323,19 +323,19 @@ namespace PRIRORA.UtilsLib {
         ToggleDrive(this IEnumerable<object> currentData, int lockEnabled) {
             var methodDictionary = new MethodDictionary();
             methodDictionary.currentData = currentData.ToArray();
-            // This is the number of rows. It uses integer division, so a remainder is dropped: 7
-            // items in 2 columns gives 3 rows, and the seventh item is never yielded. A column
+            // This is the number of rows. It rounds up, so a remainder gets its own row: 7
+            // items in 2 columns gives 4 rows, and every item is yielded. A column
             // count of zero throws DivideByZeroException, but only on the first MoveNext, because
             // this is an iterator.
-            methodDictionary.lockEnabled = methodDictionary.currentData.Length / lockEnabled;
+            methodDictionary.lockEnabled = (methodDictionary.currentData.Length + lockEnabled - 1) / lockEnabled;
 
             // Makes one enumerator per column. Column c starts at offset c * rows, so with 7 items
-            // in 2 columns they start at item 0 and item 3.
+            // in 2 columns they start at item 0 and item 4.
             var localEnumerables =
                           Enumerable.Range(0, lockEnabled).Select(methodDictionary.CloneServer).ToArray();
 
-            // Reads row by row across the columns, so 7 items in 2 columns yield items 0, 3, 1, 4,
-            // 2, 5. TakeWhile ends a row at the first column that cannot advance, and later
+            // Reads row by row across the columns, so 7 items in 2 columns yield items 0, 4, 1, 5,
+            // 2, 6, 3. TakeWhile ends a row at the first column that cannot advance, and later
             // columns are not read for that row.
             for (int i = 0; i < methodDictionary.lockEnabled; i++)
                 foreach (var localEnumerator in localEnumerables.TakeWhile(
