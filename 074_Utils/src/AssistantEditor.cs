@@ -15,7 +15,7 @@ namespace PRIRORA.UtilsLib {
         public static void LoadCommand() {
             try {
                 foreach(Type type in Assembly.GetCallingAssembly().GetTypes()) {
-                    if(typeof(AssistantEditor).IsAssignableFrom(type)) {
+                    if(typeof(AssistantEditor).IsAssignableFrom(type) && !type.IsAbstract) {
                         type.GetConstructor(Type.EmptyTypes).Invoke(null);
                     }
                 }
