@@ -174,19 +174,20 @@ namespace PRIRORA.UtilsLib
 		{
 			var t = sequence.ToArray();
 			// rows of zero throws DivideByZeroException here, before anything is yielded.
-			var cols = t.Length / rows;
+			var cols = (t.Length + rows - 1) / rows;
 			Func<int, IEnumerator<object>> util = row =>
-				t.Skip(row * rows).GetEnumerator();
+				t.Skip(row * rows).Take(rows).GetEnumerator();
 			var iterators = new IEnumerator<object>[cols];
 			for (var col = 0; col < cols; ++col)
 			{
 				iterators[col] = util(col);
 			}
-			foreach (var iterator in iterators)
+			for (var row = 0; row < rows; ++row)
 			{
-				while (iterator.MoveNext())
+				foreach (var iterator in iterators)
 				{
-					yield return iterator.Current;
+					if (iterator.MoveNext())
+						yield return iterator.Current;
 				}
 			}
 		}
