@@ -118,6 +118,7 @@ namespace PRIRORA.UtilsLib
         WorkProductProduced = null;
 
         _handler = null;
+        _cancelSource?.Dispose();
         _cancelSource = null;
 
         _hasCompleted = true;
