@@ -165,6 +165,8 @@ namespace PRIRORA.UtilsLib
             if (this.traceSource.Switch.ShouldTrace(TraceEventType.Information))
               this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: all done", (object) this.processName, (object) Stopwatch.GetTimestamp());
             this.taskRunning = false;
+            if (this.items == null)
+              this.dataAdded.Dispose();
           }
         }
         finally
@@ -209,6 +211,12 @@ namespace PRIRORA.UtilsLib
         }
       }
       this.batchAction = null;
+      lock ( this.flagLock )
+      {
+        // A running task disposes the event from its continuation once it finds the list null.
+        if (!this.taskRunning)
+          this.dataAdded.Dispose();
+      }
     }
   }
 }
