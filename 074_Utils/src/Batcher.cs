@@ -122,6 +122,7 @@ namespace PRIRORA.UtilsLib
 				// Quiet-delay flush: the loop keeps sleeping while adds arrive, so with the
 				// default 1000 ms delay a steady stream of adds postpones the flush until a whole
 				// second goes by with no add.
+				this.dataAddedEvent.Reset();
 				do
 				{
 					Thread.Sleep(this.flushDelay);
