@@ -14,7 +14,18 @@ namespace PRIRORA.UtilsLib
         public static CompositionContainer ReplaceCondition<T>(TraceSource traceSource)
         {
             var container = ChangeCondition(traceSource);
-            return container.ReplaceCondition<T>(traceSource);
+            try
+            {
+                return container.ReplaceCondition<T>(traceSource);
+            }
+            catch
+            {
+                var catalog = container.Catalog;
+                container.Dispose();
+                if (catalog != null)
+                    catalog.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
