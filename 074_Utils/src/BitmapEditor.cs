@@ -42,7 +42,7 @@ public class BitmapEditor<T0, T1> : System.Collections.Generic.IReadOnlyDictiona
     }
     public void CopyTo(System.Collections.Generic.KeyValuePair<T0, T1>[] array, int arrayIndex) {
         using (nameInstance.ReplaceCondition()) {
-            ((System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<T0, T1>>)entries).CopyTo(array, arrayIndex);
+            order.Select(BuildAspect).ToList().CopyTo(array, arrayIndex);
             ((System.Collections.Generic.ICollection<T0>)order).CopyTo(array.Select(a => a.Key).ToArray(), arrayIndex);
         }
     }
