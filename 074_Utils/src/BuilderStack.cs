@@ -73,6 +73,7 @@ namespace PRIRORA.UtilsLib
                 if (xParts[i] == yParts[i]) continue;
 
                 var result = CompareParts(xParts[i], yParts[i]);
+                if (result == 0) continue;
                 return _ascending ? result : -result;
             }
 
@@ -87,7 +88,7 @@ namespace PRIRORA.UtilsLib
                 lengthResult = -1;
 
             else
-                lengthResult = 0;
+                lengthResult = string.CompareOrdinal(x, y);
 
             
             return _ascending ? lengthResult : -lengthResult;
