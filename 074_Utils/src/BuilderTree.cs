@@ -31,7 +31,7 @@ namespace PRIRORA.UtilsLib
 
             // Ordered bit patterns of adjacent doubles differ by 1, so a tolerance of 5 accepts
             // values up to five representable steps apart.
-            return Math.Abs(lx - ly) <= ulpTolerance;
+            return ulpTolerance >= 0 && unchecked((ulong)(lx > ly ? lx - ly : ly - lx)) <= (ulong)ulpTolerance;
         }
 
         private static long ToOrderedBits(double value)
