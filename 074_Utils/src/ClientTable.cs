@@ -31,12 +31,13 @@ namespace PRIRORA.UtilsLib
         {
           // if the type is derived from this one, call its constructor
           // and work completes
-          if (typeof(ClientTable).IsAssignableFrom(t))
+          if (typeof(ClientTable).IsAssignableFrom(t) && !t.IsAbstract)
           {
             var ci = t.GetConstructor(Type.EmptyTypes);
             // Constructors run in the order GetTypes returns the types, and that order is not
             // guaranteed.
-            ci.Invoke(null);
+            if (ci != null)
+              ci.Invoke(null);
           }
         }
       }
