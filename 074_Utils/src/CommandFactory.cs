@@ -71,7 +71,7 @@ public class CommandFactory<T> : IDisposable {
             // Null items are logged and ignored rather than queued, so the action never receives
             // null entries.
             if (item == null) {
-                traceSource.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
+                traceSource?.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
                 return batch.Count;
             }
 
