@@ -49,8 +49,8 @@ namespace PRIRORA.UtilsLib
             _ = this.stopEvent.Reset();
             this.workerThread.Start();
             ThreadManager.Add(this.workerThread);
-            // Returns only once the new thread is alive.
-            while (!this.workerThread.IsAlive)
+            // Returns only once the new thread has started.
+            while ((this.workerThread.ThreadState & ThreadState.Unstarted) != 0)
             {
                 Thread.Sleep(1);
             }
