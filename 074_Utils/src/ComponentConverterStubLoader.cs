@@ -82,6 +82,7 @@ namespace PRIRORA.UtilsLib
 
                 parentNodeAndparentVersion = null;
                 task = null;
+                cancellationSource.Dispose();
                 cancellationSource = null;
                 disposed = true;
             }
