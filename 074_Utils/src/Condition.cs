@@ -54,6 +54,8 @@ namespace PRIRORA.UtilsLib
 		{
 			// Set wakes the consumer so it can see isOpen as false and exit. The consumer thread,
 			// not this method, disposes the event.
+			if ( !this.isOpen )
+				return;
 			this.isOpen = false;
 			this.available.Set();
 		}
@@ -113,8 +115,8 @@ namespace PRIRORA.UtilsLib
 							Action e; // Action is intrinsic - no exception processing
 							while ( this.pending.TryDequeue( out e ) )
 							{
-								// If an action throws, the rest of the batch stays queued until
-								// the next Set arrives.
+								// If an action throws, the rest of the batch is run on the next
+								// pass, which the catch block signals.
 								e();
 							}
 							this.logFiull = false;
@@ -122,6 +124,7 @@ namespace PRIRORA.UtilsLib
 						catch ( Exception ex )
 						{
 							this.log.TraceEvent( TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception in action: {1}", this.name, ex );
+							this.available.Set();
 							// When NavigateGroup is set, the exception escapes the thread and ends
 							// the consumer permanently.
 							if ( PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess )
