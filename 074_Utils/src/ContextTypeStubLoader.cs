@@ -44,7 +44,7 @@ namespace PRIRORA.UtilsLib
         {
             double[] array = new double[count];
 
-            double interval = (endX - startX) /(count-1);
+            double interval = count > 1 ? (endX - startX) /(count-1) : 0.0;
             for (int i=0; i<count; i++)
             {
                 double rate = startX + i*interval;
