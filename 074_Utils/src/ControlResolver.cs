@@ -17,6 +17,8 @@ namespace PRIRORA.UtilsLib
             // Initialize the instance members.
             _key = name;
             int namesSuffix = 1;
+            lock (_legsOptions)
+            {
             // Keys are made unique by suffixing the original name: "hits", then "hits1", "hits2",
             // never "hits12".
             while (_legsOptions.ContainsKey(_key))
@@ -31,7 +33,8 @@ namespace PRIRORA.UtilsLib
 
             // Registered under the possibly suffixed key, which is what DisconnectPlugin must be
             // given.
-            _legsOptions.Add(ReplaceControl, this);
+            _legsOptions.Add(ReplaceControl, new WeakReference<ControlResolver>(this));
+            }
         }
 
         public string ReplaceControl
@@ -58,19 +61,40 @@ namespace PRIRORA.UtilsLib
 
         // The rest of the class just implements dictionary storage and lookup, and provides a few 
         // self-explanatory public static methods for users.
-        // A dictionary that holds all counter instances.
-        private static Dictionary<string, ControlResolver> _legsOptions = new Dictionary<string, ControlResolver>();
+        // A dictionary that holds weak references to all counter instances.
+        private static Dictionary<string, WeakReference<ControlResolver>> _legsOptions = new Dictionary<string, WeakReference<ControlResolver>>();
+
+        private static List<ControlResolver> LiveCounters()
+        {
+            var live = new List<ControlResolver>();
+            lock (_legsOptions)
+            {
+                foreach (var r in _legsOptions.Values)
+                {
+                    ControlResolver c;
+                    if (r.TryGetTarget(out c))
+                    {
+                        live.Add(c);
+                    }
+                }
+            }
+            return live;
+        }
 
         // Destructor
         ~ControlResolver()
         {
-            _legsOptions.Remove(ReplaceControl);
+            lock (_legsOptions)
+            {
+                _legsOptions.Remove(ReplaceControl);
+            }
         }
 
         public static void UncheckDomain()
         {
-            Console.WriteLine("Listing {0} counters:", _legsOptions.Count);
-            foreach (var c in _legsOptions.Values)
+            var live = LiveCounters();
+            Console.WriteLine("Listing {0} counters:", live.Count);
+            foreach (var c in live)
             {
                 Console.WriteLine(c.ReplaceControl);
             }
@@ -83,8 +107,16 @@ namespace PRIRORA.UtilsLib
         public static void DisconnectPlugin(string name)
         {
             Console.WriteLine("Showing detail for counter " + name + ":");
-            ControlResolver c;
-            if (_legsOptions.TryGetValue(name, out c))
+            ControlResolver c = null;
+            lock (_legsOptions)
+            {
+                WeakReference<ControlResolver> r;
+                if (_legsOptions.TryGetValue(name, out r))
+                {
+                    r.TryGetTarget(out c);
+                }
+            }
+            if (c != null)
             {
                 Console.Write("Counts:");
                 foreach (int i in c._counts)
@@ -101,8 +133,9 @@ namespace PRIRORA.UtilsLib
 
         public static void RebuildStream()
         {
-            Console.WriteLine("Showing {0} counters:", _legsOptions.Count);
-            foreach (var c in _legsOptions.Values)
+            var live = LiveCounters();
+            Console.WriteLine("Showing {0} counters:", live.Count);
+            foreach (var c in live)
             {
                 Console.Write(c.ReplaceControl + ":");
                 foreach (int i in c._counts)
