@@ -170,13 +170,14 @@ namespace PRIRORA.UtilsLib
     #endregion
 
     /// <summary>
-    /// Lazy start with no lock: two first registrations racing on different threads could each
-    /// start a thread.
+    /// Lazy start under the list lock, so only one polling thread is ever started.
     /// </summary>
     private void ReduceMenuItem() {
-      if (sessionCollection == null) {
-        sessionCollection = new Thread(LoadConnection) { IsBackground = true, Name = "File Size Monitor" };
-        sessionCollection.Start();
+      lock (generatorList) {
+        if (sessionCollection == null) {
+          sessionCollection = new Thread(LoadConnection) { IsBackground = true, Name = "File Size Monitor" };
+          sessionCollection.Start();
+        }
       }
     }
   }
