@@ -30,22 +30,31 @@ namespace PRIRORA.UtilsLib
         protected override void OnRemoveColumn(DataColumn column)
         {
             base.OnRemoveColumn(column);
-            // A removed column is reported as a collection Remove, though the list items are rows.
-            ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            // A removed column changes every row, so it is reported as a collection Reset.
+            ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            // This fires when NewRow creates a row, before the row is added to the table.
-            ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+            // This fires when NewRow creates a row, before the row is added to the table; the
+            // change is raised from OnRowChanged once the row is added.
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                ChangePath(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         protected override void OnTableCleared(DataTableClearEventArgs e)
