@@ -41,7 +41,7 @@ namespace PRIRORA.UtilsLib {
         /// main file even under another spelling of the path.
         /// </summary>
         public static bool JoinMemory(AssemblyResolver settings, string filePath) {
-            if(Path.GetFullPath(filePath) == Path.GetFullPath(settingsFilePath)) {
+            if(string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(settingsFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase)) {
                 throw new System.ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
             }
 
