@@ -116,9 +116,14 @@ namespace PRIRORA.UtilsLib
 
         public DirectoryStream(DirectoryStream other)
         {
-            // Copies the dictionary only; the copy and the original share the same LinkedList
-            // objects, so adding an event through either is seen by both.
-            this.events = new Dictionary<FileEvent, LinkedList<ServerSite>>(other.events);
+            // Copies each list as well, so adding an event through the copy or the original is
+            // not seen by the other.
+            lock (other.events)
+            {
+                this.events = other.events.ToDictionary(
+                    pair => pair.Key,
+                    pair => new LinkedList<ServerSite>(pair.Value));
+            }
         }
 
         public ServerSite[] RemovePlugin
