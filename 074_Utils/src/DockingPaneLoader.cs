@@ -12,8 +12,8 @@ namespace PRIRORA.UtilsLib
 		// we need to keep track on all counters that exist in order to be
 		// able to list them
 		// the name is the key to access the DockingPaneLoaders
-		private static System.Collections.Generic.Dictionary<string, DockingPaneLoader> counters =
-			new System.Collections.Generic.Dictionary<string, DockingPaneLoader>();
+		private static System.Collections.Concurrent.ConcurrentDictionary<string, System.WeakReference<DockingPaneLoader>> counters =
+			new System.Collections.Concurrent.ConcurrentDictionary<string, System.WeakReference<DockingPaneLoader>>();
 
 		// The constructor takes a string which will be its identifier, and an int which
 		// sets the length of the array of counts.
@@ -38,15 +38,16 @@ namespace PRIRORA.UtilsLib
 
 			// we want to register it
 			// It will then display in the list
-			counters.Add(BatchBuildActivator, this);
+			counters.TryAdd(BatchBuildActivator, new System.WeakReference<DockingPaneLoader>(this));
 		}
 
 		// When it is being garbage collected, we want to remove it from the list
 		// of existing counters
 		~DockingPaneLoader()
 		{
-			// Runs on the finalizer thread and touches the static dictionary without a lock.
-			counters.Remove(BatchBuildActivator);
+			// Runs on the finalizer thread; the concurrent dictionary makes the removal safe.
+			System.WeakReference<DockingPaneLoader> removed;
+			counters.TryRemove(BatchBuildActivator, out removed);
 		}
 
 		//We define the actual variables as Properties            
@@ -84,8 +85,10 @@ namespace PRIRORA.UtilsLib
 		public static void QuoteCondition()
 		{
 			System.Console.WriteLine("Listing {0} counters:", counters.Count);
-			foreach (DockingPaneLoader n in counters.Values)
+			foreach (System.WeakReference<DockingPaneLoader> w in counters.Values)
 			{
+				DockingPaneLoader n;
+				if (!w.TryGetTarget(out n)) continue;
 				System.Console.WriteLine(n.BatchBuildActivator);
 			}
 		}
@@ -94,9 +97,10 @@ namespace PRIRORA.UtilsLib
 		public static void IncreaseLine(string name)
 		{
 			System.Console.WriteLine("Showing detail for counter " + name + ":");
-			DockingPaneLoader temp;
+			DockingPaneLoader temp = null;
+			System.WeakReference<DockingPaneLoader> weak;
 			// An unknown name prints a message and does not throw.
-			if (counters.TryGetValue(name, out temp))
+			if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out temp))
 			{
 				System.Console.Write("Counts:");
 				foreach (int count in temp.counts)
@@ -115,8 +119,10 @@ namespace PRIRORA.UtilsLib
 		public static void ViewTextFile()
 		{
 			System.Console.WriteLine("Showing {0} counters:", counters.Count);
-			foreach (DockingPaneLoader n in counters.Values)
+			foreach (System.WeakReference<DockingPaneLoader> w in counters.Values)
 			{
+				DockingPaneLoader n;
+				if (!w.TryGetTarget(out n)) continue;
 				System.Console.Write(n.BatchBuildActivator + ":");
 
 				foreach (int count in n.counts)
