@@ -258,7 +258,7 @@ namespace EventManagement
             // Older saves used None and Toggle in another sense: None becomes Toggle and the old
             // Toggle becomes Replicate. The return stops a converted None from being turned into
             // Replicate as well.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (querySet == GpiInputAction.None)
                 {
