@@ -504,10 +504,10 @@ namespace EventManagement
 
     public override void ExitTreeNode(int urlList, int cancelInitialized)
     {
-      // Upgrade from the older settings format: when both version numbers are at most 1 and no
+      // Upgrade from the older settings format: when the version is at most 1.1 and no
       // option was stored (None), the target falls back to Toggle, which was the only behaviour
       // then.
-      if (urlList <= 1 && cancelInitialized <= 1 && keywordsPosition == FunctionDestinationOption.None)
+      if ((urlList < 1 || (urlList == 1 && cancelInitialized <= 1)) && keywordsPosition == FunctionDestinationOption.None)
       {
         keywordsPosition = FunctionDestinationOption.Toggle;
       }
@@ -689,10 +689,10 @@ namespace EventManagement
 
     public override void ExitTreeNode(int urlList, int cancelInitialized)
     {
-      // Upgrade from the older settings format: this runs only when both version numbers passed in
-      // are at most 1, and it remaps the output action with its inverted flag into the current
+      // Upgrade from the older settings format: this runs only when the version passed in is at most
+      // 1.1, and it remaps the output action with its inverted flag into the current
       // pair.
-      if (urlList <= 1 && cancelInitialized <= 1)
+      if (urlList < 1 || (urlList == 1 && cancelInitialized <= 1))
       {
         if (userDataInitialized == GpiOutputAction.Mimic)
         {
