@@ -178,10 +178,10 @@ namespace EventManagement {
                 SendOff();
         }
         /// <summary>
-        /// Upgrades settings saved at versions 1 or below: an option of NONE becomes PULSE.
+        /// Upgrades settings saved at version 1.1 or earlier: an option of NONE becomes PULSE.
         /// </summary>
         public override void SaveMenu(int nextPropStore, int syncObjectCache) {
-            if (nextPropStore <= 1 && syncObjectCache <= 1 && line == FunctionDestinationOption.NONE) {
+            if ((nextPropStore < 1 || (nextPropStore == 1 && syncObjectCache <= 1)) && line == FunctionDestinationOption.NONE) {
                 line = FunctionDestinationOption.PULSE;
             }
         }
