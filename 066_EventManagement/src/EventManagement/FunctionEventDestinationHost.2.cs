@@ -243,7 +243,7 @@ namespace EventManagement
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && m_option == FunctionDestinationOption.Unknown)
+            if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) && m_option == FunctionDestinationOption.Unknown)
             {
                 m_option = FunctionDestinationOption.Toggle;
             }
