@@ -177,7 +177,7 @@ namespace EventManagement
 		{
 			// Settings saved at version 1.1 or earlier that still hold the default option are
 			// moved to BothPressAndRelease; other options are kept as stored.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && m_option == default(FunctionDestinationOption))
+			if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) && m_option == default(FunctionDestinationOption))
 			{
 				m_option = FunctionDestinationOption.BothPressAndRelease;
 			}
