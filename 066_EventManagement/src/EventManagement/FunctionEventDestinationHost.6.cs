@@ -195,7 +195,7 @@ namespace EventManagement
 		public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
 		{
 			// Settings from version 1.1 or earlier saved as Latch are read as PressOnRisingEdge.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && m_option == FunctionDestinationOption.Latch)
+			if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) && m_option == FunctionDestinationOption.Latch)
 			{
 				m_option = FunctionDestinationOption.PressOnRisingEdge;
 			}
