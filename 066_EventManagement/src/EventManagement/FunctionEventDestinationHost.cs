@@ -201,9 +201,9 @@ namespace EventManagement
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Both parts must be at most 1, so e.g. saved version 1.1 or 0.1 is upgraded but 0.2
-            // is not.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            // The version must be at most 1.1, so e.g. saved version 1.1, 0.1 or 0.2 is upgraded
+            // but 1.2 is not.
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 // Settings saved before an option was stored read back as Unknown and are given
                 // PressRelease.
