@@ -146,7 +146,7 @@ namespace EventManagement
 		{
 			// Settings from version 1.1 or earlier used an older action mapping; each old action
 			// becomes a current action plus an inversion flag.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				if (m_action == GpiOutputAction.PulseOn)
 				{
