@@ -169,7 +169,7 @@ namespace EventManagement
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
             // Gpi event source default action must be toggle
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (m_action == GpiInputAction.DownTriggersOnly)
                 {
