@@ -261,7 +261,7 @@ namespace EventManagement
         {
             // This upgrade applies only to data saved at version 1.1 or earlier. It maps old
             // action values to their current meaning.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
                 // By default act like a button (originally off)
                 if (m_action == Off)
                     m_action = TriggerValueChange;
