@@ -175,7 +175,7 @@ namespace EventManagement
 		{
 			// Settings saved at version 1.1 or earlier used a different action meaning; each old
 			// action is mapped once to a new action plus an inverted flag.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				// convert action to actions aligned with Nvision GPO enumeration
 				if (m_action == default(GpiOutputAction))
