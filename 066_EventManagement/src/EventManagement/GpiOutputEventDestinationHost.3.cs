@@ -201,7 +201,7 @@ namespace EventManagement
             // LowerWhileTrue = Lower while signal is true
             // Pulse = generate a one time high pulse when signal is true
             // Toggle = flip voltage when signal goes from false to true
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (m_action == GpiOutputAction.Undefined)
                 {
