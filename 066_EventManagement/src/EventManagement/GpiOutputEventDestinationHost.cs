@@ -187,8 +187,8 @@ namespace EventManagement
 
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Both version parts must be at most 1, as in the function destination.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            // Only data saved at version 1.1 or earlier, as in the function destination.
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 // Older saves stored actions under different meanings; each branch maps a stored
                 // action to the current action plus inverted flag.
