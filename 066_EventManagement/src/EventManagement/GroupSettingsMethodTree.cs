@@ -209,7 +209,7 @@ namespace EventManagement
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 && option == default(FunctionDestinationOption))
+            if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) && option == default(FunctionDestinationOption))
             {
                 option = FunctionDestinationOption.ToggleFunction;
             }
