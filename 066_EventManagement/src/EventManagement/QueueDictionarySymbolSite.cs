@@ -249,9 +249,9 @@ namespace EventManagement
         /// <param name="oldMinorVersion"></param>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            // Applies only when both version parts are at most 1. The branches are else-if, so an
+            // Applies only to data saved at version 1.1 or earlier. The branches are else-if, so an
             // action changed here is not converted a second time in the same call.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 // Update the settings to the new UI settings
                 if (rootCategory == GpiOutputAction.BIT_ON)
