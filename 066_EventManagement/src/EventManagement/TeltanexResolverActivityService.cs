@@ -220,7 +220,7 @@ namespace EventManagement
 		public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
 		{
 			// support loading older event states
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1) // 1.1 and earlier
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) // 1.1 and earlier
 			{
 				if (optionsInstance == GpiInputAction.N_A)
 				{
