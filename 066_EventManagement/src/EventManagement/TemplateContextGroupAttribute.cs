@@ -185,7 +185,7 @@ namespace EventManagement
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
             // transition from 1.1 to 1.2
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1 &&
+            if ((oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1)) &&
                 lineToken == FunctionDestinationOption.Update)
             {
                 lineToken = FunctionDestinationOption.SplitRegistry;
