@@ -174,7 +174,7 @@ namespace EventManagement
 			// Older actions are remapped: ToggleTrigger becomes Trigger, Toggle becomes inverted
 			// Trigger, Trigger becomes Strobe and Strobe becomes inverted Strobe. Each branch is
 			// an else-if so a value is remapped only once.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				if (m_action == GpiOutputAction.ToggleTrigger)
 				{
