@@ -248,7 +248,7 @@ namespace PRIRORA.EventManagement
          // This applies only to data saved at 1.1 or earlier. Order matters here: the zero fix-up
          // runs in place of the remap, so a stored 0 becomes Consistent and is not then remapped
          // to ToggleLastState.
-         if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+         if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
          {
             /**
             * In early versions of the 1.1 development,
