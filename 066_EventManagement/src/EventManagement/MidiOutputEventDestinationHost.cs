@@ -122,6 +122,7 @@ namespace EventManagement
                 {
                     Sources = new[] { m_selriFen }
                 });
+                m_selriFen = null;
             }
             base.Destroy();
         }
