@@ -189,7 +189,7 @@ namespace EventManagement
 			// old Transition becomes Follow, because the old Transition evidently meant following
 			// the input. The order of the branches matters, since one pass must not chain Unknown
 			// to Follow.
-			if ((oldMajorVersion <= 1) && (oldMinorVersion <= 1))
+			if ((oldMajorVersion < 1) || ((oldMajorVersion == 1) && (oldMinorVersion <= 1)))
 			{
 				if (gpiInputAction == GpiInputAction.Unknown)
 				{
