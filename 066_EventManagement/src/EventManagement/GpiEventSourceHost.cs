@@ -161,7 +161,7 @@ namespace EventManagement
         {
             // Data from versions up to 1.1 only: the old Toggle value is moved to Momentary and
             // the old NoActionState to Toggle, so each meaning stays the same.
-            if ((oldMajorVersion <= 1) && (oldMinorVersion <= 1)) {
+            if ((oldMajorVersion < 1) || ((oldMajorVersion == 1) && (oldMinorVersion <= 1))) {
                 if (action == GpiInputAction.NoActionState) {
                     action = GpiInputAction.Toggle;
                 } else if (action == GpiInputAction.Toggle) {
