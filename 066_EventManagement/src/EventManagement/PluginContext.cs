@@ -193,11 +193,11 @@ namespace EventManagement
                 SwitchOff();
         }
         /// <summary>
-        /// Both version parts must be at most 1, so a save marked 2.0 or 1.2 is not remapped.
+        /// Only saves of version 1.1 or earlier are remapped; a save marked 2.0 or 1.2 is not.
         /// </summary>
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
-            if ((oldMajorVersion <= 1) && (oldMinorVersion <= 1))     // settings saved by V1.1 or earlier
+            if ((oldMajorVersion < 1) || ((oldMajorVersion == 1) && (oldMinorVersion <= 1)))     // settings saved by V1.1 or earlier
             {
                 // The old toggle value is mapped onto the option that Fire handles as a toggle on
                 // a true status.
