@@ -33,9 +33,11 @@ namespace EventManagement
         public static void Unregister(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            // Only the map entry is removed; the NameChanged handler stays attached, so a later
-            // rename logs an error instead of renaming.
-            s_eventSlots.Remove(evt);
+            // The map entry is removed and the NameChanged handler is detached.
+            if (s_eventSlots.Remove(evt))
+            {
+                evt.NameChanged -= OnEventNameChanged;
+            }
         }
 
         private static void OnEventNameChanged(object sender, EventArgs e)
