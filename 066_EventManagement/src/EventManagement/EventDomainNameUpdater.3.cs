@@ -38,9 +38,9 @@ namespace EventManagement
         public static void Unregister(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            // Only the map entry is removed; the NameChanged handler stays attached, so a later
-            // rename reaches UpdateSlotName and is traced as an error.
-            EventDomainNameUpdater.s_slots.Remove(evt);
+            // The map entry is removed and the NameChanged handler is detached.
+            if (EventDomainNameUpdater.s_slots.Remove(evt))
+                evt.NameChanged -= new EventHandler(EventDomainNameUpdater.OnEventNameChanged);
         }
 
         private static void OnEventNameChanged(object sender, EventArgs args)
