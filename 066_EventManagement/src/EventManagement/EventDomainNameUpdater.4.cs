@@ -31,13 +31,13 @@ namespace EventManagement
         }
 
         /// <summary>
-        /// Only the map entry is removed; the NameChanged handler stays attached, and later renames
-        /// log an error instead of updating a Slot.
+        /// The map entry is removed and the NameChanged handler is detached.
         /// </summary>
         public static void Unregister(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            Slots.Remove(evt);
+            if (Slots.Remove(evt))
+                evt.NameChanged -= OnNameChanged;
         }
 
         static void OnNameChanged(object sender, EventArgs e)
