@@ -30,9 +30,8 @@ namespace EventManagement
         public static void Unregister(Event evt)
         {
             PriroraAssert.Assert(evt != null);
-            // Removes only the mapping; the NameChanged handler stays attached, so a later rename
-            // logs an error instead of updating a slot.
-            eventSlots.Remove(evt);
+            // Removes the mapping and detaches the NameChanged handler.
+            if (eventSlots.Remove(evt)) evt.NameChanged -= OnEventNameChanged;
         }
 
         static void OnEventNameChanged(object sender, System.EventArgs e)
