@@ -39,9 +39,9 @@ namespace EventManagement
 		{
 			PriroraAssert.Assert (null != ev);
 
-			// Only the map entry is removed. The NameChanged handler stays attached, so a later
-			// rename reaches the error-logging branch.
-			EventToDomain.Remove (ev);
+			// The map entry is removed and the NameChanged handler is detached.
+			if (EventToDomain.Remove (ev))
+				ev.NameChanged -= OnEventNameChanged;
 		}
 
 		// Our handler that is run when any event is changed.
