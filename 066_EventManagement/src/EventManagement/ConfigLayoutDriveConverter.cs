@@ -44,13 +44,13 @@ namespace EventManagement
         }
 
         /// <summary>
-        /// Removes the mapping but leaves the NameChanged handler attached, so later renames of
-        /// this event reach UpdateSlotName and are traced as errors.
+        /// Removes the mapping and detaches the NameChanged handler.
         /// </summary>
         public static void CleanAspect(PRIRORA.EventManagement.Event @event)
         {
             PriroraAssert.Assert(@event != null);
-            eventSlots.Remove(@event);
+            if (eventSlots.Remove(@event))
+                @event.NameChanged -= OnEventNameChanged;
         }
 
         /// <summary>
