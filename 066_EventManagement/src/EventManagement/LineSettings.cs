@@ -262,9 +262,9 @@ namespace EventManagement
         {
             TModule module;
 
-            // Takes no lock between steps; each PublishQueue call removes the first module, so the
+            // Each step takes its own lock; each PublishQueue call removes the first module, so the
             // loop ends when the list is empty.
-            while ((module = m_modules.FirstOrDefault()) != null)
+            while ((module = ReduceBuilder(0)) != null)
             {
                 PublishQueue(module.UniqueId);
             }
