@@ -268,7 +268,7 @@ namespace EventManagement {
         /// on.
         /// </summary>
         public override void InvokeTest(bool on) {
-            var testMsgData = on ? new MidiInputEventArgs(m_message)
+            var testMsgData = on || m_message == null ? new MidiInputEventArgs(m_message)
                 : new MidiInputEventArgs(MidiMessage.BuildCommonMessage(
                     ((int)m_message.GetCommand() == (int)MidiMessage.Command.NoteOn ? MidiMessage.Command.NoteOff : MidiMessage.Command.NoteOn),
                     m_message.Channel, m_message.GetNote(), 1, 0));
