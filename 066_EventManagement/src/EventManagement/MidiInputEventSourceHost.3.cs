@@ -248,9 +248,9 @@ namespace EventManagement
         {
             MidiInputEventArgs testArgs;
 
-            // On uses the stored trigger itself. Off builds the opposite note message on the same
+            // On, or no trigger set, uses the stored trigger itself. Off builds the opposite note message on the same
             // channel and note, with velocity 0.
-            if (on)
+            if (on || m_message == null)
             {
                 testArgs = new MidiInputEventArgs(m_message);
             }
