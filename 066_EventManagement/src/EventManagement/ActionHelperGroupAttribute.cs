@@ -207,7 +207,7 @@ namespace EventManagement
         {
             MidiInputEventArgs midiEvent;
 
-            if (on)
+            if (on || this.triggerMessage == null)
             {
                 midiEvent = new MidiInputEventArgs(this.triggerMessage);
             }
