@@ -100,9 +100,9 @@ namespace EventManagement
 		//
 		public override void InvokeTest(bool on)
 		{
-			// The test sends the filter message itself, so it reports a match whatever the
-			// argument; a null filter reports false.
-			var m = new MidiInputEventArgs(childFilter);
+			// An on test sends the filter message itself, so it reports a match; an off test, or a
+			// null filter, reports false.
+			var m = new MidiInputEventArgs(on ? childFilter : null);
 			ReplaceBitmap(userDataPosition, m);
 		}
 
