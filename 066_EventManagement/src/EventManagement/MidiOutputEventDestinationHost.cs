@@ -91,7 +91,7 @@ namespace EventManagement
 
         public override PRIRORA.RoutingEngine.IO.IRoutable GetRoutable()
         {
-            // Null before Build has run and still set after Destroy.
+            // Null before Build has run and after Destroy.
             return m_selriFen;
         }
 
@@ -136,8 +136,8 @@ namespace EventManagement
             if ((boolValue != null) && boolValue.BoolValue)
             {
                 OutputActionArgs outputActionArgs = new OutputActionArgs(m_message, true, true, m_sendToAllChannels);
-                // Requires Build to have run, since m_selriFen is created there.
-                m_selriFen.GenerateOutput(outputActionArgs);
+                // Sends nothing unless built, since m_selriFen exists only between Build and Destroy.
+                m_selriFen?.GenerateOutput(outputActionArgs);
             }
         }
 
