@@ -427,9 +427,9 @@ namespace EventManagement
                 else
                 {
                     // Every other case records the state before the press, restarts the hold clock
-                    // and sets the status to whether this event was a release.
+                    // and sets the status to whether this event was a press.
                     m_stateBeforePress = newState;
-                    newState = isRelease;
+                    newState = !isRelease;
                     m_pressTimestamp = Stopwatch.GetTimestamp();
                 }
 
