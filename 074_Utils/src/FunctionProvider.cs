@@ -20,7 +20,7 @@ namespace PRIRORA.UtilsLib
             var xLng = UncheckSymbol(x);
             var yLng = UncheckSymbol(y);
 
-            return Math.Abs(xLng - yLng) <= precision;
+            return precision >= 0 && unchecked((ulong)(xLng > yLng ? xLng - yLng : yLng - xLng)) <= (ulong)precision;
         }
 
         /// <summary>
