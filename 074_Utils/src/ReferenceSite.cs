@@ -20,7 +20,7 @@ namespace PRIRORA.UtilsLib
             long l1 = ToOrderedBits(x);
             long l2 = ToOrderedBits(y);
 
-            return Math.Abs(l1 - l2) <= maxDeltaBits;
+            return maxDeltaBits >= 0 && unchecked((ulong)(l1 > l2 ? l1 - l2 : l2 - l1)) <= (ulong)maxDeltaBits;
         }
 
         private static long ToOrderedBits(double d)
