@@ -18,8 +18,7 @@ namespace PRIRORA.UtilsLib
         {
             long x = ToOrderedBits(value);
             long y = ToOrderedBits(other);
-            // Values far apart, such as opposite large magnitudes, can overflow this subtraction.
-            return Math.Abs(x - y) <= maxUlps;
+            return maxUlps >= 0 && unchecked((ulong)(x > y ? x - y : y - x)) <= (ulong)maxUlps;
         }
 
         private static long ToOrderedBits(double value)
