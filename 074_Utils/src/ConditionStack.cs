@@ -18,7 +18,7 @@ namespace PRIRORA.UtilsLib
 		{
 			long num = ConditionStack.ToOrderedBits(left);
 			long num2 = ConditionStack.ToOrderedBits(right);
-			return Math.Abs(num - num2) <= maxUlps;
+			return maxUlps >= 0L && unchecked((ulong)(num > num2 ? num - num2 : num2 - num)) <= (ulong)maxUlps;
 		}
 
 		private static long ToOrderedBits(double value)
