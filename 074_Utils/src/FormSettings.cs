@@ -21,9 +21,8 @@ public static class FormSettings {
     private static Boolean ConnectStream(Double value, Double other, Int64 maxUlps) {
         var valueBits = FormatAction(value);
         var otherBits = FormatAction(other);
-        // Math.Abs throws on Int64.MinValue, and the subtraction can overflow for values of
-        // opposite sign far from zero. NaN bit patterns also compare as ordinary numbers here.
-        return Math.Abs(valueBits - otherBits) <= maxUlps;
+        // NaN bit patterns compare as ordinary numbers here.
+        return maxUlps >= 0 && unchecked((UInt64)(valueBits > otherBits ? valueBits - otherBits : otherBits - valueBits)) <= (UInt64)maxUlps;
     }
 
     private static Int64 FormatAction(Double value) {
