@@ -20,10 +20,8 @@ namespace PRIRORA.UtilsLib
     {
       long first = ToOrderedBits(value);
       long second = ToOrderedBits(other);
-      // Values far apart, such as of opposite sign near the extremes, can overflow this
-      // subtraction.
-      long distance = Math.Abs(first - second);
-      return distance <= maxUlps;
+      ulong distance = unchecked((ulong)(first > second ? first - second : second - first));
+      return maxUlps >= 0 && distance <= (ulong)maxUlps;
     }
 
 
