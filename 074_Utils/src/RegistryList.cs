@@ -44,8 +44,8 @@ namespace PRIRORA.UtilsLib
             long targetBits = ToOrderedBits(target);
             // With ordered bits, neighbouring doubles differ by 1, so the distance counts
             // representable steps. 1.0 and the next double up give 1, and +0.0 and -0.0 give 0.
-            long distance = Math.Abs(sourceBits - targetBits);
-            return distance <= maxSteps;
+            ulong distance = unchecked((ulong)(sourceBits > targetBits ? sourceBits - targetBits : targetBits - sourceBits));
+            return maxSteps >= 0 && distance <= (ulong)maxSteps;
         }
 
         /// <summary>
