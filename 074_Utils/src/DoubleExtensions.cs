@@ -16,8 +16,8 @@ namespace PRIRORA.UtilsLib
 			var rightOrder = ToOrderedBits(right);
 			// Reordered bits count representable doubles, so a delta of 1 means neighbouring
 			// values; a maximum of 5 accepts values up to five steps apart.
-			var delta = Math.Abs(leftOrder - rightOrder);
-			return delta <= maxDeltaBits;
+			var delta = unchecked((ulong)(leftOrder > rightOrder ? leftOrder - rightOrder : rightOrder - leftOrder));
+			return maxDeltaBits >= 0 && delta <= (ulong)maxDeltaBits;
 		}
 
 		private static long ToOrderedBits(double value)
