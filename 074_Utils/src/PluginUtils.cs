@@ -142,12 +142,10 @@ namespace PRIRORA.UtilsLib
                     return 0;
                 }
 
-                // Null items are refused and logged but still report the current count;
-                // _traceSource is used without a null check here, so a null source throws on this
-                // path.
+                // Null items are refused and logged but still report the current count.
                 if (data == null)
                 {
-                    _traceSource.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
+                    _traceSource?.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
                     return _BatchBuffer.Count;
                 }
 
