@@ -54,7 +54,7 @@ namespace PRIRORA.UtilsLib
                 }
                 if (item == null)
                 {
-                    traceSource.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
+                    traceSource?.TraceEvent(TraceEventType.Warning, 0, "An attempt was made to add a null reference to the batched data.");
                     return batchedData.Count;
                 }
                 batchedData.Add(item);
