@@ -48,9 +48,8 @@ namespace PRIRORA.UtilsLib
             thread.Start();
             ThreadManager.Add(thread);
 
-            // Waits until the thread is observed alive, so IsRunning reads true when this
-            // returns.
-            while (!thread.IsAlive)
+            // Waits until the thread has started.
+            while ((thread.ThreadState & ThreadState.Unstarted) != 0)
             {
                 Thread.Sleep(1);
             }
