@@ -29,9 +29,8 @@ namespace PRIRORA.UtilsLib
 			stopEvent.Reset ();
 			thread.Start ();
 			ThreadManager.Add(thread);
-			// Waits for the new thread to start, so ViewAction is true as soon as this method
-			// returns.
-			while (!thread.IsAlive)
+			// Waits for the new thread to start.
+			while ((thread.ThreadState & ThreadState.Unstarted) != 0)
 				Thread.Sleep (1);
 		}
 
