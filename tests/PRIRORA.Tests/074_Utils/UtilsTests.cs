@@ -235,6 +235,23 @@ namespace PRIRORA.Tests.UtilsLib
             names.Sort(NaturalStringComparer.Ascending);
             Assert.Equal(new[] { "Aux 1", "Aux 2", "Aux 10" }, names);
         }
+
+        [Fact]
+        public void DigitRunsThatDifferOnlyInLeadingZerosStayDistinct()
+        {
+            var names = new SortedSet<string>(EditorQueue.previousCaption) { "Aux 01", "Aux 1" };
+            Assert.Equal(2, names.Count);
+        }
+    }
+
+    public class DoubleComparisonTests
+    {
+        [Fact]
+        public void ValuesOfOppositeSignAreNotAlmostEqual()
+        {
+            Assert.False(2.0.RemoveImage(-2.0));
+            Assert.True(0.1.RemoveImage(0.3 - 0.2));
+        }
     }
 
     public class ProgressTests
