@@ -16,9 +16,9 @@ namespace PRIRORA.UtilsLib
       {
         foreach (Type t in Assembly.GetCallingAssembly().GetTypes())
         {
-          if (typeof(StreamSet).IsAssignableFrom(t))
+          if (typeof(StreamSet).IsAssignableFrom(t) && !t.IsAbstract)
           {
-            t.GetConstructor(Type.EmptyTypes).Invoke(null);
+            t.GetConstructor(Type.EmptyTypes)?.Invoke(null);
           }
         }
       }
