@@ -18,12 +18,12 @@ namespace PRIRORA.UtilsLib
                 var types = Assembly.GetCallingAssembly().GetTypes();
                 foreach (var type in types)
                 {
-                    if (typeof(IconSerializer).IsAssignableFrom(type))
+                    if (typeof(IconSerializer).IsAssignableFrom(type) && !type.IsAbstract)
                     {
                         var constructor = type.GetConstructor(Type.EmptyTypes);
                         // A matching type without a public parameterless constructor yields null
-                        // here and fails with NullReferenceException.
-                        constructor.Invoke(null);
+                        // here and is skipped.
+                        constructor?.Invoke(null);
                     }
                 }
             }
