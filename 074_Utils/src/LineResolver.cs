@@ -37,14 +37,14 @@ namespace PRIRORA.UtilsLib
 				{
 					// IsAssignableFrom also matches LineResolver itself, so the base class is
 					// constructed as well.
-					if (typeof(LineResolver).IsAssignableFrom(type))
+					if (typeof(LineResolver).IsAssignableFrom(type) && !type.IsAbstract)
 					{
-						// A matching type with no parameterless constructor yields null here, and
-						// the Invoke call then throws.
+						// A matching type with no parameterless constructor yields null here and is
+						// skipped.
 						constructor = type.GetConstructor(Type.EmptyTypes);
 
 						// *** Explicitly call the constructor
-						constructor.Invoke(null);
+						constructor?.Invoke(null);
 					}
 				}
 			}
