@@ -19,11 +19,11 @@ namespace PRIRORA.UtilsLib
 				Type[] types = Assembly.GetCallingAssembly().GetTypes();
 				foreach (Type type in types)
 				{
-					if (typeof(BuilderEditor).IsAssignableFrom(type))
+					if (typeof(BuilderEditor).IsAssignableFrom(type) && !type.IsAbstract)
 					{
 						// BuilderEditor itself matches too and is constructed. A type with no
-						// parameterless constructor gets null and throws.
-						type.GetConstructor(Type.EmptyTypes).Invoke(null);
+						// parameterless constructor gets null and is skipped.
+						type.GetConstructor(Type.EmptyTypes)?.Invoke(null);
 					}
 				}
 			}
