@@ -10,8 +10,8 @@ namespace PRIRORA.UtilsLib
 
         /// <summary>
         /// Creates every type in the calling assembly that derives from this class, including this
-        /// class itself. Each needs a public parameterless constructor, or Invoke is called on
-        /// null.
+        /// class itself; abstract types and types without a public parameterless constructor are
+        /// skipped.
         /// </summary>
         public static void InsertPane()
         {
@@ -21,10 +21,10 @@ namespace PRIRORA.UtilsLib
 
                 foreach (var t in types)
                 {
-                    if (typeof(ActivityEditorStubLoader).IsAssignableFrom(t))
+                    if (typeof(ActivityEditorStubLoader).IsAssignableFrom(t) && !t.IsAbstract)
                     {
                         ConstructorInfo constructor = t.GetConstructor(Type.EmptyTypes);
-                        constructor.Invoke(null);
+                        constructor?.Invoke(null);
                     }
                 }
             }
