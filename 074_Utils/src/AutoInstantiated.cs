@@ -19,12 +19,12 @@ namespace PRIRORA.UtilsLib
                 Type[] array = types;
                 foreach (Type type in array)
                 {
-                    if (typeof(AutoInstantiated).IsAssignableFrom(type))
+                    if (typeof(AutoInstantiated).IsAssignableFrom(type) && !type.IsAbstract)
                     {
                         // GetConstructor returns null when no public parameterless constructor
-                        // exists, so Invoke then throws.
+                        // exists, and the type is then skipped.
                         ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
-                        constructor.Invoke(null);
+                        constructor?.Invoke(null);
                     }
                 }
             }
