@@ -32,13 +32,13 @@ namespace PRIRORA.UtilsLib
                 foreach (var type in types)
                 {
                     // AutoInitializer itself matches this test, so it is also constructed;
-                    // abstract types or types without a public parameterless constructor make
-                    // GetConstructor or Invoke fail.
-                    if (typeof(AutoInitializer).IsAssignableFrom(type))
+                    // abstract types and types without a public parameterless constructor are
+                    // skipped.
+                    if (typeof(AutoInitializer).IsAssignableFrom(type) && !type.IsAbstract)
                     {
                         var info = type.GetConstructor(Type.EmptyTypes);
 
-                        info.Invoke(null);
+                        info?.Invoke(null);
                     }
                 }
             }
