@@ -39,10 +39,10 @@ namespace EventManagement
         {
             PriroraAssert.Assert(evt != null);
 
-            // The slot mapping is dropped but the NameChanged handler stays subscribed; a later
-            // name change then finds no slot and is traced as an error instead of updating
-            // anything.
+            // The slot mapping is dropped and the NameChanged handler unsubscribed, so a later
+            // name change is not traced as an error.
             s_slots.Remove(evt);
+            evt.NameChanged -= OnEventNameChanged;
         }
 
         private static void OnEventNameChanged(object sender, EventArgs args)
