@@ -258,11 +258,13 @@ namespace EventManagement
             {
                 // Fader index and mute flag are set before SetRegularity because Build reads
                 // m_FaderIndex to choose the function names.
+                bool faderOnlyChanged = m_FaderIndex != mem.FaderIndex && m_Regularity == mem.Regularity && m_Regular == mem.Regular;
                 m_FaderIndex = mem.FaderIndex;
                 m_IgnoreMute = mem.IgnoreMute;
-                // If the regularity and regular are unchanged, Build does not run and a new fader
-                // index is not applied to the assigned controls.
+                // A change of the fader index alone rebuilds here, as SetRegularity would not.
                 SetRegularity(mem.Regularity, mem.Regular);
+                if (faderOnlyChanged)
+                    Build();
             }
         }
 
@@ -271,9 +273,12 @@ namespace EventManagement
             FaderStartEventSourceSettingsValueEventArgs fssvea = args as FaderStartEventSourceSettingsValueEventArgs;
             if (fssvea != null)
             {
+                bool faderOnlyChanged = m_FaderIndex != fssvea.FaderIndex && m_Regularity == fssvea.Regularity && m_Regular == fssvea.Regular;
                 m_FaderIndex = fssvea.FaderIndex;
                 m_IgnoreMute = fssvea.IgnoreMute;
                 SetRegularity(fssvea.Regularity, fssvea.Regular);
+                if (faderOnlyChanged)
+                    Build();
             }
         }
 
