@@ -56,11 +56,14 @@ namespace EventManagement
       {
         // IgnoreRegular is not taken from this memento. The base call reads it only when the
         // memento is of the base memento type.
+        bool groupOnlyChanged = m_fRequiredFaderGroupNumber != concreteMemento.FaderGroupIndex && m_fTargetReg == concreteMemento.TargetRegularity && m_fTarget == concreteMemento.Target;
         m_fRequiredFaderGroupNumber = concreteMemento.FaderGroupIndex;
         m_bIgnoreMute = concreteMemento.IgnoreMute;
-        // SetParams skips the rebuild when the target is unchanged, so group and mute changes
-        // alone do not call UpdateIfAllowed.
+        // SetParams skips the rebuild when the target is unchanged, so a group change alone
+        // calls UpdateIfAllowed here; a mute change alone does not.
         SetParams(concreteMemento.TargetRegularity, concreteMemento.Target);
+        if (groupOnlyChanged)
+          UpdateIfAllowed();
       }
     }
 
@@ -70,9 +73,12 @@ namespace EventManagement
       var concreteArgs = args as FaderStartEventSourceSettingsValueEventArgs;
       if (concreteArgs != null)
       {
+        bool groupOnlyChanged = m_fRequiredFaderGroupNumber != concreteArgs.FaderIndex && m_fTargetReg == concreteArgs.Regularity && m_fTarget == concreteArgs.Regular;
         m_fRequiredFaderGroupNumber = concreteArgs.FaderIndex;
         m_bIgnoreMute = concreteArgs.IgnoreMute;
         SetParams(concreteArgs.Regularity, concreteArgs.Regular);
+        if (groupOnlyChanged)
+          UpdateIfAllowed();
       }
     }
 
