@@ -46,11 +46,13 @@ namespace EventManagement {
       // The memento this reads is not the base memento type, so the base call above has already
       // skipped its own fader settings. The fields are set here before SetPath rebuilds.
       if( faderStartMemento != null ) {
+        bool faderOnlyChanged = m_faderIndex != faderStartMemento.FaderIndex && m_regularity == faderStartMemento.Regularity && m_regular == faderStartMemento.Regular;
         m_faderIndex = faderStartMemento.FaderIndex;
         m_ignoreMute = faderStartMemento.IgnoreMute;
-        // If the path is unchanged, SetPath does nothing and the new fader index and mute setting
-        // take effect only on the next rebuild.
+        // If the path is unchanged, SetPath does nothing, so a new fader index alone rebuilds here.
         SetPath( faderStartMemento.Regularity, faderStartMemento.Regular );
+        if( faderOnlyChanged )
+          UpdateIfAllowed();
       }
     }
 
@@ -61,9 +63,12 @@ namespace EventManagement {
 
 
       if( faderStartArgs != null ) {
+        bool faderOnlyChanged = m_faderIndex != faderStartArgs.FaderIndex && m_regularity == faderStartArgs.Regularity && m_regular == faderStartArgs.Regular;
         m_faderIndex = faderStartArgs.FaderIndex;
         m_ignoreMute = faderStartArgs.IgnoreMute;
         SetPath( faderStartArgs.Regularity, faderStartArgs.Regular );
+        if( faderOnlyChanged )
+          UpdateIfAllowed();
       }
     }
 
