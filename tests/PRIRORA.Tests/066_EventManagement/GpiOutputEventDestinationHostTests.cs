@@ -94,5 +94,21 @@ namespace PRIRORA.Tests.EventManagement
                 NetManager.Instance.Domains.Deregister(LocalTriggerIORegistryTests.SlotAddress(3312));
             }
         }
+
+        [Fact]
+        public void DataSavedBeforeVersionOnePointOneIsRemapped()
+        {
+            EventDestinationHost host = Host(3313);
+            Type mementoType = HostType.GetNestedType("SelectionStreamDriveConverter");
+            var memento = (EventModuleHost.EventModuleHostMemento)Activator.CreateInstance(mementoType, 3313, 1, GpiOutputAction.Latching, false);
+            host.ConfigureFromMemento(memento, null, false);
+
+            // Version 0.5 is older than 1.1, so the old Latching is read as inverted Momentary.
+            host.UpdateData(0, 5);
+
+            object saved = host.CreateMemento();
+            Assert.Equal(GpiOutputAction.Momentary, mementoType.GetProperty("Action").GetValue(saved));
+            Assert.Equal(true, mementoType.GetProperty("Inverted").GetValue(saved));
+        }
     }
 }
