@@ -430,7 +430,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
         private void ArmAllInputActions(bool arm)
         {
-            lock (m_cueListLock)
+            using (m_cueListLock.Read("ArmAllInputActions"))
             {
                 foreach (Cue cue in m_cueList)
                 {
@@ -654,6 +654,10 @@ namespace PRIRORA.AudioServer.CueAutomation
                     if (args.ColumnIndex >= 1 && args.ColumnIndex <= Options.NumberOutputActions)
                     {
                         BypassOutputActions[args.ColumnIndex - 1] = args.Skip;
+
+                        // When we modify the bypass, that's always a project change.
+                        NeedToSave = true;
+
                         RequestUpdateDisplays(ItemsToUpdate.BypassOutputActions);
                     }
                 }
@@ -683,7 +687,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
         private void ArmAllOutputActions(bool arm)
         {
-            lock (m_cueListLock)
+            using (m_cueListLock.Read("ArmAllOutputActions"))
             {
                 foreach (Cue cue in m_cueList)
                 {
@@ -696,7 +700,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     }
                 }
 
-                RequestUpdateDisplays(ItemsToUpdate.CueList, ItemsToUpdate.SelectedCueInputActions);
+                RequestUpdateDisplays(ItemsToUpdate.CueList, ItemsToUpdate.SelectedCueOutputActions);
             }
         }
         /// <summary>
