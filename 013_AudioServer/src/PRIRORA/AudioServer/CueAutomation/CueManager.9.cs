@@ -235,9 +235,8 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		private void SetInputActionsArmed(bool armed)
 		{
-			// The sweep over all cues and the refresh happen while holding the monitor on
-			// childFilter.
-			lock (this.childFilter)
+			// The sweep over all cues and the refresh happen under the read lock on childFilter.
+			using (this.childFilter.Read("ArmAllInputActions"))
 			{
 				foreach (Cue cue in this.nextPropStore)
 				{
@@ -470,8 +469,9 @@ namespace PRIRORA.AudioServer.CueAutomation
 					else if (args.ColumnIndex >= 1 && args.ColumnIndex <= 9)
 					{
 						// Columns 1 to 9 map to BatchBuildIcon[0..8]. Writing an element does not
-						// run the property setter, so the refresh is sent here.
+						// run the property setter, so saving and the refresh are requested here.
 						this.BatchBuildIcon[args.ColumnIndex - 1] = args.Skip;
+						this.NeedToSave = true;
 						this.BatchBuildPartition(new CueManager.ItemsToUpdate[]
 						{
 							CueManager.ItemsToUpdate.BypassOutputActions
@@ -514,7 +514,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 
 		private void SetOutputActionsArmed(bool armed)
 		{
-			lock (this.childFilter)
+			using (this.childFilter.Read("ArmAllOutputActions"))
 			{
 				foreach (Cue cue in this.nextPropStore)
 				{
