@@ -823,15 +823,6 @@ namespace PRIRORA.AudioServer.CueAutomation
 					this.rootVersion = null;
 					this.reasonLength = null;
 				}
-				Singleton<Project>.Instance.Server.BackgroundCtrl.SuspendBackgroundCheckAndSave(false, "Preview");
-				// Preview is marked inactive only after state is restored, and then subscribers
-				// are notified.
-				this.valuesEnabled = false;
-				Action action = this.activeId;
-				if (action != null)
-				{
-					action();
-				}
 				long privateMemorySize2 = Process.GetCurrentProcess().PrivateMemorySize64;
 				int tickCount5 = Environment.TickCount;
 				versionEnabled.TraceEvent(TraceEventType.Information, 0, string.Format("Memory decrease was {0} MB, and exit took {1}ms, Load Took {2}ms, Show took {3}ms, Changes took {4}ms", new object[]
@@ -846,8 +837,17 @@ namespace PRIRORA.AudioServer.CueAutomation
 			finally
 			{
 				this.EditBuilder(false);
+				Singleton<Project>.Instance.Server.BackgroundCtrl.SuspendBackgroundCheckAndSave(false, "Preview");
+				// Preview is marked inactive only after state is restored, and then subscribers
+				// are notified.
+				this.valuesEnabled = false;
+				Action action = this.activeId;
+				if (action != null)
+				{
+					action();
+				}
+				this.generatorInstance = false;
 			}
-			this.generatorInstance = false;
 			this.url = false;
 			// The saved indexes and the scene clone are cleared, so preview cue ids fall back to
 			// index 0.
