@@ -143,6 +143,7 @@ namespace PRIRORA.AudioServer.CueAutomation
             else
             {
                 nextColor = addressHandle;
+                nextColor.FilterChanged += ExtractBitmap;
             }
 
             childAddress = new FilterCombiner(nextColor, null);
