@@ -196,6 +196,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     {
                         managerList.TraceEvent(TraceEventType.Error, 0,
                                         "FireCue: could not find index for Cue to fire.");
+                        IndicateFiring(false);
                     }
                 }
 
