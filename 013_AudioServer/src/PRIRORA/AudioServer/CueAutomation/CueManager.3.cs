@@ -269,7 +269,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         }
         public bool InsertIntoCueList(int index, Cue cue)
         {
-            using (childFilter.Read("InsertIntoCueList"))
+            using (childFilter.Write("InsertIntoCueList"))
             {
                 if (index < 0 || index > nextPropStore.Count)
                 {
