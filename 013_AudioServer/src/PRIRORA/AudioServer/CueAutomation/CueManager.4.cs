@@ -336,7 +336,13 @@ namespace PRIRORA.AudioServer.CueAutomation
 		{
 			using (childFilter.Read("PerSceneCopyCmd"))
 			{
-				// Scene 1 is nextPropStore[0]. An empty cue list throws here.
+				if (nextPropStore.Count == 0)
+				{
+					Console.WriteLine("No cues in the list.");
+					return;
+				}
+
+				// Scene 1 is nextPropStore[0].
 				SceneFilterValueEventArgs theFilter = nextPropStore[0].EditSymbol.Filter.GetSceneFilterValueEventArgs(true, false);
 				foreach (Cue c in nextPropStore)
 				{
@@ -396,7 +402,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 		}
 
 		/// <summary>
-		/// cueIndex is not range-checked, so an invalid index throws. Regularity defaults to
+		/// An invalid cueIndex prints a 'no such cue' message. Regularity defaults to
 		/// ARU_PerChan.
 		/// </summary>
 		private void FindLine(UserArgumentValues values)
@@ -411,7 +417,11 @@ namespace PRIRORA.AudioServer.CueAutomation
 				values.GetEnumValueForArgument("regularity", out regularity);
 			}
 
-			this.nextPropStore[cueIndex].EditSymbol.CrossfadeFilter.Show(regularity);
+			Cue cue = FindCueByIndex(cueIndex);
+			if (cue != null)
+				cue.EditSymbol.CrossfadeFilter.Show(regularity);
+			else
+				Console.WriteLine("No such cue. Use idx shown in the first column of the CUELIST cmd.");
 		}
 
 		private void CloneStream()
