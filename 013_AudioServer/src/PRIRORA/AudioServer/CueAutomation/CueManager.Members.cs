@@ -92,7 +92,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                 var startTime = System.Environment.TickCount;
                 while (_autoIncrement)
                 {
-                    if (System.Environment.TickCount > startTime + previousQuery)
+                    if (System.Environment.TickCount - startTime > previousQuery)
                     {
                         _trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "WaitForAutoStore: Timed out waiting for Auto Store to complete.");
                         return;
