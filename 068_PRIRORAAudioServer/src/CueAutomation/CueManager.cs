@@ -504,7 +504,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 				var startTime = Environment.TickCount;
 				while (m_autoStoring)
 				{
-					if (Environment.TickCount > startTime + WaitForAutoStoreTimeoutMs)
+					if (Environment.TickCount - startTime > WaitForAutoStoreTimeoutMs)
 					{
 						s_trace.TraceEvent(TraceEventType.Error, 0, "WaitForAutoStore: Timed out waiting for Auto Store to complete.");
 						return;
