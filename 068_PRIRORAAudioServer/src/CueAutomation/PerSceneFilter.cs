@@ -654,7 +654,9 @@ namespace PRIRORA.AudioServer.CueAutomation
             lock (m_filterLock)
             {
                 // The current value is read through the getter, so a slave regularity is converted
-                // for the comparison. The write below indexes with the values as passed.
+                // for the comparison. The write below converts in the same way before indexing.
+                var masterRegularity = regularity;
+                var masterRegular = regular;
                 var currValue = page == FilterPage.Store
                     ? GetStore(regular, regularity, autoSection)
                     : GetRecall(regular, regularity, autoSection);
@@ -662,14 +664,14 @@ namespace PRIRORA.AudioServer.CueAutomation
                 if (value != null)
                 {
                     // An equal value writes nothing, so a slot already in short form stays short.
-                    if (currValue != value.Value)
+                    if (currValue != value.Value && ConvertIfSlaveRegularity(ref masterRegularity, ref masterRegular))
                     {
                         // Expand before writing, because index [regular] on a null or one-element
                         // slot would fail or alias the uniform value.
-                        EnsureCompleteRegularitySection(page, regularity, autoSection);
-                        m_filter[(int) page][RegularityToIndex(regularity)][AutoSectionToIndex(autoSection)][regular] =
+                        EnsureCompleteRegularitySection(page, masterRegularity, autoSection);
+                        m_filter[(int) page][RegularityToIndex(masterRegularity)][AutoSectionToIndex(autoSection)][masterRegular] =
                             value.Value;
-                        CheckCollapseRegularitySection(page, regularity, autoSection);
+                        CheckCollapseRegularitySection(page, masterRegularity, autoSection);
                         changed = true;
                     }
                 }
