@@ -627,15 +627,17 @@ namespace PRIRORA.AudioServer.CueAutomation
                     {
                     // Writing the same value again does nothing and returns false, so callers do
                     // not raise FilterChanged for a no-op.
-                    if (currentValue != (Boolean)value)
+                    Int32 masterRegular = regular;
+                    AssignerRegularity masterRegularity = regularity;
+                    if (currentValue != (Boolean)value && ConvertIfSlaveRegularity (ref masterRegularity, ref masterRegular))
                         {
                         //  This is to change the value of a regular option directly
                         //  the slot needs reserving and then the squashing over can occur to regain the memory footprint
-                        EnsureCompleteRegularitySection (page, regularity, autoSection);
+                        EnsureCompleteRegularitySection (page, masterRegularity, autoSection);
                         // This is safe only because EnsureCompleteRegularitySection has just made
                         // the array full length.
-                        m_filterValues[(Int32)page][RegularityToIndex(regularity)][AutoSectionToIndex(autoSection)][regular] = (Boolean)value;
-                        CompactRegularitySection (page, regularity, autoSection);
+                        m_filterValues[(Int32)page][RegularityToIndex(masterRegularity)][AutoSectionToIndex(autoSection)][masterRegular] = (Boolean)value;
+                        CompactRegularitySection (page, masterRegularity, autoSection);
                         returnValue = true;
                         }
                     }
