@@ -61,6 +61,10 @@ namespace PRIRORA.UtilsLib
                 if (xParts[i] != yParts[i])
                 {
                     int partResult = ComparePart(xParts[i], yParts[i]);
+                    if (partResult == 0)
+                    {
+                        continue;
+                    }
                     if (!ascending)
                     {
                         return -partResult;
@@ -80,7 +84,7 @@ namespace PRIRORA.UtilsLib
             }
             else
             {
-                result = 0;
+                result = string.CompareOrdinal(x, y);
             }
             if (!ascending)
             {
