@@ -66,6 +66,7 @@ namespace PRIRORA.UtilsLib
 				if (element[key] != value[key])
 				{
 					int result = ComparePart(element[key], value[key]);
+					if (result == 0) continue;
 																				 
 					return (this.ascending ? result : -result);
 				}
@@ -82,7 +83,7 @@ namespace PRIRORA.UtilsLib
 					retVal = -1;
 				
 								else
-					retVal = 0;		
+					retVal = string.CompareOrdinal(x, y);		
 	 
 			return (this.ascending ? retVal : -retVal);
 		}
