@@ -55,6 +55,8 @@ namespace PRIRORA.UtilsLib
                 if (xParts[i] != yParts[i])
                 {
                     count = ComparePart(xParts[i], yParts[i]);
+                    if (count == 0)
+                        continue;
                     if (!orderAscending)
                         return -count;
                     return count;
@@ -72,7 +74,7 @@ namespace PRIRORA.UtilsLib
             }
             else
             {
-                count = 0;
+                count = string.CompareOrdinal(x, y);
             }
             if (!orderAscending)
                 return -count;
