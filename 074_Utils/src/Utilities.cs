@@ -926,6 +926,11 @@ namespace PRIRORA.UtilsLib
 
                 // We've found the first different string.
                 var partResult = CompareParts(firstParts[i], secondParts[i]);
+                if (partResult == 0)
+                {
+                    continue;
+                }
+
                 if (!normalOrder)
                 {
                     return -partResult;
@@ -949,7 +954,7 @@ namespace PRIRORA.UtilsLib
             }
             else
             {
-                result = 0;
+                result = string.CompareOrdinal(first, second);
             }
 
             if (!normalOrder)
