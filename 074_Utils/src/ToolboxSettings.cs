@@ -48,6 +48,10 @@ namespace PRIRORA.UtilsLib
                 if (subsA[i] != subsB[i])
                 {
                     int result = CompareParts(subsA[i], subsB[i]);
+                    if (result == 0)
+                    {
+                        continue;
+                    }
                     if (ascending)
                     {
                         return result;
@@ -70,7 +74,7 @@ namespace PRIRORA.UtilsLib
                 }
                 else
                 {
-                    result2 = 0;
+                    result2 = string.CompareOrdinal(x, y);
                 }
             }
             if (ascending)
