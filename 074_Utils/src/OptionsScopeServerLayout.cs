@@ -89,6 +89,11 @@ namespace PRIRORA.UtilsLib
 
                 result = CompareParts(parts[i], toParts[i]);
 
+                if (result == 0)
+                {
+                    continue;
+                }
+
                 if (!ascending)
                 {
                     return -result;
@@ -109,7 +114,7 @@ namespace PRIRORA.UtilsLib
             }
             else
             {
-                result = 0;
+                result = string.CompareOrdinal(x, y);
             }
 
             if (!ascending)
