@@ -65,6 +65,8 @@ namespace PRIRORA.UtilsLib
 				if (parts1[i] != parts2[i])
 				{
 					ascendingVal = ComparePart(parts1[i], parts2[i]);
+					if (ascendingVal == 0)
+						continue;
 
 					return ascending ? ascendingVal : -ascendingVal;
 				}
@@ -76,6 +78,8 @@ namespace PRIRORA.UtilsLib
 				ascendingVal = 1;
 			else if (parts1.Length > parts2.Length)
 				ascendingVal = -1;
+			else
+				ascendingVal = string.CompareOrdinal(x, y);
 
 			return ascending ? ascendingVal : -ascendingVal;
 		}
