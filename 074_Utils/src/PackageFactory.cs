@@ -55,7 +55,7 @@ namespace PRIRORA.UtilsLib
 
             // compare common parts of the string.
             for (var i = 0; i < x1.Length && i < y1.Length; i++)
-                if (x1[i] != y1[i])
+                if (x1[i] != y1[i] && NavigateWindow(x1[i], y1[i]) != 0)
                     return _ascending ? NavigateWindow(x1[i], y1[i]) : -NavigateWindow(x1[i], y1[i]);
 
             // if common parts are same
@@ -67,7 +67,7 @@ namespace PRIRORA.UtilsLib
             else if (x1.Length > y1.Length)
                 result = -1;
             else
-                result = 0;
+                result = string.CompareOrdinal(x, y);
 
             return _ascending ? result : -result;
         }
@@ -84,7 +84,7 @@ namespace PRIRORA.UtilsLib
              */
             int textNumeric, maskNumeric;
             // Digit runs beyond int range fail TryParse and compare as text. "05" and "5" compare
-            // numerically equal, so Compare returns 0 there without checking later parts.
+            // numerically equal, so Compare goes on to later parts.
             return int.TryParse(text, out textNumeric)
                                   ? (int.TryParse(mask, out maskNumeric)
                                          ? textNumeric.CompareTo(maskNumeric)
