@@ -79,6 +79,7 @@ namespace PRIRORA.UtilsLib
 				// free managed resources
 				TaskCompleted				= null;
 				task		= null;
+				cancellation.Dispose ();
 				cancellation			= null;
 
 				disposed				= true;
