@@ -66,8 +66,9 @@ namespace PRIRORA.UtilsLib
 
 				this.Completed = null;
 				this.work = null;
-				// The token source is dropped without being disposed. Any call to CleanPage or
+				// Any call to CleanPage or
 				// DisconnectClient after this throws NullReferenceException.
+				this.cts.Dispose();
 				this.cts = null; // drop the disallowed objects
 				this.isRunning = true;    // not really, but renders the flag useful for new implementation
 			}
