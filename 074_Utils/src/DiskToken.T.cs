@@ -110,10 +110,11 @@ namespace PRIRORA.UtilsLib
                     return;
                 }
 
-                // Handlers are dropped and the cancellation source is set to null without being
-                // cancelled or disposed.
+                // Handlers are dropped and the cancellation source is disposed and set to null
+                // without being cancelled.
                 this.namesDisposed = null;
                 this.task = null;
+                this.cancellation.Dispose();
                 this.cancellation = null;
                 this.disposed = true;
             }
