@@ -59,6 +59,7 @@ namespace PRIRORA.UtilsLib
                     // after disposal.
                     lockInstance = null;
                     task = null;
+                    cancellationSource.Dispose();
                     cancellationSource = null;
                     disposed = true; // prevent double disposal
                 }
