@@ -113,6 +113,7 @@ namespace PRIRORA.UtilsLib
                 {
                     rootWrapper = null;
                     task = null;
+                    cancellationSource.Dispose();
                     cancellationSource = null;
                     disposed = true;
                 }
