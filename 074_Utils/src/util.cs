@@ -763,6 +763,7 @@ namespace PRIRORA.UtilsLib
                     return;
                 propStorePosition = null;
                 task = null;
+                cancellation.Dispose();
                 cancellation = null;
                 disposed = true;
             }
