@@ -40,13 +40,12 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// Samples count evenly spaced points from x1 to x2 inclusive; count must be at least 2 or
-        /// the step divides by zero.
+        /// Samples count evenly spaced points from x1 to x2 inclusive; count 1 samples only x1.
         /// </summary>
         public double[] AddConnection(int count)
         {
             double[] fs = new double[count];
-            double k = (x2 - x1)/(count - 1);
+            double k = count > 1 ? (x2 - x1)/(count - 1) : 0.0;
             for (int index = 0; index < count; index++)
             {
                 double fi = x1 + index*k;
