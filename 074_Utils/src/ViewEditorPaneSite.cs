@@ -62,11 +62,11 @@ namespace PRIRORA.UtilsLib
 		/// <returns>Array of y values</returns>                                               
 		public double[] CloseConfig(int count)
 		{
-			// count must be at least 2. With count 1 the step is infinite and the single x becomes
-			// NaN. For example, count 5 over 0..1 samples x = 0, 0.25, 0.5, 0.75, 1.
+			// With count 1 the step is 0 and the single x is startX. For example, count 5 over 0..1
+			// samples x = 0, 0.25, 0.5, 0.75, 1.
 			var values = new double[count];
 			// Calculate points on curve
-			double step = (endX - startX) / (count - 1);
+			double step = count > 1 ? (endX - startX) / (count - 1) : 0.0;
 			for (int i = 0; i < count; i++)
 			{
 				double x = startX + i * step; // x values
