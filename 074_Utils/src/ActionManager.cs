@@ -37,9 +37,9 @@ namespace PRIRORA.UtilsLib
         public double[] TestNetwork(int count)
         {
             var values = new double[count];
-            // count must be at least 2. With count 1 the step is infinite or NaN, and each sample
-            // includes both endpoints.
-            double step = (x2 - x1) / (count - 1);
+            // With count 1 the step is 0 and the single sample is at x1; otherwise the samples
+            // include both endpoints.
+            double step = count > 1 ? (x2 - x1) / (count - 1) : 0.0;
             for (int i = 0; i < count; i++) {
                 double x = x1 + i * step;
                 values[i] = SelectDomain(x);
