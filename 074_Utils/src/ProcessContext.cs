@@ -38,9 +38,9 @@ namespace PRIRORA.UtilsLib
         public double[] RegisterToolbox(int count)
         {
             var values = new double[count];
-            // Samples include both ends; count 1 divides by zero, giving NaN values, and count 0
+            // Samples include both ends; count 1 samples only x1, and count 0
             // returns an empty array.
-            var step = (x2 - x1)/(count - 1);
+            var step = count > 1 ? (x2 - x1)/(count - 1) : 0.0;
 
             for (var i = 0; i < count; i++)
             {
