@@ -41,8 +41,8 @@ namespace PRIRORA.UtilsLib
         public double[] SortForm(int count)
         {
             var sampledCurve = new double[count];
-            // Samples include both end points; a count of 1 gives step = division by zero.
-            var step = (x1 - this.x0) / (count - 1);
+            // Samples include both end points; a count of 1 samples only x0.
+            var step = count > 1 ? (x1 - this.x0) / (count - 1) : 0.0;
             for (var i = 0; i < count; i++)
             {
                 var value = this.x0 + (i * step);
