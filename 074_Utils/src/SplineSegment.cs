@@ -40,13 +40,13 @@ namespace PRIRORA.UtilsLib {
 		}
 
 		/// <summary>
-		/// count must be at least 2. Samples are evenly spaced and include both ends, so count 3
+		/// count 1 samples only x1. Samples are evenly spaced and include both ends, so count 3
 		/// over x 0..10 samples at 0, 5 and 10.
 		/// </summary>
 		public double[] Sample(int count) {
 			var buffer = new double[count];
-			double distance =
-				(x2 - x1)/(count - 1);
+			double distance = count > 1 ?
+				(x2 - x1)/(count - 1) : 0.0;
 			for (var index = 0; index < count; index++) {
 				double curveX = x1 + index*distance;
 				buffer[index] = Interpolate(curveX);
