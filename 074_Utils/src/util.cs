@@ -485,9 +485,9 @@ namespace PRIRORA.UtilsLib
         public double[] ExitProject(int count)
         {
             var values = new double[count];
-            // Samples include both ends, so count must be at least 2: count 5 over 0..1 gives step
+            // Samples include both ends, and count 1 samples only x1: count 5 over 0..1 gives step
             // 0.25 and x = 0, 0.25, 0.5, 0.75, 1.
-            var step = (x2 - x1) / (count - 1);
+            var step = count > 1 ? (x2 - x1) / (count - 1) : 0.0;
             for (var i = 0; i < count; i++)
             {
                 var x = x1 + i * step;
