@@ -97,6 +97,8 @@ namespace PRIRORA.UtilsLib
 		{
 			// The flag is cleared before the signal is set, so the woken consumer sees it and
 			// leaves the loop.
+			if (!running)
+				return;
 			running = false;
 			signal.Set();
 		}
@@ -151,8 +153,8 @@ namespace PRIRORA.UtilsLib
 						{
 							while (queue.TryDequeue(out T e))
 							{
-								// An exception stops this drain, and the remaining items wait for
-								// the next signal.
+								// An exception stops this drain; the remaining items are run on
+								// the next pass, which the catch block signals.
 								action(e);
 							}
 
@@ -164,6 +166,7 @@ namespace PRIRORA.UtilsLib
 						{
 							traceSource.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
 								name, ex);
+							signal.Set();
 
 							if (ProcessUtil.UnhandledExceptionsTerminateProcess)
 							{
