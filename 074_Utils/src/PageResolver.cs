@@ -47,6 +47,8 @@ namespace PRIRORA.UtilsLib
 
 		public void Dispose ()
 		{
+			if (!running)
+				return;
 			running = false;
 			signal.Set ();
 		}
@@ -94,8 +96,8 @@ namespace PRIRORA.UtilsLib
 						try
 						{
 							Action action;
-							// If an action throws, the rest of the batch waits for the next
-							// signal. This check rethrows only when ProcessUtil.UnhandledExceptionsTerminateProcess is true,
+							// If an action throws, the rest of the batch is run on the next
+							// pass, which the catch block signals. This check rethrows only when ProcessUtil.UnhandledExceptionsTerminateProcess is true,
 							// and that ends the thread.
 							while (queue.TryDequeue (out action))
 								action ();
@@ -105,6 +107,7 @@ namespace PRIRORA.UtilsLib
 						catch (Exception e)
 						{
 							trace.TraceEvent (TraceEventType.Error, 0, "PcQueue: Consume thread \"{0}\" got exception in action: {1}", name, e);
+							signal.Set ();
 							if (ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
 						}
 					}
