@@ -74,6 +74,10 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public void Dispose()
         {
+            if (!running)
+            {
+                return;
+            }
             running = false;
             // Signal the consuming thread to quit
             itemAdded.Set();
@@ -144,6 +148,7 @@ namespace PRIRORA.UtilsLib
                     catch (Exception ex)
                     {
                         traceSource.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", threadName, ex);
+                        itemAdded.Set();
                         // When Util.UnhandledExceptionsTerminateProcess is set the exception escapes and ends the consumer
                         // thread; otherwise the loop keeps going.
                         if (Util.UnhandledExceptionsTerminateProcess)
