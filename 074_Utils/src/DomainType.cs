@@ -62,6 +62,10 @@ namespace PRIRORA.UtilsLib
             // The flag is cleared before the signal, so the woken consumer sees it and exits.
             // Queued actions that have not started are not run, and the consumer thread disposes
             // the event.
+            if (!running)
+            {
+                return;
+            }
             running = false;
             signal.Set();
         }
@@ -110,8 +114,8 @@ namespace PRIRORA.UtilsLib
                             Action action;
                             while (actions.TryDequeue(out action))
                             {
-                                // An exception ends this drain. The remaining actions stay queued
-                                // until the next signal.
+                                // An exception ends this drain. The remaining actions are run on
+                                // the next pass, which the catch block signals.
                                 action.Invoke();
                             }
 
@@ -127,6 +131,7 @@ namespace PRIRORA.UtilsLib
                                 "PcQueue: Consume thread \"{0}\" got exception in action: {1}",
                                 name,
                                 obj);
+                            signal.Set();
 
                             // When rethrown, the exception leaves the loop and reaches the outer
                             // catch, which logs it again and rethrows. An unhandled exception on a
