@@ -1280,6 +1280,10 @@ namespace PRIRORA.UtilsLib
         {
             // Clearing running before setting the event makes the woken consumer see the stop
             // request and leave the loop instead of waiting again.
+            if (!running)
+            {
+                return;
+            }
             running = false;
             dataAvailable.Set();
         }
@@ -1374,9 +1378,10 @@ namespace PRIRORA.UtilsLib
                             "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
                             name,
                             ex);
+                        dataAvailable.Set();
                         // The exception is rethrown only when ProcessUtil.UnhandledExceptionsTerminateProcess is set,
                         // which ends the consumer thread; otherwise the loop carries on with the
-                        // next signal.
+                        // rest of the queue, which the Set above signals.
                         if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                         {
                             throw;
