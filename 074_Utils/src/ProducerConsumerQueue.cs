@@ -76,6 +76,8 @@ namespace PRIRORA.UtilsLib
         {
             // Clearing the flag and then signalling wakes the worker, so it can leave its loop and
             // dispose the items still queued.
+            if (!_enabled)
+                return;
             _enabled = false;
             _wait.Set();
             QueueManager.Remove(this);
@@ -150,8 +152,9 @@ namespace PRIRORA.UtilsLib
                         {
                             _log.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}",
                                 _name, e);
-                            // An exception abandons the rest of the drain. Remaining items wait
-                            // for the next signal unless the exception is rethrown.
+                            _wait.Set();
+                            // An exception abandons the rest of the drain. Remaining items run
+                            // on the next pass, which the Set above signals.
                             if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                                 throw;
                         }
