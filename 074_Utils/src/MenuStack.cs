@@ -49,6 +49,10 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public void Dispose()
         {
+            if (!running)
+            {
+                return;
+            }
             running = false;
             signal.Set();
         }
@@ -95,6 +99,7 @@ namespace PRIRORA.UtilsLib
                     catch (Exception pException)
                     {
                         tracer.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", name, pException);
+                        signal.Set();
                         if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess)
                         {
                             throw;
