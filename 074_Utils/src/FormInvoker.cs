@@ -61,6 +61,10 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public void Dispose()
         {
+            if (!this.running)
+            {
+                return;
+            }
             this.running = false;
             this.signal.Set();
         }
@@ -95,6 +99,7 @@ namespace PRIRORA.UtilsLib
                             this.trace.TraceEvent(TraceEventType.Error, 0,
                                 "PcQueue: Consume thread \"{0}\" got exception in action: {1}",
                                 this.name, x);
+                            _ = this.signal.Set();
                             if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                             {
                                 // catch exceptions during debug so that the offending code is shown in VS
