@@ -37,6 +37,7 @@ namespace PRIRORA.UtilsLib
 
         public void Dispose()
         {
+            if (!_running) return;
             _running = false;
             _signal.Set();
         }
@@ -85,6 +86,7 @@ namespace PRIRORA.UtilsLib
                     catch (Exception x)
                     {
                         _trace.TraceEvent(TraceEventType.Error, 0, "PcDataQueue: Consume thread \"{0}\" got exception in action: {1}", _name, x);
+                        _signal.Set();
                         if (PRIRORA.UtilsLib.ProcessUtil.UnhandledExceptionsTerminateProcess) throw;
                     }
                 }
