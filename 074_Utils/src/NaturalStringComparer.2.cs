@@ -54,6 +54,10 @@ namespace PRIRORA.UtilsLib
                 if( aValues[index] != bValues[index] )
                 {
                     var compare = ComparePart( aValues[index], bValues[index] );
+                    if( compare == 0 )
+                    {
+                        continue;
+                    }
                     return sortAscending
                         ? compare
                         : -compare;
@@ -74,7 +78,7 @@ namespace PRIRORA.UtilsLib
             }
             else
             {
-                result = 0;//strings are the same
+                result = string.CompareOrdinal( a, b );//parts equal in value, so break the tie ordinally
             }
 
             //scale result for descending sort
