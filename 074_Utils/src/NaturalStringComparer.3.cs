@@ -55,6 +55,7 @@ namespace PRIRORA.UtilsLib {
             for (int index = 0; index < x.Length && index < y.Length; index++)
                 if (x[index] != y[index]) {
                     result = ComparePart(x[index], y[index]);
+                    if (result == 0) continue;
                     return this.ascending ? result : -result;
                 }
 
@@ -67,7 +68,7 @@ namespace PRIRORA.UtilsLib {
                 result = -1;
             }
             else {
-                result = 0;
+                result = string.CompareOrdinal(first, second);
             }
 
             return this.ascending ? result : -result;
