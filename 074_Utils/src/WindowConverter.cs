@@ -10,8 +10,8 @@ namespace PRIRORA.UtilsLib
 	{
 		private readonly string _name;
 
-		private static readonly System.Collections.Generic.Dictionary<string, WindowConverter> _counters =
-			new System.Collections.Generic.Dictionary<string, WindowConverter>();
+		private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<WindowConverter>> _counters =
+			new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<WindowConverter>>();
 
 		private readonly int[] _counts;
 
@@ -33,12 +33,13 @@ namespace PRIRORA.UtilsLib
 
 			// Registered under the final unique name, which ProcessToolbar returns and the
 			// finalizer removes.
-			_counters.Add(ProcessToolbar, this);
+			_counters.TryAdd(ProcessToolbar, new WeakReference<WindowConverter>(this));
 		}
 
 		~WindowConverter()
 		{
-			_counters.Remove(ProcessToolbar);
+			WeakReference<WindowConverter> removed;
+			_counters.TryRemove(ProcessToolbar, out removed);
 		}
 
 		public string ProcessToolbar
@@ -66,8 +67,10 @@ namespace PRIRORA.UtilsLib
 		{
 			Console.WriteLine("Listing {0} counters:", _counters.Count);
 
-			foreach (WindowConverter counter in _counters.Values)
+			foreach (WeakReference<WindowConverter> w in _counters.Values)
 			{
+				WindowConverter counter;
+				if (!w.TryGetTarget(out counter)) continue;
 				Console.WriteLine(counter.ProcessToolbar);
 			}
 		}
@@ -80,7 +83,8 @@ namespace PRIRORA.UtilsLib
 			Console.WriteLine("Showing detail for counter " + name + ":");
 
 			WindowConverter counter;
-			if (_counters.TryGetValue(name, out counter))
+			WeakReference<WindowConverter> weak;
+			if (_counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter))
 			{
 				Console.Write("Counts:");
 				foreach (int count in counter._counts)
@@ -99,8 +103,10 @@ namespace PRIRORA.UtilsLib
 		{
 			Console.WriteLine("Showing {0} counters:", _counters.Count);
 
-			foreach (WindowConverter counter in _counters.Values)
+			foreach (WeakReference<WindowConverter> w in _counters.Values)
 			{
+				WindowConverter counter;
+				if (!w.TryGetTarget(out counter)) continue;
 				Console.Write(counter.ProcessToolbar + ":");
 				foreach (int count in counter._counts)
 				{
