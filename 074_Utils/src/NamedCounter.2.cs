@@ -22,10 +22,9 @@ namespace PRIRORA.UtilsLib {
         #region Static Fields
 
         /// <summary>
-        /// Not synchronized; constructing counters or listing them from several threads at once is
-        /// unsupported.
+        /// Holds weak references, so a counter no longer used elsewhere can be collected.
         /// </summary>
-        private static readonly Dictionary<string, NamedCounter> counters = new Dictionary<string, NamedCounter>();
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<NamedCounter>> counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<NamedCounter>>();
 
         #endregion
 
@@ -52,17 +51,14 @@ namespace PRIRORA.UtilsLib {
             // registered.
             this.counts = new int[size];
             this.Reset();
-            counters.Add(this.Name, this);
+            counters.TryAdd(this.Name, new WeakReference<NamedCounter>(this));
         }
 
         #endregion
 
-        /// <summary>
-        /// The static table holds a strong reference, so the finalizer does not run while the
-        /// counter stays registered.
-        /// </summary>
         ~NamedCounter() {
-            counters.Remove(this.Name);
+            WeakReference<NamedCounter> removed;
+            counters.TryRemove(this.Name, out removed);
         }
 
         #region Methods
@@ -73,14 +69,17 @@ namespace PRIRORA.UtilsLib {
 
         public static void ListCounters() {
             Console.WriteLine("Listing {0} counters:", counters.Count);
-            foreach (var counter in counters.Values)
-                Console.WriteLine(counter.Name);
+            foreach (var w in counters.Values) {
+                NamedCounter counter;
+                if (w.TryGetTarget(out counter)) Console.WriteLine(counter.Name);
+            }
         }
 
         public static void ShowCounter(string name) {
             Console.WriteLine("Showing detail for counter " + name + ":");
             NamedCounter counter;
-            if (counters.TryGetValue(name, out counter)) {
+            WeakReference<NamedCounter> weak;
+            if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter)) {
                 Console.Write("Counts:");
                 foreach (var cnt in counter.counts) Console.Write(" " + cnt);
                 Console.WriteLine();
@@ -92,7 +91,9 @@ namespace PRIRORA.UtilsLib {
 
         public static void ShowAllCounters() {
             Console.WriteLine("Showing {0} counters:", counters.Count);
-            foreach (var counter in counters.Values) {
+            foreach (var w in counters.Values) {
+                NamedCounter counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.Write(counter.Name + ":");
                 foreach (var cnt in counter.counts) Console.Write(" " + cnt);
                 Console.WriteLine();
