@@ -44,17 +44,13 @@ namespace PRIRORA.UtilsLib
             }
             _counts = new int[size];
             Reset();
-            // The static registry holds a strong reference to each counter, so the finalizer below
-            // never runs while the counter is registered; counters effectively live for the life
-            // of the process.
-            _counters.Add(Name, this);
+            _counters.TryAdd(Name, new WeakReference<DiagnosticCounter>(this));
         }
 
         /// <summary>
-        /// The registry is not locked, so counters must not be created or listed from several
-        /// threads at once.
+        /// Holds weak references, so a counter no longer used elsewhere can be collected.
         /// </summary>
-        static Dictionary<string, DiagnosticCounter> _counters = new Dictionary<string, DiagnosticCounter>();
+        static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<DiagnosticCounter>> _counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<DiagnosticCounter>>();
 
         /// <summary>
         /// Finalizes an instance of the <see cref="DiagnosticCounter"/> class.
@@ -62,7 +58,8 @@ namespace PRIRORA.UtilsLib
 
         ~DiagnosticCounter()
         {
-            _counters.Remove(Name);
+            WeakReference<DiagnosticCounter> removed;
+            _counters.TryRemove(Name, out removed);
         }
 
         /// <summary>
@@ -105,8 +102,10 @@ namespace PRIRORA.UtilsLib
         public static void WriteList()
         {
             Console.WriteLine("Listing {0} counters:", _counters.Count);
-            foreach (DiagnosticCounter counter in _counters.Values)
+            foreach (WeakReference<DiagnosticCounter> w in _counters.Values)
             {
+                DiagnosticCounter counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.WriteLine(counter.Name);
             }
 
@@ -120,7 +119,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for counter " + name + ":");
             DiagnosticCounter counter;
-            if (_counters.TryGetValue(name, out counter))
+            WeakReference<DiagnosticCounter> weak;
+            if (_counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter))
             {
                 Console.Write("Counts:");
                 foreach (int count in counter._counts)
@@ -141,8 +141,10 @@ namespace PRIRORA.UtilsLib
         public static void WriteCounters()
         {
             Console.WriteLine("Showing {0} counters:", _counters.Count);
-            foreach (DiagnosticCounter counter in _counters.Values)
+            foreach (WeakReference<DiagnosticCounter> w in _counters.Values)
             {
+                DiagnosticCounter counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.Write(counter.Name + ":");
                 foreach (int count in counter._counts)
                 {
