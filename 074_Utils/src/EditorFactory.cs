@@ -13,11 +13,10 @@ namespace PRIRORA.UtilsLib
 	{
 		private readonly string name;
 		/// <summary>
-		/// The static table is not locked, so concurrent construction or finalisation can corrupt
-		/// it.
+		/// Holds weak references, so a counter no longer used elsewhere can be collected.
 		/// </summary>
-		private static Dictionary<string, EditorFactory> counters =
-			  new Dictionary<string, EditorFactory>();
+		private static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<EditorFactory>> counters =
+			  new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<EditorFactory>>();
 
 		private readonly int[] counts;
 
@@ -36,17 +35,14 @@ namespace PRIRORA.UtilsLib
 
             this.counts = new int[count];
 			HideActivity();
-            counters.Add(this.name, this);
+            counters.TryAdd(this.name, new WeakReference<EditorFactory>(this));
 			
 		}
 
-		/// <summary>
-		/// The table keeps a strong reference to every counter, so this finaliser cannot run while
-		/// the counter is still registered.
-		/// </summary>
 		~EditorFactory()
 		{
-			counters.Remove(this.name);
+			WeakReference<EditorFactory> removed;
+			counters.TryRemove(this.name, out removed);
 		}
 
 		public String OrderStore
@@ -79,9 +75,10 @@ namespace PRIRORA.UtilsLib
         {
 			Console.WriteLine("Listing {0} counters:", counters.Count);
 			
-            foreach (var value in counters.Values)
+            foreach (var w in counters.Values)
 			{
-				Console.WriteLine(value.name);
+				EditorFactory value;
+				if (w.TryGetTarget(out value)) Console.WriteLine(value.name);
             }
 
 
@@ -92,8 +89,9 @@ namespace PRIRORA.UtilsLib
 		{
 			Console.WriteLine("Showing detail for counter " + name + ":");
 			EditorFactory value;
+			WeakReference<EditorFactory> weak;
 			
-            if (counters.TryGetValue(name, out value))
+            if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out value))
 			{
 				
                 Console.Write("Counts:");
@@ -114,8 +112,10 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing {0} counters:", counters.Count);
 
-            foreach (var value in counters.Values)
+            foreach (var w in counters.Values)
 			{
+				EditorFactory value;
+				if (!w.TryGetTarget(out value)) continue;
 				Console.Write(value.name + ":");
 
                 foreach (var element in value.counts)
