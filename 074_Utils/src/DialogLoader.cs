@@ -6,8 +6,8 @@ namespace PRIRORA.UtilsLib
 {
     /// <summary>
     /// Holds a named set of integer counters. Each instance is kept in a static index under a
-    /// unique name so that the static methods can print it. The index is a plain Dictionary with no
-    /// lock.
+    /// unique name so that the static methods can print it. The index holds weak references, so a
+    /// counter no longer used elsewhere can be collected.
     /// </summary>
     public class DialogLoader
     {
@@ -17,8 +17,8 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// Internal mapping between counters and their key for fast updates
         /// </summary>
-        private static Dictionary<string, DialogLoader> _index =
-            new Dictionary<string, DialogLoader>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<DialogLoader>> _index =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<DialogLoader>>();
 
         public DialogLoader(string displayName, int countCount = 1)
         {
@@ -42,12 +42,13 @@ namespace PRIRORA.UtilsLib
             CloseDirectory();
 
             // Add the new counter to the index
-            _index.Add(ExitContext, this);
+            _index.TryAdd(ExitContext, new WeakReference<DialogLoader>(this));
         }
 
         ~DialogLoader()
         {
-            _index.Remove(ExitContext);
+            WeakReference<DialogLoader> removed;
+            _index.TryRemove(ExitContext, out removed);
         }
 
         public string ExitContext
@@ -84,8 +85,10 @@ namespace PRIRORA.UtilsLib
         public static void ViewAction()
         {
             Console.WriteLine("Listing {0} counters:", _index.Count);
-            foreach (var counter in _index.Values)
+            foreach (var w in _index.Values)
             {
+                DialogLoader counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.WriteLine(counter.ExitContext);
             }
         }
@@ -98,7 +101,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for counter " + displayName + ":");
             DialogLoader counter;
-            if (_index.TryGetValue(displayName, out counter))
+            WeakReference<DialogLoader> weak;
+            if (_index.TryGetValue(displayName, out weak) && weak.TryGetTarget(out counter))
             {
                 Console.Write("Counts:");
                 foreach (var value in counter._counts)
@@ -116,8 +120,10 @@ namespace PRIRORA.UtilsLib
         public static void ExitMethod()
         {
             Console.WriteLine("Showing {0} counters:", _index.Count);
-            foreach (var counter in _index.Values)
+            foreach (var w in _index.Values)
             {
+                DialogLoader counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.Write(counter.ExitContext + ":");
                 foreach (var value in counter._counts)
                 {
