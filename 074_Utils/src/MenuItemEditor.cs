@@ -7,10 +7,10 @@ namespace PRIRORA.UtilsLib
     public class MenuItemEditor
     {
         /// <summary>
-        /// A process-wide registry with no locking, so constructing or finalizing counters on
-        /// several threads at once can corrupt it.
+        /// A process-wide registry of weak references, so a counter no longer used elsewhere can be
+        /// collected.
         /// </summary>
-        private static Dictionary<string, MenuItemEditor> _counters = new Dictionary<string, MenuItemEditor>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<MenuItemEditor>> _counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<MenuItemEditor>>();
 
         private readonly string _name;
         private int[] _counts;
@@ -27,14 +27,10 @@ namespace PRIRORA.UtilsLib
             }
             _counts = new int[size];
             PublishTreeNode();
-            _counters.Add(EnableToolbar, this);
+            _counters.TryAdd(EnableToolbar, new WeakReference<MenuItemEditor>(this));
         }
 
-        /// <summary>
-        /// The registry keeps a strong reference, so this finalizer cannot run while the counter is
-        /// registered.
-        /// </summary>
-        ~MenuItemEditor() { _counters.Remove(EnableToolbar); }
+        ~MenuItemEditor() { _counters.TryRemove(EnableToolbar, out _); }
 
         public string EnableToolbar => _name;
 
@@ -51,13 +47,14 @@ namespace PRIRORA.UtilsLib
         public static void PublishDialog()
         {
             Console.WriteLine("Listing {0} counters:", _counters.Count);
-            foreach (var p in _counters.Values) Console.WriteLine(p.EnableToolbar);
+            foreach (var w in _counters.Values) if (w.TryGetTarget(out var p)) Console.WriteLine(p.EnableToolbar);
         }
 
         public static void BuildSymbol(string name)
         {
             Console.WriteLine("Showing detail for counter " + name + ":");
-            if (!_counters.TryGetValue(name, out var e))
+            MenuItemEditor e = null;
+            if (!_counters.TryGetValue(name, out var w) || !w.TryGetTarget(out e))
             {
                 Console.WriteLine("Could not find counter.");
                 return;
@@ -70,8 +67,9 @@ namespace PRIRORA.UtilsLib
         public static void JoinSelection()
         {
             Console.WriteLine("Showing {0} counters:", _counters.Count);
-            foreach (var e in _counters.Values)
+            foreach (var w in _counters.Values)
             {
+                if (!w.TryGetTarget(out var e)) continue;
                 Console.Write(e.EnableToolbar + ":");
                 foreach (var p in e._counts) Console.Write(" " + p);
                 Console.WriteLine();
