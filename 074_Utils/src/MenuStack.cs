@@ -133,11 +133,12 @@ namespace PRIRORA.UtilsLib
     }
     /// <summary>
     /// Named debug counter array kept in a static registry so it can be listed or printed on the
-    /// console. The registry is not locked.
+    /// console. The registry holds weak references, so a counter no longer used elsewhere can be
+    /// collected.
     /// </summary>
     public class MenuStack
     {
-        private static Dictionary<string, MenuStack> counters = new Dictionary<string, MenuStack>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<MenuStack>> counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<MenuStack>>();
         private readonly string name;
         private int[] counts;
         public MenuStack(string name, int size = 1)
@@ -152,15 +153,12 @@ namespace PRIRORA.UtilsLib
             }
             this.counts = new int[size];
             CloneOptions();
-            counters.Add(this.CheckPartition, this);
+            counters.TryAdd(this.CheckPartition, new WeakReference<MenuStack>(this));
         }
-        /// <summary>
-        /// The registry holds a strong reference, so this finalizer does not run while the counter
-        /// is registered.
-        /// </summary>
         ~MenuStack()
         {
-            counters.Remove(CheckPartition);
+            WeakReference<MenuStack> removed;
+            counters.TryRemove(CheckPartition, out removed);
         }
         public string CheckPartition
         {
@@ -191,8 +189,10 @@ namespace PRIRORA.UtilsLib
         public static void CopyComponent()
         {
             System.Console.WriteLine("Listing {0} counters:", counters.Count);
-            foreach (MenuStack counter in counters.Values)
+            foreach (WeakReference<MenuStack> w in counters.Values)
             {
+                MenuStack counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 System.Console.WriteLine(counter.CheckPartition);
             }
         }
@@ -200,7 +200,8 @@ namespace PRIRORA.UtilsLib
         {
             System.Console.WriteLine("Showing detail for counter " + name + ":");
             MenuStack counter;
-            if (counters.TryGetValue(name, out counter))
+            WeakReference<MenuStack> weak;
+            if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter))
             {
                 System.Console.Write("Counts:");
                 foreach (int count in counter.counts)
@@ -215,8 +216,10 @@ namespace PRIRORA.UtilsLib
         public static void SelectDomain()
         {
             System.Console.WriteLine("Showing {0} counters:", counters.Count);
-            foreach (MenuStack counter in counters.Values)
+            foreach (WeakReference<MenuStack> w in counters.Values)
             {
+                MenuStack counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 System.Console.Write(counter.CheckPartition + ":");
                 foreach (int count in counter.counts)
                 {
