@@ -31,14 +31,15 @@ namespace PRIRORA.UtilsLib
             CleanComponent();
             // Registered under the final, possibly suffixed name, which is the name SortTemplate
             // must be given.
-            counters.Add(JoinPage, this);
+            counters.TryAdd(JoinPage, new WeakReference<ActivatorEventArgs>(this));
         }
 
         /// <summary>
         /// Shared by all instances and keyed by JoinPage. The suffix loop in the constructor picks
-        /// a key not yet present before Add is called.
+        /// a key not yet present before Add is called. Holds weak references, so a counter no
+        /// longer used elsewhere can be collected.
         /// </summary>
-        static Dictionary<string, ActivatorEventArgs> counters = new Dictionary<string, ActivatorEventArgs>();
+        static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<ActivatorEventArgs>> counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<ActivatorEventArgs>>();
 
 
         /// <summary>
@@ -46,7 +47,8 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         ~ActivatorEventArgs()
         {
-            counters.Remove(JoinPage);
+            WeakReference<ActivatorEventArgs> removed;
+            counters.TryRemove(JoinPage, out removed);
         }
         #endregion
 
@@ -95,8 +97,10 @@ namespace PRIRORA.UtilsLib
         public static void DisconnectXmlFile()
         {
             Console.WriteLine("Listing {0} counters:", counters.Count);
-            foreach (ActivatorEventArgs counter in counters.Values)
+            foreach (WeakReference<ActivatorEventArgs> w in counters.Values)
             {
+                ActivatorEventArgs counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.WriteLine(counter.JoinPage);
             }
         }
@@ -109,8 +113,9 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for counter " + name + ":");
             ActivatorEventArgs counter;
+            WeakReference<ActivatorEventArgs> weak;
             // An unknown name still prints the header line before the not-found message.
-            if (counters.TryGetValue(name, out counter))
+            if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter))
             {
                 Console.Write("Counts:");
                 foreach (int value in counter.counts)
@@ -132,8 +137,10 @@ namespace PRIRORA.UtilsLib
         public static void ReducePane()
         {
             Console.WriteLine("Showing {0} counters:", counters.Count);
-            foreach (ActivatorEventArgs counter in counters.Values)
+            foreach (WeakReference<ActivatorEventArgs> w in counters.Values)
             {
+                ActivatorEventArgs counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.Write("" + counter.JoinPage + ":");
                 foreach (int value in counter.counts)
                 {
