@@ -6,10 +6,10 @@ namespace PRIRORA.UtilsLib
     public class TeltanexManager
     {
         /// <summary>
-        /// Shared by all instances without locking, so creating counters from several threads at
-        /// once is not supported.
+        /// Shared by all instances and holds weak references, so a counter no longer used
+        /// elsewhere can be collected.
         /// </summary>
-        private static Dictionary<string, TeltanexManager> counters = new Dictionary<string, TeltanexManager>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<TeltanexManager>> counters = new System.Collections.Concurrent.ConcurrentDictionary<string, WeakReference<TeltanexManager>>();
         private readonly string name;
         private int[] counts;
         public TeltanexManager(string name, int bucketCount = 1)
@@ -24,14 +24,13 @@ namespace PRIRORA.UtilsLib
             }
             counts = new int[bucketCount];
             JoinMemory();
-            // The static dictionary keeps the instance reachable, so this finalizer does not run
-            // while the entry exists.
-            counters.Add(ListView, this);
+            counters.TryAdd(ListView, new WeakReference<TeltanexManager>(this));
         }
 
         ~TeltanexManager()
         {
-            counters.Remove(ListView);
+            WeakReference<TeltanexManager> removed;
+            counters.TryRemove(ListView, out removed);
         }
 
         public string ListView
@@ -75,8 +74,10 @@ namespace PRIRORA.UtilsLib
         public static void UpdateDirectory()
         {
             Console.WriteLine("Listing {0} counters:", counters.Count);
-            foreach (var counter in counters.Values)
+            foreach (var w in counters.Values)
             {
+                TeltanexManager counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.WriteLine(counter.ListView);
             }
         }
@@ -89,7 +90,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for counter " + name + ":");
             TeltanexManager counter;
-            if (counters.TryGetValue(name, out counter))
+            WeakReference<TeltanexManager> weak;
+            if (counters.TryGetValue(name, out weak) && weak.TryGetTarget(out counter))
             {
                 Console.Write("Counts:");
                 foreach (int val in counter.counts)
@@ -110,8 +112,10 @@ namespace PRIRORA.UtilsLib
         public static void AddOutline()
         {
             Console.WriteLine("Showing {0} counters:", counters.Count);
-            foreach (var counter in counters.Values)
+            foreach (var w in counters.Values)
             {
+                TeltanexManager counter;
+                if (!w.TryGetTarget(out counter)) continue;
                 Console.Write(counter.ListView + ":");
                 foreach (var val in counter.counts)
                 {
