@@ -131,20 +131,22 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// The null check is not locked, so concurrent first registrations can each see null and
-        /// start their own thread.
+        /// The null check is made under the lock, so only one polling thread is ever started.
         /// </summary>
         private void SetupWatchBackgroundThreadIfNecessary()
         {
-            if (_fileSizeMonitorThread == null)
+            lock (_lock)
             {
-                _fileSizeMonitorThread = new Thread(BackgroundPoll)
+                if (_fileSizeMonitorThread == null)
                 {
-                    IsBackground = true,
-                    Name = "File Size Monitor"
-                };
+                    _fileSizeMonitorThread = new Thread(BackgroundPoll)
+                    {
+                        IsBackground = true,
+                        Name = "File Size Monitor"
+                    };
 
-                _fileSizeMonitorThread.Start();
+                    _fileSizeMonitorThread.Start();
+                }
             }
         }
 
