@@ -134,14 +134,15 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         private void EnsurePollingThread()
         {
-			// The null test is not locked, so two first calls racing on different threads could
-			// each start a thread.
+			// The null test is made under the lock, so only one polling thread is ever started.
+			lock (monitorsLock) {
 			if (pollingThread == null) {
 			    pollingThread = new System.Threading.Thread(new System.Threading.ThreadStart(PollMonitors));
 			    // Background thread, so it never keeps the process alive on exit.
 			    pollingThread.IsBackground = true;
 			    pollingThread.Name = "File Size Monitor Polling Thread";
 			    pollingThread.Start();
+			}
 			}
         }
 
