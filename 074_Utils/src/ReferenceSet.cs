@@ -147,15 +147,17 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         private void EnsurePollingThread()
         {
-            // This null check is not locked, so two threads calling at the same moment could each
-            // start a polling thread.
-            if (pollingThread == null)
+            // The null check is made under the lock, so only one polling thread is ever started.
+            lock (syncRoot)
             {
-                pollingThread = new Thread(PollingLoop);
-                // As a background thread it does not keep the process alive at exit.
-                pollingThread.IsBackground = true;
-                pollingThread.Name = @"File Size Monitor Polling Thread";
-                pollingThread.Start();
+                if (pollingThread == null)
+                {
+                    pollingThread = new Thread(PollingLoop);
+                    // As a background thread it does not keep the process alive at exit.
+                    pollingThread.IsBackground = true;
+                    pollingThread.Name = @"File Size Monitor Polling Thread";
+                    pollingThread.Start();
+                }
             }
         }
 
