@@ -21,25 +21,32 @@ namespace PRIRORA.UtilsLib
         protected override void OnRemoveColumn(DataColumn column)
         {
             base.OnRemoveColumn(column);
-            // The item reported here is a DataColumn, while enumeration yields the rows' view
-            // items.
-            ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            // A removed column changes every row, so it is reported as a collection Reset.
+            ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         // Indicates whether row is removed
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         // Indicates whether rows are added
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            // TableNewRow fires on NewRow(), so this Add is reported for a detached row before it
-            // is added to Rows.
-            ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+            // TableNewRow fires on NewRow(), before the row is added to Rows; the change is
+            // raised from OnRowChanged once the row is added.
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                ListTreeNode(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         // Indicates that the table is cleared
