@@ -25,23 +25,31 @@ namespace PRIRORA.UtilsLib
         protected override void OnRemoveColumn(DataColumn column)
         {
             base.OnRemoveColumn(column);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
-        /// This fires on NewRow(), when the row is created but not yet added to Rows, so listeners
-        /// may see an Add for a row that is not yet in the list.
+        /// This fires on NewRow(), when the row is created but not yet added to Rows; the change is
+        /// raised from OnRowChanged once the row is added.
         /// </summary>
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         protected override void OnTableCleared(DataTableClearEventArgs e)
