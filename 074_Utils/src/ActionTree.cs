@@ -27,23 +27,31 @@ namespace PRIRORA.UtilsLib
         protected override void OnRemoveColumn(DataColumn column)
         {
             base.OnRemoveColumn(column);
-            DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
-        /// DataTable raises this when NewRow creates a row, so the row reported as added is still
-        /// detached from Rows here.
+        /// DataTable raises this when NewRow creates a row, still detached from Rows; the change
+        /// is raised from OnRowChanged once the row is added.
         /// </summary>
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                DisposeAspect(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         /// <summary>
