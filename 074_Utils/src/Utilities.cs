@@ -1018,8 +1018,7 @@ namespace PRIRORA.UtilsLib
             base.OnRemoveColumn(column);
             RemovePlugin(
                 new NotifyCollectionChangedEventArgs(
-                    NotifyCollectionChangedAction.Remove,
-                    column));
+                    NotifyCollectionChangedAction.Reset));
         }
 
         /// <inheritdoc />
@@ -1028,19 +1027,27 @@ namespace PRIRORA.UtilsLib
             base.OnRowDeleted(e);
             RemovePlugin(
                 new NotifyCollectionChangedEventArgs(
-                    NotifyCollectionChangedAction.Remove,
-                    e.Row));
+                    NotifyCollectionChangedAction.Reset));
         }
 
         /// <inheritdoc />
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            // Raised when a row is created, which happens before it is added to Rows.
-            RemovePlugin(
-                new NotifyCollectionChangedEventArgs(
-                    NotifyCollectionChangedAction.Add,
-                    e.Row));
+            // Raised when a row is created, which happens before it is added to Rows; the
+            // change is raised from OnRowChanged once the row is added.
+        }
+
+        /// <inheritdoc />
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                RemovePlugin(
+                    new NotifyCollectionChangedEventArgs(
+                        NotifyCollectionChangedAction.Reset));
+            }
         }
 
         /// <inheritdoc />
