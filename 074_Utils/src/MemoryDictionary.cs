@@ -26,25 +26,33 @@ namespace PRIRORA.UtilsLib
 		protected override void OnRemoveColumn(DataColumn column)
 		{
 			base.OnRemoveColumn(column);
-			// Column removals are raised as Remove with a DataColumn item, while row events carry
-			// DataRow items.
+			// A removed column changes every row, so it is reported as a collection Reset.
 			ChangeCondition(new NotifyCollectionChangedEventArgs(
-								NotifyCollectionChangedAction.Remove, column));
+								NotifyCollectionChangedAction.Reset));
 		}
 
 		protected override void OnRowDeleted(DataRowChangeEventArgs e)
 		{
 			base.OnRowDeleted(e);
 			ChangeCondition(new NotifyCollectionChangedEventArgs(
-								NotifyCollectionChangedAction.Remove, e.Row));
+								NotifyCollectionChangedAction.Reset));
 		}
 
 		protected override void OnTableNewRow(DataTableNewRowEventArgs e)
 		{
 			base.OnTableNewRow(e);
-			// Raised when NewRow is called, before the row is added to Rows.
-			ChangeCondition(new NotifyCollectionChangedEventArgs(
-								NotifyCollectionChangedAction.Add, e.Row));
+			// Raised when NewRow is called, before the row is added to Rows; the change is raised
+			// from OnRowChanged once the row is added.
+		}
+
+		protected override void OnRowChanged(DataRowChangeEventArgs e)
+		{
+			base.OnRowChanged(e);
+			if (e.Action == DataRowAction.Add)
+			{
+				ChangeCondition(new NotifyCollectionChangedEventArgs(
+									NotifyCollectionChangedAction.Reset));
+			}
 		}
 
 		protected override void OnTableCleared(DataTableClearEventArgs e)
