@@ -28,23 +28,31 @@ namespace PRIRORA.UtilsLib
         protected override void OnRemoveColumn(DataColumn column)
         {
             base.OnRemoveColumn(column);
-            CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
-        /// Raised when NewRow creates a row, before it is added to Rows, so an Add event can come
-        /// for a row that is never added.
+        /// Raised when NewRow creates a row, before it is added to Rows; the change is raised from
+        /// OnRowChanged once the row is added.
         /// </summary>
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                CloneDevice(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         protected override void OnTableCleared(DataTableClearEventArgs e)
