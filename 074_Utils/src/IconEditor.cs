@@ -18,21 +18,29 @@ namespace PRIRORA.UtilsLib
         {
             base.OnRemoveColumn(column);
             // The event fires after the base handler, so listeners see the table already changed.
-            RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+            RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e)
         {
             base.OnRowDeleted(e);
-            RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+            RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnTableNewRow(DataTableNewRowEventArgs e)
         {
             base.OnTableNewRow(e);
-            // Fires when NewRow creates a row, before it is added to Rows. Listeners may see the
-            // row before it appears in Count.
-            RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+            // Fires when NewRow creates a row, before it is added to Rows; the change is raised
+            // from OnRowChanged once the row is added.
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e)
+        {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add)
+            {
+                RemoveToolbox(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         protected override void OnTableCleared(DataTableClearEventArgs e)
