@@ -23,22 +23,30 @@ namespace PRIRORA.UtilsLib
 		{
 			base.OnRemoveColumn(column);
             PublishDirectory(new NotifyCollectionChangedEventArgs(
-				NotifyCollectionChangedAction.Remove, column));
+				NotifyCollectionChangedAction.Reset));
 		}
 		protected override void OnRowDeleted(DataRowChangeEventArgs e)
 		{
 			base.OnRowDeleted(e);
 			PublishDirectory(new NotifyCollectionChangedEventArgs(
-				NotifyCollectionChangedAction.Remove, e.Row));
+				NotifyCollectionChangedAction.Reset));
 		}
 		/// <summary>
-		/// Fires when NewRow creates a row, before that row is added to Rows.
+		/// Fires when NewRow creates a row, before that row is added to Rows; the change is raised
+		/// from OnRowChanged once the row is added.
 		/// </summary>
 		protected override void OnTableNewRow(DataTableNewRowEventArgs e)
 		{
 			base.OnTableNewRow(e);
-			PublishDirectory(new NotifyCollectionChangedEventArgs(
-				NotifyCollectionChangedAction.Add, e.Row));
+		}
+		protected override void OnRowChanged(DataRowChangeEventArgs e)
+		{
+			base.OnRowChanged(e);
+			if (e.Action == DataRowAction.Add)
+			{
+				PublishDirectory(new NotifyCollectionChangedEventArgs(
+					NotifyCollectionChangedAction.Reset));
+			}
 		}
 		protected override void OnTableCleared(DataTableClearEventArgs e)
 		{
