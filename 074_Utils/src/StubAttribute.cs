@@ -25,9 +25,13 @@ namespace PRIRORA.UtilsLib
       /// <param name="other">The other.</param>
       public StubAttribute(StubAttribute other)
       {
-         // This copies only the dictionary. The LinkedLists inside are shared with `other`, so
-         // adding to one instance is visible in the other.
-         this.eventBuckets = new Dictionary<FileEvent, LinkedList<ProcessSettings>>(other.eventBuckets);
+         // Copies each LinkedList as well, so adding to one instance is not seen by the other.
+         lock (other.eventBuckets)
+         {
+            this.eventBuckets = other.eventBuckets.ToDictionary(
+               pair => pair.Key,
+               pair => new LinkedList<ProcessSettings>(pair.Value));
+         }
       }
 
       /// <summary>Gets the file events in chronological order.</summary>
