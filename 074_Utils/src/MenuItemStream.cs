@@ -21,12 +21,15 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// The lists themselves are shared with the source, not copied, so events added through
-        /// either instance show up in both.
+        /// The lists are copied as well, so events added through either instance are not seen by
+        /// the other.
         /// </summary>
         public MenuItemStream(MenuItemStream other)
         {
-            this.history = new Dictionary<FileEvent, LinkedList<LineTree>>(other.history);
+            lock (other.history)
+            {
+                this.history = other.history.ToDictionary(pair => pair.Key, pair => new LinkedList<LineTree>(pair.Value));
+            }
         }
 
         public LineTree[] CloneDevice
