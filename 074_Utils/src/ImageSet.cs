@@ -74,9 +74,13 @@ namespace PRIRORA.UtilsLib
 
         public FunctionScope(FunctionScope other)
         {
-            // Copies the dictionary but not the lists, so the copy shares each LinkedList with the
-            // original; adding to one shows in both.
-            history = new Dictionary<FileEvent, LinkedList<WindowList>>(other.history);
+            // Copies each LinkedList as well, so adding to the copy or the original is not seen by
+            // the other.
+            lock (other.history)
+            {
+                history = other.history.ToDictionary(
+                    pair => pair.Key, pair => new LinkedList<WindowList>(pair.Value));
+            }
         }
 
         // Array of history entries in order of sequence
