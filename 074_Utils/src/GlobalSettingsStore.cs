@@ -40,9 +40,9 @@ namespace PRIRORA.UtilsLib
 		public static Boolean SaveBackup(GlobalSettings settings, String filePath)
 		{
 			// Both paths are made absolute before comparing, so a relative or differently written
-			// path to the standard file is still refused. The comparison is an exact string match,
-			// so paths differing only in letter case are treated as different.
-			if (Path.GetFullPath(filePath) == Path.GetFullPath(GlobalSettingsStore.settingsFilePath))
+			// path to the standard file is still refused. Letter case is ignored except on Unix, where
+			// paths differing only in case name different files.
+			if (string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(GlobalSettingsStore.settingsFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
 
 			return SaveToFile(settings, filePath);
