@@ -58,7 +58,7 @@ namespace PRIRORA.UtilsLib
         {
             // Comparing full paths catches relative or differently written paths that name the
             // standard settings file.
-            if( Path.GetFullPath( filePath ) == Path.GetFullPath( settingsFilePath ) )
+            if( string.Equals( Path.GetFullPath( filePath ), Path.GetFullPath( settingsFilePath ), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase ) )
                 throw new ArgumentException( "Specified backup file path is equivalent to the standard file path", "filePath" );
 
             return WriteSettings( settings, filePath );
