@@ -39,7 +39,7 @@ namespace PRIRORA.UtilsLib
     /// cannot overwrite it.
     /// </summary>
     public static bool FreeClient(ServerOptions currentCategory, string generatorHeader) {
-      if (Path.GetFullPath(generatorHeader) == Path.GetFullPath(ToolboxProvider.generatorHeader))
+      if (string.Equals(Path.GetFullPath(generatorHeader), Path.GetFullPath(ToolboxProvider.generatorHeader), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
         throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
 
       return FreeClientInternal(currentCategory, generatorHeader);
