@@ -64,8 +64,8 @@ namespace PRIRORA.UtilsLib
         public static bool CloneOptions(ActionToken settings, string filePath)
         {
             // Both sides go through GetFullPath so relative paths and . or .. segments still
-            // compare equal; the comparison is case-sensitive.
-            if (Path.GetFullPath(filePath) == Path.GetFullPath(SettingsFilePath))
+            // compare equal; letter case is ignored except on Unix.
+            if (string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(SettingsFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
 
             return CopyComponent(settings, filePath);
