@@ -118,9 +118,9 @@ namespace PRIRORA.UtilsLib {
         /// <returns>True if operation succeeded, false otherwise</returns>
         public static bool SaveBackup(MemoryEditor settings, string filePath) {
             // Both paths are made absolute before comparing, so relative or differently written
-            // paths to the standard file are rejected. The comparison is ordinal and
-            // case-sensitive.
-            if (Path.GetFullPath(filePath) == Path.GetFullPath(settingsFilePath)) {
+            // paths to the standard file are rejected. The comparison ignores letter case
+            // except on Unix.
+            if (string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(settingsFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase)) {
                 throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
             }
 
