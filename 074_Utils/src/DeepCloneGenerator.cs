@@ -54,10 +54,10 @@ namespace PRIRORA.UtilsLib {
 		/// </summary>
 		public static bool SaveBackup(global::PRIRORA.UtilsLib.GlobalSettings settings, string filePath) {
 			// Both paths are resolved to absolute form first, so a relative path that points at
-			// the standard file is still rejected. The comparison is a plain string equality, so
-			// it is case-sensitive. An empty or malformed path makes GetFullPath throw before
+			// the standard file is still rejected. Letter case is ignored except on Unix, where
+			// it tells files apart. An empty or malformed path makes GetFullPath throw before
 			// anything is written.
-			if (global::System.IO.Path.GetFullPath(filePath) == global::System.IO.Path.GetFullPath(ProcessUtilSettingsFile.filePath))
+			if (string.Equals(global::System.IO.Path.GetFullPath(filePath), global::System.IO.Path.GetFullPath(ProcessUtilSettingsFile.filePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
 				throw new global::System.ArgumentException("Specified backup file path is equivalent to the standard file path", nameof(filePath));
 			return Write(settings, filePath);
 		}
