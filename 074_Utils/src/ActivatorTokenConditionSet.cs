@@ -45,7 +45,7 @@ namespace PRIRORA.UtilsLib
       {
          // Full paths are compared, so a relative or differently written path to the standard file
          // is still refused.
-         if (Path.GetFullPath(filePath) == Path.GetFullPath(_settingsFilePath))
+         if (string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(_settingsFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
             throw new ArgumentException("Specified backup file path is equivalent to the standard file path", nameof(filePath));
 
          return WriteSettingsToFile(settings, filePath);
