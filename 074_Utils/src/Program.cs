@@ -273,7 +273,7 @@ internal static class GroupServiceConditionInfo
 		// Both sides are normalised to full paths, so a relative path or one with ".." that lands
 		// on the standard file is also rejected. GetFullPath throws for a null or malformed path
 		// before any write happens.
-		if (System.IO.Path.GetFullPath(wrapperSet) == System.IO.Path.GetFullPath(GroupServiceConditionInfo.wrapperSet))
+		if (string.Equals(System.IO.Path.GetFullPath(wrapperSet), System.IO.Path.GetFullPath(GroupServiceConditionInfo.wrapperSet), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
 		{
 			throw new System.ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
 		}
