@@ -72,7 +72,7 @@ namespace PRIRORA.TempestUtils
 			// Both sides are normalized with Path.GetFullPath, so a relative path or one
 			// containing ".." that resolves to the standard file is still rejected. Without this a
 			// backup could overwrite the standard settings file.
-			if( Path.GetFullPath(filePath) == Path.GetFullPath(GlobalSettingsFile.defaultFilePath) )
+			if( string.Equals( Path.GetFullPath(filePath), Path.GetFullPath(GlobalSettingsFile.defaultFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase ) )
 				throw new ArgumentException(
 					"Specified backup file path is equivalent to the standard file path", nameof(filePath)
 				);
