@@ -74,7 +74,7 @@ namespace PRIRORA.TempestUtils
             // Comparing full paths catches relative or differently written forms of the standard
             // path, so a backup write can never overwrite the standard file that CheckDatabase
             // reads as test settings.
-            if (Path.GetFullPath(filePath) == Path.GetFullPath(RegistryFactoryMethodTree.standardFilePath))
+            if (string.Equals(Path.GetFullPath(filePath), Path.GetFullPath(RegistryFactoryMethodTree.standardFilePath), System.Environment.OSVersion.Platform == System.PlatformID.Unix ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
             }
