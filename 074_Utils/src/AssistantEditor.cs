@@ -9,14 +9,17 @@ namespace PRIRORA.UtilsLib {
 
         /// <summary>
         /// Creates one instance of each type in the calling assembly that derives from
-        /// AssistantEditor, including the base class itself; each needs a public parameterless
-        /// constructor.
+        /// AssistantEditor, including the base class itself; abstract types and types without a
+        /// public parameterless constructor are skipped.
         /// </summary>
         public static void LoadCommand() {
             try {
                 foreach(Type type in Assembly.GetCallingAssembly().GetTypes()) {
                     if(typeof(AssistantEditor).IsAssignableFrom(type) && !type.IsAbstract) {
-                        type.GetConstructor(Type.EmptyTypes).Invoke(null);
+                        ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
+                        if(constructor != null) {
+                            constructor.Invoke(null);
+                        }
                     }
                 }
             }
