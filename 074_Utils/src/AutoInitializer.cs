@@ -23,8 +23,8 @@ namespace PRIRORA.UtilsLib
     ///         that could cause deadlocks. So make sure you call it from a method that is called by a client.
     ///     </example>
     ///     <remarks>
-    ///         Every type in the calling assembly that derives from this class is created through its
-    ///         public parameterless constructor.
+    ///         Every non-abstract type in the calling assembly that derives from this class is created
+    ///         through its public parameterless constructor; a type without one is skipped.
     ///     </remarks>
     /// </summary>
     public class AutoInitializer
@@ -48,11 +48,11 @@ namespace PRIRORA.UtilsLib
 
                 foreach (Type type in types)
                 {
-                    if (!typeof (AutoInitializer).IsAssignableFrom(type)) continue;
-                    // A type without a public parameterless constructor yields null here, and
-                    // Invoke then throws a NullReferenceException.
+                    if (!typeof (AutoInitializer).IsAssignableFrom(type) || type.IsAbstract) continue;
+                    // A type without a public parameterless constructor yields null here and is
+                    // skipped.
                     ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
-                    constructor.Invoke(null);
+                    if (constructor != null) constructor.Invoke(null);
                 }
             }
 
