@@ -24,10 +24,11 @@ namespace PRIRORA.UtilsLib
 				{
 					// AutoInitializer itself passes this test, so it is built too if it lives in
 					// that assembly.
-					if (typeof(AutoInitializer).IsAssignableFrom(type))
+					if (typeof(AutoInitializer).IsAssignableFrom(type) && !type.IsAbstract)
 					{
 						ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
-						constructor.Invoke(null);
+						if (constructor != null)
+							constructor.Invoke(null);
 					}
 				}
 			}
