@@ -8,8 +8,8 @@ namespace PRIRORA.UtilsLib
   public class AutoInitializer
   {
     /// <summary>
-    /// Creating each instance is the initialization, so every AutoInitializer type in the calling
-    /// assembly needs a public parameterless constructor.
+    /// Creating each instance is the initialization; abstract AutoInitializer types and those
+    /// without a public parameterless constructor are skipped.
     /// </summary>
     public static void InitializeAll()
     {
@@ -18,10 +18,11 @@ namespace PRIRORA.UtilsLib
         Type[] types = Assembly.GetCallingAssembly().GetTypes();
         foreach (Type type in types)
         {
-          if (typeof (AutoInitializer).IsAssignableFrom(type))
+          if (typeof (AutoInitializer).IsAssignableFrom(type) && !type.IsAbstract)
           {
             ConstructorInfo constructor = type.GetConstructor(Type.EmptyTypes);
-            constructor.Invoke((object[]) null);
+            if (constructor != null)
+              constructor.Invoke((object[]) null);
           }
         }
       }
