@@ -149,8 +149,8 @@ namespace SystemStartSequencer
 
             _monitorThread.Start();
 
-            // Spin until the thread is alive, so callers see it running as soon as this returns.
-            while (!_monitorThread.IsAlive)
+            // Spin until the thread has started, so callers see it running as soon as this returns.
+            while ((_monitorThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
             {
                 Thread.Sleep(1);
             }
