@@ -127,7 +127,7 @@ namespace PRIRORA.AudioServer.CueAutomation
         {
             args.GetInt32ValueForArgument("idx", out int idx);
             Cue cue = null;
-            lock (m_cueListLock)
+            using (m_cueListLock.Read("FireCmd"))
             {
                 // The range check and ElementAt happen under the same lock, so the count cannot
                 // change between the check and the read. An index outside 0..Count-1 leaves cue
