@@ -758,7 +758,7 @@ namespace PRIRORA.AudioServer.CueAutomation
 						Thread.Sleep(10);
 						// Gives up after about 4000 ms of 10 ms polls and returns false; the
 						// caller then cannot assume it controls the filter set.
-						timedOut = Environment.TickCount > (startWaiting + 4000);
+						timedOut = Environment.TickCount - startWaiting > 4000;
 					}
 
 					if (timedOut)
