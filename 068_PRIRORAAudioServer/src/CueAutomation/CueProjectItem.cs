@@ -598,13 +598,11 @@ namespace PRIRORA.AudioServer.CueAutomation
             s_infoTrace.TraceInformation("Waiting for cue items to disperse. {0} items in dictionary:", thisCount);
             s_infoTrace.TraceInformation(string.Format("Start time: {0}, timeout: {1}, Max timeout {2}", startTime, timeoutMs, maxTimeoutMs));
 
-            // TickCount wraps after about 24.9 days of uptime, which can make this comparison end
-            // the loop early or extend it.
-            while (thisCount > 0 && Environment.TickCount < finishTime + maxTimeoutMs)
+            while (thisCount > 0 && Environment.TickCount - finishTime < maxTimeoutMs)
             {
                 // Lists remaining keys at most about once a second, and only when verbose tracing
                 // is on.
-                if (Environment.TickCount > logMessageAt + 1000)
+                if (Environment.TickCount - logMessageAt > 1000)
                 {
                     logMessageAt = Environment.TickCount;
                     if (s_trace.Switch.ShouldTrace(TraceEventType.Verbose))
@@ -630,7 +628,7 @@ namespace PRIRORA.AudioServer.CueAutomation
                     // Stall detection: when the soft timeout passes, startTime moves on by half
                     // the timeout, so a stack dump is taken roughly every timeoutMs/2 until the
                     // hard limit.
-                    if (Environment.TickCount >= startTime + (timeoutMs))
+                    if (Environment.TickCount - startTime >= timeoutMs)
                     {
                         // If we are getting to the end of the timeout, the number of items in the collection is not decreasing
                         // at all, and we have some cue items left in the collection, then log a diagnostic trace
