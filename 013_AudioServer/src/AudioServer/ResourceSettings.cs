@@ -439,10 +439,10 @@ namespace AudioServer
 
             // Ends when the dictionary is empty or the overall limit passes; the limit is measured
             // from stopTime, which never moves.
-            while (childCount > 0 && System.Environment.TickCount < stopTime + warningTimeoutMilliseconds)
+            while (childCount > 0 && System.Environment.TickCount - stopTime < warningTimeoutMilliseconds)
             {
                 // Item keys are logged at most once a second, and only when verbose tracing is on.
-                if (System.Environment.TickCount > lastReport + 1000)
+                if (System.Environment.TickCount - lastReport > 1000)
                 {
                     lastReport = System.Environment.TickCount;
 
@@ -475,7 +475,7 @@ namespace AudioServer
                 if ((childCount > 0) && (childCount <= lastCount))
                 {
                     // Test whether a timeout has been experienced waiting for a single cue to disperse
-                    if (System.Environment.TickCount >= startTime + nameToken)
+                    if (System.Environment.TickCount - startTime >= nameToken)
                     {
                         dataCache.TraceEvent(TraceEventType.Information, 0, String.Format("Waiting for cue items to disperse is taking a long time. Current time: {0} - Time taken so far is {1}ms last counts were then: {2} now: {3}, resetting timer", System.Environment.TickCount, System.Environment.TickCount - stopTime, lastCount, childCount));
 
