@@ -245,7 +245,7 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
                 while (Connected())
                 {
                     // Example: started at tick 1000, it gives up once the tick count passes 5000.
-                    if (Environment.TickCount > tickBegin + StopConnectingTimeout) // waiting too long
+                    if (Environment.TickCount - tickBegin > StopConnectingTimeout) // waiting too long
                     {
                         s_trace.TraceEvent(TraceEventType.Error, 0, "StopConnecting: Timed out waiting for connection to close.");
                         break;
