@@ -208,7 +208,7 @@ namespace EventManagement
 			// For stored versions at most 1.1 the old action values map onto the current meaning:
 			// default becomes PassThrough, Toggle becomes inverted PassThrough, PassThrough
 			// becomes Pulse, Pulse becomes inverted Pulse.
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				//versions 1.1 and below
 				if (outputAction == default(GpiOutputAction))
