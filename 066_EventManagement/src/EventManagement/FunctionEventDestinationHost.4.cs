@@ -269,7 +269,7 @@ namespace EventManagement
             // New definition:
             // Activate = Execute one(time) function if it is inactive, no effect if it is already active.
             // Deactivate = Execute one(time)function if it is active, no effect if it is already inactive.
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (m_option == FunctionDestinationOption.Undefeat)
                 {
