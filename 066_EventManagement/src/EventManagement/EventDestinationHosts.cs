@@ -232,14 +232,14 @@ namespace EventManagement
 		}
 
 		/// <summary>
-		/// Remaps actions saved by versions with both major and minor at 1 or below into the
+		/// Remaps actions saved by version 1.1 or earlier into the
 		/// current pair of action and inversion. Examples: Pulse becomes Turn_On, not inverted.
 		/// Turn_Off becomes Turn_Off, inverted. It relies on ConfigureFromMemento having already
 		/// loaded the old values.
 		/// </summary>
 		public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
 		{
-			if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+			if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
 			{
 				if (m_action == GpiOutputAction.Pulse)
 				{
