@@ -159,7 +159,7 @@ namespace EventManagement
         public override void UpdateData(int oldMajorVersion, int oldMinorVersion)
         {
             // Transition from 1.1 to 1.2
-            if (oldMajorVersion <= 1 && oldMinorVersion <= 1)
+            if (oldMajorVersion < 1 || (oldMajorVersion == 1 && oldMinorVersion <= 1))
             {
                 if (action == GpiOutputAction.Off)
                 {
