@@ -521,9 +521,9 @@ namespace EventManagement
 
 		public override void SaveMenu (int byteCache, int syncObjectCache)
 		{
-			// Only applies when both values are at most 1; OnDelegateUsed becomes Pressed and
+			// Only applies to data from version 1.1 or earlier; OnDelegateUsed becomes Pressed and
 			// Pressed becomes Released, other actions stay unchanged.
-			if (byteCache <= 1 && syncObjectCache <= 1)
+			if (byteCache < 1 || (byteCache == 1 && syncObjectCache <= 1))
 			{
 				if (firstKeywords == GpiInputAction.OnDelegateUsed)
 					firstKeywords = GpiInputAction.Pressed;
