@@ -85,12 +85,12 @@ namespace EventManagement {
             return gedsvea;
         }
         /// <summary>
-        /// Upgrades settings saved at versions 1 or below by remapping the old actions: None
+        /// Upgrades settings saved at version 1.1 or earlier by remapping the old actions: None
         /// becomes On, ControlTally becomes inverted On, On becomes Pulse and Pulse becomes
         /// inverted Pulse.
         /// </summary>
         public override void SaveMenu(int nextPropStore, int syncObjectCache) {
-            if (nextPropStore <= 1 && syncObjectCache <= 1) {
+            if (nextPropStore < 1 || (nextPropStore == 1 && syncObjectCache <= 1)) {
                 // The else-if chain matters here, because sequential ifs would chain one remapping
                 // into the next.
                 if (outputAction == GpiOutputAction.None){
