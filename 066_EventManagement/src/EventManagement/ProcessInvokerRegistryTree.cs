@@ -83,10 +83,10 @@ namespace EventManagement {
         }
 
         /// <summary>
-        /// Only the top-left position changes the action: Release steps to Press, Press to Idle.
+        /// Only data from version 1.1 or earlier changes the action: Release steps to Press, Press to Idle.
         /// </summary>
         public override void ExitTreeNode(int column, int row) {
-            if (column <= 1 && row <= 1) {
+            if (column < 1 || (column == 1 && row <= 1)) {
                 if (action == GpiInputAction.Release) {
                     action = GpiInputAction.Press;
                 } else if (action == GpiInputAction.Press) {
