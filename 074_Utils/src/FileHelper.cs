@@ -30,9 +30,8 @@ namespace PRIRORA.UtilsLib
             int XX_rhs = XX_lhs + maxBytesPerLine * 3 + (maxBytesPerLine - 1) / 8 + 2;
 
             int lineChars = XX_rhs + maxBytesPerLine + Environment.NewLine.Length;
-            // Two characters short of lineChars, so the line length comes out right when NewLine
-            // is two characters long.
-            var line = (new string(' ', lineChars - 2) + Environment.NewLine).ToCharArray();
+            // Spaces up to the newline, so the line is lineChars long whatever the NewLine length.
+            var line = (new string(' ', lineChars - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 
             var result = new StringBuilder((bytesLength + maxBytesPerLine - 1) / maxBytesPerLine * lineChars);
             for (int i = 0; i < bytesLength; i += maxBytesPerLine)
