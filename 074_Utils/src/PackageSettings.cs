@@ -33,7 +33,7 @@ namespace PRIRORA.UtilsLib
 			int lineLength = textStart + bytesPerLine + Environment.NewLine.Length;
 			// One reusable line buffer; cells left unwritten stay as spaces and the newline sits
 			// at the end.
-			char[] line = (new string(' ', lineLength - 2) + Environment.NewLine).ToCharArray();
+			char[] line = (new string(' ', lineLength - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 			StringBuilder stringBuilder = new StringBuilder((count + bytesPerLine - 1) / bytesPerLine * lineLength);
 			for (int i = 0; i < count; i += bytesPerLine)
 			{
