@@ -40,7 +40,7 @@ namespace PRIRORA.UtilsLib
             var num3 = num2 + bytesPerLine + Environment.NewLine.Length;
             // One buffer is reused for every line; the last line pads its missing bytes with
             // spaces so stale bytes from the previous line never show.
-            var chArray = (new string(' ', num3 - 2) +
+            var chArray = (new string(' ', num3 - Environment.NewLine.Length) +
             Environment.NewLine).ToCharArray();
             // The capacity rounds up to whole lines; for example, 20 bytes at 16 per line gives 2
             // lines.
