@@ -188,9 +188,9 @@ namespace PRIRORA.UtilsLib {
             int firstCharColumn = firstHexColumn + bytesPerLine * 3 + (bytesPerLine - 1) / 8 + 2;
             int lineLength = firstCharColumn + bytesPerLine + Environment.NewLine.Length;
             // The line buffer is reused for every row, so the offset, hex and character cells must
-            // all be overwritten on each pass. Its length is lineLength minus two spaces plus the
-            // newline, which only matches lineLength when the newline is two characters long.
-            char[] line = (new string(' ', lineLength - 2) + Environment.NewLine).ToCharArray();
+            // all be overwritten on each pass. Its length is lineLength: spaces up to the newline, then
+            // the newline.
+            char[] line = (new string(' ', lineLength - Environment.NewLine.Length) + Environment.NewLine).ToCharArray();
 
             // The capacity is the number of rows rounded up, times the row length. For example, 40
             // bytes at 16 per line gives 3 rows.
