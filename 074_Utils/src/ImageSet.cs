@@ -255,10 +255,8 @@ namespace PRIRORA.UtilsLib
             if (validator != null)
                 if (ExtractNetwork(validator, out validatedSequence) == null)
                 {
-                    // The message has a {0} placeholder but no argument is passed, so it is logged
-                    // without a file name.
                     trace.TraceEvent(TraceEventType.Error, 0,
-                        "Validation of newly-written file {0} failed.");
+                        "Validation of newly-written file {0} failed.", writer.FilePath);
                     isValid = false;
                 }
 
