@@ -168,7 +168,7 @@ namespace PRIRORA.UtilsLib
             if (validator != null) {
                 ulong validSequence;
                 if (ExitProject(validator, out validSequence) == default(T)) {
-                    trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.");
+                    trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.", e.FilePath);
                     valid = false;
                 }
             }
