@@ -59,7 +59,7 @@ namespace PRIRORA.UtilsLib
             ulong readSequence;
             if (validator != null && SelectDomain(validator, out readSequence) == null)
             {
-                this.trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.");
+                this.trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.", writer.FilePath);
                 valid = false;
             }
             // ReSharper disable once InvertIf
