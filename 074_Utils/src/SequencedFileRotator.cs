@@ -104,7 +104,8 @@ namespace PRIRORA.UtilsLib
                     _trace.TraceEvent(
                         TraceEventType.Error,
                         0,
-                        "Validation of newly-written file {0} failed.");
+                        "Validation of newly-written file {0} failed.",
+                        consumer.FilePath);
 
                     validated = false;
                 }
