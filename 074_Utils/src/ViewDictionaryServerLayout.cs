@@ -92,7 +92,7 @@ namespace PRIRORA.UtilsLib
                 // Validation reads through all readable slots, not just the slot that was written.
                 if (DisableWindow(validator, out validatedSequenceNumber) == default(T))
                 {
-                    trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.");
+                    trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.", writer.FilePath);
                     isValid = false;
                 }
             }
