@@ -136,7 +136,7 @@ namespace PRIRORA.UtilsLib
 				// it fails only when nothing can be read.
 				if (this.ReadLatest(validator, out ignored) == null)
 				{
-					this.trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.");
+					this.trace.TraceEvent(TraceEventType.Error, 0, "Validation of newly-written file {0} failed.", writer.FilePath);
 					valid = false;
 				}
 			}
