@@ -52,16 +52,12 @@ namespace PRIRORA.UtilsLib {
 			get {return name;}
 		}
 
-		/// <summary>
-		/// Until the first StopInterval, min is long.MaxValue and max is long.MinValue, so these
-		/// values mean nothing before then.
-		/// </summary>
 		public float MinMilliseconds {
-			get { return TickConverter.ToMilliseconds(minTicks); }
+			get { return intervalCount > 0 ? TickConverter.ToMilliseconds(minTicks) : 0; }
 		}
 
 		public float MaxMilliseconds {
-			get { return TickConverter.ToMilliseconds(maxTicks); }
+			get { return intervalCount > 0 ? TickConverter.ToMilliseconds(maxTicks) : 0; }
 		}
 
 		/// <summary>
