@@ -41,13 +41,17 @@ namespace PRIRORA.UtilsLib
             }
         }
         /// <summary>
-        /// Keyed by delegate, so registering an equal handler twice makes Add throw.
+        /// Keyed by delegate, so registering an equal handler twice throws ArgumentException.
         /// </summary>
         private readonly Dictionary<StoreOptions, WatcherPair> watchers = new Dictionary<StoreOptions, WatcherPair>();
         public void PublishPackage(StoreOptions handler)
         {
             // Either watcher can be null if creation failed, and a null watcher makes CopyWindow
             // throw on Stop.
+            if (watchers.ContainsKey(handler))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
             var pair = new WatcherPair(CreateAttachWatcher(handler), CreateDetachWatcher(handler));
             watchers.Add(handler, pair);
         }
