@@ -39,6 +39,10 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public void ListTeltanex(ImageService handler)
         {
+            if (watchers.ContainsKey(handler))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
             var pair = new WatcherPair(CreateAttachWatcher(handler),
                 CreateDetachWatcher(handler));
 
