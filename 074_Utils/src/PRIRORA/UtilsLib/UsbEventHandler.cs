@@ -36,11 +36,12 @@ namespace PRIRORA.UtilsLib
         {
             // Either watcher may come back null when WMI setup fails, since the initializers
             // swallow exceptions and only trace them.
+            if (this.usbDict.ContainsKey(handle))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
             var data = new UsbEventHandlerData(InitializeAttachEvent(handle), InitializeDetachEvent(handle));
 
-            // Dictionary.Add throws if the same delegate is registered twice, but both watchers
-            // are already started by then, so a duplicate call leaves two running watchers with no
-            // entry to stop them.
             this.usbDict.Add(handle, data);
         }
 
