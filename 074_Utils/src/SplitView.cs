@@ -99,9 +99,11 @@ namespace PRIRORA.UtilsLib
         /// <param name="handler"></param>
         public void SaveComponent(OutlineHelper handler)
         {
+            if (watchers.ContainsKey(handler))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
             var pair = new WatcherPair(CreateAttachWatcher(handler), CreateDetachWatcher(handler));
-            // Dictionary.Add throws when the same handler is saved twice; both watchers have
-            // already started by then and stay running without an entry.
             watchers.Add(handler, pair);
         }
 
