@@ -71,8 +71,12 @@ namespace PRIRORA.UtilsLib
         public void PublishToolbar(ReferenceLoader handler)
         {
             // Either watcher here can be null if creating it failed, or stopped if Start threw.
-            UsbWatchers device = new UsbWatchers(CreateAttachWatcher(handler), CreateDetachWatcher(handler));
             // Throws ArgumentException if this handler is already registered.
+            if (userDataCollection.ContainsKey(handler))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
+            UsbWatchers device = new UsbWatchers(CreateAttachWatcher(handler), CreateDetachWatcher(handler));
             userDataCollection.Add(handler, device);
         }
 
