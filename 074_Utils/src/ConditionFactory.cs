@@ -158,10 +158,10 @@ namespace PRIRORA.UtilsLib {
         public static IEnumerable<object> BuildSymbol(this IEnumerable<object> p, int count)
         {
             object[] _p = p.ToArray();
-            // Integer division sets the slice length. With 6 items and count 3 the length is 2,
+            // The slice length rounds up. With 6 items and count 3 the length is 2,
             // the slices start at 0, 2 and 4, and the output order is items 0, 2, 4, 1, 3, 5. A
             // count of zero throws DivideByZeroException.
-            int _sliceLength = _p.Length / count;
+            int _sliceLength = (_p.Length + count - 1) / count;
 
             IEnumerator<object>[] _slices = Enumerable.Range(0, count)
                 .Select(_index => _p.Skip(_index * _sliceLength).GetEnumerator()).ToArray();
