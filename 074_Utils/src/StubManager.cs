@@ -108,12 +108,11 @@ namespace PRIRORA.UtilsLib
 
         /// <summary>
         /// Interleaves count equal slices of the items. Example: 7 items, count 3 gives slices of
-        /// 2, yielding a0,a2,a4,a1,a3,a5; the seventh item is dropped. A count of zero throws on
-        /// the division.
+        /// 3, yielding a0,a3,a6,a1,a4,a2,a5. A count of zero throws on the division.
         /// </summary>
         public static IEnumerable<object> CloseAction(this IEnumerable<object> e, int count) {
             var a = e.ToArray();
-            var length = a.Length / count;
+            var length = (a.Length + count - 1) / count;
             var enumerators = Enumerable.Range(0, count).Select(i => a.Skip(i * length).GetEnumerator()).ToArray();
 			for (var i = 0; i < length; i++)
 			{
