@@ -215,16 +215,16 @@ namespace PRIRORA.UtilsLib
         public static IEnumerable<object> ExitMethod(this IEnumerable<object> nameInstance, int handlerHandle)
         {
             object[] items = nameInstance.ToArray();
-            // The group size rounds down, so 7 items in 2 groups gives groupSize 3, with the
-            // groups starting at items 0 and 3.
-            int groupSize = items.Length / handlerHandle;
+            // The group size rounds up, so 7 items in 2 groups gives groupSize 4, with the
+            // groups starting at items 0 and 4.
+            int groupSize = (items.Length + handlerHandle - 1) / handlerHandle;
 
             IEnumerator<object>[] enumerators = Enumerable.Range(0, handlerHandle).Select(group => items.Skip(group * groupSize).GetEnumerator()).ToArray();
 
             for (int index = 0; index < groupSize; index++)
             {
                 // Each pass takes one item from every group in turn, so the example yields items
-                // 0, 3, 1, 4, 2, 5.
+                // 0, 4, 1, 5, 2, 6, 3.
                 foreach (var enumerator in enumerators.TakeWhile(current => current.MoveNext()))
                 {
                     yield return enumerator.Current;
