@@ -223,9 +223,9 @@ namespace PRIRORA.UtilsLib
         public static IEnumerable<object> CopyComponent(this IEnumerable<object> currentFilter, int wrapperList)
         {
             object[] array = currentFilter.ToArray();
-            // Integer division: with 10 items and 3 parts each part has 3 items and the last item
-            // is never returned. A part count of zero throws DivideByZeroException.
-            int num = array.Length / wrapperList;
+            // Rounds up: with 10 items and 3 parts each part has 4 items, the last part 2. A part
+            // count of zero throws DivideByZeroException.
+            int num = (array.Length + wrapperList - 1) / wrapperList;
             // Each enumerator starts at its part's offset but is not limited to the part, so it
             // only stops because the outer loop runs num rounds.
             var array2 = Enumerable.Range(0, wrapperList).Select(index => array.Skip(index * num).GetEnumerator()).ToArray();
