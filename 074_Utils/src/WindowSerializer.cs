@@ -143,7 +143,7 @@ namespace PRIRORA.UtilsLib {
     public static IEnumerable<object> UpdateDirectory(this IEnumerable<object> e, int previousCategory) {
       var source = new ColumnSource();
       source.items = e.ToArray();
-      source.rowCount = source.items.Length / previousCategory;
+      source.rowCount = (source.items.Length + previousCategory - 1) / previousCategory;
       var columns = Enumerable.Range(0, previousCategory).Select(source.GetColumn).ToArray();
 
       for (int row = 0; row < source.rowCount; row++) {
