@@ -825,9 +825,8 @@ namespace PRIRORA.UtilsLib {
                 // GetCallingAssembly depends on who calls this method, so inlining could change
                 // which assembly is scanned.
                 foreach (System.Type type in System.Reflection.Assembly.GetCallingAssembly().GetTypes()) {
-                    if (typeof(AutoInstantiated).IsAssignableFrom(type)) {
-                        // AutoInstantiated itself and any abstract subtype also match. Each
-                        // matched type needs a public parameterless constructor, and the created
+                    if (typeof(AutoInstantiated).IsAssignableFrom(type) && !type.IsAbstract) {
+                        // AutoInstantiated itself also matches. Each matched type needs a public parameterless constructor, and the created
                         // instances are not kept.
                         type.GetConstructor(System.Type.EmptyTypes).Invoke(null);
                     }
