@@ -15,7 +15,19 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public static CompositionContainer Compose<T>(TraceSource traceSource)
         {
-            return Compose<T>(CreateContainer(traceSource), traceSource);
+            var container = CreateContainer(traceSource);
+            try
+            {
+                return Compose<T>(container, traceSource);
+            }
+            catch
+            {
+                var catalog = container.Catalog;
+                container.Dispose();
+                if (catalog != null)
+                    catalog.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
