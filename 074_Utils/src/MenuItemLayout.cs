@@ -15,7 +15,19 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public static CompositionContainer ClearLine<T>(TraceSource trace)
         {
-            return MenuItemLayout.ClearLine<T>(RemovePlugin(trace), trace);
+            var container = RemovePlugin(trace);
+            try
+            {
+                return MenuItemLayout.ClearLine<T>(container, trace);
+            }
+            catch
+            {
+                var catalog = container.Catalog;
+                container.Dispose();
+                if (catalog != null)
+                    catalog.Dispose();
+                throw;
+            }
         }
 
         public static CompositionContainer ClearLine<T>(this CompositionContainer container, TraceSource trace)
