@@ -15,16 +15,28 @@ namespace PRIRORA.UtilsLib.Composition
 #endif
 		)
 		{
-			return Run<TComponent>(
-				BuildContainer(
-#if TRACE
-					traceSource
-#endif
-				),
+			var container = BuildContainer(
 #if TRACE
 				traceSource
 #endif
 			);
+			try
+			{
+				return Run<TComponent>(
+					container,
+#if TRACE
+					traceSource
+#endif
+				);
+			}
+			catch
+			{
+				var catalog = container.Catalog;
+				container.Dispose();
+				if (catalog != null)
+					catalog.Dispose();
+				throw;
+			}
 		}
 
 		public static CompositionContainer Run<TComponent>(
