@@ -331,4 +331,19 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.Throws<InvalidOperationException>(() => progress.CompleteStage());
         }
     }
+
+    public class HexDumpTests
+    {
+        [Fact]
+        public void EachRowOfTheDumpEndsWithTheNewline()
+        {
+            var text = System.Text.Encoding.ASCII.GetBytes("ABCDEFGHIJKLMNOPQRSTUVWXYZ012345");
+            var rows = ActionTable.ProcessVector(text).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            Assert.Equal(3, rows.Length);
+            Assert.EndsWith("ABCDEFGHIJKLMNOP", rows[0]);
+            Assert.StartsWith("00000010", rows[1]);
+            Assert.EndsWith("QRSTUVWXYZ012345", rows[1]);
+            Assert.Equal(string.Empty, rows[2]);
+        }
+    }
 }
