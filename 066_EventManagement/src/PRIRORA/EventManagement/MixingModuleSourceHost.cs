@@ -566,6 +566,8 @@ namespace PRIRORA.EventManagement
         #region Ctor
 
         protected FaderStartAction FaderStartAction;
+        private int builtOutputID;
+        private bool builtIgnoreMute;
 
         public PaneDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource severity,
             FaderStartAction fsa)
@@ -585,14 +587,16 @@ namespace PRIRORA.EventManagement
 
         #region Public Methods
         /// <summary>
-        /// Reconfigures only when the regularity or regular actually changes, which avoids a
-        /// needless teardown and rebuild.
+        /// Reconfigures only when the regularity, regular, OutputID or IgnoreMute actually
+        /// changes, which avoids a needless teardown and rebuild.
         /// </summary>
         public void SetMixingModulesForFunction(AssignerRegularity regularity, int number)
         {
             //Prevents cycling through reinitialization when the type does not change.
-            if (Regularity != regularity || Regular != number)
+            if (Regularity != regularity || Regular != number || OutputID != builtOutputID || IgnoreMute != builtIgnoreMute)
             {
+                builtOutputID = OutputID;
+                builtIgnoreMute = IgnoreMute;
                 // Trigger settings from the memento or the args are always replaced here with the
                 // fixed -50 and the direction set by the action.
                 ConfigureRegularityRegular(regularity, number, -50, FaderStartAction == FaderStartAction.Close);
