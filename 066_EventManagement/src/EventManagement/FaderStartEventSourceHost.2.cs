@@ -27,6 +27,8 @@ namespace EventManagement
         protected FaderStartAction action;
         private bool isMuted;
         private IEventManagerAccessiblePath attachedPath;
+        private int builtFaderIndex;
+        private bool builtIgnoreMute;
         protected List<EventAssignerControl> gainControls = new List<EventAssignerControl>();
         protected List<EventAssignerControl> muteControls = new List<EventAssignerControl>();
         /// <summary>
@@ -90,6 +92,8 @@ namespace EventManagement
             // build are never attached twice.
             Destroy();
             base.Build();
+            builtFaderIndex = faderIndex;
+            builtIgnoreMute = ignoreMute;
 
             IEventManagerAccessiblePath path;
             if (!IsPathInUse(out path))
@@ -213,10 +217,12 @@ namespace EventManagement
         }
         public void SetPath(AssignerRegularity newRegularity, int newRegular)
         {
-            // Rebuilds only when the path actually changes, so re-applying the same settings keeps
-            // the existing controls.
+            // Rebuilds only when the path, fader index or ignore-mute actually changes, so
+            // re-applying the same settings keeps the existing controls.
             if (regularity != newRegularity
-                || regular != newRegular)
+                || regular != newRegular
+                || faderIndex != builtFaderIndex
+                || ignoreMute != builtIgnoreMute)
             {
                 regular = newRegular;
                 regularity = newRegularity;
