@@ -273,8 +273,10 @@ namespace EventManagement
         public override void InvokeTest(bool on)
         {
             // For "off", this builds the opposite command on the trigger's channel and note. For a
-            // note-on trigger that gives a note-off, which IsReleaseMessage accepts.
-            // triggerMessage must be set before a test is invoked.
+            // note-on trigger that gives a note-off, which IsReleaseMessage accepts. With no
+            // triggerMessage set, a test does nothing, as no message would match.
+            if (triggerMessage == null)
+                return;
             var testArgs = on
                 ? new MidiInputEventArgs(triggerMessage)
                 : new MidiInputEventArgs(MidiMessage.BuildCommonMessage(
