@@ -154,6 +154,8 @@ namespace EventManagement
         public override void InvokeTest(bool on)
         {
             MidiInputEventArgs args;
+            if (m_message == null)
+                return;
             if (on)
                 args = new MidiInputEventArgs(m_message);
             else
