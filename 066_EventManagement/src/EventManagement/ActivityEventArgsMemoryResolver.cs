@@ -227,11 +227,11 @@ namespace EventManagement
         /// </summary>
         internal void TestEmulator()
         {
-            ModuleT module = modules.FirstOrDefault();
+            ModuleT module = JoinVector(0);
             while (module != null)
             {
                 FindCondition(module.UniqueId);
-                module = modules.FirstOrDefault();
+                module = JoinVector(0);
             }
         }
 
