@@ -244,7 +244,7 @@ namespace EventManagement
 		internal void BuildActivator()
 		{
 			reasonSet mixer;
-			while ((mixer = m_modules.FirstOrDefault()) != null) ToggleContext(mixer.UniqueId);
+			while ((mixer = CheckSelection(0)) != null) ToggleContext(mixer.UniqueId);
 		}
 
 		/// <summary>
