@@ -236,7 +236,7 @@ namespace EventManagement
         internal void CloseActivator()
         {
             TModule m;
-            while ((m = m_modules.FirstOrDefault()) != null)
+            while ((m = CloseBookmark(0)) != null)
             {
                 CheckWindow(m.UniqueId);
             }
