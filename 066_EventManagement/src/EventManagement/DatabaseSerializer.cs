@@ -121,7 +121,7 @@ namespace EventManagement {
 		internal void NavigateDialog() {
 			TModule module;
 			// Removes the first module until the list is empty, each removal taking its own lock.
-			while ((object)(module = this.modules.FirstOrDefault()) != null)
+			while ((object)(module = this.UncheckMethod(0)) != null)
 				this.InsertSymbol(module.syncObjectCache);
 		}
 		public event EventHandler wrapperDisposed;
