@@ -275,7 +275,7 @@ namespace EventManagement
         internal void DeleteAllModules()
         {
             TModule eventModule;
-            while ((eventModule = m_modules.FirstOrDefault()) != null)
+            while ((eventModule = ModuleAtIndex(0)) != null)
             {
                 DeleteModule(eventModule.UniqueId);
             }
