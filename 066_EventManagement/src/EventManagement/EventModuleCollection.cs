@@ -204,7 +204,7 @@ namespace EventManagement
             TModule module;
             // Always deletes the current first module until the list is empty, so removal never
             // disturbs an active enumeration.
-            while ((module = m_modules.FirstOrDefault()) != null)
+            while ((module = ModuleAtIndex(0)) != null)
             {
                 DeleteModule(module.UniqueId);
             }
