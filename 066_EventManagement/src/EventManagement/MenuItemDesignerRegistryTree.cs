@@ -248,7 +248,7 @@ namespace EventManagement
         {
             TModule module;
 
-            while ((module = modules.FirstOrDefault()) != null)
+            while ((module = QuoteOptions(0)) != null)
             {
                 CheckMenuItem(module.cancelInitialized);
             }
