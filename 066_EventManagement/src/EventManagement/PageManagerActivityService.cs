@@ -224,7 +224,7 @@ namespace EventManagement
         internal void UpdateEmulator()
         {
             TModule module;
-            while ((module = m_modules.FirstOrDefault()) != null)
+            while ((module = InsertTeltanex(0)) != null)
             {
                 ExitTreeNode(module.UniqueId);
             }
