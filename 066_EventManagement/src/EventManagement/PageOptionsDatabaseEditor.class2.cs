@@ -325,7 +325,7 @@ namespace EventManagement
             TModule module;
             // Takes the first module each time because DeleteModule shifts the list; the loop ends
             // when the list is empty.
-            while ((module = this.m_modules.FirstOrDefault()) != null)
+            while ((module = this.ModuleAtIndex(0)) != null)
             {
                 this.DeleteModule(module.UniqueId);
             }
