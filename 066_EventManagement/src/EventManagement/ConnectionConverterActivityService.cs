@@ -79,6 +79,7 @@ namespace EventManagement
                     {
                         Sources = new[] { generatorHandle }
                     });
+                generatorHandle = null;
             }
 
             base.Destroy();
@@ -97,7 +98,7 @@ namespace EventManagement
                 // The last argument carries the send-to-all-channels setting.
                 var output = new MidiOutputActionEventArgs(childFilter,
                     true, true, previousNode);
-                generatorHandle.GenerateOutput(output);
+                generatorHandle?.GenerateOutput(output);
 			}
 		}
 
