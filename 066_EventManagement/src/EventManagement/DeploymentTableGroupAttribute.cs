@@ -60,9 +60,8 @@ namespace EventManagement
         {
             if (midiSource != null)
             {
-                // Unlike the GPO target, the field is not cleared here, so a second Destroy
-                // deregisters the same range again.
                 LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.MIDI, m_eventRoutingId) { Sources = new ITriggerSelriFen[] { midiSource } });
+                midiSource = null;
             }
 
             base.Destroy();
@@ -76,7 +75,7 @@ namespace EventManagement
                 // The message may still be null if neither configure method has run; it is passed
                 // as it stands.
                 MidiOutputActionEventArgs args = new MidiOutputActionEventArgs(midiMessage, true, true, sendToAllChannels);
-                midiSource.GenerateOutput(args);
+                midiSource?.GenerateOutput(args);
             }
         }
 
