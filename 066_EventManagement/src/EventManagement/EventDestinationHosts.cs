@@ -360,12 +360,12 @@ namespace EventManagement
 
 		protected override void Fire(EventArgs forceStatusArgs = null)
 		{
-			// Only a true BoolValueEventArgs sends the message. The source must have been built
-			// beforehand, because m_midiSelriFen is used directly.
+			// Only a true BoolValueEventArgs sends the message, and only while the source exists
+			// between Build and Destroy.
 			if ((forceStatusArgs ?? CurrentStatus) is BoolValueEventArgs value && value.BoolValue)
 			{
 				MidiOutputActionEventArgs outputArgs = new MidiOutputActionEventArgs(m_message, true, true, m_sendToAllChannels);
-				m_midiSelriFen.GenerateOutput(outputArgs);
+				m_midiSelriFen?.GenerateOutput(outputArgs);
 			}
 		}
 
