@@ -54,6 +54,7 @@ namespace EventManagement
 				MidiSelriFen[] sources = new MidiSelriFen[1] { m_source };
 				triggerSlotIORange.Sources = sources;
 				instance.DeregisterRange(triggerSlotIORange);
+				m_source = null;
 			}
 			base.Destroy();
 		}
@@ -64,7 +65,7 @@ namespace EventManagement
 			if (CurrentStatus is BoolValueEventArgs && (CurrentStatus as BoolValueEventArgs).BoolValue)
 			{
 				MidiOutputActionEventArgs outputAction = new MidiOutputActionEventArgs(m_message, true, true, m_sendToAllChannels);
-				m_source.GenerateOutput(outputAction);
+				m_source?.GenerateOutput(outputAction);
 			}
 		}
 
