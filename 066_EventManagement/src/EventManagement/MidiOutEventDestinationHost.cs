@@ -88,7 +88,7 @@ namespace EventManagement
 			{
 				//build MIDI output objects and fire them
 				var outArgs = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
-				midiSource.GenerateOutput(outArgs);
+				midiSource?.GenerateOutput(outArgs);
 			}
 		}
 
@@ -106,6 +106,7 @@ namespace EventManagement
                 var sourceRange = new TriggerSlotIORange(SubHostID.Router, m_eventRoutingId);
                 sourceRange.Sources = new ITriggerSelriFen[] { midiSource };
                 registry.DeregisterRange(sourceRange);
+                midiSource = null;
             }
 			base.Destroy();
 		}
