@@ -73,6 +73,7 @@ namespace EventManagement
 				{
 					Sources = new MidiSelriFen[] { sender }
 				});
+				sender = null;
 			}
 
 			base.Destroy();
@@ -87,7 +88,7 @@ namespace EventManagement
 				{
 					MidiOutputActionEventArgs midiOutputActionEventArgs = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
 
-					sender.GenerateOutput(midiOutputActionEventArgs);
+					sender?.GenerateOutput(midiOutputActionEventArgs);
 				}
 			}
 		}
