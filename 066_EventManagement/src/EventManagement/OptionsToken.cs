@@ -43,9 +43,8 @@ namespace EventManagement
         {
             if (midiSource != null)
             {
-                // The field is not cleared here, so a repeated Destroy deregisters the same source
-                // again.
                 LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(Application.Identity, m_eventRoutingId) { Sources = new [] { midiSource } });
+                midiSource = null;
             }
             base.Destroy();
         }
@@ -60,7 +59,7 @@ namespace EventManagement
                 if (status)
                 {
                     var midiOutputActionSettings = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
-                    midiSource.GenerateOutput(midiOutputActionSettings);
+                    midiSource?.GenerateOutput(midiOutputActionSettings);
                 }
             }
         }
