@@ -58,13 +58,14 @@ namespace EventManagement
 
 		public override void Destroy()
 		{
-			// The reference is kept after deregistration and replaced by the next Build.
+			// The reference is cleared after deregistration and replaced by the next Build.
 			if (m_selriFen != null)
 			{
 				LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.LogicTrigger, m_eventRoutingId)
 				{
 					Sources = new MidiSelriFen[] { m_selriFen }
 				});
+				m_selriFen = null;
 			}
 
 			base.Destroy();
@@ -82,7 +83,7 @@ namespace EventManagement
 				// m_sendToAllChannels is set.
 				MidiOutputActionEventArgs eventArgs = new MidiOutputActionEventArgs(m_message, true, true, m_sendToAllChannels);
 
-				m_selriFen.GenerateOutput(eventArgs);
+				m_selriFen?.GenerateOutput(eventArgs);
 			}
 		}
 
