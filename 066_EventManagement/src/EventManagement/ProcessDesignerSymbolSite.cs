@@ -73,7 +73,7 @@ namespace EventManagement
         /// <returns>The Source used for routing. <see cref="IRoutable" /></returns>
         public override IRoutable GetRoutable()
         {
-            // Null until Build has run.
+            // Null before Build has run and after Destroy.
             return namesMap;
         }
 
@@ -99,6 +99,7 @@ namespace EventManagement
                 // Uses the same event routing id key as Build, so the id must not change between
                 // the two calls.
                 LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.logical, m_eventRoutingId) { Sources = new[] { namesMap } });
+                namesMap = null;
             }
 
             base.Destroy();
@@ -120,7 +121,7 @@ namespace EventManagement
                     var midiOutputActionEventArgs = new MidiOutputActionEventArgs(firstKeywords, true, true, managerID);
 
                     // fire it
-                    namesMap.GenerateOutput(midiOutputActionEventArgs);
+                    namesMap?.GenerateOutput(midiOutputActionEventArgs);
                 }
             }
         }
