@@ -110,14 +110,13 @@ namespace EventManagement
 
         public override void Destroy()
         {
-            // midiSource is not cleared here, so Destroy on a host that was already destroyed
-            // deregisters the same source again.
             if (midiSource != null)
             {
                 LocalTriggerIORegistry.Instance.DeregisterRange(new TriggerSlotIORange(SubHostID.EventHost, m_eventRoutingId)
                 {
                     Sources = new[] { midiSource }
                 });
+                midiSource = null;
             }
 
             base.Destroy();
@@ -134,7 +133,7 @@ namespace EventManagement
                 if (boolValue)
                 {
                     var args = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
-                    midiSource.GenerateOutput(args);
+                    midiSource?.GenerateOutput(args);
                 }
             }
         }
