@@ -101,7 +101,7 @@ namespace EventManagement
         /// </summary>
         public override void Destroy()
         {
-            // A null selrifen means Build never ran, so there is nothing to deregister.
+            // A null selrifen means none is registered, so there is nothing to deregister.
             // base.Destroy still runs in that case.
             if (_midiSelriFen != null)
             {
@@ -112,6 +112,7 @@ namespace EventManagement
                     triggerSlotIORange.Sources = new MidiSelriFen[] {_midiSelriFen};
                 }
                 instance.DeregisterRange(triggerSlotIORange);
+                _midiSelriFen = null;
             }
 
             base.Destroy();
@@ -128,9 +129,9 @@ namespace EventManagement
                 // The message is sent only on a true BoolValueEventArgs status. A pulse status,
                 // another status type or false sends nothing.
                 var args = new MidiOutputActionEventArgs(_sendThisMessage, true, true, _sendToAllChannels);
-                // This throws if Fire is reached before Build, because the selrifen is
-                // created only in Build.
-                _midiSelriFen.GenerateOutput(args);
+                // Sends nothing unless built, since the selrifen exists only between
+                // Build and Destroy.
+                _midiSelriFen?.GenerateOutput(args);
             }
         }
 
