@@ -60,6 +60,7 @@ namespace EventManagement
                         selriFen
                     }
                 });
+                selriFen = null;
             }
             base.Destroy();
         }
@@ -69,7 +70,7 @@ namespace EventManagement
             if (CurrentStatus is BoolValueEventArgs && (CurrentStatus as BoolValueEventArgs).BoolValue)
             {
                 MidiOutputActionEventArgs outputArgs = new MidiOutputActionEventArgs(message, true, true, sendToAllChannels);
-                selriFen.GenerateOutput(outputArgs);
+                selriFen?.GenerateOutput(outputArgs);
             }
         }
         public override void ConfigureFromMemento(PRIRORA.EventManagement.EventModuleHost.EventModuleHostMemento memento, PRIRORA.EventManagement.Event owner)
