@@ -138,6 +138,7 @@ public class CommandFactory<T> : IDisposable {
             // Sleeps at least one delay, then repeats while the flag was set during the sleep;
             // WaitOne(0) also resets the flag. With a 1000 ms delay and an item every 500 ms,
             // nothing is sent until items stop.
+            startTimer.Reset();
             do {
                 Thread.Sleep(delayms);
             } while (startTimer.WaitOne(0));
