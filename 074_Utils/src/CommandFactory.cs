@@ -203,6 +203,11 @@ public class CommandFactory<T> : IDisposable {
                     }
 
                     taskRunning = false;
+
+                    // Dispose left the flag to this last run of the task.
+                    if (batch == null) {
+                        startTimer.Dispose();
+                    }
                 }
             }
         }
@@ -237,6 +242,13 @@ public class CommandFactory<T> : IDisposable {
                 }
             }
             processBatchAction = null;
+
+            // A running task still waits on the flag; its continuation disposes it then.
+            lock (_timerLock) {
+                if (!taskRunning) {
+                    startTimer.Dispose();
+                }
+            }
         }
     }
 
