@@ -182,11 +182,13 @@ namespace PRIRORA.UtilsLib
                 //// Initial delay
                 ////
                 
+                // Cleared first: the add that started the task has already set the event.
+                _moreData.Reset();
+
                 do
                 {
                     // Quiet period: keep sleeping while any add signalled during the last sleep.
-                    // WaitOne(0) also resets the AutoResetEvent. The add that started the task has
-                    // already set the event, so there are always at least two sleeps. With the
+                    // WaitOne(0) also resets the AutoResetEvent. With the
                     // default 1000 ms, items at 0, 500 and 1800 ms are delivered together at about
                     // 3000 ms.
                     Thread.Sleep(_batchTimeout);
