@@ -140,6 +140,7 @@ namespace PRIRORA.UtilsLib
                 // Keeps sleeping while items keep arriving, so a steady stream delays the batch.
                 // For example, with a 1000 ms interval and an add every 500 ms, the batch waits
                 // until a full interval passes with no add.
+                _dataAddedEvent.Reset();
                 do
                 {
                     Thread.Sleep(_interval);
