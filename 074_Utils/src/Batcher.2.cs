@@ -221,6 +221,12 @@ namespace PRIRORA.UtilsLib
                                                     Stopwatch.GetTimestamp());
 
                         _isRunning = false;
+
+                        // Dispose left the event to this last run of the task.
+                        if (_items == null)
+                        {
+                            _dataAddedEvent.Dispose();
+                        }
                     }
                 }
                 finally
@@ -281,6 +287,15 @@ namespace PRIRORA.UtilsLib
                 }
 
                 _batchAction = null;
+
+                // A running task still waits on the event; its continuation disposes it then.
+                lock (_flagLock)
+                {
+                    if (!_isRunning)
+                    {
+                        _dataAddedEvent.Dispose();
+                    }
+                }
             }
         }
 
