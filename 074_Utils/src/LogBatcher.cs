@@ -183,6 +183,7 @@ namespace PRIRORA.UtilsLib
                 // flushed only after a quiet period of at least one sleepTime. For example, with
                 // sleepTime 1000 and an item every 500 ms, nothing is written until the items
                 // stop.
+                wakeEvent.Reset();
                 do
                 {
                     System.Threading.Thread.Sleep(sleepTime);
