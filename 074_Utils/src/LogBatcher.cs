@@ -265,6 +265,12 @@ namespace PRIRORA.UtilsLib
                         // running is cleared only while wakeLock is held, so the next Signal is
                         // sure to start a fresh task.
                         running = false;
+
+                        // Dispose left the event to this last run of the task.
+                        if (queue == null)
+                        {
+                            wakeEvent.Dispose();
+                        }
                     }
                 }
             }
@@ -323,6 +329,15 @@ namespace PRIRORA.UtilsLib
                 }
 
                 logAction = null;
+
+                // A running task still waits on the event; its continuation disposes it then.
+                lock (wakeLock)
+                {
+                    if (!running)
+                    {
+                        wakeEvent.Dispose();
+                    }
+                }
             }
         }
         #endregion
