@@ -110,6 +110,7 @@ namespace PRIRORA.UtilsLib
 
                 // Sleep, then keep sleeping while a signal arrived meanwhile; WaitOne(0) also
                 // resets the event, so the loop ends only after a full delay with no additions.
+                this.dataAdded.Reset();
                 do
                 {
                     Thread.Sleep(this.delay);
