@@ -180,6 +180,9 @@ namespace PRIRORA.UtilsLib
                         this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: all done", this.processName,
                                                 Stopwatch.GetTimestamp());
                     this.taskRunning = false;
+                    // Dispose left the event to this last run of the task.
+                    if (this.items == null)
+                        this.dataAdded.Dispose();
                 }
             }
             catch (Exception e)
@@ -223,6 +226,12 @@ namespace PRIRORA.UtilsLib
                 }
             }
             this.batchAction = null;
+            lock (this.flagLock)
+            {
+                // A running task still waits on the event; its continuation disposes it then.
+                if (!this.taskRunning)
+                    this.dataAdded.Dispose();
+            }
         }
     }
 }
