@@ -102,6 +102,7 @@ namespace PRIRORA.UtilsLib
                 }
                 // Sleeps at least once, then keeps sleeping while items keep arriving. With a 1000
                 // ms delay and an item every 500 ms, no batch is sent until the items stop.
+                this.dataAdded.Reset();
                 do {
                     Thread.Sleep(this.delayMilliseconds);
                 }
