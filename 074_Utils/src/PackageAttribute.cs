@@ -178,6 +178,11 @@ namespace PRIRORA.UtilsLib
                         }
                         // Cleared under taskLock, so the next add starts a fresh task.
                         taskRunning = false;
+                        // Dispose left the flag to this last run of the task.
+                        if (batchedData == null)
+                        {
+                            dataAdded.Dispose();
+                        }
                     }
                 }
                 finally {
@@ -222,6 +227,13 @@ namespace PRIRORA.UtilsLib
                     Monitor.Exit(this.dataLock);
                 }
                 this.processBatchAction = null;
+                // A running task still waits on the flag; its continuation disposes it then.
+                lock (this.taskLock) {
+                    if (!this.taskRunning)
+                    {
+                        this.dataAdded.Dispose();
+                    }
+                }
             }
         }
     }
