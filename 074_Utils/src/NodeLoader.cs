@@ -123,6 +123,7 @@ namespace PRIRORA.UtilsLib
                 // Keeps sleeping while items keep arriving: each wake-up that finds the event set
                 // consumes it and sleeps again, so a steady stream delays the flush until a full
                 // quiet interval passes.
+                _dataAdded.Reset();
                 do
                 {
                     Thread.Sleep(_batchInterval);
