@@ -193,6 +193,12 @@ namespace PRIRORA.UtilsLib
                         // Cleared only under _startLock, paired with the check in UnregisterNode,
                         // so a later add always starts a new task.
                         _active = false;
+
+                        // Dispose left the event to this last run of the task.
+                        if (_items == null)
+                        {
+                            _dataAdded.Dispose();
+                        }
                     }
                 }
             }
@@ -232,6 +238,15 @@ namespace PRIRORA.UtilsLib
                 }
 
                 _action = null;
+
+                // A running task still waits on the event; its continuation disposes it then.
+                lock (_startLock)
+                {
+                    if (!_active)
+                    {
+                        _dataAdded.Dispose();
+                    }
+                }
             }
         }
     }
