@@ -116,6 +116,7 @@ namespace PRIRORA.UtilsLib
 				}
 				// Waits until a whole delay passes with no new item; with the default 1000 ms,
 				// items arriving every 500 ms postpone the batch indefinitely.
+				dataAddedEvent.Reset();
 				while (true)
 				{
 					Thread.Sleep(batchDelay);
