@@ -240,6 +240,11 @@ namespace PRIRORA.UtilsLib
 						// Cleared only while holding taskLock, so ConnectTreeNode sees a
 						// consistent value.
 						isRunning = false;
+						// Dispose left the event to this last run of the task.
+						if (batchedData == null)
+						{
+							dataAddedEvent.Dispose();
+						}
 					}
 				}
 				finally
@@ -287,6 +292,14 @@ namespace PRIRORA.UtilsLib
 					}
 				}
 				processBatchAction = null;
+				// A running task still waits on the event; its continuation disposes it then.
+				lock (taskLock)
+				{
+					if (!isRunning)
+					{
+						dataAddedEvent.Dispose();
+					}
+				}
 			}
 		}
 
