@@ -154,6 +154,7 @@ namespace PRIRORA.UtilsLib
                 }
 
                 // Rattle around until the data has stopped arriving.
+                this.dataAvailable.Reset();
                 do
                 {
                     // Each pass sleeps the full delay, and the loop repeats while the auto-reset
