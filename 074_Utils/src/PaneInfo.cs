@@ -262,6 +262,12 @@ namespace PRIRORA.UtilsLib
                         // decision, so a new item either sees the flag as false or is picked up by
                         // the restart above.
                         this.isManagerTaskRunning = false;
+
+                        // Dispose left the flag to this last run of the task.
+                        if (this.collection == null)
+                        {
+                            this.dataAvailable.Dispose();
+                        }
                     }
                 }
             }
@@ -368,6 +374,15 @@ namespace PRIRORA.UtilsLib
                 }
 
                 this.action = null;
+
+                // A running manager task still waits on the flag; its continuation disposes it then.
+                lock (this.startLock)
+                {
+                    if (!this.isManagerTaskRunning)
+                    {
+                        this.dataAvailable.Dispose();
+                    }
+                }
             }
         }
     }
