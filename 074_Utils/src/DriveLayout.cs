@@ -127,6 +127,7 @@ namespace PRIRORA.UtilsLib
                 // Each pass sleeps one gap and loops while the signal was set during the sleep.
                 // WaitOne(0) also resets the auto-reset event. Items arriving every 500 ms with a
                 // 1000 ms gap keep the batch open until 1000 ms pass with none.
+                workSignal.Reset();
                 do
                 {
                     // wait for more items to be added
