@@ -207,6 +207,12 @@ namespace PRIRORA.UtilsLib
                         // Clearing this under taskLock means the next RegisterEditor call starts a
                         // fresh worker.
                         taskRunning = false;
+
+                        // Dispose left the signal to this last run of the task.
+                        if (pendingValues == null)
+                        {
+                            workSignal.Dispose();
+                        }
                     }
                 }
             }
@@ -255,6 +261,14 @@ namespace PRIRORA.UtilsLib
                 }
             }
             handler = null;
+            // A running task still waits on the signal; its continuation disposes it then.
+            lock (taskLock)
+            {
+                if (!taskRunning)
+                {
+                    workSignal.Dispose();
+                }
+            }
         }
 
         private readonly int gap;
