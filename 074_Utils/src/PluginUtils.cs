@@ -220,6 +220,7 @@ namespace PRIRORA.UtilsLib
                 }
 
                 // wait for a delay to allow more data to get in - this routine gets called once for each item, resetting the signal.
+                _startNewTaskSignalAutoResetEvent.Reset();
                 do
                 {
                     Thread.Sleep(_delayMilliseconds);
