@@ -98,6 +98,15 @@ namespace PRIRORA.UtilsLib
                 }
 
                 _processBatchAction = null;
+
+                // A running task still waits on the signal; its continuation disposes it then.
+                lock (_startNewTaskLockObject)
+                {
+                    if (!_TaskRunning)
+                    {
+                        _startNewTaskSignalAutoResetEvent.Dispose();
+                    }
+                }
             }
         }
 
@@ -303,6 +312,12 @@ namespace PRIRORA.UtilsLib
 
                         // Cleared only under the lock, matching the check in ResolvePackage.
                         _TaskRunning = false;
+
+                        // Dispose left the signal to this last run of the task.
+                        if (_BatchBuffer == null)
+                        {
+                            _startNewTaskSignalAutoResetEvent.Dispose();
+                        }
                     }
                 }
             }
