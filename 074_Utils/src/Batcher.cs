@@ -191,6 +191,8 @@ namespace PRIRORA.UtilsLib
 							this.traceSource.TraceEvent(TraceEventType.Information, 0, "{0} {1}: all done", this.processName, Stopwatch.GetTimestamp());
 
 						this.taskRunning = false;
+						if (this.batch == null)
+							this.dataAddedEvent.Dispose();
 					}
 				}
 			}
@@ -242,6 +244,12 @@ namespace PRIRORA.UtilsLib
 				// Items already taken by a running task may still be handed to the action captured
 				// before this line.
 				this.flushAction = null;
+				lock (this.taskLock)
+				{
+					// A running task disposes the event from its continuation once it finds the batch null.
+					if (!this.taskRunning)
+						this.dataAddedEvent.Dispose();
+				}
 			}
 		}
 	}
