@@ -95,6 +95,7 @@ namespace PRIRORA.UtilsLib
         ThreadManager.AddAndSetDebugName(this.name + " Batcher");
         if (this.traceSource.Switch.ShouldTrace(TraceEventType.Start))
           this.traceSource.TraceEvent(TraceEventType.Start, 0, "{0} {1}: batcher task started", (object) this.processName, (object) Stopwatch.GetTimestamp());
+        this.dataAdded.Reset();
         do
         {
           Thread.Sleep(this.delayMilliseconds);
