@@ -82,8 +82,8 @@ namespace EventManagement
             userDataInitialized = SearchComponent();
             if (userDataInitialized != null)
             {
-                // The original DoFire is captured only once, so a second wiring does not capture
-                // this object's own hook and then call itself.
+                // The original DoFire is captured only while none is held (a new target clears it),
+                // so a second wiring does not capture this object's own hook and then call itself.
                 if (nextUri == null)
                     nextUri = userDataInitialized.DoFire;
 
