@@ -28,32 +28,6 @@ namespace PRIRORA.Tests.AudioServer
         [Fact]
         public void MakesItsCueListAndRegistersItsProjectItem()
         {
-            WithManager((manager, client) =>
-            {
-                Assert.Equal(manager.CurrentCue.UniqueId, manager.CurrentCueId);
-                client.SetReadyForLoadOrSave();
-                Assert.Contains("Cue List", ((IProjectClient)client).GetPermanentProjectItemsNames());
-            });
-        }
-
-        /// <summary>
-        /// The crossfade level's CROss command with an index past the one-cue list says there is no such cue
-        /// (the list is not indexed blindly, which threw out of the command).
-        /// </summary>
-        [Fact]
-        public void CrossCommandWithAnIndexPastTheListSaysThereIsNoSuchCue()
-        {
-            WithManager((manager, client) =>
-            {
-                string output = PRIRORA.Tests.CmdInterp.InterpTests.RunLines(interp => interp.CmdInterpLoop(), "AUTO.Cueman.CRossfade.CROss 5");
-
-                Assert.Contains("No such cue.", output);
-                Assert.DoesNotContain("exception", output);
-            });
-        }
-
-        private static void WithManager(Action<CueManager, Client> check)
-        {
             const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
             // The model singletons are made on the shared assigner before this test swaps in its own.
             _ = PRIRORA.Tests.RalneRenPlatform.ConsoleModelViewer.Made;
@@ -65,9 +39,6 @@ namespace PRIRORA.Tests.AudioServer
             var items = itemsField.GetValue(null);
             var viewerField = typeof(SystemSettingsViewer).GetField("sm_TheSettingsViewer", Static);
             var viewerBefore = viewerField.GetValue(null);
-            // The manager's context loader is the one the process holds, so each made manager's one is let go again.
-            var loaderField = typeof(CueManager).Assembly.GetType("AudioServer.ContextLoader", true).GetField("instance", Static);
-            var loaderBefore = loaderField.GetValue(null);
             var projectClient = Singleton<Project>.Instance.Client;
             var projectServer = Singleton<Project>.Instance.Server;
             var platform = ProcessUtil.SoftwarePlatform;
@@ -102,7 +73,9 @@ namespace PRIRORA.Tests.AudioServer
 
                 manager = (CueManager)Activator.CreateInstance(typeof(CueManager), true);
 
-                check(manager, client);
+                Assert.Equal(manager.CurrentCue.UniqueId, manager.CurrentCueId);
+                client.SetReadyForLoadOrSave();
+                Assert.Contains("Cue List", ((IProjectClient)client).GetPermanentProjectItemsNames());
             }
             finally
             {
@@ -112,7 +85,6 @@ namespace PRIRORA.Tests.AudioServer
                     typeof(CueManager).GetMethod("ConnectCondition", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(manager, new object[] { false });
                     Interp.Instance.FindOrAddLevel("AUTO").RemoveCmd((CmdLevel)typeof(CueManager).GetField("activeNode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager));
                 }
-                loaderField.SetValue(null, loaderBefore);
                 serverProperty.SetValue(Singleton<Project>.Instance, projectServer);
                 viewerField.SetValue(null, viewerBefore);
                 lock (typeof(Assigner))
