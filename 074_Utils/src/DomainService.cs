@@ -6,11 +6,11 @@ namespace PRIRORA.UtilsLib
 	{
 		public static T InsertLine<T>(this T value, T min, T max) where T : IComparable
 		{
-			// Tests for exactly -1 and 1, so a CompareTo that returns other negative or positive
-			// values is not clamped.
-			if (value.CompareTo(min) == -1)
+			// Tests the sign of CompareTo, so any negative or positive
+			// value is clamped.
+			if (value.CompareTo(min) < 0)
 				return min;
-			if (value.CompareTo(max) == 1)
+			if (value.CompareTo(max) > 0)
 				return max;
 			return value;
 		}
