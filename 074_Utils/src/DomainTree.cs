@@ -36,6 +36,6 @@ namespace PRIRORA.UtilsLib
         /// <param name="obj">double object.</param>
         /// <returns>HashCode.</returns>
         public int GetHashCode(double obj) =>
-          obj.GetHashCode();
+          0;
     }
 }
