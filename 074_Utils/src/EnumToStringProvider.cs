@@ -22,6 +22,7 @@ namespace PRIRORA.UtilsLib
             // value.ToString() names a field only when the value is one defined member. Combined
             // flags or undefined values give no field, so field is null here.
             FieldInfo field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
             DescriptionAttribute[] attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             return attributes.Any() ? attributes.First().Description : value.ToString();
         }
@@ -65,6 +66,7 @@ namespace PRIRORA.UtilsLib
             // Here too, GetField returns null for a value that is not one defined member.
             object member = value.GetType().GetField(value.ToString());
             FieldInfo field = (FieldInfo)member;
+            if (field == null) return value.ToString();
             DescriptionAttribute[] attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             return attributes.Any() ? attributes.First().Description : value.ToString();
