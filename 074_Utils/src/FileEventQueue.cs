@@ -34,9 +34,14 @@ namespace PRIRORA.UtilsLib
 		/// <param name="queue"> The <see cref="FileEventQueue"/> whose buckets are to be copied. </param>
 		public FileEventQueue(FileEventQueue queue)
 		{
-			// Copies only the dictionary; both queues share the same LinkedList instances, so an
-			// event added through either one shows up in both.
-			this.buckets = new Dictionary<FileEvent, LinkedList<QueueLoaderStubLoader>>(queue.buckets);
+			// Copies the dictionary and every LinkedList, so an event added through either
+			// queue shows up only in that queue.
+			lock (queue.buckets)
+			{
+				this.buckets = queue.buckets.ToDictionary(
+					keySelector: x => x.Key,
+					elementSelector: x => new LinkedList<QueueLoaderStubLoader>(x.Value));
+			}
 		}
 
 		/// <summary>
