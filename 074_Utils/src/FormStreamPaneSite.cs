@@ -193,10 +193,10 @@ namespace PRIRORA.UtilsLib
 		/// <param name="name">the name for which to match a stopwatch</param>
 		public static void ToggleConnection(string name)
 		{
-			// Keys are stored in lower case, so an uppercase name is not found.
+			// Keys are stored in lower case, so the name is lowered before the lookup.
 			Console.WriteLine("Showing detail for stopwatch " + name + ":");
 			FormStreamPaneSite watch;
-			if (watches.TryGetValue(name, out watch))
+			if (watches.TryGetValue(name.ToLower(), out watch))
 			{
 				Console.WriteLine("Interval Count: " + watch.DisableNode + " Min: " + watch.DisconnectServer + " Max: " + watch.AttachContext + " Av: " + watch.CloseConfig);
 			}
