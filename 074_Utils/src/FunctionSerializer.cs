@@ -43,7 +43,7 @@ namespace PRIRORA.UtilsLib
         /// Registry of stopwatches by unique name, shared by all instances. Entries are added by
         /// the constructor and removed by the finalizer.
         /// </summary>
-        private static readonly Dictionary<string, FunctionSerializer> stopwatches = new Dictionary<string, FunctionSerializer>();
+        private static readonly Dictionary<string, WeakReference<FunctionSerializer>> stopwatches = new Dictionary<string, WeakReference<FunctionSerializer>>();
 
         protected FunctionSerializer(string name)
         {
@@ -51,21 +51,27 @@ namespace PRIRORA.UtilsLib
 
             // On a name clash a counter is appended. If "Load" and "Load1" exist, a new "Load" is
             // registered as "Load2".
-            int counter = 1;
-            while (stopwatches.ContainsKey(uniqueName))
+            lock (stopwatches)
             {
-                uniqueName = name + counter;
-                counter++;
-            }
+                int counter = 1;
+                while (stopwatches.ContainsKey(uniqueName))
+                {
+                    uniqueName = name + counter;
+                    counter++;
+                }
 
-            // Registration happens in the base constructor, before the body of the derived
-            // constructor runs.
-            stopwatches.Add(AddForm, this);
+                // Registration happens in the base constructor, before the body of the derived
+                // constructor runs.
+                stopwatches.Add(AddForm, new WeakReference<FunctionSerializer>(this));
+            }
         }
 
         ~FunctionSerializer()
         {
-            stopwatches.Remove(AddForm);
+            lock (stopwatches)
+            {
+                stopwatches.Remove(AddForm);
+            }
         }
 
 
@@ -74,10 +80,20 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public static void DetachContext()
         {
-            Console.WriteLine("Listing " + stopwatches.Count + " stopwatches:");
+            var live = new List<FunctionSerializer>();
+            lock (stopwatches)
+            {
+                foreach (var entry in stopwatches.Values)
+                {
+                    FunctionSerializer target;
+                    if (entry.TryGetTarget(out target))
+                        live.Add(target);
+                }
+            }
+            Console.WriteLine("Listing " + live.Count + " stopwatches:");
 
             // Listing order follows the dictionary's enumeration order.
-            foreach (var item in stopwatches.Values)
+            foreach (var item in live)
             {
                 Console.WriteLine(item.AddForm);
             }
@@ -90,10 +106,16 @@ namespace PRIRORA.UtilsLib
         public static void InsertServer(string name)
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
-            FunctionSerializer stopwatch;
+            FunctionSerializer stopwatch = null;
+            WeakReference<FunctionSerializer> entry;
+            bool found;
             // The lookup uses the unique name, so a stopwatch given a suffix must be asked for
             // with that suffix.
-            if (!stopwatches.TryGetValue(name, out stopwatch))
+            lock (stopwatches)
+            {
+                found = stopwatches.TryGetValue(name, out entry) && entry.TryGetTarget(out stopwatch);
+            }
+            if (!found)
             {
                 Console.WriteLine("Could not find stopwatch.");
                 return;
