@@ -20,12 +20,12 @@ namespace PRIRORA.UtilsLib
 		}
 
 		/// <summary>
-		/// Values that compare equal can hash differently, so hashed collections will not group
+		/// All values share one hash code, so hashed collections rely on Equals to group
 		/// them.
 		/// </summary>
 		public int GetHashCode(double obj)
 		{
-			return obj.GetHashCode();
+			return 0;
 		}
 		private readonly double tolerance;
 	}
