@@ -58,7 +58,7 @@ namespace PRIRORA.UtilsLib
 
             // Both ends are included, so 5 points over 0..2 step by 0.5. A pointCount of 0 returns
             // an empty array.
-            double delta_x = ( _xEnd - _xStart ) / ( pointCount - 1 ) ;
+            double delta_x = pointCount > 1 ? ( _xEnd - _xStart ) / ( pointCount - 1 ) : 0 ;
             for ( int i = 0; i < pointCount; i++ )
             {
                 double x = _xStart + i * delta_x;
