@@ -73,11 +73,11 @@ namespace PRIRORA.UtilsLib
         public static string GetColonFormattedMacAddress(System.Net.NetworkInformation.PhysicalAddress addresses)
         {
             byte[] nicAdapter = addresses.GetAddressBytes();
-            // Only 6-byte addresses are formatted. "{0:X}" has no padding, so a byte of 0x0A
-            // prints as "A", not "0A".
+            // Only 6-byte addresses are formatted. "{0:X2}" pads each byte, so a byte of 0x0A
+            // prints as "0A".
             if (nicAdapter.Length == 6)
             {
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", nicAdapter[0], nicAdapter[1], nicAdapter[2], nicAdapter[3], nicAdapter[4], nicAdapter[5]);
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", nicAdapter[0], nicAdapter[1], nicAdapter[2], nicAdapter[3], nicAdapter[4], nicAdapter[5]);
             }
             throw new InvalidOperationException("GetColonFormattedMacAddress() Could not format hardware MAC address string");
         }
