@@ -174,15 +174,18 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         private void PrintContext()
         {
-            // Not locked, so two first calls at once could each start a thread.
-            if (_backgroundThread == null)
+            // Locked, so concurrent first calls start only one thread.
+            lock (_syncRoot)
             {
-                _backgroundThread = new Thread(ExtractTemplate)
+                if (_backgroundThread == null)
                 {
-                    IsBackground = true,
-                    Name = "File Size Monitor"
-                };
-                _backgroundThread.Start();
+                    _backgroundThread = new Thread(ExtractTemplate)
+                    {
+                        IsBackground = true,
+                        Name = "File Size Monitor"
+                    };
+                    _backgroundThread.Start();
+                }
             }
         }
 
