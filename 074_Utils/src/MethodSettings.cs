@@ -46,8 +46,7 @@ namespace PRIRORA.UtilsLib
         private readonly Dictionary<StoreOptions, WatcherPair> watchers = new Dictionary<StoreOptions, WatcherPair>();
         public void PublishPackage(StoreOptions handler)
         {
-            // Either watcher can be null if creation failed, and a null watcher makes CopyWindow
-            // throw on Stop.
+            // Either watcher can be null if creation failed; CopyWindow skips a null watcher.
             if (watchers.ContainsKey(handler))
             {
                 throw new ArgumentException("An item with the same key has already been added.");
@@ -64,9 +63,11 @@ namespace PRIRORA.UtilsLib
             }
 
             var pair = watchers[handler];
-            pair.AttEventWatcher.Stop();
-            pair.DetEventWatcher.Stop();
-            // The watchers are stopped but not disposed.
+            pair.AttEventWatcher?.Stop();
+            pair.DetEventWatcher?.Stop();
+            pair.AttEventWatcher?.Dispose();
+            pair.DetEventWatcher?.Dispose();
+            // The watchers are stopped and disposed.
             watchers.Remove(handler);
         }
 
