@@ -40,6 +40,8 @@ namespace PRIRORA.UtilsLib
         {
             try {
                 var scope = new ManagementScope(@"\\.\ROOT\cimv2");
+                results?.Dispose();
+                searcher?.Dispose();
                 searcher = new ManagementObjectSearcher(scope, query);
                 results = searcher.Get();
                 count = results.Count;
