@@ -34,7 +34,7 @@ namespace PRIRORA.UtilsLib {
         protected override void OnRemoveColumn(DataColumn column) {
             base.OnRemoveColumn(column);
             this.OnCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRowDeleted(DataRowChangeEventArgs e) {
@@ -44,12 +44,18 @@ namespace PRIRORA.UtilsLib {
         }
 
         /// <summary>
-        /// Fires when NewRow creates a row, before the row is added to the table, so Add is
-        /// reported for a detached row.
+        /// Fires when NewRow creates a row, before the row is added to the table; the change is
+        /// reported from OnRowChanged once the row is actually added.
         /// </summary>
         protected override void OnTableNewRow(DataTableNewRowEventArgs e) {
             base.OnTableNewRow(e);
-            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+        }
+
+        protected override void OnRowChanged(DataRowChangeEventArgs e) {
+            base.OnRowChanged(e);
+            if (e.Action == DataRowAction.Add) {
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         protected override void OnTableCleared(DataTableClearEventArgs e) {
