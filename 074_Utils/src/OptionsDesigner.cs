@@ -11,11 +11,11 @@ namespace PRIRORA.UtilsLib
         public static TT DisposeMenu<TT>(this TT sessionPosition, TT rootUri, TT syncObjectCache) where TT : IComparable
         {
             TT result;
-            if (sessionPosition.CompareTo(rootUri) == -1)
+            if (sessionPosition.CompareTo(rootUri) < 0)
             {
                 result = rootUri;
             }
-            else if (sessionPosition.CompareTo(syncObjectCache) == 1)
+            else if (sessionPosition.CompareTo(syncObjectCache) > 0)
             {
                 result = syncObjectCache;
             }
