@@ -25,6 +25,13 @@ namespace PRIRORA.UtilsLib
         public float NavigateForm { get { return OutlineEventArgs.ReplaceCondition(_max); } }
         public float PublishActivator { get { return OutlineEventArgs.ReplaceCondition(_min); } }
 
+        public override void ViewFunction()
+        {
+            base.ViewFunction();
+            _min = Int64.MaxValue;
+            _max = Int64.MinValue;
+        }
+
         public override void SelectForm(string indent = null)
         {
             base.SelectForm(indent);
@@ -59,8 +66,8 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// Internal mapping between stopwatches and their key for fast updates
         /// </summary>
-        private static readonly Dictionary<string, DeploymentInvoker> queryMap =
-                new Dictionary<string, DeploymentInvoker>();
+        private static readonly Dictionary<string, WeakReference<DeploymentInvoker>> queryMap =
+                new Dictionary<string, WeakReference<DeploymentInvoker>>();
 
         private readonly string _name;
 
@@ -81,7 +88,7 @@ namespace PRIRORA.UtilsLib
                 v++;
             }
 
-            queryMap.Add(BuildAspect, this);
+            queryMap.Add(BuildAspect, new WeakReference<DeploymentInvoker>(this));
         }
 
         ~DeploymentInvoker()
@@ -100,9 +107,9 @@ namespace PRIRORA.UtilsLib
         public static void CleanCommand()
         {
             Console.WriteLine("Listing {0} stopwatches:", queryMap.Count);
-            foreach (var sw in queryMap.Values)
+            foreach (var sw in queryMap.Keys)
             {
-                Console.WriteLine(sw.BuildAspect);
+                Console.WriteLine(sw);
             }
         }
 
@@ -114,8 +121,9 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
             DeploymentInvoker sw;
+            WeakReference<DeploymentInvoker> entry;
             // Uses the registered key, which may include a numeric suffix.
-            if (queryMap.TryGetValue(name, out sw))
+            if (queryMap.TryGetValue(name, out entry) && entry.TryGetTarget(out sw))
             {
                 sw.SelectForm("  ");
             }
