@@ -23,16 +23,19 @@ namespace PRIRORA.UtilsLib
 
       public static IniFile GetIniFile(string fileName)
       {
-         IniFile ini;
-         if (iniFiles.TryGetValue(fileName, out ini))
-            return ini;
+         lock (iniFiles)
+         {
+            IniFile ini;
+            if (iniFiles.TryGetValue(fileName, out ini))
+               return ini;
 
-         // Cached even when loading fails, so a missing file starts empty and later requests do
-         // not try to load it again.
-         ini = new IniFile(fileName);
-         ini.TryLoad();
-         iniFiles.Add(fileName, ini);
-         return ini;
+            // Cached even when loading fails, so a missing file starts empty and later requests do
+            // not try to load it again.
+            ini = new IniFile(fileName);
+            ini.TryLoad();
+            iniFiles.Add(fileName, ini);
+            return ini;
+         }
       }
 
       /// <summary>
