@@ -51,8 +51,6 @@ namespace PRIRORA.UtilsLib.Reflection
             if (objectInstance == null) throw new ArgumentNullException("objectInstance", "An object instance is required.");
             if (methodInfo == null) throw new ArgumentNullException("methodInfo", "An MethodInfo is required.");
 
-            // A pooled invoker may still hold the previous target until these assignments, because
-            // Reset does nothing.
             var invoker = s_memoryPool.Get();
             invoker.ObjectInstance = objectInstance;
             invoker.MethodInfo = methodInfo;
@@ -67,6 +65,8 @@ namespace PRIRORA.UtilsLib.Reflection
 
         public override void Reset()
         {
+            ObjectInstance = null;
+            MethodInfo = null;
         }
 
         /// <summary>
@@ -100,8 +100,8 @@ namespace PRIRORA.UtilsLib.Reflection
         protected ParameterisedMethodInvoker() {}
 
         /// <summary>
-        /// Created once per instance and reused across pool cycles, so the arguments stay
-        /// referenced while the invoker sits in the pool.
+        /// Created once per instance and reused across pool cycles; Reset clears its slots when the
+        /// invoker goes back to the pool.
         /// </summary>
         protected object[] ArgumentArray { get; set; }
 
@@ -146,6 +146,9 @@ namespace PRIRORA.UtilsLib.Reflection
 
         public override void Reset()
         {
+            ObjectInstance = null;
+            MethodInfo = null;
+            ArgumentArray[0] = null;
         }
 
         /// <summary>
@@ -204,6 +207,10 @@ namespace PRIRORA.UtilsLib.Reflection
 
         public override void Reset()
         {
+            ObjectInstance = null;
+            MethodInfo = null;
+            ArgumentArray[0] = null;
+            ArgumentArray[1] = null;
         }
 
         /// <summary>
@@ -264,6 +271,11 @@ namespace PRIRORA.UtilsLib.Reflection
 
         public override void Reset()
         {
+            ObjectInstance = null;
+            MethodInfo = null;
+            ArgumentArray[0] = null;
+            ArgumentArray[1] = null;
+            ArgumentArray[2] = null;
         }
 
         /// <summary>
