@@ -40,7 +40,7 @@ namespace PRIRORA.UtilsLib
                 // Sorting before XOR makes the key independent of the order of extraTypes; XOR is
                 // order-free anyway, so the same set in any order maps to one entry.
                 key ^= extraTypes
-                    .Select(et => et.TypeHandle.Value.ToInt64() * 397)
+                    .Select(et => et.TypeHandle.Value.ToInt64())
                     .OrderBy(t => t)
                     .Aggregate((et, et2) => et ^= et2);
             }
