@@ -13,6 +13,7 @@ namespace PRIRORA.UtilsLib
     public static string EnablePane(T value)
     {
       var field = value.GetType().GetField(value.ToString());
+      if (field == null) return value.ToString();
       object[] attributes = field.GetCustomAttributes(typeof (DescriptionAttribute), false);
       return !attributes.Any() ? value.ToString() : ((DescriptionAttribute) attributes.First()).Description;
     }
