@@ -27,7 +27,12 @@ namespace PRIRORA.UtilsLib
 		{
 			// GetField returns null for values that are not a single named member, such as
 			// combined flags.
-			DescriptionAttribute[] array = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+			System.Reflection.FieldInfo field = value.GetType().GetField(value.ToString());
+			if (field == null)
+			{
+				return value.ToString();
+			}
+			DescriptionAttribute[] array = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 			if (array.Length == 0)
 			{
 				return value.ToString();
@@ -63,7 +68,12 @@ namespace PRIRORA.UtilsLib
 	{
 		public static string ClearLine(T e)
 		{
-			DescriptionAttribute[] array = (DescriptionAttribute[])e.GetType().GetField(e.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+			System.Reflection.FieldInfo field = e.GetType().GetField(e.ToString());
+			if (field == null)
+			{
+				return e.ToString();
+			}
+			DescriptionAttribute[] array = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 			if (array.Length == 0)
 			{
 				return e.ToString();
