@@ -62,7 +62,7 @@ namespace PRIRORA.UtilsLib
                 }
                 catch (Exception e)
                 {
-                    this.traceSource.TraceEvent(TraceEventType.Error, 0, "PcQueue Thread \"{0}\" got exception {1}", this.name,
+                    this.traceSource?.TraceEvent(TraceEventType.Error, 0, "PcQueue Thread \"{0}\" got exception {1}", this.name,
                         e);
                     if (ProcessUtil.UnhandledExceptionsTerminateProcess)
                     {
