@@ -42,7 +42,7 @@ namespace PRIRORA.UtilsLib
             int delay = 1000)
         {
             this.displayName = displayName;
-            this.traceSource = traceSource;
+            this.traceSource = traceSource ?? new TraceSource("PaneInfo", SourceLevels.Off);
             this.action = action;
             this.delay = delay;
         }
