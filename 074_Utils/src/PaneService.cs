@@ -64,6 +64,10 @@ namespace PRIRORA.UtilsLib
         public static string ClearComponent(string text)
         {
             string result;
+            if (text.Length == 0)
+            {
+                return text;
+            }
             // A vowel at the start of a word is kept, since it does not follow a letter, e.g.
             // "Output" becomes "Otpt".
             if (Regex.IsMatch(text, VowelPattern))
