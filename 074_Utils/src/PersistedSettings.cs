@@ -197,9 +197,15 @@ namespace PRIRORA.UtilsLib
         /// </returns>
         public bool TryGetValue<T>(string key, out T value)
         {
-            // This read takes no lock, unlike the writers, so it can run during a concurrent
-            // update.
-            if (settings.TryGetValue(key, out string text))
+            // This read takes the same lock as the writers.
+            string text;
+            bool found;
+            lock (settings)
+            {
+                found = settings.TryGetValue(key, out text);
+            }
+
+            if (found)
             {
                 try
                 {
@@ -235,7 +241,10 @@ namespace PRIRORA.UtilsLib
         /// </returns>
         public bool TryGetValue(string key, out string value)
         {
-            return settings.TryGetValue(key, out value);
+            lock (settings)
+            {
+                return settings.TryGetValue(key, out value);
+            }
         }
 
         /// <summary>
