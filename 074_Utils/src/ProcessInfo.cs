@@ -61,8 +61,8 @@ namespace PRIRORA.UtilsLib
         public static bool CloseDirectory(ConnectionTable nameInstance, string handlerHandle)
         {
             // Both paths are made absolute before comparing, so relative and absolute forms of the
-            // same file are caught; the test is case-sensitive.
-            if (Path.GetFullPath(handlerHandle) == Path.GetFullPath(settingsFilePath))
+            // same file are caught; the test ignores letter case except on Unix.
+            if (string.Equals(Path.GetFullPath(handlerHandle), Path.GetFullPath(settingsFilePath), Environment.OSVersion.Platform == PlatformID.Unix ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
             {
                 // Keeps a backup from overwriting the standard settings file; use ClearComponent
                 // to write that file.
