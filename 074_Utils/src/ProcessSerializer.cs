@@ -117,9 +117,10 @@ namespace PRIRORA.UtilsLib
 			}
 
 			// Raised outside the lock, so handlers can call back in.
-			if (fireEvent && (windowHeader != null))
+			var handler = windowHeader;
+			if (fireEvent && (handler != null))
 			{
-				windowHeader(this, new PathDictionary(floorPercentDone));
+				handler(this, new PathDictionary(floorPercentDone));
 			}
 		}
 	}
