@@ -26,6 +26,7 @@ namespace PRIRORA.UtilsLib
         private readonly TraceSource _log;
         private readonly Action<T> _action;
         private bool _enabled;
+        private readonly object _sync = new object();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="PcDataQueue{T}"/> class.
@@ -78,8 +79,13 @@ namespace PRIRORA.UtilsLib
             // dispose the items still queued.
             if (!_enabled)
                 return;
-            _enabled = false;
-            _wait.Set();
+            lock (_sync)
+            {
+                if (!_enabled)
+                    return;
+                _enabled = false;
+                _wait.Set();
+            }
             QueueManager.Remove(this);
         }
 
@@ -92,6 +98,7 @@ namespace PRIRORA.UtilsLib
         /// <exception cref="System.InvalidOperationException">You can't add things to a PcQueue which has been disposed.</exception>
         public void Enqueue(T item)
         {
+            lock (_sync)
             if (_enabled)
             {
                 // A max depth of zero means unbounded. At the limit, new items are silently
@@ -164,13 +171,16 @@ namespace PRIRORA.UtilsLib
                 // queued items and the wait handle are left as they are.
                 if (!_enabled)
                 {
-                    T nextItem;
-                    while (_queue.TryDequeue(out nextItem))
+                    lock (_sync)
                     {
-                        IDisposable disposable = nextItem as IDisposable;
-                        disposable?.Dispose();
+                        T nextItem;
+                        while (_queue.TryDequeue(out nextItem))
+                        {
+                            IDisposable disposable = nextItem as IDisposable;
+                            disposable?.Dispose();
+                        }
+                        _wait.Dispose();
                     }
-                    _wait.Dispose();
                 }
             }
             catch (Exception e)
