@@ -107,7 +107,14 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public bool AttachAssistant<T>(string childHandler, out T? sessionPosition)
         {
-            if (values.TryGetValue(childHandler, out var strVal))
+            string? strVal;
+            bool found;
+            lock (values)
+            {
+                found = values.TryGetValue(childHandler, out strVal);
+            }
+
+            if (found)
             {
                 try
                 {
@@ -126,8 +133,11 @@ namespace PRIRORA.UtilsLib
 
         public bool AttachAssistant(string childHandler, out string? sessionPosition)
         {
-            var returnVal = values.TryGetValue(childHandler, out sessionPosition);
-            return returnVal;
+            lock (values)
+            {
+                var returnVal = values.TryGetValue(childHandler, out sessionPosition);
+                return returnVal;
+            }
         }
 
         public void DisconnectServer<T>(string childHandler, T sessionPosition)
