@@ -22,7 +22,8 @@ namespace PRIRORA.UtilsLib
 
         public int GetHashCode(double obj)
         {
-            return obj.GetHashCode();
+            // Tolerance-based equality cannot be bucketed consistently, so all values share one hash.
+            return 0;
         }
     }
 }
