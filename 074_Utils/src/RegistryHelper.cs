@@ -64,12 +64,23 @@ namespace PRIRORA.UtilsLib
                 {
                     // Load the assembly.
                     var assemblyCatalog = new AssemblyCatalog(file);
-                    // Reading Parts forces type loading, so a broken assembly throws inside this
-                    // try and is skipped. An assembly with no exports is also left out.
-                    if (assemblyCatalog.Parts.ToArray().Length > 0)
+                    try
                     {
-                        // It has exports so add it to our catalog.
-                        this.aggregateCatalog.Catalogs.Add(assemblyCatalog);
+                        // Reading Parts forces type loading, so a broken assembly throws inside this
+                        // try and is skipped. An assembly with no exports is also left out.
+                        if (assemblyCatalog.Parts.ToArray().Length > 0)
+                        {
+                            // It has exports so add it to our catalog.
+                            this.aggregateCatalog.Catalogs.Add(assemblyCatalog);
+                            assemblyCatalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        if (assemblyCatalog != null)
+                        {
+                            assemblyCatalog.Dispose();
+                        }
                     }
                 }
                 catch (ReflectionTypeLoadException e)
