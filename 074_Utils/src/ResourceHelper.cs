@@ -28,9 +28,10 @@ namespace PRIRORA.UtilsLib {
     /// </summary>
     /// <param name="aOrg">origin</param>
     public ResourceHelper( ResourceHelper aOrg ) {
-      // This copy is shallow: the new dictionary shares the same LinkedList instances as the
+      // Each list is copied, so the new dictionary does not share LinkedList instances with the
       // original.
-      configList = new Dictionary< FileEvent, LinkedList< ConfigType > >( aOrg.configList );
+      lock( aOrg.configList )
+        configList = aOrg.configList.ToDictionary( r => r.Key, r => new LinkedList< ConfigType >( r.Value ) );
     }
 
     /// <summary>
