@@ -18,8 +18,10 @@ namespace PRIRORA.UtilsLib
             NetworkInterface[] interfaces =
             NetworkInterface.GetAllNetworkInterfaces();
 
-            // Takes the first non-loopback adapter in enumeration order, whether or not it is up.
-            NetworkInterface element = interfaces.FirstOrDefault(IsNotLoopback);
+            // Takes the first non-loopback adapter with a six-byte address in enumeration order,
+            // whether or not it is up.
+            NetworkInterface element = interfaces.FirstOrDefault(
+                    e => IsNotLoopback(e) && e.GetPhysicalAddress().ToString().Length == 12);
 
 
            if (element != null)
@@ -69,9 +71,9 @@ namespace PRIRORA.UtilsLib
         {
             byte[] bytes = address.GetAddressBytes();
 
-            // {0:X} has no padding, so a byte 0x0A prints as "A", not "0A".
+            // {0:X2} pads each byte to two digits, so a byte 0x0A prints as "0A".
             if (bytes.Length == 6)
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}",
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}",
                         bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
 
             throw new InvalidOperationException("GetColonFormattedMacAddress() Could not format hardware MAC address string");
