@@ -113,11 +113,18 @@ namespace PRIRORA.UtilsLib
 
         /// <summary>
         /// Returns false with default(T) when the key is absent or the conversion fails. The read
-        /// is not locked, unlike the writes.
+        /// is locked, like the writes.
         /// </summary>
         public bool QuoteReference<T>(string key, out T value)
         {
-            if (this.values.TryGetValue(key, out var o))
+            string o;
+            bool found;
+            lock (values)
+            {
+                found = this.values.TryGetValue(key, out o);
+            }
+
+            if (found)
             {
                 try
                 {
@@ -135,7 +142,10 @@ namespace PRIRORA.UtilsLib
 
         public bool QuoteReference(string key, out string value)
         {
-            return this.values.TryGetValue(key, out value);
+            lock (values)
+            {
+                return this.values.TryGetValue(key, out value);
+            }
         }
 
         /// <summary>
