@@ -22,7 +22,10 @@ namespace PRIRORA.UtilsLib
 
         public ServerTreeServerLayout(ServerTreeServerLayout other)
         {
-            eventsByType = new Dictionary<PRIRORA.UtilsLib.FileRotate.FileEvent, LinkedList<ClientTreeServerLayout>>(other.eventsByType);
+            lock (other.eventsByType)
+            {
+                eventsByType = other.eventsByType.ToDictionary(pair => pair.Key, pair => new LinkedList<ClientTreeServerLayout>(pair.Value));
+            }
         }
 
         public ClientTreeServerLayout[] QuoteReference
