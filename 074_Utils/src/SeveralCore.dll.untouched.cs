@@ -630,10 +630,10 @@ namespace PRIRORA.UtilsLib
         /// <param name="history">Instance to copy.</param>
         public ToolboxAttribute(ToolboxAttribute history)
         {
-            // This copies only the dictionary. The LinkedList values are the same objects as in
-            // the source, so events added through either instance appear in both. Each instance
-            // also locks on its own dictionary.
-            this.eventLists = new Dictionary<PRIRORA.UtilsLib.FileRotate.FileEvent, LinkedList<ActionConverter>>(history.eventLists);
+            // The copy shares the source's dictionary and its LinkedList values, so events added
+            // through either instance appear in both. Both instances also lock on the same
+            // dictionary.
+            this.eventLists = history.eventLists;
         }
 
         /// <summary>
