@@ -13,7 +13,7 @@ namespace PRIRORA.UtilsLib
         /// to have constructor register the new object in the collection kept by static
         /// properties of base class.
         /// </summary>
-        private static readonly Dictionary<string, StopwatchBase> stopwatches = new Dictionary<string, StopwatchBase>();
+        private static readonly Dictionary<string, WeakReference<StopwatchBase>> stopwatches = new Dictionary<string, WeakReference<StopwatchBase>>();
 
         /// <summary>
         /// Duplicate names get a numeric suffix, e.g. three stopwatches named "load" register as
@@ -23,14 +23,17 @@ namespace PRIRORA.UtilsLib
         {
             this.name = name;
             int suffix = 1;
-            while (stopwatches.ContainsKey(this.name))
+            lock (stopwatches)
             {
-                this.name = name + suffix;
-                suffix++;
+                while (stopwatches.ContainsKey(this.name))
+                {
+                    this.name = name + suffix;
+                    suffix++;
+                }
+                // Registered under the final, possibly suffixed name, which is the name ShowDetail
+                // must be given.
+                stopwatches.Add(Name, new WeakReference<StopwatchBase>(this));
             }
-            // Registered under the final, possibly suffixed name, which is the name ShowDetail
-            // must be given.
-            stopwatches.Add(Name, this);
         }
 
         /// <summary>
@@ -39,22 +42,36 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         ~StopwatchBase()
         {
-            stopwatches.Remove(Name);
+            lock (stopwatches)
+                stopwatches.Remove(Name);
         }
 
         public string Name => name;
 
         public static void ListAll()
         {
-            Console.WriteLine("Listing {0} stopwatches:", stopwatches.Count);
-            foreach (var stopWatch in stopwatches.Values)
+            var live = new List<StopwatchBase>();
+            lock (stopwatches)
+            {
+                foreach (var reference in stopwatches.Values)
+                    if (reference.TryGetTarget(out var target))
+                        live.Add(target);
+            }
+            Console.WriteLine("Listing {0} stopwatches:", live.Count);
+            foreach (var stopWatch in live)
                 Console.WriteLine(stopWatch.Name);
         }
 
         public static void ShowDetail(string name)
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
-            if (stopwatches.TryGetValue(name, out var stopWatch))
+            StopwatchBase stopWatch = null;
+            lock (stopwatches)
+            {
+                if (stopwatches.TryGetValue(name, out var reference))
+                    reference.TryGetTarget(out stopWatch);
+            }
+            if (stopWatch != null)
             {
                 stopWatch.Print("  ");
             }
