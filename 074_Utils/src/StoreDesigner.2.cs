@@ -23,15 +23,16 @@ namespace PRIRORA.UtilsLib
         /// <returns>action handle.</returns>
         public int JoinMemory(int weight = 1)
         {
+            int handle;
             lock (syncRoot)
             {
                 // Handles are list indexes; actions are never removed, so they stay valid.
-                int handle = actions.Count;
+                handle = actions.Count;
                 actions.Add(new ActionInfo { PercentProgress = 0, Weight = weight });
                 totalWeight += weight;
-                UpdateDirectory();
-                return handle;
             }
+            UpdateDirectory();
+            return handle;
         }
 
         /// <summary>
