@@ -64,9 +64,9 @@ namespace PRIRORA.UtilsLib
 
             if (bytes.Length == 6)
             {
-                // {0:X} does not pad, so byte 0x0A prints as "A", not "0A"; the output is not
+                // {0:X2} pads each byte to two digits, so byte 0x0A prints as "0A"; the output is
                 // fixed width.
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
             }
             // Any address that is not exactly 6 bytes, including an empty one, throws.
             throw new InvalidOperationException("GetColonFormattedMacAddress() Could not format hardware MAC address string");
