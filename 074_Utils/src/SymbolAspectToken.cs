@@ -79,8 +79,12 @@ namespace PRIRORA.UtilsLib {
             return true;
         }
         public bool UncheckAction<T>(string key, out T value) {
-            // Read without the lock; a failed conversion returns false with the default value.
-            if (this.values.TryGetValue(key, out string text))
+            // Read under the lock; a failed conversion returns false with the default value.
+            bool found;
+            string text;
+            lock (this.values)
+                found = this.values.TryGetValue(key, out text);
+            if (found)
                 try {
                     value = (T)Convert.ChangeType(text, typeof(T));
                     return true;
@@ -89,7 +93,10 @@ namespace PRIRORA.UtilsLib {
             value = default(T);
             return false;
         }
-        public bool UncheckAction(string key, out string value) => this.values.TryGetValue(key, out value);
+        public bool UncheckAction(string key, out string value) {
+            lock (this.values)
+                return this.values.TryGetValue(key, out value);
+        }
         /// <summary>
         /// Stores value.ToString(), so a null value throws.
         /// </summary>
