@@ -36,6 +36,7 @@ namespace PRIRORA.UtilsLib
 		/// Written by Dispose and read by the consumer thread without a lock or volatile.
 		/// </summary>
 		private bool running;
+		private readonly object sync = new object();
 
 		#endregion Fields
 
@@ -108,27 +109,30 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public void SortForm(T item)
 		{
-			if (!running)
-				throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
-
-			// When full, the item is dropped without error. Only the first drop is traced until
-			// the consumer next empties the queue.
-			if ((maxDepth != 0) && (queue.Count >= maxDepth))
+			lock (sync)
 			{
-				if (!maxDepthReported)
+				if (!running)
+					throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
+
+				// When full, the item is dropped without error. Only the first drop is traced until
+				// the consumer next empties the queue.
+				if ((maxDepth != 0) && (queue.Count >= maxDepth))
 				{
-					traceSource.TraceEvent(TraceEventType.Error, 0, $"Enqueue: Queue max depth of {maxDepth} reached.");
-					maxDepthReported = true;
+					if (!maxDepthReported)
+					{
+						traceSource.TraceEvent(TraceEventType.Error, 0, $"Enqueue: Queue max depth of {maxDepth} reached.");
+						maxDepthReported = true;
+					}
 				}
-			}
-			else
-			{
-				queue.Enqueue(item);
-			}
+				else
+				{
+					queue.Enqueue(item);
+				}
 
-			// Signalled even when the item was dropped, so the consumer still drains what is
-			// there.
-			signal.Set();
+				// Signalled even when the item was dropped, so the consumer still drains what is
+				// there.
+				signal.Set();
+			}
 		}
 		#endregion Public
 
@@ -179,16 +183,19 @@ namespace PRIRORA.UtilsLib
 				// Dispose any remaining items if we're shutting down
 				if (!running)
 				{
-					// Items left at shutdown are disposed, not processed.
-					while (queue.TryDequeue(out T e))
+					lock (sync)
 					{
-						if (e is IDisposable dsp)
-							dsp.Dispose();
-					}
+						// Items left at shutdown are disposed, not processed.
+						while (queue.TryDequeue(out T e))
+						{
+							if (e is IDisposable dsp)
+								dsp.Dispose();
+						}
 
-					// Not reached when the loop ended because the application was shutting down,
-					// so the event stays undisposed in that case.
-					signal.Dispose(); // No more use allowed
+						// Not reached when the loop ended because the application was shutting down,
+						// so the event stays undisposed in that case.
+						signal.Dispose(); // No more use allowed
+					}
 				}
 			}
 			catch (Exception ex)
