@@ -59,8 +59,8 @@ namespace PRIRORA.UtilsLib
                     // after disposal.
                     lockInstance = null;
                     task = null;
+                    cancellationSource.Cancel();
                     cancellationSource.Dispose();
-                    cancellationSource = null;
                     disposed = true; // prevent double disposal
                 }
             }
