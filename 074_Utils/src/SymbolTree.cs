@@ -23,9 +23,12 @@ namespace PRIRORA.UtilsLib
 		}
 		public SymbolTree(SymbolTree other)
 		{
-			// Copies the dictionary but not the lists, so the copy and the source share each list
-			// and see each other's later appends.
-			this.eventsByType = new Dictionary<FileEvent, LinkedList<StubAttribute>>(other.eventsByType);
+			// Copies the dictionary and each list, so the copy and the source keep separate lists
+			// and do not see each other's later appends.
+			lock (other.eventsByType)
+			{
+				this.eventsByType = other.eventsByType.ToDictionary(kv => kv.Key, kv => new LinkedList<StubAttribute>(kv.Value));
+			}
 		}
 		private static Func<LinkedList<StubAttribute>, IEnumerable<StubAttribute>> listToEvents = AsEvents;
 		private static Func<StubAttribute, uint> sequenceSelector = GetSequence;
