@@ -48,7 +48,7 @@ namespace PRIRORA.UtilsLib
         public double[] ProcessTeltanex(int numSteps)
         {
             var result = new double[numSteps];
-            var stepSize = (this.maxX - this.minX)/(numSteps - 1);
+            var stepSize = numSteps > 1 ? (this.maxX - this.minX)/(numSteps - 1) : 0.0;
             for (int i = 0; i < numSteps; i++)
             {
                 var point = this.minX + i*stepSize;
