@@ -10,7 +10,7 @@ namespace PRIRORA.UtilsLib
     {
         private readonly string sessionPosition;
 
-        private static readonly Dictionary<string, StubSet> rootUri = new Dictionary<string, StubSet>();
+        private static readonly Dictionary<string, WeakReference<StubSet>> rootUri = new Dictionary<string, WeakReference<StubSet>>();
 
         public abstract void ProcessTeltanex();
 
@@ -25,27 +25,39 @@ namespace PRIRORA.UtilsLib
             this.sessionPosition = sessionPosition;
             // A taken name gets a counter appended to the requested name: "t", "t1", "t2".
             int num = 1;
-            while (rootUri.ContainsKey(this.sessionPosition))
+            lock (rootUri)
             {
-                this.sessionPosition = sessionPosition + num;
-                num++;
+                while (rootUri.ContainsKey(this.sessionPosition))
+                {
+                    this.sessionPosition = sessionPosition + num;
+                    num++;
+                }
+                rootUri.Add(LoadClient, new WeakReference<StubSet>(this));
             }
-            rootUri.Add(LoadClient, this);
         }
 
         ~StubSet()
         {
-            rootUri.Remove(LoadClient);
+            lock (rootUri)
+            {
+                rootUri.Remove(LoadClient);
+            }
         }
 
         public string LoadClient => sessionPosition;
 
         public static void BuildServer()
         {
-            Console.WriteLine("Listing {0} stopwatches:", rootUri.Count);
-            foreach (var value in rootUri.Values)
+            lock (rootUri)
             {
-                Console.WriteLine(value.LoadClient);
+                Console.WriteLine("Listing {0} stopwatches:", rootUri.Count);
+                foreach (var value in rootUri.Values)
+                {
+                    if (value.TryGetTarget(out var target))
+                    {
+                        Console.WriteLine(target.LoadClient);
+                    }
+                }
             }
         }
 
@@ -55,7 +67,13 @@ namespace PRIRORA.UtilsLib
         public static void ShowIcon(string sessionPosition)
         {
             Console.WriteLine("Showing detail for stopwatch " + sessionPosition + ":");
-            if (rootUri.TryGetValue(sessionPosition, out var stopWatch))
+            StubSet stopWatch = null;
+            bool found;
+            lock (rootUri)
+            {
+                found = rootUri.TryGetValue(sessionPosition, out var reference) && reference.TryGetTarget(out stopWatch);
+            }
+            if (found)
             {
                 stopWatch.PrintGroup("  ");
             }
