@@ -901,7 +901,7 @@ namespace PRIRORA.UtilsLib
 	{
 		/// <summary>
 		/// min and max start at the opposite extremes so the first interval sets both. Before any
-		/// interval they still hold these sentinels, and Reset does not restore them.
+		/// interval they still hold these sentinels, and Reset restores them.
 		/// </summary>
 		long min = long.MaxValue;
 		long max = long.MinValue;
@@ -909,6 +909,13 @@ namespace PRIRORA.UtilsLib
 		public MinMaxStopwatch(string name, int sampleSize = 10000)
 			: base(name, sampleSize)
 		{
+		}
+
+		public override void Reset()
+		{
+			base.Reset();
+			min = long.MaxValue;
+			max = long.MinValue;
 		}
 
 		public float Max
