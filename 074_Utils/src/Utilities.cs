@@ -142,9 +142,14 @@ namespace PRIRORA.UtilsLib
             }
 
             settings = new PackageInvoker(fileName);
-            // The load result is ignored: a missing or unreadable file still caches an empty
-            // settings object, which is saved over the file later.
-            settings.ProcessToolbar();
+            // A missing file still caches an empty settings object. A file that exists but cannot
+            // be read is not cached, so a later call loads it again and no save overwrites it.
+            if (!settings.ProcessToolbar() &&
+                File.Exists(Path.Combine(RegistryResolver.UpdateStream, settings.CloneServer)))
+            {
+                return settings;
+            }
+
             settingsFiles.Add(fileName, settings);
             return settings;
         }
