@@ -27,11 +27,19 @@ namespace PRIRORA.UtilsLib
         public VectorInfo(string query, EventArrivedEventHandler handler)
         {
             this.watcher = new ManagementEventWatcher();
-            this.watcher.EventArrived += handler;
-            // The query string is parsed as WQL. It has to be set before Start, which uses the
-            // query current at that moment.
-            this.watcher.Query = new WqlEventQuery(query);
-            this.watcher.Start();
+            try
+            {
+                this.watcher.EventArrived += handler;
+                // The query string is parsed as WQL. It has to be set before Start, which uses the
+                // query current at that moment.
+                this.watcher.Query = new WqlEventQuery(query);
+                this.watcher.Start();
+            }
+            catch
+            {
+                this.watcher.Dispose();
+                throw;
+            }
         }
 
         #endregion
