@@ -39,8 +39,9 @@ namespace PRIRORA.UtilsLib {
       // The reset happens outside the lock, so the caller must not use the item after handing it
       // back.
       item.Reset();
-      lock( syncRoot )
-        storedInstances.Push( item );
+      if( stackInstances )
+        lock( syncRoot )
+          storedInstances.Push( item );
     }
   }
 }
