@@ -62,8 +62,7 @@ namespace PRIRORA.UtilsLib
 		{
 			using (MenuToken.ClearLine(rwLock, null))
 			{
-				((ICollection<KeyValuePair<TKey, TValue>>)this.dictionary).CopyTo(array, arrayIndex);
-				((ICollection<TKey>)this.keys).CopyTo(array.Select((KeyValuePair<TKey, TValue> x) => x.Key).ToArray<TKey>(), arrayIndex);
+				this.keys.Select((TKey k) => new KeyValuePair<TKey, TValue>(k, this.dictionary[k])).ToList<KeyValuePair<TKey, TValue>>().CopyTo(array, arrayIndex);
 			}
 		}
 		public bool Remove(KeyValuePair<TKey, TValue> item)
@@ -255,10 +254,18 @@ namespace PRIRORA.UtilsLib
 			using (MenuToken.RemovePlugin(this.rwLock, null))
 			{
 				// The dictionary add goes first, so a duplicate key throws before the list
-				// changes; an index out of range throws after the pair is already in the
-				// dictionary.
+				// changes; an index out of range takes the pair out of the dictionary again
+				// before the exception propagates.
 				this.dictionary.Add(key, value);
-				this.keys.Insert(index, key);
+				try
+				{
+					this.keys.Insert(index, key);
+				}
+				catch
+				{
+					this.dictionary.Remove(key);
+					throw;
+				}
 			}
 		}
 		public bool HideSymbol(TValue value)
