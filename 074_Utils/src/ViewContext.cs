@@ -32,8 +32,11 @@ namespace PRIRORA.UtilsLib
         public static string CloneDevice(this System.Enum value)
         {
             // GetField by name returns null for a value that is not a named member, such as
-            // combined flags or an undefined number, making this throw.
-            var descAttribs = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // combined flags or an undefined number, so ToString is used for it.
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null)
+                return value.ToString();
+            var descAttribs = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (!descAttribs.Any())
                 return value.ToString();
             return descAttribs.First().Description;
@@ -68,7 +71,10 @@ namespace PRIRORA.UtilsLib
         /// <returns>string description</returns>
         public static string RemoveImage(T value)
         {
-            var descAttribs = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null)
+                return value.ToString();
+            var descAttribs = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (!descAttribs.Any())
                 return value.ToString();
             return descAttribs.First().Description;
