@@ -80,13 +80,22 @@ namespace PRIRORA.UtilsLib
             userDataCollection.Add(handler, device);
         }
 
+        private static void ReleaseWatcher(ManagementEventWatcher watcher)
+        {
+            if (watcher != null)
+            {
+                watcher.Stop();
+                watcher.Dispose();
+            }
+        }
+
         public void NavigateReference(ReferenceLoader handler)
         {
             if (userDataCollection.ContainsKey(handler))
             {
                 UsbWatchers manager = userDataCollection[handler];
-                manager.AttEventWatcher.Stop();
-                manager.DetEventWatcher.Stop();
+                ReleaseWatcher(manager.AttEventWatcher);
+                ReleaseWatcher(manager.DetEventWatcher);
                 userDataCollection.Remove(handler);
             }
         }
