@@ -42,7 +42,7 @@ namespace PRIRORA.UtilsLib {
 			stopwatches.Add(Name, this);
 		}
 
-		private static Dictionary<string, NamedStopwatch> stopwatches = new Dictionary<string, NamedStopwatch>();
+		private static Dictionary<string, NamedStopwatch> stopwatches = new Dictionary<string, NamedStopwatch>(StringComparer.OrdinalIgnoreCase);
 
 		~NamedStopwatch() {
 			stopwatches.Remove(Name);
@@ -135,7 +135,7 @@ namespace PRIRORA.UtilsLib {
 		public static void ShowDetail(string name) {
 		    Console.WriteLine	("Showing detail for stopwatch " + name + ":");
 			NamedStopwatch namedStopwatch;
-			// The lookup is exact and case-sensitive against the stored name.
+			// The lookup ignores case when comparing against the stored name.
 			if (stopwatches.TryGetValue(name, out namedStopwatch)) {
 				Console.WriteLine("Interval Count: " + namedStopwatch.IntervalCount + " Min: " + namedStopwatch.MinMilliseconds + " Max: " + namedStopwatch.MaxMilliseconds + " Av: " + namedStopwatch.AverageMilliseconds);
 			}
