@@ -14,7 +14,7 @@ namespace PRIRORA.UtilsLib
     {
       // For a value with no named field, such as a combined flag value, GetField returns null.
       var field = value.GetType().GetField(value.ToString());
-      object[] attributes = field.GetCustomAttributes(typeof(DescriptionAttribute), false);
+      object[] attributes = field?.GetCustomAttributes(typeof(DescriptionAttribute), false) ?? new object[0];
       return !attributes.Any() ? value.ToString() : ((DescriptionAttribute) attributes.First()).Description;
     }
   }
