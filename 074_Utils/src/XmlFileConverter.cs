@@ -67,10 +67,9 @@ namespace PRIRORA.UtilsLib
         public static Dictionary<TT, TK> SortClient<TT, TK>() where TT : struct where TK : Attribute
         {
             var type = typeof (TT);
-            // Values from GetValues are paired by position with the per-name attributes. If two
-            // names share a value, the counts and the order can differ, and ToDictionary throws on
-            // the duplicate key.
-            return (from TT e in Enum.GetValues(type) select e).Zip(type.SortClient<TK>(), DisconnectXmlFile).ToDictionary(ag => ag.id, ag => ag.attribute);
+            // Each enum name is parsed to its value and paired with that name's attribute. If two
+            // names share a value, the first non-null attribute among them is kept.
+            return (from string n in Enum.GetNames(type) select (TT) Enum.Parse(type, n)).Zip(type.SortClient<TK>(), DisconnectXmlFile).GroupBy(ag => ag.id).ToDictionary(g => g.Key, g => g.Select(ag => ag.attribute).FirstOrDefault(a => a != null));
         }
 
         /// <summary>
@@ -80,8 +79,8 @@ namespace PRIRORA.UtilsLib
         public static Dictionary<TT, TK[]> QuoteControl<TT, TK>() where TT : struct where TK : Attribute
         {
             var type = typeof (TT);
-            // The same positional pairing is used as in SortClient, with each value getting an
-            // array of attributes that may be empty.
+            // Values from GetValues are paired by position with the per-name attribute arrays, with
+            // each value getting an array of attributes that may be empty.
             return (from TT e in Enum.GetValues(type) select e).Zip(type.QuoteControl<TK>(), ViewEmulator).ToDictionary(ag => ag.id, ag => ag.attribute);
         }
 
