@@ -86,9 +86,21 @@ namespace PRIRORA.UtilsLib
             "Deleting {0}.",
             filePath);
 
-         // File.Delete does not throw when the file is missing, but a locked file makes it throw,
-         // and that exception is not caught here.
-         File.Delete(filePath);
+         // File.Delete does not throw when the file is missing, but a locked file makes it throw;
+         // that exception is logged so the remaining files are still processed.
+         try
+         {
+            File.Delete(filePath);
+         }
+         catch (Exception x)
+         {
+            this.traceSource.TraceEvent(
+               TraceEventType.Error,
+               0,
+               "Failed to delete {0}: {1}",
+               filePath,
+               x.Message);
+         }
       }
 
       /// <summary>
