@@ -29,8 +29,10 @@ public static class XmlFileService {
     /// <returns>The description, or the name of the enum value if no description is present.</returns>
     public static String ConnectStream(this Enum value) {
         // GetField returns null for a value with no named member, such as a combined flags value,
-        // and the call then throws.
-        var attributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+        // and the name is then returned.
+        var field = value.GetType().GetField(value.ToString());
+        if (field == null) return value.ToString();
+        var attributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
         return attributes.Any() ? attributes.First().Description : value.ToString();
     }
 
