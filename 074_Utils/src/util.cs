@@ -266,9 +266,9 @@ namespace PRIRORA.UtilsLib
         /// Before any interval is recorded these report the converted long.MinValue and
         /// long.MaxValue starting values.
         /// </summary>
-        public float ConnectSymbol => DomainAttribute.BatchBuildMenu(maximum);
+        public float ConnectSymbol => (float) (maximum * 1000.0 / Stopwatch.Frequency);
 
-        public float ProcessDrive => DomainAttribute.BatchBuildMenu(minimum);
+        public float ProcessDrive => (float) (minimum * 1000.0 / Stopwatch.Frequency);
 
         public override void UncheckNode(long interval)
         {
