@@ -70,13 +70,13 @@ namespace PRIRORA.MultiTouchDrivers
 					// of 2048 with range 0..4096 on a bounds width of 1920 at X=0 gives 960. If
 					// the range is empty, the division by zero throws, and Report logs and drops
 					// the report.
-					int realX = (int)(x * m_Settings.Bounds.Width / (maxX - minX)) + m_Settings.Bounds.X;
+					int realX = (int)((x - minX) * m_Settings.Bounds.Width / (maxX - minX)) + m_Settings.Bounds.X;
 
 					uint y;
 					rep.GetValue(i, 0x1, 0x31, out y);
 					int minY, maxY;
 					rep.GetRange(i, 0x1, 0x31, out minY, out maxY);
-					int realY = (int)(y * m_Settings.Bounds.Height / (maxY - minY)) + m_Settings.Bounds.Y;
+					int realY = (int)((y - minY) * m_Settings.Bounds.Height / (maxY - minY)) + m_Settings.Bounds.Y;
 
 					// StartTouchId offsets the IDs so that contacts from separate panels don't
 					// collide in the shared device map.
