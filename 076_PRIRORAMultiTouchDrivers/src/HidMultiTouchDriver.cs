@@ -216,6 +216,7 @@ namespace PRIRORA.MultiTouchDrivers
                                     if (DoesHidDeviceMatchDigitizerSettings(digitizer, supportedDigitizer))
                                     {
                                         matchingSupportedDigitizers.Add(digitizer);
+                                        break;
                                     }
                                 }
                             }
@@ -338,8 +339,8 @@ namespace PRIRORA.MultiTouchDrivers
                     continue;
                 }
                 // x & y are in screen space at this point, we need to map them to screen coords now
-                var xRatio = (float)x / (float)rangeX;
-                var yRatio = (float)y / (float)rangeY;
+                var xRatio = (float)(x - xStart) / (float)rangeX;
+                var yRatio = (float)(y - yStart) / (float)rangeY;
                 int screenSpaceX;
                 int screenSpaceY;
                 // The rotation names do not match what the code does: Rotate90degrees is handled
@@ -440,15 +441,16 @@ namespace PRIRORA.MultiTouchDrivers
                     }
                 }
 
-                // Up events clear the id before the filter below runs, so the final up of an
-                // ignored touch is not suppressed either; it reaches the window without a matching
-                // down.
-                foreach (TouchContact contact in report.Contacts.Where(contact => contact.Down == false))
+                // Up events clear the id only after the filter below runs, so the final up of an
+                // ignored touch is suppressed along with the rest of it.
+                var upContacts = report.Contacts.Where(contact => contact.Down == false).ToList();
+
+                report.Contacts.RemoveAll(x => m_ignoredTouchIds.Contains(x.Id));
+
+                foreach (TouchContact contact in upContacts)
                 {
                     m_ignoredTouchIds.Remove(contact.Id);
                 }
-
-                report.Contacts.RemoveAll(x => m_ignoredTouchIds.Contains(x.Id));
 
                 if (report.Contacts.Count > 0)
                 {
@@ -635,6 +637,7 @@ namespace PRIRORA.MultiTouchDrivers
                 return;
             m_hidMonitor.Close();
             m_hidMonitor.SetReportCallback(null);
+            m_hidDetectTimer.Dispose();
             m_hidMonitor = null;
         }
 
