@@ -62,6 +62,8 @@ namespace PRIRORA.MultiTouchDrivers
 
 		private MultiTouchServiceClient m_Client;
 		private volatile bool m_Connected;
+		private readonly object m_Lock = new object();
+		private bool m_Disposed;
 		#endregion
 
 		#region Constructor
@@ -87,9 +89,8 @@ namespace PRIRORA.MultiTouchDrivers
 				m_Client = new MultiTouchServiceClient(callbackInstance, m_Settings.TouchProductId);
 				m_Client.InnerChannel.Closed += new EventHandler(InnerChannel_Closed);
 				m_Client.InnerChannel.Faulted += new EventHandler(InnerChannel_Faulted);
-				m_Client.Connect(m_CurrentProcessId);
 				// Set only after Connect returns, so Present is false whenever connecting throws.
-				m_Connected = true;
+				m_Connected = m_Client.Connect(m_CurrentProcessId);
 
 				s_trace.TraceEvent(TraceEventType.Information, 0, "Opened remote touch server {0} {1}.", m_Settings.TouchVendorId, m_Settings.TouchProductId);
 			}
@@ -118,8 +119,13 @@ namespace PRIRORA.MultiTouchDrivers
 			// Waits before retrying, so a service that stays down is retried about once per second
 			// instead of in a tight loop.
 			Thread.Sleep(c_ReconnectDelay);
-			Close();
-			Open();
+			lock (m_Lock)
+			{
+				if (m_Disposed)
+					return;
+				Close();
+				Open();
+			}
 		}
 
 		/// <summary>
@@ -142,6 +148,11 @@ namespace PRIRORA.MultiTouchDrivers
 			catch (Exception ex)
 			{
 				s_trace.TraceEvent(TraceEventType.Warning, 0, "Error closing remote touch server {0} {1}: {2}.", m_Settings.TouchVendorId, m_Settings.TouchProductId, ex.Message);
+				if (m_Client != null)
+				{
+					m_Client.Abort();
+					m_Client = null;
+				}
 			}
 		}
 		#endregion
@@ -170,7 +181,11 @@ namespace PRIRORA.MultiTouchDrivers
 		{
 			// Closing unhooks the channel events first, so this shutdown does not start a
 			// reconnect.
-			Close();
+			lock (m_Lock)
+			{
+				m_Disposed = true;
+				Close();
+			}
 			base.OnDispose();
 		}
 
