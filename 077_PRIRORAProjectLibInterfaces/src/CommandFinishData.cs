@@ -15,6 +15,7 @@ namespace PRIRORA.ProjectLib.Interfaces
             Path = path;
             State = state;
             Phase = phase;
+            Status = status;
             CommandDescription = description;
             ErrorMessage = errorMessage;
         }
@@ -26,6 +27,7 @@ namespace PRIRORA.ProjectLib.Interfaces
         public CommandType CmdType { get; }
         public CommandState State { get; }
         public WorkPhase Phase { get; }
+        public WorkStatus Status { get; }
 
         public string CommandDescription { get; }
         public string ErrorMessage { get; }
