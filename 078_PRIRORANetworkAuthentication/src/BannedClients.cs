@@ -41,6 +41,8 @@ namespace PRIRORA.NetworkAuthentication
 
 		private string m_filename;
 
+		private readonly object m_saveLock = new object();
+
 		private readonly Dictionary<string /* ipAddress*/, BannedMachineInfo> m_bannedMachines = new Dictionary<string /* ipAddress*/, BannedMachineInfo>();
 		public class BannedMachineInfo
 		{
@@ -105,16 +107,21 @@ namespace PRIRORA.NetworkAuthentication
 			{
 				string bannedClientsFilename = GetBannedClientsFilename();
 
-				// Serializing from a copy keeps the lock off the file write, so the save runs
-				// after the lock is released and two concurrent saves can each write a different
-				// snapshot.
-				BannedClientsMemento bannedClientsMemento = new BannedClientsMemento(GetCopyOfBannedMachines());
+				lock (m_saveLock)
+				{
+					// Serializing from a copy keeps the list lock off the file write; the save
+					// lock keeps each snapshot together with its write, so the newest snapshot is
+					// written last.
+					BannedClientsMemento bannedClientsMemento = new BannedClientsMemento(GetCopyOfBannedMachines());
 
-				var ser = new XmlSerializer(typeof(BannedClientsMemento));
+					var ser = new XmlSerializer(typeof(BannedClientsMemento));
 
-				TextWriter writer = new StreamWriter(bannedClientsFilename);
-				ser.Serialize(writer, bannedClientsMemento);
-				writer.Close();
+					using (TextWriter writer = new StreamWriter(bannedClientsFilename))
+					{
+						ser.Serialize(writer, bannedClientsMemento);
+						writer.Close();
+					}
+				}
 			}
 			catch (Exception e)
 			{
@@ -139,10 +146,12 @@ namespace PRIRORA.NetworkAuthentication
 					var ser = new XmlSerializer(typeof(BannedClientsMemento));
 
 					// A file stream is needed to read the bannedClients XML document.
-					TextReader reader = new StreamReader(bannedClientsFilename);
-
-					var bannedClientsMemento = (BannedClientsMemento)ser.Deserialize(reader);
-					reader.Close();
+					BannedClientsMemento bannedClientsMemento;
+					using (TextReader reader = new StreamReader(bannedClientsFilename))
+					{
+						bannedClientsMemento = (BannedClientsMemento)ser.Deserialize(reader);
+						reader.Close();
+					}
 
 					if (bannedClientsMemento != null)
 					{
