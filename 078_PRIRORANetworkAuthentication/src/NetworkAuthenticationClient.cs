@@ -142,6 +142,11 @@ namespace PRIRORA.NetworkAuthentication
         /// </summary>
         public void CloseConnection(string ipAddress, string networkComponentType)
         {
+            // Read before m_clients is taken, so the two locks are never held in the reverse order
+            // to InformationCmd.
+            AuthenticatingClientInformation clientInformation;
+            lock (m_clientInformation)
+                m_clientInformation.TryGetValue(ipAddress + networkComponentType, out clientInformation);
             lock (m_clients)
             {
                 try
@@ -150,7 +155,7 @@ namespace PRIRORA.NetworkAuthentication
                     {
                         try
                         {
-                            if (m_clientInformation.TryGetValue(ipAddress + networkComponentType, out var clientInformation))
+                            if (clientInformation != null)
                             {
                                 // Only peers at version 7 or later were subscribed with a session
                                 // id and are told about the close. Older peers are just closed.
