@@ -89,9 +89,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM
             // Only switch presses select; any other input is ignored.
             if (e is SwitchValueEventArgs)
             {
-                // Stores Regular, not m_bankIndex, so later UpdateSelection calls compare these
-                // two values.
-                m_selectedBank = Regular;
+                // Stores m_bankIndex, so later UpdateSelection calls compare it with this bank's
+                // own index.
+                m_selectedBank = m_bankIndex;
                 Selected = true;
                 m_onBankSelected?.Invoke(m_layerIndex, m_bankIndex);
             }
