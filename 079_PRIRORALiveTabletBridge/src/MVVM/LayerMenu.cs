@@ -296,9 +296,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                     for (int layerIndex = 0; layerIndex < NumLayers; layerIndex++)
                     {
-                        // Throws if this runs before any layer metadata has arrived, since the
-                        // lookup then has no list.
-                        var layerMetadata = tileItem != null
+                        // Nothing is looked up before any layer metadata has arrived, since there
+                        // is no list yet.
+                        var layerMetadata = tileItem != null && m_layerMetadata != null
                             ? m_layerMetadata.FirstOrDefault(l => l.TileId.Equals(tileItem.Item1) &&
                                                                   l.LayerRegular.Equals(layerIndex + 1))
                             : null;
@@ -417,7 +417,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM
 
                     for (int layerIndex = 0; layerIndex < NumLayers; layerIndex++)
                     {
-                        var layerMetadata = tileItem != null
+                        var layerMetadata = tileItem != null && m_layerMetadata != null
                             ? m_layerMetadata.FirstOrDefault(l => l.TileId.Equals(tileItem.Item1) &&
                                                                   l.LayerRegular.Equals(layerIndex + 1))
                             : null;
