@@ -39,9 +39,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
         return null;
       }
 
-      // The output length is the entry count of the first bar only. Entries past that length, from
-      // any bar, are dropped by the bounds check below.
-      double[] meterLevels = new double[SingleMeterBars[0].MeterEntries.Count];
+      // The output length is the total entry count over all bars.
+      int totalEntries = 0;
+      foreach (MeterFormatConverter.SingleMeterBarInfo bar in SingleMeterBars) {
+        totalEntries += bar.MeterEntries.Count;
+      }
+      double[] meterLevels = new double[totalEntries];
 
       if (SingleMeterBars != null && SingleMeterBars.Count > 0) {
         int i = 0;
