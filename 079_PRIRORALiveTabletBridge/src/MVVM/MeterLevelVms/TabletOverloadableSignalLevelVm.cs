@@ -14,8 +14,8 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
   public class TabletOverloadableSignalLevelVm : TabletMeterViewModel { 
     public const double InitDisplayDbVal = -43.0;
 
-    private long m_lastOverload6dB;
-    private bool m_overload6dB;
+    private long[] m_lastOverload6dBPerBar = new long[0];
+    private bool[] m_overload6dBPerBar = new bool[0];
 
     private MeteredSignalLevel m_meteredSignalLevel = 
                       new MeteredSignalLevel(InitDisplayDbVal);
@@ -57,6 +57,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
       // The layout is four slots per bar: level fill, peak fill, clipping flag and +6dB overload
       // flag. For example, 2 bars give 8 slots.
       double[] a_all_vals = new double[NumberOfBars * 4];
+      if (m_overload6dBPerBar.Length < NumberOfBars) {
+        System.Array.Resize(ref m_overload6dBPerBar, NumberOfBars);
+        System.Array.Resize(ref m_lastOverload6dBPerBar, NumberOfBars);
+      }
 
       int i = 0;
       foreach (MeterFormatConverter.SingleMeterBarInfo
@@ -102,9 +106,9 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
         // The overload starts at False and has to be Overloaded before it
         // holds for the global hold period.
         if (maxLevel >= 6.0) { // Overload
-            m_overload6dB = true;
-            m_lastOverload6dB = currentTime;
-        } else if (m_overload6dB) {
+            m_overload6dBPerBar[i] = true;
+            m_lastOverload6dBPerBar[i] = currentTime;
+        } else if (m_overload6dBPerBar[i]) {
           // An infinite hold duration is treated as int.MaxValue seconds.
           double holdDuration = Singleton<MeterSettings>.
                                                  Instance.
@@ -113,11 +117,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
 
           // The hold is in seconds and is turned into Stopwatch ticks. For example, a 2 s hold at
           // 10,000,000 ticks per second clears the flag after 20,000,000 ticks.
-          if (currentTime - m_lastOverload6dB >
+          if (currentTime - m_lastOverload6dBPerBar[i] >
               Stopwatch.Frequency * ( holdEternal
                                       ? int.MaxValue
                                       : holdDuration)) {
-              m_overload6dB = false;
+              m_overload6dBPerBar[i] = false;
           }
         }
 
@@ -133,7 +137,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.MeterLevelVms {
         // Clipping and Overload 
         a_all_vals[i * 4 + 2] = isClipping ? 1.0 : 0.0;
         // Here i moves on to the next bar after its four slots have been written.
-        a_all_vals[i++ * 4 + 3] = m_overload6dB ? 1.0 : 0.0;
+        a_all_vals[i * 4 + 3] = m_overload6dBPerBar[i++] ? 1.0 : 0.0;
       }
 
       return a_all_vals;
