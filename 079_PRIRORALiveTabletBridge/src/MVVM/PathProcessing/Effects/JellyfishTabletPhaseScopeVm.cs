@@ -37,9 +37,11 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
         {
             base.LoadInScope(assignerScope);
 
-            // The handler is added on every load, and node info only updates once the graph
+            // The handler is attached once, and node info is read now and again whenever the graph
             // reports a node list change.
+            JellyfishGraph.NodeInfoListChanged -= UpdateNodeInfo;
             JellyfishGraph.NodeInfoListChanged += UpdateNodeInfo;
+            UpdateNodeInfo(this, EventArgs.Empty);
         }
 
         private void UpdateNodeInfo(object o, EventArgs e)
@@ -94,10 +96,12 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 var iAngPrev = iAng == 0 ? m_nodeThetas.Length - 1 : iAng - 1;
 
                 var angPrev = m_nodeThetas[iAngPrev];
+                if (angPrev > th)
+                    angPrev -= 2 * Math.PI;
                 var ang = m_nodeThetas[iAng];
                 // On wraparound the next node's angle is pushed up by full turns so that the span
                 // to the previous node is positive.
-                while (ang < angPrev)
+                while (ang <= angPrev)
                     ang += 2 * Math.PI;
                 // Maps the position between the two nodes to 0..pi/2, so cos squared and sin
                 // squared give weights that sum to 1.
