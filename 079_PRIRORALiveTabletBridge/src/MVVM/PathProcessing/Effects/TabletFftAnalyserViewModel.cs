@@ -159,10 +159,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 					// = 0.667. Slots outside the band fall below 0 or above 1.
 					s_xVals.Add((currLog - minLog) / (maxLog - minLog));
 				}
-				// Backing fields are set directly, so no property change is raised for the visible
+				// Set through the properties, so a property change is raised for the visible
 				// range.
-				m_firstVisibleSlot = s_xVals.FindIndex(delegate (double x) { return x >= 0.0; });
-				m_lastVisibleSlot = s_xVals.FindLastIndex(delegate (double x) { return x <= 1.0; });
+				FirstVisibleSlot = s_xVals.FindIndex(delegate (double x) { return x >= 0.0; });
+				LastVisibleSlot = s_xVals.FindLastIndex(delegate (double x) { return x <= 1.0; });
 				XValues = s_xVals.ToArray();
 
 				// Spectrogram columns depend on the new axis positions and must be refreshed after
@@ -175,7 +175,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 
 		public void UpdatePlotValues()
 		{
-			if (Graph.SourceInfoList == null)
+			if (Graph.SourceInfoList == null || XValues == null)
 			{
 				return;
 			}
