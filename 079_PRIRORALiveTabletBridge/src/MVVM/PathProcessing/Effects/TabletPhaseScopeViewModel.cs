@@ -145,7 +145,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
                 for (int ii = 0; ii < PhaseScopeBasic.PhaseScopeMeter.SourceInfoList.Count; ++ii)
                 {
                     double valueInDbfs;
-                    MeterEntry meterEntryToUse = PhaseScopeBasic.PhaseScopeMeter.SourceInfoList[ii].MeterEntry;
+                    MeterEntry meterEntryToUse = default(MeterEntry);
                     // Get the next meter entry to use
                     if ( ii >= 0 && 
                         ii < PhaseScopeBasic.PhaseScopeMeter.SourceInfoList.Count && 
