@@ -212,6 +212,7 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
             m_heatMap = FftAnalyserViewModel.GetHeatMap(m_display);
             MinDbs = m_heatMap.MinValue;
             MaxDbs = m_heatMap.MaxValue;
+            UpdateKeyValues();
         }
 
         /// <summary>
