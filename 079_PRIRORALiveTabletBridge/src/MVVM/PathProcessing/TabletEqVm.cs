@@ -102,8 +102,15 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing
                 {LPFReset, "LPFReset"}
             });
 
-            // Handlers are added on every Load and never removed, so a second Load would run each
-            // update twice per event.
+            // Handlers are removed before being added, so a repeated Load leaves exactly one
+            // subscription per event.
+            EqViewModel.TransferFunction.GraphCalc.GraphChanged -= MultiGraphCalc_GraphChanged;
+            EqViewModel.TransferFunction.HPFGraph.EQGraphParamsChanged -= HPFGraphCal_GraphChanged;
+            EqViewModel.TransferFunction.LPFGraph.EQGraphParamsChanged -= LPFGraphCal_GraphChanged;
+            EqViewModel.TransferFunction.Band1Graph.EQGraphParamsChanged -= Band1GraphCal_GraphChanged;
+            EqViewModel.TransferFunction.Band2Graph.EQGraphParamsChanged -= Band2GraphCal_GraphChanged;
+            EqViewModel.TransferFunction.Band3Graph.EQGraphParamsChanged -= Band3GraphCal_GraphChanged;
+            EqViewModel.TransferFunction.Band4Graph.EQGraphParamsChanged -= Band4GraphCal_GraphChanged;
             EqViewModel.TransferFunction.GraphCalc.GraphChanged += MultiGraphCalc_GraphChanged;
             EqViewModel.TransferFunction.HPFGraph.EQGraphParamsChanged += HPFGraphCal_GraphChanged;
             EqViewModel.TransferFunction.LPFGraph.EQGraphParamsChanged += LPFGraphCal_GraphChanged;
