@@ -189,9 +189,13 @@ namespace PRIRORA.LiveTabletBridge
 				try
 				{
 					m_doAssignBankResetEvent.Reset();
+					string postFix;
+					int indexOfAux;
 					lock (m_updateInfoLock)
 					{
 						info.Copy(m_updateInfo);
+						postFix = m_functionGroupPostFix;
+						indexOfAux = m_indexOfAux;
 					}
 
 					s_trace.TraceEvent(TraceEventType.Verbose, 0,
@@ -210,7 +214,7 @@ namespace PRIRORA.LiveTabletBridge
 						// The layer, bank and strip i are all 1-based, so each is reduced by one
 						// for indexing. An out-of-range index throws, and the catch below only
 						// traces the message.
-						int regular = ActiveLayerMetaData[info.m_layerIndex-1].Banks[DisplayBank - 1].Regulars[i - 1].Regular;
+						int regular = ActiveLayerMetaData[info.m_layerIndex-1].Banks[info.m_bankIndex - 1].Regulars[i - 1].Regular;
 
 						AssignerRegularity functionRegularity =
 							ActiveLayerMetaData[info.m_layerIndex - 1].Banks[info.m_bankIndex - 1].Regulars[i - 1].Regularity;
@@ -223,10 +227,10 @@ namespace PRIRORA.LiveTabletBridge
 							// chooses the group index; otherwise the postfix is empty and the
 							// index is 0.
 							functionGroupId = new FunctionGroupId(
-							m_functionGroupName + m_functionGroupPostFix,
+							m_functionGroupName + postFix,
 							functionRegularity,
 							regular,
-							m_indexOfAux);
+							indexOfAux);
 
 							selectionFunctionGroupId = new FunctionGroupId(
 							m_stripSelectionFunctionGroupName,
@@ -320,10 +324,13 @@ namespace PRIRORA.LiveTabletBridge
                 // view the aux index is always stored as 0.
                 if (m_indexOfAux != indexOfAux || m_currentRegularity != functionRegularity || useRegularityPrefix != m_dataIsFromMix)
                 {
-                    m_indexOfAux = useRegularityPrefix ? indexOfAux : 0;
-                    m_currentRegularity = functionRegularity;
-                    m_dataIsFromMix = useRegularityPrefix;
-                    m_functionGroupPostFix = useRegularityPrefix ? m_currentRegularity.ToString() : "";
+                    lock (m_updateInfoLock)
+                    {
+                        m_indexOfAux = useRegularityPrefix ? indexOfAux : 0;
+                        m_currentRegularity = functionRegularity;
+                        m_dataIsFromMix = useRegularityPrefix;
+                        m_functionGroupPostFix = useRegularityPrefix ? m_currentRegularity.ToString() : "";
+                    }
 
                     m_doAssignBankResetEvent.Set();
                 }
@@ -347,10 +354,13 @@ namespace PRIRORA.LiveTabletBridge
 
                 if (m_indexOfAux != indexOfAux || m_currentRegularity != functionRegularity || useRegularityPrefix != m_dataIsFromMix)
                 {
-                    m_indexOfAux = useRegularityPrefix ? indexOfAux : 0;
-                    m_currentRegularity = functionRegularity;
-                    m_dataIsFromMix = useRegularityPrefix;
-                    m_functionGroupPostFix = useRegularityPrefix ? m_currentRegularity.ToString() : "";
+                    lock (m_updateInfoLock)
+                    {
+                        m_indexOfAux = useRegularityPrefix ? indexOfAux : 0;
+                        m_currentRegularity = functionRegularity;
+                        m_dataIsFromMix = useRegularityPrefix;
+                        m_functionGroupPostFix = useRegularityPrefix ? m_currentRegularity.ToString() : "";
+                    }
                 }
                 else
                 {
