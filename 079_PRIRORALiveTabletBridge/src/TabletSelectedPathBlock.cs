@@ -132,6 +132,8 @@ namespace PRIRORA.LiveTabletBridge
             else
             {
                 var newSelected = GetIsSelectedFunction(selectedPath.Regularity, selectedPath.Regular);
+                if (newSelected == null)
+                    return;
 
                 // Set before the identity check, so a repeat report of the same path still leaves
                 // its LED lit.
