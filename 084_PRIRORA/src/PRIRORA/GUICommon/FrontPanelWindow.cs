@@ -107,6 +107,11 @@ namespace PRIRORA.GUICommon
             this.Loaded += this.FrontPanelWindow_Loaded;
             this.Unloaded += this.FrontPanelWindow_Unloaded;
             this.IsVisibleChanged += this.FrontPanelWindow_VisibleChanged;
+            this.Closed += (sender, e) =>
+            {
+                ScreenConfiguration.Instance.OnScreenChanged -= this.ScreenConfiguration_OnScreenChanged;
+                this.m_timer.Dispose();
+            };
 
             this.PreviewKeyDown += this.OnPreviewKeyDown;
 
