@@ -91,7 +91,7 @@ namespace PRIRORA.NetworkTypes
         public override int GetHashCode()
         {
             // Uses the same two fields as Equals.
-            return AdapterUniqueIdentifier.GetHashCode() * LedValue.GetHashCode();
+            return (AdapterUniqueIdentifier?.GetHashCode() ?? 0) * (LedValue?.GetHashCode() ?? 0);
         }
         
         /// <summary>
