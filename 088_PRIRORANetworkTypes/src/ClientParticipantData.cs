@@ -5,8 +5,7 @@ using ProtoBuf;
 
 namespace PRIRORA.NetworkTypes {
 	/// <summary>
-	/// Getter-only auto-properties are written only through their backing fields, so deserialisers
-	/// must populate fields rather than setters.
+	/// Auto-properties have private setters so that deserialisers can populate them.
 	/// </summary>
 	[DataContract, ProtoContract(SkipConstructor = false, IgnoreListHandling = false, ImplicitFields = ImplicitFields.None)]
 	public class ClientParticipantData {
@@ -21,15 +20,15 @@ namespace PRIRORA.NetworkTypes {
 		}
 
 		[DataMember, ProtoMember(1)]
-		public ComponentType AppComponentType { get; }
+		public ComponentType AppComponentType { get; private set; }
 		[DataMember, ProtoMember(2)]
-		public string IpAddress { get; }
+		public string IpAddress { get; private set; }
 		[DataMember, ProtoMember(3)]
-		public string MachineName { get; }
+		public string MachineName { get; private set; }
 		[DataMember, ProtoMember(4)]
-		public int Index { get; }
+		public int Index { get; private set; }
 		[DataMember, ProtoMember(5)]
-		public string NetworkGroupName { get; }
+		public string NetworkGroupName { get; private set; }
 
 		/// <summary>
 		/// Value equality over all five fields, with ordinal string comparison.
