@@ -52,9 +52,10 @@ namespace PRIRORA.NetworkTypes
             if (other.GetType() != GetType())
                 return false;
 
-            // SequenceEqual throws if either list is null, so instances built with the
-            // parameterless constructor must have the list set before comparing.
-            return CustomStringsList.SequenceEqual(other.CustomStringsList) &&
+            // A null list is equal only to another null list.
+            return (CustomStringsList == other.CustomStringsList ||
+                    (CustomStringsList != null && other.CustomStringsList != null &&
+                     CustomStringsList.SequenceEqual(other.CustomStringsList))) &&
                    base.Equals(other);
         }
 
