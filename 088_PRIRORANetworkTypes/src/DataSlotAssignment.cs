@@ -78,7 +78,7 @@ namespace PRIRORA.NetworkTypes {
                 + "' SavedClient='"
                 + (!AssignedToClient ? "none" : SavedClientMachineName)
                 + "' "
-		        + (AssignedToClient ? "" : "AssignedClientGUID=" + AssignedClientGuid);
+		        + (AssignedToClient ? "AssignedClientGUID=" + AssignedClientGuid : "");
         }
     }
 }
