@@ -103,7 +103,7 @@ namespace PRIRORA.NetworkTypes
             for (int led = 1; led <= 11; led++)
             {
                 bool state;
-                if (ledValue == 0)
+                if (ledValue == 0 || ledValue > 11)
                 {
                     // If the LED value is "off" then all LEDs are off
                     state = false;
