@@ -21,7 +21,7 @@ namespace PRIRORA.NetworkTypes
         /// Whether this node is not yet validated by the DSP.
         /// </summary>
         [DataMember]
-        [ProtoMember(2)]
+        [ProtoMember(2, IsRequired = true)]
         public bool Pending { get; set; }
 
         /// <summary>
