@@ -173,13 +173,14 @@ namespace PRIRORA.NetworkTypes
 
         public override int GetHashCode()
         {
-            // Hashes the dictionary reference, not its contents. Two states that compare equal
-            // generally give different hashes, so they are not suitable as keys in a hashed
-            // collection.
+            // Hashes the band numbers only, which states that compare equal always share; node
+            // values are left out because their hashing is defined elsewhere.
             if (Nodes == null)
                 return 0;
-            else
-                return Nodes.GetHashCode();
+            int hash = Nodes.Count;
+            foreach (var band in Nodes.Keys)
+                hash = unchecked(hash * 31 + band);
+            return hash;
         }
 
         public object Clone()
