@@ -82,9 +82,12 @@ namespace PRIRORA.NetworkTypes {
             m_type = d.DriveType;
             m_isReady = d.IsReady;
             m_systemName = d.Name;
-            m_volumeName = d.VolumeLabel;
-            m_availableFreeSpace = d.AvailableFreeSpace;
-            m_totalFreeSpace = d.TotalFreeSpace;
+            if (m_isReady)
+            {
+                m_volumeName = d.VolumeLabel;
+                m_availableFreeSpace = d.AvailableFreeSpace;
+                m_totalFreeSpace = d.TotalFreeSpace;
+            }
             // The user name is the first character of the system name, e.g. C for C:\.
             m_userName = m_systemName [0].ToString (CultureInfo.InvariantCulture);
             
