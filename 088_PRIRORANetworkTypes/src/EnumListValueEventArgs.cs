@@ -15,15 +15,14 @@ namespace PRIRORA.NetworkTypes
         where TEnum: struct, Enum
     {
         /// <summary>
-        /// The parameterless constructor leaves this pointing at one static empty list shared by
-        /// every instance of the same TEnum.
+        /// The parameterless constructor leaves this pointing at a new empty list owned by this
+        /// instance.
         /// </summary>
         [DataMember, ProtoMember(1)]
         private readonly List<TEnum> m_enumList;
 
         /// <summary>
-        /// Exposed read-only so callers cannot change the list, which may be the shared empty
-        /// instance.
+        /// Exposed read-only so callers cannot change the list.
         /// </summary>
         public IReadOnlyList<TEnum> EnumList
         {
@@ -37,14 +36,12 @@ namespace PRIRORA.NetworkTypes
 
         public EnumListValueEventArgs()
         {
-            m_enumList = s_emptyEnumList;
+            m_enumList = new List<TEnum>();
         }
 
         public override string ToString()
         {
             return base.ToString() + " " + m_enumList.AsString();
         }
-
-        private static readonly List<TEnum> s_emptyEnumList = new List<TEnum>();
     }
 }
