@@ -65,8 +65,9 @@ namespace PRIRORA.NetworkTypes
         public static EnumValueEventArgs<TEnum> GetEnumValueEventArgs(EnumValueEventArgs<TEnum> enumValue)
         {
             // Swaps a deserialized copy for the shared instance when one exists. A value with no
-            // shared slot is returned as passed.
-            return GetSharedValueEventArgs(enumValue.m_enumValue) ?? enumValue;
+            // shared slot, a subclass value or one with another surface id is returned as passed.
+            var shared = enumValue.GetSharedValueEventArgs() as EnumValueEventArgs<TEnum>;
+            return shared != null && shared.SurfaceId == enumValue.SurfaceId ? shared : enumValue;
         }
 
         public static EnumValueEventArgs<TEnum> GetEnumValueEventArgs(string enumValueName)
