@@ -31,6 +31,11 @@ namespace PRIRORA.NetworkTypes.Enums
             return Description;
         }
 
+        EnumValueEventArgs()
+            : base()
+        {
+        }
+
         EnumValueEventArgs( T value, string description)
             : base()
         {
