@@ -31,16 +31,16 @@ namespace PRIRORA.NetworkTypes.Events {
         readonly bool m_ignoreMute;
 
         /// <summary>
-        /// Serialized by both serializers, unlike m_triggerGainAbove below.
+        /// Serialized by both serializers.
         /// </summary>
         [DataMember]
         [ProtoMember( 6 )]
         readonly double m_triggerGainValue;
 
         /// <summary>
-        /// Has only a ProtoMember, so a DataContract round trip leaves this false whatever was
-        /// sent; only protobuf carries it.
+        /// Serialized by both serializers.
         /// </summary>
+        [DataMember]
         [ProtoMember( 7 )]
         readonly bool m_triggerGainAbove;
 
