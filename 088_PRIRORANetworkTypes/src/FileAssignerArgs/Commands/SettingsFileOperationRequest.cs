@@ -10,6 +10,10 @@ namespace PRIRORA.NetworkTypes.FileAssignerArgs.Commands
   [ProtoContract]
   public class SettingsFileOperationRequest : FileOperationRequest
   {
+    private SettingsFileOperationRequest()
+    {
+    }
+
     public SettingsFileOperationRequest(FileOperation operation, string path, string clientRegistryName)
     {
       this.SettingsFileOperation = operation;
@@ -18,13 +22,19 @@ namespace PRIRORA.NetworkTypes.FileAssignerArgs.Commands
     }
 
     /// <summary>
-    /// These getter-only properties carry no ProtoMember or DataMember, so their values are not
-    /// written by either serializer.
+    /// These properties carry ProtoMember and DataMember, so their values are
+    /// written by both serializers.
     /// </summary>
-    public FileOperation SettingsFileOperation { get; }
+    [DataMember]
+    [ProtoMember(1)]
+    public FileOperation SettingsFileOperation { get; private set; }
 
-    public string OperationFilePath { get; }
+    [DataMember]
+    [ProtoMember(2)]
+    public string OperationFilePath { get; private set; }
 
-    public string ClientRegistryName { get; }
+    [DataMember]
+    [ProtoMember(3)]
+    public string ClientRegistryName { get; private set; }
   }
 }
