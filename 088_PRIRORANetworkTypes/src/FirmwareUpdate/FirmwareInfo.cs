@@ -53,23 +53,23 @@ namespace PRIRORA.NetworkTypes.FirmwareUpdate
         }
 
         /// <summary>
-        /// The get-only properties below can be set only in constructors.
+        /// The properties below with private setters can be set only in constructors and by serializers.
         /// </summary>
         [DataMember]
         [ProtoMember(1)]
-        public FirmwareType FirmwareType { get; }
+        public FirmwareType FirmwareType { get; private set; }
 
         [DataMember]
         [ProtoMember(2)]
-        public bool Updatable { get; }
+        public bool Updatable { get; private set; }
 
         [DataMember]
         [ProtoMember(3)]
-        public ushort MajorVersion { get; }
+        public ushort MajorVersion { get; private set; }
 
         [DataMember]
         [ProtoMember(4)]
-        public ushort MinorVersion { get; }
+        public ushort MinorVersion { get; private set; }
 
         [DataMember]
         [ProtoMember(5)]
