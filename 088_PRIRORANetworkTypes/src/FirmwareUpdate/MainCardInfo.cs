@@ -26,19 +26,19 @@ namespace PRIRORA.NetworkTypes.FirmwareUpdate
 
         [DataMember]
         [ProtoMember(1)]
-        public byte CardSlot { get; }
+        public byte CardSlot { get; private set; }
 
         [DataMember]
         [ProtoMember(2)]
-        public MainCardType MainCardType { get; }
+        public MainCardType MainCardType { get; private set; }
 
         [DataMember]
         [ProtoMember(3)]
-        public byte HardwareRevision { get; }
+        public byte HardwareRevision { get; private set; }
 
         [DataMember]
         [ProtoMember(4)]
-        public List<FirmwareInfo> Firmwares { get; }
+        public List<FirmwareInfo> Firmwares { get; private set; }
 
         /// <summary>
         /// A null Firmwares list is reported as having no related firmwares instead of throwing.
