@@ -30,11 +30,11 @@ namespace PRIRORA.NetworkTypes.FirmwareUpdate
 
         [DataMember]
         [ProtoMember(1)]
-        public RackTypeAndNumber RackTypeAndNumber { get; }
+        public RackTypeAndNumber RackTypeAndNumber { get; private set; }
 
         [DataMember]
         [ProtoMember(2)]
-        public List<MainCardInfo> MainCardsList { get; }
+        public List<MainCardInfo> MainCardsList { get; private set; }
 
         /// <summary>
         /// A null MainCardsList is reported as having no main cards.
