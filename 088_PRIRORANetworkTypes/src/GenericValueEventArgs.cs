@@ -29,7 +29,7 @@ namespace PRIRORA.NetworkTypes
 		{
 			get
 			{
-				if( m_Data == null )
+				if( m_Data == null || m_Data.Length == 0 )
 					return null;
 				if( m_Value != null )
 					return m_Value;
