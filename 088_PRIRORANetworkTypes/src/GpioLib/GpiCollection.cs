@@ -319,14 +319,14 @@ namespace PRIRORA.NetworkTypes.GpioLib
         }
 
         /// <summary>
-        /// Folds in each element's hash, which includes Status.
+        /// Folds in each element's pin number only, matching CompareTo, which ignores Status.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = GpiList.Count.GetHashCode();
             foreach (var item in GpiList)
             {
-                hashCode = hashCode ^ item.GetHashCode();
+                hashCode = hashCode ^ item.Number;
             }
 
             return hashCode;
