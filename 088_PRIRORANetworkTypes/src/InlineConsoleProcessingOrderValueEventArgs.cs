@@ -101,19 +101,22 @@ namespace PRIRORA.NetworkTypes
             // Equal when both are null. One null and one not is unequal; a null argument to
             // SequenceEqual throws.
             if ((LargeFaderElements != null || other.LargeFaderElements != null) &&
-                (LargeFaderElements == null || !LargeFaderElements.SequenceEqual(other.LargeFaderElements)))
+                (LargeFaderElements == null || other.LargeFaderElements == null ||
+                 !LargeFaderElements.SequenceEqual(other.LargeFaderElements)))
             {
                 return false;
             }
 
             if ((SmallFaderElements != null || other.SmallFaderElements != null) &&
-                (SmallFaderElements == null || !SmallFaderElements.SequenceEqual(other.SmallFaderElements)))
+                (SmallFaderElements == null || other.SmallFaderElements == null ||
+                 !SmallFaderElements.SequenceEqual(other.SmallFaderElements)))
             {
                 return false;
             }
 
             if ((DynSidechainElements != null || other.DynSidechainElements != null) &&
-                (DynSidechainElements == null || !DynSidechainElements.SequenceEqual(other.DynSidechainElements)))
+                (DynSidechainElements == null || other.DynSidechainElements == null ||
+                 !DynSidechainElements.SequenceEqual(other.DynSidechainElements)))
             {
                 return false;
             }
