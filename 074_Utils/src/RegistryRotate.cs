@@ -18,8 +18,10 @@ namespace PRIRORA.UtilsLib
         }
 
         public DeviceQueue(DeviceQueue other) {
-            // The dictionary is new, but the list objects it holds are the same ones as in other.
-            history = new Dictionary<FileEvent, LinkedList<FormSerializer>>(other.history);
+            // The dictionary and the lists it holds are new copies of those in other.
+            lock (other.history) {
+                history = other.history.ToDictionary(pair => pair.Key, pair => new LinkedList<FormSerializer>(pair.Value));
+            }
         }
 
         public FormSerializer[] ListNetwork { get  {
