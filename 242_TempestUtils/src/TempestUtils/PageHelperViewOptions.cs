@@ -83,7 +83,7 @@ namespace PRIRORA.TempestUtils
         {
             // Both sides are normalized with Path.GetFullPath, so a relative path or a different
             // spelling of the standard file still counts as the standard file and is rejected.
-            if (Path.GetFullPath(reasonCount) == Path.GetFullPath(PageHelperViewOptions.reasonCount))
+            if (string.Equals(Path.GetFullPath(reasonCount), Path.GetFullPath(PageHelperViewOptions.reasonCount), Environment.OSVersion.Platform == PlatformID.Unix ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
             {
                 // Writing through this method never touches the standard config file; that file is
                 // written only through SortVector.
