@@ -49,7 +49,7 @@ namespace PRIRORA.TempestUtils
         {
             // Both paths are made absolute first, so relative or differently written forms of the
             // standard file are still refused.
-            if (Path.GetFullPath(lastLog) == Path.GetFullPath(PluginAttributeToolbarProvider.lastLog))
+            if (string.Equals(Path.GetFullPath(lastLog), Path.GetFullPath(PluginAttributeToolbarProvider.lastLog), Environment.OSVersion.Platform == PlatformID.Unix ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException("Specified backup file path is equivalent to the standard file path", "filePath");
             return OpenCondition(lockCache, lastLog);
         }
