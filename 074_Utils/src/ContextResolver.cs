@@ -16,6 +16,7 @@ namespace PRIRORA.UtilsLib
         private readonly TraceSource _trace;
         private readonly Action<T> _action;
         private bool _running;
+        private readonly object _sync = new object();
         private readonly ConcurrentQueue<T> _queue = new ConcurrentQueue<T>();
         private readonly AutoResetEvent _signal = new AutoResetEvent(false);
 
@@ -37,32 +38,38 @@ namespace PRIRORA.UtilsLib
 
         public void Dispose()
         {
-            if (!_running) return;
-            _running = false;
-            _signal.Set();
+            lock (_sync)
+            {
+                if (!_running) return;
+                _running = false;
+                _signal.Set();
+            }
         }
 
         public void BuildAddin(T item)
         {
-            if (!_running) throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
+            lock (_sync)
+            {
+                if (!_running) throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
 
-            if (_maxDepth != 0 && _queue.Count >= _maxDepth)
-            {
-                // Reported once per overflow episode. The flag resets after the consumer drains
-                // the queue.
-                if (!_overflowReported)
+                if (_maxDepth != 0 && _queue.Count >= _maxDepth)
                 {
-                    _trace.TraceEvent(TraceEventType.Error, 0, string.Format("Enqueue: Queue max depth of {0} reached.", _maxDepth));
-                    _overflowReported = true;
+                    // Reported once per overflow episode. The flag resets after the consumer drains
+                    // the queue.
+                    if (!_overflowReported)
+                    {
+                        _trace.TraceEvent(TraceEventType.Error, 0, string.Format("Enqueue: Queue max depth of {0} reached.", _maxDepth));
+                        _overflowReported = true;
+                    }
                 }
+                else
+                {
+                    _queue.Enqueue(item);
+                }
+                // The signal is set even when the item is dropped, so the consumer still drains what
+                // is queued.
+                _signal.Set();
             }
-            else
-            {
-                _queue.Enqueue(item);
-            }
-            // The signal is set even when the item is dropped, so the consumer still drains what
-            // is queued.
-            _signal.Set();
         }
 
         private void Consume()
@@ -93,8 +100,11 @@ namespace PRIRORA.UtilsLib
 
                 if (!_running)
                 {
-                    while (_queue.TryDequeue(out var p)) (p as IDisposable)?.Dispose();
-                    _signal.Dispose();
+                    lock (_sync)
+                    {
+                        while (_queue.TryDequeue(out var p)) (p as IDisposable)?.Dispose();
+                        _signal.Dispose();
+                    }
                 }
             }
             catch (Exception x)
