@@ -23,6 +23,7 @@ namespace PRIRORA.UtilsLib
         bool maxDepthReported;
         readonly TraceSource traceSource;
         bool running;
+        private readonly object sync = new object();
 
         /// <summary>
         /// Instantiates the PcQueue.
@@ -62,39 +63,45 @@ namespace PRIRORA.UtilsLib
             // The flag is cleared before the signal, so the woken consumer sees it and exits.
             // Queued actions that have not started are not run, and the consumer thread disposes
             // the event.
-            if (!running)
+            lock (sync)
             {
-                return;
+                if (!running)
+                {
+                    return;
+                }
+                running = false;
+                signal.Set();
             }
-            running = false;
-            signal.Set();
         }
 
         public void AddOutline(Action userDataMap)
         {
-            if (!running)
+            lock (sync)
             {
-                throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
-            }
-
-            if (maxQueueSize != 0 && actions.Count >= maxQueueSize)
-            {
-                if (!maxDepthReported)
+                if (!running)
                 {
-                    traceSource.TraceEvent(
-                        TraceEventType.Error,
-                        0,
-                        string.Format("Enqueue: Queue max depth of {0} reached.", maxQueueSize));
-                    maxDepthReported = true;
+                    throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
                 }
-            }
-            else
-            {
-                actions.Enqueue(userDataMap);
-            }
 
-            // Signals even when the action was dropped, so the consumer keeps draining.
-            signal.Set();
+                if (maxQueueSize != 0 && actions.Count >= maxQueueSize)
+                {
+                    if (!maxDepthReported)
+                    {
+                        traceSource.TraceEvent(
+                            TraceEventType.Error,
+                            0,
+                            string.Format("Enqueue: Queue max depth of {0} reached.", maxQueueSize));
+                        maxDepthReported = true;
+                    }
+                }
+                else
+                {
+                    actions.Enqueue(userDataMap);
+                }
+
+                // Signals even when the action was dropped, so the consumer keeps draining.
+                signal.Set();
+            }
         }
 
         private void Consume()
@@ -149,7 +156,10 @@ namespace PRIRORA.UtilsLib
                 // because the application is shutting down, the event is left as is.
                 if (!running)
                 {
-                    signal.Dispose();
+                    lock (sync)
+                    {
+                        signal.Dispose();
+                    }
                 }
             }
             catch (Exception e)
