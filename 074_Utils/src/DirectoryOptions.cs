@@ -35,6 +35,7 @@ namespace PRIRORA.UtilsLib
         private int maxDepth;
         private bool maxDepthReported;
         private bool running; //make sure we don't attempt a write after dispose is called
+        private readonly object sync = new object();
         public DirectoryOptions(string name, TraceSource traceSource, Action<T0> action, ThreadPriority priority = ThreadPriority.Normal)
         {
             threadName = name;
@@ -74,13 +75,16 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         public void Dispose()
         {
-            if (!running)
+            lock (sync)
             {
-                return;
+                if (!running)
+                {
+                    return;
+                }
+                running = false;
+                // Signal the consuming thread to quit
+                itemAdded.Set();
             }
-            running = false;
-            // Signal the consuming thread to quit
-            itemAdded.Set();
         }
 
         /// <summary>
@@ -89,27 +93,30 @@ namespace PRIRORA.UtilsLib
         /// <param name = "item">Item to enqueue.</param>
         public void AddDockingPane(T0 item)
         {
-            if (!running)
+            lock (sync)
             {
-                throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
-            }
-
-            // At the limit the item is silently dropped and only the first drop is logged until
-            // the consumer next drains the queue.
-            if (maxDepth != 0 && queue.Count >= maxDepth)
-            {
-                if (!maxDepthReported)
+                if (!running)
                 {
-                    traceSource.TraceEvent(TraceEventType.Error, 0, string.Format("Enqueue: Queue max depth of {0} reached.", maxDepth));
-                    maxDepthReported = true;
+                    throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
                 }
+
+                // At the limit the item is silently dropped and only the first drop is logged until
+                // the consumer next drains the queue.
+                if (maxDepth != 0 && queue.Count >= maxDepth)
+                {
+                    if (!maxDepthReported)
+                    {
+                        traceSource.TraceEvent(TraceEventType.Error, 0, string.Format("Enqueue: Queue max depth of {0} reached.", maxDepth));
+                        maxDepthReported = true;
+                    }
+                }
+                else
+                {
+                    queue.Enqueue(item);
+                }
+                // Signalled even when the item was dropped, so the consumer wakes.
+                itemAdded.Set();
             }
-            else
-            {
-                queue.Enqueue(item);
-            }
-            // Signalled even when the item was dropped, so the consumer wakes.
-            itemAdded.Set();
         }
 
         /// <summary>
@@ -162,20 +169,23 @@ namespace PRIRORA.UtilsLib
                 // Just drain the queue
                 if (!running)
                 {
-                    T0 item;
-                    while (queue.TryDequeue(out item))
+                    lock (sync)
                     {
-                        // Queued items are not processed after Dispose; only IDisposable items get
-                        // cleanup.
-                        var d = item as IDisposable;
-                        if (d != null)
+                        T0 item;
+                        while (queue.TryDequeue(out item))
                         {
-                            d.Dispose();
+                            // Queued items are not processed after Dispose; only IDisposable items get
+                            // cleanup.
+                            var d = item as IDisposable;
+                            if (d != null)
+                            {
+                                d.Dispose();
+                            }
                         }
-                    }
 
-                    // Release resources
-                    itemAdded.Dispose();
+                        // Release resources
+                        itemAdded.Dispose();
+                    }
                 }
             }
             catch (Exception ex)
