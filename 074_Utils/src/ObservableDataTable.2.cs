@@ -40,7 +40,7 @@ namespace PRIRORA.UtilsLib {
         protected override void OnRowDeleted(DataRowChangeEventArgs e) {
             base.OnRowDeleted(e);
             this.OnCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
