@@ -63,14 +63,14 @@ namespace PRIRORA.UtilsLib
                 }
             }
             // When one string is a prefix of the other in parts, the one with fewer parts sorts
-            // after, which is the reverse of ordinal order.
+            // before, matching ordinal order.
             if (yParts.Length > xParts.Length)
             {
-                count = 1;
+                count = -1;
             }
             else if (xParts.Length > yParts.Length)
             {
-                count = -1;
+                count = 1;
             }
             else
             {
