@@ -73,14 +73,14 @@ namespace PRIRORA.UtilsLib
                 }
             }
             int result;
-            // When all shared parts are equal, the string with more parts sorts first.
+            // When all shared parts are equal, the string with fewer parts sorts first.
             if (yParts.Length > xParts.Length)
             {
-                result = 1;
+                result = -1;
             }
             else if (xParts.Length > yParts.Length)
             {
-                result = -1;
+                result = 1;
             }
             else
             {
