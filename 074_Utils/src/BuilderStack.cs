@@ -79,13 +79,13 @@ namespace PRIRORA.UtilsLib
 
             int lengthResult;
 
-            // When all shared parts match, the string with more parts sorts first in ascending
+            // When all shared parts match, the string with fewer parts sorts first in ascending
             // order.
             if (yParts.Length > xParts.Length)
-                lengthResult = 1;
+                lengthResult = -1;
 
             else if (xParts.Length> yParts.Length)
-                lengthResult = -1;
+                lengthResult = 1;
 
             else
                 lengthResult = string.CompareOrdinal(x, y);
