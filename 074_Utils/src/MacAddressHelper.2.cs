@@ -49,7 +49,7 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// Uses {0:X} without width, so a byte of 0x0A prints as "A", not "0A"; only six-byte
+        /// Uses {0:X2}, so a byte of 0x0A prints as "0A"; only six-byte
         /// addresses are accepted.
         /// </summary>
         public static string GetColonFormattedMacAddress( PhysicalAddress address )
@@ -58,7 +58,7 @@ namespace PRIRORA.UtilsLib
 
             // Make sure we don't have a null address
             if( addressBytes.Length == 6 )
-                return string.Format( "{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", addressBytes[0], addressBytes[1],
+                return string.Format( "{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", addressBytes[0], addressBytes[1],
                     addressBytes[2], addressBytes[3], addressBytes[4], addressBytes[5] );
 
             throw new System.InvalidOperationException( "GetColonFormattedMacAddress() Could not format hardware MAC address string" );
