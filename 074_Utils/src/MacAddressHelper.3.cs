@@ -70,13 +70,13 @@ namespace PRIRORA.UtilsLib {
             return onlyConnectedNetworks.Any ();
         }
         /// <summary>
-        /// Hex bytes are not zero-padded, so 0x0A prints as "A", not "0A". Addresses that are not
+        /// Hex bytes are zero-padded, so 0x0A prints as "0A", not "A". Addresses that are not
         /// six bytes throw.
         /// </summary>
         public static string GetColonFormattedMacAddress(System.Net.NetworkInformation.PhysicalAddress address) {
             byte[] macBytes = address.GetAddressBytes();
             if (macBytes.Length == 6) {
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}",
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}",
                     macBytes[0],
                     macBytes[1],
                     macBytes[2],
