@@ -41,9 +41,9 @@ namespace PRIRORA.UtilsLib
             var s = p.GetAddressBytes();
             if (s.Length == 6)
             {
-                // {0:X} does not pad, so byte 0x0A comes out as "A", not "0A". For example,
-                // 00-1A-... gives "0:1A:...".
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", s[0], s[1], s[2], s[3], s[4], s[5]);
+                // {0:X2} pads, so byte 0x0A comes out as "0A". For example,
+                // 00-1A-... gives "00:1A:...".
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", s[0], s[1], s[2], s[3], s[4], s[5]);
             }
             throw new InvalidOperationException("GetColonFormattedMacAddress() Could not format hardware MAC address string");
         }
