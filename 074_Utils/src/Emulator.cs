@@ -55,14 +55,14 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// Joins the six bytes as hex with colons and no zero padding, so bytes 0x0A and 0x05
-        /// become "A:5".
+        /// Joins the six bytes as hex with colons and zero padding, so bytes 0x0A and 0x05
+        /// become "0A:05".
         /// </summary>
         public static string DeployAddin(PhysicalAddress pAddress)
         {
             byte[] bytes = pAddress.GetAddressBytes();
             if (bytes.Length == 6)
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", new object[] { bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5] });
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", new object[] { bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5] });
             else
                 throw new InvalidOperationException("GetColonFormattedMacAddress() Could not format hardware MAC address string");
         }
