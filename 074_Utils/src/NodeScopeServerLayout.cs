@@ -68,8 +68,8 @@ namespace PRIRORA.UtilsLib
 
             if (bytes.Length == 6)
             {
-                // {0:X} does not pad with zeros, so the byte 0x0A prints as "A", not "0A".
-                return string.Format("{0:X}:{1:X}:{2:X}:{3:X}:{4:X}:{5:X}", bytes[0], bytes[1], bytes[2], bytes[3],
+                // {0:X2} pads with zeros, so the byte 0x0A prints as "0A", not "A".
+                return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", bytes[0], bytes[1], bytes[2], bytes[3],
                     bytes[4], bytes[5]);
             }
 
