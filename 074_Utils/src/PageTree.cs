@@ -5,17 +5,16 @@ namespace PRIRORA.UtilsLib
     public static class PageTree
     {
         /// <summary>
-        /// Inclusive clamp; assumes CompareTo returns exactly -1 or 1, as other positive or
-        /// negative values pass through unclamped.
+        /// Inclusive clamp; any negative or positive CompareTo result clamps.
         /// </summary>
         public static T ClearLine<T>(this T value,
             T min, T max) where T : IComparable
         {
             T result;
-            if (value.CompareTo(min) == -1)
+            if (value.CompareTo(min) < 0)
                 result = min;
             else
-                result = value.CompareTo(max) == 1 ? max : value;
+                result = value.CompareTo(max) > 0 ? max : value;
             return result;
         }
     }
