@@ -3,8 +3,8 @@ using System;
 namespace PRIRORA.UtilsLib
 {
     /// <summary>
-    /// Clamps any comparable value into [min, max]. It relies on CompareTo returning exactly -1 or
-    /// 1, so an implementation returning other magnitudes is passed through unclamped.
+    /// Clamps any comparable value into [min, max]. Any negative or positive CompareTo result
+    /// clamps, whatever its magnitude.
     /// </summary>
     public static class QueueLayout
     {
@@ -13,11 +13,11 @@ namespace PRIRORA.UtilsLib
             where T : IComparable
         {
             T low;
-            if (value.CompareTo(min) == -1)
+            if (value.CompareTo(min) < 0)
             {
                 low = min;
             }
-            else if (value.CompareTo(max) == 1)
+            else if (value.CompareTo(max) > 0)
             {
                 low = max;
             }
