@@ -49,8 +49,10 @@ namespace PRIRORA.UtilsLib
             if (watchers.ContainsKey(handler))
             {
                 WatcherPair package = watchers[handler];
-                package.AttEventWatcher.Stop();
-                package.DetEventWatcher.Stop();
+                package.AttEventWatcher?.Stop();
+                package.DetEventWatcher?.Stop();
+                package.AttEventWatcher?.Dispose();
+                package.DetEventWatcher?.Dispose();
                 watchers.Remove(handler);
             }
         }
