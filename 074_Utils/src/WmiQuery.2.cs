@@ -84,6 +84,8 @@ namespace PRIRORA.UtilsLib
 				// Always the local machine's root\cimv2 namespace; the query string cannot pick
 				// another namespace.
 				var scope = new ManagementScope(@"\\.\ROOT\cimv2");
+				this.results?.Dispose();
+				this.searcher?.Dispose();
 				this.searcher = new ManagementObjectSearcher(scope, this.query);
 				this.results = this.searcher.Get();
 				// Reading Count walks the whole result set once, so the later enumeration below
