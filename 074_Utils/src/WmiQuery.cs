@@ -54,6 +54,8 @@ namespace PRIRORA.UtilsLib
             try
             {
                 var scope = new ManagementScope("\\\\.\\ROOT\\cimv2");
+                results?.Dispose();
+                searcher?.Dispose();
                 searcher = new ManagementObjectSearcher(scope, query);
                 results = searcher.Get();
                 // Count is read before enumerating so an empty result skips the loop.
