@@ -45,6 +45,8 @@ namespace PRIRORA.UtilsLib
             try
             {
                 var scope = new ManagementScope(@"\\.\ROOT\cimv2");
+                results?.Dispose();
+                searcher?.Dispose();
                 searcher = new ManagementObjectSearcher(scope,query) ;
                 // Nothing is queried until this call; count stays 0 if it throws, so the accessors
                 // report no results.
