@@ -115,6 +115,8 @@ namespace PRIRORA.UtilsLib
                 var wmiScope = new ManagementScope(@"\\.\ROOT\cimv2");
 
                 // Define a searcher for the WMI scope and object query
+                this.results?.Dispose();
+                this.searcher?.Dispose();
                 this.searcher = new ManagementObjectSearcher(wmiScope, this.queryObject);
 
                 // The results of the search are returned to Objects 
