@@ -70,11 +70,11 @@ namespace PRIRORA.UtilsLib
             // Fewer parts sorts first, so "abc" comes before "abc123".
             if (bValues.Length > aValues.Length)
             {
-                result = 1;
+                result = -1;
             }
             else if (aValues.Length > bValues.Length)
             {
-                result = -1;
+                result = 1;
             }
             else
             {
