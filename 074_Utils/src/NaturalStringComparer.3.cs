@@ -59,13 +59,13 @@ namespace PRIRORA.UtilsLib {
                     return this.ascending ? result : -result;
                 }
 
-            // When all shared parts match, the string with more parts sorts first in ascending
-            // order, so "a1x" sorts before "a1".
+            // When all shared parts match, the string with fewer parts sorts first in ascending
+            // order, so "abc" sorts before "abc123".
             if (y.Length > x.Length) {
-                result = 1;
+                result = -1;
             }
             else if (x.Length > y.Length) {
-                result = -1;
+                result = 1;
             }
             else {
                 result = string.CompareOrdinal(first, second);
