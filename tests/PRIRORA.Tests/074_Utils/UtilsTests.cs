@@ -237,6 +237,14 @@ namespace PRIRORA.Tests.UtilsLib
         }
 
         [Fact]
+        public void ANameSortsBeforeTheSameNameWithANumber()
+        {
+            var names = new List<string> { "Mic1", "Mic" };
+            names.Sort(NaturalStringComparer.Ascending);
+            Assert.Equal(new[] { "Mic", "Mic1" }, names);
+        }
+
+        [Fact]
         public void DigitRunsThatDifferOnlyInLeadingZerosStayDistinct()
         {
             var names = new SortedSet<string>(EditorQueue.previousCaption) { "Aux 01", "Aux 1" };
