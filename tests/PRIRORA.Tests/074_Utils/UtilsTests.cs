@@ -260,6 +260,13 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.False(2.0.RemoveImage(-2.0));
             Assert.True(0.1.RemoveImage(0.3 - 0.2));
         }
+
+        [Fact]
+        public void ACharFarOutOfRangeIsClampedToTheNearestBound()
+        {
+            Assert.Equal('c', NodeCollection.HideFunction('z', 'a', 'c'));
+            Assert.Equal('m', NodeCollection.HideFunction('A', 'm', 'p'));
+        }
     }
 
     public class ProgressTests
