@@ -54,10 +54,9 @@ namespace PRIRORA.UtilsLib
             if (!watchers.ContainsKey(handler)) return;
 
             var pair = watchers[handler];
-            // A pair holding a null watcher from a failed start would throw here before the entry
-            // is removed.
-            pair.AttEventWatcher.Stop();
-            pair.DetEventWatcher.Stop();
+            // A pair may hold a null watcher from a failed start; that one is skipped.
+            if (pair.AttEventWatcher != null) pair.AttEventWatcher.Stop();
+            if (pair.DetEventWatcher != null) pair.DetEventWatcher.Stop();
             watchers.Remove(handler);
         }
 
