@@ -55,10 +55,16 @@ namespace PRIRORA.UtilsLib
 
             var data = this.usbDict[handle];
 
-            // Stop is called without a null check, so removing a handler whose watcher failed to
-            // initialize throws here and the entry stays in the dictionary.
-            data.AttEventWatcher.Stop();
-            data.DetEventWatcher.Stop();
+            // A watcher that failed to initialize is stored as null and has nothing to stop.
+            if (data.AttEventWatcher != null)
+            {
+                data.AttEventWatcher.Stop();
+            }
+
+            if (data.DetEventWatcher != null)
+            {
+                data.DetEventWatcher.Stop();
+            }
 
             this.usbDict.Remove(handle);
         }
