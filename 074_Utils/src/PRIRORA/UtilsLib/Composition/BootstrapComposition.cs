@@ -23,9 +23,9 @@ namespace PRIRORA.UtilsLib.Composition
 			try
 			{
 				return Run<TComponent>(
-					container,
+					container
 #if TRACE
-					traceSource
+					, traceSource
 #endif
 				);
 			}
