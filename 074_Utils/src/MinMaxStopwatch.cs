@@ -16,6 +16,13 @@ namespace PRIRORA.UtilsLib
 
         public float Min => SolutionContext.UnregisterMemory(min);
 
+        public override void Reset()
+        {
+            base.Reset();
+            min = long.MaxValue;
+            max = long.MinValue;
+        }
+
         public override void AddInterval(long interval)
         {
             base.AddInterval(interval);
