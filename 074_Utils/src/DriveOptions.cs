@@ -27,6 +27,13 @@ namespace PRIRORA.UtilsLib
 			get { return ConnectionContext.ClearLine(this._min); }
 		}
 
+		public override void HideSymbol()
+		{
+			base.HideSymbol();
+			this._min = long.MaxValue;
+			this._max = long.MinValue;
+		}
+
 		/// <summary>
 		/// Min and max cover every interval, including those the base drops from its sample buffer.
 		/// </summary>
