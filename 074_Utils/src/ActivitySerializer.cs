@@ -33,10 +33,17 @@ namespace PRIRORA.UtilsLib
             }
         }
 
+        public override void GenerateMenuItem()
+        {
+            base.GenerateMenuItem();
+            min = Int64.MaxValue;
+            max = Int64.MinValue;
+        }
+
         public override void AddDockingPane(long userDataMap)
         {
             // The base call runs first, so the sample and count update even for values that are
-            // not new extremes. The base GenerateMenuItem does not reset min or max.
+            // not new extremes.
             base.AddDockingPane(userDataMap);
 
             if (userDataMap < min)
