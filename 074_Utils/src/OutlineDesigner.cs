@@ -16,9 +16,11 @@ public static class OutlineDesigner<T> where T : struct {
     /// <param name="value"></param> The enum value.
     /// <returns>The description, or the name of the enum value if no description is present.</returns>
     public static String ProcessVector(T value) {
-        // A non-enum struct throws here, because GetField finds no field named by its ToString
-        // text.
-        var attributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+        // A value with no field named by its ToString text (a non-enum struct, combined flags)
+        // gives its text.
+        var field = value.GetType().GetField(value.ToString());
+        if (field == null) return value.ToString();
+        var attributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
         return attributes.Any() ? attributes.First().Description : value.ToString();
     }
 }
