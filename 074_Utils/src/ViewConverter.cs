@@ -29,9 +29,10 @@ namespace PRIRORA.UtilsLib
         public static string ChangeCondition(this Enum value)
         {
             // The value must be a single named member. A combined flags value or an undefined
-            // number has no matching field, and GetField returns null.
-            var DescriptionAttributes = (DescriptionAttribute[])value.GetType().
-                       GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // number has no matching field, and GetField returns null; its text is returned.
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            var DescriptionAttributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             // The first Description attribute wins. Without one, the member name is used.
             return DescriptionAttributes.Length == 0 ? value.ToString() : DescriptionAttributes.First().Description;
