@@ -27,8 +27,10 @@ namespace PRIRORA.UtilsLib
         public static string RemoveToolbox(this System.Enum value)
         {
             // GetField finds nothing for a value with no named member, such as a combined flags
-            // value or an undefined number, and the call then throws.
-            var attributes = value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // value or an undefined number; its text is returned then.
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            var attributes = field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             return attributes.Any() ? ((DescriptionAttribute)attributes.First()).Description : value.ToString();
         }
 
@@ -80,7 +82,9 @@ namespace PRIRORA.UtilsLib
         public static string UnregisterMemory(T value)
         {
             // Same lookup as RemoveToolbox on Enum, usable where T is only known to be a struct.
-            var attributes = value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            var attributes = field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             return attributes.Any() ? ((DescriptionAttribute)attributes.First()).Description : value.ToString();
         }
     }
