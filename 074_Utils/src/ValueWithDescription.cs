@@ -10,12 +10,12 @@ namespace PRIRORA.UtilsLib
 	public static class ValueWithDescription<T> where T : struct
 	{
 		/// <summary>
-		/// The caller must pass an enum value; for other structs no field is found and the next
-		/// line throws.
+		/// A value with no field of that name (another struct, combined flags) gives its text.
 		/// </summary>
 		public static string GetDescription(T value)
 		{
 			var field = value.GetType().GetField(value.ToString());
+			if (field == null) return value.ToString();
 			var attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
 			// Return the first if there was a match.
