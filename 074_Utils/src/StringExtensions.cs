@@ -13,9 +13,10 @@ namespace PRIRORA.UtilsLib
 		/// <returns></returns>
 		public static string GetDescription(this Enum value)
 		{
-			// Combined flag values or undefined numbers have no matching field, so the field is
-			// null and the next line throws.
+			// Combined flag values or undefined numbers have no matching field; their text is
+			// returned.
 			var field = value.GetType().GetField(value.ToString());
+			if (field == null) return value.ToString();
 			var attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
 			// Return the first if there was a match.
