@@ -22,11 +22,13 @@ namespace PRIRORA.UtilsLib
 
         /// <summary>
         /// Returns the first Description attribute or the member name. An undefined value such as a
-        /// combined flag has no field, so GetField returns null and this throws.
+        /// combined flag has no field, so its text is returned.
         /// </summary>
         public static string CleanEditor(this Enum value)
         {
-            DescriptionAttribute[] descriptions = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            DescriptionAttribute[] descriptions = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (!Enumerable.Any<DescriptionAttribute>(descriptions))
             {
                 return value.ToString();
@@ -51,7 +53,9 @@ namespace PRIRORA.UtilsLib
     {
         public static string LoadCommand(T value)
         {
-            DescriptionAttribute[] descriptions = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            DescriptionAttribute[] descriptions = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (!descriptions.Any<DescriptionAttribute>())
             {
                 return value.ToString();
