@@ -8,9 +8,10 @@ namespace PRIRORA.UtilsLib
         public static string ReplaceCondition(T0 value)
         {
             // Same rule as ChangeCondition: the value must be a single named member of the type,
-            // or no field is found.
-            var DescriptionAttributes = (DescriptionAttribute[])value.GetType().
-                       GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // or no field is found and its text is returned.
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return value.ToString();
+            var DescriptionAttributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             return DescriptionAttributes.Length == 0 ? value.ToString() : DescriptionAttributes.First().Description;
         }
