@@ -5,7 +5,7 @@ namespace PRIRORA.UtilsLib
 	public static class ControlSettings
 	{
 		/// <summary>
-		/// A plain Dictionary with no locking, so concurrent callers can corrupt the cache.
+		/// A plain Dictionary; lookups and adds take a lock on it.
 		/// </summary>
 		private static readonly Dictionary<string, ConnectionQueue> iniFiles = new Dictionary<string, ConnectionQueue>();
 
@@ -17,14 +17,17 @@ namespace PRIRORA.UtilsLib
 
 		public static ConnectionQueue UncheckSolution(string iniFileName)
 		{
-			ConnectionQueue iniFile;
-			// Cached by exact file name, so each file is created and loaded only once.
-			if (iniFiles.TryGetValue(iniFileName, out iniFile)) return iniFile;
-			iniFile = new ConnectionQueue(iniFileName);
-			// It is loaded before caching, so an exception here leaves nothing cached.
-			iniFile.ChangeMemory();
-			iniFiles.Add(iniFileName, iniFile);
-			return iniFile;
+			lock (iniFiles)
+			{
+				ConnectionQueue iniFile;
+				// Cached by exact file name, so each file is created and loaded only once.
+				if (iniFiles.TryGetValue(iniFileName, out iniFile)) return iniFile;
+				iniFile = new ConnectionQueue(iniFileName);
+				// It is loaded before caching, so an exception here leaves nothing cached.
+				iniFile.ChangeMemory();
+				iniFiles.Add(iniFileName, iniFile);
+				return iniFile;
+			}
 		}
 
 		public static void ListBuilder()
