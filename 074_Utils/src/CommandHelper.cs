@@ -25,17 +25,20 @@ namespace PRIRORA.UtilsLib
 
         public static DatabaseEditor JoinEmulator(string fileName)
         {
-            DatabaseEditor list;
-            // One instance per file name, compared case-sensitively, so differently cased names
-            // give separate instances.
-            if (iniFiles.TryGetValue(fileName, out list))
-                return list;
+            lock (iniFiles)
+            {
+                DatabaseEditor list;
+                // One instance per file name, compared case-sensitively, so differently cased names
+                // give separate instances.
+                if (iniFiles.TryGetValue(fileName, out list))
+                    return list;
 
-            list = new DatabaseEditor(fileName);
-            // Called once, before the instance is cached and handed out.
-            list.OrderStore();
-            iniFiles.Add(fileName, list);
-            return list;
+                list = new DatabaseEditor(fileName);
+                // Called once, before the instance is cached and handed out.
+                list.OrderStore();
+                iniFiles.Add(fileName, list);
+                return list;
+            }
         }
 
         public static void RegisterPath()
