@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace PRIRORA.UtilsLib {
     public static class BuilderInfoAspectToken {
         /// <summary>
-        /// Cache keyed by file name, one settings object per file; not synchronised.
+        /// Cache keyed by file name, one settings object per file; lookups and adds are locked.
         /// </summary>
         private static Dictionary<string, SymbolAspectToken> iniFiles = new Dictionary<string, SymbolAspectToken>();
 
@@ -15,15 +15,17 @@ namespace PRIRORA.UtilsLib {
             return ReduceSelection(fileName);
         }
         public static SymbolAspectToken ReduceSelection(string fileName) {
-            // Only the first request loads from disk; later requests return the cached object as
-            // is.
-            if (iniFiles.TryGetValue(fileName, out SymbolAspectToken iniFile))
+            lock (iniFiles) {
+                // Only the first request loads from disk; later requests return the cached object as
+                // is.
+                if (iniFiles.TryGetValue(fileName, out SymbolAspectToken iniFile))
+                    return iniFile;
+                iniFile = new SymbolAspectToken(fileName);
+                // A missing or unreadable file is still cached, starting empty.
+                iniFile.BatchBuildTemplate();
+                iniFiles.Add(fileName, iniFile);
                 return iniFile;
-            iniFile = new SymbolAspectToken(fileName);
-            // A missing or unreadable file is still cached, starting empty.
-            iniFile.BatchBuildTemplate();
-            iniFiles.Add(fileName, iniFile);
-            return iniFile;
+            }
         }
         public static void PublishClient() {
             foreach (SymbolAspectToken iniFile in iniFiles.Values) {
