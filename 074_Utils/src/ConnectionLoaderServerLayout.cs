@@ -22,25 +22,27 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// One instance is cached per file name, and the file is loaded only on first request. The
-        /// dictionary is not locked, so concurrent first calls can race and Add can throw on a
-        /// duplicate key.
+        /// One instance is cached per file name, and the file is loaded only on first request.
+        /// Lookup and add run under a lock on the dictionary.
         /// </summary>
         public static ServerCollectionServerLayout SearchPartition(string filename)
         {
-            ServerCollectionServerLayout value;
-
-            if (ConnectionLoaderServerLayout.iniFiles.TryGetValue(filename, out value))
+            lock (iniFiles)
             {
+                ServerCollectionServerLayout value;
+
+                if (ConnectionLoaderServerLayout.iniFiles.TryGetValue(filename, out value))
+                {
+                    return value;
+                }
+
+                // The instance is cached even when loading fails, so a missing or bad file is not read
+                // again.
+                value = new ServerCollectionServerLayout(filename);
+                value.PrintStub();
+                ConnectionLoaderServerLayout.iniFiles.Add(filename, value);
                 return value;
             }
-
-            // The instance is cached even when loading fails, so a missing or bad file is not read
-            // again.
-            value = new ServerCollectionServerLayout(filename);
-            value.PrintStub();
-            ConnectionLoaderServerLayout.iniFiles.Add(filename, value);
-            return value;
         }
 
         /// <summary>
