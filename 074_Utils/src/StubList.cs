@@ -20,19 +20,20 @@ namespace PRIRORA.UtilsLib
 
         public static ConfigManager SelectPartition(string currentFilter)
         {
-            // The path text is the key as given, so differently written paths to one file load
-            // separate instances.
-            if (iniFiles.TryGetValue(currentFilter, out var configManager))
-                return configManager;
+            lock (iniFiles)
+            {
+                // The path text is the key as given, so differently written paths to one file load
+                // separate instances.
+                if (iniFiles.TryGetValue(currentFilter, out var configManager))
+                    return configManager;
 
-            configManager = new ConfigManager(currentFilter);
-            // Runs before the entry is added, so if it throws nothing is cached and the next call
-            // tries again.
-            configManager.CheckPartition();
-            // The dictionary has no lock; calls from several threads at once can race on lookup
-            // and add.
-            iniFiles.Add(currentFilter, configManager);
-            return configManager;
+                configManager = new ConfigManager(currentFilter);
+                // Runs before the entry is added, so if it throws nothing is cached and the next call
+                // tries again.
+                configManager.CheckPartition();
+                iniFiles.Add(currentFilter, configManager);
+                return configManager;
+            }
         }
 
         public static void CheckPartition()
