@@ -36,19 +36,20 @@ namespace PRIRORA.UtilsLib
 		/// </summary>
 		public static ActivityCollection SaveStore(string fileName)
 		{
-			ActivityCollection iniFile;
+			lock (iniFiles)
+			{
+				ActivityCollection iniFile;
 
-			// The cache is a plain Dictionary with no lock, so calls from several threads at once
-			// can corrupt it.
-			if (iniFiles.TryGetValue(fileName, out iniFile))
+				if (iniFiles.TryGetValue(fileName, out iniFile))
+					return iniFile;
+
+				iniFile = new ActivityCollection(fileName);
+				// The result of loading is ignored: a missing or unreadable file still gives an empty,
+				// cached collection.
+				iniFile.ExitContext();
+				iniFiles.Add(fileName, iniFile);
 				return iniFile;
-
-			iniFile = new ActivityCollection(fileName);
-			// The result of loading is ignored: a missing or unreadable file still gives an empty,
-			// cached collection.
-			iniFile.ExitContext();
-			iniFiles.Add(fileName, iniFile);
-			return iniFile;
+			}
 		}
 
 		/// <summary>
