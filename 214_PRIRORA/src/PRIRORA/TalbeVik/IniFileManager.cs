@@ -18,8 +18,7 @@ namespace PRIRORA.TalbeVik
         private static SeverityTraceSource trace = new SeverityTraceSource("IniFileManager");
 
         /// <summary>
-        /// A plain Dictionary with no lock, so GetIniFile is meant to be called from one thread at
-        /// a time.
+        /// A plain Dictionary; GetIniFile takes a lock on it.
         /// </summary>
         private static readonly Dictionary<string, IniFile> iniFiles =
             new Dictionary<string, IniFile>();
@@ -66,19 +65,22 @@ namespace PRIRORA.TalbeVik
 
         public static IniFile GetIniFile(string fileName)
         {
-            IniFile result;
-            if (iniFiles.TryGetValue(fileName, out result))
+            lock (iniFiles)
             {
+                IniFile result;
+                if (iniFiles.TryGetValue(fileName, out result))
+                {
+                    return result;
+                }
+
+                // A file that is missing or fails to load is still cached, empty, so later Sets and
+                // saves go to the same instance.
+                result = new IniFile(fileName);
+                result.TryLoad();
+
+                iniFiles.Add(fileName, result);
                 return result;
             }
-
-            // A file that is missing or fails to load is still cached, empty, so later Sets and
-            // saves go to the same instance.
-            result = new IniFile(fileName);
-            result.TryLoad();
-
-            iniFiles.Add(fileName, result);
-            return result;
         }
 
         /// <summary>
