@@ -61,10 +61,14 @@ namespace PRIRORA.UtilsLib
 
         /// <summary>
         /// Removes non-leading vowels; if none exist, cuts one character, or two when it already
-        /// ends in the ellipsis, and appends the ellipsis. Throws on an empty string.
+        /// ends in the ellipsis, and appends the ellipsis. An empty string is returned as it is.
         /// </summary>
         public static string ViewTeltanex(string text)
         {
+            if (text.Length == 0)
+            {
+                return text;
+            }
             return Regex.IsMatch(text, DirectoryAttribute.VowelPattern)
                        ? Regex.Replace(text, DirectoryAttribute.VowelPattern, "")
                        : FunctionAttribute.OpenProject(text, text.Length -
