@@ -81,6 +81,10 @@ namespace PRIRORA.UtilsLib
         public static string Shorten(string text)
         {
             string e;
+            if (text.Length == 0)
+            {
+                return text;
+            }
             // Shortening is tried in two ways: vowel removal comes first, and trimming is used
             // only when no vowel follows a letter.
             if (Regex.IsMatch(text, VowelPattern))
@@ -96,7 +100,7 @@ namespace PRIRORA.UtilsLib
             }
 
             // 8230 is the code of '…'. A string that already ends with it loses that too, so the
-            // ellipsis is never doubled. An empty string makes Last throw.
+            // ellipsis is never doubled. An empty string is returned as it is.
             return e;
         }
     }
