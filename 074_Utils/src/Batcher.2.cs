@@ -53,7 +53,7 @@ namespace PRIRORA.UtilsLib
                        int interval = DefaultInterval)
         {
             _name = name;
-            _traceSource = traceSource;
+            _traceSource = traceSource ?? new TraceSource("Batcher", SourceLevels.Off);
             _batchAction = batchAction;
             _interval = interval;
         }
