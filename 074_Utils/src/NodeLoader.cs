@@ -53,7 +53,7 @@ namespace PRIRORA.UtilsLib
         public NodeLoader(string name, TraceSource traceSource, Action<T[]> action, int batchInterval = MaxBatchSize)
         {
             _name = name;
-            _traceSource = traceSource;
+            _traceSource = traceSource ?? new TraceSource("NodeLoader", SourceLevels.Off);
             _action = action;
             _batchInterval = batchInterval;
         }
