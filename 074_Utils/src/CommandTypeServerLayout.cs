@@ -36,7 +36,7 @@ namespace PRIRORA.UtilsLib
         public CommandTypeServerLayout(string name, TraceSource traceSource, Action<T[]> batchAction, int delay = nextPropStore)
         {
             this.name = name;
-            this.traceSource = traceSource;
+            this.traceSource = traceSource ?? new TraceSource("CommandTypeServerLayout", SourceLevels.Off);
             this.batchAction = batchAction;
             this.delay = delay;
         }
