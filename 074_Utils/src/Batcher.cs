@@ -42,7 +42,7 @@ namespace PRIRORA.UtilsLib
 		public Batcher(string displayName, TraceSource traceSource, Action<T[]> flushAction, int flushDelay = DefaultFlushDelay)
 		{
 			this.displayName = displayName;
-			this.traceSource = traceSource;
+			this.traceSource = traceSource ?? new TraceSource("Batcher", SourceLevels.Off);
 
 			this.flushAction = flushAction;
 			this.flushDelay = flushDelay;
