@@ -27,7 +27,7 @@ namespace PRIRORA.UtilsLib
     public Batcher( string name, TraceSource traceSource, Action<T[]> batchAction, int delayMilliseconds = DefaultDelayMilliseconds )
     {
       this.name = name;
-      this.traceSource = traceSource;
+      this.traceSource = traceSource ?? new TraceSource("Batcher", SourceLevels.Off);
       this.batchAction = batchAction;
       this.delayMilliseconds = delayMilliseconds;
     }
