@@ -301,6 +301,20 @@ namespace PRIRORA.Tests.UtilsLib
             }
             Assert.Equal(new[] { 1, 2, 3 }, batches.SelectMany(b => b));
         }
+
+        [Fact]
+        public void ABatcherWithoutTraceSourceStillHandsOnItsItems()
+        {
+            var batches = new List<int[]>();
+            var done = new ManualResetEventSlim();
+            using (var batcher = new PaneInfo<int>("test", null, b => { lock (batches) batches.Add(b); done.Set(); }, 50))
+            {
+                batcher.AllocateCommand(1);
+                batcher.AllocateCommand(2);
+                Assert.True(done.Wait(5000));
+            }
+            Assert.Equal(new[] { 1, 2 }, batches.SelectMany(b => b));
+        }
     }
 
     public class FileRotationTests
