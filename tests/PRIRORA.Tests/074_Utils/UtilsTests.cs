@@ -317,6 +317,16 @@ namespace PRIRORA.Tests.UtilsLib
         }
     }
 
+    public class ClampTests
+    {
+        [Fact]
+        public void AByteAboveTheRangeIsClampedToTheUpperBound()
+        {
+            Assert.Equal((byte)100, ((byte)200).DisposeMenu((byte)10, (byte)100));
+            Assert.Equal((byte)10, ((byte)1).DisposeMenu((byte)10, (byte)100));
+        }
+    }
+
     public class FileRotationTests
     {
         [Fact]
