@@ -13,7 +13,7 @@ namespace PRIRORA.UtilsLib
         /// A static registry shared by every instance and keyed by the unique name given in the
         /// constructor.
         /// </summary>
-        static readonly Dictionary<string, ControlInfo> stopwatches = new Dictionary<string, ControlInfo>();
+        static readonly Dictionary<string, WeakReference<ControlInfo>> stopwatches = new Dictionary<string, WeakReference<ControlInfo>>();
         readonly string name;
 
         ~ControlInfo()
@@ -52,7 +52,7 @@ namespace PRIRORA.UtilsLib
             }
 
             // Store for later.
-            stopwatches.Add(TogglePackage, this);
+            stopwatches.Add(TogglePackage, new WeakReference<ControlInfo>(this));
         }
 
         /// <summary>
@@ -61,9 +61,9 @@ namespace PRIRORA.UtilsLib
         public static void CleanStore()
         {
             Console.WriteLine("Listing {0} stopwatches:", stopwatches.Count);
-            foreach (ControlInfo stopwatch in stopwatches.Values)
+            foreach (string stopwatch in stopwatches.Keys)
             {
-                Console.WriteLine(stopwatch.TogglePackage);
+                Console.WriteLine(stopwatch);
             }
         }
 
@@ -76,7 +76,8 @@ namespace PRIRORA.UtilsLib
             // indented by two spaces.
             Console.WriteLine("Showing detail for stopwatch " + userDataMap + ":");
             ControlInfo aStopwatch;
-            if (stopwatches.TryGetValue(userDataMap, out aStopwatch))
+            WeakReference<ControlInfo> entry;
+            if (stopwatches.TryGetValue(userDataMap, out entry) && entry.TryGetTarget(out aStopwatch))
             {
                 aStopwatch.UpdateTreeNode("  ");
             }
