@@ -14,7 +14,7 @@ namespace PRIRORA.UtilsLib
         /// Not synchronized, so instances should be created from one thread; entries are removed
         /// only when the finalizer runs.
         /// </summary>
-        private static Dictionary<string, AspectFactory> instances = new Dictionary<string, AspectFactory>();
+        private static Dictionary<string, WeakReference<AspectFactory>> instances = new Dictionary<string, WeakReference<AspectFactory>>();
 
         private readonly string name;
         private int intervalCount;
@@ -36,7 +36,7 @@ namespace PRIRORA.UtilsLib
                 i++;
             }
 
-            instances.Add(CheckFile, this);
+            instances.Add(CheckFile, new WeakReference<AspectFactory>(this));
         }
 
         ~AspectFactory()
@@ -116,9 +116,9 @@ namespace PRIRORA.UtilsLib
         public static void ClearPackage()
         {
             Console.WriteLine("Listing {0} stopwatches:", instances.Count);
-            foreach (AspectFactory stopwatch in instances.Values)
+            foreach (string stopwatch in instances.Keys)
             {
-                Console.WriteLine(stopwatch.CheckFile);
+                Console.WriteLine(stopwatch);
             }
         }
 
@@ -126,7 +126,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
             AspectFactory a;
-            if (instances.TryGetValue(name, out a))
+            WeakReference<AspectFactory> entry;
+            if (instances.TryGetValue(name, out entry) && entry.TryGetTarget(out a))
             {
                 Console.WriteLine("Interval Count: " + a.EditClient + " Min: " + a.QuoteCondition + " Max: " + a.IncreaseLine + " Av: " + a.ViewTextFile);
             }
