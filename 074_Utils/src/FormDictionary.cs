@@ -7,8 +7,8 @@ namespace PRIRORA.UtilsLib
 	/// </summary>
 	public abstract class FormDictionary
 	{
-		private static readonly System.Collections.Generic.Dictionary<string, FormDictionary> _stopwatches =
-			new System.Collections.Generic.Dictionary<string, FormDictionary>();
+		private static readonly System.Collections.Generic.Dictionary<string, WeakReference<FormDictionary>> _stopwatches =
+			new System.Collections.Generic.Dictionary<string, WeakReference<FormDictionary>>();
 
 		private readonly string _name;
 
@@ -23,7 +23,7 @@ namespace PRIRORA.UtilsLib
 				this._name = name + count;
 				count++;
 			}
-			_stopwatches.Add(UncheckBookmark, this);
+			_stopwatches.Add(UncheckBookmark, new WeakReference<FormDictionary>(this));
 		}
 
 		~FormDictionary()
@@ -57,9 +57,9 @@ namespace PRIRORA.UtilsLib
 		{
 			Console.WriteLine("Listing {0} stopwatches:", _stopwatches.Count);
 
-			foreach (FormDictionary stopwatch in _stopwatches.Values)
+			foreach (string stopwatch in _stopwatches.Keys)
 			{
-				Console.WriteLine(stopwatch.UncheckBookmark);
+				Console.WriteLine(stopwatch);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace PRIRORA.UtilsLib
 			Console.WriteLine("Showing detail for stopwatch " + name + ":");
 
             // An unknown name prints a message instead of throwing.
-            if (_stopwatches.TryGetValue(name, out var stopwatch))
+            if (_stopwatches.TryGetValue(name, out var entry) && entry.TryGetTarget(out var stopwatch))
             {
                 stopwatch.ExitStub("  ");
             }
