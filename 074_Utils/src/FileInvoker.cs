@@ -27,10 +27,10 @@ namespace PRIRORA.UtilsLib
                 suffix++;
             }
 
-            counters.Add(AddProcess, this);
+            counters.Add(AddProcess, new WeakReference<FileInvoker>(this));
         }
 
-        private static readonly Dictionary<string, FileInvoker> counters = new Dictionary<string, FileInvoker>();
+        private static readonly Dictionary<string, WeakReference<FileInvoker>> counters = new Dictionary<string, WeakReference<FileInvoker>>();
 
         /// <summary>
         /// Finalizes the FileInvoker.
@@ -62,9 +62,9 @@ namespace PRIRORA.UtilsLib
         public static void BuildAddin()
         {
             Console.WriteLine("Listing {0} stopwatches:", counters.Count);
-            foreach (FileInvoker counter in counters.Values)
+            foreach (string counter in counters.Keys)
             {
-                Console.WriteLine(counter.AddProcess);
+                Console.WriteLine(counter);
             }
         }
 
@@ -76,9 +76,10 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
             FileInvoker counter;
+            WeakReference<FileInvoker> entry;
             // Expects the final, possibly suffixed name. An unknown name still prints the header
             // line first.
-            if (counters.TryGetValue(name, out counter))
+            if (counters.TryGetValue(name, out entry) && entry.TryGetTarget(out counter))
             {
                 counter.DisconnectEmulator("  ");
             }
