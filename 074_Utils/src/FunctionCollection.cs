@@ -14,7 +14,7 @@ namespace PRIRORA.UtilsLib
         /// Holds every instance created, keyed by its unique name. Names are looked up here by
         /// CloneComponent.
         /// </summary>
-        private static readonly Dictionary<string, BuilderCollection> stopwatches = new Dictionary<string, BuilderCollection>();
+        private static readonly Dictionary<string, WeakReference<BuilderCollection>> stopwatches = new Dictionary<string, WeakReference<BuilderCollection>>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="BuilderCollection"/> class.
@@ -32,7 +32,7 @@ namespace PRIRORA.UtilsLib
             }
             // The loop makes the key unique, so Add cannot fail on a duplicate. A null name throws
             // from ContainsKey.
-            stopwatches.Add(RegisterProcess, this);
+            stopwatches.Add(RegisterProcess, new WeakReference<BuilderCollection>(this));
         }
 
         ~BuilderCollection()
@@ -47,8 +47,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Listing {0} stopwatches:", stopwatches.Count);
             // Dictionary order is not specified, so the listing order may vary.
-            foreach (var stopwatch in stopwatches.Values)
-                Console.WriteLine(stopwatch.RegisterProcess);
+            foreach (var stopwatch in stopwatches.Keys)
+                Console.WriteLine(stopwatch);
         }
 
         /// <summary>
@@ -59,8 +59,9 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
             BuilderCollection match;
+            WeakReference<BuilderCollection> entry;
             // Exact, case-sensitive match on the final name, including any numeric suffix.
-            if (stopwatches.TryGetValue(name, out match))
+            if (stopwatches.TryGetValue(name, out entry) && entry.TryGetTarget(out match))
             {
                 // The two-space prefix indents the detail lines under the heading.
                 match.AddDisk("  ");
