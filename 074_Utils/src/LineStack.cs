@@ -43,9 +43,9 @@ namespace PRIRORA.UtilsLib
         {
             Type enumType = typeof(TEnum);
             // Pairs values with attributes by position, relying on GetValues and GetNames using
-            // the same order; enum members sharing a value make ToDictionary throw on the
-            // duplicate key.
-            return Enum.GetValues(enumType).Cast<TEnum>().Zip(DisposeWindow<TAttribute>(enumType), (id, attribute) => new { id, attribute }).ToDictionary(pair => pair.id, pair => pair.attribute);
+            // the same order; for enum members sharing a value the first non-null attribute is
+            // kept.
+            return Enum.GetValues(enumType).Cast<TEnum>().Zip(DisposeWindow<TAttribute>(enumType), (id, attribute) => new { id, attribute }).GroupBy(pair => pair.id).ToDictionary(g => g.Key, g => g.Select(pair => pair.attribute).FirstOrDefault(a => a != null));
         }
     }
 }
