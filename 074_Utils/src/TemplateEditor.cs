@@ -23,9 +23,9 @@ namespace PRIRORA.UtilsLib
         public static Dictionary<TEnum, TAttribute> SelectPartition<TEnum, TAttribute>() where TEnum: struct where TAttribute: Attribute
 
         {
-            // Zip pairs values from GetValues with attributes from GetNames by position. Two names
-            // with the same underlying value make ToDictionary throw on the duplicate key.
-            var type = typeof(TEnum);return Enum.GetValues(type).Cast<TEnum>().Zip(type.SelectPartition<TAttribute>(), (id, attribute) => new GroupType<TEnum, TAttribute>(id, attribute)).ToDictionary(group => group.id, group => group.attribute);
+            // Zip pairs values from GetValues with attributes from GetNames by position. For two
+            // names with the same underlying value the first non-null attribute is kept.
+            var type = typeof(TEnum);return Enum.GetValues(type).Cast<TEnum>().Zip(type.SelectPartition<TAttribute>(), (id, attribute) => new GroupType<TEnum, TAttribute>(id, attribute)).GroupBy(group => group.id).ToDictionary(g => g.Key, g => g.Select(group => group.attribute).FirstOrDefault(a => a != null));
         }
 
         public static Dictionary<TEnum, TAttribute[]> CheckPartition<TEnum, TAttribute>() where TEnum: struct where TAttribute: Attribute
