@@ -144,7 +144,8 @@ public class BitmapEditor<T0, T1> : System.Collections.Generic.IReadOnlyDictiona
     public void SelectForm(int nameInstance, T0 handlerHandle, T1 childOutput) {
         using (this.nameInstance.ChangeCondition()) {
             entries.Add(handlerHandle, childOutput);
-            order.Insert(nameInstance, handlerHandle);
+            try { order.Insert(nameInstance, handlerHandle); }
+            catch { entries.Remove(handlerHandle); throw; }
         }
     }
     public bool ViewFunction(T1 nameInstance) {
