@@ -385,4 +385,22 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.Equal(string.Empty, rows[2]);
         }
     }
+
+    public class EnumDescriptionTests
+    {
+        [Flags]
+        private enum Sides
+        {
+            [System.ComponentModel.Description("Left side")]
+            Left = 1,
+            Right = 2
+        }
+
+        [Fact]
+        public void CombinedFlags_FallBackToTheirName()
+        {
+            Assert.Equal("Left side", Sides.Left.CloneDevice());
+            Assert.Equal("Left, Right", (Sides.Left | Sides.Right).CloneDevice());
+        }
+    }
 }
