@@ -52,6 +52,14 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			base.LoadInScope(assignerScope);
 
 			//EQ Line
+			// Handlers are removed before being added, so a repeated load leaves one subscription.
+			TransferFunction.GraphCalc.GraphChanged -= MultiGraphCalc_GraphChanged;
+			TransferFunction.HPFGraph.EQGraphParamsChanged -= HPFGraph_GraphChanged;
+			TransferFunction.LPFGraph.EQGraphParamsChanged -= LPFGraph_GraphChanged;
+			TransferFunction.Band1Graph.EQGraphParamsChanged -= Band1Graph_GraphChanged;
+			TransferFunction.Band2Graph.EQGraphParamsChanged -= Band2Graph_GraphChanged;
+			TransferFunction.Band3Graph.EQGraphParamsChanged -= Band3Graph_GraphChanged;
+			TransferFunction.Band4Graph.EQGraphParamsChanged -= Band4Graph_GraphChanged;
 			TransferFunction.GraphCalc.GraphChanged += MultiGraphCalc_GraphChanged;
 			TransferFunction.HPFGraph.EQGraphParamsChanged += HPFGraph_GraphChanged;
 			TransferFunction.LPFGraph.EQGraphParamsChanged += LPFGraph_GraphChanged;
@@ -64,6 +72,10 @@ namespace PRIRORA.LiveTabletBridge.MVVM.PathProcessing.Effects
 			// bands.
 			if (EffectType == EffectsRackType.ParametricEQ)
 			{
+				TransferFunction.Band5Graph.EQGraphParamsChanged -= Band5Graph_GraphChanged;
+				TransferFunction.Band6Graph.EQGraphParamsChanged -= Band6Graph_GraphChanged;
+				TransferFunction.Band7Graph.EQGraphParamsChanged -= Band7Graph_GraphChanged;
+				TransferFunction.Band8Graph.EQGraphParamsChanged -= Band8Graph_GraphChanged;
 				TransferFunction.Band5Graph.EQGraphParamsChanged += Band5Graph_GraphChanged;
 				TransferFunction.Band6Graph.EQGraphParamsChanged += Band6Graph_GraphChanged;
 				TransferFunction.Band7Graph.EQGraphParamsChanged += Band7Graph_GraphChanged;
