@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using PRIRORA.NetworkAuthentication;
@@ -170,6 +171,31 @@ namespace PRIRORA.Tests.NetworkAuthentication
 
             Assert.False(banned.Banned("127.0.0.24"));
             Assert.False(new BannedClients().Banned("127.0.0.24"));
+        }
+
+        [Fact]
+        public void ABanIsSavedAfterAMalformedListFailedToLoad()
+        {
+            var banned = BannedClients.Instance;
+            Directory.CreateDirectory(SystemFilePaths.ConfigFileDir);
+            // The list's file name, as BannedClients builds it.
+            var file = SystemFilePaths.ConfigFileDir + "\\BannedClients.xml";
+            var old = File.Exists(file) ? File.ReadAllText(file) : null;
+            try
+            {
+                File.WriteAllText(file, "<BannedClientsMemento><BannedClients>");
+                banned.LoadBannedClientList();
+
+                banned.Ban("127.0.0.26", "Stage");
+
+                Assert.Contains("127.0.0.26", File.ReadAllText(file));
+            }
+            finally
+            {
+                banned.Unban("127.0.0.26");
+                if (old != null)
+                    File.WriteAllText(file, old);
+            }
         }
     }
 }
