@@ -49,16 +49,16 @@ namespace PRIRORA.NetworkTypes.Oracle.FirmwareUpdate.RackCardsInformation
         public FirmwareInfo(){}
         
         [DataMember, ProtoMember(1)]
-        public FirmwareType FirmwareType { get; }
+        public FirmwareType FirmwareType { get; private set; }
 
         [DataMember, ProtoMember(2)]
-        public bool Updatable { get; }
+        public bool Updatable { get; private set; }
 
         [DataMember, ProtoMember(3)]
-        public uint MajorVersion { get; }
+        public uint MajorVersion { get; private set; }
 
         [DataMember, ProtoMember(4)]
-        public uint MinorVersion { get; }
+        public uint MinorVersion { get; private set; }
 
         [DataMember, ProtoMember(5)]
         public bool PerformUpdate { get; set; }
