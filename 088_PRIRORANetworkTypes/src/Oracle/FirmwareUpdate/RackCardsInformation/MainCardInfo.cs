@@ -23,17 +23,17 @@ namespace PRIRORA.NetworkTypes.Oracle.FirmwareUpdate.RackCardsInformation
         public MainCardInfo() {} // Requireed by protobuf-net
 
         [DataMember, ProtoMember(1)]
-        public byte CardSlot { get; }
+        public byte CardSlot { get; private set; }
 
         [DataMember, ProtoMember(2)]
-        public CardType MainCardType { get; }
+        public CardType MainCardType { get; private set; }
 
         [DataMember, ProtoMember(3)]
-        public byte HardwareRevision { get; }
+        public byte HardwareRevision { get; private set; }
 
         // In case the slot is empty, firmwares will be empty as well.
         [DataMember, ProtoMember(4)]
-        public List<FirmwareInfo> Firmwares { get; }
+        public List<FirmwareInfo> Firmwares { get; private set; }
 
         public override string ToString()
         {
