@@ -31,13 +31,13 @@ namespace PRIRORA.NetworkTypes.Oracle.FirmwareUpdate.RackCardsInformation
         }
 
         [DataMember, ProtoMember(1)]
-        public RackTypeAndNumber RackTypeAndNumber { get; }
+        public RackTypeAndNumber RackTypeAndNumber { get; private set; }
 
         [DataMember, ProtoMember(2)]
-        public List<MainCardInfo> MainCardsList { get; }
+        public List<MainCardInfo> MainCardsList { get; private set; }
 
         [DataMember, ProtoMember(3)]
-        public RackProtocolVersion RackProtocolVersion { get; }
+        public RackProtocolVersion RackProtocolVersion { get; private set; }
 
         public override string ToString()
         {   
