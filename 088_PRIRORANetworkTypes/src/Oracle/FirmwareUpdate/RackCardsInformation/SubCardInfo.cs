@@ -23,10 +23,10 @@ namespace PRIRORA.NetworkTypes.Oracle.FirmwareUpdate.RackCardsInformation
         public SubCardInfo() { } // Required by protobuf-net
 
         [DataMember, ProtoMember(1)]
-        public CardType SubCardType { get; }
+        public CardType SubCardType { get; private set; }
 
         [DataMember, ProtoMember(2)]
-        public byte HardwareRevision { get; }
+        public byte HardwareRevision { get; private set; }
 
         public override string ToString()
         {
