@@ -28,11 +28,11 @@ namespace PRIRORA.NetworkTypes.FirmwareUpdate
         /// </summary>
         [DataMember]
         [ProtoMember(1)]
-        public SubCardType SubCardType { get; }
+        public SubCardType SubCardType { get; private set; }
 
         [DataMember]
         [ProtoMember(2)]
-        public byte HardwareRevision { get; }
+        public byte HardwareRevision { get; private set; }
 
         public override string ToString()
         {
