@@ -109,9 +109,8 @@ namespace PRIRORA.NetworkTypes
 
         public override string ToString()
         {
-            // The GUID is printed only when the slot is unassigned, and the saved name only when
-            // it is assigned.
-            return string.Format("{0}: AssignedClient='{1}:{2}' SavedClient='{3}' {4}", TagName, AssignedToClient ? AssignedClientMachineName : "none", AssignedToClient ? AssignedClientIpAddress : "none", !AssignedToClient ? "none" : SavedClientMachineName, AssignedToClient ? "" : "AssignedClientGUID=" + AssignedClientGuid.ToString());
+            // The GUID and the saved name are printed only when the slot is assigned.
+            return string.Format("{0}: AssignedClient='{1}:{2}' SavedClient='{3}' {4}", TagName, AssignedToClient ? AssignedClientMachineName : "none", AssignedToClient ? AssignedClientIpAddress : "none", !AssignedToClient ? "none" : SavedClientMachineName, AssignedToClient ? "AssignedClientGUID=" + AssignedClientGuid.ToString() : "");
         }
     }
 
