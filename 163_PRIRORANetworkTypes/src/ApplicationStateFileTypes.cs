@@ -409,12 +409,15 @@ namespace PRIRORA.NetworkTypes
             m_isReady = d.IsReady;
             m_systemName = d.Name;
             // DriveInfo throws IOException for VolumeLabel and the space properties when the drive
-            // is not ready. Callers should only pass ready drives or catch the exception.
-            m_volumeName = d.VolumeLabel;
-            // AvailableFreeSpace takes per-user quotas into account, so it can be smaller than
-            // TotalFreeSpace.
-            m_availableFreeSpace = d.AvailableFreeSpace;
-            m_totalFreeSpace = d.TotalFreeSpace;
+            // is not ready, so they are read only for a ready drive.
+            if (m_isReady)
+            {
+                m_volumeName = d.VolumeLabel;
+                // AvailableFreeSpace takes per-user quotas into account, so it can be smaller than
+                // TotalFreeSpace.
+                m_availableFreeSpace = d.AvailableFreeSpace;
+                m_totalFreeSpace = d.TotalFreeSpace;
+            }
             // The user-facing name is the drive letter alone, so "C:\" becomes "C". An empty Name
             // throws IndexOutOfRangeException.
             m_userName = m_systemName[0].ToString(CultureInfo.InvariantCulture);
