@@ -624,9 +624,9 @@ namespace PRIRORA.NetworkTypes.Events
         private readonly double m_triggerGainValue;
 
         /// <summary>
-        /// Only protobuf-net carries this flag; without a DataMember attribute the DataContract
-        /// serializer drops it, and a message sent that way arrives with false.
+        /// Serialized by both serializers.
         /// </summary>
+        [DataMember]
         [ProtoMember(7)]
         private readonly bool m_triggerGainAbove;
 
