@@ -10,6 +10,10 @@ namespace PRIRORA.NetworkTypes.FileAssignerArgs.Commands
   [ProtoContract]
   public class SettingsFileOperationRequest : FileOperationRequest
   {
+    private SettingsFileOperationRequest()
+    {
+    }
+
     public SettingsFileOperationRequest(FileOperation operation, string path, string clientRegistryName)
     {
       SettingsFileOperation = operation;
@@ -17,10 +21,16 @@ namespace PRIRORA.NetworkTypes.FileAssignerArgs.Commands
       ClientRegistryName = clientRegistryName;
     }
 
-    public FileOperation SettingsFileOperation { get; }
+    [DataMember]
+    [ProtoMember(1)]
+    public FileOperation SettingsFileOperation { get; private set; }
 
-    public string OperationFilePath { get; }
+    [DataMember]
+    [ProtoMember(2)]
+    public string OperationFilePath { get; private set; }
 
-    public string ClientRegistryName { get; }
+    [DataMember]
+    [ProtoMember(3)]
+    public string ClientRegistryName { get; private set; }
   }
 }
