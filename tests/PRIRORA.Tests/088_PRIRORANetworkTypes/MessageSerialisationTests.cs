@@ -103,6 +103,14 @@ namespace PRIRORA.Tests.NetworkTypes
         }
 
         [Fact]
+        public void A_confirmed_DrawEQ_node_stays_confirmed_through_protobuf()
+        {
+            var copy = RoundTrip(new DrawEQNodeInfo(-3.5, false));
+            Assert.Equal(-3.5, copy.Gain);
+            Assert.False(copy.Pending);
+        }
+
+        [Fact]
         public void A_path_presets_filters_value_stored_with_a_show_is_a_known_type()
         {
             var serializer = new DataContractSerializer(typeof(ValueEventArgs));
