@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using PRIRORA.NetworkTypes;
+using PRIRORA.NetworkTypes.FileAssignerArgs.Commands;
 using PRIRORA.NetworkTypes.IODevice;
 using ProtoBuf;
 using Xunit;
@@ -108,6 +109,16 @@ namespace PRIRORA.Tests.NetworkTypes
             var copy = RoundTrip(new DrawEQNodeInfo(-3.5, false));
             Assert.Equal(-3.5, copy.Gain);
             Assert.False(copy.Pending);
+        }
+
+        [Fact]
+        public void A_settings_file_request_keeps_its_operation_path_and_client_through_protobuf()
+        {
+            var copy = RoundTrip(new FileOperationRequestValueEventArgs(new SettingsFileOperationRequest(FileOperation.Load, "shows/Main", "Surface1")));
+            var request = Assert.IsType<SettingsFileOperationRequest>(copy.Request);
+            Assert.Equal(FileOperation.Load, request.SettingsFileOperation);
+            Assert.Equal("shows/Main", request.OperationFilePath);
+            Assert.Equal("Surface1", request.ClientRegistryName);
         }
 
         [Fact]
