@@ -14,7 +14,7 @@ namespace PRIRORA.UtilsLib
         /// Not synchronized, so instances should be created from one thread; entries are removed
         /// only when the finalizer runs.
         /// </summary>
-        private static Dictionary<string, WeakReference<AspectFactory>> instances = new Dictionary<string, WeakReference<AspectFactory>>();
+        private static Dictionary<string, WeakReference<AspectFactory>> instances = new Dictionary<string, WeakReference<AspectFactory>>(StringComparer.OrdinalIgnoreCase);
 
         private readonly string name;
         private int intervalCount;
