@@ -403,4 +403,14 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.Equal("Left, Right", (Sides.Left | Sides.Right).CloneDevice());
         }
     }
+
+    public class MacAddressFormatTests
+    {
+        [Fact]
+        public void EachByteOfTheColonFormattedAddressHasTwoDigits()
+        {
+            var address = System.Net.NetworkInformation.PhysicalAddress.Parse("001A2B0C4D5E");
+            Assert.Equal("00:1A:2B:0C:4D:5E", DomainDictionary.CleanComponent(address));
+        }
+    }
 }
