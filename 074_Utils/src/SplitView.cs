@@ -211,9 +211,9 @@ namespace PRIRORA.UtilsLib
             }
 
             string deviceId = dependent.Substring(index + "DeviceID=".Length);
-            // Only the outer quote characters are trimmed; escaped backslashes inside the path are
-            // kept as they stand.
-            return deviceId.Trim('\"');
+            // The outer quote characters are trimmed and escaped backslashes inside the path are
+            // turned back into single ones.
+            return deviceId.Trim('\"').Replace(@"\\", @"\");
         }
 
         /// <summary>
