@@ -137,7 +137,7 @@ namespace PRIRORA.UtilsLib
                 return "Not found";
             }
             string deviceId = candidate.Substring(index + "DeviceID=".Length);
-            return deviceId.Trim('"');
+            return deviceId.Trim('"').Replace(@"\\", @"\");
         }
 
         public void UnregisterXmlFile(EventArrivedEventArgs e, out int vendorId, out int productId)
