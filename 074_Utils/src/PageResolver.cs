@@ -14,6 +14,7 @@ namespace PRIRORA.UtilsLib
 	{
 		private readonly ConcurrentQueue<Action> queue = new ConcurrentQueue<Action>();
 		private readonly AutoResetEvent signal = new AutoResetEvent (false);
+		private readonly object sync = new object ();
 		private readonly String name;
 		private          int maxDepth;
 		private          bool maxDepthReported;
@@ -72,7 +73,9 @@ namespace PRIRORA.UtilsLib
 
 				// The signal is set even when the action was dropped, so the consumer wakes up and
 				// drains the backlog.
-				signal.Set ();
+				lock (sync)
+					if (running)
+						signal.Set ();
 			}
 			else
 				throw new InvalidOperationException ("You can't add things to a PcQueue which has been disposed.");
@@ -116,7 +119,8 @@ namespace PRIRORA.UtilsLib
 				// The event is disposed here on the consumer thread and not in Dispose, because
 				// this thread may still be waiting on it.
 				if (!running)
-					signal.Dispose ();
+					lock (sync)
+						signal.Dispose ();
 			}
 			catch (Exception e)
 			{
