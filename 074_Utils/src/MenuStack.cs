@@ -15,6 +15,7 @@ namespace PRIRORA.UtilsLib
         /// </summary>
         private readonly System.Collections.Concurrent.ConcurrentQueue<T0> queue = new System.Collections.Concurrent.ConcurrentQueue<T0>();
         private readonly AutoResetEvent signal = new AutoResetEvent(false);
+        private readonly object sync = new object();
         private readonly System.Diagnostics.TraceSource tracer;
         private readonly Action<T0> action;
         private readonly string name;
@@ -68,7 +69,13 @@ namespace PRIRORA.UtilsLib
             if (running)
             {
                 queue.Enqueue(pInput);
-                signal.Set();
+                lock (sync)
+                {
+                    if (running)
+                    {
+                        signal.Set();
+                    }
+                }
                 return;
             }
             throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
@@ -118,7 +125,10 @@ namespace PRIRORA.UtilsLib
                             disposable.Dispose();
                         }
                     }
-                    signal.Dispose();
+                    lock (sync)
+                    {
+                        signal.Dispose();
+                    }
                 }
             }
             catch (Exception pException)
