@@ -16,6 +16,7 @@ namespace PRIRORA.UtilsLib
         private readonly ConcurrentQueue<Action> actions = new ConcurrentQueue<Action>();
 
         private readonly AutoResetEvent signal = new AutoResetEvent(false);
+        private readonly object sync = new object();
 
         private readonly string name;
 
@@ -112,7 +113,10 @@ namespace PRIRORA.UtilsLib
                 if (!this.running)
                 {
                     // the app is being killed
-                    this.signal.Dispose();
+                    lock (this.sync)
+                    {
+                        this.signal.Dispose();
+                    }
                 }
             }
             catch (Exception x)
@@ -146,7 +150,13 @@ namespace PRIRORA.UtilsLib
                     this.actions.Enqueue(action);
                 }
 
-                _ = this.signal.Set();
+                lock (this.sync)
+                {
+                    if (this.running)
+                    {
+                        _ = this.signal.Set();
+                    }
+                }
             }
             else
             {
