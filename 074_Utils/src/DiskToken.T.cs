@@ -110,12 +110,12 @@ namespace PRIRORA.UtilsLib
                     return;
                 }
 
-                // Handlers are dropped and the cancellation source is disposed and set to null
-                // without being cancelled.
+                // Handlers are dropped and the cancellation source is cancelled, so running work
+                // stops, and then disposed.
                 this.namesDisposed = null;
                 this.task = null;
+                this.cancellation.Cancel();
                 this.cancellation.Dispose();
-                this.cancellation = null;
                 this.disposed = true;
             }
             finally
