@@ -66,10 +66,10 @@ namespace PRIRORA.UtilsLib
 
 				this.Completed = null;
 				this.work = null;
-				// Any call to CleanPage or
-				// DisconnectClient after this throws NullReferenceException.
+				// Running work is cancelled first. Any call to CleanPage or
+				// DisconnectClient after this throws ObjectDisposedException.
+				this.cts.Cancel();
 				this.cts.Dispose();
-				this.cts = null; // drop the disallowed objects
 				this.isRunning = true;    // not really, but renders the flag useful for new implementation
 			}
 			finally
