@@ -57,6 +57,8 @@ namespace PRIRORA.UtilsLib
             // A pair may hold a null watcher from a failed start; that one is skipped.
             if (pair.AttEventWatcher != null) pair.AttEventWatcher.Stop();
             if (pair.DetEventWatcher != null) pair.DetEventWatcher.Stop();
+            if (pair.AttEventWatcher != null) pair.AttEventWatcher.Dispose();
+            if (pair.DetEventWatcher != null) pair.DetEventWatcher.Dispose();
             watchers.Remove(handler);
         }
 
