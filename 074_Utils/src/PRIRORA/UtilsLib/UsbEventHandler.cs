@@ -59,11 +59,13 @@ namespace PRIRORA.UtilsLib
             if (data.AttEventWatcher != null)
             {
                 data.AttEventWatcher.Stop();
+                data.AttEventWatcher.Dispose();
             }
 
             if (data.DetEventWatcher != null)
             {
                 data.DetEventWatcher.Stop();
+                data.DetEventWatcher.Dispose();
             }
 
             this.usbDict.Remove(handle);
