@@ -36,10 +36,20 @@ namespace PRIRORA.UtilsLib
         try
         {
           AssemblyCatalog assemblyCatalog = new AssemblyCatalog(file);
-          // Reading Parts is what reflects over the types, so load failures appear here and are
-          // caught below.
-          if (((IEnumerable<ComposablePartDefinition>) assemblyCatalog.Parts).ToArray<ComposablePartDefinition>().Length > 0)
-            this.aggregateCatalog.Catalogs.Add((ComposablePartCatalog) assemblyCatalog);
+          try
+          {
+            // Reading Parts is what reflects over the types, so load failures appear here and are
+            // caught below.
+            if (((IEnumerable<ComposablePartDefinition>) assemblyCatalog.Parts).ToArray<ComposablePartDefinition>().Length > 0)
+            {
+              this.aggregateCatalog.Catalogs.Add((ComposablePartCatalog) assemblyCatalog);
+              assemblyCatalog = null;
+            }
+          }
+          finally
+          {
+            assemblyCatalog?.Dispose();
+          }
         }
         catch (ReflectionTypeLoadException ex)
         {
