@@ -52,12 +52,20 @@ namespace PRIRORA.UtilsLib
                     // inside this try block. Assemblies without exports are not added.
                     AssemblyCatalog assemblyCatalog = new AssemblyCatalog(file);
 
-                    // Force MEF to load the plugin and figure out if there are any 
-                    // exports. Good assemblies will not throw the 
-                    // RuntimeLoaderException.
-                    if (assemblyCatalog.Parts.ToArray().Length > 0)
+                    try
                     {
-                        this.catalog.Catalogs.Add(assemblyCatalog);
+                        // Force MEF to load the plugin and figure out if there are any 
+                        // exports. Good assemblies will not throw the 
+                        // RuntimeLoaderException.
+                        if (assemblyCatalog.Parts.ToArray().Length > 0)
+                        {
+                            this.catalog.Catalogs.Add(assemblyCatalog);
+                            assemblyCatalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        assemblyCatalog?.Dispose();
                     }
                 }
                 catch (ReflectionTypeLoadException typeLoadException)
