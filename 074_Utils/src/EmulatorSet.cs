@@ -67,10 +67,15 @@ namespace PRIRORA.UtilsLib {
       foreach (string file in filenames) {
         try {
           AssemblyCatalog catalog = new AssemblyCatalog(file);
-          // Assemblies that export no parts are skipped, so the aggregate holds only catalogs that
-          // contribute something.
-          if (catalog.Parts.ToArray().Length == 0) continue;
-          this.aggregateCatalog.Catalogs.Add(catalog);
+          try {
+            // Assemblies that export no parts are skipped, so the aggregate holds only catalogs that
+            // contribute something.
+            if (catalog.Parts.ToArray().Length == 0) continue;
+            this.aggregateCatalog.Catalogs.Add(catalog);
+            catalog = null;
+          } finally {
+            catalog?.Dispose();
+          }
         } catch (ReflectionTypeLoadException e) {
           this.LogException(e, file);
         } catch (BadImageFormatException e) {
