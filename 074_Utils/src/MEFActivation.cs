@@ -237,11 +237,19 @@ namespace PRIRORA.UtilsLib
                     // Each file gets its own catalog so one bad assembly is skipped instead of
                     // failing the whole directory.
                     var catalog = new AssemblyCatalog(subDirectory);
-                    // Reading Parts is what loads the types, so load failures show up here;
-                    // assemblies with no parts are left out of the aggregate.
-                    if (catalog.Parts.ToArray().Length > 0)
+                    try
                     {
-                        this.catalog.Catalogs.Add(catalog);
+                        // Reading Parts is what loads the types, so load failures show up here;
+                        // assemblies with no parts are left out of the aggregate.
+                        if (catalog.Parts.ToArray().Length > 0)
+                        {
+                            this.catalog.Catalogs.Add(catalog);
+                            catalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        catalog?.Dispose();
                     }
                 }
                 catch (ReflectionTypeLoadException ex)
