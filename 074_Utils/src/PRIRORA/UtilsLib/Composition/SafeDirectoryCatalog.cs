@@ -39,11 +39,19 @@ namespace PRIRORA.UtilsLib.Composition
 				try
 				{
 					AssemblyCatalog catalog = new AssemblyCatalog(file);
-					// Enumerating Parts loads the assembly's types, which is where
-					// ReflectionTypeLoadException is thrown; files without parts are not added.
-					if (catalog.Parts.ToArray().Length > 0)
+					try
 					{
-						aggregateCatalog.Catalogs.Add(catalog);
+						// Enumerating Parts loads the assembly's types, which is where
+						// ReflectionTypeLoadException is thrown; files without parts are not added.
+						if (catalog.Parts.ToArray().Length > 0)
+						{
+							aggregateCatalog.Catalogs.Add(catalog);
+							catalog = null;
+						}
+					}
+					finally
+					{
+						catalog?.Dispose();
 					}
 				}
 				catch (ReflectionTypeLoadException ex)
