@@ -58,11 +58,19 @@ namespace PRIRORA.UtilsLib
 				{
 					var assemblyCatalog = new AssemblyCatalog(file);
 
-					// Assemblies that export no parts are left out of the aggregate, so an empty
-					// or unrelated DLL in the folder adds nothing to composition.
-					if (assemblyCatalog.Parts.ToArray().Length != 0)
+					try
 					{
-						this.aggregateCatalog.Catalogs.Add(assemblyCatalog);
+						// Assemblies that export no parts are left out of the aggregate, so an empty
+						// or unrelated DLL in the folder adds nothing to composition.
+						if (assemblyCatalog.Parts.ToArray().Length != 0)
+						{
+							this.aggregateCatalog.Catalogs.Add(assemblyCatalog);
+							assemblyCatalog = null;
+						}
+					}
+					finally
+					{
+						assemblyCatalog?.Dispose();
 					}
 				}
 				catch (ReflectionTypeLoadException typeLoadException)
