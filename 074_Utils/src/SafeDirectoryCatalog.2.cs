@@ -47,10 +47,20 @@ namespace PRIRORA.UtilsLib
 
                         new AssemblyCatalog(file);
 
-                    // Reading Parts loads the types, which is where ReflectionTypeLoadException
-                    // appears; assemblies with no parts are left out.
-                    if (assemblyCatalog.Parts.ToArray().Length > 0)
-                        _catalog.Catalogs.Add(assemblyCatalog);
+                    try
+                    {
+                        // Reading Parts loads the types, which is where ReflectionTypeLoadException
+                        // appears; assemblies with no parts are left out.
+                        if (assemblyCatalog.Parts.ToArray().Length > 0)
+                        {
+                            _catalog.Catalogs.Add(assemblyCatalog);
+                            assemblyCatalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        assemblyCatalog?.Dispose();
+                    }
                 }
                 catch (ReflectionTypeLoadException e)
                 {
