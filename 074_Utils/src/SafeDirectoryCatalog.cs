@@ -47,11 +47,19 @@ namespace PRIRORA.UtilsLib
 				try
 				{
 					var assemblyCatalog = new AssemblyCatalog(file);
-					// Assemblies without parts are left out so the aggregate holds only catalogs
-					// that contribute exports.
-					if (assemblyCatalog.Parts.ToArray().Length > 0)
+					try
 					{
-						this.catalog.Catalogs.Add(assemblyCatalog);
+						// Assemblies without parts are left out so the aggregate holds only catalogs
+						// that contribute exports.
+						if (assemblyCatalog.Parts.ToArray().Length > 0)
+						{
+							this.catalog.Catalogs.Add(assemblyCatalog);
+							assemblyCatalog = null;
+						}
+					}
+					finally
+					{
+						assemblyCatalog?.Dispose();
 					}
 				}
 				catch (ReflectionTypeLoadException ex)
