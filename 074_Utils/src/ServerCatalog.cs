@@ -69,12 +69,20 @@ namespace PRIRORA.UtilsLib
                     // exception from a file aborts construction.
                     AssemblyCatalog ac = new AssemblyCatalog(ab);
 
-                    // If there is something useful exported to MEF
-                    if (ac.Parts.ToArray().Length != 0)
+                    try
                     {
-                        // Assemblies that export no parts are left out, so they never reach the
-                        // aggregate catalog.
-                        this.catalog.Catalogs.Add(ac);
+                        // If there is something useful exported to MEF
+                        if (ac.Parts.ToArray().Length != 0)
+                        {
+                            // Assemblies that export no parts are left out, so they never reach the
+                            // aggregate catalog.
+                            this.catalog.Catalogs.Add(ac);
+                            ac = null;
+                        }
+                    }
+                    finally
+                    {
+                        ac?.Dispose();
                     }
                 }
                 catch (ReflectionTypeLoadException ad)
