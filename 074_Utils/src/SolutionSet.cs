@@ -48,11 +48,19 @@ namespace PRIRORA.UtilsLib
                 try
                 {
                     var assemblyCatalog = new AssemblyCatalog(file);
-                    // Assemblies that export no parts are left out, so the aggregate holds only
-                    // component assemblies.
-                    if (assemblyCatalog.Parts.ToArray().Length > 0)
+                    try
                     {
-                        catalog.Catalogs.Add(assemblyCatalog);
+                        // Assemblies that export no parts are left out, so the aggregate holds only
+                        // component assemblies.
+                        if (assemblyCatalog.Parts.ToArray().Length > 0)
+                        {
+                            catalog.Catalogs.Add(assemblyCatalog);
+                            assemblyCatalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        assemblyCatalog?.Dispose();
                     }
                 }
 
