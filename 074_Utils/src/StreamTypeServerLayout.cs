@@ -40,9 +40,19 @@ namespace PRIRORA.UtilsLib
         try
         {
           var assemblyCatalog = new AssemblyCatalog(file);
-          // Assemblies with no composable parts are left out of the catalog.
-          if (assemblyCatalog.Parts.ToArray().Length > 0)
-            this.catalog.Catalogs.Add(assemblyCatalog);
+          try
+          {
+            // Assemblies with no composable parts are left out of the catalog.
+            if (assemblyCatalog.Parts.ToArray().Length > 0)
+            {
+              this.catalog.Catalogs.Add(assemblyCatalog);
+              assemblyCatalog = null;
+            }
+          }
+          finally
+          {
+            assemblyCatalog?.Dispose();
+          }
         }
         catch (ReflectionTypeLoadException ex)
         {
