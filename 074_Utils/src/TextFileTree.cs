@@ -35,9 +35,19 @@ namespace PRIRORA.UtilsLib
                 {
                     // ReSharper disable once UseObjectOrCollectionInitializer
                     var catalog = new AssemblyCatalog(file);
-                    // Assemblies with no parts are left out of the aggregate.
-                    if (catalog.Parts.ToArray().Length != 0)
-                        this.aggregate.Catalogs.Add(catalog);
+                    try
+                    {
+                        // Assemblies with no parts are left out of the aggregate.
+                        if (catalog.Parts.ToArray().Length != 0)
+                        {
+                            this.aggregate.Catalogs.Add(catalog);
+                            catalog = null;
+                        }
+                    }
+                    finally
+                    {
+                        catalog?.Dispose();
+                    }
                 }
                 catch (System.Reflection.ReflectionTypeLoadException exception)
                 {
