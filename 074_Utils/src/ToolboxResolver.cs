@@ -36,11 +36,17 @@ namespace PRIRORA.UtilsLib
 			foreach(String file in files) {
 				try {
 					AssemblyCatalog assemblyCatalog = new AssemblyCatalog(file);
-					// Libraries that export no parts are left out of the aggregate.
-					if (assemblyCatalog.Parts.ToArray().Length == 0) {
-						continue;
+					try {
+						// Libraries that export no parts are left out of the aggregate.
+						if (assemblyCatalog.Parts.ToArray().Length == 0) {
+							continue;
+						}
+						catalog.Catalogs.Add(assemblyCatalog);
+						assemblyCatalog = null;
 					}
-					catalog.Catalogs.Add(assemblyCatalog);
+					finally {
+						assemblyCatalog?.Dispose();
+					}
 				}
 				catch (ReflectionTypeLoadException typeLoadException) {
 					LogLoadFailure(typeLoadException, file);
