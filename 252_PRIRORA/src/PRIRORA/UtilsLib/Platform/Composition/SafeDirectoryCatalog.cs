@@ -49,11 +49,19 @@ namespace PRIRORA.UtilsLib.Platform.Composition
                {
                   var c = new AssemblyCatalog(fileName);
 
-                  // Reading Parts forces type loading so load errors are thrown inside TrySafe;
-                  // catalogs with no parts are dropped.
-                  if (c.Parts.ToArray().Length > 0)
+                  try
                   {
-                     aggregateCatalog.Catalogs.Add(c);
+                     // Reading Parts forces type loading so load errors are thrown inside TrySafe;
+                     // catalogs with no parts are dropped.
+                     if (c.Parts.ToArray().Length > 0)
+                     {
+                        aggregateCatalog.Catalogs.Add(c);
+                        c = null;
+                     }
+                  }
+                  finally
+                  {
+                     c?.Dispose();
                   }
                },
                fileName);
