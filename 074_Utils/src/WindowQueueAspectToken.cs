@@ -39,10 +39,10 @@ namespace PRIRORA.UtilsLib {
 				stopwatches.ContainsKey(this.name); index++)
 				this.name = name + index;
 
-			stopwatches.Add(Name, this);
+			stopwatches.Add(Name, new WeakReference<NamedStopwatch>(this));
 		}
 
-		private static Dictionary<string, NamedStopwatch> stopwatches = new Dictionary<string, NamedStopwatch>(StringComparer.OrdinalIgnoreCase);
+		private static Dictionary<string, WeakReference<NamedStopwatch>> stopwatches = new Dictionary<string, WeakReference<NamedStopwatch>>(StringComparer.OrdinalIgnoreCase);
 
 		~NamedStopwatch() {
 			stopwatches.Remove(Name);
@@ -121,9 +121,9 @@ namespace PRIRORA.UtilsLib {
 		/// </summary>
 		public static void ListAll() {
 			Console.WriteLine("Listing {0} stopwatches:", stopwatches.Count);
-			foreach (NamedStopwatch p in
-				stopwatches.Values) {
-				Console.WriteLine(p.Name);
+			foreach (string p in
+				stopwatches.Keys) {
+				Console.WriteLine(p);
 			}
 		}
 
@@ -135,8 +135,9 @@ namespace PRIRORA.UtilsLib {
 		public static void ShowDetail(string name) {
 		    Console.WriteLine	("Showing detail for stopwatch " + name + ":");
 			NamedStopwatch namedStopwatch;
+			WeakReference<NamedStopwatch> entry;
 			// The lookup ignores case when comparing against the stored name.
-			if (stopwatches.TryGetValue(name, out namedStopwatch)) {
+			if (stopwatches.TryGetValue(name, out entry) && entry.TryGetTarget(out namedStopwatch)) {
 				Console.WriteLine("Interval Count: " + namedStopwatch.IntervalCount + " Min: " + namedStopwatch.MinMilliseconds + " Max: " + namedStopwatch.MaxMilliseconds + " Av: " + namedStopwatch.AverageMilliseconds);
 			}
 			else {
