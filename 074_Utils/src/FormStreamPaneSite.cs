@@ -29,8 +29,8 @@ namespace PRIRORA.UtilsLib
 		/// <summary>
 		/// Keeps track of existing stopwatches by name so they can be reported on later.
 		/// </summary>
-		static Dictionary<string, FormStreamPaneSite> watches =
-			new Dictionary<string, FormStreamPaneSite>();
+		static Dictionary<string, WeakReference<FormStreamPaneSite>> watches =
+			new Dictionary<string, WeakReference<FormStreamPaneSite>>();
 		/// <summary>
 		/// Construct a named stopwatch
 		/// </summary>
@@ -55,7 +55,7 @@ namespace PRIRORA.UtilsLib
 				suffix++;
 			}
 
-			watches.Add(AttachAssistant, this);
+			watches.Add(AttachAssistant, new WeakReference<FormStreamPaneSite>(this));
 		}
 			~FormStreamPaneSite()
 		{
@@ -181,9 +181,9 @@ namespace PRIRORA.UtilsLib
 		public static void Exit()
 		{
 			Console.WriteLine("Listing {0} stopwatches:", watches.Count);
-			foreach (FormStreamPaneSite watch in watches.Values)
+			foreach (string watch in watches.Keys)
 			{
-				Console.WriteLine(watch.AttachAssistant);
+				Console.WriteLine(watch);
 			}
 		}
 
@@ -196,7 +196,8 @@ namespace PRIRORA.UtilsLib
 			// Keys are stored in lower case, so the name is lowered before the lookup.
 			Console.WriteLine("Showing detail for stopwatch " + name + ":");
 			FormStreamPaneSite watch;
-			if (watches.TryGetValue(name.ToLower(), out watch))
+			WeakReference<FormStreamPaneSite> entry;
+			if (watches.TryGetValue(name.ToLower(), out entry) && entry.TryGetTarget(out watch))
 			{
 				Console.WriteLine("Interval Count: " + watch.DisableNode + " Min: " + watch.DisconnectServer + " Max: " + watch.AttachContext + " Av: " + watch.CloseConfig);
 			}
