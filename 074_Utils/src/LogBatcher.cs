@@ -88,7 +88,7 @@ namespace PRIRORA.UtilsLib
             // name is only used to label the background task's trace scope; it is not checked for
             // null or empty here.
             this.name = name;
-            this.traceSource = traceSource;
+            this.traceSource = traceSource ?? new TraceSource("LogBatcher", SourceLevels.Off);
             this.logAction = logAction;
             // No range check is made; Thread.Sleep throws for negative values other than -1, and
             // that exception is caught and traced inside TaskAction rather than reaching the
