@@ -25,7 +25,7 @@ namespace PRIRORA.UtilsLib
             // The identifier is copied into the worker thread's name on each run, so changing it
             // later only affects later runs.
             this.identifier = identifier;
-            this.traceSource = traceSource;
+            this.traceSource = traceSource ?? new TraceSource("DriveLayout", SourceLevels.Off);
             // The handler may be null; a batch that has no handler when it is flushed is drained
             // and discarded.
             this.handler = handler;
