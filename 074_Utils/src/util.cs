@@ -23,7 +23,7 @@ namespace PRIRORA.UtilsLib
         /// <summary>
         /// Static dictionary of all stopwatches by name.
         /// </summary>
-        static readonly Dictionary<string, Config> registry = new Dictionary<string, Config>();
+        static readonly Dictionary<string, WeakReference<Config>> registry = new Dictionary<string, WeakReference<Config>>();
 
         /// <summary>
         /// Name of this stopwatch object.
@@ -57,15 +57,15 @@ namespace PRIRORA.UtilsLib
 
             // The object is registered under its final, possibly suffixed, name, which
             // IncreaseOutline returns and IncreaseCondition must be given.
-            registry.Add(IncreaseOutline, this);
+            registry.Add(IncreaseOutline, new WeakReference<Config>(this));
         }
 
         public static void DisposeToolbar()
         {
             Console.WriteLine("Listing {0} stopwatches:", registry.Count);
-            foreach (var i in registry.Values)
+            foreach (var i in registry.Keys)
             {
-                Console.WriteLine(i.IncreaseOutline);
+                Console.WriteLine(i);
             }
         }
 
@@ -73,7 +73,8 @@ namespace PRIRORA.UtilsLib
         {
             Console.WriteLine("Showing detail for stopwatch " + name + ":");
             Config i;
-            if (registry.TryGetValue(name, out i))
+            WeakReference<Config> entry;
+            if (registry.TryGetValue(name, out entry) && entry.TryGetTarget(out i))
             {
                 i.RegisterEditor("  ");
                 return;
@@ -270,11 +271,18 @@ namespace PRIRORA.UtilsLib
 
         public float ProcessDrive => (float) (minimum * 1000.0 / Stopwatch.Frequency);
 
+        public override void ExitProject()
+        {
+            base.ExitProject();
+            minimum = long.MaxValue;
+            maximum = long.MinValue;
+        }
+
         public override void UncheckNode(long interval)
         {
             base.UncheckNode(interval);
             // Minimum and maximum cover every recorded interval, including ones later dropped from
-            // the sampled history, and ExitProject does not reset them.
+            // the sampled history.
             if (interval < minimum)
             {
                 minimum = interval;
