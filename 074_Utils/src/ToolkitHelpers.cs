@@ -13,36 +13,33 @@ using Options;
 
 namespace PRIRORA.UtilsLib
 {
-	// DataTable that raises CollectionChanged when rows are created, deleted
+	// DataTable that raises CollectionChanged when rows are added, deleted
 	// or cleared, so that WPF ItemsCollection is updated properly.
 
 	public class ObservableDataTable : DataTable, INotifyCollectionChanged, System.Collections.IList
 	{
 		public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-		/// <summary>
-		/// Removing a column raises a Remove change with the column as the item, not a row.
-		/// </summary>
 		protected override void OnRemoveColumn(DataColumn column)
 		{
 			base.OnRemoveColumn(column);
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, column));
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		protected override void OnRowDeleted(DataRowChangeEventArgs e)
 		{
 			base.OnRowDeleted(e);
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.Row));
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		/// <summary>
-		/// A row is reported as added when NewRow creates it, which can be before it is added to
-		/// Rows.
+		/// A row is reported once it is added to Rows, not when NewRow creates it.
 		/// </summary>
-		protected override void OnTableNewRow(DataTableNewRowEventArgs e)
+		protected override void OnRowChanged(DataRowChangeEventArgs e)
 		{
-			base.OnTableNewRow(e);
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.Row));
+			base.OnRowChanged(e);
+			if (e.Action == DataRowAction.Add)
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 
 		/// <summary>
@@ -263,11 +260,9 @@ namespace PRIRORA.UtilsLib
 		static public T Clamp<T>(this T value, T min, T max) where T : IComparable
 		{
 			T result;
-			// This relies on CompareTo returning exactly -1 or 1. Implementations that return
-			// other negative or positive values fall through and return value unclamped.
-			if (value.CompareTo(min) == -1)
+			if (value.CompareTo(min) < 0)
 				result = min;
-			else if (value.CompareTo(max) == 1)
+			else if (value.CompareTo(max) > 0)
 				result = max;
 			else
 				result = value;
@@ -711,8 +706,8 @@ namespace PRIRORA.UtilsLib
 
 	public abstract class StopwatchBase
 	{
-		static readonly Dictionary<string, StopwatchBase> instances =
-			new Dictionary<string, StopwatchBase>();
+		static readonly Dictionary<string, WeakReference<StopwatchBase>> instances =
+			new Dictionary<string, WeakReference<StopwatchBase>>();
 
 		readonly string name;
 
@@ -734,7 +729,7 @@ namespace PRIRORA.UtilsLib
 				}
 			}
 			// Store instance:
-			instances.Add(Name, this);
+			instances.Add(Name, new WeakReference<StopwatchBase>(this));
 		}
 
 		~StopwatchBase()
@@ -746,15 +741,16 @@ namespace PRIRORA.UtilsLib
 		public static void ListStopwatches()
 		{
 			Console.WriteLine("Listing {0} stopwatches:", instances.Count);
-			foreach (var v in instances.Values)
-				Console.WriteLine(v.Name);
+			foreach (var v in instances.Keys)
+				Console.WriteLine(v);
 		}
 
 		public static void ShowStopwatch(string name)
 		{
 			Console.WriteLine("Showing detail for stopwatch " + name + ":");
 			StopwatchBase v;
-			if (instances.TryGetValue(name, out v))
+			WeakReference<StopwatchBase> entry;
+			if (instances.TryGetValue(name, out entry) && entry.TryGetTarget(out v))
 			{
 				v.Print("  ");
 			}
@@ -920,12 +916,12 @@ namespace PRIRORA.UtilsLib
 
 		public float Max
 		{
-			get { return AspectHelperServerLayout.EnablePane(max); }
+			get { return (float) (max * 1000.0 / Stopwatch.Frequency); }
 		}
 
 		public float Min
 		{
-			get { return AspectHelperServerLayout.EnablePane(min); }
+			get { return (float) (min * 1000.0 / Stopwatch.Frequency); }
 		}
 
 		public override void AddInterval(long ticks)
