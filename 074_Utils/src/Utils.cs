@@ -455,8 +455,7 @@ namespace PRIRORA.UtilsLib
 	public static class IniFileManager
 	{
 		/// <summary>
-		/// Not synchronised; registering or saving from several threads at once can corrupt the
-		/// dictionary.
+		/// Registering locks it; SaveIniFiles reads it without the lock.
 		/// </summary>
 		static readonly Dictionary<string, IniFile> dictionary = new Dictionary<string, IniFile>();
 
@@ -477,18 +476,21 @@ namespace PRIRORA.UtilsLib
 		/// <returns></returns>
 		public static IniFile RegisterIniFile(string fileName)
 		{
-			// Each file name is loaded once; later calls return the same instance, so changes are
-			// shared. Keys are compared with case.
-			if (dictionary.TryGetValue(fileName, out IniFile ini))
+			lock (dictionary)
 			{
+				// Each file name is loaded once; later calls return the same instance, so changes are
+				// shared. Keys are compared with case.
+				if (dictionary.TryGetValue(fileName, out IniFile ini))
+				{
+					return ini;
+				}
+				ini = new IniFile(fileName);
+				ini.Load();
+				// Added only after Load returns, so a failing load leaves nothing registered and the
+				// next call tries again.
+				dictionary.Add(fileName, ini);
 				return ini;
 			}
-			ini = new IniFile(fileName);
-			ini.Load();
-			// Added only after Load returns, so a failing load leaves nothing registered and the
-			// next call tries again.
-			dictionary.Add(fileName, ini);
-			return ini;
 		}
 
         /// <summary>
