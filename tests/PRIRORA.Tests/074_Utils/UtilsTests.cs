@@ -413,4 +413,35 @@ namespace PRIRORA.Tests.UtilsLib
             Assert.Equal("00:1A:2B:0C:4D:5E", DomainDictionary.CleanComponent(address));
         }
     }
+
+    public class TaskRunnerTests
+    {
+        private sealed class WaitingRunner : SymbolFactory<bool>
+        {
+            public readonly ManualResetEventSlim Started = new ManualResetEventSlim(false);
+
+            public WaitingRunner() : base("TaskRunnerTests") { }
+
+            protected override bool SaveStream()
+            {
+                var source = ExitDisk;
+                Started.Set();
+                var watch = Stopwatch.StartNew();
+                while (!source.IsCancellationRequested && watch.ElapsedMilliseconds < 5000)
+                    Thread.Sleep(10);
+                return source.IsCancellationRequested;
+            }
+        }
+
+        [Fact]
+        public void DisposeCancelsTheRunningWork()
+        {
+            var runner = new WaitingRunner();
+            runner.SelectFile();
+            var task = runner.SplitActivator();
+            Assert.True(runner.Started.Wait(5000));
+            runner.Dispose();
+            Assert.True(task.Result);
+        }
+    }
 }
