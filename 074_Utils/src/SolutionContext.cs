@@ -14,8 +14,9 @@ namespace PRIRORA.UtilsLib
 		public static float UnregisterMemory(long ticks)
 		{
 			// Converts ticks to milliseconds. For example, with a Frequency of 10,000,000, 500,000
-			// ticks gives 50 ms. A very large tick count can overflow the multiply by 1000.
-			return (float)(( ticks * 1000 ) / (float)Stopwatch.Frequency);
+			// ticks gives 50 ms. The multiply is done in double, so a very large tick count does not
+			// overflow.
+			return (float)(( ticks * 1000.0 ) / Stopwatch.Frequency);
 		}
 
 		/// <param name="ms">millisecond period</param>
