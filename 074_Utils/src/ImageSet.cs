@@ -217,7 +217,15 @@ namespace PRIRORA.UtilsLib
         {
             trace.TraceEvent(TraceEventType.Information, 0,
                 "Deleting {0}.", fileName);
-            File.Delete(fileName);
+            try
+            {
+                File.Delete(fileName);
+            }
+            catch (Exception e)
+            {
+                trace.TraceEvent(TraceEventType.Error, 0,
+                    "Failed to delete {0}: {1}", fileName, e.Message);
+            }
         }
 
         public IEnumerable<ActivatorConverter> Publish
