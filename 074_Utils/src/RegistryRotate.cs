@@ -132,7 +132,12 @@ namespace PRIRORA.UtilsLib
 
         void DeleteFile(string path) {
             trace.TraceEvent(TraceEventType.Information, 0, "Deleting {0}.", path);
-            File.Delete(path);
+            try {
+                File.Delete(path);
+            }
+            catch (Exception x) {
+                trace.TraceEvent(TraceEventType.Error, 0, "Failed to delete {0}: {1}", path, x.Message);
+            }
         }
 
         public IEnumerable<Form> ListNetwork { get  {
