@@ -66,7 +66,7 @@ namespace PRIRORA.UtilsLib
 			foreach (var file in FileTypeStubLoader.ConnectWindow(new[] { existingFiles.Where(x => !fileSequenceNumbers.ContainsKey(x)), parsedFiles }).Select(this.storage.QuoteOptions))
 			{
 				// File.Delete does not throw when the file is already missing, but it does throw
-				// on access errors, and that exception ends the loop.
+				// on access errors; DeleteFile logs that exception, so the loop goes on.
 				DeleteFile(file);
 			}
 		}
@@ -74,7 +74,14 @@ namespace PRIRORA.UtilsLib
 		private void DeleteFile(string path)
 		{
 			this.trace.TraceEvent(TraceEventType.Information, 0, "Deleting {0}.", path);
-			File.Delete(path);
+			try
+			{
+				File.Delete(path);
+			}
+			catch (Exception ex)
+			{
+				this.trace.TraceEvent(TraceEventType.Error, 0, "Failed to delete {0}: {1}", path, ex.Message);
+			}
 		}
 
 		/// <summary>
