@@ -48,7 +48,11 @@ namespace PRIRORA.UtilsLib {
 
     private void UpdateDirectory( string file ) {
       log.TraceEvent( TraceEventType.Information, 0, "Deleting {0}.", file );
-      File.Delete( file );
+      try {
+        File.Delete( file );
+      } catch( Exception e ) {
+        log.TraceEvent( TraceEventType.Error, 0, "Failed to delete {0}: {1}", file, e.Message );
+      }
     }
 
     /// <summary>
