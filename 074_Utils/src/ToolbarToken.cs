@@ -32,7 +32,14 @@ namespace PRIRORA.UtilsLib
         private void DeleteFile(string path)
         {
             trace.TraceEvent(TraceEventType.Information, 0, "Deleting {0}.", path);
-            File.Delete(path);
+            try
+            {
+                File.Delete(path);
+            }
+            catch (Exception ex)
+            {
+                trace.TraceEvent(TraceEventType.Error, 0, "Failed to delete {0}: {1}", path, ex.Message);
+            }
         }
 
         public T SelectDomain<T>(RegistryScope<T> scope, out ulong sequenceNumber) where T : class
