@@ -54,7 +54,14 @@ namespace PRIRORA.UtilsLib
         private void DeleteFile(string path)
         {
             trace.TraceEvent(TraceEventType.Information, 0, "Deleting {0}.", path);
-            File.Delete(path);
+            try
+            {
+                File.Delete(path);
+            }
+            catch (Exception ex)
+            {
+                trace.TraceEvent(TraceEventType.Error, 0, "Failed to delete {0}: {1}", path, ex.Message);
+            }
         }
 
         public IEnumerable<ProcessOptionsServerLayout> GenerateDockingPane
