@@ -16,14 +16,14 @@ namespace PRIRORA.UtilsLib
         public const string userDataMap = "00bad0add000";
 
         /// <summary>
-        /// Gets the MAC address of the first non-loopback network interface, or
-        /// <see cref="userDataMap" /> if it is unavailable.
+        /// Gets the MAC address of the first non-loopback network interface with a six-byte address,
+        /// or <see cref="userDataMap" /> if there is none.
         /// </summary>
         public static string CleanEditor()
         {
-            // Takes the first non-loopback interface in the order the system lists them, whether
-            // or not it is up, so the result can vary between machines.
-            var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(ni => ni.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            // Takes the first non-loopback interface with a six-byte address in the order the system
+            // lists them, whether or not it is up, so the result can vary between machines.
+            var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(ni => ni.NetworkInterfaceType != NetworkInterfaceType.Loopback && ni.GetPhysicalAddress().ToString().Length == 12);
             if (networkInterface != null)
             {
                 string physicalAddress = networkInterface.GetPhysicalAddress().ToString();
