@@ -12,7 +12,7 @@ namespace PRIRORA.UtilsLib
 	{
 		#region Constants
 		/// <summary>
-		/// Returned when no adapter exists or its address is not 12 hex characters (6 bytes).
+		/// Returned when no non-loopback adapter has an address of 12 hex characters (6 bytes).
 		/// </summary>
 		public const string nameInstance = "00bad0add000";
 
@@ -28,9 +28,11 @@ namespace PRIRORA.UtilsLib
 		/// <returns>The Mac Address of the current device</returns>
 		public static string ChangeCondition()
 		{
-			// The first non-loopback adapter in the list, even when it is down, unlike SaveStore.
+			// The first non-loopback adapter in the list with a six-byte address, even when it is
+			// down, unlike SaveStore.
 			var e = NetworkInterface.GetAllNetworkInterfaces().
-				FirstOrDefault(p => p.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+				FirstOrDefault(p => p.NetworkInterfaceType != NetworkInterfaceType.Loopback
+					&& p.GetPhysicalAddress().ToString().Length == 12);
 
 			if (e != null)
 			{
