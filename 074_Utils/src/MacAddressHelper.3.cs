@@ -11,8 +11,7 @@ namespace PRIRORA.UtilsLib {
     public static class MacAddressHelper {
 
         /// <summary>
-        /// Returned when no non-loopback interface exists or its address is not twelve hex digits
-        /// long.
+        /// Returned when no non-loopback interface has an address twelve hex digits long.
         /// </summary>
         public const string DefaultMacAddress = "00bad0add000";
 
@@ -25,15 +24,16 @@ namespace PRIRORA.UtilsLib {
 
         // Возвращает Mac-адрес устройства
         public static string GetMacAddress() {
-            // Takes the first non-loopback interface in enumeration order, whether or not it is
-            // up; a disconnected adapter can win over a connected one.
+            // Takes the first non-loopback interface with a six-byte address in enumeration order,
+            // whether or not it is up; a disconnected adapter can win over a connected one.
             NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
             if (nonLoopbackFilter == null) {
                 nonLoopbackFilter = IsNotLoopback;
 
             }
 
-            NetworkInterface nic = networkInterfaces.FirstOrDefault(nonLoopbackFilter);
+            NetworkInterface nic = networkInterfaces.FirstOrDefault(
+                    n => nonLoopbackFilter(n) && n.GetPhysicalAddress().ToString().Length == 12);
             if (nic != null) {
                 string MAC = nic.GetPhysicalAddress().ToString();
                 // PhysicalAddress.ToString gives two hex digits per byte with no separators, so
