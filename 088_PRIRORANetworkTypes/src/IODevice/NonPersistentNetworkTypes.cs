@@ -10,8 +10,8 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.NetworkTypes.IODevice
 {
     /// <summary>
-    /// Description of one discovered NDI source as exchanged between components; all properties are
-    /// get-only and set only by the constructor.
+    /// Description of one discovered NDI source as exchanged between components; all properties have
+    /// private setters, used only by the constructor and the serializers.
     /// </summary>
     [DataContract]
     [ProtoContract]
@@ -39,19 +39,19 @@ namespace PRIRORA.NetworkTypes.IODevice
 
         [DataMember]
         [ProtoMember(1)]
-        public string Name { get; } = string.Empty;
+        public string Name { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(2)]
-        public string IpAddress { get; } = string.Empty;
+        public string IpAddress { get; private set; } = string.Empty;
 
         [DataMember]
         [ProtoMember(3)]
-        public uint NumStreams { get; }
+        public uint NumStreams { get; private set; }
 
         [DataMember]
         [ProtoMember(4)]
-        public bool IsOnline { get; }
+        public bool IsOnline { get; private set; }
     }
 
     [DataContract]
