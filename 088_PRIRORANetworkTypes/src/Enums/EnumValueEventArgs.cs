@@ -10,11 +10,13 @@ namespace PRIRORA.NetworkTypes.Enums
     {
         /// <summary>
         /// The description comes from the enum field named by value.ToString(). A combined flags
-        /// value or an undefined value matches no field, so GetField returns null.
+        /// value or an undefined value matches no field, so GetField returns null and the value's
+        /// name is used instead.
         /// </summary>
         public static EnumValueEventArgs<T> GetEnumValueEventArgs( T value )
         {
-            return new EnumValueEventArgs<T>( value, typeof(T).GetField( value.ToString() ).GetDescription());
+            FieldInfo field = typeof(T).GetField( value.ToString() );
+            return new EnumValueEventArgs<T>( value, field != null ? field.GetDescription() : value.ToString() );
         }
 
 
