@@ -63,10 +63,12 @@ namespace PRIRORA.NetworkTypes
         public static string ToPriroraPartNumber(this Enum value)
         {
             // Finds the declared enum field by name. A value with no declared field of that name
-            // makes GetField return null, and the call then throws.
+            // makes GetField return null, and such a value has no part number.
+            var field = value.GetType().GetField(value.ToString());
+            if (field == null) return string.Empty;
             PriroraPartNumberAttribute[] attribs =
                 (PriroraPartNumberAttribute[])
-                    value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(PriroraPartNumberAttribute), false);
+                    field.GetCustomAttributes(typeof(PriroraPartNumberAttribute), false);
             // An empty string means the value has no part number attribute.
             return attribs.Length > 0 ? attribs[0].PriroraPartNumber : string.Empty;
         }
