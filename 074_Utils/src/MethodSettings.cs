@@ -131,7 +131,7 @@ namespace PRIRORA.UtilsLib
             }
 
             // Dependent is a WMI object path; the ID is everything after "DeviceID=", with quotes
-            // trimmed.
+            // trimmed and escaped backslashes turned back into single ones.
             string dependent = target.Properties["Dependent"].Value.ToString();
             int index = dependent.IndexOf("DeviceID=", StringComparison.Ordinal);
             if (index < 0) {
@@ -141,7 +141,7 @@ namespace PRIRORA.UtilsLib
                 return "Not found";
             }
 
-            return dependent.Substring(index + "DeviceID=".Length).Trim('"');
+            return dependent.Substring(index + "DeviceID=".Length).Trim('"').Replace(@"\\", @"\");
         }
 
         public void PrintSelection(EventArrivedEventArgs args, out int vendorId, out int productId)
