@@ -147,7 +147,7 @@ namespace PRIRORA.UtilsLib
         public string AddDevice(EventArrivedEventArgs args)
         { 
             // Dependent is an object path string whose key follows "DeviceID="; the quotes around
-            // the value are stripped below.
+            // the value are stripped and its escaped backslashes undone below.
             var targetInstance = args.NewEvent.Properties["TargetInstance"].Value as ManagementBaseObject;
             if (targetInstance == null) return null;
             var dependent = targetInstance.Properties["Dependent"].Value.ToString();
@@ -159,7 +159,7 @@ namespace PRIRORA.UtilsLib
                 // null when the event carries no target instance.
                 return "Not found";
             }
-            return dependent.Substring(index + "DeviceID=".Length).Trim('"');
+            return dependent.Substring(index + "DeviceID=".Length).Trim('"').Replace(@"\\", @"\");
         }
 
         /// <summary>
