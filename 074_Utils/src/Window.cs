@@ -186,10 +186,11 @@ namespace PRIRORA.UtilsLib
                 return "Not found";
             }
 
-            // Everything after "DeviceID=" is kept and only the quotes are trimmed. Example:
-            // ...DeviceID="USB\\VID_046D&PID_C52B\\5" gives USB\\VID_046D&PID_C52B\\5.
+            // Everything after "DeviceID=" is kept, the quotes are trimmed and escaped backslashes
+            // are turned back into single ones. Example:
+            // ...DeviceID="USB\\VID_046D&PID_C52B\\5" gives USB\VID_046D&PID_C52B\5.
             var usbIdTemp = dependents.Substring(usbPort + "DeviceID=".Length);
-            var usbId = usbIdTemp.Trim("\"".ToCharArray());
+            var usbId = usbIdTemp.Trim("\"".ToCharArray()).Replace(@"\\", @"\");
 
             return usbId;
         }
