@@ -771,8 +771,8 @@ namespace PRIRORA.UtilsLib
                     return;
                 propStorePosition = null;
                 task = null;
+                cancellation.Cancel();
                 cancellation.Dispose();
-                cancellation = null;
                 disposed = true;
             }
             finally
