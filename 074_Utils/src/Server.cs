@@ -17,7 +17,7 @@ namespace PRIRORA.UtilsLib
 
 		public void CleanCommand ()
 		{
-			// This must not be called after disposal, because cancellation is then null and
+			// This must not be called after disposal, because cancellation is then disposed and
 			// reading the token throws.
 			task = Task.Run (RunTask, BuildAspect.Token);
 		}
@@ -79,8 +79,8 @@ namespace PRIRORA.UtilsLib
 				// free managed resources
 				TaskCompleted				= null;
 				task		= null;
+				cancellation.Cancel ();
 				cancellation.Dispose ();
-				cancellation			= null;
 
 				disposed				= true;
 			}
