@@ -56,7 +56,7 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// After disposal the source is null, so this throws NullReferenceException.
+        /// After disposal the source is disposed, so this throws ObjectDisposedException.
         /// </summary>
         public void ClearQueueAndTestStream()
         {
@@ -82,8 +82,8 @@ namespace PRIRORA.UtilsLib
 
                 parentNodeAndparentVersion = null;
                 task = null;
+                cancellationSource.Cancel();
                 cancellationSource.Dispose();
-                cancellationSource = null;
                 disposed = true;
             }
             finally
