@@ -113,8 +113,8 @@ namespace PRIRORA.UtilsLib
                 {
                     rootWrapper = null;
                     task = null;
+                    cancellationSource.Cancel();
                     cancellationSource.Dispose();
-                    cancellationSource = null;
                     disposed = true;
                 }
             }
