@@ -20,6 +20,7 @@ namespace PRIRORA.UtilsLib
 		private readonly string name;
 		private readonly ConcurrentQueue<Action> pending = new ConcurrentQueue<Action>();
 		private readonly AutoResetEvent available = new AutoResetEvent( false );
+		private readonly object sync = new object();
 		private int depthMax;
 		private bool logFiull;
 		private readonly TraceSource log;
@@ -87,7 +88,9 @@ namespace PRIRORA.UtilsLib
 
 				// Signalled even when the action was dropped. An AutoResetEvent collapses several
 				// Sets into one wake-up, which is why the consumer drains everything it finds.
-				this.available.Set();
+				lock ( this.sync )
+					if ( this.isOpen )
+						this.available.Set();
 			}
 			else
 				throw new InvalidOperationException("You can't add things to a PcQueue which has been disposed.");
@@ -136,7 +139,8 @@ namespace PRIRORA.UtilsLib
 				// Disposed only when the loop exits because of Dispose. If it exits for
 				// application shutdown, the event is left undisposed.
 				if ( false == this.isOpen )
-					this.available.Dispose();
+					lock ( this.sync )
+						this.available.Dispose();
 			}
 			catch ( Exception e )
 			{
