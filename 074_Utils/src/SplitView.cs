@@ -315,8 +315,8 @@ namespace PRIRORA.UtilsLib
         public List<ManagementObject> RebuildForm { get { return resultObjects; } }
 
         /// <summary>
-        /// Calling this twice appends the second result set to the same list and replaces the
-        /// earlier searcher and collection without disposing them.
+        /// Calling this twice appends the second result set to the same list and disposes the
+        /// earlier searcher and collection before replacing them.
         /// </summary>
         public void OrderSymbol()
         {
@@ -325,6 +325,8 @@ namespace PRIRORA.UtilsLib
             try
             {
                 var scope = new ManagementScope(@"\\.\ROOT\cimv2");
+                results?.Dispose();
+                searcher?.Dispose();
                 searcher = new ManagementObjectSearcher(scope, query);
 
                 results = searcher.Get();
