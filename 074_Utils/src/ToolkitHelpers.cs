@@ -157,8 +157,8 @@ namespace PRIRORA.UtilsLib
 
 	public class Counter
 	{
-		static readonly Dictionary<string, Counter> instances =
-			new Dictionary<string, Counter>();
+		static readonly Dictionary<string, WeakReference<Counter>> instances =
+			new Dictionary<string, WeakReference<Counter>>();
 		readonly string name;
 		readonly int[] counts;
 
@@ -181,13 +181,9 @@ namespace PRIRORA.UtilsLib
 			this.counts = new int[size];
 			Reset();
 			// Store instance:
-			instances.Add(Name, this);
+			instances.Add(Name, new WeakReference<Counter>(this));
 		}
 
-		/// <summary>
-		/// A finalizer runs on the finalizer thread, yet the static dictionary keeps a reference to
-		/// this instance. So the entry is removed only if the instance is somehow collected.
-		/// </summary>
 		~Counter()
 		{
 			// Remove instance:
@@ -217,15 +213,16 @@ namespace PRIRORA.UtilsLib
 		public static void ListCounters()
 		{
 			Console.WriteLine("Listing {0} counters:", instances.Count);
-			foreach (var v in instances.Values)
-				Console.WriteLine(v.Name);
+			foreach (var v in instances.Keys)
+				Console.WriteLine(v);
 		}
 
 		public static void ShowCounter(string name)
 		{
 			Console.WriteLine("Showing detail for counter " + name + ":");
 			Counter v;
-			if (instances.TryGetValue(name, out v))
+			WeakReference<Counter> entry;
+			if (instances.TryGetValue(name, out entry) && entry.TryGetTarget(out v))
 			{
 				Console.Write("Counts:");
 				foreach (var c in v.counts)
@@ -241,8 +238,11 @@ namespace PRIRORA.UtilsLib
 		public static void ShowAllCounters()
 		{
 			Console.WriteLine("Showing {0} counters:", instances.Count);
-			foreach (var v in instances.Values)
+			foreach (var entry in instances.Values)
 			{
+				Counter v;
+				if (!entry.TryGetTarget(out v))
+					continue;
 				Console.Write(v.Name + ":");
 				foreach (var c in v.counts)
 					Console.Write(" " + c);
