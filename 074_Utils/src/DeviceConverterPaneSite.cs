@@ -9,7 +9,7 @@ namespace PRIRORA.UtilsLib
 		{
 			// Converts ticks to milliseconds. For example, 5000 ticks at 10,000,000 Hz gives 0.5
 			// ms.
-			return (float)(ticks * 1000) / (float)Stopwatch.Frequency;
+			return (float)(ticks * 1000.0 / Stopwatch.Frequency);
 
 		}
 	}
