@@ -15,18 +15,19 @@ namespace PRIRORA.UtilsLib
         public const string DefaultMacAddress = "00bad0add000";
 
         /// <summary>
-        /// Returns the MAC address (12-character string) of the first interface that is not a loopback interface.
+        /// Returns the MAC address (12-character string) of the first interface that is not a loopback interface
+        /// and has a 12-character MAC address.
         /// </summary>
         /// <returns>
-        /// Mac address of first interface, or <see cref="DefaultMacAddress"/>, if there are no valid
-        /// interfaces, or if the first interface does not return a 12-character MAC address.
+        /// Mac address of that interface, or <see cref="DefaultMacAddress"/>, if there are no valid
+        /// interfaces.
         /// </returns>
         /// <remarks>This method will not return the virtual "loopback" mac addresssed.</remarks>
         public static string GetFirstMacAddress()
         {
-            // Only the first non-loopback interface is checked, even if it is down or has no
-            // address; later interfaces are never tried.
-            NetworkInterface networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+            // The first non-loopback interface with a six-byte address is taken, even if it is down.
+            NetworkInterface networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(
+                    n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.GetPhysicalAddress().ToString().Length == 12);
 
             if (networkInterface != null)
             {
