@@ -328,7 +328,7 @@ namespace PRIRORA.UtilsLib
         }
 
         /// <summary>
-        /// Copy constructor; the event lists stay shared because of FunctionScope's copy
+        /// Copy constructor; the event lists are copied by FunctionScope's copy
         /// constructor.
         /// </summary>
         public ActivatorConverter(ActivatorConverter other)
