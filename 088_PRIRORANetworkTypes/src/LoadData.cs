@@ -49,16 +49,16 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Deep copy: each FuncData is cloned so the copy shares no list with the source. Funcs
-        /// must not be null here, since the default constructor leaves it unset.
+        /// Deep copy: each FuncData is cloned so the copy shares no list with the source. A null
+        /// Funcs is copied as null, since the default constructor leaves it unset.
         /// </summary>
         public object Clone()
         {
             var cloneComputeData = new ComputeData { Compute = Compute, ComputeName = ComputeName, ComputeType = ComputeType };
 
-            var cloneFuncs = new List<FuncData>(Funcs.Count);
+            var cloneFuncs = Funcs != null ? new List<FuncData>(Funcs.Count) : null;
 
-            Funcs.ForEach(item => cloneFuncs.Add((FuncData)item.Clone()));
+            if (Funcs != null) Funcs.ForEach(item => cloneFuncs.Add((FuncData)item.Clone()));
 
             cloneComputeData.Funcs = cloneFuncs;
 
