@@ -67,7 +67,7 @@ namespace PRIRORA.NetworkTypes.LogitonixAssignerArgs
 
 		public PluginInformation()
 		{
-			m_hiddenMultiMonoLegs = s_emptyIntList;
+			m_hiddenMultiMonoLegs = new List<int>();
 		}
 
 		[DataMember]
