@@ -65,9 +65,8 @@ namespace PRIRORA.NetworkTypes
         }
         public override bool Equals(object obj)
         {
-            // A non-MeterEntry argument is swapped for the default entry, so it still compares
-            // equal to BlankMeterEntry.
-            return this.Equals(obj is MeterEntry ? (MeterEntry)obj : default(MeterEntry));
+            // A non-MeterEntry argument never compares equal.
+            return obj is MeterEntry && this.Equals((MeterEntry)obj);
         }
 
         public override int GetHashCode()
