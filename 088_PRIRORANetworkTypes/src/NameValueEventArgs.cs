@@ -67,7 +67,7 @@ namespace PRIRORA.NetworkTypes
             // While the status is Default the name text is ignored, so two Default instances with
             // different names compare equal. Otherwise names are compared case-sensitively.
             return m_longNameEditStatus == NameEditStatus.Default ||
-                   m_longName.Equals(other.m_longName, StringComparison.Ordinal);
+                   string.Equals(m_longName, other.m_longName, StringComparison.Ordinal);
         }
 
         public override bool Equals(Object obj)
@@ -85,7 +85,7 @@ namespace PRIRORA.NetworkTypes
             // equal objects' hashes equal.
             if (m_longNameEditStatus != NameEditStatus.Default)
             {
-                hash ^= m_longName.GetHashCode();
+                hash ^= m_longName == null ? 0 : m_longName.GetHashCode();
             }
 
             return hash;
