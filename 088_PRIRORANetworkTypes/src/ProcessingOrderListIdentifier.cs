@@ -61,7 +61,7 @@ namespace PRIRORA.NetworkTypes
         BusPlusIns1DEq,
         [MenuItemHeader("BCmp▸D-EQ▸Ins1")]
         BusPlusDEqIns1,
-        [MenuItemHeader("D-EQ▸Ins1+▸BCmp")]
+        [MenuItemHeader("D-EQ▸Ins1▸BCmp")]
         DEqIns1BusPlus,
         [MenuItemHeader("D-EQ▸BCmp▸Ins1")]
         DEqBusPlusIns1,
