@@ -284,8 +284,10 @@ namespace PRIRORA.NetworkTypes
 	}
 
 	/// <summary>
-	/// Carries DataMember and ProtoMember fields but no contract attributes on the class itself.
+	/// Carries DataMember and ProtoMember fields and contract attributes on the class itself.
 	/// </summary>
+	[ProtoContract]
+	[DataContract]
 	public class RegularityRegularAndIndexListValueEventArgs : ValueEventArgs
 	{
 		[ProtoMember(1)]
