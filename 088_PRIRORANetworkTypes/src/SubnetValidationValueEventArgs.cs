@@ -18,8 +18,7 @@ namespace PRIRORA.NetworkTypes
         public override bool CanBeConsideredImmutable { get { return false; } }
 
         /// <summary>
-        /// A new instance reports no clash and holds a non-null error string, which GetHashCode
-        /// relies on when it calls SubnetClashErrorStr.GetHashCode().
+        /// A new instance reports no clash and holds a non-null error string.
         /// </summary>
         public SubnetValidationValueEventArgs()
         {
@@ -70,7 +69,7 @@ namespace PRIRORA.NetworkTypes
 
         public override int GetHashCode()
         {
-            return SubnetIsClashing.GetHashCode() * SubnetClashErrorStr.GetHashCode();
+            return SubnetIsClashing.GetHashCode() * (SubnetClashErrorStr == null ? 0 : SubnetClashErrorStr.GetHashCode());
         }
 
         public override string ToString()
