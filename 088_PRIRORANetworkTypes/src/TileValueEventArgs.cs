@@ -127,6 +127,7 @@ namespace PRIRORA.NetworkTypes
     /// May be added to or replaced.
     /// </summary>
 
+    [DataContract]
     [ProtoContract]
     public class ChanTileValueEventArgs : TileValueEventArgs
     {
@@ -167,6 +168,7 @@ namespace PRIRORA.NetworkTypes
     /// <summary>
     /// Has its own field 1, kept apart from the base fields by ProtoInclude 101.
     /// </summary>
+    [DataContract]
     [ProtoContract]
     public class LogitonixTileValueEventArgs : TileValueEventArgs
     {
