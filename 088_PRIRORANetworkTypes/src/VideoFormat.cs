@@ -48,7 +48,7 @@ namespace PRIRORA.NetworkTypes
         [Description("1080p/30")]
         Prog1080_30,
 
-        [Description("720p 50")]
+        [Description("720p/50")]
         Prog720_50,
         [Description("720p/59.94")]
         Prog720_60DF,
