@@ -418,6 +418,8 @@ public static class Commands
             {
                return rxMessage;
             }
+
+            RxMessage.Return(rxMessage);
          }
 
          now = Environment.TickCount;
