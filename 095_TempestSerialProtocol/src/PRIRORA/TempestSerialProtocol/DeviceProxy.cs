@@ -28,7 +28,7 @@ public class DeviceProxy
 
    /// <summary>
    /// Returns null, with errorString set, if the open or the flush fails. If the flush fails, the
-   /// connection it opened is left open.
+   /// connection it opened is closed.
    /// </summary>
    public static Connection OpenAndInitConnection(string deviceId, CommsDriver commsDriver, out string errorString)
    {
@@ -42,6 +42,7 @@ public class DeviceProxy
       if (!connection.Flush())
       {
          errorString = "Device ID " + deviceId + " unable to flush connection";
+         connection.Close();
          return null;
       }
 
