@@ -144,7 +144,14 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
             // valid host name.
             if (!IPAddress.TryParse(hostName, out res) && IpAddressUtils.ValidHostName(hostName))
             {
-                res = Dns.GetHostAddresses(hostName).FirstOrDefault(n => n.AddressFamily == AddressFamily.InterNetwork);
+                try
+                {
+                    res = Dns.GetHostAddresses(hostName).FirstOrDefault(n => n.AddressFamily == AddressFamily.InterNetwork);
+                }
+                catch (SocketException)
+                {
+                    res = null;
+                }
             }
 
             return res ?? IPAddress.None;
@@ -207,11 +214,15 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
                 // client can do its thing first.
                 RaisePrepareForDisconnect();
 
-                lock (ClientLock)
+                var client = m_managedClient;
+                if (client != null)
                 {
-                    // Abort rather than Close, so a link to an address that no longer exists is
-                    // not waited on.
-                    m_managedClient.Abort();
+                    lock (client.ClientLock)
+                    {
+                        // Abort rather than Close, so a link to an address that no longer exists is
+                        // not waited on.
+                        client.Abort();
+                    }
                 }
             }
         }
@@ -380,6 +391,7 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
         /// </summary>
         private void WatchConnection(object state)
         {
+            var ownsWatch = false;
             try
             {
                 ThreadManager.AddAndSetDebugName("WatchConnection");
@@ -388,6 +400,7 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
                 if (!m_watchConnectionInProgress)
                 {
                     m_watchConnectionInProgress = true;
+                    ownsWatch = true;
 
                     if (WatchConnectedDebugMessages)
                     {
@@ -418,7 +431,10 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
             }
             finally
             {
-                m_watchConnectionInProgress = false;
+                if (ownsWatch)
+                {
+                    m_watchConnectionInProgress = false;
+                }
 
                 m_watchConnectionTimer.Change(WatchInterval, Timeout.Infinite);
 
@@ -488,31 +504,39 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
                         // The wanted synchronization context is set while the client is built and
                         // the previous one is restored afterwards, when one was set.
                         SynchronizationContext syncCtx = null;
+                        var ctxChanged = false;
 
                         if (SynchronizationContextForClient != null)
                         {
                             syncCtx = SynchronizationContext.Current;
                             SynchronizationContext.SetSynchronizationContext(SynchronizationContextForClient);
+                            ctxChanged = true;
                         }
 
-                        // So try to connect now.
-                        m_managedClient = CreateClient(m_currentUri, m_bindings.ToArray());
+                        try
+                        {
+                            // So try to connect now.
+                            m_managedClient = CreateClient(m_currentUri, m_bindings.ToArray());
 
-                        // If the managed client has been created and everything is ok then we can continue on from here, register for events and return.
-                        if (m_managedClient.ConnectedOk)
-                        {
-                            // Only a client that connected is watched for faults; a failed one is
-                            // dropped and retried on the next tick.
-                            m_managedClient.HasFaultedOrClosed += OnHasFaultedOrClosed;
+                            // If the managed client has been created and everything is ok then we can continue on from here, register for events and return.
+                            if (m_managedClient.ConnectedOk)
+                            {
+                                // Only a client that connected is watched for faults; a failed one is
+                                // dropped and retried on the next tick.
+                                m_managedClient.HasFaultedOrClosed += OnHasFaultedOrClosed;
+                            }
+                            else
+                            {
+                                // Something went wrong, it wasn't ok...
+                                m_managedClient = null;
+                            }
                         }
-                        else
+                        finally
                         {
-                            // Something went wrong, it wasn't ok...
-                            m_managedClient = null;
-                        }
-                        if (syncCtx != null)
-                        {
-                            SynchronizationContext.SetSynchronizationContext(syncCtx);
+                            if (ctxChanged)
+                            {
+                                SynchronizationContext.SetSynchronizationContext(syncCtx);
+                            }
                         }
                     }
                 }
