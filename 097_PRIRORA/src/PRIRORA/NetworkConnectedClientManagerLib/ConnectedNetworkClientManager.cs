@@ -92,13 +92,13 @@ namespace PRIRORA.NetworkConnectedClientManagerLib
         }
 
         /// <summary>
-        /// Returns a live read-only view; the lock covers only making it, not later iteration.
+        /// Returns a read-only copy taken under the lock, so later iteration sees a stable list.
         /// </summary>
         private IEnumerable<ConnectedManagedClient> GetClientList()
         {
             lock (m_clients)
             {
-                return m_clients.AsReadOnly();
+                return new List<ConnectedManagedClient>(m_clients).AsReadOnly();
             }
         }
 
