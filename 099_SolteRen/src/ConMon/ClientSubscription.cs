@@ -208,13 +208,14 @@ namespace SolteRen.ConMon {
         /// <param name="other">Other/second client subscription object.</param>
         /// <returns><c>true</c> if both are matching otherwise, <c>false</c>.</returns>
         public Boolean Matches(ClientSubscription other) {
-            // A subscription whose own device name is null makes the delegated Matches throw
-            // ArgumentNullException.
+            // A subscription whose own device name is null matches nothing.
             if (other == null)
                 throw new ArgumentNullException("other");
 
             String devName = other.m_deviceName;
             ChannelType chType = other.m_channelType;
+            if (devName == null)
+                return false;
             return this.Matches(chType, devName);
         }
 
