@@ -7,9 +7,9 @@ namespace SolteRen
     {
         public ByteArrayId(byte[] bytes)
         {
-            // The array is stored without copying, so a caller that mutates it afterwards changes
-            // both the equality result and the stale cached hash.
-            m_bytes = bytes;
+            // The array is copied, so a caller that mutates it afterwards changes neither
+            // the equality result nor the cached hash.
+            m_bytes = bytes == null ? null : (byte[])bytes.Clone();
             if (bytes == null)
             {
                 throw new ArgumentNullException("bytes");
