@@ -1326,7 +1326,11 @@ namespace SolteRen.Routing
                 if ((changeFlags & ChangeFlagBit(DeviceChangeFlag.Stale)) != 0)
                 {
                     ++m_changeFlagCount[(int)DeviceChangeFlag.Stale];
-                    TraceEvent(TraceEventType.Verbose, 0, "DR_DEVICE_CHANGE_FLAG_STALE {0}: [{1}]", DebugName, StaleStateToString());
+                    lock (m_dapiResourceIdLock)
+                    {
+                        if (m_dapiResourceId != IntPtr.Zero)
+                            TraceEvent(TraceEventType.Verbose, 0, "DR_DEVICE_CHANGE_FLAG_STALE {0}: [{1}]", DebugName, StaleStateToString());
+                    }
                 }
 
                 if ((changeFlags & ChangeFlagBit(DeviceChangeFlag.Status)) != 0)
