@@ -61,9 +61,9 @@ namespace PRIRORA.ProjectLib
 
         public override string ToString()
         {
-            // Throws if ModifiedClientNames is null, because string.Join rejects a null sequence.
+            // A null ModifiedClientNames is shown as an empty list.
             // Only the time of day is shown, not the date.
-            return ModificationType.ToString() + ":Time:" + DataModificationTime.ToLongTimeString() + ":" + string.Join(",", ModifiedClientNames);
+            return ModificationType.ToString() + ":Time:" + DataModificationTime.ToLongTimeString() + ":" + string.Join(",", ModifiedClientNames ?? new List<string>());
         }
     } // end of class ClientModificationLogData
 }
