@@ -19,8 +19,12 @@ namespace PRIRORA.ProjectLib
         }
 
         /// <summary>
-        /// No private parameterless constructor here, unlike the other requests.
+        /// Private parameterless constructor, as in the other requests.
         /// </summary>
+        private GetProjectItemsWorkRequest()
+        {
+        }
+
         protected override void DoTheClientWork(IProjectClient client)
         {
             var itemsData = new ProjectItemsNameData
