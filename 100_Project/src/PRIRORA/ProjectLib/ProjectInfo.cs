@@ -113,6 +113,7 @@ namespace PRIRORA.ProjectLib
             m_proxyClients = p.m_proxyClients;
             m_hardware = p.m_hardware;
             m_systemModel = p.m_systemModel;
+            m_isSystemTemplate = p.m_isSystemTemplate;
             m_allSoftwareVersions = p.m_allSoftwareVersions;
             m_controlSoftwareVersion = p.m_controlSoftwareVersion;
             m_dspSoftwareVersion = p.m_dspSoftwareVersion;
