@@ -140,6 +140,7 @@ namespace PRIRORA.ProjectLib
 
             sb.AppendLine("Saving system's hardware details:");
             sb.AppendFormat("{0}", SystemModel);
+            sb.AppendLine();
             
             sb.AppendLine("Clients:");
             // Throws if SavedClients has been set to null.
