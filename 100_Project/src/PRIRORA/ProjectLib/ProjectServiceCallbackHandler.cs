@@ -296,8 +296,14 @@ namespace PRIRORA.ProjectLib
         /// <param name="request">The request.</param>
         private void PerformWorkRequest(ClientWorkRequest request)
         {
-            request.Execute(_projectClient);
-            FinishExecution(request);
+            try
+            {
+                request.Execute(_projectClient);
+            }
+            finally
+            {
+                FinishExecution(request);
+            }
         }
 
         #endregion Protected Methods
