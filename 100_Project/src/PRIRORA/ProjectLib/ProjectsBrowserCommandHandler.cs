@@ -201,8 +201,9 @@ namespace PRIRORA.ProjectLib
                 case ProjectCommand.Load:
                     // The load argument must be set before UserLoadAll; it is cleared in
                     // DoCallback on LoadEnd.
+                    string loadFileName = MakeProjectFileName(pathArgument);
                     Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.AddLoadArgument(stringArgument);
-                    Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.UserLoadAll(MakeProjectFileName(pathArgument),
+                    Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.UserLoadAll(loadFileName,
                         originInfoStr);
                     break;
 
@@ -223,10 +224,10 @@ namespace PRIRORA.ProjectLib
         /// </returns>
         protected override string GetBrowseLimit(DirItem item)
         {
-            // Items under the user templates dir cannot be browsed above that dir. The check is a
-            // plain string prefix, so a sibling dir whose name starts with the same text also
-            // matches.
-            if (item.ItemFullPath.StartsWith(UserTemplatesTopLevelDir))
+            // Items under the user templates dir cannot be browsed above that dir. The check
+            // matches the dir itself or a path below it.
+            if (item.ItemFullPath == UserTemplatesTopLevelDir ||
+                item.ItemFullPath.StartsWith(UserTemplatesTopLevelDir + Path.DirectorySeparatorChar))
             {
                 return UserTemplatesTopLevelDir;
             }
