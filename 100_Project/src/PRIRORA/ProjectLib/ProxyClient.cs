@@ -27,6 +27,7 @@ namespace PRIRORA.ProjectLib
 
         #region Private fields
         private RequestRxManager m_RequestRxManager;
+        private volatile bool m_CancelRequested;
         #endregion
 
         #region Constructors
@@ -101,6 +102,7 @@ namespace PRIRORA.ProjectLib
             try
             {
                 int start = Environment.TickCount;
+                m_CancelRequested = false;
 
                 SendRequest(workRequest);
 
@@ -109,6 +111,15 @@ namespace PRIRORA.ProjectLib
                 // state; each poll is itself a remote call for a remote client.
                 while (GetClientProcessingStatus(workRequest) == ProcessingStatus.Busy)
                 {
+                    if (!CommsReady)
+                    {
+                        CheckForFailures(workRequest);
+                    }
+                    if (m_CancelRequested)
+                    {
+                        workRequest.UpdateResult(new List<WorkElementData>(), RequestStatus.ExecutedWithError, "System cancel of command.", "");
+                        throw new OperationCanceledException("Request cancelled whilst the client was busy.");
+                    }
                     s_trace.TraceEvent(TraceEventType.Verbose, 0,
                         "ProcessRequest: waiting for result for \"{0}\"",
                              workRequest.Description);
@@ -233,6 +244,7 @@ namespace PRIRORA.ProjectLib
         {
             // Cancelling makes WaitForReply throw OperationCanceledException, which marks the
             // request as failed.
+            m_CancelRequested = true;
             RxManager.CancelWait();
         }
 
