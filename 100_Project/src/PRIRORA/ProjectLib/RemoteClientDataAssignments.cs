@@ -111,13 +111,13 @@ namespace PRIRORA.ProjectLib
                 }
                 else
                 {
-                    // The same early stop applies to removal. The first failure leaves the
-                    // remaining tags in place and only writes a trace.
-                    bool success = this.server.Clients.RemoveTag(tagAssignmentData) &&
+                    // Removal tries every tag even after a failure. Any failure only writes
+                    // a trace.
+                    bool success = this.server.Clients.RemoveTag(tagAssignmentData) &
                                    this.server.Clients.RemoveTag(tagAssignmentDataCommand);
                     if (tagAssignmentDataMb != null)
                     {
-                        success = success && this.server.Clients.RemoveTag(tagAssignmentDataMb);
+                        success = this.server.Clients.RemoveTag(tagAssignmentDataMb) && success;
                     }
 
                     if (!success)
