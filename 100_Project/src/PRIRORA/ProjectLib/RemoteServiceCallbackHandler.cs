@@ -102,6 +102,7 @@ namespace PRIRORA.ProjectLib
 					catch (Exception exception)
 					{
 						Trace.TraceEvent(TraceEventType.Information, 0, "OnClientConnectionStateChanged: exception {0}", exception);
+						connected = false;
 					}
 				}
 				else
