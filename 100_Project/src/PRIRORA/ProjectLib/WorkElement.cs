@@ -340,7 +340,7 @@ namespace PRIRORA.ProjectLib
 
 				// Once the element is complete the value is fixed; until then it grows with the
 				// clock. Int subtraction keeps the difference right when TickCount wraps.
-				if (CompletionPercent == 100)
+				if (CompletionPercent == 100 && ExecutionEndTicks != 0)
 				{
 					return ExecutionEndTicks - ExecutionStartTicks;
 				}
