@@ -108,6 +108,7 @@ namespace Prirora.TreesPath.TreesPath.Project.BinaryWork.Work.LoadClients
             this.queryCollection.InputData.AddRange(this.DataLoadWork.OutputData);
 
             // Copy the output of the metadata work into input_data as well.
+            this.previousId.OrderIcon();
             this.queryCollection.InputData.AddRange(this.previousId.OutputData);
 
             // Call base function which re-loads all the clients and also sets a flag in the class
