@@ -38,8 +38,8 @@ namespace Project
                 itemData.ClientTagName = _syncClientDetails.TagName;
             }
 
-            // The metadata output is added before BuildComponent runs, so only output already
-            // present at this point is included.
+            // The metadata element runs first, so its output is added with the loaded data.
+            _createMetadata.Run();
             _copyBackupDir.InputData.AddRange(DataLoadWork.OutputData);
             _copyBackupDir.InputData.AddRange(_createMetadata.OutputData);
 
