@@ -116,7 +116,7 @@ namespace Project
 		{
 			lock (this.syncLock)
 			{
-				return this.CloneList(this.ConnectedProxies.ResolveSymbol());
+				return this.CloneList(this.ConnectedProxies.ResolveSymbol().Where(this.IsLocalProxy));
 			}
 		}
 
@@ -510,7 +510,7 @@ namespace Project
 				ActivatorProviderConditionSet.Log.TraceEvent(TraceEventType.Information, 0, "OnProxyClientCommsDown called with {0}", proxy);
 
 				//  Cleans up the local proxy client list.
-				this.ConnectedProxies.ClosePage(proxy.UniqueId);
+				lock (this.syncLock) { this.ConnectedProxies.ClosePage(proxy.UniqueId); }
 			}
 		}
 		/// <summary>
@@ -599,7 +599,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				ActivatorProviderConditionSet.Log.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+				ActivatorProviderConditionSet.Log.TraceEvent(TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", ex);
 			}
 		}
 
@@ -618,7 +618,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				ActivatorProviderConditionSet.Log.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+				ActivatorProviderConditionSet.Log.TraceEvent(TraceEventType.Error, 0, "CallProxyUnsubscribe threw {0}", ex);
 			}
 		}
 		/// <summary>
