@@ -682,7 +682,7 @@ namespace Project
 			}
 			catch( Exception e )
 			{
-				m_TraceSource.TraceEvent( System.Diagnostics.TraceEventType.Information, (int) TraceEvents.General,
+				m_TraceSource.TraceEvent( System.Diagnostics.TraceEventType.Warning, (int) TraceEvents.General,
 					"CallProxyClientChangeEvent threw {0}", e );
 			}
 		}
@@ -706,7 +706,7 @@ namespace Project
 			}
 			catch( Exception e )
 			{
-				m_TraceSource.TraceEvent( System.Diagnostics.TraceEventType.Information, (int) TraceEvents.General,
+				m_TraceSource.TraceEvent( System.Diagnostics.TraceEventType.Warning, (int) TraceEvents.General,
 					"CallProxyUnsubscribe threw {0}", e );
 			}
 		}
