@@ -28,14 +28,23 @@ namespace Project
         {
             // The item status is fetched while the list is built, before any of its commands run,
             // including the safe shutdown mode change.
-            var workElements = this.CreateSaveProcess();
-            foreach (WorkElement we in workElements)
+            var workElements = this.CreateSaveProcess().ToList();
+            WorkElement normalMode = workElements[workElements.Count - 1];
+            try
             {
-                // Steps run strictly in list order; an exception stops the rest, including the
-                // final return to normal mode.
-                we.Run();
-                // A user description is recorded after each step as progress feedback.
-                this.FeedbackData.Add(new WorkElementStringData() { StringData = we.Info.UserDescription });
+                foreach (WorkElement we in workElements.Take(workElements.Count - 1))
+                {
+                    // Steps run strictly in list order; an exception stops the rest, but the
+                    // final return to normal mode still runs.
+                    we.Run();
+                    // A user description is recorded after each step as progress feedback.
+                    this.FeedbackData.Add(new WorkElementStringData() { StringData = we.Info.UserDescription });
+                }
+            }
+            finally
+            {
+                normalMode.Run();
+                this.FeedbackData.Add(new WorkElementStringData() { StringData = normalMode.Info.UserDescription });
             }
         }
 
