@@ -178,11 +178,11 @@ namespace Project
           IEnumerable<IMementoSerializer> result;
           if ((item as DomainResolverBuilderType) != null && IsIndexedChildName(parentName))
           {
-            result = (item as DomainResolverBuilderType).ChildSerializers;
+            result = (item as DomainResolverBuilderType).ChildSerializers.ToList();
           }
           else
           {
-            result = item.Serializers;
+            result = item.Serializers.ToList();
           }
 
           // An empty list is treated like a missing item and throws instead of returning an empty
