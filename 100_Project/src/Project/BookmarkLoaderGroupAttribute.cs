@@ -48,8 +48,8 @@ namespace Project
                 item.ClientTagName = targetDetails.TagName;
             }
             fileCollectionWork.InputData.AddRange(DataLoadWork.OutputData);
-            // Adds metadataWork's output, which is never run here, so it adds only what that
-            // element already holds.
+            // Runs metadataWork and adds its output for the target client.
+            metadataWork.Run();
             fileCollectionWork.InputData.AddRange(metadataWork.OutputData);
             // The device is toggled before the file collection and the background copy run.
             ToggleDevice();
