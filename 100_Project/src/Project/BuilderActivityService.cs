@@ -398,7 +398,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
 
@@ -411,7 +411,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", e);
+                trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", e);
             }
         }
 
