@@ -53,18 +53,23 @@ namespace Project {
                 {
 
                     ProgressFeedbackData invoker = handlers[commandId];
-                    if (invoker.Handler != null)
+                    try
                     {
-                        IntValueEventArgs args = new IntValueEventArgs(intPercent);
-                        invoker.Handler(this, args);
+                        if (invoker.Handler != null)
+                        {
+                            IntValueEventArgs args = new IntValueEventArgs(intPercent);
+                            invoker.Handler(this, args);
+                        }
                     }
-
-                    // Setting the reset event releases any caller waiting on completion; removing
-                    // the entry afterwards means later updates for this ID are ignored.
-                    if (finished)
+                    finally
                     {
-                        invoker.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        // Setting the reset event releases any caller waiting on completion; removing
+                        // the entry afterwards means later updates for this ID are ignored.
+                        if (finished)
+                        {
+                            invoker.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
