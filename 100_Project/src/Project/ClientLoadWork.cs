@@ -240,7 +240,7 @@ namespace Project
 
             foreach (string f in fileList)
             {
-                File.Delete(Path.Combine(DataPath, clientDataDir, f));
+                File.Delete(f);
             }
         }
 
