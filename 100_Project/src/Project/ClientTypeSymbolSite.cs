@@ -440,7 +440,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+				traceSource.TraceEvent(TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", ex);
 			}
 		}
 
