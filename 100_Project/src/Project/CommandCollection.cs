@@ -184,9 +184,9 @@ namespace Project
 
     private void SendDialogsToAllChannels(System.Guid sourceId, IEnumerable<PRIRORA.NetworkTypes.DirectData.DialogData> dialogsToSend)
     {
-      // The increment is outside any lock, so two concurrent sends could get the same number. The
+      // The increment is atomic, so concurrent sends each get a distinct number. The
       // first send uses 0.
-      var seqNo = txSeqNo++;
+      var seqNo = System.Threading.Interlocked.Increment(ref txSeqNo) - 1;
 
       Log.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "SendDialogsToAllMdmChannels: sending dialogs with seq no {0}", seqNo);
       lock (channelLock)
