@@ -155,6 +155,22 @@ namespace Project
                 return cmd;
             }
 
+            /// <summary>
+            /// Takes the front command without blocking; returns null when the queue is empty.
+            /// </summary>
+            public ServerCommand TryDequeue()
+            {
+                return PrivDequeue();
+            }
+
+            /// <summary>
+            /// Blocks until a command has been enqueued since the last wake.
+            /// </summary>
+            public void WaitForCommand()
+            {
+                m_Event.WaitOne();
+            }
+
             ServerCommand PrivDequeue()
             {
                 lock ( m_ThisLock )
@@ -278,7 +294,23 @@ namespace Project
             {
                 try
                 {
-                    var serverCommand = m_ObservableQueue.Dequeue();
+                    ServerCommand serverCommand = null;
+
+                    // The command leaves the queue and becomes current within one m_ThisLock
+                    // section, so TryCancelCommand always finds it in one place or the other.
+                    while ( serverCommand == null )
+                    {
+                        lock ( m_ThisLock )
+                        {
+                            serverCommand = m_ObservableQueue.TryDequeue();
+                            m_CurrentCommand = serverCommand;
+                        }
+
+                        if ( serverCommand == null )
+                        {
+                            m_ObservableQueue.WaitForCommand();
+                        }
+                    }
 
                     lock ( m_ThisLock )
                     {
