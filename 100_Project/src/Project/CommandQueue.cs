@@ -129,6 +129,8 @@ namespace PRIRORA.ProjectLib
                     {
                         // Cleared even after an exception, so a later cancel does not target a
                         // finished command.
+                        if (m_commandBeingExecuted != null)
+                            m_commandBeingExecuted.CommandStatusHandler -= OnExecutingCommandStatusChanged;
                         m_commandBeingExecuted = null;
                     }
                 }
