@@ -170,6 +170,7 @@ namespace Project
                     // Copy and Move show a "please wait" status. The finally block always clears
                     // it, even when the command fails.
                     ConfigureSubState(valEv);
+                    lock (m_dirLock)
                     switch (valEv.FileCmd)
                     {
                         case FileCommand.SrcPage:
