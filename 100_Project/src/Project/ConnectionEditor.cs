@@ -162,6 +162,7 @@ namespace Project
             metadata.SavedClients.Add(
               new ProxyClientDetails(new ClientDetails(ComponentType.FrontPanel, "localhost", MacOrFallback, 1), ClientDataBehaviour.DataOriginator, "FrontPanel0", "FrontPanel0"));
 
+            List<string> loadedClients = new List<string>();
             foreach (ControlManager pClient in _clientInstances)
             {
                 // Only clients that match the two fixed names are loaded. A version 1 project
@@ -169,13 +170,16 @@ namespace Project
                 if (pClient.Details.DataName == "AudioServer0" || pClient.Details.DataName == "FrontPanel0")
                 {
                     FindDisk(pClient.Details.DataName, true);
+                    loadedClients.Add(pClient.Details.DataName);
                 }
             }
 
-            // Old files are removed after all the items are loaded. These deletes run even for a
-            // client that was skipped above, and they throw if its folder is missing.
-            ClearVersion1ClientFiles("AudioServer0");
-            ClearVersion1ClientFiles("FrontPanel0");
+            // Old files are removed after all the items are loaded. Only clients that were
+            // loaded above have their files removed.
+            foreach (string loadedClient in loadedClients)
+            {
+                ClearVersion1ClientFiles(loadedClient);
+            }
         }
 
         private void ClearVersion1ClientFiles(string clientName)
