@@ -252,7 +252,10 @@ namespace Project
                TraceSource.TraceEvent(TraceEventType.Information, 0, "OnProxyClientCommsDown starting delayed removal of {0}", client);
                
                // The client's own comms-down event removes it by its unique id.
-               ConnectedProxies.DeleteClient(client.UniqueId);
+               lock (this.lastSyncObject)
+               {
+                   ConnectedProxies.DeleteClient(client.UniqueId);
+               }
            }
        }
 
