@@ -144,6 +144,8 @@ namespace Project
         }
         else
         {
+          // An add that replaced a pending removal of a child replaces that child.
+          childItems.RemoveAll(c => c.Name() == i.RequestedItem.Name());
           childItems.Add(i.RequestedItem);
         }
       }
