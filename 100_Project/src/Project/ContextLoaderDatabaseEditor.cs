@@ -182,7 +182,7 @@ namespace Project
                     if (serializers.Any())
                     {
                         // and here they are
-                        return serializers;
+                        return serializers.ToList();
                     }
                 }
                 throw new InvalidOperationException("No serializers registered for item: " + itemName);
