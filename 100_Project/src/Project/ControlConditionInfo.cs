@@ -411,7 +411,10 @@ namespace Project
                 logger.TraceEvent(TraceEventType.Information, 0, "OnProxyClientCommsDown starting delayed removal of {0}", proxy);
                 // Removing the proxy raises ProxyClientRemoved, and that clears its tag and any
                 // local assignment.
-                ConnectedProxies.RemoveProxy(proxy.UniqueId);
+                lock (syncRoot)
+                {
+                    ConnectedProxies.RemoveProxy(proxy.UniqueId);
+                }
             }
         }
 
