@@ -187,10 +187,10 @@ namespace Project
 
                 if (projectItem != null)
                 {
-                    // The returned list is the live internal list, not a copy, so later
-                    // registrations show through it after the lock is released.
-                    IEnumerable<IMementoSerializer> result = projectItem is PartitionActivityService && IsIndexedChildName(itemName) ?
-                        ((PartitionActivityService)projectItem).ChildSerializers : projectItem.Serializers;
+                    // The returned list is a copy taken under the lock, so later
+                    // registrations do not show through it after the lock is released.
+                    IEnumerable<IMementoSerializer> result = (projectItem is PartitionActivityService && IsIndexedChildName(itemName) ?
+                        ((PartitionActivityService)projectItem).ChildSerializers : projectItem.Serializers).ToList();
 
                     if (result.Any())
                     {
