@@ -38,8 +38,9 @@ namespace Project
             {
                 binaryClientItem.ClientTagName = targetClient.TagName;
             }
-            // The output of metadataWork is added, but metadataWork is not run in this method.
+            // metadataWork is run, then its output is added.
             fileWriteWork.InputData.AddRange( DataLoadWork.OutputData );
+            metadataWork.Run();
             fileWriteWork.InputData.AddRange( metadataWork.OutputData );
             // ClosePage runs before the files are written.
             ClosePage();
