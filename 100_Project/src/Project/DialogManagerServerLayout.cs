@@ -24,8 +24,8 @@ namespace Project
 
     
         /// <summary>
-        /// Shared by every command type and incremented without a lock, so two commands built at
-        /// once on different threads could receive the same id.
+        /// Shared by every command type and incremented atomically, so two commands built at
+        /// once on different threads receive different ids.
         /// </summary>
         static int nextJobId;
 
@@ -106,7 +106,7 @@ namespace Project
         /// </summary>
         protected DialogManagerServerLayout(string description, List<WindowDictionaryServerLayout> targetProxies, ThreadPriority? priority = null)
         {
-            JobId = nextJobId++;
+            JobId = Interlocked.Increment(ref nextJobId) - 1;
             Description = description;
             Priority = priority;
             this.status.LastMessage = "Please wait";
@@ -218,8 +218,8 @@ namespace Project
         }
 
         /// <summary>
-        /// MainWorkElement is used here but CancelRecoveryWorkElement is the one tested, so a
-        /// subclass must set both together.
+        /// Only a command with cancel-recovery work can be cancelled; otherwise the default is
+        /// returned.
         /// </summary>
         public PageEditorServerLayout AttachContext()
         {
