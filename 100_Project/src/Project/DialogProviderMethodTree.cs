@@ -34,6 +34,8 @@ namespace Project
                     0, 0,
                     new ServerCommandInfoListValueEventArgs());
 
+            m_commandList = new CommandQueue(OnCommandDequeued);
+
             // Subscribe before the runner thread starts so that no queue change happens before the
             // handler is attached.
             m_commandList.ContentsChanged += OnCommandListChanged;
@@ -75,7 +77,7 @@ namespace Project
         /// </summary>
         public EventHandler<ServerCommandDataEventArgs> logCollection;
         private readonly AssignerFunction m_assignableQueue;
-        private readonly CommandQueue m_commandList = new CommandQueue();
+        private readonly CommandQueue m_commandList;
 
         #endregion
 
@@ -244,6 +246,18 @@ namespace Project
         }
 
         /// <summary>
+        /// Records a command taken from the queue as running, while the queue is still locked
+        /// </summary>
+        /// <param name="cmd">the command taken from the queue</param>
+        private void OnCommandDequeued(ServerCommand cmd)
+        {
+            lock (m_runnerThreadLock)
+            {
+                m_runningCommand = cmd;
+            }
+        }
+
+        /// <summary>
         /// Handles a project command status change event
         /// </summary>
         /// <param name="sender">the object that raised the event</param>
@@ -279,6 +293,11 @@ namespace Project
             {
             }
 
+            public CommandQueue(Action<ServerCommand> dequeued)
+            {
+                m_dequeued = dequeued;
+            }
+
             #endregion
 
             #region Data
@@ -299,6 +318,11 @@ namespace Project
             /// The queue contents
             /// </summary>
             private readonly List<ServerCommand> m_queue = new List<ServerCommand>();
+
+            /// <summary>
+            /// Called with each command taken by Dequeue, while the list lock is held
+            /// </summary>
+            private readonly Action<ServerCommand> m_dequeued;
 
             #endregion
 
@@ -478,6 +502,7 @@ namespace Project
                         ServerCommand cmd = m_queue[0];
                         m_queue.RemoveAt(0);
                         OnContentsChanged();
+                        m_dequeued?.Invoke(cmd);
                         return cmd;
                     }
 
