@@ -169,7 +169,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                TraceLog.TraceEvent(TraceEventType.Verbose, 0, "DoFinalBackgroundCheckAndSave: exception {0}", ex);
+                TraceLog.TraceEvent(TraceEventType.Error, 0, "DoFinalBackgroundCheckAndSave: exception {0}", ex);
             }
         }
 
@@ -355,7 +355,7 @@ namespace Project
             if (state.UnsavedData)
                 saveStatus = SaveStatus.ssCheckAndSaveInProgress;
             else
-                saveStatus = state.BackgroundIsNewest ? SaveStatus.ssNoUnsavedDataInBackground : SaveStatus.ssUnsavedDataInBackground;
+                saveStatus = state.BackgroundIsNewest ? SaveStatus.ssUnsavedDataInBackground : SaveStatus.ssNoUnsavedDataInBackground;
             TraceLog.TraceEvent(TraceEventType.Verbose, 0, "UpdateSavedStatus: old={0} new={1}",
                 state.DataSaveStatus, saveStatus);
             if (state.DataSaveStatus != saveStatus)
