@@ -97,9 +97,9 @@ namespace Project
                 throw new InvalidOperationException(
                     "Indexed child item cannot have different Major data version to parent.");
 
-            // Requests are keyed by child name, so at most one pending request per name is kept in
-            // the pending list.
-            var optionsSerializer = optionsCache.Find(i => i.RequestedItem.Name() == activeSession.RequestedItem.Name());
+            // Requests are keyed by child name; the latest pending request for the name decides
+            // how a new request is handled.
+            var optionsSerializer = optionsCache.FindLast(i => i.RequestedItem.Name() == activeSession.RequestedItem.Name());
             // Looks up the committed child of the same name, which decides whether an add or
             // remove is meaningful.
             var itemOptionsSerializer = parentLock.FirstOrDefault(i => i.Name() == activeSession.RequestedItem.Name());
@@ -132,15 +132,17 @@ namespace Project
             else
             {
                 // A second request of the same type for the same name is rejected, so the pending
-                // list never holds two requests for one child.
+                // list never holds two consecutive requests of one type for one child.
                 if (optionsSerializer.ItemRequestType == activeSession.ItemRequestType)
                     optionsDictionary.TraceEvent(TraceEventType.Error, 0,
                                                    "Cannot add duplicate request {0} for {1}", activeSession.ItemRequestType, activeSession.RequestedItem.Name());
                 else
                 {
                     // An opposite request replaces the pending one rather than cancelling it, e.g.
-                    // a pending Add followed by a Remove leaves only the Remove queued.
-                    optionsCache.Remove(optionsSerializer);
+                    // a pending Add followed by a Remove leaves only the Remove queued. A pending
+                    // Remove is kept, so the save removes the old child before adding the new one.
+                    if (optionsSerializer.ItemRequestType != RequestType.Remove)
+                        optionsCache.Remove(optionsSerializer);
                     optionsCache.Add(activeSession);
                 }
             }
