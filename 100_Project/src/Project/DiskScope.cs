@@ -58,8 +58,8 @@ namespace Project
 							ownPid
 						});
 
-                        // The own id is already written when a live owner is found and the
-                        // exception is thrown, so the file is left holding this process's id.
+                        // When a live owner is found, its id is written back before the
+                        // exception is thrown, so the file keeps holding the owner's id.
                         if (bytesRead == 4)
                         {
                             int storedPid = BitConverter.ToInt32(array, 0);
@@ -70,6 +70,8 @@ namespace Project
                                 // after the previous one ended abnormally.
                                 if (IsProcessRunning(storedPid))
                                 {
+                                    fileStream.Seek(0L, SeekOrigin.Begin);
+                                    fileStream.Write(array, 0, 4);
                                     Process owner = Process.GetProcessById(storedPid);
                                     flagFileTrace.TraceEvent(TraceEventType.Error, 0, "SetFlagfile: flag file {0} conflicting PID detected! '{1}-{2}'", new object[]
 									{
@@ -123,10 +125,9 @@ namespace Project
                 {
                     if (File.Exists(flagFilePath))
                     {
-                        // DeleteOnClose removes the flag when this stream is disposed. That
-                        // includes leaving through the conflict exception below, so the flag is
-                        // deleted even when another live process owns it.
-                        using (FileStream fileStream = new FileStream(flagFilePath, FileMode.Open, FileAccess.Read, FileShare.None, BufferSize, FileOptions.DeleteOnClose))
+                        // The flag is removed only after this stream is disposed without a
+                        // conflict, so it is kept when another live process owns it.
+                        using (FileStream fileStream = new FileStream(flagFilePath, FileMode.Open, FileAccess.Read, FileShare.None, BufferSize, FileOptions.None))
                         {
                             int ownPid = Process.GetCurrentProcess().Id;
 
@@ -167,6 +168,7 @@ namespace Project
                             }
 
                         }
+                        File.Delete(flagFilePath);
 
                     }
                 }
