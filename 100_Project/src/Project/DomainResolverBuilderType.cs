@@ -131,6 +131,8 @@ namespace Project
                 }
                 else
                 {
+                    // An add that replaced a pending removal of a child replaces that child.
+                    propStore.RemoveAll(item => item.Name() == target.RequestedItem.Name());
                     propStore.Add(target.RequestedItem);
                 }
             }
