@@ -37,7 +37,8 @@ namespace Project
                 item.ClientTagName = this.targetDetails.TagName;
             }
             this.saveWork.InputData.AddRange(base.DataLoadWork.OutputData);
-            // metadataWork is never run here, so this adds whatever output it already holds.
+            // metadataWork runs here so its output is saved along with the loaded data.
+            this.metadataWork.Run();
             this.saveWork.InputData.AddRange(this.metadataWork.OutputData);
             base.CloseStream();
             // The save runs after the load and the copy runs after the save, so both reflect the
