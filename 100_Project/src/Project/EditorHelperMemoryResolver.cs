@@ -120,6 +120,7 @@ namespace Project {
                     itemRequest.RequestedItem.ClearUnsavedDataFlag();
                     childItems.Remove(itemRequest.RequestedItem);
                 } else {
+                    childItems.RemoveAll(x => x.Name() == itemRequest.RequestedItem.Name());
                     childItems.Add(itemRequest.RequestedItem);
                 }
             }
