@@ -149,7 +149,7 @@ namespace Project
 
                     // An entry with an empty list throws rather than returning an empty sequence.
                     if (serList.Any())
-                        return serList;
+                        return serList.ToList();
                 }
 
                 throw new InvalidOperationException("No serializers registered for item: " + itemName);
@@ -298,7 +298,8 @@ namespace Project
                     var found = _items.Find(p => p.Item.Name() == s);
                     if (found != null)
                     {
-                        ordered.Add(found);
+                        if (!ordered.Contains(found))
+                            ordered.Add(found);
                     }
                     else
                     {
