@@ -281,9 +281,9 @@ namespace Project
         /// </summary>
         public void ExtractTextFile()
         {
-            // Read without the lock; curr is compared with it afterwards to decide whether
+            // Read under the lock; curr is compared with it afterwards to decide whether
             // listeners are notified.
-            string prev = this.metadata != null ? this.metadata.FullPathOnDisk : "";
+            string prev = "";
             string curr = "";
 
             bool lockTaken = false;
@@ -291,6 +291,7 @@ namespace Project
 
             try {
                 Monitor.Enter(lockObject = this.syncRoot, ref lockTaken);
+                prev = this.metadata != null ? this.metadata.FullPathOnDisk : "";
                 try {
                     if (this.stateFile != null && this.stateFile.Exists) {
                         // Checked again after Refresh, because FileInfo.Exists can hold a cached
@@ -311,9 +312,10 @@ namespace Project
                 }
                 catch (Exception ex) {
                     trace.TraceEvent(TraceEventType.Error, 0, "LoadProjectInfoFromDisk failed with {0}", ex);
-                    // A failed load leaves no active project. curr stays "", so listeners are told
+                    // A failed load leaves no active project. curr is reset to "", so listeners are told
                     // only if a project was set before.
                     this.metadata = null;
+                    curr = "";
                 }
             }
             finally {
