@@ -64,9 +64,12 @@ namespace Project
         w.Run();
         foreach (WorkElementData d in w.OutputData)
         {
-          // Output entries that are not BinaryProjectItemData are still added, but as null.
+          // Output entries that are not BinaryProjectItemData are skipped.
           BinaryProjectItemData dataItem = d as BinaryProjectItemData;
-          this.OutputData.Add(dataItem);
+          if (dataItem != null)
+          {
+            this.OutputData.Add(dataItem);
+          }
         }
         this.FeedbackData.Add(new WorkElementStringData { StringData = w.Info.UserDescription });
       }
