@@ -79,9 +79,8 @@ namespace Project
                     traceSource.TraceEvent(TraceEventType.Information, 0, "ShowDialog of type {0} with dialog title {1}, ID={2}", idWindow.DialogType, idWindow.TitleText, dialogId);
                     nameHandle.Add(new Tuple<DialogData, DialogResponse>(newDialog, idWindow.OnResponseReceived));
                     AccessCell();
-                    // The snapshot is a lazy Select over nameHandle that is enumerated later on
-                    // the send thread, outside the lock, so it sees the list as it is at send time
-                    // rather than at this call.
+                    // The snapshot is copied from nameHandle under the lock, so the send thread
+                    // sees the list as it is at this call.
                     CleanReference(HandleDataUpdate, new DialogDataEventArgs(NavigateActivator(), idInstance, namesList++));
                 }
 
@@ -363,7 +362,7 @@ namespace Project
 
         private IEnumerable<DialogData> NavigateActivator()
         {
-            return nameHandle.Select(tuple => tuple.Item1);
+            return nameHandle.Select(tuple => tuple.Item1).ToList();
         }
 
         private Tuple<DialogData, DialogResponse> HideMemory(Guid idWindow)
