@@ -186,6 +186,7 @@ namespace Project {
         #region Command handling
 
         protected override void Input( ValueEventArgs valEvArg ) {
+            lock ( browseLock ) {
             try {
                 // Inputs that are not file commands do nothing here, but still fall through to the
                 // refresh at the end.
@@ -268,6 +269,7 @@ namespace Project {
             // This runs for every input, success or failure, so the displays always show the state
             // on disk after a command.
             UpdateBrowser();
+            }
         }
 
         private void PreCommandAdjustment(FileCmdAssignerArgs fileCmd) {
