@@ -21,6 +21,7 @@ namespace Project
         public FileQueue(IProjectClient projectClient, TextFileInvoker channel)
         {
             this.projectClient = projectClient;
+            commsChannel = channel;
             // Subscribes before the channel handlers are attached, so a ready change during setup
             // is still reported.
             this.projectClient.StateChanged += ClientOnStateChange;
@@ -28,7 +29,6 @@ namespace Project
             // Bit miss-leading. For server channels StateChanged seems to be raised the first time after the ClientLauncher has been instantiated
             //  even tho' the Comms Channel is 'Connected' - whatever connected means. ;-)
 
-            commsChannel = channel;
             commsChannel.idInstance += CommsChannelOnDataReceive;
             // Register for events
             commsChannel.userDataAvailable += CommsChannelOnCommsStateChange;
@@ -42,7 +42,7 @@ namespace Project
         private void ClientOnStateChange(object sender, EventArgs e)
         {
             // If we're now ready for sync, report back.
-            if (commsChannel.CleanTextFile == ConditionStream.sessionPosition)
+            if (commsChannel.CleanTextFile == ConditionStream.sessionPosition && projectClient.ReadyForLoadOrSave)
             {
                 // Don't check for progress != 0%, as the Client may be performing a sync when it is launched but has yet to report progress
                 commsChannel.FindDockingPane(new ClientStatusEventArgs()
