@@ -299,7 +299,13 @@ namespace Project
                 return false;
             }
 
-            foreach (FileSerializer childWorker in SplitDevice)
+            FileSerializer[] children;
+            lock (DisconnectConnection)
+            {
+                children = childWorkers.ToArray();
+            }
+
+            foreach (FileSerializer childWorker in children)
             {
                 if (!childWorker.DeleteAction())
                 {
@@ -318,7 +324,13 @@ namespace Project
         {
             // Overwrites any earlier request, including one already marked as handled.
             state.CancelRequest = request;
-            foreach (FileSerializer childWorker in SplitDevice)
+            FileSerializer[] children;
+            lock (DisconnectConnection)
+            {
+                children = childWorkers.ToArray();
+            }
+
+            foreach (FileSerializer childWorker in children)
             {
                 childWorker.RemoveDatabase(request);
             }
