@@ -172,8 +172,15 @@ namespace Project
 
             // The old files are deleted only after every file has been read, so a failed read
             // above leaves them on disk.
-            this.EditDisk("AudioServer0");
-            this.EditDisk("FrontPanel0");
+            if (this._clientsToSave.Any(c => c.Details.DataName == "AudioServer0"))
+            {
+                this.EditDisk("AudioServer0");
+            }
+
+            if (this._clientsToSave.Any(c => c.Details.DataName == "FrontPanel0"))
+            {
+                this.EditDisk("FrontPanel0");
+            }
         }
 
         private void EditDisk(string clientName)
