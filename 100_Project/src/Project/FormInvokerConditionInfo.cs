@@ -56,16 +56,21 @@ namespace Project
                 zipElement.ZipComment = "This showfile is not compatible with Live V1 and V2 software.";
             }
 
-            base.DoTheWork();
+            try
+            {
+                base.DoTheWork();
 
-            // Rename the legacy directories
-            ConvertLegacyDirectoryNames();
-            // Zipping reads straight from the temp directory, so any directory renamed above goes
-            // into the archive under its new name.
-            zipElement.Run();
-
-            // Release the exclusive lock on the restore file
-            Singleton<Project>.Instance.Server.Clients.RestoreInfo.CloseAspect();
+                // Rename the legacy directories
+                ConvertLegacyDirectoryNames();
+                // Zipping reads straight from the temp directory, so any directory renamed above goes
+                // into the archive under its new name.
+                zipElement.Run();
+            }
+            finally
+            {
+                // Release the exclusive lock on the restore file
+                Singleton<Project>.Instance.Server.Clients.RestoreInfo.CloseAspect();
+            }
         }
 
         private void ConvertLegacyDirectoryNames()
@@ -81,11 +86,11 @@ namespace Project
                                    "SmallScreen2"
                                };
 
-            // A single try wraps the loop, so a failed move stops the remaining renames; the error
-            // is only traced, and zipping still goes ahead.
-            try
+            // Each move has its own try, so a failed move does not stop the remaining renames; the
+            // error is only traced, and zipping still goes ahead.
+            foreach (var tagName in tagNames)
             {
-                foreach (var tagName in tagNames)
+                try
                 {
                     // Move each legacy directory in Temp to its remote name
                     var legacyPath = Path.Combine(SystemFilePaths.ProjectTempDir, tagName);
@@ -99,10 +104,10 @@ namespace Project
                         Directory.Move(legacyPath, newPath);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                catch (Exception ex)
+                {
+                    trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                }
             }
         }
     }
