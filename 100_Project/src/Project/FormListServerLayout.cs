@@ -171,11 +171,11 @@ namespace Project
                         serializers = foundWrapper.Serializers;
                     }
 
-                    // An empty list is treated the same as an unknown item and throws. The live
-                    // list is returned, not a copy, so callers see later additions.
+                    // An empty list is treated the same as an unknown item and throws. A copy
+                    // of the list is returned, so callers do not see later additions.
                     if (serializers.Any())
                     {
-                        return serializers;
+                        return serializers.ToList();
                     }
                 }
 
