@@ -64,8 +64,11 @@ namespace Project
                 {
                     var pivd = item as ProjectItemData;
 
-                    // Outputs that are not ProjectItemData are added as null.
-                    this.OutputData.Add(pivd);
+                    // Outputs that are not ProjectItemData are skipped.
+                    if (pivd != null)
+                    {
+                        this.OutputData.Add(pivd);
+                    }
                 }
 
                 this.FeedbackData.Add(new WorkElementStringData { StringData = wr.DisableStub.UserDescription });
