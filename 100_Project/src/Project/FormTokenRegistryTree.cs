@@ -270,7 +270,9 @@ namespace Project {
                         }
                     }
                     catch (Exception e) {
-                        s_trace.TraceEvent(TraceEventType.Verbose, 0, "OnClientConnectionStateChanged: exception {0}", e);
+                        s_trace.TraceEvent(TraceEventType.Error, 0, "OnClientConnectionStateChanged: exception {0}", e);
+                        connectionResult = false;
+                        ((IProjectClient)ProjectClient).NotifyCommandModeChange(CommandMode.Local);
                     }
                 }
                 else {
