@@ -54,9 +54,12 @@ namespace Project
                 element.Run();
                 foreach (WorkElementData data in element.OutputData)
                 {
-                    // Output that is not BinaryProjectItemData becomes a null entry in OutputData.
+                    // Output that is not BinaryProjectItemData is not passed on to OutputData.
                     BinaryProjectItemData itemData = data as BinaryProjectItemData;
-                    OutputData.Add(itemData);
+                    if (itemData != null)
+                    {
+                        OutputData.Add(itemData);
+                    }
                 }
 
                 FeedbackData.Add(new WorkElementStringData {StringData = element.Info.UserDescription});
