@@ -95,7 +95,8 @@ namespace Project {
                 if (clients.ContainsKey(queryID)) {
                     var details = clients[queryID].Details;
                     traceSource.TraceEvent(TraceEventType.Information, 0, "RemoveProxyClient called with client {0}", details);
-                    // The state-change handler attached on add is not detached here.
+                    // The state-change handler attached on add is detached here.
+                    clients[queryID].pathCache -= OnClientStateChange;
                     clients.Remove(queryID);
                     RaiseClientEvent(activePropStore, new ProxyClientDetails(details));
                     return true;
