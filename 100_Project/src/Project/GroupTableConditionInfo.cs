@@ -67,7 +67,8 @@ namespace Project
 			}
 
 			m_Copier.InputData.AddRange(DataLoadWork.OutputData); 
-			// m_Mover is never run here, so this adds whatever its OutputData already holds.
+			// m_Mover creates the file metadata, which is then handed to the copier.
+			m_Mover.Run();
 			m_Copier.InputData.AddRange(m_Mover.OutputData);
 
 			ConnectAssistant();
