@@ -156,7 +156,7 @@ namespace Project {
             if(!JoinXmlFile()) {
                 return false;
             }
-            foreach (IconStream child in ReduceDomain) {
+            foreach (IconStream child in SnapshotChildren()) {
                 if(!child.ExtractGroup()) {
                     return false;
                 }
@@ -170,7 +170,7 @@ namespace Project {
             // The same request object is shared by the whole subtree, so a change to its State by
             // one element is seen by all of them.
             uriCache.CancelRequest = request;
-            foreach (IconStream child in ReduceDomain) child.ConnectView(request);
+            foreach (IconStream child in SnapshotChildren()) child.ConnectView(request);
         }
         /// <summary>
         /// Check if the work element can cancel, optional to override.
@@ -217,6 +217,10 @@ namespace Project {
             // 3 = 50. Children are added before they can raise events, so the count is never zero
             // here.
             ConnectTreeNode = ReduceDomain.Sum(cancelCount ?? (cancelCount=EditFile)) / RebuildVector;
+        }
+
+        private IconStream[] SnapshotChildren() {
+            lock(RebuildView) { return projectRecord.ToArray(); }
         }
 
         private void SearchClient() {
