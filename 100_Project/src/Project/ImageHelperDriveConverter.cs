@@ -24,10 +24,10 @@ namespace PRIRORA.ProjectLib
         {
             LoadAllVersion1ClientData();
             ReadDataForClients();
-            // Version 1 files are deleted after reading, from the tag-named directories. Reading
+            // Version 1 files are deleted after reading, from the type-based directories. Reading
             // itself used the type-based names from GetClientDataDirName.
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.AudioServer.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.FrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
