@@ -155,6 +155,8 @@ namespace Project
                 }
                 else
                 {
+                    // An add that replaced a pending removal of a child replaces that child.
+                    childItems.RemoveAll(child => child.Name() == item.RequestedItem.Name());
                     childItems.Add(item.RequestedItem);
                 }
             }
