@@ -43,6 +43,7 @@ namespace Project
             }
 
             _fileTreeWork.InputData.AddRange(DataLoadWork.OutputData);
+            _metadataWork.BuildDirectory();
             _fileTreeWork.InputData.AddRange(_metadataWork.OutputData);
             InsertDialog();
             _fileTreeWork.BuildDirectory();
@@ -120,7 +121,7 @@ namespace Project
 
         public override string ToString()
         {
-            return Metadata.ToString();
+            return Metadata == null ? string.Empty : Metadata.ToString();
         }
     }
 
