@@ -62,8 +62,8 @@ namespace Project
 
         /// <summary>
         /// Order matters: listeners get the raw change first, then the dialog, then the active
-        /// command. SortReference updates m_lastCommand before CleanAddin reads it, so a command
-        /// change alone never makes CleanAddin resend the status.
+        /// command. CleanAddin compares against the command last sent in m_data, so a command
+        /// change alone also makes CleanAddin resend the status.
         /// </summary>
         public void DisableWindow(object sender, NodeSerializerServerLayout comStVal)
         {
@@ -158,9 +158,8 @@ namespace Project
             CurrentCommand curCom = NavigateDialog(comStVal);
             bool inProgress = curCom != CurrentCommand.None;
             bool statusProgress = inProgress && comStVal.NeedsStatusBarIndicator;
-            // Also resends when the command differs from m_lastCommand, but it runs after
-            // SortReference has already updated that field.
-            if (m_data.SaveOrLoadInProgress != statusProgress || curCom != m_lastCommand.Command)
+            // Also resends when the command differs from the one last sent in m_data.
+            if (m_data.SaveOrLoadInProgress != statusProgress || curCom != m_data.Command)
             {
                 m_data.SaveOrLoadInProgress = statusProgress;
                 m_data.Command = curCom;
