@@ -193,6 +193,8 @@ namespace Project
                 // worker.
                 this.threadWrapper.Dispose();
             }
+
+            GC.SuppressFinalize(this);
         }
         #endregion
     }
