@@ -442,6 +442,7 @@ namespace Project
             }
 
             m_saveWork.InputData.AddRange(DataLoadWork.OutputData);
+            m_metadataWork.Run();
             m_saveWork.InputData.AddRange(m_metadataWork.OutputData);
             AddXmlFile();
             // The background copy runs after the save, so it copies what was just written to the
