@@ -148,8 +148,7 @@ namespace Project
                 else
                 {
                     // An opposite request for the same name cancels the earlier one and takes its
-                    // place, so at most one request per name is ever queued. The new request is
-                    // queued without checking it against the cached items.
+                    // place, so at most one request per name is ever queued.
                     m_requests.Remove(r);
                     m_requests.Add(request);
                 }
@@ -168,6 +167,8 @@ namespace Project
                 }
                 else
                 {
+                    // An add that replaced a pending removal of a cached item replaces that item.
+                    cachedItems.RemoveAll(i => i.Name() == t.RequestedItem.Name());
                     cachedItems.Add(t.RequestedItem);
                 }
             }
