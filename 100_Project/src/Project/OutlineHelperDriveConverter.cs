@@ -48,13 +48,15 @@ namespace PRIRORA.ProjectLib {
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
             CommandMode.Idle)));
 
-            // Only BinaryProjectItemData is passed on. Output of any other type is added as null,
+            // Only BinaryProjectItemData is passed on. Output of any other type is skipped,
             // because the "as" cast yields null for it.
             foreach(var outlineHelperDriveConverter in parentAddress) {
                 outlineHelperDriveConverter.Run();
                 foreach(var workElementData in outlineHelperDriveConverter.OutputData) {
                     var projectItemData = workElementData as BinaryProjectItemData;
-                    OutputData.Add(projectItemData);
+                    if(projectItemData != null) {
+                        OutputData.Add(projectItemData);
+                    }
                 }
 
                 FeedbackData.Add(new WorkElementStringData {
