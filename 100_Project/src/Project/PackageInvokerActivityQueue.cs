@@ -74,8 +74,8 @@ namespace Project
 
             // put it where the createFilesWorkElement can find it, and copy over the tracking data
             this.createFilesWorkElement.InputData.AddRange(this.DataLoadWork.OutputData);
-            // The metadata element has not run in this method, so its output is only whatever it
-            // already holds.
+            // Run the metadata element so its output holds the file metadata for the destination.
+            this.createMetadataWorkElement.Run();
             this.createFilesWorkElement.InputData.AddRange(this.createMetadataWorkElement.OutputData);
 
             // Define the local data source
