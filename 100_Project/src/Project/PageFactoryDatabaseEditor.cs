@@ -139,7 +139,9 @@ namespace Project
                 }
                 else
                 {
-                    // Any request type other than Remove is applied as an add.
+                    // Any request type other than Remove is applied as an add. An Add that
+                    // replaced a pending Remove of an existing child replaces that child.
+                    childItems.RemoveAll(child => child.Name() == request.RequestedItem.Name());
                     childItems.Add(request.RequestedItem);
                 }
             }
