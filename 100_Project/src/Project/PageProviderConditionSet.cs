@@ -55,8 +55,8 @@ namespace Project
             // actually ended.
             var validPercent = isCompleted ? 100 : result.CompletionPercent.RangeLimit(0, 99);
 
-            // A handler that throws is logged and does not reach the caller. The entry is then
-            // kept, because the Remove below is skipped.
+            // A handler that throws is logged and does not reach the caller. A finished command
+            // is still signalled and its entry removed.
             try
             {
                 if (_requests.ContainsKey(commandId))
@@ -79,6 +79,12 @@ namespace Project
             {
                 _databaseTraceSource.TraceEvent(TraceEventType.Error, 0,
                     "Exception when calling event handler for command ID {0}: {1}", commandId, ex);
+
+                if (isCompleted && _requests.ContainsKey(commandId))
+                {
+                    _requests[commandId].CompletionResetEvent.Set();
+                    _requests.Remove(commandId);
+                }
             }
         }
 
