@@ -117,6 +117,8 @@ namespace Project
 				}
 				else
 				{
+					// An Add that replaced a pending remove of a child replaces that child.
+					this.items.RemoveAll(x => x.Name() == componentList.RequestedItem.Name());
 					this.items.Add(componentList.RequestedItem);
 				}
 			}
