@@ -42,8 +42,8 @@ namespace Project
                 workElementData.ClientTagName = targetDetails.TagName;
             }
             saveWork.InputData.AddRange(DataLoadWork.OutputData);
-            // metadataWork is never run here, so this adds only whatever OutputData it already
-            // holds.
+            // metadataWork runs after the retagging, so its output is saved along with the data.
+            metadataWork.Run();
             saveWork.InputData.AddRange(metadataWork.OutputData);
 
             SaveOptions();
