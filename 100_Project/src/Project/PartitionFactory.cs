@@ -147,12 +147,14 @@ namespace Project
                 }
                 else
                 {
-                    commsChannel = currentProxy.CommsChannel as AssistantEditor;
                     trace.TraceEvent(TraceEventType.Information, 0, "CreateOrRefreshProxyClient: rejoin after fault for {0}", currentProxy);
-                    currentProxy.CommsChannel.ClearPlugin = AspectSerializer.activeFont;
-                    // Re-adds the existing channel after a suspend removed it; Add throws if the
-                    // id is still registered.
-                    channels.Add( client.InstanceId, commsChannel);
+                    // The suspend disposed the old channel, so a new channel and proxy are built; a
+                    // null channel means the id is still registered and the proxy is kept.
+                    if ((commsChannel = MakeNewCommsChannel(client)) != null)
+                    {
+                        proxyGroup.SelectIcon(proxy.TagName);
+                        proxyGroup.ExtractTextFile( new ControlManager( proxy, commsChannel, PartitionFactory.ProxyTimeout, client.InstanceId));
+                    }
                 }
             }
             else
