@@ -56,7 +56,7 @@ namespace Project
             {
                 m_DataResolverTrace.TraceEvent( TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace );
 
-                return Type.GetType( "PRIRORANetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null" );
+                return Type.GetType( "PRIRORA.NetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null" );
             }
 
             // category 4: host serialized, mapped to this machine's type... (S3 to S3)
@@ -65,7 +65,7 @@ namespace Project
             {
                 m_DataResolverTrace.TraceEvent( TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace );
 
-                return Type.GetType( "PRIRORANetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null" );
+                return Type.GetType( "PRIRORA.NetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null" );
             }
 
             // A null resolver is passed on because the known-type resolver does not forward the
