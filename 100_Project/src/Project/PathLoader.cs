@@ -46,6 +46,16 @@ namespace Project
         {
             // As a background thread, the runner does not keep the process alive once the
             // foreground threads end.
+            // The current command is set while the queue still holds its lock on removal, so a
+            // cancel always finds the command either queued or current.
+            _queue.Dequeued = c =>
+            {
+                lock (_currentLock)
+                {
+                    _currentCommand = c;
+                    _currentCommand.uriHandle += OnCommandExecutionStateChanged;
+                }
+            };
             _runnerThread = new Thread(CommandRunner)
             {
                 Name = ThreadName,
@@ -159,14 +169,8 @@ namespace Project
             {
                 try
                 {
+                    // The queue's Dequeued callback stores the command as current before it returns.
                     ServerInvoker command = _queue.BlockingDequeue();
-                    // Cancel reads the current command under this same lock, so it sees either the
-                    // whole assignment or none of it.
-                    lock (_currentLock)
-                    {
-                        _currentCommand = command;
-                        _currentCommand.uriHandle += OnCommandExecutionStateChanged;
-                    }
 
                     command.ExtractTextFile();
                     QueueTrace.TraceEvent(TraceEventType.Information, 0,
@@ -212,6 +216,11 @@ namespace Project
             /// </summary>
             private readonly AutoResetEvent _event = new AutoResetEvent(false);
             private readonly List<ServerInvoker> _commands = new List<ServerInvoker>();
+
+            /// <summary>
+            /// Called with each dequeued command while the queue lock is still held.
+            /// </summary>
+            public Action<ServerInvoker> Dequeued;
 
             public CommandQueue()
             {
@@ -333,6 +342,9 @@ namespace Project
                         return null;
                     var toReturn = _commands[0];
                     _commands.RemoveAt(0);
+                    var dequeuedHandler = Dequeued;
+                    if (dequeuedHandler != null)
+                        dequeuedHandler(toReturn);
                     return toReturn;
                 }
             }
