@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 
 using PRIRORA.AssignerLib;
 using PRIRORA.AssignerService;
@@ -197,9 +198,9 @@ namespace Project
 
         private void SendDialogsToAllChannels(Guid sourceId, IEnumerable<DialogData> dialogsToSend)
         {
-            // The increment happens outside any lock, so concurrent senders can read the same
-            // number. The first send carries 0.
-            int value = txSequenceNumber++;
+            // The increment is atomic, so concurrent senders each get a distinct number. The
+            // first send carries 0.
+            int value = Interlocked.Increment(ref txSequenceNumber) - 1;
             
             trace.TraceEvent(
                 TraceEventType.Information,
