@@ -58,18 +58,23 @@ namespace Project
                 {
                     ProgressFeedbackData feedback = this.handlers[commandId];
 
-                    if (feedback.Handler != null)
+                    try
                     {
-                        feedback.Handler(this, new IntValueEventArgs(percent));
+                        if (feedback.Handler != null)
+                        {
+                            feedback.Handler(this, new IntValueEventArgs(percent));
+                        }
                     }
-
-                    // Setting the event before removing the entry lets a waiter on
-                    // CompletionResetEvent resume once the final 100% has been delivered; after
-                    // removal, later updates for the same ID are ignored.
-                    if (finished)
+                    finally
                     {
-                        feedback.CompletionResetEvent.Set();
-                        this.handlers.Remove(commandId);
+                        // Setting the event before removing the entry lets a waiter on
+                        // CompletionResetEvent resume once the final 100% has been delivered; after
+                        // removal, later updates for the same ID are ignored.
+                        if (finished)
+                        {
+                            feedback.CompletionResetEvent.Set();
+                            this.handlers.Remove(commandId);
+                        }
                     }
                 }
             }
@@ -399,6 +404,8 @@ namespace Project
                 }
                 else
                 {
+                    // An add that replaced a pending removal of a child replaces that child.
+                    childItems.RemoveAll(c => c.Name() == modification.RequestedItem.Name());
                     childItems.Add(modification.RequestedItem);
                 }
             }
