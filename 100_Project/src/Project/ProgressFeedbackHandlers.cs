@@ -48,13 +48,19 @@ namespace Project
                 if (handlers.ContainsKey(commandId))
                 {
                     ProgressFeedbackData feedback = handlers[commandId];
-                    if (feedback.Handler != null) feedback.Handler(this, new IntValueEventArgs(percent));
-                    if (finished)
+                    try
                     {
-                        // Waiters are released and the entry is removed only after the final
-                        // progress value has been delivered.
-                        feedback.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        if (feedback.Handler != null) feedback.Handler(this, new IntValueEventArgs(percent));
+                    }
+                    finally
+                    {
+                        if (finished)
+                        {
+                            // Waiters are released and the entry is removed only after delivery
+                            // of the final progress value has been attempted.
+                            feedback.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
