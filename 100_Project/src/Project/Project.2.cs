@@ -254,15 +254,20 @@ namespace Project
 				{
 					ProgressFeedbackData feedback = handlers[commandId];
 
-					feedback.Handler?.Invoke(this, new IntValueEventArgs(percent));
-
-					if (finished)
+					try
 					{
-						// Waiters are released only after the final 100 report, and the handler is
-						// then dropped so the ID can be reused.
-						feedback.CompletionResetEvent.Set();
+						feedback.Handler?.Invoke(this, new IntValueEventArgs(percent));
+					}
+					finally
+					{
+						if (finished)
+						{
+							// Waiters are released only after the final 100 report, and the handler is
+							// then dropped so the ID can be reused.
+							feedback.CompletionResetEvent.Set();
 
-						handlers.Remove(commandId);
+							handlers.Remove(commandId);
+						}
 					}
 				}
 			}
