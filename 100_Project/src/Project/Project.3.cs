@@ -66,9 +66,12 @@ namespace Project
             arguments.QuoteOptions("item value", out value);
             // Each stored item is cast to the indexed item type, which is the only type
             // NavigateDirectoryAndTestStream ever stores.
-            foreach (KeyValuePair<int, IProjectItem> item in indexItems)
+            lock (itemsLock)
             {
-                (item.Value as ControlScopeRegistryTree).HideActionAndTestStream(value);
+                foreach (KeyValuePair<int, IProjectItem> item in indexItems)
+                {
+                    (item.Value as ControlScopeRegistryTree).HideActionAndTestStream(value);
+                }
             }
         }
 
