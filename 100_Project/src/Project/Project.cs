@@ -353,7 +353,7 @@ namespace Project
                     && typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.GraphicsAssignerLib"))
             {
                 LegacyDataContractResolver.Diags.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
+                return Type.GetType("PRIRORA.NetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
             else if ((typeName == "SwapMetaData"
                     && typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.NetworkTypes")
@@ -361,7 +361,7 @@ namespace Project
                     && typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.GraphicsAssignerLib"))
             {
                 LegacyDataContractResolver.Diags.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
+                return Type.GetType("PRIRORA.NetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
 
             return knownTypeResolver.ResolveName(typeName, typeNamespace, declaredType, null);
