@@ -187,7 +187,9 @@ namespace Project
                     continue;
                 }
 
-                // Any request that is not Remove is treated as an Add here.
+                // Any request that is not Remove is treated as an Add here. An Add that replaced
+                // a pending Remove of an applied child replaces that child.
+                childItems.RemoveAll(a => a.Name() == request.RequestedItem.Name());
                 childItems.Add(request.RequestedItem);
             }
             // All pending requests are consumed, so a second call with no new requests only
