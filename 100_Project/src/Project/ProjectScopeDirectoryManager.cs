@@ -209,6 +209,8 @@ namespace Project
 
                 else
                 {
+                    // An add that replaced a pending remove of a tracked item replaces that item.
+                    firstAddress.RemoveAll(inlya => inlya.Name() == lineLoaderDirectoryManager.RequestedItem.Name());
                     firstAddress.Add(lineLoaderDirectoryManager.RequestedItem);
                 }
             }
