@@ -59,7 +59,12 @@ namespace Project
 				if( _progressEvents.ContainsKey( id ) )
 				{
 					var progressFeedback = _progressEvents[ id ];
-					progressFeedback.Handler?.Invoke( this, new IntValueEventArgs( percentComplete ) );
+					try
+					{
+						progressFeedback.Handler?.Invoke( this, new IntValueEventArgs( percentComplete ) );
+					}
+					finally
+					{
 
 					if( commandData.State == CommandState.CommandFinished ||
 						commandData.State == CommandState.RemovedFromQueue )
@@ -68,6 +73,7 @@ namespace Project
 						// is ignored.
 						progressFeedback.CompletionResetEvent.Set();
 						_progressEvents.Remove( id );
+					}
 					}
 				}
 			}
