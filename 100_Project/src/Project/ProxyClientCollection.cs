@@ -212,18 +212,22 @@ namespace Project
         /// <param name="proxyClient">The remote client</param>
         private void CallProxyClientChangeEvent(EventHandler eventHandler, ProxyClient proxyClient)
         {
-            try
+            if (eventHandler == null)
             {
-                if (eventHandler != null)
-                {
-                    eventHandler(proxyClient, EventArgs.Empty);
-                }
+                return;
             }
-            catch (Exception e)
+            foreach (EventHandler handler in eventHandler.GetInvocationList())
             {
-                // Handler exceptions are swallowed and traced only at Information level, so one
-                // bad subscriber cannot break an add or remove.
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                try
+                {
+                    handler(proxyClient, EventArgs.Empty);
+                }
+                catch (Exception e)
+                {
+                    // Handler exceptions are caught per subscriber and traced at Error level, so one
+                    // bad subscriber cannot break an add or remove.
+                    trace.TraceEvent(TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", e);
+                }
             }
 
         }   // end of CallProxyClientChangeEvent
