@@ -269,7 +269,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                Trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
     }
