@@ -212,7 +212,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                Trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                Trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
 
