@@ -162,7 +162,7 @@ namespace Project
       }
       catch (Exception ex)
       {
-        trace.TraceEvent (TraceEventType.Information, 0,
+        trace.TraceEvent (TraceEventType.Error, 0,
                           "CallProxyClientChangeEvent threw {0}", ex);
       }
     }
