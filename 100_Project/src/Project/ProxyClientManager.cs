@@ -184,12 +184,12 @@ namespace Project
             try
             {
                 // A throwing handler is caught here, so a faulty subscriber cannot break the add
-                // or remove that raised the event. The exception is traced at Verbose only.
+                // or remove that raised the event. The exception is traced at Error.
                 if (handler != null) handler(proxyClient, EventArgs.Empty);
             }
             catch (Exception ex)
             {
-                traceSource.TraceEvent(TraceEventType.Verbose, 0,"CallProxyClientChangeEvent threw {0}", ex);
+                traceSource.TraceEvent(TraceEventType.Error, 0,"CallProxyClientChangeEvent threw {0}", ex);
             }
         }
     }
