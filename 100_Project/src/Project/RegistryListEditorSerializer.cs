@@ -78,6 +78,7 @@ namespace Project
 
             //// Load the queue location.
             this.outputList.InputData.AddRange(this.DataLoadWork.OutputData);
+            this.wrapperPosition.Run();
             // The wrapper's output is added after the cue data.
             this.outputList.InputData.AddRange(this.wrapperPosition.OutputData);
 
