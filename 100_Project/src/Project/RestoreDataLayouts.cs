@@ -190,7 +190,7 @@ namespace Project
                     reason = "there is no data to restore.";
                 }
 
-                if (noUsableDueToMissingUsb)
+                if (noUsableDueToMissingUsb && usbDriveMissing)
                 {
                     warning = "Will not";
                     reason = "it was located on a missing USB drive.";
