@@ -597,8 +597,11 @@ namespace PRIRORA.ProjectLib
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "OnProxyClientCommsDown called with {0}", proxyClient);
                 // Removal raises ProxyClientRemoved, so a comms loss goes through the same cleanup
-                // as a normal removal. No lock is taken here.
-                this.ConnectedProxies.InsertEmulator(proxyClient.UniqueId);
+                // as a normal removal.
+                lock (this.syncObject)
+                {
+                    this.ConnectedProxies.InsertEmulator(proxyClient.UniqueId);
+                }
             }
         }
 
@@ -677,7 +680,7 @@ namespace PRIRORA.ProjectLib
             }
             catch (Exception x)
             {
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", x);
+                trace.TraceEvent(TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", x);
             }
         }
 
@@ -694,7 +697,7 @@ namespace PRIRORA.ProjectLib
             }
             catch (Exception x)
             {
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", x);
+                trace.TraceEvent(TraceEventType.Error, 0, "CallProxyUnsubscribe threw {0}", x);
             }
         }
         
