@@ -14,16 +14,13 @@ namespace PRIRORA.NetworkTypes.DirectData
         [DataMember]
         public DateTime DataModificationTime { get; set; }
 
-        /// <summary>
-        /// ToString throws if this list is null.
-        /// </summary>
         [DataMember]
         public List<string> ModifiedClientNames { get; set; }
 
         public override string ToString()
         {
             return ModificationType + ":Time:" + DataModificationTime.ToLongTimeString() +
-                   ":" + string.Join(",", ModifiedClientNames);
+                   ":" + string.Join(",", ModifiedClientNames ?? new List<string>());
         }
     }
 }
