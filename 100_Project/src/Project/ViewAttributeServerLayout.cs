@@ -94,7 +94,7 @@ namespace Project
                     // We are unsubscribing so remove the tags.
                     bool okay = 
                         this.parent.Clients.ChangeGroup(commsTag) 
-                        && this.parent.Clients.ChangeGroup(screenTag);
+                        & this.parent.Clients.ChangeGroup(screenTag);
 
                     if (!okay)
                     {
