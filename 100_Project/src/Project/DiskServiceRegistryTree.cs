@@ -53,7 +53,7 @@ namespace Project
                 else
                 {
                     bool result = this.dt.Clients.SplitStub(oscGroupData);
-                    result = result && this.dt.Clients.SplitStub(audioGroupData);
+                    result = this.dt.Clients.SplitStub(audioGroupData) && result;
                     if (result == false)
                     {
                         RemoteClientInfo.TraceEvent(
