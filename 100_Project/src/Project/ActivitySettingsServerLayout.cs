@@ -70,7 +70,7 @@ namespace Project
                 // 0 also reads as not started.
                 if (ExecutionStartTicks != 0)
                 {
-                    if (CompletionPercent == 100)
+                    if (CompletionPercent == 100 && ExecutionEndTicks != 0)
                     {
                         // Elapsed time is frozen at completion: start 1000 and end 4500 give 3500
                         // ms.
