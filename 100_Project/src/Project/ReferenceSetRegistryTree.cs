@@ -36,7 +36,7 @@ namespace Project
                 {
                     // Once complete, the stored end ticks freeze the value: start 1000, end 4500
                     // gives 3500.
-                    if (CompletionPercent == 100)
+                    if (CompletionPercent == 100 && ExecutionEndTicks != 0)
                     {
                         return ExecutionEndTicks - ExecutionStartTicks;
                     }
