@@ -69,7 +69,7 @@ namespace Project
                 {
                     if (this.ExecutionStartTicks != 0)
                     {
-                        if (this.CompletionPercent == 100)
+                        if (this.CompletionPercent == 100 && this.ExecutionEndTicks != 0)
                         {
                             return this.ExecutionEndTicks - this.ExecutionStartTicks;
                         }
