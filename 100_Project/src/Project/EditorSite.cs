@@ -39,7 +39,7 @@ namespace Project
                 {
                     // Only a job at exactly 100 percent uses the stored end tick; any other
                     // percent counts up to the current tick.
-                    if (CompletionPercent == 100)
+                    if (CompletionPercent == 100 && ExecutionEndTicks != 0)
                     {
                         return ExecutionEndTicks - ExecutionStartTicks;
                     }
