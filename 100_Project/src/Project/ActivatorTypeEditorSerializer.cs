@@ -143,14 +143,14 @@ namespace Project {
         }
 
         /// <summary>
-        /// Handler exceptions are logged at Information level and never reach the caller.
+        /// Handler exceptions are logged at Warning level and never reach the caller.
         /// </summary>
         private void RaiseClientEvent(EventHandler handler, ProxyClient client) {
             try {
                 if ( handler != null ) handler(client, EventArgs.Empty);
             }
             catch ( Exception e ) {
-                traceSource.TraceEvent( TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e );
+                traceSource.TraceEvent( TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e );
             }
         }
     }
