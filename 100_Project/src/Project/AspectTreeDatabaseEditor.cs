@@ -491,7 +491,7 @@ namespace Project
         }
 
         /// <summary>
-        /// A handler that throws is logged at Information level and swallowed, so a subscriber
+        /// A handler that throws is logged at Warning level and swallowed, so a subscriber
         /// cannot abort a tag update that is part-way through.
         /// </summary>
         private void CallProxyClientTagNameChange(ProxyClient client)
@@ -504,7 +504,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
 
@@ -521,7 +521,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", e);
+                traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", e);
             }
         }
 
