@@ -206,7 +206,7 @@ namespace Project
             }
             catch (Exception x)
             {
-                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", x);
+                s_trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", x);
             }
         }
         #endregion // Private methods
