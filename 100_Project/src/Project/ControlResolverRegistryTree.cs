@@ -226,13 +226,13 @@ namespace Project
 			{
 				EventHandler task = handler;
 
-				// The client is passed as sender. Handler exceptions are logged at Information
+				// The client is passed as sender. Handler exceptions are logged at Warning
 				// level and swallowed, so one faulty subscriber cannot break add or remove.
 				task?.Invoke(proxClient, EventArgs.Empty);
 			}
 			catch (Exception ex)
 			{
-                traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
 			}
         }
 	}
