@@ -284,7 +284,7 @@ namespace Project
         /// <param name="proxyClient">Involved proxy client proxy which triggered call</param>
         private void RaiseProxyClientEvent(EventHandler eventAction, ProxyClient proxyClient)
         {
-            // Exceptions from subscribers are caught and logged at Information level, so a failing
+            // Exceptions from subscribers are caught and logged at Warning level, so a failing
             // handler never breaks adding or removing proxies.
             try
             {
@@ -295,7 +295,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                Log.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                Log.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
     }
