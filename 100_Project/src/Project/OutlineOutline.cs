@@ -547,7 +547,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                Trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                Trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
 
@@ -563,7 +563,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                Trace.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", e);
+                Trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", e);
             }
         }
 
