@@ -128,7 +128,7 @@ namespace Project
         }
 
         /// <summary>
-        /// Handler exceptions are swallowed and logged at Information level so one subscriber
+        /// Handler exceptions are swallowed and logged at Warning level so one subscriber
         /// cannot break add or remove.
         /// </summary>
         private void CallProxyClientChangeEvent(EventHandler handler, ProxyClient proxyClient)
@@ -139,7 +139,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                trace.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
     }
