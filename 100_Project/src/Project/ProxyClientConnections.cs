@@ -197,7 +197,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                trace.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
     }
