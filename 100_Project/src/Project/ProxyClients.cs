@@ -412,7 +412,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				TraceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+				TraceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
 			}
 		}
 
@@ -425,7 +425,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				TraceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", e);
+				TraceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", e);
 			}
 		}
 
