@@ -580,7 +580,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
 			}
 		}
 
@@ -594,7 +594,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", e);
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", e);
 			}
 		}
 
