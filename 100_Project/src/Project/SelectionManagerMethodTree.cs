@@ -182,7 +182,7 @@ namespace Project
             }
             catch (Exception e)
             {
-                traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", e);
+                traceSource.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", e);
             }
         }
     }
