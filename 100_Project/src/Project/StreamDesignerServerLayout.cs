@@ -527,7 +527,7 @@ namespace Project
 
 		/// <summary>
 		/// Exceptions from subscribers are caught and traced, so one bad handler cannot break tag
-		/// bookkeeping. They are traced at Information level, below the Warning filter.
+		/// bookkeeping. They are traced at Warning level.
 		/// </summary>
 		private void CallProxyClientTagNameChange(WindowDictionaryServerLayout client)
 		{
@@ -544,7 +544,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
 			}
 		}
 
@@ -561,7 +561,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
 			}
 		}
 
