@@ -640,7 +640,7 @@ namespace Project
             {
                 // Exceptions thrown by subscribers are logged and swallowed, so one faulty handler
                 // cannot stop a tag update.
-                Tracer.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                Tracer.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
 
@@ -657,7 +657,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                Tracer.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+                Tracer.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
             }
         }
 
