@@ -52,14 +52,19 @@ namespace Project
                 if (m_handlers.ContainsKey(commandId))
                 {
                     var feedback = m_handlers[commandId];
-                    feedback.Handler?.Invoke(this, new IntValueEventArgs(percent));
-
-                    if (finished)
+                    try
                     {
-                        // Signal and remove only at finish, so the entry cannot fire twice and the
-                        // ID can be registered again afterwards.
-                        feedback.CompletionResetEvent.Set();
-                        m_handlers.Remove(commandId);
+                        feedback.Handler?.Invoke(this, new IntValueEventArgs(percent));
+                    }
+                    finally
+                    {
+                        if (finished)
+                        {
+                            // Signal and remove only at finish, so the entry cannot fire twice and the
+                            // ID can be registered again afterwards.
+                            feedback.CompletionResetEvent.Set();
+                            m_handlers.Remove(commandId);
+                        }
                     }
                 }
             }
