@@ -39,13 +39,19 @@ namespace Project
                 {
                     PluginLoaderRegistryTree handler = handlersByCommandId[commandId];
                     // Updates for ids with no handler are ignored.
-                    handler.Handler?.Invoke(this, new IntValueEventArgs(percent));
-                    if (isFinished)
+                    try
                     {
-                        // The signal is set before removal so waiters are released even as the
-                        // entry goes; later updates for this id are then ignored.
-                        handler.DetachBookmark.Set();
-                        handlersByCommandId.Remove(commandId);
+                        handler.Handler?.Invoke(this, new IntValueEventArgs(percent));
+                    }
+                    finally
+                    {
+                        if (isFinished)
+                        {
+                            // The signal is set before removal so waiters are released even as the
+                            // entry goes; later updates for this id are then ignored.
+                            handler.DetachBookmark.Set();
+                            handlersByCommandId.Remove(commandId);
+                        }
                     }
                 }
             }
