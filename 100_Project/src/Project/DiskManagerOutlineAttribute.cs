@@ -54,14 +54,19 @@ namespace Project
                 {
                     var progressInfo = handlers[commandId];
 
-                    progressInfo.Handler?.Invoke(this, new IntValueEventArgs(percent));
-
-                    // Once the command is finished or leaves the queue, waiters are released and
-                    // the entry is removed, so later feedback for the ID does nothing.
-                    if (workComplete)
+                    try
                     {
-                        progressInfo.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        progressInfo.Handler?.Invoke(this, new IntValueEventArgs(percent));
+                    }
+                    finally
+                    {
+                        // Once the command is finished or leaves the queue, waiters are released and
+                        // the entry is removed, so later feedback for the ID does nothing.
+                        if (workComplete)
+                        {
+                            progressInfo.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
