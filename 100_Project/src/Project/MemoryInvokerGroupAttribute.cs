@@ -45,14 +45,19 @@ namespace Project
                 if (handlers.ContainsKey(commandId))
                 {
                     var feedback = handlers[commandId];
-                    feedback.Handler?.Invoke(this, new IntValueEventArgs(value));
-
-                    // On completion the waiter is released and the entry dropped, so later updates
-                    // for that ID are ignored.
-                    if (isComplete)
+                    try
                     {
-                        feedback.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        feedback.Handler?.Invoke(this, new IntValueEventArgs(value));
+                    }
+                    finally
+                    {
+                        // On completion the waiter is released and the entry dropped, so later updates
+                        // for that ID are ignored.
+                        if (isComplete)
+                        {
+                            feedback.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
