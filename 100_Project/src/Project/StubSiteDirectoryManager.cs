@@ -49,13 +49,19 @@ namespace Project
                 if (handlers.ContainsKey(commandId))
                 {
                     var feedbackData = handlers[commandId];
-                    feedbackData.Handler?.Invoke(this, new IntValueEventArgs(num));
-                    // The reset event is set and the entry removed only after the final 100 is
-                    // delivered. Because of this, the same ID can be registered again afterwards.
-                    if (flag)
+                    try
                     {
-                        feedbackData.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        feedbackData.Handler?.Invoke(this, new IntValueEventArgs(num));
+                    }
+                    finally
+                    {
+                        // The reset event is set and the entry removed only after the final 100 is
+                        // delivered. Because of this, the same ID can be registered again afterwards.
+                        if (flag)
+                        {
+                            feedbackData.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
