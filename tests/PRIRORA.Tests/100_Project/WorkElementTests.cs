@@ -86,5 +86,23 @@ namespace PRIRORA.Tests.ProjectLib
             Assert.Equal("disk gone", ex.InnerException.Message);
             Assert.Contains("disk gone", error.ExceptionTrace);
         }
+
+        [Fact]
+        public void AListenerOnFinishedReadsAnElapsedTimeThatIsNotNegative()
+        {
+            var root = new DummyWorkElement(4, "save");
+            var step = new Step(root, "save FP");
+            int? ticksOnFinished = null;
+            step.WorkElementStatusChange += (s, e) =>
+            {
+                if (e.EventType == StatusChangeEventType.Finished)
+                    ticksOnFinished = step.ExecutionTicks;
+            };
+
+            step.Run();
+
+            Assert.NotNull(ticksOnFinished);
+            Assert.InRange(ticksOnFinished.Value, 0, 60000);
+        }
     }
 }
