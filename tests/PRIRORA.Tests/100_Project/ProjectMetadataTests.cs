@@ -67,5 +67,15 @@ namespace PRIRORA.Tests.ProjectLib
             Assert.Equal("Group1", participant.NetworkGroupName);
             Assert.Equal("rack", participant.MachineName);
         }
+
+        [Fact]
+        public void ACopyOfASystemTemplateIsStillASystemTemplate()
+        {
+            var template = new ProjectInfo(Path.Combine(root, "template")) { IsSystemTemplate = true };
+
+            var copy = new ProjectInfo(template);
+
+            Assert.True(copy.IsSystemTemplate);
+        }
     }
 }
