@@ -95,20 +95,20 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Hash multiplies the field hashes; any null field throws, and one field hashing to zero
-        /// makes the whole hash zero. ConnectionName and ExternalConnectionOrder are not included,
+        /// Hash multiplies the field hashes; a null string counts as empty, and one field hashing to
+        /// zero makes the whole hash zero. ConnectionName and ExternalConnectionOrder are not included,
         /// which still agrees with Equals.
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
         public override int GetHashCode()
         {
             return
-                IpAddress.GetHashCode()
-                * SubnetMask.GetHashCode()
-                * Gateway.GetHashCode()
+                (IpAddress ?? string.Empty).GetHashCode()
+                * (SubnetMask ?? string.Empty).GetHashCode()
+                * (Gateway ?? string.Empty).GetHashCode()
                 * Mode.GetHashCode()
-                * ConfigurationErrorString.GetHashCode()
-                * UniqueAdapterIdentifier.GetHashCode();
+                * (ConfigurationErrorString ?? string.Empty).GetHashCode()
+                * (UniqueAdapterIdentifier ?? string.Empty).GetHashCode();
         }
 
         public override string ToString()
