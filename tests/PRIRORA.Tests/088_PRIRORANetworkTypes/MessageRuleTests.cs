@@ -68,5 +68,15 @@ namespace PRIRORA.Tests.NetworkTypes
             Assert.Equal(AssignerRegularity.PerChan, other.Regularity);
             Assert.Equal(5, other.Regular);
         }
+
+        [Fact]
+        public void A_subnet_validation_with_no_error_string_hashes_and_equals_its_like()
+        {
+            var value = new SubnetValidationValueEventArgs { SubnetIsClashing = true, SubnetClashErrorStr = null };
+            var same = new SubnetValidationValueEventArgs { SubnetIsClashing = true, SubnetClashErrorStr = null };
+
+            Assert.Equal(same, value);
+            Assert.Equal(same.GetHashCode(), value.GetHashCode());
+        }
     }
 }
