@@ -90,7 +90,7 @@ namespace PRIRORA.NetworkTypes
         [DataMember, ProtoMember(14)]
         public bool RequestsScrollInput { get; set; }
 
-        [DataMember, ProtoMember(15)]
+        [DataMember, ProtoMember(15, IsRequired = true)]
         public double PercentageOfDisplayToUse { get; set; }
 
 
