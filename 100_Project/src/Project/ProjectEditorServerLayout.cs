@@ -119,6 +119,7 @@ namespace Project
                     catch (Exception ex)
                     {
                         logger.TraceEvent(TraceEventType.Information, 0, "OnClientConnectionStateChanged: exception {0}", ex);
+                        nowConnected = false;
                     }
 
                 }
