@@ -47,8 +47,8 @@ namespace Project
                 item.ClientTagName = targetDetails.TagName;
             }
             saveWork.InputData.AddRange(DataLoadWork.OutputData);
-            // metadataWork is not run here, so its OutputData holds only what it already had when
-            // this step runs.
+            // metadataWork runs here so its output is saved along with the loaded data.
+            metadataWork.Run();
             saveWork.InputData.AddRange(metadataWork.OutputData);
             InsertDirectory();
             // Saving comes before the copy to the background directory, which reads what the save
