@@ -49,10 +49,10 @@ namespace Project {
 
                         // Set our PID to the flag file
                         fileStream.Seek( 0,SeekOrigin.Begin );
-                        // Our PID is written before the old one is checked. Once the stream
-                        // closes, the file holds this process's id whether or not a conflict is
-                        // thrown. BitConverter uses the machine's byte order, so the file is only
-                        // read back meaningfully on the same architecture.
+                        // Our PID is written before the old one is checked. A live owner's id is
+                        // written back before the conflict is thrown. BitConverter uses the
+                        // machine's byte order, so the file is only read back meaningfully on the
+                        // same architecture.
                         fileStream.Write( BitConverter.GetBytes( ownPid ),0,4 );
                         trace.TraceEvent( TraceEventType.Information,0,"Setting flag file {0} with PID {1}",flagFilePath,ownPid );
                         if ( bytesRead == 4 ) {
@@ -62,6 +62,8 @@ namespace Project {
                                 // There is a conflicting PID
                                 if ( IsProcessRunning( readPid ) ) {
                                     // An instance of the platform with this PID is still running
+                                    fileStream.Seek( 0,SeekOrigin.Begin );
+                                    fileStream.Write( pidBuffer,0,4 );
                                     Process conflictingProcess = Process.GetProcessById( readPid );
                                     trace.TraceEvent( TraceEventType.Error,0,"SetFlagfile: flag file {0} conflicting PID detected! '{1}-{2}'",flagFilePath,conflictingProcess.ProcessName,readPid );
                                     throw new FileOpException( "Conflicting PID access to showfile system" );
@@ -99,7 +101,7 @@ namespace Project {
                         return;
                     }
                     // Open the flag file and read the stored PID
-                    using ( FileStream fileStream = new FileStream( flagFilePath, FileMode.Open, FileAccess.Read, FileShare.None, BufferSize, FileOptions.DeleteOnClose ) ) {
+                    using ( FileStream fileStream = new FileStream( flagFilePath, FileMode.Open, FileAccess.Read, FileShare.None, BufferSize, FileOptions.None ) ) {
                         int ownPid = Process.GetCurrentProcess().Id;
                         byte[] pidBuffer = new byte[4];
                         fileStream.Seek( 0,SeekOrigin.Begin );
@@ -126,6 +128,8 @@ namespace Project {
                             }
                         }
                     }
+                    // Deleted only when no live owner was found above.
+                    File.Delete( flagFilePath );
                 }
             }
             catch ( FileOpException ) {
