@@ -568,7 +568,7 @@ namespace Project
 		/// <returns>Enumeration of local dialogs</returns>
 		private IEnumerable<DialogData> GetAllDialogs()
 		{
-			return localDialogs.Select(es => es.Item1);
+			return localDialogs.Select(es => es.Item1).ToList();
 		}
 
 		/// <summary>
