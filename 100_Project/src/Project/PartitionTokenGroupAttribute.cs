@@ -60,7 +60,11 @@ namespace Project
 
                 foreach (var data in element.OutputData)
                 {
-                    OutputData.Add(data as BinaryProjectItemData);
+                    var itemData = data as BinaryProjectItemData;
+                    if (itemData != null)
+                    {
+                        OutputData.Add(itemData);
+                    }
                 }
 
                 FeedbackData.Add(new WorkElementStringData { StringData = element.Info.UserDescription });
