@@ -76,9 +76,12 @@ namespace Project
 
                 foreach (WorkElementData data in element.OutputData)
                 {
-                    // Output that is not BinaryProjectItemData is added as null.
+                    // Output that is not BinaryProjectItemData is skipped.
                     BinaryProjectItemData itemData = data as BinaryProjectItemData;
-                    OutputData.Add(itemData);
+                    if (itemData != null)
+                    {
+                        OutputData.Add(itemData);
+                    }
                 }
 
                 FeedbackData.Add(new WorkElementStringData
