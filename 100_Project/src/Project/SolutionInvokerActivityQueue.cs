@@ -124,10 +124,12 @@ namespace Project
                 we.Run();
                 foreach (WorkElementData wed in we.OutputData)
                 {
-                    // Anything that is not item data becomes null, and that null is still added to
-                    // the output.
+                    // Anything that is not item data is skipped.
                     BinaryProjectItemData bd = wed as BinaryProjectItemData;
-                    this.OutputData.Add(bd);
+                    if (bd != null)
+                    {
+                        this.OutputData.Add(bd);
+                    }
                 }
 
                 // The list is not cleared, so running this a second time would repeat the earlier
