@@ -50,8 +50,11 @@ internal class SolutionSettingsActivityService : WorkElement
 			foreach (WorkElementData data in request.OutputData)
             {
                 var binaryData = data as BinaryProjectItemData;
-				// Items that are not BinaryProjectItemData are still added, as null.
-				OutputData.Add(binaryData);
+				// Items that are not BinaryProjectItemData are skipped.
+				if (binaryData != null)
+				{
+					OutputData.Add(binaryData);
+				}
 			}
 
 			FeedbackData.Add(new WorkElementStringData {
