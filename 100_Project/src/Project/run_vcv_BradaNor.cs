@@ -102,10 +102,12 @@ namespace Project
 				instance.Run();
 				foreach (var data in instance.OutputData)
 				{
-					// Output that is not BinaryProjectItemData becomes a null entry in OutputData,
-					// not a dropped one.
+					// Output that is not BinaryProjectItemData is dropped.
 					var itemData = data as BinaryProjectItemData;
-					OutputData.Add(itemData);
+					if (itemData != null)
+					{
+						OutputData.Add(itemData);
+					}
 				}
 
 				// Add any status data the client returned
