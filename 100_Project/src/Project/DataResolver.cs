@@ -41,7 +41,7 @@ namespace PRIRORA.ProjectLib
             {
                 lastLog.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...",
                     typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
+                return Type.GetType("PRIRORA.NetworkTypes.BankMetadata, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
 
             if ((typeName == "SwapMetaData" && typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.NetworkTypes") ||
@@ -49,7 +49,7 @@ namespace PRIRORA.ProjectLib
             {
                 lastLog.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...",
                     typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
+                return Type.GetType("PRIRORA.NetworkTypes.SwapMetaData, NetworkTypes, Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
 
             // Otherwise, defer to the known type resolver
