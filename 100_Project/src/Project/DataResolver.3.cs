@@ -52,7 +52,7 @@ namespace Project
                     || (typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.GraphicsAssignerLib")))
             {
                 log.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.BankMetadata, NetworkTypes, " +
+                return Type.GetType("PRIRORA.NetworkTypes.BankMetadata, NetworkTypes, " +
                                     "Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
 
@@ -61,7 +61,7 @@ namespace Project
                 || (typeNamespace == "http://schemas.datacontract.org/2004/07/PRIRORA.GraphicsAssignerLib")))
             {
                 log.TraceEvent(TraceEventType.Information, 0, "resolving typeName {0} typeNamespace {1}...", typeName, typeNamespace);
-                return Type.GetType("PRIRORANetworkTypes.SwapMetaData, NetworkTypes, " +
+                return Type.GetType("PRIRORA.NetworkTypes.SwapMetaData, NetworkTypes, " +
                                     "Version=0.5.0.0, Culture=neutral, PublicKeyToken=null");
             }
             // Anything unmatched falls through to the standard known-type resolution.
