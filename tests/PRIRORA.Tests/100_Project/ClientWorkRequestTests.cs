@@ -61,5 +61,13 @@ namespace PRIRORA.Tests.ProjectLib
             Assert.Equal("Showfile command error.", otherError.StatusString);
             Assert.Contains("boom", otherError.ExceptionDetailsString);
         }
+
+        [Fact]
+        public void ProjectItemsRequestSurvivesTheProtobufRoundTrip()
+        {
+            ClientWorkRequest copy = ProtoBuf.Serializer.DeepClone<ClientWorkRequest>(new GetProjectItemsWorkRequest("AS"));
+
+            Assert.IsType<GetProjectItemsWorkRequest>(copy);
+        }
     }
 }
