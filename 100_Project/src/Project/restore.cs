@@ -739,7 +739,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                _trace.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                _trace.TraceEvent(TraceEventType.Error, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
 
