@@ -141,11 +141,12 @@ namespace Project
                 foreach (var order in itemNames)
                 {
                     // Names that match no root stub are logged and skipped; a name listed twice
-                    // adds the same stub twice.
+                    // adds the stub once.
                     var item = itemStubs.Find(d => d.Item.Name() == order);
                     if (item != null)
                     {
-                        ordered.Add(item);
+                        if (!ordered.Contains(item))
+                            ordered.Add(item);
                     }
                     else
                     {
