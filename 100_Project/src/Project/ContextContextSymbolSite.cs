@@ -155,7 +155,7 @@ namespace Project
 					// An empty list is treated the same as no registration, so callers never
 					// receive an empty sequence.
 					if (serializers.Any())
-						return serializers;
+						return serializers.ToList();
 				}
 
 				throw new InvalidOperationException("No serializers registered for item: " + itemName);
