@@ -135,7 +135,8 @@ namespace Project
 					ToolbarDesigner toolbarDesigner = this.itemDataList.Find(x => x.Item.Name() == name);
 					if (toolbarDesigner != null)
 					{
-						list.Add(toolbarDesigner);
+						if (!list.Contains(toolbarDesigner))
+							list.Add(toolbarDesigner);
 					}
 					else
 					{
