@@ -163,7 +163,7 @@ namespace Project
 					// An empty serializer list is reported as an error rather than returned.
 					if (serializers.Any())
 					{
-						return serializers;
+						return serializers.ToList();
 					}
 				}
 			}
