@@ -156,7 +156,7 @@ namespace Project
 					// An empty serializer list is reported as an error rather than returned empty.
 					if (serializers.Any())
 					{
-						return serializers;
+						return serializers.ToList();
 					}
 				}
 
