@@ -160,7 +160,7 @@ namespace Project
                     else
                         result = item.Serializers;
                     if (result.Any())
-                        return result;
+                        return result.ToList();
                 }
                 throw new InvalidOperationException("No serializers registered for item: " + itemName);
             }
