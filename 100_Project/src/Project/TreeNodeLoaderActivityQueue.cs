@@ -148,7 +148,7 @@ namespace Project
                     // An empty serializer list is treated the same as an unregistered item and
                     // ends in the exception below.
                     if (serializersCollectionToUse.Any())
-                        return serializersCollectionToUse;
+                        return serializersCollectionToUse.ToList();
                 }
             }
 
