@@ -149,7 +149,8 @@ namespace Project {
         /// cannot leave it.
         /// </summary>
         protected override string GetBrowseLimit(DirItem item) {
-            if (item.ItemFullPath.StartsWith(UserTemplatesTopLevelDir)) {
+            if (item.ItemFullPath == UserTemplatesTopLevelDir ||
+                item.ItemFullPath.StartsWith(UserTemplatesTopLevelDir + Path.DirectorySeparatorChar)) {
                 return UserTemplatesTopLevelDir;
             }
 
