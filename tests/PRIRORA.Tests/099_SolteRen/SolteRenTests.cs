@@ -28,6 +28,19 @@ namespace PRIRORA.Tests.SolteRen
         }
 
         [Fact]
+        public void IdKeepsItsBytesWhenTheCallersArrayChanges()
+        {
+            byte[] bytes = { 1, 2, 3, 4, 5, 6, 7, 8 };
+            var id = new Id64(bytes);
+            var set = new System.Collections.Generic.HashSet<Id64> { id };
+
+            bytes[0] = 9;
+
+            Assert.Equal("0102030405060708", id.ToString());
+            Assert.Contains(new Id64(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }), set);
+        }
+
+        [Fact]
         public void IdsOfDifferentKindsAreNotEqual()
         {
             byte[] bytes = { 1, 2, 3, 4, 5, 6, 7, 8 };
