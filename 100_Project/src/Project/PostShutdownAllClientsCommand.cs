@@ -16,8 +16,8 @@ namespace Project
     public class ServerCommand
     {
         /// <summary>
-        /// Shared across all commands and incremented without locking, so ids are unique only while
-        /// commands are built on one thread.
+        /// Shared across all commands and incremented atomically, so two commands built at once on
+        /// different threads receive different ids.
         /// </summary>
         private static int        nextJobId;
         private readonly bool     isInDevelopmentMode;
@@ -33,7 +33,7 @@ namespace Project
         protected ServerCommand(string commandDescription, List<DeviceEventArgsRegistryTree> proxies, ThreadPriority? threadPriority = null)
         {
             // Each instance takes the next id; the first command gets 0.
-            JobId                               = nextJobId++;
+            JobId                               = Interlocked.Increment(ref nextJobId) - 1;
             Description                            = commandDescription;
             Priority                             = threadPriority;
             status.LastMessage         = "Please wait";
