@@ -22,8 +22,8 @@ namespace Project
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource("ServerCommand", SourceLevels.Error, true, false);
 
         /// <summary>
-        /// This static counter is not interlocked, so ids are unique only while commands are built
-        /// on one thread at a time. The first id is 0.
+        /// This static counter is incremented atomically, so ids stay unique when commands are built
+        /// on several threads at once. The first id is 0.
         /// </summary>
         private static int sNextJobId;
 
@@ -151,7 +151,7 @@ namespace Project
 		protected ServerInvoker(string description, List<ControlManager> targetProxies, ThreadPriority? priority = null)
         {
             // next unique ID for all commands
-            mJobId = sNextJobId++;
+            mJobId = Interlocked.Increment(ref sNextJobId) - 1;
             mDescription = description;
             mPriority = priority;
 
