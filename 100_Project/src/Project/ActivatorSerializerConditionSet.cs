@@ -101,6 +101,7 @@ namespace Project
                 }
                 else
                 {
+                    childItems.RemoveAll(c => c.Name() == request.RequestedItem.Name());
                     childItems.Add(request.RequestedItem);
                 }
             }
