@@ -143,6 +143,7 @@ namespace Project
 				}
 				else
 				{
+					childItems.RemoveAll((IProjectItem child) => child.Name() == item.RequestedItem.Name());
 					childItems.Add(item.RequestedItem);
 				}
 			}
