@@ -188,6 +188,7 @@ namespace Project
                 }
                 else
                 {
+                    children.RemoveAll(item => item.Name() == request.RequestedItem.Name());
                     children.Add(request.RequestedItem);
                 }
             }
