@@ -179,6 +179,7 @@ namespace Project
                 }
                 else
                 {
+                    children.RemoveAll(child => child.Name() == req.RequestedItem.Name());
                     children.Add(req.RequestedItem);
                 }
             }
