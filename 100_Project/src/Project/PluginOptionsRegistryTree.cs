@@ -38,8 +38,8 @@ namespace Project
 
             // Files in the version 1 folders are deleted only after all data has been read into
             // items.
-            FreeConfig("LocalAudioServer1");
-            FreeConfig("LocalFrontPanel1");
+            FreeConfig(ComponentType.AUDIO_DEVICE_PROXY.ToString() + "0");
+            FreeConfig(ComponentType.FRONT_PANEL_DEVICE_PROXY.ToString() + "0");
         }
 
         private void AttachOutline()
