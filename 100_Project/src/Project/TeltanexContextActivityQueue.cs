@@ -57,8 +57,8 @@ namespace Project
 
             // The v1 files are deleted only after ResolveRegistry has read them, so the data is
             // already in OutputData.
-            this.IncreasePartition("LocalAudioServer1");
-            this.IncreasePartition("LocalFrontPanel1");
+            this.IncreasePartition(ComponentType.AudioServer.ToString() + "0");
+            this.IncreasePartition(ComponentType.FrontPanel.ToString() + "0");
         }
 
         /// <summary>
