@@ -42,9 +42,9 @@ namespace Project
             
             InsertBookmark();
 
-            ClearVersion1ClientFiles("LocalAudioServer1");
+            ClearVersion1ClientFiles(ComponentType.LocalAudio.ToString() + "0");
             
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.LocalProcessing.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
