@@ -383,9 +383,8 @@ namespace Project
             bool cmdInProgress = currentCmd != CurrentCommand.None;
             bool showFlash = cmdInProgress && cmd.NeedsStatusBarIndicator;
             // Status is resent only when the flash flag or the current command kind differs from
-            // the cached state; this check uses the command cached before FindDockingPane runs, so
-            // the order of calls in DisableNode matters.
-            if ((this._statusBarStatus.SaveOrLoadInProgress != showFlash) || (currentCmd != this._oldServerCommandState.Command))
+            // the status last sent.
+            if ((this._statusBarStatus.SaveOrLoadInProgress != showFlash) || (currentCmd != this._statusBarStatus.Command))
             {
                 this._statusBarStatus.SaveOrLoadInProgress = showFlash;
                 this._statusBarStatus.Command = currentCmd;
