@@ -143,5 +143,17 @@ namespace PRIRORA.Tests.NetworkTypes
             var known = new HashSet<System.Type>(ValueEventArgs.GetKnownTypes());
             Assert.All(includes, i => Assert.Contains(i.KnownType, known));
         }
+
+        [Fact]
+        public void Reading_a_plugin_with_hidden_multi_mono_legs_leaves_other_plugins_without_legs()
+        {
+            var withLegs = new PRIRORA.NetworkTypes.LogitonixAssignerArgs.PluginInformation(AssignerRegularity.PerChan, 1, "Vox", "uuid-1", 2, 3, new List<int> { 5, 6 });
+
+            var copy = RoundTrip(withLegs);
+
+            Assert.Equal(new[] { 5, 6 }, copy.HiddenMultiMonoLegs);
+            Assert.Empty(new PRIRORA.NetworkTypes.LogitonixAssignerArgs.PluginInformation(AssignerRegularity.PerChan, 2, "Gtr", "uuid-2", 4, 5).HiddenMultiMonoLegs);
+            Assert.Empty(new PRIRORA.NetworkTypes.LogitonixAssignerArgs.PluginInformation().HiddenMultiMonoLegs);
+        }
     }
 }
