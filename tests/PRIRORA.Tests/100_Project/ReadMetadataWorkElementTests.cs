@@ -51,5 +51,15 @@ namespace PRIRORA.Tests.ProjectLib
             Assert.Equal("Cannot find the metadata for this show.", ex.Message);
             Assert.IsType<DirectoryNotFoundException>(ex.InnerException);
         }
+
+        [Fact]
+        public void ShowDataNamingBankOrSwapMetadataResolvesToTheNetworkTypesClasses()
+        {
+            Type type = typeof(WorkElement).Assembly.GetType("PRIRORA.ProjectLib.DataResolver", true);
+            var resolver = (System.Runtime.Serialization.DataContractResolver)Activator.CreateInstance(type, true);
+
+            Assert.Equal(typeof(BankMetadata), resolver.ResolveName("BankMetadata", "http://schemas.datacontract.org/2004/07/PRIRORA.GraphicsAssignerLib", typeof(object), null));
+            Assert.Equal(typeof(SwapMetaData), resolver.ResolveName("SwapMetaData", "http://schemas.datacontract.org/2004/07/PRIRORA.NetworkTypes", typeof(object), null));
+        }
     }
 }
