@@ -76,7 +76,7 @@ namespace PRIRORA.NetworkTypes
             return
                 this.m_longNameEditStatus == other.m_longNameEditStatus
                 && (this.m_longNameEditStatus == NameEditStatus.ValueIsDefault
-                    || this.m_longName.Equals(other.m_longName, StringComparison.Ordinal));
+                    || string.Equals(this.m_longName, other.m_longName, StringComparison.Ordinal));
         }
 
         public override bool Equals(object obj)
@@ -98,7 +98,7 @@ namespace PRIRORA.NetworkTypes
             // hash the same.
             if (this.m_longNameEditStatus != NameEditStatus.ValueIsDefault)
             {
-                hashCode ^= this.m_longName.GetHashCode();
+                hashCode ^= this.m_longName == null ? 0 : this.m_longName.GetHashCode();
             }
 
             return hashCode;
