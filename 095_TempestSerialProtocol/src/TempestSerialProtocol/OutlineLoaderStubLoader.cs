@@ -42,6 +42,7 @@ namespace TempestSerialProtocol
 			if (!req.ProcessNetwork())
 			{
 				error = "Device ID " + deviceId +  " unable to flush connection";
+                req.RebuildImage();
                 return null;
 			}
 			error = string.Empty;
