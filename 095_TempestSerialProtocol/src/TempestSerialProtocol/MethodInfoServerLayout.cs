@@ -33,6 +33,7 @@ namespace TempestSerialProtocol
             if (!port.UpdateDisk())
             {
                 activeManager = "Device ID " + nextPropStore + " unable to flush connection";
+                port.CleanAddin();
                 return null;
             }
 
