@@ -171,7 +171,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                traceSource.TraceEvent(TraceEventType.Verbose, 0, "DoFinalBackgroundCheckAndSave: exception {0}", ex);
+                traceSource.TraceEvent(TraceEventType.Error, 0, "DoFinalBackgroundCheckAndSave: exception {0}", ex);
             }
         }
         /// <summary>
