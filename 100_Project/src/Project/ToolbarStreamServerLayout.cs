@@ -162,7 +162,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                traceSource.TraceEvent(TraceEventType.Information, 0,
+                traceSource.TraceEvent(TraceEventType.Error, 0,
                     "DoFinalBackgroundCheckAndSave: exception {0}", ex);
             }
         }
