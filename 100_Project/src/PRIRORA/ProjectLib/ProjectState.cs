@@ -267,6 +267,7 @@ namespace PRIRORA.ProjectLib
                                "LoadProjectInfoFromDisk failed with {0}",
                                e);
                     currentMetadata = null;
+                    newPath = "";
                 }
             }
 
