@@ -243,12 +243,13 @@ namespace Project
 
         public void DisposeDirectory()
         {
-            // This read of metadata happens outside the lock.
-            string previousPath = (this.metadata != null) ? this.metadata.FullPathOnDisk : "";
+            // This read of metadata happens under the lock.
+            string previousPath = "";
             string loadedPath = "";
 
             lock (this.syncRoot)
             {
+                previousPath = (this.metadata != null) ? this.metadata.FullPathOnDisk : "";
                 try
                 {
                     if ((this.stateFile != null) && this.stateFile.Exists)
@@ -283,6 +284,7 @@ namespace Project
                     // A load failure is traced and treated as no project, not rethrown. Both
                     // events are still raised after this.
                     this.metadata = null;
+                    loadedPath = "";
                 }
             }
 
