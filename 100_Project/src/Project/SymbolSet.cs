@@ -206,9 +206,10 @@ namespace Project
                     {
                         ex
                     });
-                    // Any load failure leaves no project, so currentPath stays empty and a change
+                    // Any load failure leaves no project, so currentPath is reset to empty and a change
                     // event follows if a project was open before.
                     this.metadata = null;
+                    currentPath = "";
                 }
 
             }
