@@ -306,6 +306,7 @@ namespace Project
                     ((TraceSource)traceSource).TraceEvent(TraceEventType.Error, 0,
                         "LoadProjectInfoFromDisk failed with {0}", e);
                     projectMetadata = null;
+                    path = "";
                 }
             }
             finally
