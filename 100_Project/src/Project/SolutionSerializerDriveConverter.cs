@@ -47,10 +47,10 @@ namespace PRIRORA.ProjectLib
             // Each folder is renamed to its "Remote"-prefixed name, for example FrontPanel1
             // becomes RemoteFrontPanel1.
             var relics = new string[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
-            // One try covers the whole loop, so the first failure skips the remaining folders. The
+            // Each folder has its own try, so a failure does not skip the remaining folders. The
             // error is logged and the save continues.
-            try {
-                foreach(var relic in relics) {
+            foreach(var relic in relics) {
+                try {
                     var relicFolder = Path.Combine(SystemFilePaths.ProjectTempDir, relic);
                     colorEnabled.TraceEvent(TraceEventType.Information, 0, "Checking for {0}", relicFolder);
                     if(Directory.Exists(relicFolder)) {
@@ -61,9 +61,9 @@ namespace PRIRORA.ProjectLib
                         Directory.Move(relicFolder, otherFolder);
                     }
                 }
-            }
-            catch(Exception e) {
-                colorEnabled.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", e);
+                catch(Exception e) {
+                    colorEnabled.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", e);
+                }
             }
         }
     }
