@@ -66,8 +66,8 @@ namespace Project
         /// </summary>
         ~AssistantEditor()
         {
-            // Runs Dispose again after an explicit Dispose, because the finalizer is not
-            // suppressed, so Dispose must tolerate being called twice.
+            // Runs only when Dispose was not called, because an explicit Dispose suppresses the
+            // finalizer.
             Dispose();
         }
 
@@ -190,6 +190,8 @@ namespace Project
                 // nothing to release.
                 _asyncCommandService.Dispose();
             }
+
+            GC.SuppressFinalize(this);
         }
 
         #endregion
