@@ -66,6 +66,47 @@ namespace PRIRORA.Tests.ProjectLib
             protected override ProcessingStatus GetClientProcessingStatus(ClientWorkRequest request) => ProcessingStatus.Idle;
         }
 
+        /// <summary>A proxy whose client accepts a request and then reports Busy for ever.</summary>
+        private sealed class StuckProxy : ProxyClient
+        {
+            public StuckProxy()
+                : base(new ProxyClientDetails(ComponentType.FrontPanel, "Desk", "127.0.0.1", "Group", 1, true) { TagName = "RemoteFrontPanel1" }, Guid.NewGuid())
+            {
+                RxManager = new RequestRxManager();
+            }
+
+            public readonly System.Threading.ManualResetEventSlim Polled = new System.Threading.ManualResetEventSlim();
+
+            public override ProxyClient Clone() => this;
+
+            public override bool CommsReady => true;
+
+            protected override void ExecuteWorkRequest(ClientWorkRequest request)
+            {
+            }
+
+            protected override ProcessingStatus GetClientProcessingStatus(ClientWorkRequest request)
+            {
+                Polled.Set();
+                return ProcessingStatus.Busy;
+            }
+        }
+
+        [Fact]
+        public void CancellingARequestWhileTheClientStaysBusyEndsTheRequest()
+        {
+            var proxy = new StuckProxy();
+            var request = new GetItemsStatusWorkRequest("RemoteFrontPanel1", ItemsGetMode.NoMergeRequests);
+            var run = System.Threading.Tasks.Task.Run(() => proxy.ProcessRequest(request));
+            Assert.True(proxy.Polled.Wait(5000));
+
+            proxy.CancelAnyCurrentRequest();
+
+            Assert.True(((System.IAsyncResult)run).AsyncWaitHandle.WaitOne(5000), "ProcessRequest still waits on a busy client after the cancel");
+            Assert.IsAssignableFrom<OperationCanceledException>(run.Exception.InnerException);
+            Assert.Equal(RequestStatus.ExecutedWithError, request.Status);
+        }
+
         private static ItemStatusData Item(string name, ProjectItemType type = ProjectItemType.PermanentNonIndexing) =>
             new ItemStatusData(name, name + ".dat", type, ModificationStatus.None, 1);
 
