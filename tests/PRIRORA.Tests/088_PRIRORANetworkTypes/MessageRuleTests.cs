@@ -78,5 +78,16 @@ namespace PRIRORA.Tests.NetworkTypes
             Assert.Equal(same, value);
             Assert.Equal(same.GetHashCode(), value.GetHashCode());
         }
+
+        [Fact]
+        public void A_user_name_without_a_long_name_compares_and_hashes_without_throwing()
+        {
+            var a = new NameValueEventArgs(NameEditStatus.User, null);
+            var b = new NameValueEventArgs(NameEditStatus.User, null);
+
+            Assert.True(a.Equals(b));
+            Assert.False(a.Equals(new NameValueEventArgs(NameEditStatus.User, "Vox")));
+            Assert.Equal(a.GetHashCode(), b.GetHashCode());
+        }
     }
 }
