@@ -73,7 +73,7 @@ namespace PRIRORA.ProjectLib
 
         public override string ToString()
         {
-            return Metadata.ToString();
+            return Metadata == null ? string.Empty : Metadata.ToString();
         }
     }
 }
