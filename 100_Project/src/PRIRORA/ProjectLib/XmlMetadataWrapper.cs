@@ -95,8 +95,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         public override string ToString()
         {
-            // Throws if Metadata has not been set or loaded yet.
-            return this.Metadata.ToString();
+            return this.Metadata == null ? string.Empty : this.Metadata.ToString();
         }
     }
 }
