@@ -125,8 +125,7 @@ namespace Prirora.TreesPath.TreesPath.Project.Server.PopulateClients.Core.Core
         /// </summary>
         public override string ToString()
         {
-            // Throws if Metadata is null.
-            return this.Metadata.ToString();
+            return this.Metadata == null ? string.Empty : this.Metadata.ToString();
         }
 
         #endregion
