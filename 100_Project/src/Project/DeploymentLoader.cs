@@ -58,9 +58,6 @@ namespace Project
 				SystemInfoStr = ProjectMetadata.MakeSystemInfoStr(this.Metadata.SystemModel.ToString(), PRIRORA.DisplayUtils.DisplayNames.SampleRateDisplayNames.ToDisplayName(PRIRORA.NetworkTypes.SampleRate.USER_2))
 			};
 		}
-		/// <summary>
-		/// Throws NullReferenceException when Metadata has not been set.
-		/// </summary>
-		public override string ToString() { return Metadata.ToString(); }
+		public override string ToString() { return Metadata == null ? string.Empty : Metadata.ToString(); }
 	}
 }
