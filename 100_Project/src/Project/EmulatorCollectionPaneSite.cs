@@ -60,8 +60,7 @@ namespace Project
 
         public override string ToString()
         {
-            // Throws NullReferenceException when Metadata is unset.
-            return this.Metadata.ToString();
+            return this.Metadata == null ? string.Empty : this.Metadata.ToString();
         }
     }
 }
