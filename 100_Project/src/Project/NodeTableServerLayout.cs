@@ -91,9 +91,7 @@ namespace Project
 
         public override string ToString()
         {
-            // Throws NullReferenceException while Metadata is unset, for example before any load
-            // or assignment.
-            return Metadata.ToString();
+            return Metadata == null ? string.Empty : Metadata.ToString();
         }
 
         #endregion
