@@ -45,7 +45,7 @@ namespace Project
 
         public override string ToString()
         {
-            return Metadata.ToString();
+            return Metadata == null ? string.Empty : Metadata.ToString();
         }
     }
 }
