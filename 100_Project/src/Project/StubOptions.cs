@@ -21,11 +21,10 @@ namespace Project
 		{
 			// Store details
 			this.client = client;
+			this.commsChannel = commsChannel;
 
 			// Client state changes
 			this.client.StateChanged += ClientOnStateChanged;
-
-			this.commsChannel = commsChannel;
 
 			// Data received
 			this.commsChannel.sessionCache += CommsChannelOnDataReceive;
