@@ -87,6 +87,7 @@ namespace PRIRORA.NetworkTypes
     /// The list of tiles is sent infrequently compared to other network types. This state 
     /// is used by client apps running on other machines (e.g. iGUI on the iPad).
     /// </summary>
+    [DataContract]
     [ProtoContract]
     public class ChanTileValueEventArgs : TileValueEventArgs
     {
@@ -120,6 +121,7 @@ namespace PRIRORA.NetworkTypes
     /// The list of tiles is sent infrequently compared to other network types. This state 
     /// is used by client apps running on other machines (e.g. iGUI on the iPad).
     /// </summary>
+    [DataContract]
     [ProtoContract]
     public class LogitonixTileValueEventArgs : TileValueEventArgs
     {
