@@ -59,6 +59,18 @@ namespace PRIRORA.Tests.NetworkTypes
         }
 
         [Fact]
+        public void A_load_report_whose_compute_has_no_function_list_clones_with_the_list_left_unset()
+        {
+            var load = new LoadData { SampleCount = 10 };
+            load.Computes.Add(new ComputeData { Compute = 1, ComputeName = "DSP1" });
+
+            var copy = (LoadData)load.Clone();
+
+            Assert.Equal("DSP1", copy.GetComputeData("DSP1").ComputeName);
+            Assert.Null(copy.GetComputeData("DSP1").Funcs);
+        }
+
+        [Fact]
         public void A_dante_device_list_round_trips_through_the_DataContract_serializer_by_its_known_types()
         {
             var serializer = new DataContractSerializer(typeof(ValueEventArgs));
