@@ -54,6 +54,13 @@ namespace PRIRORA.Tests.ProjectLib
         }
 
         [Fact]
+        public void AMetadataWrapperNotYetLoadedShowsAsEmptyText()
+        {
+            Assert.Equal(string.Empty, new LegacyProjectMetadataWrapper().ToString());
+            Assert.Equal(string.Empty, new XmlMetadataWrapper().ToString());
+        }
+
+        [Fact]
         public void CommandDataNamesItsTargetClientsAsParticipants()
         {
             var data = new ServerCommandData();
