@@ -224,7 +224,7 @@ namespace PRIRORA.ProjectLib
 				return false;
 			}
 
-			foreach (WorkElement child in ChildList)
+			foreach (WorkElement child in SnapshotChildren())
 			{
 				if (!child.DoCancelCheck())
 				{
@@ -238,9 +238,17 @@ namespace PRIRORA.ProjectLib
 		protected void DoCancel(CancelRequest request)
 		{
 			executionDetail.CancelRequest = request;
-			foreach (WorkElement child in ChildList)
+			foreach (WorkElement child in SnapshotChildren())
 			{
 				child.DoCancel(request);
+			}
+		}
+
+		private WorkElement[] SnapshotChildren()
+		{
+			lock (Lock)
+			{
+				return childList.ToArray();
 			}
 		}
 
