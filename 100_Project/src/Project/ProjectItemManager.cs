@@ -156,7 +156,7 @@ namespace PRIRORA.ProjectLib
                     }
                     if (serializers.Any())
                     {
-                        return serializers;
+                        return serializers.ToList();
                     }
                 }
 
