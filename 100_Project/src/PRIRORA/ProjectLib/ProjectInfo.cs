@@ -337,6 +337,7 @@ namespace PRIRORA.ProjectLib
 
             sb.AppendLine("Saving system's hardware details:");
             sb.AppendFormat("{0}", m_systemModel);
+            sb.AppendLine();
 
             // Major version 1 keeps its clients in m_clients; later versions keep them in
             // m_proxyClients.
