@@ -101,7 +101,7 @@ namespace PRIRORA.ProjectLib
 					}
 					catch (Exception exception)
 					{
-						Trace.TraceEvent(TraceEventType.Information, 0, "OnClientConnectionStateChanged: exception {0}", exception);
+						Trace.TraceEvent(TraceEventType.Error, 0, "OnClientConnectionStateChanged: exception {0}", exception);
 						connected = false;
 					}
 				}
