@@ -40,15 +40,14 @@ namespace Project
         private BuilderService commandStatus = new BuilderService();
 
         /// <summary>
-        /// Every command gets the next id from a shared static counter; the increment is not
-        /// interlocked, so two commands built at once on different threads could be given the same
-        /// id.
+        /// Every command gets the next id from a shared static counter; the increment is
+        /// interlocked, so two commands built at once on different threads get different ids.
         /// </summary>
         protected ControlQueue(string description, List<ImageQueue> targets, ThreadPriority? priority = null)
         {
             // The id is taken before the status fields so the status record carries the same id as
             // JobId from the start.
-            JobId = nextJobId++;
+            JobId = Interlocked.Increment(ref nextJobId) - 1;
             Description = description;
             Priority = priority;
 
