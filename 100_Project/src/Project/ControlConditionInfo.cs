@@ -429,7 +429,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                logger.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                logger.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
 
@@ -444,7 +444,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                logger.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+                logger.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
             }
         }
 
