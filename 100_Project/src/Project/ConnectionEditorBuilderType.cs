@@ -129,7 +129,7 @@ namespace Project
            }
            catch (Exception ex)
            {
-               TraceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+               TraceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
            }
        }
 
@@ -153,7 +153,7 @@ namespace Project
            }
            catch (Exception ex)
            {
-               TraceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+               TraceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
            }
        }
 
