@@ -587,7 +587,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                previousKeywords.TraceEvent(TraceEventType.Information, 0, "CallProxyClientChangeEvent threw {0}", ex);
+                previousKeywords.TraceEvent(TraceEventType.Warning, 0, "CallProxyClientChangeEvent threw {0}", ex);
             }
         }
 
@@ -609,7 +609,7 @@ namespace Project
             }
             catch (Exception ex)
             {
-                previousKeywords.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+                previousKeywords.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
             }
         }
 
