@@ -618,7 +618,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0,
+				traceSource.TraceEvent(TraceEventType.Warning, 0,
 					@"CallProxyClientChangeEvent threw {0}", e);
 			}
 		}
@@ -639,7 +639,7 @@ namespace Project
 			}
 			catch (Exception e)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0,
+				traceSource.TraceEvent(TraceEventType.Warning, 0,
 					@"CallProxyUnsubscribe threw {0}", e);
 			}
 		}
