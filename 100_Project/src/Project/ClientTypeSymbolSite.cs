@@ -458,7 +458,7 @@ namespace Project
 			}
 			catch (Exception ex)
 			{
-				traceSource.TraceEvent(TraceEventType.Information, 0, "CallProxyUnsubscribe threw {0}", ex);
+				traceSource.TraceEvent(TraceEventType.Warning, 0, "CallProxyUnsubscribe threw {0}", ex);
 			}
 		}
 
