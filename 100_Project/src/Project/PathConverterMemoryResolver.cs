@@ -57,8 +57,12 @@ namespace Project
 				item.Run();
 				foreach (WorkElementData outputDatum in item.OutputData)
 				{
-					// Output that is not BinaryProjectItemData is added as null.
-					OutputData.Add(outputDatum as BinaryProjectItemData);
+					// Output that is not BinaryProjectItemData is skipped.
+					BinaryProjectItemData binaryData = outputDatum as BinaryProjectItemData;
+					if (binaryData != null)
+					{
+						OutputData.Add(binaryData);
+					}
 				}
 				base.FeedbackData.Add(new WorkElementStringData
 				{
