@@ -58,10 +58,12 @@ namespace Project
                 workElement.Run();
                 foreach (WorkElementData workElementData in workElement.OutputData)
                 {
-                    // Non-binary outputs become null here and are still added; the file-save
-                    // element skips them via its type check.
+                    // Non-binary outputs are skipped.
                     global::PRIRORA.ProjectLib.BinaryProjectItemData binaryData = workElementData as global::PRIRORA.ProjectLib.BinaryProjectItemData;
-                    this.OutputData.Add((WorkElementData) binaryData);
+                    if (binaryData != null)
+                    {
+                        this.OutputData.Add((WorkElementData) binaryData);
+                    }
                 }
                 this.FeedbackData.Add((WorkElementData) new WorkElementStringData()
                 {
