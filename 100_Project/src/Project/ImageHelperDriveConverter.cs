@@ -44,9 +44,8 @@ namespace PRIRORA.ProjectLib
         {
             traceSource.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "ClearVersion1ClientFiles called for {0}", dirName);
             var fileList = GetFileList(Path.Combine(DataPath, dirName));
-            // EnumerateFiles already returns full paths. When the first part is rooted,
-            // Path.Combine keeps only that full path.
-            fileList.ForEach(file => { File.Delete(Path.Combine(DataPath, dirName, file)); });
+            // EnumerateFiles already returns full paths, so each entry is deleted as it is.
+            fileList.ForEach(file => { File.Delete(file); });
         }
 
         protected override BinaryProjectItemData CreateItemData(string clientTagName, string dirName, string itemName)
@@ -65,7 +64,7 @@ namespace PRIRORA.ProjectLib
         protected override String GetClientDataDirName(ProxyClientDetails details)
 		{
 			// Only the local client with network index 1 maps to a real directory. For example, a
-			// local Audio client gives "Audio0". All other clients map to "dummy".
+			// local AudioServer client gives "AudioServer0". All other clients map to "dummy".
 			if (details.IsLocal && details.NetworkIndex == 1)
 			{
 				return String.Format("{0}{1}", details.Type.ToString(), 0);
