@@ -43,7 +43,7 @@ namespace Project
             // is left in place.
             foreach (string fileToDelete in CleanFile(Path.Combine(DataPath, clientDirectory)))
             {
-                File.Delete(Path.Combine(DataPath, clientDirectory, fileToDelete));
+                File.Delete(fileToDelete);
             }
         }
 
