@@ -189,7 +189,7 @@ namespace Project
             List<string> files = ProcessAssembly(clientName);
             foreach (string fileName in files)
             {
-                File.Delete(System.IO.Path.Combine(_assemblyPaths, clientName, fileName));
+                File.Delete(fileName);
             }
         }
 
