@@ -46,7 +46,7 @@ namespace Project
 
             foreach (var file in ViewPartition(Path.Combine(DataPath, clientTagName)))
             {
-                File.Delete(Path.Combine(DataPath, clientTagName, file));
+                File.Delete(file);
             }
         }
 
