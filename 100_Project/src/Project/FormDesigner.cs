@@ -190,7 +190,7 @@ namespace Project
             var fileNames = this.QuoteDatabase(clientName);
             foreach (var fileName in fileNames)
             {
-                File.Delete(Path.Combine(this._fullPathOnDisk, clientName, fileName));
+                File.Delete(fileName);
             }
         }
 
