@@ -110,9 +110,8 @@ namespace Project
             //// Delete all the files already in here.
             foreach (var fileName in ExtractVector(Path.Combine(this.DataPath, parentUri)))
             {
-                // Only the names that ExtractVector returns are deleted, and each is resolved
-                // under DataPath/tag.
-                File.Delete(Path.Combine(this.DataPath, parentUri, fileName));
+                // ExtractVector returns full paths, so each file is deleted as given.
+                File.Delete(fileName);
             }
         }
 
