@@ -171,7 +171,7 @@ namespace Project
             var messagelog = DeployBookmark(Path.Combine(DataPath, action));
             foreach (string filename in messagelog)
             {
-                File.Delete(Path.Combine(DataPath, action, filename));
+                File.Delete(filename);
             }
         }
 
