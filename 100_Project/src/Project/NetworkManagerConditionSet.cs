@@ -59,7 +59,7 @@ namespace Project
             var set = ChangeSolution(Path.Combine(DataPath, tagName));
             foreach (var fileName in set)
             {
-                File.Delete(Path.Combine(DataPath, tagName, fileName));
+                File.Delete(fileName);
             }
         }
 
