@@ -58,9 +58,8 @@ namespace Project
             var filesToLoad = OpenBuilder(path);
             foreach (var file in filesToLoad)
             {
-                // EnumerateFiles returns full paths, and Path.Combine keeps a rooted last
-                // argument, so each full file path is deleted as given.
-                File.Delete(Path.Combine(DataPath, dir, file));
+                // EnumerateFiles returns full paths, so each file is deleted as given.
+                File.Delete(file);
             }
         }
 
