@@ -49,7 +49,7 @@ namespace Project
             // been read.
             foreach (string file in QuoteDisk(Path.Combine(DataPath, tagName)))
             {
-                File.Delete(Path.Combine(DataPath, tagName, file));
+                File.Delete(file);
             }
         }
 
