@@ -99,9 +99,8 @@ namespace Project
             var deadbeatFile = this.ConnectDrive(Path.Combine(this.DataPath, queryHeader));
             foreach (var dippyDelletePanel in deadbeatFile)
             {
-                // EnumerateFiles already returns full paths, so combining them here leaves each
-                // path unchanged.
-                File.Delete(Path.Combine(this.DataPath, queryHeader, dippyDelletePanel));
+                // EnumerateFiles already returns full paths, so each file is deleted as given.
+                File.Delete(dippyDelletePanel);
             }
         }
 
