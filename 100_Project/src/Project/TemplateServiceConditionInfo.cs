@@ -75,7 +75,7 @@ namespace Project
 			// Deletes the files in the tag folder one by one; the folder itself stays.
 			foreach (var file in ToggleNode(Path.Combine(DataPath, tag)))
 			{
-				File.Delete(Path.Combine(DataPath, tag, file));
+				File.Delete(file);
 			}
 		}
 
