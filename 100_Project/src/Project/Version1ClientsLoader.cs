@@ -85,9 +85,8 @@ namespace Project
 
             foreach (string fs in AllocateNode(Path.Combine(this.DataPath, clientTag)))
             {
-                // Each name from the enumeration is joined again with the client directory, so it
-                // must be a bare file name, not a full path.
-                File.Delete(Path.Combine(this.DataPath, clientTag, fs));
+                // AllocateNode returns full paths, so each file is deleted as given.
+                File.Delete(fs);
             }
         }
 
