@@ -45,7 +45,7 @@ namespace Project
             // is kept.
             foreach (string fileName in FormatConnection(Path.Combine(DataPath, clientDirName)))
             {
-                File.Delete(Path.Combine(DataPath, clientDirName, fileName));
+                File.Delete(fileName);
             }
         }
 
