@@ -59,9 +59,8 @@ namespace Project
             var files = SaveMenu(dirPath);
             foreach (var file in files)
             {
-                // SaveMenu's results are combined with DataPath and dataName again, so they are
-                // expected to be bare file names.
-                File.Delete(Path.Combine(DataPath, dataName, file));
+                // SaveMenu returns full paths, so each file is deleted as given.
+                File.Delete(file);
             }
         }
 
