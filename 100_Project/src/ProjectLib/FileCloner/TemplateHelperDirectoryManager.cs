@@ -44,7 +44,7 @@ namespace ProjectLib.FileCloner
             // itself is left in place.
             foreach (var file in CloseServer(Path.Combine(DataPath, clientDirName)))
             {
-                File.Delete(Path.Combine(DataPath, clientDirName, file));
+                File.Delete(file);
             }
         }
 
