@@ -24,8 +24,8 @@ namespace Project
             // are removed only after the data has been loaded from them.
             LoadVersion1ClientData();
             DeleteNode();
-            ClearVersion1ClientFiles( "LocalAudioServer1" );
-            ClearVersion1ClientFiles( "LocalFrontPanel1" );
+            ClearVersion1ClientFiles( ComponentType.LocalAudioServer.ToString() + "0" );
+            ClearVersion1ClientFiles( ComponentType.LocalFrontPanel.ToString() + "0" );
         }
 
         private void LoadVersion1ClientData()
