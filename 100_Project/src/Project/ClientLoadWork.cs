@@ -202,8 +202,8 @@ namespace Project
             // The files are cleared only after AllocateView has read them, so this layout is read
             // once and then emptied. Only files are removed; the directories and any
             // subdirectories stay.
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.AudioServer.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.FrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
@@ -212,8 +212,7 @@ namespace Project
                 "LoadAllVersion1ClientData called for {0}", Metadata.FullPathOnDisk);
 
             // The saved client list is thrown away and replaced by exactly two fixed local
-            // clients. Their tag names are the same strings as the directories cleared at the end
-            // of FindVector.
+            // clients.
             Metadata.SavedClients.Clear();
 
             Metadata.SavedClients.Add(
