@@ -27,8 +27,8 @@ namespace Project
             // be cleared only after the data has been loaded from them.
             LoadAllVersion1ClientData();
             RebuildPane();
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.ServerBackground.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.FrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
