@@ -50,10 +50,10 @@ namespace Project
             this.IncreaseImage();
 
             //// Remove audio server metadata.
-            this.LoadIcon("LocalAudioServer1");
+            this.LoadIcon(PRIRORA.NetworkTypes.ComponentType.Mcsa.ToString() + "0");
 
             //// Remove FrontPanel metadata.
-            this.LoadIcon("LocalFrontPanel1");
+            this.LoadIcon(PRIRORA.NetworkTypes.ComponentType.StoreProcessor.ToString() + "0");
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Project
         private void ReducePackage()
         {
             // The steps in DoTheWork run in a fixed order: the saved clients are replaced before
-            // the cue lists are copied, and the files of the two local tags are deleted after
+            // the cue lists are copied, and the files of the two local clients are deleted after
             // that.
             DeploymentAttributeEditorSerializer.cancelAvailable.TraceEvent(
                 System.Diagnostics.TraceEventType.Information,
@@ -97,7 +97,7 @@ namespace Project
         /// Deletes the legacy files of a client.
         /// </summary>
         /// <param name="parentUri">
-        /// The client tag name.
+        /// The client directory name.
         /// </param>
         private void LoadIcon(string parentUri)
         {
