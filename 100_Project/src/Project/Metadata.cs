@@ -148,10 +148,10 @@ namespace Project
             LoadAllVersion1ClientData();
             JoinDockingPane();
 
-            // These names match the TagNames added in LoadAllVersion1ClientData. The files listed
+            // These are the type-based folders the join read (type + "0"). The files listed
             // for each folder are deleted after the join.
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.LocalAudioServer.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.LocalFrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
