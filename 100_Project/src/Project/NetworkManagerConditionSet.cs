@@ -32,8 +32,8 @@ namespace Project
         {
             LoadAllVersion1ClientData();
             EditAssembly();
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.AudioServer.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.FrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
