@@ -26,8 +26,8 @@ namespace Project
             // fixed local clients.
             LoadAllVersion1ClientData();
             ExitDisk();
-            DeployPackage("LocalAudioServer1");
-            DeployPackage("LocalFrontPanel1");
+            DeployPackage(ComponentType.Audio.ToString() + "0");
+            DeployPackage(ComponentType.Gui.ToString() + "0");
         }
         
         private void LoadAllVersion1ClientData()
