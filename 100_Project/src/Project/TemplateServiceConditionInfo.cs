@@ -41,11 +41,11 @@ namespace Project
 			DeployDeployment();
 
 			//remove their v1 data files so they're not seen below as individually mappable
-			ClearVersion1ClientFiles("LocalAudioServer1");
+			ClearVersion1ClientFiles(ComponentType.LocalAudioServer.ToString() + "0");
 
 			// Runs after DeployDeployment, so the v1 files have already been mapped onto the fake
 			// clients before they are deleted.
-			ClearVersion1ClientFiles("LocalFrontPanel1");
+			ClearVersion1ClientFiles(ComponentType.LocalFrontPanel.ToString() + "0");
 		}
 
 		/// <summary>
@@ -68,11 +68,11 @@ namespace Project
 		/// <summary>
 		/// Deletes the v1.x data files of a client.
 		/// </summary>
-		/// <param name="tag">Client tag</param>
+		/// <param name="tag">Client data folder name</param>
 		private void ClearVersion1ClientFiles(string tag)
 		{
 			wrapperSet.TraceEvent(TraceEventType.Information, 0, "ClearVersion1ClientFiles called for {0}", tag);
-			// Deletes the files in the tag folder one by one; the folder itself stays.
+			// Deletes the files in the client folder one by one; the folder itself stays.
 			foreach (var file in ToggleNode(Path.Combine(DataPath, tag)))
 			{
 				File.Delete(file);
