@@ -25,8 +25,8 @@ namespace Project
             // fixed clients, and the old files are deleted only after the load.
             LoadAllVersion1ClientData();
             UnregisterProcess();
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(ComponentType.LocalAudioServer.ToString() + "0");
+            ClearVersion1ClientFiles(ComponentType.LocalFrontPanel.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
