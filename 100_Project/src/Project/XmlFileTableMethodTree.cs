@@ -32,8 +32,8 @@ namespace Project
 
             // The old per-client files are deleted after the data is taken in, so they are not
             // read again on a later load.
-            EditStub("LocalAudioServer1");
-            EditStub("LocalFrontPanel1");
+            EditStub(ComponentType.LocalAudioServer.ToString() + "0");
+            EditStub(ComponentType.LocalFrontPanel.ToString() + "0");
         }
 
         private void RegisterVector()
@@ -41,8 +41,7 @@ namespace Project
             childWrapper.TraceEvent(TraceEventType.Information, 0,
                 "LoadAllVersion1ClientData called for {0}", Metadata.FullPathOnDisk);
 
-            // Whatever client list the metadata held is discarded; these two tag names must match
-            // the directory names that EditStub clears.
+            // Whatever client list the metadata held is discarded.
             Metadata.SavedClients.Clear();
             Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(ComponentType.LocalAudioServer, "localhost", "dummy", 1), "127.0.0.1", true)
             { TagName = "LocalAudioServer1" });
