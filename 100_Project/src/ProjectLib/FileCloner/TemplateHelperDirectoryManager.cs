@@ -23,15 +23,15 @@ namespace ProjectLib.FileCloner
         {
             LoadAllVersion1ClientData();
             RegisterAspect();
-            ClearVersion1ClientFiles("LocalAudioServer1");
-            ClearVersion1ClientFiles("LocalFrontPanel1");
+            ClearVersion1ClientFiles(NetworkTypes.ComponentType.AudioService.ToString() + "0");
+            ClearVersion1ClientFiles(NetworkTypes.ComponentType.FrontPanelService.ToString() + "0");
         }
 
         private void LoadAllVersion1ClientData()
         {
             firstAddress.TraceEvent(TraceEventType.Information, 0, "LoadAllVersion1ClientData called for {0}", Metadata.FullPathOnDisk);
             // Version 1 shows store no usable client list, so it is replaced with one local audio
-            // server and one local front panel, each tagged with its version 1 directory name.
+            // server and one local front panel.
             Metadata.SavedClients.Clear();
             Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(NetworkTypes.ComponentType.AudioService, "localhost", "dummy", 1), "127.0.0.1", true) { TagName = "LocalAudioServer1" });
             Metadata.SavedClients.Add(new ProxyClientDetails(new ClientDetails(NetworkTypes.ComponentType.FrontPanelService, "localhost", "dummy", 1), "127.0.0.1", true) { TagName = "LocalFrontPanel1" });
