@@ -98,17 +98,18 @@ namespace PRIRORA.ProjectLib
             {
                 try
                 {
-                    // Get the next queued command
-                    var command = m_queue.Dequeue();
-                    // The running command is published under the status lock so a cancel request
-                    // sees either no command or this one.
-                    lock (m_commandStatusLock)
+                    // Get the next queued command; it is published as running while the queue is
+                    // still locked, so a cancel request finds it either queued or running.
+                    var command = m_queue.Dequeue(c =>
                     {
-                        m_commandBeingExecuted = command;
-                        // Status changes from the running command are forwarded to
-                        // CommandStatusChanged for as long as it runs.
-                        m_commandBeingExecuted.CommandStatusHandler += OnExecutingCommandStatusChanged;
-                    }
+                        lock (m_commandStatusLock)
+                        {
+                            m_commandBeingExecuted = c;
+                            // Status changes from the running command are forwarded to
+                            // CommandStatusChanged for as long as it runs.
+                            m_commandBeingExecuted.CommandStatusHandler += OnExecutingCommandStatusChanged;
+                        }
+                    });
 
                     command.Execute();
 
@@ -295,7 +296,7 @@ namespace PRIRORA.ProjectLib
             ///     Blocks while no items are available to dequeue.
             /// </summary>
             /// <returns>The command to execute</returns>
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 // Loops because a wake can come after another caller has already taken the
                 // command.
@@ -304,7 +305,7 @@ namespace PRIRORA.ProjectLib
                 // Wait for a command to become available
                 do
                 {
-                    result = TryDequeue();
+                    result = TryDequeue(dequeued);
 
                     if (result == null)
                         enqueueSignal.WaitOne();
@@ -317,7 +318,7 @@ namespace PRIRORA.ProjectLib
             ///     Attempt to dequeue.
             /// </summary>
             /// <returns>The command to execute. null if queue is empty.</returns>
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 // Lock the queue
                 lock (containerLock)
@@ -331,6 +332,7 @@ namespace PRIRORA.ProjectLib
                         var result = queuedCommands[0];
                         queuedCommands.RemoveAt(0);
                         OnContentsChanged();
+                        dequeued(result);
                         return result;
                     }
 
