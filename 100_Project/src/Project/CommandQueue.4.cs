@@ -346,6 +346,10 @@ namespace Project
                     // cancelled by id.
                     lock ( m_ThisLock )
                     {
+                        if ( m_CurrentCommand != null )
+                        {
+                            m_CurrentCommand.CommandStatusHandler -= CommandStatusChangeHandler;
+                        }
                         m_CurrentCommand = null;
                     }
                 }
