@@ -239,6 +239,10 @@ namespace Project
                     // that has already ended.
                     lock (m_runnerThreadLock)
                     {
+                        if (m_runningCommand != null)
+                        {
+                            m_runningCommand.CommandStatusHandler -= OnRunningCommandStatusHandler;
+                        }
                         m_runningCommand = null;
                     }
                 }
