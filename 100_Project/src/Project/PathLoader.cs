@@ -190,6 +190,8 @@ namespace Project
                     // cancel with its ID finds nothing.
                     lock (_currentLock)
                     {
+                        if (_currentCommand != null)
+                            _currentCommand.uriHandle -= OnCommandExecutionStateChanged;
                         _currentCommand = null;
                     }
                 }
