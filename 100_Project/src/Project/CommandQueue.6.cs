@@ -89,7 +89,9 @@ namespace Project
             {
                 try
                 {
-                    var command = pendingCommands.Dequeue();
+                    // Published as current while the queue is still locked, so TryCancelCommand
+                    // finds the command either queued or running.
+                    var command = pendingCommands.Dequeue(c => { lock (currentCommandLock) currentCommand = c; });
                     
                     // Hook up an event so clients can get command status as it changes during execution
                     try
@@ -126,6 +128,8 @@ namespace Project
                         Monitor.Enter(currentCommandLock);
                         // Cleared even after a failure, so a cancel request can never match a
                         // command that is no longer running.
+                        if (currentCommand != null)
+                            currentCommand.CommandStatusHandler -= OnCommandStatusChanged;
                         currentCommand = null;
                     }
                     finally
@@ -257,12 +261,12 @@ namespace Project
             /// <summary>
             /// Blocks until a command is available and never returns null.
             /// </summary>
-            public PRIRORA.ProjectLib.ServerCommand Dequeue()
+            public PRIRORA.ProjectLib.ServerCommand Dequeue(Action<PRIRORA.ProjectLib.ServerCommand> dequeued)
             {
                 PRIRORA.ProjectLib.ServerCommand command;
                 do
                 {
-                    command = TryDequeue();
+                    command = TryDequeue(dequeued);
                     if (command == null)
                         commandAdded.WaitOne();
                 } while (command == null);
@@ -270,7 +274,7 @@ namespace Project
                 return command;
             }
 
-            private PRIRORA.ProjectLib.ServerCommand TryDequeue()
+            private PRIRORA.ProjectLib.ServerCommand TryDequeue(Action<PRIRORA.ProjectLib.ServerCommand> dequeued)
             {
                 try
                 {
@@ -279,6 +283,7 @@ namespace Project
                     {
                         var command = commands[0];
                         commands.RemoveAt(0);
+                        dequeued(command);
                         return command;
                     }
                 }
