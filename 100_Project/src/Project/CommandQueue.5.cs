@@ -106,15 +106,14 @@ namespace Project
             {
                 try
                 {
-                    var thx = queue.Dequeue();
+                    var thx = queue.Dequeue(c => { lock (currentCommandLock) currentCommand = c; });
 
                     // Lock with current command.
                     lock (currentCommandLock)
                     {
                         // currentCommand is published under its lock so TryCancelCommand can find
-                        // the running command. A command is briefly in neither the list nor
-                        // currentCommand between Dequeue and this assignment, and a cancel
-                        // arriving then is rejected.
+                        // the running command. Dequeue already set it while the list was locked, so
+                        // a command is never in neither the list nor currentCommand.
                         currentCommand = thx;
 
                         // Add a handler to forward command state changed events.
@@ -142,8 +141,10 @@ namespace Project
                     // Blank it out ASAP.
                     lock (currentCommandLock)
                     {
-                        // The status handler added above is never removed here, so a command's
-                        // later status events still reach this queue after it has finished.
+                        // The status handler added above is removed here, so a command's later
+                        // status events no longer reach this queue after it has finished.
+                        if (currentCommand != null)
+                            currentCommand.CommandStatusHandler -= OnCommandStatusChanged;
                         currentCommand = null;
                     }
                 }
@@ -277,7 +278,7 @@ namespace Project
                 }
             }
 
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand cmd;
 
@@ -286,7 +287,7 @@ namespace Project
                 // item per pass.
                 do
                 {
-                    cmd = TryDequeue();
+                    cmd = TryDequeue(dequeued);
                     if (cmd == null)
                         commandAdded.WaitOne();
                 }
@@ -295,7 +296,7 @@ namespace Project
                 return cmd;
             }
 
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 lock (syncRoot)
                 {
@@ -303,6 +304,7 @@ namespace Project
                     {
                         var cmd = commands[0];
                         commands.RemoveAt(0);
+                        dequeued(cmd);
 
                         return cmd;
                     }
