@@ -104,8 +104,9 @@ namespace Project
                 try
                 {
                     // Blocks until a command is available; the shutdown check is only reached
-                    // after a command finishes.
-                    ServerCommand command = queue.Dequeue();
+                    // after a command finishes. The command is made current while the queue is
+                    // still locked, so TryCancelCommand finds it either queued or running.
+                    ServerCommand command = queue.Dequeue(c => { lock (currentCommandLock) { currentCommand = c; } });
                     // currentCommand is published under the lock so TryCancelCommand sees either
                     // no command or a fully registered one.
                     lock (currentCommandLock)
@@ -135,6 +136,10 @@ namespace Project
                     // and cannot be cancelled afterwards.
                     lock (currentCommandLock)
                     {
+                        if (currentCommand != null)
+                        {
+                            currentCommand.CommandStatusHandler -= OnCommandStatus;
+                        }
                         currentCommand = null;
                     }
                 }
@@ -281,12 +286,12 @@ namespace Project
             /// Dequeue (in FIFO order) one command, waiting until one is available
             /// </summary>
             /// <returns>the queued command</returns>
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand s;
                 // AutoResetEvent can be set once for several enqueues, so the loop retries
                 // TryDequeue before waiting again and drains every item.
-                while ((s = TryDequeue()) == null)
+                while ((s = TryDequeue(dequeued)) == null)
                 {
                     // wait for an enqueue operation to send a pulse
                     itemAvailable.WaitOne();
@@ -297,7 +302,7 @@ namespace Project
             /// <summary>
             /// Removes the command at the beginning of the queue, or returns null if the queue is empty
             /// </summary>
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 lock (syncRoot)
                 {
@@ -307,6 +312,7 @@ namespace Project
                         ServerCommand serverCommand = items[0];
                         items.RemoveAt(0);
                         OnContentsChanged();
+                        dequeued(serverCommand);
                         return serverCommand;
                     }
                     return null;
