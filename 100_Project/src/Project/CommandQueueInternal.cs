@@ -112,11 +112,11 @@ namespace Project
             /// Blocks until a command exists. A Set that happened before WaitOne is kept by the
             /// event, so no enqueue is missed between the check and the wait.
             /// </summary>
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand response;
                 do {
-                    response = GetResponse();
+                    response = GetResponse(dequeued);
                     if (response == null) {
                         Trigger.WaitOne();
                     }
@@ -159,7 +159,7 @@ namespace Project
             /// Takes the head under the lock, or returns null without waiting when the list is
             /// empty.
             /// </summary>
-            private ServerCommand GetResponse()
+            private ServerCommand GetResponse(Action<ServerCommand> dequeued)
             {
                 lock (queueMux) {
                     lastLog.TraceEvent(TraceEventType.Information, 0, "Queue.Dequeue called: ");
@@ -169,6 +169,7 @@ namespace Project
                         ServerCommand cmd = myQueue[0];
                         myQueue.RemoveAt(0);
                         OnContentsChanged();
+                        dequeued(cmd);
                         return cmd;
                     }
                 }
