@@ -99,15 +99,16 @@ namespace Project
             {
                 try
                 {
-                    ServerCommand sc = internalQueue.Dequeue();
+                    // runningCmd is first set while the queue is still locked, so TryCancelCommand
+                    // finds the command either queued or running.
+                    ServerCommand sc = internalQueue.Dequeue(c => { lock (commandMux) { runningCmd = c; } });
 
                     // runningCmd is published under commandMux so TryCancelCommand sees either no
                     // command or one that is fully set up.
                     lock (commandMux)
                     {
                         runningCmd = sc;
-                        // The status subscription is added here and never removed; repeating a
-                        // status change after the command finishes still reaches displays.
+                        // The status subscription is added here and removed when the command ends.
                         runningCmd.CommandStatusHandler += this.CommandStatusChange;
                     }
 
@@ -132,6 +133,10 @@ namespace Project
                     {
                         // Cleared in finally so a command that threw can no longer be the target
                         // of a cancel request.
+                        if (runningCmd != null)
+                        {
+                            runningCmd.CommandStatusHandler -= this.CommandStatusChange;
+                        }
                         runningCmd = null;
                     }
                 }
