@@ -89,8 +89,9 @@ namespace Project
                 try
                 {
                     // Blocks until a command is available, so this loop never spins on an empty
-                    // queue.
-                    ServerCommand command = queue.Dequeue();
+                    // queue. The command is made current while the queue is still locked, so
+                    // TryCancelCommand finds it either queued or running.
+                    ServerCommand command = queue.Dequeue(c => { lock (currentCommandLock) { currentCommand = c; } });
 
                     // The current command is published under its own lock so TryCancelCommand can
                     // see the running command while the queue lock is free for new requests.
@@ -127,6 +128,10 @@ namespace Project
                     // finished one.
                     lock (currentCommandLock)
                     {
+                        if (currentCommand != null)
+                        {
+                            currentCommand.CommandStatusHandler -= OnCommandStatus;
+                        }
                         currentCommand = null;
                     }
                 }
@@ -274,7 +279,7 @@ namespace Project
                 }
             }
 
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand command;
 
@@ -282,7 +287,7 @@ namespace Project
                 {
                     // After a wake-up the queue is checked again, because the single signal can be
                     // set by several enqueues and a single item may already be gone.
-                    command = TryDequeue();
+                    command = TryDequeue(dequeued);
 
                     if (command == null)
                     {
@@ -296,7 +301,7 @@ namespace Project
 
             // Private access:
 
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 lock (syncLock)
                 {
@@ -308,6 +313,7 @@ namespace Project
 
                         commands.RemoveAt(0);
                         OnContentsChanged();
+                        dequeued(command);
                         return command;
                     }
 
