@@ -101,8 +101,9 @@ namespace Project
                 try
                 {
                     // Blocks until a command is available, so the loop does not spin while the
-                    // queue is empty.
-                    ServerCommand command = queue.Dequeue();
+                    // queue is empty. The command is made active while the queue is still locked,
+                    // so a cancel finds it either queued or active.
+                    ServerCommand command = queue.Dequeue(c => { lock (activeCommandLock) activeCommand = c; });
                     // A command is made active under activeCommandLock so a cancel sees either no
                     // command or this fully hooked-up one.
                     lock (activeCommandLock)
@@ -132,6 +133,8 @@ namespace Project
                     // for that job id is rejected rather than sent to a finished command.
                     lock (activeCommandLock)
                     {
+                        if (activeCommand != null)
+                            activeCommand.CommandStatusHandler -= new EventHandler<ServerCommandDataEventArgs>(OnCommandStatus);
                         activeCommand = null;
                     }
                 }
@@ -242,12 +245,12 @@ namespace Project
             /// Loops because the event may be set by an enqueue whose command another dequeue has
             /// already taken.
             /// </summary>
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand command;
                 do
                 {
-                    command = TryDequeue();
+                    command = TryDequeue(dequeued);
                     if (command == null)
                         commandAdded.WaitOne();
                 }
@@ -257,7 +260,7 @@ namespace Project
             #endregion Public methods
 
             #region Private methods
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 lock (listLock)
                 {
@@ -265,6 +268,7 @@ namespace Project
                     {
                         ServerCommand command = commands[0];
                         commands.RemoveAt(0);
+                        dequeued(command);
                         return command;
                     }
                     return null;
