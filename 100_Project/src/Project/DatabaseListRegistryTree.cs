@@ -82,7 +82,9 @@ namespace Project
 			{
 				try
 				{
-					var command = keywordsCount.LoadControl();
+					// Published while the queue is still locked, so a cancel finds the command
+					// either queued or running.
+					var command = keywordsCount.LoadControl(c => { lock (userDataID) queryCache = c; });
 					lock (userDataID)
 					{
 						// The running command is published under userDataID so a cancel request
@@ -105,6 +107,8 @@ namespace Project
 					{
 						// Cleared even when the command throws, so a later cancel never targets a
 						// finished command.
+						if (queryCache != null)
+							queryCache.childUrl -= SortForm;
 						queryCache = null;
 					}
 				}
@@ -206,14 +210,14 @@ namespace Project
 				}
 			}
 
-			public ResourceServiceRegistryTree LoadControl()
+			public ResourceServiceRegistryTree LoadControl(Action<ResourceServiceRegistryTree> dequeued)
 			{
 				ResourceServiceRegistryTree command;
 				// Rechecks the queue after every wake-up, because a signal can be left over from a
 				// command that was already taken.
 				do
 				{
-					command = QuoteOptions();
+					command = QuoteOptions(dequeued);
 					if (command == null)
 					{
 						cancelInitialized.WaitOne();
@@ -222,7 +226,7 @@ namespace Project
 				return command;
 			}
 
-			private ResourceServiceRegistryTree QuoteOptions()
+			private ResourceServiceRegistryTree QuoteOptions(Action<ResourceServiceRegistryTree> dequeued)
 			{
 				lock (urlList)
 				{
@@ -230,6 +234,7 @@ namespace Project
 					{
 						var queueCommand = parentVersion[0];
 						parentVersion.RemoveAt(0);
+						dequeued(queueCommand);
 						return queueCommand;
 					}
 					return null;
