@@ -131,13 +131,13 @@ namespace Project
 				try
 				{
 					// Blocks until a command is available; the shutdown flag is only checked again
-					// after a command has run.
-					ServerCommand nextCommand = _contextTable.Dequeue();
+					// after a command has run. The command is made current while the queue is
+					// still locked, so a cancel finds it either queued or running.
+					ServerCommand nextCommand = _contextTable.Dequeue( c => { lock( _currentCommandLockObj ) { _currentCommand = c; } } );
 					lock( _currentCommandLockObj )
 					{
 						_currentCommand = nextCommand;
-						// The subscription is never removed; the command object is let go after it
-						// has run.
+						// The subscription is removed once the command has run.
 						_currentCommand.CommandStatusHandler += CurrentCommandStatusHandler;
 					}
 
@@ -162,6 +162,10 @@ namespace Project
 					{
 						// Always cleared so a cancel request for a finished command is rejected
 						// instead of reaching the old command.
+						if( null != _currentCommand )
+						{
+							_currentCommand.CommandStatusHandler -= CurrentCommandStatusHandler;
+						}
 						_currentCommand = null;
 					}
 				}
@@ -197,8 +201,8 @@ namespace Project
 				}
 			}
 
-			// Called outside the queue lock; a command dequeued in between is then treated as the
-			// current one, or the request is rejected.
+			// Called outside the queue lock; a command dequeued in between is already the
+			// current one.
 			return RequestCancelForCurrentCommandById( jobId );
 		}
 
@@ -337,12 +341,12 @@ namespace Project
 			/// a command is available.
 			/// </summary>
 			/// <returns> The first command in the queue. </returns>
-			public ServerCommand Dequeue()
+			public ServerCommand Dequeue( Action<ServerCommand> dequeued )
 			{
 				ServerCommand retval;
 				// Loops because the event may be set while the queue is already empty, for example
 				// after a cancel.
-				while( ( retval = TryDequeue() ) == null )
+				while( ( retval = TryDequeue( dequeued ) ) == null )
 				{
 					_calldownCondition.WaitOne(); // Sleep until something is in the queue.
 				}
@@ -350,7 +354,7 @@ namespace Project
 				return retval;
 			}
 
-			private ServerCommand TryDequeue()
+			private ServerCommand TryDequeue( Action<ServerCommand> dequeued )
 			{
 				lock( _contextLock )
 				{
@@ -364,6 +368,7 @@ namespace Project
 						_timestampTable.RemoveAt( 0 );
 
 						OnContentsChanged();
+						dequeued( popped );
 
 						// Return the newly popped command
 						return popped;
