@@ -102,7 +102,7 @@ namespace Project
 			/// <summary>
 			/// Get the first item in the queue, or wait if no items queued.
 			/// </summary>
-			public ControlQueue WaitForCommand()
+			public ControlQueue WaitForCommand(Action<ControlQueue> dequeued)
 			{
 				// The auto-reset event only wakes the waiter; the loop re-checks the list, because
 				// several enqueues before a wait leave one signal and a set event may find the
@@ -113,7 +113,7 @@ namespace Project
 				// Wait until command is available if queue is empty
 				do
 				{
-					cmd = TryDequeue();
+					cmd = TryDequeue(dequeued);
 
 					// If queue is empty, wait until a command is queued
 					if (cmd == null)
@@ -128,7 +128,7 @@ namespace Project
 			/// <summary>
 			/// Remove and return the first item in the TODO list
 			/// </summary>
-			private ControlQueue TryDequeue()
+			private ControlQueue TryDequeue(Action<ControlQueue> dequeued)
 			{
 				// NOTE - must be thread safe when removing first item
 
@@ -140,6 +140,7 @@ namespace Project
 					{
 						ControlQueue cmd = commandTodoQueue[0];
 						commandTodoQueue.RemoveAt(0);
+						dequeued(cmd);
 						return cmd;
 					}
 
@@ -273,7 +274,9 @@ namespace Project
 				{
 					// ** Blocks until next command on queue **
 
-					ControlQueue cmd = commandQueue.WaitForCommand();
+					// Made current while the queue is still locked, so a cancel finds the command
+					// either queued or running.
+					ControlQueue cmd = commandQueue.WaitForCommand(c => { lock (currentCommandLock) currentCommand = c; });
 
 					// ** Runs the Command **
 
@@ -307,7 +310,11 @@ namespace Project
 					// Cleared in finally so a cancel for this job id never reaches a finished or
 					// failed command.
 					lock (currentCommandLock)
+					{
+						if (currentCommand != null)
+							currentCommand.userDataAvailable -= OnCommandUserDataAvailable;
 						currentCommand = null;
+					}
 				}
 			}
 		}
