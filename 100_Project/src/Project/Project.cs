@@ -122,7 +122,9 @@ namespace Project
 
                 try
                 {
-                    command = this.store.WaitForCommand();
+                    // Made current while the store is still locked, so TryCancelCommand finds
+                    // the command either queued or running.
+                    command = this.store.WaitForCommand(c => { lock (this.currentCommandLock) { this.currentCommand = c; } });
                     lock (this.currentCommandLock)
                     {
                         this.currentCommand = command;
@@ -148,6 +150,11 @@ namespace Project
                 {
                     lock (this.currentCommandLock)
                     {
+                        if (this.currentCommand != null)
+                        {
+                            this.currentCommand.CommandStatusHandler -= this.OnCommandStatus;
+                        }
+
                         this.currentCommand = null;
                     }
                 }
@@ -281,13 +288,13 @@ namespace Project
                 }
             }
 
-            public ServerCommand WaitForCommand()
+            public ServerCommand WaitForCommand(Action<ServerCommand> dequeued)
             {
                 ServerCommand fcd;
 
                 do
                 {
-                    fcd = this.Dequeue();
+                    fcd = this.Dequeue(dequeued);
                     if (fcd == null)
                     {
                         this.commandAvailable.WaitOne();
@@ -298,7 +305,7 @@ namespace Project
                 return fcd;
             }
 
-            private ServerCommand Dequeue()
+            private ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 lock (this.syncRoot)
                 {
@@ -309,6 +316,7 @@ namespace Project
                         ServerCommand cmd = this.commands[0];
                         this.commands.RemoveAt(0);
                         this.OnContentsChanged();
+                        dequeued(cmd);
 
                         return cmd;
                     }
