@@ -82,14 +82,14 @@ namespace Project
                 }
             }
 
-            public ServerCommand Dequeue()
+            public ServerCommand Dequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand result;
                 // A loop is used because a wake-up may find the list already empty, and then it
                 // waits again.
                 do
                 {
-                    result = TryDequeue ();
+                    result = TryDequeue (dequeued);
                     if (result == null)
                     {
                         // Blocks until a new entry is put in by Enqueue()
@@ -100,7 +100,7 @@ namespace Project
                 return result;
             }
 
-            private ServerCommand TryDequeue ()
+            private ServerCommand TryDequeue (Action<ServerCommand> dequeued)
             {
                 lock (syncRoot)
                 {
@@ -108,6 +108,7 @@ namespace Project
                     {
                         ServerCommand result = commands[0];
                         commands.RemoveAt(0);
+                        dequeued(result);
                         return result;
                     }
 
@@ -204,7 +205,9 @@ namespace Project
                 try
                 {
 					// BLOCKS until next command ready - must remain outside the lock
-                    ServerCommand command = commandQueue.Dequeue();
+                    // The command is made running while the queue is still locked, so a cancel
+                    // finds it either queued or running.
+                    ServerCommand command = commandQueue.Dequeue(c => { lock (runningLock) { runningCommand = c; } });
 
                     // Publishing the command under runningLock lets a cancel request see it only
                     // once the status handler has been attached.
@@ -232,6 +235,10 @@ namespace Project
                 {
                     lock (runningLock)
                     {
+                        if (runningCommand != null)
+                        {
+                            runningCommand.CommandStatusHandler -= OnCommandStatusChanged;
+                        }
                         runningCommand = null;
                     }
                 }
@@ -265,8 +272,8 @@ namespace Project
                 }
             }
 
-            // The two locks are taken one after the other and never nested. That leaves a short
-            // window in which the job is in neither place, and the cancel is then rejected.
+            // The two locks are taken one after the other and never nested. The runner makes a
+            // command running before the queue lock is released, so the job is always in one place.
             lock (runningLock)
             {
                 // Attempt cancel on currently running command
