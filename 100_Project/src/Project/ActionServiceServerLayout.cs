@@ -110,7 +110,9 @@ namespace Project
                 {
                     // This blocks until a command is available. Commands run strictly one at a
                     // time, so a command inserted at the head runs after the current one finishes.
-                    DialogManagerServerLayout command = queue.Dequeue();
+                    // The command is made current while the queue is still locked, so a cancel
+                    // finds it either queued or running.
+                    DialogManagerServerLayout command = queue.Dequeue(c => { lock (currentCommandLock) currentCommand = c; });
 
                     lock (currentCommandLock)
                     {
@@ -138,6 +140,8 @@ namespace Project
                     {
                         // Cleared even after a failure, so a cancel request cannot target a
                         // command that has already finished.
+                        if (currentCommand != null)
+                            currentCommand.wrapperDisposed -= OnCommandExecutionStateChanged;
                         currentCommand = null;
                     }
                 }
@@ -258,13 +262,13 @@ namespace Project
                 }
             }
 
-            public DialogManagerServerLayout Dequeue()
+            public DialogManagerServerLayout Dequeue(Action<DialogManagerServerLayout> dequeued)
             {
                 DialogManagerServerLayout command;
 
                 do
                 {
-                    command = TryDequeue();
+                    command = TryDequeue(dequeued);
 
                     // If an item arrives between TryDequeue and WaitOne, the event is already set,
                     // so WaitOne returns at once.
@@ -275,7 +279,7 @@ namespace Project
                 return command;
             }
 
-            private DialogManagerServerLayout TryDequeue()
+            private DialogManagerServerLayout TryDequeue(Action<DialogManagerServerLayout> dequeued)
             {
                 lock (listLock)
                 {
@@ -283,6 +287,7 @@ namespace Project
                     {
                         DialogManagerServerLayout command = commands[0];
                         commands.RemoveAt(0);
+                        dequeued(command);
 
                         return command;
                     }
