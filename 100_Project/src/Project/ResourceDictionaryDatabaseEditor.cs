@@ -127,14 +127,16 @@ namespace Project
 			{
 				try
 				{
-					ServerCommand command = queue.Dequeue();
+					// The command is made current while the queue is still locked, so ProcessDrive
+					// finds it either queued or running.
+					ServerCommand command = queue.Dequeue(c => { lock (currentCommandLock) { currentCommand = c; } });
 					// currentCommand is set under the lock so ProcessDrive sees either no command
 					// or the whole command, never a half-set one.
 					lock (currentCommandLock)
 					{
 						currentCommand = command;					// so we know what the executing command is
 
-						// The handler is added to each command once, and never removed here.
+						// The handler is added to each command once, and removed when it ends.
 						currentCommand.CommandStatusHandler += OnCommandStatus;		// pick up command events
 					}
 
@@ -157,6 +159,10 @@ namespace Project
 					// command that has finished.
 					lock (currentCommandLock)
 					{
+						if (currentCommand != null)
+						{
+							currentCommand.CommandStatusHandler -= OnCommandStatus;
+						}
 						currentCommand = null;
 					}
 				}
@@ -320,13 +326,13 @@ namespace Project
 			/// Dequeues an item. If the queue is empty, this function blocks until an item is queued.
 			/// </summary>
 			/// <returns></returns>
-			public ServerCommand Dequeue()
+			public ServerCommand Dequeue(Action<ServerCommand> dequeued)
 			{
 				ServerCommand result;
 				do
 				{
 					// if queue is empty, wait for an event to fire
-					result = TryDequeue();
+					result = TryDequeue(dequeued);
 					// A null result means the queue was empty, so the loop waits and then tries
 					// again.
 					if (result == null) itemQueuedEvent.WaitOne();
@@ -335,7 +341,7 @@ namespace Project
 				return result;
 			}
 
-			private ServerCommand TryDequeue()
+			private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
 			{
 				lock (syncRoot)
 				{
@@ -347,6 +353,7 @@ namespace Project
 						// several atFront commands, the last one queued runs first.
 						commands.RemoveAt(0);
 						OnContentsChanged();
+						dequeued(result);
 						return result;
 					}
 					return null;
