@@ -376,10 +376,12 @@ namespace PRIRORA.TalbeVik.FileSystem
 
         protected virtual string GetBrowseLimit(DirItem item)
         {
-            // This is a plain prefix test, so a sibling folder whose name begins with the
-            // top-level name also matches.
-            if (item.ItemFullPath.StartsWith(SystemTopLevelDir)) return SystemTopLevelDir;
-            if (item.ItemFullPath.StartsWith(UserTopLevelDir)) return UserTopLevelDir;
+            // Matches the top-level dir itself or a path below it; a dir ending in a separator
+            // (a drive root) is trimmed of it before the separator is added.
+            if (item.ItemFullPath == SystemTopLevelDir ||
+                item.ItemFullPath.StartsWith(SystemTopLevelDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)) return SystemTopLevelDir;
+            if (item.ItemFullPath == UserTopLevelDir ||
+                item.ItemFullPath.StartsWith(UserTopLevelDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)) return UserTopLevelDir;
 
             return item.ItemRoot;
         }
