@@ -303,13 +303,19 @@ namespace Project
                 if (handlers.ContainsKey(commandId))
                 {
                     var feedback = handlers[commandId];
-                    feedback.Handler?.Invoke(this, new IntValueEventArgs(completionPercent));
-                    if (isQueued)
+                    try
                     {
-                        // The reset event is set before the entry is removed, so a thread waiting
-                        // on it is woken and the command ID can then be registered again.
-                        feedback.CompletionResetEvent.Set();
-                        handlers.Remove(commandId);
+                        feedback.Handler?.Invoke(this, new IntValueEventArgs(completionPercent));
+                    }
+                    finally
+                    {
+                        if (isQueued)
+                        {
+                            // The reset event is set before the entry is removed, so a thread waiting
+                            // on it is woken and the command ID can then be registered again.
+                            feedback.CompletionResetEvent.Set();
+                            handlers.Remove(commandId);
+                        }
                     }
                 }
             }
