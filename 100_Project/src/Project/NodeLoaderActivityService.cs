@@ -50,18 +50,22 @@ namespace Project
                 if(this.handlers.ContainsKey(commandId))
                 {
                     PRIRORA.ProjectLib.ProgressFeedbackData feedback = this.handlers[commandId];
-                    if (feedback.Handler != null)
+                    try
                     {
-                        feedback.Handler(this, new PRIRORA.NetworkTypes.IntValueEventArgs(percent));
+                        if (feedback.Handler != null)
+                        {
+                            feedback.Handler(this, new PRIRORA.NetworkTypes.IntValueEventArgs(percent));
+                        }
                     }
-
-                    // The reset event is set before the entry is removed, so a waiter wakes even
-                    // though later updates for this ID find nothing. If the handler throws, this
-                    // step is skipped and the entry stays registered.
-                    if(finished)
+                    finally
                     {
-                        feedback.CompletionResetEvent.Set();
-                        this.handlers.Remove(commandId);
+                        // The reset event is set before the entry is removed, so a waiter wakes even
+                        // though later updates for this ID find nothing, and also when the handler throws.
+                        if(finished)
+                        {
+                            feedback.CompletionResetEvent.Set();
+                            this.handlers.Remove(commandId);
+                        }
                     }
                 }
             }
