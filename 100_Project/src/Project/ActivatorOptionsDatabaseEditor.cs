@@ -142,10 +142,10 @@ namespace Project
             string[] legacyNames = new[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
 
             // A failed rename is logged and does not stop the save. Folders already moved stay
-            // moved, and the rest are skipped.
-            try
+            // moved, and the rest are still tried.
+            foreach (string oldName in legacyNames)
             {
-                foreach (string oldName in legacyNames)
+                try
                 {
                     string oldPath = System.IO.Path.Combine(SystemFilePaths.ProjectTempDir, oldName);
                     trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Checking for {0}", oldPath);
@@ -155,14 +155,14 @@ namespace Project
                         trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,
                             "Moving {0} to {1} because no matching proxy was found", oldPath, newPath);
                         // Directory.Move throws if the target already exists. That lands in the
-                        // catch below and ends the loop.
+                        // catch below, and the loop goes on with the next name.
                         System.IO.Directory.Move(oldPath, newPath);
                     }
                 }
-            }
-            catch (System.Exception exception)
-            {
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", exception);
+                catch (System.Exception exception)
+                {
+                    trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", exception);
+                }
             }
         }
     }
