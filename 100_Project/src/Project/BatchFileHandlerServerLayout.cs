@@ -374,9 +374,9 @@ namespace Project
 									 "SmallScreen1",
 									 "SmallScreen2"
 								 };
-			try
+			foreach (string name in names)
 			{
-				foreach (string name in names)
+				try
 				{
 					string legacyName = Path.Combine(Utils.PathDictionaryServerLayout.FreeLine, name);
 
@@ -394,15 +394,15 @@ namespace Project
 							newName);
 
 						// Directory.Move throws if the target already exists. The catch below then
-						// logs the error and skips the remaining names, and the zip still goes
-						// ahead.
+						// logs the error, the remaining names are still tried, and the zip still
+						// goes ahead.
 						Directory.Move(legacyName, newName);
 					}
 				}
-			}
-			catch (Exception exception)
-			{
-				trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", exception);
+				catch (Exception exception)
+				{
+					trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", exception);
+				}
 			}
 		}
 
