@@ -57,9 +57,9 @@ namespace Project
 		private void MangleDirectoryNames()
 		{
 			var namesToChange = new[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
-			try
+			foreach (var name in namesToChange)
 			{
-				foreach (var name in namesToChange)
+				try
 				{
 					var dirPath = Path.Combine(SystemFilePaths.ProjectTempDir, name);
 					Source.TraceEvent(TraceEventType.Information, 0,
@@ -78,12 +78,12 @@ namespace Project
 						Directory.Move(dirPath, newDirPath);
 					}
 				}
-			}
-			catch (Exception e)
-			{
-				Source.TraceEvent(TraceEventType.Error, 0,
-					"ConvertLegacyDirectoryNames threw {0}", e);
+				catch (Exception e)
+				{
+					Source.TraceEvent(TraceEventType.Error, 0,
+						"ConvertLegacyDirectoryNames threw {0}", e);
 
+				}
 			}
 		}
 	}
