@@ -240,9 +240,9 @@ namespace Project
             var directoryNames = new List<string> { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
             // Any failure is only traced, so a failed rename does not stop the zip. Folders
             // already moved before the failure stay moved.
-            try
+            foreach (var directoryName in directoryNames)
             {
-                foreach (var directoryName in directoryNames)
+                try
                 {
                     var legacyFullPath = Path.Combine(SystemFilePaths.ProjectTempDir, directoryName);
                     ((TraceSource)traceSource).TraceEvent(TraceEventType.Information, 0, "Checking for {0}", legacyFullPath);
@@ -255,10 +255,10 @@ namespace Project
                         Directory.Move(legacyFullPath, newFullPath);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                ((TraceSource)traceSource).TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                catch (Exception ex)
+                {
+                    ((TraceSource)traceSource).TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                }
             }
         }
     }
