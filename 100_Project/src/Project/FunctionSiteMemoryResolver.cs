@@ -47,16 +47,16 @@ namespace Project
 
 		/// <summary>
 		/// Any old-style folder still present is renamed with a "Remote" prefix, for example
-		/// FrontPanel1 to RemoteFrontPanel1. An exception stops the remaining renames and is
+		/// FrontPanel1 to RemoteFrontPanel1. An exception skips only that folder's rename and is
 		/// logged, but it does not fail the save.
 		/// </summary>
 		private void ConvertLegacyDirectoryNames()
 		{
 			string[] array = new string[4] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
-			try
+			string[] array2 = array;
+			foreach (string text in array2)
 			{
-				string[] array2 = array;
-				foreach (string text in array2)
+				try
 				{
 					string text2 = Path.Combine(SystemFilePaths.ProjectTempDir, text);
 					trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Checking for {0}", text2);
@@ -68,10 +68,10 @@ namespace Project
 					trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Moving {0} to {1} because no matching proxy was found", text2, text3);
 					Directory.Move(text2, text3);
 				}
-			}
-			catch (Exception ex)
-			{
-				trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+				catch (Exception ex)
+				{
+					trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+				}
 			}
 		}
 	}
