@@ -49,9 +49,9 @@ namespace Project
         private void ConvertLegacyDirectoryNames()
         {
             string[] legacyNames = {"FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2"};
-            try
+            foreach (string name in legacyNames)
             {
-                foreach (string name in legacyNames)
+                try
                 {
                     string legacyPath = Path.Combine(SystemFilePaths.ProjectTempDir, name);
                     trace.TraceEvent(System.Diagnostics.TraceEventType.Information, 0,"Checking for {0}", legacyPath);
@@ -62,10 +62,10 @@ namespace Project
                         Directory.Move(legacyPath, newPath);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,"ConvertLegacyDirectoryNames threw {0}", ex);
+                catch (Exception ex)
+                {
+                    trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,"ConvertLegacyDirectoryNames threw {0}", ex);
+                }
             }
         }
 
