@@ -406,10 +406,10 @@ namespace Project
             // "FrontPanel1" becomes "RemoteFrontPanel1".
             string[] knownLegacyPatterns = new[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
             // A failed move is logged and the save goes on; folders already moved stay moved and
-            // later ones are not tried.
-            try
+            // later ones are still tried.
+            foreach ( string namePattern in knownLegacyPatterns )
             {
-                foreach ( string namePattern in knownLegacyPatterns )
+                try
                 {
                     string fullClientFolderName = Path.Combine(SystemFilePaths.ProjectTempDir, namePattern);
                     parentName.TraceEvent(TraceEventType.Information, 0, "Checking for {0}", fullClientFolderName);
@@ -418,15 +418,15 @@ namespace Project
                     {
                         string remoteFolder = Path.Combine(SystemFilePaths.ProjectTempDir, "Remote" + namePattern);
                         parentName.TraceEvent(TraceEventType.Information, 0, "Moving {0} to {1} because no matching proxy was found", fullClientFolderName, remoteFolder);
-                        // Directory.Move throws if the target already exists, which ends the loop
-                        // through the catch below.
+                        // Directory.Move throws if the target already exists; the catch below logs
+                        // it and the loop goes on with the next folder.
                         Directory.Move(fullClientFolderName, remoteFolder);
                     }
                 }
-            }
-            catch ( Exception e )
-            {
-                parentName.TraceEvent( TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", e );
+                catch ( Exception e )
+                {
+                    parentName.TraceEvent( TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", e );
+                }
             }
         }
     }
