@@ -54,11 +54,11 @@ namespace Project
         {
             string[] legacyNames = new[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
 
-            // Any failure stops the remaining renames but is only traced, so the save and zip
-            // still go ahead.
-            try
+            // A failure does not stop the remaining renames and is only traced, so the save and
+            // zip still go ahead.
+            foreach (string name in legacyNames)
             {
-                foreach (string name in legacyNames)
+                try
                 {
                     string legacyPath = Path.Combine(SystemFilePaths.ProjectTempDir, name);
                     trace.TraceEvent(TraceEventType.Information, 0, "Checking for {0}", legacyPath);
@@ -68,15 +68,15 @@ namespace Project
                         // FrontPanel1 becomes RemoteFrontPanel1.
                         string newPath = Path.Combine(SystemFilePaths.ProjectTempDir, "Remote" + name);
                         trace.TraceEvent(TraceEventType.Information, 0, "Moving {0} to {1} because no matching proxy was found", legacyPath, newPath);
-                        // Directory.Move throws if the target already exists, which ends the loop
-                        // through the catch below.
+                        // Directory.Move throws if the target already exists; the catch below logs
+                        // it and the loop goes on with the next folder.
                         Directory.Move(legacyPath, newPath);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                catch (Exception ex)
+                {
+                    trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                }
             }
         }
     }
