@@ -60,9 +60,9 @@ namespace Project
             // FrontPanel1 becomes RemoteFrontPanel1.
             string[] namespaces = {"FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2"};
 
-            try
+            foreach (string ns in namespaces)
             {
-                foreach (string ns in namespaces)
+                try
                 {
                     string legacyDir = Path.Combine(SystemFilePaths.ProjectTempDir, ns);
                     Ts.TraceEvent(TraceEventType.Information, 0, @"Checking for {0}", legacyDir);
@@ -78,15 +78,15 @@ namespace Project
                             legacyDir,
                             remoteDir);
 
-                        // Directory.Move throws if the target exists; the catch below then stops
-                        // the remaining renames but the zip still runs.
+                        // Directory.Move throws if the target exists; the catch below logs it,
+                        // the remaining renames go on and the zip still runs.
                         Directory.Move(legacyDir, remoteDir);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Ts.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                catch (Exception ex)
+                {
+                    Ts.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", ex);
+                }
             }
         }
     }
