@@ -150,9 +150,9 @@ namespace Project
         {
             string[] legacyNames = { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
 
-            try
+            foreach (var path in legacyNames)
             {
-                foreach (var path in legacyNames)
+                try
                 {
                     var oldPath = Path.Combine(SystemFilePaths.ProjectTempDir, path);
                     Trace.TraceEvent(TraceEventType.Information, 0, "Checking for {0}", oldPath);
@@ -162,15 +162,15 @@ namespace Project
                         Trace.TraceEvent(TraceEventType.Information, 0, "Moving {0} to {1} because no matching proxy was found",
                             oldPath, newPath);
                         // Directory.Move throws if the target already exists; that lands in the
-                        // catch below and stops the remaining renames.
+                        // catch below and the remaining renames go on.
                         Directory.Move(oldPath, newPath);
                     }
                 }
-            }
-            catch (Exception exception)
-            {
-                Trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}",
-                    exception);
+                catch (Exception exception)
+                {
+                    Trace.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}",
+                        exception);
+                }
             }
         }
     }
