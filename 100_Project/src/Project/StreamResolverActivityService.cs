@@ -57,9 +57,9 @@ internal class StreamResolverActivityService : ConfigTypeActivityService
         // A directory with one of these names that is still present after the save is moved to the
         // same name prefixed with "Remote", e.g. FrontPanel1 becomes RemoteFrontPanel1.
         List<string> legacyDirNames = new List<string> { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2"};
-        try
+        foreach (var legacyDirName in legacyDirNames)
         {
-            foreach (var legacyDirName in legacyDirNames)
+            try
             {
                 var legacyDirPath = Path.Combine(SystemFilePaths.ProjectTempDir, legacyDirName);
 
@@ -71,12 +71,12 @@ internal class StreamResolverActivityService : ConfigTypeActivityService
                     Directory.Move(legacyDirPath, updatedLegacyDirPath);
                 }
             }
-        }
-        catch (Exception e)
-        {
-            // Any failure stops the remaining renames but is only logged, so the zip step still
-            // runs.
-            severity.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"ConvertLegacyDirectoryNames threw {e}");
+            catch (Exception e)
+            {
+                // A failure does not stop the remaining renames and is only logged, so the zip step
+                // still runs.
+                severity.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, $"ConvertLegacyDirectoryNames threw {e}");
+            }
         }
     }
 
