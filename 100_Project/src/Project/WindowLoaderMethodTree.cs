@@ -53,9 +53,9 @@ namespace Project
             string[] legacyClientNames = new string[4] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
             // A failed rename is logged and not rethrown, so the archive is still created with
             // whatever names remain.
-            try
+            foreach (string clientName in legacyClientNames)
             {
-                foreach (string clientName in legacyClientNames)
+                try
                 {
                     string legacyPath = Path.Combine(SystemFilePaths.ProjectTempDir, clientName);
                     TraceLog.TraceEvent(TraceEventType.Information, 0, "Checking for {0}", (object)legacyPath);
@@ -63,15 +63,15 @@ namespace Project
                     {
                         string newPath = Path.Combine(SystemFilePaths.ProjectTempDir, "Remote" + clientName);
                         TraceLog.TraceEvent(TraceEventType.Information, 0, "Moving {0} to {1} because no matching proxy was found", (object)legacyPath, (object)newPath);
-                        // Throws if the target folder already exists; the catch then stops the
-                        // remaining renames too.
+                        // Throws if the target folder already exists; the catch then logs it and
+                        // the remaining renames go on.
                         Directory.Move(legacyPath, newPath);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                TraceLog.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", (object)ex);
+                catch (Exception ex)
+                {
+                    TraceLog.TraceEvent(TraceEventType.Error, 0, "ConvertLegacyDirectoryNames threw {0}", (object)ex);
+                }
             }
         }
     }
