@@ -84,9 +84,8 @@ namespace PRIRORA.NetworkTypes
 
         public override int GetHashCode()
         {
-            // DisplayString is not null-guarded here; a null passed to the constructor makes this
-            // throw.
-            return DisplayString.GetHashCode() ^ UnitsString.GetHashCode() ^ base.GetHashCode();
+            // A null DisplayString, which Equals allows, hashes as empty.
+            return (DisplayString ?? string.Empty).GetHashCode() ^ UnitsString.GetHashCode() ^ base.GetHashCode();
         }
     }
 }
