@@ -81,8 +81,7 @@ namespace PRIRORA.NetworkTypes
         }
 
         /// <summary>
-        /// Parameterless constructor is needed by the serializers; all strings stay null, which
-        /// GetHashCode cannot handle.
+        /// Parameterless constructor is needed by the serializers; all strings stay null.
         /// </summary>
         public EndpointConnectionData()
         {
@@ -179,13 +178,13 @@ namespace PRIRORA.NetworkTypes
 
 
         /// <summary>
-        /// Uses the same three fields as Equals so equal objects hash alike; throws if
-        /// EndpointMachineName is null, as after the parameterless constructor. Arithmetic wraps
+        /// Uses the same three fields as Equals so equal objects hash alike; a null
+        /// EndpointMachineName, as after the parameterless constructor, hashes as empty. Arithmetic wraps
         /// silently on overflow.
         /// </summary>
         public override int GetHashCode()
         {
-            int h1 = EndpointMachineName.GetHashCode();
+            int h1 = (EndpointMachineName ?? string.Empty).GetHashCode();
             int h2 = h1 + ((h1 * 17) + EndpointType.GetHashCode());
             return h2 + ((h2 * 17) + EndpointProcessId.GetHashCode());
         }
