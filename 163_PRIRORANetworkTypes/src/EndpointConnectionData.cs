@@ -148,8 +148,8 @@ namespace PRIRORA.NetworkTypes
 
         public override int GetHashCode()
         {
-            // Must hash the same three fields as Equals; throws if EndpointMachineName is null.
-            int hash = EndpointMachineName.GetHashCode();
+            // Must hash the same three fields as Equals; a null EndpointMachineName hashes as empty.
+            int hash = (EndpointMachineName ?? string.Empty).GetHashCode();
             // Each step computes hash*18 + next, wrapping silently on overflow in an unchecked
             // context.
             hash = hash + (hash * 17 + EndpointType.GetHashCode());
