@@ -116,10 +116,8 @@ namespace Project
                     why = "there is no data to restore.";
                 }
 
-                // Because zipCantBeFound can be true even when no error branch was entered for it,
-                // the text is chosen independently of which condition actually triggered the
-                // recovery.
-                if (zipCantBeFound)
+                // The USB reason is given only when the USB case itself skipped the restore.
+                if (zipCantBeFound && isController)
                 {
                     howmuch = "Will not";
                     why = "it was located on a missing USB drive.";
