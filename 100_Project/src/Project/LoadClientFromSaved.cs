@@ -249,7 +249,7 @@ namespace Project
                     failedReason = "there is no data to restore.";
                 }
 
-                if (restoreFailOption2)
+                if (restoreFailOption2 && useUsbForRestore)
                 {
                     failedMessage = "Will not";
                     failedReason = "it was located on a missing USB drive.";
