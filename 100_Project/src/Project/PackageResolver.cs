@@ -115,8 +115,7 @@ namespace Project
         /// <returns>the current cache.</returns>
         public override string ToString()
         {
-            // Throws when no metadata has been set.
-            return this.Metadata.ToString();
+            return this.Metadata == null ? string.Empty : this.Metadata.ToString();
         }
     }
 }
