@@ -570,8 +570,9 @@ namespace Project
             {
                 try
                 {
-                    // This blocks until a command is available.
-                    var command = commandQueue.WaitDequeue();
+                    // This blocks until a command is available. It is made current while the queue
+                    // is still locked, so TryCancelCommand finds it either queued or running.
+                    var command = commandQueue.WaitDequeue(c => { lock (threadLock) { currentCommand = c; } });
 
                     lock (threadLock)
                     {
@@ -602,6 +603,10 @@ namespace Project
                     {
                         // currentCommand is cleared whether the work succeeded or threw, so a
                         // later cancel cannot target a finished command.
+                        if (currentCommand != null)
+                        {
+                            currentCommand.CommandStatusHandler -= CurrentCommandCommandStatusHandler;
+                        }
                         currentCommand = null;
                     }
                 }
@@ -703,14 +708,14 @@ namespace Project
                 }
             }
 
-            public ServerCommand WaitDequeue()
+            public ServerCommand WaitDequeue(Action<ServerCommand> dequeued)
             {
                 ServerCommand command;
                 do
                 {
                     // The queue is checked before waiting, so a signal already consumed or a
                     // command queued before the wait is not missed.
-                    command = TryDequeue();
+                    command = TryDequeue(dequeued);
                     if (command == null)
                     {
                         reset.WaitOne();
@@ -720,7 +725,7 @@ namespace Project
                 return command;
             }
 
-            private ServerCommand TryDequeue()
+            private ServerCommand TryDequeue(Action<ServerCommand> dequeued)
             {
                 lock (syncRoot)
                 {
@@ -730,6 +735,7 @@ namespace Project
                         // insertions.
                         var command = fluidReservoirs[0];
                         fluidReservoirs.RemoveAt(0);
+                        dequeued(command);
 
                         return command;
                     }
