@@ -16,10 +16,10 @@ namespace PRIRORA.Tests.USBUtils
             return frame.ToArray();
         }
 
-        static TemplateHelperAspectToken Open(string serial, out FtdiDevice tile)
+        static TileConnection Open(string serial, out FtdiDevice tile)
         {
             tile = FtdiBus.Attach(serial);
-            var connection = new TemplateHelperAspectToken(serial);
+            var connection = new TileConnection(serial);
             Assert.True(connection.ClearPlugin());
             return connection;
         }
@@ -88,12 +88,12 @@ namespace PRIRORA.Tests.USBUtils
         [Fact]
         public void OpeningFailsForATileThatIsNotThereOrAlreadyOpen()
         {
-            Assert.False(new TemplateHelperAspectToken("TILE-ABSENT").ClearPlugin());
+            Assert.False(new TileConnection("TILE-ABSENT").ClearPlugin());
 
             var first = Open("TILE-BUSY", out _);
-            Assert.False(new TemplateHelperAspectToken("TILE-BUSY").ClearPlugin());
+            Assert.False(new TileConnection("TILE-BUSY").ClearPlugin());
             first.QuoteStub();
-            Assert.True(new TemplateHelperAspectToken("TILE-BUSY").ClearPlugin());
+            Assert.True(new TileConnection("TILE-BUSY").ClearPlugin());
         }
 
         [Fact]

@@ -4,10 +4,10 @@ using PRIRORA.Severity;
 using USBUtils;
 
 namespace USBUtils {
-	public class TemplateHelperAspectToken : AspectResolverAspectToken {
+	public class TileConnection : AspectResolverAspectToken {
 		private static readonly SeverityTraceSource sessionCache = new("TileConnection", SourceLevels.Information, true, false);
 
-		public TemplateHelperAspectToken(string queryID) : base(queryID) {
+		public TileConnection(string queryID) : base(queryID) {
 		}
 
 		public override void QuoteStub() {
