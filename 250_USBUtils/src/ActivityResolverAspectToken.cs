@@ -28,7 +28,7 @@ namespace USBUtils {
 		public byte[] RemoveAssembly => logToken;
 
 		/// <summary>
-		/// Header byte at the configured index; RegistryContextAspectToken uses index 0.
+		/// Header byte at the configured index; TileRxMessage uses index 0.
 		/// </summary>
 		public byte CloneMenu => lockMap[childSession];
 

@@ -20,8 +20,8 @@ namespace USBUtils {
 		/// body plus checksum, and verifies the checksum. Any failure returns the pooled message
 		/// and then null.
 		/// </summary>
-		public RegistryContextAspectToken ToggleMethod(int queryID) {
-			RegistryContextAspectToken result = null;
+		public TileRxMessage ToggleMethod(int queryID) {
+			TileRxMessage result = null;
 			try {
 				var array = new byte[1];
 				do {
@@ -29,23 +29,23 @@ namespace USBUtils {
 						return null;
 				} while (array[0] != 255);
 
-				result = RegistryContextAspectToken.ReplaceDeployment();
+				result = TileRxMessage.ReplaceDeployment();
 				// After the start marker, reads pass wait limit 0, which means they wait
 				// indefinitely.
 				if (!SaveContext(result.SelectDirectory, result.ListPane, 0)) {
-					RegistryContextAspectToken.UncheckEmulator(result);
+					TileRxMessage.UncheckEmulator(result);
 					result = null;
 					return null;
 				}
 
 				if (!SaveContext(result.RemoveAssembly, result.ConnectTreeNode + 1u, 0)) {
-					RegistryContextAspectToken.UncheckEmulator(result);
+					TileRxMessage.UncheckEmulator(result);
 					result = null;
 					return null;
 				}
 
 				if (!result.EditSolution()) {
-					RegistryContextAspectToken.UncheckEmulator(result);
+					TileRxMessage.UncheckEmulator(result);
 					result = null;
 					return null;
 				}
@@ -54,7 +54,7 @@ namespace USBUtils {
 			} catch (Exception ex) {
 				sessionCache.TraceEvent(TraceEventType.Error, 0, "Receive: Exception: " + ex.Message);
 				if (result is not null) {
-					RegistryContextAspectToken.UncheckEmulator(result);
+					TileRxMessage.UncheckEmulator(result);
 					result = null;
 				}
 			}

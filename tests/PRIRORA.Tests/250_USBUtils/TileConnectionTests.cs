@@ -42,7 +42,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.NotNull(reply);
             Assert.Equal(3, reply.CloneMenu);
             Assert.Equal("1.25", reply.SaveSelection());
-            RegistryContextAspectToken.UncheckEmulator(reply);
+            TileRxMessage.UncheckEmulator(reply);
             connection.QuoteStub();
         }
 
@@ -57,7 +57,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.Equal(0x1234, reply.RebuildView());
             Assert.Equal(0x1234, reply.ReduceDomain());
             Assert.Equal("ok", reply.SaveSelection());
-            RegistryContextAspectToken.UncheckEmulator(reply);
+            TileRxMessage.UncheckEmulator(reply);
             connection.QuoteStub();
         }
 
@@ -72,7 +72,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.Null(connection.ToggleMethod(1));
             var reply = connection.ToggleMethod(1);
             Assert.Equal(0x5678, reply.RebuildView());
-            RegistryContextAspectToken.UncheckEmulator(reply);
+            TileRxMessage.UncheckEmulator(reply);
             connection.QuoteStub();
         }
 

@@ -8,7 +8,7 @@ namespace USBUtils {
 	/// Pooled received message with a 2-byte header and a 255-byte body. A live counter warns when
 	/// more than 16 messages are out, or when more are returned than were taken.
 	/// </summary>
-	public class RegistryContextAspectToken : ActivityResolverAspectToken {
+	public class TileRxMessage : ActivityResolverAspectToken {
 		private const int valuesInitialized = 0;
 
 		private const int reasonInstance = 1;
@@ -17,18 +17,18 @@ namespace USBUtils {
 
 		private const int windowToken = 255;
 
-		private static readonly MemoryPool<RegistryContextAspectToken> session = new();
+		private static readonly MemoryPool<TileRxMessage> session = new();
 
 		private static readonly SeverityTraceSource uriHandle = new("TileRxMessage", true);
 
 		private static int cancelList;
 
-		public static RegistryContextAspectToken ReplaceDeployment() {
+		public static TileRxMessage ReplaceDeployment() {
 			Interlocked.Increment(ref cancelList);
 			return session.Get();
 		}
 
-		public static void UncheckEmulator(RegistryContextAspectToken queryID) {
+		public static void UncheckEmulator(TileRxMessage queryID) {
 			session.Free(queryID);
 			Interlocked.Decrement(ref cancelList);
 			if (cancelList > 16) uriHandle.TraceEvent(TraceEventType.Warning, 0, "Possible leak of TileRxMessages, count now {0}. Is someone not calling TileRxMessage.Return?", cancelList);
@@ -50,7 +50,7 @@ namespace USBUtils {
 			return b == RemoveAssembly[(int)ConnectTreeNode];
 		}
 
-		public RegistryContextAspectToken() : base(2u, 255, 0, 1) {
+		public TileRxMessage() : base(2u, 255, 0, 1) {
 		}
 	}
 }
