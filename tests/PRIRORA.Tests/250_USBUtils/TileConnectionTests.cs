@@ -30,11 +30,11 @@ namespace PRIRORA.Tests.USBUtils
             var connection = Open("TILE-REQUEST", out var tile);
             tile.OnHostWrite = written => tile.Send(Reply(3, (byte)'1', (byte)'.', (byte)'2', (byte)'5', 0));
 
-            var request = EmulatorOptionsAspectToken.ReplaceDeployment(3);
+            var request = TileTxMessage.ReplaceDeployment(3);
             request.IncreaseStore(0x1234);
             request.CloseEmulator();
             Assert.True(connection.Exit(request));
-            EmulatorOptionsAspectToken.UncheckEmulator(request);
+            TileTxMessage.UncheckEmulator(request);
 
             // The length byte is patched in and the checksum skips the 0xFF marker.
             Assert.Equal(new byte[] { 0xFF, 3, 2, 0x34, 0x12, 3 + 2 + 0x34 + 0x12 }, tile.Written);
@@ -100,14 +100,14 @@ namespace PRIRORA.Tests.USBUtils
         public void SendingFailsOnAClosedConnectionOrAnUnpluggedTile()
         {
             var connection = Open("TILE-UNPLUGGED", out var tile);
-            var request = EmulatorOptionsAspectToken.ReplaceDeployment(5);
+            var request = TileTxMessage.ReplaceDeployment(5);
             request.CloseEmulator();
 
             tile.Unplug();
             Assert.False(connection.Exit(request));
             connection.QuoteStub();
             Assert.False(connection.Exit(request));
-            EmulatorOptionsAspectToken.UncheckEmulator(request);
+            TileTxMessage.UncheckEmulator(request);
         }
 
         [Fact]
@@ -115,11 +115,11 @@ namespace PRIRORA.Tests.USBUtils
         {
             var connection = Open("TILE-WRITE-THROWS", out var tile);
             tile.OnHostWrite = written => throw new System.IO.IOException("tile gone");
-            var request = EmulatorOptionsAspectToken.ReplaceDeployment(5);
+            var request = TileTxMessage.ReplaceDeployment(5);
             request.CloseEmulator();
 
             Assert.False(connection.Exit(request));
-            EmulatorOptionsAspectToken.UncheckEmulator(request);
+            TileTxMessage.UncheckEmulator(request);
             connection.QuoteStub();
         }
 

@@ -8,18 +8,18 @@ namespace USBUtils {
 	/// Pooled 1024-byte transmit message that starts with the 0xFF marker, a command byte, and a
 	/// length byte that is patched later.
 	/// </summary>
-	public class EmulatorOptionsAspectToken : SelectionSetAspectToken {
+	public class TileTxMessage : SelectionSetAspectToken {
 		public const int categoryLength = 255;
 
 		private const int timerHandle = 1024;
 
 		private static readonly SeverityTraceSource uriHandle = new("PRIRORA.USBTiles.TxMessage", true);
 
-		private static readonly MemoryPool<EmulatorOptionsAspectToken> session = new();
+		private static readonly MemoryPool<TileTxMessage> session = new();
 
 		private static int cancelList;
 
-		public static EmulatorOptionsAspectToken ReplaceDeployment(byte queryID) {
+		public static TileTxMessage ReplaceDeployment(byte queryID) {
 			Interlocked.Increment(ref cancelList);
 			var emulatorOptionsAspectToken = session.Get();
 			emulatorOptionsAspectToken.GenerateReference(categoryLength);
@@ -33,7 +33,7 @@ namespace USBUtils {
 		/// Copies raw bytes with no header being added, so the caller supplies the complete
 		/// framing.
 		/// </summary>
-		public static EmulatorOptionsAspectToken ExtractGroup(byte[] queryID) {
+		public static TileTxMessage ExtractGroup(byte[] queryID) {
 			Interlocked.Increment(ref cancelList);
 			var emulatorOptionsAspectToken = session.Get();
 
@@ -44,14 +44,14 @@ namespace USBUtils {
 			return emulatorOptionsAspectToken;
 		}
 
-		public static void UncheckEmulator(EmulatorOptionsAspectToken queryID) {
+		public static void UncheckEmulator(TileTxMessage queryID) {
 			session.Free(queryID);
 			Interlocked.Decrement(ref cancelList);
 			if (cancelList > 16) uriHandle.TraceEvent(TraceEventType.Warning, 0, "Possible leak of TileTxMessages, count now {0}. Is someone not calling TileTxMessage.Return?", cancelList);
 			else if (cancelList < 0) uriHandle.TraceEvent(TraceEventType.Error, 0, "More TileTxMessages returned than have been allocated. Someone is returning messages they have not allocated.");
 		}
 
-		public EmulatorOptionsAspectToken() : base(1024, true) {
+		public TileTxMessage() : base(1024, true) {
 		}
 	}
 }
