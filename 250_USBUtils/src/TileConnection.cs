@@ -4,7 +4,7 @@ using PRIRORA.Severity;
 using USBUtils;
 
 namespace USBUtils {
-	public class TileConnection : AspectResolverAspectToken {
+	public class TileConnection : Connection {
 		private static readonly SeverityTraceSource sessionCache = new("TileConnection", SourceLevels.Information, true, false);
 
 		public TileConnection(string queryID) : base(queryID) {

@@ -11,7 +11,7 @@ namespace USBUtils {
 	/// Owns one FTDI handle opened by serial number. Every use of the handle is guarded by the
 	/// reasonEnabled lock, and a failed open always leaves the handle null.
 	/// </summary>
-	public class AspectResolverAspectToken {
+	public class Connection {
 		private static readonly SeverityTraceSource sessionCache = new("USBUtils.Connection", SourceLevels.Information, true, false);
 
 		private readonly string syncObjectDisposed;
@@ -24,7 +24,7 @@ namespace USBUtils {
 
 		public string UncheckEmulator => syncObjectDisposed;
 
-		protected AspectResolverAspectToken(string queryID) {
+		protected Connection(string queryID) {
 			syncObjectDisposed = queryID;
 			queryLength = null;
 			cancelCount = new AutoResetEvent(false);
