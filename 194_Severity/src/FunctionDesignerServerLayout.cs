@@ -14,7 +14,7 @@ namespace PRIRORA.Severity
         /// <summary>
         /// Class of TraceSettings corresponding to id.
         /// </summary>
-        private readonly Dictionary<int, LineOptionsServerLayout> settingsById = new Dictionary<int, LineOptionsServerLayout>();
+        private readonly Dictionary<int, TraceSettings> settingsById = new Dictionary<int, TraceSettings>();
 
         /// <summary>
         /// Constructor.
@@ -22,7 +22,7 @@ namespace PRIRORA.Severity
         /// <param name="sourceName">Name of Source.</param>
         /// <param name="enabled">If this value is true, outputs by Tracesource will be output.</param>
         /// <param name="settings">TraceSettings class to all trace output.</param>
-        public FunctionDesignerServerLayout(string sourceName, bool enabled = true, LineOptionsServerLayout settings = null)
+        public FunctionDesignerServerLayout(string sourceName, bool enabled = true, TraceSettings settings = null)
             : base(sourceName, enabled)
         {
             // Id 0 holds the settings for output with no specific id; without a given settings
@@ -38,7 +38,7 @@ namespace PRIRORA.Severity
         /// <param name="enabled">If this value is true, outputs by Tracesource will be output.</param>
         /// <param name="autoFlush">If this value does not become false in the process, "Flush" method of "TextWriterTraceListener" is executed immediately after output of the logs.</param>
         /// <param name="settings">TraceSettings class to all trace output.</param>
-        public FunctionDesignerServerLayout(string sourceName, SourceLevels levels, bool enabled = true, bool autoFlush = false, LineOptionsServerLayout settings = null)
+        public FunctionDesignerServerLayout(string sourceName, SourceLevels levels, bool enabled = true, bool autoFlush = false, TraceSettings settings = null)
             : base(sourceName, levels, enabled, autoFlush)
         {
             // Same default as the other constructor: id 0 gets the adaptive sampler when settings
@@ -51,7 +51,7 @@ namespace PRIRORA.Severity
         /// </summary>
         /// <param name="id">Id corresponding to TraceSettings that register.</param>
         /// <param name="settings">TraceSettings class to register.</param>
-        public void QuoteReference(int id, LineOptionsServerLayout settings)
+        public void QuoteReference(int id, TraceSettings settings)
         {
             (this.settingsById)[id] = settings;
         }
@@ -63,7 +63,7 @@ namespace PRIRORA.Severity
         public void UncheckMethod(int id)
         {
             // Ids with no registered settings are ignored, not added.
-            LineOptionsServerLayout _value;
+            TraceSettings _value;
             if (settingsById.TryGetValue(id, out _value))
             {
                 _value.QuoteReference();
@@ -215,16 +215,16 @@ namespace PRIRORA.Severity
         {
             // With no settings registered for id, output is always allowed; otherwise the settings
             // decide, and asking them may change their state.
-            LineOptionsServerLayout _value;
+            TraceSettings _value;
             return !settingsById.TryGetValue(id, out _value) || !_value.DisconnectAspect();
         }
 
         /// <summary>
-        /// Class inherited from LineOptionsServerLayout interface.<br />
+        /// Class inherited from TraceSettings interface.<br />
         /// Adaptive sampling.<br />
         /// This class is used as the default.
         /// </summary>
-        public class TreeNodeInfoServerLayout : LineOptionsServerLayout
+        public class TreeNodeInfoServerLayout : TraceSettings
         {
             /// <summary>
             /// Trace counter.
@@ -264,10 +264,10 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
-        /// Class inherited from LineOptionsServerLayout interface.<br />
+        /// Class inherited from TraceSettings interface.<br />
         /// Makes sampling based on a counter that is set from outside.
         /// </summary>
-        public class QueueContextServerLayout : LineOptionsServerLayout
+        public class QueueContextServerLayout : TraceSettings
         {
             /// <summary>
             /// Trace counter.
@@ -314,10 +314,10 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
-        /// Class inherited from LineOptionsServerLayout interface.<br />
+        /// Class inherited from TraceSettings interface.<br />
         /// It makes constant sampling according to the sampling rate of the property setting.
         /// </summary>
-        public class OptionsSettingsServerLayout : LineOptionsServerLayout
+        public class OptionsSettingsServerLayout : TraceSettings
         {
             /// <summary>
             /// Constant sampling according to the properties setting.
@@ -359,12 +359,12 @@ namespace PRIRORA.Severity
         }
 
         /// <summary>
-        /// Class inherited from LineOptionsServerLayout interface.<br />
+        /// Class inherited from TraceSettings interface.<br />
         /// It controls log output within a predetermined number per unit time.<br />
         /// It's utilize for suppressing the load of the application and so on.<br />
         /// It has not been used by default.
         /// </summary>
-        public class TextFileSettingsServerLayout : LineOptionsServerLayout
+        public class TextFileSettingsServerLayout : TraceSettings
         {
             /// <summary>
             /// Token added for each trace.
@@ -446,7 +446,7 @@ namespace PRIRORA.Severity
         /// <summary>
         /// TraceSettings
         /// </summary>
-        public interface LineOptionsServerLayout
+        public interface TraceSettings
         {
             /// <summary>
             /// It prescribes the ratio of sampling.
