@@ -27,7 +27,7 @@ namespace PRIRORA.Severity
         {
             // Id 0 holds the settings for output with no specific id; without a given settings
             // object, the adaptive sampler is used.
-            this.QuoteReference(0, settings ?? new TreeNodeInfoServerLayout());  // Register TraceSettings class to all trace output.
+            this.QuoteReference(0, settings ?? new AdaptiveSampling());  // Register TraceSettings class to all trace output.
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace PRIRORA.Severity
         {
             // Same default as the other constructor: id 0 gets the adaptive sampler when settings
             // is null.
-            this.QuoteReference(0, settings ?? new TreeNodeInfoServerLayout());  // Register TraceSettings class to all trace output.
+            this.QuoteReference(0, settings ?? new AdaptiveSampling());  // Register TraceSettings class to all trace output.
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace PRIRORA.Severity
         /// Adaptive sampling.<br />
         /// This class is used as the default.
         /// </summary>
-        public class TreeNodeInfoServerLayout : TraceSettings
+        public class AdaptiveSampling : TraceSettings
         {
             /// <summary>
             /// Trace counter.
@@ -234,7 +234,7 @@ namespace PRIRORA.Severity
             /// <summary>
             /// Constructor.
             /// </summary>
-            public TreeNodeInfoServerLayout()
+            public AdaptiveSampling()
             {
             }
 
