@@ -267,7 +267,7 @@ namespace PRIRORA.Severity
         /// Class inherited from TraceSettings interface.<br />
         /// Makes sampling based on a counter that is set from outside.
         /// </summary>
-        public class QueueContextServerLayout : TraceSettings
+        public class ExternalCounterSampling : TraceSettings
         {
             /// <summary>
             /// Trace counter.
@@ -277,7 +277,7 @@ namespace PRIRORA.Severity
             /// <summary>
             /// Constructor.
             /// </summary>
-            public QueueContextServerLayout()
+            public ExternalCounterSampling()
             {
             }
             /// <summary>
