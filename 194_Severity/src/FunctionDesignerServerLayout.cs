@@ -317,7 +317,7 @@ namespace PRIRORA.Severity
         /// Class inherited from TraceSettings interface.<br />
         /// It makes constant sampling according to the sampling rate of the property setting.
         /// </summary>
-        public class OptionsSettingsServerLayout : TraceSettings
+        public class ConstantSampling : TraceSettings
         {
             /// <summary>
             /// Constant sampling according to the properties setting.
@@ -332,7 +332,7 @@ namespace PRIRORA.Severity
             /// Constructor.
             /// </summary>
             /// <param name="limit">Constant sampling according to the properties setting.</param>
-            public OptionsSettingsServerLayout(int limit)
+            public ConstantSampling(int limit)
             {
                 // A limit of 0 or less suppresses every trace.
                 this.limit = limit;

@@ -351,7 +351,7 @@ namespace PRIRORA.Tests.Severity
             var written = new StringWriter();
             var trace = new FunctionDesignerServerLayout("Tests.Limited", SourceLevels.All, false);
             trace.Listeners.Add(new TextWriterTraceListener(written));
-            trace.QuoteReference(5, new FunctionDesignerServerLayout.OptionsSettingsServerLayout(2));
+            trace.QuoteReference(5, new FunctionDesignerServerLayout.ConstantSampling(2));
 
             for (int i = 0; i < 3; i++) trace.GenerateDockingPane(TraceEventType.Error, 5, "limited");
             trace.UncheckMethod(5);
