@@ -364,7 +364,7 @@ namespace PRIRORA.Severity
         /// It's utilize for suppressing the load of the application and so on.<br />
         /// It has not been used by default.
         /// </summary>
-        public class TextFileSettingsServerLayout : TraceSettings
+        public class TokenBucketSampling : TraceSettings
         {
             /// <summary>
             /// Token added for each trace.
@@ -393,7 +393,7 @@ namespace PRIRORA.Severity
             /// <param name="addedToken">Add this token for each trace.</param>
             /// <param name="tracesPerUnitTime">Number of traces per unit time.</param>
             /// <param name="maxConsecutiveTraces">Maximum number of consecutive traces.</param>
-            public TextFileSettingsServerLayout(double addedToken, uint tracesPerUnitTime, double maxConsecutiveTraces)
+            public TokenBucketSampling(double addedToken, uint tracesPerUnitTime, double maxConsecutiveTraces)
             {
                 this.addedToken = addedToken;
                 this.tracesPerUnitTime = tracesPerUnitTime;
