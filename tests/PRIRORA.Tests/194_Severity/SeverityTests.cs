@@ -334,7 +334,7 @@ namespace PRIRORA.Tests.Severity
         public void RepeatedEventsOfAnIdGetThroughLessAndLessOften()
         {
             var written = new StringWriter();
-            var trace = new FunctionDesignerServerLayout("Tests.Throttled", SourceLevels.All, false);
+            var trace = new SampledSeverityTraceSource("Tests.Throttled", SourceLevels.All, false);
             trace.Listeners.Add(new TextWriterTraceListener(written));
 
             for (int i = 1; i <= 25; i++) trace.GenerateDockingPane(TraceEventType.Warning, 0, "repeat " + i);
@@ -349,9 +349,9 @@ namespace PRIRORA.Tests.Severity
         public void ALimitedIdStopsAtItsLimitUntilItIsReset()
         {
             var written = new StringWriter();
-            var trace = new FunctionDesignerServerLayout("Tests.Limited", SourceLevels.All, false);
+            var trace = new SampledSeverityTraceSource("Tests.Limited", SourceLevels.All, false);
             trace.Listeners.Add(new TextWriterTraceListener(written));
-            trace.QuoteReference(5, new FunctionDesignerServerLayout.ConstantSampling(2));
+            trace.QuoteReference(5, new SampledSeverityTraceSource.ConstantSampling(2));
 
             for (int i = 0; i < 3; i++) trace.GenerateDockingPane(TraceEventType.Error, 5, "limited");
             trace.UncheckMethod(5);

@@ -9,7 +9,7 @@ namespace PRIRORA.Severity
     /// Class corresponding to "TraceSource".<br />
     /// This class contains class of TraceSettings.
     /// </summary>
-    public class FunctionDesignerServerLayout : PRIRORA.Severity.SeverityTraceSource
+    public class SampledSeverityTraceSource : PRIRORA.Severity.SeverityTraceSource
     {
         /// <summary>
         /// Class of TraceSettings corresponding to id.
@@ -22,7 +22,7 @@ namespace PRIRORA.Severity
         /// <param name="sourceName">Name of Source.</param>
         /// <param name="enabled">If this value is true, outputs by Tracesource will be output.</param>
         /// <param name="settings">TraceSettings class to all trace output.</param>
-        public FunctionDesignerServerLayout(string sourceName, bool enabled = true, TraceSettings settings = null)
+        public SampledSeverityTraceSource(string sourceName, bool enabled = true, TraceSettings settings = null)
             : base(sourceName, enabled)
         {
             // Id 0 holds the settings for output with no specific id; without a given settings
@@ -38,7 +38,7 @@ namespace PRIRORA.Severity
         /// <param name="enabled">If this value is true, outputs by Tracesource will be output.</param>
         /// <param name="autoFlush">If this value does not become false in the process, "Flush" method of "TextWriterTraceListener" is executed immediately after output of the logs.</param>
         /// <param name="settings">TraceSettings class to all trace output.</param>
-        public FunctionDesignerServerLayout(string sourceName, SourceLevels levels, bool enabled = true, bool autoFlush = false, TraceSettings settings = null)
+        public SampledSeverityTraceSource(string sourceName, SourceLevels levels, bool enabled = true, bool autoFlush = false, TraceSettings settings = null)
             : base(sourceName, levels, enabled, autoFlush)
         {
             // Same default as the other constructor: id 0 gets the adaptive sampler when settings
