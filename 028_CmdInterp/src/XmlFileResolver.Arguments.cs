@@ -110,7 +110,7 @@ namespace PRIRORA.CmdInterp
         }
     }
 
-    internal static class BuilderProvider
+    internal static class SwitchTokenExtensions
     {
         internal static IEnumerable<string> ProcessVector(this IEnumerable<string> currentCategory)
         {
