@@ -42,7 +42,7 @@ namespace USBUtils {
 		/// Opens and configures the device. Any failed step closes the handle again, so a false
 		/// return never leaves a half-configured device open.
 		/// </summary>
-		public virtual bool ClearPlugin() {
+		public virtual bool Open() {
 			lock (reasonEnabled) {
 				try {
 					queryLength = new FTDI();

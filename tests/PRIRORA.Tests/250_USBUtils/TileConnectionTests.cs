@@ -20,7 +20,7 @@ namespace PRIRORA.Tests.USBUtils
         {
             tile = FtdiBus.Attach(serial);
             var connection = new TileConnection(serial);
-            Assert.True(connection.ClearPlugin());
+            Assert.True(connection.Open());
             return connection;
         }
 
@@ -88,12 +88,12 @@ namespace PRIRORA.Tests.USBUtils
         [Fact]
         public void OpeningFailsForATileThatIsNotThereOrAlreadyOpen()
         {
-            Assert.False(new TileConnection("TILE-ABSENT").ClearPlugin());
+            Assert.False(new TileConnection("TILE-ABSENT").Open());
 
             var first = Open("TILE-BUSY", out _);
-            Assert.False(new TileConnection("TILE-BUSY").ClearPlugin());
+            Assert.False(new TileConnection("TILE-BUSY").Open());
             first.QuoteStub();
-            Assert.True(new TileConnection("TILE-BUSY").ClearPlugin());
+            Assert.True(new TileConnection("TILE-BUSY").Open());
         }
 
         [Fact]
