@@ -120,7 +120,7 @@ namespace USBUtils {
 		/// <summary>
 		/// Safe to call repeatedly: when the device is not open, only the trace is written.
 		/// </summary>
-		public virtual void QuoteStub() {
+		public virtual void Close() {
 			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for device serial '{0}'", UncheckEmulator);
 			lock (reasonEnabled) {
 				try {

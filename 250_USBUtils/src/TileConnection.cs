@@ -10,9 +10,9 @@ namespace USBUtils {
 		public TileConnection(string queryID) : base(queryID) {
 		}
 
-		public override void QuoteStub() {
+		public override void Close() {
 			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for tile serial '{0}'", UncheckEmulator);
-			base.QuoteStub();
+			base.Close();
 		}
 
 		/// <summary>

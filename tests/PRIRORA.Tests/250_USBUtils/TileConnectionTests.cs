@@ -43,7 +43,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.Equal(3, reply.CloneMenu);
             Assert.Equal("1.25", reply.SaveSelection());
             TileRxMessage.UncheckEmulator(reply);
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.Equal(0x1234, reply.ReduceDomain());
             Assert.Equal("ok", reply.SaveSelection());
             TileRxMessage.UncheckEmulator(reply);
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -73,7 +73,7 @@ namespace PRIRORA.Tests.USBUtils
             var reply = connection.ToggleMethod(1);
             Assert.Equal(0x5678, reply.RebuildView());
             TileRxMessage.UncheckEmulator(reply);
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -82,7 +82,7 @@ namespace PRIRORA.Tests.USBUtils
             var connection = Open("TILE-SILENT", out _);
 
             Assert.Null(connection.ToggleMethod(1));
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -92,7 +92,7 @@ namespace PRIRORA.Tests.USBUtils
 
             var first = Open("TILE-BUSY", out _);
             Assert.False(new TileConnection("TILE-BUSY").Open());
-            first.QuoteStub();
+            first.Close();
             Assert.True(new TileConnection("TILE-BUSY").Open());
         }
 
@@ -105,7 +105,7 @@ namespace PRIRORA.Tests.USBUtils
 
             tile.Unplug();
             Assert.False(connection.Exit(request));
-            connection.QuoteStub();
+            connection.Close();
             Assert.False(connection.Exit(request));
             TileTxMessage.UncheckEmulator(request);
         }
@@ -120,7 +120,7 @@ namespace PRIRORA.Tests.USBUtils
 
             Assert.False(connection.Exit(request));
             TileTxMessage.UncheckEmulator(request);
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -130,7 +130,7 @@ namespace PRIRORA.Tests.USBUtils
             tile.OnHostWrite = written => throw new System.IO.IOException("tile gone");
 
             Assert.False(connection.PrintWindow());
-            connection.QuoteStub();
+            connection.Close();
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace PRIRORA.Tests.USBUtils
             Assert.True(connection.PrintWindow());
 
             Assert.Equal(new byte[256], tile.Written);
-            connection.QuoteStub();
+            connection.Close();
         }
     }
 }
