@@ -145,7 +145,7 @@ namespace USBUtils {
 		/// Writes the used part of the message. A partial write resends the remaining bytes, with
 		/// at most 11 attempts. Returns false on a null device, an error status, or a short total.
 		/// </summary>
-		public bool Exit(SelectionSetAspectToken queryID) {
+		public bool Send(SelectionSetAspectToken queryID) {
 			lock (reasonEnabled) {
 				try {
 					uint num = 0u;
@@ -185,7 +185,7 @@ namespace USBUtils {
 		}
 
 		/// <summary>
-		/// Writes 256 zero bytes using the same retry scheme as Exit. When there is no device it
+		/// Writes 256 zero bytes using the same retry scheme as Send. When there is no device it
 		/// returns true without writing anything.
 		/// </summary>
 		public bool PrintWindow() {

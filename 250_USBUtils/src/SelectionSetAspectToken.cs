@@ -21,7 +21,7 @@ namespace USBUtils {
 		public byte[] PrintWindow => pathCache;
 
 		/// <summary>
-		/// The write position doubles as the message length sent by Exit.
+		/// The write position doubles as the message length sent by Send.
 		/// </summary>
 		public int SaveContext => (int)queryLength.BaseStream.Position;
 

@@ -33,7 +33,7 @@ namespace PRIRORA.Tests.USBUtils
             var request = TileTxMessage.ReplaceDeployment(3);
             request.IncreaseStore(0x1234);
             request.CloseEmulator();
-            Assert.True(connection.Exit(request));
+            Assert.True(connection.Send(request));
             TileTxMessage.UncheckEmulator(request);
 
             // The length byte is patched in and the checksum skips the 0xFF marker.
@@ -104,9 +104,9 @@ namespace PRIRORA.Tests.USBUtils
             request.CloseEmulator();
 
             tile.Unplug();
-            Assert.False(connection.Exit(request));
+            Assert.False(connection.Send(request));
             connection.Close();
-            Assert.False(connection.Exit(request));
+            Assert.False(connection.Send(request));
             TileTxMessage.UncheckEmulator(request);
         }
 
@@ -118,7 +118,7 @@ namespace PRIRORA.Tests.USBUtils
             var request = TileTxMessage.ReplaceDeployment(5);
             request.CloseEmulator();
 
-            Assert.False(connection.Exit(request));
+            Assert.False(connection.Send(request));
             TileTxMessage.UncheckEmulator(request);
             connection.Close();
         }
