@@ -188,7 +188,7 @@ namespace USBUtils {
 		/// Writes 256 zero bytes using the same retry scheme as Send. When there is no device it
 		/// returns true without writing anything.
 		/// </summary>
-		public bool PrintWindow() {
+		public bool Flush() {
 			lock (reasonEnabled) {
 				try {
 					byte[] array = new byte[256];

@@ -129,7 +129,7 @@ namespace PRIRORA.Tests.USBUtils
             var connection = Open("TILE-FLUSH-THROWS", out var tile);
             tile.OnHostWrite = written => throw new System.IO.IOException("tile gone");
 
-            Assert.False(connection.PrintWindow());
+            Assert.False(connection.Flush());
             connection.Close();
         }
 
@@ -138,7 +138,7 @@ namespace PRIRORA.Tests.USBUtils
         {
             var connection = Open("TILE-FLUSH", out var tile);
 
-            Assert.True(connection.PrintWindow());
+            Assert.True(connection.Flush());
 
             Assert.Equal(new byte[256], tile.Written);
             connection.Close();
