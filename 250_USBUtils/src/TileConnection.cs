@@ -20,7 +20,7 @@ namespace USBUtils {
 		/// body plus checksum, and verifies the checksum. Any failure returns the pooled message
 		/// and then null.
 		/// </summary>
-		public TileRxMessage ToggleMethod(int queryID) {
+		public TileRxMessage Receive(int queryID) {
 			TileRxMessage result = null;
 			try {
 				var array = new byte[1];

@@ -38,7 +38,7 @@ namespace PRIRORA.Tests.USBUtils
 
             // The length byte is patched in and the checksum skips the 0xFF marker.
             Assert.Equal(new byte[] { 0xFF, 3, 2, 0x34, 0x12, 3 + 2 + 0x34 + 0x12 }, tile.Written);
-            var reply = connection.ToggleMethod(1);
+            var reply = connection.Receive(1);
             Assert.NotNull(reply);
             Assert.Equal(3, reply.CloneMenu);
             Assert.Equal("1.25", reply.SaveSelection());
@@ -52,7 +52,7 @@ namespace PRIRORA.Tests.USBUtils
             var connection = Open("TILE-BODY", out var tile);
             tile.Send(Reply(2, 0x34, 0x12, 0x12, 0x34, (byte)'o', (byte)'k', 0));
 
-            var reply = connection.ToggleMethod(1);
+            var reply = connection.Receive(1);
 
             Assert.Equal(0x1234, reply.RebuildView());
             Assert.Equal(0x1234, reply.ReduceDomain());
@@ -69,8 +69,8 @@ namespace PRIRORA.Tests.USBUtils
             corrupt[corrupt.Length - 1]++;
             tile.Send(new byte[] { 0x00, 0x12 }.Concat(corrupt).Concat(Reply(2, 0x78, 0x56)).ToArray());
 
-            Assert.Null(connection.ToggleMethod(1));
-            var reply = connection.ToggleMethod(1);
+            Assert.Null(connection.Receive(1));
+            var reply = connection.Receive(1);
             Assert.Equal(0x5678, reply.RebuildView());
             TileRxMessage.UncheckEmulator(reply);
             connection.Close();
@@ -81,7 +81,7 @@ namespace PRIRORA.Tests.USBUtils
         {
             var connection = Open("TILE-SILENT", out _);
 
-            Assert.Null(connection.ToggleMethod(1));
+            Assert.Null(connection.Receive(1));
             connection.Close();
         }
 
