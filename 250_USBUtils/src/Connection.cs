@@ -22,7 +22,7 @@ namespace USBUtils {
 
 		protected readonly object reasonEnabled;
 
-		public string UncheckEmulator => syncObjectDisposed;
+		public string SerialNumber => syncObjectDisposed;
 
 		protected Connection(string queryID) {
 			syncObjectDisposed = queryID;
@@ -46,7 +46,7 @@ namespace USBUtils {
 			lock (reasonEnabled) {
 				try {
 					queryLength = new FTDI();
-					var fT_STATUS = queryLength.OpenBySerialNumber(UncheckEmulator);
+					var fT_STATUS = queryLength.OpenBySerialNumber(SerialNumber);
 					if (fT_STATUS != 0) {
 						sessionCache.TraceEvent(TraceEventType.Error, 0, "Open: Failed to open device: " + fT_STATUS);
 						queryLength = null;
@@ -121,7 +121,7 @@ namespace USBUtils {
 		/// Safe to call repeatedly: when the device is not open, only the trace is written.
 		/// </summary>
 		public virtual void Close() {
-			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for device serial '{0}'", UncheckEmulator);
+			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for device serial '{0}'", SerialNumber);
 			lock (reasonEnabled) {
 				try {
 					if (queryLength is not null && queryLength.IsOpen) {
@@ -133,7 +133,7 @@ namespace USBUtils {
 						}
 
 						queryLength = null;
-						sessionCache.TraceEvent(TraceEventType.Information, 8, "FTDI Close() for device serial '{0}'", UncheckEmulator);
+						sessionCache.TraceEvent(TraceEventType.Information, 8, "FTDI Close() for device serial '{0}'", SerialNumber);
 					}
 				} catch (Exception ex2) {
 					sessionCache.TraceEvent(TraceEventType.Error, 0, "Close: Exception: " + ex2.Message);

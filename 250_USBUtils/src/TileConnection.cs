@@ -11,7 +11,7 @@ namespace USBUtils {
 		}
 
 		public override void Close() {
-			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for tile serial '{0}'", UncheckEmulator);
+			sessionCache.TraceEvent(TraceEventType.Information, 8, "Close() called for tile serial '{0}'", SerialNumber);
 			base.Close();
 		}
 
