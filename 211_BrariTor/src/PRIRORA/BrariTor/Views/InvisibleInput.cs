@@ -9,7 +9,7 @@ namespace PRIRORA.BrariTor.Views
     /// <summary>
     /// Hidden view of an input function: it holds the value the function shows (OutputValue) for the code of the view
     /// that places it, raising OutputValueChanged when it changes.
-    /// Written from its callers (109's MatrixControl XAML; issue 84, h-s8mw3).
+    /// Written from its callers (109's MatrixControl XAML).
     /// </summary>
     public class InvisibleInput : AssignerControlView
     {

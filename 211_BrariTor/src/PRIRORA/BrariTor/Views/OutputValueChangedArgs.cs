@@ -4,7 +4,7 @@ namespace PRIRORA.BrariTor.Views
 {
     /// <summary>
     /// The new output value of a hidden input view (InvisibleInput), raised with its OutputValueChanged event.
-    /// Written from its callers (109's MatrixControl; issue 84, h-s8mw3).
+    /// Written from its callers (109's MatrixControl).
     /// </summary>
     public class OutputValueChangedArgs : RoutedEventArgs
     {
