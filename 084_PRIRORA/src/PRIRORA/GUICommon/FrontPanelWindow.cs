@@ -409,7 +409,7 @@ namespace PRIRORA.GUICommon
 
         /// <summary>
         /// Whether the window is a satellite window; a front panel window is none unless it says
-        /// so (written for 109's ExternalWindow, which overrides it; issue 84)
+        /// so (written for 109's ExternalWindow, which overrides it)
         /// </summary>
         /// <returns>false</returns>
         protected virtual bool IsSatelliteWindow()
