@@ -1988,7 +1988,7 @@ namespace PRIRORA.EventManagement
                 {
                     foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.FaderStartOpen))
                     {
-                        if (source.Host is PaneDriveConverter assignmentHost)
+                        if (source.Host is FaderStartEventSourceHost assignmentHost)
                             opens.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.Regularity, assignmentHost.Regular));
                     }
                 }
@@ -1997,7 +1997,7 @@ namespace PRIRORA.EventManagement
                 {
                     foreach (EventSource source in evt.FindEventSourcesByType(EventSourceType.FaderStartClose))
                     {
-                        if (source.Host is PaneDriveConverter assignmentHost)
+                        if (source.Host is FaderStartEventSourceHost assignmentHost)
                             closes.Add(new EventModulePathValueEventArgs(evt.UniqueId, source.UniqueId, assignmentHost.Regularity, assignmentHost.Regular));
                     }
                 }
@@ -2262,7 +2262,7 @@ namespace PRIRORA.EventManagement
             EventSource source = evt?.FindEventSourceByUniqueId(args.ModuleUniqueId);
             if (source != null)
             {
-                if (source.Host is PaneDriveConverter assignmentHost)
+                if (source.Host is FaderStartEventSourceHost assignmentHost)
                 {
                     assignmentHost.SetMixingModulesForFunction(args.PathRegularity, args.PathRegular);
                     if (args.EventUniqueId == SelectedEvent.UniqueId)

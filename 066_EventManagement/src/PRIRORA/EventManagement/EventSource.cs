@@ -126,11 +126,11 @@ namespace PRIRORA.EventManagement
                     Host = new ControlEditorDriveConverter(EventRoutingId, RoutingId, TraceSource);
                     break;
                 case EventSourceType.FaderStartOpen:
-                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Open);
+                    Host = new FaderStartEventSourceHost(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Open);
                     break;
                 case EventSourceType.FaderStartClose:
                     // FaderStop shares the fader-start host, differing only by the Stop action.
-                    Host = new PaneDriveConverter(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Close);
+                    Host = new FaderStartEventSourceHost(EventRoutingId, RoutingId, TraceSource, FaderStartAction.Close);
                     break;
                 case EventSourceType.PathControl:
                     Host = new Hosts.SourceHosts.PathControlEventSourceHost(EventRoutingId, RoutingId, TraceSource);

@@ -30,7 +30,7 @@ namespace PRIRORA.EventManagement
         [ProtoBuf.ProtoInclude(102, typeof(global::EventManagement.ReferenceDictionaryDriveConverter.MenuItemEventArgsDriveConverter))]
         [ProtoBuf.ProtoInclude(103, typeof(global::EventManagement.ResourceInfoDriveConverter.ActivatorSettingsDriveConverter))]
         [ProtoBuf.ProtoInclude(104, typeof(global::EventManagement.ControlEditorDriveConverter.PageTokenDriveConverter))]
-        [ProtoBuf.ProtoInclude(105, typeof(PaneDriveConverter.SolutionFactoryDriveConverter))]
+        [ProtoBuf.ProtoInclude(105, typeof(FaderStartEventSourceHost.SolutionFactoryDriveConverter))]
         [ProtoBuf.ProtoInclude(106, typeof(PRIRORA.EventManagement.Hosts.SourceHosts.PathControlEventSourceHost.PathControlEventSourceHostMemento))]
         [ProtoBuf.ProtoInclude(107, typeof(DiskOptionsDriveConverter.ActivityResolverDriveConverter))]
         public abstract class EventSourceHostMemento : EventModuleHostMemento

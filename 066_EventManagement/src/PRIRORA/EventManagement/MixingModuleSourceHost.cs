@@ -561,7 +561,7 @@ namespace PRIRORA.EventManagement
     /// A fader event with a fixed trigger at -50. The Decrease action triggers at or above -50, and
     /// any other action triggers below it.
     /// </summary>
-    class PaneDriveConverter : DiskOptionsDriveConverter
+    class FaderStartEventSourceHost : DiskOptionsDriveConverter
     {
         #region Ctor
 
@@ -569,7 +569,7 @@ namespace PRIRORA.EventManagement
         private int builtOutputID;
         private bool builtIgnoreMute;
 
-        public PaneDriveConverter(int eventRoutingId, int parentRoutingId, SeverityTraceSource severity,
+        public FaderStartEventSourceHost(int eventRoutingId, int parentRoutingId, SeverityTraceSource severity,
             FaderStartAction fsa)
             : base(eventRoutingId, parentRoutingId, severity, -50, fsa == FaderStartAction.Close)
         {
