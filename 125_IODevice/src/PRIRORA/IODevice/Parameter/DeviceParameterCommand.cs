@@ -24,7 +24,7 @@ public class DeviceParameterCommand
     this.deviceIOHost = deviceIOHost;
     // Command options come from StandardArguments, so adding a switch there makes it available to
     // this command.
-    cmdLevel.AddCmd( (CmdBase) new Cmd( "PARAM", string.Format( "Gets/sets values of device parameters of {0}.", (object) deviceIOHost), new CmdArgsDelegate( this.OnCommand), DeviceParameterCommand.StandardArguments.ToArray<Argument>()));
+    cmdLevel.AddCmd( (CmdBase) new Cmd( "PARAM", string.Format( "Gets/sets values of device parameters of {0}.", deviceIOHost), new CmdArgsDelegate( this.OnCommand), DeviceParameterCommand.StandardArguments.ToArray<Argument>()));
   }
 
   /// <summary>
@@ -77,7 +77,7 @@ public class DeviceParameterCommand
     }
     catch ( Exception ex)
     {
-      Console.WriteLine( "Encountered an error getting/setting device parameter values: {0}", (object) ex.Message);
+      Console.WriteLine( "Encountered an error getting/setting device parameter values: {0}", ex.Message);
     }
   }
 
@@ -113,7 +113,7 @@ public class DeviceParameterCommand
     if ( args.GetValueForArgument( CommandArgumentExtensions.NameString(CommandArgument.Value), out s2))
     {
       foreach ( DeviceParameter deviceParameter in parameters)
-        Console.WriteLine( deviceParameter.SetValue( s2) ? "Set \"{0}\" to \"{1}\"" : "Failed to set \"{0}\" to \"{1}\"", (object) deviceParameter.Name, (object) s2);
+        Console.WriteLine( deviceParameter.SetValue( s2) ? "Set \"{0}\" to \"{1}\"" : "Failed to set \"{0}\" to \"{1}\"", deviceParameter.Name, s2);
     }
     else
     {
@@ -154,7 +154,7 @@ public class DeviceParameterCommand
     DeviceIOCollection.IoSlotId result;
     if ( !args.GetEnumValueForArgument < DeviceIOCollection.IoSlotId > ( CommandArgumentExtensions.NameString(CommandArgument.IoStyle), out result))
     {
-      Console.WriteLine( "{0} must be supplied if {1} is specified.", (object) CommandArgument.IoStyle, (object) CommandArgument.DeviceIoName);
+      Console.WriteLine( "{0} must be supplied if {1} is specified.", CommandArgument.IoStyle, CommandArgument.DeviceIoName);
       return (IEnumerable < DeviceParameter >) null;
     }
     int result1;
@@ -164,7 +164,7 @@ public class DeviceParameterCommand
       IEnumerable < DeviceIO >? source = deviceIOHost.GetSlotIO( deviceIOName, result);
       if ( source == null)
       {
-        Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", (object) deviceIOName, (object) result, (object) deviceIOHost);
+        Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", deviceIOName, result, deviceIOHost);
         return (IEnumerable < DeviceParameter >) null;
       }
       // Copied to an array so the set and print steps in Execute work on the same snapshot.
@@ -173,7 +173,7 @@ public class DeviceParameterCommand
     deviceIo = deviceIOHost.GetSlotIO( deviceIOName, result, result1);
     if ( deviceIo == null)
     {
-      Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", (object) deviceIOName, (object) result, (object) result1, (object) deviceIOHost);
+      Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", deviceIOName, result, result1, deviceIOHost);
       return (IEnumerable < DeviceParameter >) null;
     }
     return (IEnumerable < DeviceParameter >) deviceIo.DeviceParameters.ToArray < DeviceParameter >();

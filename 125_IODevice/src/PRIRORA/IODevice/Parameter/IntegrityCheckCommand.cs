@@ -22,7 +22,7 @@ public class IntegrityCheckCommand
   public IntegrityCheckCommand( IHasDeviceIO deviceIOHost, CmdLevel cmdLevel)
   {
     this.deviceIOHost = deviceIOHost;
-    cmdLevel.AddCmd( (CmdBase) new Cmd("INTEGRITY", string.Format( "Checks the integrity of device parameter values in {0}.", (object) deviceIOHost), new CmdArgsDelegate( this.OnCommand), IntegrityCheckCommand.StandardArguments.ToArray<Argument>()));
+    cmdLevel.AddCmd( (CmdBase) new Cmd("INTEGRITY", string.Format( "Checks the integrity of device parameter values in {0}.", deviceIOHost), new CmdArgsDelegate( this.OnCommand), IntegrityCheckCommand.StandardArguments.ToArray<Argument>()));
   }
 
   public static IEnumerable < Argument> StandardArguments
@@ -44,7 +44,7 @@ public class IntegrityCheckCommand
     }
     catch ( Exception ex)
     {
-      Console.WriteLine( "Encountered an error getting/setting device parameter values: {0}", (object) ex.Message);
+      Console.WriteLine( "Encountered an error getting/setting device parameter values: {0}", ex.Message);
     }
   }
 
@@ -69,7 +69,7 @@ public class IntegrityCheckCommand
       DeviceIOCollection? deviceIoCollection = deviceIOHost.GetDeviceIOCollection( s1);
       if ( deviceIoCollection == null)
       {
-        Console.WriteLine( "Failed to find \"{0}\" in \"{1}\"", (object) s1, (object) deviceIOHost);
+        Console.WriteLine( "Failed to find \"{0}\" in \"{1}\"", s1, deviceIOHost);
       }
       else
       {
@@ -87,7 +87,7 @@ public class IntegrityCheckCommand
           IEnumerable < DeviceIO >? deviceIo = deviceIoCollection.GetSlotIOArray( result);
           if ( deviceIo == null)
           {
-            Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", (object) s1, (object) result, (object) deviceIOHost);
+            Console.WriteLine( "Failed to find \"{0}\" {1} in \"{2}\"", s1, result, deviceIOHost);
           }
           else
           {
@@ -103,7 +103,7 @@ public class IntegrityCheckCommand
               DeviceIO? deviceIo1 = deviceIOHost.GetSlotIO( s1, result, result1);
               if ( deviceIo1 == null)
               {
-                Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", (object) s1, (object) result, (object) result1, (object) deviceIOHost);
+                Console.WriteLine( "Failed to find \"{0}\" {1} {2} in \"{3}\"", s1, result, result1, deviceIOHost);
               }
               else
               {
@@ -115,7 +115,7 @@ public class IntegrityCheckCommand
                   nameFilter.name = s2;
                   DeviceParameter? deviceParameter = deviceIo1.DeviceParameters.FirstOrDefault < DeviceParameter >( new Func<DeviceParameter, bool>( nameFilter.Matches));
                   if ( deviceParameter == null)
-                    Console.WriteLine( "Failed to find \"{0}\" in \"{1}\"", (object) nameFilter.name, (object) deviceIo1);
+                    Console.WriteLine( "Failed to find \"{0}\" in \"{1}\"", nameFilter.name, deviceIo1);
                   else
                     IntegrityCheckCommand.Display( deviceParameter);
                 }
@@ -123,7 +123,7 @@ public class IntegrityCheckCommand
                 {
                   DeviceParameter[] array = deviceIo1.DeviceParameters.ToArray < DeviceParameter >();
                   if ( array.Length == 0)
-                    Console.WriteLine( "No parameters associated with \"{0}\"", (object) deviceIo1);
+                    Console.WriteLine( "No parameters associated with \"{0}\"", deviceIo1);
                   else
                     IntegrityCheckCommand.Display( array);
                 }
