@@ -65,7 +65,7 @@ namespace GraphicsAssigner
                 TraceSource.TraceEvent(TraceEventType.Error, 0, "LayerBankFunctionSwapper: Cannot create for tile with ID 0x{0:x4} as cannot find bay regular!", boardId);
             }
             else {
-                TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("UpdateTileId bay {0} is assigning {1}", (object) this.bayRegular, (object) bayRegularFromTileId.Value));
+                TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("UpdateTileId bay {0} is assigning {1}", this.bayRegular, bayRegularFromTileId.Value));
 
                 // Only the function's offset follows the tile's bay; the control ID keeps the bay
                 // regular given at construction.
@@ -94,7 +94,7 @@ namespace GraphicsAssigner
         }
 
         private void ReflectFunction(FunctionId functionId) {
-            TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("Assigning LayerBankSetting regular {0}, to {1} regular {2}", (object) functionId.Regular, (object) this.settingsControlId.Name, (object) this.bayRegular));
+            TraceSource.TraceEvent(TraceEventType.Verbose, 0, string.Format("Assigning LayerBankSetting regular {0}, to {1} regular {2}", functionId.Regular, this.settingsControlId.Name, this.bayRegular));
             Assigner.TheAssigner.AssignById(this.settingsControlId, AssignerControlLocation.Here, functionId, AssignerFunctionLocation.AudioServer);
         }
     }
