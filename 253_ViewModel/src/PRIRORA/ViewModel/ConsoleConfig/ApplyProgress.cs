@@ -8,8 +8,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// The progress of a console configuration apply: the path values' storages report each value
     /// they send and, while some are unanswered, each reply; every report raises MeasureProgress,
     /// complete once no sent value waits for its reply. Written from its callers
-    /// (ConsoleConfigurationViewModel, ConsoleConfigBackingData, 193's LiveConsoleConfigViewModel),
-    /// issue 84.
+    /// (ConsoleConfigurationViewModel, ConsoleConfigBackingData, 193's LiveConsoleConfigViewModel).
     /// </summary>
     public class ApplyProgress : IValueStorageSendStatusFeedback
     {

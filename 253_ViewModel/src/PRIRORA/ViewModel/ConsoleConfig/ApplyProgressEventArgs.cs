@@ -4,7 +4,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
     /// A report of a console configuration apply: Complete once the server has answered every
-    /// value sent. Written from its caller (193's LiveConsoleConfigViewModel), issue 84.
+    /// value sent. Written from its caller (193's LiveConsoleConfigViewModel).
     /// </summary>
     public class ApplyProgressEventArgs : EventArgs
     {

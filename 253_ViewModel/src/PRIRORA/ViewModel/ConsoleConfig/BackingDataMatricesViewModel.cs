@@ -11,7 +11,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// The console's matrices as the audio server holds them: per matrix (a PerMatrix regular) its
     /// number of inputs ("NumInputs") and its output channels ("OutputChannels", PerMatrixChan
     /// regulars), each sent with the apply's feedback. Written from its callers
-    /// (ConsoleConfigBackingData, MatricesViewModel), issue 84.
+    /// (ConsoleConfigBackingData, MatricesViewModel).
     /// </summary>
     public class BackingDataMatricesViewModel : UIFramework.ViewModel
     {

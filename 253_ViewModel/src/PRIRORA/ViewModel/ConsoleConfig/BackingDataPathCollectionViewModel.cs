@@ -13,7 +13,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// The stored paths of one path type: a path instance per regular (1 to Max) of its regularity, their
     /// display numbering (NumMap, the audio server's "regularityPathDisplayNumMap" function: index
     /// the regular, -1 a path not in use) and the statistics of the type. Written from its callers
-    /// (ConsoleConfigBackingData, PathCollectionViewModel, ConsoleConfigurationViewModel), issue 84.
+    /// (ConsoleConfigBackingData, PathCollectionViewModel, ConsoleConfigurationViewModel).
     /// </summary>
     public class BackingDataPathCollectionViewModel : UIFramework.ViewModel, IExportsPathConfigurations
     {

@@ -11,7 +11,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// configuration's scope under the pool's prefix ("PoolControls.pool" of
     /// ConsoleConfiguration.cfg) and "DspMaxPaths", "DspNumPaths", "InUseMaxPaths", "InUseNumPaths",
     /// the names 109's console configuration groups give them. Written from its callers
-    /// (PathPoolViewModel, PathPoolBaseViewModel, ConsoleConfigBackingData), issue 84.
+    /// (PathPoolViewModel, PathPoolBaseViewModel, ConsoleConfigBackingData).
     /// </summary>
     public class BackingDataPathPoolViewModel : UIFramework.ViewModel, ILoadsInAssignerScope
     {

@@ -10,7 +10,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// server's config monitor) that a console configuration is being applied. SignalStart presses
     /// it as an apply begins, SignalEnd releases it when the apply ends: once the apply's progress
     /// (SetApplyProgress) has every sent value answered, so the console hears of the end after the
-    /// last change (issue 84).
+    /// last change.
     /// </summary>
     public class ConsoleConfigManagerClient : Singleton<ConsoleConfigManagerClient>
     {

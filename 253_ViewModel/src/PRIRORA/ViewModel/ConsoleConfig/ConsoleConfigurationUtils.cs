@@ -15,7 +15,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// from the settings file ConsoleConfiguration.cfg, as are the pools' path types, the pools
     /// displayed and the collection blocks per product family. Written from its callers
     /// (PathTypeDetailsViewModel, PathInstanceViewModel, BackingDataPathPoolViewModel,
-    /// ConsoleConfigBackingData, ConsoleConfigurationViewModel, PathCollectionBlockViewModel), issue 84.
+    /// ConsoleConfigBackingData, ConsoleConfigurationViewModel, PathCollectionBlockViewModel).
     /// </summary>
     public static class ConsoleConfigurationUtils
     {

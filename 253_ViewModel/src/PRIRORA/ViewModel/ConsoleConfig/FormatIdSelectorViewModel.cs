@@ -6,7 +6,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// One format choice of a path in the console configuration: the format it offers, whether it
     /// is the path's format, whether the path's type allows it, and whether the screen is being
     /// edited. Written from its callers (PathInstanceViewModel; 109's and 025's path instance
-    /// controls read its Id), issue 84.
+    /// controls read its Id).
     /// </summary>
     public class FormatIdSelectorViewModel : UIFramework.ViewModel
     {

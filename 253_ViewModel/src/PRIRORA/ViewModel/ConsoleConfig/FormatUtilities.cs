@@ -8,7 +8,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
     /// The formats of the console configuration. Written from its callers
-    /// (PathTypeDetailsViewModel, PathInstanceViewModel, ConsoleConfigurationViewModel), issue 84.
+    /// (PathTypeDetailsViewModel, PathInstanceViewModel, ConsoleConfigurationViewModel).
     /// </summary>
     public static class FormatUtilities
     {

@@ -6,8 +6,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 {
     /// <summary>
     /// The pages of formats the path collection blocks show: the formats, pageSize to a page.
-    /// Written from its callers (ConsoleConfigurationViewModel, PathCollectionBlockViewModel),
-    /// issue 84.
+    /// Written from its callers (ConsoleConfigurationViewModel, PathCollectionBlockViewModel).
     /// </summary>
     public class FormatsPagingViewModel : UIFramework.ViewModel
     {

@@ -10,7 +10,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// inputs capped at "MatrixMaxInputs" of ConsoleConfiguration.cfg, its outputs taken from the
     /// matrix output channels the other matrices leave; the matrix output paths are the
     /// MatrixOutputs collection. Written from its callers (ConsoleConfigurationViewModel,
-    /// ConsoleConfigBackingData), issue 84.
+    /// ConsoleConfigBackingData).
     /// </summary>
     public class MatricesViewModel : UIFramework.ViewModel
     {

@@ -3,7 +3,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// <summary>
     /// The collection the console configuration screen works on: Delete, Move and Copy act on its
     /// paths. A path collection takes the selection as it shows its path instances. Written from its
-    /// callers (ConsoleConfigurationViewModel, PathCollectionViewModel), issue 84.
+    /// callers (ConsoleConfigurationViewModel, PathCollectionViewModel).
     /// </summary>
     public class PathCollectionSelectorViewModel : UIFramework.ViewModel
     {

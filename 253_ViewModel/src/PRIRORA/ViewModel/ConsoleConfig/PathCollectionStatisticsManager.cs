@@ -5,7 +5,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// <summary>
     /// The statistics of a path collection: the count of paths in use for a path type that has no
     /// format (CollectionStatistics, null for a formatted type, whose paths are counted one by one).
-    /// Written from its callers (ConsoleConfigBackingData), issue 84.
+    /// Written from its callers (ConsoleConfigBackingData).
     /// </summary>
     public class PathCollectionStatisticsManager
     {

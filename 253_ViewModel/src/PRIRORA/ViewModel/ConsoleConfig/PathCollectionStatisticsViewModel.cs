@@ -9,7 +9,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// console counts by number alone: the stored statistics show the count of their control
     /// (ControlName, built in the console configuration's scope) and request a new one; an edited
     /// copy holds the count the user sets. Written from its callers (ConsoleConfigBackingData,
-    /// PathCollectionStatisticsManager), issue 84.
+    /// PathCollectionStatisticsManager).
     /// </summary>
     public class PathCollectionStatisticsViewModel : UIFramework.ViewModel
     {

@@ -12,7 +12,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// the screen changes them, and the paths marked for editing that Delete, Copy and Move act
     /// on. Its NumMap is the numbering the copies hold (index the regular, -1 a path not in use).
     /// Written from its callers (ConsoleConfigBackingData, ConsoleConfigurationViewModel,
-    /// PathCollectionBlockViewModel), issue 84.
+    /// PathCollectionBlockViewModel).
     /// </summary>
     public class PathCollectionViewModel : UIFramework.ViewModel, IImportsPathConfigurations
     {

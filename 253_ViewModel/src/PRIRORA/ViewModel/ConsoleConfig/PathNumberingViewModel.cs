@@ -6,7 +6,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// <summary>
     /// The console's path numbering scheme (its "PathNumberingSchemeControl" in the console
     /// configuration's scope): the scheme the console holds, and the scheme the screen sets until
-    /// it is applied. Written from its callers (ConsoleConfigurationViewModel), issue 84.
+    /// it is applied. Written from its callers (ConsoleConfigurationViewModel).
     /// </summary>
     public class PathNumberingViewModel : IntAssignerControlViewModel
     {

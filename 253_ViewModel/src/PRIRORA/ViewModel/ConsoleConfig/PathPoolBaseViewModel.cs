@@ -5,7 +5,7 @@ namespace PRIRORA.ViewModel.ConsoleConfig
     /// <summary>
     /// A DSP path pool of the console configuration: its name and the path types that draw on it,
     /// taken from the stored pool it stands for. Written from its callers (PathPoolViewModel,
-    /// ConsoleConfigurationViewModel, 193's LiveConsoleConfigViewModel), issue 84.
+    /// ConsoleConfigurationViewModel, 193's LiveConsoleConfigViewModel).
     /// </summary>
     public class PathPoolBaseViewModel : UIFramework.ViewModel
     {

@@ -68,13 +68,13 @@ namespace PRIRORA.ViewModel.ConsoleConfig
 		SoloChannel,
 
 		/// <summary>
-		/// OSC control paths (issue 84: the count-driven type the OSC console loads, as VCAs)
+		/// OSC control paths (the count-driven type the OSC console loads, as VCAs)
 		/// </summary>
 		[Description("OSC Paths")]
 		Osc,
 
 		/// <summary>
-		/// Matrix outputs (issue 84: the paths the matrices draw their outputs from)
+		/// Matrix outputs (the paths the matrices draw their outputs from)
 		/// </summary>
 		[Description("Matrix Outputs")]
 		MatrixOutputs,

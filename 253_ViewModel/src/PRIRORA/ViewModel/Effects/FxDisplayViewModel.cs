@@ -160,7 +160,7 @@ namespace PRIRORA.ViewModel.Effects
         }
 
         /// <summary>
-        /// Raised after NumSecondaryInputElements changes (written from its caller, 109's EffectsView, issue 84).
+        /// Raised after NumSecondaryInputElements changes (written from its caller, 109's EffectsView).
         /// </summary>
         public event EventHandler NumSecondaryInputElementsChanged;
 
