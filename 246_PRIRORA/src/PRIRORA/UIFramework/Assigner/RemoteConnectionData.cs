@@ -4,7 +4,7 @@ namespace PRIRORA.UIFramework.Assigner
 {
     /// <summary>
     /// What the remote connections page knows of its link to a remote server: the server it is
-    /// connected to, or connecting to (issue 84: written from RemoteLoginDialogHandler, its caller).
+    /// connected to, or connecting to (written from RemoteLoginDialogHandler, its caller).
     /// </summary>
     public class RemoteConnectionData
     {

@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 namespace PRIRORA.UIFramework.Assigner
 {
     /// <summary>
-    /// The remote part of the connectivity page (issue 84: written from its callers, 193's
+    /// The remote part of the connectivity page (written from its callers, 193's
     /// ConnectivityViewModel and 110's RemoteLoginDialogHandler). Its "RemoteConnections" control
     /// shows the servers of the front panel's server list, and its "ConnectionCommandInput" control
     /// sends the connectivity commands (RemoteServerCommandData) for them; the server that is

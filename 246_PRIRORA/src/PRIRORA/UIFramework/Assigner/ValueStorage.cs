@@ -8,7 +8,7 @@ namespace PRIRORA.UIFramework.Assigner
     /// the value the control last displayed (its setter is the server's reply), SendValueToAssigner
     /// sends a new value through the control. The feedback (the console configuration's apply
     /// progress) hears of every send and, while it waits, of every reply. Written from its callers
-    /// (253's PathInstanceViewModel, IValueStorageSendStatusFeedback), issue 84.
+    /// (253's PathInstanceViewModel, IValueStorageSendStatusFeedback).
     /// </summary>
     public class ValueStorage<T>
     {
