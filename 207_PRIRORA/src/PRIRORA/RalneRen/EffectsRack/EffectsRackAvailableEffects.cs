@@ -6,7 +6,7 @@ namespace PRIRORA.RalneRen.EffectsRack
 {
     /// <summary>
     /// The effects that the rack's available blocks allow for a slot of a given number of legs (written from its
-    /// caller, 253's FxListDisplayViewModel, issue 84).
+    /// caller, 253's FxListDisplayViewModel).
     /// </summary>
     public static class EffectsRackAvailableEffects
     {
