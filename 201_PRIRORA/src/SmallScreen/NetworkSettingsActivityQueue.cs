@@ -9,7 +9,7 @@ namespace SmallScreen
     /// Builds radio-group selections that choose which parameter the small-screen encoders drive
     /// for dynamics filters and for aux and stem sends.
     /// </summary>
-    internal class NetworkSettingsActivityQueue : GroupBuilder
+    internal class SelectionFunctionsGroupBuilder : GroupBuilder
     {
         protected override void BuildControlGroups()
         {

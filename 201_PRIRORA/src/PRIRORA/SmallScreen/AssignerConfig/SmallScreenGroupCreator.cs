@@ -18,7 +18,7 @@ namespace PRIRORA.SmallScreen.AssignerConfig
             new MemoryTypeDriveConverter().BuildGroups();
             new PaneTokenDriveConverter().BuildGroups();
             new ConfigInvokerDriveConverter().BuildGroups();
-            new NetworkSettingsActivityQueue().BuildGroups();
+            new SelectionFunctionsGroupBuilder().BuildGroups();
             new EffectsGroupSharedFunctions(true).BuildGroups();
             new FxScreenGroupBuilder().BuildGroups();
             new AutomationGroups().BuildGroups();
