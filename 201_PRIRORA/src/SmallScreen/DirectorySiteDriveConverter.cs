@@ -365,7 +365,7 @@ namespace SmallScreen
         {
             // ProjectClient is read only after InitClient, so it holds the client just
             // initialised.
-            Singleton<Project>.Instance.InitClient(new IconSerializerDriveConverter());
+            Singleton<Project>.Instance.InitClient(new ScreenConfigurationClientInit());
             ProjectClient = Singleton<Project>.Instance.Client;
         }
 

@@ -7,9 +7,9 @@ using PRIRORA.UtilsLib;
 
 namespace SmallScreen
 {
-    class IconSerializerDriveConverter:ClientInit
+    class ScreenConfigurationClientInit:ClientInit
     {
-        public IconSerializerDriveConverter():base(ComponentType.SmallScreen, ClientLocation.OutsideServerApp)
+        public ScreenConfigurationClientInit():base(ComponentType.SmallScreen, ClientLocation.OutsideServerApp)
         {        
         }
 
