@@ -19,7 +19,7 @@ namespace SmallScreen
 
         private TileAssignment CreateTileAssignment(TileValueEventArgs e)
         {
-            return new ServerLayoutDriveConverter(e.TileId);
+            return new SmallScreenTileAssignment(e.TileId);
         }
     }
 }

@@ -5,12 +5,12 @@ using PRIRORA.GraphicsAssignerLib.GroupAssigners;
 
 namespace SmallScreen
 {
-    class ServerLayoutDriveConverter : TileAssignment
+    class SmallScreenTileAssignment : TileAssignment
     {
         private readonly TileSelectedPathGroupAssigner encoderAssigner;
         private readonly TileSelectedPathGroupAssigner pathAssigner;
         private readonly TileStaticGroupAssigner pageSelectionAssigner;
-        public ServerLayoutDriveConverter(int tileId)
+        public SmallScreenTileAssignment(int tileId)
             :base(tileId)
         {
             // Path and encoder assigners share this one id, so both follow the same selected path.

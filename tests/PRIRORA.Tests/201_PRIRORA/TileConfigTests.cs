@@ -12,7 +12,7 @@ namespace PRIRORA.Tests.SmallScreen
 {
     /// <summary>
     /// The small screen's control tile configuration: the page selection row of a control tile is
-    /// given its function group by a TileStaticGroupAssigner (as ServerLayoutDriveConverter makes
+    /// given its function group by a TileStaticGroupAssigner (as SmallScreenTileAssignment makes
     /// it), the normal group, or the test group while the tile is in test mode.
     /// </summary>
     public class TileConfigTests
