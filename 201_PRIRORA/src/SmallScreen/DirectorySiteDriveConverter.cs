@@ -34,9 +34,9 @@ using PRIRORA.ViewModel.ConsoleConfig;
 
 namespace SmallScreen
 {
-    internal class DirectorySiteDriveConverter : TempestWpfApp
+    internal class SmallScreenApp : TempestWpfApp
     {
-        static DirectorySiteDriveConverter()
+        static SmallScreenApp()
         {
             // Set in the static constructor so it is in place before any instance or meter code
             // runs. 40 ms is 25 updates per second.

@@ -18,7 +18,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.SmallScreen
 {
     /// <summary>
-    /// Steps of the small screen's start (DirectorySiteDriveConverter) that run without WPF: the icon
+    /// Steps of the small screen's start (SmallScreenApp) that run without WPF: the icon
     /// folder it ships, the layer manager's formatted layers, the user buttons' soft keys and the
     /// control tile's insert switches.
     /// </summary>

@@ -19,11 +19,11 @@ namespace PRIRORA.SmallScreen
         #endregion
 
         // Core implementation of SmallScreen behaviour split out from the class hierarchy
-        private readonly DirectorySiteDriveConverter smallScreenApp = new DirectorySiteDriveConverter();
+        private readonly SmallScreenApp smallScreenApp = new SmallScreenApp();
 
         #region Properties
 
-        private DirectorySiteDriveConverter SmallScreenApp
+        private SmallScreenApp SmallScreenApp
         {
             get { return smallScreenApp; }
         }
@@ -33,7 +33,7 @@ namespace PRIRORA.SmallScreen
         #region Methods
 
         /// <summary>
-        /// This is needed so that MakeInitialAssignments can be seen by DirectorySiteDriveConverter.
+        /// This is needed so that MakeInitialAssignments can be seen by SmallScreenApp.
         /// </summary>
         internal void MakeInitialAssignments()
         {
@@ -47,7 +47,7 @@ namespace PRIRORA.SmallScreen
 
         private void AppStartup(object sender, StartupEventArgs e)
         {
-            // All start-up work is delegated to DirectorySiteDriveConverter.
+            // All start-up work is delegated to SmallScreenApp.
             SmallScreenApp.AppStartup(this, sender, e);
         }
 
