@@ -11,7 +11,7 @@ namespace VelneVio.Driver
     /// Maps each analogue input parameter to the factory type that creates it; ids missing here get
     /// no factory from this lookup.
     /// </summary>
-    internal sealed class TemplateQueueDirectoryManager : ParameterFactoryLookup<AnalogueInputParameterId>
+    internal sealed class AnalogueInputParameterFactoryLookup : ParameterFactoryLookup<AnalogueInputParameterId>
     {
         /// <summary>
         /// PhantomPower is a boolean, while MicGain uses its own serial factory.
