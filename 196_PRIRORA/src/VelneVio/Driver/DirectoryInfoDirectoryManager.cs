@@ -9,7 +9,7 @@ namespace VelneVio.Driver
     /// <summary>
     /// Analogue outputs carry only a name and a label, both plain strings.
     /// </summary>
-    internal sealed class DirectoryInfoDirectoryManager : ParameterFactoryLookup<AnalogueOutputParameterId>
+    internal sealed class AnalogueOutputParameterFactoryLookup : ParameterFactoryLookup<AnalogueOutputParameterId>
     {
         /// <summary>
         /// The table is static, so all instances share one read-only mapping.
