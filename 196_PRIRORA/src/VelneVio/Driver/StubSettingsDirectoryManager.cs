@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace VelneVio.Driver
 {
     // storage for the "Stub Settings" directory items
-    internal class StubSettingsDirectoryManager : ParameterFactoryLookup<DeviceParameterId>
+    internal class DeviceParameterFactoryLookup : ParameterFactoryLookup<DeviceParameterId>
     {
         /// <summary>
         /// ConnectionAddress is free text, while the connection status is a switch.
