@@ -618,7 +618,7 @@ namespace PRIRORA.RalneRen.Platform
 {
     using PRIRORA.RalneRen.Platform;
 
-    internal static class DeploymentStackDriveConverter //This is intentionally internal
+    internal static class ProcessorCheck //This is intentionally internal
     {
         public static readonly string DesiredProcessorName = "Intel(R) Core(TM) i7-4790S CPU @ 3.20GHz";
 
