@@ -21,7 +21,7 @@ namespace PRIRORA.RalneRen.Platform.Backup
 
         private const string ApplicationDataDirectoryName = "ApplicationData";
         private const string SerialNumberFileName = "SerialNumber.txt";
-        private static PathListDriveConverter _logger;
+        private static BackupDataAssignerFunction _logger;
 
         /// <summary>
         /// Runs the whole backup into dataBackupDir; each step swallows its own failure, so one
@@ -282,7 +282,7 @@ namespace PRIRORA.RalneRen.Platform.Backup
         public void Init( IReportsDataTransferProgress progressReporter = null,
             IPerformsStackDumps stackDumper = null )
         {
-            _logger = new PathListDriveConverter( progressReporter, stackDumper );
+            _logger = new BackupDataAssignerFunction( progressReporter, stackDumper );
             RegisterCommands();
         }
 

@@ -18,7 +18,7 @@ namespace PRIRORA.RalneRen.Platform
     /// Control-surface switch that runs a data backup; also reached through the BackupData debug
     /// command.
     /// </summary>
-    internal class PathListDriveConverter : AssignerFunction
+    internal class BackupDataAssignerFunction : AssignerFunction
     {
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource( "BackupDataAssignerFunction" );
         /// <summary>
@@ -28,7 +28,7 @@ namespace PRIRORA.RalneRen.Platform
         private readonly IReportsDataTransferProgress _progressReporter;
         private readonly IPerformsStackDumps _stackDumper;
 
-        public PathListDriveConverter( IReportsDataTransferProgress progressReporter,
+        public BackupDataAssignerFunction( IReportsDataTransferProgress progressReporter,
             IPerformsStackDumps dumper ) : base(
                 "BackupLogs",
                 AssignerRegularity.PerConsole,
