@@ -29,7 +29,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         /// </summary>
         private bool _enabled = true;
         private readonly ReadonlyEnumAssignerFunction<TEnum> _currentInputMonitorState;
-        private readonly Dictionary<TEnum, PaneInfoDriveConverter> _stateTimeInfos = new Dictionary<TEnum, PaneInfoDriveConverter>();
+        private readonly Dictionary<TEnum, InputTimeControl> _stateTimeInfos = new Dictionary<TEnum, InputTimeControl>();
 
         protected InputMonitor(InputInactivityCounter inactivityCounter, HibernationSource hibernationSource)
         {
@@ -62,7 +62,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         {
             // Any change to the time value resets the inactivity count, so the new threshold is
             // measured from that moment.
-            var timeConverter = new PaneInfoDriveConverter($"InputMonitor.{_name}.{enumState}.TimeCtrl", AssignerRegularity.PerConsole, 0, 0, _inputInactivityCounter.ResetInactivityCount);
+            var timeConverter = new InputTimeControl($"InputMonitor.{_name}.{enumState}.TimeCtrl", AssignerRegularity.PerConsole, 0, 0, _inputInactivityCounter.ResetInactivityCount);
             Assigner.TheAssigner.AssignById(timeConverter, networkFunctionId);
             _stateTimeInfos[enumState] = timeConverter;
         }
@@ -150,7 +150,7 @@ namespace PRIRORA.RalneRen.InputMonitor
         /// </summary>
         private int? InputTimeForState(TEnum enumState)
         {
-            PaneInfoDriveConverter temp;
+            InputTimeControl temp;
             if (_stateTimeInfos.TryGetValue(enumState, out temp))
             {
                 return temp.Output;

@@ -9,13 +9,13 @@ namespace PRIRORA.RalneRen
     /// <summary>
     /// Holds a time in ms that is only usable while the assigned function reports a valid output.
     /// </summary>
-    internal class PaneInfoDriveConverter : AssignerControl
+    internal class InputTimeControl : AssignerControl
     {
         private readonly Action _resetAction;
         private PrepareEventArgs _inputState;
         private RealValueEventArgs _relativeFromScreenSaverEventArgs;
 
-        public PaneInfoDriveConverter(string name, AssignerRegularity regularity, int regular, int index, Action resetAction)
+        public InputTimeControl(string name, AssignerRegularity regularity, int regular, int index, Action resetAction)
             : base(name, regularity, regular, index)
         {
             _resetAction = resetAction;
