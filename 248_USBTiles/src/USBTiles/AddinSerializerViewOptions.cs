@@ -17,7 +17,7 @@ namespace USBTiles
     /// A function to force surface recalibration.
     /// This takes a non-settable function and places it onto a settable button.
     /// </summary>
-    internal class AddinSerializerViewOptions :
+    internal class CalibrateFadersSwitchFunction :
         BoolGenericFunction
     {
         private readonly TileManager tileManager;
@@ -28,7 +28,7 @@ namespace USBTiles
         /// </summary>
         private bool calibrationAllowed = true;
 
-        public AddinSerializerViewOptions(string name, AssignerRegularity regularity, int regular, int index, TileManager tileManager)
+        public CalibrateFadersSwitchFunction(string name, AssignerRegularity regularity, int regular, int index, TileManager tileManager)
             : base(BoolValueEventArgs.False, false)
         {
             base.SetFunctions(

@@ -56,7 +56,7 @@ namespace PRIRORA.USBTiles
             Assigner.TheAssigner.AssignById(tileCalibrationPrompt, TileCalibratorStateMsgs.FunctionToAssignTo);
             tileCalibrationPrompt.DisplayChanged += CalibrationStateCtrl_DisplayChanged;
 
-            new global::USBTiles.AddinSerializerViewOptions("CalibrateFaders", AssignerRegularity.PerConsole, 0, 0, this);
+            new global::USBTiles.CalibrateFadersSwitchFunction("CalibrateFaders", AssignerRegularity.PerConsole, 0, 0, this);
             new PromptTileDetectionAssignerFunction("PromptTileDetection", AssignerRegularity.PerConsole, 0, 0);
 
             new BrightnessAssignerControl(SetSurfaceIntensity, "SurfaceBrightnessCtrl", AssignerRegularity.PerConsole, 0, 0);
