@@ -76,7 +76,7 @@ namespace PRIRORA.ViewModel.CueAutomation
         /// </summary>
         private AutomationPathNamesStore()
         {
-            syncObjectLength = global::ViewModel.AssistantTreeViewOptions.LabelledRegularities.ToHashSet();
+            syncObjectLength = global::ViewModel.AutomationDataTableHelper.LabelledRegularities.ToHashSet();
             
             PathLabelsMonitor.MonitorRegularities(syncObjectLength);
 

@@ -94,7 +94,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             var table = new ObservableDataTable();
             table.Columns.Add("Type", typeof(string));
             table.Columns.Add("Parameter", typeof(string));
-            foreach (var section in global::ViewModel.AssistantTreeViewOptions.SectionOrder)
+            foreach (var section in global::ViewModel.AutomationDataTableHelper.SectionOrder)
             {
                 if (serverData.AutoSectionIsEnabled(section))
                 {
@@ -112,7 +112,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             // In filter state I have a list of regulartity, AL , CC , DIRECT and then 
             // argument list of indices, 0-15, if all is set to zero or if it is non zero number 
             // then only those indices should be displayed 
-            foreach (var regularity in global::ViewModel.AssistantTreeViewOptions.FilterRegularities)
+            foreach (var regularity in global::ViewModel.AutomationDataTableHelper.FilterRegularities)
             {
                 if (serverData.CurrentArgsContainRegularity(regularity))
                 {
@@ -199,7 +199,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             table.Columns.Add("RegularType", typeof(string));
             table.Columns.Add("Type", typeof(string));
             table.Columns.Add("Parameter", typeof(string));
-            foreach (var section in global::ViewModel.AssistantTreeViewOptions.SectionOrder)
+            foreach (var section in global::ViewModel.AutomationDataTableHelper.SectionOrder)
             {
                 if (serverData.AutoSectionIsEnabled(section))
                 {

@@ -45,7 +45,7 @@ namespace PRIRORA.ViewModel.CueAutomation
             _editor = editor;
             // Section reads FilterId, so _filterId must be assigned above this line, or this call
             // would get the section of a null item.
-            _validityChecker = global::ViewModel.AssistantTreeViewOptions.IsSectionValid(Section);
+            _validityChecker = global::ViewModel.AutomationDataTableHelper.IsSectionValid(Section);
             // If the checker reports no time as valid, the cell is treated as a details view and
             // Enabled always reads false, whatever is later assigned to it.
             _isDetailsView = !_validityChecker.AnyTimeValid;

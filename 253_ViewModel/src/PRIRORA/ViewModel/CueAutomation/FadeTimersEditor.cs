@@ -487,7 +487,7 @@ namespace PRIRORA.ViewModel.CueAutomation
                 {
                     // Validity is checked per section, so one entered time can be applied to some
                     // selected cells and skipped for others.
-                    var crossfadeTimesValidity = global::ViewModel.AssistantTreeViewOptions.IsSectionValid(cfToServerList.Item.Section);
+                    var crossfadeTimesValidity = global::ViewModel.AutomationDataTableHelper.IsSectionValid(cfToServerList.Item.Section);
 
                     var start = myStartTime.HasValue && crossfadeTimesValidity.StartTimeValid ? myStartTime.Value : cfToServerList.Settings.StartTime;
                     var dur = myDuration.HasValue && crossfadeTimesValidity.DurationValid ? myDuration.Value : cfToServerList.Settings.Duration;

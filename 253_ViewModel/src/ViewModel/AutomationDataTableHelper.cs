@@ -10,7 +10,7 @@ namespace ViewModel
     /// <summary>
     ///     Provides "named sets" of assistant filter types for use in the filter list.
     /// </summary>
-    internal static class AssistantTreeViewOptions
+    internal static class AutomationDataTableHelper
     {
         /// <summary>
         ///     A traceable source for this class.
