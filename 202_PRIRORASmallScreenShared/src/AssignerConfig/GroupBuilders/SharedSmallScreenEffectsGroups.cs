@@ -56,11 +56,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.AllPass:
                     return BuildAllPassControlGroup(groupSpecifier);
                 case EffectsRackType.AmbisonicsTranscoder:
-                    return IncreaseMenuItem(groupSpecifier);
+                    return BuildAmbisonicsTranscoderControlGroup(groupSpecifier);
                 case EffectsRackType.AmpCab:
-                    return PublishGroup(groupSpecifier);
+                    return BuildAmpCabControlGroup(groupSpecifier);
                 case EffectsRackType.AutoBpm:
-                    return DisposeIcon(groupSpecifier);
+                    return BuildAutoBpmControlGroup(groupSpecifier);
                 case EffectsRackType.AutoGain4:
                 // These five types share one builder, which receives the type to tell them apart.
                 // The function side groups the same five types the same way.
@@ -68,7 +68,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.AutoGain12:
                 case EffectsRackType.AutoGain16:
                 case EffectsRackType.AutoGain24:
-                    return UnregisterMemory(groupSpecifier, type);
+                    return BuildAutoGainControlGroup(groupSpecifier, type);
                 case EffectsRackType.AutoPan:
                     return SearchIcon(groupSpecifier);
                 case EffectsRackType.BassAmp:
@@ -239,11 +239,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.AllPass:
                     return BuildAllPassFunctionGroup(groupSpecifier);
                 case EffectsRackType.AmbisonicsTranscoder:
-                    return OpenStub(groupSpecifier);
+                    return BuildAmbisonicsTranscoderFunctionGroup(groupSpecifier);
                 case EffectsRackType.AmpCab:
-                    return CloseToolbar(groupSpecifier);
+                    return BuildAmpCabFunctionGroup(groupSpecifier);
                 case EffectsRackType.AutoBpm:
-                    return AddDisk(groupSpecifier);
+                    return BuildAutoBpmFunctionGroup(groupSpecifier);
                 case EffectsRackType.AutoGain4:
                 // This group must list the same types as the matching group in BuildControlGroup,
                 // or a type could resolve on one side and not the other.
