@@ -14,7 +14,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized function group of commands to send for all inserts.
         /// </summary>
-        static FunctionGroup InsertDialog(FunctionGroupSpecifier nameToken, EffectsRackType effectsRackType) {
+        static FunctionGroup BuildAutoGainFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType effectsRackType) {
 
             // The parameter count fixes how many four-channel pages the insert gets: 4 gives 1
             // page, 8 gives 2, 12 gives 3, 16 gives 4 and 24 gives 6.
@@ -129,7 +129,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized control group of identify element states for all inserts.
         /// </summary>
-        private static ControlGroup ToggleSelection(ControlGroupSpecifier nameToken, EffectsRackType reasonCount) {
+        private static ControlGroup BuildBasicDelayControlGroup(ControlGroupSpecifier nameToken, EffectsRackType reasonCount) {
             // The group id and every control name share the "Fx" + rack type prefix, for example
             // "FxFx0108.Mode". This is the same text the function group builds its own id from.
             var name = "Fx" + reasonCount;
@@ -145,7 +145,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized control group of identify element states for the AutoPan.
         /// </summary>
-        private static ControlGroup SearchIcon(ControlGroupSpecifier nameToken) {
+        private static ControlGroup BuildAutoPanControlGroup(ControlGroupSpecifier nameToken) {
             // There are 24 controls here, matching the 24 functions in the AutoPan function group.
             // The two lists appear to line up one for one by position, so a change to one needs
             // the same change to the other.
@@ -179,7 +179,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized function group of commands to send for the AutoPan.
         /// </summary>
-        private static FunctionGroup IncreaseImage(FunctionGroupSpecifier nameToken) {
+        private static FunctionGroup BuildAutoPanFunctionGroup(FunctionGroupSpecifier nameToken) {
             // The AutoPan functions are registered under the Fx0306 rack type.
             var autoPanFunctionGroup = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxAutoPan"), EffectsRackType.AutoPan);
 
@@ -216,7 +216,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized control group of identify element states for all BassAmps.
         /// </summary>
-        private static ControlGroup DetachNetwork(ControlGroupSpecifier nameToken) {
+        private static ControlGroup BuildBassAmpControlGroup(ControlGroupSpecifier nameToken) {
             // There are 14 controls in seven value and label pairs, matching the 14 functions in
             // the bass amp function group.
             return new ControlGroup(nameToken.ToControlGroupId("FxBassAmp"))
@@ -240,7 +240,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders {
         /// <summary>
         /// Centralized function group of commands to send for all BassAmps.
         /// </summary>
-        private static FunctionGroup RegisterConnection(FunctionGroupSpecifier nameToken) {
+        private static FunctionGroup BuildBassAmpFunctionGroup(FunctionGroupSpecifier nameToken) {
             // The group id uses "FxBassAmpFunctions", which differs from the control group id
             // "FxBassAmp".
             var bassAmpFunctionGroup = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxBassAmpFunctions"), EffectsRackType.BassAmp);

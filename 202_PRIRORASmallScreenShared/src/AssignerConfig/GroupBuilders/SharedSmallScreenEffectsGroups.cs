@@ -70,9 +70,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.AutoGain24:
                     return BuildAutoGainControlGroup(groupSpecifier, type);
                 case EffectsRackType.AutoPan:
-                    return SearchIcon(groupSpecifier);
+                    return BuildAutoPanControlGroup(groupSpecifier);
                 case EffectsRackType.BassAmp:
-                    return DetachNetwork(groupSpecifier);
+                    return BuildBassAmpControlGroup(groupSpecifier);
                 case EffectsRackType.BlitsGenerator:
                     return ChangeProcess(groupSpecifier);
                 case EffectsRackType.Blitzer:
@@ -137,7 +137,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     return ListenMicCompControls(groupSpecifier);
                 case EffectsRackType.LongBasicDelay:
                 case EffectsRackType.ShortBasicDelay:
-                    return ToggleSelection(groupSpecifier, type);
+                    return BuildBasicDelayControlGroup(groupSpecifier, type);
                 case EffectsRackType.LoudnessMeter:
                     return LoudnessMeterControls(groupSpecifier);
                 case EffectsRackType.LtRtDecoder:
@@ -251,11 +251,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.AutoGain12:
                 case EffectsRackType.AutoGain16:
                 case EffectsRackType.AutoGain24:
-                    return InsertDialog(groupSpecifier, type);
+                    return BuildAutoGainFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.AutoPan:
-                    return IncreaseImage(groupSpecifier);
+                    return BuildAutoPanFunctionGroup(groupSpecifier);
                 case EffectsRackType.BassAmp:
-                    return RegisterConnection(groupSpecifier);
+                    return BuildBassAmpFunctionGroup(groupSpecifier);
                 case EffectsRackType.BbcPpm:
                     return CloseAspect(groupSpecifier);
                 case EffectsRackType.BinauralRendererSmall:
