@@ -13,7 +13,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// position by position with a matching control group, so reordering here shifts which
         /// function each on-screen control triggers.
         /// </summary>
-        private static FunctionGroup DeployAddin(FunctionGroupSpecifier nameToken, EffectsRackType rackEffectsType)
+        private static FunctionGroup BuildBasicDelayFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType rackEffectsType)
         {
             var rackEffect = rackEffectsType.ToString();
             // The group id is "Fx" plus the enum name, so for a given specifier two different rack
@@ -30,7 +30,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Control group for the peak meter: three setting controls followed by four meter
         /// controls, Meter0 to Meter3.
         /// </summary>
-        private static ControlGroup CheckTeltanex(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildBbcPpmControlGroup(ControlGroupSpecifier nameToken)
         {
             string prefix = "FxBbcPpm";
             var group = new ControlGroup(nameToken.ToControlGroupId(prefix));
@@ -38,7 +38,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             group.AddControl(prefix + ".NumLegs");
             group.AddControl(prefix + ".ShowMS");
 
-            // The loop bound of 4 must equal the one in CloseAspect, or meters and their functions
+            // The loop bound of 4 must equal the one in BuildBbcPpmFunctionGroup, or meters and their functions
             // pair up wrongly.
             for (int i = 0; i < 4; i += 1)
             {
@@ -49,9 +49,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         }
 
         /// <summary>
-        /// Function group paired with CheckTeltanex, one function per control in the same order.
+        /// Function group paired with BuildBbcPpmControlGroup, one function per control in the same order.
         /// </summary>
-        private static FunctionGroup CloseAspect(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildBbcPpmFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var group = new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxBbcPpm"), EffectsRackType.BbcPpm)
                     .AddFunction("BbcPpmS20.SmallScreen")
@@ -71,7 +71,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// LFE trim controls. The prefix is "Fx" plus the enum name, for example "FxLfe.LfeMute" if
         /// the type were named Lfe.
         /// </summary>
-        private static ControlGroup SplitEditor(ControlGroupSpecifier nameToken, EffectsRackType rackEffectsType)
+        private static ControlGroup BuildBinauralRendererControlGroup(ControlGroupSpecifier nameToken, EffectsRackType rackEffectsType)
         {
             // Enum.GetName returns null for a value with no named member, which would leave the
             // prefix as just "Fx".
@@ -87,10 +87,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         }
 
         /// <summary>
-        /// Function list paired slot by slot with SplitEditor's six controls. The id gets a
+        /// Function list paired slot by slot with BuildBinauralRendererControlGroup's six controls. The id gets a
         /// "Functions" suffix, so it differs from the control group id.
         /// </summary>
-        private static FunctionGroup SortEditor(FunctionGroupSpecifier nameToken, EffectsRackType rackEffectsType)
+        private static FunctionGroup BuildBinauralRendererFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType rackEffectsType)
         {
             var rackEffectName = Enum.GetName(typeof(EffectsRackType), rackEffectsType);
             var prefix = rackEffectName + ".";
@@ -103,7 +103,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddFunction(prefix + "OutputMeter");
         }
 
-        private static ControlGroup ChangeProcess(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildBlitsGeneratorControlGroup(ControlGroupSpecifier nameToken)
         {
             return new ControlGroup(nameToken.ToControlGroupId("FxBlitsGenerator"))
                     .AddControl("FxBlitsGenerator.Loop")
@@ -117,7 +117,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     .AddControl("FxBlitsGenerator.ProgressMeter");
         }
 
-        private static FunctionGroup ExitRegistry(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildBlitsGeneratorFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // The extra "BlitsGenerator.Visible" argument is passed only here among the groups
             // shown.
@@ -137,7 +137,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Compressor controls: the state, ten ratio choices, value/string pairs for each
         /// parameter, then three meters.
         /// </summary>
-        private static ControlGroup ReduceDialog(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildBlitzerControlGroup(ControlGroupSpecifier nameToken)
         {
             return new ControlGroup(nameToken.ToControlGroupId("FxBlitzer"))
                     .AddControl("FxBlitzer.InState")

@@ -74,17 +74,17 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BassAmp:
                     return BuildBassAmpControlGroup(groupSpecifier);
                 case EffectsRackType.BlitsGenerator:
-                    return ChangeProcess(groupSpecifier);
+                    return BuildBlitsGeneratorControlGroup(groupSpecifier);
                 case EffectsRackType.Blitzer:
-                    return ReduceDialog(groupSpecifier);
+                    return BuildBlitzerControlGroup(groupSpecifier);
                 case EffectsRackType.BbcPpm:
-                    return CheckTeltanex(groupSpecifier);
+                    return BuildBbcPpmControlGroup(groupSpecifier);
                 case EffectsRackType.BinauralRendererSmall:
                 // The three file types share one builder and pass the type on, matching the
                 // grouping in BuildFunctionGroup.
                 case EffectsRackType.BinauralRendererMedium:
                 case EffectsRackType.BinauralRendererLarge:
-                    return SplitEditor(groupSpecifier, type);
+                    return BuildBinauralRendererControlGroup(groupSpecifier, type);
                 case EffectsRackType.BusComp:
                     return FindActivator(groupSpecifier);
                 case EffectsRackType.ChorusBandSplit:
@@ -257,13 +257,13 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BassAmp:
                     return BuildBassAmpFunctionGroup(groupSpecifier);
                 case EffectsRackType.BbcPpm:
-                    return CloseAspect(groupSpecifier);
+                    return BuildBbcPpmFunctionGroup(groupSpecifier);
                 case EffectsRackType.BinauralRendererSmall:
                 case EffectsRackType.BinauralRendererMedium:
                 case EffectsRackType.BinauralRendererLarge:
-                    return SortEditor(groupSpecifier, type);
+                    return BuildBinauralRendererFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.BlitsGenerator:
-                    return ExitRegistry(groupSpecifier);
+                    return BuildBlitsGeneratorFunctionGroup(groupSpecifier);
                 case EffectsRackType.Blitzer:
                     return OrderSelection(groupSpecifier);
                 case EffectsRackType.BusComp:
@@ -316,7 +316,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     return ListenMicCompFunctions(groupSpecifier);
                 case EffectsRackType.LongBasicDelay:
                 case EffectsRackType.ShortBasicDelay:
-                    return DeployAddin(groupSpecifier, type);
+                    return BuildBasicDelayFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.LoudnessMeter:
                     return LoudnessMeterFunctions(groupSpecifier);
                 case EffectsRackType.LtRtDecoder:
