@@ -12,7 +12,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Builds the Blitzer effect function group for the given specifier. All functions are
         /// added in one fluent chain, and the finished group is returned.
         /// </summary>
-        private static FunctionGroup OrderSelection(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildBlitzerFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // Every function in this group is registered as a Toggle, including the gain, time,
             // filter, mix and meter entries. The group is tied to the BLTZ rack type, and its id
@@ -67,7 +67,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Threshold, MakeUp and ScHpfFreq controls each have a separate Label control next to
         /// them.
         /// </summary>
-        private static ControlGroup FindActivator(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildBusCompControlGroup(ControlGroupSpecifier nameToken)
         {
             // This string is both the suffix of the group id and the prefix of every control name,
             // so changing it renames the group and all its controls together. For example,
@@ -112,11 +112,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Builds the bus compressor effect function group for the given specifier, with every
         /// entry registered as a Toggle.
         /// </summary>
-        private static FunctionGroup ReplaceMenu(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildBusCompFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // These function names are literal strings and are not built from the internalName in
-            // FindActivator, so renaming those controls leaves these names unchanged. This group
-            // is tied to the CMP rack type, while OrderSelection uses BLTZ.
+            // BuildBusCompControlGroup, so renaming those controls leaves these names unchanged. This group
+            // is tied to the CMP rack type, while BuildBlitzerFunctionGroup uses BLTZ.
             return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxBusCompFunctions"), EffectsRackType.BusComp)
        .AddFunction("BusCompMomentaryScListen", AssignerRegularity.PerRackObject)
        .AddFunction("BusCompUseExternalKey", AssignerRegularity.PerRackObject)

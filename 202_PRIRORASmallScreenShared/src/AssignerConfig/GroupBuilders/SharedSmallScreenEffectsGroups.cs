@@ -86,7 +86,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BinauralRendererLarge:
                     return BuildBinauralRendererControlGroup(groupSpecifier, type);
                 case EffectsRackType.BusComp:
-                    return FindActivator(groupSpecifier);
+                    return BuildBusCompControlGroup(groupSpecifier);
                 case EffectsRackType.ChorusBandSplit:
                     return IncreaseContext(groupSpecifier);
                 case EffectsRackType.ChorusGuitar:
@@ -265,9 +265,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BlitsGenerator:
                     return BuildBlitsGeneratorFunctionGroup(groupSpecifier);
                 case EffectsRackType.Blitzer:
-                    return OrderSelection(groupSpecifier);
+                    return BuildBlitzerFunctionGroup(groupSpecifier);
                 case EffectsRackType.BusComp:
-                    return ReplaceMenu(groupSpecifier);
+                    return BuildBusCompFunctionGroup(groupSpecifier);
                 case EffectsRackType.ChorusBandSplit:
                     return OpenToolbar(groupSpecifier);
                 case EffectsRackType.ChorusGuitar:
