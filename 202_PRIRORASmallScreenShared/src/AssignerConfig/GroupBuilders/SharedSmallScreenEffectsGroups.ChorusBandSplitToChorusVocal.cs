@@ -11,7 +11,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Builds the band-split chorus control group. Each adjustable setting comes as an encoder
 		/// followed by its on-screen readout, so the group holds 16 entries for 8 settings.
 		/// </summary>
-		private static ControlGroup IncreaseContext(ControlGroupSpecifier nameToken)
+		private static ControlGroup BuildChorusBandSplitControlGroup(ControlGroupSpecifier nameToken)
 		{
 			// The id joins the caller's specifier with the fixed base name, so the same layout can
 			// be registered under several specifiers without id clashes.
@@ -45,7 +45,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// or reordering a setting here means doing the same in the control group to keep the two
 		/// in step.
 		/// </summary>
-		private static FunctionGroup OpenToolbar(FunctionGroupSpecifier nameToken)
+		private static FunctionGroup BuildChorusBandSplitFunctionGroup(FunctionGroupSpecifier nameToken)
 		{
 			// The rack type ties these functions to the band-split effect. A wrong type would bind
 			// them to another effect's rack.
@@ -79,7 +79,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Guitar chorus control group: seven encoder and readout pairs, then a single bass-mode
 		/// button with no readout, giving 15 entries.
 		/// </summary>
-		private static ControlGroup BuildAddin(ControlGroupSpecifier nameToken)
+		private static ControlGroup BuildChorusGuitarControlGroup(ControlGroupSpecifier nameToken)
 		{
 			// The base name must stay unique per effect, because it is the only part of the id
 			// that separates this group from the other chorus groups.
@@ -110,7 +110,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Guitar function group. Its 15 entries mirror the guitar control group: each continuous
 		/// setting appears twice, and bass mode once because its button has no readout.
 		/// </summary>
-		private static FunctionGroup ExitCommand(FunctionGroupSpecifier nameToken)
+		private static FunctionGroup BuildChorusGuitarFunctionGroup(FunctionGroupSpecifier nameToken)
 		{
 			// The guitar rack type scopes these functions to the guitar chorus effect.
 			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusGuitarFunctions"), EffectsRackType.ChorusGuitar)
@@ -142,7 +142,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Stereo chorus control group: four encoder and readout pairs, then four voice-count
 		/// buttons, one each for two, four, six and eight voices. That gives 12 entries.
 		/// </summary>
-		private static ControlGroup InsertConnection(ControlGroupSpecifier nameToken)
+		private static ControlGroup BuildChorusStereoControlGroup(ControlGroupSpecifier nameToken)
 		{
 			// The stereo base name keeps these ids apart from the vocal group, whose control names
 			// are otherwise identical.
@@ -170,7 +170,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Stereo function group. It has 12 entries in the same order as the stereo control group:
 		/// each continuous setting twice, then one entry per voice button.
 		/// </summary>
-		private static FunctionGroup ListFile(FunctionGroupSpecifier nameToken)
+		private static FunctionGroup BuildChorusStereoFunctionGroup(FunctionGroupSpecifier nameToken)
 		{
 			// The stereo chorus rack type scopes these functions to the stereo effect.
 			return new EffectFunctionGroup(nameToken.ToFunctionGroupId("FxChorusStereoFunctions"), EffectsRackType.ChorusStereo)
@@ -200,7 +200,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// and readout pairs plus four voice buttons, so any layout change to one is usually wanted
 		/// in the other.
 		/// </summary>
-		private static ControlGroup CloseView(ControlGroupSpecifier nameToken)
+		private static ControlGroup BuildChorusVocalControlGroup(ControlGroupSpecifier nameToken)
 		{
 			// Vocal base name. It differs from the stereo one only in this prefix, so it must not
 			// be shared.

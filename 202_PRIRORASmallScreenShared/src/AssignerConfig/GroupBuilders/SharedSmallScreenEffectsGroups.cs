@@ -88,13 +88,13 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BusComp:
                     return BuildBusCompControlGroup(groupSpecifier);
                 case EffectsRackType.ChorusBandSplit:
-                    return IncreaseContext(groupSpecifier);
+                    return BuildChorusBandSplitControlGroup(groupSpecifier);
                 case EffectsRackType.ChorusGuitar:
-                    return BuildAddin(groupSpecifier);
+                    return BuildChorusGuitarControlGroup(groupSpecifier);
                 case EffectsRackType.ChorusStereo:
-                    return InsertConnection(groupSpecifier);
+                    return BuildChorusStereoControlGroup(groupSpecifier);
                 case EffectsRackType.ChorusVocal:
-                    return CloseView(groupSpecifier);
+                    return BuildChorusVocalControlGroup(groupSpecifier);
                 case EffectsRackType.DeEsser:
                     return FxDeEsserControlGroup(groupSpecifier);
                 case EffectsRackType.DeNoiser:
@@ -269,11 +269,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.BusComp:
                     return BuildBusCompFunctionGroup(groupSpecifier);
                 case EffectsRackType.ChorusBandSplit:
-                    return OpenToolbar(groupSpecifier);
+                    return BuildChorusBandSplitFunctionGroup(groupSpecifier);
                 case EffectsRackType.ChorusGuitar:
-                    return ExitCommand(groupSpecifier);
+                    return BuildChorusGuitarFunctionGroup(groupSpecifier);
                 case EffectsRackType.ChorusStereo:
-                    return ListFile(groupSpecifier);
+                    return BuildChorusStereoFunctionGroup(groupSpecifier);
                 case EffectsRackType.ChorusVocal:
                     return FxChorusVocalFunctionGroup(groupSpecifier);
                 case EffectsRackType.DeEsser:
