@@ -10,10 +10,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     // *******************
     // Helper functions
     // *******************
-    private static ControlGroup CloseConfig(ControlGroupSpecifier nameToken, EffectsRackType rackType)
+    private static ControlGroup BuildDynamicEqControlGroup(ControlGroupSpecifier nameToken, EffectsRackType rackType)
     {
       // Band count per rack: RackF has 2 bands, RackG has 4, every other rack type has 1.
-      // LoadResource repeats this table, so a change here must be made there too.
+      // BuildDynamicEqFunctionGroup repeats this table, so a change here must be made there too.
       int bandCount;
       switch (rackType)
       {
@@ -57,7 +57,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
           .AddControl(rackTypeString + ".Band" + bandIndex + ".Reset")
           .AddControl(rackTypeString + ".Band" + bandIndex + ".ScListen");
         // Each parameter adds three controls in a fixed order: the value, its Select button, then
-        // its ".Str" text. LoadResource adds functions in the same three-per-parameter order.
+        // its ".Str" text. BuildDynamicEqFunctionGroup adds functions in the same three-per-parameter order.
         foreach (string controlName in new[] { "StaticGain", "GainRange" })
           group = group.AddControl(rackTypeString + ".Band" + bandIndex + "." + controlName)
             .AddControl(rackTypeString + ".Band" + bandIndex + ".Select" + controlName)
@@ -71,11 +71,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     }
 
     /// <summary>
-    /// Builds the function group that pairs with CloseConfig. Function names use the bare enum name
+    /// Builds the function group that pairs with BuildDynamicEqControlGroup. Function names use the bare enum name
     /// with no "Fx" prefix and no dot, e.g. "RackGTriggerMode", while the group id keeps the "Fx"
     /// prefix.
     /// </summary>
-    private static FunctionGroup LoadResource(FunctionGroupSpecifier nameToken, EffectsRackType rackType)
+    private static FunctionGroup BuildDynamicEqFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType rackType)
     {
       int bandCount;
       switch (rackType)
@@ -96,7 +96,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         .AddFunction(rackType + "UseExternalKey", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
         .AddFunction(rackType + "ScListen", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
         .AddFunction(rackType + "ScListenCycle", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
-      // Each band adds the same number of entries, in the same order, as CloseConfig adds controls
+      // Each band adds the same number of entries, in the same order, as BuildDynamicEqControlGroup adds controls
       // for that band, so that the two lists stay in step.
       for (int bandIndex = 1; bandIndex <= bandCount; ++bandIndex)
       {
@@ -149,7 +149,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     /// Lists the enhancer controls in pairs, each adjustable control followed by its Display
     /// control.
     /// </summary>
-    private static ControlGroup EnablePane(
+    private static ControlGroup BuildEnhancerControlGroup(
       ControlGroupSpecifier nameToken)
     {
       return new ControlGroup(nameToken.ToControlGroupId("FxEnhancer"))

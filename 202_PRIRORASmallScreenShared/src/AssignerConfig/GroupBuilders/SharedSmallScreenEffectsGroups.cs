@@ -110,9 +110,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 // the type passed through.
                 case EffectsRackType.DynamicEQ1:
                 case EffectsRackType.DynamicEQ2:
-                    return CloseConfig(groupSpecifier, type);
+                    return BuildDynamicEqControlGroup(groupSpecifier, type);
                 case EffectsRackType.Enhancer:
-                    return EnablePane(groupSpecifier);
+                    return BuildEnhancerControlGroup(groupSpecifier);
                 case EffectsRackType.FFTAnalyser:
                     return BuildFftAnalyserControls(groupSpecifier);
                 case EffectsRackType.FlangerBandsplit:
@@ -289,7 +289,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.DynamicEQ:
                 case EffectsRackType.DynamicEQ1:
                 case EffectsRackType.DynamicEQ2:
-                    return LoadResource(groupSpecifier, type);
+                    return BuildDynamicEqFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.Enhancer:
                     return BuildEnhancerFunctions(groupSpecifier);
                 case EffectsRackType.FFTAnalyser:
