@@ -8,9 +8,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     {
         /// <summary>
         /// Control group for the sound-level meter screen. The order of controls must match
-        /// CloseLine entry for entry.
+        /// BuildFenledexMeterFunctionGroup entry for entry.
         /// </summary>
-        private static ControlGroup PrintPath(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildFenledexMeterControlGroup(ControlGroupSpecifier nameToken)
         {
             // The group id comes from nameToken, so each specifier yields its own group over the
             // same control names.
@@ -35,9 +35,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Function group for the sound-level meter, paired by position with the controls in
-        /// PrintPath. Each group has 16 entries, so the i-th control drives the i-th function.
+        /// BuildFenledexMeterControlGroup. Each group has 16 entries, so the i-th control drives the i-th function.
         /// </summary>
-        private static FunctionGroup CloseLine(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildFenledexMeterFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // FENLEDEXMeterFenledex appears twice because the Meter and MeterText controls both show the
             // same level. Collapsing the duplicate would shift FENLEDEXMeterFs onto MeterText and leave
@@ -63,10 +63,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Control group for the transfer-function analyser screen. Its order is the pairing key
-        /// for RemovePane: 32 controls against 32 function entries, counting the two NoFunctionId
+        /// for BuildTransferFunctionAnalyserFunctionGroup: 32 controls against 32 function entries, counting the two NoFunctionId
         /// placeholders.
         /// </summary>
-        private static ControlGroup AllocateRegistry(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildTransferFunctionAnalyserControlGroup(ControlGroupSpecifier nameToken)
         {
             // The IrCentreOnVisiblePeak... control names differ from their function names, which
             // read FxTfAnalyser.IrCentreOnPeak.... Only position links them, so renaming either
@@ -107,11 +107,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Function group for the transfer-function analyser. Its entries pair by position with the
-        /// controls in AllocateRegistry, so the two lists must keep the same length and order.
+        /// controls in BuildTransferFunctionAnalyserControlGroup, so the two lists must keep the same length and order.
         /// Adding, removing or reordering an entry here without the matching control shifts every
         /// later control onto the wrong function.
         /// </summary>
-        private static FunctionGroup RemovePane(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildTransferFunctionAnalyserFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // The two NoFunctionId entries after Play hold the slots of the ResetIr and ResetTf
             // controls, which drive no function. Removing them would pair Graph.Coh with the wrong
@@ -162,7 +162,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Control group for the transient shaper. It holds only controls; no function group for it
         /// appears alongside.
         /// </summary>
-        private static ControlGroup JoinNode(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildTransientShaperControlGroup(ControlGroupSpecifier nameToken)
         {
             // Display controls such as GainDisplay, AmountDisplay and OutGainDisplay are listed
             // next to the control they show. Any function group paired with this one has to follow

@@ -192,7 +192,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.SignalDetector:
                     return ExitBuilder(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
-                    return PrintPath(groupSpecifier);
+                    return BuildFenledexMeterControlGroup(groupSpecifier);
                 case EffectsRackType.StereoIdentGenerator:
                     return CopyPackage(groupSpecifier);
                 case EffectsRackType.StereoMonitoring:
@@ -204,9 +204,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.TapeEcho:
                     return UnregisterServer(groupSpecifier);
                 case EffectsRackType.TransferFunctionAnalyser:
-                    return AllocateRegistry(groupSpecifier);
+                    return BuildTransferFunctionAnalyserControlGroup(groupSpecifier);
                 case EffectsRackType.TransientShaper:
-                    return JoinNode(groupSpecifier);
+                    return BuildTransientShaperControlGroup(groupSpecifier);
                 case EffectsRackType.TruePeakMeter:
                     return BuildTruePeakMeterControls(groupSpecifier);
                 case EffectsRackType.UpMixer:
@@ -369,7 +369,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.SignalDetector:
                     return DeployFile(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
-                    return CloseLine(groupSpecifier);
+                    return BuildFenledexMeterFunctionGroup(groupSpecifier);
                 case EffectsRackType.StereoIdentGenerator:
                     return EnableGroup(groupSpecifier);
                 case EffectsRackType.StereoMonitoring:
@@ -381,7 +381,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.TapeEcho:
                     return SplitClient(groupSpecifier);
                 case EffectsRackType.TransferFunctionAnalyser:
-                    return RemovePane(groupSpecifier);
+                    return BuildTransferFunctionAnalyserFunctionGroup(groupSpecifier);
                 case EffectsRackType.TransientShaper:
                     return BuildTransientShaperFunctions(groupSpecifier);
                 case EffectsRackType.TruePeakMeter:
