@@ -8,8 +8,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
   // ---------------------------------------------------------------------------
   public partial class SharedSmallScreenEffectsGroups : GroupBuilder
   {
-    // Definition of Function group 'DisconnectMemory':
-    private static FunctionGroup DisconnectMemory(FunctionGroupSpecifier nameToken)
+    // Definition of Function group 'BuildFlangerEnvelopeFunctionGroup':
+    private static FunctionGroup BuildFlangerEnvelopeFunctionGroup(FunctionGroupSpecifier nameToken)
     {
       // Each function name is added twice, in the same control-then-display pattern used by the
       // panning flanger group. That gives ten entries for five parameters. The rack type here is
@@ -28,8 +28,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                     .AddFunction("FlangerEnvelopeSensitivity", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
-    // Definition of Control group 'ClearImage':
-    private static ControlGroup ClearImage(ControlGroupSpecifier nameToken)
+    // Definition of Control group 'BuildFlangerPanningControlGroup':
+    private static ControlGroup BuildFlangerPanningControlGroup(ControlGroupSpecifier nameToken)
     {
       // Each parameter is listed as a control followed by its Display entry, giving twelve entries
       // in all. The FxFlangerPanning function group repeats each function name twice in the same
@@ -48,8 +48,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                                                        .AddControl("FxFlangerPanning.PanDepthDisplay");
     }
 
-    // Definition of Function group 'EditIcon':
-    private static FunctionGroup EditIcon(FunctionGroupSpecifier nameToken)
+    // Definition of Function group 'BuildFlangerPanningFunctionGroup':
+    private static FunctionGroup BuildFlangerPanningFunctionGroup(FunctionGroupSpecifier nameToken)
     {
       // Each function name appears twice, matching a control and its Display entry in the
       // FxFlangerPanning control group. That makes twelve entries in the same order as the twelve
@@ -70,8 +70,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                     .AddFunction("FlangerPanningPanDepth", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
-    // Definition of Control group 'SearchPackage':
-    private static ControlGroup SearchPackage(ControlGroupSpecifier nameToken)
+    // Definition of Control group 'BuildFuncGenControlGroup':
+    private static ControlGroup BuildFuncGenControlGroup(ControlGroupSpecifier nameToken)
     {
       // The order here, with the four generate buttons first, then gain, frequency and the four
       // graphs, is the order the FxFuncGen function group follows. That group has twelve entries,
@@ -91,8 +91,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                                                        .AddControl("FxFuncGen.WhiteNoiseGraph");
     }
 
-    // Definition of Function group 'AttachSolution':
-    private static FunctionGroup AttachSolution(FunctionGroupSpecifier nameToken)
+    // Definition of Function group 'BuildFuncGenFunctionGroup':
+    private static FunctionGroup BuildFuncGenFunctionGroup(FunctionGroupSpecifier nameToken)
     {
       // These twelve entries line up one for one with the FxFuncGen control group. The four
       // generate functions come first, in the same order as the WhiteNoise, PinkNoise, Oscillator
@@ -114,8 +114,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                     .AddFunction("GeneratorGain", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
     }
 
-    // Definition of Control group 'UncheckConnection':
-    private static ControlGroup UncheckConnection(ControlGroupSpecifier nameToken)
+    // Definition of Control group 'BuildFuncGenPlusControlGroup':
+    private static ControlGroup BuildFuncGenPlusControlGroup(ControlGroupSpecifier nameToken)
     {
       // FxFuncGenPlus.BandPassCentreFreq is listed twice, at the ninth and fifteenth positions.
       // The function group for this rack lists its centre-frequency function at the same two
@@ -140,8 +140,8 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                                                                        .AddControl("FxFuncGenPlus.BandPassBandwidth");
     }
 
-    // Definition of Function group 'CloseWindow':
-    private static FunctionGroup CloseWindow(FunctionGroupSpecifier nameToken)
+    // Definition of Function group 'BuildFuncGenPlusFunctionGroup':
+    private static FunctionGroup BuildFuncGenPlusFunctionGroup(FunctionGroupSpecifier nameToken)
     {
       // This list has sixteen entries, the same count and order as the FxFuncGenPlus control
       // group, so each control and its function sit at the same position. The centre-frequency

@@ -122,11 +122,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.FlangerEnvelope:
                     return BuildFlangerEnvelopeControls(groupSpecifier);
                 case EffectsRackType.FlangerPanning:
-                    return ClearImage(groupSpecifier);
+                    return BuildFlangerPanningControlGroup(groupSpecifier);
                 case EffectsRackType.FuncGen:
-                    return SearchPackage(groupSpecifier);
+                    return BuildFuncGenControlGroup(groupSpecifier);
                 case EffectsRackType.FuncGenPlus:
-                    return UncheckConnection(groupSpecifier);
+                    return BuildFuncGenPlusControlGroup(groupSpecifier);
                 case EffectsRackType.GraphicEQ:
                     return JoinIcon(groupSpecifier);
                 case EffectsRackType.JellyfishPhaseScope:
@@ -299,13 +299,13 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.FlangerClassic:
                     return BuildFlangerClassicFunctions(groupSpecifier);
                 case EffectsRackType.FlangerEnvelope:
-                    return DisconnectMemory(groupSpecifier);
+                    return BuildFlangerEnvelopeFunctionGroup(groupSpecifier);
                 case EffectsRackType.FlangerPanning:
-                    return EditIcon(groupSpecifier);
+                    return BuildFlangerPanningFunctionGroup(groupSpecifier);
                 case EffectsRackType.FuncGen:
-                    return AttachSolution(groupSpecifier);
+                    return BuildFuncGenFunctionGroup(groupSpecifier);
                 case EffectsRackType.FuncGenPlus:
-                    return CloseWindow(groupSpecifier);
+                    return BuildFuncGenPlusFunctionGroup(groupSpecifier);
                 case EffectsRackType.GraphicEQ:
                     return QuoteCondition(groupSpecifier);
                 case EffectsRackType.JellyfishPhaseScope:
