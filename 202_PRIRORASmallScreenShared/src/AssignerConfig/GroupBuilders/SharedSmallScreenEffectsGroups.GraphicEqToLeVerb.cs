@@ -15,10 +15,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     {
         /// <summary>
         /// Control side of the graphic EQ panel. It holds 12 fixed controls plus 5 per band for 32
-        /// bands, 12 + 32 × 5 = 172 entries. QuoteCondition must produce the same 172 in the same
+        /// bands, 12 + 32 × 5 = 172 entries. BuildGraphicEqFunctionGroup must produce the same 172 in the same
         /// order.
         /// </summary>
-        private static ControlGroup JoinIcon(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildGraphicEqControlGroup(ControlGroupSpecifier nameToken)
         {
             string groupName = "FxGraphicEQ";
 
@@ -37,11 +37,11 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddControl(groupName + ".Group3Select");
 
             // Bands are numbered from 1 to 32, not from 0. The suffix must match the index passed
-            // to the functions in QuoteCondition's band loop.
+            // to the functions in BuildGraphicEqFunctionGroup's band loop.
             for (int i = 1; i <= 32; ++i)
             {
                 // These five per-band controls line up with the five per-band functions in
-                // QuoteCondition. Adding, removing or reordering one here shifts every later band
+                // BuildGraphicEqFunctionGroup. Adding, removing or reordering one here shifts every later band
                 // unless the same change is made there.
                 joinIconGroup
                     .AddControl(groupName + ".EQGainFader"    + i)
@@ -58,9 +58,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         
         /// <summary>
-        /// Function side of the graphic EQ panel, in step with JoinIcon.
+        /// Function side of the graphic EQ panel, in step with BuildGraphicEqControlGroup.
         /// </summary>
-        private static FunctionGroup QuoteCondition(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildGraphicEqFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var quoteConditionGroup = new EffectFunctionGroup(
                 nameToken.ToFunctionGroupId("FxGraphicEQFunctions"),
@@ -69,7 +69,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
             new SelectionGroup("SelectSSFxGraphicEQThumb", 32, nameToken.Regularity, nameToken.Regular);
 
-            // Opposite the 12 fixed controls in JoinIcon. GraphicEQInputGain appears twice so the
+            // Opposite the 12 fixed controls in BuildGraphicEqControlGroup. GraphicEQInputGain appears twice so the
             // gain fader and its display both reach the same parameter. The two NoFunctionId
             // entries fill the SelectGainFader and GainLabel slots, so that the three page
             // selections still land on Group1Select to Group3Select.
@@ -88,7 +88,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddFunction("SelectSSFxGraphicEQPage2")
                 .AddFunction("SelectSSFxGraphicEQPage3");
 
-            // Band index i is the same value appended to the control names in JoinIcon, from 1 to
+            // Band index i is the same value appended to the control names in BuildGraphicEqControlGroup, from 1 to
             // 32.
             for (int i = 1; i <= 32; ++i)
             {
@@ -110,9 +110,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Control side of the phase scope panel: 16 fixed controls plus 8 leg select buttons, 24
-        /// entries. FreeToolbox must produce the same 24 in the same order.
+        /// entries. BuildJellyfishPhaseScopeFunctionGroup must produce the same 24 in the same order.
         /// </summary>
-        private static ControlGroup ViewSelection
+        private static ControlGroup BuildJellyfishPhaseScopeControlGroup
             (ControlGroupSpecifier nameToken)
         {
             var viewSelectionControlGroup = new ControlGroup(nameToken.ToControlGroupId("FxJellyfishPhaseScope"))
@@ -134,7 +134,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddControl("FxJellyfishPhaseScope.JellyfishGraph.Zoom");
 
             // Leg buttons are numbered from 0 to 7, unlike the graphic EQ bands, which start at 1.
-            // The function loop in FreeToolbox uses the same 0-based index.
+            // The function loop in BuildJellyfishPhaseScopeFunctionGroup uses the same 0-based index.
             for (int i = 0; i < 8; ++i)
             {
                 viewSelectionControlGroup
@@ -147,9 +147,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
 
         /// <summary>
-        /// Function side of the phase scope panel, in step with ViewSelection.
+        /// Function side of the phase scope panel, in step with BuildJellyfishPhaseScopeControlGroup.
         /// </summary>
-        private static FunctionGroup FreeToolbox(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildJellyfishPhaseScopeFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var effectFunctionGroup = new EffectFunctionGroup(
                 nameToken.ToFunctionGroupId("FxJellyfishPhaseScopeFunctions"),
@@ -179,7 +179,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddFunction("JellyfishPhaseScopeGraph", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)
                 .AddFunction("JellyfishPhaseScopeZoom", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer);
 
-            // One leg select function for each leg button from ViewSelection, with the same
+            // One leg select function for each leg button from BuildJellyfishPhaseScopeControlGroup, with the same
             // 0-based index i.
             for (int i = 0; i < 8; ++i)
             {
@@ -192,10 +192,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Control side of the reverb panel. There are eight parameters, each with a control
-        /// followed by its display, giving 16 entries. JoinImage lists the functions in the same
+        /// followed by its display, giving 16 entries. BuildReverbFunctionGroup lists the functions in the same
         /// order.
         /// </summary>
-        private static ControlGroup SplitMenu 
+        private static ControlGroup BuildReverbControlGroup 
             (ControlGroupSpecifier nameToken)
         {
             var splitMenuControlGroup = new ControlGroup(nameToken.ToControlGroupId("FxLeVerb"))
@@ -222,10 +222,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Function side of the reverb panel. Each parameter is added twice so that both the
-        /// control and its display in SplitMenu are paired with it. The order follows SplitMenu:
+        /// control and its display in BuildReverbControlGroup are paired with it. The order follows BuildReverbControlGroup:
         /// Reflect is paired with ReverbDamp, and Mix with ReverbDryWet.
         /// </summary>
-        private static FunctionGroup JoinImage
+        private static FunctionGroup BuildReverbFunctionGroup
             (FunctionGroupSpecifier nameToken)
         {
             var effectFunctionGroup = new EffectFunctionGroup(

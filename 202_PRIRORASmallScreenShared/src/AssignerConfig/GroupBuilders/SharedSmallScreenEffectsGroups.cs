@@ -128,9 +128,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.FuncGenPlus:
                     return BuildFuncGenPlusControlGroup(groupSpecifier);
                 case EffectsRackType.GraphicEQ:
-                    return JoinIcon(groupSpecifier);
+                    return BuildGraphicEqControlGroup(groupSpecifier);
                 case EffectsRackType.JellyfishPhaseScope:
-                    return ViewSelection(groupSpecifier);
+                    return BuildJellyfishPhaseScopeControlGroup(groupSpecifier);
                 case EffectsRackType.LissajousPhaseScope:
                     return LissajousPhaseScopeControls(groupSpecifier);
                 case EffectsRackType.ListenMicComp:
@@ -170,7 +170,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.RackGate:
                     return FxGateControlTemplate(groupSpecifier);
                 case EffectsRackType.Reverb:
-                    return SplitMenu(groupSpecifier);
+                    return BuildReverbControlGroup(groupSpecifier);
                 case EffectsRackType.ReverbDegen:
                     return FxReverbDegenControlTemplate(groupSpecifier);
                 case EffectsRackType.ReverbGated:
@@ -307,9 +307,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.FuncGenPlus:
                     return BuildFuncGenPlusFunctionGroup(groupSpecifier);
                 case EffectsRackType.GraphicEQ:
-                    return QuoteCondition(groupSpecifier);
+                    return BuildGraphicEqFunctionGroup(groupSpecifier);
                 case EffectsRackType.JellyfishPhaseScope:
-                    return FreeToolbox(groupSpecifier);
+                    return BuildJellyfishPhaseScopeFunctionGroup(groupSpecifier);
                 case EffectsRackType.LissajousPhaseScope:
                     return LissajousPhaseScopeFunctions(groupSpecifier);
                 case EffectsRackType.ListenMicComp:
@@ -349,7 +349,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.RackGate:
                     return FxGate(groupSpecifier);
                 case EffectsRackType.Reverb:
-                    return JoinImage(groupSpecifier);
+                    return BuildReverbFunctionGroup(groupSpecifier);
                 case EffectsRackType.ReverbDegen:
                     return FxReverbDegen(groupSpecifier);
                 case EffectsRackType.ReverbGated:
