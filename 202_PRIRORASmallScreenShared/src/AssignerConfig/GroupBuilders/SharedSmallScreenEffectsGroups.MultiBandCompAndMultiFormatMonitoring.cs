@@ -11,7 +11,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// holds the crossover and key functions, one button sub-group per band, three band meters
 		/// and a blank per-band panel slot.
 		/// </summary>
-		static FunctionGroup RegisterStore (FunctionGroupSpecifier nameToken)
+		static FunctionGroup BuildMultiBandCompFunctionGroup (FunctionGroupSpecifier nameToken)
 		{
 			// Array order fixes the band index used below: Low is 0, Mid is 1 and High is 2.
 			// Reordering or inserting a name shifts every band's index, group id and meter.
@@ -69,7 +69,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Builds the control list for the multi-format monitoring effect. Every id is prefixed
 		/// "FxMultiFormatMonitoring." so it falls under this group's name.
 		/// </summary>
-		static ControlGroup QuoteMemory (ControlGroupSpecifier nameToken)
+		static ControlGroup BuildMultiFormatMonitoringControlGroup (ControlGroupSpecifier nameToken)
 		{
 			ControlGroup result = new ControlGroup (nameToken.ToControlGroupId ("FxMultiFormatMonitoring"))
 
@@ -92,14 +92,14 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 							.AddControl ("FxMultiFormatMonitoring.BassManagementLevelLabel");
 
 			// Three high-pass order controls, suffixed .0 to .2. The count matches the three HP
-			// order functions (Two, Three, Four) added in SelectPackage.
+			// order functions (Two, Three, Four) added in BuildMultiFormatMonitoringFunctionGroup.
 			for (int n = 0; n < 3; n++)
 			{
 				result.AddControl ("FxMultiFormatMonitoring.BassManagementHpOrder." + n);
 			}
 
 			// Three low-pass order controls, suffixed .0 to .2. The count matches the three LP
-			// order functions in SelectPackage.
+			// order functions in BuildMultiFormatMonitoringFunctionGroup.
 			for (int n = 0; n < 3; n++)
 			{
 				result.AddControl ("FxMultiFormatMonitoring.BassManagementLpOrder." + n);
@@ -109,7 +109,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 				.AddControl ("FxMultiFormatMonitoring.Solo");
 
 			// Six per-leg mute controls, MuteLeg.0 to MuteLeg.5. The count must match the six
-			// MultiFormatMonitoringMute functions in SelectPackage, which use the same 0 to 5
+			// MultiFormatMonitoringMute functions in BuildMultiFormatMonitoringFunctionGroup, which use the same 0 to 5
 			// indices.
 			for (int n = 0; n < 6; n++)
 			{
@@ -123,7 +123,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// Builds the multi-format monitoring function group. It targets BuiltInMasteringFxSixDa,
 		/// not the FxFive rack used by the multiband compressor.
 		/// </summary>
-		static FunctionGroup SelectPackage (FunctionGroupSpecifier nameToken)
+		static FunctionGroup BuildMultiFormatMonitoringFunctionGroup (FunctionGroupSpecifier nameToken)
 		{
 			FunctionGroup multiFormatMonitoringFunctions = new EffectFunctionGroup (nameToken.ToFunctionGroupId ("FxMultiFormatMonitoringFunctions"), EffectsRackType.MultiFormatMonitoring, null)
 				.AddFunction ("MultiFormatMonitoringMonoState", AssignerRegularity.PerRackObject, 0, 0, AssignerFunctionLocation.AudioServer)

@@ -151,7 +151,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.MultiBandComp:
                     return CopyClient(groupSpecifier);
                 case EffectsRackType.MultiFormatMonitoring:
-                    return QuoteMemory(groupSpecifier);
+                    return BuildMultiFormatMonitoringControlGroup(groupSpecifier);
                 case EffectsRackType.MultiTapDelay:
                 case EffectsRackType.Multi4TapDelay:
                 case EffectsRackType.Multi2TapDelay:
@@ -328,9 +328,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.MEQ24:
                     return CreateEqFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.MultiBandComp:
-                    return RegisterStore(groupSpecifier);
+                    return BuildMultiBandCompFunctionGroup(groupSpecifier);
                 case EffectsRackType.MultiFormatMonitoring:
-                    return SelectPackage(groupSpecifier);
+                    return BuildMultiFormatMonitoringFunctionGroup(groupSpecifier);
                 case EffectsRackType.MultiTapDelay:
                 case EffectsRackType.Multi4TapDelay:
                 case EffectsRackType.Multi2TapDelay:
