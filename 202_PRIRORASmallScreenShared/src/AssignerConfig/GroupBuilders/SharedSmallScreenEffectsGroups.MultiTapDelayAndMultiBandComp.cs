@@ -11,7 +11,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Builds the function layout for a delay-type rack effect: three button entries, a mix
         /// slider on knob 0, then per-page groups of knob-numbered parameter entries.
         /// </summary>
-        private static FunctionGroup OpenPage(FunctionGroupSpecifier nameToken, EffectsRackType effectType)
+        private static FunctionGroup BuildMultiTapDelayFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType effectType)
         {
             // This is the number of parameter knob sets, not screens. Each page holds two sets,
             // and only Verb, with 2, takes the single-page layout below.
@@ -163,7 +163,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// frequencies, the side-chain buttons, one band select group per band, a compression meter
         /// per band, and one shared per-band settings group.
         /// </summary>
-        private static ControlGroup CopyClient(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildMultiBandCompControlGroup(ControlGroupSpecifier nameToken)
         {
             return new ControlGroup(nameToken.ToControlGroupId("FxMultiBandComp"))
                 .AddControl("FxMultiBandComp.LowFreq")

@@ -149,7 +149,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.MEQ24:
                     return CreateEqControlGroup(groupSpecifier, type);
                 case EffectsRackType.MultiBandComp:
-                    return CopyClient(groupSpecifier);
+                    return BuildMultiBandCompControlGroup(groupSpecifier);
                 case EffectsRackType.MultiFormatMonitoring:
                     return BuildMultiFormatMonitoringControlGroup(groupSpecifier);
                 case EffectsRackType.MultiTapDelay:
@@ -334,7 +334,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.MultiTapDelay:
                 case EffectsRackType.Multi4TapDelay:
                 case EffectsRackType.Multi2TapDelay:
-                    return OpenPage(groupSpecifier, type);
+                    return BuildMultiTapDelayFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.ParametricEQ:
                 case EffectsRackType.Parametric6EQ:
                     return GenerateRegistry(groupSpecifier, type);
