@@ -12,7 +12,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// the six-band layout. Every other rack type falls through to the ten-band layout, so a
         /// new EQ variant will land in the ten-band branch unless it gets its own branch.
         /// </summary>
-        private static FunctionGroup GenerateRegistry(FunctionGroupSpecifier nameToken, EffectsRackType reasonCount)
+        private static FunctionGroup BuildParametricEqFunctionGroup(FunctionGroupSpecifier nameToken, EffectsRackType reasonCount)
         {
             // The group id comes from the rack type's name. For example, Parametric6EQ yields
             // "FxParametric6EQFunctions". Renaming an enum member therefore changes the id that

@@ -337,7 +337,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     return BuildMultiTapDelayFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.ParametricEQ:
                 case EffectsRackType.Parametric6EQ:
-                    return GenerateRegistry(groupSpecifier, type);
+                    return BuildParametricEqFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.PhaserClassic:
                     return FxPhaserClassicFunctionGroup(groupSpecifier);
                 case EffectsRackType.PingPongDelay:
