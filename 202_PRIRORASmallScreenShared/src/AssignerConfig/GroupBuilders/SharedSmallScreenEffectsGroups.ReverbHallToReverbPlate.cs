@@ -14,9 +14,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// <summary>
         /// Builds the control group for a reverb rack whose ids are prefixed with "Fx" plus the
         /// rack type name, e.g. "FxEffectsRack5.Mix". The order of controls here must match the
-        /// order of functions in ChangeDatabase, entry for entry.
+        /// order of functions in BuildReverbHallFunctionGroup, entry for entry.
         /// </summary>
-        private static ControlGroup DeployConfig(ControlGroupSpecifier specifier, EffectsRackType rackType)
+        private static ControlGroup BuildReverbHallControlGroup(ControlGroupSpecifier specifier, EffectsRackType rackType)
         {
             string text = rackType.ToString();
 
@@ -27,10 +27,10 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         }
 
         /// <summary>
-        /// Builds the function list that lines up one-to-one with the controls from DeployConfig
+        /// Builds the function list that lines up one-to-one with the controls from BuildReverbHallControlGroup
         /// for the same rack type. The function names drop the "Fx" prefix, e.g. "EffectsRack5Mix".
         /// </summary>
-        private static FunctionGroup ChangeDatabase(FunctionGroupSpecifier specifier, EffectsRackType rackType)
+        private static FunctionGroup BuildReverbHallFunctionGroup(FunctionGroupSpecifier specifier, EffectsRackType rackType)
         {
             string text = rackType.ToString();
 
@@ -63,9 +63,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 
         /// <summary>
         /// Gated reverb control group with seven value/label pairs (14 controls), paired in order
-        /// with the functions from EnableCommand.
+        /// with the functions from BuildReverbGatedFunctionGroup.
         /// </summary>
-        private static ControlGroup CleanPartition(ControlGroupSpecifier specifier)
+        private static ControlGroup BuildReverbGatedControlGroup(ControlGroupSpecifier specifier)
         {
             return new ControlGroup(specifier.ToControlGroupId("FxReverbGated")).AddControl("FxReverbGated.Mix").AddControl("FxReverbGated.MixLabel").AddControl("FxReverbGated.VerbSize").AddControl("FxReverbGated.VerbSizeLabel").AddControl("FxReverbGated.VerbDiffusion").AddControl("FxReverbGated.VerbDiffusionLabel").AddControl("FxReverbGated.VerbColour").AddControl("FxReverbGated.VerbColourLabel").AddControl("FxReverbGated.GateTime").AddControl("FxReverbGated.GateTimeLabel").AddControl("FxReverbGated.GateRelease").AddControl("FxReverbGated.GateReleaseLabel").AddControl("FxReverbGated.Threshold").AddControl("FxReverbGated.ThresholdLabel");
         }
@@ -75,7 +75,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// are tied to EffectsRack4 regardless of the rack in use. The names differ from the
         /// control suffixes in places, e.g. GateRelease maps to "ReverbGatedGateReleaseTime".
         /// </summary>
-        private static FunctionGroup EnableCommand(FunctionGroupSpecifier specifier)
+        private static FunctionGroup BuildReverbGatedFunctionGroup(FunctionGroupSpecifier specifier)
         {
             return new EffectFunctionGroup(specifier.ToFunctionGroupId("FxReverbGatedFunctions"), EffectsRackType.ReverbGated, null).AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedMix", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbSize", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbDiffusion", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedVerbColour", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateReleaseTime", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject).AddFunction("ReverbGatedGateThreshold", AssignerRegularity.PerRackObject);
         }
@@ -86,7 +86,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
         /// Plate reverb control group with eight value/display pairs (16 controls). Its companions
         /// use a "Display" suffix where the other groups use "Label".
         /// </summary>
-        private static ControlGroup AddMethod(ControlGroupSpecifier specifier)
+        private static ControlGroup BuildReverbPlateControlGroup(ControlGroupSpecifier specifier)
         {
             return new ControlGroup(specifier.ToControlGroupId("FxReverbPlate")).AddControl("FxReverbPlate.Mix").AddControl("FxReverbPlate.MixDisplay").AddControl("FxReverbPlate.ErVerbMix").AddControl("FxReverbPlate.ErVerbMixDisplay").AddControl("FxReverbPlate.VerbSize").AddControl("FxReverbPlate.VerbSizeDisplay").AddControl("FxReverbPlate.VerbDecay").AddControl("FxReverbPlate.VerbDecayDisplay").AddControl("FxReverbPlate.VerbDiffusion").AddControl("FxReverbPlate.VerbDiffusionDisplay").AddControl("FxReverbPlate.VerbDampLow").AddControl("FxReverbPlate.VerbDampLowDisplay").AddControl("FxReverbPlate.VerbDampHigh").AddControl("FxReverbPlate.VerbDampHighDisplay").AddControl("FxReverbPlate.VerbColour").AddControl("FxReverbPlate.VerbColourDisplay");
         }

@@ -174,7 +174,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.ReverbDegen:
                     return FxReverbDegenControlTemplate(groupSpecifier);
                 case EffectsRackType.ReverbGated:
-                    return CleanPartition(groupSpecifier);
+                    return BuildReverbGatedControlGroup(groupSpecifier);
                 case EffectsRackType.ReverbHall:
                 // Six XML types share one builder, which gets the type to tell them apart. The
                 // same six are grouped together on the function side.
@@ -183,9 +183,9 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.ReverbHallRecordingRoom:
                 case EffectsRackType.ReverbHallStadium:
                 case EffectsRackType.ReverbHallTight:
-                    return DeployConfig(groupSpecifier, type);
+                    return BuildReverbHallControlGroup(groupSpecifier, type);
                 case EffectsRackType.ReverbPlate:
-                    return AddMethod(groupSpecifier);
+                    return BuildReverbPlateControlGroup(groupSpecifier);
                 case EffectsRackType.SimpleDelay:
                 case EffectsRackType.ShortSimpleDelay:
                     return DisconnectRegistry(groupSpecifier, type);
@@ -353,14 +353,14 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.ReverbDegen:
                     return FxReverbDegen(groupSpecifier);
                 case EffectsRackType.ReverbGated:
-                    return EnableCommand(groupSpecifier);
+                    return BuildReverbGatedFunctionGroup(groupSpecifier);
                 case EffectsRackType.ReverbHall:
                 case EffectsRackType.ReverbHallAmbient:
                 case EffectsRackType.ReverbHallCathedral:
                 case EffectsRackType.ReverbHallRecordingRoom:
                 case EffectsRackType.ReverbHallStadium:
                 case EffectsRackType.ReverbHallTight:
-                    return ChangeDatabase(groupSpecifier, type);
+                    return BuildReverbHallFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.ReverbPlate:
                     return InsertView(groupSpecifier);
                 case EffectsRackType.SimpleDelay:
