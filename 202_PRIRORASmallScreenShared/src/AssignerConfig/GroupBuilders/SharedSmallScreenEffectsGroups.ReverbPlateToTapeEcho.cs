@@ -7,7 +7,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 {
     public partial class SharedSmallScreenEffectsGroups : GroupBuilder
     {
-        private static FunctionGroup InsertView(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildReverbPlateFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var rackType = EffectsRackType.ReverbPlate;
             var assignerFunctionGroup = nameToken.ToFunctionGroupId("FxReverbPlateFunctions");
@@ -37,7 +37,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddFunction("ReverbPlateVerbColour");
         }
 
-        private static ControlGroup ExitBuilder(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildSignalDetectorControlGroup(ControlGroupSpecifier nameToken)
         {
             var objectName = "FxSignalDetector";
 
@@ -55,7 +55,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return controlGroup;
         }
 
-        private static FunctionGroup DeployFile(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildSignalDetectorFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var objectName = "FxSignalDetector";
 
@@ -78,7 +78,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return functionGroup;
         }
 
-        private static ControlGroup CopyPackage(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildStereoIdentGeneratorControlGroup(ControlGroupSpecifier nameToken)
         {
             var controlGroup = new ControlGroup(nameToken.ToControlGroupId("FxStereoIdentGenerator"));
             controlGroup.AddControl("FxStereoIdentGenerator.IdentType.GLITS");
@@ -91,7 +91,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return controlGroup;
         }
 
-        private static FunctionGroup EnableGroup(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildStereoIdentGeneratorFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             FunctionGroupId assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxStereoIdentGenerator");
             // This group is built with a visibility path, unlike the plate reverb, signal detector
@@ -112,7 +112,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return functionGroup;
         }
 
-        private static ControlGroup AllocateTemplate(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildStereoMonitoringControlGroup(ControlGroupSpecifier nameToken)
         {
             var controlGroup = new ControlGroup(nameToken.ToControlGroupId("FxStereoMonitoring"));
             controlGroup.AddControl("FxStereoMonitoring.MonoState");
@@ -127,7 +127,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return controlGroup;
         }
 
-        private static FunctionGroup FreeResource(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildStereoMonitoringFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             var rackType = EffectsRackType.StereoMonitoring;
             var assignerFunctionGroup = nameToken.ToFunctionGroupId("FxStereoMonitoringFunctions");
@@ -148,7 +148,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 .AddFunction("StereoMonitoringLeftRightReverse");
         }
 
-        private static ControlGroup JoinContext(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildSummerControlGroup(ControlGroupSpecifier nameToken)
         {
             var controlGroup = new ControlGroup(nameToken.ToControlGroupId("FxSummer"));
             // The summer has a single control, and its function group has a single function to
@@ -156,7 +156,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return controlGroup.AddControl("FxSummer.Solo");
         }
 
-        private static FunctionGroup ViewFunction(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildSummerFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             // The summer's function group carries a visibility path.
             string pathExtension = "Summer.Visible";
@@ -167,7 +167,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return functionGroup.AddFunction("SummerSolo");
         }
 
-        private static ControlGroup ChangeActivator(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildSubSynthControlGroup(ControlGroupSpecifier nameToken)
         {
             var controlGroup = new ControlGroup(nameToken.ToControlGroupId("FxSubSynth"));
             // These four global controls come before all band controls, so their order sets the
@@ -210,7 +210,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return controlGroup;
         }
 
-        private static FunctionGroup OpenLine(FunctionGroupSpecifier nameToken)
+        private static FunctionGroup BuildSubSynthFunctionGroup(FunctionGroupSpecifier nameToken)
         {
             FunctionGroupId assignerFunctionGroup1 = nameToken.ToFunctionGroupId("FxSubSynthFunctions");
             string pathExtension = "SubSynth.Visible";
@@ -261,7 +261,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             return functionGroup;
         }
 
-        private static ControlGroup UnregisterServer(ControlGroupSpecifier nameToken)
+        private static ControlGroup BuildTapeEchoControlGroup(ControlGroupSpecifier nameToken)
         {
             // The tape echo controls are mostly bar and display pairs for each parameter, with the
             // tempo link, the tempo delay time, the beats per minute and the note value as single

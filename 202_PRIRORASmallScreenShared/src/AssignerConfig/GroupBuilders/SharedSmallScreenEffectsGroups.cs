@@ -190,19 +190,19 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.ShortSimpleDelay:
                     return DisconnectRegistry(groupSpecifier, type);
                 case EffectsRackType.SignalDetector:
-                    return ExitBuilder(groupSpecifier);
+                    return BuildSignalDetectorControlGroup(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
                     return BuildFenledexMeterControlGroup(groupSpecifier);
                 case EffectsRackType.StereoIdentGenerator:
-                    return CopyPackage(groupSpecifier);
+                    return BuildStereoIdentGeneratorControlGroup(groupSpecifier);
                 case EffectsRackType.StereoMonitoring:
-                    return AllocateTemplate(groupSpecifier);
+                    return BuildStereoMonitoringControlGroup(groupSpecifier);
                 case EffectsRackType.Summer:
-                    return JoinContext(groupSpecifier);
+                    return BuildSummerControlGroup(groupSpecifier);
                 case EffectsRackType.SubSynth:
-                    return ChangeActivator(groupSpecifier);
+                    return BuildSubSynthControlGroup(groupSpecifier);
                 case EffectsRackType.TapeEcho:
-                    return UnregisterServer(groupSpecifier);
+                    return BuildTapeEchoControlGroup(groupSpecifier);
                 case EffectsRackType.TransferFunctionAnalyser:
                     return BuildTransferFunctionAnalyserControlGroup(groupSpecifier);
                 case EffectsRackType.TransientShaper:
@@ -362,22 +362,22 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.ReverbHallTight:
                     return BuildReverbHallFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.ReverbPlate:
-                    return InsertView(groupSpecifier);
+                    return BuildReverbPlateFunctionGroup(groupSpecifier);
                 case EffectsRackType.SimpleDelay:
                 case EffectsRackType.ShortSimpleDelay:
                     return FormatFunction(groupSpecifier, type);
                 case EffectsRackType.SignalDetector:
-                    return DeployFile(groupSpecifier);
+                    return BuildSignalDetectorFunctionGroup(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
                     return BuildFenledexMeterFunctionGroup(groupSpecifier);
                 case EffectsRackType.StereoIdentGenerator:
-                    return EnableGroup(groupSpecifier);
+                    return BuildStereoIdentGeneratorFunctionGroup(groupSpecifier);
                 case EffectsRackType.StereoMonitoring:
-                    return FreeResource(groupSpecifier);
+                    return BuildStereoMonitoringFunctionGroup(groupSpecifier);
                 case EffectsRackType.Summer:
-                    return ViewFunction(groupSpecifier);
+                    return BuildSummerFunctionGroup(groupSpecifier);
                 case EffectsRackType.SubSynth:
-                    return OpenLine(groupSpecifier);
+                    return BuildSubSynthFunctionGroup(groupSpecifier);
                 case EffectsRackType.TapeEcho:
                     return SplitClient(groupSpecifier);
                 case EffectsRackType.TransferFunctionAnalyser:
