@@ -13,7 +13,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// <summary>
 		/// Tape echo effect functions.
 		/// </summary>
-		static FunctionGroup SplitClient (FunctionGroupSpecifier nameToken)
+		static FunctionGroup BuildTapeEchoFunctionGroup (FunctionGroupSpecifier nameToken)
 		{
 			// Every entry uses Normal regularity, most names are listed twice, and TapeEchoTime
 			// appears both near the start and near the end.
@@ -25,7 +25,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// <summary>
 		/// Template for the controls of a generic delay effect.
 		/// </summary>
-		static ControlGroup DisconnectRegistry (ControlGroupSpecifier nameToken, EffectsRackType rackType)
+		static ControlGroup BuildSimpleDelayControlGroup (ControlGroupSpecifier nameToken, EffectsRackType rackType)
 		{
 			// Any rack type other than ShortSimpleDelay maps to the plain FxSimpleDelay control
 			// names, so the caller decides which delay is meant.
@@ -59,7 +59,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// <summary>
 		/// Template for the functions of a generic delay effect.
 		/// </summary>
-		static FunctionGroup FormatFunction (FunctionGroupSpecifier nameToken, EffectsRackType rackType)
+		static FunctionGroup BuildSimpleDelayFunctionGroup (FunctionGroupSpecifier nameToken, EffectsRackType rackType)
 		{
 			// The prefix is "Short" only for ShortSimpleDelay; every other rack type gets an empty
 			// prefix. For example, the group id becomes "FxShortSimpleDelayFunctions" or
@@ -95,7 +95,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// <summary>
 		/// Template for the controls of the Stereo Downmixer effect.
 		/// </summary>
-		static ControlGroup AddStub (ControlGroupSpecifier nameToken)
+		static ControlGroup BuildStereoDownMixerControlGroup (ControlGroupSpecifier nameToken)
 		{
 			// Concatenating the enum uses its member name, so renaming StereoDownMixer changes
 			// every control id built here.
@@ -126,7 +126,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
 		/// <summary>
 		/// Template for the functions of the Stereo Downmixer effect.
 		/// </summary>
-		static FunctionGroup RebuildToolbox (FunctionGroupSpecifier nameToken)
+		static FunctionGroup BuildStereoDownMixerFunctionGroup (FunctionGroupSpecifier nameToken)
 		{
 			// The visibility key is also built from the enum name, while the group id is a
 			// literal; the two stay aligned only while the enum member keeps its current name.

@@ -102,7 +102,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.DownMixerMono:
                     return CreateMonoDownMixerControlGroup(groupSpecifier);
                 case EffectsRackType.DownMixerStereo:
-                    return AddStub(groupSpecifier);
+                    return BuildStereoDownMixerControlGroup(groupSpecifier);
                 case EffectsRackType.DrawEQ:
                     return FxDrawEqControlGroup(groupSpecifier);
                 case EffectsRackType.DynamicEQ:
@@ -188,7 +188,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     return BuildReverbPlateControlGroup(groupSpecifier);
                 case EffectsRackType.SimpleDelay:
                 case EffectsRackType.ShortSimpleDelay:
-                    return DisconnectRegistry(groupSpecifier, type);
+                    return BuildSimpleDelayControlGroup(groupSpecifier, type);
                 case EffectsRackType.SignalDetector:
                     return BuildSignalDetectorControlGroup(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
@@ -283,7 +283,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.DownMixerMono:
                     return CreateMonoDownMixerFunctionGroup(groupSpecifier);
                 case EffectsRackType.DownMixerStereo:
-                    return RebuildToolbox(groupSpecifier);
+                    return BuildStereoDownMixerFunctionGroup(groupSpecifier);
                 case EffectsRackType.DrawEQ:
                     return FxDrawEqFunctionGroup(groupSpecifier);
                 case EffectsRackType.DynamicEQ:
@@ -365,7 +365,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                     return BuildReverbPlateFunctionGroup(groupSpecifier);
                 case EffectsRackType.SimpleDelay:
                 case EffectsRackType.ShortSimpleDelay:
-                    return FormatFunction(groupSpecifier, type);
+                    return BuildSimpleDelayFunctionGroup(groupSpecifier, type);
                 case EffectsRackType.SignalDetector:
                     return BuildSignalDetectorFunctionGroup(groupSpecifier);
                 case EffectsRackType.FENLEDEXMeter:
@@ -379,7 +379,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
                 case EffectsRackType.SubSynth:
                     return BuildSubSynthFunctionGroup(groupSpecifier);
                 case EffectsRackType.TapeEcho:
-                    return SplitClient(groupSpecifier);
+                    return BuildTapeEchoFunctionGroup(groupSpecifier);
                 case EffectsRackType.TransferFunctionAnalyser:
                     return BuildTransferFunctionAnalyserFunctionGroup(groupSpecifier);
                 case EffectsRackType.TransientShaper:
