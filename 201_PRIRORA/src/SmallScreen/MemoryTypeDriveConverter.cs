@@ -14,13 +14,13 @@ namespace SmallScreen
 		/// Insert A and Insert B small-screen selects are shared by the InsertSelect groups in
 		/// ReplaceConnection and the AND switches in RegisterXmlFile.
 		/// </summary>
-		internal static readonly NetworkFunctionId queryInitialized = new NetworkFunctionId("SelectSmallScreenInsertA", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1);
+		internal static readonly NetworkFunctionId queryInitialized = new NetworkFunctionId("SelectSmallScreenInsertA", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-		internal static readonly NetworkFunctionId handlerInstance = new NetworkFunctionId("SelectSmallScreenInsertB", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1);
+		internal static readonly NetworkFunctionId handlerInstance = new NetworkFunctionId("SelectSmallScreenInsertB", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here);
 
-		public static readonly FunctionGroupId fontHeader = new FunctionGroupId("ControlTileBlankPathEncodersFunctions", (AssignerRegularity)5, 0, 0);
+		public static readonly FunctionGroupId fontHeader = new FunctionGroupId("ControlTileBlankPathEncodersFunctions", AssignerRegularity.PerConsole, 0, 0);
 
-		public static readonly FunctionGroupId nameAvailable = new FunctionGroupId("ControlTileBlankPathEncodersFunctionsSubPage", (AssignerRegularity)5, 0, 0);
+		public static readonly FunctionGroupId nameAvailable = new FunctionGroupId("ControlTileBlankPathEncodersFunctionsSubPage", AssignerRegularity.PerConsole, 0, 0);
 
 		/// <summary>
 		/// Keys are detail-screen select functions and values are the matching control-tile page
@@ -223,8 +223,8 @@ namespace SmallScreen
 
 		private void ExitDevice()
 		{
-			FunctionGroup item = new FunctionGroup("ControlTile.BlankPathFunctions.Encoders", (AssignerRegularity)5, 0, 0);
-			FunctionGroup item2 = new FunctionGroup("ControlTileBlankPathEncodersFunctionsPage", (AssignerRegularity)5, 0, 0);
+			FunctionGroup item = new FunctionGroup("ControlTile.BlankPathFunctions.Encoders", AssignerRegularity.PerConsole, 0, 0);
+			FunctionGroup item2 = new FunctionGroup("ControlTileBlankPathEncodersFunctionsPage", AssignerRegularity.PerConsole, 0, 0);
 			item.AddFunctionGroup(item2);
 			FunctionGroup item3 = new FunctionGroup(nameAvailable);
 			item2.AddFunctionGroup(item3);
@@ -312,9 +312,9 @@ namespace SmallScreen
 
 		private void ReplaceConnection()
 		{
-			FunctionGroup parent = new FunctionGroup("ControlTile.BlankPathFunctions", (AssignerRegularity)5, 0, 0);
+			FunctionGroup parent = new FunctionGroup("ControlTile.BlankPathFunctions", AssignerRegularity.PerConsole, 0, 0);
 			parent.AddBlankFunctionGroup();
-			FunctionGroup functionGroup = new FunctionGroup("ControlTile.BlankPathFunctions.Input", (AssignerRegularity)5, 0, 0);
+			FunctionGroup functionGroup = new FunctionGroup("ControlTile.BlankPathFunctions.Input", AssignerRegularity.PerConsole, 0, 0);
 			parent.AddFunctionGroup(functionGroup);
 			functionGroup.AddFunction(GroupBuilder.NoFunctionId);
 			functionGroup.AddFunction(GroupBuilder.NoFunctionId);
@@ -342,8 +342,8 @@ namespace SmallScreen
 				// do not shift onto the wrong switch.
 				if (PathRegularityConfig.HasDelay(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "DelayIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "DelayReset", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "DelayIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "DelayReset", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -352,8 +352,8 @@ namespace SmallScreen
 				}
 				if (PathRegularityConfig.HasAllPass(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "AllPassIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "AllPassReset", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "AllPassIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "AllPassReset", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -362,10 +362,10 @@ namespace SmallScreen
 				}
 				if (PathRegularityConfig.HasEQ(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "FilterIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "FilterReset", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "EQIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "EQReset", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "FilterIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "FilterReset", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "EQIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "EQReset", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -379,14 +379,14 @@ namespace SmallScreen
 				// GateIn.PH, GateSolo and GateExpander.
 				if (PathRegularityConfig.HasDynamics(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompReset", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompMomentaryKeySolo", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompEnableWarmth", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateIn", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateReset", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateMomentaryKeySolo", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateExpand", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompReset", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompMomentaryKeySolo", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "CompEnableWarmth", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateIn", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateReset", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateMomentaryKeySolo", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup3, "GateExpand", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -422,7 +422,7 @@ namespace SmallScreen
 				functionGroup4.AddFunctionGroup(item2, "TrimEncoder");
 				if (PathRegularityConfig.HasSingleTrim(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(item2, "Trim", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(item2, "Trim", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -433,13 +433,13 @@ namespace SmallScreen
 					// This Gain group is not added to the path's Input group. It is reached only
 					// through the "TrimEncoder" radio group in RegisterXmlFile, which swaps it in
 					// place of Input.Trim.
-					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.Input.Gain")), "ActiveGain", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.Input.Gain")), "ActiveGain", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				// Pre-trim solo needs both solo and a single trim. A path with solo but no single
 				// trim gets an empty slot.
 				if (PathRegularityConfig.HasSolo(regularity) && PathRegularityConfig.HasSingleTrim(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup4, "MomentaryPreTrimSolo", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup4, "MomentaryPreTrimSolo", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -447,7 +447,7 @@ namespace SmallScreen
 				}
 				if (PathRegularityConfig.HasSinglePolarityInvert(regularity))
 				{
-					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup4, "InputPolarity", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(functionGroup4, "InputPolarity", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -461,7 +461,7 @@ namespace SmallScreen
 				{
 					FunctionGroup item3 = new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.ChanInput"));
 					functionGroup2.AddFunctionGroup(item3);
-					GroupBuilderNetworkLocationHelpers.AddFunction(item3, "Attention", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(item3, "Attention", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				else
 				{
@@ -475,8 +475,8 @@ namespace SmallScreen
 				{
 					// Like Gain, these groups have no parent here. The InsertAB radio group
 					// reaches them by name.
-					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.InsertA")), "InsertInA", null, null, null, (AssignerFunctionLocation)2);
-					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.InsertB")), "InsertInB", null, null, null, (AssignerFunctionLocation)2);
+					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.InsertA")), "InsertInA", null, null, null, AssignerFunctionLocation.AudioServer);
+					GroupBuilderNetworkLocationHelpers.AddFunction(new FunctionGroup(item.ToFunctionGroupId("ControlTile.PathFunctions.InsertB")), "InsertInB", null, null, null, AssignerFunctionLocation.AudioServer);
 				}
 				if (PathRegularityConfig.HasTwoInserts(regularity))
 				{
@@ -592,12 +592,12 @@ namespace SmallScreen
 			// handlerInstance.
 			new AndSwitchFunction("SelectControlTileInsertA", AssignerRegularity.PerConsole, 0, 0, new string[2] { "InsA", "Insert A" }, new NetworkFunctionId[2]
 			{
-				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1),
+				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
 				queryInitialized
 			});
 			new AndSwitchFunction("SelectControlTileInsertB", AssignerRegularity.PerConsole, 0, 0, new string[2] { "InsB", "Insert B" }, new NetworkFunctionId[2]
 			{
-				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1),
+				new NetworkFunctionId("SelectControlTileInsert", AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here),
 				handlerInstance
 			});
 			// Each entry builds "DetailAndSmallScreen" plus the key, which joins the detail
@@ -607,8 +607,8 @@ namespace SmallScreen
 			{
 				new AndSwitchFunction("DetailAndSmallScreen" + window.Key, AssignerRegularity.PerConsole, 0, 0, new string[1] { window.Key }, new NetworkFunctionId[2]
 				{
-					new NetworkFunctionId(window.Key, AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)5),
-					new NetworkFunctionId(window.Value, AssignerRegularity.PerConsole, 0, 0, (AssignerFunctionLocation)1)
+					new NetworkFunctionId(window.Key, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.FrontPanel),
+					new NetworkFunctionId(window.Value, AssignerRegularity.PerConsole, 0, 0, AssignerFunctionLocation.Here)
 				});
 			}
 		}
