@@ -142,7 +142,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
             ControlGroupSpecifier specifier,
             EffectsRackType rackType)
         {
-            var converter = new RegistryEditorDriveConverter();
+            var converter = new MultiTapDelaySidePrefix();
             int num = 0;
             switch (rackType)
             {

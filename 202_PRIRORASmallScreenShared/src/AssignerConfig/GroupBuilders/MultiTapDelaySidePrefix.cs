@@ -5,7 +5,7 @@ namespace PRIRORA.SmallScreen.Shared.AssignerConfig.GroupBuilders
     /// ("Left" or "Right", the scopes its view model loads each tap panel under), each followed by
     /// a dot, so a side's controls read e.g. "FxMulti6TapDelay.Left.Gain".
     /// </summary>
-    internal sealed class RegistryEditorDriveConverter
+    internal sealed class MultiTapDelaySidePrefix
     {
         public string nameToken;
 
