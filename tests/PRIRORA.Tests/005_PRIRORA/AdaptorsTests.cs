@@ -8,7 +8,7 @@ using Xunit;
 namespace PRIRORA.Tests.AssignerLib
 {
     /// <summary>
-    /// The adaptors that came into AssignerLib for issue 79: each joins controls and functions through the
+    /// The adaptors that came into AssignerLib: each joins controls and functions through the
     /// shared assigner.
     /// </summary>
     public class AdaptorsTests

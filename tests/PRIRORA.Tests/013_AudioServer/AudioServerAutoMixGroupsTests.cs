@@ -13,7 +13,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The centre section's automix group block (013's MethodQueue, issue 82): per group, the legacy
+    /// The centre section's automix group block (013's MethodQueue): per group, the legacy
     /// mode switch picks the DSP sum method and the follow mute switch reports the group's use; an
     /// automix member's slave depth display (DiskContext) hands its control's values to the group's
     /// depth knob, which sends the depth to the group's DSP process.

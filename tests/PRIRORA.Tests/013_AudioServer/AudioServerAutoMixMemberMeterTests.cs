@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The automix member's meter list (ServerToken, issue 82): it meters the block that AddDrive gives it,
+    /// The automix member's meter list (ServerToken): it meters the block that AddDrive gives it,
     /// not the block it was made on.
     /// </summary>
     public class AudioServerAutoMixMemberMeterTests

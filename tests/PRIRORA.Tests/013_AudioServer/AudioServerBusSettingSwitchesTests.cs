@@ -12,7 +12,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// 013's bus setting switches on 014's bus setting function (issue 82, h-circA): the PFL cancel on
+    /// 013's bus setting switches on 014's bus setting function: the PFL cancel on
     /// fader on switch (`GroupContext`) and the bus enable (`DomainHelper`) force the switch they
     /// drive off when switched off.
     /// </summary>

@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The bus summer block (013's EditorStream, issue 82), the solo channels' base: once it holds a DSP
+    /// The bus summer block (013's EditorStream), the solo channels' base: once it holds a DSP
     /// bus from the engine's pool, an input's gain goes to that bus; an input past the bus's last one is
     /// refused. The stream counter (MenuItemToken) takes summers only while they fit its path limit.
     /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// 013's functions that came in with their enum names mapped (issue 79): the generate switch
+    /// 013's functions that came in with their enum names mapped: the generate switch
     /// (MenuTree), the clear switch (DeviceService), the integer settings function (AssistantEditor) and the main format position
     /// display (CommandList).
     /// </summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// 013's gain compensation section (`ReferenceLoader`, issue 82, s15e): on a formatted channel (a master
+    /// 013's gain compensation section (`ReferenceLoader`): on a formatted channel (a master
     /// regularity) it computes the corrected gain itself; on a DSP-side channel its tracked gain follows its
     /// corrected gain.
     /// </summary>

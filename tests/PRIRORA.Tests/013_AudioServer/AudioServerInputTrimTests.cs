@@ -12,7 +12,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// 013's input trim function (`IconInfo`, issue 82): a trim change tells the input it trims,
+    /// 013's input trim function (`IconInfo`): a trim change tells the input it trims,
     /// which recomputes its block's gains.
     /// </summary>
     public class AudioServerInputTrimTests

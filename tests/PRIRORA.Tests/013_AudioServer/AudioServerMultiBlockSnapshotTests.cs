@@ -15,7 +15,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The effects rack's multi block (MultiAudioProcessingBlock, issue 82): one master block and its
+    /// The effects rack's multi block (MultiAudioProcessingBlock): one master block and its
     /// slave blocks taken into a snapshot as one memento, recalled into each block, and stored again
     /// in changes-only mode only when a block moved from the recalled values.
     /// </summary>

@@ -16,7 +16,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The server's bootstrap export `DanteDeviceOverHeatDetector` (issue 79, s14c): a device's temperature sensor that
+    /// The server's bootstrap export `DanteDeviceOverHeatDetector`: a device's temperature sensor that
     /// reaches its overheat threshold puts one warning on the status bar for the device.
     /// </summary>
     public class AudioServerOverHeatDetectorTests

@@ -18,7 +18,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// Files of 013 that came in with this round's trial (issue 79, s14c): the passive route pool
+    /// Files of 013: the passive route pool
     /// `MemoryFactory` and the MTC port setting `PackageEventArgs`.
     /// </summary>
     [Collection("Console")]

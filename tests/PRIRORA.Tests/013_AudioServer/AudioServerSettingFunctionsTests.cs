@@ -14,7 +14,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// 013's setting functions and small function helpers that came in with the enum mapping (issue 79):
+    /// 013's setting functions and small function helpers that came in with the enum mapping:
     /// the real, integer and bool settings set by their console commands, the enable switch, the channel
     /// name function, the block count limit and the LISA path handler's input function.
     /// </summary>

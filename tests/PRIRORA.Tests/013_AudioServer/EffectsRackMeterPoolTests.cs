@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The effects rack's meter pool (WindowFactory, made by the start's "Effects Rack" step, issue 82): one slave rack
+    /// The effects rack's meter pool (WindowFactory, made by the start's "Effects Rack" step): one slave rack
     /// meter a rack channel, so the racks' channel limit (PerRackObject) takes every meter and no more.
     /// </summary>
     public class EffectsRackMeterPoolTests

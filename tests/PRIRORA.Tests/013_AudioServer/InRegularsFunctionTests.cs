@@ -7,7 +7,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The audio server's in-regulars function (issue 79): the displays are sent the regulars switched in,
+    /// The audio server's in-regulars function: the displays are sent the regulars switched in,
     /// with the target regularity, and the shared empty list once none is left.
     /// </summary>
     [Collection("Console")]

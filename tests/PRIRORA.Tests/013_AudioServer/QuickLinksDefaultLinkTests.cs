@@ -8,7 +8,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServer
 {
     /// <summary>
-    /// The quick links (ConditionStream, made by the start's "Quick Links" step, issue 82): a link per local and remote
+    /// The quick links (ConditionStream, made by the start's "Quick Links" step): a link per local and remote
     /// surface, numbered from 1, and the link the commands act on at first is the first local surface's.
     /// </summary>
     public class QuickLinksDefaultLinkTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.ChannelView.ViewModels.Live
 {
     /// <summary>
-    /// The details window's insert panel (issue 84): the rack slot its slot control shows is the one the effects
+    /// The details window's insert panel: the rack slot its slot control shows is the one the effects
     /// presets act on. (The OSC panel and its soundscape page hold real-valued controls, which need WPF at run time.)
     /// </summary>
     public class InsertPanelTests

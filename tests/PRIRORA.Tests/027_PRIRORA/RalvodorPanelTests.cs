@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.ChannelView.ViewModels.Live
 {
     /// <summary>
-    /// The details window's Ralvodor panel (issue 84): selected, it gives the path presets the path; its channel
+    /// The details window's Ralvodor panel: selected, it gives the path presets the path; its channel
     /// config names its copy-send-pans switch after the path name. The dynamics panel holds real-valued controls,
     /// which need WPF at run time.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServerSnapshots
 {
     /// <summary>
-    /// The global filter display (068, issue 79): a surface's store or recall edit of one regularity's section
+    /// The global filter display (068): a surface's store or recall edit of one regularity's section
     /// reaches the global filter it was given.
     /// </summary>
     public class GlobalFilterDisplayTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace PRIRORA.Tests.AudioServerSnapshots
 {
     /// <summary>
-    /// The preset engine's section helpers (068, issue 79): a path regularity's processing sections and their
+    /// The preset engine's section helpers (068): a path regularity's processing sections and their
     /// automation sections (each once), and section names read back with the unknown ones dropped.
     /// </summary>
     public class PresetSectionUtilsTests

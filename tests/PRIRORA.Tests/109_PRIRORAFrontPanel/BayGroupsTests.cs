@@ -16,7 +16,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 {
     /// <summary>
     /// The bays' and the strips' function panel group builders, run after the shared functions as the group creator runs
-    /// them (issue 84, h-s8baygrp; issue 106).
+    /// them.
     /// </summary>
     [Collection("ConsoleHardwareConfig")]
     public class BayGroupsTests
@@ -39,7 +39,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
         /// The bay popup's control group stands where the selected path assigner looks it up, with the lock button the
         /// channel details view model builds, and a channel's bay popup functions put the bus lock in its slot. The
         /// start's fast setup linking assignment, made once the window renders, finds the control group built for it
-        /// (issue 110: its assigner throws on a missing group, and every first assignment after it is lost).
+        /// (its assigner throws on a missing group, and every first assignment after it is lost).
         /// </summary>
         [Fact]
         public void TheBayPopupGroupsHoldTheChannelDetailsControlsAndTheBusLock()
@@ -58,7 +58,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
         }
 
         /// <summary>
-        /// The strip function panel (issue 106) pages every bus that 244's shipped settings route strips to: each gets a
+        /// The strip function panel pages every bus that 244's shipped settings route strips to: each gets a
         /// section on a channel's panel (a bus kind the panel cannot page would stop the builder on its assert).
         /// </summary>
         [Fact]
@@ -73,7 +73,7 @@ namespace PRIRORA.Tests.FrontPanel.AssignerConfig
         }
 
         /// <summary>
-        /// A strip's fader panel (issue 124) asks its fader gain and mute at the audio server, at the ids the audio server's
+        /// A strip's fader panel asks its fader gain and mute at the audio server, at the ids the audio server's
         /// fader block makes them for the strip's path.
         /// </summary>
         [Fact]

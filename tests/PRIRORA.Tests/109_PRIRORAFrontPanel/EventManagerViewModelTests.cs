@@ -9,7 +9,7 @@ using Xunit;
 namespace PRIRORA.Tests.FrontPanel.Data
 {
     /// <summary>
-    /// The event manager (issue 84): loading it builds its displays in event list 1 and its twelve labels one per strip,
+    /// The event manager: loading it builds its displays in event list 1 and its twelve labels one per strip,
     /// where 109's group builders place them, and the server's event states reach the selected event's state.
     /// </summary>
     public class EventManagerViewModelTests

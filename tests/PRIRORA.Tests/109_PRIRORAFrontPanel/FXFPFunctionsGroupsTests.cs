@@ -12,7 +12,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 {
     /// <summary>
-    /// The effects bay's function panel builder the group creator runs (issue 84, h-s8fxfp), made by name as the
+    /// The effects bay's function panel builder the group creator runs, made by name as the
     /// creator makes it, under a fresh assigner; its groups are read from the group manager.
     /// </summary>
     public class FXFPFunctionsGroupsTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace PRIRORA.Tests.FrontPanel
 {
     /// <summary>
-    /// The front panel's start (issue 106): its layer manager makes a formatted layer of the OSC control paths where
+    /// The front panel's start: its layer manager makes a formatted layer of the OSC control paths where
     /// SupportsOscControl is on, and each formatted layer follows its regularity's path number map, which the viewer
     /// holds only for the regularities PathDisplayNumMapConstants maps.
     /// </summary>

@@ -14,7 +14,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 {
     /// <summary>
-    /// Builders the group creator runs that came in with issue 84 (h-s8bld): each is made by name, as the creator
+    /// Builders the group creator runs: each is made by name, as the creator
     /// makes it, once a process, and its groups are read from the group manager.
     /// </summary>
     public class FrontPanelCreatorBuildersTests

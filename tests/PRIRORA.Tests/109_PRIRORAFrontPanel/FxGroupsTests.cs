@@ -13,7 +13,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.FrontPanel.AssignerConfig
 {
     /// <summary>
-    /// The effects builders the group creator runs (issue 84, h-s8fxb): each is made by name, as the creator makes
+    /// The effects builders the group creator runs: each is made by name, as the creator makes
     /// it, once a process, under a fresh assigner, and its groups are read from the group manager.
     /// </summary>
     public class FxGroupsTests

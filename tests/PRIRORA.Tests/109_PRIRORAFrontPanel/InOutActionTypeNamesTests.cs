@@ -6,7 +6,7 @@ using InputActionType = PRIRORA.IOActionManagement.InputActionManager.InputActio
 
 namespace PRIRORA.Tests.FrontPanel.Controls
 {
-    /// <summary>The cue details' labels of action types and fire points (issue 84).</summary>
+    /// <summary>The cue details' labels of action types and fire points.</summary>
     public class InOutActionTypeNamesTests
     {
         [Fact]

@@ -14,7 +14,7 @@ using Dialogs = PRIRORA.ModalDialogLib.ModalDialog;
 namespace PRIRORA.Tests.FrontPanel.Shared.Helper
 {
     /// <summary>
-    /// The remote login dialog (issue 84): a remote server of the connectivity page's server list
+    /// The remote login dialog: a remote server of the connectivity page's server list
     /// that awaits a password opens the REMOTE LOGIN dialog, and the password entered goes to the
     /// connectivity command function with SetRemotePassword.
     /// </summary>

@@ -9,7 +9,7 @@ using PRIRORA.RalneRen.Platform.PathNumberMapViewer;
 namespace PRIRORA.Tests.RalneRenPlatform
 {
     /// <summary>
-    /// This build maps the paths of the regularities PathDisplayNumMapConstants lists (issue 82): the
+    /// This build maps the paths of the regularities PathDisplayNumMapConstants lists: the
     /// path number map viewer shows a path only once the audio server has published its regularity's
     /// display number map. While it lives, a fresh viewer (the program makes one at its start, and its
     /// map controls can be made once per assigner, so on a fresh assigner) reads the given

@@ -9,7 +9,7 @@ namespace PRIRORA.Tests.RalneRenPlatform
 {
     /// <summary>
     /// The console's telnet access switch followed by the server (TelnetAccessControl, the start's
-    /// "InitTelnetAccessControl" step, issue 82): its helper control stands beside the project's own "Automatic"
+    /// "InitTelnetAccessControl" step): its helper control stands beside the project's own "Automatic"
     /// console control on one assigner, and the switch's LED sets whether telnet is asked for.
     /// </summary>
     public class TelnetAccessControlTests

@@ -9,7 +9,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.UIFramework.Assigner
 {
     /// <summary>
-    /// The bool list control (issue 84) that a Blacklight port shows its bridge device's PSU
+    /// The bool list control that a Blacklight port shows its bridge device's PSU
     /// statuses with: it shows the list its function displays.
     /// </summary>
     public class BoolListAssignerControlTests

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.ViewModel
 {
-    /// <summary>The automation screen's cue navigator display and cue list (issue 84).</summary>
+    /// <summary>The automation screen's cue navigator display and cue list.</summary>
     public class CueNavigatorAndCueListTests
     {
         private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);

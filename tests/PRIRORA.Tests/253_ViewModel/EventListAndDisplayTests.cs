@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.ViewModel
 {
-    /// <summary>The event manager's event list and selected event displays (issue 84).</summary>
+    /// <summary>The event manager's event list and selected event displays.</summary>
     public class EventListAndDisplayTests
     {
         private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);

@@ -11,7 +11,7 @@ using Xunit;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// The automation screen's fade timers (issue 84): the cell selection that the cross-fade filter's editor
+    /// The automation screen's fade timers: the cell selection that the cross-fade filter's editor
     /// edits many cells through (the editor itself holds WPF validation rules, which do not load here).
     /// </summary>
     public class FadeTimersTests

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PRIRORA.Tests.ViewModel
 {
-    /// <summary>The fader start source's settings as the event manager builds them by class name (issue 84).</summary>
+    /// <summary>The fader start source's settings as the event manager builds them by class name.</summary>
     public class FaderStartSourceSettingsTests
     {
         private static readonly FieldInfo s_theAssigner = typeof(Assigner).GetField("_theAssigner", BindingFlags.NonPublic | BindingFlags.Static);

@@ -12,7 +12,7 @@ using TypeData = PRIRORA.NetworkTypes.AvailableEffectsRackBlocksValueEventArgs.T
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's FX list (issue 84): the effects the rack's available blocks allow per channel mode, from the
+    /// 253's FX list: the effects the rack's available blocks allow per channel mode, from the
     /// "FXRackAvailableProcessing" display its control receives.
     /// </summary>
     public class FxListDisplayTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's menu lists manager (issue 84): it builds the event source and destination menus and
+    /// 253's menu lists manager: it builds the event source and destination menus and
     /// the soft key menu from its lists.
     /// </summary>
     public class MenuListsManagerTests

@@ -16,7 +16,7 @@ using Xunit;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's menu lists (issue 84): the lists the menu lists manager places in the soft key and
+    /// 253's menu lists: the lists the menu lists manager places in the soft key and
     /// event source menus build their menus, and long menus are split into folders.
     /// </summary>
     public class MenuListsTests

@@ -15,7 +15,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's strip and status view models that came in with issue 79 step 2: the routes list's
+    /// 253's strip and status view models: the routes list's
     /// point selections built under the names the front panel's groups list, the strip's select in
     /// quick link mode, the connectivity status folding the connections and the combined status,
     /// and a status message's display type. (The strip's routes list and the stem details hold real

@@ -11,7 +11,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// 253's strip (issue 79 step 2): its polarity/delay context builds its button under the
+    /// 253's strip: its polarity/delay context builds its button under the
     /// strip's prefix and loads the box beside it. (The strip itself holds real values, which need
     /// WPF at run time, and is not run.) The rehearse mode group names that the strips' input details
     /// show follow the audio server's name functions.
