@@ -65,10 +65,10 @@ namespace PRIRORA.ProjectLib
                 // OnProxyClientAdded and OnProxyClientRemoved use it right away.
                 this.DataAssignments = new ClientDataAssignments(ipAddress);
                 
-                this.ConnectedProxies = new ConfigConverterDriveConverter();
+                this.ConnectedProxies = new ProxyClientConnections();
                 // These handlers are attached before any caller can subscribe through the public
                 // ProxyClientAdded and ProxyClientRemoved events. So tags are applied or cleared
-                // in these handlers before outside subscribers run, as long as ConfigConverterDriveConverter raises
+                // in these handlers before outside subscribers run, as long as ProxyClientConnections raises
                 // its handlers in subscription order.
                 this.ConnectedProxies.activeNames += this.OnProxyClientAdded;
                 this.ConnectedProxies.colorEnabled += this.OnProxyClientRemoved;
@@ -91,7 +91,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Gets the contained client instances
         /// </summary>
-        private ConfigConverterDriveConverter ConnectedProxies { get; set; }
+        private ProxyClientConnections ConnectedProxies { get; set; }
 
         /// <summary>
         /// Occurs when the tag name of a client has changed
@@ -108,7 +108,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         public event EventHandler ProxyClientAdded
         {
-            // Subscribers are forwarded straight to the inner ConfigConverterDriveConverter, so the sender they get
+            // Subscribers are forwarded straight to the inner ProxyClientConnections, so the sender they get
             // is the ProxyClient itself and not this manager.
             add
             {

@@ -12,7 +12,7 @@ namespace PRIRORA.ProjectLib
 {
     //manages operation context state for a WCF service with connect/disconnect events
     //this class is Proxy Client Manager used at the backend to keep track of connected project editors, audio servers or anything else that shows up on the network
-    internal class ConfigConverterDriveConverter
+    internal class ProxyClientConnections
     { 
         //When proxy clients are connected we check their connection type against this hash of app types that are expected so we know they can contain data. 
         readonly HashSet<ComponentType> expectedComponentTypes =
@@ -40,7 +40,7 @@ namespace PRIRORA.ProjectLib
         //if a proxy client reconnects but uses the same unique id, then the last operation context will be used
         readonly OperationContextManagerWithKeepAlive<Guid, IProjectServiceCallback> operationContexts = new OperationContextManagerWithKeepAlive<Guid, IProjectServiceCallback>(TimeSpan.FromSeconds(45));
 
-        public ConfigConverterDriveConverter()
+        public ProxyClientConnections()
         {            
         }
 
