@@ -17,7 +17,7 @@ namespace PRIRORA.ProjectLib
         private static readonly SeverityTraceSource Trace = new SeverityTraceSource("ProjectItemManager", SourceLevels.Warning);
         private const char kIndexSeparator = '#';
         private readonly object _IndexersLock = new object();
-        private List<StubStackDriveConverter> _ExistingIndexers = new List<StubStackDriveConverter>();
+        private List<ItemData> _ExistingIndexers = new List<ItemData>();
 
         #endregion Fields
 
@@ -46,9 +46,9 @@ namespace PRIRORA.ProjectLib
 
                 Trace.TraceEvent(TraceEventType.Information, 0,
                                  "AddProjectItem: Added {0}", item.Name());
-                StubStackDriveConverter newSerializer = IsIndexer(item.Name())
+                ItemData newSerializer = IsIndexer(item.Name())
                                                                   ? new SolutionHelperDriveConverter(item)
-                                                                  : new StubStackDriveConverter(item);
+                                                                  : new ItemData(item);
                 newSerializer.DefaultSerializationScheme = defaultScheme;
                 if (datalessItem)
                 {
@@ -70,7 +70,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.Item == item);
+                ItemData indexer = _ExistingIndexers.Find(ind => ind.Item == item);
                 if (indexer == null)
                 {
                     throw new InvalidOperationException(item.Name() + ": is not registered.");
@@ -106,7 +106,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                ItemData indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
                 if (indexer != null)
                 {
                     IMementoSerializer ser;
@@ -142,7 +142,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                StubStackDriveConverter indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                ItemData indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
                 if (indexer != null)
                 {
                     IEnumerable<IMementoSerializer> serializers;
@@ -234,11 +234,11 @@ namespace PRIRORA.ProjectLib
         /// <param name="name">The name of the item to find.</param>
         /// <param name="indexer">container index</param>
         /// <returns>The found ProjectItem or null if not found.</returns>
-        public IProjectItem FindItemByName(string name, out StubStackDriveConverter indexer)
+        public IProjectItem FindItemByName(string name, out ItemData indexer)
         {
             lock (_IndexersLock)
             {
-                foreach (StubStackDriveConverter container in _ExistingIndexers)
+                foreach (ItemData container in _ExistingIndexers)
                 {
                     IProjectItem item = container.ReplacePage(name);
                     if (item != null)
@@ -259,7 +259,7 @@ namespace PRIRORA.ProjectLib
         /// <returns>Project Item</returns>
         public IProjectItem FindItemByName(String name)
         {
-            StubStackDriveConverter unused;
+            ItemData unused;
             return FindItemByName(name, out unused);
         }
 
@@ -302,7 +302,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                StubStackDriveConverter container = _ExistingIndexers.Find(con => con.Item == item);
+                ItemData container = _ExistingIndexers.Find(con => con.Item == item);
                 if (container != null)
                 {
                     container.SerializationSchemeCallback = serializationDelegate;
@@ -323,7 +323,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                StubStackDriveConverter group = _ExistingIndexers.Find(con => con.ReplacePage(pi.Name()) != null);
+                ItemData group = _ExistingIndexers.Find(con => con.ReplacePage(pi.Name()) != null);
                 if (group != null && group.SerializationSchemeCallback != null)
                 {
                     return group.SerializationSchemeCallback;
@@ -350,13 +350,13 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                List<StubStackDriveConverter> orderedItems = new List<StubStackDriveConverter>();
+                List<ItemData> orderedItems = new List<ItemData>();
 
                 // For each projectItemName, find it in the existing item list. If it exists
                 // add it to the ordered item list.
                 foreach (string name in projectItemNames.ToList())
                 {
-                    StubStackDriveConverter matchedItem = _ExistingIndexers.Find(con => con.Item.Name().Equals(name));
+                    ItemData matchedItem = _ExistingIndexers.Find(con => con.Item.Name().Equals(name));
                     if (matchedItem != null)
                     {
                         if (orderedItems.FirstOrDefault(ord => ord.Item.Name().Equals(name)) == null)

@@ -13,7 +13,7 @@ namespace PRIRORA.ProjectLib
     /// Parent item that owns indexed child items, with changes held back in a pending queue until
     /// CopyCondition applies them.
     /// </summary>
-    class SolutionHelperDriveConverter : StubStackDriveConverter
+    class SolutionHelperDriveConverter : ItemData
     {
         private List<IProjectItem> items;
         private readonly List<TreeNodeSiteDriveConverter> pendingRequests;

@@ -188,7 +188,7 @@ namespace PRIRORA.ProjectLib
             var startTick = Environment.TickCount;
 
             ProjectItemMemento itemMemento = null;
-            StubStackDriveConverter container;
+            ItemData container;
             IProjectItem projectItem;
             // The lookup and deserialization are done under the lock, but Load is called outside
             // it so a long load does not block other client calls.
@@ -254,7 +254,7 @@ namespace PRIRORA.ProjectLib
             }
             lock (lockObject)
             {
-                StubStackDriveConverter container;
+                ItemData container;
                 var projectItem = GetProjectItemDataByName(projectItemName, out container);
 
                 byte[] ret = null;
@@ -626,7 +626,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private byte[] SaveAndSerializeItemMemento(IProjectItem projectItem, StubStackDriveConverter container)
+        private byte[] SaveAndSerializeItemMemento(IProjectItem projectItem, ItemData container)
         {
             projectItem.Save(out ProjectItemMemento itemMemento);
             // A mismatch between a null memento and the dataless flag is only logged. Saving still
@@ -721,7 +721,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private IProjectItem GetProjectItemDataByName(string projectItemName, out StubStackDriveConverter container)
+        private IProjectItem GetProjectItemDataByName(string projectItemName, out ItemData container)
         {
             IProjectItem projectItem = projectItemCollection.FindItemByName(projectItemName, out container);
 
@@ -737,7 +737,7 @@ namespace PRIRORA.ProjectLib
 
         private IProjectItem GetProjectItemDataByName(string projectItemName)
         {
-            return GetProjectItemDataByName(projectItemName, out StubStackDriveConverter container);
+            return GetProjectItemDataByName(projectItemName, out ItemData container);
         }
 
         internal void ViewControl()

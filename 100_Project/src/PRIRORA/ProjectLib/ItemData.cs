@@ -7,7 +7,7 @@ namespace PRIRORA.ProjectLib
     /// Base wrapper for a single project item with no children; subclasses add child lookup and
     /// status.
     /// </summary>
-    class StubStackDriveConverter
+    class ItemData
     {
         private IProjectItem item;
         private List<IMementoSerializer> serializers;
@@ -15,7 +15,7 @@ namespace PRIRORA.ProjectLib
         private SerializationSchemeDelegate serializationSchemeCallback;
         private bool datalessItem;
 
-        public StubStackDriveConverter(IProjectItem item)
+        public ItemData(IProjectItem item)
         {
             Item = item;
             Serializers = new List<IMementoSerializer>();
