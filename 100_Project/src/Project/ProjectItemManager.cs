@@ -47,7 +47,7 @@ namespace PRIRORA.ProjectLib
                 Trace.TraceEvent(TraceEventType.Information, 0,
                                  "AddProjectItem: Added {0}", item.Name());
                 ItemData newSerializer = IsIndexer(item.Name())
-                                                                  ? new SolutionHelperDriveConverter(item)
+                                                                  ? new IndexingItemData(item)
                                                                   : new ItemData(item);
                 newSerializer.DefaultSerializationScheme = defaultScheme;
                 if (datalessItem)
@@ -77,9 +77,9 @@ namespace PRIRORA.ProjectLib
                 }
 
                 List<IMementoSerializer> serializersContainer;
-               if (indexer is SolutionHelperDriveConverter && bIsIndexableEntity)
+               if (indexer is IndexingItemData && bIsIndexableEntity)
                 {
-                    serializersContainer = ((SolutionHelperDriveConverter)indexer).ChildSerializers;
+                    serializersContainer = ((IndexingItemData)indexer).ChildSerializers;
                 }
                 else
                 {
@@ -110,11 +110,11 @@ namespace PRIRORA.ProjectLib
                 if (indexer != null)
                 {
                     IMementoSerializer ser;
-                    if (indexer is SolutionHelperDriveConverter && IsIndexableEntityName(itemName))
+                    if (indexer is IndexingItemData && IsIndexableEntityName(itemName))
                     {
                         ser =
-                            (indexer as SolutionHelperDriveConverter).ChildSerializers.FirstOrDefault(
-                                s => s.Scheme == (indexer as SolutionHelperDriveConverter).ChildDefaultSerializationScheme);
+                            (indexer as IndexingItemData).ChildSerializers.FirstOrDefault(
+                                s => s.Scheme == (indexer as IndexingItemData).ChildDefaultSerializationScheme);
                     }
                     else
                     {
@@ -146,9 +146,9 @@ namespace PRIRORA.ProjectLib
                 if (indexer != null)
                 {
                     IEnumerable<IMementoSerializer> serializers;
-                    if (indexer is SolutionHelperDriveConverter && IsIndexableEntityName(itemName))
+                    if (indexer is IndexingItemData && IsIndexableEntityName(itemName))
                     {
-                        serializers = ((SolutionHelperDriveConverter)indexer).ChildSerializers;
+                        serializers = ((IndexingItemData)indexer).ChildSerializers;
                     }
                     else
                     {
@@ -178,8 +178,8 @@ namespace PRIRORA.ProjectLib
             {
                 if (IsIndexer(item.Name()))
                 {
-                    SolutionHelperDriveConverter indexer =
-                        _ExistingIndexers.Find(ind => ind.Item == item) as SolutionHelperDriveConverter;
+                    IndexingItemData indexer =
+                        _ExistingIndexers.Find(ind => ind.Item == item) as IndexingItemData;
                     if (indexer == null)
                     {
                         throw new InvalidOperationException(item.Name() + ": is not registered or is not indexed parent");
@@ -215,8 +215,8 @@ namespace PRIRORA.ProjectLib
                 {
                     throw new InvalidOperationException("Bad indexed project item name " + item.Name());
                 }
-                SolutionHelperDriveConverter parentIndexer =
-                    _ExistingIndexers.OfType<SolutionHelperDriveConverter>().ToList().Find(ind => ind.Item.Name() == parentName);
+                IndexingItemData parentIndexer =
+                    _ExistingIndexers.OfType<IndexingItemData>().ToList().Find(ind => ind.Item.Name() == parentName);
                 if (parentIndexer != null)
                 {
                     parentIndexer.InsertEmulator(new TreeNodeSiteDriveConverter { RequestedItem = item, ItemRequestType = requestType });
@@ -271,7 +271,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                var containers = _ExistingIndexers.OfType<SolutionHelperDriveConverter>().ToList();
+                var containers = _ExistingIndexers.OfType<IndexingItemData>().ToList();
                 containers.ForEach(container => container.CopyCondition());
             }
         }

@@ -13,7 +13,7 @@ namespace PRIRORA.ProjectLib
     /// Parent item that owns indexed child items, with changes held back in a pending queue until
     /// CopyCondition applies them.
     /// </summary>
-    class SolutionHelperDriveConverter : ItemData
+    class IndexingItemData : ItemData
     {
         private List<IProjectItem> items;
         private readonly List<TreeNodeSiteDriveConverter> pendingRequests;
@@ -21,7 +21,7 @@ namespace PRIRORA.ProjectLib
         private MementoSerializationScheme childDefaultSerializationScheme;
         private static readonly SeverityTraceSource IndexingTrace = new SeverityTraceSource("IndexingItemData");
 
-        public SolutionHelperDriveConverter(IProjectItem item) : base(item)
+        public IndexingItemData(IProjectItem item) : base(item)
         {
             items = new List<IProjectItem>();
             pendingRequests = new List<TreeNodeSiteDriveConverter>();
