@@ -21,7 +21,7 @@ namespace PRIRORA.ProjectLib
         private DirectoryInfo BackgroundDirB;
         private DirectoryInfo InUseDir;
         private Area _currentDir;
-        private TextFileTableDriveConverter DiskData;
+        private FlagFile DiskData;
 
         private readonly object _dataLock = new object();
 
@@ -235,7 +235,7 @@ namespace PRIRORA.ProjectLib
                 BackgroundDirB = new DirectoryInfo(Path.Combine(TopDir.FullName, AreaBDatName));
                 BackgroundDirB.Create();
                 InUseDir = BackgroundDirA;
-                DiskData = new TextFileTableDriveConverter();
+                DiskData = new FlagFile();
             }
             catch (System.Exception e)
             {

@@ -21,7 +21,7 @@ namespace PRIRORA.ProjectLib
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("ClientRestore", SourceLevels.Information);
 
         // Handles the record of restores for the local audio server
-        private readonly TextFileTableDriveConverter localRestoreRecord = new TextFileTableDriveConverter();
+        private readonly FlagFile localRestoreRecord = new FlagFile();
 
         // String representing the "Restoring" file which is created when restoring
         private readonly string restoringFilePath = Path.Combine(PRIRORA.UtilsLib.SystemFilePaths.ProjectBackgroundDir, "Restoring");

@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     /// Creates and deletes empty marker files. Both methods take one lock per instance, and neither
     /// ever throws: failures are only traced.
     /// </summary>
-    internal class TextFileTableDriveConverter
+    internal class FlagFile
     {
         private const int bufferSize = 4*1024;
         private readonly object syncObject = new object();
