@@ -14,7 +14,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 1.x archive
     /// </summary>
-    internal class ImageHelperDriveConverter : ReferenceLayoutDriveConverter
+    internal class ImageHelperDriveConverter : ReadClientsDataWorkElement
     {
         public ImageHelperDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
 		{

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 2.x to 4.x archive
     /// </summary>
-    internal class TreeNodeHelperDriveConverter : ReferenceLayoutDriveConverter
+    internal class TreeNodeHelperDriveConverter : ReadClientsDataWorkElement
     {
         public TreeNodeHelperDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
         {

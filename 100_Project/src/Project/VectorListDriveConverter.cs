@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 5.x and later archive which has a directory for each client named by its tag
     /// </summary>
-    internal class VectorListDriveConverter : ReferenceLayoutDriveConverter
+    internal class VectorListDriveConverter : ReadClientsDataWorkElement
     {
         public VectorListDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
 		{

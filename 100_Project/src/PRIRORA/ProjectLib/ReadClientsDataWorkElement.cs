@@ -15,7 +15,7 @@ namespace PRIRORA.ProjectLib
     /// Base reader for one archive layout. Subclasses decide the directory name for each client and
     /// the item type built for each file.
     /// </summary>
-    internal abstract class ReferenceLayoutDriveConverter : WorkElement
+    internal abstract class ReadClientsDataWorkElement : WorkElement
     {
         private ProjectMetadata metadata;
         private String dataPath;
@@ -49,7 +49,7 @@ namespace PRIRORA.ProjectLib
         protected abstract BinaryProjectItemData CreateItemData(string clientTagName, string dirName, string itemName);
         protected static readonly SeverityTraceSource traceSource = new SeverityTraceSource("ReadClientsDataWorkElement", System.Diagnostics.SourceLevels.Information);
 
-        protected ReferenceLayoutDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, "Read all client data from file")
+        protected ReadClientsDataWorkElement(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, "Read all client data from file")
         {
             DataPath = path;
             ProxyClients = clients;
