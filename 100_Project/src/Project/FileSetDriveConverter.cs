@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
     /// Saves into the temp folder and then copies the result to the background folder instead of
     /// zipping it.
     /// </summary>
-    internal class FileSetDriveConverter : ActionManagerDriveConverter
+    internal class FileSetDriveConverter : SaveAllClientsWorkElementBase
     {
         private readonly CopyToBackgroundWorkElement containerCache;
 

@@ -9,7 +9,7 @@ using TraceEventType = System.Diagnostics.TraceEventType;
 
 namespace PRIRORA.ProjectLib
 {
-    internal class SolutionSerializerDriveConverter : ActionManagerDriveConverter
+    internal class SolutionSerializerDriveConverter : SaveAllClientsWorkElementBase
     {
         readonly string filterPosition;
         readonly ZipWorkElement captionLength;

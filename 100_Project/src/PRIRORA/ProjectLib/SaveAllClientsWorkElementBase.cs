@@ -14,13 +14,13 @@ namespace PRIRORA.ProjectLib {
     /// Base class for whole-project saves. It runs one client save per proxy, then builds the
     /// metadata, then writes everything to the temp folder.
     /// </summary>
-    internal abstract class ActionManagerDriveConverter : WorkElement {
+    internal abstract class SaveAllClientsWorkElementBase : WorkElement {
         private readonly WorkElement outputCollection;
         private readonly WorkElement syncObject;
         private readonly List<OutlineHelperDriveConverter> generatorDisposed = new List<OutlineHelperDriveConverter>();
         private List<ProxyClient> parentGenerator;
 
-        protected ActionManagerDriveConverter(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords = null)
+        protected SaveAllClientsWorkElementBase(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords = null)
         : base(nameToken, reasonCount, activeKeywords) {
             ClientsToSave = syncObjectLength;
             // Client saves are created in the constructor. Later changes to ClientsToSave do not
