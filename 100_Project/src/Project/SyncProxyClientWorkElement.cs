@@ -25,7 +25,7 @@ namespace PRIRORA.ProjectLib
             : base(jobId, description, new List<ProxyClient> { targetProxy }, RegistryConverterDriveConverter.Empty)
         {
             targetDetails = targetProxy.Details;
-            DataLoadWork = new OutlineHelperDriveConverter(this, "Copy proxy client " + sourceProxy.Details?.ToString(), sourceProxy, SaveRequestDataMode.SaveData);
+            DataLoadWork = new SaveProxyClientWorkElement(this, "Copy proxy client " + sourceProxy.Details?.ToString(), sourceProxy, SaveRequestDataMode.SaveData);
             saveDataWork = new ToolbarHelperDriveConverter(this, SystemFilePaths.ProjectTempDir);
             createMetadataWork = new TeltanexConverterDriveConverter(this, "Create file metadata after sync", SystemFilePaths.ProjectTempDir,
                 new List<ProxyClientDetails> { targetDetails });

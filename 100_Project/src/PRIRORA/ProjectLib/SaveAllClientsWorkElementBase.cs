@@ -17,7 +17,7 @@ namespace PRIRORA.ProjectLib {
     internal abstract class SaveAllClientsWorkElementBase : WorkElement {
         private readonly WorkElement outputCollection;
         private readonly WorkElement syncObject;
-        private readonly List<OutlineHelperDriveConverter> generatorDisposed = new List<OutlineHelperDriveConverter>();
+        private readonly List<SaveProxyClientWorkElement> generatorDisposed = new List<SaveProxyClientWorkElement>();
         private List<ProxyClient> parentGenerator;
 
         protected SaveAllClientsWorkElementBase(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords = null)
@@ -67,12 +67,12 @@ namespace PRIRORA.ProjectLib {
                 var saveRequestDataMode = Directory.Exists(Path.Combine(SystemFilePaths.ProjectTempDir, workElement.Details.TagName))
                 ? SaveRequestDataMode.SaveOnlyChangedData
                 : SaveRequestDataMode.SaveData;
-                generatorDisposed.Add(new OutlineHelperDriveConverter(this, "Save proxy client " + workElement.Details?.ToString(),
+                generatorDisposed.Add(new SaveProxyClientWorkElement(this, "Save proxy client " + workElement.Details?.ToString(),
                 workElement, saveRequestDataMode));
             }
         }
 
-        private void ProcessStub(OutlineHelperDriveConverter nameToken) {
+        private void ProcessStub(SaveProxyClientWorkElement nameToken) {
             outputCollection.InputData.AddRange(nameToken.OutputData);
         }
     }

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib {
     /// Saves one proxy client into the project temp folder. It queues child work elements and then
     /// runs them strictly in the order they were added.
     /// </summary>
-    internal class OutlineHelperDriveConverter : WorkElement {
+    internal class SaveProxyClientWorkElement : WorkElement {
         private readonly ProxyClient nameToken;
         private readonly SaveRequestDataMode optionsInitialized;
         private readonly string generatorHandle;
@@ -24,7 +24,7 @@ namespace PRIRORA.ProjectLib {
 
         private readonly List<WorkElement> parentAddress = new List<WorkElement>();
 
-        public OutlineHelperDriveConverter(WorkElement nameToken, string reasonCount, ProxyClient syncObjectLength,
+        public SaveProxyClientWorkElement(WorkElement nameToken, string reasonCount, ProxyClient syncObjectLength,
         SaveRequestDataMode activeKeywords)
         : base(nameToken, reasonCount) {
             this.nameToken = syncObjectLength;
