@@ -30,7 +30,7 @@ namespace PRIRORA.ProjectLib {
             // time.
             syncObject = new TeltanexConverterDriveConverter(this, "Create file metadata for save", SystemFilePaths.ProjectTempDir,
             ClientsToSave.Select(proxy => proxy.Details).ToList());
-            outputCollection = new ToolbarHelperDriveConverter(this, SystemFilePaths.ProjectTempDir, activeKeywords);
+            outputCollection = new SaveAllClientDataToFsWorkElement(this, SystemFilePaths.ProjectTempDir, activeKeywords);
         }
 
         public List<ProxyClient> ClientsToSave {

@@ -9,7 +9,7 @@ namespace PRIRORA.ProjectLib
     /// Writes every input that supports file-system operations into the target folder, in input
     /// order. All other inputs are ignored.
     /// </summary>
-    internal class ToolbarHelperDriveConverter : WorkElement
+    internal class SaveAllClientDataToFsWorkElement : WorkElement
     {
         private readonly string currentGenerator;
 
@@ -17,7 +17,7 @@ namespace PRIRORA.ProjectLib
         /// The second constructor argument is the target directory, not a description. The
         /// description is fixed.
         /// </summary>
-        public ToolbarHelperDriveConverter(WorkElement nameToken, string reasonCount, ThreadPriority? syncObjectLength = null) 
+        public SaveAllClientDataToFsWorkElement(WorkElement nameToken, string reasonCount, ThreadPriority? syncObjectLength = null) 
             : base(nameToken, "Save all client data to FS", syncObjectLength)
         {
             currentGenerator = reasonCount;
