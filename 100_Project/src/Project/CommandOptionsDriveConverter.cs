@@ -93,7 +93,7 @@ namespace PRIRORA.ProjectLib
         {
             try
             {
-                AddinInfoDriveConverter prologPrinter = new AddinInfoDriveConverter(Debugger);
+                ClientRestoreParameters prologPrinter = new ClientRestoreParameters(Debugger);
                 // The resolver is filled in by this call and read by Restore afterwards.
                 if (parentData.DisposeStream(this.loadId, prologPrinter))
                 {
@@ -127,12 +127,12 @@ namespace PRIRORA.ProjectLib
             cleanUnload.Run();
         }
 
-        private void Restore(AddinInfoDriveConverter prologPrinter)
+        private void Restore(ClientRestoreParameters prologPrinter)
         {
             // Establish the source of the client data being loaded
             this.LogRestoreSource(prologPrinter);
 
-            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.zipData)
+            if (prologPrinter.Source == ClientRestoreParameters.DialogResolverDriveConverter.zipData)
             {
                 // User archives are unzipped into the shared temp folder; background data is read
                 // where it already is.
@@ -152,11 +152,11 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Logs the information source either background or user file for the UI restore.
         /// </summary>
-        private void LogRestoreSource(AddinInfoDriveConverter prologPrinter)
+        private void LogRestoreSource(ClientRestoreParameters prologPrinter)
         {
             string type;
             string source;
-            if (prologPrinter.Source == AddinInfoDriveConverter.DialogResolverDriveConverter.background)
+            if (prologPrinter.Source == ClientRestoreParameters.DialogResolverDriveConverter.background)
             {
                 type = @"background";
                 source = prologPrinter.CurBgndPath + @" """ + prologPrinter.CurZipDataPath + @"""";

@@ -71,7 +71,7 @@ namespace PRIRORA.ProjectLib
         /// <returns>
         /// There is data to restore and the client may restore it.
         /// </returns>
-        public bool DisposeStream(ProxyClientDetails details, AddinInfoDriveConverter nameToken)
+        public bool DisposeStream(ProxyClientDetails details, ClientRestoreParameters nameToken)
         {
             // Skipping is checked first, so an interrupted or exhausted client logs why it was
             // skipped, not the missing-data warning.
@@ -103,7 +103,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         /// <param name="details"> Object containing this client's details.</param>
         /// <param name="nameToken"> Saved data paths for this client.</param>
-        public void BatchBuildEmulator(ProxyClientDetails details, AddinInfoDriveConverter nameToken)
+        public void BatchBuildEmulator(ProxyClientDetails details, ClientRestoreParameters nameToken)
         {
             // The defaults are kept only when there is data but the previous load was interrupted;
             // the later checks override them in turn.

@@ -8,7 +8,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Granular showfile loading information.
     /// </summary>
-    internal class AddinInfoDriveConverter
+    internal class ClientRestoreParameters
     {
         private readonly SeverityTraceSource trace;
         private readonly DirectoryInfo backgroundDirInfo;
@@ -16,7 +16,7 @@ namespace PRIRORA.ProjectLib
         private bool backgroundExists;
         private DateTime timeSaved;
 
-        public AddinInfoDriveConverter(SeverityTraceSource trace)
+        public ClientRestoreParameters(SeverityTraceSource trace)
         {
             this.trace = trace;
             backgroundDirInfo = Singleton.Instance.Server.Background.GetLastSavedDir();
