@@ -4,11 +4,11 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Pairs a project item with the kind of request made for it.
     /// </summary>
-    internal class SelectionTypeDatabaseEditor
+    internal class ItemRequestData
     {
         #region Constructors and Destructors
 
-        public SelectionTypeDatabaseEditor()
+        public ItemRequestData()
         {
         }
         #endregion
