@@ -15,7 +15,7 @@ namespace PRIRORA.ProjectLib
     /// Base for loading a show file onto a set of clients. A subclass fills DataDirectoryPath, then
     /// calls SaveClient to pick the reader and ShowForm to push its output.
     /// </summary>
-    internal abstract class MenuItemSettingsDriveConverter : ProjectQueueDriveConverter
+    internal abstract class MenuItemSettingsDriveConverter : LoadClientsWorkElement
     {
         private readonly List<ProxyClient> clients;
         private ReadMetadataWorkElement metadataReader;

@@ -10,7 +10,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// This class is responsible for creating work elements to sync the data of one proxy client to another.
     /// </summary>
-    internal class SyncProxyClientWorkElement : ProjectQueueDriveConverter
+    internal class SyncProxyClientWorkElement : LoadClientsWorkElement
     {
         private readonly WorkElement saveDataWork;
         private readonly WorkElement createMetadataWork;

@@ -13,7 +13,7 @@ namespace PRIRORA.ProjectLib
     /// Runs the common load sequence: version checks, then a pre-clear, then a per-client load,
     /// then the log entry.
     /// </summary>
-    internal abstract class ProjectQueueDriveConverter : WorkElement
+    internal abstract class LoadClientsWorkElement : WorkElement
     {
         private readonly List<WorkElement> checkVersionElements = new List<WorkElement>();
 		private readonly List<WorkElement> loadElements = new List<WorkElement>();
@@ -23,7 +23,7 @@ namespace PRIRORA.ProjectLib
         private WorkElement dataLoadWork;
         private List<ProxyClient> proxyClientsForLoad;
 
-        protected ProjectQueueDriveConverter(int id, string description, List<ProxyClient> clients, RegistryConverterDriveConverter source)
+        protected LoadClientsWorkElement(int id, string description, List<ProxyClient> clients, RegistryConverterDriveConverter source)
 			: base(id, description)
         {
             ProxyClientsForLoad = clients;
