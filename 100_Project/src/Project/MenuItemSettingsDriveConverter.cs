@@ -55,7 +55,7 @@ namespace PRIRORA.ProjectLib
             // Oldest version files are stored as discrete files for each client
             if (metadata.MajorVersion <= 1)
             {
-                DataLoadWork = new ImageHelperDriveConverter(this, DataDirectoryPath, clients, metadata);
+                DataLoadWork = new Version1ClientsLoader(this, DataDirectoryPath, clients, metadata);
             }
             // Later version files use a directory for each client named by client type and network index
             else if (metadata.MajorVersion <= 4)

@@ -14,9 +14,9 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 1.x archive
     /// </summary>
-    internal class ImageHelperDriveConverter : ReadClientsDataWorkElement
+    internal class Version1ClientsLoader : ReadClientsDataWorkElement
     {
-        public ImageHelperDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
+        public Version1ClientsLoader(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
 		{
         }
 
