@@ -82,7 +82,7 @@ namespace PRIRORA.ProjectLib
 
             foreach (ProxyClient client in ProxyClientsForLoad)
             {
-                PaneTreeDriveConverter generateLoadRequestsWorkElement = new PaneTreeDriveConverter(this, "Load proxy client " + client.Details, client, CreateDataSelector(client));
+                LoadProxyClientWorkElement generateLoadRequestsWorkElement = new LoadProxyClientWorkElement(this, "Load proxy client " + client.Details, client, CreateDataSelector(client));
                 // Every client gets the full output of all clients. The selector in each element
                 // then picks that client's items.
                 generateLoadRequestsWorkElement.InputData.AddRange(DataLoadWork.OutputData);

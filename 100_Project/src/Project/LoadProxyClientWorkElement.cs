@@ -13,10 +13,10 @@ namespace PRIRORA.ProjectLib
     /// Loads one client: switches it to busy loading, sends each item between LoadStart and LoadEnd,
     /// then switches it back to idle.
     /// </summary>
-    internal class PaneTreeDriveConverter : ProxyClientItemsWorkElement
+    internal class LoadProxyClientWorkElement : ProxyClientItemsWorkElement
     {
         private readonly CommandOptionsDriveConverter dataSelector;
-        public PaneTreeDriveConverter(WorkElement parent, string description, ProxyClient proxy, CommandOptionsDriveConverter selector) : base(parent, description, proxy)
+        public LoadProxyClientWorkElement(WorkElement parent, string description, ProxyClient proxy, CommandOptionsDriveConverter selector) : base(parent, description, proxy)
 		{
             dataSelector = selector;
         }
