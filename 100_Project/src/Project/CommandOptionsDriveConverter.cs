@@ -72,12 +72,12 @@ namespace PRIRORA.ProjectLib
         }
     }
 
-    internal class ReferenceInfoDriveConverter : MenuItemSettingsDriveConverter
+    internal class LoadClientFromLatestWorkElement : MenuItemSettingsDriveConverter
     {
         private readonly ProxyClientDetails loadId;
         private readonly GroupStreamDriveConverter parentData;
 
-        public ReferenceInfoDriveConverter(int jobId, string userDescription, ProxyClient g)
+        public LoadClientFromLatestWorkElement(int jobId, string userDescription, ProxyClient g)
             : base(jobId, userDescription, new List<ProxyClient> { g })
         {
             this.loadId = g.Details;

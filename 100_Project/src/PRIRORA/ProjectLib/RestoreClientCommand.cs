@@ -31,7 +31,7 @@ namespace PRIRORA.ProjectLib
 
             ProxyClient rClient = TargetProxies.FirstOrDefault();
             // The single target is restored on its own; other clients are untouched.
-            MainWorkElement = new ReferenceInfoDriveConverter(JobId, Description, rClient);
+            MainWorkElement = new LoadClientFromLatestWorkElement(JobId, Description, rClient);
         }
         protected override void CreateErrorRecoveryWorkElement()
         {
