@@ -72,7 +72,7 @@ namespace PRIRORA.ProjectLib
         }
     }
 
-    internal class LoadClientFromLatestWorkElement : MenuItemSettingsDriveConverter
+    internal class LoadClientFromLatestWorkElement : LoadClientsFromFileWorkElement
     {
         private readonly ProxyClientDetails loadId;
         private readonly GroupStreamDriveConverter parentData;

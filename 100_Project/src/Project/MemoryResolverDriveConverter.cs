@@ -9,7 +9,7 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Loads a zipped show file. PathToZip must be set before Run.
     /// </summary>
-    internal class MemoryResolverDriveConverter : MenuItemSettingsDriveConverter
+    internal class MemoryResolverDriveConverter : LoadClientsFromFileWorkElement
     {
         public MemoryResolverDriveConverter(int id, string description, List<ProxyClient> clients) : base(id, description, clients)
         {

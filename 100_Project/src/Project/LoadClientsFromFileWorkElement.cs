@@ -15,7 +15,7 @@ namespace PRIRORA.ProjectLib
     /// Base for loading a show file onto a set of clients. A subclass fills DataDirectoryPath, then
     /// calls SaveClient to pick the reader and ShowForm to push its output.
     /// </summary>
-    internal abstract class MenuItemSettingsDriveConverter : LoadClientsWorkElement
+    internal abstract class LoadClientsFromFileWorkElement : LoadClientsWorkElement
     {
         private readonly List<ProxyClient> clients;
         private ReadMetadataWorkElement metadataReader;
@@ -25,7 +25,7 @@ namespace PRIRORA.ProjectLib
         /// Always passes Full as the load source, so the base picks the AssistantSite data
         /// selector for every client.
         /// </summary>
-        protected MenuItemSettingsDriveConverter(int id, string description, List<ProxyClient> clients) : base(id, description, clients, RegistryConverterDriveConverter.Full)
+        protected LoadClientsFromFileWorkElement(int id, string description, List<ProxyClient> clients) : base(id, description, clients, RegistryConverterDriveConverter.Full)
 		{
             this.clients = clients;
 
