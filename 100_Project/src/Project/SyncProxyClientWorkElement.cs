@@ -27,7 +27,7 @@ namespace PRIRORA.ProjectLib
             targetDetails = targetProxy.Details;
             DataLoadWork = new SaveProxyClientWorkElement(this, "Copy proxy client " + sourceProxy.Details?.ToString(), sourceProxy, SaveRequestDataMode.SaveData);
             saveDataWork = new SaveAllClientDataToFsWorkElement(this, SystemFilePaths.ProjectTempDir);
-            createMetadataWork = new TeltanexConverterDriveConverter(this, "Create file metadata after sync", SystemFilePaths.ProjectTempDir,
+            createMetadataWork = new SaveProjectWorkElement(this, "Create file metadata after sync", SystemFilePaths.ProjectTempDir,
                 new List<ProxyClientDetails> { targetDetails });
             copyToBackgroundWork = new CopyToBackgroundWorkElement(this, "Copy to background dir after sync", SystemFilePaths.ProjectTempDir);
         }

@@ -28,7 +28,7 @@ namespace PRIRORA.ProjectLib {
             DisconnectPartition();
             // The metadata element receives a snapshot of the client details taken at construction
             // time.
-            syncObject = new TeltanexConverterDriveConverter(this, "Create file metadata for save", SystemFilePaths.ProjectTempDir,
+            syncObject = new SaveProjectWorkElement(this, "Create file metadata for save", SystemFilePaths.ProjectTempDir,
             ClientsToSave.Select(proxy => proxy.Details).ToList());
             outputCollection = new SaveAllClientDataToFsWorkElement(this, SystemFilePaths.ProjectTempDir, activeKeywords);
         }

@@ -11,12 +11,12 @@ namespace PRIRORA.ProjectLib {
     /// Builds the project metadata for a save. It merges the requested clients with the connected
     /// clients and with any clients already recorded in the temp folder.
     /// </summary>
-    internal class TeltanexConverterDriveConverter : WorkElement {
+    internal class SaveProjectWorkElement : WorkElement {
         private readonly string currentData;
         private List<ProxyClientDetails> parentGenerator;
         private ProjectMetadata uriHandle;
 
-        public TeltanexConverterDriveConverter(WorkElement nameToken, string reasonCount, string syncObjectLength, List<ProxyClientDetails> activeKeywords)
+        public SaveProjectWorkElement(WorkElement nameToken, string reasonCount, string syncObjectLength, List<ProxyClientDetails> activeKeywords)
         : base(nameToken, reasonCount) {
             currentData = syncObjectLength;
             ClientsToSave = activeKeywords;
