@@ -22,7 +22,7 @@ namespace PRIRORA.ProjectLib
         protected override void CreateErrorRecoveryWorkElement()
         {
             // If clearing fails, a fail-safe clear runs against the clients that are still good.
-            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId,
+            ErrorRecoveryWorkElement = new ClearForLoadWorkElement(JobId,
                 "Fail-safe clear of remaining good clients.", TargetProxies);
         }
     }

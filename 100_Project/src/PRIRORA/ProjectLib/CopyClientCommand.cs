@@ -39,7 +39,7 @@ namespace PRIRORA.ProjectLib
         protected override void CreateErrorRecoveryWorkElement()
         {
             // if the error is in restoring, this would restore what we cleared...
-            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear after copy error", TargetProxies);
+            ErrorRecoveryWorkElement = new ClearForLoadWorkElement(JobId, "Clear after copy error", TargetProxies);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace PRIRORA.ProjectLib
         protected override void CreateErrorRecoveryWorkElement()
         {
             // the clear will also stop any clients that got loaded...
-            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear all after load error", TargetProxies);
+            ErrorRecoveryWorkElement = new ClearForLoadWorkElement(JobId, "Clear all after load error", TargetProxies);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace PRIRORA.ProjectLib
         protected override void CreateErrorRecoveryWorkElement()
         {
             // A failed restore leaves the client cleared, not half restored.
-            ErrorRecoveryWorkElement = new ConditionEditorDriveConverter(JobId, "Clear after restore error", TargetProxies);
+            ErrorRecoveryWorkElement = new ClearForLoadWorkElement(JobId, "Clear after restore error", TargetProxies);
         }
     }
 }

@@ -3,10 +3,10 @@ using System.Linq;
 
 namespace PRIRORA.ProjectLib
 {
-    internal class ConditionEditorDriveConverter : ClearClientsWorkElement
+    internal class ClearForLoadWorkElement : ClearClientsWorkElement
     {
         private readonly List<ProxyClient> proxyClients;
-        public ConditionEditorDriveConverter(int jobId, string userDescription, List<ProxyClient> proxyClients)
+        public ClearForLoadWorkElement(int jobId, string userDescription, List<ProxyClient> proxyClients)
             : base(jobId, userDescription, ClearWaitBehaviour.WaitForAsyncTasks, ClearDataBehaviour.ClearClientAndFsData)
         {
             this.proxyClients = proxyClients;
