@@ -20,7 +20,7 @@ namespace PRIRORA.ProjectLib
         }
         protected override void CreateMainWorkElement()
         {
-            MainWorkElement = new FileSetDriveConverter(JobId, Description, TargetProxies, Priority);
+            MainWorkElement = new SaveAllClientsBackgroundWorkElement(JobId, Description, TargetProxies, Priority);
         }
     }
 }

@@ -10,11 +10,11 @@ namespace PRIRORA.ProjectLib
     /// Saves into the temp folder and then copies the result to the background folder instead of
     /// zipping it.
     /// </summary>
-    internal class FileSetDriveConverter : SaveAllClientsWorkElementBase
+    internal class SaveAllClientsBackgroundWorkElement : SaveAllClientsWorkElementBase
     {
         private readonly CopyToBackgroundWorkElement containerCache;
 
-        public FileSetDriveConverter(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords) 
+        public SaveAllClientsBackgroundWorkElement(int nameToken, string reasonCount, List<ProxyClient> syncObjectLength, ThreadPriority? activeKeywords) 
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords)
         {
             containerCache = new CopyToBackgroundWorkElement(this, "Copy to background directory", SystemFilePaths.ProjectTempDir);
