@@ -20,7 +20,7 @@ namespace PRIRORA.ProjectLib
         protected override void CreateMainWorkElement()
         {
             // Applies to every client on the replaced page set in the base constructor.
-            MainWorkElement = new MemoryResolverDriveConverter(JobId, Description, TargetProxies) { PathToZip = archivePath };
+            MainWorkElement = new RoutineLoadFromZipWorkElement(JobId, Description, TargetProxies) { PathToZip = archivePath };
         }
         protected override void CreateErrorRecoveryWorkElement()
         {

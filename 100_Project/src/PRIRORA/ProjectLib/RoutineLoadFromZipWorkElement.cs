@@ -9,9 +9,9 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Loads a zipped show file. PathToZip must be set before Run.
     /// </summary>
-    internal class MemoryResolverDriveConverter : LoadClientsFromFileWorkElement
+    internal class RoutineLoadFromZipWorkElement : LoadClientsFromFileWorkElement
     {
-        public MemoryResolverDriveConverter(int id, string description, List<ProxyClient> clients) : base(id, description, clients)
+        public RoutineLoadFromZipWorkElement(int id, string description, List<ProxyClient> clients) : base(id, description, clients)
         {
             DataDirectoryPath = SystemFilePaths.ProjectTempDir;
         }
