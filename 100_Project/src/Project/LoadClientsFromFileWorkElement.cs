@@ -60,7 +60,7 @@ namespace PRIRORA.ProjectLib
             // Later version files use a directory for each client named by client type and network index
             else if (metadata.MajorVersion <= 4)
             {
-                DataLoadWork = new TreeNodeHelperDriveConverter(this, DataDirectoryPath, clients, metadata);
+                DataLoadWork = new Version4ClientsLoader(this, DataDirectoryPath, clients, metadata);
             }
             // Current version files use a directory for each client named by client tag
             else

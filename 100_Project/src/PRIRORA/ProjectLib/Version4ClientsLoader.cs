@@ -10,9 +10,9 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 2.x to 4.x archive
     /// </summary>
-    internal class TreeNodeHelperDriveConverter : ReadClientsDataWorkElement
+    internal class Version4ClientsLoader : ReadClientsDataWorkElement
     {
-        public TreeNodeHelperDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
+        public Version4ClientsLoader(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
         {
         }
 
