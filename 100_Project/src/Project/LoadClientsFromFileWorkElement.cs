@@ -65,7 +65,7 @@ namespace PRIRORA.ProjectLib
             // Current version files use a directory for each client named by client tag
             else
             {
-                DataLoadWork = new VectorListDriveConverter(this, DataDirectoryPath, clients, metadata);
+                DataLoadWork = new Version5ClientsLoader(this, DataDirectoryPath, clients, metadata);
             }
 
             // This runs before ShowForm, because ShowForm copies DataLoadWork.OutputData into the

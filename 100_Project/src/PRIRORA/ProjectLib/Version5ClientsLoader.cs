@@ -8,9 +8,9 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// Read a version 5.x and later archive which has a directory for each client named by its tag
     /// </summary>
-    internal class VectorListDriveConverter : ReadClientsDataWorkElement
+    internal class Version5ClientsLoader : ReadClientsDataWorkElement
     {
-        public VectorListDriveConverter(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
+        public Version5ClientsLoader(WorkElement parent, string path, List<ProxyClient> clients, ProjectMetadata showMetadata) : base(parent, path, clients, showMetadata)
 		{
         }
 
