@@ -16,7 +16,7 @@ namespace PRIRORA.ProjectLib
     class IndexingItemData : ItemData
     {
         private List<IProjectItem> items;
-        private readonly List<TreeNodeSiteDriveConverter> pendingRequests;
+        private readonly List<ItemRequestedArgs> pendingRequests;
         private List<IMementoSerializer> childSerializers;
         private MementoSerializationScheme childDefaultSerializationScheme;
         private static readonly SeverityTraceSource IndexingTrace = new SeverityTraceSource("IndexingItemData");
@@ -24,7 +24,7 @@ namespace PRIRORA.ProjectLib
         public IndexingItemData(IProjectItem item) : base(item)
         {
             items = new List<IProjectItem>();
-            pendingRequests = new List<TreeNodeSiteDriveConverter>();
+            pendingRequests = new List<ItemRequestedArgs>();
             ChildSerializers = new List<IMementoSerializer>();
         }
 
@@ -67,7 +67,7 @@ namespace PRIRORA.ProjectLib
             {
                 return value;
             }
-            TreeNodeSiteDriveConverter dataItemRequest = pendingRequests.FirstOrDefault(pending => pending.RequestedItem.Name() == name);
+            ItemRequestedArgs dataItemRequest = pendingRequests.FirstOrDefault(pending => pending.RequestedItem.Name() == name);
             if (dataItemRequest == null)
                 return null;
             return dataItemRequest.RequestedItem;
@@ -77,7 +77,7 @@ namespace PRIRORA.ProjectLib
         /// Keeps at most one pending request per item name; invalid or duplicate requests are
         /// traced and dropped, not thrown.
         /// </summary>
-        public void InsertEmulator(TreeNodeSiteDriveConverter request)
+        public void InsertEmulator(ItemRequestedArgs request)
         {
             IndexingTrace.TraceEvent(TraceEventType.Information, 0, "CreateRequest called with {0}", request);
             // The only case that throws: a child must share the parent's major data version.
@@ -132,7 +132,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         public void CopyCondition()
         {
-            foreach (TreeNodeSiteDriveConverter syncData in pendingRequests)
+            foreach (ItemRequestedArgs syncData in pendingRequests)
             {
                 if (syncData.ItemRequestType == RequestType.Remove)
                 {
@@ -159,7 +159,7 @@ namespace PRIRORA.ProjectLib
             List<ItemStatusData> statusList = new List<ItemStatusData>();
             statusList.Add(ListMemory(Item, ProjectItemType.PermanentIndexing));
             items.ToList().ForEach(AddChildStatus);
-            foreach (TreeNodeSiteDriveConverter request in pendingRequests)
+            foreach (ItemRequestedArgs request in pendingRequests)
             {
                 // A pending request replaces any status already listed under the same name, so the
                 // queued change wins over the saved state.

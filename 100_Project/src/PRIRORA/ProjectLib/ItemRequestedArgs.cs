@@ -5,12 +5,12 @@ namespace PRIRORA.ProjectLib
     /// <summary>
     /// One queued change to a child item: which item and whether it is to be added or removed.
     /// </summary>
-    class TreeNodeSiteDriveConverter
+    class ItemRequestedArgs
     {
         private IProjectItem requestedItem;
         private PRIRORA.ProjectLib.RequestType requestType;
 
-        public TreeNodeSiteDriveConverter()
+        public ItemRequestedArgs()
         {
         }
 
