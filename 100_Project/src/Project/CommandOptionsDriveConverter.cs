@@ -132,7 +132,7 @@ namespace PRIRORA.ProjectLib
             // Establish the source of the client data being loaded
             this.LogRestoreSource(prologPrinter);
 
-            if (prologPrinter.Source == ClientRestoreParameters.DialogResolverDriveConverter.zipData)
+            if (prologPrinter.Source == ClientRestoreParameters.RestoreSource.zipData)
             {
                 // User archives are unzipped into the shared temp folder; background data is read
                 // where it already is.
@@ -156,7 +156,7 @@ namespace PRIRORA.ProjectLib
         {
             string type;
             string source;
-            if (prologPrinter.Source == ClientRestoreParameters.DialogResolverDriveConverter.background)
+            if (prologPrinter.Source == ClientRestoreParameters.RestoreSource.background)
             {
                 type = @"background";
                 source = prologPrinter.CurBgndPath + @" """ + prologPrinter.CurZipDataPath + @"""";

@@ -31,12 +31,12 @@ namespace PRIRORA.ProjectLib
 
         public bool ZipDataOnUsb { get; private set; }
 
-        public DialogResolverDriveConverter Source { get; private set; } 
+        public RestoreSource Source { get; private set; } 
 
         /// <summary>
         /// Whether there is data to restore.
         /// </summary>
-        public bool ReplacePage => Source != DialogResolverDriveConverter.noData;
+        public bool ReplacePage => Source != RestoreSource.noData;
 
         private void Init()
         {
@@ -70,13 +70,13 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        private DialogResolverDriveConverter DetermineSource()
+        private RestoreSource DetermineSource()
         {   
             // A zip file on a missing USB drive at boot counts as no data, even when a background
             // save exists.
             if (ZipDataIsMissingDuringBoot)
             {
-                return DialogResolverDriveConverter.noData;
+                return RestoreSource.noData;
             }
 
             // The background save wins only if it was written after the project's last save time;
@@ -84,10 +84,10 @@ namespace PRIRORA.ProjectLib
             // wins.
             if (IsBackgroundNewer())
             {
-                return DialogResolverDriveConverter.background;
+                return RestoreSource.background;
             }
 
-            return zipDataExists ? DialogResolverDriveConverter.zipData : DialogResolverDriveConverter.noData;
+            return zipDataExists ? RestoreSource.zipData : RestoreSource.noData;
         }
 
         private bool IsZipDataOnUsb()
@@ -115,7 +115,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Source of the data to restore.
         /// </summary>
-        public enum DialogResolverDriveConverter
+        public enum RestoreSource
         {
             /// <summary>
             /// No data to restore.
