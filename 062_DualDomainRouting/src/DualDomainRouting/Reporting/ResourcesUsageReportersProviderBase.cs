@@ -7,9 +7,9 @@ namespace DualDomainRouting.Reporting
     /// <summary>
     /// Base whose explicit Reporters member always throws; only the interface view is blocked.
     /// </summary>
-    internal abstract class ProjectLoader : IProvidesResourcesUsageReportersForAggregation
+    internal abstract class ResourcesUsageReportersProviderBase : IProvidesResourcesUsageReportersForAggregation
     {
-        protected ProjectLoader()
+        protected ResourcesUsageReportersProviderBase()
         {
         }
 
