@@ -24,7 +24,7 @@ namespace IpMidi
 		/// Keyed by ipMIDI port; a null entry means recording was stopped for that port, so lookups
 		/// must treat null and absent alike.
 		/// </summary>
-		private static readonly Dictionary<int,ConditionFactoryConditionSet>	recorders = new Dictionary<int, ConditionFactoryConditionSet> ();
+		private static readonly Dictionary<int,MidiByteRecorder>	recorders = new Dictionary<int, MidiByteRecorder> ();
 
 		/// <summary>
 		/// Construct a ByteRecorderCmd instance.
@@ -87,7 +87,7 @@ namespace IpMidi
 				// already cached.
 				lock (recorders)
 				{
-					recorders[port] = new ConditionFactoryConditionSet(100);
+					recorders[port] = new MidiByteRecorder(100);
 				}
 			}
 			else if (args.ArgumentIsPresent(endRecordingArg))
@@ -126,7 +126,7 @@ namespace IpMidi
 			}
 		}
 
-		private static ConditionFactoryConditionSet GetRecorder(int port)
+		private static MidiByteRecorder GetRecorder(int port)
 		{
 			lock (recorders)
 			{

@@ -5,13 +5,13 @@ namespace IpMidi
     /// <summary>
     /// Keeps only the most recent bytes, up to the set size, dropping the oldest first.
     /// </summary>
-    internal class ConditionFactoryConditionSet
+    internal class MidiByteRecorder
     {
         private readonly int queueSize_;
         private readonly object lockObject_ = new object();
         private readonly Queue<byte> bytesQueue_;
 
-        public ConditionFactoryConditionSet(int queueSize)
+        public MidiByteRecorder(int queueSize)
         {
             queueSize_ = queueSize;
             bytesQueue_ = new Queue<byte>(queueSize_);
