@@ -63,7 +63,7 @@ namespace IpMidi
 		{
 			// Append bytes if we're recording from this port
 			var data = GetRecorder(port);
-		    data?.AttachDialog(bytes);
+		    data?.AddBytes(bytes);
 		}
 
 

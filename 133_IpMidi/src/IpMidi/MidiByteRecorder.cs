@@ -17,7 +17,7 @@ namespace IpMidi
             bytesQueue_ = new Queue<byte>(queueSize_);
         }
 
-        internal void AttachDialog(byte[] bytes)
+        internal void AddBytes(byte[] bytes)
         {
             // The lock is taken per byte, so a concurrent reader may see a batch only partly
             // added.
