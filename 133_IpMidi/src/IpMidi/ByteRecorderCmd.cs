@@ -114,7 +114,7 @@ namespace IpMidi
 
 				Console.WriteLine("Printing cached bytes from UDP:");
 
-				foreach (byte b in events.DeployCommand())
+				foreach (byte b in events.GetData())
 				{
 					Console.WriteLine(b.ToString("X2"));
 				}

@@ -25,7 +25,7 @@ namespace IpMidi
                 EnqueueByte(t);
         }
 
-        internal byte[] DeployCommand()
+        internal byte[] GetData()
         {
             lock (lockObject_)
             {
