@@ -657,7 +657,7 @@ namespace PRIRORA.AssignerLib
                 "Set the latency mode",
                 LatencyCmd,
                 new MandatoryArgument("latency mode", "Latency Mode")));
-            _cmdLevel.AddCmd(new DomainDesigner().Cmd);
+            _cmdLevel.AddCmd(new AssignCommand().Cmd);
             _cmdLevel.AddCmd(new Cmd("MESSage",
                 "<message> Send a message using the Assigner's status event",
                 MessageCmd));

@@ -10,14 +10,14 @@ namespace PRIRORA.AssignerLib
     /// <summary>
     /// An object providing the command used to assign a function to a control
     /// </summary>
-    sealed class DomainDesigner
+    sealed class AssignCommand
     {
         #region Constructors
 
         /// <summary>
-        /// Constructs a <see cref="DomainDesigner"/> object, creating the command for assigning
+        /// Constructs a <see cref="AssignCommand"/> object, creating the command for assigning
         /// </summary>
-        public DomainDesigner()
+        public AssignCommand()
         {
             // The argument order here is the order a user types them in, and each name must match
             // the lookup string used in ProcessAssignCommand exactly.
