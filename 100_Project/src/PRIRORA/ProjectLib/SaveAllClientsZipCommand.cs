@@ -21,7 +21,7 @@ namespace PRIRORA.ProjectLib
 
         protected override void CreateMainWorkElement()
         {
-            MainWorkElement = new SolutionSerializerDriveConverter(JobId, Description, archivePath, TargetProxies);
+            MainWorkElement = new SaveAllClientsZipWorkElement(JobId, Description, archivePath, TargetProxies);
         }
     }
 }

@@ -9,18 +9,18 @@ using TraceEventType = System.Diagnostics.TraceEventType;
 
 namespace PRIRORA.ProjectLib
 {
-    internal class SolutionSerializerDriveConverter : SaveAllClientsWorkElementBase
+    internal class SaveAllClientsZipWorkElement : SaveAllClientsWorkElementBase
     {
         readonly string filterPosition;
         readonly ZipWorkElement captionLength;
 
         /// <summary>
-        /// The trace name and the method name in the error message do not match this class name.
-        /// Search logs by those strings.
+        /// The method name in the error message does not match the method's name. Search logs by
+        /// that string.
         /// </summary>
         private static readonly PRIRORA.Severity.SeverityTraceSource colorEnabled = new PRIRORA.Severity.SeverityTraceSource("SaveAllClientsZipWorkElement", SourceLevels.Error);
 
-        public SolutionSerializerDriveConverter(int nameToken, string reasonCount, string syncObjectLength, List<ProxyClient> activeKeywords)
+        public SaveAllClientsZipWorkElement(int nameToken, string reasonCount, string syncObjectLength, List<ProxyClient> activeKeywords)
         : base(nameToken, reasonCount, activeKeywords) {
             filterPosition = syncObjectLength;
             captionLength = new ZipWorkElement(this, "Zip saved data to archive", filterPosition, SystemFilePaths.ProjectTempDir, ZipMode.Compress);
