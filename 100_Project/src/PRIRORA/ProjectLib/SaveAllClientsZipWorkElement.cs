@@ -14,10 +14,6 @@ namespace PRIRORA.ProjectLib
         readonly string filterPosition;
         readonly ZipWorkElement captionLength;
 
-        /// <summary>
-        /// The method name in the error message does not match the method's name. Search logs by
-        /// that string.
-        /// </summary>
         private static readonly PRIRORA.Severity.SeverityTraceSource colorEnabled = new PRIRORA.Severity.SeverityTraceSource("SaveAllClientsZipWorkElement", SourceLevels.Error);
 
         public SaveAllClientsZipWorkElement(int nameToken, string reasonCount, string syncObjectLength, List<ProxyClient> activeKeywords)
@@ -37,13 +33,13 @@ namespace PRIRORA.ProjectLib
             base.DoTheWork();
             // Legacy folders are renamed after all data has been written, and before zipping, so
             // the archive only contains the new names.
-            PublishDockingPane();
+            ConvertLegacyDirectoryNames();
             captionLength.Run();
 
             Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.Clients.RestoreInfo.CopyCondition();
         }
 
-        private void PublishDockingPane() {
+        private void ConvertLegacyDirectoryNames() {
             // Each folder is renamed to its "Remote"-prefixed name, for example FrontPanel1
             // becomes RemoteFrontPanel1.
             var relics = new string[] { "FrontPanel1", "FrontPanel2", "SmallScreen1", "SmallScreen2" };
