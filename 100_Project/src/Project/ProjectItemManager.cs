@@ -106,7 +106,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                ItemData indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                ItemData indexer = _ExistingIndexers.Find(ind => ind.FindItem(itemName) != null);
                 if (indexer != null)
                 {
                     IMementoSerializer ser;
@@ -142,7 +142,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                ItemData indexer = _ExistingIndexers.Find(ind => ind.ReplacePage(itemName) != null);
+                ItemData indexer = _ExistingIndexers.Find(ind => ind.FindItem(itemName) != null);
                 if (indexer != null)
                 {
                     IEnumerable<IMementoSerializer> serializers;
@@ -240,7 +240,7 @@ namespace PRIRORA.ProjectLib
             {
                 foreach (ItemData container in _ExistingIndexers)
                 {
-                    IProjectItem item = container.ReplacePage(name);
+                    IProjectItem item = container.FindItem(name);
                     if (item != null)
                     {
                         indexer = container;
@@ -323,7 +323,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (_IndexersLock)
             {
-                ItemData group = _ExistingIndexers.Find(con => con.ReplacePage(pi.Name()) != null);
+                ItemData group = _ExistingIndexers.Find(con => con.FindItem(pi.Name()) != null);
                 if (group != null && group.SerializationSchemeCallback != null)
                 {
                     return group.SerializationSchemeCallback;

@@ -56,7 +56,7 @@ namespace PRIRORA.ProjectLib
         /// Lookup order is parent, applied children, then pending requests, so an item queued for
         /// addition is found before it is applied, and one queued for removal is still found.
         /// </summary>
-        public override IProjectItem ReplacePage(string name)
+        public override IProjectItem FindItem(string name)
         {
             if (name == Item.Name())
             {

@@ -37,7 +37,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// With no children, only the wrapped item's own name matches; anything else gives null.
         /// </summary>
-        public virtual IProjectItem ReplacePage(string name)
+        public virtual IProjectItem FindItem(string name)
         {
             if (Item.Name() == name)
                 return Item;
