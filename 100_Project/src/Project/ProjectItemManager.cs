@@ -285,7 +285,7 @@ namespace PRIRORA.ProjectLib
             var statusList = new List<ItemStatusData>();
             lock (_IndexersLock)
             {
-                _ExistingIndexers.ForEach(container => statusList.AddRange(container.UpdateStub()));
+                _ExistingIndexers.ForEach(container => statusList.AddRange(container.GetItemStatus()));
             }
             return statusList;
         }

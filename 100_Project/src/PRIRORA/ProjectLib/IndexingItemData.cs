@@ -154,7 +154,7 @@ namespace PRIRORA.ProjectLib
         /// Reports the parent first, then each applied child, then overrides with an entry per
         /// pending request.
         /// </summary>
-        public override IEnumerable<ItemStatusData> UpdateStub()
+        public override IEnumerable<ItemStatusData> GetItemStatus()
         {
             List<ItemStatusData> statusList = new List<ItemStatusData>();
             statusList.Add(ListMemory(Item, ProjectItemType.PermanentIndexing));

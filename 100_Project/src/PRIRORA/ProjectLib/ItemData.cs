@@ -47,7 +47,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// A childless item reports one entry typed PermanentNonIndexing.
         /// </summary>
-        public virtual IEnumerable<ItemStatusData> UpdateStub()
+        public virtual IEnumerable<ItemStatusData> GetItemStatus()
         {
             return new List<ItemStatusData>
             {
