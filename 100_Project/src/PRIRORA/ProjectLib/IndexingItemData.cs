@@ -157,7 +157,7 @@ namespace PRIRORA.ProjectLib
         public override IEnumerable<ItemStatusData> GetItemStatus()
         {
             List<ItemStatusData> statusList = new List<ItemStatusData>();
-            statusList.Add(ListMemory(Item, ProjectItemType.PermanentIndexing));
+            statusList.Add(CreateStatusData(Item, ProjectItemType.PermanentIndexing));
             items.ToList().ForEach(AddChildStatus);
             foreach (ItemRequestedArgs request in pendingRequests)
             {
@@ -172,7 +172,7 @@ namespace PRIRORA.ProjectLib
 
             void AddChildStatus(IProjectItem localItem)
             {
-                statusList.Add(ListMemory(localItem, ProjectItemType.TemporaryIndexed));
+                statusList.Add(CreateStatusData(localItem, ProjectItemType.TemporaryIndexed));
             }
         }
 

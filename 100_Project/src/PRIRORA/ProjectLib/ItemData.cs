@@ -51,7 +51,7 @@ namespace PRIRORA.ProjectLib
         {
             return new List<ItemStatusData>
             {
-                ListMemory(Item, ProjectItemType.PermanentNonIndexing)
+                CreateStatusData(Item, ProjectItemType.PermanentNonIndexing)
             };
         }
 
@@ -106,7 +106,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Builds one status row: Unsaved when the item has unsaved data, otherwise None.
         /// </summary>
-        protected ItemStatusData ListMemory(IProjectItem projectItem, ProjectItemType itemType)
+        protected ItemStatusData CreateStatusData(IProjectItem projectItem, ProjectItemType itemType)
         {
             return new ItemStatusData(projectItem.Name(), projectItem.FileName(), itemType,
                 projectItem.UnsavedData() ? ModificationStatus.Unsaved : ModificationStatus.None, projectItem.DataMajorVersion());
