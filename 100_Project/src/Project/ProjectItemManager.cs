@@ -219,7 +219,7 @@ namespace PRIRORA.ProjectLib
                     _ExistingIndexers.OfType<IndexingItemData>().ToList().Find(ind => ind.Item.Name() == parentName);
                 if (parentIndexer != null)
                 {
-                    parentIndexer.InsertEmulator(new ItemRequestedArgs { RequestedItem = item, ItemRequestType = requestType });
+                    parentIndexer.CreateRequest(new ItemRequestedArgs { RequestedItem = item, ItemRequestType = requestType });
                 }
                 else
                 {

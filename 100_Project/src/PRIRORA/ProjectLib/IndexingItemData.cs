@@ -77,7 +77,7 @@ namespace PRIRORA.ProjectLib
         /// Keeps at most one pending request per item name; invalid or duplicate requests are
         /// traced and dropped, not thrown.
         /// </summary>
-        public void InsertEmulator(ItemRequestedArgs request)
+        public void CreateRequest(ItemRequestedArgs request)
         {
             IndexingTrace.TraceEvent(TraceEventType.Information, 0, "CreateRequest called with {0}", request);
             // The only case that throws: a child must share the parent's major data version.
