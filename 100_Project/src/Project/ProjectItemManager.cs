@@ -272,7 +272,7 @@ namespace PRIRORA.ProjectLib
             lock (_IndexersLock)
             {
                 var containers = _ExistingIndexers.OfType<IndexingItemData>().ToList();
-                containers.ForEach(container => container.CopyCondition());
+                containers.ForEach(container => container.ApplyRequests());
             }
         }
 

@@ -11,7 +11,7 @@ namespace PRIRORA.ProjectLib
 {
     /// <summary>
     /// Parent item that owns indexed child items, with changes held back in a pending queue until
-    /// CopyCondition applies them.
+    /// ApplyRequests applies them.
     /// </summary>
     class IndexingItemData : ItemData
     {
@@ -130,7 +130,7 @@ namespace PRIRORA.ProjectLib
         /// Applies every pending request in queue order, then empties the queue and re-sorts
         /// children by name in natural, case-sensitive order.
         /// </summary>
-        public void CopyCondition()
+        public void ApplyRequests()
         {
             foreach (ItemRequestedArgs syncData in pendingRequests)
             {
