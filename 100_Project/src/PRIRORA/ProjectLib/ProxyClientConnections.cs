@@ -44,7 +44,7 @@ namespace PRIRORA.ProjectLib
         {            
         }
 
-        public ProxyClient DisposeStream(Guid uniqueId)
+        public ProxyClient GetProxyClientFromGuid(Guid uniqueId)
         {
             // The dictionary is keyed by unique id, so this linear scan finds the same client as a
             // keyed lookup would; it returns null when no client has the id.

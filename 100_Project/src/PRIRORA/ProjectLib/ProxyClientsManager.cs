@@ -274,7 +274,7 @@ namespace PRIRORA.ProjectLib
             {
                 // Returns the stored instance, not a clone. This is internal, so callers here can
                 // change the live client directly.
-                return this.ConnectedProxies.DisposeStream(clientId);
+                return this.ConnectedProxies.GetProxyClientFromGuid(clientId);
             }
         }
 
@@ -348,7 +348,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 trace.TraceEvent(TraceEventType.Information, 0, "ClientIsUnsubscribed called with client {0}", clientId);
-                ProxyClient proxyClient = this.ConnectedProxies.DisposeStream(clientId);
+                ProxyClient proxyClient = this.ConnectedProxies.GetProxyClientFromGuid(clientId);
                 if (proxyClient != null)
                 {
                     // remove proxy client first so that visualisation layers can't get hold of it
