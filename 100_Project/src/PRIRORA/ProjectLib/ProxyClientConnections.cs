@@ -53,7 +53,7 @@ namespace PRIRORA.ProjectLib
             return proxyClient;
         }
 
-        public List<ProxyClient> BatchBuildEmulator()
+        public List<ProxyClient> GetReadyAssignedClients()
         {
             // Only clients whose comms are ready and that carry a non-blank tag name are returned;
             // a new list is built on each call, so callers may change it freely.

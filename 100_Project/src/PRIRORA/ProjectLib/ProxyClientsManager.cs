@@ -159,7 +159,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                List<ProxyClient> allContainedClients = this.ConnectedProxies.BatchBuildEmulator();
+                List<ProxyClient> allContainedClients = this.ConnectedProxies.GetReadyAssignedClients();
                 // Every live client is marked out of sync before it is copied. After a
                 // serialization snapshot, AreLocalClientsInSync returns false until each local
                 // client is flagged in sync again.
@@ -178,7 +178,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 List<ProxyClient> activeCommandClients =
-                    this.ConnectedProxies.BatchBuildEmulator()
+                    this.ConnectedProxies.GetReadyAssignedClients()
                     .Where(this.IsActiveCommandClient).ToList();
 
                 return CopyClients(activeCommandClients);
@@ -193,7 +193,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                return CopyClients(this.ConnectedProxies.BatchBuildEmulator());
+                return CopyClients(this.ConnectedProxies.GetReadyAssignedClients());
             }
         }
 
@@ -207,7 +207,7 @@ namespace PRIRORA.ProjectLib
             {
                 // The tag text must match exactly, with the same case. A client tagged any other
                 // way does not count as the local front panel.
-                return this.ConnectedProxies.BatchBuildEmulator().Any(cl => cl.Details.TagName == "LocalFrontPanel1");
+                return this.ConnectedProxies.GetReadyAssignedClients().Any(cl => cl.Details.TagName == "LocalFrontPanel1");
             }
         }
 
@@ -230,7 +230,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 // With no local clients, All returns true, so an empty set counts as in sync.
-                return this.ConnectedProxies.BatchBuildEmulator().Where(IsLocalClient).All(j => j.InSyncWithLoadedData);
+                return this.ConnectedProxies.GetReadyAssignedClients().Where(IsLocalClient).All(j => j.InSyncWithLoadedData);
             }
         }
 
@@ -257,7 +257,7 @@ namespace PRIRORA.ProjectLib
             {
                 // tagName must not be null, because Equals is called on it. A client with a null
                 // TagName just fails to match.
-                ProxyClient client = this.ConnectedProxies.BatchBuildEmulator().FirstOrDefault(cl => tagName.Equals(cl.Details.TagName));
+                ProxyClient client = this.ConnectedProxies.GetReadyAssignedClients().FirstOrDefault(cl => tagName.Equals(cl.Details.TagName));
 
                 return client?.Clone();
             }
@@ -661,7 +661,7 @@ namespace PRIRORA.ProjectLib
         {
             var tags = this.DataAssignments.GetRelatedTags(proxyClient.Details);
             // Evaluated lazily. The Where filter runs when the callers call ToList.
-            return this.ConnectedProxies.BatchBuildEmulator().Where(cl =>
+            return this.ConnectedProxies.GetReadyAssignedClients().Where(cl =>
                 tags.Contains(cl.Details.TagName) && cl.CommsReady);
         }
 
