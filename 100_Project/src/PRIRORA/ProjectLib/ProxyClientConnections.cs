@@ -60,7 +60,7 @@ namespace PRIRORA.ProjectLib
             return proxyClients.Values.Where(client => client.CommsReady && client.Details.AssignedToData()).ToList<ProxyClient>();
         }
 
-        public List<ProxyClient> DeployCommand()
+        public List<ProxyClient> GetAllClients()
         {
             // Returns a snapshot copy, so callers can remove clients while iterating over the
             // result without altering the dictionary mid-enumeration.
@@ -149,7 +149,7 @@ namespace PRIRORA.ProjectLib
 
         internal void IncreaseProject()
         {
-            foreach (ProxyClient client in DeployCommand())
+            foreach (ProxyClient client in GetAllClients())
             {
                 Console.WriteLine("{0} {1}", client is LocalProxyClient ? "AppLocal" : "Network ", client.ToString());
             }

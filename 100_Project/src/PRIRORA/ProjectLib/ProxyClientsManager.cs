@@ -361,7 +361,7 @@ namespace PRIRORA.ProjectLib
                         proxyClient.Details.NetworkIndex == 1)
                     {
                         // Driver is being disconnected. Remote GH receiver showfile clients can no longer verify commands.
-                        foreach (var client in this.ConnectedProxies.DeployCommand().Where(c => c.Details.Type != ComponentType.AudioServer))
+                        foreach (var client in this.ConnectedProxies.GetAllClients().Where(c => c.Details.Type != ComponentType.AudioServer))
                         {
                             this.UpdateTagAssignment(client, string.Empty);
                         }
@@ -447,7 +447,7 @@ namespace PRIRORA.ProjectLib
             {
                 // Only local clients get the new address. Remote clients keep the address of their
                 // own machine.
-                foreach (LocalProxyClient proxyClient in this.ConnectedProxies.DeployCommand().OfType<LocalProxyClient>())
+                foreach (LocalProxyClient proxyClient in this.ConnectedProxies.GetAllClients().OfType<LocalProxyClient>())
                 {
                     proxyClient.Details.IpAddress = newIpAddr;
                 }
@@ -469,7 +469,7 @@ namespace PRIRORA.ProjectLib
             // again.
             lock (this.syncObject)
             {
-                ((IEnumerable<ProxyClient>)this.ConnectedProxies.DeployCommand())
+                ((IEnumerable<ProxyClient>)this.ConnectedProxies.GetAllClients())
                     .Where(cl => cl.CommsReady && cl.Details.Type == e.Data.AppType && cl.Details.IpAddress == e.Data.MachineIpAddr)
                     .ForEach(cl => this.UpdateTagAssignment(cl, e.Tag));
             }
