@@ -68,7 +68,7 @@ namespace PRIRORA.ProjectLib
         }
 
         //look for all proxy clients whose IP address matches the specified address
-        public List<ProxyClient> ReplacePage(string ipAddress)
+        public List<ProxyClient> GetClientsWithIpAddress(string ipAddress)
         {
             // Exact, case-sensitive string comparison, so several clients on one address (for
             // example a reconnect under a new id) are all returned.
