@@ -78,7 +78,7 @@ namespace PRIRORA.ProjectLib
 
         //called when a comm channel goes down
         //It looks for the proxy client using the specified channel, cancels its current request and raises the comms down event for it.
-        public void UpdateStub(System.ServiceModel.IContextChannel channel)
+        public void FireProxyClientCommsDown(System.ServiceModel.IContextChannel channel)
         {
             //find proxy client with supplied context, then schedule a callback for it
             RemoteProxyClient proxyClient =

@@ -335,7 +335,7 @@ namespace PRIRORA.ProjectLib
         {
             lock (this.syncObject)
             {
-                this.ConnectedProxies.UpdateStub(channel);
+                this.ConnectedProxies.FireProxyClientCommsDown(channel);
             }
         }
         
