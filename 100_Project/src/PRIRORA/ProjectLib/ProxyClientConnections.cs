@@ -97,7 +97,7 @@ namespace PRIRORA.ProjectLib
         }    
 
         //remove a proxy client from our collection and dispose of it. Look up the list of available proxies by Unique Guid ID
-        public void InsertEmulator(Guid uniqueId)
+        public void RemoveProxyClientWithGuid(Guid uniqueId)
         {
             ProxyClient proxyClient;
             if (proxyClients.TryGetValue(uniqueId, out proxyClient))
@@ -130,7 +130,7 @@ namespace PRIRORA.ProjectLib
         //removes all editor clients that are not local
         public void CopyCondition()
         {
-            // The list is copied first because InsertEmulator removes from the dictionary, which
+            // The list is copied first because RemoveProxyClientWithGuid removes from the dictionary, which
             // would break a live enumeration.
             List<RemoteProxyClient> editors = proxyClients.Values.OfType<RemoteProxyClient>().ToList();
 
@@ -142,7 +142,7 @@ namespace PRIRORA.ProjectLib
                 // disconnect event.
                 if (!client.Details.IsLocal)
                 {
-                    InsertEmulator(client.UniqueId);
+                    RemoveProxyClientWithGuid(client.UniqueId);
                 }
             }
         }

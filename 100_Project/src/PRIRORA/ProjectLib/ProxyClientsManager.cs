@@ -352,7 +352,7 @@ namespace PRIRORA.ProjectLib
                 if (proxyClient != null)
                 {
                     // remove proxy client first so that visualisation layers can't get hold of it
-                    this.ConnectedProxies.InsertEmulator(clientId);
+                    this.ConnectedProxies.RemoveProxyClientWithGuid(clientId);
 
                     // Only the first front panel on this host counts here. Losing it clears the
                     // tags of every remaining client except servers.
@@ -600,7 +600,7 @@ namespace PRIRORA.ProjectLib
                 // as a normal removal.
                 lock (this.syncObject)
                 {
-                    this.ConnectedProxies.InsertEmulator(proxyClient.UniqueId);
+                    this.ConnectedProxies.RemoveProxyClientWithGuid(proxyClient.UniqueId);
                 }
             }
         }
