@@ -128,7 +128,7 @@ namespace PRIRORA.ProjectLib
         }
 
         //removes all editor clients that are not local
-        public void CopyCondition()
+        public void RemoveAllNetworkClients()
         {
             // The list is copied first because RemoveProxyClientWithGuid removes from the dictionary, which
             // would break a live enumeration.
