@@ -147,7 +147,7 @@ namespace PRIRORA.ProjectLib
             }
         }
 
-        internal void IncreaseProject()
+        internal void DumpClients()
         {
             foreach (ProxyClient client in GetAllClients())
             {

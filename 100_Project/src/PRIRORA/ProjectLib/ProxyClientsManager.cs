@@ -425,7 +425,7 @@ namespace PRIRORA.ProjectLib
             lock (this.syncObject)
             {
                 Console.WriteLine("Connections:");
-                this.ConnectedProxies.IncreaseProject();
+                this.ConnectedProxies.DumpClients();
                 Console.WriteLine("Data assignments:");
                 this.DataAssignments.Dump();
             }
