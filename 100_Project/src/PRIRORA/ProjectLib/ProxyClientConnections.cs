@@ -111,7 +111,7 @@ namespace PRIRORA.ProjectLib
                 // see a client that is already gone from the registry but not yet disposed.
                 proxyClient.CancelAnyCurrentRequest();
                 proxyClients.Remove(uniqueId);
-                // Only editors have an operation context stored (see ListMemory), so only they
+                // Only editors have an operation context stored (see AddProxyClient), so only they
                 // need removing from the keep-alive manager.
                 if (proxyClient is RemoteProxyClient)
                     operationContexts.RemoveOperationContext(uniqueId);
@@ -156,7 +156,7 @@ namespace PRIRORA.ProjectLib
         }
 
         //adds the supplied client, which must be of a type that can contain data, replacing any client with the same unique id
-        internal void ListMemory(ProxyClient newClient)
+        internal void AddProxyClient(ProxyClient newClient)
         {
             // Types outside expectedComponentTypes, such as GUI clients, are rejected with an
             // exception before any state changes.

@@ -304,7 +304,7 @@ namespace PRIRORA.ProjectLib
                 // Adding raises ProxyClientAdded while still holding the lock. OnProxyClientAdded
                 // then tags the client and re-enables related clients on this same thread, which
                 // works because Monitor locks can be taken again by the thread that holds them.
-                this.ConnectedProxies.ListMemory(proxyClient);
+                this.ConnectedProxies.AddProxyClient(proxyClient);
             }
         }
 
@@ -323,7 +323,7 @@ namespace PRIRORA.ProjectLib
                     proxyClient);
                 // The remote client has not supplied its data yet. It is tagged later, when
                 // AddTagForRemote raises AppTagAdded.
-                this.ConnectedProxies.ListMemory(proxyClient);
+                this.ConnectedProxies.AddProxyClient(proxyClient);
             }
         }
 
