@@ -11,7 +11,7 @@ namespace PRIRORA.DualDomainRouting
 	/// <typeparam name="T0">The type of TDM <see cref="IORoutable" />.</typeparam>
 	/// <typeparam name="T1">The type of Dante <see cref="IORoutable" />.</typeparam>
 	[DebuggerDisplay ("{ToString(),nq}")]
-	internal sealed class ConfigType<T0, T1>
+	internal sealed class TdmDantePair<T0, T1>
 	{
 		[DebuggerBrowsable (DebuggerBrowsableState.Never)]
 		private readonly T0 _tdm;
@@ -21,7 +21,7 @@ namespace PRIRORA.DualDomainRouting
 		#region Constructors
 
 		[DebuggerHidden]
-		public ConfigType (T0 tdm, T1 dante)
+		public TdmDantePair (T0 tdm, T1 dante)
 		{
 			_tdm = tdm;
 			_dante = dante;
@@ -56,7 +56,7 @@ namespace PRIRORA.DualDomainRouting
 		{
 			// Equality is by value: both wrapped items must be equal under their default
 			// comparers.
-			return obj is ConfigType<T0, T1> type &&
+			return obj is TdmDantePair<T0, T1> type &&
 				   EqualityComparer<T0>.Default.Equals (_tdm, type._tdm) &&
 				   EqualityComparer<T1>.Default.Equals (_dante, type._dante);
 		}
