@@ -85,7 +85,7 @@ namespace PRIRORA.ProjectLib
                     // The order here matters: the target folder is prepared, the files are copied,
                     // and then the folder is ordered. The area is switched only after all three
                     // steps finish.
-                    DiskData.CleanAspect(Path.Combine(InUseDir.FullName, BackgroundFolderName));
+                    DiskData.SetFlagFile(Path.Combine(InUseDir.FullName, BackgroundFolderName));
 #pragma warning disable 612
                     FileSystemFuncs.CopyFiles(sourceItems.Select(c => c.FullName).ToList(), InUseDir.FullName,
 #pragma warning restore 612

@@ -188,7 +188,7 @@ namespace PRIRORA.ProjectLib
             {
                 // Marks a local restore attempt; if it never completes, the file left behind
                 // blocks later restores for every client.
-                localRestoreRecord.CleanAspect(restoringFilePath);
+                localRestoreRecord.SetFlagFile(restoringFilePath);
             }
 
             // Other clients.

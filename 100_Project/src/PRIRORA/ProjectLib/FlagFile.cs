@@ -23,7 +23,7 @@ namespace PRIRORA.ProjectLib
         /// Opening with OpenOrCreate creates the file if missing and leaves an existing file's
         /// content untouched. Flush(true) pushes it through to disk before the handle closes.
         /// </summary>
-        public void CleanAspect(string path)
+        public void SetFlagFile(string path)
         {
             try
             {
