@@ -90,7 +90,7 @@ namespace PRIRORA.ProjectLib
                     FileSystemFuncs.CopyFiles(sourceItems.Select(c => c.FullName).ToList(), InUseDir.FullName,
 #pragma warning restore 612
                         WriteMode.ForceOverwrite, null);
-                    DiskData.SortVector(Path.Combine(InUseDir.FullName, BackgroundFolderName));
+                    DiskData.DeleteFlagFile(Path.Combine(InUseDir.FullName, BackgroundFolderName));
                     // Alternates the areas after every completed copy, so the next save never
                     // overwrites the one just written. If any step above throws, the switch is
                     // skipped and the same area is used again.

@@ -231,7 +231,7 @@ namespace PRIRORA.ProjectLib
             if (IsLocalAudioServer(details))
             {
                 // Local success is recorded by removing the "Restoring" file.
-                localRestoreRecord.SortVector(restoringFilePath);
+                localRestoreRecord.DeleteFlagFile(restoringFilePath);
                 return;
             }
 

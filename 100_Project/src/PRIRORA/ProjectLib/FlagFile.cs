@@ -47,7 +47,7 @@ namespace PRIRORA.ProjectLib
         /// using block disposes the stream, and FileShare.None makes the open fail if another
         /// handle holds it.
         /// </summary>
-        public void SortVector(string path)
+        public void DeleteFlagFile(string path)
         {
             try
             {
