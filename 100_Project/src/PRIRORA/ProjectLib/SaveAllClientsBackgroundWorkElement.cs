@@ -24,7 +24,7 @@ namespace PRIRORA.ProjectLib
         {
             // Notes must be queued before base.DoTheWork, which writes every queued input to the
             // file system.
-            GenerateQueue(Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.ProjectNotes);
+            AddProjectNotes(Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.ProjectNotes);
             base.DoTheWork();
             // The copy runs only after all clients and metadata have been written to the temp
             // folder.

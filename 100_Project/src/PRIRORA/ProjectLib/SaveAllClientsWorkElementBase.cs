@@ -55,7 +55,7 @@ namespace PRIRORA.ProjectLib {
             });
         }
 
-        protected void GenerateQueue(string nameToken) {
+        protected void AddProjectNotes(string nameToken) {
             var thatWorkElement = new ArchiveNotesWrapper { Notes = new ArchiveNotes { UserEditableNotes = nameToken} };
             outputCollection.InputData.Add(thatWorkElement);
         }

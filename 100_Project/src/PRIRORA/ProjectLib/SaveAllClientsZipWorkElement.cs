@@ -25,7 +25,7 @@ namespace PRIRORA.ProjectLib
         protected override void DoTheWork() {
             // Notes are added to the writer's input before base.DoTheWork, so they are saved along
             // with everything else.
-            GenerateQueue(Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.ProjectNotes);
+            AddProjectNotes(Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.ProjectNotes);
             if(Options.Options.IsLiveFamily) {
                 captionLength.ZipComment = "This showfile is not compatible with Live V1 and V2 software.";
             }
