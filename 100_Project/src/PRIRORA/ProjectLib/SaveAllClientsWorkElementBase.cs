@@ -25,7 +25,7 @@ namespace PRIRORA.ProjectLib {
             ClientsToSave = syncObjectLength;
             // Client saves are created in the constructor. Later changes to ClientsToSave do not
             // add or remove save elements, though the final log does read the current list.
-            DisconnectPartition();
+            CreateClientElements();
             // The metadata element receives a snapshot of the client details taken at construction
             // time.
             syncObject = new SaveProjectWorkElement(this, "Create file metadata for save", SystemFilePaths.ProjectTempDir,
@@ -60,7 +60,7 @@ namespace PRIRORA.ProjectLib {
             outputCollection.InputData.Add(thatWorkElement);
         }
 
-        private void DisconnectPartition() {
+        private void CreateClientElements() {
             foreach(var workElement in ClientsToSave) {
                 // A client that already has a folder in the temp dir gets a changed-data save. A
                 // client without one gets a full save.
