@@ -42,7 +42,7 @@ namespace PRIRORA.ProjectLib {
             // Every client save finishes before any output is collected, so the file-system writer
             // receives complete data.
             generatorDisposed.ForEach(group => group.Run());
-            generatorDisposed.ForEach(ProcessStub);
+            generatorDisposed.ForEach(CollectClientOutput);
             syncObject.Run();
             // Metadata is written last, after client data, through the same writer.
             outputCollection.InputData.AddRange(syncObject.OutputData);
@@ -72,7 +72,7 @@ namespace PRIRORA.ProjectLib {
             }
         }
 
-        private void ProcessStub(SaveProxyClientWorkElement nameToken) {
+        private void CollectClientOutput(SaveProxyClientWorkElement nameToken) {
             outputCollection.InputData.AddRange(nameToken.OutputData);
         }
     }
