@@ -41,7 +41,7 @@ namespace PRIRORA.ProjectLib {
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
             CommandMode.BusySaving)));
             BatchBuildContext();
-            QuoteActivator();
+            AddSaveRequests();
             QuoteSolution();
             CloseProcess();
             parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveEnd, nameToken.Details));
@@ -70,7 +70,7 @@ namespace PRIRORA.ProjectLib {
         /// Existing items are saved in the mode this converter was given, so a changed-data save
         /// only covers the items that PrintVector selected.
         /// </summary>
-        private void QuoteActivator() {
+        private void AddSaveRequests() {
             foreach(var projectItemStatusData in optionsSet) {
                 var thatWorkElement = new ClientWorkElement(this, nameToken,
                 new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, optionsInitialized));
