@@ -42,7 +42,7 @@ namespace PRIRORA.ProjectLib {
             CommandMode.BusySaving)));
             BatchBuildContext();
             AddSaveRequests();
-            QuoteSolution();
+            AddUnmodifiedSaveRequests();
             CloseProcess();
             parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveEnd, nameToken.Details));
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
@@ -82,7 +82,7 @@ namespace PRIRORA.ProjectLib {
         /// New items and items missing on disk are always requested in SaveData mode, because there
         /// is no earlier copy to save against.
         /// </summary>
-        private void QuoteSolution() {
+        private void AddUnmodifiedSaveRequests() {
             foreach(var projectItemStatusData in uriPosition) {
                 var thatWorkElement = new ClientWorkElement(this, nameToken,
                 new SaveWorkRequest(projectItemStatusData.ItemName, nameToken.Details.TagName, SaveRequestDataMode.SaveData));
