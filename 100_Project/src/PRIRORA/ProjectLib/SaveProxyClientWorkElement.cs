@@ -43,7 +43,7 @@ namespace PRIRORA.ProjectLib {
             BatchBuildContext();
             AddSaveRequests();
             AddUnmodifiedSaveRequests();
-            CloseProcess();
+            DeleteRemovedFiles();
             parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveEnd, nameToken.Details));
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
             CommandMode.Idle)));
@@ -94,7 +94,7 @@ namespace PRIRORA.ProjectLib {
         /// Deletions happen at once, while the queue is being built, before any child element runs.
         /// Each one is logged with the full temp-dir path.
         /// </summary>
-        private void CloseProcess() {
+        private void DeleteRemovedFiles() {
             foreach(var projectItemData in lastValues) {
                 projectItemData.DeleteInFileSystem(generatorHandle);
                 FeedbackData.Add(new FileModificationLogData {
