@@ -40,7 +40,7 @@ namespace PRIRORA.ProjectLib {
             parentAddress.Add(new CommandCallbackWorkElement(this, CallbackOpType.SaveStart, nameToken.Details));
             parentAddress.Add(new ClientWorkElement(this, nameToken, new CommandModeWorkRequest(nameToken.Details.TagName,
             CommandMode.BusySaving)));
-            BatchBuildContext();
+            SortItems();
             AddSaveRequests();
             AddUnmodifiedSaveRequests();
             DeleteRemovedFiles();
@@ -109,7 +109,7 @@ namespace PRIRORA.ProjectLib {
         /// Sorts each item into exactly one list. The first matching branch wins, so a Deleted item
         /// is never also saved.
         /// </summary>
-        private void BatchBuildContext() {
+        private void SortItems() {
             categoryHeader = CopyProject();
             foreach(var projectItemStatusData in categoryHeader) {
                 var fileData = new ProjectItemFileData {
