@@ -110,7 +110,7 @@ namespace PRIRORA.ProjectLib {
         /// is never also saved.
         /// </summary>
         private void SortItems() {
-            categoryHeader = CopyProject();
+            categoryHeader = GetItemStatuses();
             foreach(var projectItemStatusData in categoryHeader) {
                 var fileData = new ProjectItemFileData {
                     ClientTagName = nameToken.Details.TagName,
@@ -133,7 +133,7 @@ namespace PRIRORA.ProjectLib {
         /// Runs synchronously, because the sorting below needs the status list before any save
         /// request can be queued.
         /// </summary>
-        private IEnumerable<ProjectItemStatusData> CopyProject() {
+        private IEnumerable<ProjectItemStatusData> GetItemStatuses() {
             var getMode = ItemsGetMode.NoMergeRequests;
             var thatWorkElement = new ClientWorkElement(this, nameToken, new GetItemsStatusWorkRequest(nameToken.Details.TagName,
             getMode));
