@@ -68,7 +68,7 @@ namespace PRIRORA.ProjectLib {
 
         /// <summary>
         /// Existing items are saved in the mode this converter was given, so a changed-data save
-        /// only covers the items that PrintVector selected.
+        /// only covers the items that ShouldSave selected.
         /// </summary>
         private void AddSaveRequests() {
             foreach(var projectItemStatusData in optionsSet) {
@@ -123,7 +123,7 @@ namespace PRIRORA.ProjectLib {
                 else if(projectItemStatusData.ModStatus == ModificationStatus.Added || !itemExists) {
                     uriPosition.Add(projectItemStatusData);
                 }
-                else if(PrintVector(projectItemStatusData)) {
+                else if(ShouldSave(projectItemStatusData)) {
                     optionsSet.Add(projectItemStatusData);
                 }
             }
@@ -145,7 +145,7 @@ namespace PRIRORA.ProjectLib {
         /// SaveOnlyChangedData mode keeps only Unsaved items. Every other mode keeps anything not
         /// Deleted, so unchanged items are rewritten as well.
         /// </summary>
-        private bool PrintVector(ProjectItemStatusData nameToken) {
+        private bool ShouldSave(ProjectItemStatusData nameToken) {
             return optionsInitialized == SaveRequestDataMode.SaveOnlyChangedData
             ? nameToken.ModStatus == ModificationStatus.Unsaved
             : nameToken.ModStatus != ModificationStatus.Deleted;
