@@ -37,7 +37,7 @@ namespace PRIRORA.ProjectLib {
         /// the merged list.
         /// </summary>
         protected override void DoTheWork() {
-            CloseAssembly();
+            CopyStateToSaveList();
             ProcessStore(currentData);
         }
 
@@ -72,7 +72,7 @@ namespace PRIRORA.ProjectLib {
         /// Clients are deduplicated by TagName. A client saved earlier but now disconnected stays
         /// in the metadata because its temp-dir metadata still lists it.
         /// </summary>
-        private void CloseAssembly() {
+        private void CopyStateToSaveList() {
             foreach(var proxyClientDetailse in Singleton<PRIRORA.ProjectLib.Project>.Instance.Server.State.GetCurClientMetadata()) {
                 if(!ClientsToSave.Exists(nameToken => nameToken.TagName == proxyClientDetailse.TagName)) {
                     ClientsToSave.Add(proxyClientDetailse);
