@@ -38,10 +38,10 @@ namespace PRIRORA.ProjectLib {
         /// </summary>
         protected override void DoTheWork() {
             CopyStateToSaveList();
-            ProcessStore(currentData);
+            SaveStuff(currentData);
         }
 
-        private void ProcessStore(string nameToken) {
+        private void SaveStuff(string nameToken) {
             var currentModel = SystemCapabilitiesViewer.TheCapabilitiesViewer.CurrentModel.GetValue();
             var currentSampleRate = SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetValue();
 
