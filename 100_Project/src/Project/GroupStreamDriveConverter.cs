@@ -78,7 +78,7 @@ namespace PRIRORA.ProjectLib
             bool canRestore = CanRestore(details);
             // Restore needs both saved data and permission; when either is false the result is
             // false.
-            bool success = nameToken.ReplacePage && canRestore;
+            bool success = nameToken.HasDataToRestore && canRestore;
 
             // The client may not restore.
             if (canRestore == false)
@@ -89,7 +89,7 @@ namespace PRIRORA.ProjectLib
             }
             
             // If there is no data to restore, log as a warning.
-            if (nameToken.ReplacePage == false)
+            if (nameToken.HasDataToRestore == false)
             {
                 // Reached only when restore is allowed but there is nothing to restore.
                 BatchBuildEmulator(details, nameToken);
@@ -110,7 +110,7 @@ namespace PRIRORA.ProjectLib
             string prefix = "Cannot";
             string message = "the last load was interrupted.";
 
-            if (nameToken.ReplacePage == false)
+            if (nameToken.HasDataToRestore == false)
             {
                 message = "there is no data to restore.";            
             }

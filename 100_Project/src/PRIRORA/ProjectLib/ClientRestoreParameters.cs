@@ -36,7 +36,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Whether there is data to restore.
         /// </summary>
-        public bool ReplacePage => Source != RestoreSource.noData;
+        public bool HasDataToRestore => Source != RestoreSource.noData;
 
         private void Init()
         {
