@@ -29,12 +29,12 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Get the operation context channel.
         /// </summary>
-        public IContextChannel ReplacePage => CurrentContext?.Channel;
+        public IContextChannel Channel => CurrentContext?.Channel;
 
         /// <summary>
         /// Gets a value indicating whether the connection is open.
         /// </summary>
-        public bool UpdateStub => ReplacePage != null && ReplacePage.State == CommunicationState.Opened;
+        public bool UpdateStub => Channel != null && Channel.State == CommunicationState.Opened;
 
         #endregion
 
@@ -76,7 +76,7 @@ namespace PRIRORA.ProjectLib
             {
                 // The short status timeout applies only to this poll; finally restores the channel
                 // timeout to 60 seconds.
-                ReplacePage.OperationTimeout = TimeSpan.FromSeconds(request.StatusTimeoutSeconds);
+                Channel.OperationTimeout = TimeSpan.FromSeconds(request.StatusTimeoutSeconds);
                 s_trace.TraceEvent(TraceEventType.Information, 0, "GetClientProcessingStatus: calling remote client with timeout of {0} seconds for {1}", request.StatusTimeoutSeconds, request.Description);
 
                 ProcessingStatus r = CurrentContext.GetCallbackChannel<IProjectServiceCallback>().GetProcessingStatus();
@@ -91,9 +91,9 @@ namespace PRIRORA.ProjectLib
             {
                 // The channel may have gone after a failure, so null is checked before the timeout
                 // is reset.
-                if (ReplacePage != null)
+                if (Channel != null)
                 {
-                    ReplacePage.OperationTimeout =
+                    Channel.OperationTimeout =
                         TimeSpan.FromSeconds(60);
                 }
             }

@@ -86,8 +86,8 @@ namespace PRIRORA.ProjectLib
             };
             // Listen for the channel faulting or closing so the client is removed even if it never
             // calls Unsubscribe.
-            incomingClient.ReplacePage.Faulted += OnChannelFaulted;
-            incomingClient.ReplacePage.Closing += OnChannelClosing;
+            incomingClient.Channel.Faulted += OnChannelFaulted;
+            incomingClient.Channel.Closing += OnChannelClosing;
 
             mClientManager.AddRemoteProxyClient( incomingClient);
           }

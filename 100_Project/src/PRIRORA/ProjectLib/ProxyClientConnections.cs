@@ -82,7 +82,7 @@ namespace PRIRORA.ProjectLib
         {
             //find proxy client with supplied context, then schedule a callback for it
             RemoteProxyClient proxyClient =
-                proxyClients.Values.OfType<RemoteProxyClient>().FirstOrDefault(client => client.ReplacePage == channel);
+                proxyClients.Values.OfType<RemoteProxyClient>().FirstOrDefault(client => client.Channel == channel);
             // Channels belonging to non-editor clients, or to clients already removed, find
             // nothing here; the event is then not raised and only the trace is written.
             if (null != proxyClient)
