@@ -34,7 +34,7 @@ namespace PRIRORA.ProjectLib
         /// <summary>
         /// Gets a value indicating whether the connection is open.
         /// </summary>
-        public bool UpdateStub => Channel != null && Channel.State == CommunicationState.Opened;
+        public bool ChannelOpen => Channel != null && Channel.State == CommunicationState.Opened;
 
         #endregion
 
@@ -44,7 +44,7 @@ namespace PRIRORA.ProjectLib
         /// True only while the WCF channel is open; a missing context or a faulted or closed
         /// channel counts as not ready.
         /// </summary>
-        public override bool CommsReady => UpdateStub;
+        public override bool CommsReady => ChannelOpen;
 
         /// <summary>
         /// Send the command to the remote client
