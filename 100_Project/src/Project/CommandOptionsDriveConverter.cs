@@ -86,7 +86,7 @@ namespace PRIRORA.ProjectLib
         private static readonly SeverityTraceSource Debugger = new SeverityTraceSource("LoadClientFromLatestWorkElement", SourceLevels.Information);
 
         /// <summary>
-        /// Restores from saved data when DisposeStream returns true; otherwise clears instead.
+        /// Restores from saved data when ShouldRestore returns true; otherwise clears instead.
         /// InsertEmulator runs on both paths but not after an exception.
         /// </summary>
         protected override void DoTheWork()
@@ -95,7 +95,7 @@ namespace PRIRORA.ProjectLib
             {
                 ClientRestoreParameters prologPrinter = new ClientRestoreParameters(Debugger);
                 // The resolver is filled in by this call and read by Restore afterwards.
-                if (parentData.DisposeStream(this.loadId, prologPrinter))
+                if (parentData.ShouldRestore(this.loadId, prologPrinter))
                 {
                     // File existed
                     parentData.ReplacePage(this.loadId);

@@ -71,7 +71,7 @@ namespace PRIRORA.ProjectLib
         /// <returns>
         /// There is data to restore and the client may restore it.
         /// </returns>
-        public bool DisposeStream(ProxyClientDetails details, ClientRestoreParameters nameToken)
+        public bool ShouldRestore(ProxyClientDetails details, ClientRestoreParameters nameToken)
         {
             // Skipping is checked first, so an interrupted or exhausted client logs why it was
             // skipped, not the missing-data warning.
