@@ -92,7 +92,7 @@ namespace PRIRORA.ProjectLib
             if (nameToken.HasDataToRestore == false)
             {
                 // Reached only when restore is allowed but there is nothing to restore.
-                BatchBuildEmulator(details, nameToken);
+                ReportNotRestoring(details, nameToken);
             }
             
             return success;
@@ -103,7 +103,7 @@ namespace PRIRORA.ProjectLib
         /// </summary>
         /// <param name="details"> Object containing this client's details.</param>
         /// <param name="nameToken"> Saved data paths for this client.</param>
-        public void BatchBuildEmulator(ProxyClientDetails details, ClientRestoreParameters nameToken)
+        public void ReportNotRestoring(ProxyClientDetails details, ClientRestoreParameters nameToken)
         {
             // The defaults are kept only when there is data but the previous load was interrupted;
             // the later checks override them in turn.
