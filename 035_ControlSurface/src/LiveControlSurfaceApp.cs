@@ -37,7 +37,7 @@ namespace ControlSurface
         /// <summary>
         /// Defines the _powerStatusManager
         /// </summary>
-        private static FormTable _powerStatusManager;
+        private static LivePowerStatusManager _powerStatusManager;
         /// <summary>
         /// Defines the _liveTileManager
         /// </summary>
@@ -214,7 +214,7 @@ namespace ControlSurface
             {
                 // Held in a static field so the power status manager and its PSU event handlers
                 // stay reachable.
-                _powerStatusManager = new FormTable();
+                _powerStatusManager = new LivePowerStatusManager();
             }));
 
             initSection.AddLast(CreateInitElement(@"ControlSurfaceHealthSource", parameters =>

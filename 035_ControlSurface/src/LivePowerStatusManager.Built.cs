@@ -11,9 +11,9 @@ using PRIRORA.UtilsLib;
 namespace ControlSurface
 {
     /// <summary>
-    /// Defines the <see cref="FormTable" />
+    /// Defines the <see cref="LivePowerStatusManager" />
     /// </summary>
-    public class FormTable : PowerStatusManager
+    public class LivePowerStatusManager : PowerStatusManager
     {
         /// <summary>
         /// Defines the AssignerFunctionGroups
@@ -24,9 +24,9 @@ namespace ControlSurface
         };
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="FormTable"/> class
+        /// Initializes a new instance of the <see cref="LivePowerStatusManager"/> class
         /// </summary>
-        public FormTable()
+        public LivePowerStatusManager()
             : base(true, AssignerFunctionGroups)
         {
             // Handlers are attached to every PSU function the base constructor created, so each
