@@ -221,7 +221,7 @@ namespace ControlSurface
             {
                 // The constructor stores the instance in a static field, so the object is kept
                 // although nothing here holds it.
-                new StreamConverter(NetworkComponentType.LiveAudioServer);
+                new HealthDataSource(NetworkComponentType.LiveAudioServer);
             }));
             
             initSection.AddLast(CreateInitElement("Sync Card Discovery", delegate

@@ -9,9 +9,9 @@ using System.Diagnostics;
 namespace ControlSurface
 {
     /// <summary>
-    /// Defines the <see cref="StreamConverter" />
+    /// Defines the <see cref="HealthDataSource" />
     /// </summary>
-    public class StreamConverter : SnmpServiceClientManager
+    public class HealthDataSource : SnmpServiceClientManager
     {
         /// <summary>
         /// Defines the TraceSource
@@ -20,7 +20,7 @@ namespace ControlSurface
         /// <summary>
         /// Defines the _healthDataSource
         /// </summary>
-        private static StreamConverter _healthDataSource;
+        private static HealthDataSource _healthDataSource;
         /// <summary>
         /// Defines the _psu0HealthDataSource
         /// </summary>
@@ -31,10 +31,10 @@ namespace ControlSurface
         private PsuDataSource _psu1HealthDataSource;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="StreamConverter"/> class
+        /// Initializes a new instance of the <see cref="HealthDataSource"/> class
         /// </summary>
         /// <param name="networkComponentType">The networkComponentType<see cref="NetworkComponentType"/></param>
-        public StreamConverter(NetworkComponentType networkComponentType)
+        public HealthDataSource(NetworkComponentType networkComponentType)
             : base(networkComponentType)
         {
             TraceSource.TraceEvent(TraceEventType.Information, "Creating HealthDataSource");
@@ -53,7 +53,7 @@ namespace ControlSurface
         /// <summary>
         /// Gets CloneView
         /// </summary>
-        public static StreamConverter CloneView
+        public static HealthDataSource CloneView
         {
             get
             {
