@@ -150,7 +150,7 @@ namespace ControlSurface
             {
                 // Created after the meter receiver and before the status bar, which registers its
                 // controls with this assigner.
-                Assigner = new PluginConverter();
+                Assigner = new ControlSurfaceAssigner();
             }));
             
             initSection.AddLast(CreateInitElement("Status Bar", delegate

@@ -35,18 +35,18 @@ using PRIRORA.Communication.Ftdi;
 namespace ControlSurface
 {
     /// <summary>
-    /// Defines the <see cref="ControlSurface.PluginConverter" />
+    /// Defines the <see cref="ControlSurface.ControlSurfaceAssigner" />
     /// </summary>
-    public class PluginConverter : ConnectedAssigner, IReportsAssignerDictionarySizes
+    public class ControlSurfaceAssigner : ConnectedAssigner, IReportsAssignerDictionarySizes
     {
         /// <summary>
         /// Defines the <see cref="PRIRORA.TalbeVik.AssignerDictionarySizeManager"/>
         /// </summary>
         private readonly AssignerDictionarySizeManager _assignerDictionarySizeManager;
         /// <summary>
-        /// Initializes a new instance of the <see cref="PluginConverter"/> class
+        /// Initializes a new instance of the <see cref="ControlSurfaceAssigner"/> class
         /// </summary>
-        public PluginConverter()
+        public ControlSurfaceAssigner()
             : base(ServerLocation.ControlSurface, ComponentType.ControlSurface,
                    Singleton<HostNetworkInfo>.Instance, AssignerDictionarySizeManager.FetchControlDictionarySizeFromIniFile(),
                    AssignerDictionarySizeManager.FetchFunctionDictionarySizeFromIniFile(), ProcessUtil.IsOnAConsole || ProcessUtil.PretendOnAConsole ? new PRIRORA.AssignerLatencyManagerLib.AssignerLatencyManager(AssignerLatencyMode.Normal) : null, true, false, true,
