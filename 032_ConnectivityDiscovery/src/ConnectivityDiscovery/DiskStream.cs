@@ -17,6 +17,6 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Registration data
         /// </summary>
-        public XmlFileDesigner.LineLoader Data { get; set; }
+        public RemoteClientSlots.LineLoader Data { get; set; }
     }
 }

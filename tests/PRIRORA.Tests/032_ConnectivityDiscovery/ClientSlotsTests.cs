@@ -7,7 +7,7 @@ using Xunit;
 namespace PRIRORA.Tests.ConnectivityDiscovery
 {
     /// <summary>
-    /// XmlFileDesigner is the remote-client slot table (trace source "RemoteClientSlots"): each
+    /// RemoteClientSlots is the remote-client slot table (trace source "RemoteClientSlots"): each
     /// authenticated client holds the slot its connection index names.
     /// </summary>
     public class ClientSlotsTests
@@ -18,7 +18,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         [Fact]
         public void UpdateAssignsSlotsAndAnnouncesThem()
         {
-            var slots = new XmlFileDesigner(4);
+            var slots = new RemoteClientSlots(4);
             var assigned = new List<int>();
             slots.firstName += (s, e) => assigned.Add(e.Data.syncObjectCache);
 
@@ -33,7 +33,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         [Fact]
         public void TakenSlotsDoubleAssignmentAndBadIndexesAreRefused()
         {
-            var slots = new XmlFileDesigner(2);
+            var slots = new RemoteClientSlots(2);
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1) });
 
             // Slot 1 is taken; the same address cannot take a second slot; index 3 is out of range.
@@ -51,7 +51,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         [Fact]
         public void ClientsNoLongerListedLoseTheirSlots()
         {
-            var slots = new XmlFileDesigner(3);
+            var slots = new RemoteClientSlots(3);
             var released = new List<string>();
             slots.filterInitialized += (s, e) => released.Add(e.Data.nextPropStore);
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 2) });

@@ -50,7 +50,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         public ServerToClientConnectivity()
         {
-            ClientSlots = new XmlFileDesigner(Server.MaxRemoteClientIndex);
+            ClientSlots = new RemoteClientSlots(Server.MaxRemoteClientIndex);
 
             ClientSlots.firstName += OnClientSlotAssignmentAdded;
             ClientSlots.filterInitialized += OnClientSlotAssignmentRemoved;
@@ -79,7 +79,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// We specify this as we don't want to rely on getting a slot number from the remote client database
         /// </summary>
-        internal XmlFileDesigner ClientSlots { get; }
+        internal RemoteClientSlots ClientSlots { get; }
 
         /// <summary>
         /// UpdateClientList

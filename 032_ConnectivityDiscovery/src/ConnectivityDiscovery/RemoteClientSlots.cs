@@ -12,7 +12,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// This class manages the assignment of IP addresses in the client discovery slots
     /// to clients. This is normally managed by the connectivity (Connectivity_Discovery) addin.
     /// </summary>
-    public class XmlFileDesigner
+    public class RemoteClientSlots
     {
         /// <summary>
         /// Trace source instance.
@@ -35,10 +35,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         private readonly int numberSlots;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="XmlFileDesigner"/> class.
+        /// Initializes a new instance of the <see cref="RemoteClientSlots"/> class.
         /// </summary>
         /// <param name="numberSlots">The number slots.</param>
-        public XmlFileDesigner(int numberSlots)
+        public RemoteClientSlots(int numberSlots)
         {
             // Store the no of client slots
             this.numberSlots = numberSlots;
