@@ -52,12 +52,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Occurs when a client slot is assigned to present address.
         /// </summary>
-        public event EventHandler<DiskStream> firstName;
+        public event EventHandler<RemoteClientSlotDataEventArgs> firstName;
 
         /// <summary>
         /// Occurs when client slot is vacated.
         /// </summary>
-        public event EventHandler<DiskStream> filterInitialized;
+        public event EventHandler<RemoteClientSlotDataEventArgs> filterInitialized;
 
         /// <summary>
         /// Gets the hosts slot.
@@ -247,7 +247,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     var registration = new LineLoader(ipAddress, index);
                     // The event is raised while the slot lock is held, so a handler that waits on
                     // a lock held by another thread calling into this class can deadlock.
-                    this.firstName?.Invoke(this, new DiskStream { Data = registration });
+                    this.firstName?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
                 }
                 else
                 {
@@ -277,7 +277,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 // Create the assignment announcement and fire event
                 var registration = new LineLoader(ipAddress, slot);
-                this.filterInitialized?.Invoke(this, new DiskStream { Data = registration });
+                this.filterInitialized?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
             }
         }
 

@@ -327,7 +327,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             AuthenticationDatabase.Instance.RequestDisconnection(ipAddress, componentType);
         }
 
-        private void OnClientSlotAssignmentAdded(object sender, DiskStream e)
+        private void OnClientSlotAssignmentAdded(object sender, RemoteClientSlotDataEventArgs e)
         {
             // The project's slot assignment is applied first, then displays are told, then the
             // start sequencer, but only when the system was started through it.
@@ -339,7 +339,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 SystemStartSequencerClient.Instance.AddConnectedRemoteClient(e.Data.nextPropStore, e.Data.syncObjectCache);
         }
 
-        private void OnClientSlotAssignmentRemoved(object sender, DiskStream e)
+        private void OnClientSlotAssignmentRemoved(object sender, RemoteClientSlotDataEventArgs e)
         {
             Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.DeassignFromSlot, e.Data.nextPropStore, e.Data.syncObjectCache, null);
 

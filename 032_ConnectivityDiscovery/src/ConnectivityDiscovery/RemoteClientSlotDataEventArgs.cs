@@ -4,13 +4,13 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// Used for signalling between various components of the software, this 
     /// class captures the registration data.
     /// </summary>
-    public class DiskStream : System.EventArgs
+    public class RemoteClientSlotDataEventArgs : System.EventArgs
     {
         /// <summary>
         /// Used for signalling between various components of the software, this 
         /// class captures the registration data.
         /// </summary>
-        public DiskStream()
+        public RemoteClientSlotDataEventArgs()
         {
         }
 
