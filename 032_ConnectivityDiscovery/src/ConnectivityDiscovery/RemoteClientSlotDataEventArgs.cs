@@ -17,6 +17,6 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Registration data
         /// </summary>
-        public RemoteClientSlots.LineLoader Data { get; set; }
+        public RemoteClientSlots.Registration Data { get; set; }
     }
 }

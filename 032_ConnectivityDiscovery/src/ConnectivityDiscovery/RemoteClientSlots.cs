@@ -244,7 +244,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     trace.TraceEvent(TraceEventType.Information, 0, "TryAssignSlotToIpAddress Assigning slot {0} to {1}", index, ipAddress);
 
                     // Create the assignment announcement and fire event
-                    var registration = new LineLoader(ipAddress, index);
+                    var registration = new Registration(ipAddress, index);
                     // The event is raised while the slot lock is held, so a handler that waits on
                     // a lock held by another thread calling into this class can deadlock.
                     this.firstName?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
@@ -276,7 +276,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 this.slots[slot] = null;
 
                 // Create the assignment announcement and fire event
-                var registration = new LineLoader(ipAddress, slot);
+                var registration = new Registration(ipAddress, slot);
                 this.filterInitialized?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
             }
         }
@@ -295,7 +295,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Helper structure.
         /// </summary>
-        public struct LineLoader
+        public struct Registration
         {
             /// <summary>
             /// The ip address
@@ -308,11 +308,11 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public readonly int syncObjectCache;
 
             /// <summary>
-            /// Initialises a new instance of the <see cref="LineLoader" /> struct.
+            /// Initialises a new instance of the <see cref="Registration" /> struct.
             /// </summary>
             /// <param name="ipAddress">The ip address.</param>
             /// <param name="index">The index.</param>
-            public LineLoader(string ipAddress, int index)
+            public Registration(string ipAddress, int index)
             {
                 this.nextPropStore = ipAddress;
                 this.syncObjectCache = index;
@@ -323,17 +323,17 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// </summary>
             /// <param name="obj">The object to compare.</param>
             /// <returns>
-            /// true if <paramref name="obj" /> is a <see cref="LineLoader" /> and has the
+            /// true if <paramref name="obj" /> is a <see cref="Registration" /> and has the
             /// same value as this instance; otherwise, false.
             /// </returns>
             public override bool Equals(object obj)
             {
-                if (!(obj is LineLoader))
+                if (!(obj is Registration))
                 {
                     return false;
                 }
 
-                var other = (LineLoader)obj;
+                var other = (Registration)obj;
                 return object.Equals(this.syncObjectCache, other.syncObjectCache) &&
                        object.Equals(this.nextPropStore, other.nextPropStore);
             }
@@ -358,7 +358,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// <returns>
             /// The result of the comparison.
             /// </returns>
-            public static bool SearchPartition(LineLoader first, LineLoader second)
+            public static bool SearchPartition(Registration first, Registration second)
             {
                 return object.Equals(first.nextPropStore, second.nextPropStore) &&
                        object.Equals(first.syncObjectCache, second.syncObjectCache);
@@ -372,7 +372,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// <returns>
             /// The result of the comparison.
             /// </returns>
-            public static bool DeployIcon(LineLoader first, LineLoader second)
+            public static bool DeployIcon(Registration first, Registration second)
             {
                 return !object.Equals(first.nextPropStore, second.nextPropStore) ||
                        !object.Equals(first.syncObjectCache, second.syncObjectCache);
