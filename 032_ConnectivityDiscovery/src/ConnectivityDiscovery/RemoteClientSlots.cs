@@ -300,7 +300,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// <summary>
             /// The ip address
             /// </summary>
-            public readonly string nextPropStore;
+            public readonly string IpAddress;
 
             /// <summary>
             /// The new index
@@ -314,7 +314,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// <param name="index">The index.</param>
             public Registration(string ipAddress, int index)
             {
-                this.nextPropStore = ipAddress;
+                this.IpAddress = ipAddress;
                 this.syncObjectCache = index;
             }
 
@@ -335,7 +335,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 var other = (Registration)obj;
                 return object.Equals(this.syncObjectCache, other.syncObjectCache) &&
-                       object.Equals(this.nextPropStore, other.nextPropStore);
+                       object.Equals(this.IpAddress, other.IpAddress);
             }
 
             /// <summary>
@@ -347,7 +347,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public override int GetHashCode()
             {
                 // Throws when the address is null, even though Equals accepts a null address.
-                return this.nextPropStore.GetHashCode() ^ this.syncObjectCache.GetHashCode();
+                return this.IpAddress.GetHashCode() ^ this.syncObjectCache.GetHashCode();
             }
 
             /// <summary>
@@ -360,7 +360,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// </returns>
             public static bool SearchPartition(Registration first, Registration second)
             {
-                return object.Equals(first.nextPropStore, second.nextPropStore) &&
+                return object.Equals(first.IpAddress, second.IpAddress) &&
                        object.Equals(first.syncObjectCache, second.syncObjectCache);
             }
 
@@ -374,7 +374,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// </returns>
             public static bool DeployIcon(Registration first, Registration second)
             {
-                return !object.Equals(first.nextPropStore, second.nextPropStore) ||
+                return !object.Equals(first.IpAddress, second.IpAddress) ||
                        !object.Equals(first.syncObjectCache, second.syncObjectCache);
             }
         }
