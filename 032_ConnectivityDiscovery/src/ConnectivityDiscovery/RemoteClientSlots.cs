@@ -305,7 +305,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             /// <summary>
             /// The new index
             /// </summary>
-            public readonly int syncObjectCache;
+            public readonly int Slot;
 
             /// <summary>
             /// Initialises a new instance of the <see cref="Registration" /> struct.
@@ -315,7 +315,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public Registration(string ipAddress, int index)
             {
                 this.IpAddress = ipAddress;
-                this.syncObjectCache = index;
+                this.Slot = index;
             }
 
             /// <summary>
@@ -334,7 +334,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 }
 
                 var other = (Registration)obj;
-                return object.Equals(this.syncObjectCache, other.syncObjectCache) &&
+                return object.Equals(this.Slot, other.Slot) &&
                        object.Equals(this.IpAddress, other.IpAddress);
             }
 
@@ -347,7 +347,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public override int GetHashCode()
             {
                 // Throws when the address is null, even though Equals accepts a null address.
-                return this.IpAddress.GetHashCode() ^ this.syncObjectCache.GetHashCode();
+                return this.IpAddress.GetHashCode() ^ this.Slot.GetHashCode();
             }
 
             /// <summary>
@@ -361,7 +361,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public static bool SearchPartition(Registration first, Registration second)
             {
                 return object.Equals(first.IpAddress, second.IpAddress) &&
-                       object.Equals(first.syncObjectCache, second.syncObjectCache);
+                       object.Equals(first.Slot, second.Slot);
             }
 
             /// <summary>
@@ -375,7 +375,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             public static bool DeployIcon(Registration first, Registration second)
             {
                 return !object.Equals(first.IpAddress, second.IpAddress) ||
-                       !object.Equals(first.syncObjectCache, second.syncObjectCache);
+                       !object.Equals(first.Slot, second.Slot);
             }
         }
     }

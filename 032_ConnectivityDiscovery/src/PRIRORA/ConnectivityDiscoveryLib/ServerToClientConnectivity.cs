@@ -331,19 +331,19 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             // The project's slot assignment is applied first, then displays are told, then the
             // start sequencer, but only when the system was started through it.
-            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.AssignToSlot, e.Data.IpAddress, e.Data.syncObjectCache, null);
+            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.AssignToSlot, e.Data.IpAddress, e.Data.Slot, null);
 
-            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.AssignToSlot, e.Data.syncObjectCache));
+            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.AssignToSlot, e.Data.Slot));
 
             if (SystemStartSequencerClient.IsStartedUsingSss)
-                SystemStartSequencerClient.Instance.AddConnectedRemoteClient(e.Data.IpAddress, e.Data.syncObjectCache);
+                SystemStartSequencerClient.Instance.AddConnectedRemoteClient(e.Data.IpAddress, e.Data.Slot);
         }
 
         private void OnClientSlotAssignmentRemoved(object sender, RemoteClientSlotDataEventArgs e)
         {
-            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.DeassignFromSlot, e.Data.IpAddress, e.Data.syncObjectCache, null);
+            Singleton<Project>.Instance.ServerSlotAssignments.DoSlotAssignCommand(SlotAssignmentCommand.DeassignFromSlot, e.Data.IpAddress, e.Data.Slot, null);
 
-            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.DeassignFromSlot, e.Data.syncObjectCache));
+            slotAssignmentFunction.SendToDisplays(new ServerToClientSlotAssignmentValueEventArgs(SlotAssignmentCommand.DeassignFromSlot, e.Data.Slot));
 
             // Removal from the start sequencer is keyed by IP address alone, while adding uses
             // both the IP address and the slot.
