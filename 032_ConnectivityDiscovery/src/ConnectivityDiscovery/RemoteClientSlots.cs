@@ -52,7 +52,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Occurs when a client slot is assigned to present address.
         /// </summary>
-        public event EventHandler<RemoteClientSlotDataEventArgs> firstName;
+        public event EventHandler<RemoteClientSlotDataEventArgs> ClientSlotAssignmentAdded;
 
         /// <summary>
         /// Occurs when client slot is vacated.
@@ -247,7 +247,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                     var registration = new Registration(ipAddress, index);
                     // The event is raised while the slot lock is held, so a handler that waits on
                     // a lock held by another thread calling into this class can deadlock.
-                    this.firstName?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
+                    this.ClientSlotAssignmentAdded?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
                 }
                 else
                 {

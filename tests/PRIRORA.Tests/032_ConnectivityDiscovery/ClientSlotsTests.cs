@@ -20,7 +20,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         {
             var slots = new RemoteClientSlots(4);
             var assigned = new List<int>();
-            slots.firstName += (s, e) => assigned.Add(e.Data.Slot);
+            slots.ClientSlotAssignmentAdded += (s, e) => assigned.Add(e.Data.Slot);
 
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2), Client("10.1.1.2", 4) });
 

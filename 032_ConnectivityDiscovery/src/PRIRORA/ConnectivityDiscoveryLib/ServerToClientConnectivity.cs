@@ -52,7 +52,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             ClientSlots = new RemoteClientSlots(Server.MaxRemoteClientIndex);
 
-            ClientSlots.firstName += OnClientSlotAssignmentAdded;
+            ClientSlots.ClientSlotAssignmentAdded += OnClientSlotAssignmentAdded;
             ClientSlots.filterInitialized += OnClientSlotAssignmentRemoved;
 
             //init autho db stuff
