@@ -57,7 +57,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Occurs when client slot is vacated.
         /// </summary>
-        public event EventHandler<RemoteClientSlotDataEventArgs> filterInitialized;
+        public event EventHandler<RemoteClientSlotDataEventArgs> ClientSlotAssignmentRemoved;
 
         /// <summary>
         /// Gets the hosts slot.
@@ -277,7 +277,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 // Create the assignment announcement and fire event
                 var registration = new Registration(ipAddress, slot);
-                this.filterInitialized?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
+                this.ClientSlotAssignmentRemoved?.Invoke(this, new RemoteClientSlotDataEventArgs { Data = registration });
             }
         }
 

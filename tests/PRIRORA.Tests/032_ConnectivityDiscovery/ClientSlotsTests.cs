@@ -53,7 +53,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         {
             var slots = new RemoteClientSlots(3);
             var released = new List<string>();
-            slots.filterInitialized += (s, e) => released.Add(e.Data.IpAddress);
+            slots.ClientSlotAssignmentRemoved += (s, e) => released.Add(e.Data.IpAddress);
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 2) });
 
             // A blank address is skipped; a client without an index gives up its slot.

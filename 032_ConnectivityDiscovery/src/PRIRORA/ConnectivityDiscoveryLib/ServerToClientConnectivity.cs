@@ -53,7 +53,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             ClientSlots = new RemoteClientSlots(Server.MaxRemoteClientIndex);
 
             ClientSlots.ClientSlotAssignmentAdded += OnClientSlotAssignmentAdded;
-            ClientSlots.filterInitialized += OnClientSlotAssignmentRemoved;
+            ClientSlots.ClientSlotAssignmentRemoved += OnClientSlotAssignmentRemoved;
 
             //init autho db stuff
             if (startedByShowFile)
