@@ -64,7 +64,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         /// <param name="hostName">Hostname to query.</param>
         /// <returns>The slot, or null if the host has none.</returns>
-        public int? DisconnectAspect(string hostName)
+        public int? GetSlotForClientIpAddress(string hostName)
         {
             lock (this.syncObject)
             {

@@ -25,7 +25,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2), Client("10.1.1.2", 4) });
 
             Assert.Equal(new List<int> { 2, 4 }, assigned);
-            Assert.Equal(2, slots.DisconnectAspect("10.1.1.1"));
+            Assert.Equal(2, slots.GetSlotForClientIpAddress("10.1.1.1"));
             Assert.Equal("10.1.1.2", slots.UncheckMethod(4));
             Assert.Equal(new List<int> { 1, 3 }, slots.QuoteReference());
         }
@@ -41,11 +41,11 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2) });
             Assert.Equal("10.1.1.1", slots.UncheckMethod(1));
             Assert.Null(slots.UncheckMethod(2));
-            Assert.Null(slots.DisconnectAspect("10.1.1.2"));
+            Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.2"));
             Assert.Null(slots.UncheckMethod(3));
 
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 3) });
-            Assert.Null(slots.DisconnectAspect("10.1.1.1"));
+            Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.1"));
         }
 
         [Fact]

@@ -174,7 +174,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
             // A null slot means the client holds no slot in ClientSlots, and the status text then
             // carries no slot suffix.
-            int? slot = ClientSlots.DisconnectAspect(authenticatingSubscriberInformation.IpAddress);
+            int? slot = ClientSlots.GetSlotForClientIpAddress(authenticatingSubscriberInformation.IpAddress);
             string slotText = "";
             if (slot != null)
                 slotText = $" (slot {slot.Value})";
