@@ -80,7 +80,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// Gets the vacant slots.
         /// </summary>
         /// <returns>The numbers of the vacant slots.</returns>
-        public List<int> QuoteReference()
+        public List<int> GetFreeSlots()
         {
             var vacantSlots = new List<int>();
 

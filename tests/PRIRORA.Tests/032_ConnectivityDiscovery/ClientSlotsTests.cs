@@ -27,7 +27,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             Assert.Equal(new List<int> { 2, 4 }, assigned);
             Assert.Equal(2, slots.GetSlotForClientIpAddress("10.1.1.1"));
             Assert.Equal("10.1.1.2", slots.UncheckMethod(4));
-            Assert.Equal(new List<int> { 1, 3 }, slots.QuoteReference());
+            Assert.Equal(new List<int> { 1, 3 }, slots.GetFreeSlots());
         }
 
         [Fact]
@@ -60,7 +60,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             slots.GenerateDockingPane(new[] { Client(" ", 3), Client("10.1.1.2", null) });
 
             Assert.Equal(new List<string> { "10.1.1.2", "10.1.1.1" }, released);
-            Assert.Equal(new List<int> { 1, 2, 3 }, slots.QuoteReference());
+            Assert.Equal(new List<int> { 1, 2, 3 }, slots.GetFreeSlots());
         }
     }
 }

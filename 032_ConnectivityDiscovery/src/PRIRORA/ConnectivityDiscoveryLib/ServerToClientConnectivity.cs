@@ -203,12 +203,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     AuthenticateAndAssignSlotToClient(clientData.IpAddress, clientData.NetworkComponentType, slot);
                 }
-                else if (ClientSlots.QuoteReference().Count == 0)
+                else if (ClientSlots.GetFreeSlots().Count == 0)
                 {
                     statusInfo = "No connection slots left";
                     commands = MakeDisconnectCommands(clientData, null);
                 }
-                else if (autoAuthenticateOption.CurrentBoolValue.BoolValue && ClientSlots.QuoteReference().Contains(1))
+                else if (autoAuthenticateOption.CurrentBoolValue.BoolValue && ClientSlots.GetFreeSlots().Contains(1))
                 {
                     statusInfo = "Auto authenticating...";
                     AuthenticateAndAssignSlotToClient(clientData.IpAddress, clientData.NetworkComponentType, 1);
@@ -248,7 +248,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
             var clientCommandDatas = new List<RemoteMachineCommandData>();
 
-            var freeSlots = ClientSlots.QuoteReference();
+            var freeSlots = ClientSlots.GetFreeSlots();
 
             foreach (var id in freeSlots)
             {
