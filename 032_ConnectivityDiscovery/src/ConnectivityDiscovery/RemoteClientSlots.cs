@@ -104,7 +104,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         /// <param name="index">The identifier.</param>
         /// <returns>The ip address, or null.</returns>
-        public string UncheckMethod(int index)
+        public string GetIpAddressforSlot(int index)
         {
             var ipAddress = (string)null;
             lock (this.syncObject)

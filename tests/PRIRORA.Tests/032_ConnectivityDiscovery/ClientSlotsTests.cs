@@ -26,7 +26,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
 
             Assert.Equal(new List<int> { 2, 4 }, assigned);
             Assert.Equal(2, slots.GetSlotForClientIpAddress("10.1.1.1"));
-            Assert.Equal("10.1.1.2", slots.UncheckMethod(4));
+            Assert.Equal("10.1.1.2", slots.GetIpAddressforSlot(4));
             Assert.Equal(new List<int> { 1, 3 }, slots.GetFreeSlots());
         }
 
@@ -39,10 +39,10 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             // Slot 1 is taken; the same address cannot take a second slot; index 3 is out of range.
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 1) });
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2) });
-            Assert.Equal("10.1.1.1", slots.UncheckMethod(1));
-            Assert.Null(slots.UncheckMethod(2));
+            Assert.Equal("10.1.1.1", slots.GetIpAddressforSlot(1));
+            Assert.Null(slots.GetIpAddressforSlot(2));
             Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.2"));
-            Assert.Null(slots.UncheckMethod(3));
+            Assert.Null(slots.GetIpAddressforSlot(3));
 
             slots.GenerateDockingPane(new[] { Client("10.1.1.1", 3) });
             Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.1"));

@@ -297,7 +297,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // A Connect without a slot index does nothing beyond the trace.
             if (slot.HasValue)
             {
-                string existingClient = ClientSlots.UncheckMethod(slot.Value);
+                string existingClient = ClientSlots.GetIpAddressforSlot(slot.Value);
                 // The slot may be taken only when it is empty or already held by this same IP
                 // address, so reconnecting into your own slot is allowed.
                 if (string.IsNullOrWhiteSpace(existingClient) || existingClient.Equals(ipAddress))
