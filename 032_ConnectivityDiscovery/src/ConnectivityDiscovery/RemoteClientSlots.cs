@@ -124,7 +124,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// client assignment to slots.
         /// </summary>
         /// <param name="validConnections">The valid connections.</param>
-        public void GenerateDockingPane(IEnumerable<AuthenticatingSubscriberInformation> validConnections)
+        public void UpdateClientSlotData(IEnumerable<AuthenticatingSubscriberInformation> validConnections)
         {
             // validConnections is enumerated once here and then again, once for each assigned
             // address, further down, so it must give the same items each time it is read.

@@ -22,7 +22,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             var assigned = new List<int>();
             slots.ClientSlotAssignmentAdded += (s, e) => assigned.Add(e.Data.Slot);
 
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2), Client("10.1.1.2", 4) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 2), Client("10.1.1.2", 4) });
 
             Assert.Equal(new List<int> { 2, 4 }, assigned);
             Assert.Equal(2, slots.GetSlotForClientIpAddress("10.1.1.1"));
@@ -34,17 +34,17 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         public void TakenSlotsDoubleAssignmentAndBadIndexesAreRefused()
         {
             var slots = new RemoteClientSlots(2);
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 1) });
 
             // Slot 1 is taken; the same address cannot take a second slot; index 3 is out of range.
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 1) });
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 2) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 1) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 2) });
             Assert.Equal("10.1.1.1", slots.GetIpAddressforSlot(1));
             Assert.Null(slots.GetIpAddressforSlot(2));
             Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.2"));
             Assert.Null(slots.GetIpAddressforSlot(3));
 
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 3) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 3) });
             Assert.Null(slots.GetSlotForClientIpAddress("10.1.1.1"));
         }
 
@@ -54,10 +54,10 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             var slots = new RemoteClientSlots(3);
             var released = new List<string>();
             slots.ClientSlotAssignmentRemoved += (s, e) => released.Add(e.Data.IpAddress);
-            slots.GenerateDockingPane(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 2) });
+            slots.UpdateClientSlotData(new[] { Client("10.1.1.1", 1), Client("10.1.1.2", 2) });
 
             // A blank address is skipped; a client without an index gives up its slot.
-            slots.GenerateDockingPane(new[] { Client(" ", 3), Client("10.1.1.2", null) });
+            slots.UpdateClientSlotData(new[] { Client(" ", 3), Client("10.1.1.2", null) });
 
             Assert.Equal(new List<string> { "10.1.1.2", "10.1.1.1" }, released);
             Assert.Equal(new List<int> { 1, 2, 3 }, slots.GetFreeSlots());

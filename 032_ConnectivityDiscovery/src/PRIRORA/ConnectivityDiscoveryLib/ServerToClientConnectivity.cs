@@ -99,7 +99,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 // Slot data must be refreshed before the display list is built, because
                 // MakeRemoteClientData reads each client's slot from ClientSlots.
-                ClientSlots.GenerateDockingPane(authClients);
+                ClientSlots.UpdateClientSlotData(authClients);
 
                 authClientForDisplay = new List<RemoteMachineData>();
 
