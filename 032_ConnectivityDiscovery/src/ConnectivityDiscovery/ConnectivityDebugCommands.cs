@@ -47,7 +47,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 		private void ShowSlots()
 		{
 			System.Console.WriteLine("Slots:");
-			connectivity.ClientSlots.DisableWindow();
+			connectivity.ClientSlots.Print();
 		}
 	}
 }

@@ -192,7 +192,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Print this instance.
         /// </summary>
-        internal void DisableWindow()
+        internal void Print()
         {
             lock (this.syncObject)
             {
