@@ -4,7 +4,7 @@ using System.ServiceModel.Discovery;
 
 namespace PRIRORA.ConnectivityDiscoveryLib
 {
-    public class LineLoader<TContract> : ConnectionProvider
+    public class LineLoader<TContract> : ServiceDiscoveryBase
     {
         private const int FindDurationSeconds = 5;
         private readonly DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());

@@ -13,7 +13,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
     /// Each ReplaceDeployment call starts one discovery pass; CleanStub repeats it until
     /// RemoveAssembly is signalled.
     /// </summary>
-    public abstract class ConnectionProvider : ServerThreadBase
+    public abstract class ServiceDiscoveryBase : ServerThreadBase
     {
         /// <summary>
         /// Milliseconds to wait between passes, so a new pass starts about every ten seconds.
@@ -30,7 +30,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         protected volatile bool sessionCache;
 
-        protected ConnectionProvider()
+        protected ServiceDiscoveryBase()
         {
         }
 
