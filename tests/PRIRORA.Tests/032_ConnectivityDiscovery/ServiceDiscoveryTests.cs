@@ -6,7 +6,7 @@ using Xunit;
 namespace PRIRORA.Tests.ConnectivityDiscovery
 {
     /// <summary>
-    /// LineLoader is the service discovery for one contract: each pass runs one timed find and
+    /// ServiceDiscovery is the service discovery for one contract: each pass runs one timed find and
     /// reports its completion to subscribers.
     /// </summary>
     [Collection("HostNetwork")]
@@ -15,7 +15,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         [Fact]
         public void DiscoveryPassReportsCompletion()
         {
-            var discovery = new LineLoader<IServerNameService>();
+            var discovery = new ServiceDiscovery<IServerNameService>();
             var completed = new BlockingCollection<FindCompletedEventArgs>();
             discovery.pathCache += (s, e) => completed.Add(e);
 

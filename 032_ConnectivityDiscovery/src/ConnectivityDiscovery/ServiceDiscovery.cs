@@ -4,12 +4,12 @@ using System.ServiceModel.Discovery;
 
 namespace PRIRORA.ConnectivityDiscoveryLib
 {
-    public class LineLoader<TContract> : ServiceDiscoveryBase
+    public class ServiceDiscovery<TContract> : ServiceDiscoveryBase
     {
         private const int FindDurationSeconds = 5;
         private readonly DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
 
-        public LineLoader()
+        public ServiceDiscovery()
         {
             discoveryClient.FindCompleted += UncheckEmulator;
             discoveryClient.FindProgressChanged += CloneMenu;
