@@ -34,7 +34,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         {
         }
 
-        public event EventHandler<FindCompletedEventArgs> pathCache
+        public event EventHandler<FindCompletedEventArgs> FindCompleted
         {
             add
             {

@@ -17,7 +17,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
         {
             var discovery = new ServiceDiscovery<IServerNameService>();
             var completed = new BlockingCollection<FindCompletedEventArgs>();
-            discovery.pathCache += (s, e) => completed.Add(e);
+            discovery.FindCompleted += (s, e) => completed.Add(e);
 
             discovery.ReplaceDeployment();
             // A pass already in flight is not started again.
