@@ -11,7 +11,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
         public ServiceDiscovery()
         {
-            discoveryClient.FindCompleted += UncheckEmulator;
+            discoveryClient.FindCompleted += OnFindCompleted;
             discoveryClient.FindProgressChanged += CloneMenu;
         } 
         

@@ -111,7 +111,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
         }
 
-        protected void UncheckEmulator(object sender, FindCompletedEventArgs e)
+        protected void OnFindCompleted(object sender, FindCompletedEventArgs e)
         {
             lock (syncRoot)
             {
@@ -119,7 +119,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
 
                 if (endpoints != null)
                 { 
-                    UncheckEmulator(e);
+                    OnFindCompleted(e);
                 }
             }
 
@@ -127,7 +127,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             sessionCache = false;
         }
 
-        protected virtual void UncheckEmulator(FindCompletedEventArgs e)
+        protected virtual void OnFindCompleted(FindCompletedEventArgs e)
         {
             // Copied to a local so a concurrent unsubscribe cannot null it between check and call.
             EventHandler<FindCompletedEventArgs> previousHandler = this.findCompleted;
