@@ -12,7 +12,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         public ServiceDiscovery()
         {
             discoveryClient.FindCompleted += OnFindCompleted;
-            discoveryClient.FindProgressChanged += CloneMenu;
+            discoveryClient.FindProgressChanged += OnFindProgressChanged;
         } 
         
         public sealed override void ReplaceDeployment()

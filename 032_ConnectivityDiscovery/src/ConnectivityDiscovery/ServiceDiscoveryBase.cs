@@ -95,7 +95,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
         }
 
-        protected void CloneMenu(object sender, FindProgressChangedEventArgs e)
+        protected void OnFindProgressChanged(object sender, FindProgressChangedEventArgs e)
         {
             // Locked because progress events may arrive on other threads while the list is being
             // filled.
