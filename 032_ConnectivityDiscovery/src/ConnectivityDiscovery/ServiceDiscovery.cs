@@ -33,7 +33,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 Duration = TimeSpan.FromSeconds(FindDurationSeconds),
             };
 
-            lock (PrintWindow)
+            lock (SyncRoot)
             {
                 // A fresh list per call keeps each pass's endpoints separate.
                 try

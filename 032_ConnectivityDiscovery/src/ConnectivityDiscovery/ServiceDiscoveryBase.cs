@@ -66,7 +66,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
         }
 
-        protected object PrintWindow
+        protected object SyncRoot
         {
             get
             {
