@@ -20,12 +20,12 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // Check-and-set under one lock so two callers cannot both start a find.
             lock (this)
             {
-                if (sessionCache)
+                if (findInProgress)
                 {
                     return;
                 }
                 
-                sessionCache = true;
+                findInProgress = true;
             }
 
             FindCriteria criteria = new FindCriteria(typeof(TContract))
@@ -44,7 +44,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     lock (this)
                     {
-                        sessionCache = false;
+                        findInProgress = false;
                     }
                     throw;
                 }

@@ -28,7 +28,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// True while a find is in flight; volatile because the completion callback clears it on
         /// another thread.
         /// </summary>
-        protected volatile bool sessionCache;
+        protected volatile bool findInProgress;
 
         protected ServiceDiscoveryBase()
         {
@@ -124,7 +124,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             }
 
             // Cleared after notifying so the next ReplaceDeployment can start a new find.
-            sessionCache = false;
+            findInProgress = false;
         }
 
         protected virtual void OnFindCompleted(FindCompletedEventArgs e)
