@@ -10,8 +10,8 @@ using EPM = System.ServiceModel.Discovery.EndpointDiscoveryMetadata;
 namespace PRIRORA.ConnectivityDiscoveryLib
 {
     /// <summary>
-    /// Each ReplaceDeployment call starts one discovery pass; CleanStub repeats it until
-    /// RemoveAssembly is signalled.
+    /// Each ReplaceDeployment call starts one discovery pass; ThreadMain repeats it until
+    /// ExitSignal is set.
     /// </summary>
     public abstract class ServiceDiscoveryBase : ServerThreadBase
     {
