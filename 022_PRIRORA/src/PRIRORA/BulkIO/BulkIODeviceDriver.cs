@@ -116,9 +116,9 @@ namespace PRIRORA.BulkIO
             // domain 64.
             int skipCount = IndexOnHost * 32;
             // Zip stops at the shorter sequence, so any extra components or domains stay unmapped.
-            IEnumerable<global::BulkIO.ControlScope<Domain, Component>> pairs = hostDomains.Skip(skipCount)
+            IEnumerable<global::BulkIO.DomainChannelPair<Domain, Component>> pairs = hostDomains.Skip(skipCount)
                 .Zip(deviceIos.SelectMany(io => io.NetComponents),
-                     (netHostDomain, netComponent) => new global::BulkIO.ControlScope<Domain, Component>(netHostDomain, netComponent));
+                     (netHostDomain, netComponent) => new global::BulkIO.DomainChannelPair<Domain, Component>(netHostDomain, netComponent));
             // Keyed by component address; two components with the same address would make
             // ToDictionary throw.
             Dictionary<Address, Address> redirections = pairs.ToDictionary(pair => pair.deviceChannel.Address, pair => pair.hostDomain.Address);

@@ -4,7 +4,7 @@ namespace BulkIO
     /// Immutable pair of a host domain and a device channel; two instances are equal only when both
     /// parts are equal under the default comparers.
     /// </summary>
-    internal sealed class ControlScope<TDomain, TComponent>
+    internal sealed class DomainChannelPair<TDomain, TComponent>
     {
         public TDomain hostDomain
         {
@@ -29,7 +29,7 @@ namespace BulkIO
         private readonly TComponent componentValue;
 
         [System.Diagnostics.DebuggerHidden]
-        public ControlScope(TDomain hostDomain, TComponent deviceChannel)
+        public DomainChannelPair(TDomain hostDomain, TComponent deviceChannel)
         {
             this.domainValue = hostDomain;
             this.componentValue = deviceChannel;
@@ -38,7 +38,7 @@ namespace BulkIO
         [System.Diagnostics.DebuggerHidden]
         public override bool Equals(object value)
         {
-            ControlScope<TDomain, TComponent> other = value as ControlScope<TDomain, TComponent>;
+            DomainChannelPair<TDomain, TComponent> other = value as DomainChannelPair<TDomain, TComponent>;
             // A null argument or an instance of another type compares unequal rather than
             // throwing.
             return other != null && System.Collections.Generic.EqualityComparer<TDomain>.Default.Equals(this.domainValue, other.domainValue) && System.Collections.Generic.EqualityComparer<TComponent>.Default.Equals(this.componentValue, other.componentValue);
