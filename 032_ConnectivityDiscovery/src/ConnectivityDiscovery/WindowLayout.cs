@@ -98,7 +98,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Current app mode
         /// </summary>
-        public AppNetworkMode SplitStore
+        public AppNetworkMode CurrentMode
         {
             get
             {

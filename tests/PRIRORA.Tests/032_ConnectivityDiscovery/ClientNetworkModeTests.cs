@@ -45,7 +45,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
 
             int local = NetworkGroupManager.Instance.GetNetworkIndex();
             Assert.Equal(new[] { "Local " + local, "Remote 3", "StandAlone No connection index", "Local " + local }, heard);
-            Assert.Equal(AppNetworkMode.Local, networkMode.SplitStore);
+            Assert.Equal(AppNetworkMode.Local, networkMode.CurrentMode);
         }
     }
 }

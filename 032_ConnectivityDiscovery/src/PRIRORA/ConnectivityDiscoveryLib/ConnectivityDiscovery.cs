@@ -277,7 +277,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                         // mode, so this path never moves a local app to remote.
                         if (connection.Index.HasValue &&
                             !connection.IsLocal &&
-                            Singleton<Connectivity>.Instance.NetworkMode.SplitStore != AppNetworkMode.Local)
+                            Singleton<Connectivity>.Instance.NetworkMode.CurrentMode != AppNetworkMode.Local)
                         {
                             rootTraceSource.TraceEvent(TraceEventType.Information, 0, string.Format("Marking Server at {0} as remotely connected to with index {1}",
                                                                                                     connection.EndPointIpAddress,
