@@ -112,7 +112,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Selects local mode
         /// </summary>
-        public void DisconnectDialog()
+        public void SelectLocalMode()
         {
 
             lock (stateLock)
@@ -221,7 +221,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 // Online is entered only through QuoteSymbol.
                 if (newConnectivity == ConnectivityMode.MainSurface)
                 {
-                    DisconnectDialog();
+                    SelectLocalMode();
                 }
                 else
                 {

@@ -36,7 +36,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
                 networkMode.QuoteSymbol(3);
                 networkMode.QuoteSymbol(5);
                 networkMode.SortForm();
-                networkMode.DisconnectDialog();
+                networkMode.SelectLocalMode();
             }
             finally
             {
