@@ -131,7 +131,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Leaves online mode, falling back to stand alone mode
         /// </summary>
-        public void SortForm()
+        public void LeaveOnlineMode()
         {
             lock (stateLock)
             {

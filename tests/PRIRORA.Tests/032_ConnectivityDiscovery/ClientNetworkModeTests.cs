@@ -35,7 +35,7 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             {
                 networkMode.QuoteSymbol(3);
                 networkMode.QuoteSymbol(5);
-                networkMode.SortForm();
+                networkMode.LeaveOnlineMode();
                 networkMode.SelectLocalMode();
             }
             finally

@@ -264,7 +264,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                         if (!connection.IsLocal && connection.ServerStatus == ServerConnectionStatus.ConnectedSuccessfully)
                         {
                             rootTraceSource.TraceEvent(TraceEventType.Warning, 0, "Now disconnected from server " + connection.EndPointIpAddress);
-                            Singleton<Connectivity>.Instance.NetworkMode.SortForm();
+                            Singleton<Connectivity>.Instance.NetworkMode.LeaveOnlineMode();
                         }
                         ServerDisplayFilter.CheckForAndSetVersionCompatibilityDisconnecedAndAwaitingDiscovery(connection, GetCurrentComponentType(), true);
                         // Clearing Index means this server will not be set as the remote-mode
