@@ -138,7 +138,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 // Only Online falls back; Local mode is left untouched.
                 if (currentMode == AppNetworkMode.Remote)
                 {
-                    LoadWindow();
+                    SelectStandAloneMode();
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Selects stand alone mode
         /// </summary>
-        public void LoadWindow()
+        public void SelectStandAloneMode()
         {
             lock (stateLock)
             {
@@ -225,7 +225,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 }
                 else
                 {
-                    LoadWindow();
+                    SelectStandAloneMode();
                 }
             }
         }
