@@ -164,7 +164,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Switches to online mode
         /// </summary>
-        public void QuoteSymbol(int? urlList)
+        public void SelectOnlineMode(int? urlList)
         {
             lock (stateLock)
             {
@@ -218,7 +218,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 currentConnectivity = newConnectivity;
 
                 // No connectivity selects Local and any other connectivity selects StandAlone;
-                // Online is entered only through QuoteSymbol.
+                // Online is entered only through SelectOnlineMode.
                 if (newConnectivity == ConnectivityMode.MainSurface)
                 {
                     SelectLocalMode();

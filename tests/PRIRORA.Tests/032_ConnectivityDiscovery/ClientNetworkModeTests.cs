@@ -33,8 +33,8 @@ namespace PRIRORA.Tests.ConnectivityDiscovery
             networkMode.ModeChanged += listener;
             try
             {
-                networkMode.QuoteSymbol(3);
-                networkMode.QuoteSymbol(5);
+                networkMode.SelectOnlineMode(3);
+                networkMode.SelectOnlineMode(5);
                 networkMode.LeaveOnlineMode();
                 networkMode.SelectLocalMode();
             }

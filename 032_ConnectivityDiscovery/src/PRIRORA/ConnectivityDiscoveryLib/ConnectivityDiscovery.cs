@@ -282,7 +282,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                             rootTraceSource.TraceEvent(TraceEventType.Information, 0, string.Format("Marking Server at {0} as remotely connected to with index {1}",
                                                                                                     connection.EndPointIpAddress,
                                                                                                     connection.Index.Value));
-                            Singleton<Connectivity>.Instance.NetworkMode.QuoteSymbol(connection.Index);
+                            Singleton<Connectivity>.Instance.NetworkMode.SelectOnlineMode(connection.Index);
                         }
                     }
                 }
