@@ -63,9 +63,9 @@ namespace PRIRORA.ConnectivityDiscoveryLib
             // Subscribed before the element is built, so connectivity changes drive the mode from
             // construction onwards.
             Singleton<Connectivity>.Instance.ConnectivityModeChanged += OnConnectivityChanged;
-            // RebuildImage here reports the initial state, which is the default mode with no
+            // GetAppNetworkModeMessage here reports the initial state, which is the default mode with no
             // online index.
-            assignerElement = new AppNetworkModeGenericFunction("AppNetworkMode", AssignerRegularity.PerConsole, 0, 0, RebuildImage());
+            assignerElement = new AppNetworkModeGenericFunction("AppNetworkMode", AssignerRegularity.PerConsole, 0, 0, GetAppNetworkModeMessage());
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Gets current AppNetworkMode message
         /// </summary>
-        public AppNetworkModeValueEventArgs RebuildImage()
+        public AppNetworkModeValueEventArgs GetAppNetworkModeMessage()
         {
             lock (stateLock)
             {
@@ -237,7 +237,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// </summary>
         private void CallAppModeChanged()
         {
-            AppNetworkModeValueEventArgs connectionMode = RebuildImage();
+            AppNetworkModeValueEventArgs connectionMode = GetAppNetworkModeMessage();
             traceSource.TraceEvent(TraceEventType.Information, 0, "CallAppModeChanged with {0}", connectionMode);
             // The control element is updated before the listeners, and both receive the same
             // snapshot.
