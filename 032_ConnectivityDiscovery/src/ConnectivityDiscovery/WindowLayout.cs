@@ -164,7 +164,7 @@ namespace PRIRORA.ConnectivityDiscoveryLib
         /// <summary>
         /// Switches to online mode
         /// </summary>
-        public void SelectOnlineMode(int? urlList)
+        public void SelectOnlineMode(int? connectionIndex)
         {
             lock (stateLock)
             {
@@ -172,10 +172,10 @@ namespace PRIRORA.ConnectivityDiscoveryLib
                 {
                     // Null, zero and negative indices are ignored and the mode stays unchanged.
                     // While already online, a new index is also ignored.
-                    if (urlList > 0 && urlList.HasValue)
+                    if (connectionIndex > 0 && connectionIndex.HasValue)
                     {
                         currentMode = AppNetworkMode.Remote;
-                        onlineConnectionIndex = urlList;
+                        onlineConnectionIndex = connectionIndex;
                         CallAppModeChanged();
                     }
                 }
