@@ -18,7 +18,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Device-level base for stage boxes with analogue gain conditioning: it combines the
 	/// per-channel attention and overload flags into shared device parameters.
 	/// </summary>
-	internal abstract class ConditionServiceDirectoryManager : PartitionOptionsDirectoryManager<DeviceParameterId>, IProvidesAnalogueGainConditioning
+	internal abstract class ConditionServiceDirectoryManager : StageBoxDeviceDriver<DeviceParameterId>, IProvidesAnalogueGainConditioning
 	{
 		private DeviceIOCollection analogueIO;
 

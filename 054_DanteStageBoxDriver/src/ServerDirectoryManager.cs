@@ -14,7 +14,7 @@ using PRIRORA.SolraLor.Domains;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    abstract class ServerDirectoryManager : PartitionOptionsDirectoryManager<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
+    abstract class ServerDirectoryManager : StageBoxDeviceDriver<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
     {
         /// <summary>
         /// Suffix appended to the Dante-derived driver id so that this driver's id stays distinct

@@ -14,13 +14,13 @@ namespace PRIRORA.DanteStageBox.Driver
     /// Base for the stage box device drivers; it holds the Dante channel ranges and enforces
     /// ownership at device level.
     /// </summary>
-    abstract class PartitionOptionsDirectoryManager<TParameterId> : DanteDeviceDriver<TParameterId>, IOwnable
+    abstract class StageBoxDeviceDriver<TParameterId> : DanteDeviceDriver<TParameterId>, IOwnable
     where TParameterId : struct
     {
         readonly DanteChannelRanges danteChannelRanges;
         readonly LocalOwnershipEnforcer ownershipEnforcer;
 
-        internal PartitionOptionsDirectoryManager(DeviceDriverConstructionArgs constructionArgs, DanteChannelRanges channelRanges)
+        internal StageBoxDeviceDriver(DeviceDriverConstructionArgs constructionArgs, DanteChannelRanges channelRanges)
             : base(constructionArgs.DevicesHost, constructionArgs.IndexOnHost)
         {
             danteChannelRanges = channelRanges;
