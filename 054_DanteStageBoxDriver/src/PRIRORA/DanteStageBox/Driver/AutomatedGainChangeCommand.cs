@@ -40,10 +40,10 @@ namespace PRIRORA.DanteStageBox.Driver
         { }
 
         /// <summary>
-        /// Get all the <see cref="ConditionServiceDirectoryManager"/>s
+        /// Get all the <see cref="AnalogueStageBoxDriverBase"/>s
         /// </summary>
-        private IEnumerable<ConditionServiceDirectoryManager> Stageboxes =>
-                        DanteDevicesHost.Instance.HostedDevices.OfType<ConditionServiceDirectoryManager>();
+        private IEnumerable<AnalogueStageBoxDriverBase> Stageboxes =>
+                        DanteDevicesHost.Instance.HostedDevices.OfType<AnalogueStageBoxDriverBase>();
 
         public void AddToLevel(CmdLevel level)
         {
@@ -135,7 +135,7 @@ namespace PRIRORA.DanteStageBox.Driver
             Console.WriteLine("Programme stopped.");
         }
 
-        private ConditionServiceDirectoryManager[]? GetStageboxesToControl(UserArgumentValues argVals)
+        private AnalogueStageBoxDriverBase[]? GetStageboxesToControl(UserArgumentValues argVals)
         {
             if (!argVals.GetValueForArgument(DevicesArg, out string stageboxCsv))
             {
@@ -166,7 +166,7 @@ namespace PRIRORA.DanteStageBox.Driver
             return matchedStageboxes;
         }
 
-        private ConditionServiceDirectoryManager? FindStagebox(string deviceName)
+        private AnalogueStageBoxDriverBase? FindStagebox(string deviceName)
         {
             // The match is exact and case-sensitive, and the first device wins when names repeat.
             return Stageboxes.FirstOrDefault(sb => sb.Name == deviceName);

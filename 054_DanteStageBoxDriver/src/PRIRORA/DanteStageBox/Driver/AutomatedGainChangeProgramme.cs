@@ -24,7 +24,7 @@ namespace PRIRORA.DanteStageBox.Driver
     {
         public const uint MillisecondsPerSecond = 1000;
 
-        private readonly ConditionServiceDirectoryManager[] stageboxes;
+        private readonly AnalogueStageBoxDriverBase[] stageboxes;
 
         private double sweepDurationMs = 10 * 1000; // 10s
 
@@ -33,7 +33,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// <param name="stageboxesToAutomatedGainChange">Collection of devices for
         /// automated gain change.</param>
         public AutomatedGainChangeProgramme(
-            [NotNull] IEnumerable<ConditionServiceDirectoryManager> stageboxesToAutomatedGainChange)
+            [NotNull] IEnumerable<AnalogueStageBoxDriverBase> stageboxesToAutomatedGainChange)
         {
             PriroraAssert.Assert(stageboxesToAutomatedGainChange != null);
             PriroraAssert.Assert(PriroraAssert.ForAll(stageboxesToAutomatedGainChange, sb => sb != null));

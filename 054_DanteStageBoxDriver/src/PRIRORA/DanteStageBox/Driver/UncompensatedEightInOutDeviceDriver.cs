@@ -18,7 +18,7 @@ namespace PRIRORA.DanteStageBox.Driver
     [StageBoxDeviceContracts]
     [StageBoxSpecification(8, 8, 4, 4)]
     [PRIRORA.NetworkTypes.IODevice.DeviceClassification("8 I/O Dante Stage Box", false)]
-    internal sealed class UncompensatedEightInOutDeviceDriver : ConditionServiceDirectoryManager
+    internal sealed class UncompensatedEightInOutDeviceDriver : AnalogueStageBoxDriverBase
     {
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("DanteStageBox.Driver.Models.UncompensatedEightInOutDeviceDriver");

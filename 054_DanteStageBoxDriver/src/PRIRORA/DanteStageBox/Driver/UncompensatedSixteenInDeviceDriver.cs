@@ -18,7 +18,7 @@ namespace PRIRORA.DanteStageBox.Driver
     [StageBoxDeviceContracts]
     [StageBoxSpecification(16, 0, 4, 4)]
     [PRIRORA.NetworkTypes.IODevice.DeviceClassification("16 In Dante Stage Box", false)]
-    internal sealed class UncompensatedSixteenInDeviceDriver : ConditionServiceDirectoryManager
+    internal sealed class UncompensatedSixteenInDeviceDriver : AnalogueStageBoxDriverBase
     {
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("DanteStageBox.Driver.Models.UncompensatedSixteenInDeviceDriver");

@@ -18,11 +18,11 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Device-level base for stage boxes with analogue gain conditioning: it combines the
 	/// per-channel attention and overload flags into shared device parameters.
 	/// </summary>
-	internal abstract class ConditionServiceDirectoryManager : StageBoxDeviceDriver<DeviceParameterId>, IProvidesAnalogueGainConditioning
+	internal abstract class AnalogueStageBoxDriverBase : StageBoxDeviceDriver<DeviceParameterId>, IProvidesAnalogueGainConditioning
 	{
 		private DeviceIOCollection analogueIO;
 
-		protected ConditionServiceDirectoryManager(DeviceDriverConstructionArgs args, DanteChannelRanges channelRanges)
+		protected AnalogueStageBoxDriverBase(DeviceDriverConstructionArgs args, DanteChannelRanges channelRanges)
 			: base(args, channelRanges)
 		{
 		}
