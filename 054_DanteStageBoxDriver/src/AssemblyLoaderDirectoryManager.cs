@@ -19,7 +19,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	[StageBoxDeviceContracts]
 	[StageBoxSpecification(AssemblyLoaderDirectoryManager.reasonLength, 0, 0, 0)]
 	[DeviceClassification("8 I/O Dante Stage Box (Compensated)", false)]
-	internal sealed class AssemblyLoaderDirectoryManager : ServerDirectoryManager
+	internal sealed class AssemblyLoaderDirectoryManager : CompensatedDeviceDriverBase
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace =
@@ -92,7 +92,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
 			public override string ConvertDanteDeviceIdToDriverDeviceId(DeviceId danteDeviceId)
 			{
-				return ServerDirectoryManager.ResolveProcessAndReplaceDomain(danteDeviceId);
+				return CompensatedDeviceDriverBase.ResolveProcessAndReplaceDomain(danteDeviceId);
 			}
 		}
 	}

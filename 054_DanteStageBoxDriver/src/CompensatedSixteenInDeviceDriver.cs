@@ -20,7 +20,7 @@ namespace PRIRORA.DanteStageBox.Driver
     [StageBoxDeviceContracts]
     [StageBoxSpecification(16, 0, 0, 0)]
     [PRIRORA.NetworkTypes.IODevice.DeviceClassification("16 In Dante Stage Box (Compensated)", false)]
-    internal sealed class CompensatedSixteenInDeviceDriver : ServerDirectoryManager
+    internal sealed class CompensatedSixteenInDeviceDriver : CompensatedDeviceDriverBase
     {
         private static readonly SeverityTraceSource trace =
             new SeverityTraceSource("DanteStageBox.Driver.Models.CompensatedSixteenInDeviceDriver");

@@ -14,7 +14,7 @@ using PRIRORA.SolraLor.Domains;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    abstract class ServerDirectoryManager : StageBoxDeviceDriver<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
+    abstract class CompensatedDeviceDriverBase : StageBoxDeviceDriver<CompensatedDeviceParameterId>, IProvidesAnalogueGainConditioning
     {
         /// <summary>
         /// Suffix appended to the Dante-derived driver id so that this driver's id stays distinct
@@ -22,7 +22,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// </summary>
         internal const string cancelCount = ".Comp";
 
-        protected ServerDirectoryManager(DeviceDriverConstructionArgs constructionArgs, DanteChannelRanges danteChannelRanges)
+        protected CompensatedDeviceDriverBase(DeviceDriverConstructionArgs constructionArgs, DanteChannelRanges danteChannelRanges)
             : base(constructionArgs, danteChannelRanges)
         {
         }
