@@ -57,7 +57,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 .RegisterDeviceDriverFactories(
                     new UncompensatedEightInOutDeviceDriver.Factory(
                         new UncompensatedEightInOutClassification()),
-                    new AssemblyLoaderDirectoryManager.TreeNodeFactoryDirectoryManager(
+                    new CompensatedEightInOutDeviceDriver.TreeNodeFactoryDirectoryManager(
                         new CompensatedEightInOutClassification()),
                     new UncompensatedSixteenInDeviceDriver.Factory(
                         new UncompensatedSixteenInClassification()),

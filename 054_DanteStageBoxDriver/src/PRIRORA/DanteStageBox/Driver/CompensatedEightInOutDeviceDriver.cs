@@ -17,9 +17,9 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Specification of 8 inputs from reasonLength; the remaining counts, GPI included, are 0.
 	/// </summary>
 	[StageBoxDeviceContracts]
-	[StageBoxSpecification(AssemblyLoaderDirectoryManager.reasonLength, 0, 0, 0)]
+	[StageBoxSpecification(CompensatedEightInOutDeviceDriver.reasonLength, 0, 0, 0)]
 	[DeviceClassification("8 I/O Dante Stage Box (Compensated)", false)]
-	internal sealed class AssemblyLoaderDirectoryManager : CompensatedDeviceDriverBase
+	internal sealed class CompensatedEightInOutDeviceDriver : CompensatedDeviceDriverBase
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace =
@@ -48,7 +48,7 @@ namespace PRIRORA.DanteStageBox.Driver
 				new RangeSpecifier(0, 0));
 		#endregion
 
-		private AssemblyLoaderDirectoryManager(DeviceDriverConstructionArgs args)
+		private CompensatedEightInOutDeviceDriver(DeviceDriverConstructionArgs args)
 			: base(args, channelRanges)
 		{
 			PriroraAssert.Assert(args != null);
@@ -61,7 +61,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		{
 			get
 			{
-				return AssemblyLoaderDirectoryManager.trace;
+				return CompensatedEightInOutDeviceDriver.trace;
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		{
 			get
 			{
-				return AssemblyLoaderDirectoryManager.infoTrace;
+				return CompensatedEightInOutDeviceDriver.infoTrace;
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// Dante device ids to driver ids.
 		/// </summary>
 		internal sealed class TreeNodeFactoryDirectoryManager :
-			StageBoxDeviceDriverFactory<AssemblyLoaderDirectoryManager>
+			StageBoxDeviceDriverFactory<CompensatedEightInOutDeviceDriver>
 		{
 			internal TreeNodeFactoryDirectoryManager(CompensatedEightInOutClassification classification)
 				: base(classification)
@@ -87,7 +87,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
 			protected override DeviceDriverBase CreateStageBoxDevice(DeviceDriverConstructionArgs args)
 			{
-				return new AssemblyLoaderDirectoryManager(args);
+				return new CompensatedEightInOutDeviceDriver(args);
 			}
 
 			public override string ConvertDanteDeviceIdToDriverDeviceId(DeviceId danteDeviceId)
