@@ -77,10 +77,10 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// Factory registered for the compensated eight-in model; it creates the driver and maps
 		/// Dante device ids to driver ids.
 		/// </summary>
-		internal sealed class TreeNodeFactoryDirectoryManager :
+		internal sealed class Factory :
 			StageBoxDeviceDriverFactory<CompensatedEightInOutDeviceDriver>
 		{
-			internal TreeNodeFactoryDirectoryManager(CompensatedEightInOutClassification classification)
+			internal Factory(CompensatedEightInOutClassification classification)
 				: base(classification)
 			{
 			}

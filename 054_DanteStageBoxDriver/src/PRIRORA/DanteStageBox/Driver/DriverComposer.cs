@@ -57,7 +57,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 .RegisterDeviceDriverFactories(
                     new UncompensatedEightInOutDeviceDriver.Factory(
                         new UncompensatedEightInOutClassification()),
-                    new CompensatedEightInOutDeviceDriver.TreeNodeFactoryDirectoryManager(
+                    new CompensatedEightInOutDeviceDriver.Factory(
                         new CompensatedEightInOutClassification()),
                     new UncompensatedSixteenInDeviceDriver.Factory(
                         new UncompensatedSixteenInClassification()),
