@@ -13,7 +13,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// built DeviceIO needs to know nothing about how the channels are created.  It is this builder class that provides that knowledge
 	/// through the <see cref="BuildInputChannels"/> and <see cref="BuildOutputChannels"/> methods.
 	/// </summary>
-	internal sealed class AudioChannelDeviceIOBuilder : AudioDeviceIOBuilder<DriveHelperDirectoryManager, ResourceSerializerDirectoryManager>
+	internal sealed class AudioChannelDeviceIOBuilder : AudioDeviceIOBuilder<UncompensatedInputChannelDriver, ResourceSerializerDirectoryManager>
 	{
         /// <summary>
         /// Creates an audio channel device io builder.
@@ -27,11 +27,11 @@ namespace PRIRORA.DanteStageBox.Driver
         /// </summary>
         /// <param name="slot">The slot on the Dante module.</param>
         /// <returns>The input sub devices.</returns>
-        protected override IEnumerable<DriveHelperDirectoryManager> BuildInputChannels(Slot slot)
+        protected override IEnumerable<UncompensatedInputChannelDriver> BuildInputChannels(Slot slot)
         {
             // Gives InputCount input channel sub devices for the slot; with a count of zero the
             // sequence is empty.
-            return DriveHelperDirectoryManager.SortToolboxAndReplaceDomain(slot, InputCount);
+            return UncompensatedInputChannelDriver.SortToolboxAndReplaceDomain(slot, InputCount);
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Driver for one analogue input channel: gain and compensated gain, the pad and
 	/// auto-pad switches, auto-pad read-only handling and local ownership.
 	/// </summary>
-	internal sealed class DriveHelperDirectoryManager : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainChannel
+	internal sealed class UncompensatedInputChannelDriver : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainChannel
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace = 
@@ -38,7 +38,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		private readonly LocalOwnershipEnforcer<AnalogueInputParameterId> ownershipEnforcer;
 		#endregion
 		
-		private DriveHelperDirectoryManager(
+		private UncompensatedInputChannelDriver(
 			Slot slot, 
 			int channelIndex)
 			: base(slot, channelIndex)
@@ -81,16 +81,16 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// Builds one driver per channel, numbered from 1 to count, so a slot with count 8 gets
 		/// channel indices 1..8; a count of 0 gives an empty array.
 		/// </summary>
-		public static DriveHelperDirectoryManager[] 
+		public static UncompensatedInputChannelDriver[] 
 			SortToolboxAndReplaceDomain(
 				Slot slot,
 				UInt16 count)
 		{
 			PriroraAssert.Assert(slot != null, "slot != null");
 
-			DriveHelperDirectoryManager[] returnValue = 
+			UncompensatedInputChannelDriver[] returnValue = 
 				Enumerable.Range(1, count)
-				          .Select(index => new DriveHelperDirectoryManager(slot, index))
+				          .Select(index => new UncompensatedInputChannelDriver(slot, index))
 				          .ToArray();
 
 			PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
@@ -254,7 +254,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		{
 			get
 			{
-				return DriveHelperDirectoryManager.trace;
+				return UncompensatedInputChannelDriver.trace;
 			}
 		}
 

@@ -97,8 +97,8 @@ namespace PRIRORA.DanteStageBox.Driver
 		private void RegisterAttentionParameters()
 		{
 			BoolDeviceParameter<bool>[] attentionParameters =
-				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>()
-				    .Select<DriveHelperDirectoryManager, BoolDeviceParameter<bool>>(
+				this.analogueIO.Inputs.Cast<UncompensatedInputChannelDriver>()
+				    .Select<UncompensatedInputChannelDriver, BoolDeviceParameter<bool>>(
 					    d => d.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.Attention))
 				    .Concat(
 					    this.analogueIO.Outputs.Cast<ResourceSerializerDirectoryManager>()
@@ -121,7 +121,7 @@ namespace PRIRORA.DanteStageBox.Driver
 			this.RegisterOverloadStateParameters();
 
 			foreach (AnalogueInputModeDeviceParameter changer in
-				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>()
+				this.analogueIO.Inputs.Cast<UncompensatedInputChannelDriver>()
 				    .Select(v => v.GetDeviceParameter<AnalogueInputModeDeviceParameter>(AnalogueInputParameterId.Mode))
 				    .ToArray()
 				)
@@ -138,7 +138,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		private void RegisterOverloadStateParameters()
 		{
 			ResetGainCompensationDeviceParameter[] resetParameters =
-				this.analogueIO.Inputs.Cast<DriveHelperDirectoryManager>().Select(c => c.IncreaseBuilderAndReplaceDomain).ToArray();
+				this.analogueIO.Inputs.Cast<UncompensatedInputChannelDriver>().Select(c => c.IncreaseBuilderAndReplaceDomain).ToArray();
 
 			MultiSwitchStateDeviceParameter s =
 				this.GetDeviceParameter<MultiSwitchStateDeviceParameter>(DeviceParameterId.RecalibrateAll);
@@ -157,7 +157,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		public void PrintTextFileAndReplaceDomain(DeviceIOCollection deviceIO)
 		{
 			BoolDeviceParameter<bool>[] overloadParameters =
-				deviceIO.Inputs.Cast<DriveHelperDirectoryManager>().SelectMany(c => c.ReduceFormAndReplaceDomain)
+				deviceIO.Inputs.Cast<UncompensatedInputChannelDriver>().SelectMany(c => c.ReduceFormAndReplaceDomain)
 				        .Concat(
 					        deviceIO.Outputs.Cast<ResourceSerializerDirectoryManager>().Select(
 						        o => o.SignalOverloadFlagParameter)).ToArray();

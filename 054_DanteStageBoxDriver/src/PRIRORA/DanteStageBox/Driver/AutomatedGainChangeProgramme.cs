@@ -224,10 +224,10 @@ namespace PRIRORA.DanteStageBox.Driver
 
         private void SetGain(float newGain)
         {
-            // Only channels of type DriveHelperDirectoryManager get the gain; the Cast requires
+            // Only channels of type UncompensatedInputChannelDriver get the gain; the Cast requires
             // every such channel to implement IGainChannel, or it throws on that tick.
             foreach (var output in stageboxes.SelectMany(sb => sb.DanteDeviceIO)
-                .OfType<DriveHelperDirectoryManager>().Cast<IGainChannel>())
+                .OfType<UncompensatedInputChannelDriver>().Cast<IGainChannel>())
             {
                 output.Gain.RequestSet(newGain);
             }
