@@ -12,14 +12,14 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class ImageSetDirectoryManager : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainChannel
+    internal sealed class CompensatedInputChannelDriver : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainChannel
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.CompensatedInputChannelDriver");
 
         readonly GainAdjustmentHandler gainAdjustmentHandler;
         uint compensatedChannelsOffset;
 
-        ImageSetDirectoryManager(Slot slot, int channelIndex)
+        CompensatedInputChannelDriver(Slot slot, int channelIndex)
             : base(slot, channelIndex, true)
         {
             // Mic gain is listed before the compensation point, and the handler combines the two with the mic gain
@@ -36,16 +36,16 @@ namespace PRIRORA.DanteStageBox.Driver
         /// Every channel gets the same offset, the start of the Dante transmit channel range, so
         /// channel numbers follow on from that range.
         /// </summary>
-        public static ImageSetDirectoryManager[] SortToolboxAndReplaceDomain(Slot slot, ushort count, DanteChannelRanges danteChannelRange)
+        public static CompensatedInputChannelDriver[] SortToolboxAndReplaceDomain(Slot slot, ushort count, DanteChannelRanges danteChannelRange)
         {
             PriroraAssert.Assert((slot != null), "slot != null");
             PriroraAssert.Assert((danteChannelRange != null), "danteChannelRange != null");
             uint channelsOffset = danteChannelRange.TxChannels.StartingOffset;
-            ImageSetDirectoryManager[] returnValue = Enumerable.Range(1, count)
-                    .Select(channelIndex => new ImageSetDirectoryManager(slot, channelIndex) { CompensatedChannelsOffset = channelsOffset })
+            CompensatedInputChannelDriver[] returnValue = Enumerable.Range(1, count)
+                    .Select(channelIndex => new CompensatedInputChannelDriver(slot, channelIndex) { CompensatedChannelsOffset = channelsOffset })
                     .ToArray();
             PriroraAssert.Assert((returnValue.Length == count), "returnValue.Length == count");
-            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (ImageSetDirectoryManager channel) => channel != null), "One or more result entries are null.");
+            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (CompensatedInputChannelDriver channel) => channel != null), "One or more result entries are null.");
             return returnValue;
         }
 

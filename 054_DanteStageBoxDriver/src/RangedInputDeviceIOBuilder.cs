@@ -40,7 +40,7 @@ namespace PRIRORA.DanteStageBox.Driver
 					// Network-mapped IO has no meaning for this builder, so it is refused.
 					throw new ArgumentException();
 				case IoStyle.Input:
-					return ImageSetDirectoryManager.SortToolboxAndReplaceDomain(slot, InputCount, channelRanges).ToArray<DeviceIO>();
+					return CompensatedInputChannelDriver.SortToolboxAndReplaceDomain(slot, InputCount, channelRanges).ToArray<DeviceIO>();
 				case IoStyle.Output:
 					return new DeviceIO[0];
 				default:

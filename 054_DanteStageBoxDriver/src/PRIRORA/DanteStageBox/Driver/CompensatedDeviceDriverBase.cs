@@ -53,10 +53,10 @@ namespace PRIRORA.DanteStageBox.Driver
 
         public void PrintTextFileAndReplaceDomain(DeviceIOCollection ioCollection)
         {
-            // Every input must be an ImageSetDirectoryManager for this cast; all their connection
+            // Every input must be an CompensatedInputChannelDriver for this cast; all their connection
             // switches are gathered.
             BoolDeviceParameter<bool>[] connectionParameters = ioCollection.Inputs
-            .Cast<ImageSetDirectoryManager>()
+            .Cast<CompensatedInputChannelDriver>()
             .SelectMany(channel => channel.ReduceFormAndReplaceDomain)
             .ToArray();
             // Connection detected is the logical OR of every gathered switch, so it is true while
