@@ -13,7 +13,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// built DeviceIO needs to know nothing about how the channels are created.  It is this builder class that provides that knowledge
 	/// through the <see cref="BuildInputChannels"/> and <see cref="BuildOutputChannels"/> methods.
 	/// </summary>
-	internal sealed class AudioChannelDeviceIOBuilder : AudioDeviceIOBuilder<UncompensatedInputChannelDriver, ResourceSerializerDirectoryManager>
+	internal sealed class AudioChannelDeviceIOBuilder : AudioDeviceIOBuilder<UncompensatedInputChannelDriver, OutputChannelDriver>
 	{
         /// <summary>
         /// Creates an audio channel device io builder.
@@ -39,11 +39,11 @@ namespace PRIRORA.DanteStageBox.Driver
         /// </summary>
         /// <param name="slot">The slot on the Dante module.</param>
         /// <returns>The output sub devices.</returns>
-        protected override IEnumerable<ResourceSerializerDirectoryManager> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<OutputChannelDriver> BuildOutputChannels(Slot slot)
         {
             // Gives OutputCount output channel sub devices for the slot; with a count of zero the
             // sequence is empty.
-            return ResourceSerializerDirectoryManager.SortToolboxAndReplaceDomain(slot, OutputCount);
+            return OutputChannelDriver.SortToolboxAndReplaceDomain(slot, OutputCount);
         }
 	}
 }

@@ -10,11 +10,11 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class ResourceSerializerDirectoryManager : PRIRORA.TempestDante.IODevice.AudioOutputChannel<PRIRORA.DanteStageBox.AnalogueOutputParameterId>
+    internal sealed class OutputChannelDriver : PRIRORA.TempestDante.IODevice.AudioOutputChannel<PRIRORA.DanteStageBox.AnalogueOutputParameterId>
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.OutputChannelDriver");
 
-        ResourceSerializerDirectoryManager(Slot slot, int channelIndex)
+        OutputChannelDriver(Slot slot, int channelIndex)
             : base(
                 new AudioChannelDomainsBuilder(
                     slot,
@@ -28,18 +28,18 @@ namespace PRIRORA.DanteStageBox.Driver
         /// Builds one driver per output channel with one-based indices, so a count of 4 gives
         /// channels 1 to 4; a count of zero gives an empty array.
         /// </summary>
-        public static ResourceSerializerDirectoryManager[] SortToolboxAndReplaceDomain(Slot slot, ushort count)
+        public static OutputChannelDriver[] SortToolboxAndReplaceDomain(Slot slot, ushort count)
         {
             // The slot is captured by every channel built below, so it is checked before any are
             // created.
             PriroraAssert.Assert((slot != null), "slot != null");
-            ResourceSerializerDirectoryManager[] returnValue = Enumerable.Range(1, count)
-                    .Select(channelIndex => new ResourceSerializerDirectoryManager(slot, channelIndex))
+            OutputChannelDriver[] returnValue = Enumerable.Range(1, count)
+                    .Select(channelIndex => new OutputChannelDriver(slot, channelIndex))
                     .ToArray();
             // Each index yields exactly one channel, so the array length must equal the requested
             // count.
             PriroraAssert.Assert((returnValue.Length == count), "returnValue.Length == count");
-            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (ResourceSerializerDirectoryManager channel) => channel != null), "PriroraAssert.ForAll(returnValue, c => c != null)");
+            PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, (OutputChannelDriver channel) => channel != null), "PriroraAssert.ForAll(returnValue, c => c != null)");
             return returnValue;
         }
 

@@ -101,7 +101,7 @@ namespace PRIRORA.DanteStageBox.Driver
 				    .Select<UncompensatedInputChannelDriver, BoolDeviceParameter<bool>>(
 					    d => d.GetDeviceParameter<SwitchDeviceParameter>(AnalogueInputParameterId.Attention))
 				    .Concat(
-					    this.analogueIO.Outputs.Cast<ResourceSerializerDirectoryManager>()
+					    this.analogueIO.Outputs.Cast<OutputChannelDriver>()
 					        .Select(o => o.GetDeviceParameter<SwitchDeviceParameter>(AnalogueOutputParameterId.Attention)))
 				    .ToArray();
 			
@@ -159,7 +159,7 @@ namespace PRIRORA.DanteStageBox.Driver
 			BoolDeviceParameter<bool>[] overloadParameters =
 				deviceIO.Inputs.Cast<UncompensatedInputChannelDriver>().SelectMany(c => c.ReduceFormAndReplaceDomain)
 				        .Concat(
-					        deviceIO.Outputs.Cast<ResourceSerializerDirectoryManager>().Select(
+					        deviceIO.Outputs.Cast<OutputChannelDriver>().Select(
 						        o => o.SignalOverloadFlagParameter)).ToArray();
 
 			this.GetDeviceParameter<LogicalOrDeviceParameter>(DeviceParameterId.AnySignalClipped)
