@@ -46,7 +46,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 case IoStyle.Input:
                     // With an InputCount of zero the result is an empty array. The count is a
                     // ushort, so there are never more than 65535 channels.
-                    return Enumerable.Range(1, InputCount).Select(channel => new RegistryScopeDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
+                    return Enumerable.Range(1, InputCount).Select(channel => new GpiInputDriver(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
                 case IoStyle.Output:
                     // Output channels are numbered the same way as inputs, from one up to
                     // OutputCount.

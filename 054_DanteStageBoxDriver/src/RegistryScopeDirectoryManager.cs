@@ -12,14 +12,14 @@ namespace PRIRORA.DanteStageBox.Driver
     /// <summary>
     /// Logic input with no ownership handling of its own, unlike the logic output.
     /// </summary>
-    internal sealed class RegistryScopeDirectoryManager : DanteDeviceIO<GpiInputParameterId>
+    internal sealed class GpiInputDriver : DanteDeviceIO<GpiInputParameterId>
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.GpiInput");
 
         /// <summary>
         /// Built with the input I/O style.
         /// </summary>
-        public RegistryScopeDirectoryManager(Slot slot, int channelIndex) :
+        public GpiInputDriver(Slot slot, int channelIndex) :
             base(
                 new GpiChannelDomainsBuilder(
                     slot,
