@@ -50,7 +50,7 @@ namespace PRIRORA.DanteStageBox.Driver
                 case IoStyle.Output:
                     // Output channels are numbered the same way as inputs, from one up to
                     // OutputCount.
-                    return Enumerable.Range(1, OutputCount).Select(channel => new PackageDirectoryManager(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
+                    return Enumerable.Range(1, OutputCount).Select(channel => new GpiOutputDriver(ioFamilyProfile.Slot, channel)).ToArray<DeviceIO>();
                 default:
                     // Any IO style not named above is rejected.
                     throw new ArgumentOutOfRangeException();

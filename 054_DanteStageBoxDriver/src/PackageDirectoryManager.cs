@@ -11,7 +11,7 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class PackageDirectoryManager : DanteDeviceIO<GpiOutputParameterId>, IOwnable
+    internal sealed class GpiOutputDriver : DanteDeviceIO<GpiOutputParameterId>, IOwnable
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.GpiOutput");
         readonly LocalOwnershipEnforcer<GpiOutputParameterId> ownershipEnforcer;
@@ -19,7 +19,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// <summary>
         /// Built with the output I/O style, unlike the logic input.
         /// </summary>
-        public PackageDirectoryManager(Slot slot, int channelIndex) :
+        public GpiOutputDriver(Slot slot, int channelIndex) :
             base(
                 new GpiChannelDomainsBuilder(
                     slot,
