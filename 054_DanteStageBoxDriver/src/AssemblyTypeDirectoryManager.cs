@@ -42,7 +42,7 @@ namespace PRIRORA.DanteStageBox.Driver
         public sealed override DomainId? OwnershipDomainId => DomainId.AnalogueInputChannel;
     }
 
-    internal abstract class AssemblyTypeDirectoryManager : IProvidesAnalogueGainConditioning
+    internal abstract class AnalogueGainConditioningProvider : IProvidesAnalogueGainConditioning
     {
         public abstract PRIRORA.TempestDante.IODevice.Control.SwitchDeviceParameter AutoPadEnable { get; }
 

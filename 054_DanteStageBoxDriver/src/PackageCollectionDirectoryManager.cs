@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Construction;
 namespace PRIRORA.DanteStageBox.Driver
 {
     /// <summary>
-    /// The rest of the input channel base (its other piece is in AssemblyTypeDirectoryManager.cs),
+    /// The rest of the input channel base (its other piece is in AnalogueGainConditioningProvider.cs),
     /// which no file held: the constructor that the two-argument constructor and the compensated
     /// channels chain to. A compensated channel's domain carries the " (Compensated)" suffix, as
     /// TempestDante's compensated channel domains do.
