@@ -6,7 +6,7 @@ using PRIRORA.TempestDante.IODevice.Ownership;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal static class AssistantFactoryDirectoryManager
+    internal static class GainConditioningExtensions
     {
         /// <summary>
         /// Pushes the device-wide auto-pad switch and operating level into every input channel and
