@@ -27,10 +27,10 @@ namespace PRIRORA.DanteStageBox.Driver
         }
     }
 
-    internal abstract partial class PackageCollectionDirectoryManager<TParameterId> : PRIRORA.TempestDante.IODevice.AudioInputChannel<TParameterId>, PRIRORA.TempestDante.IODevice.ITransmittedChannel
+    internal abstract partial class InputChannelDriver<TParameterId> : PRIRORA.TempestDante.IODevice.AudioInputChannel<TParameterId>, PRIRORA.TempestDante.IODevice.ITransmittedChannel
     where TParameterId : struct
     {
-        protected PackageCollectionDirectoryManager(PRIRORA.SolraLor.Domains.Slot slot, int channelIndex)
+        protected InputChannelDriver(PRIRORA.SolraLor.Domains.Slot slot, int channelIndex)
         : this(slot, channelIndex, false)
         {
         }

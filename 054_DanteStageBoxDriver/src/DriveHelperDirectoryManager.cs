@@ -22,7 +22,7 @@ namespace PRIRORA.DanteStageBox.Driver
 	/// Driver for one analogue input channel: gain and compensated gain, the pad and
 	/// auto-pad switches, auto-pad read-only handling and local ownership.
 	/// </summary>
-	internal sealed class UncompensatedInputChannelDriver : PackageCollectionDirectoryManager<AnalogueInputParameterId>, IOwnable, IGainChannel
+	internal sealed class UncompensatedInputChannelDriver : InputChannelDriver<AnalogueInputParameterId>, IOwnable, IGainChannel
 	{
 		#region private static fields
 		private static readonly SeverityTraceSource trace = 

@@ -12,7 +12,7 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.DanteStageBox.Driver
 {
-    internal sealed class CompensatedInputChannelDriver : PackageCollectionDirectoryManager<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainChannel
+    internal sealed class CompensatedInputChannelDriver : InputChannelDriver<PRIRORA.DanteStageBox.CompensatedAudioInputChannelParameterId>, IGainChannel
     {
         static readonly SeverityTraceSource traceSource = new("DanteStageBox.Driver.CompensatedInputChannelDriver");
 

@@ -11,9 +11,9 @@ namespace PRIRORA.DanteStageBox.Driver
     /// channels chain to. A compensated channel's domain carries the " (Compensated)" suffix, as
     /// TempestDante's compensated channel domains do.
     /// </summary>
-    internal abstract partial class PackageCollectionDirectoryManager<TParameterId>
+    internal abstract partial class InputChannelDriver<TParameterId>
     {
-        protected PackageCollectionDirectoryManager(Slot slot, int channelIndex, bool isCompensated)
+        protected InputChannelDriver(Slot slot, int channelIndex, bool isCompensated)
             : base(new DeviceIODomainsBuilder(slot, channelIndex, 1, IoStyle.Input, Signals.Audio, 1, null,
                 isCompensated ? " (Compensated)" : null))
         {
