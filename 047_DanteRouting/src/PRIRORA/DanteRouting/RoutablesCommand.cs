@@ -24,7 +24,7 @@ namespace PRIRORA.DanteRouting
 		private const string DestsArgument = "dests";
 
 		private readonly DomainsManager domainsManager;
-		private readonly Tabulator<BitmapAttribute> sourceTabulator;
+		private readonly Tabulator<SourceTableRow> sourceTabulator;
 		private readonly Tabulator<ActionSerializer> destTabulator;
 		private readonly DanteIoRegistry danteIoRegistry = DanteIoRegistry.Instance;
 
@@ -35,7 +35,7 @@ namespace PRIRORA.DanteRouting
 		private RoutablesCommand()
 		{
 			domainsManager = CoreComponentsImporter.DomainsManager;
-			sourceTabulator = BitmapAttribute.EnableQueue(domainsManager);
+			sourceTabulator = SourceTableRow.EnableQueue(domainsManager);
 			destTabulator = ActionSerializer.EnableQueue(domainsManager);
 		}
 
@@ -97,7 +97,7 @@ namespace PRIRORA.DanteRouting
 			// Only source components within the domain are kept. Entries with no registry match
 			// (null BatchBuildMemory) are dropped, so the count printed is of matched sources
 			// only.
-			BitmapAttribute[] entries =
+			SourceTableRow[] entries =
 				(from domain in domainsManager.GetNestedDomains(domainAddress)
 				                              .OfType<Component>()
 				                              .Where(domain => domain.Address.IsSource)
@@ -138,8 +138,8 @@ namespace PRIRORA.DanteRouting
 			Console.WriteLine(destTabulator.Tabulate(entries));
 		}
 
-		private BitmapAttribute CreateSourceEntry(Component component) =>
-			new BitmapAttribute(component, danteIoRegistry.Sources.GetByAddress(component.Address));
+		private SourceTableRow CreateSourceEntry(Component component) =>
+			new SourceTableRow(component, danteIoRegistry.Sources.GetByAddress(component.Address));
 
 		private ActionSerializer CreateDestEntry(Component component) =>
 			new ActionSerializer(component, danteIoRegistry.Dests.GetByAddress(component.Address));
