@@ -25,7 +25,7 @@ namespace PRIRORA.DanteRouting
 
 		private readonly DomainsManager domainsManager;
 		private readonly Tabulator<SourceTableRow> sourceTabulator;
-		private readonly Tabulator<ActionSerializer> destTabulator;
+		private readonly Tabulator<DestTableRow> destTabulator;
 		private readonly DanteIoRegistry danteIoRegistry = DanteIoRegistry.Instance;
 
 		/// <summary>
@@ -36,7 +36,7 @@ namespace PRIRORA.DanteRouting
 		{
 			domainsManager = CoreComponentsImporter.DomainsManager;
 			sourceTabulator = SourceTableRow.EnableQueue(domainsManager);
-			destTabulator = ActionSerializer.EnableQueue(domainsManager);
+			destTabulator = DestTableRow.EnableQueue(domainsManager);
 		}
 
 		public CmdBase Cmd
@@ -120,7 +120,7 @@ namespace PRIRORA.DanteRouting
 		{
 			// Same filtering as for sources, but for destination addresses. The Dests registry
 			// supplies the match.
-			ActionSerializer[] entries =
+			DestTableRow[] entries =
 				(from domain in domainsManager.GetNestedDomains(domainAddress)
 				                              .OfType<Component>()
 				                              .Where(component => component.Address.IsDestination)
@@ -141,7 +141,7 @@ namespace PRIRORA.DanteRouting
 		private SourceTableRow CreateSourceEntry(Component component) =>
 			new SourceTableRow(component, danteIoRegistry.Sources.GetByAddress(component.Address));
 
-		private ActionSerializer CreateDestEntry(Component component) =>
-			new ActionSerializer(component, danteIoRegistry.Dests.GetByAddress(component.Address));
+		private DestTableRow CreateDestEntry(Component component) =>
+			new DestTableRow(component, danteIoRegistry.Dests.GetByAddress(component.Address));
 	}
 }

@@ -1,0 +1,49 @@
+using System.Linq;
+using SolteRen.Routing;
+using PRIRORA.CmdInterp.OutputFormatting;
+using PRIRORA.DanteRouting;
+using PRIRORA.SolraLor.Domains;
+
+namespace PRIRORA.DanteRouting
+{
+    /// <summary>
+    /// Row type for a destination listing: pairs a destination with the component it belongs to.
+    /// </summary>
+    internal class DestTableRow
+    {
+        public DestTableRow(Component component, IDanteAudioDest audioDest)
+        {
+            this.component = component;
+            this.audioDest = audioDest;
+        }
+
+        /// <summary>
+        /// Builds the table layout; domain columns cast the component to Domain, so rows whose
+        /// component is not a Domain throw when formatted.
+        /// </summary>
+        public static Tabulator<DestTableRow> EnableQueue(DomainsManager domainsManager)
+        {
+            // Domain name is looked up by address at render time, so renamed domains show their
+            // current name.
+            return new Tabulator<DestTableRow>(new ColumnDefinition<DestTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.InsertXmlFile).Address)), 
+                                                   new ColumnDefinition<DestTableRow>("address", conf => ((Domain)conf.InsertXmlFile).Address), 
+                                                   ColumnDefinition<DestTableRow>.Build("device", conf => conf.BatchBuildMemory.RxChannel, rxChannel => rxChannel.HostDevice), 
+                                                   ColumnDefinition<DestTableRow>.Build("rx idx", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Index), 
+                                                   ColumnDefinition<DestTableRow>.Build("chan name", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Name), 
+                                                   ColumnDefinition<DestTableRow>.Build("sub", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((RxChannel)rxChannel).SubscriptionName));
+        }
+
+        public Component InsertXmlFile
+        {
+            get { return this.component; }
+        }
+
+        public IDanteAudioDest BatchBuildMemory
+        {
+            get { return this.audioDest; }
+        }
+
+        private readonly Component component;
+        private readonly IDanteAudioDest audioDest;
+    }
+}
