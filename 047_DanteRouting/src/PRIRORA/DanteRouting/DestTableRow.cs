@@ -21,7 +21,7 @@ namespace PRIRORA.DanteRouting
         /// Builds the table layout; domain columns cast the component to Domain, so rows whose
         /// component is not a Domain throw when formatted.
         /// </summary>
-        public static Tabulator<DestTableRow> EnableQueue(DomainsManager domainsManager)
+        public static Tabulator<DestTableRow> CreateTabulator(DomainsManager domainsManager)
         {
             // Domain name is looked up by address at render time, so renamed domains show their
             // current name.

@@ -35,8 +35,8 @@ namespace PRIRORA.DanteRouting
 		private RoutablesCommand()
 		{
 			domainsManager = CoreComponentsImporter.DomainsManager;
-			sourceTabulator = SourceTableRow.EnableQueue(domainsManager);
-			destTabulator = DestTableRow.EnableQueue(domainsManager);
+			sourceTabulator = SourceTableRow.CreateTabulator(domainsManager);
+			destTabulator = DestTableRow.CreateTabulator(domainsManager);
 		}
 
 		public CmdBase Cmd

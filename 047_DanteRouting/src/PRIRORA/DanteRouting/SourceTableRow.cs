@@ -23,7 +23,7 @@ namespace PRIRORA.DanteRouting
         /// Same layout as the destination table except for transmit channel index and labels in
         /// place of the subscription.
         /// </summary>
-        public static Tabulator<SourceTableRow> EnableQueue(DomainsManager domainsManager)
+        public static Tabulator<SourceTableRow> CreateTabulator(DomainsManager domainsManager)
         {
             // The cast to Domain throws for rows whose component is not a Domain.
             return new Tabulator<SourceTableRow>(new ColumnDefinition<SourceTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.InsertXmlFile).Address)), 
