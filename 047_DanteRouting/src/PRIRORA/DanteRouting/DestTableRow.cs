@@ -25,15 +25,15 @@ namespace PRIRORA.DanteRouting
         {
             // Domain name is looked up by address at render time, so renamed domains show their
             // current name.
-            return new Tabulator<DestTableRow>(new ColumnDefinition<DestTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.InsertXmlFile).Address)), 
-                                                   new ColumnDefinition<DestTableRow>("address", conf => ((Domain)conf.InsertXmlFile).Address), 
+            return new Tabulator<DestTableRow>(new ColumnDefinition<DestTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.DomainComponent).Address)), 
+                                                   new ColumnDefinition<DestTableRow>("address", conf => ((Domain)conf.DomainComponent).Address), 
                                                    ColumnDefinition<DestTableRow>.Build("device", conf => conf.BatchBuildMemory.RxChannel, rxChannel => rxChannel.HostDevice), 
                                                    ColumnDefinition<DestTableRow>.Build("rx idx", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Index), 
                                                    ColumnDefinition<DestTableRow>.Build("chan name", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Name), 
                                                    ColumnDefinition<DestTableRow>.Build("sub", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((RxChannel)rxChannel).SubscriptionName));
         }
 
-        public Component InsertXmlFile
+        public Component DomainComponent
         {
             get { return this.component; }
         }

@@ -26,15 +26,15 @@ namespace PRIRORA.DanteRouting
         public static Tabulator<SourceTableRow> CreateTabulator(DomainsManager domainsManager)
         {
             // The cast to Domain throws for rows whose component is not a Domain.
-            return new Tabulator<SourceTableRow>(new ColumnDefinition<SourceTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.InsertXmlFile).Address)), 
-                                                  new ColumnDefinition<SourceTableRow>("address", conf => ((Domain)conf.InsertXmlFile).Address), 
+            return new Tabulator<SourceTableRow>(new ColumnDefinition<SourceTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.DomainComponent).Address)), 
+                                                  new ColumnDefinition<SourceTableRow>("address", conf => ((Domain)conf.DomainComponent).Address), 
                                                   ColumnDefinition<SourceTableRow>.Build("device", conf => conf.BatchBuildMemory.TxChannel, txChannel => txChannel.HostDevice), 
                                                   ColumnDefinition<SourceTableRow>.Build("tx idx", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((Channel)txChannel).Index), 
                                                   ColumnDefinition<SourceTableRow>.Build("chan name", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((Channel)txChannel).Name), 
                                                   ColumnDefinition<SourceTableRow>.Build("labels", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((TxChannel)txChannel).Labels.Values.AsString(false, false, ",")));
         }
 
-        public Component InsertXmlFile
+        public Component DomainComponent
         {
             get { return this.component; }
         }
