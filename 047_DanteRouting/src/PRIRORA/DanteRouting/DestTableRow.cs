@@ -27,10 +27,10 @@ namespace PRIRORA.DanteRouting
             // current name.
             return new Tabulator<DestTableRow>(new ColumnDefinition<DestTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.DomainComponent).Address)), 
                                                    new ColumnDefinition<DestTableRow>("address", conf => ((Domain)conf.DomainComponent).Address), 
-                                                   ColumnDefinition<DestTableRow>.Build("device", conf => conf.BatchBuildMemory.RxChannel, rxChannel => rxChannel.HostDevice), 
-                                                   ColumnDefinition<DestTableRow>.Build("rx idx", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Index), 
-                                                   ColumnDefinition<DestTableRow>.Build("chan name", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((Channel)rxChannel).Name), 
-                                                   ColumnDefinition<DestTableRow>.Build("sub", conf => conf.BatchBuildMemory.RxChannel, rxChannel => ((RxChannel)rxChannel).SubscriptionName));
+                                                   ColumnDefinition<DestTableRow>.Build("device", conf => conf.AudioDest.RxChannel, rxChannel => rxChannel.HostDevice), 
+                                                   ColumnDefinition<DestTableRow>.Build("rx idx", conf => conf.AudioDest.RxChannel, rxChannel => ((Channel)rxChannel).Index), 
+                                                   ColumnDefinition<DestTableRow>.Build("chan name", conf => conf.AudioDest.RxChannel, rxChannel => ((Channel)rxChannel).Name), 
+                                                   ColumnDefinition<DestTableRow>.Build("sub", conf => conf.AudioDest.RxChannel, rxChannel => ((RxChannel)rxChannel).SubscriptionName));
         }
 
         public Component DomainComponent
@@ -38,7 +38,7 @@ namespace PRIRORA.DanteRouting
             get { return this.component; }
         }
 
-        public IDanteAudioDest BatchBuildMemory
+        public IDanteAudioDest AudioDest
         {
             get { return this.audioDest; }
         }

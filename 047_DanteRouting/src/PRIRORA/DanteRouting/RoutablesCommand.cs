@@ -95,14 +95,14 @@ namespace PRIRORA.DanteRouting
 		private void ListSources(Address domainAddress)
 		{
 			// Only source components within the domain are kept. Entries with no registry match
-			// (null BatchBuildMemory) are dropped, so the count printed is of matched sources
+			// (null AudioSource) are dropped, so the count printed is of matched sources
 			// only.
 			SourceTableRow[] entries =
 				(from domain in domainsManager.GetNestedDomains(domainAddress)
 				                              .OfType<Component>()
 				                              .Where(domain => domain.Address.IsSource)
 				 select CreateSourceEntry(domain))
-				.Where(entry => entry.BatchBuildMemory != null)
+				.Where(entry => entry.AudioSource != null)
 				.ToArray();
 
 			// An empty result prints the domain's looked-up name instead of an empty table.
@@ -125,7 +125,7 @@ namespace PRIRORA.DanteRouting
 				                              .OfType<Component>()
 				                              .Where(component => component.Address.IsDestination)
 				 select CreateDestEntry(domain))
-				.Where(entry => entry.BatchBuildMemory != null)
+				.Where(entry => entry.AudioDest != null)
 				.ToArray();
 
 			if (entries.Length == 0)

@@ -28,10 +28,10 @@ namespace PRIRORA.DanteRouting
             // The cast to Domain throws for rows whose component is not a Domain.
             return new Tabulator<SourceTableRow>(new ColumnDefinition<SourceTableRow>("domain name", conf => domainsManager.Lookup(((Domain)conf.DomainComponent).Address)), 
                                                   new ColumnDefinition<SourceTableRow>("address", conf => ((Domain)conf.DomainComponent).Address), 
-                                                  ColumnDefinition<SourceTableRow>.Build("device", conf => conf.BatchBuildMemory.TxChannel, txChannel => txChannel.HostDevice), 
-                                                  ColumnDefinition<SourceTableRow>.Build("tx idx", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((Channel)txChannel).Index), 
-                                                  ColumnDefinition<SourceTableRow>.Build("chan name", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((Channel)txChannel).Name), 
-                                                  ColumnDefinition<SourceTableRow>.Build("labels", conf => conf.BatchBuildMemory.TxChannel, txChannel => ((TxChannel)txChannel).Labels.Values.AsString(false, false, ",")));
+                                                  ColumnDefinition<SourceTableRow>.Build("device", conf => conf.AudioSource.TxChannel, txChannel => txChannel.HostDevice), 
+                                                  ColumnDefinition<SourceTableRow>.Build("tx idx", conf => conf.AudioSource.TxChannel, txChannel => ((Channel)txChannel).Index), 
+                                                  ColumnDefinition<SourceTableRow>.Build("chan name", conf => conf.AudioSource.TxChannel, txChannel => ((Channel)txChannel).Name), 
+                                                  ColumnDefinition<SourceTableRow>.Build("labels", conf => conf.AudioSource.TxChannel, txChannel => ((TxChannel)txChannel).Labels.Values.AsString(false, false, ",")));
         }
 
         public Component DomainComponent
@@ -39,7 +39,7 @@ namespace PRIRORA.DanteRouting
             get { return this.component; }
         }
 
-        public IDanteAudioSource BatchBuildMemory
+        public IDanteAudioSource AudioSource
         {
             get { return this.audioSource; }
         }
