@@ -22,7 +22,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     /// <threadsafety static="true" instance="false"/>
     [Export, PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class ActionStreamViewOptions
+    internal sealed class BrowsedDeviceDriverBuilder
     {
         /// <summary>
         /// Drivers built here are always tagged as discovered; the same origin is passed to both
@@ -37,7 +37,7 @@ namespace PRIRORA.TempestDante.IODevice
         private readonly ActivityDictionaryViewOptions deviceIntegrator;
 
         [ImportingConstructor]
-        private ActionStreamViewOptions(ActivityDictionaryViewOptions deviceIntegrator)
+        private BrowsedDeviceDriverBuilder(ActivityDictionaryViewOptions deviceIntegrator)
         {
             this.deviceIntegrator = deviceIntegrator;
         }

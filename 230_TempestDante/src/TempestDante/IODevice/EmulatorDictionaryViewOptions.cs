@@ -31,11 +31,11 @@ namespace PRIRORA.TempestDante.IODevice
         /// <summary>
         /// Builds only those driver types that pass the filter given by BuildMissingDeviceDrivers.
         /// </summary>
-        private readonly ActionStreamViewOptions driverBuilder;
+        private readonly BrowsedDeviceDriverBuilder driverBuilder;
 
         [ImportingConstructor]
         internal EmulatorDictionaryViewOptions(QueueCollectionViewOptions existingDriverUpdater,
-                                       ActionStreamViewOptions driverBuilder) {
+                                       BrowsedDeviceDriverBuilder driverBuilder) {
             this.existingDriverUpdater = existingDriverUpdater;
             this.driverBuilder = driverBuilder;
         }
