@@ -13,10 +13,10 @@ namespace PRIRORA.TempestDante.IODevice
     [Export]
     sealed class SymbolEventArgsMethodTree : IHandlesNetworkActivity
     {
-        readonly EmulatorDictionaryViewOptions deviceHandler;
+        readonly BrowsedDeviceHandler deviceHandler;
 
         [ImportingConstructor]
-        SymbolEventArgsMethodTree(EmulatorDictionaryViewOptions deviceHandler)
+        SymbolEventArgsMethodTree(BrowsedDeviceHandler deviceHandler)
         {
             this.deviceHandler = deviceHandler;
         }

@@ -20,7 +20,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class EmulatorDictionaryViewOptions
+    internal sealed class BrowsedDeviceHandler
     {
         /// <summary>
         /// Compares existing drivers against the browsed properties and reports whether new drivers
@@ -34,7 +34,7 @@ namespace PRIRORA.TempestDante.IODevice
         private readonly BrowsedDeviceDriverBuilder driverBuilder;
 
         [ImportingConstructor]
-        internal EmulatorDictionaryViewOptions(QueueCollectionViewOptions existingDriverUpdater,
+        internal BrowsedDeviceHandler(QueueCollectionViewOptions existingDriverUpdater,
                                        BrowsedDeviceDriverBuilder driverBuilder) {
             this.existingDriverUpdater = existingDriverUpdater;
             this.driverBuilder = driverBuilder;
@@ -59,7 +59,7 @@ namespace PRIRORA.TempestDante.IODevice
             // device is skipped until a later call brings the full set.
             var block = BrowsedDeviceProperties.SortVector(browsedDevice);
             if (block == null) {
-                EmulatorDictionaryViewOptions.traceSource.TraceEvent(TraceEventType.Verbose, 0,
+                BrowsedDeviceHandler.traceSource.TraceEvent(TraceEventType.Verbose, 0,
                                                  "UpdateOrBuildDeviceDrivers({0}): Browsing has not provided all required properties; aborting update/build.",
                                                  browsedDevice);
                 return;
@@ -77,7 +77,7 @@ namespace PRIRORA.TempestDante.IODevice
         public void SortVector(Device browsedDevice, NodeNetworkStatus nodeNetworkStatus) {
             // No driver is created here; a device with no registered drivers is left unchanged.
             foreach (var driver in DeviceDriverLookup.Instance.GetDeviceDrivers(browsedDevice.Name, false)) {
-                EmulatorDictionaryViewOptions.traceSource.TraceEvent(TraceEventType.Verbose, 0,
+                BrowsedDeviceHandler.traceSource.TraceEvent(TraceEventType.Verbose, 0,
                                                  "Updating device driver {0} with device network status {1}",
                                                  driver, nodeNetworkStatus);
                 driver.NodeNetworkStatus = nodeNetworkStatus;
@@ -87,7 +87,7 @@ namespace PRIRORA.TempestDante.IODevice
         private void UpdateOrBuildDeviceDrivers(Device browsedDevice,
                                                 BrowsedDeviceProperties
                                                  browsedDeviceProperties) {
-            EmulatorDictionaryViewOptions.traceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateOrBuildDeviceDrivers({0})",
+            BrowsedDeviceHandler.traceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateOrBuildDeviceDrivers({0})",
                                              browsedDevice);
 
             HashSet<DanteDeviceDriver> existingDeviceDrivers;
@@ -98,14 +98,14 @@ namespace PRIRORA.TempestDante.IODevice
 
             // When building is prohibited, existing drivers have still been updated above.
             if (!allowedToBuild) {
-                EmulatorDictionaryViewOptions.traceSource.TraceEvent(TraceEventType.Verbose, 0,
+                BrowsedDeviceHandler.traceSource.TraceEvent(TraceEventType.Verbose, 0,
                                                  "UpdateOrBuildDeviceDrivers({0}): Prohibited from building new driver(s) for {1}.",
                                                  browsedDevice, browsedDeviceProperties);
                 return;
             }
             HashSet<DanteDeviceDriver> builtDriverSet = this.BuildMissingDeviceDrivers(browsedDeviceProperties, existingDeviceDrivers);
 
-            EmulatorDictionaryViewOptions.traceSource.TraceEvent(TraceEventType.Verbose, 0,
+            BrowsedDeviceHandler.traceSource.TraceEvent(TraceEventType.Verbose, 0,
                                              "UpdateOrBuildDeviceDrivers({0}): Built {1} driver(s) for {2}.",
                                              browsedDevice, builtDriverSet.Count, browsedDeviceProperties);
         }
