@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// Compares existing drivers against the browsed properties and reports whether new drivers
         /// may be built.
         /// </summary>
-        private readonly QueueCollectionViewOptions existingDriverUpdater;
+        private readonly BrowsedDeviceDriversUpdater existingDriverUpdater;
 
         /// <summary>
         /// Builds only those driver types that pass the filter given by BuildMissingDeviceDrivers.
@@ -34,7 +34,7 @@ namespace PRIRORA.TempestDante.IODevice
         private readonly BrowsedDeviceDriverBuilder driverBuilder;
 
         [ImportingConstructor]
-        internal BrowsedDeviceHandler(QueueCollectionViewOptions existingDriverUpdater,
+        internal BrowsedDeviceHandler(BrowsedDeviceDriversUpdater existingDriverUpdater,
                                        BrowsedDeviceDriverBuilder driverBuilder) {
             this.existingDriverUpdater = existingDriverUpdater;
             this.driverBuilder = driverBuilder;

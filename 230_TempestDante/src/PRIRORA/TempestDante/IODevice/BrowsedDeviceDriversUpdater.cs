@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class QueueCollectionViewOptions
+    internal sealed class BrowsedDeviceDriversUpdater
     {
         private static readonly TraceSource SourceTrace =
             new SeverityTraceSource("TempestDante.IODevice.BrowseHandling.BrowsedDeviceDriversUpdater",
