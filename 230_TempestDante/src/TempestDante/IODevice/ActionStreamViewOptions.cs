@@ -34,10 +34,10 @@ namespace PRIRORA.TempestDante.IODevice
             new SeverityTraceSource("TempestDante.IODevice.Construction.BrowsedDeviceDriverBuilder",
                 SourceLevels.Warning);
 
-        private readonly ActivityDictionaryViewOptions deviceIntegrator;
+        private readonly DeviceDriverIntegrator deviceIntegrator;
 
         [ImportingConstructor]
-        private BrowsedDeviceDriverBuilder(ActivityDictionaryViewOptions deviceIntegrator)
+        private BrowsedDeviceDriverBuilder(DeviceDriverIntegrator deviceIntegrator)
         {
             this.deviceIntegrator = deviceIntegrator;
         }

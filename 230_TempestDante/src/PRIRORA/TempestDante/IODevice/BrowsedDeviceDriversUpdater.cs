@@ -22,7 +22,7 @@ namespace PRIRORA.TempestDante.IODevice
             new SeverityTraceSource("TempestDante.IODevice.BrowseHandling.BrowsedDeviceDriversUpdater",
                 SourceLevels.Warning);
         [Import]
-        private ActivityDictionaryViewOptions DeviceDriverIntegrator { get; set; }
+        private DeviceDriverIntegrator DeviceDriverIntegrator { get; set; }
 
         [Import]
         private DeviceDriverDestroyer DeviceDriverDestroyer { get; set; }

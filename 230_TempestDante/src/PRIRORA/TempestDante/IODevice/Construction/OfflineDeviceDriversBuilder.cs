@@ -26,10 +26,10 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             new SeverityTraceSource("TempestDante.IODevice.Construction.OfflineDeviceDriversBuilder");
 
         private static OfflineDeviceDriversBuilder instance;
-        private readonly global::PRIRORA.TempestDante.IODevice.ActivityDictionaryViewOptions activityContext;
+        private readonly global::PRIRORA.TempestDante.IODevice.DeviceDriverIntegrator activityContext;
 
         [ImportingConstructor]
-        private OfflineDeviceDriversBuilder(global::PRIRORA.TempestDante.IODevice.ActivityDictionaryViewOptions context)
+        private OfflineDeviceDriversBuilder(global::PRIRORA.TempestDante.IODevice.DeviceDriverIntegrator context)
         {
             // Only one instance may exist: the constructor publishes itself as the static
             // Instance, and MEF's shared creation policy keeps it single.

@@ -15,7 +15,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class ActivityDictionaryViewOptions
+    internal sealed class DeviceDriverIntegrator
     {
         /// <summary>
         /// Shared MEF part, so every caller integrates drivers against the same environment
@@ -24,7 +24,7 @@ namespace PRIRORA.TempestDante.IODevice
         private readonly ResourceListViewOptions m_environment;
 
         [ImportingConstructor]
-        private ActivityDictionaryViewOptions(ResourceListViewOptions environment)
+        private DeviceDriverIntegrator(ResourceListViewOptions environment)
         {
             m_environment = environment;
         }
