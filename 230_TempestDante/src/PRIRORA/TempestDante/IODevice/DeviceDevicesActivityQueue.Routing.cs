@@ -13,7 +13,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// Sets up assignment of routing devices to device drivers with a matching name.
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared), Export(typeof(DeviceComponentBuilder))]
-    internal sealed class ConfigDesignerActivityQueue : DeviceComponentBuilder
+    internal sealed class RoutingDeviceAssigner : DeviceComponentBuilder
     {
         #region Private Static Fields
 
@@ -28,7 +28,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// Shared MEF part; it subscribes to routing device events for its whole lifetime and never
         /// unsubscribes.
         /// </summary>
-        public ConfigDesignerActivityQueue()
+        public RoutingDeviceAssigner()
             : base()
         {
             Devices.DeviceCreated +=
