@@ -7,7 +7,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     ///     Base class for hosts of Dante device IO; enumerating the device IO is not supported.
     /// </summary>
-    internal abstract class MemorySetActivityQueue : IHostsDanteDeviceIO
+    internal abstract class DanteDeviceIOHostBase : IHostsDanteDeviceIO
     {
         #region IHostsDanteDeviceIO
         /// <summary>
