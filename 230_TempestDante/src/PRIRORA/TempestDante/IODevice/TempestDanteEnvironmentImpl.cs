@@ -29,7 +29,7 @@ namespace PRIRORA.TempestDante.IODevice
         private readonly NodeFilterSpecification nodeFilters = new NodeFilterSpecification(
             new NodeFilter[] { new NodeFilter(node => node is Device device && device.IsDanteEnabled) });
 
-        [Import] private SymbolEventArgsMethodTree networkActivityHandler;
+        [Import] private NetworkActivityHandler networkActivityHandler;
         [ImportMany] private IEnumerable<DockingPaneSetDriveConverter> conMonClientConsumers;
 
         /// <summary>

@@ -11,12 +11,12 @@ namespace PRIRORA.TempestDante.IODevice
     /// </summary>
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export]
-    sealed class SymbolEventArgsMethodTree : IHandlesNetworkActivity
+    sealed class NetworkActivityHandler : IHandlesNetworkActivity
     {
         readonly BrowsedDeviceHandler deviceHandler;
 
         [ImportingConstructor]
-        SymbolEventArgsMethodTree(BrowsedDeviceHandler deviceHandler)
+        NetworkActivityHandler(BrowsedDeviceHandler deviceHandler)
         {
             this.deviceHandler = deviceHandler;
         }
