@@ -90,7 +90,7 @@ namespace PRIRORA.TempestDante.IODevice.Diagnostics
       new IndexedDeviceNameCommand(deviceDriver.Host, (int) deviceDriver.IndexOnHost, cmdLevel);
       new IndexedDeviceIoSubmitNameCommand(deviceDriver.Host, deviceDriver.IndexOnHost, cmdLevel);
       ((IHasDeviceIO) deviceDriver).AddCommands(cmdLevel);
-      if (deviceDriver is StoreServiceDirectoryManager serialDevice) cmdLevel.AddCmd(new ConnectionSettingsDirectoryManager(serialDevice).CmdLevel);
+      if (deviceDriver is StoreServiceDirectoryManager serialDevice) cmdLevel.AddCmd(new SerialConnectionCommandsPluginContainer(serialDevice).CmdLevel);
     }
 
     private void OnHostedDeviceIntegrated(object sender, DeviceEventArgs e)

@@ -3,7 +3,7 @@ using System.IO.Ports;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal class ConnectionSettingsDirectoryManager
+  internal class SerialConnectionCommandsPluginContainer
   {
     private readonly CmdLevel _cmdLevel;
 
@@ -11,7 +11,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// Each sub-manager adds its own command to this level in its constructor, so the instances are
     /// not kept.
     /// </summary>
-    internal ConnectionSettingsDirectoryManager(StoreServiceDirectoryManager device)
+    internal SerialConnectionCommandsPluginContainer(StoreServiceDirectoryManager device)
     {
       this._cmdLevel = new CmdLevel("SerialConnection", "Diagnostics for the SerialConnection on the device.");
       new BuilderServiceDirectoryManager(device, CmdLevel);
