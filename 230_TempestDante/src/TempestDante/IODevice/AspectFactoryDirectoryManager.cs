@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class AspectFactoryDirectoryManager : OutlineSetDirectoryManager
+  internal sealed class AspectFactoryDirectoryManager : SerialConnectionPluginCommand
   {
     public const string AddressLongFlag = "serverAddress";
     public const string PortLongFlag = "serverPort";

@@ -6,7 +6,7 @@ using PRIRORA.IODevice.Parameter;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class ConnectionTypeDirectoryManager : OutlineSetDirectoryManager
+  internal sealed class ConnectionTypeDirectoryManager : SerialConnectionPluginCommand
   {
     private static readonly MandatoryArgument ParameterArgument = new MandatoryArgument("parameter", "Parameter to query");
 

@@ -6,7 +6,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     ///     Adds a terminal command that sends a Set command to the serial connection.
     /// </summary>
-    internal sealed class MenuFactoryDirectoryManager : OutlineSetDirectoryManager
+    internal sealed class MenuFactoryDirectoryManager : SerialConnectionPluginCommand
     {
         /// <summary>
         ///     Constructs a new <see cref="MenuFactoryDirectoryManager" />.
@@ -56,7 +56,7 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     ///     Adds a terminal command that shows the state of the serial connection.
     /// </summary>
-    internal sealed class BuilderServiceDirectoryManager : OutlineSetDirectoryManager
+    internal sealed class BuilderServiceDirectoryManager : SerialConnectionPluginCommand
     {
         /// <summary>
         ///     Constructs a new <see cref="BuilderServiceDirectoryManager" />.

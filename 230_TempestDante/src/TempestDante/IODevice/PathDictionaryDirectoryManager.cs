@@ -3,7 +3,7 @@ using PRIRORA.CmdInterp;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class PathDictionaryDirectoryManager : OutlineSetDirectoryManager
+  internal sealed class PathDictionaryDirectoryManager : SerialConnectionPluginCommand
   {
     public PathDictionaryDirectoryManager(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
         : base(device)

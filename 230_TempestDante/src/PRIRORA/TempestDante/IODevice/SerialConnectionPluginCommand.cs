@@ -3,11 +3,11 @@ namespace PRIRORA.TempestDante.IODevice
   /// <summary>
   /// Base for the serial commands, holding the device they act on.
   /// </summary>
-  internal abstract class OutlineSetDirectoryManager
+  internal abstract class SerialConnectionPluginCommand
   {
     protected readonly StoreServiceDirectoryManager _device;
 
-    protected OutlineSetDirectoryManager(StoreServiceDirectoryManager device)
+    protected SerialConnectionPluginCommand(StoreServiceDirectoryManager device)
     {
       this._device = device;
     }
