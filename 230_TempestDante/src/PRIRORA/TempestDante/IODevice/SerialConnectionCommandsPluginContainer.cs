@@ -17,7 +17,7 @@ namespace PRIRORA.TempestDante.IODevice
       new BuilderServiceDirectoryManager(device, CmdLevel);
       new ConnectionTypeDirectoryManager(device, CmdLevel);
       new MenuFactoryDirectoryManager(device, CmdLevel);
-      new AspectFactoryDirectoryManager(device, CmdLevel);
+      new ConnectCommand(device, CmdLevel);
       new PathDictionaryDirectoryManager(device, CmdLevel);
     }
 

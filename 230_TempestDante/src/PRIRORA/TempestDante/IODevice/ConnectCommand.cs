@@ -3,14 +3,14 @@ using PRIRORA.CmdInterp;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class AspectFactoryDirectoryManager : SerialConnectionPluginCommand
+  internal sealed class ConnectCommand : SerialConnectionPluginCommand
   {
     public const string AddressLongFlag = "serverAddress";
     public const string PortLongFlag = "serverPort";
     private static readonly SwitchValueArgument AddressFlag = new SwitchValueArgument('a', AddressLongFlag, "Address of the Server");
     private static readonly SwitchValueArgument PortFlag = new SwitchValueArgument('p', PortLongFlag, "Port of the Server");
 
-    public AspectFactoryDirectoryManager(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
+    public ConnectCommand(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
         : base(device)
     {
       cmdLevel.AddCmd(new Cmd("Connect", "Attempt to make a serial connection.", Connect, AddressFlag, PortFlag));
