@@ -15,7 +15,7 @@ namespace PRIRORA.TempestDante.IODevice
     {
       this._cmdLevel = new CmdLevel("SerialConnection", "Diagnostics for the SerialConnection on the device.");
       new BuilderServiceDirectoryManager(device, CmdLevel);
-      new ConnectionTypeDirectoryManager(device, CmdLevel);
+      new GetCmdCommand(device, CmdLevel);
       new MenuFactoryDirectoryManager(device, CmdLevel);
       new ConnectCommand(device, CmdLevel);
       new PathDictionaryDirectoryManager(device, CmdLevel);

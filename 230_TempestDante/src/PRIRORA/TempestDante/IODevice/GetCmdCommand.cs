@@ -6,13 +6,13 @@ using PRIRORA.IODevice.Parameter;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class ConnectionTypeDirectoryManager : SerialConnectionPluginCommand
+  internal sealed class GetCmdCommand : SerialConnectionPluginCommand
   {
     private static readonly MandatoryArgument ParameterArgument = new MandatoryArgument("parameter", "Parameter to query");
 
     public const string ParameterArgumentName = "parameter";
 
-    public ConnectionTypeDirectoryManager(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
+    public GetCmdCommand(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
         : base(device)
     {
       cmdLevel.AddCmd(new Cmd("GetCmd", "Send a Get Command to the serial connection. (Response data should be on SerialConnection Verbose trace)", SendGetCommand, ParameterArgument));
