@@ -18,7 +18,7 @@ namespace PRIRORA.TempestDante.IODevice
       new GetCmdCommand(device, CmdLevel);
       new MenuFactoryDirectoryManager(device, CmdLevel);
       new ConnectCommand(device, CmdLevel);
-      new PathDictionaryDirectoryManager(device, CmdLevel);
+      new DisconnectCommand(device, CmdLevel);
     }
 
     public CmdLevel CmdLevel => this._cmdLevel;

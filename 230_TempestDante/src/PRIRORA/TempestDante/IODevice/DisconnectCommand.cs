@@ -3,9 +3,9 @@ using PRIRORA.CmdInterp;
 
 namespace PRIRORA.TempestDante.IODevice
 {
-  internal sealed class PathDictionaryDirectoryManager : SerialConnectionPluginCommand
+  internal sealed class DisconnectCommand : SerialConnectionPluginCommand
   {
-    public PathDictionaryDirectoryManager(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
+    public DisconnectCommand(StoreServiceDirectoryManager device, CmdLevel cmdLevel)
         : base(device)
     {
       cmdLevel.AddCmd(new Cmd("Disconnect", "Attempt to destroy a serial connection.", new CmdDelegate(Disconnect)));
