@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice
       this._cmdLevel = new CmdLevel("SerialConnection", "Diagnostics for the SerialConnection on the device.");
       new BuilderServiceDirectoryManager(device, CmdLevel);
       new GetCmdCommand(device, CmdLevel);
-      new MenuFactoryDirectoryManager(device, CmdLevel);
+      new SetCmdCommand(device, CmdLevel);
       new ConnectCommand(device, CmdLevel);
       new DisconnectCommand(device, CmdLevel);
     }

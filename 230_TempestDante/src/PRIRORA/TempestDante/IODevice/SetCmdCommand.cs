@@ -6,14 +6,14 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     ///     Adds a terminal command that sends a Set command to the serial connection.
     /// </summary>
-    internal sealed class MenuFactoryDirectoryManager : SerialConnectionPluginCommand
+    internal sealed class SetCmdCommand : SerialConnectionPluginCommand
     {
         /// <summary>
-        ///     Constructs a new <see cref="MenuFactoryDirectoryManager" />.
+        ///     Constructs a new <see cref="SetCmdCommand" />.
         /// </summary>
         /// <param name="bufferFactory">Used to manage existing and open new connections to the serial port.</param>
         /// <param name="rootLevel">Terminal to attach commands added.</param>
-        public MenuFactoryDirectoryManager(StoreServiceDirectoryManager bufferFactory, CmdLevel rootLevel) : base(bufferFactory)
+        public SetCmdCommand(StoreServiceDirectoryManager bufferFactory, CmdLevel rootLevel) : base(bufferFactory)
         {
             // The command takes two mandatory arguments, so the interpreter asks for both before
             // the handler runs.
