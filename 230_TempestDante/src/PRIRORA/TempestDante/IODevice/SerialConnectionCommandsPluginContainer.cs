@@ -14,7 +14,7 @@ namespace PRIRORA.TempestDante.IODevice
     internal SerialConnectionCommandsPluginContainer(StoreServiceDirectoryManager device)
     {
       this._cmdLevel = new CmdLevel("SerialConnection", "Diagnostics for the SerialConnection on the device.");
-      new BuilderServiceDirectoryManager(device, CmdLevel);
+      new StatusCommand(device, CmdLevel);
       new GetCmdCommand(device, CmdLevel);
       new SetCmdCommand(device, CmdLevel);
       new ConnectCommand(device, CmdLevel);

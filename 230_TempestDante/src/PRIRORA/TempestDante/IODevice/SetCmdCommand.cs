@@ -56,14 +56,14 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     ///     Adds a terminal command that shows the state of the serial connection.
     /// </summary>
-    internal sealed class BuilderServiceDirectoryManager : SerialConnectionPluginCommand
+    internal sealed class StatusCommand : SerialConnectionPluginCommand
     {
         /// <summary>
-        ///     Constructs a new <see cref="BuilderServiceDirectoryManager" />.
+        ///     Constructs a new <see cref="StatusCommand" />.
         /// </summary>
         /// <param name="bufferFactory">Used to manage existing and open new connections to the serial port.</param>
         /// <param name="rootLevel">Terminal to attach commands added.</param>
-        public BuilderServiceDirectoryManager(StoreServiceDirectoryManager bufferFactory, CmdLevel rootLevel) : base(bufferFactory)
+        public StatusCommand(StoreServiceDirectoryManager bufferFactory, CmdLevel rootLevel) : base(bufferFactory)
         {
             rootLevel.AddCmd(new Cmd(
                 "STatus",
