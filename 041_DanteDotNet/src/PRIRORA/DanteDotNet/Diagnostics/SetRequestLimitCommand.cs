@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class PartitionDictionaryActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class SetRequestLimitCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         #region IDiagnosticCommand Members
         /// <inheritdoc />
