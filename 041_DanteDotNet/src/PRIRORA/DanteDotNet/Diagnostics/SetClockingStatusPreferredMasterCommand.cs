@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class DirectoryActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class SetClockingStatusPreferredMasterCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         private static readonly SeverityTraceSource traceSource =
             new SeverityTraceSource("SetClockingStatusPreferredMasterCommand", System.Diagnostics.SourceLevels.Information);
