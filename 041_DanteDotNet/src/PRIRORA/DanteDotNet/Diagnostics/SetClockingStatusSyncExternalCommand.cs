@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class StoreStreamActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class SetClockingStatusSyncExternalCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         private static readonly SeverityTraceSource traceSource =
             new SeverityTraceSource("SetClockingStatusSyncExternalCommand", System.Diagnostics.SourceLevels.Information);
