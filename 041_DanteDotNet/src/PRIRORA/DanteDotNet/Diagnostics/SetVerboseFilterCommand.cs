@@ -5,7 +5,7 @@ using PRIRORA.CmdInterp;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class ServerSettingsActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class SetVerboseFilterCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         private static readonly Argument nameFilterArgument = new OptionalArgument("name", "Partial name filter.");
 
