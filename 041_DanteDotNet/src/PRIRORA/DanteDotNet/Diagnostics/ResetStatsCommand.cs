@@ -5,7 +5,7 @@ using PRIRORA.DanteDotNet;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class WindowEventArgsActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class ResetStatsCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         #region IDiagnosticCommand Members
         public override Cmd Cmd =>
