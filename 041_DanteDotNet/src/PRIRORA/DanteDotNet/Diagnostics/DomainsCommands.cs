@@ -25,7 +25,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 			domainsLevel.AddCmd(new InitiateConnectionCommand().Cmd);
 			domainsLevel.AddCmd(new QueryWritePermissionCommand().Cmd);
 
-			domainsLevel.AddCmd(new DirectoryQueueOutlineAttribute().Cmd);
+			domainsLevel.AddCmd(new SetCurrentDomainCommand().Cmd);
 			domainsLevel.AddCmd(new SetManualDdmCommand().Cmd);
 			domainsLevel.AddCmd(new StartDiscoveryCommand().Cmd);
 			domainsLevel.AddCmd(new DomainStateCommand().Cmd);

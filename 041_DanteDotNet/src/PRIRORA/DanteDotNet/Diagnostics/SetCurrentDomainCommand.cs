@@ -8,7 +8,7 @@ using PRIRORA.DanteDotNet;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	// domain select
-	internal sealed class DirectoryQueueOutlineAttribute : Command
+	internal sealed class SetCurrentDomainCommand : Command
 	{
 		#region private
 
