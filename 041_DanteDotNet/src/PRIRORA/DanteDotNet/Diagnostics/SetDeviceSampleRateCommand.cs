@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
     [Export(typeof(PRIRORA.DanteDotNet.Diagnostics.Routing.Command))]
-    internal sealed class FormTypeActivityQueue : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
+    internal sealed class SetDeviceSampleRateCommand : PRIRORA.DanteDotNet.Diagnostics.Routing.Command
     {
         private static readonly SeverityTraceSource traceSource =
             new SeverityTraceSource("SetDeviceSampleRateCommand", System.Diagnostics.SourceLevels.Information);
