@@ -8,9 +8,9 @@ using System.ComponentModel.Composition;
 namespace PRIRORA.DanteDotNet.Diagnostics
 {
 	[Export(typeof(Command))]
-	internal sealed class AssistantQueue : Command
+	internal sealed class CloseCommand : Command
 	{
-		public AssistantQueue() { }
+		public CloseCommand() { }
 
 		public override Cmd Cmd =>
 			new Cmd(
