@@ -71,7 +71,7 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation.Messaging
                 body[0] = channel;
                 body[1] = (byte)(gain & 0xFF);
                 body[2] = (byte)((gain >> 8) & 0xFF);
-                // Flag bits: 0x02 is phantom and 0x01 is pad, the same bits NodeStack decodes.
+                // Flag bits: 0x02 is phantom and 0x01 is pad, the same bits MessageParser decodes.
                 body[3] = (byte)((phantom ? 0x02 : 0) + (pad ? 1 : 0));
             }
             else if (version == 2)

@@ -30,9 +30,9 @@ namespace PRIRORA.DanteZenbeniaVendor.Implementation.Messaging
 
         private void HandleMessageCommon(RxMessage message, ChannelType channelType, ChannelDirection direction)
         {
-            // NodeStack returns null for payloads it rejects or does not raise, and those are
+            // MessageParser returns null for payloads it rejects or does not raise, and those are
             // dropped here.
-            var messageEventArgs = NodeStack.Instance.HandleMessageCommon(message, channelType, direction);
+            var messageEventArgs = MessageParser.Instance.HandleMessageCommon(message, channelType, direction);
 
             if (messageEventArgs != null)
             {

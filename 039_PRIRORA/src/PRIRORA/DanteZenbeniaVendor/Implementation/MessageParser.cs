@@ -7,20 +7,20 @@ using System.Linq;
 
 namespace PRIRORA.DanteZenbeniaVendor.Implementation
 {
-    internal class NodeStack
+    internal class MessageParser
     {
         /// <summary>
         /// Settings fields start after the four-byte header.
         /// </summary>
         private readonly int MessageSizeMinimum = 4;
 
-        private NodeStack()
+        private MessageParser()
         {
         }
 
-        private static readonly System.Lazy<NodeStack> instance = new System.Lazy<NodeStack>(() => new NodeStack());
+        private static readonly System.Lazy<MessageParser> instance = new System.Lazy<MessageParser>(() => new MessageParser());
 
-        public static NodeStack Instance
+        public static MessageParser Instance
         {
             get
             {
