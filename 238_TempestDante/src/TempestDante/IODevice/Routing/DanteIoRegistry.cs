@@ -210,10 +210,10 @@ namespace PRIRORA.TempestDante.IODevice.Routing
             // Only channel drivers whose direction matches Input are considered for sources, and
             // Output for destinations; the lookup delegate turns each changed channel into its
             // routable.
-            Dante::IDanteAudioSource[] sources = FunctionStreamDatabaseEditor
+            Dante::IDanteAudioSource[] sources = RoutingChannelAssignmentExtensions
                 .ExtractControl(channelDrivers, NetworkTypes::RoutingAssignerArgs.IoStyle.Input, registry.Sources, LookupSourceForChannel).ToArray()
                 ;
-            Dante::IDanteAudioDest[] dests = FunctionStreamDatabaseEditor
+            Dante::IDanteAudioDest[] dests = RoutingChannelAssignmentExtensions
                 .ExtractControl(channelDrivers, NetworkTypes::RoutingAssignerArgs.IoStyle.Output, registry.Dests, LookupDestForChannel).ToArray()
                 ;
 

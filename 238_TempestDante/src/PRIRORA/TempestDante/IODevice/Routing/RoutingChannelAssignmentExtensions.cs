@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice.Routing
     /// Extension helpers that keep a registry's routables in step with which device io currently
     /// has a routing channel.
     /// </summary>
-    internal static class FunctionStreamDatabaseEditor
+    internal static class RoutingChannelAssignmentExtensions
     {
         private static readonly TraceSource trace = new PRIRORA.Severity.SeverityTraceSource("TempestDante.IODevice.Routing.RoutingChannelAssignmentExtensions");
 
