@@ -5,9 +5,9 @@ namespace PRIRORA.TempestDante.IODevice
     /// <summary>
     /// Default IChecksDetectedDevices implementation that never accepts a detected device.
     /// </summary>
-    internal abstract class SolutionFactoryBuilderType : IChecksDetectedDevices
+    internal abstract class DetectedDeviceCheckerBase : IChecksDetectedDevices
     {
-        protected SolutionFactoryBuilderType()
+        protected DetectedDeviceCheckerBase()
         {
         }
 
