@@ -10,18 +10,18 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 {
     internal static class ConnectionFactory
     {
-        private static readonly Tabulator<ActivityHelper> componentTable = new Tabulator<ActivityHelper>(
+        private static readonly Tabulator<ComponentStatistics> componentTable = new Tabulator<ComponentStatistics>(
             new[]
             {
-                new ColumnDefinition<ActivityHelper>("component",
+                new ColumnDefinition<ComponentStatistics>("component",
                     stats => stats.ComponentName),
-                new ColumnDefinition<ActivityHelper>("update",
+                new ColumnDefinition<ComponentStatistics>("update",
                     stats => stats.UpdateCount),
-                new ColumnDefinition<ActivityHelper>("still stale",
+                new ColumnDefinition<ComponentStatistics>("still stale",
                     stats => stats.StillStaleCount),
-                new ColumnDefinition<ActivityHelper>("marked stale",
+                new ColumnDefinition<ComponentStatistics>("marked stale",
                     stats => stats.MarkedStaleCount),
-                new ColumnDefinition<ActivityHelper>("updated",
+                new ColumnDefinition<ComponentStatistics>("updated",
                     stats => stats.UpdatedCount),
             });
 
@@ -78,11 +78,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             // Sized from the enum's name count and indexed by casting each value to int, so this
             // assumes DeviceComponentId values run 0..N-1 with no gaps or duplicates; otherwise
             // the cast index overflows the array or leaves a null slot.
-            ActivityHelper[] componentTotals =
-                new ActivityHelper[System.Enum.GetNames(typeof(DeviceComponentId)).Length];
+            ComponentStatistics[] componentTotals =
+                new ComponentStatistics[System.Enum.GetNames(typeof(DeviceComponentId)).Length];
             foreach (var index in System.Enum.GetValues(typeof(DeviceComponentId)))
             {
-                componentTotals[(int)index] = new ActivityHelper(index.ToString());
+                componentTotals[(int)index] = new ComponentStatistics(index.ToString());
             }
 
             // The sequence is walked again for the final Count check, so it is materialised once;
@@ -91,14 +91,14 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             foreach (RoutingDevice device in deviceList)
             {
                 System.Console.WriteLine("Statistics for device : " + device.DebugName);
-                ActivityHelper[] componentStats =
-                    new ActivityHelper[System.Enum.GetNames(typeof(DeviceComponentId)).Length];
+                ComponentStatistics[] componentStats =
+                    new ComponentStatistics[System.Enum.GetNames(typeof(DeviceComponentId)).Length];
                 foreach (var index in System.Enum.GetValues(typeof(DeviceComponentId)))
                 {
                     int innerIndex = (int)index;
                     DeviceComponentId deviceComponentId = (DeviceComponentId)index;
 
-                    componentStats[innerIndex] = new ActivityHelper(index.ToString())
+                    componentStats[innerIndex] = new ComponentStatistics(index.ToString())
                     {
                         UpdateCount = device.UpdateComponentCount(deviceComponentId),
                         StillStaleCount = device.ComponentStillStaleCount(deviceComponentId),
@@ -217,7 +217,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// Mutable per-component counters for one device or for the running totals, plus the
         /// nonzero per-index counts; an instance used for totals never fills IndexStatistics.
         /// </summary>
-        private class ActivityHelper
+        private class ComponentStatistics
         {
             private readonly string componentName;
             private uint updateCount;
@@ -226,7 +226,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             private uint updatedCount;
             private readonly List<AssistantHelper> indexStatistics;
 
-            public ActivityHelper(string componentName)
+            public ComponentStatistics(string componentName)
             {
                 this.componentName = componentName;
                 this.indexStatistics = new List<AssistantHelper>();
