@@ -51,15 +51,15 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                     channel => channel.FoundStaleCount),
             });
 
-        private static readonly Tabulator<TextFileDictionary> summaryTable = new Tabulator<TextFileDictionary>(
+        private static readonly Tabulator<ChannelSummary> summaryTable = new Tabulator<ChannelSummary>(
             new[]
             {
-                new ColumnDefinition<TextFileDictionary>("summary", summary => summary.LabelName),
-                new ColumnDefinition<TextFileDictionary>("marked stale",
+                new ColumnDefinition<ChannelSummary>("summary", summary => summary.LabelName),
+                new ColumnDefinition<ChannelSummary>("marked stale",
                     summary => summary.MarkedTotal),
-                new ColumnDefinition<TextFileDictionary>("refresh",
+                new ColumnDefinition<ChannelSummary>("refresh",
                     summary => summary.RefreshTotal),
-                new ColumnDefinition<TextFileDictionary>("found stale",
+                new ColumnDefinition<ChannelSummary>("found stale",
                     summary => summary.FoundStaleTotal),
             });
 
@@ -72,8 +72,8 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
         public static void DisposeGroup(IEnumerable<RoutingDevice> devices, bool showChannels, bool resetCounts)
         {
-            TextFileDictionary rxTotal = new TextFileDictionary("Device Rx");
-            TextFileDictionary txTotal = new TextFileDictionary("Device Tx");
+            ChannelSummary rxTotal = new ChannelSummary("Device Rx");
+            ChannelSummary txTotal = new ChannelSummary("Device Tx");
 
             // Sized from the enum's name count and indexed by casting each value to int, so this
             // assumes DeviceComponentId values run 0..N-1 with no gaps or duplicates; otherwise
@@ -152,7 +152,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
 
                 // Each device gets fresh summaries so its table shows only its own channels; the
                 // same sums then roll into the cross-device totals.
-                TextFileDictionary rxSummary = new TextFileDictionary("Device Rx");
+                ChannelSummary rxSummary = new ChannelSummary("Device Rx");
                 foreach (var rxChannel in device.DeviceRxChannels.AllChannels)
                 {
                     rxSummary.MarkedTotal += rxChannel.MarkedStaleCount;
@@ -164,7 +164,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 rxTotal.RefreshTotal += rxSummary.RefreshTotal;
                 rxTotal.FoundStaleTotal += rxSummary.FoundStaleTotal;
 
-                TextFileDictionary txSummary = new TextFileDictionary("Device Tx");
+                ChannelSummary txSummary = new ChannelSummary("Device Tx");
                 foreach (var txChannel in device.DeviceTxChannels.AllChannels)
                 {
                     txSummary.MarkedTotal += txChannel.MarkedStaleCount;
@@ -177,7 +177,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 txTotal.FoundStaleTotal += txSummary.FoundStaleTotal;
 
                 System.Console.WriteLine("Summary for device : " + device.DebugName);
-                List<TextFileDictionary> deviceSummaries = new List<TextFileDictionary> { rxSummary, txSummary };
+                List<ChannelSummary> deviceSummaries = new List<ChannelSummary> { rxSummary, txSummary };
 
                 System.Console.WriteLine(summaryTable.Tabulate(deviceSummaries, false));
                 // Reset runs after all printing and after totals were added, so the totals still
@@ -207,7 +207,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 System.Console.WriteLine("Summary for specified devices");
                 System.Console.WriteLine(componentTable.Tabulate(componentTotals, false));
 
-                List<TextFileDictionary> totalSummaries = new List<TextFileDictionary> { rxTotal, txTotal };
+                List<ChannelSummary> totalSummaries = new List<ChannelSummary> { rxTotal, txTotal };
 
                 System.Console.WriteLine(summaryTable.Tabulate(totalSummaries, false));
             }
@@ -264,14 +264,14 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// <summary>
         /// One labelled row of summed channel counters, used both per device and across devices.
         /// </summary>
-        private class TextFileDictionary
+        private class ChannelSummary
         {
             private readonly string labelName;
             private uint markedTotal;
             private uint refreshTotal;
             private uint foundStaleTotal;
 
-            public TextFileDictionary(string labelName)
+            public ChannelSummary(string labelName)
             {
                 this.labelName = labelName;
             }
