@@ -63,11 +63,11 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                     summary => summary.FoundStaleTotal),
             });
 
-        private static readonly Tabulator<AssistantHelper> indexTable = new Tabulator<AssistantHelper>(new[]
+        private static readonly Tabulator<IndexStatistic> indexTable = new Tabulator<IndexStatistic>(new[]
         {
-            new ColumnDefinition<AssistantHelper>("index", indexStats => indexStats.Index),
-            new ColumnDefinition<AssistantHelper>("update", indexStats => indexStats.UpdateCount),
-            new ColumnDefinition<AssistantHelper>("marked stale", indexStats => indexStats.StaleCount),
+            new ColumnDefinition<IndexStatistic>("index", indexStats => indexStats.Index),
+            new ColumnDefinition<IndexStatistic>("update", indexStats => indexStats.UpdateCount),
+            new ColumnDefinition<IndexStatistic>("marked stale", indexStats => indexStats.StaleCount),
         });
 
         public static void DisposeGroup(IEnumerable<RoutingDevice> devices, bool showChannels, bool resetCounts)
@@ -116,7 +116,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                         // table lists only touched indices and is skipped entirely when none were.
                         if (updateCount > 0 || staleCount > 0)
                         {
-                            componentStats[innerIndex].IndexStatistics.Add(new AssistantHelper(componentIndex, updateCount, staleCount));
+                            componentStats[innerIndex].IndexStatistics.Add(new IndexStatistic(componentIndex, updateCount, staleCount));
                         }
                     }
 
@@ -224,12 +224,12 @@ namespace PRIRORA.DanteDotNet.Diagnostics
             private uint stillStaleCount;
             private uint markedStaleCount;
             private uint updatedCount;
-            private readonly List<AssistantHelper> indexStatistics;
+            private readonly List<IndexStatistic> indexStatistics;
 
             public ComponentStatistics(string componentName)
             {
                 this.componentName = componentName;
-                this.indexStatistics = new List<AssistantHelper>();
+                this.indexStatistics = new List<IndexStatistic>();
             }
 
             public string ComponentName => componentName;
@@ -258,7 +258,7 @@ namespace PRIRORA.DanteDotNet.Diagnostics
                 set { updatedCount = value; }
             }
 
-            public List<AssistantHelper> IndexStatistics => indexStatistics;
+            public List<IndexStatistic> IndexStatistics => indexStatistics;
         }
 
         /// <summary>
@@ -301,13 +301,13 @@ namespace PRIRORA.DanteDotNet.Diagnostics
         /// Immutable snapshot of one component index's counts, kept only when at least one is
         /// nonzero.
         /// </summary>
-        private class AssistantHelper
+        private class IndexStatistic
         {
             private readonly uint index;
             private readonly uint updateCount;
             private readonly uint staleCount;
 
-            public AssistantHelper(uint index, uint updateCount, uint staleCount)
+            public IndexStatistic(uint index, uint updateCount, uint staleCount)
             {
                 this.index = index;
                 this.updateCount = updateCount;
