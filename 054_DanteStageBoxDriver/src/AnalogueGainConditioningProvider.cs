@@ -12,7 +12,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// Pushes the device-wide auto-pad switch and operating level into every input channel and
         /// each of its gain handlers, so channel gain ranges follow the device settings.
         /// </summary>
-        public static void AttachComponent(this IEnumerable<IGainChannel> channels, IProvidesAnalogueGainConditioning gainConditioning)
+        public static void ApplyGainConditioning(this IEnumerable<IGainChannel> channels, IProvidesAnalogueGainConditioning gainConditioning)
         {
             foreach (IGainChannel channel in channels)
             {

@@ -79,7 +79,7 @@ namespace PRIRORA.DanteStageBox.Driver
 			this.analogueIO = this.GetDeviceIOCollection(SubHostId.Audio);
 
 			// Every analogue input must be an IGainChannel or this cast throws.
-			GainConditioningExtensions.AttachComponent(
+			GainConditioningExtensions.ApplyGainConditioning(
 				this.analogueIO.Inputs.Cast<IGainChannel>(), this);
 
 			this.RegisterAttentionParameters();

@@ -47,7 +47,7 @@ namespace PRIRORA.DanteStageBox.Driver
             base.BuildAndRegisterIO(netHost);
             DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Audio);
             // Every input must implement IGainChannel, or the cast throws.
-            inputCollection.Inputs.Cast<IGainChannel>().AttachComponent(this);
+            inputCollection.Inputs.Cast<IGainChannel>().ApplyGainConditioning(this);
             PrintTextFileAndReplaceDomain(inputCollection);
         }
 
