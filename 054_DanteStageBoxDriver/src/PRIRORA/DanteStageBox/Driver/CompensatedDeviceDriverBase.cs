@@ -53,7 +53,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
         public void PrintTextFileAndReplaceDomain(DeviceIOCollection ioCollection)
         {
-            // Every input must be an CompensatedInputChannelDriver for this cast; all their connection
+            // Every input must be a CompensatedInputChannelDriver for this cast; all their connection
             // switches are gathered.
             BoolDeviceParameter<bool>[] connectionParameters = ioCollection.Inputs
             .Cast<CompensatedInputChannelDriver>()
