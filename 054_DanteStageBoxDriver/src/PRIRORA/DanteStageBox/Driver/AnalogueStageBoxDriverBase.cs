@@ -84,7 +84,7 @@ namespace PRIRORA.DanteStageBox.Driver
 
 			this.RegisterAttentionParameters();
 			this.RegisterMicModeHandlers();
-			this.PrintTextFileAndReplaceDomain(this.analogueIO);
+			this.RegisterSignalOverloadFlags(this.analogueIO);
 			OwnershipMacroExtensions.ConnectChannelOwnershipMacros(this);
 			OwnershipMacroExtensions.ConnectGpoOwnershipMacros(this);
 			StageBoxDriverExtensions.RegisterGainCompensationResetters(this);
@@ -154,7 +154,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		/// Combines every input overload flag and every output signal-overload flag into the device
 		/// overload combiner.
 		/// </summary>
-		public void PrintTextFileAndReplaceDomain(DeviceIOCollection deviceIO)
+		public void RegisterSignalOverloadFlags(DeviceIOCollection deviceIO)
 		{
 			BoolDeviceParameter<bool>[] overloadParameters =
 				deviceIO.Inputs.Cast<UncompensatedInputChannelDriver>().SelectMany(c => c.ReduceFormAndReplaceDomain)

@@ -48,10 +48,10 @@ namespace PRIRORA.DanteStageBox.Driver
             DeviceIOCollection inputCollection = GetDeviceIOCollection(SubHostId.Audio);
             // Every input must implement IGainChannel, or the cast throws.
             inputCollection.Inputs.Cast<IGainChannel>().ApplyGainConditioning(this);
-            PrintTextFileAndReplaceDomain(inputCollection);
+            RegisterSignalOverloadFlags(inputCollection);
         }
 
-        public void PrintTextFileAndReplaceDomain(DeviceIOCollection ioCollection)
+        public void RegisterSignalOverloadFlags(DeviceIOCollection ioCollection)
         {
             // Every input must be a CompensatedInputChannelDriver for this cast; all their connection
             // switches are gathered.
