@@ -152,7 +152,7 @@ namespace PRIRORA.DanteStageBox.Driver
         /// into its overload parameter (written from that caller; no file held it). A flag the
         /// device's contract does not offer is left out.
         /// </summary>
-        public IEnumerable<BoolDeviceParameter<bool>> ReduceFormAndReplaceDomain
+        public IEnumerable<BoolDeviceParameter<bool>> OverloadFlagParameters
         {
             get
             {

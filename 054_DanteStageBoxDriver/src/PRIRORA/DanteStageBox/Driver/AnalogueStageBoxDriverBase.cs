@@ -157,7 +157,7 @@ namespace PRIRORA.DanteStageBox.Driver
 		public void RegisterSignalOverloadFlags(DeviceIOCollection deviceIO)
 		{
 			BoolDeviceParameter<bool>[] overloadParameters =
-				deviceIO.Inputs.Cast<UncompensatedInputChannelDriver>().SelectMany(c => c.ReduceFormAndReplaceDomain)
+				deviceIO.Inputs.Cast<UncompensatedInputChannelDriver>().SelectMany(c => c.OverloadFlagParameters)
 				        .Concat(
 					        deviceIO.Outputs.Cast<OutputChannelDriver>().Select(
 						        o => o.SignalOverloadFlagParameter)).ToArray();

@@ -57,7 +57,7 @@ namespace PRIRORA.DanteStageBox.Driver
             // switches are gathered.
             BoolDeviceParameter<bool>[] connectionParameters = ioCollection.Inputs
             .Cast<CompensatedInputChannelDriver>()
-            .SelectMany(channel => channel.ReduceFormAndReplaceDomain)
+            .SelectMany(channel => channel.OverloadFlagParameters)
             .ToArray();
             // Connection detected is the logical OR of every gathered switch, so it is true while
             // any input reports a connection.
