@@ -159,7 +159,7 @@ namespace PRIRORA.TempestDante.IODevice
 
                 // On integration failure null is returned, but the driver is not removed from the
                 // host here.
-                if (!deviceIntegrator.CheckComponent(deviceDriver, browsedDeviceOrigin))
+                if (!deviceIntegrator.IntegrateDeviceDriver(deviceDriver, browsedDeviceOrigin))
                 {
                     trace.TraceEvent(TraceEventType.Error, 0,
                         "BuildDriverForBrowsedDevice({0}, {1}): Failed during integration ({2}).",

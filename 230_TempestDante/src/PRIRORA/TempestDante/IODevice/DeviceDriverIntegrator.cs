@@ -45,7 +45,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <returns>
         ///     True if successful; false if not.
         /// </returns>
-        public bool CheckComponent(DanteDeviceDriver deviceDriver, DeviceOrigin deviceOrigin)
+        public bool IntegrateDeviceDriver(DanteDeviceDriver deviceDriver, DeviceOrigin deviceOrigin)
         {
             // The assert only fires in builds that enable it; the trace below records the null
             // case, but execution still continues into the helper.

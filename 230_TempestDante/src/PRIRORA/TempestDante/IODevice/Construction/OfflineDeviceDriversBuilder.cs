@@ -115,7 +115,7 @@ namespace PRIRORA.TempestDante.IODevice.Construction
             deviceDriver.ApplyPreIntegrationSettings(deviceSettings);
             // Integration failure discards the driver, which has already received the
             // pre-integration settings.
-            if (!activityContext.CheckComponent(deviceDriver, DeviceOrigin))
+            if (!activityContext.IntegrateDeviceDriver(deviceDriver, DeviceOrigin))
             {
                 Trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, "BuildDeviceDriverFromSettings({0}): Failed during integration.", deviceDriver);
                 return null;
