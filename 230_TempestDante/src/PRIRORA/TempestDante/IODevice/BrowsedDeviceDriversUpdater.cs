@@ -119,7 +119,7 @@ namespace PRIRORA.TempestDante.IODevice
                 }
                 else
                 {
-                    DeviceDriverIntegrator.CleanAspect(deviceDriver, deviceProperties);
+                    DeviceDriverIntegrator.HandleFirstBrowseOfDevice(deviceDriver, deviceProperties);
                 }
 
                 // Name and status are set last, after the browsed or integration path has run, for

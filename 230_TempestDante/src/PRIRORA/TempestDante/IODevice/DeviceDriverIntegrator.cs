@@ -76,7 +76,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <returns>
         ///     True if updated; false otherwise.
         /// </returns>
-        public bool CleanAspect(
+        public bool HandleFirstBrowseOfDevice(
             DanteDeviceDriver deviceDriver,
             BrowsedDeviceProperties browsedDeviceProperties)
         {
@@ -146,7 +146,7 @@ namespace PRIRORA.TempestDante.IODevice
                 SubscribeToReceivingChannels();
 
                 // The metering result is ignored here; an unbrowsed driver still counts as
-                // integrated, and CleanAspect configures metering later once browsing data
+                // integrated, and HandleFirstBrowseOfDevice configures metering later once browsing data
                 // arrives.
                 using (var helper = new MeteringHelper(m_deviceDriver, m_environment))
                 {
