@@ -52,7 +52,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <effects>
         ///     Device driver collection and device driver themselves may be modified.
         /// </effects>
-        public HashSet<DanteDeviceDriver> CleanAspect(BrowsedDeviceProperties browseDetails, out bool isDeviceDriverRegenerationSafe)
+        public HashSet<DanteDeviceDriver> UpdateExistingDeviceDrivers(BrowsedDeviceProperties browseDetails, out bool isDeviceDriverRegenerationSafe)
         {
             // Stays true unless an incompatible driver has been browsed and therefore cannot be
             // removed.

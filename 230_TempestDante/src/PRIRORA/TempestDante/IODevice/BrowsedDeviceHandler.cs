@@ -94,7 +94,7 @@ namespace PRIRORA.TempestDante.IODevice
             bool allowedToBuild;
             // Updating existing drivers must come first, because its result decides both whether
             // building is allowed and which driver types already exist.
-            existingDeviceDrivers = existingDriverUpdater.CleanAspect(browsedDeviceProperties, out allowedToBuild);
+            existingDeviceDrivers = existingDriverUpdater.UpdateExistingDeviceDrivers(browsedDeviceProperties, out allowedToBuild);
 
             // When building is prohibited, existing drivers have still been updated above.
             if (!allowedToBuild) {
