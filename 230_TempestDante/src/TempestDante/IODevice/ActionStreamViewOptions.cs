@@ -61,7 +61,7 @@ namespace PRIRORA.TempestDante.IODevice
         /// <para/>
         /// Never returns <c>null</c>.
         /// </returns>
-        public HashSet<DanteDeviceDriver> CleanAspect(BrowsedDeviceProperties browsedDeviceProperties,
+        public HashSet<DanteDeviceDriver> BuildDriversForBrowsedDevice(BrowsedDeviceProperties browsedDeviceProperties,
             Func<Type, bool> shouldBuildDriverType)
         {
             PriroraAssert.Assert(browsedDeviceProperties != null, "browsedDeviceProperties != null");
@@ -147,7 +147,7 @@ namespace PRIRORA.TempestDante.IODevice
                     "BuildDriverForBrowsedDevice({0}, {1}): Failed to build Dante device driver: {2}.",
                     browsedDeviceProperties, deviceDriverType, exc.Message);
                 // Exceptions are logged and rethrown, so one failing type stops the whole
-                // CleanAspect query rather than being skipped.
+                // BuildDriversForBrowsedDevice query rather than being skipped.
                 throw;
             }
 

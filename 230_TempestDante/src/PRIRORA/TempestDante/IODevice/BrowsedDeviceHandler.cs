@@ -122,7 +122,7 @@ namespace PRIRORA.TempestDante.IODevice
                 existingDeviceDrivers.Select(driver => driver.GetType()));
 
             // An empty existing set lets every candidate type through.
-            return driverBuilder.CleanAspect(browsedDeviceProperties, newDriverType => !driverTypesActive.Contains(newDriverType));
+            return driverBuilder.BuildDriversForBrowsedDevice(browsedDeviceProperties, newDriverType => !driverTypesActive.Contains(newDriverType));
         }
     }
 }
