@@ -4,7 +4,7 @@ namespace AudioServer
     using PRIRORA.NetworkTypes;
 
     /// <summary>
-    /// Switch that brings one crosspoint of a matrix mixer in or out (issue 82: no file held it;
+    /// Switch that brings one crosspoint of a matrix mixer in or out (no file held it;
     /// written from PluginToken's calls). A change re-sends that crosspoint's gain to the DSP.
     /// </summary>
     internal class ActivatorContext : BoolGenericFunction

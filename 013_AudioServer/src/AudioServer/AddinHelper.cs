@@ -6,7 +6,7 @@ namespace AudioServer
     #region Ident Type
 
     /// <summary>
-    /// Controls the stereo ident generator's ident type (written for issue 82: DatabaseResolver
+    /// Controls the stereo ident generator's ident type (DatabaseResolver
     /// names it and no file holds it; built like its gain option, RmsGainOptionGenericFunction).
     /// </summary>
     internal class AddinHelper : EnumGenericFunction<StereoIdentType>

@@ -6,7 +6,7 @@ namespace AudioServer
     using PRIRORA.NetworkTypes;
 
     /// <summary>
-    /// Input-count setting for a Matrix (issue 82: no file held it; written from the Matrix's
+    /// Input-count setting for a Matrix (no file held it; written from the Matrix's
     /// calls, beside its output-count setting BuilderProvider). Input goes to ToggleStream, and the
     /// display shows the input count the Matrix holds.
     /// </summary>

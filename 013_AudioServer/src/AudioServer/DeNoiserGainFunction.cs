@@ -9,7 +9,7 @@ namespace AudioServer
 {
     /// <summary>
     /// One band gain knob of the de-noiser block (AssistantSettings, CSharpSource_DeNoiserProcessor.cs): its value goes to the
-    /// de-noiser process as it is, through the block's RegisterStream(band). Issue 82: written from the block's calls (no file
+    /// de-noiser process as it is, through the block's RegisterStream(band). Written from the block's calls (no file
     /// holds this knob; the block named it ServerEditor, the name of a built class of another job). No file gives its range:
     /// read from DeNoiserGain.cfg, starting at the process's own start value.
     /// </summary>

@@ -13,7 +13,7 @@ namespace AudioServer
         private readonly ReferenceLayout layout;
 
         /// <summary>
-        /// Written from BitmapInfo's calls (issue 82): a momentary recall switch for one preset level.
+        /// Written from BitmapInfo's calls: a momentary recall switch for one preset level.
         /// </summary>
         public DialogResolver(string name, AssignerRegularity regularity, int regular, int index, ReferenceLayout layout, string[] legends)
             : base(name, regularity, regular, index)

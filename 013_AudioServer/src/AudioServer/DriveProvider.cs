@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The ambisonics decoder block's output target (issue 82: written from NetworkTable's calls, which no file held;
+    /// The ambisonics decoder block's output target (written from NetworkTable's calls, which no file held;
     /// as DialogEditor.cs's copy of the block has it in DirectoryTable.cs).
     /// </summary>
     class DriveProvider : EnumGenericFunction<AmbisonicsDecoderOutputTarget>

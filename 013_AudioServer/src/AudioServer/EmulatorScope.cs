@@ -8,7 +8,7 @@ namespace AudioServer
 	using static PRIRORA.AudioServer.PathLib.Path;
 
 	/// <summary>
-	/// Written from its callers (issue 82, h-circA; no file holds it: AssistantSerializer.cs is another version's copy on that
+	/// Written from its callers (no file holds it: AssistantSerializer.cs is another version's copy on that
 	/// version's path): the bus feed point function of a path's bus feed (`DeploymentScope`, `XmlFileAttribute`). The feed is
 	/// taken from the output of the block of the path's processing order that the feed point names, and its slot is
 	/// <see cref="OpenOptions"/>.

@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The PFL to main switch's assigner function (written from PaneTree's call, issue 82). While the
+    /// The PFL to main switch's assigner function (written from PaneTree's call). While the
     /// alternate object is doing PFL the switch shows that object's state, so a press or release is
     /// handed to the switch for the alternate instead of changing this switch's own value.
     /// </summary>

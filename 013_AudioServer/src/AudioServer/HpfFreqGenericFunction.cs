@@ -5,8 +5,8 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The auto BPM block's (ServerQueue) high pass filter frequency knob: any change goes to the block's HPF update. Issue 82:
-    /// written from ServerQueue's calls (no file holds it; the block named it ContextLayout, the name of a block of another
+    /// The auto BPM block's (ServerQueue) high pass filter frequency knob: any change goes to the block's HPF update.
+    /// Written from ServerQueue's calls (no file holds it; the block named it ContextLayout, the name of a block of another
     /// job), as its low pass twin ConnectionTree.cs is made: 20 Hz to 20 kHz, starting at 50 Hz as the auto BPM process does.
     /// </summary>
     internal class HpfFreqGenericFunction : RealGenericFunction

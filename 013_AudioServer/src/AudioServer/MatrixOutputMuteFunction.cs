@@ -4,7 +4,7 @@ namespace AudioServer
     using PRIRORA.NetworkTypes;
 
     /// <summary>
-    /// Mute of one output of a matrix mixer (issue 82: no file held it; written from the calls of
+    /// Mute of one output of a matrix mixer (no file held it; written from the calls of
     /// PluginSite, which named it PackageDesigner, and MatrixMixerSettings). A change re-sends
     /// every crosspoint feeding that output, which a muted output sends at zero gain.
     /// </summary>

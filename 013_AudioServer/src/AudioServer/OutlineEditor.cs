@@ -14,7 +14,7 @@ namespace AudioServer
         #region Fields
 
         // The trace source and the four controls that the constructor stores and the updaters read
-        // (issue 82: no other part of this partial class holds them).
+        // (no other part of this partial class holds them).
         internal static readonly SeverityTraceSource sessionPosition = new SeverityTraceSource("ReverbGatedProcessingBlock");
         private readonly TeltanexSet conditionAvailable;
         private readonly TeltanexToken hideContext;

@@ -7,8 +7,8 @@ using PRIRORA.DisplayUtils;
 namespace AudioServer
 {
     /// <summary>
-    /// GenericFunction for controlling the moddepth parameter in a SimpleDelayBlock (written for
-    /// issue 82: SimpleDelayBlock names it and no file holds it). Depth in percent, 0 to 100,
+    /// GenericFunction for controlling the moddepth parameter in a SimpleDelayBlock
+    /// (SimpleDelayBlock names it and no file holds it). Depth in percent, 0 to 100,
     /// default 0 as the multi-tap delay's depth (ClientStack); UpdateModDepth scales it for the DSP.
     /// </summary>
     internal class PartitionDictionary : RealGenericFunction

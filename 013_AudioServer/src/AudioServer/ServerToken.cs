@@ -14,7 +14,7 @@ namespace AudioServer
 
         /// <summary>
         /// Meter of the block's meter blockMeterIndex, read from sourceBlock until AddDrive sets
-        /// another block (issue 82: written from MenuSettings' calls, which no file held).
+        /// another block (written from MenuSettings' calls, which no file held).
         /// </summary>
         public ServerToken(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block, BitmapSettings sourceBlock, ProcessingBlockGroupingAwareFunction groupingFunction, int blockMeterIndex)
             : base(name, regularity, regular, index, block, null, blockMeterIndex)

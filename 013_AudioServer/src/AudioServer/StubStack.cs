@@ -21,7 +21,7 @@ namespace AudioServer
         #region Constructors
 
         /// <summary>
-        /// Meter for one leg of the block (issue 82: the callers' form, which no file held). The
+        /// Meter for one leg of the block (the callers' form, which no file held). The
         /// grouping-aware function passed is the block's own, which the base reads from the block.
         /// </summary>
         public StubStack(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block,

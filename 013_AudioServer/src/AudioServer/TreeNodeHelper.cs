@@ -5,7 +5,7 @@ namespace AudioServer
         readonly ReferenceLayout rootLineAndreasonCount;
 
         /// <summary>
-        /// Written from BitmapInfo's calls (issue 82): a momentary store switch for one preset level.
+        /// Written from BitmapInfo's calls: a momentary store switch for one preset level.
         /// </summary>
         public TreeNodeHelper(string name, PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, int index, ReferenceLayout preset, string[] legends)
             : base(name, regularity, regular, index)

@@ -7,7 +7,7 @@ namespace AudioServer
 {
     /// <summary>
     /// One channel's true peak meter (signal or peak hold) of a true peak meter block: the block's meter
-    /// blockMeterIndex, grouped by the block's grouping-aware function (issue 82: written from TruePeakMeter's calls,
+    /// blockMeterIndex, grouped by the block's grouping-aware function (written from TruePeakMeter's calls,
     /// which no file held).
     /// </summary>
     internal class TruePeakMeterFunction : AudioBlockGroupAwareMeterAssignerFunction

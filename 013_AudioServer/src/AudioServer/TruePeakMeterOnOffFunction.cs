@@ -5,7 +5,7 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The true peak meter's release switch (issue 82: written from TruePeakMeter's call, which no file held).
+    /// The true peak meter's release switch (written from TruePeakMeter's call, which no file held).
     /// Like its target knob it is stored, linked and displayed; nothing is sent to hardware from here.
     /// </summary>
     internal class TruePeakMeterOnOffFunction : BoolGenericFunction
