@@ -14,7 +14,7 @@ namespace AudioServer
         private readonly PluginSite parentBlock;
         private readonly int inputIndex;
         private readonly int outputIndex;
-        private readonly ActivatorContext inFunction;
+        private readonly MatrixMixerCrosspointInFunction inFunction;
         private readonly IconTree gainFunction;
         private bool enabled;
 
@@ -25,7 +25,7 @@ namespace AudioServer
             this.inputIndex = inputIndex;
             this.outputIndex = outputIndex;
             ParentBlock.StoreFunction(this.inFunction =
-                new ActivatorContext(
+                new MatrixMixerCrosspointInFunction(
                     name + ".XP." + InputIndex + "." + OutputIndex + ".In", regularity, regular,
                     0, this));
             ParentBlock.StoreFunction(this.gainFunction =
@@ -67,7 +67,7 @@ namespace AudioServer
 
             if (enabled)
             {
-                inFunction.GenericAssignerFunction.ReplaceLegends(ActivatorContext.valuesSetAndreasonCount);
+                inFunction.GenericAssignerFunction.ReplaceLegends(MatrixMixerCrosspointInFunction.valuesSetAndreasonCount);
                 gainFunction.GenericAssignerFunction.ReplaceLegends(gainFunction.DefaultLegends);
             }
             else

@@ -7,7 +7,7 @@ namespace AudioServer
     /// Switch that brings one crosspoint of a matrix mixer in or out (no file held it;
     /// written from PluginToken's calls). A change re-sends that crosspoint's gain to the DSP.
     /// </summary>
-    internal class ActivatorContext : BoolGenericFunction
+    internal class MatrixMixerCrosspointInFunction : BoolGenericFunction
     {
         /// <summary>
         /// LED names
@@ -16,7 +16,7 @@ namespace AudioServer
 
         private readonly PluginToken crosspoint;
 
-        public ActivatorContext(string name, AssignerRegularity regularity, int regular, int index, PluginToken crosspoint)
+        public MatrixMixerCrosspointInFunction(string name, AssignerRegularity regularity, int regular, int index, PluginToken crosspoint)
             : base(BoolValueEventArgs.False, false)
         {
             this.crosspoint = crosspoint;
