@@ -49,7 +49,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
         private int sessionToken;
 
         // IOActions relating to these settings (read-only)
-        private readonly BuilderStack dataCollection;
+        private readonly MatrixInputCountFunction dataCollection;
         private readonly BuilderProvider firstPath;
         private readonly ConfigSerializer activeUserData;
 
@@ -77,7 +77,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             this.SortStore();
 
             // Add device with settings
-            this.dataCollection = new BuilderStack("NumInputs", nameToken, reasonCount, 0, this, 0, lastPath);
+            this.dataCollection = new MatrixInputCountFunction("NumInputs", nameToken, reasonCount, 0, this, 0, lastPath);
             // Output count is capped by ViewImage, the routing maximum, while the input count is
             // capped at lastPath.
             this.firstPath = new BuilderProvider("NumOutputs", nameToken, reasonCount, 0, this, 0, ViewImage);

@@ -10,7 +10,7 @@ namespace AudioServer
     /// calls, beside its output-count setting BuilderProvider). Input goes to ToggleStream, and the
     /// display shows the input count the Matrix holds.
     /// </summary>
-    internal class BuilderStack : IntAssignerFunction
+    internal class MatrixInputCountFunction : IntAssignerFunction
     {
         /// <summary>
         /// Single legend label for this setting.
@@ -18,7 +18,7 @@ namespace AudioServer
         private static readonly string[] nextUri = new[] { "In" };
         private readonly Matrix activeVariable;
 
-        public BuilderStack(
+        public MatrixInputCountFunction(
             string nameToken,
             AssignerRegularity reasonCount,
             int syncObjectLength,
@@ -29,7 +29,7 @@ namespace AudioServer
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, null, colorEnabled, reasonInstance, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             this.activeVariable = activeNames;
-            this.AddLegends(BuilderStack.nextUri);
+            this.AddLegends(MatrixInputCountFunction.nextUri);
             this.DisposeConfig();
         }
 
