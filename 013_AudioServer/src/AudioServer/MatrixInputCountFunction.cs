@@ -7,7 +7,7 @@ namespace AudioServer
 
     /// <summary>
     /// Input-count setting for a Matrix (no file held it; written from the Matrix's
-    /// calls, beside its output-count setting BuilderProvider). Input goes to ToggleStream, and the
+    /// calls, beside its output-count setting MatrixOutputCountFunction). Input goes to ToggleStream, and the
     /// display shows the input count the Matrix holds.
     /// </summary>
     internal class MatrixInputCountFunction : IntAssignerFunction

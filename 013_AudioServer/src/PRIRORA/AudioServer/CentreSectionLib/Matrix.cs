@@ -50,7 +50,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
         // IOActions relating to these settings (read-only)
         private readonly MatrixInputCountFunction dataCollection;
-        private readonly BuilderProvider firstPath;
+        private readonly MatrixOutputCountFunction firstPath;
         private readonly ConfigSerializer activeUserData;
 
         private bool versionID;
@@ -80,7 +80,7 @@ namespace PRIRORA.AudioServer.CentreSectionLib
             this.dataCollection = new MatrixInputCountFunction("NumInputs", nameToken, reasonCount, 0, this, 0, lastPath);
             // Output count is capped by ViewImage, the routing maximum, while the input count is
             // capped at lastPath.
-            this.firstPath = new BuilderProvider("NumOutputs", nameToken, reasonCount, 0, this, 0, ViewImage);
+            this.firstPath = new MatrixOutputCountFunction("NumOutputs", nameToken, reasonCount, 0, this, 0, ViewImage);
             this.activeUserData = new ConfigSerializer("OutputChannels", nameToken, reasonCount, 0, this);
 
             // Add named sources

@@ -10,7 +10,7 @@ namespace AudioServer
     /// <para>Define an interface which the PRIRORA.AudioServer.CentreSectionLib.Matrix can present </para>
     /// <para>to the network for routing etc.</para>
     /// </summary>
-    internal class BuilderProvider : IntAssignerFunction
+    internal class MatrixOutputCountFunction : IntAssignerFunction
     {
         /// <summary>
         /// Single legend label for this setting.
@@ -22,7 +22,7 @@ namespace AudioServer
         /// Output-count setting for a Matrix. Input goes to LoadPage, and the display shows the
         /// channel count actually held, which can be lower than what was asked.
         /// </summary>
-        public BuilderProvider(
+        public MatrixOutputCountFunction(
             string nameToken,
             AssignerRegularity reasonCount,
             int syncObjectLength,
@@ -33,7 +33,7 @@ namespace AudioServer
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsInt, null, colorEnabled, reasonInstance, InputValidity.InputValid, OutputValidity.OutputValid)
         {
             this.activeVariable = activeNames;
-            this.AddLegends(BuilderProvider.nextUri);
+            this.AddLegends(MatrixOutputCountFunction.nextUri);
 
             // Shows the current count at construction. The Matrix must already have initialised
             // its channel list.
