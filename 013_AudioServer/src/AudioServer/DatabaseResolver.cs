@@ -31,7 +31,7 @@ namespace AudioServer
         private readonly ToolboxConverter m_levelFunction;
         private readonly RmsGainOptionGenericFunction m_gainFunction;
         private readonly ConnectionLayout m_generateFunction;
-        private readonly AddinHelper m_typeFunction;
+        private readonly StereoIdentTypeFunction m_typeFunction;
 		#endregion
 
 		#region Constructors
@@ -46,7 +46,7 @@ namespace AudioServer
             StoreFunction(m_levelFunction = new ToolboxConverter("StereoIdentGeneratorAlignLevel", nameToken, reasonCount, 0, this));
             StoreFunction(m_gainFunction = new RmsGainOptionGenericFunction("StereoIdentGeneratorGainOption", nameToken, reasonCount, 0, this));
             StoreFunction(m_generateFunction = new ConnectionLayout("StereoIdentGeneratorGenerate", nameToken, reasonCount, 0, this));
-            StoreFunction(m_typeFunction = new AddinHelper("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, this));
+            StoreFunction(m_typeFunction = new StereoIdentTypeFunction("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, this));
             // Cycle switch for the ident type; the null value means it steps through the types
             // rather than selecting one.
             new EnumToSwitch<StereoIdentType>("StereoIdentGeneratorIdentType", nameToken, reasonCount, 0, "StereoIdentGeneratorIdentType.Cycle", new []{"Type"}/* The name to display*/, null, null, AssignerFunctionLocation.Here, null, null, null, true);

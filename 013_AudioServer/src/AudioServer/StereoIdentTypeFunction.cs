@@ -9,11 +9,11 @@ namespace AudioServer
     /// Controls the stereo ident generator's ident type (DatabaseResolver
     /// names it and no file holds it; built like its gain option, RmsGainOptionGenericFunction).
     /// </summary>
-    internal class AddinHelper : EnumGenericFunction<StereoIdentType>
+    internal class StereoIdentTypeFunction : EnumGenericFunction<StereoIdentType>
     {
         private readonly DatabaseResolver parentBlock;
 
-        public AddinHelper(string controlId, AssignerRegularity parentBlockName, int parentBlockNumber, int numParams, DatabaseResolver parent) :
+        public StereoIdentTypeFunction(string controlId, AssignerRegularity parentBlockName, int parentBlockNumber, int numParams, DatabaseResolver parent) :
             base(defaultValue, null, false)
         {
             this.parentBlock = parent;
