@@ -25,7 +25,7 @@ namespace AudioServer
     private readonly FormSettings rollFunction;
     private readonly BookmarkSite pitchFunction;
     private readonly FormStack yawFunction;
-    private readonly DriveProvider outputTargetFunction;
+    private readonly AmbisonicsDecoderOutputTargetFunction outputTargetFunction;
     private readonly ComponentTree multiSpeakerDecTypeFunction;
     private readonly ActionStack virtualSpeakerArrayFunction;
     private readonly FormQueue hrtfDataFunction;
@@ -83,7 +83,7 @@ namespace AudioServer
       StoreFunction(pitchFunction = new BookmarkSite("AmbisonicsDecoderPitch", nameToken, reasonCount, 0, this));
       StoreFunction(yawFunction = new FormStack("AmbisonicsDecoderYaw", nameToken, reasonCount, 0, this));
       
-      StoreFunction(outputTargetFunction = new DriveProvider("AmbisonicsDecoderOutputTarget", nameToken, reasonCount, 0, this));
+      StoreFunction(outputTargetFunction = new AmbisonicsDecoderOutputTargetFunction("AmbisonicsDecoderOutputTarget", nameToken, reasonCount, 0, this));
       StoreFunction(multiSpeakerDecTypeFunction = new ComponentTree("AmbisonicsDecoderMultiSpeakerDecType", nameToken, reasonCount, 0, this));
       
       StoreFunction(virtualSpeakerArrayFunction = new ActionStack("AmbisonicsDecoderBinauralVirtualSpeakerArray", nameToken, reasonCount, 0, this));
@@ -258,9 +258,9 @@ namespace AudioServer
       }
 
       var outputTarget = outputTargetFunction.GenericAssignerFunction;
-      new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Id.Name + ".Cycle", DriveProvider.nextCategory);
-      // Only the targets in DriveProvider.categorySet get a switch, not every member of the enum.
-      foreach (AmbisonicsDecoderOutputTarget target in DriveProvider.categorySet)
+      new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Id.Name + ".Cycle", AmbisonicsDecoderOutputTargetFunction.nextCategory);
+      // Only the targets in AmbisonicsDecoderOutputTargetFunction.categorySet get a switch, not every member of the enum.
+      foreach (AmbisonicsDecoderOutputTarget target in AmbisonicsDecoderOutputTargetFunction.categorySet)
       {
         new EnumToSwitch<AmbisonicsDecoderOutputTarget>(outputTarget.Id, outputTarget.Name + "." + target, LegendsFor(target), target);
       }

@@ -7,7 +7,7 @@ namespace AudioServer
     /// The ambisonics decoder block's output target (written from NetworkTable's calls, which no file held;
     /// as DialogEditor.cs's copy of the block has it in DirectoryTable.cs).
     /// </summary>
-    class DriveProvider : EnumGenericFunction<AmbisonicsDecoderOutputTarget>
+    class AmbisonicsDecoderOutputTargetFunction : EnumGenericFunction<AmbisonicsDecoderOutputTarget>
     {
         internal static readonly string[] nextCategory = { "Out", "Out Target", "Output Target" };
 
@@ -25,7 +25,7 @@ namespace AudioServer
 
         private readonly NetworkTable parent;
 
-        public DriveProvider(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, NetworkTable activeNames)
+        public AmbisonicsDecoderOutputTargetFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, NetworkTable activeNames)
             : base(optionsToken, categorySet, false)
         {
             parent = activeNames;
