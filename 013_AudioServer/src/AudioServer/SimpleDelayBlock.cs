@@ -24,7 +24,7 @@ namespace AudioServer
         private readonly SimpleDelayLowPassFunction lowPassFunction;
         private readonly SimpleDelayHighPassFunction highPassFunction;
         private readonly SimpleDelayModRateFunction modRateFunction;
-        private readonly PartitionDictionary modDepthFunction;
+        private readonly SimpleDelayModDepthFunction modDepthFunction;
         private readonly float maxDelayTime;
 
         public SimpleDelayBlock(AssignerRegularity regularity,
@@ -94,7 +94,7 @@ namespace AudioServer
                 this));
 
             StoreFunction(     // mod depth
-            modDepthFunction = new PartitionDictionary((namePrefix + "ModDepth"),
+            modDepthFunction = new SimpleDelayModDepthFunction((namePrefix + "ModDepth"),
                 number,
                 regularity,
                 0,

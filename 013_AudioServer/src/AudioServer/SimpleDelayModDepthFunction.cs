@@ -11,11 +11,11 @@ namespace AudioServer
     /// (SimpleDelayBlock names it and no file holds it). Depth in percent, 0 to 100,
     /// default 0 as the multi-tap delay's depth (ClientStack); UpdateModDepth scales it for the DSP.
     /// </summary>
-    internal class PartitionDictionary : RealGenericFunction
+    internal class SimpleDelayModDepthFunction : RealGenericFunction
     {
         private readonly SimpleDelayBlock simpleDelayBlock;
 
-        public PartitionDictionary(string name,
+        public SimpleDelayModDepthFunction(string name,
                               int number,
                               AssignerRegularity regularity,
                               int subIndex,
