@@ -208,7 +208,7 @@ namespace AudioServer
 			var AltTrimLevelPreset = new ReferenceLayout("MonitorSectionAltTrim.PresetLevel", regularity, regular, 0, altTrim, -20.0, new[] { "ATPr", "Alt Trim Level Preset" });
 			StoreFunction(AltTrimLevelPreset);
 			StoreAssignerFunction(new TreeNodeHelper("MonitorSectionAltTrim.StorePresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "SATP", "Store Alt Trim Level Preset" }));
-			StoreAssignerFunction(new DialogResolver("MonitorSectionAltTrim.RecallPresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "RATP", "Recall Alt Trim Level Preset" }));
+			StoreAssignerFunction(new RecallPresetLevelFunction("MonitorSectionAltTrim.RecallPresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "RATP", "Recall Alt Trim Level Preset" }));
 
 			StoreFunction(calibrateEnable = new AddinInfo("MonitorSectionCalibrateEnable", regularity, regular, 0, this));
 			StoreFunction(calibrateSum = new ActivatorEditor("MonitorSectionCalibrateSum", regularity, regular, 0, this));
@@ -238,7 +238,7 @@ namespace AudioServer
 			var MainLevelPreset = new ReferenceLayout("MonitorSectionMainLevel.PresetLevel", regularity, regular, 0, mainLevel, -20.0, new[] { "MPre", "Main Level Preset" });
 			StoreFunction(MainLevelPreset);
 			StoreAssignerFunction(new TreeNodeHelper("MonitorSectionMainLevel.StorePresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "SMLP", "Store Main Level Preset" }));
-			StoreAssignerFunction(new DialogResolver("MonitorSectionMainLevel.RecallPresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "RMLP", "Recall Main Level Preset" }));
+			StoreAssignerFunction(new RecallPresetLevelFunction("MonitorSectionMainLevel.RecallPresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "RMLP", "Recall Main Level Preset" }));
 			StoreFunction(mainLRReverse = new ToolboxTree("MonitorSectionMainLRReverse", regularity, regular, 0, this));
 			StoreFunction(mainMonitorMode = new TextFileTable("MonitorSectionMainMonitorMode", regularity, regular, 0, this));
 			CreateMonitorModeSwitches();

@@ -8,14 +8,14 @@ namespace AudioServer
     /// <summary>
     /// Momentary trigger that forwards each press to the layout.
     /// </summary>
-    internal class DialogResolver : TriggerSwitchAssignerFunction
+    internal class RecallPresetLevelFunction : TriggerSwitchAssignerFunction
     {
         private readonly ReferenceLayout layout;
 
         /// <summary>
         /// Written from BitmapInfo's calls: a momentary recall switch for one preset level.
         /// </summary>
-        public DialogResolver(string name, AssignerRegularity regularity, int regular, int index, ReferenceLayout layout, string[] legends)
+        public RecallPresetLevelFunction(string name, AssignerRegularity regularity, int regular, int index, ReferenceLayout layout, string[] legends)
             : base(name, regularity, regular, index)
         {
             this.layout = layout;
