@@ -207,7 +207,7 @@ namespace AudioServer
 			StoreFunction(altTrim = new GroupStream("MonitorSectionAltTrim", regularity, regular, 0, this));
 			var AltTrimLevelPreset = new ReferenceLayout("MonitorSectionAltTrim.PresetLevel", regularity, regular, 0, altTrim, -20.0, new[] { "ATPr", "Alt Trim Level Preset" });
 			StoreFunction(AltTrimLevelPreset);
-			StoreAssignerFunction(new TreeNodeHelper("MonitorSectionAltTrim.StorePresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "SATP", "Store Alt Trim Level Preset" }));
+			StoreAssignerFunction(new StorePresetLevelFunction("MonitorSectionAltTrim.StorePresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "SATP", "Store Alt Trim Level Preset" }));
 			StoreAssignerFunction(new RecallPresetLevelFunction("MonitorSectionAltTrim.RecallPresetLevel", regularity, regular, 0, AltTrimLevelPreset, new[] { "RATP", "Recall Alt Trim Level Preset" }));
 
 			StoreFunction(calibrateEnable = new AddinInfo("MonitorSectionCalibrateEnable", regularity, regular, 0, this));
@@ -237,7 +237,7 @@ namespace AudioServer
 			StoreFunction(mainLevel = new ActivityConverter("MonitorSectionMainLevel", regularity, regular, 0, this));
 			var MainLevelPreset = new ReferenceLayout("MonitorSectionMainLevel.PresetLevel", regularity, regular, 0, mainLevel, -20.0, new[] { "MPre", "Main Level Preset" });
 			StoreFunction(MainLevelPreset);
-			StoreAssignerFunction(new TreeNodeHelper("MonitorSectionMainLevel.StorePresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "SMLP", "Store Main Level Preset" }));
+			StoreAssignerFunction(new StorePresetLevelFunction("MonitorSectionMainLevel.StorePresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "SMLP", "Store Main Level Preset" }));
 			StoreAssignerFunction(new RecallPresetLevelFunction("MonitorSectionMainLevel.RecallPresetLevel", regularity, regular, 0, MainLevelPreset, new[] { "RMLP", "Recall Main Level Preset" }));
 			StoreFunction(mainLRReverse = new ToolboxTree("MonitorSectionMainLRReverse", regularity, regular, 0, this));
 			StoreFunction(mainMonitorMode = new TextFileTable("MonitorSectionMainMonitorMode", regularity, regular, 0, this));

@@ -1,13 +1,13 @@
 namespace AudioServer
 {
-    class TreeNodeHelper : PRIRORA.AssignerLib.TriggerSwitchAssignerFunction
+    class StorePresetLevelFunction : PRIRORA.AssignerLib.TriggerSwitchAssignerFunction
     {
         readonly ReferenceLayout rootLineAndreasonCount;
 
         /// <summary>
         /// Written from BitmapInfo's calls: a momentary store switch for one preset level.
         /// </summary>
-        public TreeNodeHelper(string name, PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, int index, ReferenceLayout preset, string[] legends)
+        public StorePresetLevelFunction(string name, PRIRORA.NetworkTypes.AssignerRegularity regularity, int regular, int index, ReferenceLayout preset, string[] legends)
             : base(name, regularity, regular, index)
         {
             rootLineAndreasonCount = preset;
