@@ -140,7 +140,7 @@ namespace AudioServer
 		private readonly MenuItemSettings pflLevel;
 		private readonly MemoryResolver pflMono;
 		private readonly ProjectQueue pflPflSource;
-		private readonly PaneTree pflToMain;
+		private readonly PflToMainFunction pflToMain;
 		private readonly ReadonlyStringAssignerFunction routeName;
 		private readonly Dictionary<ComponentSite.InsertReturn, ComponentSite> soloCancelInserts = new Dictionary<ComponentSite.InsertReturn, ComponentSite>();
 		private readonly Dictionary<MonitorSectionFormatCategory, RegistryDictionary> formatComponentLabels = new Dictionary<MonitorSectionFormatCategory, RegistryDictionary>();
@@ -257,7 +257,7 @@ namespace AudioServer
 			StoreFunction(pflLevel = new MenuItemSettings("MonitorSectionPFLLevel", regularity, regular, 0, this));
 			StoreFunction(pflMono = new MemoryResolver("MonitorSectionPFLMono", regularity, regular, 0, this));
 			StoreFunction(pflPflSource = new ProjectQueue("MonitorSectionPFLPFLSource", regularity, regular, 0, this));
-			StoreFunction(pflToMain = new PaneTree("MonitorSectionPFLToMain", regularity, regular, 0, this));
+			StoreFunction(pflToMain = new PflToMainFunction("MonitorSectionPFLToMain", regularity, regular, 0, this));
 
 			// RouteName
 			StoreAssignerFunction(routeName = new ReadonlyStringAssignerFunction("MonitorSectionRouteName", regularity, regular, 0, string.Empty, new[] { "RouteName" }));

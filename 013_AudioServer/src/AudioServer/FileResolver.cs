@@ -4,15 +4,15 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The PFL to main switch's assigner function (written from PaneTree's call). While the
+    /// The PFL to main switch's assigner function (written from PflToMainFunction's call). While the
     /// alternate object is doing PFL the switch shows that object's state, so a press or release is
     /// handed to the switch for the alternate instead of changing this switch's own value.
     /// </summary>
     internal class FileResolver : SwitchGenericAssignerFunction
     {
-        private readonly PaneTree owner;
+        private readonly PflToMainFunction owner;
 
-        public FileResolver(string name, AssignerRegularity regularity, int regular, int index, string[] legends, PaneTree owner)
+        public FileResolver(string name, AssignerRegularity regularity, int regular, int index, string[] legends, PflToMainFunction owner)
             : base(name, regularity, regular, index, legends, owner)
         {
             this.owner = owner;

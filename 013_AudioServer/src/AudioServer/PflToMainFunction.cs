@@ -5,11 +5,11 @@ using PRIRORA.UtilsLib;
 
 namespace AudioServer
 {
-	// {{{ PaneTree
+	// {{{ PflToMainFunction
 	/// <summary>
 	/// PFL to main switch.
 	/// </summary>
-	internal class PaneTree : BoolGenericFunction
+	internal class PflToMainFunction : BoolGenericFunction
 	{ // {{{ ...
 
 		private static readonly BoolValueEventArgs windowCount = BoolValueEventArgs.False;
@@ -33,7 +33,7 @@ namespace AudioServer
 		/// <param name="syncObjectLength">Sort position of this object in its collection.</param>
 		/// <param name="activeKeywords">Network number of this object.</param>
 		/// <param name="activeNames">Observer updated on hardware changes.</param>
-		public PaneTree(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BitmapInfo activeNames) : base(windowCount, false)
+		public PflToMainFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, BitmapInfo activeNames) : base(windowCount, false)
 		{
 			// The observer is required because UpdateHardware and EnableTemplate dereference it.
 			PriroraAssert.Assert(activeNames != null);
