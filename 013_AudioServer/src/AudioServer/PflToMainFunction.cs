@@ -38,7 +38,7 @@ namespace AudioServer
 			// The observer is required because UpdateHardware and EnableTemplate dereference it.
 			PriroraAssert.Assert(activeNames != null);
 			// Not stored and not grouped, so this switch is never restored from a show file.
-			SetFunctions(new FileResolver(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this),
+			SetFunctions(new PflToMainAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, nextUri, this),
 				new NoGenericStorage(this),
 				new NoGenericGrouping(this));
 			valuesToken = activeNames;

@@ -8,11 +8,11 @@ namespace AudioServer
     /// alternate object is doing PFL the switch shows that object's state, so a press or release is
     /// handed to the switch for the alternate instead of changing this switch's own value.
     /// </summary>
-    internal class FileResolver : SwitchGenericAssignerFunction
+    internal class PflToMainAssignerFunction : SwitchGenericAssignerFunction
     {
         private readonly PflToMainFunction owner;
 
-        public FileResolver(string name, AssignerRegularity regularity, int regular, int index, string[] legends, PflToMainFunction owner)
+        public PflToMainAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, string[] legends, PflToMainFunction owner)
             : base(name, regularity, regular, index, legends, owner)
         {
             this.owner = owner;
