@@ -9,10 +9,10 @@ namespace AudioServer
     internal class BuilderSet : BoolGenericFunction
     {
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
-        private readonly MenuItemTree owner;
+        private readonly FaderDimProcessingBlock owner;
 
         public BuilderSet( string name,
-             AssignerRegularity regularity, int regular, int subIndex, MenuItemTree tree)
+             AssignerRegularity regularity, int regular, int subIndex, FaderDimProcessingBlock tree)
            : base(defaultValue, false)
         {
             // This switch is stored in the showfile as a DualDomainRoutingInput item.
@@ -33,10 +33,10 @@ namespace AudioServer
     internal class ImageDictionary : BoolGenericFunction
     {
         private static readonly BoolValueEventArgs defaultValue = BoolValueEventArgs.False;
-        private readonly MenuItemTree owner;
+        private readonly FaderDimProcessingBlock owner;
 
         public ImageDictionary( string name,
-             AssignerRegularity regularity, int regular, int subIndex, MenuItemTree tree)
+             AssignerRegularity regularity, int regular, int subIndex, FaderDimProcessingBlock tree)
            : base(defaultValue, false)
         {
             // With NoGenericStorage this switch is not saved, so it comes back False after a

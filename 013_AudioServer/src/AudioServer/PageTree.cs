@@ -11,7 +11,7 @@ namespace AudioServer
     /// </summary>
     internal class PageTree : RealGenericFunction
     {
-        private readonly MenuItemTree _dimBlock;
+        private readonly FaderDimProcessingBlock _dimBlock;
 
         /// <summary>
         /// Standard constructor
@@ -22,7 +22,7 @@ namespace AudioServer
         /// <param name="index"> Index of the function</param>
         /// <param name="defaultValue"> Default value</param>
         /// <param name="dimBlock">Fader dim block applying this level</param>
-        public PageTree( string name, AssignerRegularity regularity, int number, int index, RealValueEventArgs defaultValue, MenuItemTree dimBlock)
+        public PageTree( string name, AssignerRegularity regularity, int number, int index, RealValueEventArgs defaultValue, FaderDimProcessingBlock dimBlock)
             : base(defaultValue, -40.0, 0.0, Double.NaN, Double.NaN, false)
         {
             SetFunctions(new KnobGenericAssignerFunction(name, regularity, number, index, DisplayAs.DisplayAsGain,

@@ -195,7 +195,7 @@ namespace AudioServer
 					processingBlock = new ImageScope(regularity, regular, parentPath, AutoSection.Solo, FunctionContext.FindToolbox(regularity));
 		            break;
                 case ProcessingBlockType.FaderDimBlock:
-                    processingBlock = new MenuItemTree(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.PerSoloBus);
+                    processingBlock = new FaderDimProcessingBlock(regularity, regular, AutoSection.Fader, parentPath, FunctionContext.IncreaseNode(regularity) == AssignerRegularity.PerSoloBus);
                     break;
                 case ProcessingBlockType.AutoMixMinusRemoveBlock:
                     processingBlock = new ProjectTree(regularity, regular, AutoSection.MixMinusBusRouting, parentPath);

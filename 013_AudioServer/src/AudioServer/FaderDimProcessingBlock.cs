@@ -18,7 +18,7 @@ namespace AudioServer
     /// including Solo and Auto Dim (If Mix Fader)
     /// It implements the FaderDim, FaderDimLevel and SoloBusActiveAutoFaderDim functions.
     /// </summary>
-    internal class MenuItemTree : ProcessingBlock
+    internal class FaderDimProcessingBlock : ProcessingBlock
     {
         /// <summary>
         /// Fader block of the same path; BatchBuildConnection applies every dim level to it, so
@@ -87,7 +87,7 @@ namespace AudioServer
         /// <param name="_autoSection"> Section to which the ProcessingBlock belongs </param>
         /// <param name="_path"> Reference to the Path into which this ProcessingBlock is placed </param>
         /// <param name="_isMixFader"> This is a Mix Fader processing block</param>
-        public MenuItemTree( AssignerRegularity _regularity, int _regular, AutoSection _autoSection, Path _path, bool _isMixFader)
+        public FaderDimProcessingBlock( AssignerRegularity _regularity, int _regular, AutoSection _autoSection, Path _path, bool _isMixFader)
             : base(_regularity, _regular, _autoSection, ColourConstants.GetRegularityColour(_regularity), false, false)
         {
             _fader = _isMixFader;
@@ -219,7 +219,7 @@ namespace AudioServer
                     // own regular.
                     if (AssignerRegularityHelper.IsSlaveRegularity(Regularity))
                     {
-                        MenuItemTree _masterBlock = GroupingAwareFunction.GetMasterBlocks().FirstOrDefault() as MenuItemTree;
+                        FaderDimProcessingBlock _masterBlock = GroupingAwareFunction.GetMasterBlocks().FirstOrDefault() as FaderDimProcessingBlock;
                         if ( _masterBlock != null )
                         {
                             _soloBusRegular = _masterBlock.Regular;                            
