@@ -47,7 +47,7 @@ namespace AudioServer
         private readonly SceneOffsetGenericFunction sceneOffsetGenericFunction;
         private readonly SceneWidthGenericFunction sceneWidthGenericFunction;
         private readonly SceneSmoothingGenericFunction sceneSmoothingGenericFunction;
-        private readonly EditorManager sceneShapeGenericFunction;
+        private readonly AutoPanLfoShapeFunction sceneShapeGenericFunction;
         private readonly SceneStepsGenericFunction sceneStepsGenericFunction;
         private readonly SolutionList panMeter;
         private readonly EventTriggerSwitchAssignerFunction AutoPanResetLFunction;
@@ -80,7 +80,7 @@ namespace AudioServer
             StoreFunction(sceneOffsetGenericFunction = new SceneOffsetGenericFunction("AutoPanOffset", type, realNum, 0, this));
             StoreFunction(sceneWidthGenericFunction = new SceneWidthGenericFunction("AutoPanWidth", type, realNum, 0, this));
             StoreFunction(sceneSmoothingGenericFunction = new SceneSmoothingGenericFunction("AutoPanSmoothing", type, realNum, 0, this));
-            StoreFunction(sceneShapeGenericFunction = new EditorManager("AutoPanLfoShape", type, realNum, 0, this));
+            StoreFunction(sceneShapeGenericFunction = new AutoPanLfoShapeFunction("AutoPanLfoShape", type, realNum, 0, this));
             StoreFunction(sceneStepsGenericFunction = new SceneStepsGenericFunction("AutoPanSteps", type, realNum, 0, this));
 
             // Reset

@@ -6,12 +6,12 @@ namespace AudioServer {
   // Summary:
   //     This class represents an enum generic function which can be stored as part of
   //     a snapshot and has a master/slave relationship. It is assigner function agnostic.
-  internal class EditorManager :
+  internal class AutoPanLfoShapeFunction :
               GenericFunctionLib.EnumGenericFunction<NetworkTypes.AutoPanLfoShape> {
 
     // Summary:
     //     Constructor..
-    public EditorManager(string name, NetworkTypes.AssignerRegularity id, Int32 flags,
+    public AutoPanLfoShapeFunction(string name, NetworkTypes.AssignerRegularity id, Int32 flags,
         Int32 options, AutoPanServer owner)
       : base(defaultValue) {
       // Must be assigned before SetFunctions, because the storage argument reads
