@@ -33,7 +33,7 @@ namespace AudioServer
         readonly LineConverter ratioFunction;
         readonly Window filterTypeFunction;
         readonly QueueHelper compressionModeFunction;
-        readonly PackageLoader useExternalKeyFunction;
+        readonly DeEsserUseExternalKeyFunction useExternalKeyFunction;
         readonly PluginDictionary listenFunction;
         readonly GroupAwareMeterAssignerFunction meterFunction;
         private SoloBusToFeed soloBusFeed;
@@ -46,7 +46,7 @@ namespace AudioServer
             StoreFunction(ratioFunction = new LineConverter("DeEsserRatio", regular, regularity, 0, this));
             StoreFunction(filterTypeFunction = new Window("DeEsserFilterType", regular, regularity, 0, this));
             StoreFunction(compressionModeFunction = new QueueHelper("DeEsserCompMode", regular, regularity, 0, this));
-            StoreFunction(useExternalKeyFunction = new PackageLoader("DeEsserUseExternalKey", regularity, regular, 0, this));
+            StoreFunction(useExternalKeyFunction = new DeEsserUseExternalKeyFunction("DeEsserUseExternalKey", regularity, regular, 0, this));
             StoreFunction(listenFunction = new PluginDictionary("DeEsserScListen", regularity, regular, 0, this, null, null, null, false), LedColourType.Blue);
 
             AddAssignerFunctions(regularity, regular);

@@ -8,11 +8,11 @@ namespace AudioServer
     /// The de-esser's external key switch (written from DeEsserBlock's call, as the other version's
     /// copy ProcessHelper in AssemblyLoader.cs does it): off by default, sidechain legends.
     /// </summary>
-    internal class PackageLoader : BoolGenericFunction
+    internal class DeEsserUseExternalKeyFunction : BoolGenericFunction
     {
         readonly DeEsserBlock block;
 
-        public PackageLoader(string functionName, AssignerRegularity regularity, int regular, int assignerId, DeEsserBlock owner)
+        public DeEsserUseExternalKeyFunction(string functionName, AssignerRegularity regularity, int regular, int assignerId, DeEsserBlock owner)
             : base(BoolValueEventArgs.False, false)
         {
             block = owner;
