@@ -103,7 +103,7 @@ namespace AudioServer
                 // was given.
                 m_BusFeedFunction = new DeploymentScope( func_range + "RouteFeed", sourceRegularity, sourceInstance, destInstance, defaultFeedPoint.Value, m_Section.ListAssembly, this);
 
-                EmulatorScope bus_feed_point_function = m_BusFeedFunction.PublishVector;
+                PathBusFeedPointFunction bus_feed_point_function = m_BusFeedFunction.PublishVector;
                 m_Section.StoreFunction( bus_feed_point_function, null);
                 // track changes to the feed function
                 bus_feed_point_function.FeedRelativeToFaderChanged += DetachPane;

@@ -14,7 +14,7 @@ namespace AudioServer
 		/// Set exactly once, either by the public constructor or later by a derived class through
 		/// ChangeControl.
 		/// </summary>
-		private EmulatorScope feedPointFunction;
+		private PathBusFeedPointFunction feedPointFunction;
 
 		/// <summary>
 		/// Constructor to use when the feed point function is set later.
@@ -27,7 +27,7 @@ namespace AudioServer
 		public DeploymentScope(String name, AssignerRegularity regularity, int column, int row, BusFeedPoint feedPoint, BuilderInvoker path, IHasConfigurableFeed configurableFeed)
 			: this()
 		{
-			this.ChangeControl(new EmulatorScope(name, regularity, column, row, feedPoint, configurableFeed, path));
+			this.ChangeControl(new PathBusFeedPointFunction(name, regularity, column, row, feedPoint, configurableFeed, path));
 		}
 
 		/// <summary>
@@ -38,7 +38,7 @@ namespace AudioServer
 			get { return this.feedPointFunction.OpenOptions; }
 		}
 
-		public EmulatorScope PublishVector
+		public PathBusFeedPointFunction PublishVector
 		{
 			get { return this.feedPointFunction; }
 		}
@@ -46,7 +46,7 @@ namespace AudioServer
 		/// <summary>
 		/// A second call fails the assert and keeps the first function.
 		/// </summary>
-		protected void ChangeControl(EmulatorScope function)
+		protected void ChangeControl(PathBusFeedPointFunction function)
 		{
 			if (this.feedPointFunction is { })
 			{

@@ -36,7 +36,7 @@ namespace AudioServer
 			this.configurableFeed = configurableFeed;
 			// The feed point function can only be set once, so it is created here rather than by a
 			// base constructor.
-			this.ChangeControl(new EmulatorScope(name, regularity, column, row, feedPoint, this, path));
+			this.ChangeControl(new PathBusFeedPointFunction(name, regularity, column, row, feedPoint, this, path));
 
 			// A path without a PathRouting block fails the assert, and the feed is then never
 			// registered for routing.

@@ -13,12 +13,12 @@ namespace AudioServer
 	/// taken from the output of the block of the path's processing order that the feed point names, and its slot is
 	/// <see cref="OpenOptions"/>.
 	/// </summary>
-	internal class EmulatorScope : ComponentToken
+	internal class PathBusFeedPointFunction : ComponentToken
 	{
 		private readonly BuilderInvoker path;
 		private BusFeedRelativeToFader feedRelativeToFader;
 
-		public EmulatorScope(string name, AssignerRegularity regularity, int column, int row, BusFeedPoint feedPoint, IHasConfigurableFeed configurableFeed, BuilderInvoker path)
+		public PathBusFeedPointFunction(string name, AssignerRegularity regularity, int column, int row, BusFeedPoint feedPoint, IHasConfigurableFeed configurableFeed, BuilderInvoker path)
 			: base(name, regularity, column, row, feedPoint, configurableFeed)
 		{
 			this.path = path;
