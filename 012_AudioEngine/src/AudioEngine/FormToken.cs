@@ -17,7 +17,7 @@ namespace AudioEngine
     /// are added for MK2 using the same address then we'll need to add a file to correctly lookup
     /// the version file.
     /// </summary>
-    internal sealed class FormToken : AssignerFunction
+    internal sealed class BrooklynSoftwareVersionListFunction : AssignerFunction
     {
         private const string BrooklynSoftwareDirName = "BrooklynSoftware";
         #region Private fields
@@ -46,7 +46,7 @@ namespace AudioEngine
 
         #endregion
 
-        public FormToken(string namePrefix, string displayName) : base(namePrefix + "DspBrooklynSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
+        public BrooklynSoftwareVersionListFunction(string namePrefix, string displayName) : base(namePrefix + "DspBrooklynSoftwareVersionData", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsVersionData, null, InputValidity.InputInvalid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
         {
             dspDisplayName = displayName;
         }

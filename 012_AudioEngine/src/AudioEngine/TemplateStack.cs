@@ -7,16 +7,16 @@ namespace AudioEngine
 	/// </summary>
 	internal class DspSoundCardSoftwareExporter
 	{
-		private readonly FormToken		formToken;
+		private readonly BrooklynSoftwareVersionListFunction		formToken;
 		private readonly GroupSite		groupSite;
 
 		public DspSoundCardSoftwareExporter(string name, string owner)
 		{
-			this.formToken	= new FormToken(name, owner);
+			this.formToken	= new BrooklynSoftwareVersionListFunction(name, owner);
 			this.groupSite	= new GroupSite(name, owner);
 		}
 
-		private FormToken VersionListFunc				{ get { return formToken; } }
+		private BrooklynSoftwareVersionListFunction VersionListFunc				{ get { return formToken; } }
 		private GroupSite UpdateFunc				{ get { return groupSite; } }
 
 		/// <summary>
