@@ -8,16 +8,16 @@ namespace AudioEngine
 	internal class DspSoundCardSoftwareExporter
 	{
 		private readonly BrooklynSoftwareVersionListFunction		formToken;
-		private readonly GroupSite		groupSite;
+		private readonly BrooklynSoftwareUpdateFunction		groupSite;
 
 		public DspSoundCardSoftwareExporter(string name, string owner)
 		{
 			this.formToken	= new BrooklynSoftwareVersionListFunction(name, owner);
-			this.groupSite	= new GroupSite(name, owner);
+			this.groupSite	= new BrooklynSoftwareUpdateFunction(name, owner);
 		}
 
 		private BrooklynSoftwareVersionListFunction VersionListFunc				{ get { return formToken; } }
-		private GroupSite UpdateFunc				{ get { return groupSite; } }
+		private BrooklynSoftwareUpdateFunction UpdateFunc				{ get { return groupSite; } }
 
 		/// <summary>
 		/// Both members receive the same hardware variant so they stay in step.

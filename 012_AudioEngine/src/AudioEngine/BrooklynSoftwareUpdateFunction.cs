@@ -15,7 +15,7 @@ namespace AudioEngine
     /// Function encapsulating the functionality of exporting the programmer file for Dante Expander boards to a removable drive. The file is looked
     /// up using the hardware variant id.
     /// </summary>
-    internal class GroupSite : AssignerFunction
+    internal class BrooklynSoftwareUpdateFunction : AssignerFunction
     {
         /// <summary>
         /// Both this constant and the next are "BrooklynSoftware": this one is the folder on the
@@ -56,7 +56,7 @@ namespace AudioEngine
 
         #endregion
 
-        public GroupSite(string namePrefix, string displayName) :
+        public BrooklynSoftwareUpdateFunction(string namePrefix, string displayName) :
             base(namePrefix + "DspBrooklynSoftwareExport", AssignerRegularity.PerConsole, 0, 0,
                 DisplayAs.DisplayAsUpdateProgress, null, InputValidity.InputValid, OutputValidity.OutputValid,
                 DisplayUnits.DisplayUnitsUnknown, LedColourType.Red, true)
