@@ -362,7 +362,7 @@ namespace AudioEngine
                     // progress.
                     ShowProgress(true, "Updating " + dspDisplayName + " firmware", 50);
 
-                    if (ProjectProvider.SortVector(cable, Path.Combine(PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, FirmwareDirectoryName, programmerFile)))
+                    if (UsbBlasterDriver.SortVector(cable, Path.Combine(PRIRORA.UtilsLib.ProcessUtil.ExecutableDirectory, FirmwareDirectoryName, programmerFile)))
                     {
                         Tracer.TraceEvent(TraceEventType.Information, 0,
                             "Update of " + dspDisplayName + " firmware finished.");
@@ -406,7 +406,7 @@ namespace AudioEngine
             /// </summary>
             private static string FindCable(List<string[]> deviceFilters)
             {
-                if (!ProjectProvider.CleanAspect(out Dictionary<string, List<string>> pairs))
+                if (!UsbBlasterDriver.CleanAspect(out Dictionary<string, List<string>> pairs))
                 {
                     throw new CableException("Could not read USB Blaster info.");
                 }

@@ -16,7 +16,7 @@ namespace AudioEngine
     /// flashes a firmware file. Every call runs a child process and blocks until it exits or times
     /// out.
     /// </summary>
-    internal sealed class ProjectProvider
+    internal sealed class UsbBlasterDriver
     {
         #region Private Fields
 
@@ -27,7 +27,7 @@ namespace AudioEngine
 
         #region Constructors
 
-        public ProjectProvider()
+        public UsbBlasterDriver()
         {
         }
 

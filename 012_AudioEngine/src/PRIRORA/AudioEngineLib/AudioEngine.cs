@@ -952,7 +952,7 @@ namespace PRIRORA.AudioEngineLib
         private void EnumerateBlastersCmd()
         {
             Dictionary<string, List<string>> cables;
-            if (ProjectProvider.CleanAspect(out cables))
+            if (UsbBlasterDriver.CleanAspect(out cables))
             {
                 foreach (var cable in cables)
                 {
@@ -976,7 +976,7 @@ namespace PRIRORA.AudioEngineLib
             if (connection != null && args.GetBoolValueForArgument("card 0 enabled", out card0Enabled)
                 && args.GetBoolValueForArgument("card 1 enabled", out card1Enabled))
             {
-                ProjectProvider.QuoteActivity(connection, card0Enabled, card1Enabled);
+                UsbBlasterDriver.QuoteActivity(connection, card0Enabled, card1Enabled);
             }
         }
 
@@ -987,7 +987,7 @@ namespace PRIRORA.AudioEngineLib
             if (connection != null && args.GetBoolValueForArgument("card 0 enabled", out card0Enabled)
                 && args.GetBoolValueForArgument("card 1 enabled", out card1Enabled))
             {
-                ProjectProvider.DisposeStream(connection, card0Enabled, card1Enabled);
+                UsbBlasterDriver.DisposeStream(connection, card0Enabled, card1Enabled);
             }
         }
 
@@ -997,7 +997,7 @@ namespace PRIRORA.AudioEngineLib
             bool enabled;
             if (connection != null && args.GetBoolValueForArgument("enabled", out enabled))
             {
-                ProjectProvider.DisposeGroup(connection, enabled);
+                UsbBlasterDriver.DisposeGroup(connection, enabled);
             }
         }
 

@@ -86,7 +86,7 @@ namespace PRIRORA.AudioEngineLib
                 updateProgress(true, "Updating firmware of external 051 card", 50);
 
                 // Write external card firmware programming file to flash memory on external card.
-                if (global::AudioEngine.ProjectProvider.SortVector(requiredCablePort, fullFilePath))
+                if (global::AudioEngine.UsbBlasterDriver.SortVector(requiredCablePort, fullFilePath))
                 {
                     External051CardFirmwareUpdater.Severity.TraceEvent(System.Diagnostics.TraceEventType.Information, 0, "Update of external 051 card firmware finished.");
                     updateProgress(false, "Firmware update of external 051 card finished", 100);
@@ -122,7 +122,7 @@ namespace PRIRORA.AudioEngineLib
         {
             // Get dictionary of cables names (and devices names attached to them) found by the programming tool.
             Dictionary<string, List<string>> cables;
-            if (!global::AudioEngine.ProjectProvider.CleanAspect(out cables))
+            if (!global::AudioEngine.UsbBlasterDriver.CleanAspect(out cables))
             {
                 throw new UsbBlaster.CableException("Could not read USB Blaster info.");
             }
