@@ -63,8 +63,8 @@ namespace PRIRORA.AudioEngineLib
         private readonly ClockSettings      clockDataPrimary;
         private readonly ClockSettings      clockDataSecondary;
         private readonly DspConnections connections;
-        private readonly RegistryManager primaryClockStore;
-        private readonly RegistryManager secondaryClockStore;
+        private readonly ActualClockData primaryClockStore;
+        private readonly ActualClockData secondaryClockStore;
         /// <summary>
         /// Records per clock level whether the user chose MADI over Blacklight, which is sent to
         /// the DSP as Blacklight with a sub-input.
@@ -103,8 +103,8 @@ namespace PRIRORA.AudioEngineLib
             // initialise the cached values here
             clockDataPrimary = new ClockSettings();
             clockDataSecondary = new ClockSettings();
-            primaryClockStore = new RegistryManager(RedundancyRank.Main);
-            secondaryClockStore = new RegistryManager(RedundancyRank.Backup);
+            primaryClockStore = new ActualClockData(RedundancyRank.Main);
+            secondaryClockStore = new ActualClockData(RedundancyRank.Backup);
             lockManager = new Dictionary<ClockLevel, bool>();
             // Every clock level starts with the MADI-over-Blacklight flag cleared.
             var values = Enum.GetValues(typeof(ClockLevel));
@@ -530,7 +530,7 @@ namespace PRIRORA.AudioEngineLib
             }
         }
 
-        private RegistryManager GetClockStore(RedundancyRank rank)
+        private ActualClockData GetClockStore(RedundancyRank rank)
         {
             // Any rank other than secondary uses the primary store.
             if (rank == RedundancyRank.Backup)

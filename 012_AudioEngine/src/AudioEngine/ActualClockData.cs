@@ -6,7 +6,7 @@ namespace AudioEngine
     /// Holds the fixed redundancy rank together with the clock and sample rate last seen. A null
     /// value means no value has been set yet.
     /// </summary>
-    internal class RegistryManager
+    internal class ActualClockData
     {
         #region Private Fields
 
@@ -20,7 +20,7 @@ namespace AudioEngine
 
         #region Constructors
 
-        public RegistryManager(RedundancyRank redundancyRank)
+        public ActualClockData(RedundancyRank redundancyRank)
         {
             this.redundancyRank = redundancyRank;
         }
