@@ -27,17 +27,17 @@ namespace AudioServer
             base(regularity, regular, autoSection, LedColourType.NotSet | LedColourType.Yellow,
                false, false)
         {
-            this.meterFunctions = new List<StubStack>();
+            this.meterFunctions = new List<SingleSlaveGroupAwareMeterAssignerFunction>();
             // This must run before the loop, because each meter function is given
             // GroupingAwareFunction.
             base.AddGroupAwareFunction();
             for (int i = 0; i < NumMeteredValues; i++)
             {
-                meterFunctions.Add(new StubStack("BbcPpmMeter", regularity, regular,
+                meterFunctions.Add(new SingleSlaveGroupAwareMeterAssignerFunction("BbcPpmMeter", regularity, regular,
                                                         i, this, GroupingAwareFunction, i));
             }
 
-            foreach (StubStack meterFunction in this.meterFunctions)
+            foreach (SingleSlaveGroupAwareMeterAssignerFunction meterFunction in this.meterFunctions)
             {
                 StoreAssignerFunction(meterFunction);
             }
@@ -98,7 +98,7 @@ namespace AudioServer
         /// meter function automatically.
         /// </summary>
         static readonly int NumMeteredValues = Enum.GetNames(typeof(BbcPpmProcess.BbcPpmMeteredValue)).Length;
-        readonly List<StubStack> meterFunctions;
+        readonly List<SingleSlaveGroupAwareMeterAssignerFunction> meterFunctions;
         readonly TemplateStack s20Function;
 
         readonly ReadonlyIntAssignerFunction numLegsFunction;
@@ -130,7 +130,7 @@ namespace AudioServer
 
         public void RemoveIcon()
         {
-            foreach (StubStack meterFunction in meterFunctions)
+            foreach (SingleSlaveGroupAwareMeterAssignerFunction meterFunction in meterFunctions)
             {
                 meterFunction.UpdateMeterSourceInfo();
             }

@@ -12,7 +12,7 @@ namespace AudioServer
     /// <summary>
     /// Meter assigner for a single leg that can attach formatting to the base source info.
     /// </summary>
-    class StubStack : SolutionList
+    class SingleSlaveGroupAwareMeterAssignerFunction : SolutionList
     {
         private static readonly SeverityTraceSource TraceStream = new SeverityTraceSource("SingleSlaveGroupAwareMeterAssignerFunction",
             SourceLevels.Information);
@@ -24,7 +24,7 @@ namespace AudioServer
         /// Meter for one leg of the block (the callers' form, which no file held). The
         /// grouping-aware function passed is the block's own, which the base reads from the block.
         /// </summary>
-        public StubStack(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block,
+        public SingleSlaveGroupAwareMeterAssignerFunction(string name, AssignerRegularity regularity, int regular, int index, BitmapSettings block,
             ProcessingBlockGroupingAwareFunction groupingAwareFunction, int meterIndex)
             : base(name, regularity, regular, index, block, null, meterIndex)
         {
