@@ -26,7 +26,7 @@ namespace AudioServer
         private readonly EditorDictionary nextGenerator;
         private readonly AddinLayout filterToken;
         private readonly TextFileLoader keywordsToken;
-        private readonly BitmapList childKeywords;
+        private readonly ChorusGuitarWidthFunction childKeywords;
         private readonly ServerSerializer activePath;
         private readonly VectorService outputHandle;
         private readonly ViewManager cancelSet;
@@ -42,7 +42,7 @@ namespace AudioServer
             this.StoreFunction(nextGenerator = new EditorDictionary("ChorusGuitarMix", reasonCount, nameToken, 0, this));
             this.StoreFunction(filterToken = new AddinLayout("ChorusGuitarModRate", reasonCount, nameToken, 0, this));
             this.StoreFunction(keywordsToken = new TextFileLoader("ChorusGuitarModDepth", reasonCount, nameToken, 0, this));
-            this.StoreFunction(childKeywords = new BitmapList("ChorusGuitarWidth", reasonCount, nameToken, 0, this));
+            this.StoreFunction(childKeywords = new ChorusGuitarWidthFunction("ChorusGuitarWidth", reasonCount, nameToken, 0, this));
             this.StoreFunction(activePath = new ServerSerializer("ChorusGuitarToneLow", reasonCount, nameToken, 0, this));
             this.StoreFunction(outputHandle = new VectorService("ChorusGuitarToneMid", reasonCount, nameToken, 0, this));
             this.StoreFunction(cancelSet = new ViewManager("ChorusGuitarToneHigh", reasonCount, nameToken, 0, this));

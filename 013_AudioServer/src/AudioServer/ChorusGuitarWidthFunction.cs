@@ -8,13 +8,13 @@ namespace AudioServer
     /// Knob for width, with a range of 0 to 100 and a default of 50. The owner divides the value by
     /// 100, so the default is a width of 0.5.
     /// </summary>
-    internal class BitmapList : RealGenericFunction
+    internal class ChorusGuitarWidthFunction : RealGenericFunction
     {
         private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(50.0);
 
         private ResourceStream reasonInitialized;
 
-        public BitmapList(string nameToken, int reasonCount,
+        public ChorusGuitarWidthFunction(string nameToken, int reasonCount,
             AssignerRegularity syncObjectLength, int activeKeywords, ResourceStream activeNames)
             : base(optionsToken, 0.0, 100.0, double.NaN, double.NaN, false)
         {
