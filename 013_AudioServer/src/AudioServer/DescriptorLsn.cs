@@ -411,7 +411,7 @@ namespace AudioServer
   class DirectoryInvoker :
         BitmapSettings, DriveInfo, ReferenceSite
   {
-    private readonly BookmarkQueue gainFunction;
+    private readonly FaderGainFunction gainFunction;
 
     
     private readonly BoolGenericFunction muteFunction;
@@ -448,7 +448,7 @@ namespace AudioServer
 
       // The gain is built before the mute. The mute constructor can call back into LoadTreeNode,
       // which calls ReduceForm, which reads gainFunction.
-      StoreFunction(gainFunction = new BookmarkQueue($"FaderGain{suffix}", regularity, regular, 0,
+      StoreFunction(gainFunction = new FaderGainFunction($"FaderGain{suffix}", regularity, regular, 0,
                                                      new RealValueEventArgs(defaultGain), this,
                                                      enableGroupModes), LedColourType.Black);
 
@@ -674,7 +674,7 @@ namespace AudioServer
       ReduceForm();
 
       // Strictly below the threshold: -50 dB exactly does not count as low gain.
-      bool lowGain = gainFunction.CurrentRealValue.RealValue < BookmarkQueue.firstFilter;
+      bool lowGain = gainFunction.CurrentRealValue.RealValue < FaderGainFunction.firstFilter;
 
       DeployBitmap = lowGain;
     }

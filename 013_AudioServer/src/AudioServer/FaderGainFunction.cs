@@ -10,7 +10,7 @@ namespace AudioServer
   /// <summary>
   /// A Real VCA fader gain.
   /// </summary>
-  class BookmarkQueue : RealGenericFunction
+  class FaderGainFunction : RealGenericFunction
   {
     /// <summary>
     /// Group lockout and low gain threshold, -50dB.
@@ -32,7 +32,7 @@ namespace AudioServer
     /// </summary>
     private static readonly MasterLevelGroupLockout groupLockout = new MasterLevelGroupLockout();
 
-    static BookmarkQueue()
+    static FaderGainFunction()
     {
       groupLockout.SetMasterLockoutLevel(firstFilter);
 
@@ -52,7 +52,7 @@ namespace AudioServer
     /// Range passed to the base is -10000 to +10 dB with -85 dB as the third value; the base class
     /// defines what that value means.
     /// </summary>
-    public BookmarkQueue(string name,
+    public FaderGainFunction(string name,
                 AssignerRegularity regularity, int regular, int index, RealValueEventArgs defaultValue,
                 DirectoryInvoker owner, bool enableGroupModes)
                 :base(defaultValue,
