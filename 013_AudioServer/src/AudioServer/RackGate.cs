@@ -27,7 +27,7 @@ namespace AudioServer
         private readonly RackGateRangeFunction rangeFunction;
         private readonly ControlContext attackFunction;
         private readonly RackGateReleaseFunction releaseFunction;
-        private readonly ContextDictionary holdFunction;
+        private readonly RackGateHoldFunction holdFunction;
         private readonly ToolboxScope lpfFreqFunction;
         private readonly DirectoryLayout hpfFreqFunction;
         private readonly TeltanexInvoker levelModeFunction;
@@ -53,7 +53,7 @@ namespace AudioServer
             this.StoreFunction(this.rangeFunction = new RackGateRangeFunction("RackGateRange", regular, regularity, 0, this), null);
             this.StoreFunction(this.attackFunction = new ControlContext("RackGateAttack", regular, regularity, 0, this), null);
             this.StoreFunction(this.releaseFunction = new RackGateReleaseFunction("RackGateRelease", regular, regularity, 0, this), null);
-            this.StoreFunction(this.holdFunction = new ContextDictionary("RackGateHold", regular, regularity, 0, this), null);
+            this.StoreFunction(this.holdFunction = new RackGateHoldFunction("RackGateHold", regular, regularity, 0, this), null);
             this.StoreFunction(this.lpfFreqFunction = new ToolboxScope("RackGateLpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.hpfFreqFunction = new DirectoryLayout("RackGateHpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.levelModeFunction = new TeltanexInvoker("RackGateLevelMode", regular, regularity, 0, this), null);

@@ -11,12 +11,12 @@ namespace AudioServer
 	/// Hold knob ranging from 0 to 1000 and defaulting to 0; the extra base argument of 1 applies
 	/// only here among the real-valued controls.
 	/// </summary>
-	internal class ContextDictionary : RealGenericFunction
+	internal class RackGateHoldFunction : RealGenericFunction
 	{
 		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(0d);
 
-		public ContextDictionary(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateHoldFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						0d,
 						1000d,
