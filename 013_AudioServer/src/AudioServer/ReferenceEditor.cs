@@ -25,7 +25,7 @@ namespace AudioServer
 		/// <summary>
 		/// The VhdClip function
 		/// </summary>
-		private DeploymentStream valuesCountAndreasonCount;
+		private VhdClipFunction valuesCountAndreasonCount;
 
 		/// <summary>
 		/// The VhdEffect function
@@ -83,7 +83,7 @@ namespace AudioServer
 			// Each control is registered with the same instance number and the same offset 0, so
 			// all six parameters address the one block built here.
 			StoreFunction(valuesCountAndreasonCount =
-				new DeploymentStream("VhdClip", reasonCount, nameToken, 0, this));
+				new VhdClipFunction("VhdClip", reasonCount, nameToken, 0, this));
 			StoreFunction(previousIdAndreasonCount =
 				new AddinInvoker("VhdEffect", reasonCount, nameToken, 0, this));
 			StoreFunction(rootReasonAndreasonCount =

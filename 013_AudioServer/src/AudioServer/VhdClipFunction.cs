@@ -9,12 +9,12 @@ namespace AudioServer
     /// On/off clip switch with a default of off, stored in snapshots and linked across groups. Each
     /// change reaches the block through ResolveStub.
     /// </summary>
-    class DeploymentStream : BoolGenericFunction
+    class VhdClipFunction : BoolGenericFunction
     {
         static BoolValueEventArgs DefaultValue = BoolValueEventArgs.False;
         private readonly ReferenceEditor _vhdBlock;
         private static readonly string[] _alternateLegend = { "Clip", "Clip 0dB" };
-        public DeploymentStream(string name, int regular, AssignerRegularity regularity, int index, ReferenceEditor vhdBlock)
+        public VhdClipFunction(string name, int regular, AssignerRegularity regularity, int index, ReferenceEditor vhdBlock)
             : base(DefaultValue, false) 
         { 
             _vhdBlock = vhdBlock;
