@@ -19,7 +19,7 @@ namespace AudioServer
 	{
 		private readonly TWeightGenericFunction tWeight;
 		private readonly MethodOptions fWeight;
-		private readonly ImageManager calibrationMode;
+		private readonly FenledexMeterCalibrationModeFunction calibrationMode;
 		private readonly LineHelper autoCalib;
 		private readonly SolutionFactory autoCalibLevel;
 		private readonly PackageInfo micSensitivity;
@@ -40,7 +40,7 @@ namespace AudioServer
 			// itself as parent, so UpdateHardware calls come back into this block.
 			base.StoreFunction(tWeight = new TWeightGenericFunction("FENLEDEXMeterTWeight", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(fWeight = new MethodOptions("FENLEDEXMeterFWeight", procBlockIndex, procBlockName, 0, this));
-			base.StoreFunction(calibrationMode = new ImageManager("FENLEDEXMeterCalibMode", procBlockIndex, procBlockName, 0, this));
+			base.StoreFunction(calibrationMode = new FenledexMeterCalibrationModeFunction("FENLEDEXMeterCalibMode", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(autoCalib = new LineHelper("FENLEDEXMeterAutoCalib", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(autoCalibLevel = new SolutionFactory("FENLEDEXMeterAutoCalibLevel", procBlockIndex, procBlockName, 0, this));
 			base.StoreFunction(micSensitivity = new PackageInfo("FENLEDEXMeterMicSensitivity", procBlockIndex, procBlockName, 0, this));

@@ -7,7 +7,7 @@ namespace AudioServer
     /// <summary>
     /// Generic enum function class
     /// </summary>
-    class ImageManager : EnumGenericFunction<FenledexMeterCalibrationMode>
+    class FenledexMeterCalibrationModeFunction : EnumGenericFunction<FenledexMeterCalibrationMode>
     {
         /// <summary>
         /// Default mode Z, also held in currentReason.
@@ -27,7 +27,7 @@ namespace AudioServer
 
         #region Constructors
 
-        public ImageManager(
+        public FenledexMeterCalibrationModeFunction(
           string nameToken,
           int reasonCount,
           AssignerRegularity syncObjectLength,
