@@ -31,16 +31,16 @@ namespace AudioServer
         private readonly ControlDictionary bassMgmtLpOrder;
         private readonly List<GenericFunction> bassMgmtFunctions;
         private readonly MemoryService muteSolo;
-        private readonly NetworkEditor[] mutes;
-        private readonly List<NetworkEditor> activeMutes;
+        private readonly MultiFormatMonitoringMuteFunction[] mutes;
+        private readonly List<MultiFormatMonitoringMuteFunction> activeMutes;
 
         public EditorHelper(AssignerRegularity regularity, int regular, AutoSection autoSection)
             : base(regularity, regular, autoSection, DriverHandle, LedColourType.Orange)
         {
             bassMgmtFunctions = new List<GenericFunction>();
 
-            mutes = new NetworkEditor[6];
-            activeMutes = new List<NetworkEditor>();
+            mutes = new MultiFormatMonitoringMuteFunction[6];
+            activeMutes = new List<MultiFormatMonitoringMuteFunction>();
 
             StoreFunction(folddownIn = new TreeNodeDictionary(DriverHandle + "FolddownIn", regularity, regular, 0, this), LedColourType.Blue);
             StoreFunction(folddownSource = new ToolbarList(DriverHandle + "Folddown", regularity, regular, 0, this), LedColourType.Blue);
@@ -48,7 +48,7 @@ namespace AudioServer
             StoreFunction(bassMgmtCrossover = new ActivityStack(DriverHandle + "BassMgmtCrossover", regularity, regular, 0, this), LedColourType.Purple);
             StoreFunction(bassMgmtLevel = new SelectionDictionary(DriverHandle + "BassMgmtLevel", regularity, regular, 0, this), LedColourType.Purple); bassMgmtFunctions.Add(bassMgmtLevel);
             for (var index = 0; index < mutes.Length; index++)
-                StoreFunction(mutes[index]  = new NetworkEditor(DriverHandle + "Mute",        regularity, regular, index, this), LedColourType.Red); 
+                StoreFunction(mutes[index]  = new MultiFormatMonitoringMuteFunction(DriverHandle + "Mute",        regularity, regular, index, this), LedColourType.Red); 
             StoreFunction(bassMgmtHpOrder = new NetworkQueue(DriverHandle + "BassMgmtHPOrder", regularity, regular, 0, this), LedColourType.Purple);
             StoreFunction(bassMgmtLpOrder = new ControlDictionary(DriverHandle + "BassMgmtLPOrder", regularity, regular, 0, this), LedColourType.Purple); bassMgmtFunctions.Add(bassMgmtLpOrder);
             StoreFunction(muteSolo = new MemoryService(DriverHandle + "MuteSolo", regularity, regular, 0, this));

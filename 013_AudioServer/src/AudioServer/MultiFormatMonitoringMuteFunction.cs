@@ -8,7 +8,7 @@ namespace AudioServer
   /// On/off function for one monitored format, identified by cAssignerRegularity; each hardware
   /// update reports that format to the audio engine through mNVAudioBroadcast.
   /// </summary>
-  class NetworkEditor : BoolGenericFunction
+  class MultiFormatMonitoringMuteFunction : BoolGenericFunction
     {
 
         /// <summary>Holds the default legends for this function
@@ -28,7 +28,7 @@ namespace AudioServer
          /// <summary>
         /// Makes the new Generic Function for the given Output
         /// </summary>
-        public NetworkEditor(string cAssigner, 
+        public MultiFormatMonitoringMuteFunction(string cAssigner, 
                                             AssignerRegularity cAssignerType, 
                                             int cEntityType, 
                                             int cAssignerRegularity, 
