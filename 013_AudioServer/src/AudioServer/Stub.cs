@@ -35,7 +35,7 @@ namespace AudioServer
             this.erType = erType;
 
             // Mix
-            this.mixFunction = new PathScope((name + "Mix"), channel, regularity, 0, this);
+            this.mixFunction = new ReverbHallMixFunction((name + "Mix"), channel, regularity, 0, this);
             // Each function is registered with the base block so that its storage and grouping are
             // handled. All of them get offset 0 and share this block's channel and regularity.
             base.StoreFunction(mixFunction);
@@ -102,7 +102,7 @@ namespace AudioServer
         
 		#region Fields
 
-        private readonly PathScope mixFunction;
+        private readonly ReverbHallMixFunction mixFunction;
         private readonly ContextEditor preDelayFunction;
         private readonly MenuItemSet erVerbMixFunction;
         private readonly CommandLayout erSizeFunction;

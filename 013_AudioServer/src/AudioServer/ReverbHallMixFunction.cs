@@ -12,7 +12,7 @@ namespace AudioServer
     /// <summary>
     /// ReverbHallMixFunction is an assigner function that sets the mix in the ReverbHall processing block
     /// </summary>
-    internal class PathScope : RealGenericFunction
+    internal class ReverbHallMixFunction : RealGenericFunction
     {
         #region Constants
         /// <summary>
@@ -32,7 +32,7 @@ namespace AudioServer
         /// <summary>
         /// Constructor
         /// </summary>
-        public PathScope(string name, int channel, AssignerRegularity regularity,
+        public ReverbHallMixFunction(string name, int channel, AssignerRegularity regularity,
              int offset, Stub block)
             : base(defaultValue, 0.0, 100.0, double.NaN, double.NaN, false)
         {
