@@ -18,7 +18,7 @@ namespace AudioServer
     /// </summary>
     internal class DiskStream : BitmapSettings
     {
-        private readonly ResourceLayout mixFunction;
+        private readonly FlangerBandsplitMixFunction mixFunction;
 
         private readonly AssemblyEventArgs modRateFunction;
 
@@ -32,7 +32,7 @@ namespace AudioServer
         {
             // Each assignment happens inside the call, so the fields are set as the knobs are
             // stored; the Update methods read these fields.
-            StoreFunction(mixFunction = new ResourceLayout("FlangerBandsplitMix", regular, regularity, 0, this));
+            StoreFunction(mixFunction = new FlangerBandsplitMixFunction("FlangerBandsplitMix", regular, regularity, 0, this));
             StoreFunction(modRateFunction = new AssemblyEventArgs("FlangerBandsplitModRate", regular, regularity,
                 0, this));
             StoreFunction(modDepthFunction = new PartitionDesigner("FlangerBandsplitModDepth", regular, regularity, 0, this));

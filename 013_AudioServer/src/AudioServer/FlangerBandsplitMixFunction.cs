@@ -14,13 +14,13 @@ namespace AudioServer
     /// Mix knob in percent, 0 to 100, default 100; the owner turns it into a 0..1 mix and
     /// recomputes the crossover coefficients.
     /// </summary>
-    internal class ResourceLayout : RealGenericFunction
+    internal class FlangerBandsplitMixFunction : RealGenericFunction
     {
         private DiskStream block;
 
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(100);
 
-        public ResourceLayout(string name, int regular, AssignerRegularity regularity, int subIndex,
+        public FlangerBandsplitMixFunction(string name, int regular, AssignerRegularity regularity, int subIndex,
             DiskStream owner)
             : base(defaultValue, 0, 100, double.NaN, double.NaN, false)
         {
