@@ -37,7 +37,7 @@ namespace AudioServer
             StoreFunction(modRateFunction = new CommandSet("FlangerPanningModRate", index, regularity, 0, this));
             StoreFunction(modDepthFunction = new ProjectToken("FlangerPanningModDepth", index, regularity, 0, this));
             StoreFunction(feedbackFunction = new CommandService("FlangerPanningFeedback", index, regularity, 0, this));
-            StoreFunction(panRateFunction = new SelectionInfo("FlangerPanningPanRate", index, regularity, 0, this));
+            StoreFunction(panRateFunction = new FlangerPanningPanRateFunction("FlangerPanningPanRate", index, regularity, 0, this));
             StoreFunction(panDepthFunction = new DatabaseScope("FlangerPanningPanDepth", index, regularity, 0, this));
 
             // Add the Drive
@@ -266,7 +266,7 @@ namespace AudioServer
         readonly CommandSet modRateFunction;
         readonly ProjectToken modDepthFunction;
         readonly CommandService feedbackFunction;
-        readonly SelectionInfo panRateFunction;
+        readonly FlangerPanningPanRateFunction panRateFunction;
         readonly DatabaseScope panDepthFunction;
         #endregion
     }

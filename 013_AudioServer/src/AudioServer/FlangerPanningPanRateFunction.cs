@@ -13,7 +13,7 @@ namespace AudioServer
     /// Pan rate control, from 0.01 to 10, on a log-to-log scale with factor storage and grouping,
     /// so linked channels follow by a ratio.
     /// </summary>
-    class SelectionInfo : RealGenericFunction
+    class FlangerPanningPanRateFunction : RealGenericFunction
     {
         /// <summary>
         /// The default of 0.08 lies within the range. The minimum stays above zero so log scaling
@@ -31,7 +31,7 @@ namespace AudioServer
         /// The owner must be non-null, since its AutoSection backs storage and it receives hardware
         /// updates.
         /// </summary>
-        public SelectionInfo(string name, int index, AssignerRegularity regularity, int offset,
+        public FlangerPanningPanRateFunction(string name, int index, AssignerRegularity regularity, int offset,
                              StreamEventArgs owner)
             : base(defaultValue,
                    0.01, 10.0, //min and max
