@@ -28,7 +28,7 @@ namespace AudioServer
         /// <summary>
         /// driveFunction is written out only by FreeVector, and punchFunction only by AttachDrive.
         /// </summary>
-        readonly SolutionToken driveFunction;
+        readonly AmpCabDriveFunction driveFunction;
         readonly PageInfo lowFunction;
         readonly FileSerializer highFunction;
         readonly ViewToken postGainFunction;
@@ -44,7 +44,7 @@ namespace AudioServer
             StoreFunction(buzzFunction = new MenuItemManager("AmpCabBuzz", regularity, regular, 0, this));
             StoreFunction(punchFunction = new QueueList("AmpCabPunch", regularity, regular, 0, this));
             StoreFunction(crunchFunction = new ControlStack("AmpCabCrunch", regularity, regular, 0, this));
-            StoreFunction(driveFunction = new SolutionToken("AmpCabDrive", regularity, regular, 0, this));
+            StoreFunction(driveFunction = new AmpCabDriveFunction("AmpCabDrive", regularity, regular, 0, this));
             StoreFunction(lowFunction = new PageInfo("AmpCabLow", regularity, regular, 0, this));
             StoreFunction(highFunction = new FileSerializer("AmpCabHigh", regularity, regular, 0, this));
             StoreFunction(postGainFunction = new ViewToken("AmpCabPostGain", regularity, regular, 0, this));

@@ -10,12 +10,12 @@ namespace AudioServer
     /// processor's Drive), written from its caller (ActivatorQueue). Its default 0 is the drive the
     /// AmpCab process starts with; its legends are the tape echo drive knob's.
     /// </summary>
-    class SolutionToken : RealGenericFunction
+    class AmpCabDriveFunction : RealGenericFunction
     {
         private static readonly string[] legends = { "Drve", "Drive" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        public SolutionToken(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+        public AmpCabDriveFunction(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
             : base(defaultValue, 0, 100, double.NaN, double.NaN)
         {
             this.ampCab = ampCab;
