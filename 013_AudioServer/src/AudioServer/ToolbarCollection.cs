@@ -35,7 +35,7 @@ namespace AudioServer
 			}
 		}
 
-		private VectorDesigner scaleFunction;
+		private RtaScaleFunction scaleFunction;
 		
 		private WindowInfo speedFunction;
 
@@ -50,7 +50,7 @@ PRIRORA.NetworkTypes.LedColourType ledColour = PRIRORA.NetworkTypes.LedColourTyp
 			meterFunctions = new PRIRORA.AudioServer.Common.ProcessingBlockLib.GroupAwareMeterAssignerFunction[MaxBands];
 // Each setting function is created with a back reference to this block, so its UpdateHardware can
 // call back into the matching update method below.
-StoreFunction(scaleFunction = new VectorDesigner("RtaScale", regular, regularity, 0, this));
+StoreFunction(scaleFunction = new RtaScaleFunction("RtaScale", regular, regularity, 0, this));
 StoreFunction(speedFunction = new WindowInfo("RtaSpeed", regular, regularity, 0, this));
 			StoreFunction(peakModeFunction = new StreamType("RtaPeakMode", regular, regularity, 0, this));
 SelectDrive("RTAIn", true, PathLoader.OptionsHelper.reasonCount, PRIRORA.DisplayUtils.StandardLegends.FxInLegends);

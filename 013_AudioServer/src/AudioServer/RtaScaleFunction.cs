@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace AudioServer
 {
-	internal class VectorDesigner : PRIRORA.GenericFunctionLib.EnumGenericFunction<PRIRORA.NetworkTypes.RtaScale>
+	internal class RtaScaleFunction : PRIRORA.GenericFunctionLib.EnumGenericFunction<PRIRORA.NetworkTypes.RtaScale>
 	{
 		/// <summary>
 		/// Default scale is third-octave, the only scale that yields a nonzero band count.
@@ -20,7 +20,7 @@ namespace AudioServer
 			"Scale"
 		};
 
-		public VectorDesigner(string name, 
+		public RtaScaleFunction(string name, 
 		                              int regular,
 		                              PRIRORA.NetworkTypes.AssignerRegularity regularity, 
 		                              int index, 
