@@ -23,7 +23,7 @@ namespace AudioServer
     internal class BusComp : OptionsDesigner, GroupInfo, TeltanexHelper
     {
         private readonly PartitionService m_MixAssigner;
-        private readonly VectorTable m_InputGainAssigner;
+        private readonly BusCompInputGainFunction m_InputGainAssigner;
         private readonly EmulatorSerializer m_ThresholdAssigner;
         private readonly StoreToken m_MakeUpAssigner;
         private readonly PluginLoader m_AttackAssigner;
@@ -529,7 +529,7 @@ namespace AudioServer
             #endregion
 
             #region InputGain Instance
-            base.StoreFunction(this.m_InputGainAssigner = new VectorTable("BusCompInputGain", level, functionName, 0, this));
+            base.StoreFunction(this.m_InputGainAssigner = new BusCompInputGainFunction("BusCompInputGain", level, functionName, 0, this));
             #endregion
 
             #region Threshold Instance

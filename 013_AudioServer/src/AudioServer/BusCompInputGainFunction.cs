@@ -5,12 +5,12 @@ using System.Diagnostics;
 
 namespace AudioServer
 {
-	#region VectorTable
+	#region BusCompInputGainFunction
 
 	/// <summary>
 	/// Bus Compressor input gain function.
 	/// </summary>
-	class VectorTable : RealGenericFunction
+	class BusCompInputGainFunction : RealGenericFunction
 	{
 		#region Fields
 
@@ -26,7 +26,7 @@ namespace AudioServer
 		/// <summary>
 		/// Instantiate a BusCompInputGainFunction.
 		/// </summary>
-		public VectorTable(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
+		public BusCompInputGainFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, BusComp activeNames)
 			: base(zeroValue, -20.0, 20.0, double.NaN, double.NaN, false)
 		{
 			hardware = activeNames;
