@@ -31,7 +31,7 @@ namespace AudioServer
         readonly AmpCabDriveFunction driveFunction;
         readonly PageInfo lowFunction;
         readonly FileSerializer highFunction;
-        readonly ViewToken postGainFunction;
+        readonly AmpCabPostGainFunction postGainFunction;
 
         /// <summary>
         /// Every child function gets reset id 0.
@@ -47,7 +47,7 @@ namespace AudioServer
             StoreFunction(driveFunction = new AmpCabDriveFunction("AmpCabDrive", regularity, regular, 0, this));
             StoreFunction(lowFunction = new PageInfo("AmpCabLow", regularity, regular, 0, this));
             StoreFunction(highFunction = new FileSerializer("AmpCabHigh", regularity, regular, 0, this));
-            StoreFunction(postGainFunction = new ViewToken("AmpCabPostGain", regularity, regular, 0, this));
+            StoreFunction(postGainFunction = new AmpCabPostGainFunction("AmpCabPostGain", regularity, regular, 0, this));
 
             // In/out switch, using the standard FX "In" legends.
             SelectDrive("AmpCabIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);

@@ -10,11 +10,11 @@ namespace AudioServer
     /// <summary>
     /// Output gain knob, -36..+12 dB with a default of -12 dB.
     /// </summary>
-    class ViewToken : RealGenericFunction
+    class AmpCabPostGainFunction : RealGenericFunction
     {
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(-12);
 
-        public ViewToken(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+        public AmpCabPostGainFunction(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
             : base(defaultValue, -36, +12, double.NaN, double.NaN)
         {
             this.ampCab = ampCab;
