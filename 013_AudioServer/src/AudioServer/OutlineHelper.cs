@@ -217,7 +217,7 @@ namespace AudioServer
         private readonly MultiBandCompKneeFunction[] kneeFunctions = new MultiBandCompKneeFunction[BandCount];
         private readonly MultiBandCompMaxGRFunction[] maxGrFunctions = new MultiBandCompMaxGRFunction[BandCount];
         private readonly MultiBandCompMakeUpFunction[] makeUpFunctions = new MultiBandCompMakeUpFunction[BandCount];
-        private readonly ActionManager useExternalKeyFunction;
+        private readonly MultiBandCompUseExternalKeyFunction useExternalKeyFunction;
         private readonly TeltanexConverter soloSourceFunction;
 
         private readonly GroupAwareMeterAssignerFunction[] meterFunctions = new GroupAwareMeterAssignerFunction[BandCount];
@@ -232,7 +232,7 @@ namespace AudioServer
             // create one instance of the assigner functions
             StoreFunction(lowFreqFunction = new MultiBandCompLowFreqFunction("MultiBandCompLowFreq", regular, regularity, 0, this));
             StoreFunction(highFreqFunction = new MultiBandCompHighFreqFunction("MultiBandCompHighFreq", regular, regularity, 0, this));
-            StoreFunction(useExternalKeyFunction = new ActionManager("MultiBandCompUseExternalKey", regularity, regular, 0, this));
+            StoreFunction(useExternalKeyFunction = new MultiBandCompUseExternalKeyFunction("MultiBandCompUseExternalKey", regularity, regular, 0, this));
             StoreFunction(soloSourceFunction = new TeltanexConverter("MultiBandCompSoloSource", regularity, regular, 0, this));
             new EnumToSwitch<MultiBandCompSoloSource>(soloSourceFunction.GenericAssignerFunction.Id, "MultiBandCompSoloSource.PreFilter", new string[] { "Pre", "Pre-Filter" }, MultiBandCompSoloSource.PreFilter);
             new EnumToSwitch<MultiBandCompSoloSource>(soloSourceFunction.GenericAssignerFunction.Id, "MultiBandCompSoloSource.Low", new string[] { "Low" }, MultiBandCompSoloSource.Low);

@@ -10,9 +10,9 @@ namespace AudioServer
     /// external sidechain legends. It is stored in the owning block's snapshot section and linked
     /// as a plain copy of the master's value.
     /// </summary>
-    class ActionManager : BoolGenericFunction
+    class MultiBandCompUseExternalKeyFunction : BoolGenericFunction
     {
-        public ActionManager(
+        public MultiBandCompUseExternalKeyFunction(
             string name,
             AssignerRegularity regularity,
             int regular,
