@@ -91,7 +91,7 @@ namespace AudioServer
                                          LedColourType ledColour = LedColourType.NotSet | LedColourType.Yellow)
             : base(regularity, regular, autoSection, ledColour,false)
         {
-            StoreFunction(driveFunction = new BitmapCollection("BassAmpDrive", regularity, regular, 0, this));
+            StoreFunction(driveFunction = new BassAmpDriveFunction("BassAmpDrive", regularity, regular, 0, this));
             StoreFunction(presenceFunction = new StreamInfo("BassAmpPresence", regularity, regular, 0, this));
             StoreFunction(blendFunction = new SelectionTree("BassAmpBlend", regularity, regular, 0, this));
             StoreFunction(bassFunction = new DeviceQueue("BassAmpBass", regularity, regular, 0, this));
@@ -152,7 +152,7 @@ namespace AudioServer
             return SystemSettingsViewer.TheSettingsViewer.CurrentSampleRate.GetRate();
         }
 
-        readonly BitmapCollection driveFunction;
+        readonly BassAmpDriveFunction driveFunction;
         readonly StreamInfo presenceFunction;
         readonly SelectionTree blendFunction;
         readonly DeviceQueue bassFunction;

@@ -8,7 +8,7 @@ namespace AudioServer
 	/// <summary>
 	/// Drive knob, 0 to 100 percent in 1.0 steps, default 50, the midpoint.
 	/// </summary>
-	internal class BitmapCollection : RealGenericFunction
+	internal class BassAmpDriveFunction : RealGenericFunction
 	{
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(50);
 
@@ -16,7 +16,7 @@ namespace AudioServer
 
 		private readonly MethodType valuesToken;
 
-		public BitmapCollection(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodType activeNames)
+		public BassAmpDriveFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodType activeNames)
 			: base(optionsToken, 0.0, 100.0, double.NaN, double.NaN, false)
 		{
 
