@@ -81,7 +81,7 @@ namespace AudioServer
     internal class AddinContext : BitmapSettings
     {
         #region Private Data
-        private readonly ClientQueue mixFunction;
+        private readonly FlangerClassicMixFunction mixFunction;
         private readonly PageQueue modRateFunction;
         private readonly RegistryTable modDepthFunction;
         private readonly LineProvider feedbackFunction;
@@ -99,7 +99,7 @@ namespace AudioServer
         public AddinContext(AssignerRegularity regularity, int regular, AutoSection autoSection, LedColourType ledColour = LedColourType.Red)
             : base(regularity, regular, autoSection, ledColour)
         {
-            StoreFunction(mixFunction = new ClientQueue("FlangerClassicMix", regular, regularity, 0, this));
+            StoreFunction(mixFunction = new FlangerClassicMixFunction("FlangerClassicMix", regular, regularity, 0, this));
             StoreFunction(modRateFunction = new PageQueue("FlangerClassicModRate", regular, regularity, 0, this));
             StoreFunction(modDepthFunction = new RegistryTable("FlangerClassicModDepth", regular, regularity, 0, this));
             StoreFunction(feedbackFunction = new LineProvider("FlangerClassicFeedback", regular, regularity, 0, this));

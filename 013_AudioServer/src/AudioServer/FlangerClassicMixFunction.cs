@@ -14,13 +14,13 @@ namespace AudioServer
     /// Mix knob for the classic flanger, in percent from 0 to 100, default 100, with offset
     /// snapshot storage and relative grouping.
     /// </summary>
-    internal class ClientQueue : RealGenericFunction
+    internal class FlangerClassicMixFunction : RealGenericFunction
     {
         private AddinContext block;
 
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(100);
 
-        public ClientQueue(string name, int regular, AssignerRegularity regularity, int subIndex,
+        public FlangerClassicMixFunction(string name, int regular, AssignerRegularity regularity, int subIndex,
             AddinContext owner)
             : base(defaultValue, 0, 100, double.NaN, double.NaN, false)
         {
