@@ -36,7 +36,7 @@ namespace AudioServer
             // only when a hardware update arrives.
             StoreFunction(modRateFunction = new CommandSet("FlangerPanningModRate", index, regularity, 0, this));
             StoreFunction(modDepthFunction = new ProjectToken("FlangerPanningModDepth", index, regularity, 0, this));
-            StoreFunction(feedbackFunction = new CommandService("FlangerPanningFeedback", index, regularity, 0, this));
+            StoreFunction(feedbackFunction = new FlangerPanningFeedbackFunction("FlangerPanningFeedback", index, regularity, 0, this));
             StoreFunction(panRateFunction = new FlangerPanningPanRateFunction("FlangerPanningPanRate", index, regularity, 0, this));
             StoreFunction(panDepthFunction = new DatabaseScope("FlangerPanningPanDepth", index, regularity, 0, this));
 
@@ -265,7 +265,7 @@ namespace AudioServer
         readonly ProcessLayout mixFunction;
         readonly CommandSet modRateFunction;
         readonly ProjectToken modDepthFunction;
-        readonly CommandService feedbackFunction;
+        readonly FlangerPanningFeedbackFunction feedbackFunction;
         readonly FlangerPanningPanRateFunction panRateFunction;
         readonly DatabaseScope panDepthFunction;
         #endregion

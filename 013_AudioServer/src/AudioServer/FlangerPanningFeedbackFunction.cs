@@ -14,7 +14,7 @@ namespace AudioServer
     /// Feedback control of the stereo flanger. The knob value runs from -90 to 90 and is passed to
     /// the owning block, which divides it by 100 before writing it to the DSP process.
     /// </summary>
-    class CommandService : RealGenericFunction
+    class FlangerPanningFeedbackFunction : RealGenericFunction
     {
         /// <summary>
         /// Shared by every instance. The default of -70.8 lies inside the -90..90 range given to
@@ -28,7 +28,7 @@ namespace AudioServer
         /// The owner must not be null. Its AutoSection is read while the storage is built, and it
         /// receives every hardware update.
         /// </summary>
-        public CommandService(string name, int index, AssignerRegularity regularity, int offset,
+        public FlangerPanningFeedbackFunction(string name, int index, AssignerRegularity regularity, int offset,
                               StreamEventArgs owner)
             : base(defaultValue,
                    -90, 90, //min and max
