@@ -85,7 +85,7 @@ namespace AudioServer
         private readonly PageQueue modRateFunction;
         private readonly RegistryTable modDepthFunction;
         private readonly LineProvider feedbackFunction;
-        private readonly ContextContext curveFunction;
+        private readonly FlangerClassicCurveFunction curveFunction;
 
         #endregion
 
@@ -103,7 +103,7 @@ namespace AudioServer
             StoreFunction(modRateFunction = new PageQueue("FlangerClassicModRate", regular, regularity, 0, this));
             StoreFunction(modDepthFunction = new RegistryTable("FlangerClassicModDepth", regular, regularity, 0, this));
             StoreFunction(feedbackFunction = new LineProvider("FlangerClassicFeedback", regular, regularity, 0, this));
-            StoreFunction(curveFunction = new ContextContext("FlangerClassicCurve", regular, regularity, 0, this));
+            StoreFunction(curveFunction = new FlangerClassicCurveFunction("FlangerClassicCurve", regular, regularity, 0, this));
 
             // The curve switches are created after the functions are stored.
             InitialiseEnums(regularity, regular);

@@ -14,7 +14,7 @@ namespace AudioServer
     /// Curve selector for the classic flanger; each change makes the owner rebuild its
     /// configuration through UpdateConfig.
     /// </summary>
-    internal class ContextContext: EnumGenericFunction<FlangerClassicCurve>
+    internal class FlangerClassicCurveFunction: EnumGenericFunction<FlangerClassicCurve>
     {
         private AddinContext block;
 
@@ -22,7 +22,7 @@ namespace AudioServer
         private static readonly EnumValueEventArgs<FlangerClassicCurve> defaultValue = EnumValueEventArgs<FlangerClassicCurve>.GetEnumValueEventArgs(DefaultCurve);
         private static readonly string[] legends = { "Crv", "Curve" };
 
-        public ContextContext(string name, int regular, AssignerRegularity regularity,
+        public FlangerClassicCurveFunction(string name, int regular, AssignerRegularity regularity,
             int subIndex, AddinContext owner)
             : base(defaultValue, null, false)
         {
