@@ -25,7 +25,7 @@ namespace AudioServer
 
         private readonly RackGateThresholdFunction thresholdFunction;
         private readonly RackGateRangeFunction rangeFunction;
-        private readonly ControlContext attackFunction;
+        private readonly RackGateAttackFunction attackFunction;
         private readonly RackGateReleaseFunction releaseFunction;
         private readonly RackGateHoldFunction holdFunction;
         private readonly ToolboxScope lpfFreqFunction;
@@ -51,7 +51,7 @@ namespace AudioServer
         {
             this.StoreFunction(this.thresholdFunction = new RackGateThresholdFunction("RackGateThreshold", regular, regularity, 0, this), null);
             this.StoreFunction(this.rangeFunction = new RackGateRangeFunction("RackGateRange", regular, regularity, 0, this), null);
-            this.StoreFunction(this.attackFunction = new ControlContext("RackGateAttack", regular, regularity, 0, this), null);
+            this.StoreFunction(this.attackFunction = new RackGateAttackFunction("RackGateAttack", regular, regularity, 0, this), null);
             this.StoreFunction(this.releaseFunction = new RackGateReleaseFunction("RackGateRelease", regular, regularity, 0, this), null);
             this.StoreFunction(this.holdFunction = new RackGateHoldFunction("RackGateHold", regular, regularity, 0, this), null);
             this.StoreFunction(this.lpfFreqFunction = new ToolboxScope("RackGateLpfFreq", regular, regularity, 0, this), null);

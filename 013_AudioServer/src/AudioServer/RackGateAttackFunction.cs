@@ -10,12 +10,12 @@ namespace AudioServer
 	/// <summary>
 	/// Knob-driven real-valued gate control, defaulting to 1 and bounded to the range 0.03 to 100.
 	/// </summary>
-	internal class ControlContext : RealGenericFunction
+	internal class RackGateAttackFunction : RealGenericFunction
 	{
 		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(1d);
 
-		public ControlContext(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateAttackFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						0.03,
 						100d)
