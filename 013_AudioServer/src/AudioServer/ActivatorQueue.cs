@@ -24,7 +24,7 @@ namespace AudioServer
         readonly DiskQueue preGainFunction;
         readonly MenuItemManager buzzFunction;
         readonly QueueList punchFunction;
-        readonly ControlStack crunchFunction;
+        readonly AmpCabCrunchFunction crunchFunction;
         /// <summary>
         /// driveFunction is written out only by FreeVector, and punchFunction only by AttachDrive.
         /// </summary>
@@ -43,7 +43,7 @@ namespace AudioServer
             StoreFunction(preGainFunction = new DiskQueue("AmpCabPreGain", regularity, regular, 0, this));
             StoreFunction(buzzFunction = new MenuItemManager("AmpCabBuzz", regularity, regular, 0, this));
             StoreFunction(punchFunction = new QueueList("AmpCabPunch", regularity, regular, 0, this));
-            StoreFunction(crunchFunction = new ControlStack("AmpCabCrunch", regularity, regular, 0, this));
+            StoreFunction(crunchFunction = new AmpCabCrunchFunction("AmpCabCrunch", regularity, regular, 0, this));
             StoreFunction(driveFunction = new AmpCabDriveFunction("AmpCabDrive", regularity, regular, 0, this));
             StoreFunction(lowFunction = new PageInfo("AmpCabLow", regularity, regular, 0, this));
             StoreFunction(highFunction = new FileSerializer("AmpCabHigh", regularity, regular, 0, this));

@@ -9,12 +9,12 @@ namespace AudioServer
     /// <summary>
     /// Edge knob that drives crunch, 0..100 with default 0.
     /// </summary>
-    class ControlStack : RealGenericFunction
+    class AmpCabCrunchFunction : RealGenericFunction
     {
         private static readonly string[] legends = { "Edge" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        public ControlStack(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+        public AmpCabCrunchFunction(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
             : base(defaultValue, 0, 100, double.NaN, double.NaN)
         {
             this.ampCab = ampCab;
