@@ -38,7 +38,7 @@ namespace AudioServer
             StoreFunction(modDepthFunction = new ProjectToken("FlangerPanningModDepth", index, regularity, 0, this));
             StoreFunction(feedbackFunction = new FlangerPanningFeedbackFunction("FlangerPanningFeedback", index, regularity, 0, this));
             StoreFunction(panRateFunction = new FlangerPanningPanRateFunction("FlangerPanningPanRate", index, regularity, 0, this));
-            StoreFunction(panDepthFunction = new DatabaseScope("FlangerPanningPanDepth", index, regularity, 0, this));
+            StoreFunction(panDepthFunction = new FlangerPanningPanDepthFunction("FlangerPanningPanDepth", index, regularity, 0, this));
 
             // Add the Drive
             SelectDrive("FlangerPanningIn", true, PathLoader.OptionsHelper.reasonCount, StandardLegends.FxInLegends);
@@ -267,7 +267,7 @@ namespace AudioServer
         readonly ProjectToken modDepthFunction;
         readonly FlangerPanningFeedbackFunction feedbackFunction;
         readonly FlangerPanningPanRateFunction panRateFunction;
-        readonly DatabaseScope panDepthFunction;
+        readonly FlangerPanningPanDepthFunction panDepthFunction;
         #endregion
     }
 }

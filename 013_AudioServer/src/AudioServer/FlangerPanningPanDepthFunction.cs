@@ -13,7 +13,7 @@ namespace AudioServer
     /// Pan depth control, as a percentage from 0 to 100. It uses its own legend set rather than a
     /// shared one.
     /// </summary>
-    class DatabaseScope : RealGenericFunction
+    class FlangerPanningPanDepthFunction : RealGenericFunction
     {
         /// <summary>
         /// A default of 80 maps to a panning LFO depth of 0.8 after the owner divides by 100.
@@ -31,7 +31,7 @@ namespace AudioServer
         /// The owner's AutoSection backs snapshot storage, and the owner receives updates, so it
         /// must be non-null.
         /// </summary>
-        public DatabaseScope(string name, int index, AssignerRegularity regularity, int offset,
+        public FlangerPanningPanDepthFunction(string name, int index, AssignerRegularity regularity, int offset,
                              StreamEventArgs owner)
             : base(defaultValue,
                    0, 100, //min and max
