@@ -94,7 +94,7 @@ namespace AudioServer
             StoreFunction(driveFunction = new BassAmpDriveFunction("BassAmpDrive", regularity, regular, 0, this));
             StoreFunction(presenceFunction = new StreamInfo("BassAmpPresence", regularity, regular, 0, this));
             StoreFunction(blendFunction = new SelectionTree("BassAmpBlend", regularity, regular, 0, this));
-            StoreFunction(bassFunction = new DeviceQueue("BassAmpBass", regularity, regular, 0, this));
+            StoreFunction(bassFunction = new BassAmpBassFunction("BassAmpBass", regularity, regular, 0, this));
             StoreFunction(midFunction = new MenuFactory("BassAmpMid", regularity, regular, 0, this));
             StoreFunction(trebleFunction = new NetworkList("BassAmpTreble", regularity, regular, 0, this));
             StoreFunction(postGainFunction = new TemplateDictionary("BassAmpPostGain", regularity, regular, 0, this));
@@ -155,7 +155,7 @@ namespace AudioServer
         readonly BassAmpDriveFunction driveFunction;
         readonly StreamInfo presenceFunction;
         readonly SelectionTree blendFunction;
-        readonly DeviceQueue bassFunction;
+        readonly BassAmpBassFunction bassFunction;
         readonly MenuFactory midFunction;
         readonly NetworkList trebleFunction;
         readonly TemplateDictionary postGainFunction;

@@ -8,7 +8,7 @@ namespace AudioServer
 	/// <summary>
 	/// Bass knob, from -12 to +12 in 1.0 steps, default 0, shown as an offset in decibels.
 	/// </summary>
-	internal class DeviceQueue : RealGenericFunction
+	internal class BassAmpBassFunction : RealGenericFunction
 	{
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(0);
 
@@ -16,7 +16,7 @@ namespace AudioServer
 
 		private readonly MethodType valuesToken;
 
-		public DeviceQueue(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodType activeNames)
+		public BassAmpBassFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodType activeNames)
 			: base(optionsToken, -12.0, 12.0, double.NaN, double.NaN, false)
 		{
 			valuesToken = activeNames;
