@@ -32,7 +32,7 @@ namespace AudioServer
         private readonly DirectoryLayout hpfFreqFunction;
         private readonly TeltanexInvoker levelModeFunction;
         private readonly ToolbarScope filtersInFunction;
-        private readonly DialogFactory externalSidechainFunction;
+        private readonly RackGateExternalSidechainFunction externalSidechainFunction;
         private readonly ComponentService duckModeFunction;
         private readonly GroupAwareMeterAssignerFunction statusMeter;
         private readonly PluginDictionary scSoloFunction;
@@ -58,7 +58,7 @@ namespace AudioServer
             this.StoreFunction(this.hpfFreqFunction = new DirectoryLayout("RackGateHpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.levelModeFunction = new TeltanexInvoker("RackGateLevelMode", regular, regularity, 0, this), null);
             this.StoreFunction(this.filtersInFunction = new ToolbarScope("RackGateFiltersIn", regular, regularity, 0, this), null);
-            this.StoreFunction(this.externalSidechainFunction = new DialogFactory("RackGateExternalSidechain", regularity, regular, 0, this), null);
+            this.StoreFunction(this.externalSidechainFunction = new RackGateExternalSidechainFunction("RackGateExternalSidechain", regularity, regular, 0, this), null);
             this.StoreFunction(this.duckModeFunction = new ComponentService("RackGateDuckMode", regularity, regular, 0, this), null);
             // The level mode switches have to be created after the RackGateLevelMode function they
             // refer to by name has been stored.

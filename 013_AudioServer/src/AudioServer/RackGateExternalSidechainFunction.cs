@@ -8,12 +8,12 @@ namespace AudioServer
 	/// <summary>
 	/// Two-state switch for the external sidechain, defaulting to off.
 	/// </summary>
-	internal class DialogFactory : BoolGenericFunction
+	internal class RackGateExternalSidechainFunction : BoolGenericFunction
 	{
 		private readonly RackGate activeColor;
 		private static readonly BoolValueEventArgs windowCount = BoolValueEventArgs.False;
 
-		public DialogFactory(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateExternalSidechainFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(windowCount, false)
 		{
 			// The owner is assigned only after SetFunctions, so an UpdateHardware raised during
