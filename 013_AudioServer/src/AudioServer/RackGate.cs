@@ -29,7 +29,7 @@ namespace AudioServer
         private readonly RackGateReleaseFunction releaseFunction;
         private readonly RackGateHoldFunction holdFunction;
         private readonly ToolboxScope lpfFreqFunction;
-        private readonly DirectoryLayout hpfFreqFunction;
+        private readonly RackGateHpfFreqFunction hpfFreqFunction;
         private readonly TeltanexInvoker levelModeFunction;
         private readonly ToolbarScope filtersInFunction;
         private readonly RackGateExternalSidechainFunction externalSidechainFunction;
@@ -55,7 +55,7 @@ namespace AudioServer
             this.StoreFunction(this.releaseFunction = new RackGateReleaseFunction("RackGateRelease", regular, regularity, 0, this), null);
             this.StoreFunction(this.holdFunction = new RackGateHoldFunction("RackGateHold", regular, regularity, 0, this), null);
             this.StoreFunction(this.lpfFreqFunction = new ToolboxScope("RackGateLpfFreq", regular, regularity, 0, this), null);
-            this.StoreFunction(this.hpfFreqFunction = new DirectoryLayout("RackGateHpfFreq", regular, regularity, 0, this), null);
+            this.StoreFunction(this.hpfFreqFunction = new RackGateHpfFreqFunction("RackGateHpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.levelModeFunction = new TeltanexInvoker("RackGateLevelMode", regular, regularity, 0, this), null);
             this.StoreFunction(this.filtersInFunction = new ToolbarScope("RackGateFiltersIn", regular, regularity, 0, this), null);
             this.StoreFunction(this.externalSidechainFunction = new RackGateExternalSidechainFunction("RackGateExternalSidechain", regularity, regular, 0, this), null);

@@ -9,12 +9,12 @@ namespace AudioServer
 	/// High-pass frequency knob spanning 20 to 20000 and starting at the bottom, 20, so it starts
 	/// fully open.
 	/// </summary>
-	internal class DirectoryLayout : RealGenericFunction
+	internal class RackGateHpfFreqFunction : RealGenericFunction
 	{
 		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(20d);
 
-		public DirectoryLayout(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateHpfFreqFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						20d,
 						20000d)
