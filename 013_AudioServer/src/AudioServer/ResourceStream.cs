@@ -23,7 +23,7 @@ namespace AudioServer
         /// </summary>
         public static readonly SeverityTraceSource sessionPosition =
             new SeverityTraceSource("ChorusGuitarBlock");
-        private readonly EditorDictionary nextGenerator;
+        private readonly ChorusGuitarMixFunction nextGenerator;
         private readonly AddinLayout filterToken;
         private readonly TextFileLoader keywordsToken;
         private readonly ChorusGuitarWidthFunction childKeywords;
@@ -39,7 +39,7 @@ namespace AudioServer
             // Every knob is created with a default of 0 passed as the fourth argument and with
             // this block as its owner. The owner is what it calls back into on every hardware
             // update.
-            this.StoreFunction(nextGenerator = new EditorDictionary("ChorusGuitarMix", reasonCount, nameToken, 0, this));
+            this.StoreFunction(nextGenerator = new ChorusGuitarMixFunction("ChorusGuitarMix", reasonCount, nameToken, 0, this));
             this.StoreFunction(filterToken = new AddinLayout("ChorusGuitarModRate", reasonCount, nameToken, 0, this));
             this.StoreFunction(keywordsToken = new TextFileLoader("ChorusGuitarModDepth", reasonCount, nameToken, 0, this));
             this.StoreFunction(childKeywords = new ChorusGuitarWidthFunction("ChorusGuitarWidth", reasonCount, nameToken, 0, this));

@@ -9,7 +9,7 @@ namespace AudioServer
   /// <summary>
   /// Represents the Mix function
   /// </summary>
-  class EditorDictionary : RealGenericFunction
+  class ChorusGuitarMixFunction : RealGenericFunction
   {
     private ResourceStream m_Parent;
 
@@ -21,7 +21,7 @@ namespace AudioServer
     /// <param name="channelType">Typically front/back/middle etc. used by the database drivers</param>
     /// <param name="instanceNumber">In the case where there is more than one hardware instance</param>
     /// <param name="parent">Pass in the parent block</param>
-    public EditorDictionary(string functionName, int deviceId, AssignerRegularity channelType, int instanceNumber, ResourceStream parent)
+    public ChorusGuitarMixFunction(string functionName, int deviceId, AssignerRegularity channelType, int instanceNumber, ResourceStream parent)
       : base(initialValue, 0.0, 100.0, Double.NaN, Double.NaN, false /*No discrete*/)
     {
       m_Parent = parent;
