@@ -180,7 +180,7 @@ namespace AudioServer
     private readonly DatabaseOptions m_ModRateLow;
     private readonly TextFileSerializer m_ModDepthLow;
     private readonly MemoryEventArgs m_ModRateMid;
-    private readonly FileDictionary m_ModDepthMid;
+    private readonly ChorusBandSplitModDepthMidFunction m_ModDepthMid;
     private readonly ResourceTree m_ModRateHigh;
     private readonly PartitionStack m_ModDepthHigh;
     private readonly PathAttribute m_BandMix;
@@ -196,7 +196,7 @@ namespace AudioServer
       StoreFunction(m_ModRateLow = new DatabaseOptions("ChorusBandSplitModRateLow", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModDepthLow = new TextFileSerializer("ChorusBandSplitModDepthLow", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModRateMid = new MemoryEventArgs("ChorusBandSplitModRateMid", blockNumber, blockRegularity, 0, this));
-      StoreFunction(m_ModDepthMid = new FileDictionary("ChorusBandSplitModDepthMid", blockNumber, blockRegularity, 0, this));
+      StoreFunction(m_ModDepthMid = new ChorusBandSplitModDepthMidFunction("ChorusBandSplitModDepthMid", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModRateHigh = new ResourceTree("ChorusBandSplitModRateHigh", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModDepthHigh = new PartitionStack("ChorusBandSplitModDepthHigh", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_BandMix = new PathAttribute("ChorusBandSplitBandMix", blockNumber, blockRegularity, 0, this));

@@ -10,7 +10,7 @@ namespace AudioServer
 	/// <summary>
 	/// Generic Function implementation for Chorus Cluster Band Split ModDepthMid 
 	/// </summary>
-	internal class FileDictionary : RealGenericFunction
+	internal class ChorusBandSplitModDepthMidFunction : RealGenericFunction
 	{
 		/// <summary>
 		/// Mid band depth knob, 0 to 100, starting at 11.
@@ -18,7 +18,7 @@ namespace AudioServer
 		private XmlFileStack chorusBlock;
 		private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(11);
 
-		public FileDictionary(string name,
+		public ChorusBandSplitModDepthMidFunction(string name,
 			int index,
 			AssignerRegularity regularity,
 			int subIndex,
