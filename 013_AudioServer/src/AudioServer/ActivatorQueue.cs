@@ -30,7 +30,7 @@ namespace AudioServer
         /// </summary>
         readonly AmpCabDriveFunction driveFunction;
         readonly PageInfo lowFunction;
-        readonly FileSerializer highFunction;
+        readonly AmpCabHighFunction highFunction;
         readonly AmpCabPostGainFunction postGainFunction;
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace AudioServer
             StoreFunction(crunchFunction = new AmpCabCrunchFunction("AmpCabCrunch", regularity, regular, 0, this));
             StoreFunction(driveFunction = new AmpCabDriveFunction("AmpCabDrive", regularity, regular, 0, this));
             StoreFunction(lowFunction = new PageInfo("AmpCabLow", regularity, regular, 0, this));
-            StoreFunction(highFunction = new FileSerializer("AmpCabHigh", regularity, regular, 0, this));
+            StoreFunction(highFunction = new AmpCabHighFunction("AmpCabHigh", regularity, regular, 0, this));
             StoreFunction(postGainFunction = new AmpCabPostGainFunction("AmpCabPostGain", regularity, regular, 0, this));
 
             // In/out switch, using the standard FX "In" legends.

@@ -9,12 +9,12 @@ namespace AudioServer
     /// <summary>
     /// Treble knob, -12..+12 dB with default 0, shown to one decimal place.
     /// </summary>
-    class FileSerializer : RealGenericFunction
+    class AmpCabHighFunction : RealGenericFunction
     {
         private static readonly string[] legends = { "Treb", "Treble" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        public FileSerializer(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+        public AmpCabHighFunction(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
             : base(defaultValue, -12, +12, double.NaN, double.NaN)
         {
             this.ampCab = ampCab;
