@@ -49,7 +49,7 @@ namespace AudioServer
             this.erSizeFunction = new CommandLayout((name + "ERSize"), channel, regularity, 0, this);
             base.StoreFunction(erSizeFunction);
 
-            this.erDensityFunction = new ImageResolver((name + "ERDensity"), channel, regularity, 0, this);
+            this.erDensityFunction = new ReverbHallERDensityFunction((name + "ERDensity"), channel, regularity, 0, this);
             base.StoreFunction(erDensityFunction);
 
             this.erLengthFunction = new StreamInvoker((name + "ERLength"), channel, regularity, 0, this);
@@ -106,7 +106,7 @@ namespace AudioServer
         private readonly ContextEditor preDelayFunction;
         private readonly MenuItemSet erVerbMixFunction;
         private readonly CommandLayout erSizeFunction;
-        private readonly ImageResolver erDensityFunction;
+        private readonly ReverbHallERDensityFunction erDensityFunction;
         private readonly StreamInvoker erLengthFunction;
         private readonly TemplateList erCurveFunction;
         private readonly DeviceDesigner erDampingLowFunction;

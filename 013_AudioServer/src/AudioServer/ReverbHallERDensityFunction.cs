@@ -10,12 +10,12 @@ namespace AudioServer
     /// ReplaceForm writes it to the reverb process as 1 / ((value / 100 * 2 + 1) * 0.333333)). Range 0 to 100;
     /// the default 100 is the density the reverb process starts with (1.000001).
     /// </summary>
-    class ImageResolver : RealGenericFunction
+    class ReverbHallERDensityFunction : RealGenericFunction
     {
         private readonly Stub owner;
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(100.0);
 
-        public ImageResolver(string name, int channel, AssignerRegularity regularity, int index, Stub processor)
+        public ReverbHallERDensityFunction(string name, int channel, AssignerRegularity regularity, int index, Stub processor)
             : base(defaultValue, 0.0, 100.0, double.NaN, double.NaN, false)
         {
             this.owner = processor;
