@@ -27,7 +27,7 @@ namespace AudioServer
 		/// current values without a lookup. Each is assigned once, in the constructor, and never
 		/// replaced.
 		/// </summary>
-		private readonly OptionsStream nodeMapAndreasonCount;
+		private readonly FormatMonitoringInvertLeftFunction nodeMapAndreasonCount;
 		private readonly XmlFileCollection rootHandlerAndreasonCount;
 		private readonly TreeNodeManager nextUriAndreasonCount;
 		private readonly ReferenceQueue dataSetAndreasonCount;
@@ -49,7 +49,7 @@ namespace AudioServer
 			// Each function is assigned to its field inside the StoreFunction call, so the cached
 			// reference and the stored function are always the same object. Only Invert Left is
 			// given an LED colour, which is red.
-			this.StoreFunction(this.nodeMapAndreasonCount = new OptionsStream(activeKeywords + "InvertLeft", nameToken, reasonCount, 0, this), LedColourType.Red);
+			this.StoreFunction(this.nodeMapAndreasonCount = new FormatMonitoringInvertLeftFunction(activeKeywords + "InvertLeft", nameToken, reasonCount, 0, this), LedColourType.Red);
 			this.StoreFunction(this.rootHandlerAndreasonCount = new XmlFileCollection(activeKeywords + "MonoState", nameToken, reasonCount, 0, this));
 			this.StoreFunction(this.nextUriAndreasonCount = new TreeNodeManager(activeKeywords + "MonoFrom", nameToken, reasonCount, 0, this));
 			this.StoreFunction(this.dataSetAndreasonCount = new ReferenceQueue(activeKeywords + "MonoTo", nameToken, reasonCount, 0, this));

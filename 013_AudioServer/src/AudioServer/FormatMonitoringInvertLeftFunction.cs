@@ -10,7 +10,7 @@ namespace AudioServer
     /// <summary>
     /// A bool switch for inverting the left channel
     /// </summary>
-    class OptionsStream : BoolGenericFunction
+    class FormatMonitoringInvertLeftFunction : BoolGenericFunction
     {
         /// <summary>
         /// Off by default, so the left channel is not inverted.
@@ -25,7 +25,7 @@ namespace AudioServer
         /// The owner backs the snapshot storage with its AutoSection and receives each update, so
         /// it must be non-null.
         /// </summary>
-        public OptionsStream(string name, AssignerRegularity regularity, int index, int offset, PluginTable owner)
+        public FormatMonitoringInvertLeftFunction(string name, AssignerRegularity regularity, int index, int offset, PluginTable owner)
             : base(defaultValue, false)
         {
             // Set before SetFunctions so that updates during wiring can reach the owner.
