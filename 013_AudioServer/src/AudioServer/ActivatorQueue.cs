@@ -29,7 +29,7 @@ namespace AudioServer
         /// driveFunction is written out only by FreeVector, and punchFunction only by AttachDrive.
         /// </summary>
         readonly AmpCabDriveFunction driveFunction;
-        readonly PageInfo lowFunction;
+        readonly AmpCabLowFunction lowFunction;
         readonly AmpCabHighFunction highFunction;
         readonly AmpCabPostGainFunction postGainFunction;
 
@@ -45,7 +45,7 @@ namespace AudioServer
             StoreFunction(punchFunction = new QueueList("AmpCabPunch", regularity, regular, 0, this));
             StoreFunction(crunchFunction = new AmpCabCrunchFunction("AmpCabCrunch", regularity, regular, 0, this));
             StoreFunction(driveFunction = new AmpCabDriveFunction("AmpCabDrive", regularity, regular, 0, this));
-            StoreFunction(lowFunction = new PageInfo("AmpCabLow", regularity, regular, 0, this));
+            StoreFunction(lowFunction = new AmpCabLowFunction("AmpCabLow", regularity, regular, 0, this));
             StoreFunction(highFunction = new AmpCabHighFunction("AmpCabHigh", regularity, regular, 0, this));
             StoreFunction(postGainFunction = new AmpCabPostGainFunction("AmpCabPostGain", regularity, regular, 0, this));
 

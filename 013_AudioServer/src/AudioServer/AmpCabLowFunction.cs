@@ -9,12 +9,12 @@ namespace AudioServer
     /// <summary>
     /// Bass knob, -12..+12 dB with default 0, shown to one decimal place.
     /// </summary>
-    class PageInfo : RealGenericFunction
+    class AmpCabLowFunction : RealGenericFunction
     {
         private static readonly string[] legends = { "Bass" };
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0);
 
-        public PageInfo(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
+        public AmpCabLowFunction(string id, AssignerRegularity regularity, int regular, int resetId, ActivatorQueue ampCab)
             : base(defaultValue, -12, +12, double.NaN, double.NaN)
         {
             this.ampCab = ampCab;
