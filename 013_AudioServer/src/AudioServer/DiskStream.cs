@@ -22,7 +22,7 @@ namespace AudioServer
 
         private readonly AssemblyEventArgs modRateFunction;
 
-        private readonly PartitionDesigner modDepthFunction;
+        private readonly FlangerBandsplitModDepthFunction modDepthFunction;
 
         private readonly OutlineTree feedbackFunction;
 
@@ -35,7 +35,7 @@ namespace AudioServer
             StoreFunction(mixFunction = new FlangerBandsplitMixFunction("FlangerBandsplitMix", regular, regularity, 0, this));
             StoreFunction(modRateFunction = new AssemblyEventArgs("FlangerBandsplitModRate", regular, regularity,
                 0, this));
-            StoreFunction(modDepthFunction = new PartitionDesigner("FlangerBandsplitModDepth", regular, regularity, 0, this));
+            StoreFunction(modDepthFunction = new FlangerBandsplitModDepthFunction("FlangerBandsplitModDepth", regular, regularity, 0, this));
             StoreFunction(feedbackFunction = new OutlineTree("FlangerBandsplitFeedback", regular, regularity, 0, this));
 
             // inputs

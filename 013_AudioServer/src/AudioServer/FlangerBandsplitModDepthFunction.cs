@@ -14,13 +14,13 @@ namespace AudioServer
     /// Modulation depth in percent, 0 to 100, default 50; the owner maps it to 0..0.5, so the
     /// default becomes 0.25.
     /// </summary>
-    internal class PartitionDesigner : RealGenericFunction
+    internal class FlangerBandsplitModDepthFunction : RealGenericFunction
     {
         private DiskStream block;
 
         private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(50);
 
-        public PartitionDesigner(string name, int regular, AssignerRegularity regularity,
+        public FlangerBandsplitModDepthFunction(string name, int regular, AssignerRegularity regularity,
             int subIndex, DiskStream owner)
             : base(defaultValue, 0, 100, double.NaN, double.NaN, false)
         {
