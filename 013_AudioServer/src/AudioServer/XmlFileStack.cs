@@ -182,7 +182,7 @@ namespace AudioServer
     private readonly MemoryEventArgs m_ModRateMid;
     private readonly ChorusBandSplitModDepthMidFunction m_ModDepthMid;
     private readonly ResourceTree m_ModRateHigh;
-    private readonly PartitionStack m_ModDepthHigh;
+    private readonly ChorusBandSplitModDepthHighFunction m_ModDepthHigh;
     private readonly PathAttribute m_BandMix;
 
     /// <summary>
@@ -198,7 +198,7 @@ namespace AudioServer
       StoreFunction(m_ModRateMid = new MemoryEventArgs("ChorusBandSplitModRateMid", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModDepthMid = new ChorusBandSplitModDepthMidFunction("ChorusBandSplitModDepthMid", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModRateHigh = new ResourceTree("ChorusBandSplitModRateHigh", blockNumber, blockRegularity, 0, this));
-      StoreFunction(m_ModDepthHigh = new PartitionStack("ChorusBandSplitModDepthHigh", blockNumber, blockRegularity, 0, this));
+      StoreFunction(m_ModDepthHigh = new ChorusBandSplitModDepthHighFunction("ChorusBandSplitModDepthHigh", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_BandMix = new PathAttribute("ChorusBandSplitBandMix", blockNumber, blockRegularity, 0, this));
 
       // Adds the block's in/out switch under its own function name.

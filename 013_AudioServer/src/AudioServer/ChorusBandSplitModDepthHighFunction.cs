@@ -10,7 +10,7 @@ namespace AudioServer
 	/// <summary>
 	/// Generic Function implementation for Chorus Cluster Band Split ModDepthHigh  
 	/// </summary>
-	internal class PartitionStack : RealGenericFunction
+	internal class ChorusBandSplitModDepthHighFunction : RealGenericFunction
 	{
 		/// <summary>
 		/// High band depth knob, 0 to 100, starting at 22.
@@ -18,7 +18,7 @@ namespace AudioServer
 		private XmlFileStack chorusBlock;
 		private static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(22);
 
-		public PartitionStack(string name,
+		public ChorusBandSplitModDepthHighFunction(string name,
 			int index,
 			AssignerRegularity regularity,
 			int subIndex,
