@@ -85,7 +85,7 @@ namespace AudioServer
             {
                 // erTypeFunction is only created here, so it stays null whenever a fixed ER type
                 // was given. JoinQueue reads it, so it must not be called in that case.
-                this.erTypeFunction = new PluginInvoker((name + "ERType"), channel, regularity, 0, this);
+                this.erTypeFunction = new ReverbHallERTypeFunction((name + "ERType"), channel, regularity, 0, this);
                 base.StoreFunction(erTypeFunction);
 
                 // These switches share the "ERType" function name with the selector created above.
@@ -116,7 +116,7 @@ namespace AudioServer
         private readonly FormService verbDampingLowFunction;
         private readonly GroupEditor verbDampingHighFunction;
         private readonly ReverbHallERType? erType;
-        private readonly PluginInvoker erTypeFunction;
+        private readonly ReverbHallERTypeFunction erTypeFunction;
 
         /// <summary>
         /// This is a SeverityTraceSource that writes text messages to the System Debugger

@@ -5,7 +5,7 @@ namespace AudioServer
     using PRIRORA.GenericFunctionLib;
     using PRIRORA.NetworkTypes;
 
-    class PluginInvoker : EnumGenericFunction<ReverbHallERType>
+    class ReverbHallERTypeFunction : EnumGenericFunction<ReverbHallERType>
     {
         private Stub owner;
         /// <summary>
@@ -15,7 +15,7 @@ namespace AudioServer
         private const ReverbHallERType defaultType = ReverbHallERType.RecordingRoom;
         private static readonly string[] legends = new[] { "Type" };
 
-        public PluginInvoker(string name, int channel, AssignerRegularity regularity, int index, Stub processor)
+        public ReverbHallERTypeFunction(string name, int channel, AssignerRegularity regularity, int index, Stub processor)
             : base(defaultValue, null, false)
         {
             this.owner = processor;
