@@ -31,7 +31,7 @@ namespace AudioServer
             : base(regularity, index, autoSection, ledColour)
         {
             // Add the functions
-            StoreFunction(mixFunction = new ProcessLayout("FlangerPanningMix", index, regularity, 0, this));
+            StoreFunction(mixFunction = new FlangerPanningMixFunction("FlangerPanningMix", index, regularity, 0, this));
             // The function fields are assigned inside these calls. The controls read them back
             // only when a hardware update arrives.
             StoreFunction(modRateFunction = new CommandSet("FlangerPanningModRate", index, regularity, 0, this));
@@ -262,7 +262,7 @@ namespace AudioServer
         #endregion
 
         #region Variables
-        readonly ProcessLayout mixFunction;
+        readonly FlangerPanningMixFunction mixFunction;
         readonly CommandSet modRateFunction;
         readonly ProjectToken modDepthFunction;
         readonly FlangerPanningFeedbackFunction feedbackFunction;

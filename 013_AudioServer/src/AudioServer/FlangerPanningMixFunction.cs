@@ -13,7 +13,7 @@ namespace AudioServer
     /// Mix control of the stereo flanger, from 0 to 100. Offset storage and grouping make linked
     /// channels move by adding a difference rather than by scaling.
     /// </summary>
-    class ProcessLayout : RealGenericFunction
+    class FlangerPanningMixFunction : RealGenericFunction
     {
         /// <summary>
         /// A default of 100 maps to a DSP mix of 1.0 when the owner divides by 100.
@@ -26,7 +26,7 @@ namespace AudioServer
         /// The owner is kept for hardware updates, and its AutoSection backs the snapshot storage.
         /// Passing null would fail at the AutoSection read.
         /// </summary>
-        public ProcessLayout(string name, int index, AssignerRegularity regularity, int offset,
+        public FlangerPanningMixFunction(string name, int index, AssignerRegularity regularity, int offset,
                              StreamEventArgs owner)
             : base(defaultValue,
                    0, 100, //min and max
