@@ -181,7 +181,7 @@ namespace AudioServer
     private readonly TextFileSerializer m_ModDepthLow;
     private readonly MemoryEventArgs m_ModRateMid;
     private readonly ChorusBandSplitModDepthMidFunction m_ModDepthMid;
-    private readonly ResourceTree m_ModRateHigh;
+    private readonly ChorusBandSplitModRateHighFunction m_ModRateHigh;
     private readonly ChorusBandSplitModDepthHighFunction m_ModDepthHigh;
     private readonly PathAttribute m_BandMix;
 
@@ -197,7 +197,7 @@ namespace AudioServer
       StoreFunction(m_ModDepthLow = new TextFileSerializer("ChorusBandSplitModDepthLow", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModRateMid = new MemoryEventArgs("ChorusBandSplitModRateMid", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModDepthMid = new ChorusBandSplitModDepthMidFunction("ChorusBandSplitModDepthMid", blockNumber, blockRegularity, 0, this));
-      StoreFunction(m_ModRateHigh = new ResourceTree("ChorusBandSplitModRateHigh", blockNumber, blockRegularity, 0, this));
+      StoreFunction(m_ModRateHigh = new ChorusBandSplitModRateHighFunction("ChorusBandSplitModRateHigh", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_ModDepthHigh = new ChorusBandSplitModDepthHighFunction("ChorusBandSplitModDepthHigh", blockNumber, blockRegularity, 0, this));
       StoreFunction(m_BandMix = new PathAttribute("ChorusBandSplitBandMix", blockNumber, blockRegularity, 0, this));
 

@@ -10,7 +10,7 @@ namespace AudioServer
   /// <summary>
   /// Represents the Mod Rate High function
   /// </summary>
-  class ResourceTree : RealGenericFunction
+  class ChorusBandSplitModRateHighFunction : RealGenericFunction
   {
     /// <summary>
     /// The parent block is kept so that UpdateHardware can ask it to write this band's rate to the
@@ -27,7 +27,7 @@ namespace AudioServer
     /// <param name="instanceNumber">In the case where there is more than one hardware instance</param>
     /// <param name="parent">Pass in the parent block</param>
     /// <param name="colourEnabled">The colour to use when this button is set</param>
-    public ResourceTree(string functionName, int deviceId, AssignerRegularity channelType, int instanceNumber, XmlFileStack parent, double colourEnabled = 1.0)
+    public ChorusBandSplitModRateHighFunction(string functionName, int deviceId, AssignerRegularity channelType, int instanceNumber, XmlFileStack parent, double colourEnabled = 1.0)
       :  base(new RealValueEventArgs(0.7), 0.01, 10.0, Double.NaN, Double.NaN, false /*No discrete*/)
     {
       m_Parent = parent;
