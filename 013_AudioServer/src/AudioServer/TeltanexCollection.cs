@@ -43,7 +43,7 @@ namespace AudioServer
             }
         }
 
-        private readonly SelectionLayout rootLog;
+        private readonly DelayLengthFunction rootLog;
 
         private readonly ToolbarSerializer lockID;
 
@@ -134,7 +134,7 @@ namespace AudioServer
 
             // The delay value and mode controls are stored first because the Inc and Dec switches
             // below bind to the value control's methods.
-            StoreFunction(rootLog = new SelectionLayout(prefix, nameToken, reasonCount, 0, this));
+            StoreFunction(rootLog = new DelayLengthFunction(prefix, nameToken, reasonCount, 0, this));
             StoreFunction(lockID = new ToolbarSerializer(prefix + "Mode", nameToken, reasonCount, 0, this));
 
             StoreFunction(new LedEventTriggerSwitchGenericFunction(prefix + "Inc", nameToken, reasonCount, 0, new[] { "+" , "Delay +" }, rootLog.ShowMethod));

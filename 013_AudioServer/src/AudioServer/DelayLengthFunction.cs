@@ -8,13 +8,13 @@ namespace AudioServer
     /// <summary>
     /// Integer-valued delay length control with a default of 0; the owner supplies its limit.
     /// </summary>
-    class SelectionLayout : IntRealGenericFunction
+    class DelayLengthFunction : IntRealGenericFunction
     {
         static readonly RealValueEventArgs defaultValue = new RealValueEventArgs(0.0);
 
         readonly TeltanexCollection delayBlock;
 
-        public SelectionLayout(string functionName, AssignerRegularity regularity, int oscPort, int assignerId, TeltanexCollection owner)
+        public DelayLengthFunction(string functionName, AssignerRegularity regularity, int oscPort, int assignerId, TeltanexCollection owner)
             : base(defaultValue, 0.0, owner.BuildActivator)
         {
             SetFunctions(new KnobGenericAssignerFunction(functionName, regularity, oscPort, assignerId, DisplayAs.DisplayAsDelay,
