@@ -31,7 +31,7 @@ namespace AudioServer
 		private readonly XmlFileCollection rootHandlerAndreasonCount;
 		private readonly TreeNodeManager nextUriAndreasonCount;
 		private readonly ReferenceQueue dataSetAndreasonCount;
-		private readonly SelectionQueue cancelCollectionAndreasonCount;
+		private readonly FormatMonitoringLeftRightReverseFunction cancelCollectionAndreasonCount;
 
 		/// <summary>
 		/// Constructor: Initialise this object.
@@ -53,7 +53,7 @@ namespace AudioServer
 			this.StoreFunction(this.rootHandlerAndreasonCount = new XmlFileCollection(activeKeywords + "MonoState", nameToken, reasonCount, 0, this));
 			this.StoreFunction(this.nextUriAndreasonCount = new TreeNodeManager(activeKeywords + "MonoFrom", nameToken, reasonCount, 0, this));
 			this.StoreFunction(this.dataSetAndreasonCount = new ReferenceQueue(activeKeywords + "MonoTo", nameToken, reasonCount, 0, this));
-			this.StoreFunction(this.cancelCollectionAndreasonCount = new SelectionQueue(activeKeywords + "LeftRightReverse", nameToken, reasonCount, 0, this));
+			this.StoreFunction(this.cancelCollectionAndreasonCount = new FormatMonitoringLeftRightReverseFunction(activeKeywords + "LeftRightReverse", nameToken, reasonCount, 0, this));
 
 			#endregion
 

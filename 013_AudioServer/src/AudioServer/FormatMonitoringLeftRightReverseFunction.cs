@@ -10,7 +10,7 @@ namespace AudioServer
     /// <summary>
     /// A switch for reversing the left and right channels
     /// </summary>
-    class SelectionQueue : BoolGenericFunction
+    class FormatMonitoringLeftRightReverseFunction : BoolGenericFunction
     {
         /// <summary>
         /// Off by default, so the channels are not swapped.
@@ -29,7 +29,7 @@ namespace AudioServer
         /// The owner must be non-null, since its AutoSection backs storage and it takes each
         /// update.
         /// </summary>
-        public SelectionQueue(string name, AssignerRegularity regularity, int index, int offset, PluginTable owner)
+        public FormatMonitoringLeftRightReverseFunction(string name, AssignerRegularity regularity, int index, int offset, PluginTable owner)
             : base(defaultValue, false)
         {
             // Assigned before SetFunctions so the owner is available if wiring raises an update.
