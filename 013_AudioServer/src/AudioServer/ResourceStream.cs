@@ -27,7 +27,7 @@ namespace AudioServer
         private readonly AddinLayout filterToken;
         private readonly TextFileLoader keywordsToken;
         private readonly ChorusGuitarWidthFunction childKeywords;
-        private readonly ServerSerializer activePath;
+        private readonly ChorusGuitarToneLowFunction activePath;
         private readonly VectorService outputHandle;
         private readonly ViewManager cancelSet;
         private readonly PartitionHelper lockList;
@@ -43,7 +43,7 @@ namespace AudioServer
             this.StoreFunction(filterToken = new AddinLayout("ChorusGuitarModRate", reasonCount, nameToken, 0, this));
             this.StoreFunction(keywordsToken = new TextFileLoader("ChorusGuitarModDepth", reasonCount, nameToken, 0, this));
             this.StoreFunction(childKeywords = new ChorusGuitarWidthFunction("ChorusGuitarWidth", reasonCount, nameToken, 0, this));
-            this.StoreFunction(activePath = new ServerSerializer("ChorusGuitarToneLow", reasonCount, nameToken, 0, this));
+            this.StoreFunction(activePath = new ChorusGuitarToneLowFunction("ChorusGuitarToneLow", reasonCount, nameToken, 0, this));
             this.StoreFunction(outputHandle = new VectorService("ChorusGuitarToneMid", reasonCount, nameToken, 0, this));
             this.StoreFunction(cancelSet = new ViewManager("ChorusGuitarToneHigh", reasonCount, nameToken, 0, this));
             this.StoreFunction(lockList = new PartitionHelper("ChorusGuitarBassMode", reasonCount, nameToken, 0, this));

@@ -9,7 +9,7 @@ namespace AudioServer
     /// Knob for the low tone, with a range of 0 to 100 and a default of 50. The default is the 0 dB
     /// point of the ±15 dB shelf mapping.
     /// </summary>
-    internal class ServerSerializer : RealGenericFunction
+    internal class ChorusGuitarToneLowFunction : RealGenericFunction
     {
         private static readonly String[] nextUri = new[] { "LoTn", "Lo Tone" };
 
@@ -17,7 +17,7 @@ namespace AudioServer
 
         private ResourceStream reasonInitialized;
 
-        public ServerSerializer(string nameToken, int reasonCount,
+        public ChorusGuitarToneLowFunction(string nameToken, int reasonCount,
             AssignerRegularity syncObjectLength, int activeKeywords, ResourceStream activeNames)
             : base(optionsToken, 0.0, 100.0, double.NaN, double.NaN, false)
         {
