@@ -197,7 +197,7 @@ namespace AudioServer
                                         this.OneBasedIndex,
                                         this,
                                         new RealValueEventArgs(0)),
-                    this.inSwitch = new SolutionSerializer(
+                    this.inSwitch = new MultiInputInFunction(
                                         "MultiInputIn",
                                         regular,
                                         regularity,
@@ -232,7 +232,7 @@ namespace AudioServer
             }
 
             public StubTree ReduceServer => this.trim;
-            public SolutionSerializer FormatEditor => this.inSwitch;
+            public MultiInputInFunction FormatEditor => this.inSwitch;
             public IconCollection SaveBuilder => this.polarity;
             public PluginDictionary OrderOptions => this.preTrimSolo;
 
@@ -283,7 +283,7 @@ namespace AudioServer
 
             private readonly TreeNodeSet multiInputBlock;
             private readonly StubTree trim;
-            private readonly SolutionSerializer inSwitch;
+            private readonly MultiInputInFunction inSwitch;
             private readonly IconCollection polarity;
             private readonly PluginDictionary preTrimSolo;
         }

@@ -9,9 +9,9 @@ namespace AudioServer
     /// Bool "in" switch for one input of the multi-input block. It is linked relatively, so grouped
     /// switches follow changes rather than copying the master's state.
     /// </summary>
-    class SolutionSerializer : BoolGenericFunction
+    class MultiInputInFunction : BoolGenericFunction
     {
-        public SolutionSerializer(
+        public MultiInputInFunction(
             string name,
             int regular,
             AssignerRegularity regularity,
