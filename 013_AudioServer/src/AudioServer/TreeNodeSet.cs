@@ -190,7 +190,7 @@ namespace AudioServer
 
                 this.Functions = new GenericFunction[]
                 {
-                    this.trim = new StubTree(
+                    this.trim = new MultiInputTrimFunction(
                                         "MultiInputTrim",
                                         regular,
                                         regularity,
@@ -231,7 +231,7 @@ namespace AudioServer
                                        true);
             }
 
-            public StubTree ReduceServer => this.trim;
+            public MultiInputTrimFunction ReduceServer => this.trim;
             public MultiInputInFunction FormatEditor => this.inSwitch;
             public IconCollection SaveBuilder => this.polarity;
             public PluginDictionary OrderOptions => this.preTrimSolo;
@@ -282,7 +282,7 @@ namespace AudioServer
 
 
             private readonly TreeNodeSet multiInputBlock;
-            private readonly StubTree trim;
+            private readonly MultiInputTrimFunction trim;
             private readonly MultiInputInFunction inSwitch;
             private readonly IconCollection polarity;
             private readonly PluginDictionary preTrimSolo;

@@ -8,9 +8,9 @@ namespace AudioServer
     /// Input trim from -60 to +60 dB with a default of 0. It is stored and linked as an offset, so
     /// grouped trims keep their differences.
     /// </summary>
-    class StubTree : RealGenericFunction
+    class MultiInputTrimFunction : RealGenericFunction
     {
-        public StubTree(
+        public MultiInputTrimFunction(
             string name,
             int regular,
             AssignerRegularity regularity,
