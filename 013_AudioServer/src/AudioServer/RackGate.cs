@@ -30,7 +30,7 @@ namespace AudioServer
         private readonly RackGateHoldFunction holdFunction;
         private readonly ToolboxScope lpfFreqFunction;
         private readonly RackGateHpfFreqFunction hpfFreqFunction;
-        private readonly TeltanexInvoker levelModeFunction;
+        private readonly RackGateLevelModeFunction levelModeFunction;
         private readonly ToolbarScope filtersInFunction;
         private readonly RackGateExternalSidechainFunction externalSidechainFunction;
         private readonly ComponentService duckModeFunction;
@@ -56,7 +56,7 @@ namespace AudioServer
             this.StoreFunction(this.holdFunction = new RackGateHoldFunction("RackGateHold", regular, regularity, 0, this), null);
             this.StoreFunction(this.lpfFreqFunction = new ToolboxScope("RackGateLpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.hpfFreqFunction = new RackGateHpfFreqFunction("RackGateHpfFreq", regular, regularity, 0, this), null);
-            this.StoreFunction(this.levelModeFunction = new TeltanexInvoker("RackGateLevelMode", regular, regularity, 0, this), null);
+            this.StoreFunction(this.levelModeFunction = new RackGateLevelModeFunction("RackGateLevelMode", regular, regularity, 0, this), null);
             this.StoreFunction(this.filtersInFunction = new ToolbarScope("RackGateFiltersIn", regular, regularity, 0, this), null);
             this.StoreFunction(this.externalSidechainFunction = new RackGateExternalSidechainFunction("RackGateExternalSidechain", regularity, regular, 0, this), null);
             this.StoreFunction(this.duckModeFunction = new ComponentService("RackGateDuckMode", regularity, regular, 0, this), null);

@@ -8,7 +8,7 @@ namespace AudioServer
 	/// <summary>
 	/// Gate level mode selector, defaulting to Expand.
 	/// </summary>
-	internal class TeltanexInvoker : EnumGenericFunction<RackGateLevelMode>
+	internal class RackGateLevelModeFunction : EnumGenericFunction<RackGateLevelMode>
 	{
 		private RackGate valuesToken;
 		private static readonly EnumValueEventArgs<RackGateLevelMode> currentReason = EnumValueEventArgs<RackGateLevelMode>.GetEnumValueEventArgs(RackGateLevelMode.Peak);
@@ -23,7 +23,7 @@ namespace AudioServer
 			"Level Mode",
 		};
 
-		public TeltanexInvoker(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateLevelModeFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(currentReason, null, false)
 		{
 			// valuesToken is only set afterwards, so an UpdateHardware fired from within
