@@ -23,7 +23,7 @@ namespace AudioServer
         private const string DriverHandle = "MultiFormatMonitoring";
 
         private readonly TreeNodeDictionary folddownIn;
-        private readonly ToolbarList folddownSource;
+        private readonly MultiFormatMonitoringFolddownFunction folddownSource;
         private readonly ProcessQueue bassMgmtIn;
         private readonly ActivityStack bassMgmtCrossover;
         private readonly SelectionDictionary bassMgmtLevel;
@@ -43,7 +43,7 @@ namespace AudioServer
             activeMutes = new List<MultiFormatMonitoringMuteFunction>();
 
             StoreFunction(folddownIn = new TreeNodeDictionary(DriverHandle + "FolddownIn", regularity, regular, 0, this), LedColourType.Blue);
-            StoreFunction(folddownSource = new ToolbarList(DriverHandle + "Folddown", regularity, regular, 0, this), LedColourType.Blue);
+            StoreFunction(folddownSource = new MultiFormatMonitoringFolddownFunction(DriverHandle + "Folddown", regularity, regular, 0, this), LedColourType.Blue);
             StoreFunction(bassMgmtIn = new ProcessQueue(DriverHandle + "BassMgmtIn", regularity, regular, 0, this), LedColourType.Purple);
             StoreFunction(bassMgmtCrossover = new ActivityStack(DriverHandle + "BassMgmtCrossover", regularity, regular, 0, this), LedColourType.Purple);
             StoreFunction(bassMgmtLevel = new SelectionDictionary(DriverHandle + "BassMgmtLevel", regularity, regular, 0, this), LedColourType.Purple); bassMgmtFunctions.Add(bassMgmtLevel);

@@ -19,7 +19,7 @@ namespace AudioServer
     ///     format, e.g. Dolby(R), DTS(R)...
     /// </para>
     /// </summary>
-    class ToolbarList : EnumGenericFunction<PannerDownmix>
+    class MultiFormatMonitoringFolddownFunction : EnumGenericFunction<PannerDownmix>
     {
         /// <summary>
         /// Labels for the assigned surface control, one per offered folddown choice.
@@ -32,7 +32,7 @@ namespace AudioServer
         static readonly EnumValueEventArgs<PannerDownmix> defaultValue =
             EnumValueEventArgs<PannerDownmix>.GetEnumValueEventArgs(PannerDownmix.SystemDefault);
 
-        public ToolbarList(string name, AssignerRegularity controlType, int assignerNumber, int subAssignerNumber,
+        public MultiFormatMonitoringFolddownFunction(string name, AssignerRegularity controlType, int assignerNumber, int subAssignerNumber,
             EditorHelper editorHelper)
             : base(defaultValue, null, false)
         {
