@@ -297,7 +297,7 @@ namespace AudioServer
         private readonly ActionToken currentGenerator;
 
         public SymbolEventArgs(int nameToken, MenuInvoker reasonCount, AssignerRegularity syncObjectLength, int activeKeywords,
-            string activeNames, string colorEnabled, double reasonInstance, List<TeltanexService> keywords, List<ToolbarTable> firstId)
+            string activeNames, string colorEnabled, double reasonInstance, List<TeltanexService> keywords, List<FiltEQMultiSectionTypeFunction> firstId)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords,
                 0, 0, 1, 1, false, false, false, false, false, false, false, firstId)
         {

@@ -58,7 +58,7 @@ namespace AudioServer
 							  bool createGain = true, bool createFreq = true,
 							  bool createQ = true, bool createGraph = true,
 							  bool createReset = false, bool integerSlopes = false, bool frequencyConstrained = false,
-							  List<ToolbarTable> typeSwitches = null, int defaultTypeIndex = 0, bool lowSampleRateCoeffs = false)
+							  List<FiltEQMultiSectionTypeFunction> typeSwitches = null, int defaultTypeIndex = 0, bool lowSampleRateCoeffs = false)
 		{
 			this.lowSampleRateCoeffs = lowSampleRateCoeffs;
 			int number = (index + 1);
@@ -130,7 +130,7 @@ namespace AudioServer
 				{
 					for (int i = 0; i < types.Count; i++)
 					{
-						ToolbarTable typeSwitch = typeSwitches.ElementAt(i);
+						FiltEQMultiSectionTypeFunction typeSwitch = typeSwitches.ElementAt(i);
 						TeltanexService type = types.ElementAt(i);
 						typeSwitch.ToggleXmlFile(index, type);
 					}

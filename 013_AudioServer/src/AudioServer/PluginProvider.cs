@@ -26,7 +26,7 @@ namespace AudioServer
         private double overallGain;
 
         // Built dynamically in RemoveGroup
-        protected List<ToolbarTable> versionHandleAndreasonCount;
+        protected List<FiltEQMultiSectionTypeFunction> versionHandleAndreasonCount;
 
         /// <summary>
         /// One template helper for each EQ.
@@ -77,10 +77,10 @@ namespace AudioServer
         {
             if (versionHandleAndreasonCount == null)
             {
-                versionHandleAndreasonCount = new List<ToolbarTable>();
+                versionHandleAndreasonCount = new List<FiltEQMultiSectionTypeFunction>();
             }
 
-            var funcSwitchMask = new ToolbarTable(name, legends, Regularity, Regular, blockIndex, BoolValueEventArgs.GetBoolValueEventArgs(isDefault), this, intercancelSet);
+            var funcSwitchMask = new FiltEQMultiSectionTypeFunction(name, legends, Regularity, Regular, blockIndex, BoolValueEventArgs.GetBoolValueEventArgs(isDefault), this, intercancelSet);
             versionHandleAndreasonCount.Add(funcSwitchMask);
             StoreFunction(funcSwitchMask);
         }

@@ -17,7 +17,7 @@ namespace AudioServer
         private int? sessionInitialized;
 
         public ResourceCollection(Int32 nameToken, WindowStream reasonCount, AssignerRegularity syncObjectLength, Int32 activeKeywords, string activeNames, string colorEnabled, double reasonInstance,
-            List<TeltanexService> keywords, List<ToolbarTable> firstId)
+            List<TeltanexService> keywords, List<FiltEQMultiSectionTypeFunction> firstId)
             : base(nameToken, reasonCount, syncObjectLength, activeKeywords, activeNames, colorEnabled, reasonInstance, keywords, 0.0, 0.0, 1.0, 1.0, false, false, false, false, false, false,
                 false, firstId)
         {

@@ -7,7 +7,7 @@ namespace AudioServer
     /// <summary>
     /// Switch function that selects a set of section types for the EQs of a block
     /// </summary>
-    internal class ToolbarTable : IntercancellingBoolGenericFunction
+    internal class FiltEQMultiSectionTypeFunction : IntercancellingBoolGenericFunction
     {
         /// <summary>
         /// The block whose EQs are retyped when this switch is turned on.
@@ -15,7 +15,7 @@ namespace AudioServer
         private readonly PluginProvider block;
         private readonly List<TeltanexService> sectionTypes;
 
-        public ToolbarTable(string name, string[] legends, AssignerRegularity regularity, int group, int blockIndex, BoolValueEventArgs defaultValue, PluginProvider owner, IntercancelSet intercancelSet)
+        public FiltEQMultiSectionTypeFunction(string name, string[] legends, AssignerRegularity regularity, int group, int blockIndex, BoolValueEventArgs defaultValue, PluginProvider owner, IntercancelSet intercancelSet)
             : base(intercancelSet, defaultValue)
         {
             SetFunctions(new SwitchGenericAssignerFunction(name, regularity, group, blockIndex, legends, this),
