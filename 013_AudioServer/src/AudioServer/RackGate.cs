@@ -28,7 +28,7 @@ namespace AudioServer
         private readonly RackGateAttackFunction attackFunction;
         private readonly RackGateReleaseFunction releaseFunction;
         private readonly RackGateHoldFunction holdFunction;
-        private readonly ToolboxScope lpfFreqFunction;
+        private readonly RackGateLpfFreqFunction lpfFreqFunction;
         private readonly RackGateHpfFreqFunction hpfFreqFunction;
         private readonly RackGateLevelModeFunction levelModeFunction;
         private readonly ToolbarScope filtersInFunction;
@@ -54,7 +54,7 @@ namespace AudioServer
             this.StoreFunction(this.attackFunction = new RackGateAttackFunction("RackGateAttack", regular, regularity, 0, this), null);
             this.StoreFunction(this.releaseFunction = new RackGateReleaseFunction("RackGateRelease", regular, regularity, 0, this), null);
             this.StoreFunction(this.holdFunction = new RackGateHoldFunction("RackGateHold", regular, regularity, 0, this), null);
-            this.StoreFunction(this.lpfFreqFunction = new ToolboxScope("RackGateLpfFreq", regular, regularity, 0, this), null);
+            this.StoreFunction(this.lpfFreqFunction = new RackGateLpfFreqFunction("RackGateLpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.hpfFreqFunction = new RackGateHpfFreqFunction("RackGateHpfFreq", regular, regularity, 0, this), null);
             this.StoreFunction(this.levelModeFunction = new RackGateLevelModeFunction("RackGateLevelMode", regular, regularity, 0, this), null);
             this.StoreFunction(this.filtersInFunction = new ToolbarScope("RackGateFiltersIn", regular, regularity, 0, this), null);

@@ -9,12 +9,12 @@ namespace AudioServer
 	/// Low-pass frequency knob spanning 20 to 20000 and starting at the top, 20000, so it starts
 	/// fully open.
 	/// </summary>
-	internal class ToolboxScope : RealGenericFunction
+	internal class RackGateLpfFreqFunction : RealGenericFunction
 	{
 		private RackGate valuesToken;
 		private static readonly RealValueEventArgs optionsToken = new RealValueEventArgs(20000d);
 
-		public ToolboxScope(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
+		public RackGateLpfFreqFunction(string nameToken, int reasonCount, AssignerRegularity syncObjectLength, int activeKeywords, RackGate activeNames)
 			: base(optionsToken,
 						20d,
 						20000d)
