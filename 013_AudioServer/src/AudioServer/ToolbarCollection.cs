@@ -37,7 +37,7 @@ namespace AudioServer
 
 		private RtaScaleFunction scaleFunction;
 		
-		private WindowInfo speedFunction;
+		private RtaSpeedFunction speedFunction;
 
 		private StreamType peakModeFunction;
 
@@ -51,7 +51,7 @@ PRIRORA.NetworkTypes.LedColourType ledColour = PRIRORA.NetworkTypes.LedColourTyp
 // Each setting function is created with a back reference to this block, so its UpdateHardware can
 // call back into the matching update method below.
 StoreFunction(scaleFunction = new RtaScaleFunction("RtaScale", regular, regularity, 0, this));
-StoreFunction(speedFunction = new WindowInfo("RtaSpeed", regular, regularity, 0, this));
+StoreFunction(speedFunction = new RtaSpeedFunction("RtaSpeed", regular, regularity, 0, this));
 			StoreFunction(peakModeFunction = new StreamType("RtaPeakMode", regular, regularity, 0, this));
 SelectDrive("RTAIn", true, PathLoader.OptionsHelper.reasonCount, PRIRORA.DisplayUtils.StandardLegends.FxInLegends);
 AddResetFunction("RTAReset");

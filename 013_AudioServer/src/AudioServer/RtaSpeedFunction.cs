@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace AudioServer
 {
-	internal class WindowInfo : PRIRORA.GenericFunctionLib.EnumGenericFunction<PRIRORA.NetworkTypes.RtaSpeed>
+	internal class RtaSpeedFunction : PRIRORA.GenericFunctionLib.EnumGenericFunction<PRIRORA.NetworkTypes.RtaSpeed>
 	{
 		/// <summary>
 		/// Default speed is Slow, which maps to DSP speed code 0.
@@ -11,7 +11,7 @@ namespace AudioServer
 		
 		private ToolbarCollection rtaBlock;
 
-		public WindowInfo(string name,
+		public RtaSpeedFunction(string name,
 		                      int regular,
 		                      PRIRORA.NetworkTypes.AssignerRegularity regularity, 
 		                      int index,
