@@ -16,7 +16,7 @@ using PRIRORA.AudioServer.Common.ProcessingBlockLib;
 using PRIRORA.Severity;
 using DiskConverter = AudioServer.MixPass;
 using DockingPaneProvider = AudioServer.AutoPacket;
-using PaneCollection = AudioServer.ConfigContext;
+using PaneCollection = AudioServer.StoreMixPassAsAssignerFunction;
 using PartitionType = AudioServer.RenameMixPassAssignerFunction;
 using SolutionResolver = AudioServer.IntActionAssignerFunction;
 using EditorContext = AudioServer.IntActionAssignerFunction;

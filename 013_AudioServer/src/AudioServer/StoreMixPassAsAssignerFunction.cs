@@ -5,12 +5,12 @@ using PRIRORA.Severity;
 
 namespace AudioServer
 {
-    internal class ConfigContext : DisableableAssignerFunction
+    internal class StoreMixPassAsAssignerFunction : DisableableAssignerFunction
     {
         private static readonly SeverityTraceSource parentReason = new SeverityTraceSource("StoreMixPassAsAssignerFunction");
         private readonly Action<string> reasonAvailableAndcurrentKeywords;
 
-        public ConfigContext(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength, Action<string> nextReason)
+        public StoreMixPassAsAssignerFunction(string queryHeader, AssignerRegularity currentKeywords, int firstUserData, int timerMap, string[] nodeLength, Action<string> nextReason)
             : base(queryHeader, currentKeywords, firstUserData, timerMap, DisplayAs.DisplayAsEnum, null, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.NotSet)
         {
             AddLegends(nodeLength);
