@@ -26,7 +26,7 @@ namespace AudioServer
         private static readonly PathMainSoloFeedPoint[] reasonAvailableAndreasonCount;
 
         private readonly int lastDataAndreasonCount;
-        private readonly DiskResolver url;
+        private readonly SoloMainFeedPointFunction url;
         private readonly ReadonlyEnumAssignerFunction<PathMainSoloFeedPoint> rootCaptionAndreasonCount;
         #endregion
 
@@ -72,7 +72,7 @@ namespace AudioServer
 
             // The feed function is stored in url before DisposeSelection runs, since that method
             // reads url.DisconnectDeployment.
-            nameToken.StoreFunction(url = new DiskResolver("MainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, this, e, syncObjectLength ? reasonAvailableAndreasonCount : nodeInitializedAndreasonCount, syncObjectLength, d));
+            nameToken.StoreFunction(url = new SoloMainFeedPointFunction("MainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, this, e, syncObjectLength ? reasonAvailableAndreasonCount : nodeInitializedAndreasonCount, syncObjectLength, d));
             // The read-only display function starts at Nothing and is brought in line with the
             // feed function by the DisposeSelection call below.
             nameToken.StoreAssignerFunction(rootCaptionAndreasonCount = new ReadonlyEnumAssignerFunction<PathMainSoloFeedPoint>("ActiveMainSoloFeed", nameToken.Regularity, nameToken.Regular, reasonCount, PathMainSoloFeedPoint.NoFeed));

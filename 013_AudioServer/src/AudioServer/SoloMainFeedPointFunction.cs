@@ -11,7 +11,7 @@ namespace AudioServer
     /// <summary>
     /// Represents the solo feed point function.
     /// </summary>
-    internal class DiskResolver : EditorManager<PathMainSoloFeedPoint>
+    internal class SoloMainFeedPointFunction : EditorManager<PathMainSoloFeedPoint>
     {
         #region Private & Protected Static Fields
 
@@ -34,7 +34,7 @@ namespace AudioServer
 
         #region Public Constructors
 
-        public DiskResolver(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodAttribute activeNames, PathMainSoloFeedPoint colorEnabled, IEnumerable<PathMainSoloFeedPoint> reasonInstance, bool keywords = false, StubList firstId = null) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, feedLegends, colorEnabled, keywords, reasonInstance)
+        public SoloMainFeedPointFunction(string nameToken, AssignerRegularity reasonCount, int syncObjectLength, int activeKeywords, MethodAttribute activeNames, PathMainSoloFeedPoint colorEnabled, IEnumerable<PathMainSoloFeedPoint> reasonInstance, bool keywords = false, StubList firstId = null) : base(nameToken, reasonCount, syncObjectLength, activeKeywords, feedLegends, colorEnabled, keywords, reasonInstance)
         {
             soloPartition = activeNames;
             lastFeedPoint = colorEnabled;
