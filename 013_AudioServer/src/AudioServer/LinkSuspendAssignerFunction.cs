@@ -10,10 +10,10 @@ namespace AudioServer
     /// Assigner function that sets link suspension in the store from switch input and shows it on a
     /// green LED.
     /// </summary>
-    class LineType : AssignerFunction
+    class LinkSuspendAssignerFunction : AssignerFunction
     {
         private readonly StoreDictionary store;
-        public LineType(string name, AssignerRegularity regularity, int functionIndex, int valueCount, string[] legends, StoreDictionary store)
+        public LinkSuspendAssignerFunction(string name, AssignerRegularity regularity, int functionIndex, int valueCount, string[] legends, StoreDictionary store)
             : base(name, regularity, functionIndex, valueCount, DisplayAs.DisplayAsSwitch, defaultValue, InputValidity.InputValid, OutputValidity.OutputValid, DisplayUnits.DisplayUnitsUnknown, LedColourType.Green, true)
         {
 
