@@ -8,7 +8,7 @@ namespace PRIRORA.ChannelView.Controls.Live.Effects
     /// The effects presets browser placed over the effects page (109's EffectsView) and the details window's inserts
     /// (ChannelDetailsInsertView): it shows the presets' effects rack slot and closes through its view model
     /// (064's EffectsPresetsViewModel), whose CloseButtonClicked the placing views follow.
-    /// Written from its callers (issue 84, h-s8mw3).
+    /// Written from its callers.
     /// </summary>
     public partial class EffectsPresetsBrowserView : UserControl
     {
