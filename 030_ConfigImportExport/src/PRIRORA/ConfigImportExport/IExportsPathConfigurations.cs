@@ -7,7 +7,7 @@ namespace PRIRORA.ConfigImportExport
     /// <summary>
     /// A path collection that configuration export reads from (253's
     /// BackingDataPathCollectionViewModel, the stored configuration). Written from its callers
-    /// (IManagesPathConfigurations; 031's export functions), issue 84.
+    /// (IManagesPathConfigurations; 031's export functions).
     /// </summary>
     public interface IExportsPathConfigurations
     {

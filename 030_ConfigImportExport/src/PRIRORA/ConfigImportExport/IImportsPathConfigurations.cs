@@ -5,7 +5,7 @@ namespace PRIRORA.ConfigImportExport
 {
     /// <summary>
     /// A path collection that configuration import writes to (253's PathCollectionViewModel, the
-    /// edited copy). Written from its callers (IManagesPathConfigurations; 031's import target), issue 84.
+    /// edited copy). Written from its callers (IManagesPathConfigurations; 031's import target).
     /// </summary>
     public interface IImportsPathConfigurations
     {

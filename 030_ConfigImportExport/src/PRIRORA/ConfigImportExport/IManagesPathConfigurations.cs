@@ -7,7 +7,7 @@ namespace PRIRORA.ConfigImportExport
     /// The console's path configurations as configuration import and export reach them: per path
     /// regularity, the collection an import writes to, the collection an export reads from, and the
     /// DSP usage changes. Written from its callers (253's ConsoleConfigurationViewModel, 031's
-    /// import and export view models), issue 84.
+    /// import and export view models).
     /// </summary>
     public interface IManagesPathConfigurations
     {
