@@ -10,7 +10,7 @@ namespace PRIRORA.Effects.ViewModels
     /// <summary>
     /// The effect source view: the slaves of the selected slot's effect with their labels, and the one the
     /// effect's controls follow, sent to the slot's "EffectSlave" function (written from its callers: 109's
-    /// EffectsView, the effects containers and SummerViewModel, issue 84).
+    /// EffectsView, the effects containers and SummerViewModel).
     /// </summary>
     public class EffectsViewSourceViewModel : ContainerViewModel, ILoadsInAssignerScope
     {
