@@ -8,7 +8,7 @@ namespace PRIRORA.FrontPanel
 
     /// <summary>
     /// The list of status messages that a click on the main window's status bar shows and hides
-    /// (written from MainWindow and FrontPanelApp, its callers; issue 84): it lists the texts of the
+    /// (written from MainWindow and FrontPanelApp, its callers): it lists the texts of the
     /// status message list's messages (253's StatusMessageListDisplayViewModel).
     /// </summary>
     public class StatusMessageListWindow : Window

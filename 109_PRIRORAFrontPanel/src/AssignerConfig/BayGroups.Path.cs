@@ -6,7 +6,7 @@ using PRIRORA.UIConfig;
 namespace PRIRORA.FrontPanel.AssignerConfig
 {
     /// <summary>
-    /// The bay popup's per-path groups, written from their callers (issue 84): 109's
+    /// The bay popup's per-path groups, written from their callers: 109's
     /// <c>ChannelStripsInitialAssignments</c> assigns the "BayPopup" control group (its regular 1) to the selected
     /// path's "BayPopupFunctions", whose "BusDetails" and "InsertMeters" points the shared selection functions swap
     /// their blanks ("BusDetailsBlank", "InsertMetersFunctions.None") into; the controls are those the bay's

@@ -1,4 +1,4 @@
-// Written for issue 84 (h-s8fxb): the effects function panel's selector colours that FXGroupSharedFunctions names
+// The effects function panel's selector colours that FXGroupSharedFunctions names
 // and no file holds. The shades are LED colours; no file gives which LED colour each one is, so they are read
 // from the settings file FxPageColours.cfg (config folder, else beside this assembly): one "NAME Colour" a line,
 // '#' starting a comment.

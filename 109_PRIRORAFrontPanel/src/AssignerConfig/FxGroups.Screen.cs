@@ -1,4 +1,4 @@
-// Written for issue 84 (h-s8fxb): the effects screen's builders that FxGroups' overrides call and that no
+// The effects screen's builders that FxGroups' overrides call and that no
 // file of the first commit holds. The screen control group ("EffectsFXScreen", "ChannelDetailsFXScreen")
 // is the one the main window assigns, through the selected FX slot, to that slot's "FXFunctions" group;
 // "FXFunctions" holds the slot's DSP state and the two swap points ("FXParams", "FXMultiParams") whose

@@ -1,4 +1,4 @@
-// Written for issue 84 (h-s8fxb): the one-item sequence FXGroupSharedFunctions calls (`"Band".Yield()`) and no
+// The one-item sequence FXGroupSharedFunctions calls (`"Band".Yield()`) and no
 // file holds.
 using System.Collections.Generic;
 
