@@ -29,8 +29,8 @@ namespace PRIRORA.Effects.ViewModels.Tools
 
                 var slotVal_converter = new[]
                 {
-                    new IconDictionaryDirectoryManager<FftAnalyserDisplay, double?>(FftAnalyserDisplay.CentreLeft, slotVal_CentreLeft),
-                    new IconDictionaryDirectoryManager<FftAnalyserDisplay, double?>(FftAnalyserDisplay.Right, slotVal_Right)
+                    new DisplayAndSlotValue<FftAnalyserDisplay, double?>(FftAnalyserDisplay.CentreLeft, slotVal_CentreLeft),
+                    new DisplayAndSlotValue<FftAnalyserDisplay, double?>(FftAnalyserDisplay.Right, slotVal_Right)
                 };
 
                 foreach (var converter in slotVal_converter)

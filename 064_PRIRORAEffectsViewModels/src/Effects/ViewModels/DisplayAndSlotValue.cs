@@ -7,7 +7,7 @@ namespace Effects.ViewModels
     /// Holds a display value together with its slot value.
     /// </summary>
     /// <remarks>
-    /// <para><see cref="IconDictionaryDirectoryManager{T0, T1}"/></para>
+    /// <para><see cref="DisplayAndSlotValue{T0, T1}"/></para>
     /// <para>
     /// This data type is immutable; the values provided to its constructor cannot be changed afterwards. If mutable properties or field values (of reference types) 
     /// are used as parameters to its constructor, care should be taken to ensure their value is not changed after construction.
@@ -15,14 +15,14 @@ namespace Effects.ViewModels
     /// This type has a structural equality implementation, meaning the <c>Object.Equals</c> method
     /// is defined to have value semantics.
     /// </remarks>
-    internal sealed class IconDictionaryDirectoryManager<T0, T1>
+    internal sealed class DisplayAndSlotValue<T0, T1>
     {
         /// <summary>
         /// Initializes this record class-structured instance.
         /// </summary>
         /// <param name="captionID">The first parameter.</param>
         /// <param name="firstAddress">The second parameter.</param>
-        public IconDictionaryDirectoryManager(T0 captionID, T1 firstAddress)
+        public DisplayAndSlotValue(T0 captionID, T1 firstAddress)
         {
             // Both values are stored exactly as given, with no null check, so either may be null.
             // Equals, GetHashCode and ToString all use EqualityComparer defaults or string
@@ -50,7 +50,7 @@ namespace Effects.ViewModels
         /// <override>
         /// Returns a value that indicates whether this instance is equal to a specified object.
         /// </override>
-        public override bool Equals(object value) => value is IconDictionaryDirectoryManager<T0, T1> em && EqualityComparer<T0>.Default.Equals(Display, em.Display) && EqualityComparer<T1>.Default.Equals(SlotVal, em.SlotVal);
+        public override bool Equals(object value) => value is DisplayAndSlotValue<T0, T1> em && EqualityComparer<T0>.Default.Equals(Display, em.Display) && EqualityComparer<T1>.Default.Equals(SlotVal, em.SlotVal);
 
         /// <override>
         /// Returns the hash code for this instance.
