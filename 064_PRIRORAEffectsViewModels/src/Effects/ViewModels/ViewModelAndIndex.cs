@@ -7,7 +7,7 @@ namespace Effects.ViewModels
     /// This <see langword="sealed"/> class holds a view model together with its index.
     /// </summary>
     /// <remarks>
-    /// <para><see cref="ContextHelperDirectoryManager{T0, T1}"/></para>
+    /// <para><see cref="ViewModelAndIndex{T0, T1}"/></para>
     /// <para>
     /// This data type is immutable; the values provided to its constructor cannot be changed afterwards. If mutable properties or field values (of reference types) 
     /// are used as parameters to its constructor, care should be taken to ensure their value is not changed after construction.
@@ -15,14 +15,14 @@ namespace Effects.ViewModels
     /// This type has a structural equality implementation, meaning the <c>Object.Equals</c> method
     /// is defined to have value semantics.
     /// </remarks>
-    internal sealed class ContextHelperDirectoryManager<T0, T1>
+    internal sealed class ViewModelAndIndex<T0, T1>
     {
         /// <summary>
         /// Initializes this record class-structured instance.
         /// </summary>
         /// <param name="captionID">The first parameter.</param>
         /// <param name="firstAddress">The second parameter.</param>
-        public ContextHelperDirectoryManager(T0 captionID, T1 firstAddress)
+        public ViewModelAndIndex(T0 captionID, T1 firstAddress)
         {
             // Both values are stored exactly as given and may be null, because equality and
             // hashing go through EqualityComparer defaults. If vm is a mutable reference type
@@ -50,7 +50,7 @@ namespace Effects.ViewModels
         /// <override>
         /// Returns a value that indicates whether this instance is equal to a specified object.
         /// </override>
-        public override bool Equals(object value) => value is ContextHelperDirectoryManager<T0, T1> em && EqualityComparer<T0>.Default.Equals(vm, em.vm) && EqualityComparer<T1>.Default.Equals(i, em.i);
+        public override bool Equals(object value) => value is ViewModelAndIndex<T0, T1> em && EqualityComparer<T0>.Default.Equals(vm, em.vm) && EqualityComparer<T1>.Default.Equals(i, em.i);
 
         /// <override>
         /// Returns the hash code for this instance.
