@@ -15,7 +15,7 @@ namespace FrontPanel.Shared
     /// Routing context for an effects rack slot. It sets the rack slot table routing from
     /// RackSlotId and SlaveRegular.
     /// </summary>
-    public class DeviceLoaderRegistryTree : RoutingTriggerContext
+    public class EffectsRackSlotRoutingContext : RoutingTriggerContext
     {
         public const AssignerRegularity RackSlotRoutingRegularity = AssignerRegularity.PerRackSlot;
         /// <summary>
@@ -26,12 +26,12 @@ namespace FrontPanel.Shared
 
         public static readonly DependencyProperty RackSlotIdProperty =
             DependencyProperty.Register(
-                nameof(RackSlotId), typeof(RegularityRegularValueEventArgs), typeof(DeviceLoaderRegistryTree),
-                new PropertyMetadata((d, e) => ((DeviceLoaderRegistryTree)d).HandleContextChanged()));
+                nameof(RackSlotId), typeof(RegularityRegularValueEventArgs), typeof(EffectsRackSlotRoutingContext),
+                new PropertyMetadata((d, e) => ((EffectsRackSlotRoutingContext)d).HandleContextChanged()));
 
         public static readonly DependencyProperty SlaveRegularProperty =
             DependencyProperty.Register(
-                "SlaveRegular", typeof(object), typeof(DeviceLoaderRegistryTree), new PropertyMetadata((d, e) => ((DeviceLoaderRegistryTree)d).HandleActiveSlaveRegularityOnChanged()));
+                "SlaveRegular", typeof(object), typeof(EffectsRackSlotRoutingContext), new PropertyMetadata((d, e) => ((EffectsRackSlotRoutingContext)d).HandleActiveSlaveRegularityOnChanged()));
 
         public RegularityRegularValueEventArgs RackSlotId
         {
