@@ -11,11 +11,11 @@ namespace FrontPanel.Shared
     /// <summary>
     /// Routing context for a whole signal path, selected by PathId.
     /// </summary>
-    public class MemoryEventArgsRegistryTree : RoutingTriggerContext
+    public class PathRoutingContext : RoutingTriggerContext
     {
         public static readonly DependencyProperty PathIdProperty = DependencyProperty.Register(
-            "PathId", typeof(RegularityRegularValueEventArgs), typeof(MemoryEventArgsRegistryTree),
-            new PropertyMetadata((d, e) => ((MemoryEventArgsRegistryTree)d).HandlePathIdChanged()));
+            "PathId", typeof(RegularityRegularValueEventArgs), typeof(PathRoutingContext),
+            new PropertyMetadata((d, e) => ((PathRoutingContext)d).HandlePathIdChanged()));
 
         public RegularityRegularValueEventArgs PathId
         {
