@@ -31,9 +31,9 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
 
         private int selectedPathRegular;
 
-        private readonly OutlineTableDriveConverter insertA;
+        private readonly SelectInsertTracker insertA;
 
-        private readonly OutlineTableDriveConverter insertB;
+        private readonly SelectInsertTracker insertB;
 
         private readonly AnalyserEnableFunction enableFunction;
 
@@ -60,8 +60,8 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
 
         public FftOverlayManager()
         {
-            insertA = new OutlineTableDriveConverter("A");
-            insertB = new OutlineTableDriveConverter("B");
+            insertA = new SelectInsertTracker("A");
+            insertB = new SelectInsertTracker("B");
             // -1 and Undefined mean nothing is selected yet; SendFxSlot and SendSelectedPath send
             // nothing for these.
             controllerType = FftOverlayControllerType.None;
@@ -155,10 +155,10 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
 
         private void OnInsertChanged(object sender, ValueEventArgs e)
         {
-            OutlineTableDriveConverter outlineTableDriveConverter = sender as OutlineTableDriveConverter;
-            if (outlineTableDriveConverter != null)
+            SelectInsertTracker selectInsertTracker = sender as SelectInsertTracker;
+            if (selectInsertTracker != null)
             {
-                SendInsert(outlineTableDriveConverter);
+                SendInsert(selectInsertTracker);
             }
         }
 
@@ -204,7 +204,7 @@ namespace PRIRORA.FrontPanel.Shared.FftOverlay
             }
         }
 
-        private void SendInsert(OutlineTableDriveConverter insert)
+        private void SendInsert(SelectInsertTracker insert)
         {
             // Inserts without rack-slot content send nothing, so the overlay keeps its current
             // target.

@@ -10,7 +10,7 @@ namespace FrontPanel.Shared
     /// Tracks one insert A/B button and the rack slot its insert currently holds, and raises events
     /// only while the button is lit and the content is an effects-rack slot.
     /// </summary>
-    internal class OutlineTableDriveConverter
+    internal class SelectInsertTracker
     {
         private readonly AutoEventAssignerControl switchControl;
 
@@ -63,7 +63,7 @@ namespace FrontPanel.Shared
         /// </summary>
         public event EventHandler<ValueEventArgs> ContentChangedWhileOn;
 
-        public OutlineTableDriveConverter(string suffix = "")
+        public SelectInsertTracker(string suffix = "")
         {
             // Starts off and empty, so no event can fire before the controls report their first
             // state.
