@@ -10,10 +10,10 @@ namespace FrontPanel.Shared
     /// <summary>
     /// Converter that builds an ellipse geometry filling the given width and height.
     /// </summary>
-    public class TreeNodeQueueRegistryTree : IMultiValueConverter
+    public class EllipseGeometryConverter : IMultiValueConverter
     {
         #region Constructors
-        public TreeNodeQueueRegistryTree()
+        public EllipseGeometryConverter()
         {
         }
         #endregion
