@@ -77,7 +77,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
     private bool currentEnableRangeSelection;
 
     private readonly AutoEventAssignerControl m_queryAssignedLabel;
-    private readonly global::FrontPanel.Shared.ConnectionHelperDriveConverter m_queryLabel;
+    private readonly global::FrontPanel.Shared.QueriedPathLabelFunction m_queryLabel;
 
     //Function of the query state
     private readonly ReadonlyLedAssignerFunction m_queryState;
@@ -175,7 +175,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         Assigner.TheAssigner.AssignByName(this.m_snapshotInProgress, "SnapshotRecallState", AssignerRegularity.NotSet, 0, 0, AssignerFunctionLocation.Here);
 
         this.currentFunction = new QueriedPathRegularRegularityFunction("QueryManager.QueriedPathFunc", AssignerRegularity.NotSet, 0, 0);
-        this.m_queryLabel = new global::FrontPanel.Shared.ConnectionHelperDriveConverter("QueryManager.QueriedPathLabelFunc", AssignerRegularity.NotSet, 0, 0, "");
+        this.m_queryLabel = new global::FrontPanel.Shared.QueriedPathLabelFunction("QueryManager.QueriedPathLabelFunc", AssignerRegularity.NotSet, 0, 0, "");
 
         this.propagatorBlock = new QueryBlock();
        

@@ -6,9 +6,9 @@ namespace FrontPanel.Shared
     /// <summary>
     /// Text function exposed under the "QryS" / "Query State" names, with no storage or grouping.
     /// </summary>
-    internal class ConnectionHelperDriveConverter : TextGenericFunction
+    internal class QueriedPathLabelFunction : TextGenericFunction
     {
-        public ConnectionHelperDriveConverter(string name, AssignerRegularity regularity, int regular, int index, string text)
+        public QueriedPathLabelFunction(string name, AssignerRegularity regularity, int regular, int index, string text)
             : base(new TextValueEventArgs(text), false)
         {
             SetFunctions(new TextGenericAssignerFunction(name, regularity, regular, index, new[] { "QryS", "Query State" }, this),
