@@ -13,7 +13,7 @@ namespace PRIRORA.ConfigImportExport
     {
         public ConfigImportExportInit()
         {
-            new DriveInvoker("ImportExportFileBrowserFunction", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsRoutingConfig);
+            new ImportExportFileBrowserFunction("ImportExportFileBrowserFunction", AssignerRegularity.PerConsole, 0, 0, DisplayAs.DisplayAsRoutingConfig);
         }
     }
 }

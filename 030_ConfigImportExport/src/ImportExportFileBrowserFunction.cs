@@ -8,13 +8,13 @@ using System;
 
 namespace ConfigImportExport
 {
-    public class DriveInvoker : AssignerFunction, IFileBrowserDisplayHandler
+    public class ImportExportFileBrowserFunction : AssignerFunction, IFileBrowserDisplayHandler
     {
         readonly TreeNodeAttribute commandHandler;
         readonly BlockingDialogLauncher busyDialog
             = new BlockingDialogLauncher();
 
-        public DriveInvoker(string name, AssignerRegularity regularity, int id, int subId, DisplayAs displayAs, ValueEventArgs initialValue = null,
+        public ImportExportFileBrowserFunction(string name, AssignerRegularity regularity, int id, int subId, DisplayAs displayAs, ValueEventArgs initialValue = null,
             InputValidity inputValidity = DefaultInputValidity, OutputValidity outputValidity = DefaultOutputValidity, DisplayUnits displayUnits = DisplayUnits.DisplayUnitsUnknown,
             LedColourType ledColour = LedColourType.Green, bool enabled = true)
             : base(name, regularity, id, subId, displayAs, initialValue, inputValidity, outputValidity, displayUnits, ledColour, enabled)
