@@ -10,7 +10,7 @@ namespace ConfigImportExport
 {
     public class ImportExportFileBrowserFunction : AssignerFunction, IFileBrowserDisplayHandler
     {
-        readonly TreeNodeAttribute commandHandler;
+        readonly ImportExportImpl commandHandler;
         readonly BlockingDialogLauncher busyDialog
             = new BlockingDialogLauncher();
 
@@ -19,7 +19,7 @@ namespace ConfigImportExport
             LedColourType ledColour = LedColourType.Green, bool enabled = true)
             : base(name, regularity, id, subId, displayAs, initialValue, inputValidity, outputValidity, displayUnits, ledColour, enabled)
         {
-            commandHandler = new TreeNodeAttribute(this, new AssemblyProvider(), true);
+            commandHandler = new ImportExportImpl(this, new AssemblyProvider(), true);
             commandHandler.CommandInProgressChanged += OnCommandInProgressChanged;
             // Done in the constructor so the dialog starts from a known state and an initial
             // listing is sent to the displays.

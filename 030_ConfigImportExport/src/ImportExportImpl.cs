@@ -92,11 +92,11 @@ namespace ConfigImportExport
     /// <summary>
     /// Class encapsulating the File Navigator UI/Dialog for loading and saving configuration data.
     /// </summary>
-    public class TreeNodeAttribute : FileBrowserCommandHandler
+    public class ImportExportImpl : FileBrowserCommandHandler
     {
         private const string CsvExt = ".csv";
 
-        public TreeNodeAttribute(IFileBrowserDisplayHandler parent, DisplayNameCreator nameMaker, bool flag)
+        public ImportExportImpl(IFileBrowserDisplayHandler parent, DisplayNameCreator nameMaker, bool flag)
             : base(parent, nameMaker, flag)
         {
             // Both panes are rooted at the same directory, so user and system browsing cannot
