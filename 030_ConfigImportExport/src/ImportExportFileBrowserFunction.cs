@@ -19,7 +19,7 @@ namespace ConfigImportExport
             LedColourType ledColour = LedColourType.Green, bool enabled = true)
             : base(name, regularity, id, subId, displayAs, initialValue, inputValidity, outputValidity, displayUnits, ledColour, enabled)
         {
-            commandHandler = new ImportExportImpl(this, new AssemblyProvider(), true);
+            commandHandler = new ImportExportImpl(this, new NameCreator(), true);
             commandHandler.CommandInProgressChanged += OnCommandInProgressChanged;
             // Done in the constructor so the dialog starts from a known state and an initial
             // listing is sent to the displays.
@@ -67,9 +67,9 @@ namespace ConfigImportExport
             AllSendMessage(new ErrorMsgEventArgs(errorStr, StatusMessageDuration.Standard));
         }
 
-        public class AssemblyProvider : DisplayNameCreator
+        public class NameCreator : DisplayNameCreator
         {
-            public AssemblyProvider()
+            public NameCreator()
             {
             }
 
