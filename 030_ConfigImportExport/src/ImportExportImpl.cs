@@ -61,7 +61,7 @@ namespace ConfigImportExport
         public int DisplayIndex { get; set; }
     }
 
-    public static class ToolboxList
+    public static class FormatIdExtensions
     {
         /// <summary>
         /// Returned for any component count not listed, so callers always get a one-element
@@ -84,7 +84,7 @@ namespace ConfigImportExport
         public static IEnumerable<string> DetachBookmark(this FormatId formatId)
         {
             return componentNames.ContainsKey(formatId.NumComponents) ?
-                componentNames[formatId.NumComponents] : ToolboxList.emptyComponentNames;
+                componentNames[formatId.NumComponents] : FormatIdExtensions.emptyComponentNames;
         }
 
     }
