@@ -9,11 +9,11 @@ namespace FrontPanel.Shared
     /// Stateless converter shared through Instance, turning a peak-hold-time value into its full
     /// display name.
     /// </summary>
-    public sealed class SolutionEditor : IValueConverter
+    public sealed class PeakHoldTimeNameConverter : IValueConverter
     {
-        private static readonly SolutionEditor s_instance = new SolutionEditor();
+        private static readonly PeakHoldTimeNameConverter s_instance = new PeakHoldTimeNameConverter();
 
-        public static SolutionEditor Instance
+        public static PeakHoldTimeNameConverter Instance
         {
             get { return s_instance; }
         }
