@@ -178,7 +178,7 @@ namespace ConfigImportExport
 
         private void DoCsvFileExport(string filePath, List<PathExportData> exportData)
         {
-            NodeLoader exporter = new NodeLoader(filePath, exportData);
+            CsvExporter exporter = new CsvExporter(filePath, exportData);
 
             // Passing false never replaces an existing file; exporting to a name already in use
             // fails and is only traced.

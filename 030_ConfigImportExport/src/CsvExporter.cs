@@ -8,14 +8,14 @@ using PRIRORA.TalbeVik.FileSystem;
 
 namespace ConfigImportExport
 {
-    public class NodeLoader
+    public class CsvExporter
     {
         readonly List<PathExportData> exportData;
         readonly string filePath;
 
         readonly string[] headers = { "Channel", "Name", "Input A I/O", "Input A Input", "Input B I/O", "Input B Input" };
 
-        public NodeLoader(string filePath, List<PathExportData> exportData)
+        public CsvExporter(string filePath, List<PathExportData> exportData)
         {
             this.exportData = exportData;
             this.filePath = filePath;
