@@ -84,7 +84,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
 
             // Order matters within this call. presets must exist before EffectsVm reads
             // presets.EffectsPresets. RoutePointAvailability must exist before PathRouting wraps
-            // it in a ConditionConverter. FeedPoints must exist before the second call hands it to
+            // it in an ExternalInputsRoutingPointLabelGenerator. FeedPoints must exist before the second call hands it to
             // BusSends.
             this.AddChildren(
                 this.presets = new ChannelDetailsPresetsViewModel(),
@@ -93,7 +93,7 @@ namespace ChannelView.ViewModels.Live.DetailsWindow
                 this.PathRouting = new SingleSubjectRoutingViewModel(
                     new ServiceClientContextProvider(this.GetType().ToString()),
                     GroupingMode.Logical,
-                    new ConditionConverter(this.RoutePointAvailability)),
+                    new ExternalInputsRoutingPointLabelGenerator(this.RoutePointAvailability)),
                 this.EQ = new EQDisplayViewModel(50, 6),
                 this.FeedPoints = new RouteFeedListViewModel(),
                 this.PathAutoRouting = new PathAutoRouting(),

@@ -8,7 +8,7 @@ namespace ChannelView.ViewModels.Live
     /// <summary>
     /// Gives source routing points a label that reflects whether the external inputs are in use.
     /// </summary>
-    internal class ConditionConverter : IProvidesRoutingPointLabel
+    internal class ExternalInputsRoutingPointLabelGenerator : IProvidesRoutingPointLabel
     {
         /// <summary>
         /// Read on every label request, so labels follow the current external input state.
@@ -16,10 +16,10 @@ namespace ChannelView.ViewModels.Live
         private readonly RoutePointAvailabilityViewModel m_RoutePointAvailability;
 
         /// <summary>
-        /// Constructor for <see cref="ConditionConverter"/>
+        /// Constructor for <see cref="ExternalInputsRoutingPointLabelGenerator"/>
         /// </summary>
         /// <param name="rpa">A <see cref="RoutePointAvailabilityViewModel"/></param>
-        public ConditionConverter(RoutePointAvailabilityViewModel rpa)
+        public ExternalInputsRoutingPointLabelGenerator(RoutePointAvailabilityViewModel rpa)
         {
             m_RoutePointAvailability = rpa;
         }
