@@ -81,7 +81,7 @@ namespace ConfigImportExport
         /// Maps a format to its per-component labels by NumComponents; for example 4 gives L, R,
         /// Ls, Rs, and 5 gives the single empty name.
         /// </summary>
-        public static IEnumerable<string> DetachBookmark(this FormatId formatId)
+        public static IEnumerable<string> ComponentNames(this FormatId formatId)
         {
             return componentNames.ContainsKey(formatId.NumComponents) ?
                 componentNames[formatId.NumComponents] : FormatIdExtensions.emptyComponentNames;

@@ -161,7 +161,7 @@ namespace PRIRORA.ConfigImportExport.ViewModels
                 if (Regularity == AssignerRegularity.PerChan)
                 {
                     var suffixStrings = pathData.FormatIdData
-                                                .DetachBookmark()
+                                                .ComponentNames()
                                                 .ToArray();
                     result.Add(new DualInputPathExportData(Regularity, pathData.DisplayIndex, pathData.Name, suffixStrings));
                 }
