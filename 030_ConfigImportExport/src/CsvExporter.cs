@@ -21,7 +21,7 @@ namespace ConfigImportExport
             this.filePath = filePath;
         }
 
-        public bool JoinAspect(bool overwrite)
+        public bool Export(bool overwrite)
         {
             // An empty list gives false and no file, so there is never a file holding only a
             // header row.

@@ -182,7 +182,7 @@ namespace ConfigImportExport
 
             // Passing false never replaces an existing file; exporting to a name already in use
             // fails and is only traced.
-            bool fileCreated = exporter.JoinAspect(false);
+            bool fileCreated = exporter.Export(false);
 
             if (!fileCreated)
             {

@@ -41,7 +41,7 @@ namespace PRIRORA.Tests.ConfigImportExport
             var kick = Channel(1, "Kick", "");
             string file = Path.Combine(dir, "paths.csv");
 
-            Assert.True(new CsvExporter(file, new List<PathExportData> { vox, kick }).JoinAspect(false));
+            Assert.True(new CsvExporter(file, new List<PathExportData> { vox, kick }).Export(false));
 
             Assert.Equal(new[]
             {
@@ -55,12 +55,12 @@ namespace PRIRORA.Tests.ConfigImportExport
         public void NothingIsWrittenForNoPathsOrOverAnExistingFile()
         {
             string empty = Path.Combine(dir, "empty.csv");
-            Assert.False(new CsvExporter(empty, new List<PathExportData>()).JoinAspect(false));
+            Assert.False(new CsvExporter(empty, new List<PathExportData>()).Export(false));
             Assert.False(File.Exists(empty));
 
             string existing = Path.Combine(dir, "existing.csv");
             File.WriteAllText(existing, "kept");
-            Assert.False(new CsvExporter(existing, new List<PathExportData> { Channel(1, "Kick", "") }).JoinAspect(false));
+            Assert.False(new CsvExporter(existing, new List<PathExportData> { Channel(1, "Kick", "") }).Export(false));
             Assert.Equal("kept", File.ReadAllText(existing));
         }
 
@@ -72,7 +72,7 @@ namespace PRIRORA.Tests.ConfigImportExport
             pair.Input1RouteInfo[0].DeviceName = "Stage box 1";
             string file = Path.Combine(dir, "other.csv");
 
-            Assert.True(new CsvExporter(file, new List<PathExportData> { aux, pair }).JoinAspect(false));
+            Assert.True(new CsvExporter(file, new List<PathExportData> { aux, pair }).Export(false));
 
             var lines = File.ReadAllLines(file);
             Assert.Equal(",,,,,", lines[1]);
