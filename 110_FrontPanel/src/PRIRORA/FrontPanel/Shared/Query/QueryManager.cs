@@ -220,7 +220,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         return this.queryFunctionModes.TryGetValueOrDefault(regularity, QueryMode.Compressed);
     }
 
-    internal ShowMode ExtractTextFile(AssignerRegularity regularity)
+    internal ShowMode GetShowMode(AssignerRegularity regularity)
     {
         // A regularity with no configured show mode defaults to Off.
         return this.showFunctionModes.TryGetValueOrDefault(regularity, ShowMode.Routes);
@@ -363,7 +363,7 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         }
 
         QueryMode queryMode = this.GetQueryMode(queryFn.Regularity);
-        ShowMode showMode = this.ExtractTextFile(queryFn.Regularity);
+        ShowMode showMode = this.GetShowMode(queryFn.Regularity);
         // A path with no registered QueryFunction is rejected above, so the overload always
         // receives a known regularity here.
         this.Query(queriedPath, tileId, queryMode, showMode);
