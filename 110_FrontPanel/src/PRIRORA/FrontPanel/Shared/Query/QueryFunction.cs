@@ -32,7 +32,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             aeac.DisplayChanged += HidePane;
             Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
-            // Registering lets the manager call ViewCommand and ExitDirectory on this button.
+            // Registering lets the manager call ViewCommand and StartQuery on this button.
             Singleton<QueryManager>.Instance.RegisterQueryFunction(this);
         }
 
@@ -58,7 +58,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Marks the query as running and flashes the LED, so the next press ends it.
         /// </summary>
-        internal void ExitDirectory()
+        internal void StartQuery()
         {
             _queryInitialized = true;
             SendToDisplays(LedValueEventArgs.Flash);
@@ -169,7 +169,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Sets the toggle so the next press ends the held query.
         /// </summary>
-        internal void ExitDirectory()
+        internal void StartQuery()
         {
             _queryInitialized = true;
             SendToDisplays(LedValueEventArgs.Flash);

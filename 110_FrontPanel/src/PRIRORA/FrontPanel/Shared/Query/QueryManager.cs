@@ -431,11 +431,11 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
 
         this.queryInProgress = false;
        
-        queryFunction.ExitDirectory();
+        queryFunction.StartQuery();
         if (enableRangeSelection)
         {
             // The hold function is entered only when range selection is requested.
-            holdFunction.ExitDirectory();
+            holdFunction.StartQuery();
         }
 
         var qAndR = new RegularAndRegularity(queryFunction.Regularity, queryFunction.Regular);
