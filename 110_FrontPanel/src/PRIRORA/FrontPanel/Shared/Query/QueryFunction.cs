@@ -32,7 +32,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             aeac.DisplayChanged += HidePane;
             Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
-            // Registering lets the manager call ViewCommand and StartQuery on this button.
+            // Registering lets the manager call EndQuery and StartQuery on this button.
             Singleton<QueryManager>.Instance.RegisterQueryFunction(this);
         }
 
@@ -49,7 +49,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Marks the query as ended and turns the LED off, so the next press starts a new query.
         /// </summary>
-        internal void ViewCommand()
+        internal void EndQuery()
         {
             _queryInitialized = false;
             SendToDisplays(LedValueEventArgs.Off);
@@ -160,7 +160,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Clears the toggle so the next press starts a held query again.
         /// </summary>
-        internal void ViewCommand()
+        internal void EndQuery()
         {
             _queryInitialized = false;
             SendToDisplays(LedValueEventArgs.Off);

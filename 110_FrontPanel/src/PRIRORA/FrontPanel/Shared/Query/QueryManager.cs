@@ -548,10 +548,10 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
         var directory = this.GetQueryFunction(current);
         // Both functions are assumed to be registered for the current path. A missing hold
         // function would fail here, even when the query ran without range selection.
-        directory.ViewCommand();
+        directory.EndQuery();
 
         QueryHoldFunction page = this.GetQueryHoldFunction(current);
-        page.ViewCommand();
+        page.EndQuery();
 
         // Propagation is stopped before the path is cleared, because result callbacks read the
         // current path.
