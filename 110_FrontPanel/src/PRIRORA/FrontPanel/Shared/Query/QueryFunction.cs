@@ -29,7 +29,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryFunction_HelperCtrl", AssignerRegularity.PerAutomatic);
             // The button is enabled only while the PathInUse LED for this channel is on, so the
             // button lights only while its path is in use.
-            aeac.DisplayChanged += HidePane;
+            aeac.DisplayChanged += OnPathInUseChanged;
             Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
             // Registering lets the manager call EndQuery and StartQuery on this button.
@@ -39,7 +39,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Non-LED display values are ignored and leave the enable state as it is.
         /// </summary>
-        private void HidePane(object nameToken, ValueEventArgs e)
+        private void OnPathInUseChanged(object nameToken, ValueEventArgs e)
         {
             if (e is LedValueEventArgs ledValue)
             {
@@ -144,13 +144,13 @@ namespace PRIRORA.FrontPanel.Shared.Query
             // Then the helper control that hides the pane.
             AutoEventAssignerControl aeac = new AutoEventAssignerControl("QueryPHFunction_HelperCtrl", AssignerRegularity.PerAutomatic);
             // Same PathInUse gating as QueryFunction, through its own helper control.
-            aeac.DisplayChanged += HidePane;
+            aeac.DisplayChanged += OnPathInUseChanged;
             Assigner.TheAssigner.AssignByName(aeac, "PathInUse", regularity, regular, 0);
 
             Singleton<QueryManager>.Instance.RegisterQueryHoldFunction(this);
         }
 
-        private void HidePane(object nameToken, ValueEventArgs e)
+        private void OnPathInUseChanged(object nameToken, ValueEventArgs e)
         {
             if (e is LedValueEventArgs ledValue)
             {
