@@ -545,13 +545,13 @@ public class QueryManager : Singleton<QueryManager>, IHandlesQueryEvents, IUsesQ
 
         RegularAndRegularity current = this.currentFunction.CurrentRegularAndRegularity();
 
-        var directory = this.GetQueryFunction(current);
+        var queryFunction = this.GetQueryFunction(current);
         // Both functions are assumed to be registered for the current path. A missing hold
         // function would fail here, even when the query ran without range selection.
-        directory.EndQuery();
+        queryFunction.EndQuery();
 
-        QueryHoldFunction page = this.GetQueryHoldFunction(current);
-        page.EndQuery();
+        QueryHoldFunction holdFunction = this.GetQueryHoldFunction(current);
+        holdFunction.EndQuery();
 
         // Propagation is stopped before the path is cleared, because result callbacks read the
         // current path.
