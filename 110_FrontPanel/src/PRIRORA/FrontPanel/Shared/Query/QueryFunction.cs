@@ -201,10 +201,10 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 int tileId = tileInfo.OriginatingTileInfo.TileId;
                 RegularAndRegularity query = new RegularAndRegularity(Regularity, Regular);
 
-                ShowMode textFile = Singleton<QueryManager>.Instance.GetShowMode(Regularity);
+                ShowMode showMode = Singleton<QueryManager>.Instance.GetShowMode(Regularity);
                 // Unlike QueryFunction, this passes the tile id, the hold mode and the show mode
                 // for the channel's regularity.
-                Singleton<QueryManager>.Instance.Query(query , (int?) tileId, QueryMode.Compressed ,textFile,true);
+                Singleton<QueryManager>.Instance.Query(query , (int?) tileId, QueryMode.Compressed ,showMode,true);
             }
             else
             {
