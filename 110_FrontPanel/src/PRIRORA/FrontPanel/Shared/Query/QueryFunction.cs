@@ -204,7 +204,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 ShowMode showMode = Singleton<QueryManager>.Instance.GetShowMode(Regularity);
                 // Unlike QueryFunction, this passes the tile id, the hold mode and the show mode
                 // for the channel's regularity.
-                Singleton<QueryManager>.Instance.Query(query , (int?) tileId, QueryMode.Compressed ,showMode,true);
+                Singleton<QueryManager>.Instance.Query(query , tileId, QueryMode.Compressed ,showMode,true);
             }
             else
             {
