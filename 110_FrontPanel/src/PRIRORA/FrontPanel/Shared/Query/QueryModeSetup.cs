@@ -53,9 +53,9 @@ namespace PRIRORA.FrontPanel.Shared.Query
                         ? new[] { AssignerRegularity.PerMixMinus }
                         : new AssignerRegularity[0]).ToArray();
 
-        private readonly Dictionary<AssignerRegularity, GenericFunction> nameToken = new Dictionary<AssignerRegularity, GenericFunction>();
+        private readonly Dictionary<AssignerRegularity, GenericFunction> queryModeFunctions = new Dictionary<AssignerRegularity, GenericFunction>();
 
-        private readonly Dictionary<AssignerRegularity, GenericFunction> reasonCount = new Dictionary<AssignerRegularity, GenericFunction>();
+        private readonly Dictionary<AssignerRegularity, GenericFunction> showModeFunctions = new Dictionary<AssignerRegularity, GenericFunction>();
 
         public QueryModeSetup()
         {
@@ -68,7 +68,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 // Dictionary.Add throws on a duplicate key, so every path in the list must be
                 // distinct.
                 var queryModeGenericFunction = new QueryModeFunction(queryModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<QueryMode>.GetEnumValueEventArgs(default(QueryMode)), regularityToSetUp);
-                nameToken.Add(regularityToSetUp, queryModeGenericFunction);
+                queryModeFunctions.Add(regularityToSetUp, queryModeGenericFunction);
                 foreach (QueryMode keyType in Enum.GetValues(typeof(QueryMode)).Cast<QueryMode>())
                 {
                     // One switch per query mode, bound to the selector by the shared id string, so
@@ -79,7 +79,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 }
                 var showModeGenericFunctionId = string.Format("ShowModeEnumGenericFunction{0}", regularityToSetUp);
                 var showModeGenericFunction = new ShowModeEnumGenericFunction(showModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, EnumValueEventArgs<ShowMode>.GetEnumValueEventArgs(default(ShowMode)), regularityToSetUp);
-                reasonCount.Add(regularityToSetUp, showModeGenericFunction);
+                showModeFunctions.Add(regularityToSetUp, showModeGenericFunction);
                 foreach (ShowMode keyType in Enum.GetValues(typeof(ShowMode)).Cast<ShowMode>())
                 {
                     // For example, the Monitor path with ShowMode.Routes gives
@@ -134,12 +134,12 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// </summary>
         public GenericFunction QueryModeFunctionFromRegularity(AssignerRegularity regularity)
         {
-            return nameToken.TryGetValueOrDefault(regularity, null);
+            return queryModeFunctions.TryGetValueOrDefault(regularity, null);
         }
 
         public GenericFunction ShowModeFunctionFromRegularity(AssignerRegularity regularity)
         {
-            return reasonCount.TryGetValueOrDefault(regularity, null);
+            return showModeFunctions.TryGetValueOrDefault(regularity, null);
         }
 
         private static bool CleanAspect(AssignerRegularity nameToken)
