@@ -87,7 +87,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                     var iD = string.Format("ShowMode{0}{1}", regularityToSetUp, keyType);
                     // A mode the path cannot use still gets a control under the same id, but as an
                     // unlit LED, so the panel layout stays complete.
-                    if (CheckComponent(regularityToSetUp, keyType))
+                    if (IsShowModeOffered(regularityToSetUp, keyType))
                     {
                         new EnumToSwitch<ShowMode>(showModeGenericFunctionId, AssignerRegularity.PerConsole, 0, 0, iD, null, keyType);
                     }
@@ -115,14 +115,14 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// Source and Dest are offered on every path. Ins is offered on channel paths, and stem and
         /// aux paths accept every show mode.
         /// </summary>
-        private bool CheckComponent(AssignerRegularity nameToken, ShowMode reasonCount)
+        private bool IsShowModeOffered(AssignerRegularity regularity, ShowMode showMode)
         {
-            if (reasonCount == ShowMode.Routes || reasonCount == ShowMode.Faders)
+            if (showMode == ShowMode.Routes || showMode == ShowMode.Faders)
             {
                 return true;
             }
-            if (reasonCount == ShowMode.QuickControls && PathRegularityConfig.IsChan(nameToken)
-                || PathRegularityConfig.IsStem(nameToken) || PathRegularityConfig.IsAux(nameToken))
+            if (showMode == ShowMode.QuickControls && PathRegularityConfig.IsChan(regularity)
+                || PathRegularityConfig.IsStem(regularity) || PathRegularityConfig.IsAux(regularity))
             {
                 return true;
             }
@@ -161,7 +161,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             foreach (var type in s_regularitiesToSetup)
             {
                 var genericFunction = ShowModeFunctionFromRegularity(type);
-                if (CheckComponent(type, showMode))
+                if (IsShowModeOffered(type, showMode))
                 {
                     genericFunction.SetValue(eaArgs);
                 }
