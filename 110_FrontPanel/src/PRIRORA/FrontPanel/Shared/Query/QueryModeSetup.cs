@@ -100,7 +100,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
                 var id = string.Format("VcaQueryMode{0}", regularityToSetUp);
                 // Only stem and aux paths get a working VCA query toggle; the rest get an unlit
                 // LED.
-                if (CleanAspect(regularityToSetUp))
+                if (HasVcaQueryMode(regularityToSetUp))
                 {
                     new VcaQueryModeFunction(id, AssignerRegularity.PerConsole, 0, 0, showModeGenericFunction);
                 }
@@ -142,9 +142,9 @@ namespace PRIRORA.FrontPanel.Shared.Query
             return showModeFunctions.TryGetValueOrDefault(regularity, null);
         }
 
-        private static bool CleanAspect(AssignerRegularity nameToken)
+        private static bool HasVcaQueryMode(AssignerRegularity regularity)
         {
-            if (PathRegularityConfig.IsStem(nameToken) || PathRegularityConfig.IsAux(nameToken))
+            if (PathRegularityConfig.IsStem(regularity) || PathRegularityConfig.IsAux(regularity))
             {
                 return true;
             }
