@@ -22,7 +22,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             // This mirror control is assigned to the show-mode selector's id, so its
             // DisplayChanged event fires whenever that show mode changes.
             var mirror = new EventAssignerControl(name + ".ShowModeCtrl", regularity, regular, index);
-            mirror.DisplayChanged += DisconnectPlugin;
+            mirror.DisplayChanged += OnShowModeChanged;
 
             Assigner.TheAssigner.AssignById(mirror, showModeEnumGenericFunction.GenericAssignerFunction.Id);
         }
@@ -33,7 +33,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// In Source mode the switch takes no input; any other show mode frees it. Values that are
         /// not show modes are ignored.
         /// </summary>
-        private void DisconnectPlugin(object sender, ValueEventArgs e)
+        private void OnShowModeChanged(object sender, ValueEventArgs e)
         {
             var eaArgs = e as EnumValueEventArgs<ShowMode>;
             if (eaArgs != null)
