@@ -11,21 +11,21 @@ namespace PRIRORA.Effects.ViewModels.Tools
         {
         }
 
-        private double? AddCommand(MeterEntry? nameToken, int reasonCount)
+        private double? ReadSlotValue(MeterEntry? firstMeter, int slot)
         {
             // Returns null when there is no meter entry, so the caller writes the reset value for
             // that slot; otherwise reads the meter at offset MeterNum + slot.
-            return !nameToken.HasValue
+            return !firstMeter.HasValue
                 ? (double?)null
-                : MeterSlots.GetRawDspMeterValueByIndex(nameToken.Value.MeterNum + reasonCount, (int)nameToken.Value.MeterType);
+                : MeterSlots.GetRawDspMeterValueByIndex(firstMeter.Value.MeterNum + slot, (int)firstMeter.Value.MeterType);
         }
 
         public void ReadMeters(MeterEntry? firstMeterCentreLeft, MeterEntry? firstMeterRight, int firstSlot, int lastSlot)
         {
             for (var slot = firstSlot; slot <= lastSlot; slot++)
             {
-                var slotVal_CentreLeft = AddCommand(firstMeterCentreLeft, slot);
-                var slotVal_Right = AddCommand(firstMeterRight, slot);
+                var slotVal_CentreLeft = ReadSlotValue(firstMeterCentreLeft, slot);
+                var slotVal_Right = ReadSlotValue(firstMeterRight, slot);
 
                 var slotVal_converter = new[]
                 {
