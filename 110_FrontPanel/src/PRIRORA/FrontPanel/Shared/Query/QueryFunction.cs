@@ -39,7 +39,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
         /// <summary>
         /// Non-LED display values are ignored and leave the enable state as it is.
         /// </summary>
-        private void OnPathInUseChanged(object nameToken, ValueEventArgs e)
+        private void OnPathInUseChanged(object sender, ValueEventArgs e)
         {
             if (e is LedValueEventArgs ledValue)
             {
@@ -150,7 +150,7 @@ namespace PRIRORA.FrontPanel.Shared.Query
             Singleton<QueryManager>.Instance.RegisterQueryHoldFunction(this);
         }
 
-        private void OnPathInUseChanged(object nameToken, ValueEventArgs e)
+        private void OnPathInUseChanged(object sender, ValueEventArgs e)
         {
             if (e is LedValueEventArgs ledValue)
             {
