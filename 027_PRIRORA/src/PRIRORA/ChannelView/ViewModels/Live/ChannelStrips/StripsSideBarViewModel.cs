@@ -43,7 +43,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
 
             // Subscribed for the life of this object; it tracks path link mode to claim or release
             // the select switches.
-            PathListLinking.LinkMode.ValueChanged += ToggleToolbarAndAddCommand;
+            PathListLinking.LinkMode.ValueChanged += OnLinkModeChanged;
         }
 
         public BankSelectorViewModel BankSelector
@@ -122,7 +122,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
         /// <summary>
         /// Every mode other than PathLinkOff counts as linked.
         /// </summary>
-        private void ToggleToolbarAndAddCommand(object nameToken, EventArgs reasonCount)
+        private void OnLinkModeChanged(object sender, EventArgs e)
         {
             // When linking is off, PathLink is released on both the GUI strip and tile select
             // switch managers, and the flag is cleared so the next link mode assigns again.
