@@ -64,7 +64,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
                 logInitialized = value;
                 // The label is recomputed on every change of DAW or user key mode, before the
                 // property change is raised.
-                UncheckWindowAndAddCommand();
+                UpdateActiveSelectedControlText();
                 OnPropertyChanged("SelectedDawViewModel");
             }
         }
@@ -82,7 +82,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
                 }
 
                 managerToken = value;
-                UncheckWindowAndAddCommand();
+                UpdateActiveSelectedControlText();
                 OnPropertyChanged("IsUserKeysSelected");
             }
         }
@@ -117,7 +117,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             }
         }
 
-        private void UncheckWindowAndAddCommand()
+        private void UpdateActiveSelectedControlText()
         {
             // User key mode takes priority over the DAW selection, so the label shows "User Keys"
             // whatever DAW is selected.
