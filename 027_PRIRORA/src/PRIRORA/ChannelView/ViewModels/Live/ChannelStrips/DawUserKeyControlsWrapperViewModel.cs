@@ -16,7 +16,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
     {
         private const string logCollection = "DawUserKeys.";
         private const string generatorPosition = "DAW";
-        private const string propStoreCount = "User Keys";
+        private const string userKeysText = "User Keys";
         private readonly Dictionary<int, DawPopoutViewModel> dataInitialized;
         private readonly UserKeyButtonsViewModel lineID;
         private DawPopoutViewModel logInitialized;
@@ -123,7 +123,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             // whatever DAW is selected.
             if (IsUserKeysSelected)
             {
-                ActiveSelectedControlText = propStoreCount;
+                ActiveSelectedControlText = userKeysText;
                 return;
             }
 
