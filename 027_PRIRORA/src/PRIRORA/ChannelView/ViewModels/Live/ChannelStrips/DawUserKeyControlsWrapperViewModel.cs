@@ -30,7 +30,7 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             dataInitialized = AssignerRegularityHelper.AllRegulars(AssignerRegularity.PerDawControlMidiPort)
                 .ToDictionary(nameToken => nameToken, nameToken => new DawPopoutViewModel(nameToken));
 
-            DawPopoutViewModels.Values.ForEach(ExitSymbolAndAddCommand);
+            DawPopoutViewModels.Values.ForEach(AddDawPopout);
 
             AddChildren(lineID = new UserKeyButtonsViewModel());
 
@@ -131,9 +131,9 @@ namespace PRIRORA.ChannelView.ViewModels.Live.ChannelStrips
             ActiveSelectedControlText = "DAW " + SelectedDawViewModel.DawNum;
         }
 
-        private void ExitSymbolAndAddCommand(DawPopoutViewModel nameToken)
+        private void AddDawPopout(DawPopoutViewModel dawPopout)
         {
-            AddChildren(nameToken);
+            AddChildren(dawPopout);
         }
     }
 }
