@@ -213,7 +213,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
             if (nameToken != null)
             {
                 // a regularityRegularValue event
-                FormatBuilderAndAddCommand(nameToken);
+                UpdateAvailabilities(nameToken);
             }
             else
             {
@@ -223,7 +223,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
             }
         }
 
-        private void FormatBuilderAndAddCommand(RegularityRegularValueEventArgs nameToken)
+        private void UpdateAvailabilities(RegularityRegularValueEventArgs nameToken)
         {
             var oldRegularity = lastNameToken?.Regularity ?? default(AssignerRegularity);
             // Recomputation runs only once a prepare of the regular kind has arrived, and only
