@@ -30,7 +30,7 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
         /// The last display value that was applied. Its regularity is the baseline that decides
         /// whether a new value leads to a recompute.
         /// </summary>
-        private RegularityRegularValueEventArgs lastNameToken;
+        private RegularityRegularValueEventArgs lastPathId;
 
         public SectionAvailabilitiesViewModel() : base()
         {
@@ -209,11 +209,11 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
         protected override void HandleDisplay(ValueEventArgs valueEventArgs)
         {
 
-            var nameToken = valueEventArgs as RegularityRegularValueEventArgs;
-            if (nameToken != null)
+            var pathId = valueEventArgs as RegularityRegularValueEventArgs;
+            if (pathId != null)
             {
                 // a regularityRegularValue event
-                UpdateAvailabilities(nameToken);
+                UpdateAvailabilities(pathId);
             }
             else
             {
@@ -223,19 +223,19 @@ namespace ChannelView.ViewModels.Live.ChannelStrips
             }
         }
 
-        private void UpdateAvailabilities(RegularityRegularValueEventArgs nameToken)
+        private void UpdateAvailabilities(RegularityRegularValueEventArgs pathId)
         {
-            var oldRegularity = lastNameToken?.Regularity ?? default(AssignerRegularity);
+            var oldRegularity = lastPathId?.Regularity ?? default(AssignerRegularity);
             // Recomputation runs only once a prepare of the regular kind has arrived, and only
             // when the regularity differs from the last one handled. Comparison is against
             // default(AssignerRegularity) before any token is stored, so a first token whose
             // regularity equals the default is skipped and the flags keep their initial false.
-            if (AssignedToActivePath && nameToken != null && !nameToken.Regularity.Equals(oldRegularity))
+            if (AssignedToActivePath && pathId != null && !pathId.Regularity.Equals(oldRegularity))
             {
                 // The token is recorded only when it passes the guard, so a token that arrives
                 // before the path is assigned is dropped rather than held for later.
-                lastNameToken = nameToken;
-                var regularity = lastNameToken.Regularity;
+                lastPathId = pathId;
+                var regularity = lastPathId.Regularity;
 
                 // set up the visibility booleans
                 var newInputAvailable = PathRegularityConfig.HasStandardInput(regularity) || PathRegularityConfig.HasDoubleInput(regularity) || PathRegularityConfig.HasRoutableABInputs(regularity) || PathRegularityConfig.HasRoutableOutput(regularity);
