@@ -530,7 +530,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
             // The folder is used as both the current position and the limit, so the pane cannot go
             // above it.
-            limitDirInfo = DisposeAction(limitDirInfo, dirToDisplay, dirToDisplay);
+            limitDirInfo = SetAndCheckNewLimitDirInfo(limitDirInfo, dirToDisplay, dirToDisplay);
             ShowDomain(panelType, limitDirInfo);
         }
 
@@ -555,7 +555,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// Returns a new position only when both strings are non-blank and both folders exist;
         /// otherwise, or on any exception, the pane keeps its previous state.
         /// </summary>
-        private LimitDirInfo DisposeAction(LimitDirInfo currentLimitDirInfo, string newCurPath, string newLimitPath)
+        private LimitDirInfo SetAndCheckNewLimitDirInfo(LimitDirInfo currentLimitDirInfo, string newCurPath, string newLimitPath)
         {
             if (string.IsNullOrWhiteSpace(newCurPath))
             {
