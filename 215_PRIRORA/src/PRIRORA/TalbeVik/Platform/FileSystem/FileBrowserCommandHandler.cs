@@ -379,7 +379,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             {
                 // Clears the in-progress command by raising the event with null, whether the
                 // command succeeded or failed.
-                BatchBuildPackage(null);
+                OnCommandInProgress(null);
             }
 
             // The panes are refreshed and other handlers are notified even after a failed command,
@@ -405,7 +405,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// Reports the command in progress to listeners; a null command means none. Listener
         /// exceptions are logged so that they cannot abort the file command.
         /// </summary>
-        private void BatchBuildPackage(FileCommand? fileCommand)
+        private void OnCommandInProgress(FileCommand? fileCommand)
         {
             try
             {
@@ -421,7 +421,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         {
             // Command arguments come from FirstArgument; commands that use First() fail with an
             // exception if that list is empty, and the caller reports it as a general error.
-            BatchBuildPackage(args.FileCmd);
+            OnCommandInProgress(args.FileCmd);
             lock (m_lock) switch (args.FileCmd)
             {
                 case FileCommand.ChangeDir:
