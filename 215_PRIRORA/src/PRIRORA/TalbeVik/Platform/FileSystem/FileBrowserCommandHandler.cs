@@ -259,7 +259,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                 {
                     // Any exception while building either pane is logged and reported, and no
                     // browse data is sent for that refresh.
-                    DeploySelection();
+                    UpdateLeftPane();
 
                     if (m_sendBothLeftAndRight)
                     {
@@ -285,7 +285,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// current folder has gone, then reads the listing, metadata, drives and highlight, and
         /// finally builds display names.
         /// </summary>
-        private void DeploySelection()
+        private void UpdateLeftPane()
         {
             UpdateDirInfo(ref m_leftBrowseDirInfo);
             m_guiData.LhsBrowseDir = FileSystemFuncs.GetDirItem(m_leftBrowseDirInfo.CurPos);
