@@ -263,7 +263,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
                     if (m_sendBothLeftAndRight)
                     {
-                        NavigateTreeNode();
+                        UpdateRightPane();
                     }
 
                     if (m_browserUiEnabled)
@@ -323,7 +323,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             m_highlightedPath = null;
         }
 
-        private void NavigateTreeNode()
+        private void UpdateRightPane()
         {
             UpdateDirInfo(ref m_rightBrowseDirInfo);
             m_guiData.RhsBrowseDir = FileSystemFuncs.GetDirItem(m_rightBrowseDirInfo.CurPos);
