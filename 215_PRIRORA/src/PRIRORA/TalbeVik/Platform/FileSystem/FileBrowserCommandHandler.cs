@@ -296,7 +296,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             FormatNetwork(m_guiData.LhsDirItems);
             m_guiData.AvailableLhsDrives = FileSystemFuncs.DiskMgr.GetAvailableDrives();
 
-            DeployBookmark();
+            ApplyHighlight();
 
             m_guiData.LhsDirItems.ForEach(DisplayNameCreator.MakeDisplayName);
         }
@@ -307,7 +307,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             return GetExtensionFilterList().Select(x => "*" + x);
         }
 
-        private void DeployBookmark()
+        private void ApplyHighlight()
         {
             // A highlight is applied to a single refresh only; it is cleared after use, even when
             // no item matches.
