@@ -292,7 +292,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // The browse limit is taken from the path itself, so a folder under the system or user
             // top-level dir stops there, and anything else stops at its drive root.
             m_guiData.LhsBrowseDir.UpdateBrowseLimit(GetBrowseLimit(m_guiData.LhsBrowseDir));
-            m_guiData.LhsDirItems = FileSystemFuncs.GetDirContents(m_leftBrowseDirInfo, RemoveCondition());
+            m_guiData.LhsDirItems = FileSystemFuncs.GetDirContents(m_leftBrowseDirInfo, GetExtensionPatterns());
             FormatNetwork(m_guiData.LhsDirItems);
             m_guiData.AvailableLhsDrives = FileSystemFuncs.DiskMgr.GetAvailableDrives();
 
@@ -301,7 +301,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             m_guiData.LhsDirItems.ForEach(DisplayNameCreator.MakeDisplayName);
         }
 
-        private IEnumerable<string> RemoveCondition()
+        private IEnumerable<string> GetExtensionPatterns()
         {
             // Turns each extension into a wildcard pattern, for example ".show" becomes "*.show".
             return GetExtensionFilterList().Select(x => "*" + x);
@@ -328,7 +328,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             UpdateDirInfo(ref m_rightBrowseDirInfo);
             m_guiData.RhsBrowseDir = FileSystemFuncs.GetDirItem(m_rightBrowseDirInfo.CurPos);
             m_guiData.RhsBrowseDir.UpdateBrowseLimit(GetBrowseLimit(m_guiData.RhsBrowseDir));
-            m_guiData.RhsDirItems = FileSystemFuncs.GetDirContents(m_rightBrowseDirInfo, RemoveCondition());
+            m_guiData.RhsDirItems = FileSystemFuncs.GetDirContents(m_rightBrowseDirInfo, GetExtensionPatterns());
             FormatNetwork(m_guiData.RhsDirItems);
             m_guiData.AvailableRhsDrives = FileSystemFuncs.DiskMgr.GetAvailableDrives();
 
