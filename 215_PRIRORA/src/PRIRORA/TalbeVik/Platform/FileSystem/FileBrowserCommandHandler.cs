@@ -293,7 +293,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // top-level dir stops there, and anything else stops at its drive root.
             m_guiData.LhsBrowseDir.UpdateBrowseLimit(GetBrowseLimit(m_guiData.LhsBrowseDir));
             m_guiData.LhsDirItems = FileSystemFuncs.GetDirContents(m_leftBrowseDirInfo, GetExtensionPatterns());
-            FormatNetwork(m_guiData.LhsDirItems);
+            ReadMetadata(m_guiData.LhsDirItems);
             m_guiData.AvailableLhsDrives = FileSystemFuncs.DiskMgr.GetAvailableDrives();
 
             ApplyHighlight();
@@ -329,13 +329,13 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             m_guiData.RhsBrowseDir = FileSystemFuncs.GetDirItem(m_rightBrowseDirInfo.CurPos);
             m_guiData.RhsBrowseDir.UpdateBrowseLimit(GetBrowseLimit(m_guiData.RhsBrowseDir));
             m_guiData.RhsDirItems = FileSystemFuncs.GetDirContents(m_rightBrowseDirInfo, GetExtensionPatterns());
-            FormatNetwork(m_guiData.RhsDirItems);
+            ReadMetadata(m_guiData.RhsDirItems);
             m_guiData.AvailableRhsDrives = FileSystemFuncs.DiskMgr.GetAvailableDrives();
 
             m_guiData.RhsDirItems.ForEach(DisplayNameCreator.MakeDisplayName);
         }
 
-        private void FormatNetwork(IEnumerable<DirItem> itemList)
+        private void ReadMetadata(IEnumerable<DirItem> itemList)
         {
             foreach (var item in itemList)
             {
