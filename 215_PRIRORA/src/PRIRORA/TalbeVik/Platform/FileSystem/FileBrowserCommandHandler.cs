@@ -359,7 +359,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
             try
             {
-                SelectMenu(args);
+                HandleFileCommand(args);
             }
             catch (FileOpException ex)
             {
@@ -417,7 +417,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
         }
 
-        private void SelectMenu(FileCmdAssignerArgs args)
+        private void HandleFileCommand(FileCmdAssignerArgs args)
         {
             // Command arguments come from FirstArgument; commands that use First() fail with an
             // exception if that list is empty, and the caller reports it as a general error.
