@@ -425,7 +425,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             lock (m_lock) switch (args.FileCmd)
             {
                 case FileCommand.ChangeDir:
-                    UnregisterFunction(args.PaneType, args.FirstArgument.First());
+                    ChangeDir(args.PaneType, args.FirstArgument.First());
                     break;
                 case FileCommand.ChangeDisk:
                     ChangeDisk(args.PaneType, GetRootDir(args.FirstArgument.First()));
@@ -512,7 +512,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         }
 
 
-        private void UnregisterFunction(BrowserPaneType panelType, string dirToDisplay)
+        private void ChangeDir(BrowserPaneType panelType, string dirToDisplay)
         {
             var limitDirInfo = LoadBuilder(panelType);
 
