@@ -440,13 +440,13 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                         args.SecondArgument != null ? Path.Combine(args.FirstArgument.First(), args.SecondArgument) : null;
                     break;
                 case FileCommand.SetSystemTemplateFilesMode:
-                    ExtractControl(args.PaneType, SystemTopLevelDir);
+                    SetFilesMode(args.PaneType, SystemTopLevelDir);
                     break;
                 case FileCommand.SetUserTemplateFilesMode:
-                    ExtractControl(args.PaneType, UserTemplatesTopLevelDir);
+                    SetFilesMode(args.PaneType, UserTemplatesTopLevelDir);
                     break;
                 case FileCommand.SetUserFilesMode:
-                    ExtractControl(args.PaneType, UserTopLevelDir);
+                    SetFilesMode(args.PaneType, UserTopLevelDir);
                     break;
                 case FileCommand.Delete:
                     FileSystemFuncs.UserDeleteFiles(args.FirstArgument, BannedPathsInfo);
@@ -524,7 +524,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             ShowDomain(panelType, limitDirInfo);
         }
 
-        private void ExtractControl(BrowserPaneType panelType, string dirToDisplay)
+        private void SetFilesMode(BrowserPaneType panelType, string dirToDisplay)
         {
             var limitDirInfo = LoadBuilder(panelType);
 
