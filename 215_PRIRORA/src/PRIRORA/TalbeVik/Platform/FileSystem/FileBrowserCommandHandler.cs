@@ -521,7 +521,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             limitDirInfo = String.IsNullOrEmpty(dirToDisplay)
                                ? FileSystemFuncs.AscendBrowseDir(limitDirInfo)
                                : FileSystemFuncs.ChangeBrowseDir(limitDirInfo, dirToDisplay, false);
-            ShowDomain(panelType, limitDirInfo);
+            SetPaneDirInfo(panelType, limitDirInfo);
         }
 
         private void SetFilesMode(BrowserPaneType panelType, string dirToDisplay)
@@ -531,10 +531,10 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // The folder is used as both the current position and the limit, so the pane cannot go
             // above it.
             limitDirInfo = SetAndCheckNewLimitDirInfo(limitDirInfo, dirToDisplay, dirToDisplay);
-            ShowDomain(panelType, limitDirInfo);
+            SetPaneDirInfo(panelType, limitDirInfo);
         }
 
-        private void ShowDomain(BrowserPaneType panelType, LimitDirInfo limitDirInfo)
+        private void SetPaneDirInfo(BrowserPaneType panelType, LimitDirInfo limitDirInfo)
         {
             if (panelType == BrowserPaneType.LeftPane)
             {
