@@ -514,7 +514,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
         private void ChangeDir(BrowserPaneType panelType, string dirToDisplay)
         {
-            var limitDirInfo = LoadBuilder(panelType);
+            var limitDirInfo = GetPaneDirInfo(panelType);
 
             // An empty target means going up one level; otherwise the pane goes to the named
             // folder.
@@ -526,7 +526,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
         private void SetFilesMode(BrowserPaneType panelType, string dirToDisplay)
         {
-            var limitDirInfo = LoadBuilder(panelType);
+            var limitDirInfo = GetPaneDirInfo(panelType);
 
             // The folder is used as both the current position and the limit, so the pane cannot go
             // above it.
@@ -546,7 +546,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
         }
 
-        private LimitDirInfo LoadBuilder(BrowserPaneType panelType)
+        private LimitDirInfo GetPaneDirInfo(BrowserPaneType panelType)
         {
             return (panelType == BrowserPaneType.LeftPane) ? m_leftBrowseDirInfo : m_rightBrowseDirInfo;
         }
