@@ -91,7 +91,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             m_sendBothLeftAndRight = sendBothLeftAndRight;
             // A disk being added only refreshes both panes; a disk being removed may first move a
             // pane off that disk.
-            FileSystemFuncs.DiskMgr.DiskAddHandler += FreeStream;
+            FileSystemFuncs.DiskMgr.DiskAddHandler += OnDiskAdded;
             FileSystemFuncs.DiskMgr.DiskRemHandler += DeleteBuilder;
         }
 
@@ -591,7 +591,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
         }
 
-        private void FreeStream(string id)
+        private void OnDiskAdded(string id)
         {
             lock (m_lock)
             {
