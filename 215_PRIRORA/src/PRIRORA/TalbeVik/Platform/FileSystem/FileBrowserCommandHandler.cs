@@ -92,7 +92,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             // A disk being added only refreshes both panes; a disk being removed may first move a
             // pane off that disk.
             FileSystemFuncs.DiskMgr.DiskAddHandler += OnDiskAdded;
-            FileSystemFuncs.DiskMgr.DiskRemHandler += DeleteBuilder;
+            FileSystemFuncs.DiskMgr.DiskRemHandler += OnDiskRemoved;
         }
 
 
@@ -599,7 +599,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
         }
 
-        private void DeleteBuilder(string driveName)
+        private void OnDiskRemoved(string driveName)
         {
             lock (m_lock)
             {
