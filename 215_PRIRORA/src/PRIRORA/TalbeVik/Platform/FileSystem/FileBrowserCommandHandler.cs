@@ -433,7 +433,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
                 case FileCommand.LocateDir:
                     // Always replaces the left pane, whatever PaneType says, and limits it to the
                     // root mapped for the folder's drive.
-                    m_leftBrowseDirInfo = DeleteResource(args.FirstArgument.First());
+                    m_leftBrowseDirInfo = GetLocateDirInfo(args.FirstArgument.First());
                     // The highlight path is only matched later against items in the new folder's
                     // listing.
                     m_highlightedPath =
@@ -636,7 +636,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             }
         }
         
-        private LimitDirInfo DeleteResource(string displayFile)
+        private LimitDirInfo GetLocateDirInfo(string displayFile)
         {
             var newCurPos = new DirectoryInfo(displayFile);
             // The current position is the given folder, and the limit is the mapped root of its
