@@ -315,7 +315,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
             {
                 return;
             }
-            var server = m_guiData.LhsDirItems.FirstOrDefault(ConnectPath);
+            var server = m_guiData.LhsDirItems.FirstOrDefault(IsHighlightedItem);
             if (server != null)
             {
                 server.IsServerHighlighted = true;
@@ -688,7 +688,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         #region Accessor Methods
         #region GetAccessors
 
-        private bool ConnectPath(DirItem diritem)
+        private bool IsHighlightedItem(DirItem diritem)
         {
             return diritem.ItemFullPath.Equals(m_highlightedPath);
         }
