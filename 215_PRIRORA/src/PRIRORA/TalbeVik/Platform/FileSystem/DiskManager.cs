@@ -88,7 +88,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 
             eventWatcher = new WmiWatcher(
                 "SELECT * FROM Win32_VolumeChangeEvent",
-                EventHandlerIn,
+                DiskEventArrivedHandler,
                 tracer);
 
             // Started last, so the first tick, 5 seconds after construction and then every 5
@@ -427,7 +427,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
         /// <param name="arrivedArgs">
         /// An argument containg event info.
         /// </param>
-        private void EventHandlerIn(object sender, System.Management.EventArrivedEventArgs arrivedArgs)
+        private void DiskEventArrivedHandler(object sender, System.Management.EventArrivedEventArgs arrivedArgs)
         {
             tracer.TraceEvent(TraceEventType.Verbose, 0,
                 "DiskEventArrivedHandler: event {0}", arrivedArgs.NewEvent.GetText(TextFormat.Mof));
