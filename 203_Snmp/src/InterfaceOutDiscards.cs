@@ -7,17 +7,17 @@ using Lextm.SharpSnmpLib;
 namespace PRIRORA.Snmp
 {
     /// <summary>
-    /// Read-only row of the interface table at column 19, indexed by queryHeader; the outbound
+    /// Read-only row of the interface table at column 19, indexed by index; the outbound
     /// discard count is read live from the interface on every get.
     /// </summary>
     internal sealed class InterfaceOutDiscards : ScalarObject
     {
-        private readonly NetworkInterface currentKeywords;
+        private readonly NetworkInterface networkInterface;
 
-        public InterfaceOutDiscards(int queryHeader, NetworkInterface currentKeywords)
-            : base("1.3.6.1.2.1.2.2.1.19.{0}", queryHeader)
+        public InterfaceOutDiscards(int index, NetworkInterface networkInterface)
+            : base("1.3.6.1.2.1.2.2.1.19.{0}", index)
         {
-            this.currentKeywords = currentKeywords;
+            this.networkInterface = networkInterface;
         }
     
         public override ISnmpData Data
@@ -26,7 +26,7 @@ namespace PRIRORA.Snmp
             {
                 try
                 {
-                    return new Counter32(currentKeywords.GetIPStatistics().OutgoingPacketsDiscarded);
+                    return new Counter32(networkInterface.GetIPStatistics().OutgoingPacketsDiscarded);
                 }
                 catch (System.PlatformNotSupportedException)
                 {
