@@ -289,9 +289,9 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 				sourcePath,
 				destDir
 			});
-			bool flag = Directory.Exists(sourcePath);
-			bool flag2 = File.Exists(sourcePath);
-			if (!flag && !flag2)
+			bool isDirectory = Directory.Exists(sourcePath);
+			bool isFile = File.Exists(sourcePath);
+			if (!isDirectory && !isFile)
 			{
 				FileSystemFuncs.trace.TraceEvent(TraceEventType.Error, 0, "CopyFileOrDirectory: Invalid source path for copy '{0}'", new object[]
 				{
@@ -327,7 +327,7 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 				});
 				throw new FileOpException(string.Format("Cannot copy a directory/file '{0}' onto itself", FileSystemFuncs.GetBaseName(sourcePath)));
 			}
-			if (flag)
+			if (isDirectory)
 			{
 				return FileSystemFuncs.CopyDirectory(sourcePath, destDir, true, mode, extensionFilter);
 			}
