@@ -505,23 +505,23 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 				});
 				throw new FileOpException(string.Format("Error when copying'{0}': {1}", directoryInfo3.Name, ex2.Message), ex2);
 			}
-			bool flag = true;
+			bool allCopied = true;
 			// Results are combined with &= so every file and subfolder is still attempted, and the
 			// method returns false if any single file was skipped by the extension filter.
 			foreach (FileInfo fileInfo2 in directoryInfo.GetFiles())
 			{
 				// Files are copied with the same write mode. NoOverWrite cannot collide here
 				// because the target directory was just created empty.
-				flag &= FileSystemFuncs.CopyFile(fileInfo2.FullName, directoryInfo3.FullName, mode, extensionFilter);
+				allCopied &= FileSystemFuncs.CopyFile(fileInfo2.FullName, directoryInfo3.FullName, mode, extensionFilter);
 			}
 			if (recurse)
 			{
 				foreach (DirectoryInfo directoryInfo4 in directoryInfo.GetDirectories())
 				{
-					flag &= FileSystemFuncs.CopyDirectory(directoryInfo4.FullName, directoryInfo3.FullName, true, mode, extensionFilter);
+					allCopied &= FileSystemFuncs.CopyDirectory(directoryInfo4.FullName, directoryInfo3.FullName, true, mode, extensionFilter);
 				}
 			}
-			return flag;
+			return allCopied;
 		}
 
 		public static void CopyFiles(List<string> sourcePaths, string destDir, WriteMode copyMode = WriteMode.NoOverWrite, IEnumerable<string> extensionFilter = null)
