@@ -875,8 +875,8 @@ namespace PRIRORA.TalbeVik.Platform.FileSystem
 			{
 				// Only backslash is treated as a separator. For "C:\a\b.txt" this yields "b.txt",
 				// and a path with no backslash is returned whole.
-				int num = path.LastIndexOf("\\", StringComparison.Ordinal);
-				result = ((num >= 0) ? path.Substring(num) : path).Replace("\\", "");
+				int separatorIndex = path.LastIndexOf("\\", StringComparison.Ordinal);
+				result = ((separatorIndex >= 0) ? path.Substring(separatorIndex) : path).Replace("\\", "");
 			}
 			catch (Exception ex)
 			{
