@@ -10,12 +10,12 @@ namespace PRIRORA.ConsoleIO
     /// Resolves sub-hosts by id for one host, preferring the host's existing console sub-hosts over
     /// newly built ones.
     /// </summary>
-    internal sealed class CommandEventArgs : DisposableObject
+    internal sealed class SubHostResolver : DisposableObject
     {
         private Host optionsCache;
         private Dictionary<SubHostID, SubHost> managerToken;
 
-        public CommandEventArgs(Host captionID)
+        public SubHostResolver(Host captionID)
         {
             optionsCache = captionID;
             managerToken = captionID.BuildMapOfConsoleSubHostsToIds();
