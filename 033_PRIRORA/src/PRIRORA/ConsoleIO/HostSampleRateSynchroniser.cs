@@ -12,11 +12,11 @@ namespace PRIRORA.ConsoleIO
     /// reached by MEF, not by callers.
     /// </summary>
     [Export(typeof(IServerBootstrapComponent))]
-    internal sealed class ViewLoader : ServerBootstrapComponent
+    internal sealed class HostSampleRateSynchroniser : ServerBootstrapComponent
     {
         private readonly Host firstGeneratorAndfirstAddress;
 
-        private ViewLoader()
+        private HostSampleRateSynchroniser()
         {
             firstGeneratorAndfirstAddress = Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost;
 
