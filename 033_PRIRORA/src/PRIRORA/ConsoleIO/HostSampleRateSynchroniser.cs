@@ -14,28 +14,28 @@ namespace PRIRORA.ConsoleIO
     [Export(typeof(IServerBootstrapComponent))]
     internal sealed class HostSampleRateSynchroniser : ServerBootstrapComponent
     {
-        private readonly Host firstGeneratorAndfirstAddress;
+        private readonly Host localHost;
 
         private HostSampleRateSynchroniser()
         {
-            firstGeneratorAndfirstAddress = Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost;
+            localHost = Singleton<LocalHostProviderManager>.Instance.LocalHostProvider.LocalHost;
 
             // Subscribe before the first sync so a change raised afterwards is not lost.
-            ConsoleSampleRateStatus.Instance.SampleRateChanged += OpenQueue;
+            ConsoleSampleRateStatus.Instance.SampleRateChanged += OnSampleRateChanged;
 
-            SelectBookmark();
+            UpdateAudioSampleRate();
         }
 
-        private void SelectBookmark()
+        private void UpdateAudioSampleRate()
         {
             // When the console reports no sample rate yet, the local host gets the default value
             // of the rate type.
-            firstGeneratorAndfirstAddress.AudioSampleRate = ConsoleSampleRateStatus.Instance.SampleRate.GetValueOrDefault();
+            localHost.AudioSampleRate = ConsoleSampleRateStatus.Instance.SampleRate.GetValueOrDefault();
         }
 
-        private void OpenQueue(Object captionID, IODevice.SampleRateEventArgs firstAddress)
+        private void OnSampleRateChanged(Object captionID, IODevice.SampleRateEventArgs firstAddress)
         {
-            SelectBookmark();
+            UpdateAudioSampleRate();
         }
     }
 }
