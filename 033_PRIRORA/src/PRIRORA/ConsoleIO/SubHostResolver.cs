@@ -12,37 +12,37 @@ namespace PRIRORA.ConsoleIO
     /// </summary>
     internal sealed class SubHostResolver : DisposableObject
     {
-        private Host optionsCache;
-        private Dictionary<SubHostID, SubHost> managerToken;
+        private Host host;
+        private Dictionary<SubHostID, SubHost> subHostsById;
 
         public SubHostResolver(Host captionID)
         {
-            optionsCache = captionID;
-            managerToken = captionID.BuildMapOfConsoleSubHostsToIds();
+            host = captionID;
+            subHostsById = captionID.BuildMapOfConsoleSubHostsToIds();
         }
 
-        public SubHost SplitPathAndReplaceDomain(SubHostID captionID)
+        public SubHost GetSubHost(SubHostID captionID)
         {
             // A sub-host built on a miss is not added to the map, so each miss for the same id
             // returns a new instance.
-            return ShowGroupAndReplaceDomain(captionID) ??
-            CheckWindowAndReplaceDomain(captionID);
+            return FindSubHost(captionID) ??
+            CreateSubHost(captionID);
         }
 
 
-        private SubHost ShowGroupAndReplaceDomain(SubHostID captionID)
+        private SubHost FindSubHost(SubHostID captionID)
         {
-            return managerToken.TryGetValueOrDefault(captionID, null);
+            return subHostsById.TryGetValueOrDefault(captionID, null);
         }
 
-        private SubHost CheckWindowAndReplaceDomain(SubHostID captionID)
+        private SubHost CreateSubHost(SubHostID captionID)
         {
             ILabelsSubHost intent = Singleton<SubHostLabellersRegistry>.Instance.GetLabeller(captionID);
             // A registered labeller's title wins; otherwise the id's default title is used.
             String overlay = intent != null ? intent.Title : captionID.GetDefaultTitle();
 
             // The id is narrowed to UInt16 for the SubHost constructor.
-            var padding = new SubHost(optionsCache, (UInt16)captionID, overlay);
+            var padding = new SubHost(host, (UInt16)captionID, overlay);
 
             padding.Layers = captionID.GetLayers();
 
@@ -57,8 +57,8 @@ namespace PRIRORA.ConsoleIO
                 {
                     // Dropping the references makes later calls fail with NullReferenceException
                     // rather than use a stale host.
-                    optionsCache = null;
-                    managerToken = null;
+                    host = null;
+                    subHostsById = null;
                 }
             }
             finally
