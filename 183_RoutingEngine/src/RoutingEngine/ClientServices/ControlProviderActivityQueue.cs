@@ -19,8 +19,8 @@ namespace RoutingEngine.ClientServices
         private Batcher<object> domainUpdatesBatcher;
         private Batcher<object> routeUpdatesBatcher;
 
-        private readonly IEnumerable<DeviceScopeActivityQueue> domainProcessors;
-        private readonly IEnumerable<DeviceScopeActivityQueue> routeProcessors;
+        private readonly IEnumerable<UpdatesProcessor> domainProcessors;
+        private readonly IEnumerable<UpdatesProcessor> routeProcessors;
         private IHandlesRoutingServerUpdates routingServerUpdatesHandler;
         private IHandlesDomainManagerUpdates domainManagerUpdatesHandler;
         private ISessionContext sessionContext;
@@ -176,7 +176,7 @@ namespace RoutingEngine.ClientServices
             routeUpdatesBatcher?.Add(new ServerScopeActivityQueue.RouteUnmadeUpdate(e.Route));
         }
 
-        private void ProcessUpdates(object[] updates, IEnumerable<DeviceScopeActivityQueue> processors, IHandlesUpdates handler)
+        private void ProcessUpdates(object[] updates, IEnumerable<UpdatesProcessor> processors, IHandlesUpdates handler)
         {
             var processorList = processors.ToList();
             // A batch that arrives after the handlers are cleared, or while the handler has no
@@ -266,7 +266,7 @@ namespace RoutingEngine.ClientServices
             /// <summary>
             /// Used as the predicate for List.Find, matching the run's exact type.
             /// </summary>
-            internal bool Matches(DeviceScopeActivityQueue processor)
+            internal bool Matches(UpdatesProcessor processor)
             {
                 return processor.CanProcess(type);
             }

@@ -8,12 +8,12 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base for classes that process updates as part of the <see cref="ControlProviderActivityQueue" />.
     /// </summary>
-    internal abstract class DeviceScopeActivityQueue
+    internal abstract class UpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        protected DeviceScopeActivityQueue()
+        protected UpdatesProcessor()
         {
         }
 

@@ -18,7 +18,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// <see cref="DeviceScopeActivityQueue.CanProcess" />
+        /// <see cref="UpdatesProcessor.CanProcess" />
         /// </summary>
         public override bool CanProcess(Type updateType)
         {

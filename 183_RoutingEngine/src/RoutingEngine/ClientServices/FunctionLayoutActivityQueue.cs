@@ -7,7 +7,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base for event handlers that respond to events on <see cref="RoutingServer" />.
     /// </summary>
-    internal abstract class FunctionLayoutActivityQueue : DeviceScopeActivityQueue
+    internal abstract class FunctionLayoutActivityQueue : UpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -17,7 +17,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// <see cref="DeviceScopeActivityQueue.SkipsClaimedUpdates" />
+        /// <see cref="UpdatesProcessor.SkipsClaimedUpdates" />
         /// </summary>
         public override bool SkipsClaimedUpdates
         {
@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// <see cref="DeviceScopeActivityQueue.Process" />
+        /// <see cref="UpdatesProcessor.Process" />
         /// </summary>
         public override bool Process(IEnumerable<object> updates, IHandlesUpdates handler)
         {

@@ -8,7 +8,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base for event handlers that respond to events on <see cref="DomainManager" />.
     /// </summary>
-    internal abstract class NetworkLoaderActivityQueue : DeviceScopeActivityQueue
+    internal abstract class NetworkLoaderActivityQueue : UpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -18,7 +18,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// <see cref="DeviceScopeActivityQueue.SkipsClaimedUpdates" />
+        /// <see cref="UpdatesProcessor.SkipsClaimedUpdates" />
         /// </summary>
         public override bool SkipsClaimedUpdates
         {
@@ -28,7 +28,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// <see cref="DeviceScopeActivityQueue.Process" />
+        /// <see cref="UpdatesProcessor.Process" />
         /// </summary>
         public override bool Process(IEnumerable<object> updates, IHandlesUpdates handler)
         {
