@@ -42,7 +42,7 @@ namespace RoutingEngine.ClientServices
                                             new ResourceStreamActivityQueue(),
                                             new MemoryListActivityQueue(),
                                         };
-            routeProcessors = new List<FunctionLayoutActivityQueue>()
+            routeProcessors = new List<RoutingServerUpdatesProcessor>()
                                                        {
                                                            new DialogSettingsActivityQueue(),
                                                            new ServerScopeActivityQueue(),

@@ -8,7 +8,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="RoutingServer" />.<see cref="RoutingServer.RouteMade" />
     /// </summary>
-    internal sealed class DialogSettingsActivityQueue : FunctionLayoutActivityQueue
+    internal sealed class DialogSettingsActivityQueue : RoutingServerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
             return updateType == typeof (RouteMadeUpdate);
         }
 
-        /// <summary><see cref="FunctionLayoutActivityQueue.Process(System.Collections.Generic.IEnumerable{object},IHandlesRoutingServerUpdates)" /></summary>
+        /// <summary><see cref="RoutingServerUpdatesProcessor.Process(System.Collections.Generic.IEnumerable{object},IHandlesRoutingServerUpdates)" /></summary>
         protected override bool Process(IEnumerable<object> updates, IHandlesRoutingServerUpdates handler)
         {
             // Routes are gathered in arrival order, so the handler sees the made routes of one run

@@ -7,12 +7,12 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base for event handlers that respond to events on <see cref="RoutingServer" />.
     /// </summary>
-    internal abstract class FunctionLayoutActivityQueue : UpdatesProcessor
+    internal abstract class RoutingServerUpdatesProcessor : UpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        protected FunctionLayoutActivityQueue()
+        protected RoutingServerUpdatesProcessor()
         {
         }
 

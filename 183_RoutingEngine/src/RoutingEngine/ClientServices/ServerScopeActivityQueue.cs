@@ -8,7 +8,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="RoutingServer" />.<see cref="RoutingServer.RouteUnmade" />
     /// </summary>
-    internal sealed class ServerScopeActivityQueue : FunctionLayoutActivityQueue
+    internal sealed class ServerScopeActivityQueue : RoutingServerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
             return updateType == typeof (RouteUnmadeUpdate);
         }
 
-        /// <summary><see cref="FunctionLayoutActivityQueue.Process(System.Collections.Generic.IEnumerable{object},IHandlesRoutingServerUpdates)" /></summary>
+        /// <summary><see cref="RoutingServerUpdatesProcessor.Process(System.Collections.Generic.IEnumerable{object},IHandlesRoutingServerUpdates)" /></summary>
         protected override bool Process(IEnumerable<object> updates, IHandlesRoutingServerUpdates handler)
         {
             var routes = new List<Route>();
