@@ -36,7 +36,7 @@ namespace RoutingEngine.ClientServices
             SessionContext = context;
             // Order matters: ProcessUpdates takes the first processor whose CanProcess matches a
             // type.
-            domainProcessors = new List<NetworkLoaderActivityQueue>()
+            domainProcessors = new List<DomainManagerUpdatesProcessor>()
                                         {
                                             new ProcessLayoutActivityQueue(),
                                             new ResourceStreamActivityQueue(),

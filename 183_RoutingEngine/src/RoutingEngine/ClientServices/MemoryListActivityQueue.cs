@@ -7,7 +7,7 @@ using PRIRORA.UtilsLib;
 namespace RoutingEngine.ClientServices
 {
     /// <summary>Responds to domain manager updates.</summary>
-    internal sealed class MemoryListActivityQueue : NetworkLoaderActivityQueue
+    internal sealed class MemoryListActivityQueue : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.

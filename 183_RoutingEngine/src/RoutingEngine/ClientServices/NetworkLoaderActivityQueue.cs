@@ -8,12 +8,12 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// Base for event handlers that respond to events on <see cref="DomainManager" />.
     /// </summary>
-    internal abstract class NetworkLoaderActivityQueue : UpdatesProcessor
+    internal abstract class DomainManagerUpdatesProcessor : UpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        protected NetworkLoaderActivityQueue()
+        protected DomainManagerUpdatesProcessor()
         {
         }
 

@@ -9,7 +9,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="DomainManager" />.<see cref="DomainManager.DomainNameChanged" />
     /// </summary>
-    internal sealed class ProcessLayoutActivityQueue : NetworkLoaderActivityQueue
+    internal sealed class ProcessLayoutActivityQueue : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -28,7 +28,7 @@ namespace RoutingEngine.ClientServices
             return updateType == typeof (NameChangedEventArgs<Address>);
         }
 
-        /// <summary><see cref="NetworkLoaderActivityQueue.Process(System.Collections.Generic.IEnumerable{object},IHandlesDomainManagerUpdates)" /></summary>
+        /// <summary><see cref="DomainManagerUpdatesProcessor.Process(System.Collections.Generic.IEnumerable{object},IHandlesDomainManagerUpdates)" /></summary>
         protected override bool Process(IEnumerable<object> updates, IHandlesDomainManagerUpdates handler)
         {
             var changes = new List<NameChangedEventArgs<Address>>();

@@ -8,7 +8,7 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="NetManager.Domains" />.<see cref="DomainManager.DomainNetworkStatusChanged" />
     /// </summary>
-    internal sealed class ResourceStreamActivityQueue : NetworkLoaderActivityQueue
+    internal sealed class ResourceStreamActivityQueue : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
             return updateType == typeof (NetworkStatusEventArgs<Address>);
         }
 
-        /// <summary><see cref="NetworkLoaderActivityQueue.Process(System.Collections.Generic.IEnumerable{object},IHandlesDomainManagerUpdates)" /></summary>
+        /// <summary><see cref="DomainManagerUpdatesProcessor.Process(System.Collections.Generic.IEnumerable{object},IHandlesDomainManagerUpdates)" /></summary>
         protected override bool Process(IEnumerable<object> updates, IHandlesDomainManagerUpdates handler)
         {
             var changes = new List<NetworkStatusEventArgs<Address>>();
