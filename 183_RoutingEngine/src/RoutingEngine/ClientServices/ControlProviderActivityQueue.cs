@@ -38,7 +38,7 @@ namespace RoutingEngine.ClientServices
             // type.
             domainProcessors = new List<DomainManagerUpdatesProcessor>()
                                         {
-                                            new ProcessLayoutActivityQueue(),
+                                            new DomainNameUpdatesProcessor(),
                                             new ResourceStreamActivityQueue(),
                                             new MemoryListActivityQueue(),
                                         };

@@ -9,12 +9,12 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="DomainManager" />.<see cref="DomainManager.DomainNameChanged" />
     /// </summary>
-    internal sealed class ProcessLayoutActivityQueue : DomainManagerUpdatesProcessor
+    internal sealed class DomainNameUpdatesProcessor : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        public ProcessLayoutActivityQueue()
+        public DomainNameUpdatesProcessor()
         {
         }
 
