@@ -39,7 +39,7 @@ namespace RoutingEngine.ClientServices
             domainProcessors = new List<DomainManagerUpdatesProcessor>()
                                         {
                                             new DomainNameUpdatesProcessor(),
-                                            new ResourceStreamActivityQueue(),
+                                            new DomainStatusUpdatesProcessor(),
                                             new MemoryListActivityQueue(),
                                         };
             routeProcessors = new List<RoutingServerUpdatesProcessor>()

@@ -8,12 +8,12 @@ namespace RoutingEngine.ClientServices
     /// <summary>
     /// <see cref="NetManager.Domains" />.<see cref="DomainManager.DomainNetworkStatusChanged" />
     /// </summary>
-    internal sealed class ResourceStreamActivityQueue : DomainManagerUpdatesProcessor
+    internal sealed class DomainStatusUpdatesProcessor : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        public ResourceStreamActivityQueue()
+        public DomainStatusUpdatesProcessor()
         {
         }
 
