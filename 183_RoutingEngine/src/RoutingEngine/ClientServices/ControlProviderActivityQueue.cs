@@ -40,7 +40,7 @@ namespace RoutingEngine.ClientServices
                                         {
                                             new DomainNameUpdatesProcessor(),
                                             new DomainStatusUpdatesProcessor(),
-                                            new MemoryListActivityQueue(),
+                                            new DomainRegistrationUpdatesProcessor(),
                                         };
             routeProcessors = new List<RoutingServerUpdatesProcessor>()
                                                        {
@@ -133,14 +133,14 @@ namespace RoutingEngine.ClientServices
         private void OnDomainRegistered(object sender, RegistrationEventArgs<Address> e)
         {
             // Registration args are not kept; only the event type is recorded.
-            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainRegistered, null));
+            domainUpdatesBatcher?.Add(new DomainRegistrationUpdatesProcessor.DomainManagerUpdate(DomainRegistrationUpdatesProcessor.UpdateType.DomainRegistered, null));
         }
 
         private void OnDomainUnregistered(object sender, RegistrationEventArgs<Address> e)
         {
             // Unregistration is the only wrapped event that keeps its args, because
-            // MemoryListActivityQueue needs the address.
-            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainUnregistered, e));
+            // DomainRegistrationUpdatesProcessor needs the address.
+            domainUpdatesBatcher?.Add(new DomainRegistrationUpdatesProcessor.DomainManagerUpdate(DomainRegistrationUpdatesProcessor.UpdateType.DomainUnregistered, e));
         }
 
         // Batch these 1 sec also - just delay uptake
@@ -156,12 +156,12 @@ namespace RoutingEngine.ClientServices
 
         private void OnDomainLayersChanged(object sender, LayersEventArgs<Address> e)
         {
-            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainLayersChanged, null));
+            domainUpdatesBatcher?.Add(new DomainRegistrationUpdatesProcessor.DomainManagerUpdate(DomainRegistrationUpdatesProcessor.UpdateType.DomainLayersChanged, null));
         }
 
         private void OnDomainGroupChanged(object sender, DomainGroupingEventArgs e)
         {
-            domainUpdatesBatcher?.Add(new MemoryListActivityQueue.DomainManagerUpdate(MemoryListActivityQueue.UpdateType.DomainGroupChanged, null));
+            domainUpdatesBatcher?.Add(new DomainRegistrationUpdatesProcessor.DomainManagerUpdate(DomainRegistrationUpdatesProcessor.UpdateType.DomainGroupChanged, null));
         }
 
         // Batch these 50 msec also

@@ -7,12 +7,12 @@ using PRIRORA.UtilsLib;
 namespace RoutingEngine.ClientServices
 {
     /// <summary>Responds to domain manager updates.</summary>
-    internal sealed class MemoryListActivityQueue : DomainManagerUpdatesProcessor
+    internal sealed class DomainRegistrationUpdatesProcessor : DomainManagerUpdatesProcessor
     {
         /// <summary>
         /// Initializes the instance.
         /// </summary>
-        public MemoryListActivityQueue()
+        public DomainRegistrationUpdatesProcessor()
         {
         }
 
@@ -69,7 +69,7 @@ namespace RoutingEngine.ClientServices
         }
 
         /// <summary>
-        /// Update types, used in <see cref="MemoryListActivityQueue.DomainManagerUpdate" />.
+        /// Update types, used in <see cref="DomainRegistrationUpdatesProcessor.DomainManagerUpdate" />.
         /// </summary>
         [Flags]
         public enum UpdateType
