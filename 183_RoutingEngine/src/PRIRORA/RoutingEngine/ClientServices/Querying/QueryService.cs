@@ -1,4 +1,4 @@
-using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.MethodContextRegistryTree;
+using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.SubjectsAndQueryResultsEventArgs;
 namespace PRIRORA.RoutingEngine.ClientServices.Querying
 {
     using System;

@@ -1,4 +1,4 @@
-using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.MethodContextRegistryTree;
+using SubjectsAndQueryResultsEventArgs = global::RoutingEngine.ClientServices.SubjectsAndQueryResultsEventArgs;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

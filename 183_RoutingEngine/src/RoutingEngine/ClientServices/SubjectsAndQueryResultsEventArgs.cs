@@ -8,10 +8,10 @@ namespace RoutingEngine.ClientServices
 	/// Event args carrying query results; callers get a copy of the array so they cannot reorder or
 	/// replace the stored entries, though the elements themselves are shared.
 	/// </summary>
-	public class MethodContextRegistryTree : EventArgs
+	public class SubjectsAndQueryResultsEventArgs : EventArgs
 	{
 		private readonly SubjectAndQueryResults[] results;
-		public MethodContextRegistryTree(SubjectAndQueryResults[] results)
+		public SubjectsAndQueryResultsEventArgs(SubjectAndQueryResults[] results)
 		{
 			this.results = results;
 		}
