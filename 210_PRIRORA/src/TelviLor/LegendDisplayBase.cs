@@ -8,9 +8,9 @@ namespace PRIRORA.TelviLor
 	/// Base for surface items that render a legend and a value; subclasses supply both through
 	/// IDisplaysLegend.
 	/// </summary>
-	internal abstract class BuilderTableEditorSerializer : IDisplaysLegend
+	internal abstract class LegendDisplayBase : IDisplaysLegend
 	{
-		protected BuilderTableEditorSerializer()
+		protected LegendDisplayBase()
 		{
 		}
 
