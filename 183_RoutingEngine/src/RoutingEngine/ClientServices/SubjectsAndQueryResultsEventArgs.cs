@@ -16,7 +16,7 @@ namespace RoutingEngine.ClientServices
 			this.results = results;
 		}
 
-		public SubjectAndQueryResults[] TestStream
+		public SubjectAndQueryResults[] SubjectsAndQueryResults
 		{
 			get
 			{

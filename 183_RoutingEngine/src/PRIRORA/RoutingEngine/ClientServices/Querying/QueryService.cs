@@ -217,14 +217,14 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying
 
         private void HandleRefreshedResults(object sender, SubjectsAndQueryResultsEventArgs e)
         {
-            this.MakeAnnouncement(s => s.HandleRefreshedResults(e.TestStream));
+            this.MakeAnnouncement(s => s.HandleRefreshedResults(e.SubjectsAndQueryResults));
         }
 
         private void HandleRemovedResults(object sender, SubjectsAndQueryResultsEventArgs e)
         {
             // The outer e is the event args; e1 is the client callback, so the names must not be
             // swapped.
-            this.MakeAnnouncement(e1 => e1.HandleRemovedResults(e.TestStream));
+            this.MakeAnnouncement(e1 => e1.HandleRemovedResults(e.SubjectsAndQueryResults));
         }
 
         private void HandleRefreshedSubjects(object sender, SubjectCollectionEventArgs e)
