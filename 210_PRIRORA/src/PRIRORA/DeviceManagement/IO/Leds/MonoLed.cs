@@ -70,33 +70,33 @@ namespace PRIRORA.DeviceManagement.IO.Leds
         {
             lock (m_lockObject)
             {
-                SendIconState(true);
+                SendLedState(true);
             }
         }
 
         protected override void SendLedStatus(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         public override bool SupportsVariableBrightness => true;
 
         protected override void SendMainBrightness(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         protected override void SendAltBrightness(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         protected override void SendBacklightState(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
-        private void SendIconState(bool forceSend)
+        private void SendLedState(bool forceSend)
         {
             byte byteMainBrightness, byteAltBrightness, ledStatusByte;
 

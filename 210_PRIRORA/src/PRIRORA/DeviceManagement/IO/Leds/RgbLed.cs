@@ -27,35 +27,35 @@ namespace PRIRORA.DeviceManagement.IO.Leds
             {
                 SendMainBrightness(true);
                 SendAltBrightness(true);
-                SendIconState(true);
+                SendLedState(true);
             }
         }
 
         protected override sealed void SendBacklightState(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         protected override sealed void SendLedStatus(bool forceSend = false)
         {
-            SendIconState(forceSend);    
+            SendLedState(forceSend);    
         }
 
         protected override sealed void SendMainColour(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         protected override sealed void SendAltColour(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         public override sealed bool SupportsVariableBrightness => false;
 
         protected override void SendMainBrightness(bool forceSend = false)
         {
-            SendIconState(forceSend);
+            SendLedState(forceSend);
         }
 
         /// <summary>
@@ -70,12 +70,12 @@ namespace PRIRORA.DeviceManagement.IO.Leds
                 if ((object)customRgb != (object)customColour)
                 {
                     customColour = customRgb;
-                    SendIconState(false);
+                    SendLedState(false);
                 }
             }
         }
 
-        private void SendIconState(bool forceSend)
+        private void SendLedState(bool forceSend)
         {
             // Monitor locks are re-entrant, so calls from Resend and SetMainCustomRgb, which
             // already hold this lock, do not deadlock.
