@@ -225,7 +225,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
             for (var n = 0; n < nDigits; n++)
             {
-                segmentedDigits[n].SortVector(input[n].Character, input[n].HasDecimalPoint);
+                segmentedDigits[n].DisplayCharacter(input[n].Character, input[n].HasDecimalPoint);
             }
         }
 

@@ -179,7 +179,7 @@ namespace PRIRORA.DeviceManagement.IO.SegmentedDisplay
         /// the previous character stays lit. The decimal point follows only showDecimalPoint,
         /// because no character set contains it.
         /// </summary>
-        internal void SortVector(char character, bool showDecimalPoint)
+        internal void DisplayCharacter(char character, bool showDecimalPoint)
         {
             HashSet<Segment> litSegments = GetSegmentsForCharacter(character);
 
