@@ -90,7 +90,7 @@ namespace PRIRORA.DeviceManagement
         /// Resets the encoder for the current test mode. Max mode starts lit white at the top of
         /// travel, and the other modes start off at zero.
         /// </summary>
-        internal override void PublishMenuItem()
+        internal override void OnTestModeChanged()
         {
             SetInputValidity(InputValidity.InputValidUnknown, true);
             SetOutputValidity(OutputValidity.OutputValidUnknown, true);

@@ -61,15 +61,15 @@ namespace PRIRORA.DeviceManagement
             }
         }
 
-        internal override void PublishMenuItem()
+        internal override void OnTestModeChanged()
         {
             // Restarts the push sequence from the first extra LED each time the menu item is
             // published.
             m_itemNumber = 0;
-            base.PublishMenuItem();
+            base.OnTestModeChanged();
             foreach (var led in m_extraLedsList)
             {
-                led.PublishMenuItem();
+                led.OnTestModeChanged();
             }
         }
 

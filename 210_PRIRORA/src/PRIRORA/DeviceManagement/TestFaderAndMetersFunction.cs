@@ -310,7 +310,7 @@ namespace PRIRORA.DeviceManagement
         /// Resets the fader for the current test mode. Max mode starts at full travel with every
         /// segment lit, the other modes start at zero, and only soak mode starts at 100%.
         /// </summary>
-        internal override void PublishMenuItem()
+        internal override void OnTestModeChanged()
         {
             ReduceOutputValidity(LedColourType.White);
             SetInputValidity(InputValidity.InputValidUnknown, true);

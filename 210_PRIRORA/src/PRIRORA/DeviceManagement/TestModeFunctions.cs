@@ -21,7 +21,7 @@ namespace PRIRORA.DeviceManagement
         /// Called whenever the mode is set, so each mode change resets the LED to the mode's
         /// default.
         /// </summary>
-        internal override void PublishMenuItem()
+        internal override void OnTestModeChanged()
         {
             switch (TestMode)
             {
@@ -143,16 +143,16 @@ namespace PRIRORA.DeviceManagement
             }
         }
 
-        internal override void PublishMenuItem()
+        internal override void OnTestModeChanged()
         {
             // Restarts the step sequence whenever the mode changes.
             _ledNum = 0;
 
-            base.PublishMenuItem();
+            base.OnTestModeChanged();
 
             foreach (var led in _extraLeds)
             {
-                led.PublishMenuItem();
+                led.OnTestModeChanged();
             }
         }
 

@@ -7,7 +7,7 @@ namespace PRIRORA.DeviceManagement
 {
     /// <summary>
     /// Base for tile functions driven by test mode; setting TestMode always triggers
-    /// PublishMenuItem.
+    /// OnTestModeChanged.
     /// </summary>
     public abstract class TileTestFunction : AssignerFunction
     {
@@ -27,7 +27,7 @@ namespace PRIRORA.DeviceManagement
         
         private TileTestModeType _testMode;
 
-        internal abstract void PublishMenuItem();
+        internal abstract void OnTestModeChanged();
 
         protected TileTestFunction(string name, AssignerRegularity regularity, int regular, int index, DisplayAs displayAs, ValueEventArgs initialValue = null) 
             : base(name, regularity, regular, index, displayAs, initialValue)
@@ -40,7 +40,7 @@ namespace PRIRORA.DeviceManagement
             set
             {
                 _testMode = value;
-                PublishMenuItem();
+                OnTestModeChanged();
             }
         }
 
