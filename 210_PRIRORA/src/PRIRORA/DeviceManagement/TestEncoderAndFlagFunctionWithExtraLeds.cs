@@ -97,7 +97,7 @@ namespace PRIRORA.DeviceManagement
                                 ApplyOff();
                                 for (var i = 0; i < m_extraLedsList.Count; ++i)
                                 {
-                                    m_extraLedsList[i].OrderVector(i == m_itemNumber);
+                                    m_extraLedsList[i].SetLedState(i == m_itemNumber);
                                 }
                             }
                             else
@@ -107,7 +107,7 @@ namespace PRIRORA.DeviceManagement
                                 ApplyWhiteOrOff(m_itemNumber == m_numExtraLeds);
                                 foreach (var led in m_extraLedsList)
                                 {
-                                    led.OrderVector(false);
+                                    led.SetLedState(false);
                                 }
                             }
                             break;
@@ -117,7 +117,7 @@ namespace PRIRORA.DeviceManagement
                         case TileTestModeType.WhackAMole:
                             if (m_itemNumber < m_numExtraLeds)
                             {
-                                m_extraLedsList[m_itemNumber].OrderVector(false);
+                                m_extraLedsList[m_itemNumber].SetLedState(false);
                             }
                             else if (m_itemNumber == m_numExtraLeds)
                             {

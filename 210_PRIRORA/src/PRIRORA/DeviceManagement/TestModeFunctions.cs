@@ -35,7 +35,7 @@ namespace PRIRORA.DeviceManagement
                     break;
             }
 
-            OrderVector(_functionState);
+            SetLedState(_functionState);
         }
 
         protected override void Input(ValueEventArgs e)
@@ -72,7 +72,7 @@ namespace PRIRORA.DeviceManagement
                             TraceEventType.Information,
                             $@"TestPushSwitchFunction.Input: Set state of {Name} to {tmpState} in {TestMode} from {switchEvent.SwitchValue}");
                         _functionState = tmpState;
-                        OrderVector(_functionState);
+                        SetLedState(_functionState);
                     }
                 }
                     break;
@@ -85,13 +85,13 @@ namespace PRIRORA.DeviceManagement
                         s_testModeTrace.TraceEvent(
                             TraceEventType.Information,
                             $@"TestPushSwitchFunctio.Input: Set state of {Name} to {false} in {TestMode}");
-                        OrderVector(false);
+                        SetLedState(false);
                     }
                     break;
             }
         }
 
-        internal virtual void OrderVector(bool state)
+        internal virtual void SetLedState(bool state)
         {
             SendToDisplays(state ? LedArgsOn : LedArgsOff);
         }
@@ -175,20 +175,20 @@ namespace PRIRORA.DeviceManagement
                 {
                     if (_ledNum < _numExtraLeds)
                     {
-                        OrderVector(false/*I.e. do not include pushswitch LED in set*/);
+                        SetLedState(false/*I.e. do not include pushswitch LED in set*/);
 
                         for (int i = 0; i < _extraLeds.Count; i++)
                         {
-                            _extraLeds[i].OrderVector(_ledNum == i);
+                            _extraLeds[i].SetLedState(_ledNum == i);
                         }
                     }
                     else
                     {
-                        OrderVector(_ledNum == _numExtraLeds);
+                        SetLedState(_ledNum == _numExtraLeds);
 
                         foreach (var led in _extraLeds)
                         {
-                            led.OrderVector(false);
+                            led.SetLedState(false);
                         }
                     }
                 }
@@ -198,11 +198,11 @@ namespace PRIRORA.DeviceManagement
                     // off nothing.
                     if (_ledNum < _numExtraLeds)
                     {
-                        _extraLeds[_ledNum].OrderVector(false);
+                        _extraLeds[_ledNum].SetLedState(false);
                     }
                     else if (_ledNum == _numExtraLeds)
                     {
-                        OrderVector(false);
+                        SetLedState(false);
                     }
                     break;
             }
