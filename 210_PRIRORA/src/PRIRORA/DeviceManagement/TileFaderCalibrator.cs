@@ -200,7 +200,7 @@ namespace PRIRORA.DeviceManagement
                     // Set before the message is queued, so a disconnect at any point during the
                     // wait can release it through HandleTileDisconnect.
                     _inFaderTouchCalibrationMode = true;
-                    UpdateStub();
+                    SendStartFaderTouchCalibration();
                     // Fader touch calibration will call _touchCalibrationComplete.Set()
                     if (!_touchCalibrationComplete.WaitOne(14000))
                     {
@@ -244,7 +244,7 @@ namespace PRIRORA.DeviceManagement
             }
         }
 
-        private void UpdateStub()
+        private void SendStartFaderTouchCalibration()
         {
             // The message carries only the filter byte and no payload.
             TxMessage message = TxMessage.Allocate((byte)MessageFilter.StartFaderTouchCalibration);
