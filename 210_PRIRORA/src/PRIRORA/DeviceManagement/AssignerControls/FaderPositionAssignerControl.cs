@@ -200,7 +200,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 			if (_preTouchDelayMs == 0) {
 				_touched = touched;
 				if (!touched) {
-					UpdateBitmap();
+					UpdateFaderPosition();
 				}
 			} else {
 				if (!touched) {
@@ -233,7 +233,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 			}
 		}
 
-		private void UpdateBitmap()
+		private void UpdateFaderPosition()
 		{
 			// Reads the field once because Display may replace it from another thread.
 			RealValueEventArgs currentOutputValue = _currentOutputValue;
@@ -267,7 +267,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 				ThreadManager.AddAndSetDebugName("EnablePositionEventsAfterDisconnectTimerCallback");
 				_useCachedValueOnNextTouchRelease = false;
 				_touched = false;
-				UpdateBitmap();
+				UpdateFaderPosition();
 			}
 			catch (Exception ex) {
 				logger.TraceEvent(TraceEventType.Error, 0, "EnablePositionEventsAfterDisconnectTimerCallback failed with {0}", ex);
