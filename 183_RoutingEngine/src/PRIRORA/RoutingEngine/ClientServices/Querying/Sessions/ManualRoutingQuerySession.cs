@@ -13,17 +13,17 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 		/// <summary>
 		/// May be null; nothing here asserts it.
 		/// </summary>
-		private readonly ISpecifiesGroupNames previousLine;
+		private readonly ISpecifiesGroupNames groupNamesSpecifier;
 
 		internal ManualRoutingQuerySession(
-				ISessionContext outputCollection, SubjectsToDomainsMapper childWrapper,
-				ISpecifiesGroupNames previousLine)
-			: base(outputCollection, childWrapper)
+				ISessionContext context, SubjectsToDomainsMapper subjectsMapper,
+				ISpecifiesGroupNames groupNamesSpecifier)
+			: base(context, subjectsMapper)
 		{
-			PriroraAssert.Assert(outputCollection != null, "context != null");
-			PriroraAssert.Assert(childWrapper != null, "subjectsMapper != null");
+			PriroraAssert.Assert(context != null, "context != null");
+			PriroraAssert.Assert(subjectsMapper != null, "subjectsMapper != null");
 		
-			this.previousLine = previousLine;
+			this.groupNamesSpecifier = groupNamesSpecifier;
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace PRIRORA.RoutingEngine.ClientServices.Querying.Sessions
 			var result = new ManualRoutablesQuery(querySubjects, Context.RoutingContext) { GroupingMode = GroupingMode };
 
 			// With no group-name source the filter is set to null rather than an empty array.
-			result.Filters.GroupNames = this.previousLine?.GroupNames.ToArray();
+			result.Filters.GroupNames = this.groupNamesSpecifier?.GroupNames.ToArray();
 			result.Filters.AddressingScope = AddressingScope;
 			result.Filters.LayerFilter = Context.RoutingLayers;
 			result.Filters.TagFilters = TagFilters;
