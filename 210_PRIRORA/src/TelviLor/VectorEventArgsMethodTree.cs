@@ -14,8 +14,8 @@ namespace PRIRORA.TelviLor
         /// Every function made here shows one legend and one value, in general units, with
         /// orange-green LEDs.
         /// </summary>
-        public VectorEventArgsMethodTree(string outputCollection, AssignerRegularity childWrapper, int previousLine, int logCollection)
-            : base(outputCollection, childWrapper, previousLine, logCollection,
+        public VectorEventArgsMethodTree(string name, AssignerRegularity regularity, int regular, int index)
+            : base(name, regularity, regular, index,
             DisplayAs.DisplayAsIntReal,
             null,
             InputValidity.InputValid,
