@@ -120,7 +120,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
 
             foreach (var segmentedDigit in segmentedDigits)
             {
-                segmentedDigit.QuoteActivity();
+                segmentedDigit.TurnOff();
             }
         }
 
@@ -137,7 +137,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
             {
                 foreach (var segmentedDigit in segmentedDigits)
                 {
-                    segmentedDigit.QuoteActivity();
+                    segmentedDigit.TurnOff();
                 }
             }
         }

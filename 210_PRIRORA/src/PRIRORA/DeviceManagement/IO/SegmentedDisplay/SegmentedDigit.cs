@@ -220,7 +220,7 @@ namespace PRIRORA.DeviceManagement.IO.SegmentedDisplay
         /// <summary>
         /// Turns every segment off, including the decimal point.
         /// </summary>
-        internal void QuoteActivity()
+        internal void TurnOff()
         {
             foreach (var segment in this.segments.Values)
             {
