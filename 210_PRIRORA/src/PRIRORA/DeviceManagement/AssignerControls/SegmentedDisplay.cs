@@ -172,7 +172,7 @@ namespace PRIRORA.DeviceManagement.AssignerControls
                 {
                     var numSegmentsInThisOne = numSegmentsToUse - test;
                     var diginit = segmentedDigits[i];
-                    diginit.DisposeGroup(numSegmentsInThisOne);
+                    diginit.DisplaySegmentCount(numSegmentsInThisOne);
 
                     test += diginit.GetNumberOfSegments();
                 }

@@ -205,7 +205,7 @@ namespace PRIRORA.DeviceManagement.IO.SegmentedDisplay
         /// rest, like a bar. A count of 0 or less clears the digit, and a count of 8 or more lights
         /// all of it.
         /// </summary>
-        internal void DisposeGroup(int count)
+        internal void DisplaySegmentCount(int count)
         {
             for (int i = 0; i < this.segments.Count; i++)
             {
