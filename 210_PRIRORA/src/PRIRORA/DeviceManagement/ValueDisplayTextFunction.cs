@@ -16,7 +16,7 @@ namespace PRIRORA.DeviceManagement
     {
         #region static data members...
 
-        private static readonly string[] Urisset = { "VDF", "Value Display Func" };
+        private static readonly string[] Legends = { "VDF", "Value Display Func" };
         private static readonly SeverityTraceSource
             Log = new SeverityTraceSource("ValueDisplayTextFunction", SourceLevels.Warning);
 
@@ -33,7 +33,7 @@ namespace PRIRORA.DeviceManagement
 
         public ValueDisplayTextFunction(string name, AssignerRegularity regularity, int regular,
             int index, int? msValueDisplayTimeout)
-            : base(name, regularity, regular, index, "", Urisset)
+            : base(name, regularity, regular, index, "", Legends)
         {
             // A null timeout means displayed text stays until the next value replaces it.
             this.blinkMs = msValueDisplayTimeout;
