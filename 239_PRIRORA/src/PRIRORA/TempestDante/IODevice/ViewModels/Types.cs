@@ -24,24 +24,24 @@ namespace TempestDante.IODevice.ViewModels
     /// Accepting only a FanParameterId limits this attribute to fan parameters; the two attributes
     /// below do the same for PSU and temperature-sensor ids.
     /// </summary>
-    public DeploymentInfoBuilderType(string parentName, FanParameterId lastSyncObject)
-    : base(parentName, lastSyncObject)
+    public DeploymentInfoBuilderType(string name, FanParameterId parameterId)
+    : base(name, parameterId)
     {
     }
   }
 
   internal sealed class CommandDictionaryBuilderType : AssignableControlAttribute
   {
-    public CommandDictionaryBuilderType(string parentName, PsuParameterId lastSyncObject)
-    : base(parentName, lastSyncObject)
+    public CommandDictionaryBuilderType(string name, PsuParameterId parameterId)
+    : base(name, parameterId)
     {
     }
   }
 
   internal sealed class AspectAttributeBuilderType : AssignableControlAttribute
   {
-    public AspectAttributeBuilderType(string parentName, TemperatureSensorParameterId lastSyncObject)
-    : base(parentName, lastSyncObject)
+    public AspectAttributeBuilderType(string name, TemperatureSensorParameterId parameterId)
+    : base(name, parameterId)
     {
     }
   }
