@@ -37,7 +37,7 @@ namespace RoutingEngine.ClientServices
         /// <value>
         ///     The search pattern.
         /// </value>
-        public string SearchPartition
+        public string SearchPattern
         {
             get
             {
@@ -51,7 +51,7 @@ namespace RoutingEngine.ClientServices
         /// <value>
         ///     The found domain.
         /// </value>
-        public Domain[] DeployIcon
+        public Domain[] Domains
         {
             get
             {
