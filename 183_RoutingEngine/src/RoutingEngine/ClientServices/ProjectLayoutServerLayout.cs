@@ -27,7 +27,7 @@ namespace RoutingEngine.ClientServices
         /// <summary>
         /// Gets a copy of the refreshed routing query results.
         /// </summary>
-        public RoutingQueryResult[] LoadPage
+        public RoutingQueryResult[] Results
         {
             get
             {
