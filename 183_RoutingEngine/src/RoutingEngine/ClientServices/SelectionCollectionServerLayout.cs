@@ -53,13 +53,13 @@ namespace RoutingEngine.ClientServices
         /// </summary>
         public static IEnumerable<RoutingSubject> SearchPartition(RoutingSubject first, RoutingSubject last)
         {
-           int expression = last.DisplayNumber - first.DisplayNumber + 1;
+           int count = last.DisplayNumber - first.DisplayNumber + 1;
 
             // The count is zero when last is one below first, which yields an empty sequence; only
             // a larger gap throws.
-            if (expression < 0) throw new ArgumentException();
+            if (count < 0) throw new ArgumentException();
 
-            return Enumerable.Range(first.DisplayNumber, expression)
+            return Enumerable.Range(first.DisplayNumber, count)
                              .Select(number => new RoutingSubject(first.Regularity,
                                                                   number,
                                                                   first.RoutingPoint,
