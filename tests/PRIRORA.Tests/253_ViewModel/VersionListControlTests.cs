@@ -10,7 +10,7 @@ using TheAssigner = PRIRORA.AssignerLib.Assigner;
 namespace PRIRORA.Tests.ViewModel
 {
     /// <summary>
-    /// The version list control that the updaters make per component (253's ControlDictionaryMemoryResolver, the
+    /// The version list control that the updaters make per component (253's VersionDataListAssignerControl, the
     /// VersionDataListAssignerControl of 193's LiveUpdater): the versions its function shows reach the console cache.
     /// </summary>
     public class VersionListControlTests
@@ -49,7 +49,7 @@ namespace PRIRORA.Tests.ViewModel
                 }
                 var cache = new BroadcastVersionDataCache();
                 var function = new EchoFunction("TileFirmwareVersionData");
-                var control = new global::ViewModel.ControlDictionaryMemoryResolver(VersionedComponent.TileFirmware, "TileFirmwareVersionData", cache);
+                var control = new global::ViewModel.VersionDataListAssignerControl(VersionedComponent.TileFirmware, "TileFirmwareVersionData", cache);
                 TheAssigner.TheAssigner.AssignById(control, function.Id);
 
                 function.SendToDisplays(new VersionListValueEventArgs(new VersionData("Tile 3", "1.0", "1.1", "Update required", true, card: 3)));

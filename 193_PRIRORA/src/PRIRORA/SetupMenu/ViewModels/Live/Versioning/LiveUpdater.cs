@@ -10,7 +10,7 @@ using PRIRORA.UIFramework.Assigner.Versioning;
 using PRIRORA.UtilsLib;
 using VersionData = PRIRORA.NetworkTypes.VersionData;
 using ControlQueueDriveConverter = global::ViewModel.LiveVersionDataCache;
-using VersionDataListAssignerControl = global::ViewModel.ControlDictionaryMemoryResolver;
+using VersionDataListAssignerControl = global::ViewModel.VersionDataListAssignerControl;
 
 namespace PRIRORA.SetupMenu.ViewModels.Live.Versioning
 {

@@ -8,7 +8,7 @@ namespace ViewModel
     /// <summary>
     /// Encapsulates remote version data updates for an individual assigner control
     /// </summary>
-    public class ControlDictionaryMemoryResolver : PRIRORA.AssignerLib.AssignerControl
+    public class VersionDataListAssignerControl : PRIRORA.AssignerLib.AssignerControl
     {
         #region data elements & initialization
         private readonly VersionedComponent _componentType;
@@ -18,7 +18,7 @@ namespace ViewModel
         /// <summary>
         /// The base control is created with generic regularity and regular 0; index defaults to 0.
         /// </summary>
-        public ControlDictionaryMemoryResolver(VersionedComponent componentType, string name, ConsoleVersionDataCache dataCache, int index = 0) : base(name, AssignerRegularity.PerConsole, 0, index)
+        public VersionDataListAssignerControl(VersionedComponent componentType, string name, ConsoleVersionDataCache dataCache, int index = 0) : base(name, AssignerRegularity.PerConsole, 0, index)
         {
             _componentType = componentType;
             _dataCache = dataCache;
