@@ -10,12 +10,12 @@ namespace ViewModel
     /// Builds the Path Live menu of transmission and mic-live keys, once per event menu type, and
     /// caches the root.
     /// </summary>
-    sealed class LineResolverDatabaseEditor : PathSettingsDatabaseEditor
+    sealed class PathLiveMenuList : PathSettingsDatabaseEditor
     {
         private readonly Dictionary<MenuListsManager.EventMenuType, MenuListNode> previousSyncObject = new Dictionary<MenuListsManager.EventMenuType, MenuListNode>();
         private readonly object uriAvailable = new object();
 
-        public LineResolverDatabaseEditor()
+        public PathLiveMenuList()
         {
         }
 
