@@ -9,9 +9,9 @@ namespace ViewModel
     /// Builds the Signal Switchers menu with one Input B key per switcher; unlike the other
     /// editors, it rebuilds on every call and ignores the event menu type.
     /// </summary>
-    class StreamInvokerDatabaseEditor : PathSettingsDatabaseEditor
+    class SignalSwitchersMenuList : PathSettingsDatabaseEditor
     {
-        public StreamInvokerDatabaseEditor()
+        public SignalSwitchersMenuList()
         {
         }
 
