@@ -206,7 +206,7 @@ namespace PRIRORA.ViewModel
             session.AddChild(this.CleanEditor());
             if (Options.Options.HasSignalSwitchers)
             {
-                session.AddChild(RegistryFactoryPartitionOptions.NavigateTextFile());
+                session.AddChild(SignalSwitcherMenuFactory.NavigateTextFile());
             }
 
             if (Options.Options.SupportsRedundantDsp || Options.Options.SupportsBackupAudioServer)

@@ -8,7 +8,7 @@ namespace ViewModel
     /// <summary>
     /// Represents the factory for generating dynamic menus for signal switchers
     /// </summary>
-    internal class RegistryFactoryPartitionOptions : FileAttributePartitionOptions
+    internal class SignalSwitcherMenuFactory : FileAttributePartitionOptions
     {
         public static MenuListNode NavigateTextFile()
         {
