@@ -211,7 +211,7 @@ namespace PRIRORA.ViewModel
 
             if (Options.Options.SupportsRedundantDsp || Options.Options.SupportsBackupAudioServer)
             {
-                session.AddChild(ContextCollectionPartitionOptions.NavigateTextFile());
+                session.AddChild(RedundancySwitchingMenuFactory.NavigateTextFile());
             }
 
             if (Options.Options.HasTalkbackGroups)

@@ -8,7 +8,7 @@ namespace ViewModel
     /// <summary>
     /// Represents the factory for generating dynamic menus for redundancy switching
     /// </summary>
-    internal class ContextCollectionPartitionOptions : FileAttributePartitionOptions
+    internal class RedundancySwitchingMenuFactory : FileAttributePartitionOptions
     {
         /// <summary>
         /// Builds a fresh Redundancy Switching submenu on every call. Each key appears only when
