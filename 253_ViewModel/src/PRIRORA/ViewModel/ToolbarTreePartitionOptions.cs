@@ -118,7 +118,7 @@ namespace PRIRORA.ViewModel
                 session.AddChild(exoBranch);
             }
 
-            session.AddChild(TextFileHelperPartitionOptions.ConnectEmulator());
+            session.AddChild(RehearseModeMenuList.ConnectEmulator());
             session.AddChild(ViewDeployment());
 
             // effectsBranch

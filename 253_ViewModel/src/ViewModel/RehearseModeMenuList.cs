@@ -10,7 +10,7 @@ namespace ViewModel
     /// <summary>
     /// Builds the page you see when, from the home page, you press "Rehearse Mode".
     /// </summary>
-    internal sealed class TextFileHelperPartitionOptions : FileAttributePartitionOptions
+    internal sealed class RehearseModeMenuList : FileAttributePartitionOptions
     {
         /// <summary>
         /// Per-slot toggles are created for slots 1 to 8 inclusive; the slot number is both the
@@ -28,7 +28,7 @@ namespace ViewModel
         /// <summary>
         /// Just a no-op default contructor which defeats the "csharp:S1118" warning.
         /// </summary>
-        public TextFileHelperPartitionOptions()
+        public RehearseModeMenuList()
         {
         }
 
