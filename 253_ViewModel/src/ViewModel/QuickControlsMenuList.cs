@@ -9,12 +9,12 @@ namespace ViewModel
     /// Builds and caches the "Quick Controls" menu, with a Routing branch and a Processing branch
     /// of touchscreen soft-key functions.
     /// </summary>
-    internal sealed class ConnectionEditorConditionInfo : SelectionEventArgsConditionInfo
+    internal sealed class QuickControlsMenuList : SelectionEventArgsConditionInfo
     {
         private MenuListNode previousNames;
         private readonly object nextHandler = new object();
 
-        public ConnectionEditorConditionInfo()
+        public QuickControlsMenuList()
         {
         }
 
