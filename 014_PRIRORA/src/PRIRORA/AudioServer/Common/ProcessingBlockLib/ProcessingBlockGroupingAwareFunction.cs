@@ -26,7 +26,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         private static readonly GroupingAwareGenericAssignerFunction assignerFunction =
             new GroupingAwareGenericAssignerFunction("StaticProcessingBlockGroupingAware");
 
-        private readonly AssistantEventArgs grouping;
+        private readonly GroupingAwareGenericGrouping grouping;
 
         private EventHandler masterGroupsChanged;
         private EventHandler slaveGroupsChanged;
@@ -36,7 +36,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             block = processingBlock;
             // The grouping needs this function before it can be handed to SetFunctions; the
             // handlers are attached only after it is registered.
-            grouping = new AssistantEventArgs(this);
+            grouping = new GroupingAwareGenericGrouping(this);
             SetFunctions(assignerFunction, new NoGenericStorage(this), grouping);
             grouping.MastersChanged += OnMastersChanged;
             grouping.SlavesChanged += OnSlavesChanged;
@@ -114,7 +114,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             var list = new List<ProcessingBlock>();
             // Only functions of this type add a block; other grouped functions are skipped, so the
             // list can be empty.
-            foreach (var function in (GenericGrouping as AssistantEventArgs).GetMasterFunctions())
+            foreach (var function in (GenericGrouping as GroupingAwareGenericGrouping).GetMasterFunctions())
                 if (function is ProcessingBlockGroupingAwareFunction blockGroupingAwareFunction)
                     list.Add(blockGroupingAwareFunction.block);
             return list;
@@ -128,7 +128,7 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
         {
             var list = new List<ProcessingBlock>();
             // As with masters, non-matching functions are skipped and the list may be empty.
-            foreach (var function in (GenericGrouping as AssistantEventArgs).GetSlaveFunctions())
+            foreach (var function in (GenericGrouping as GroupingAwareGenericGrouping).GetSlaveFunctions())
                 if (function is ProcessingBlockGroupingAwareFunction blockGroupingAwareFunction)
                     list.Add(blockGroupingAwareFunction.block);
             return list;

@@ -7,13 +7,13 @@ namespace AudioServer.Common
     /// <summary>
     /// A call to the grouping interface as the funstion is being grouped
     /// </summary>
-    internal class AssistantEventArgs : MasterSlaveGenericGrouping
+    internal class GroupingAwareGenericGrouping : MasterSlaveGenericGrouping
     {
         /// <summary>
         /// The two flags passed to the base constructor fix how this grouping behaves for every
         /// function that uses it.
         /// </summary>
-        public AssistantEventArgs(GenericFunction function) : base(function, true, false)
+        public GroupingAwareGenericGrouping(GenericFunction function) : base(function, true, false)
         {
         }
 
@@ -28,7 +28,7 @@ namespace AudioServer.Common
             MastersChanged?.Invoke(this, EventArgs.Empty);
             if (!moreMasterChangesToFollow)
             {
-                (changedMaster.GenericGrouping as AssistantEventArgs).SlavesChanged?.Invoke(this, EventArgs.Empty);
+                (changedMaster.GenericGrouping as GroupingAwareGenericGrouping).SlavesChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
