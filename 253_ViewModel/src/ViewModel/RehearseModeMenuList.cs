@@ -36,7 +36,7 @@ namespace ViewModel
         /// The page always has a root; if neither option flag is set, it is returned with no
         /// children.
         /// </summary>
-        public static MenuListNode ConnectEmulator()
+        public static MenuListNode GetRehearseModeBranch()
         {
             // Create a partial node for the Rehearse Mode dropdown
             MenuListNode root = DisposeAssembly("Rehearse Mode");

@@ -118,7 +118,7 @@ namespace PRIRORA.ViewModel
                 session.AddChild(exoBranch);
             }
 
-            session.AddChild(RehearseModeMenuList.ConnectEmulator());
+            session.AddChild(RehearseModeMenuList.GetRehearseModeBranch());
             session.AddChild(ViewDeployment());
 
             // effectsBranch
