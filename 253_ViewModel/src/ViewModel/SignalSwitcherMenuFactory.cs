@@ -10,7 +10,7 @@ namespace ViewModel
     /// </summary>
     internal class SignalSwitcherMenuFactory : FileAttributePartitionOptions
     {
-        public static MenuListNode NavigateTextFile()
+        public static MenuListNode GetSignalSwitchersBranch()
         {
             var signalSwitchers = DisposeAssembly("Signal Switchers");
 

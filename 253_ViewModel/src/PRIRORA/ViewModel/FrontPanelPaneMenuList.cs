@@ -206,7 +206,7 @@ namespace PRIRORA.ViewModel
             session.AddChild(this.CleanEditor());
             if (Options.Options.HasSignalSwitchers)
             {
-                session.AddChild(SignalSwitcherMenuFactory.NavigateTextFile());
+                session.AddChild(SignalSwitcherMenuFactory.GetSignalSwitchersBranch());
             }
 
             if (Options.Options.SupportsRedundantDsp || Options.Options.SupportsBackupAudioServer)
