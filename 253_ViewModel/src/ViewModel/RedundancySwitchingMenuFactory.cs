@@ -14,7 +14,7 @@ namespace ViewModel
         /// Builds a fresh Redundancy Switching submenu on every call. Each key appears only when
         /// the console option it depends on is enabled.
         /// </summary>
-        public static MenuListNode NavigateTextFile()
+        public static MenuListNode GetRedundancySwitchingBranch()
         {
             MenuListNode redundancySwitching = DisposeAssembly("Redundancy Switching");
 

@@ -211,7 +211,7 @@ namespace PRIRORA.ViewModel
 
             if (Options.Options.SupportsRedundantDsp || Options.Options.SupportsBackupAudioServer)
             {
-                session.AddChild(RedundancySwitchingMenuFactory.NavigateTextFile());
+                session.AddChild(RedundancySwitchingMenuFactory.GetRedundancySwitchingBranch());
             }
 
             if (Options.Options.HasTalkbackGroups)
