@@ -254,7 +254,7 @@ namespace ViewModel
                     {
                         // The signal switcher subtree comes from elsewhere and is built for the
                         // same menu type.
-                        consoleNode.AddChild(SignalSwitchersMenuList.ExitDomain(menuType));
+                        consoleNode.AddChild(SignalSwitchersMenuList.GetSignalSwitchersBranch(menuType));
                     }
                 }
             }

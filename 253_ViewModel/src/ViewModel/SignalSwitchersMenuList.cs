@@ -15,7 +15,7 @@ namespace ViewModel
         {
         }
 
-        public static MenuListNode ExitDomain(MenuListsManager.EventMenuType outputID)
+        public static MenuListNode GetSignalSwitchersBranch(MenuListsManager.EventMenuType outputID)
         {
             MenuListNode remoteFunctionsMenu = IncreaseAssembly("Signal Switchers");
 
