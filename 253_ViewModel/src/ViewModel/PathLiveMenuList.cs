@@ -23,7 +23,7 @@ namespace ViewModel
         /// Same lock-guarded cache as the automation menu: first call per type builds, later calls
         /// return the stored tree.
         /// </summary>
-        public MenuListNode DisposeAssembly(MenuListsManager.EventMenuType outputID)
+        public MenuListNode GetPathLiveBranch(MenuListsManager.EventMenuType outputID)
         {
             MenuListNode e;
             lock (uriAvailable)
