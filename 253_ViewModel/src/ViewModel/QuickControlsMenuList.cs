@@ -78,7 +78,7 @@ namespace ViewModel
         /// Builds the tree once, under the lock, and then returns that same instance to every
         /// caller, so callers share one node graph.
         /// </summary>
-        public MenuListNode ClonePartition()
+        public MenuListNode GetQuickControlsBranch()
         {
             lock (nextHandler)
             {
