@@ -10,7 +10,7 @@ using PRIRORA.ViewModel.Versioning;
 using PRIRORA.UtilsLib;
 using PRIRORA.ViewModel.IO.Device;
 using PRIRORA.ViewModel.SystemCapabilities;
-using PaneHelperViewOptions = global::ViewModel.RouteNamesAssignerSet;
+using RouteNamesAssignerSet = global::ViewModel.RouteNamesAssignerSet;
 
 namespace PRIRORA.ViewModel.IO
 {
@@ -35,7 +35,7 @@ namespace PRIRORA.ViewModel.IO
         private ReadOnlyCollection<DacViewModel> dacs;
         private ReadOnlyCollection<RensaviaInputPairViewModel> rensaviaInputPairs;
         private ReadOnlyCollection<RensaviaOutputPairViewModel> rensaviaOutputPairs;
-        private PaneHelperViewOptions routeNames;
+        private RouteNamesAssignerSet routeNames;
 
         #endregion
 
@@ -81,7 +81,7 @@ namespace PRIRORA.ViewModel.IO
 
             // Must be created before any settings arrive, because CreateIo reads the route-name
             // lists from it when building the ADC, DAC and RENSAVIA view models.
-            RouteNames = new PaneHelperViewOptions();
+            RouteNames = new RouteNamesAssignerSet();
 
             Settings.SettingsChanged += OnSettingsChanged;
             RequestChangeSettings += Handle_ChangeSettings;
@@ -255,7 +255,7 @@ namespace PRIRORA.ViewModel.IO
             }
         }
 
-        private PaneHelperViewOptions RouteNames
+        private RouteNamesAssignerSet RouteNames
         {
             get
             {
