@@ -24,7 +24,7 @@ namespace TempestDante.IODevice.GenericControl
     /// This class manages our collection of hosted dante devices.
     /// It keeps health data for each of them and collects it on request.
     /// </summary>
-    class TemplateScopeViewOptions
+    class DanteDevicesSnmpHealthMonitor
     {
         /// <summary>
         /// Our diagnostic trace point.
@@ -56,7 +56,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Constructor.
         /// </summary>
-        internal TemplateScopeViewOptions(DanteDevicesMonitor danteDevicesMonitor)
+        internal DanteDevicesSnmpHealthMonitor(DanteDevicesMonitor danteDevicesMonitor)
         {
             // A null monitor would fail only later, in OnAllocatedIndicesChanged, so it is checked
             // before any event is wired.

@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 			AddComponents();
 			AddProfilerFactories();
 			AddFunctions();
-			var viewOptions = new TemplateScopeViewOptions(deviceViewOptions);
+			var viewOptions = new DanteDevicesSnmpHealthMonitor(deviceViewOptions);
 			// The network-time health source is registered last, after components, controllers and
 			// functions exist.
 			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, viewOptions.QuoteActivity);
