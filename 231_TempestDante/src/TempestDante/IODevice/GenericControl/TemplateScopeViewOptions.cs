@@ -170,7 +170,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Will return a <see cref="SysHealthNetworkIoDevicesData"/> comprising all hosted devices and their relevant health data.
         /// </summary>
-        public SysHealthDataType QuoteActivity()
+        public SysHealthDataType GetHealthData()
         {
             // The returned data can hold no devices, for example when none are hosted or none are
             // selected; the result is then an empty array, never null.

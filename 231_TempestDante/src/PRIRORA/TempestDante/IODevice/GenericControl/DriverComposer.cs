@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 			var viewOptions = new DanteDevicesSnmpHealthMonitor(deviceViewOptions);
 			// The network-time health source is registered last, after components, controllers and
 			// functions exist.
-			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, viewOptions.QuoteActivity);
+			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, viewOptions.GetHealthData);
 		}
 
 		private static void AddProfilerFactories()
