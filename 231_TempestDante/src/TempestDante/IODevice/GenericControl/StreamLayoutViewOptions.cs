@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 
 namespace TempestDante.IODevice.GenericControl
 {
-	internal sealed class StreamLayoutViewOptions : GroupTokenViewOptions
+	internal sealed class DeviceModelFunction : GroupTokenViewOptions
 	{
 		/// <summary>
 		/// Shown before the device reports a model name; RefreshDisplays only overwrites it when a
@@ -13,7 +13,7 @@ namespace TempestDante.IODevice.GenericControl
 		/// </summary>
 		private static readonly TextValueEventArgs defaultValue = new TextValueEventArgs(string.Empty);
 
-		public StreamLayoutViewOptions(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsString, defaultValue)
+		public DeviceModelFunction(FunctionId functionId) : base(functionId, DisplayAs.DisplayAsString, defaultValue)
 		{
 		}
 
@@ -36,7 +36,7 @@ namespace TempestDante.IODevice.GenericControl
 
 			IDeviceControlComponent IBuildsDeviceControlComponent.Build(AssignerRegularity regularity, int index)
 			{
-				return new StreamLayoutViewOptions(new FunctionId("DeviceModel", regularity, index));
+				return new DeviceModelFunction(new FunctionId("DeviceModel", regularity, index));
 			}
 		}
 	}
