@@ -30,9 +30,9 @@ namespace TempestDante.IODevice.GenericControl
 			return DisconnectMemoryAndAddCommand(status => status.ModelName);
 		}
 
-		public class TextFileHelperViewOptions : IBuildsDeviceControlComponent
+		public class Builder : IBuildsDeviceControlComponent
 		{
-			public TextFileHelperViewOptions() { }
+			public Builder() { }
 
 			IDeviceControlComponent IBuildsDeviceControlComponent.Build(AssignerRegularity regularity, int index)
 			{

@@ -47,7 +47,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 				new DeviceHasBeenBrowsedFunction.Builder(),
 				new DeviceIpAddressesAssignerFunction.Factory(),
 				new DeviceManufacturerAssignerFunction.Factory(),
-				new DeviceModelFunction.TextFileHelperViewOptions(),
+				new DeviceModelFunction.Builder(),
 				new DeviceSampleRateAssignerFunction.Factory()
 			};
 			DeviceControlComponentFactoryRegistry.Instance.RegisterFactories(factories);
