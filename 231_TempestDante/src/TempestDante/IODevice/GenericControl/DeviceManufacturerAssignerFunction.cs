@@ -4,7 +4,7 @@ using PRIRORA.NetworkTypes;
 
 namespace TempestDante.IODevice.GenericControl
 {
-	internal sealed class DeviceManufacturerAssignerFunction : GroupTokenViewOptions
+	internal sealed class DeviceManufacturerAssignerFunction : DeviceVersionsStatusFunction
 	{
 		public DeviceManufacturerAssignerFunction(FunctionId functionId) 
 			: base(functionId, DisplayAs.DisplayAsString, emptyText)

@@ -14,11 +14,11 @@ namespace TempestDante.IODevice.GenericControl
 	/// Contains dependent properties and behavior common to all generic function controls 
 	/// that require access to a connected device status.
 	/// </summary>
-	abstract class GroupTokenViewOptions : DeviceStatusAssignerFunction
+	abstract class DeviceVersionsStatusFunction : DeviceStatusAssignerFunction
 	{
 		RoutingDevice routingDevice;
 
-		protected GroupTokenViewOptions(FunctionId functionId, DisplayAs displayAs, ValueEventArgs valueEventArgs = null)
+		protected DeviceVersionsStatusFunction(FunctionId functionId, DisplayAs displayAs, ValueEventArgs valueEventArgs = null)
             : base(functionId, displayAs, valueEventArgs) { }
 
 		/// <summary>
@@ -104,6 +104,6 @@ namespace TempestDante.IODevice.GenericControl
 			Refresh();
 		} // HandleStatusChanged
 
-	} // GroupTokenViewOptions
+	} // DeviceVersionsStatusFunction
 
 } // TempestDante.IODevice.GenericControl

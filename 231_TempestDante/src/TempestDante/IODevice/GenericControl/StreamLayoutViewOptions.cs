@@ -5,7 +5,7 @@ using PRIRORA.TempestDante.IODevice.GenericControl;
 
 namespace TempestDante.IODevice.GenericControl
 {
-	internal sealed class DeviceModelFunction : GroupTokenViewOptions
+	internal sealed class DeviceModelFunction : DeviceVersionsStatusFunction
 	{
 		/// <summary>
 		/// Shown before the device reports a model name; RefreshDisplays only overwrites it when a
