@@ -25,7 +25,7 @@ namespace TempestDante.IODevice.GenericControl
 
 		private string GetManufacturerName()
 		{
-			return DisconnectMemoryAndAddCommand(r => r.ManufacturerName);
+			return FromLatestVersionsStatus(r => r.ManufacturerName);
 		}
 
 		public class Factory : IBuildsDeviceControlComponent

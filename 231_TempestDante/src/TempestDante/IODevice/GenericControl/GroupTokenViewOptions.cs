@@ -29,7 +29,7 @@ namespace TempestDante.IODevice.GenericControl
 			get
 			{
 				// Subtype must have status defined in order to generate output
-				return base.CanGenerateOutput && DisconnectMemoryAndAddCommand(status => status != null);
+				return base.CanGenerateOutput && FromLatestVersionsStatus(status => status != null);
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace TempestDante.IODevice.GenericControl
 		/// Returns default(T) when there is no routing device or no status yet, so e never sees
 		/// null; for bool that means false.
 		/// </summary>
-		protected T DisconnectMemoryAndAddCommand<T>(Func<DeviceManufacturerVersionsStatus, T> e)
+		protected T FromLatestVersionsStatus<T>(Func<DeviceManufacturerVersionsStatus, T> e)
 		{
 			if (routingDevice == null)
 				return default;
@@ -90,7 +90,7 @@ namespace TempestDante.IODevice.GenericControl
 				return default;
 
 			return e(deviceStatus);
-		} // DisconnectMemoryAndAddCommand
+		} // FromLatestVersionsStatus
 
 		void HandleRoutingDeviceChanged(Object sender, EventArgs e)
 		{

@@ -27,7 +27,7 @@ namespace TempestDante.IODevice.GenericControl
 
 		private string GetModelName()
 		{
-			return DisconnectMemoryAndAddCommand(status => status.ModelName);
+			return FromLatestVersionsStatus(status => status.ModelName);
 		}
 
 		public class Builder : IBuildsDeviceControlComponent
