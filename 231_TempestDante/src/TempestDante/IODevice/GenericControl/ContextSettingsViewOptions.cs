@@ -5,7 +5,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
     /// <summary>
     /// Maps each ownership state to its legend pair, short form first and long form second.
     /// </summary>
-    internal static class ContextSettingsViewOptions
+    internal static class OwnershipStateExtensions
     {
         private static readonly string[] READ_ONLY = {"Own ","Own"};
         private static readonly string[] READ_WRITE = {"Take","Take"};

@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
             Func<BoolGenericFunction, GenericStorage> buildStorage=null,
             Func<BoolGenericFunction, GenericGrouping> buildGrouping=null): 
             base(functionId, 
-                ContextSettingsViewOptions.SortVector(DefaultEnumValue),
+                OwnershipStateExtensions.SortVector(DefaultEnumValue),
                 autoSection,
                 BoolToOwnershipStateConverter.Instance,
                 DefaultEnumValue,
