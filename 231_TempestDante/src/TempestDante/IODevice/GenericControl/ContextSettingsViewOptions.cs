@@ -16,7 +16,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         /// Unowned and Unknown share the "Own" legends; a value outside the four cases throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        public static string[] SortVector(this OwnershipState ownershipState)
+        public static string[] ToDisplayStrings(this OwnershipState ownershipState)
         {
             switch (ownershipState)
             {

@@ -23,7 +23,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         {
             base.EnumValueChanged(newValue);
             // Legends follow the new value, set after the base handling.
-            base.SwitchAssignerFunction.ReplaceLegends(OwnershipStateExtensions.SortVector(newValue));
+            base.SwitchAssignerFunction.ReplaceLegends(OwnershipStateExtensions.ToDisplayStrings(newValue));
         }
     }
 }

@@ -26,7 +26,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
             Func<BoolGenericFunction, GenericStorage> buildStorage=null,
             Func<BoolGenericFunction, GenericGrouping> buildGrouping=null): 
             base(functionId, 
-                OwnershipStateExtensions.SortVector(DefaultEnumValue),
+                OwnershipStateExtensions.ToDisplayStrings(DefaultEnumValue),
                 autoSection,
                 BoolToOwnershipStateConverter.Instance,
                 DefaultEnumValue,
@@ -87,7 +87,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         private void AllocateDatabaseAndAddCommand()
         {
             var assignerFunction = (AssignerFunction)GenericAssignerFunction;
-            assignerFunction.ReplaceLegends(CurrentEnumValue.SortVector(), true);
+            assignerFunction.ReplaceLegends(CurrentEnumValue.ToDisplayStrings(), true);
         }
 
         #region ValueChanged event
