@@ -10,7 +10,7 @@ namespace TempestDante.IODevice.GenericControl
     /// <summary>
     /// This is a host switch, controlling whether the host will publish its SNMPdata.
     /// </summary>
-    internal class ResourceEditorViewOptions :
+    internal class IsDevicePublishingSnmpFunction :
         BoolGenericFunction
     {
         /// <summary>
@@ -34,7 +34,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Constructor.
         /// </summary>
-        public ResourceEditorViewOptions
+        public IsDevicePublishingSnmpFunction
             (int id) :
             base(defaultValue, false)
         {

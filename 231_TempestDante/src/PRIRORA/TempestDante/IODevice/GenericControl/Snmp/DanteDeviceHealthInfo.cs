@@ -53,7 +53,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
         private SysHealthStatus _psuStatus2;
         private SysHealthStatus _netStatus1;
         private SysHealthStatus _netStatus2;
-        private readonly global::TempestDante.IODevice.GenericControl.ResourceEditorViewOptions _publishingSelection;
+        private readonly global::TempestDante.IODevice.GenericControl.IsDevicePublishingSnmpFunction _publishingSelection;
 
 
 
@@ -69,7 +69,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
             var assignerIndex = AssignerRegularityHelper.ToRegular(AssignerRegular, indexOnHost);
             CreateAssignerControls(assignerIndex, psuCount);
 
-            _publishingSelection = new global::TempestDante.IODevice.GenericControl.ResourceEditorViewOptions(assignerIndex);
+            _publishingSelection = new global::TempestDante.IODevice.GenericControl.IsDevicePublishingSnmpFunction(assignerIndex);
 
         }
 
