@@ -57,7 +57,7 @@ namespace TempestDante.IODevice.GenericControl
         /// <summary>
         /// Sets the GFN's value.
         /// </summary>
-        public void ConnectWindowAndAddCommand(bool value)
+        public void SetIsDevicePublishingSnmpValue(bool value)
         {
             // Sets our value only, does not update hardware but should update any registered listeners such as
             // the DeviceController.

@@ -36,7 +36,7 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl.Snmp
         public bool IsSelectedForPublishing => _publishingSelection?.CurrentBoolValue?.BoolValue == true;
         public void SetIsDevicePublishingSnmpValue(bool isDevicePublishingSnmp)
         {
-            _publishingSelection.ConnectWindowAndAddCommand(isDevicePublishingSnmp);
+            _publishingSelection.SetIsDevicePublishingSnmpValue(isDevicePublishingSnmp);
         }
 
 
