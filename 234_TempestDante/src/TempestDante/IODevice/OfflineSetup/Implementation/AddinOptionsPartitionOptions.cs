@@ -20,19 +20,19 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IConfiguresOfflineDevices))]
     [Export]
-    internal sealed class AddinOptionsPartitionOptions : IConfiguresOfflineDevices
+    internal sealed class ConfigurationContainer : IConfiguresOfflineDevices
     {
         private readonly FormTreePartitionOptions deviceFactory;
         private readonly Purger purger;
         private ISpecifiesOfflineDevice configurationUndergoingReassignment;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="AddinOptionsPartitionOptions"/> class.
+        /// Initializes a new instance of the <see cref="ConfigurationContainer"/> class.
         /// </summary>
         /// <param name="deviceFactory">The object which manages Dante devices created from offline configuration.</param>
         /// <param name="purger">The object to use to remove Dante devices from the hosted Dante devices.</param>
         [ImportingConstructor]
-        private AddinOptionsPartitionOptions(FormTreePartitionOptions deviceFactory, Purger purger)
+        private ConfigurationContainer(FormTreePartitionOptions deviceFactory, Purger purger)
         {
             this.deviceFactory = deviceFactory;
             this.purger = purger;

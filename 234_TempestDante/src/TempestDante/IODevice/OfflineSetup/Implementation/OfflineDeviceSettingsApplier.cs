@@ -10,11 +10,11 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     internal sealed class OfflineDeviceSettingsApplier : IAppliesOfflineDevicesSettings
     {
         private readonly FormTreePartitionOptions deviceDriverFactory;
-        private readonly AddinOptionsPartitionOptions offlineDevices;
+        private readonly ConfigurationContainer offlineDevices;
 
         // ReSharper disable once UnusedMember.Local
         [ImportingConstructor]
-        private OfflineDeviceSettingsApplier(FormTreePartitionOptions deviceDriverFactory, AddinOptionsPartitionOptions offlineDevices)
+        private OfflineDeviceSettingsApplier(FormTreePartitionOptions deviceDriverFactory, ConfigurationContainer offlineDevices)
         {
             this.deviceDriverFactory = deviceDriverFactory;
             this.offlineDevices = offlineDevices;
