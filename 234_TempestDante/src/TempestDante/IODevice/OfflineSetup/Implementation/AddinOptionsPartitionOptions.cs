@@ -22,7 +22,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     [Export]
     internal sealed class ConfigurationContainer : IConfiguresOfflineDevices
     {
-        private readonly FormTreePartitionOptions deviceFactory;
+        private readonly OfflineDeviceDriverFactory deviceFactory;
         private readonly Purger purger;
         private ISpecifiesOfflineDevice configurationUndergoingReassignment;
 
@@ -32,7 +32,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// <param name="deviceFactory">The object which manages Dante devices created from offline configuration.</param>
         /// <param name="purger">The object to use to remove Dante devices from the hosted Dante devices.</param>
         [ImportingConstructor]
-        private ConfigurationContainer(FormTreePartitionOptions deviceFactory, Purger purger)
+        private ConfigurationContainer(OfflineDeviceDriverFactory deviceFactory, Purger purger)
         {
             this.deviceFactory = deviceFactory;
             this.purger = purger;

@@ -9,12 +9,12 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     [Export(typeof(IAppliesOfflineDevicesSettings))]
     internal sealed class OfflineDeviceSettingsApplier : IAppliesOfflineDevicesSettings
     {
-        private readonly FormTreePartitionOptions deviceDriverFactory;
+        private readonly OfflineDeviceDriverFactory deviceDriverFactory;
         private readonly ConfigurationContainer offlineDevices;
 
         // ReSharper disable once UnusedMember.Local
         [ImportingConstructor]
-        private OfflineDeviceSettingsApplier(FormTreePartitionOptions deviceDriverFactory, ConfigurationContainer offlineDevices)
+        private OfflineDeviceSettingsApplier(OfflineDeviceDriverFactory deviceDriverFactory, ConfigurationContainer offlineDevices)
         {
             this.deviceDriverFactory = deviceDriverFactory;
             this.offlineDevices = offlineDevices;

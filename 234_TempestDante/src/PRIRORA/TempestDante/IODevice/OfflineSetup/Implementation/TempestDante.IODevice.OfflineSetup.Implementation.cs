@@ -98,12 +98,12 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class FormTreePartitionOptions
+    internal sealed class OfflineDeviceDriverFactory
     {
         private readonly OfflineDeviceDriversBuilder driversBuilder;
 
         [ImportingConstructor]
-        private FormTreePartitionOptions(OfflineDeviceDriversBuilder driversBuilder)
+        private OfflineDeviceDriverFactory(OfflineDeviceDriversBuilder driversBuilder)
         {
             this.driversBuilder = driversBuilder;
         }
