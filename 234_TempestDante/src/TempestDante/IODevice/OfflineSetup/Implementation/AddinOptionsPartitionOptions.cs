@@ -56,7 +56,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         public ISpecifiesOfflineDevice AddDanteDevice(DanteDeviceDriver danteDeviceDriver, bool? overrideHasEverBeenBrowsed)
         {
             ushort configUid;
-            OutlineInfoPartitionOptions activeConfig;
+            OfflineDeviceConfiguration activeConfig;
             using (configurationsLock.Write())
             {
                 // Normally, this method is called when a DanteDeviceDriver is added to DanteDevicesHost.Instance.HostedDevices.
@@ -74,7 +74,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 }
                 
                 configUid = NextFreeUid;
-                activeConfig = new OutlineInfoPartitionOptions(configUid, danteDeviceDriver, overrideHasEverBeenBrowsed);
+                activeConfig = new OfflineDeviceConfiguration(configUid, danteDeviceDriver, overrideHasEverBeenBrowsed);
                 activeConfig.IsNetworkedChanged += OnIsNetworkedChanged;
                 configurations[configUid] = activeConfig;
             }
@@ -93,7 +93,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
-            OutlineInfoPartitionOptions outlineInfoPartitionOptions;
+            OfflineDeviceConfiguration outlineInfoPartitionOptions;
             bool deleted = false;
             using (configurationsLock.Write())
             {
@@ -474,7 +474,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         /// <param name="danteDeviceDriver">The automatically created Dante device whose configuration options shall be obtained.</param>
         /// <returns>The configuration options associated with the provided Dante device.</returns>
-        private OutlineInfoPartitionOptions FindConfiguration(DanteDeviceDriver danteDeviceDriver)
+        private OfflineDeviceConfiguration FindConfiguration(DanteDeviceDriver danteDeviceDriver)
         {
             // This is a linear scan by reference, so the cost is O(n) per lookup. Callers must
             // hold the lock.
@@ -482,7 +482,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         }
 
         private readonly ReaderWriterLockSlim configurationsLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
-        private readonly Dictionary<ushort, OutlineInfoPartitionOptions> configurations = new Dictionary<ushort, OutlineInfoPartitionOptions>();
+        private readonly Dictionary<ushort, OfflineDeviceConfiguration> configurations = new Dictionary<ushort, OfflineDeviceConfiguration>();
 
         /// <summary>
         /// Changes the device driver linked to a configuration.
@@ -493,7 +493,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// <returns>
         /// True if the device was changed, false if it was not.
         /// </returns>
-        private bool ChangeDevice(OutlineInfoPartitionOptions configuration, DanteDeviceDriver danteDeviceDriver, bool? hasEverBeenBrowsed = null)
+        private bool ChangeDevice(OfflineDeviceConfiguration configuration, DanteDeviceDriver danteDeviceDriver, bool? hasEverBeenBrowsed = null)
         {
             // This marks the configuration while ChangeCommand runs, so OnIsNetworkedChanged
             // ignores the IsNetworkedChanged events it raises during the swap. The caller raises a
@@ -641,7 +641,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // The target is the existing device whose name was requested. The sender is the device
             // being renamed.
             var danteDeviceDriver = (DanteDeviceDriver)e.Target;
-            OutlineInfoPartitionOptions outlineInfoPartitionOptions;
+            OfflineDeviceConfiguration outlineInfoPartitionOptions;
             using (configurationsLock.Read())
             {
                 outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);

@@ -449,14 +449,14 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     /// Tracks one offline configuration slot, identified by uid, and the driver linked to it, and
     /// reports when that driver becomes browsed on the network.
     /// </summary>
-    internal sealed class OutlineInfoPartitionOptions:IDisposable, ISpecifiesOfflineDevice
+    internal sealed class OfflineDeviceConfiguration:IDisposable, ISpecifiesOfflineDevice
     {
         private readonly ushort uid;
         private readonly DeviceLink deviceLink;
         private DanteDeviceDriver linkedDevice;
         private bool wasEverNetworked;
 
-        public OutlineInfoPartitionOptions(ushort uid, DanteDeviceDriver device, bool? wasEverNetworked = null)
+        public OfflineDeviceConfiguration(ushort uid, DanteDeviceDriver device, bool? wasEverNetworked = null)
         {
             this.uid = uid;
 
