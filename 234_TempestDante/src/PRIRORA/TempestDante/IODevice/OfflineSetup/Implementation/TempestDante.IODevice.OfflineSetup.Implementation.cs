@@ -42,7 +42,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IOfflineSetupInitComponent))]
-    internal sealed class StoreEditorPartitionOptions:IOfflineSetupInitComponent
+    internal sealed class OfflineDeviceGroupAssigner:IOfflineSetupInitComponent
     {
         private const DeviceOrigin OFFLINE_ORIGIN = DeviceOrigin.Loaded;
 
@@ -55,7 +55,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// MEF composes this shared part.
         /// </summary>
         [ImportingConstructor]
-        private StoreEditorPartitionOptions(IConfiguresOfflineDevices configurator)
+        private OfflineDeviceGroupAssigner(IConfiguresOfflineDevices configurator)
         {
             this.domainsManager = CoreComponentsImporter.DomainsManager;
             configurator.ConfigurationAdded += this.OnConfigurationAdded;
