@@ -258,7 +258,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     [Export(typeof(IOfflineSetupInitComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(ITransfersRoutesUponReassignment))]
-    internal sealed class TeltanexTypePartitionOptions:IOfflineSetupInitComponent, ITransfersRoutesUponReassignment
+    internal sealed class ReassignmentRoutesTransferrer:IOfflineSetupInitComponent, ITransfersRoutesUponReassignment
     {
         /// <summary>
         /// Transferred routes do not replace existing ones on failure and copy the mode of the
@@ -271,7 +271,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         private HostID? routesTransferTarget;
 
         [ImportingConstructor]
-        private TeltanexTypePartitionOptions(IConfiguresOfflineDevices configurator, Router router, LocalClientRoutesUnmaker routesUnmaker, [Import(AllowDefault = true)] IHandlesAssignmentConflicts conflictHandler)
+        private ReassignmentRoutesTransferrer(IConfiguresOfflineDevices configurator, Router router, LocalClientRoutesUnmaker routesUnmaker, [Import(AllowDefault = true)] IHandlesAssignmentConflicts conflictHandler)
         {
             this.router = router;
             this.routesUnmaker = routesUnmaker;
