@@ -414,9 +414,9 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
     /// Base for conflict handlers; both failure callbacks do nothing unless a subclass provides its
     /// own handling.
     /// </summary>
-    internal abstract class ClientTreePartitionOptions:IHandlesAssignmentConflicts
+    internal abstract class AssignmentConflictHandlerBase:IHandlesAssignmentConflicts
     {
-        protected ClientTreePartitionOptions()
+        protected AssignmentConflictHandlerBase()
         {
         }
 
