@@ -431,10 +431,10 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
     [Export(typeof(IServerBootstrapComponent))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    internal sealed class FileTypePartitionOptions:InitComponentImporter<IOfflineSetupInitComponent>,IServerBootstrapComponent
+    internal sealed class OfflineSetupBootstrapComponent:InitComponentImporter<IOfflineSetupInitComponent>,IServerBootstrapComponent
     {
         [ImportingConstructor]
-        private FileTypePartitionOptions()
+        private OfflineSetupBootstrapComponent()
         {
             this.TraceConstruction();
         }
