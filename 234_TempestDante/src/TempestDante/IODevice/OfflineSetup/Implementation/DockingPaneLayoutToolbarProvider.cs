@@ -10,7 +10,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
     /// delete and the events. Everything else either throws NotSupportedException or does nothing,
     /// so callers must not rely on the remaining interface members.
     /// </summary>
-    internal abstract class DockingPaneLayoutToolbarProvider : IConfiguresOfflineDevices
+    internal abstract class OfflineDeviceConfiguratorBase : IConfiguresOfflineDevices
     {
         /// <summary> Gets all configurations variable     </summary>
         /// <value>The configurations variable          </value>
