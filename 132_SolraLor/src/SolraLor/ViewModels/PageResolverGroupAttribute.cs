@@ -6,12 +6,12 @@ namespace SolraLor.ViewModels
     /// <summary>
     /// Immutable tag and i pair with value equality, usable as a grouping or dictionary key.
     /// </summary>
-    sealed class GroupOptionsDriveConverter<T0, T1>
+    sealed class TagIndexPair<T0, T1>
     {
         private readonly T0 tagValue;
         private readonly T1 iValue;
 
-        public GroupOptionsDriveConverter(T0 tag, T1 i)
+        public TagIndexPair(T0 tag, T1 i)
         {
             this.tagValue = tag;
             this.iValue = i;
@@ -22,7 +22,7 @@ namespace SolraLor.ViewModels
 
         public override bool Equals(object value)
         {
-            var other = value as GroupOptionsDriveConverter<T0, T1>;
+            var other = value as TagIndexPair<T0, T1>;
             // Only an instance of exactly this generic type can be equal; any other type, or null,
             // gives false.
             return other != null && EqualityComparer<T0>.Default.Equals(this.tagValue, other.tagValue) && EqualityComparer<T1>.Default.Equals(this.iValue, other.iValue);

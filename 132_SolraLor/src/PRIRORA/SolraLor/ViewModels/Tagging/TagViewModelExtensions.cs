@@ -60,7 +60,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
             // Now all tags on right are guaranteed to be found in the tag list on left.
             // Fill in any tags that are missing in the right list.
-            foreach (var entry in tags.Select((candidate, index) => new GroupOptionsDriveConverter<TagViewModel, int>(candidate, index)).
+            foreach (var entry in tags.Select((candidate, index) => new TagIndexPair<TagViewModel, int>(candidate, index)).
                 Where(candidate => !targetList.Contains(candidate.tag)))
             {
                 // Items added while filling gaps shift later indices, so the sort pass below puts
