@@ -8,9 +8,9 @@ namespace SB_16_12.ViewModels
     /// as in every attribute in this file, so only the output ID and parameter ID identify the
     /// binding.
     /// </summary>
-    class DeviceContextDatabaseEditor : AssignableControlAttribute
+    class AnalogueInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public DeviceContextDatabaseEditor(string outputID, AnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        public AnalogueInputAssignableControlAttribute(string outputID, AnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
