@@ -19,9 +19,9 @@ namespace SB_16_12.ViewModels
     /// Same binding pattern for analogue-output parameters; only the enum type of the second
     /// argument differs between these attributes.
     /// </summary>
-    class EditorScopeDatabaseEditor : AssignableControlAttribute
+    class AnalogueOutputAssignableControlAttribute : AssignableControlAttribute
     {
-        public EditorScopeDatabaseEditor(string outputID, AnalogueOutputParameterId firstLog) : base(outputID, firstLog, null)
+        public AnalogueOutputAssignableControlAttribute(string outputID, AnalogueOutputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
