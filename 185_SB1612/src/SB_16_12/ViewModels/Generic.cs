@@ -26,9 +26,9 @@ namespace SB_16_12.ViewModels
         }
     }
 
-    class ResourceTypeDatabaseEditor : AssignableControlAttribute
+    class ChannelSwitchInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public ResourceTypeDatabaseEditor(string outputID, ChannelSwitchInputParameterId firstLog) : base(outputID, firstLog, null)
+        public ChannelSwitchInputAssignableControlAttribute(string outputID, ChannelSwitchInputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
