@@ -37,9 +37,9 @@ namespace SB_16_12.ViewModels
     /// Sealed, unlike most siblings, so no further attribute can narrow compensated analogue-input
     /// bindings.
     /// </summary>
-    sealed class ResourceAttributeDatabaseEditor : AssignableControlAttribute
+    sealed class CompensatedAnalogueInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public ResourceAttributeDatabaseEditor(string outputID, CompensatedAnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        public CompensatedAnalogueInputAssignableControlAttribute(string outputID, CompensatedAnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
