@@ -48,9 +48,9 @@ namespace SB_16_12.ViewModels
     /// Also sealed; binds compensated device parameters, which use a separate enum from plain
     /// device parameters.
     /// </summary>
-    sealed class XmlFileDesignerDatabaseEditor : AssignableControlAttribute
+    sealed class CompensatedDeviceAssignableControlAttribute : AssignableControlAttribute
     {
-        public XmlFileDesignerDatabaseEditor(string outputID, CompensatedDeviceParameterId firstLog) : base(outputID, firstLog, null)
+        public CompensatedDeviceAssignableControlAttribute(string outputID, CompensatedDeviceParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
