@@ -55,9 +55,9 @@ namespace SB_16_12.ViewModels
         }
     }
 
-    class MenuItemProviderDatabaseEditor : AssignableControlAttribute
+    class DanteModuleAssignableControlAttribute : AssignableControlAttribute
     {
-        public MenuItemProviderDatabaseEditor(string outputID, DanteModuleParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleAssignableControlAttribute(string outputID, DanteModuleParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
