@@ -62,9 +62,9 @@ namespace SB_16_12.ViewModels
         }
     }
 
-    class SolutionOptionsDatabaseEditor : AssignableControlAttribute
+    class DanteModuleWithSrcAssignableControlAttribute : AssignableControlAttribute
     {
-        public SolutionOptionsDatabaseEditor(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
