@@ -72,9 +72,9 @@ namespace SB_16_12.ViewModels
     /// <summary>
     /// Binds plain device parameters, distinct from the compensated ones above.
     /// </summary>
-    class NodeInfoDatabaseEditor : AssignableControlAttribute
+    class DeviceAssignableControlAttribute : AssignableControlAttribute
     {
-        public NodeInfoDatabaseEditor(string outputID, DeviceParameterId firstLog) : base(outputID, firstLog, null)
+        public DeviceAssignableControlAttribute(string outputID, DeviceParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
