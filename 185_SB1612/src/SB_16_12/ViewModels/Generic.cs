@@ -79,9 +79,9 @@ namespace SB_16_12.ViewModels
         }
     }
 
-    class TreeNodeSerializerDatabaseEditor : AssignableControlAttribute
+    class DigitalInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public TreeNodeSerializerDatabaseEditor(string outputID, DigitalInputParameterId firstLog) : base(outputID, firstLog, null)
+        public DigitalInputAssignableControlAttribute(string outputID, DigitalInputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
