@@ -86,9 +86,9 @@ namespace SB_16_12.ViewModels
         }
     }
 
-    class AddinServiceDatabaseEditor : AssignableControlAttribute
+    class DigitalOutputAssignableControlAttribute : AssignableControlAttribute
     {
-        public AddinServiceDatabaseEditor(string outputID, DigitalOutputParameterId firstLog) : base(outputID, firstLog, null)
+        public DigitalOutputAssignableControlAttribute(string outputID, DigitalOutputParameterId firstLog) : base(outputID, firstLog, null)
         {
         }
     }
