@@ -7,11 +7,11 @@ namespace VirtualKeyboard
     /// The keyboard device that keys sent with modifiers are raised on: it reports the modifier keys
     /// it is given as held down, whatever the real keyboard holds.
     /// </summary>
-    internal sealed class BitmapStreamViewOptions : KeyboardDevice
+    internal sealed class SyntheticKeyboardDevice : KeyboardDevice
     {
-        private static BitmapStreamViewOptions s_device;
+        private static SyntheticKeyboardDevice s_device;
 
-        private BitmapStreamViewOptions(InputManager inputManager)
+        private SyntheticKeyboardDevice(InputManager inputManager)
             : base(inputManager)
         {
         }
@@ -19,9 +19,9 @@ namespace VirtualKeyboard
         /// <summary>
         /// The one device, made on first use with the current input manager.
         /// </summary>
-        public static BitmapStreamViewOptions CheckComponent
+        public static SyntheticKeyboardDevice CheckComponent
         {
-            get { return s_device ?? (s_device = new BitmapStreamViewOptions(InputManager.Current)); }
+            get { return s_device ?? (s_device = new SyntheticKeyboardDevice(InputManager.Current)); }
         }
 
         public new ModifierKeys Modifiers { get; set; }
