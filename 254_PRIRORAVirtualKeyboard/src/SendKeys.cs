@@ -25,7 +25,7 @@ namespace PRIRORA.VirtualKeyboard
       // requested state rather than the real keyboard's.
       if (modifiers != ModifierKeys.None)
       {
-        var syntheticDevice = global::VirtualKeyboard.SyntheticKeyboardDevice.CheckComponent;
+        var syntheticDevice = global::VirtualKeyboard.SyntheticKeyboardDevice.Instance;
         syntheticDevice.Modifiers = modifiers;
         device = syntheticDevice;
       }

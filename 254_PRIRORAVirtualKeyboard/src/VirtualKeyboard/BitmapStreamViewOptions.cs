@@ -19,7 +19,7 @@ namespace VirtualKeyboard
         /// <summary>
         /// The one device, made on first use with the current input manager.
         /// </summary>
-        public static SyntheticKeyboardDevice CheckComponent
+        public static SyntheticKeyboardDevice Instance
         {
             get { return s_device ?? (s_device = new SyntheticKeyboardDevice(InputManager.Current)); }
         }
