@@ -93,12 +93,12 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public bool RemoveDanteDevice(DanteDeviceDriver danteDeviceDriver)
         {
-            OfflineDeviceConfiguration outlineInfoPartitionOptions;
+            OfflineDeviceConfiguration configuration;
             bool deleted = false;
             using (configurationsLock.Write())
             {
-                outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);
-                if (outlineInfoPartitionOptions == null)
+                configuration = FindConfiguration(danteDeviceDriver);
+                if (configuration == null)
                 {
                     return false;
                 }
@@ -113,13 +113,13 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                     // ConfigurationDeleted is raised below instead of ConfigurationUpdated.
                     Log.TraceEvent(TraceEventType.Warning, 0, 
                                    "Failed to replace Dante device ({0}) undergoing removal from offline setup; deleting {1}.", 
-                                   danteDeviceDriver, outlineInfoPartitionOptions);
-                    outlineInfoPartitionOptions.IsNetworkedChanged -= OnIsNetworkedChanged;
-                    configurations.Remove(outlineInfoPartitionOptions.Uid);
-                    outlineInfoPartitionOptions.Dispose();
+                                   danteDeviceDriver, configuration);
+                    configuration.IsNetworkedChanged -= OnIsNetworkedChanged;
+                    configurations.Remove(configuration.Uid);
+                    configuration.Dispose();
                     deleted = true;
                 }
-                else if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver2, false))
+                else if (!ChangeDevice(configuration, danteDeviceDriver2, false))
                 {
                     return false;
                 }
@@ -127,7 +127,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
             if (deleted)
             {
-                OnConfigurationDeleted(new ConfigurationEventArgs(outlineInfoPartitionOptions.Uid, danteDeviceDriver));
+                OnConfigurationDeleted(new ConfigurationEventArgs(configuration.Uid, danteDeviceDriver));
                 OnConfigurationCollectionChanged();
                 return true;
             }
@@ -135,7 +135,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // The old device is not purged here, unlike the other relinking paths. This runs when
             // the device has already left the hosted set.
             OnConfigurationUpdated(new ConfigurationChangeEventArgs(
-                outlineInfoPartitionOptions.Uid, outlineInfoPartitionOptions.LinkedDevice, danteDeviceDriver));
+                configuration.Uid, configuration.LinkedDevice, danteDeviceDriver));
             return true;
         }
 
@@ -174,20 +174,20 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             bool relinked = true;
             using (configurationsLock.Write())
             {
-                var outlineInfoPartitionOptions = configurations.TryGetValueOrDefault(configUid);
-                if (outlineInfoPartitionOptions == null)
+                var configuration = configurations.TryGetValueOrDefault(configUid);
+                if (configuration == null)
                 {
                     return false;
                 }
 
                 // A networked configuration is bound to a real device, so its capabilities come
                 // from that device and cannot be reconfigured.
-                if (outlineInfoPartitionOptions.IsNetworked)
+                if (configuration.IsNetworked)
                 {
                     return false;
                 }
                 
-                danteDeviceDriver2 = outlineInfoPartitionOptions.LinkedDevice;
+                danteDeviceDriver2 = configuration.LinkedDevice;
                 // Only an offline placeholder may be swapped out. A null link is rejected through
                 // the same branch and logged as online.
                 if (danteDeviceDriver2 == null || danteDeviceDriver2.IsOnline)
@@ -219,7 +219,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                     return false;
                 }
 
-                if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver, false))
+                if (!ChangeDevice(configuration, danteDeviceDriver, false))
                 {
                     relinked = false;
                 }
@@ -247,16 +247,16 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             DanteDeviceDriver danteDeviceDriver2;
             using (configurationsLock.Write())
             {
-                var outlineInfoPartitionOptions = configurations.TryGetValueOrDefault(configUid);
-                if (outlineInfoPartitionOptions == null)
+                var configuration = configurations.TryGetValueOrDefault(configUid);
+                if (configuration == null)
                 {
                     return false;
                 }
 
-                danteDeviceDriver2 = outlineInfoPartitionOptions.LinkedDevice;
+                danteDeviceDriver2 = configuration.LinkedDevice;
                 // The browsed state comes from the incoming real device, while the paths that make
                 // a fresh placeholder pass false.
-                if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver, danteDeviceDriver.HasBeenBrowsed))
+                if (!ChangeDevice(configuration, danteDeviceDriver, danteDeviceDriver.HasBeenBrowsed))
                 {
                     return false;
                 }
@@ -277,13 +277,13 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             DanteDeviceDriver danteDeviceDriver, danteDeviceDriver2;
             using (configurationsLock.Write())
             {
-                var outlineInfoPartitionOptions = configurations.TryGetValueOrDefault(configUid);
-                if (outlineInfoPartitionOptions == null)
+                var configuration = configurations.TryGetValueOrDefault(configUid);
+                if (configuration == null)
                 {
                     return false;
                 }
 
-                danteDeviceDriver2 = outlineInfoPartitionOptions.LinkedDevice;
+                danteDeviceDriver2 = configuration.LinkedDevice;
                 // This assumes a linked device is always present. A null LinkedDevice would throw
                 // a NullReferenceException here.
                 danteDeviceDriver = deviceFactory.ChangeMemory(danteDeviceDriver2.Classification);
@@ -292,7 +292,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                     return false;
                 }
 
-                if (!ChangeDevice(outlineInfoPartitionOptions, danteDeviceDriver, false))
+                if (!ChangeDevice(configuration, danteDeviceDriver, false))
                 {
                     return false;
                 }
@@ -519,18 +519,18 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         private bool CloseConfiguration(ushort configUid, out DanteDeviceDriver linkedDevice)
         {
             linkedDevice = null;
-            var outlineInfoPartitionOptions = configurations.TryGetValueOrDefault(configUid);
-            if (outlineInfoPartitionOptions == null)
+            var configuration = configurations.TryGetValueOrDefault(configUid);
+            if (configuration == null)
             {
                 return false;
             }
 
-            linkedDevice = outlineInfoPartitionOptions.LinkedDevice;
+            linkedDevice = configuration.LinkedDevice;
             // The handler is detached before Dispose, so any IsNetworkedChanged raised during
             // disposal is not forwarded for a configuration that is being removed. The caller must
             // hold the write lock.
-            outlineInfoPartitionOptions.IsNetworkedChanged -= OnIsNetworkedChanged;
-            outlineInfoPartitionOptions.Dispose();
+            configuration.IsNetworkedChanged -= OnIsNetworkedChanged;
+            configuration.Dispose();
             configurations.Remove(configUid);
             return true;
         }
@@ -641,13 +641,13 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // The target is the existing device whose name was requested. The sender is the device
             // being renamed.
             var danteDeviceDriver = (DanteDeviceDriver)e.Target;
-            OfflineDeviceConfiguration outlineInfoPartitionOptions;
+            OfflineDeviceConfiguration configuration;
             using (configurationsLock.Read())
             {
-                outlineInfoPartitionOptions = FindConfiguration(danteDeviceDriver);
+                configuration = FindConfiguration(danteDeviceDriver);
             }
             
-            if (outlineInfoPartitionOptions != null)
+            if (configuration != null)
             {
                 var danteDeviceDriver2 = (DanteDeviceDriver) sender;
                 Log.TraceEvent(TraceEventType.Warning, 0,
@@ -655,7 +655,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                           danteDeviceDriver2.Name, danteDeviceDriver.Name);
                 // The real device takes over the offline configuration, and the placeholder is
                 // purged if it is offline.
-                ReassignConfiguration(outlineInfoPartitionOptions.Uid, danteDeviceDriver2);
+                ReassignConfiguration(configuration.Uid, danteDeviceDriver2);
             }
             else
             {
