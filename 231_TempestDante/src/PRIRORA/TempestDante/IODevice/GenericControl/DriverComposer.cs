@@ -17,16 +17,16 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
 	{
 		public static void ComposeDriver()
 		{
-			var deviceViewOptions = new DanteDevicesMonitor();
+			var devicesMonitor = new DanteDevicesMonitor();
 			// The device view options are passed to CleanAspect before any factory is registered.
-			ClearAllAttentionLedsRegistrar.Instance.Initialise(deviceViewOptions);
+			ClearAllAttentionLedsRegistrar.Instance.Initialise(devicesMonitor);
 			AddComponents();
 			AddProfilerFactories();
 			AddFunctions();
-			var viewOptions = new DanteDevicesSnmpHealthMonitor(deviceViewOptions);
+			var healthMonitor = new DanteDevicesSnmpHealthMonitor(devicesMonitor);
 			// The network-time health source is registered last, after components, controllers and
 			// functions exist.
-			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, viewOptions.GetHealthData);
+			Singleton<DataCache>.Instance.RegisterLocalDataSource(SysHealthInfoType.NetworkIOStatus, healthMonitor.GetHealthData);
 		}
 
 		private static void AddProfilerFactories()
