@@ -78,7 +78,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             m_hasEverBeenOnline |= device.IsOnline;
         }
 
-        public Boolean QuoteActivity(DanteDeviceDriver device)
+        public Boolean DeviceIsContractuallyValid(DanteDeviceDriver device)
         {
             return Contract.DeviceIsContractuallyValid(device);
         }
@@ -88,7 +88,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             // Distinct stops ToDictionary throwing on a device given twice; devices of another
             // classification are left out.
             return devices.Distinct()
-                          .Where(QuoteActivity)
+                          .Where(DeviceIsContractuallyValid)
                           .ToDictionary(device => device, GetResolution);
         }
 

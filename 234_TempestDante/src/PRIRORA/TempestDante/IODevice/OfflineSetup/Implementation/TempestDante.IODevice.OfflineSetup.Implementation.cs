@@ -463,7 +463,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             this.deviceLink = new DeviceLink(device);
             // The constructor throws if the device cannot be linked, so an instance is never built
             // without a link.
-            if (!this.deviceLink.QuoteActivity(device))
+            if (!this.deviceLink.DeviceIsContractuallyValid(device))
             {
                 throw new ArgumentException("Device can not be linked", "device");
             }
@@ -586,7 +586,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public bool ChangeCommand(DanteDeviceDriver device, bool? wasEverNetworked = null)
         {
-            if (this.LinkedDevice.Equals(device) || !this.deviceLink.QuoteActivity(device))
+            if (this.LinkedDevice.Equals(device) || !this.deviceLink.DeviceIsContractuallyValid(device))
             {
                 return false;
             }
