@@ -31,7 +31,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         public DeviceLink(DanteDeviceDriver device) : this(new DeviceLinkingContract(device.Classification))
         {
             // Records the device's id and name so later lookups can resolve against it.
-            DisposeGroup(device);
+            UpdateResolutionData(device);
         }
 
         [OnDeserialized]
@@ -71,7 +71,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public Boolean HasEverResolved { get { return !ResolutionData.Equals(DeviceResolutionData.Empty); } }
 
-        public void DisposeGroup(DanteDeviceDriver device)
+        public void UpdateResolutionData(DanteDeviceDriver device)
         {
             m_deviceResolutionData = new DeviceResolutionData(device);
             // Sticky: once online has been seen, later offline updates never clear it.

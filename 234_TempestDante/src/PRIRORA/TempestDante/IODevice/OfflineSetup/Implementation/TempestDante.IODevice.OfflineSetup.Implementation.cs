@@ -567,7 +567,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
 
                 isBrowsed = this.linkedDevice.HasBeenBrowsed;
                 this.linkedDevice.HasBeenBrowsedChanged += this.OnHasBeenBrowsedChanged;
-                this.deviceLink.DisposeGroup(this.linkedDevice);
+                this.deviceLink.UpdateResolutionData(this.linkedDevice);
             }
             else
             {
