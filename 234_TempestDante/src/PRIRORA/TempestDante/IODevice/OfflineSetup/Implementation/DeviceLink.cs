@@ -83,7 +83,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
             return Contract.DeviceIsContractuallyValid(device);
         }
 
-        public Dictionary<DanteDeviceDriver, Resolution> DisposeStream(IEnumerable<DanteDeviceDriver> devices)
+        public Dictionary<DanteDeviceDriver, Resolution> ResolveDevices(IEnumerable<DanteDeviceDriver> devices)
         {
             // Distinct stops ToDictionary throwing on a device given twice; devices of another
             // classification are left out.
