@@ -12,7 +12,7 @@ namespace Blacklight.GenericControl {
     /// <summary>
     /// Registers the "LiStPorts" console command, which prints one table row per card.
     /// </summary>
-    class ProjectLoader {
+    class BlacklightPortsInformationCommands {
         /// <summary>
         /// Shared column layout for every instance. Each getter casts the port object to
         /// HardwareObject or Card, so a port of another type throws when the table is built.
@@ -27,7 +27,7 @@ namespace Blacklight.GenericControl {
         private readonly BlacklightPortController[] cards;
         ///<param name="parentCmdLevel"> command-level for configuration clients.</param>
         ///<param name="cards">collection of Cards to support command interface methods for.</param>
-        public ProjectLoader(CmdLevel parentCmdLevel, IEnumerable<BlacklightPortController> cards) {
+        public BlacklightPortsInformationCommands(CmdLevel parentCmdLevel, IEnumerable<BlacklightPortController> cards) {
             PriroraAssert.Assert(parentCmdLevel != null, "parentCmdLevel != null");
             // Takes a snapshot of the cards here, so cards added to the source collection later
             // are not listed.

@@ -164,7 +164,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 this.InitPortModeCommands();
             }
 
-            new global::Blacklight.GenericControl.ProjectLoader(this.ioCommandLevel.CmdLevel, this.BlacklightPortControllers);
+            new global::Blacklight.GenericControl.BlacklightPortsInformationCommands(this.ioCommandLevel.CmdLevel, this.BlacklightPortControllers);
         }
 
         private void InitPortModeCommands()
