@@ -33,13 +33,13 @@ namespace Blacklight.GenericControl {
             // are not listed.
             this.cards = cards.ToArray();
             parentCmdLevel.AddCmd(new Cmd("LiStPorts", "List information about all blacklight ports.",
-                CheckComponent));
+                ListPorts));
         }
 
         /// <summary>
         /// Prints every card in the snapshot, including those that are not DeviceService.
         /// </summary>
-        private void CheckComponent(UserArgumentValues userArgumentValues) {
+        private void ListPorts(UserArgumentValues userArgumentValues) {
             Console.WriteLine(projectSelector.Tabulate(cards, false));
         }
     }
