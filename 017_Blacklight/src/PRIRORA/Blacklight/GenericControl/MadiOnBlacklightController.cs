@@ -19,7 +19,7 @@ namespace PRIRORA.Blacklight.GenericControl
             switch (blacklightDeviceType)
             {
                 case BlacklightDeviceType.None:
-                    SearchGroupAndAddCommand();
+                    ApplyNoneDeviceType();
                     break;
 
                 case BlacklightDeviceType.Single:
@@ -36,7 +36,7 @@ namespace PRIRORA.Blacklight.GenericControl
                     RegisterViewAndAddCommand();
                     break;
 
-                // Device types not listed here get the same call as SearchGroup and the register
+                // Device types not listed here get the same call as ApplyNoneDeviceType and the register
                 // views, so an unrecognised type never turns reporting on for any port.
                 default:
                     DisableAllMadiPortStatusReporting();
@@ -44,7 +44,7 @@ namespace PRIRORA.Blacklight.GenericControl
             }
         }
 
-        private void SearchGroupAndAddCommand()
+        private void ApplyNoneDeviceType()
         {
             DisableAllMadiPortStatusReporting();
         }
