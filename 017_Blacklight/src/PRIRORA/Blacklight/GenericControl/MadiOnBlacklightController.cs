@@ -23,7 +23,7 @@ namespace PRIRORA.Blacklight.GenericControl
                     break;
 
                 case BlacklightDeviceType.Single:
-                    ToggleDriveAndAddCommand();
+                    ApplySingleDeviceType();
                     break;
 
                 case BlacklightDeviceType.Twin:
@@ -49,7 +49,7 @@ namespace PRIRORA.Blacklight.GenericControl
             DisableAllMadiPortStatusReporting();
         }
 
-        private void ToggleDriveAndAddCommand()
+        private void ApplySingleDeviceType()
         {
             foreach (var madiPortController in PrimaryMadiPortControllers)
             {
