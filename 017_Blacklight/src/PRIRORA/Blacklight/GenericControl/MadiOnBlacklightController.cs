@@ -27,7 +27,7 @@ namespace PRIRORA.Blacklight.GenericControl
                     break;
 
                 case BlacklightDeviceType.Twin:
-                    CopyDriveAndAddCommand();
+                    ApplyTwinDeviceType();
                     break;
 
                 case BlacklightDeviceType.HCInternal:
@@ -57,13 +57,13 @@ namespace PRIRORA.Blacklight.GenericControl
             }
 
             // Secondary ports are switched off here, not just left alone, because an earlier
-            // CopyDrive call may have enabled them. In this mode only primary ports report.
+            // ApplyTwinDeviceType call may have enabled them. In this mode only primary ports report.
             foreach (var madiPortController in SecondaryMadiPortControllers)
             {
                 madiPortController.DisableStatusReporting();
             }
         }
-        private void CopyDriveAndAddCommand()
+        private void ApplyTwinDeviceType()
         {
             foreach (var madiPortController in AllMadiPortControllers)
             {
