@@ -33,7 +33,7 @@ namespace PRIRORA.Blacklight.GenericControl
                 case BlacklightDeviceType.HCInternal:
                 // Both register types share one handler.
                 case BlacklightDeviceType.HcSrcInternal:
-                    RegisterViewAndAddCommand();
+                    ApplyHcInternalDeviceType();
                     break;
 
                 // Device types not listed here get the same call as ApplyNoneDeviceType and the register
@@ -71,7 +71,7 @@ namespace PRIRORA.Blacklight.GenericControl
             }
         }
 
-        private void RegisterViewAndAddCommand()
+        private void ApplyHcInternalDeviceType()
         {
             DisableAllMadiPortStatusReporting();
         }
