@@ -36,8 +36,8 @@ namespace PRIRORA.Blacklight.GenericControl
                     ApplyHcInternalDeviceType();
                     break;
 
-                // Device types not listed here get the same call as ApplyNoneDeviceType and the register
-                // views, so an unrecognised type never turns reporting on for any port.
+                // Device types not listed here get the same call as ApplyNoneDeviceType and
+                // ApplyHcInternalDeviceType, so an unrecognised type never turns reporting on for any port.
                 default:
                     DisableAllMadiPortStatusReporting();
                     break;
