@@ -35,7 +35,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             // Commands are built before the ready callback is queued, so bound views never see
             // them null.
-            LoadOptionsAndAddCommand();
+            CreateCommands();
 
             //  subscribe to events that are triggered when the Network 
             //  becomes ready or stops being ready
@@ -144,7 +144,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             UpdateUI(RemoveActivityAndAddCommand, false);
         }
 
-        private void LoadOptionsAndAddCommand()
+        private void CreateCommands()
         {
             CreateTagCommand = new SimpleCommand 
                 { ExecuteDelegate = FormatTemplateAndAddCommand };
