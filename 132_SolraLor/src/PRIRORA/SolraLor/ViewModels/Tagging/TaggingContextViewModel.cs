@@ -40,10 +40,10 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             //  subscribe to events that are triggered when the Network 
             //  becomes ready or stops being ready
 
-            Imports.Instance.CallWhenReady(CheckNetworkAndAddCommand);
+            Imports.Instance.CallWhenReady(OnNetworkReady);
         }
 
-        private void CheckNetworkAndAddCommand(Container components)
+        private void OnNetworkReady(Container components)
         {
             var callback = components.Get<NetQueryServiceCallback>();
 
