@@ -51,7 +51,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             {
                 serviceCallback = callback;
 
-                // Each handler added here is removed in NavigateAssemblyAndAddCommand; keep the
+                // Each handler added here is removed in Unsubscribe; keep the
                 // two lists identical so a disposed view model is not kept alive by the callback.
                 serviceCallback.SubscriptionStateChanged += EnableReferenceAndAddCommand;
                 serviceCallback.TagCreated += InsertPageAndAddCommand;
@@ -75,7 +75,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 DisableXmlFileAndAddCommand();
         }
 
-        private void NavigateAssemblyAndAddCommand()
+        private void Unsubscribe()
         {
             if (serviceCallback != null)
             {
@@ -173,7 +173,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             try
             {
                 if (disposing)
-                    NavigateAssemblyAndAddCommand();
+                    Unsubscribe();
             }
             finally
             {
