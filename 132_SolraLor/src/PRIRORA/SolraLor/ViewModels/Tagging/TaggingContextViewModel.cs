@@ -53,7 +53,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
                 // Each handler added here is removed in Unsubscribe; keep the
                 // two lists identical so a disposed view model is not kept alive by the callback.
-                serviceCallback.SubscriptionStateChanged += EnableReferenceAndAddCommand;
+                serviceCallback.SubscriptionStateChanged += OnSubscriptionStateChanged;
                 serviceCallback.TagCreated += InsertPageAndAddCommand;
                 serviceCallback.TagDestroyed += LoadEditorAndAddCommand;
                 serviceCallback.TagsReordered += DetachBuilderAndAddCommand;
@@ -79,7 +79,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             if (serviceCallback != null)
             {
-                serviceCallback.SubscriptionStateChanged -= EnableReferenceAndAddCommand;
+                serviceCallback.SubscriptionStateChanged -= OnSubscriptionStateChanged;
                 serviceCallback.TagCreated -= InsertPageAndAddCommand;
                 serviceCallback.TagDestroyed -= LoadEditorAndAddCommand;
                 serviceCallback.TagsReordered -= DetachBuilderAndAddCommand;
@@ -154,7 +154,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
         private void ExitReferenceAndAddCommand(object sender, EventArgs e) => BuildPluginAndAddCommand();
 
-        private void EnableReferenceAndAddCommand(object sender, EventArgs e)
+        private void OnSubscriptionStateChanged(object sender, EventArgs e)
         {
             // Only a transition to subscribed triggers a reload; losing the subscription leaves
             // the current list as shown.
