@@ -54,7 +54,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 // Each handler added here is removed in Unsubscribe; keep the
                 // two lists identical so a disposed view model is not kept alive by the callback.
                 serviceCallback.SubscriptionStateChanged += OnSubscriptionStateChanged;
-                serviceCallback.TagCreated += InsertPageAndAddCommand;
+                serviceCallback.TagCreated += OnTagCreated;
                 serviceCallback.TagDestroyed += LoadEditorAndAddCommand;
                 serviceCallback.TagsReordered += DetachBuilderAndAddCommand;
             }
@@ -80,7 +80,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             if (serviceCallback != null)
             {
                 serviceCallback.SubscriptionStateChanged -= OnSubscriptionStateChanged;
-                serviceCallback.TagCreated -= InsertPageAndAddCommand;
+                serviceCallback.TagCreated -= OnTagCreated;
                 serviceCallback.TagDestroyed -= LoadEditorAndAddCommand;
                 serviceCallback.TagsReordered -= DetachBuilderAndAddCommand;
             }
@@ -162,7 +162,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 DisableXmlFileAndAddCommand();
         }
 
-        private void InsertPageAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+        private void OnTagCreated(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
 
         private void LoadEditorAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
 
