@@ -55,7 +55,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 // two lists identical so a disposed view model is not kept alive by the callback.
                 serviceCallback.SubscriptionStateChanged += OnSubscriptionStateChanged;
                 serviceCallback.TagCreated += OnTagCreated;
-                serviceCallback.TagDestroyed += LoadEditorAndAddCommand;
+                serviceCallback.TagDestroyed += OnTagDestroyed;
                 serviceCallback.TagsReordered += DetachBuilderAndAddCommand;
             }
 
@@ -81,7 +81,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             {
                 serviceCallback.SubscriptionStateChanged -= OnSubscriptionStateChanged;
                 serviceCallback.TagCreated -= OnTagCreated;
-                serviceCallback.TagDestroyed -= LoadEditorAndAddCommand;
+                serviceCallback.TagDestroyed -= OnTagDestroyed;
                 serviceCallback.TagsReordered -= DetachBuilderAndAddCommand;
             }
 
@@ -164,7 +164,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
         private void OnTagCreated(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
 
-        private void LoadEditorAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+        private void OnTagDestroyed(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
 
         private void DetachBuilderAndAddCommand(object sender, EventArgs e) => DisableXmlFileAndAddCommand();
 
