@@ -56,7 +56,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 serviceCallback.SubscriptionStateChanged += OnSubscriptionStateChanged;
                 serviceCallback.TagCreated += OnTagCreated;
                 serviceCallback.TagDestroyed += OnTagDestroyed;
-                serviceCallback.TagsReordered += DetachBuilderAndAddCommand;
+                serviceCallback.TagsReordered += OnTagsReordered;
             }
 
 
@@ -82,7 +82,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 serviceCallback.SubscriptionStateChanged -= OnSubscriptionStateChanged;
                 serviceCallback.TagCreated -= OnTagCreated;
                 serviceCallback.TagDestroyed -= OnTagDestroyed;
-                serviceCallback.TagsReordered -= DetachBuilderAndAddCommand;
+                serviceCallback.TagsReordered -= OnTagsReordered;
             }
 
             if (cache != null)
@@ -166,7 +166,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
         private void OnTagDestroyed(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
 
-        private void DetachBuilderAndAddCommand(object sender, EventArgs e) => DisableXmlFileAndAddCommand();
+        private void OnTagsReordered(object sender, EventArgs e) => DisableXmlFileAndAddCommand();
 
         protected override void Dispose(bool disposing)
         {
