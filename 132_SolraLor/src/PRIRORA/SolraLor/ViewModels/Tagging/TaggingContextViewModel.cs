@@ -65,7 +65,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             if (iCache != null)
             {
                 cache = iCache;
-                cache.Invalidated += ExitReferenceAndAddCommand;
+                cache.Invalidated += OnCacheInvalidated;
             }
 
 
@@ -87,7 +87,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
             if (cache != null)
             {
-                cache.Invalidated -= ExitReferenceAndAddCommand;
+                cache.Invalidated -= OnCacheInvalidated;
             }
         }
 
@@ -152,7 +152,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 { ExecuteDelegate = UnregisterTextFileAndAddCommand };
         }
 
-        private void ExitReferenceAndAddCommand(object sender, EventArgs e) => BuildPluginAndAddCommand();
+        private void OnCacheInvalidated(object sender, EventArgs e) => BuildPluginAndAddCommand();
 
         private void OnSubscriptionStateChanged(object sender, EventArgs e)
         {
