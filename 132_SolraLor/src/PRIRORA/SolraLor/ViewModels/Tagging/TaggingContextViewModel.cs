@@ -72,7 +72,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             // Loads the initial list right away when the query service is already present, since
             // no event may arrive to trigger it.
             if (components.Contains<INetQueryService>())
-                DisableXmlFileAndAddCommand();
+                ReloadTags();
         }
 
         private void Unsubscribe()
@@ -134,7 +134,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 s.SortGlobalTags(orderTopLevelTags, orderGeneralLevelTags));
 
 
-        private void DisableXmlFileAndAddCommand() =>
+        private void ReloadTags() =>
             Imports.Instance.AccessService<INetQueryService>(HideViewAndAddCommand);
 
         private void BuildPluginAndAddCommand()
@@ -159,14 +159,14 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             // Only a transition to subscribed triggers a reload; losing the subscription leaves
             // the current list as shown.
             if (((NetQueryServiceCallback)sender).IsSubscribed)
-                DisableXmlFileAndAddCommand();
+                ReloadTags();
         }
 
-        private void OnTagCreated(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+        private void OnTagCreated(object sender, RegistrationEventArgs<GlobalTag> e) => ReloadTags();
 
-        private void OnTagDestroyed(object sender, RegistrationEventArgs<GlobalTag> e) => DisableXmlFileAndAddCommand();
+        private void OnTagDestroyed(object sender, RegistrationEventArgs<GlobalTag> e) => ReloadTags();
 
-        private void OnTagsReordered(object sender, EventArgs e) => DisableXmlFileAndAddCommand();
+        private void OnTagsReordered(object sender, EventArgs e) => ReloadTags();
 
         protected override void Dispose(bool disposing)
         {
