@@ -135,7 +135,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
 
         private void ReloadTags() =>
-            Imports.Instance.AccessService<INetQueryService>(HideViewAndAddCommand);
+            Imports.Instance.AccessService<INetQueryService>(LoadTags);
 
         private void BuildPluginAndAddCommand()
         {
@@ -181,7 +181,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             }
         }
 
-        private void HideViewAndAddCommand(INetQueryService s)
+        private void LoadTags(INetQueryService s)
         {
             // Tags are converted before UpdateUI is called, so the conversion and shared cache
             // lookups run on the calling thread and only Sync touches the bound collection.
