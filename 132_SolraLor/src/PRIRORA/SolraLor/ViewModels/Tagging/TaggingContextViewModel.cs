@@ -137,7 +137,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         private void ReloadTags() =>
             Imports.Instance.AccessService<INetQueryService>(LoadTags);
 
-        private void BuildPluginAndAddCommand()
+        private void ClearTags()
         {
             // Clears the list through UpdateUI so the collection bound to the view is changed the
             // same way as in the reload path.
@@ -152,7 +152,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 { ExecuteDelegate = UnregisterTextFileAndAddCommand };
         }
 
-        private void OnCacheInvalidated(object sender, EventArgs e) => BuildPluginAndAddCommand();
+        private void OnCacheInvalidated(object sender, EventArgs e) => ClearTags();
 
         private void OnSubscriptionStateChanged(object sender, EventArgs e)
         {
