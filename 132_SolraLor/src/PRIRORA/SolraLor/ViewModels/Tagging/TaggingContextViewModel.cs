@@ -141,7 +141,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             // Clears the list through UpdateUI so the collection bound to the view is changed the
             // same way as in the reload path.
-            UpdateUI(RemoveActivityAndAddCommand, false);
+            UpdateUI(ClearMasterTags, false);
         }
 
         private void CreateCommands()
@@ -189,7 +189,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             UpdateUI(() => MasterTagList.Sync(tags), false);
         }
 
-        private void RemoveActivityAndAddCommand() => masterTags.Clear();
+        private void ClearMasterTags() => masterTags.Clear();
 
         /// <summary>
         /// The returned task is dropped; a failed create is not surfaced by the command.
