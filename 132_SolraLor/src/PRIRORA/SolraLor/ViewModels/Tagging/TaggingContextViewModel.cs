@@ -147,7 +147,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         private void CreateCommands()
         {
             CreateTagCommand = new SimpleCommand 
-                { ExecuteDelegate = FormatTemplateAndAddCommand };
+                { ExecuteDelegate = ExecuteCreateTag };
             DeleteTagCommand = new SimpleCommand
                 { ExecuteDelegate = UnregisterTextFileAndAddCommand };
         }
@@ -194,7 +194,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         /// <summary>
         /// The returned task is dropped; a failed create is not surfaced by the command.
         /// </summary>
-        private void FormatTemplateAndAddCommand(object value) => CreateTagAsync((string)value, false);
+        private void ExecuteCreateTag(object value) => CreateTagAsync((string)value, false);
 
         private void UnregisterTextFileAndAddCommand(object value) => DeleteTagAsync((string)value);
     }
