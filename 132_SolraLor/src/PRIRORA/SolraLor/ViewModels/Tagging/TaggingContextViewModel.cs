@@ -149,7 +149,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             CreateTagCommand = new SimpleCommand 
                 { ExecuteDelegate = ExecuteCreateTag };
             DeleteTagCommand = new SimpleCommand
-                { ExecuteDelegate = UnregisterTextFileAndAddCommand };
+                { ExecuteDelegate = ExecuteDeleteTag };
         }
 
         private void OnCacheInvalidated(object sender, EventArgs e) => ClearTags();
@@ -196,6 +196,6 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         /// </summary>
         private void ExecuteCreateTag(object value) => CreateTagAsync((string)value, false);
 
-        private void UnregisterTextFileAndAddCommand(object value) => DeleteTagAsync((string)value);
+        private void ExecuteDeleteTag(object value) => DeleteTagAsync((string)value);
     }
 }
