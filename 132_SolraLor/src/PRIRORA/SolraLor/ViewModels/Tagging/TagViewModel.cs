@@ -32,7 +32,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             //  subscribe to events that are triggered when all SolraLor libs 
             //  have been imported
 
-            Imports.Instance.CallWhenReady(SaveEmulatorAndAddCommand);
+            Imports.Instance.CallWhenReady(OnNetworkReady);
         }
 
         private TagViewModel(ITag tag)
@@ -41,7 +41,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         }
 
 
-        private static void SaveEmulatorAndAddCommand(Container components)
+        private static void OnNetworkReady(Container components)
         {
             // Registered on the type rather than per instance, so these handlers stay attached for
             // the life of the process.
