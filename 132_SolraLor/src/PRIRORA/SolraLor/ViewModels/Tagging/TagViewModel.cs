@@ -45,11 +45,11 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             // Registered on the type rather than per instance, so these handlers stay attached for
             // the life of the process.
-            components.Get<GlobalTagsCache>().Invalidated += OrderConditionAndAddCommand;
+            components.Get<GlobalTagsCache>().Invalidated += OnCacheInvalidated;
             components.Get<NetQueryServiceCallback>().TagDestroyed += LoadEditorAndAddCommand;
         }
 
-        private static void OrderConditionAndAddCommand(object sender, EventArgs e)
+        private static void OnCacheInvalidated(object sender, EventArgs e)
         {
             lock (s_Dictionary)
                 s_Dictionary.Clear();
