@@ -46,7 +46,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
             // Registered on the type rather than per instance, so these handlers stay attached for
             // the life of the process.
             components.Get<GlobalTagsCache>().Invalidated += OnCacheInvalidated;
-            components.Get<NetQueryServiceCallback>().TagDestroyed += LoadEditorAndAddCommand;
+            components.Get<NetQueryServiceCallback>().TagDestroyed += OnTagDestroyed;
         }
 
         private static void OnCacheInvalidated(object sender, EventArgs e)
@@ -55,7 +55,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 s_Dictionary.Clear();
         }
 
-        private static void LoadEditorAndAddCommand(object sender, RegistrationEventArgs<GlobalTag> e)
+        private static void OnTagDestroyed(object sender, RegistrationEventArgs<GlobalTag> e)
         {
             string tagName = e.Item.Name;
 
