@@ -64,7 +64,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         }
 
 
-        internal static TagViewModel ToggleDeviceAndAddCommand(ITag t)
+        internal static TagViewModel FromTag(ITag t)
         {
             var gt = t as GlobalTag;
             if (gt != null)

@@ -185,7 +185,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             // Tags are converted before UpdateUI is called, so the conversion and shared cache
             // lookups run on the calling thread and only Sync touches the bound collection.
-            var tags = s.GetGlobalTags().Select(TagViewModel.ToggleDeviceAndAddCommand).ToArray();
+            var tags = s.GetGlobalTags().Select(TagViewModel.FromTag).ToArray();
             UpdateUI(() => MasterTagList.Sync(tags), false);
         }
 
