@@ -72,13 +72,13 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
 
             var ref_tag = t as GlobalTagReference;
             if (ref_tag != null)
-                return ReplaceViewAndAddCommand(ref_tag.Name);
+                return FindCachedTag(ref_tag.Name);
 
             // Other tag kinds are not cached and get a new instance on every call.
             return new TagViewModel(t);
         }
 
-        private static TagViewModel ReplaceViewAndAddCommand(string tagName)
+        private static TagViewModel FindCachedTag(string tagName)
         {
             lock (s_Dictionary)
                 return s_Dictionary.TryGetValueOrDefault(tagName, null);
