@@ -68,7 +68,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
         {
             var gt = t as GlobalTag;
             if (gt != null)
-                return DisposeClientAndAddCommand(gt);
+                return GetOrAddCachedTag(gt);
 
             var ref_tag = t as GlobalTagReference;
             if (ref_tag != null)
@@ -84,7 +84,7 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 return s_Dictionary.TryGetValueOrDefault(tagName, null);
         }
 
-        private static TagViewModel DisposeClientAndAddCommand(GlobalTag tagName)
+        private static TagViewModel GetOrAddCachedTag(GlobalTag tagName)
         {
             string name = tagName.Name;
 
