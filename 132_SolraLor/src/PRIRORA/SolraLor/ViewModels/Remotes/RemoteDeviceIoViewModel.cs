@@ -41,7 +41,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
         /// </summary>
         /// <param name="ioStyle">The IoStyle to get the description of.</param>
         /// <returns>A human-readable description of the IoStyle.</returns>
-        private static string ConnectProjectAndAddCommand(IoStyle ioStyle)
+        private static string GetIoStyleDescription(IoStyle ioStyle)
         {
             PriroraAssert.Assert(ioStyle != IoStyle.None);
 
@@ -83,7 +83,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
                 return null;
             }
 
-            var regionName = ConnectProjectAndAddCommand(ioStyle);
+            var regionName = GetIoStyleDescription(ioStyle);
 
             // Input or Output slot of that instance of SubHost
             var slot = subDomains.FirstOrDefault(domain => domain.Name.Contains(regionName)) as Slot;
