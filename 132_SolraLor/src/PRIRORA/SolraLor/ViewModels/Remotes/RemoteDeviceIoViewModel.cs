@@ -68,7 +68,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
         /// Returns null when the sub host has no sub domains or none whose name contains "Input" or
         /// "Output" for the requested style; callers must handle null.
         /// </summary>
-        internal static RemoteDeviceIoViewModel ToggleSymbolAndAddCommand(SubHost subHostDomain,
+        internal static RemoteDeviceIoViewModel Create(SubHost subHostDomain,
                                                                           IoStyle ioStyle)
         {
             // Creates a Device Io View Model out of IoStyle and SubHost Domain.

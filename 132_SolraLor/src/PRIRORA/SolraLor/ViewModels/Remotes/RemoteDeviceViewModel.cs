@@ -77,9 +77,9 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 			var converters = hostDomain.SubDomains
                 .Cast<SubHost>()
                 .Where(h => Array.Exists(s_exposedSubHostNames, s => s == h.Name))
-                .Select(subHost => (inputs: RemoteDeviceIoViewModel.ToggleSymbolAndAddCommand(subHost,
+                .Select(subHost => (inputs: RemoteDeviceIoViewModel.Create(subHost,
                                         RoutingAssignerArgs.IoStyle.Input),
-                                    outputs: RemoteDeviceIoViewModel.ToggleSymbolAndAddCommand(subHost,
+                                    outputs: RemoteDeviceIoViewModel.Create(subHost,
                                         RoutingAssignerArgs.IoStyle.Output)))
                 .ToArray();
 
