@@ -24,7 +24,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
 
             // ParentDomain has to be set before Name is read, since Name comes from the sub host.
             AddChildren(ParentDomain = new DomainViewModel(subHostDomain));
-            AddChildren(RoutableDomains = BatchBuildToolbarAndAddCommand(slotDomain).BuildReadOnlyObservableCollection());
+            AddChildren(RoutableDomains = BuildRoutableDomains(slotDomain).BuildReadOnlyObservableCollection());
         }
 
         /// <inheritdoc/>
@@ -101,7 +101,7 @@ namespace PRIRORA.SolraLor.ViewModels.Remotes
         /// entry, otherwise each sub domain becomes its own entry numbered from the Io index and
         /// the sub domain index.
         /// </summary>
-        private static IEnumerable<IoManagementDomainViewModel> BatchBuildToolbarAndAddCommand(Slot slotDomain)
+        private static IEnumerable<IoManagementDomainViewModel> BuildRoutableDomains(Slot slotDomain)
         {
             List<IoManagementDomainViewModel> result = new List<IoManagementDomainViewModel>();
 
