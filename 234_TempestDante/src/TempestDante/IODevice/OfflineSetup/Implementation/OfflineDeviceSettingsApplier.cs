@@ -43,7 +43,7 @@ namespace TempestDante.IODevice.OfflineSetup.Implementation
                 return null;
             }
 
-            DanteDeviceDriver newDevice = deviceDriverFactory.SaveStream(deviceSettings);
+            DanteDeviceDriver newDevice = deviceDriverFactory.GetOrBuildDeviceDriver(deviceSettings);
             return newDevice is null 
                 ? null 
                 : offlineDevices.AddDanteDevice(newDevice, offlineDeviceSettings.HasLinkedDeviceEverBeenBrowsed);

@@ -112,7 +112,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// Reuses a driver already known for these settings and reapplies the settings to it, so
         /// saving the same settings twice never builds a second driver.
         /// </summary>
-        public DanteDeviceDriver SaveStream(DeviceSettings settings)
+        public DanteDeviceDriver GetOrBuildDeviceDriver(DeviceSettings settings)
         {
             PriroraAssert.Assert(settings != null, "deviceSettings != null");
 
