@@ -106,7 +106,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 // Removing a hosted device does not drop its configuration. The configuration is
                 // relinked to a freshly made placeholder of the same classification, so the
                 // prepared settings survive the device leaving.
-                var danteDeviceDriver2 = deviceFactory.ChangeMemory(danteDeviceDriver.Classification);
+                var danteDeviceDriver2 = deviceFactory.BuildDeviceDriver(danteDeviceDriver.Classification);
                 if (danteDeviceDriver2 == null)
                 {
                     // If no placeholder can be made, the configuration is deleted here and
@@ -153,7 +153,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// </summary>
         public ISpecifiesOfflineDevice CreateConfiguration(DanteDeviceClassification danteDeviceClassification, Capabilities danteDeviceCapabilities = null)
         {
-            var danteDeviceDriver = deviceFactory.ChangeMemory(danteDeviceClassification, danteDeviceCapabilities);
+            var danteDeviceDriver = deviceFactory.BuildDeviceDriver(danteDeviceClassification, danteDeviceCapabilities);
             if (danteDeviceDriver == null)
             {
                 return null;
@@ -212,7 +212,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 // device gets its name back.
                 previousName = danteDeviceDriver2.Name;
                 danteDeviceDriver2.Name = "Unconfigured";
-                danteDeviceDriver = deviceFactory.ChangeMemory(danteDeviceSettings);
+                danteDeviceDriver = deviceFactory.BuildDeviceDriver(danteDeviceSettings);
                 if (danteDeviceDriver == null)
                 {
                     danteDeviceDriver2.Name = previousName;
@@ -286,7 +286,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
                 danteDeviceDriver2 = configuration.LinkedDevice;
                 // This assumes a linked device is always present. A null LinkedDevice would throw
                 // a NullReferenceException here.
-                danteDeviceDriver = deviceFactory.ChangeMemory(danteDeviceDriver2.Classification);
+                danteDeviceDriver = deviceFactory.BuildDeviceDriver(danteDeviceDriver2.Classification);
                 if (danteDeviceDriver == null)
                 {
                     return false;

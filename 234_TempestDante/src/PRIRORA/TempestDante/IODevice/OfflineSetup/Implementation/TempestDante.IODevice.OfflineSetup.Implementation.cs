@@ -129,7 +129,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// <summary>
         /// Always builds a new driver, even when one already matches these settings.
         /// </summary>
-        public DanteDeviceDriver ChangeMemory(DeviceSettings settings)
+        public DanteDeviceDriver BuildDeviceDriver(DeviceSettings settings)
         {
             PriroraAssert.Assert(settings != null, "deviceSettings != null");
             return this.BuildDriver(settings);
@@ -140,7 +140,7 @@ namespace PRIRORA.TempestDante.IODevice.OfflineSetup.Implementation
         /// DeviceSettings are used. Either way the name is generated to be unique among current
         /// devices.
         /// </summary>
-        public DanteDeviceDriver ChangeMemory(Classification classification, Capabilities capabilities = null)
+        public DanteDeviceDriver BuildDeviceDriver(Classification classification, Capabilities capabilities = null)
         {
             var name = GenerateUniqueName(classification);
 
