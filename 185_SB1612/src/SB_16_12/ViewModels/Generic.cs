@@ -10,7 +10,7 @@ namespace SB_16_12.ViewModels
     /// </summary>
     class AnalogueInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public AnalogueInputAssignableControlAttribute(string outputID, AnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        public AnalogueInputAssignableControlAttribute(string outputID, AnalogueInputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
@@ -21,14 +21,14 @@ namespace SB_16_12.ViewModels
     /// </summary>
     class AnalogueOutputAssignableControlAttribute : AssignableControlAttribute
     {
-        public AnalogueOutputAssignableControlAttribute(string outputID, AnalogueOutputParameterId firstLog) : base(outputID, firstLog, null)
+        public AnalogueOutputAssignableControlAttribute(string outputID, AnalogueOutputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
 
     class ChannelSwitchInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public ChannelSwitchInputAssignableControlAttribute(string outputID, ChannelSwitchInputParameterId firstLog) : base(outputID, firstLog, null)
+        public ChannelSwitchInputAssignableControlAttribute(string outputID, ChannelSwitchInputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
@@ -39,7 +39,7 @@ namespace SB_16_12.ViewModels
     /// </summary>
     sealed class CompensatedAnalogueInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public CompensatedAnalogueInputAssignableControlAttribute(string outputID, CompensatedAnalogueInputParameterId firstLog) : base(outputID, firstLog, null)
+        public CompensatedAnalogueInputAssignableControlAttribute(string outputID, CompensatedAnalogueInputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
@@ -50,21 +50,21 @@ namespace SB_16_12.ViewModels
     /// </summary>
     sealed class CompensatedDeviceAssignableControlAttribute : AssignableControlAttribute
     {
-        public CompensatedDeviceAssignableControlAttribute(string outputID, CompensatedDeviceParameterId firstLog) : base(outputID, firstLog, null)
+        public CompensatedDeviceAssignableControlAttribute(string outputID, CompensatedDeviceParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
 
     class DanteModuleAssignableControlAttribute : AssignableControlAttribute
     {
-        public DanteModuleAssignableControlAttribute(string outputID, DanteModuleParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleAssignableControlAttribute(string outputID, DanteModuleParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
 
     class DanteModuleWithSrcAssignableControlAttribute : AssignableControlAttribute
     {
-        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
@@ -74,21 +74,21 @@ namespace SB_16_12.ViewModels
     /// </summary>
     class DeviceAssignableControlAttribute : AssignableControlAttribute
     {
-        public DeviceAssignableControlAttribute(string outputID, DeviceParameterId firstLog) : base(outputID, firstLog, null)
+        public DeviceAssignableControlAttribute(string outputID, DeviceParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
 
     class DigitalInputAssignableControlAttribute : AssignableControlAttribute
     {
-        public DigitalInputAssignableControlAttribute(string outputID, DigitalInputParameterId firstLog) : base(outputID, firstLog, null)
+        public DigitalInputAssignableControlAttribute(string outputID, DigitalInputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
 
     class DigitalOutputAssignableControlAttribute : AssignableControlAttribute
     {
-        public DigitalOutputAssignableControlAttribute(string outputID, DigitalOutputParameterId firstLog) : base(outputID, firstLog, null)
+        public DigitalOutputAssignableControlAttribute(string outputID, DigitalOutputParameterId parameterId) : base(outputID, parameterId, null)
         {
         }
     }
