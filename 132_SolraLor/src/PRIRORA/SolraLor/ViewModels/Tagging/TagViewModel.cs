@@ -84,14 +84,14 @@ namespace PRIRORA.SolraLor.ViewModels.Tagging
                 return s_Dictionary.TryGetValueOrDefault(tagName, null);
         }
 
-        private static TagViewModel GetOrAddCachedTag(GlobalTag tagName)
+        private static TagViewModel GetOrAddCachedTag(GlobalTag tag)
         {
-            string name = tagName.Name;
+            string name = tag.Name;
 
             lock (s_Dictionary)
             {
                 if (!s_Dictionary.TryGetValue(name, out var result))
-                    s_Dictionary[name] = result = new TagViewModel(tagName);
+                    s_Dictionary[name] = result = new TagViewModel(tag);
 
                 return result;
             }
