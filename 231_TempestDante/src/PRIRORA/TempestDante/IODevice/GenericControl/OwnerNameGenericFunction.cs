@@ -68,15 +68,15 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         /// <summary>
         /// Values from the parameter are applied through SetValue with its second argument true.
         /// </summary>
-        void IParameterControllerFunction<string>.SetValue(string nameToken)
+        void IParameterControllerFunction<string>.SetValue(string value)
         {
-            SetValue(new TextValueEventArgs(nameToken), true);
+            SetValue(new TextValueEventArgs(value), true);
         }
 
         /// <summary>
         /// Left empty: the name is only displayed, so no hardware write handler is kept.
         /// </summary>
-        void IParameterControllerFunction<string>.SetUpdateHardwareHandler(Action<string> nameToken)
+        void IParameterControllerFunction<string>.SetUpdateHardwareHandler(Action<string> handler)
         {
         }
         #endregion
