@@ -9,13 +9,13 @@ namespace VirtualKeyboard
 		/// Walks up the base types because GetField never returns private fields declared on a base
 		/// class.
 		/// </summary>
-		public static object GetFieldValue(this object key, string resourceName)
+		public static object GetFieldValue(this object key, string fieldName)
 		{
 			var type = key.GetType();
 			FieldInfo info = null;
 			while (type != null)
 			{
-				info = type.GetField(resourceName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				info = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 				if (info != null)
 				{
 					break;
@@ -26,7 +26,7 @@ namespace VirtualKeyboard
 
 			if (info == null)
 			{
-				throw new FieldAccessException("Field " + resourceName + " was not found on type " + key.GetType());
+				throw new FieldAccessException("Field " + fieldName + " was not found on type " + key.GetType());
 			}
 
 			return info.GetValue(key);
