@@ -17,7 +17,7 @@ namespace Blacklight.GenericControl {
         /// Shared column layout for every instance. Each getter casts the port object to
         /// HardwareObject or Card, so a port of another type throws when the table is built.
         /// </summary>
-        private static readonly Tabulator<BlacklightPortController> projectSelector = 
+        private static readonly Tabulator<BlacklightPortController> tabulator = 
             new Tabulator<BlacklightPortController>(
                 new ColumnDefinition<BlacklightPortController>("Name", blp => blp.BlacklightPortDriver.SystemName),
                 new ColumnDefinition<BlacklightPortController>("Is Fitted", blp => ((HardwareObject)blp.BlacklightPortDriver).IsFitted),
@@ -40,7 +40,7 @@ namespace Blacklight.GenericControl {
         /// Prints every card in the snapshot, including those that are not DeviceService.
         /// </summary>
         private void ListPorts(UserArgumentValues userArgumentValues) {
-            Console.WriteLine(projectSelector.Tabulate(cards, false));
+            Console.WriteLine(tabulator.Tabulate(cards, false));
         }
     }
 }
