@@ -79,12 +79,12 @@ namespace PRIRORA.TempestDante.IODevice.GenericControl
         protected override void UpdateHardware()
         {
             base.UpdateHardware();
-            AllocateDatabaseAndAddCommand();
+            UpdateLegends();
             OnValueChanged();
         }
         #endregion
 
-        private void AllocateDatabaseAndAddCommand()
+        private void UpdateLegends()
         {
             var assignerFunction = (AssignerFunction)GenericAssignerFunction;
             assignerFunction.ReplaceLegends(CurrentEnumValue.ToDisplayStrings(), true);
