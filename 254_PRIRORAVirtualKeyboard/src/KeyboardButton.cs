@@ -21,10 +21,10 @@ namespace PRIRORA.VirtualKeyboard
             // removed from it when unloaded, so closed keys are not kept referenced.
             this.Loaded += (sender, e) =>
             {
-                s_touch -= this.DetachMenu;
-                s_touch += this.DetachMenu;
+                s_touch -= this.OnKeyTouched;
+                s_touch += this.OnKeyTouched;
             };
-            this.Unloaded += (sender, e) => s_touch -= this.DetachMenu;
+            this.Unloaded += (sender, e) => s_touch -= this.OnKeyTouched;
         }
 
         public static readonly DependencyProperty AlternateBackgroundProperty =
@@ -46,7 +46,7 @@ namespace PRIRORA.VirtualKeyboard
         /// Called for every key on each touch down; all keys except the one touched drop their
         /// touch tracking, so only one key follows a finger at a time.
         /// </summary>
-        private void DetachMenu(KeyboardButton key)
+        private void OnKeyTouched(KeyboardButton key)
         {
             if (key != this)
             {
