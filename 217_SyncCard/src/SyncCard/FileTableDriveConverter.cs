@@ -148,7 +148,7 @@ namespace SyncCard
         /// assigned first, because the firmware version queries just below send on it.
         /// </summary>
         internal void
-            ToggleDirectory(BitmapFactoryDriveConverter nameToken,
+            ToggleDirectory(SyncCardPriroraConnection nameToken,
                             string reasonCount)
         {
             lock (activeKeywords)
@@ -211,7 +211,7 @@ namespace SyncCard
         /// and the main status report mode 2. It may block for several seconds because of the reset
         /// waits and the 1 s sleep inside RemoveResource.
         /// </summary>
-        internal static bool AddTemplate(BitmapFactoryDriveConverter nameToken)
+        internal static bool AddTemplate(SyncCardPriroraConnection nameToken)
         {
             //
             // Get status byte
@@ -682,7 +682,7 @@ namespace SyncCard
         //
         // Low level functions
         //
-        private static bool ReplaceResource(BitmapFactoryDriveConverter nameToken,
+        private static bool ReplaceResource(SyncCardPriroraConnection nameToken,
                                            out ushort reasonCount, out ushort syncObjectLength,
                                            out byte activeKeywords)
         {
@@ -717,7 +717,7 @@ namespace SyncCard
             return false;
         }
 
-        private static byte ViewControl(BitmapFactoryDriveConverter nameToken)
+        private static byte ViewControl(SyncCardPriroraConnection nameToken)
         {
             ushort version, build;
             byte status;
@@ -785,7 +785,7 @@ namespace SyncCard
         //
         // Low level functions
         //
-        private static bool ExitGroup(BitmapFactoryDriveConverter nameToken, out ushort version,
+        private static bool ExitGroup(SyncCardPriroraConnection nameToken, out ushort version,
                                      out ushort build, out byte flags)
         {
             version = 0;
@@ -811,7 +811,7 @@ namespace SyncCard
         /// Returns the core status byte, or 0xff if there is no reply. A reply that reports flags
         /// of 0 is still returned as 0.
         /// </summary>
-        private static byte ViewActivator(BitmapFactoryDriveConverter nameToken)
+        private static byte ViewActivator(SyncCardPriroraConnection nameToken)
         {
             ushort version, build;
             byte flags;
@@ -880,7 +880,7 @@ namespace SyncCard
         //
         // Reset card code
         //
-        private static bool CloseBookmark(BitmapFactoryDriveConverter nameToken)
+        private static bool CloseBookmark(SyncCardPriroraConnection nameToken)
         {
             if (nameToken == null)
             {
@@ -946,7 +946,7 @@ namespace SyncCard
         //
         // Enable main program mode.
         //
-        private static bool RemoveResource(BitmapFactoryDriveConverter nameToken)
+        private static bool RemoveResource(SyncCardPriroraConnection nameToken)
         {
             if (nameToken == null)
             {

@@ -19,7 +19,7 @@ namespace SyncCard
         /// </summary>
         protected bool reasonCount;		//* Firmware update in progress		
 
-        protected BitmapFactoryDriveConverter syncObjectLength;		// Instance of connection
+        protected SyncCardPriroraConnection syncObjectLength;		// Instance of connection
         protected readonly String activeNames;		// Name (serial number) of the card 
         protected String colorEnabled;		// FTDI description of the card
 

@@ -154,7 +154,7 @@ namespace PRIRORA.SyncCard
                 }
                 trace.TraceEvent(TraceEventType.Information, 0, "TryDiscoverCard: New Sync Card found");
                 FileTableDriveConverter preSyncCard = null;
-                BitmapFactoryDriveConverter newConnection = null;
+                SyncCardPriroraConnection newConnection = null;
                 // The finally disposes newConnection on each early return; after the handover it is
                 // set to null, so the finally disposes nothing and the card keeps it.
                 newConnection = OpenNewSyncCardConnection(deviceCommunication);
@@ -220,12 +220,12 @@ namespace PRIRORA.SyncCard
         /// </summary>
         /// <param name="deviceCommunication">Device to open</param>
         /// <returns>The new connection.</returns>
-        private static BitmapFactoryDriveConverter OpenNewSyncCardConnection(PriroraDeviceCommunication deviceCommunication)
+        private static SyncCardPriroraConnection OpenNewSyncCardConnection(PriroraDeviceCommunication deviceCommunication)
         {
             PriroraAssert.Assert(deviceCommunication != null);
 
             trace.TraceEvent(TraceEventType.Information, 0, "OpenNewSyncCardConnection for " + deviceCommunication.Identifier);
-            BitmapFactoryDriveConverter connection = new BitmapFactoryDriveConverter(deviceCommunication);
+            SyncCardPriroraConnection connection = new SyncCardPriroraConnection(deviceCommunication);
             // On failure the connection is closed and disposed, and null is returned, which the
             // caller checks.
             if (!connection.Open())

@@ -13,7 +13,7 @@ namespace SyncCard
     /// <summary>
     /// Implementation of Sync Card connection.
     /// </summary>
-    internal sealed class BitmapFactoryDriveConverter : PriroraConnection
+    internal sealed class SyncCardPriroraConnection : PriroraConnection
     {
         #region Constants
 
@@ -174,7 +174,7 @@ namespace SyncCard
         /// Constructor.
         /// </summary>
         /// <param name="connection">Underlying connection to use.</param>
-        public BitmapFactoryDriveConverter(PriroraDeviceCommunication connection)
+        public SyncCardPriroraConnection(PriroraDeviceCommunication connection)
             : base(connection)
         {
             // Create the thread.
