@@ -12,11 +12,11 @@ using System.Threading;
 using System.Threading.Tasks;
 namespace SyncCard
 {
-    internal sealed class DeploymentDesignerDriveConverter
+    internal sealed class SyncCardFirmwareUpdater
     {
         #region constructors / destructors
 
-        public DeploymentDesignerDriveConverter()
+        public SyncCardFirmwareUpdater()
         {
             // If the version file is missing or cannot be parsed, the required version is 0.
             m_requiredFirmwareVersion = ReadRequiredVersion(FirmwareVersionRelativePath);
@@ -147,7 +147,7 @@ namespace SyncCard
         private sealed class FirmwareUpdateFunction : AssignerFunction
         {
             #region construction
-            public FirmwareUpdateFunction(string firmwarePath, DeploymentDesignerDriveConverter owner) : base(
+            public FirmwareUpdateFunction(string firmwarePath, SyncCardFirmwareUpdater owner) : base(
                 "SyncCardFirmwareUpdate",
                 AssignerRegularity.PerConsole,
                 0,
@@ -181,7 +181,7 @@ namespace SyncCard
             private static readonly object UpdateLock = new object();
 
             private readonly string m_firmwarePath;
-            private readonly DeploymentDesignerDriveConverter m_owner;
+            private readonly SyncCardFirmwareUpdater m_owner;
 
             #endregion
 

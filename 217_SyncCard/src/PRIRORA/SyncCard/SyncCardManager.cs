@@ -27,7 +27,7 @@ namespace PRIRORA.SyncCard
          ** F i e l d s
          ******************************************************************/
         private static readonly SeverityTraceSource           traceSource = new SeverityTraceSource( "SyncCardManager" );
-        private readonly        DeploymentDesignerDriveConverter syncCardFirmwareUpdater;
+        private readonly        SyncCardFirmwareUpdater syncCardFirmwareUpdater;
         private readonly        PaneTypeDriveConverter syncCardCoreFirmwareUpdater;
         #endregion Fields
 
@@ -35,7 +35,7 @@ namespace PRIRORA.SyncCard
         /******************************************************************
          ** P r o p e r t i e s
          ******************************************************************/
-        internal DeploymentDesignerDriveConverter SyncCardFirmwareUpdater
+        internal SyncCardFirmwareUpdater SyncCardFirmwareUpdater
         {
             get { return syncCardFirmwareUpdater; }
         }
@@ -67,7 +67,7 @@ namespace PRIRORA.SyncCard
          ******************************************************************/
 		public SyncCardManager()
 		{
-			syncCardFirmwareUpdater = new DeploymentDesignerDriveConverter();
+			syncCardFirmwareUpdater = new SyncCardFirmwareUpdater();
 			syncCardCoreFirmwareUpdater = new PaneTypeDriveConverter();
 
 			// A null-op if the device detectors are good to go
