@@ -28,7 +28,7 @@ namespace PRIRORA.SyncCard
          ******************************************************************/
         private static readonly SeverityTraceSource           traceSource = new SeverityTraceSource( "SyncCardManager" );
         private readonly        SyncCardFirmwareUpdater syncCardFirmwareUpdater;
-        private readonly        PaneTypeDriveConverter syncCardCoreFirmwareUpdater;
+        private readonly        SyncCardCoreFirmwareUpdater syncCardCoreFirmwareUpdater;
         #endregion Fields
 
         #region Properties
@@ -40,7 +40,7 @@ namespace PRIRORA.SyncCard
             get { return syncCardFirmwareUpdater; }
         }
 
-        internal PaneTypeDriveConverter SyncCardCoreFirmwareUpdater
+        internal SyncCardCoreFirmwareUpdater SyncCardCoreFirmwareUpdater
         {
             get { return syncCardCoreFirmwareUpdater; }
         }
@@ -68,7 +68,7 @@ namespace PRIRORA.SyncCard
 		public SyncCardManager()
 		{
 			syncCardFirmwareUpdater = new SyncCardFirmwareUpdater();
-			syncCardCoreFirmwareUpdater = new PaneTypeDriveConverter();
+			syncCardCoreFirmwareUpdater = new SyncCardCoreFirmwareUpdater();
 
 			// A null-op if the device detectors are good to go
 			if (!PriroraDeviceDetector.DeviceDetectorsRegisteredAndHasLibrary())

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace SyncCard
 {
-    internal class PaneTypeDriveConverter
+    internal class SyncCardCoreFirmwareUpdater
     {
         #region Public methods
 
@@ -28,7 +28,7 @@ namespace SyncCard
 
         #region Construction, Destruction & Initialisation
 
-        public PaneTypeDriveConverter()
+        public SyncCardCoreFirmwareUpdater()
         {
             m_coreFirmwareConverter = new CoreFirmwareVersionFunction();
         }
