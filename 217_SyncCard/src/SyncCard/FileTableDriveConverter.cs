@@ -13,7 +13,7 @@ using PRIRORA.UtilsLib;
 
 namespace SyncCard
 {
-    internal class FileTableDriveConverter : PageServiceDriveConverter, IProvidesPortComms
+    internal class FileTableDriveConverter : SyncCardCommonBase, IProvidesPortComms
     {
         private GpioPort keywords;
         private TimecodePort parentData;

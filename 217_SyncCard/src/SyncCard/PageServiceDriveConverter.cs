@@ -12,7 +12,7 @@ using PRIRORA.SyncCard;
 
 namespace SyncCard
 {
-    abstract class PageServiceDriveConverter
+    abstract class SyncCardCommonBase
     {
         /// <summary>
         /// Set while the card's firmware is being updated; printed by InsertControl.
@@ -29,7 +29,7 @@ namespace SyncCard
         /// </summary>
         protected readonly Object activeKeywords = new Object();
 
-        protected PageServiceDriveConverter(String name)
+        protected SyncCardCommonBase(String name)
         {
             activeNames = name;
         }
@@ -41,7 +41,7 @@ namespace SyncCard
         /// <summary>
         /// Closes any open connection when collected.
         /// </summary>
-        ~PageServiceDriveConverter()
+        ~SyncCardCommonBase()
         {
             if (syncObjectLength != null)
             {
