@@ -335,7 +335,7 @@ namespace SyncCard
             #region Private methods
 
             private event EventHandler<UpdateProgressEventArgs> ProgressChanged;
-            private void OnComponentProgress(object caller, FileTableDriveConverter.ComponentInfoDriveConverter e)
+            private void OnComponentProgress(object caller, FileTableDriveConverter.SyncCardFirmwareUpdateProgressEventArgs e)
             {
                 if (ProgressChanged != null)
                     ProgressChanged(this, new UpdateProgressEventArgs

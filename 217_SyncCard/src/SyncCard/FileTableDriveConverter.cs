@@ -478,7 +478,7 @@ namespace SyncCard
         /// true only if download mode was entered, every chunk was acknowledged and the finishing
         /// step got a core status reply.
         /// </summary>
-        internal bool ExtractSolution(string nameToken, EventHandler<ComponentInfoDriveConverter> handler)
+        internal bool ExtractSolution(string nameToken, EventHandler<SyncCardFirmwareUpdateProgressEventArgs> handler)
         {
             lock (activeKeywords)
             {
@@ -638,7 +638,7 @@ namespace SyncCard
                                 // the reports are 40, 80 and 100. The final report is 100 once
                                 // every chunk has been acknowledged.
                                 handler(this,
-                                        new ComponentInfoDriveConverter
+                                        new SyncCardFirmwareUpdateProgressEventArgs
                                             {
                                                 ProgressPercent = (int)((float)done / arr.Length *
                                                                         100.0f)
@@ -1350,7 +1350,7 @@ namespace SyncCard
             }
         }
 
-        public class ComponentInfoDriveConverter : EventArgs
+        public class SyncCardFirmwareUpdateProgressEventArgs : EventArgs
         {
             private int nameToken;
 
