@@ -5,7 +5,7 @@ using System.ComponentModel.Composition.Primitives;
 
 namespace SB_32_24.ViewModels
 {
-    static class DeploymentBuilderType
+    static class ContractsRuntime
     {
         #region Methods
 
