@@ -6,13 +6,13 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="AnalogueInputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class BuilderInfoGroupAttribute
+    class AnalogueInputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Only an analogue input id compiles here; both arguments pass unchanged to the base.
         /// </summary>
-        public BuilderInfoGroupAttribute(string controlName, AnalogueInputParameterId parameterId)
+        public AnalogueInputAssignableControlAttribute(string controlName, AnalogueInputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
