@@ -6,13 +6,13 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="AnalogueOutputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class NetworkContextGroupAttribute
+    class AnalogueOutputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// The typed id stops this attribute from being given ids from other parameter groups.
         /// </summary>
-        public NetworkContextGroupAttribute(string controlName, AnalogueOutputParameterId parameterId)
+        public AnalogueOutputAssignableControlAttribute(string controlName, AnalogueOutputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
