@@ -6,14 +6,14 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="ChannelSwitchInputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class ViewLayoutGroupAttribute
+    class ChannelSwitchInputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Attribute arguments must be constants, so each channel switch binding is fixed at
         /// compile time.
         /// </summary>
-        public ViewLayoutGroupAttribute(string controlName, ChannelSwitchInputParameterId parameterId)
+        public ChannelSwitchInputAssignableControlAttribute(string controlName, ChannelSwitchInputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
