@@ -6,13 +6,13 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="CompensatedAnalogueInputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    internal sealed class DeploymentDesignerGroupAttribute
+    internal sealed class CompensatedAnalogueInputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Sealed and internal, so this is the only way to bind compensated analogue input ids.
         /// </summary>
-        public DeploymentDesignerGroupAttribute(string controlName, CompensatedAnalogueInputParameterId parameterId)
+        public CompensatedAnalogueInputAssignableControlAttribute(string controlName, CompensatedAnalogueInputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
