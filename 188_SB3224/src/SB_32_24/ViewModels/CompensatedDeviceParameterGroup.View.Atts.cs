@@ -6,14 +6,14 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="CompensatedDeviceParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    internal sealed class StoreEditorGroupAttribute
+    internal sealed class CompensatedDeviceAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Sealed and internal; the control name and compensated device id reach the base
         /// unchanged.
         /// </summary>
-        public StoreEditorGroupAttribute(string controlName, CompensatedDeviceParameterId parameterId)
+        public CompensatedDeviceAssignableControlAttribute(string controlName, CompensatedDeviceParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
