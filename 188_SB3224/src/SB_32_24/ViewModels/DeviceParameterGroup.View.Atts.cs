@@ -6,14 +6,14 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="DeviceParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class OptionsStackGroupAttribute
+    class DeviceAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// The typed id keeps device-wide parameters separate from the per-channel parameter
         /// attributes.
         /// </summary>
-        public OptionsStackGroupAttribute(string controlName, DeviceParameterId parameterId)
+        public DeviceAssignableControlAttribute(string controlName, DeviceParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
