@@ -6,14 +6,14 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="DigitalInputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class OutlineConverterGroupAttribute
+    class DigitalInputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Attribute arguments must be constants, so each digital input binding is fixed at compile
         /// time.
         /// </summary>
-        public OutlineConverterGroupAttribute(string controlName, DigitalInputParameterId parameterId)
+        public DigitalInputAssignableControlAttribute(string controlName, DigitalInputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
