@@ -6,13 +6,13 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Задает привязку <see cref="DigitalOutputParameterViewModel"/> к элементам UI определенным в xaml.
     /// </summary>
-    class MenuItemProviderGroupAttribute
+    class DigitalOutputAssignableControlAttribute
         : AssignableControlAttribute
     {
         /// <summary>
         /// Only a digital output id compiles here; both arguments pass unchanged to the base.
         /// </summary>
-        public MenuItemProviderGroupAttribute(string controlName, DigitalOutputParameterId parameterId)
+        public DigitalOutputAssignableControlAttribute(string controlName, DigitalOutputParameterId parameterId)
             : base(controlName, parameterId) { }
     }
 }
