@@ -7,9 +7,9 @@ namespace SB_32_24.ViewModels
     /// <summary>
     /// Links a control to a Dante module parameter taken from the with-source id set.
     /// </summary>
-    internal class PathTokenDatabaseEditor : AssignableControlAttribute
+    internal class DanteModuleWithSrcAssignableControlAttribute : AssignableControlAttribute
     {
-        public PathTokenDatabaseEditor(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
         { }
     }
 }
