@@ -9,7 +9,7 @@ namespace SB_32_24.ViewModels
     /// </summary>
     internal class DanteModuleWithSrcAssignableControlAttribute : AssignableControlAttribute
     {
-        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId firstLog) : base(outputID, firstLog, null)
+        public DanteModuleWithSrcAssignableControlAttribute(string outputID, DanteModuleWithSrcParameterId parameterId) : base(outputID, parameterId, null)
         { }
     }
 }
