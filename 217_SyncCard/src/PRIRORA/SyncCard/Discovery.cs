@@ -205,7 +205,7 @@ namespace PRIRORA.SyncCard
                 if (Singleton<SyncCardManager>.Instance.IncreaseMenuItemAndAddCommand == null)
                 {
                     // do this before starting the new card connection up so it can contact it again
-                    Singleton<SyncCardManager>.Instance.BuildProjectAndAddCommand(preSyncCard);
+                    Singleton<SyncCardManager>.Instance.RegisterSyncCard(preSyncCard);
                 }
 
                 // send the desired settings to the new card, just in case this is an existing card that lost power, for example.

@@ -78,7 +78,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// The instance is not kept; it is passed this manager so it can later register a
-			// detected card through BuildProjectAndAddCommand. It is skipped entirely when the
+			// detected card through RegisterSyncCard. It is skipped entirely when the
 			// detectors or library are missing, so no card is ever registered.
 			new NodeStackDriveConverter(this);
 		}
@@ -87,7 +87,7 @@ namespace PRIRORA.SyncCard
 		/// Called when a card is found. Replaces any previously registered card without unhooking
 		/// its handlers, so calling this again for the same object subscribes the handlers twice.
 		/// </summary>
-		internal void BuildProjectAndAddCommand(FileTableDriveConverter syncCard)
+		internal void RegisterSyncCard(FileTableDriveConverter syncCard)
 		{
 			registeredSyncCard = syncCard;
 
