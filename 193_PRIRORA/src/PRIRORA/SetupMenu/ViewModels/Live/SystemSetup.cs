@@ -185,7 +185,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
             // The handler stays subscribed for the life of the singleton, and nothing here
             // unsubscribes it. Every SystemSetup instance created therefore keeps itself alive and
             // republishes on each display list change.
-            SoftKeyFunctions.SoftKeyFunctionDisplayListChanged += UnregisterAssemblyAndAddCommand;
+            SoftKeyFunctions.SoftKeyFunctionDisplayListChanged += OnSoftKeyFunctionDisplayListChanged;
         }
         #endregion
 
@@ -196,7 +196,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// Event handler for SoftKeyFunctionDisplayListChanged. Both arguments are ignored, and any
         /// change to the display list causes a full republish.
         /// </summary>
-        private void UnregisterAssemblyAndAddCommand(object nameToken, EventArgs reasonCount)
+        private void OnSoftKeyFunctionDisplayListChanged(object nameToken, EventArgs reasonCount)
         {
             PublishAssemblyAndAddCommand();
         }
