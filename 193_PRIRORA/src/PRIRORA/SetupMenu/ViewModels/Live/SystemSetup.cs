@@ -198,14 +198,14 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// </summary>
         private void OnSoftKeyFunctionDisplayListChanged(object nameToken, EventArgs reasonCount)
         {
-            PublishAssemblyAndAddCommand();
+            RefreshSoftKeyFunctions();
         }
         /// <summary>
         /// Rebuilds the soft key menu and pushes the flattened items and context labels to the
         /// function group manager. The obsolete items list is passed through so that entries it
         /// names are kept during the refresh.
         /// </summary>
-        private void PublishAssemblyAndAddCommand()
+        private void RefreshSoftKeyFunctions()
         {
             var menuList = SoftKeyFunctions.AssembleSoftKeyMenu();
             // The assembled menu can be null. In that case the refresh is skipped and the group
