@@ -196,7 +196,7 @@ namespace PRIRORA.SetupMenu.ViewModels.Live
         /// Event handler for SoftKeyFunctionDisplayListChanged. Both arguments are ignored, and any
         /// change to the display list causes a full republish.
         /// </summary>
-        private void OnSoftKeyFunctionDisplayListChanged(object nameToken, EventArgs reasonCount)
+        private void OnSoftKeyFunctionDisplayListChanged(object sender, EventArgs e)
         {
             RefreshSoftKeyFunctions();
         }
