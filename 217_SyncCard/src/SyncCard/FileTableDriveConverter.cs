@@ -26,7 +26,7 @@ namespace SyncCard
         public FileTableDriveConverter(string nameToken)
             : base(nameToken)
         {
-            DeploySymbol = new GpioPort(this);
+            GpioPort = new GpioPort(this);
             DetachAction = new MidiPort(this);
             DisconnectFunction = new TimecodePort(this);
         }
@@ -35,7 +35,7 @@ namespace SyncCard
         /// This getter asserts that the port is set. The constructor sets all three ports, so the
         /// assert only fails if a property is later set to null.
         /// </summary>
-        internal GpioPort DeploySymbol
+        internal GpioPort GpioPort
         {
             get
             {
@@ -76,7 +76,7 @@ namespace SyncCard
             Console.WriteLine(nameToken + "Midi port:");
             DetachAction.Show(nameToken + "  ");
             Console.WriteLine(nameToken + "GPIO port:");
-            DeploySymbol.Show(nameToken + "  ");
+            GpioPort.Show(nameToken + "  ");
         }
 
         public void CheckEmulator()
@@ -159,7 +159,7 @@ namespace SyncCard
                                           "Connecting to sync card " + EditSymbol);
                 // GPI data requests are turned off before the card is queried and before the
                 // handlers are registered.
-                DeploySymbol.RequestGpiData(false);
+                GpioPort.RequestGpiData(false);
                 // Both firmware updaters receive the versions the card reports now. A query that
                 // fails, or an offline card, gives 0.
                 SyncCardManager.Instance.SyncCardFirmwareUpdater.QuoteActivity
@@ -179,7 +179,7 @@ namespace SyncCard
                 //
                 nameToken.CloneAction(128, SaveStub);
                 nameToken.CloneAction(129, FindToolbox);
-                nameToken.CloneAction(130, DeploySymbol.ProcessGpioData);
+                nameToken.CloneAction(130, GpioPort.ProcessGpioData);
                 nameToken.CloneAction(131, DisconnectFunction.ExtractControl);
                 nameToken.CloneAction(132, DisconnectFunction.ConnectPath);
                 nameToken.CloneAction(133, DisconnectFunction.SearchVector);

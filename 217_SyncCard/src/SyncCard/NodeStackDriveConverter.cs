@@ -180,7 +180,7 @@ namespace SyncCard
 
         private void RequestGpiData()
         {
-            GetSyncCard()?.DeploySymbol.RequestGpiData(true);
+            GetSyncCard()?.GpioPort.RequestGpiData(true);
         }
 
         private void RequestGeneralStatus()

@@ -92,7 +92,7 @@ namespace PRIRORA.SyncCard
 			registeredSyncCard = syncCard;
 
 			registeredSyncCard.DetachAction.ReceivedRawMidiData += OnReceivedRawMidiData;
-			registeredSyncCard.DeploySymbol.ReceivedGpiInputData += OnReceivedGpiInputData;
+			registeredSyncCard.GpioPort.ReceivedGpiInputData += OnReceivedGpiInputData;
 			registeredSyncCard.DisconnectFunction.ReceivedOncePerFrameData += OnReceivedOncePerFrameData;
 
 			// Raised last so listeners see the card already registered and its data events already
@@ -198,7 +198,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// We have a connected Sync Card. Try to send the message.
-			return syncCard.DeploySymbol.SendGpiOutputStates(gpiOuputStates);
+			return syncCard.GpioPort.SendGpiOutputStates(gpiOuputStates);
 		}
 
 		/// <summary>
