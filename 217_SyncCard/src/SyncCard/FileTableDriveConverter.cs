@@ -28,7 +28,7 @@ namespace SyncCard
         {
             GpioPort = new GpioPort(this);
             DetachAction = new MidiPort(this);
-            DisconnectFunction = new TimecodePort(this);
+            TimecodePort = new TimecodePort(this);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace SyncCard
             set { firstId = value; }
         }
 
-        public TimecodePort DisconnectFunction
+        public TimecodePort TimecodePort
         {
             get
             {
@@ -72,7 +72,7 @@ namespace SyncCard
         {
             base.InsertControl(nameToken);
             Console.WriteLine(nameToken + "Timecode port:");
-            DisconnectFunction.Show(nameToken + "  ");
+            TimecodePort.Show(nameToken + "  ");
             Console.WriteLine(nameToken + "Midi port:");
             DetachAction.Show(nameToken + "  ");
             Console.WriteLine(nameToken + "GPIO port:");
@@ -171,7 +171,7 @@ namespace SyncCard
                 // Disable the MIDI so that MIDI
                 // messages from the System don't cause run around
                 //
-                DisconnectFunction
+                TimecodePort
                     .WriteMidiTimecodeEnableToEeprom(MidiTimeCodeEnableDisable.Disable);
 
                 //
@@ -180,19 +180,19 @@ namespace SyncCard
                 nameToken.CloneAction(128, SaveStub);
                 nameToken.CloneAction(129, FindToolbox);
                 nameToken.CloneAction(130, GpioPort.ProcessGpioData);
-                nameToken.CloneAction(131, DisconnectFunction.ExtractControl);
-                nameToken.CloneAction(132, DisconnectFunction.ConnectPath);
-                nameToken.CloneAction(133, DisconnectFunction.SearchVector);
-                nameToken.CloneAction(134, DisconnectFunction.EditSymbol);
+                nameToken.CloneAction(131, TimecodePort.ExtractControl);
+                nameToken.CloneAction(132, TimecodePort.ConnectPath);
+                nameToken.CloneAction(133, TimecodePort.SearchVector);
+                nameToken.CloneAction(134, TimecodePort.EditSymbol);
                 nameToken.CloneAction(135, ViewBuilder);
-                nameToken.CloneAction(136, DisconnectFunction.DeploySymbol);
-                nameToken.CloneAction(137, DisconnectFunction.DetachAction);
+                nameToken.CloneAction(136, TimecodePort.DeploySymbol);
+                nameToken.CloneAction(137, TimecodePort.DetachAction);
                 nameToken.CloneAction(138, DetachAction.ProcessTrackArmRxData);
                 nameToken.CloneAction(139, TestRegistry);
                 nameToken.CloneAction(141, DetachAction.ProcessRawMidiRxData);
-                nameToken.CloneAction(144, DisconnectFunction.FormatStream);
+                nameToken.CloneAction(144, TimecodePort.FormatStream);
                 nameToken.CloneAction(145, ListXmlFile);
-                nameToken.CloneAction(147, DisconnectFunction.DisconnectFunction);
+                nameToken.CloneAction(147, TimecodePort.DisconnectFunction);
                 nameToken.CloneAction(240, NavigateTextFile);
                 nameToken.CloneAction(255, DisableIcon);
                 // Once this is set, messages with an ID not registered above produce a warning
@@ -201,7 +201,7 @@ namespace SyncCard
 
                 // The default timecode source is sent last, after every handler is in place, so
                 // the card's replies have somewhere to go.
-                DisconnectFunction.SendTimecodeSource(SyncCardConstants.DefaultTimecodeSource);
+                TimecodePort.SendTimecodeSource(SyncCardConstants.DefaultTimecodeSource);
             }
         }
 

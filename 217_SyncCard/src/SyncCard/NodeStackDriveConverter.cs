@@ -118,17 +118,17 @@ namespace SyncCard
 
         private void SendPlay()
         {
-            GetSyncCard()?.DisconnectFunction.Play();
+            GetSyncCard()?.TimecodePort.Play();
         }
 
         private void SendStop()
         {
-            GetSyncCard()?.DisconnectFunction.Stop();
+            GetSyncCard()?.TimecodePort.Stop();
         }
 
         private void SendResetTimecode()
         {
-            GetSyncCard()?.DisconnectFunction.ResetTimecode();
+            GetSyncCard()?.TimecodePort.ResetTimecode();
         }
 
         private void SetGpo(UserArgumentValues args)
@@ -208,7 +208,7 @@ namespace SyncCard
                 // follow the same pattern.
                 args.GetEnumValueForArgument("tcgenref", out PRIRORA.SyncCard.TimecodeGeneratorReference tcGenRef);
                 Console.WriteLine("Write TC generator reference {0} to EEPROM...", tcGenRef);
-                bool success = card.DisconnectFunction.WriteTimecodeGeneratorReferenceToEeprom(tcGenRef);
+                bool success = card.TimecodePort.WriteTimecodeGeneratorReferenceToEeprom(tcGenRef);
                 Console.WriteLine("WriteTimecodeGeneratorReferenceToEeprom returned {0}", success);
             }
         }
@@ -220,7 +220,7 @@ namespace SyncCard
             {
                 args.GetEnumValueForArgument("tcstd", out PRIRORA.SyncCard.TimecodeGeneratorStandard tcGenStd);
                 Console.WriteLine("Write TC generator standard {0} to EEPROM...", tcGenStd);
-                bool success = card.DisconnectFunction.WriteGeneratorStandardToEeprom(tcGenStd);
+                bool success = card.TimecodePort.WriteGeneratorStandardToEeprom(tcGenStd);
                 Console.WriteLine("WriteGeneratorStandardToEeprom returns {0}", success);
             }
         }
@@ -232,7 +232,7 @@ namespace SyncCard
             {
                 args.GetEnumValueForArgument("master", out PRIRORA.SyncCard.MasterMachine masterMachine);
                 Console.WriteLine("Write master machine {0} to EEPROM...", masterMachine);
-                bool success = card.DisconnectFunction.WriteMasterMachineToEeprom(masterMachine);
+                bool success = card.TimecodePort.WriteMasterMachineToEeprom(masterMachine);
                 Console.WriteLine("WriteCurrentMasterMachineToEeprom returns {0}", success);
             }
         }
@@ -254,7 +254,7 @@ namespace SyncCard
             {
                 // Also unchecked; the argument help gives t for start and f for stop.
                 args.GetBoolValueForArgument("start", out bool start);
-                bool success = card.DisconnectFunction.StartStopQuarterFrame(start);
+                bool success = card.TimecodePort.StartStopQuarterFrame(start);
                 Console.WriteLine("StartStopQuaterFrame returned success {0}", success);
             }
         }
@@ -264,7 +264,7 @@ namespace SyncCard
             FileTableDriveConverter card = GetSyncCard();
             if (card != null)
             {
-                PRIRORA.NetworkTypes.TimecodeLib.Timecode position = card.DisconnectFunction.RequestTimecodeReaderPosition();
+                PRIRORA.NetworkTypes.TimecodeLib.Timecode position = card.TimecodePort.RequestTimecodeReaderPosition();
                 Console.WriteLine("RequestTimecodeReaderPosition returns {0}", position);
             }
         }
@@ -274,7 +274,7 @@ namespace SyncCard
             FileTableDriveConverter card = GetSyncCard();
             if (card != null)
             {
-                PRIRORA.NetworkTypes.TimecodeLib.Timecode position = card.DisconnectFunction.RequestTimecodeGeneratorPosition();
+                PRIRORA.NetworkTypes.TimecodeLib.Timecode position = card.TimecodePort.RequestTimecodeGeneratorPosition();
                 Console.WriteLine("RequestTimecodeGeneratorPosition returns {0}", position);
             }
         }
@@ -289,7 +289,7 @@ namespace SyncCard
                     out PRIRORA.SyncCard.MidiControllerOrDevice deviceNum))
             {
                 Console.WriteLine("Set MIDI to {0}...", deviceNum);
-                bool success = card.DisconnectFunction.WriteMidiControllerOrDeviceToEeprom(deviceNum);
+                bool success = card.TimecodePort.WriteMidiControllerOrDeviceToEeprom(deviceNum);
                 Console.WriteLine("WriteMidiControllerOrDeviceToEeprom returns {0}", success);
             }
         }
@@ -301,7 +301,7 @@ namespace SyncCard
                 args.GetEnumValueForArgument("mted", out PRIRORA.SyncCard.MidiTimeCodeEnableDisable midiTCenable))
             {
                 Console.WriteLine("Set MIDI timecode to {0}...", midiTCenable);
-                bool success = card.DisconnectFunction.WriteMidiTimecodeEnableToEeprom(midiTCenable);
+                bool success = card.TimecodePort.WriteMidiTimecodeEnableToEeprom(midiTCenable);
                 Console.WriteLine("MidiTimecodeEnableCmd returns {0}", success);
             }
         }
@@ -313,7 +313,7 @@ namespace SyncCard
                 args.GetEnumValueForArgument("mpos", out PRIRORA.SyncCard.MidiPosition midiMode))
             {
                 Console.WriteLine("Write MIDI position to {0}...", midiMode);
-                bool success = card.DisconnectFunction.WriteMidiPositionToEeprom(midiMode);
+                bool success = card.TimecodePort.WriteMidiPositionToEeprom(midiMode);
                 Console.WriteLine("WriteMidiPositionToEeprom returns {0}", success);
             }
         }

@@ -93,7 +93,7 @@ namespace PRIRORA.SyncCard
 
 			registeredSyncCard.DetachAction.ReceivedRawMidiData += OnReceivedRawMidiData;
 			registeredSyncCard.GpioPort.ReceivedGpiInputData += OnReceivedGpiInputData;
-			registeredSyncCard.DisconnectFunction.ReceivedOncePerFrameData += OnReceivedOncePerFrameData;
+			registeredSyncCard.TimecodePort.ReceivedOncePerFrameData += OnReceivedOncePerFrameData;
 
 			// Raised last so listeners see the card already registered and its data events already
 			// wired.
@@ -263,7 +263,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// We have a connected Sync Card. Try to send the message.
-			return syncCard.DisconnectFunction.SendFrameRate(requested);
+			return syncCard.TimecodePort.SendFrameRate(requested);
 		}
 
 		private TimecodeSourceNames? lastTimecodeSource;
@@ -295,7 +295,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// We have a connected Sync Card. Try to send the message.
-			return syncCard.DisconnectFunction.SendTimecodeSource(source);
+			return syncCard.TimecodePort.SendTimecodeSource(source);
 		}
 
 		private FileTableDriveConverter registeredSyncCard;
