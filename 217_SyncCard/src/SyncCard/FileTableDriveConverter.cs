@@ -15,9 +15,9 @@ namespace SyncCard
 {
     internal class FileTableDriveConverter : SyncCardCommonBase, IProvidesPortComms
     {
-        private GpioPort keywords;
-        private TimecodePort parentData;
-        private MidiPort firstId;
+        private GpioPort gpioPort;
+        private TimecodePort timecodePort;
+        private MidiPort midiPort;
         protected static readonly SeverityTraceSource nameToken = new SeverityTraceSource("SyncCard");
 
         protected static readonly SeverityTraceSource
@@ -39,30 +39,30 @@ namespace SyncCard
         {
             get
             {
-                PriroraAssert.Assert(keywords != null);
-                return keywords;
+                PriroraAssert.Assert(gpioPort != null);
+                return gpioPort;
             }
-            set { keywords = value; }
+            set { gpioPort = value; }
         }
 
         public MidiPort DetachAction
         {
             get
             {
-                PriroraAssert.Assert(firstId != null);
-                return firstId;
+                PriroraAssert.Assert(midiPort != null);
+                return midiPort;
             }
-            set { firstId = value; }
+            set { midiPort = value; }
         }
 
         public TimecodePort TimecodePort
         {
             get
             {
-                PriroraAssert.Assert(parentData != null);
-                return parentData;
+                PriroraAssert.Assert(timecodePort != null);
+                return timecodePort;
             }
-            set { parentData = value; }
+            set { timecodePort = value; }
         }
 
         /// <summary>
