@@ -55,15 +55,15 @@ namespace PRIRORA.GUIFramework.Assigner
 
 		private void Element_Loaded(object sender, RoutedEventArgs routedEventArgs)
 		{
-			// Unsubscribing before RebuildNode makes the load run at most once per assignment,
+			// Unsubscribing before LoadControl makes the load run at most once per assignment,
 			// even when the element is unloaded and loaded again.
 			this.Element.Loaded -= this.Element_Loaded;
-			this.RebuildNode();
-			// Cleared after RebuildNode, which still reads Element.
+			this.LoadControl();
+			// Cleared after LoadControl, which still reads Element.
 			this.Element = null;
 		}
 
-		private void RebuildNode()
+		private void LoadControl()
 		{
 			// Checked against this loader rather than the element.
 			if (DesignerProperties.GetIsInDesignMode(this))
