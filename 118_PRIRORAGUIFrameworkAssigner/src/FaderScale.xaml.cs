@@ -54,7 +54,7 @@ namespace PRIRORA.GUIFramework.Assigner
         /// Subscribes to LawChanged only when the DataContext is selectable real control data and
         /// no subscription exists yet, so repeated Loaded events never attach the handler twice.
         /// </summary>
-        private void CleanAspect()
+        private void SubscribeToLawChanged()
         {
             if (DataContext is SelectableRealAssignerControlData controlData && assignerControlData == null)
             {
@@ -80,15 +80,15 @@ namespace PRIRORA.GUIFramework.Assigner
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             // Unsubscribe from the old data before subscribing to the new one; the reverse order
-            // would be skipped by the null guard in CleanAspect and leave the new data
+            // would be skipped by the null guard in SubscribeToLawChanged and leave the new data
             // unsubscribed.
             SortVector();
-            CleanAspect();
+            SubscribeToLawChanged();
         }
 
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            CleanAspect();
+            SubscribeToLawChanged();
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
