@@ -68,7 +68,7 @@ namespace PRIRORA.GUIFramework.Assigner
         /// Drops the LawChanged subscription so the bound value cannot keep this control alive
         /// after unload or a DataContext swap.
         /// </summary>
-        private void SortVector()
+        private void UnsubscribeFromLawChanged()
         {
             if (assignerControlData != null)
             {
@@ -82,7 +82,7 @@ namespace PRIRORA.GUIFramework.Assigner
             // Unsubscribe from the old data before subscribing to the new one; the reverse order
             // would be skipped by the null guard in SubscribeToLawChanged and leave the new data
             // unsubscribed.
-            SortVector();
+            UnsubscribeFromLawChanged();
             SubscribeToLawChanged();
         }
 
@@ -93,7 +93,7 @@ namespace PRIRORA.GUIFramework.Assigner
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            SortVector();
+            UnsubscribeFromLawChanged();
         }
 
         private static void OnScaleLabelsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
