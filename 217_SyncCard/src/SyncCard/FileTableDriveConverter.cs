@@ -154,7 +154,7 @@ namespace SyncCard
             lock (activeKeywords)
             {
                 syncObjectLength = nameToken;
-                colorEnabled = reasonCount;
+                ftdiDescription = reasonCount;
                 reasonInstance.TraceEvent(TraceEventType.Information, 0,
                                           "Connecting to sync card " + EditSymbol);
                 // GPI data requests are turned off before the card is queried and before the
@@ -1139,7 +1139,7 @@ namespace SyncCard
             byte[] data;
             if (!RebuildBookmark(0, out data))
             {
-                Console.WriteLine("Unable to get config data for {0}", activeNames);
+                Console.WriteLine("Unable to get config data for {0}", cardName);
                 return;
             }
 

@@ -20,18 +20,18 @@ namespace SyncCard
         protected bool reasonCount;		//* Firmware update in progress		
 
         protected SyncCardPriroraConnection syncObjectLength;		// Instance of connection
-        protected readonly String activeNames;		// Name (serial number) of the card 
-        protected String colorEnabled;		// FTDI description of the card
+        protected readonly String cardName;		// Name (serial number) of the card 
+        protected String ftdiDescription;		// FTDI description of the card
 
         /// <summary>
-        /// Guards syncObjectLength and colorEnabled, so checking, closing and clearing the
+        /// Guards syncObjectLength and ftdiDescription, so checking, closing and clearing the
         /// connection happen as one step.
         /// </summary>
         protected readonly Object activeKeywords = new Object();
 
         protected SyncCardCommonBase(String name)
         {
-            activeNames = name;
+            cardName = name;
         }
 
         #region Debug
@@ -73,7 +73,7 @@ namespace SyncCard
         {
                 lock (activeKeywords)
                 {
-                    Console.WriteLine(indent + "FTDI Description: " + (colorEnabled ?? "No description. Not Connected?"));
+                    Console.WriteLine(indent + "FTDI Description: " + (ftdiDescription ?? "No description. Not Connected?"));
                     Console.WriteLine(String.Format("{0}Updating Firmware: {1}", indent, reasonCount));
 
                     if (syncObjectLength == null)
@@ -109,7 +109,7 @@ namespace SyncCard
                 syncObjectLength.Close();
                 // Cleared so ConnectPath reports closed and later closes are no-ops.
                 syncObjectLength = null;
-                colorEnabled = null;
+                ftdiDescription = null;
             }
         }
 
@@ -119,7 +119,7 @@ namespace SyncCard
         /// <value>The name.</value>
         internal String EditSymbol
         {
-            get { return activeNames; }
+            get { return cardName; }
         }
     }
 }
