@@ -156,7 +156,7 @@ namespace SyncCard
                 syncObjectLength = nameToken;
                 ftdiDescription = reasonCount;
                 reasonInstance.TraceEvent(TraceEventType.Information, 0,
-                                          "Connecting to sync card " + EditSymbol);
+                                          "Connecting to sync card " + Name);
                 // GPI data requests are turned off before the card is queried and before the
                 // handlers are registered.
                 GpioPort.RequestGpiData(false);

@@ -117,7 +117,7 @@ namespace SyncCard
         /// Gets the name.
         /// </summary>
         /// <value>The name.</value>
-        internal String EditSymbol
+        internal String Name
         {
             get { return cardName; }
         }

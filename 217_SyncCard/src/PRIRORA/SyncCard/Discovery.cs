@@ -143,7 +143,7 @@ namespace PRIRORA.SyncCard
                 if (preOldCard != null)
                 {
                     // Skips reopening when the same serial is already connected.
-                    if (preOldCard.EditSymbol == serialNo && preOldCard.ConnectPath)
+                    if (preOldCard.Name == serialNo && preOldCard.ConnectPath)
                     {
                         // just get out of here
                         trace.TraceEvent(TraceEventType.Verbose, 0, "TryDiscoverCard: {0} already discovered and online", serialNo);
@@ -182,9 +182,9 @@ namespace PRIRORA.SyncCard
                     {
                         preSyncCard = new FileTableDriveConverter(serialNo);
                     }
-                    else if (serialNo != preSyncCard.EditSymbol)
+                    else if (serialNo != preSyncCard.Name)
                     {
-                        trace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Card rediscovered with different serial! Was " + preSyncCard.EditSymbol + " found " + serialNo);
+                        trace.TraceEvent(TraceEventType.Error, 0, "TryDiscoverCard: Card rediscovered with different serial! Was " + preSyncCard.Name + " found " + serialNo);
                         newConnection.Close();
                         return;
                     }
