@@ -98,7 +98,7 @@ namespace SyncCard
 
             lock (activeKeywords)
             {
-                return !reasonCount && ConnectPath && syncObjectLength.Send(messageToSend);
+                return !reasonCount && Connected && syncObjectLength.Send(messageToSend);
             }
         }
 
@@ -115,7 +115,7 @@ namespace SyncCard
 
             lock (activeKeywords)
             {
-                return !reasonCount && ConnectPath && syncObjectLength.SaveClient(nameToken);
+                return !reasonCount && Connected && syncObjectLength.SaveClient(nameToken);
             }
         }
 
@@ -137,7 +137,7 @@ namespace SyncCard
                     return null;
                 }
 
-                return ConnectPath ? syncObjectLength.IncreaseStore(nameToken, reasonCount) : null;
+                return Connected ? syncObjectLength.IncreaseStore(nameToken, reasonCount) : null;
             }
         }
 
@@ -354,7 +354,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "EnterFirmwareUpdateMode: Card not online.");
@@ -417,7 +417,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "FinishProgramDownload: Card not online.");
@@ -482,7 +482,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     FileTableDriveConverter.nameToken.TraceEvent(TraceEventType.Error, 0,
                                                                  "FirmwareUpdate: Card not online.");
@@ -737,7 +737,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "RequestMainStatusVersion: Card not online.");
@@ -760,7 +760,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "ShowMainStatus: Card not online.");
@@ -833,7 +833,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "RequestCoreStatusVersion: Card not online.");
@@ -856,7 +856,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "ShowCoreStatus: Card not online.");
@@ -923,7 +923,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "ResetEeprom: Card not online.");
@@ -991,7 +991,7 @@ namespace SyncCard
             {
                 reasonCount = null;
 
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     FileTableDriveConverter.nameToken.TraceEvent(TraceEventType.Error, 0,
                                                                  "GetConfigData: Card not online.");
@@ -1030,7 +1030,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "ResetErrorFlag: Card not online.");
@@ -1058,7 +1058,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "RequestErrorMessage: Card not online.");
@@ -1101,7 +1101,7 @@ namespace SyncCard
         {
             lock (activeKeywords)
             {
-                if (!ConnectPath)
+                if (!Connected)
                 {
                     nameToken.TraceEvent(TraceEventType.Error, 0,
                                          "RequestGeneralStatusData: Card not online.");

@@ -52,7 +52,7 @@ namespace SyncCard
         /// <summary>
         /// Determine if the connection to the ftdi for the card is open.
         /// </summary>
-        public bool ConnectPath
+        public bool Connected
         {
             get
             {
@@ -107,7 +107,7 @@ namespace SyncCard
                 }
                 trace.TraceEvent(TraceEventType.Information, 0, "CloseConnection: Closing connection {0}", syncObjectLength.DeviceCommunication.Identifier);
                 syncObjectLength.Close();
-                // Cleared so ConnectPath reports closed and later closes are no-ops.
+                // Cleared so Connected reports closed and later closes are no-ops.
                 syncObjectLength = null;
                 ftdiDescription = null;
             }

@@ -143,7 +143,7 @@ namespace PRIRORA.SyncCard
                 if (preOldCard != null)
                 {
                     // Skips reopening when the same serial is already connected.
-                    if (preOldCard.Name == serialNo && preOldCard.ConnectPath)
+                    if (preOldCard.Name == serialNo && preOldCard.Connected)
                     {
                         // just get out of here
                         trace.TraceEvent(TraceEventType.Verbose, 0, "TryDiscoverCard: {0} already discovered and online", serialNo);

@@ -167,7 +167,7 @@ namespace PRIRORA.SyncCard
 
 			// With no card or an offline card the method reports success, so a true result does
 			// not mean the message reached hardware.
-			if (syncCard == null || !syncCard.ConnectPath)
+			if (syncCard == null || !syncCard.Connected)
 			{
 				return true;
 			}
@@ -192,7 +192,7 @@ namespace PRIRORA.SyncCard
 
 			var syncCard = IncreaseMenuItemAndAddCommand;
 
-			if (syncCard == null || !syncCard.ConnectPath)
+			if (syncCard == null || !syncCard.Connected)
 			{
 				return true;
 			}
@@ -257,7 +257,7 @@ namespace PRIRORA.SyncCard
 
 			var syncCard = IncreaseMenuItemAndAddCommand;
 
-			if (syncCard == null || !syncCard.ConnectPath)
+			if (syncCard == null || !syncCard.Connected)
 			{
 				return true;
 			}
@@ -289,7 +289,7 @@ namespace PRIRORA.SyncCard
 
 			var syncCard = IncreaseMenuItemAndAddCommand;
 
-			if (syncCard == null || !syncCard.ConnectPath)
+			if (syncCard == null || !syncCard.Connected)
 			{
 				return true;
 			}
@@ -320,7 +320,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// Or if offline
-			if (!syncCard.ConnectPath)
+			if (!syncCard.Connected)
 			{ 
 				traceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
 					"ResendValues: Asked to resend values but Sync Card is offline.");
@@ -328,7 +328,7 @@ namespace PRIRORA.SyncCard
 			}
 
 			// Each value is resent through its public Send method, which stores it again and
-			// checks ConnectPath again. A failure is logged and the remaining values are still
+			// checks Connected again. A failure is logged and the remaining values are still
 			// sent.
 			if (lastGpiOutputStates != null && !SendGpiOutputStates(lastGpiOutputStates))
 			{
