@@ -103,7 +103,7 @@ namespace RehearseMode
             Recorder recorder;
             if (hostId != RecorderHostId.None)
             {
-                recorder = ProjectTypeSymbolSite.DisposeFunction
+                recorder = RecorderRegistry.DisposeFunction
                     .Where((Recorder candidate) => candidate.RecorderHostId == hostId).FirstOrDefault();
 
                 if (recorder == null)

@@ -89,7 +89,7 @@ namespace RehearseMode
         {
             // The recorder is looked up once the legends exist, and again whenever the recorder
             // list changes, so a recorder already present is bound at once.
-            ProjectTypeSymbolSite.valuesPosition += OnRecordersChanged;
+            RecorderRegistry.valuesPosition += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
             FindRecorder();
         }
@@ -142,7 +142,7 @@ namespace RehearseMode
         {
             // With no matching number FirstOrDefault gives null, which clears the association and
             // marks the function invalid.
-            AssociatedRecorder = ProjectTypeSymbolSite.ConnectNode.FirstOrDefault(IsAssociatedRecorder);
+            AssociatedRecorder = RecorderRegistry.ConnectNode.FirstOrDefault(IsAssociatedRecorder);
         }
 
         /// <summary>

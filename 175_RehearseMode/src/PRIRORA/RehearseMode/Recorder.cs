@@ -17,13 +17,13 @@ namespace PRIRORA.RehearseMode
     /// One recorder taking part in rehearse mode: its name, its user-facing number (0 means unnumbered),
     /// whether rehearse mode is engaged on it, the channel block it records and the inputs and outputs its
     /// host provides. Every recorder built and not yet disposed is registered in the recorder registry
-    /// (<see cref="global::RehearseMode.ProjectTypeSymbolSite"/>), which the rehearse-mode functions
+    /// (<see cref="global::RehearseMode.RecorderRegistry"/>), which the rehearse-mode functions
     /// watch, and listed in <see cref="Recorders"/>. No file of the first commit holds this class; it is
     /// written from its callers, with the members they use.
     /// </summary>
     public sealed class Recorder : IDisposable
     {
-        private static readonly global::RehearseMode.ProjectTypeSymbolSite registry = new global::RehearseMode.ProjectTypeSymbolSite();
+        private static readonly global::RehearseMode.RecorderRegistry registry = new global::RehearseMode.RecorderRegistry();
 
         private readonly IProvidesRecorderIO recorderIO;
         private readonly object syncRoot = new object();
@@ -70,7 +70,7 @@ namespace PRIRORA.RehearseMode
         /// </summary>
         public static Recorder[] Recorders
         {
-            get { return global::RehearseMode.ProjectTypeSymbolSite.DisposeFunction; }
+            get { return global::RehearseMode.RecorderRegistry.DisposeFunction; }
         }
 
         public static event EventHandler<RecorderEventArgs> RecorderCreated;

@@ -10,7 +10,7 @@ namespace RehearseMode
     /// <summary>
     /// Keeps the list of registered recorders
     /// </summary>
-    internal class ProjectTypeSymbolSite
+    internal class RecorderRegistry
     {
         #region Private fields
         /// <summary>
