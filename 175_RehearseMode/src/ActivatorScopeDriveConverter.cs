@@ -14,13 +14,13 @@ using System.Linq;
 
 namespace RehearseMode
 {
-    internal class ActivatorScopeDriveConverter
+    internal class RecorderRoutabilityMonitor
     {
         private readonly OptionsTypeDriveConverter options;
         private readonly Batcher<NotificationSource> batcher;
         private const int BatchInterval = 50;
 
-        public ActivatorScopeDriveConverter(OptionsTypeDriveConverter options) {
+        public RecorderRoutabilityMonitor(OptionsTypeDriveConverter options) {
             batcher = new Batcher<NotificationSource>(
                 "RecorderRoutabilityChangedNotificationBatcher", batcherTraceSource, ProcessBatch, BatchInterval);
             options.rootNames += OnSelectedChannelBlockIdsChanged;

@@ -37,7 +37,7 @@ namespace RehearseMode
 
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("RecorderRoutingService", SourceLevels.Information);
 
-        private readonly ActivatorScopeDriveConverter routabilityMonitor;
+        private readonly RecorderRoutabilityMonitor routabilityMonitor;
         private readonly StoreTableDriveConverter routeNamesMonitor;
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace RehearseMode
                 operationContext.InstanceContext.Closed += OnInstanceContextClosed;
             }
 
-            routabilityMonitor = new ActivatorScopeDriveConverter(this);
+            routabilityMonitor = new RecorderRoutabilityMonitor(this);
             routabilityMonitor.colorEnabled += OnRoutabilityChanged;
 
             routeNamesMonitor = new StoreTableDriveConverter(this);
