@@ -38,7 +38,7 @@ namespace RehearseMode
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource("RecorderRoutingService", SourceLevels.Information);
 
         private readonly RecorderRoutabilityMonitor routabilityMonitor;
-        private readonly StoreTableDriveConverter routeNamesMonitor;
+        private readonly ChannelBlockRouteNamesMonitor routeNamesMonitor;
 
         /// <summary>
         /// Starts empty with no recorder selected, so the getters return an empty array and
@@ -67,7 +67,7 @@ namespace RehearseMode
             routabilityMonitor = new RecorderRoutabilityMonitor(this);
             routabilityMonitor.colorEnabled += OnRoutabilityChanged;
 
-            routeNamesMonitor = new StoreTableDriveConverter(this);
+            routeNamesMonitor = new ChannelBlockRouteNamesMonitor(this);
             routeNamesMonitor.colorEnabled += OnSendRouteNamesChanged;
             routeNamesMonitor.reasonInstance += OnReturnRouteNamesChanged;
 

@@ -19,13 +19,13 @@ using System.Linq;
 
 namespace RehearseMode
 {
-    internal class StoreTableDriveConverter
+    internal class ChannelBlockRouteNamesMonitor
     {
         private readonly OptionsTypeDriveConverter options;
         private readonly Batcher<NotificationSource> batcher;
         private const int BatchInterval = 50;
 
-        public StoreTableDriveConverter(OptionsTypeDriveConverter options) {
+        public ChannelBlockRouteNamesMonitor(OptionsTypeDriveConverter options) {
             // Notifications are collected and handed to ProcessBatch together, so a burst of
             // changes within the interval causes one update instead of many.
             batcher = new Batcher<NotificationSource>(
