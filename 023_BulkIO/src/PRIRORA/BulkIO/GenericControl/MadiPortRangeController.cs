@@ -107,8 +107,8 @@ namespace PRIRORA.BulkIO.GenericControl
 
             foreach (var item in this.MadiPortRangeDriver.RedundantMadiPortPairs)
             {
-                // The AssistantConverter instances register in their constructors and are not kept.
-                new AssistantConverter(regularity, index, item, hardwareNamePrefix);
+                // The CardRedundantPairStatusFunction instances register in their constructors and are not kept.
+                new CardRedundantPairStatusFunction(regularity, index, item, hardwareNamePrefix);
             }
 
             foreach (var madiPortController in this.AllMadiPortControllers)

@@ -3,14 +3,14 @@ using PRIRORA.NetworkTypes;
 
 namespace PRIRORA.BulkIO.GenericControl.Functions
 {
-    internal sealed class AssistantConverter : OutputOnlyAssignerFunction
+    internal sealed class CardRedundantPairStatusFunction : OutputOnlyAssignerFunction
     {
         private readonly RedundantMadiPortPairDriver portPair;
 
         /// <summary>
         /// The LED index is one-based: pair driver index 0 shows at function index 1.
         /// </summary>
-        public AssistantConverter(AssignerRegularity regularity, int instance, RedundantMadiPortPairDriver pairDriver, string namePrefix = "")
+        public CardRedundantPairStatusFunction(AssignerRegularity regularity, int instance, RedundantMadiPortPairDriver pairDriver, string namePrefix = "")
             : base(string.Concat(namePrefix, "CardRedundantPairStatus"), regularity, instance, pairDriver.Index + 1, DisplayAs.DisplayAsSwitch, LedValueEventArgs.Off)
         {
             portPair = pairDriver;
