@@ -14,7 +14,7 @@ namespace BulkIO.GenericControl
     /// <summary>
     /// Represents a set of one or more devices connected via Bulk IO.
     /// </summary>
-    internal sealed class OptionsCollection : AssignerFunction
+    internal sealed class SetDeviceAssignerFunction : AssignerFunction
     {
         /// <summary>
         /// Device index used when a setting carries no index.
@@ -23,7 +23,7 @@ namespace BulkIO.GenericControl
         private readonly IHostsDevices obstacle_host;
         private readonly DeviceManager obstacle_manufacturer;
 
-        public OptionsCollection(AssignerRegularity regularityOfParentAssigner, int parentRankIndex, int portIndex,
+        public SetDeviceAssignerFunction(AssignerRegularity regularityOfParentAssigner, int parentRankIndex, int portIndex,
                                     IHostsDevices portIdentity, DeviceManager port)
             : base("SetDevice",
                    regularityOfParentAssigner,

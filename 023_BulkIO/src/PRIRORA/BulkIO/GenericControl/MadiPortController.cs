@@ -184,7 +184,7 @@ namespace PRIRORA.BulkIO.GenericControl
                 regularity, index, index2, devicesHost.ConflictingDevices);
             var resolveDeviceConflictFunction = new ResolveDeviceConflictAssignerFunction(
                 regularity, index, index2, devicesHost);
-            var optionsFunction = new OptionsCollection(regularity, index, index2, devicesHost, this.deviceManager);
+            var optionsFunction = new SetDeviceAssignerFunction(regularity, index, index2, devicesHost, this.deviceManager);
             var changeDeviceSettingsFunction = new ChangeDeviceSettingsAssignerFunction(
                 regularity, index, index2, hostedDevices);
             var firmwareFunction = new DeviceFirmwareAssignerFunction(
