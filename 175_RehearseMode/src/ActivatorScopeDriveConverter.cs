@@ -103,7 +103,7 @@ namespace RehearseMode
             Recorder recorder;
             if (hostId != RecorderHostId.None)
             {
-                recorder = RecorderRegistry.DisposeFunction
+                recorder = RecorderRegistry.AllRecorders
                     .Where((Recorder candidate) => candidate.RecorderHostId == hostId).FirstOrDefault();
 
                 if (recorder == null)

@@ -79,7 +79,7 @@ namespace RehearseMode
             // instead of null.
             if (hostId == RecorderHostId.None) return Array.Empty<string>();
 
-            Recorder recorder = RecorderRegistry.DisposeFunction
+            Recorder recorder = RecorderRegistry.AllRecorders
                 .Where((Recorder candidate) => candidate.RecorderHostId == hostId).FirstOrDefault();
             if (recorder == null) return Array.Empty<string>();
 

@@ -22,7 +22,7 @@ namespace RehearseMode
         /// <summary>
         /// List of registered recorders
         /// </summary>
-        public static PRIRORA.RehearseMode.Recorder[] DisposeFunction
+        public static PRIRORA.RehearseMode.Recorder[] AllRecorders
         {
             get
             {
@@ -37,7 +37,7 @@ namespace RehearseMode
         /// <summary>
         /// List of enabled recorders
         /// </summary>
-        public static PRIRORA.RehearseMode.Recorder[] ConnectNode
+        public static PRIRORA.RehearseMode.Recorder[] NumberedRecorders
         {
             get
             {

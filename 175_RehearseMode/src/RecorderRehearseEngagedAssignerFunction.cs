@@ -142,7 +142,7 @@ namespace RehearseMode
         {
             // With no matching number FirstOrDefault gives null, which clears the association and
             // marks the function invalid.
-            AssociatedRecorder = RecorderRegistry.ConnectNode.FirstOrDefault(IsAssociatedRecorder);
+            AssociatedRecorder = RecorderRegistry.NumberedRecorders.FirstOrDefault(IsAssociatedRecorder);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace PRIRORA.RehearseMode
 			// With no numbered recorder the switch is invalid and rearmed to off.
 			if (UpdateValidity() == false)
 				RearmRehearseModeGlobalSwitchValue(false);
-			else if (global::RehearseMode.RecorderRegistry.ConnectNode.All(R => R.RehearseModeEngaged.Equals(true)) != CurrentBoolValue.BoolValue)
+			else if (global::RehearseMode.RecorderRegistry.NumberedRecorders.All(R => R.RehearseModeEngaged.Equals(true)) != CurrentBoolValue.BoolValue)
 				RearmRehearseModeGlobalSwitchValue(!CurrentBoolValue.BoolValue);
 		}
 
@@ -130,7 +130,7 @@ namespace PRIRORA.RehearseMode
 		{
 			// Recorders numbered zero do not count, so a list of only unnumbered recorders leaves
 			// the switch invalid.
-			var anyPresent = global::RehearseMode.RecorderRegistry.DisposeFunction.Any(R => R.RecorderNumber != 0);
+			var anyPresent = global::RehearseMode.RecorderRegistry.AllRecorders.Any(R => R.RecorderNumber != 0);
 			mySwitchFunction.SetInputValidity(anyPresent ? InputValidity.InputValid : InputValidity.InputInvalid, true);
 			return anyPresent;
 		}
@@ -154,7 +154,7 @@ namespace PRIRORA.RehearseMode
 		/// <param name="engage">true to engage rehearse mode, false to disengage</param>
 		private static void EngageRehearseModeForAllRecorders(bool engage)
 		{
-			foreach (var recorder in global::RehearseMode.RecorderRegistry.ConnectNode)
+			foreach (var recorder in global::RehearseMode.RecorderRegistry.NumberedRecorders)
 				SetRehearseModeForRecorder(recorder, engage);
 		}
 

@@ -70,7 +70,7 @@ namespace PRIRORA.RehearseMode
         /// </summary>
         public static Recorder[] Recorders
         {
-            get { return global::RehearseMode.RecorderRegistry.DisposeFunction; }
+            get { return global::RehearseMode.RecorderRegistry.AllRecorders; }
         }
 
         public static event EventHandler<RecorderEventArgs> RecorderCreated;
