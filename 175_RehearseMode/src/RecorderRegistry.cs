@@ -55,7 +55,7 @@ namespace RehearseMode
         /// Adds a recorder
         /// </summary>
         /// <param name="recorder"></param>
-        public void ChangeCommand(PRIRORA.RehearseMode.Recorder recorder)
+        public void Add(PRIRORA.RehearseMode.Recorder recorder)
         {
             lock (registeredRecorders)
             {
@@ -72,7 +72,7 @@ namespace RehearseMode
         /// Removes a recorder
         /// </summary>
         /// <param name="recorder"></param>
-        public void UncheckAssembly(PRIRORA.RehearseMode.Recorder recorder)
+        public void Remove(PRIRORA.RehearseMode.Recorder recorder)
         {
             lock (registeredRecorders)
             {

@@ -59,7 +59,7 @@ namespace PRIRORA.RehearseMode
                 throw new ArgumentNullException("recorderHostId");
             this.recorderIO = recorderIO;
             RecorderHostId = recorderHostId;
-            registry.ChangeCommand(this);
+            registry.Add(this);
             var handler = RecorderCreated;
             if (handler != null)
                 handler(null, new RecorderEventArgs(this));
@@ -284,7 +284,7 @@ namespace PRIRORA.RehearseMode
                     return;
                 disposed = true;
             }
-            registry.UncheckAssembly(this);
+            registry.Remove(this);
             var handler = RecorderRemoved;
             if (handler != null)
                 handler(null, new RecorderEventArgs(this));
