@@ -106,37 +106,37 @@ namespace RehearseMode
         /// <summary>
         /// Recorder added event
         /// </summary>
-        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> parentLock;
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderAdded;
 
         private void ConnectPane(PRIRORA.RehearseMode.Recorder e)
         {
-            parentLock?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+            RecorderAdded?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
 
         /// <summary>
         /// Recorder removed event
         /// </summary>
-        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> optionsCache;
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderRemoved;
 
         private void ProcessDrive(PRIRORA.RehearseMode.Recorder e)
         {
-            optionsCache?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+            RecorderRemoved?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
 
         /// <summary>
         /// Recorder disabled event, raised when a recorder's number becomes zero
         /// </summary>
-        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> managerCollection;
+        public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderUnnumbered;
 
         private void ReduceAction(PRIRORA.RehearseMode.Recorder e)
         {
-            managerCollection?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
+            RecorderUnnumbered?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
         /// <summary>
         /// Recorders changed global event handler.
         /// Raised if any recorder is added to/removed from the list, or if any recorder has its recorder number changed
         /// </summary>
-        public static event EventHandler valuesPosition;
+        public static event EventHandler RecordersChanged;
 
         /// <summary>
         /// Raises the recorders changed event
@@ -144,7 +144,7 @@ namespace RehearseMode
         public void UnregisterXmlFile()
         {
             // Raised after every add, remove and number change.
-            valuesPosition?.Invoke(this, EventArgs.Empty);
+            RecordersChanged?.Invoke(this, EventArgs.Empty);
         }
         #endregion
     }

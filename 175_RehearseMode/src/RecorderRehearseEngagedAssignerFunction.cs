@@ -89,7 +89,7 @@ namespace RehearseMode
         {
             // The recorder is looked up once the legends exist, and again whenever the recorder
             // list changes, so a recorder already present is bound at once.
-            RecorderRegistry.valuesPosition += OnRecordersChanged;
+            RecorderRegistry.RecordersChanged += OnRecordersChanged;
             AddLegends(GetLegends().ToArray());
             FindRecorder();
         }

@@ -22,8 +22,8 @@ namespace PRIRORA.RehearseMode
 			UpdateValidity();
 
 			// Ensure we respond when recorders arrive and depart.
-			global::RehearseMode.RecorderRegistry.parentLock += OnRecorderAdded;
-			global::RehearseMode.RecorderRegistry.optionsCache += OnRecorderRemoved;
+			global::RehearseMode.RecorderRegistry.RecorderAdded += OnRecorderAdded;
+			global::RehearseMode.RecorderRegistry.RecorderRemoved += OnRecorderRemoved;
 
 			// From here on, values set through the assigner reach the recorders.
 			fireAssignerInUpdateHardware = true;
