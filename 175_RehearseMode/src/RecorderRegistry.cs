@@ -61,11 +61,11 @@ namespace RehearseMode
             {
                 // No duplicate check; adding a recorder twice lists it twice and subscribes twice.
                 registeredRecorders.Add(recorder);
-                recorder.RecorderNumberChanged += IncreaseSolution;
+                recorder.RecorderNumberChanged += OnRecorderNumberChanged;
             }
             // Events are raised outside the lock so handlers can read the lists without deadlock.
-            ConnectPane(recorder);
-            UnregisterXmlFile();
+            OnRecorderAdded(recorder);
+            OnRecordersChanged();
         }
 
         /// <summary>
@@ -76,12 +76,12 @@ namespace RehearseMode
         {
             lock (registeredRecorders)
             {
-                recorder.RecorderNumberChanged -= IncreaseSolution;
+                recorder.RecorderNumberChanged -= OnRecorderNumberChanged;
                 // Removes only the first occurrence if it was added more than once.
                 registeredRecorders.Remove(recorder);
             }
-            ProcessDrive(recorder);
-            UnregisterXmlFile();
+            OnRecorderRemoved(recorder);
+            OnRecordersChanged();
         }
         #endregion
 
@@ -91,16 +91,16 @@ namespace RehearseMode
         /// </summary>
         /// <param name="sender">Recorder</param>
         /// <param name="e"></param>
-        private void IncreaseSolution(object sender, IntValueEventArgs e)
+        private void OnRecorderNumberChanged(object sender, IntValueEventArgs e)
         {
             var recorder = (PRIRORA.RehearseMode.Recorder)sender;
             // Reaching 0 raises the disabled event; a nonzero change raises only the global
             // changed event.
             if (recorder.RecorderNumber == 0)
             {
-                ReduceAction(recorder);
+                OnRecorderUnnumbered(recorder);
             }
-            UnregisterXmlFile();
+            OnRecordersChanged();
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace RehearseMode
         /// </summary>
         public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderAdded;
 
-        private void ConnectPane(PRIRORA.RehearseMode.Recorder e)
+        private void OnRecorderAdded(PRIRORA.RehearseMode.Recorder e)
         {
             RecorderAdded?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
@@ -118,7 +118,7 @@ namespace RehearseMode
         /// </summary>
         public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderRemoved;
 
-        private void ProcessDrive(PRIRORA.RehearseMode.Recorder e)
+        private void OnRecorderRemoved(PRIRORA.RehearseMode.Recorder e)
         {
             RecorderRemoved?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
@@ -128,7 +128,7 @@ namespace RehearseMode
         /// </summary>
         public static event EventHandler<PRIRORA.RehearseMode.RecorderEventArgs> RecorderUnnumbered;
 
-        private void ReduceAction(PRIRORA.RehearseMode.Recorder e)
+        private void OnRecorderUnnumbered(PRIRORA.RehearseMode.Recorder e)
         {
             RecorderUnnumbered?.Invoke(this, new PRIRORA.RehearseMode.RecorderEventArgs(e));
         }
@@ -141,7 +141,7 @@ namespace RehearseMode
         /// <summary>
         /// Raises the recorders changed event
         /// </summary>
-        public void UnregisterXmlFile()
+        public void OnRecordersChanged()
         {
             // Raised after every add, remove and number change.
             RecordersChanged?.Invoke(this, EventArgs.Empty);
