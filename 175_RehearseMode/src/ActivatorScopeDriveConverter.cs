@@ -47,10 +47,10 @@ namespace RehearseMode
 
         public Tuple<PairedIO, PairedIO>[] DisposeStream => GetPairedIoCollection();
 
-        public event EventHandler colorEnabled;
+        public event EventHandler RoutabilityChanged;
 
-        private void OnColorEnabled() {
-            colorEnabled?.Invoke(this, EventArgs.Empty);
+        private void OnRoutabilityChanged() {
+            RoutabilityChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnSelectedChannelBlockIdsChanged(object sender, EventArgs e) {
@@ -126,7 +126,7 @@ namespace RehearseMode
         private void ProcessBatch(NotificationSource[] notificationSources) {
             // The event is raised before any tracing and does not depend on which sources were
             // batched.
-            OnColorEnabled();
+            OnRoutabilityChanged();
 
             if (traceSource.Switch.ShouldTrace(TraceEventType.Verbose)) {
                 // These checks run only when verbose tracing is enabled, unlike the other monitor,

@@ -65,7 +65,7 @@ namespace RehearseMode
             }
 
             routabilityMonitor = new RecorderRoutabilityMonitor(this);
-            routabilityMonitor.colorEnabled += OnRoutabilityChanged;
+            routabilityMonitor.RoutabilityChanged += OnRoutabilityChanged;
 
             routeNamesMonitor = new ChannelBlockRouteNamesMonitor(this);
             routeNamesMonitor.colorEnabled += OnSendRouteNamesChanged;
