@@ -145,16 +145,16 @@ namespace RehearseMode
             return strings.ToArray();
         }
 
-        public event EventHandler colorEnabled;
+        public event EventHandler SourceRouteNamesChanged;
 
-        private void OnColorEnabled() {
-            colorEnabled?.Invoke(this, EventArgs.Empty);
+        private void OnSourceRouteNamesChanged() {
+            SourceRouteNamesChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public event EventHandler reasonInstance;
+        public event EventHandler DestinationRouteNamesChanged;
 
-        private void OnReasonInstance() {
-            reasonInstance?.Invoke(this, EventArgs.Empty);
+        private void OnDestinationRouteNamesChanged() {
+            DestinationRouteNamesChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void ProcessBatch(NotificationSource[] notificationSources) {
@@ -164,9 +164,9 @@ namespace RehearseMode
 
             // Both events are raised once per batch whatever mix of sources arrived, so listeners
             // re-read the names rather than reacting to a particular change.
-            OnColorEnabled();
+            OnSourceRouteNamesChanged();
 
-            OnReasonInstance();
+            OnDestinationRouteNamesChanged();
 
             if (traceSource.Switch.ShouldTrace(TraceEventType.Verbose)) {
                 traceSource.TraceEvent(

@@ -68,8 +68,8 @@ namespace RehearseMode
             routabilityMonitor.RoutabilityChanged += OnRoutabilityChanged;
 
             routeNamesMonitor = new ChannelBlockRouteNamesMonitor(this);
-            routeNamesMonitor.colorEnabled += OnSendRouteNamesChanged;
-            routeNamesMonitor.reasonInstance += OnReturnRouteNamesChanged;
+            routeNamesMonitor.SourceRouteNamesChanged += OnSendRouteNamesChanged;
+            routeNamesMonitor.DestinationRouteNamesChanged += OnReturnRouteNamesChanged;
 
             // Sends the current route names at once so a new client does not wait for the first
             // change.
