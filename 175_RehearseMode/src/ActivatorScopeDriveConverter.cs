@@ -16,21 +16,21 @@ namespace RehearseMode
 {
     internal class RecorderRoutabilityMonitor
     {
-        private readonly OptionsTypeDriveConverter options;
+        private readonly OptionsTypeDriveConverter service;
         private readonly Batcher<NotificationSource> batcher;
         private const int BatchInterval = 50;
 
-        public RecorderRoutabilityMonitor(OptionsTypeDriveConverter options) {
+        public RecorderRoutabilityMonitor(OptionsTypeDriveConverter service) {
             batcher = new Batcher<NotificationSource>(
                 "RecorderRoutabilityChangedNotificationBatcher", batcherTraceSource, ProcessBatch, BatchInterval);
-            options.rootNames += OnSelectedChannelBlockIdsChanged;
+            service.rootNames += OnSelectedChannelBlockIdsChanged;
             Router.Instance.RoutingServer.RouteMade += OnRouteChanged;
             Router.Instance.RoutingServer.RouteUnmade += OnRouteChanged;
             RecorderRoutingManager.Instance.PerChannelBlockCountChanged += OnPerChannelBlockCountChanged;
             RehearsalEnvironment.PathsConfigurationChanged += OnPathsConfigurationChanged;
-            // The options field is assigned after subscribing, so a handler that read it before
+            // The service field is assigned after subscribing, so a handler that read it before
             // the constructor finished would see null; the handlers shown here only queue data.
-            this.options = options;
+            this.service = service;
         }
 
         private static readonly SeverityTraceSource traceSource = new SeverityTraceSource(
@@ -98,7 +98,7 @@ namespace RehearseMode
         }
 
         private Tuple<PairedIO, PairedIO>[] GetPairedIoCollection() {
-            RecorderHostId hostId = options.AddMethod;
+            RecorderHostId hostId = service.AddMethod;
 
             Recorder recorder;
             if (hostId != RecorderHostId.None)

@@ -21,21 +21,21 @@ namespace RehearseMode
 {
     internal class ChannelBlockRouteNamesMonitor
     {
-        private readonly OptionsTypeDriveConverter options;
+        private readonly OptionsTypeDriveConverter service;
         private readonly Batcher<NotificationSource> batcher;
         private const int BatchInterval = 50;
 
-        public ChannelBlockRouteNamesMonitor(OptionsTypeDriveConverter options) {
+        public ChannelBlockRouteNamesMonitor(OptionsTypeDriveConverter service) {
             // Notifications are collected and handed to ProcessBatch together, so a burst of
             // changes within the interval causes one update instead of many.
             batcher = new Batcher<NotificationSource>(
                 "ChannelBlockRouteNamesUpdateBatcher", batcherTraceSource, ProcessBatch, BatchInterval
             );
 
-            this.options = options;
+            this.service = service;
             // Subscriptions to static and singleton events keep this instance reachable for as
             // long as those sources live.
-            this.options.rootNames += OnChannelBlockIdsChanged;
+            this.service.rootNames += OnChannelBlockIdsChanged;
 
             RehearsalEnvironment.PathsConfigurationChanged += OnPathConfigurationChanged;
 
@@ -74,7 +74,7 @@ namespace RehearseMode
         private string[] GetRouteNames(RoutingAssignerArgs.IoStyle channelIoStyle) {
             PriroraAssert.Assert(channelIoStyle != RoutingAssignerArgs.IoStyle.None, "channelIoStyle is IoStyle.None");
 
-            RecorderHostId hostId = options.AddMethod;
+            RecorderHostId hostId = service.AddMethod;
             // With no selected recorder, or one that cannot be found, an empty array is returned
             // instead of null.
             if (hostId == RecorderHostId.None) return Array.Empty<string>();
