@@ -8,13 +8,13 @@ namespace RehearseMode
     /// <summary>
     /// Client base whose routing members are not supported
     /// </summary>
-    abstract class FileListSymbolSite : PRIRORA.RehearseMode.RehearseModeClient
+    abstract class UnsupportedRehearseModeClient : PRIRORA.RehearseMode.RehearseModeClient
     {
         #region Protected constructors
         /// <summary>
         /// Protected constructor
         /// </summary>
-        protected FileListSymbolSite()
+        protected UnsupportedRehearseModeClient()
         {
         }
         #endregion
