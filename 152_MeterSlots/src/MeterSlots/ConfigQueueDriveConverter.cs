@@ -14,7 +14,7 @@ namespace PRIRORA.MeterSlotsLib
     *
     *****************************************************************************/
 
-    class ConfigQueueDriveConverter
+    class MeterSlot
     {
         public const double SLOT_DEFAULT = double.NaN;
         private PRIRORA.MeterSlotsLib.ManuallyUpdatedFields _manuallyUpdatedFields = PRIRORA.MeterSlotsLib.ManuallyUpdatedFields.None;

@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.MeterSlotsLib
 {
 	class DriveInfoDriveConverter
-		: ConfigQueueDriveConverter
+		: MeterSlot
 	{
 		long peakHoldElapsedTicks;
 

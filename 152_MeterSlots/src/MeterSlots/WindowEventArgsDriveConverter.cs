@@ -5,7 +5,7 @@ using PRIRORA.UtilsLib;
 namespace PRIRORA.MeterSlotsLib
 {
 	class WindowEventArgsDriveConverter
-		: ConfigQueueDriveConverter
+		: MeterSlot
 	{
 		protected const double sequenceLimit = 1.0;
 		long peakHoldElapsedTicks;

@@ -51,7 +51,7 @@ namespace PRIRORA.MeterSlotsLib
         private readonly MeteringProfile meteringProfile;
 
 
-        private readonly ConfigQueueDriveConverter[,] meterValues;
+        private readonly MeterSlot[,] meterValues;
 
         /// <summary>
         /// Never read here.
@@ -102,9 +102,9 @@ namespace PRIRORA.MeterSlotsLib
         public MeterValuesCache(MeteringProfile meteringProfile)
         {
             this.meteringProfile = meteringProfile;
-            Func<ConfigQueueDriveConverter> makeNewCfg = meteringProfile.QuoteActivity();
+            Func<MeterSlot> makeNewCfg = meteringProfile.QuoteActivity();
 
-            meterValues = new ConfigQueueDriveConverter[meteringProfile.MaxTypes, meteringProfile.MaxSlots];
+            meterValues = new MeterSlot[meteringProfile.MaxTypes, meteringProfile.MaxSlots];
             for (var i = 0; i < meteringProfile.MaxTypes; i++)
             {
                 for (var j = 0; j < meteringProfile.MaxSlots; j++)
@@ -311,7 +311,7 @@ namespace PRIRORA.MeterSlotsLib
         }
         #endregion
 
-        private void ApplyOverload(ConfigQueueDriveConverter meterValueGroup,
+        private void ApplyOverload(MeterSlot meterValueGroup,
                                      short meterType, int slot, bool overloadOn)
         {
             if (!meteringProfile.LatchOverloads)

@@ -92,7 +92,7 @@ namespace PRIRORA.MeterSlotsLib
         /// Returns a factory rather than one converter, so each caller gets a fresh instance
         /// matching the format current at call time.
         /// </summary>
-        internal Func<ConfigQueueDriveConverter> QuoteActivity()
+        internal Func<MeterSlot> QuoteActivity()
         {
             switch (SignalFormat)
             {
@@ -105,7 +105,7 @@ namespace PRIRORA.MeterSlotsLib
                 // Any format other than logarithmic or linear falls back to the base converter,
                 // which only tracks slot, peak and overload values.
                 default:
-                    return () => new ConfigQueueDriveConverter();
+                    return () => new MeterSlot();
             }
         }
     }
