@@ -4,12 +4,12 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.MeterSlotsLib
 {
-	class DriveInfoDriveConverter
+	class PeakMeterSlot
 		: MeterSlot
 	{
 		long peakHoldElapsedTicks;
 
-		public DriveInfoDriveConverter()
+		public PeakMeterSlot()
 		{
 		}
 

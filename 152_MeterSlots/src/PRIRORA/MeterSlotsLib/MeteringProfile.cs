@@ -97,7 +97,7 @@ namespace PRIRORA.MeterSlotsLib
             switch (SignalFormat)
             {
                 case SignalFormat.Logarithmic:
-                    return () => new DriveInfoDriveConverter();
+                    return () => new PeakMeterSlot();
                     
                 case SignalFormat.Linear:
                     return () => new WindowEventArgsDriveConverter();
