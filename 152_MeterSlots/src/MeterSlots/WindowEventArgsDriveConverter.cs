@@ -4,14 +4,14 @@ using PRIRORA.UtilsLib;
 
 namespace PRIRORA.MeterSlotsLib
 {
-	class WindowEventArgsDriveConverter
+	class PeakOverloadMeterSlot
 		: MeterSlot
 	{
 		protected const double sequenceLimit = 1.0;
 		long peakHoldElapsedTicks;
 		long overloadElapsedTicks;
 
-		public WindowEventArgsDriveConverter()
+		public PeakOverloadMeterSlot()
 		{
 		}
 

@@ -100,7 +100,7 @@ namespace PRIRORA.MeterSlotsLib
                     return () => new PeakMeterSlot();
                     
                 case SignalFormat.Linear:
-                    return () => new WindowEventArgsDriveConverter();
+                    return () => new PeakOverloadMeterSlot();
                     
                 // Any format other than logarithmic or linear falls back to the base converter,
                 // which only tracks slot, peak and overload values.
