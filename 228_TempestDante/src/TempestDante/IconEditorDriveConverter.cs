@@ -21,7 +21,7 @@ using PRIRORA.StatusBarLib;
 
 namespace PRIRORA.TempestDante
 {
-	internal static class IconEditorDriveConverter
+	internal static class DanteDomains
 	{
 		#region Data
 

@@ -104,7 +104,7 @@ namespace PRIRORA.TempestDante
 		/// </summary>
         internal void InitialiseStub()
         {
-            IconEditorDriveConverter.Initialise();
+            DanteDomains.Initialise();
         }
 
 		/// <summary>
