@@ -158,15 +158,15 @@ namespace PRIRORA.TempestDante
 		/// </summary>
 		private static readonly ConcurrentQueue<RequestResponse> responses = new ConcurrentQueue<RequestResponse>();
 
-		private static readonly BitmapProviderDriveConverter DdmNameOrIpAddress = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.DdmNameOrIpAddress", Regularity, 0, 0), string.Empty, new[] { "DdmN", "DDM Name/IP Address" });
+		private static readonly NotifyingTextFunction DdmNameOrIpAddress = new NotifyingTextFunction(new FunctionId("DanteDomains.DdmNameOrIpAddress", Regularity, 0, 0), string.Empty, new[] { "DdmN", "DDM Name/IP Address" });
 		private static readonly ReadonlyStringAssignerFunction DdmPort = new ReadonlyStringAssignerFunction("DanteDomains.DdmPort", Regularity, 0, 0, DefaultPort.ToString(), null);
 		private static readonly ReadonlyLedAssignerFunction IsDdmConnected = new ReadonlyLedAssignerFunction("DanteDomains.DomainHandlerState", Regularity, 0, 0, LedStatus.Off, null, LedColourType.NotSet);
 		private static readonly ReadonlyStringAssignerFunction DomainHandlerStateDescription = new ReadonlyStringAssignerFunction("DanteDomains.DomainHandlerStateDescription", Regularity, 0, 0, "Disconnected", null);
-		private static readonly BitmapProviderDriveConverter UserName = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.UserName", Regularity, 0, 0), string.Empty, new[] { "UsrN", "User Name" });
+		private static readonly NotifyingTextFunction UserName = new NotifyingTextFunction(new FunctionId("DanteDomains.UserName", Regularity, 0, 0), string.Empty, new[] { "UsrN", "User Name" });
 		private static readonly MenuTypeDriveConverter UserPassword = new MenuTypeDriveConverter(new FunctionId("DanteDomains.UserPassword", Regularity, 0, 0), string.Empty, new[] { "UsrP", "User Password" });
 		private static readonly List<string> allDomains = new List<string>();
 		private static readonly ReadonlyStringListAssignerFunction AllDomainsReadOnly = new ReadonlyStringListAssignerFunction("DanteDomains.AvailableDomains", Regularity, 0, 0, new StringListValueEventArgs(allDomains), null);
-		private static readonly BitmapProviderDriveConverter SelectedDomain = new BitmapProviderDriveConverter(new FunctionId("DanteDomains.SelectedDomain", Regularity, 0, 0), AdHocDomainExtensions.PreferredAdHocName, new[] { "SelD", "Selected Domain" });
+		private static readonly NotifyingTextFunction SelectedDomain = new NotifyingTextFunction(new FunctionId("DanteDomains.SelectedDomain", Regularity, 0, 0), AdHocDomainExtensions.PreferredAdHocName, new[] { "SelD", "Selected Domain" });
 		private static readonly ReadonlyStringAssignerFunction CurrentDomain = new ReadonlyStringAssignerFunction("DanteDomains.CurrentDomain", Regularity, 0, 0, AdHocDomainExtensions.PreferredAdHocName, null);
 		private static readonly EventTriggerSwitchAssignerFunction AttemptReconnection = new EventTriggerSwitchAssignerFunction("DanteDomains.AttemptReconnection", Regularity, 0, 0, new[] { "Recon", "Reconnect" }, ReconnectionRequestedOnFunction, LedStatus.On, LedStatus.Off);
 		private static readonly ReadonlyBoolAssignerFunction HaveAllDetails = new ReadonlyBoolAssignerFunction("DanteDomains.HaveAllDetails", Regularity, 0, 0, BoolValueEventArgs.False, new[] { "All", "Have All Details" });

@@ -7,12 +7,12 @@ namespace PRIRORA.TempestDante
     /// <summary>
     /// An function to enable the sharing of a text value state.
     /// </summary>
-    internal class BitmapProviderDriveConverter : TextGenericFunction
+    internal class NotifyingTextFunction : TextGenericFunction
     {
         /// <summary>
         /// Shares a plain text value and raises an event when it changes.
         /// </summary>
-        public BitmapProviderDriveConverter(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), false)
+        public NotifyingTextFunction(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), false)
         {
             // Seeding lastValue with the initial value keeps the first update with that same value
             // from raising the event.
