@@ -163,7 +163,7 @@ namespace PRIRORA.TempestDante
 		private static readonly ReadonlyLedAssignerFunction IsDdmConnected = new ReadonlyLedAssignerFunction("DanteDomains.DomainHandlerState", Regularity, 0, 0, LedStatus.Off, null, LedColourType.NotSet);
 		private static readonly ReadonlyStringAssignerFunction DomainHandlerStateDescription = new ReadonlyStringAssignerFunction("DanteDomains.DomainHandlerStateDescription", Regularity, 0, 0, "Disconnected", null);
 		private static readonly NotifyingTextFunction UserName = new NotifyingTextFunction(new FunctionId("DanteDomains.UserName", Regularity, 0, 0), string.Empty, new[] { "UsrN", "User Name" });
-		private static readonly MenuTypeDriveConverter UserPassword = new MenuTypeDriveConverter(new FunctionId("DanteDomains.UserPassword", Regularity, 0, 0), string.Empty, new[] { "UsrP", "User Password" });
+		private static readonly NotifyingEncryptedTextFunction UserPassword = new NotifyingEncryptedTextFunction(new FunctionId("DanteDomains.UserPassword", Regularity, 0, 0), string.Empty, new[] { "UsrP", "User Password" });
 		private static readonly List<string> allDomains = new List<string>();
 		private static readonly ReadonlyStringListAssignerFunction AllDomainsReadOnly = new ReadonlyStringListAssignerFunction("DanteDomains.AvailableDomains", Regularity, 0, 0, new StringListValueEventArgs(allDomains), null);
 		private static readonly NotifyingTextFunction SelectedDomain = new NotifyingTextFunction(new FunctionId("DanteDomains.SelectedDomain", Regularity, 0, 0), AdHocDomainExtensions.PreferredAdHocName, new[] { "SelD", "Selected Domain" });

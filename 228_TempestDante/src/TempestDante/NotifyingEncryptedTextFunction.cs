@@ -9,9 +9,9 @@ namespace PRIRORA.TempestDante
     /// Shares a text value that is stored encrypted with a current-user protection scope and raises
     /// an event when the value changes.
     /// </summary>
-    internal class MenuTypeDriveConverter : EncryptedTextGenericFunction
+    internal class NotifyingEncryptedTextFunction : EncryptedTextGenericFunction
     {
-        public MenuTypeDriveConverter(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), functionId.Name, ProtectionScope.PerProductPerUserPerMachine)
+        public NotifyingEncryptedTextFunction(FunctionId functionId, string initialValue, string[] aliases) : base(new TextValueEventArgs(initialValue), functionId.Name, ProtectionScope.PerProductPerUserPerMachine)
         {
             // Seeding lastValue with the initial value means the first UpdateHardware with that
             // same value raises no event.
