@@ -235,10 +235,10 @@ namespace PRIRORA.TempestDante
 
 			// As assigner functions derive from GenericFunction they have CloseAspect. At least two would, therefore, call
 			// FatalError if not closed, so we'd better do that!
-			DdmNameOrIpAddress.CloseAspectAndAddCommand();
-			UserName.CloseAspectAndAddCommand();
-			UserPassword.CloseAspectAndAddCommand();
-			SelectedDomain.CloseAspectAndAddCommand();
+			DdmNameOrIpAddress.ForceLoad();
+			UserName.ForceLoad();
+			UserPassword.ForceLoad();
+			SelectedDomain.ForceLoad();
 
 			// A null value here means the stored password could not be decrypted.
 			if (UserPassword.CurrentTextValue.TxtValue == null)

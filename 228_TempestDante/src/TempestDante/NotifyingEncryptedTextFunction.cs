@@ -31,7 +31,7 @@ namespace PRIRORA.TempestDante
         /// <summary>
         /// Forces the storage to load the function value immediately.
         /// </summary>
-        public void CloseAspectAndAddCommand()
+        public void ForceLoad()
         {
             (GenericStorage as UserStorageGenericStorage)?.ForceLoad();
         }
