@@ -6,7 +6,7 @@ namespace Blacklight
 {
     using PRIRORA.BulkIO;
 
-    class EditorProvider : BuilderEditor
+    class EditorProvider : TdmConfiguration
     {
         public EditorProvider()
             : base()

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {
-    internal class NetworkProvider : BuilderEditor
+    internal class NetworkProvider : TdmConfiguration
     {
         readonly int connectorCount;
         readonly UInt16 channelsPerConnector;

@@ -9,7 +9,7 @@ using PRIRORA.UtilsLib;
 namespace Blacklight
 {
     /// <summary>   A base builder. </summary>
-    abstract class BuilderEditor: DisposableObject
+    abstract class TdmConfiguration: DisposableObject
     {
         /// <summary>   Check icon and add command. </summary>
         /// <param name="madiConnectors">    The MADI connectors. </param>
@@ -24,7 +24,7 @@ namespace Blacklight
         /// <param name="netConfigurationIndex">    Zero-based index of the network configuration. </param>
         /// <param name="sampleRateStatus">         The sample rate status. </param>
         /// <returns>   The builder. </returns>
-        public static BuilderEditor OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
+        public static TdmConfiguration OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
         {
             // The TDM scheme is only fully checked when locking to MADI over blacklight is
             // allowed. Without that option, any scheme other than InterleavedPorts gets a BlacklightTdmConfiguration.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using BuilderEditor = Blacklight.BuilderEditor;
+using TdmConfiguration = Blacklight.TdmConfiguration;
 
 using PRIRORA.BulkIO;
 using PRIRORA.NetworkTypes;
@@ -13,7 +13,7 @@ namespace PRIRORA.Blacklight
     /// <summary>
     /// Connect and configure BLII MADI ports for the TDM modes.
     /// </summary>
-    internal class BlacklightTdmConfiguration : BuilderEditor
+    internal class BlacklightTdmConfiguration : TdmConfiguration
     {
         #region Public functions
 
