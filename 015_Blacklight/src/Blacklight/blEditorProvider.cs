@@ -17,7 +17,7 @@ namespace Blacklight
     }
 
     /// <summary>   Creates builders for a TDM scheme. </summary>
-    static class ReferenceAttribute
+    static class TdmConfigurationFactory
     {
         /// <summary>   Gets a builder. </summary>
         /// <param name="tdmScheme">                The TDM scheme. </param>
