@@ -34,7 +34,7 @@ namespace Blacklight
                 {
                     case TdmScheme.InterleavedPorts:
                     {
-                        return new EditorProvider();
+                        return new InterleavedPortsTdmConfiguration();
                     }
                     case TdmScheme.Block:
                     {

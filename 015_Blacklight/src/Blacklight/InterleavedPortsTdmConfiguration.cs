@@ -6,9 +6,9 @@ namespace Blacklight
 {
     using PRIRORA.BulkIO;
 
-    class EditorProvider : TdmConfiguration
+    class InterleavedPortsTdmConfiguration : TdmConfiguration
     {
-        public EditorProvider()
+        public InterleavedPortsTdmConfiguration()
             : base()
         {
         }
