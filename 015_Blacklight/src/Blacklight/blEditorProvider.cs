@@ -40,7 +40,7 @@ namespace Blacklight
                     {
                         // A missing sample rate falls back to the default value of its type
                         // instead of failing.
-                        return new NetworkProvider(sampleRateStatus.SampleRate.GetValueOrDefault());
+                        return new BlockTdmConfiguration(sampleRateStatus.SampleRate.GetValueOrDefault());
                     }
                     default:
                         // Only InterleavedPorts and Block are accepted on this path. Any other enum value

@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {
-    internal class NetworkProvider : TdmConfiguration
+    internal class BlockTdmConfiguration : TdmConfiguration
     {
         readonly int connectorCount;
         readonly UInt16 channelsPerConnector;
@@ -17,7 +17,7 @@ namespace Blacklight
         /// Slot layout depends only on the sample rate given here. Build a new provider when the
         /// rate changes.
         /// </summary>
-        public NetworkProvider(SampleRate sampleRate)
+        public BlockTdmConfiguration(SampleRate sampleRate)
         {
             channelsPerConnector = sampleRate.MadiConnectionChannelCount();
             // Integer division, so any remainder channels get no connector. For example, 512 link
