@@ -151,7 +151,7 @@ namespace PRIRORA.Blacklight
                 if (this.blacklightPortDriversManager.IsRedundancyEnabled)
                 {
                     // Also check against Blacklight port partner.
-                    var partner = PluginService.GetBlacklightPortDriverPartner(this.blacklightPortDriversManager, port);
+                    var partner = BlacklightPortDriverHelpers.GetBlacklightPortDriverPartner(this.blacklightPortDriversManager, port);
                     if (partner != null)
                     {
                         port.ErrorStateMonitor.LockStatusRedundancyPairErrorState =
@@ -161,7 +161,7 @@ namespace PRIRORA.Blacklight
                 }
 
                 // Update error if port lock status clashes with configured blacklight device type.
-                var configuredDevice = PluginService.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, port);
+                var configuredDevice = BlacklightPortDriverHelpers.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, port);
                 port.ErrorStateMonitor.UpdateLockConfiguredErrorState(configuredDevice);
             }
         }
@@ -174,14 +174,14 @@ namespace PRIRORA.Blacklight
         {
             PriroraAssert.Assert(signalLockEventArgs != null, "signalLockEventArgs != null");
 
-            blacklightPortDriver = PluginService.GetBlacklightPortDriver(signalLockEventArgs);
+            blacklightPortDriver = BlacklightPortDriverHelpers.GetBlacklightPortDriver(signalLockEventArgs);
             if (blacklightPortDriver == null)
             {
                 OnUpdateSkipped(signalLockEventArgs, "specified port is invalid", TraceEventType.Error);
                 return false;
             }
 
-            if (PluginService.IsBlacklightInSplitMode(this.blacklightPortDriversManager))
+            if (BlacklightPortDriverHelpers.IsBlacklightInSplitMode(this.blacklightPortDriversManager))
             {
                 if (blacklightPortDriver is SecondaryBlacklightPortDriver)
                 {
@@ -190,7 +190,7 @@ namespace PRIRORA.Blacklight
                 }
             }
 
-            switch (PluginService.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, blacklightPortDriver))
+            switch (BlacklightPortDriverHelpers.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, blacklightPortDriver))
             {
                 case BlacklightDeviceType.None:
                     OnUpdateSkipped(signalLockEventArgs, "no device is configured", TraceEventType.Information);
@@ -241,20 +241,20 @@ namespace PRIRORA.Blacklight
         {
             PriroraAssert.Assert(e != null, "redundancyStatusEventArgs != null");
 
-            blacklightPortDriver = PluginService.GetBlacklightPortDriver(e);
+            blacklightPortDriver = BlacklightPortDriverHelpers.GetBlacklightPortDriver(e);
             if (blacklightPortDriver == null)
             {
                 this.OnUpdateSkipped(e, "specified port is invalid", TraceEventType.Error);
                 return false;
             }
 
-            if (PluginService.IsBlacklightInSplitMode(this.blacklightPortDriversManager))
+            if (BlacklightPortDriverHelpers.IsBlacklightInSplitMode(this.blacklightPortDriversManager))
             {
                 this.OnUpdateSkipped(e, "system is in split mode", TraceEventType.Information);
                 return false;
             }
 
-            switch (PluginService.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, blacklightPortDriver))
+            switch (BlacklightPortDriverHelpers.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, blacklightPortDriver))
             {
                 case BlacklightDeviceType.None:
                     this.OnUpdateSkipped(e, "no device is configured", TraceEventType.Information);
@@ -287,7 +287,7 @@ namespace PRIRORA.Blacklight
                 port is PrimaryBlacklightPortDriver ? "Main" : "Backup",
                 port.IndexInRange,
                 port.GlobalIndex,
-                PluginService.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, port));
+                BlacklightPortDriverHelpers.GetConfiguredDeviceForBlacklightPort(this.blacklightPortDriversManager, port));
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace PRIRORA.Blacklight
                 return;
             }
 
-            var blacklightPortDriver = PluginService.GetBlacklightPortDriver(eventArgs);
+            var blacklightPortDriver = BlacklightPortDriverHelpers.GetBlacklightPortDriver(eventArgs);
             if (blacklightPortDriver == null)
             {
                 return;

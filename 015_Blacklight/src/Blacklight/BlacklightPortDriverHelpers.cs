@@ -8,7 +8,7 @@ using PRIRORA.UtilsLib;
 
 namespace Blacklight
 {
-    internal static class PluginService
+    internal static class BlacklightPortDriverHelpers
     {
         /// <summary>
         /// Each main port fans out into this many downstream ports.
