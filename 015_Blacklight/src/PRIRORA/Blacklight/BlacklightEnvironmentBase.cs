@@ -9,7 +9,7 @@ namespace PRIRORA.Blacklight
 	internal
 	abstract
 	class
-	DriveService
+	BlacklightEnvironmentBase
 	: IBlacklightEnvironment
 	{
 		SampleRateStatus
@@ -23,7 +23,7 @@ namespace PRIRORA.Blacklight
 		}
 	
 		protected
-		DriveService ()
+		BlacklightEnvironmentBase ()
 		{
 		}
 	}
