@@ -11,7 +11,7 @@ namespace PRIRORA.Blacklight
 	internal
 	abstract
 	class
-	PathContext
+	ConfiguredDeviceTypesSpecifierBase
 	: ISpecifiesConfiguredDeviceTypes
 	{
 		public
@@ -31,7 +31,7 @@ namespace PRIRORA.Blacklight
 		}
 	
 		protected
-		PathContext ()
+		ConfiguredDeviceTypesSpecifierBase ()
 		{
 		}
 	}
