@@ -16,12 +16,12 @@ namespace SB_32_24.Driver
     ///     The Digital Output card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal sealed class ActivatorResolverDatabaseEditor: ParameterFactoryLookup<DigitalOutputParameterId>
+    internal sealed class DigitalOutputParameterFactoryLookup: ParameterFactoryLookup<DigitalOutputParameterId>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public ActivatorResolverDatabaseEditor()
+        public DigitalOutputParameterFactoryLookup()
         {
         }
 

@@ -61,7 +61,7 @@ namespace PRIRORA.SB_32_24.Driver
                 new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
                 new global::SB_32_24.Driver.PaneTokenDatabaseEditor(),
                 new global::SB_32_24.Driver.FileManagerDatabaseEditor(),
-                new global::SB_32_24.Driver.ActivatorResolverDatabaseEditor(),
+                new global::SB_32_24.Driver.DigitalOutputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.CommandSettingsDatabaseEditor(),
                 new global::SB_32_24.Driver.EditorTreeDatabaseEditor(),
                 new global::SB_32_24.Driver.OptionsTreeDatabaseEditor(),
