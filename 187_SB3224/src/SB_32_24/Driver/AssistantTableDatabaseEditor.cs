@@ -22,12 +22,12 @@ namespace SB_32_24.Driver
     ///     The CompensatedDevice card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal class AssistantTableDatabaseEditor: ParameterFactoryLookup<CompensatedDeviceParameterId>
+    internal class CompensatedDeviceParameterFactoryLookup: ParameterFactoryLookup<CompensatedDeviceParameterId>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public AssistantTableDatabaseEditor()
+        public CompensatedDeviceParameterFactoryLookup()
         {
         }
 

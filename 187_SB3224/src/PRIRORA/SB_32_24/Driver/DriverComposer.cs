@@ -56,7 +56,7 @@ namespace PRIRORA.SB_32_24.Driver
             ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
                 new global::SB_32_24.Driver.DirectorySerializerDatabaseEditor(),
-                new global::SB_32_24.Driver.AssistantTableDatabaseEditor(),
+                new global::SB_32_24.Driver.CompensatedDeviceParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DatabaseQueueDatabaseEditor(),
                 new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
                 new global::SB_32_24.Driver.PaneTokenDatabaseEditor(),
