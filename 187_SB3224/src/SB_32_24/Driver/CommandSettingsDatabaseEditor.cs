@@ -9,7 +9,7 @@ namespace SB_32_24.Driver
     /// <summary>
     /// Each channel switch input carries two independent switches, one per selectable input.
     /// </summary>
-    internal sealed class CommandSettingsDatabaseEditor
+    internal sealed class ChannelSwitchInputParameterFactoryLookup
         : ParameterFactoryLookup<ChannelSwitchInputParameterId>
     {
         private static readonly Dictionary<ChannelSwitchInputParameterId, Type> factories = new Dictionary<ChannelSwitchInputParameterId, Type>
