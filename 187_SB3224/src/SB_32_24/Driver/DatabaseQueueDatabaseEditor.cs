@@ -11,7 +11,7 @@ namespace SB_32_24.Driver
     /// <summary>
     /// Maps each analogue input parameter to the factory type that builds it.
     /// </summary>
-    internal sealed class DatabaseQueueDatabaseEditor
+    internal sealed class AnalogueInputParameterFactoryLookup
         : ParameterFactoryLookup<AnalogueInputParameterId>
     {
         private static readonly Dictionary<AnalogueInputParameterId, Type> factories = new Dictionary<AnalogueInputParameterId, Type>

@@ -57,7 +57,7 @@ namespace PRIRORA.SB_32_24.Driver
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
                 new global::SB_32_24.Driver.DirectorySerializerDatabaseEditor(),
                 new global::SB_32_24.Driver.CompensatedDeviceParameterFactoryLookup(),
-                new global::SB_32_24.Driver.DatabaseQueueDatabaseEditor(),
+                new global::SB_32_24.Driver.AnalogueInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
                 new global::SB_32_24.Driver.PaneTokenDatabaseEditor(),
                 new global::SB_32_24.Driver.FileManagerDatabaseEditor(),
