@@ -17,12 +17,12 @@ namespace SB_32_24.Driver
     ///     The Device card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal class DirectorySerializerDatabaseEditor: ParameterFactoryLookup<DeviceParameterId>
+    internal class DeviceParameterFactoryLookup: ParameterFactoryLookup<DeviceParameterId>
     { 
         /// <summary>
         ///     Constructor
         /// </summary>
-        public DirectorySerializerDatabaseEditor()
+        public DeviceParameterFactoryLookup()
         {
         }
 

@@ -55,7 +55,7 @@ namespace PRIRORA.SB_32_24.Driver
             // parameter id; nothing else registers them.
             ParameterFactoryRepository.Instance.RegisterParameterFactory(new ResetGainCompensationDeviceParameterFactory());
             ParameterFactoryRepository.Instance.RegisterParameterFactoryLookups(
-                new global::SB_32_24.Driver.DirectorySerializerDatabaseEditor(),
+                new global::SB_32_24.Driver.DeviceParameterFactoryLookup(),
                 new global::SB_32_24.Driver.CompensatedDeviceParameterFactoryLookup(),
                 new global::SB_32_24.Driver.AnalogueInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
