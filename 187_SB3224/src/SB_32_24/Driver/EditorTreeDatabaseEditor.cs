@@ -10,12 +10,12 @@ namespace SB_32_24.Driver
     ///     The DanteModule input/output card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal class EditorTreeDatabaseEditor : ParameterFactoryLookup<DanteModuleParameterId>
+    internal class DanteModuleParameterFactoryLookup : ParameterFactoryLookup<DanteModuleParameterId>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public EditorTreeDatabaseEditor()
+        public DanteModuleParameterFactoryLookup()
         {
         }
 
