@@ -17,12 +17,12 @@ namespace SB_32_24.Driver
     ///     The Digital Input card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal sealed class FileManagerDatabaseEditor: ParameterFactoryLookup<DigitalInputParameterId>
+    internal sealed class DigitalInputParameterFactoryLookup: ParameterFactoryLookup<DigitalInputParameterId>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public FileManagerDatabaseEditor()
+        public DigitalInputParameterFactoryLookup()
         {
         }
 
