@@ -64,7 +64,7 @@ namespace PRIRORA.SB_32_24.Driver
                 new global::SB_32_24.Driver.DigitalOutputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.ChannelSwitchInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DanteModuleParameterFactoryLookup(),
-                new global::SB_32_24.Driver.OptionsTreeDatabaseEditor(),
+                new global::SB_32_24.Driver.DanteModuleWithSrcParameterFactoryLookup(),
                 new global::SB_32_24.Driver.ViewTypeDatabaseEditor());
         }
     }

@@ -10,7 +10,7 @@ namespace SB_32_24.Driver
     /// Only mono sum and Gemini enable are given factories for modules with sample rate conversion;
     /// both are plain switches.
     /// </summary>
-    internal class OptionsTreeDatabaseEditor
+    internal class DanteModuleWithSrcParameterFactoryLookup
         : ParameterFactoryLookup<DanteModuleWithSrcParameterId>
     {
         private static readonly Dictionary<DanteModuleWithSrcParameterId, Type> factories = new Dictionary<DanteModuleWithSrcParameterId, Type>
