@@ -11,7 +11,7 @@ namespace SB_32_24.Driver
     /// Analogue outputs carry only naming, metering and a switch; they have no gain, phantom power
     /// or ownership entries, unlike the inputs.
     /// </summary>
-    internal sealed class PaneTokenDatabaseEditor
+    internal sealed class AnalogueOutputParameterFactoryLookup
         : ParameterFactoryLookup<AnalogueOutputParameterId>
     {
         private static readonly Dictionary<AnalogueOutputParameterId, Type> factories = new Dictionary<AnalogueOutputParameterId, Type>
