@@ -19,13 +19,13 @@ namespace SB_32_24.Driver
     ///     The CompensatedAnalogue Input card slot parameter key lookup. This returns the Type of
     ///     the parameter Factory using a card version number and parameter function id.
     /// </summary>
-    internal sealed class ViewContextDatabaseEditor : ParameterFactoryLookup<CompensatedAnalogueInputParameterId>
+    internal sealed class CompensatedAnalogueInputParameterFactoryLookup : ParameterFactoryLookup<CompensatedAnalogueInputParameterId>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        #region ViewContextDatabaseEditor() ...
-        public ViewContextDatabaseEditor()
+        #region CompensatedAnalogueInputParameterFactoryLookup() ...
+        public CompensatedAnalogueInputParameterFactoryLookup()
         {
         }
         #endregion

@@ -58,7 +58,7 @@ namespace PRIRORA.SB_32_24.Driver
                 new global::SB_32_24.Driver.DeviceParameterFactoryLookup(),
                 new global::SB_32_24.Driver.CompensatedDeviceParameterFactoryLookup(),
                 new global::SB_32_24.Driver.AnalogueInputParameterFactoryLookup(),
-                new global::SB_32_24.Driver.ViewContextDatabaseEditor(),
+                new global::SB_32_24.Driver.CompensatedAnalogueInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.AnalogueOutputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DigitalInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DigitalOutputParameterFactoryLookup(),
