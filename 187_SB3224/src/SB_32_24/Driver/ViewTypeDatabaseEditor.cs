@@ -10,7 +10,7 @@ namespace SB_32_24.Driver
     /// <summary>
     /// Diagnostic events carry one parameter, an occurrence count with its own factory.
     /// </summary>
-    internal sealed class ViewTypeDatabaseEditor
+    internal sealed class DiagnosticEventParameterFactoryLookup
         : ParameterFactoryLookup<DiagnosticEventParameterId>
     {
         private static readonly Dictionary<DiagnosticEventParameterId, Type> factories = new Dictionary<DiagnosticEventParameterId, Type>

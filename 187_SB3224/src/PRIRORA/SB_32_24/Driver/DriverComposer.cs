@@ -65,7 +65,7 @@ namespace PRIRORA.SB_32_24.Driver
                 new global::SB_32_24.Driver.ChannelSwitchInputParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DanteModuleParameterFactoryLookup(),
                 new global::SB_32_24.Driver.DanteModuleWithSrcParameterFactoryLookup(),
-                new global::SB_32_24.Driver.ViewTypeDatabaseEditor());
+                new global::SB_32_24.Driver.DiagnosticEventParameterFactoryLookup());
         }
     }
 }
