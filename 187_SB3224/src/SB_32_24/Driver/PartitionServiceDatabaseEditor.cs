@@ -13,7 +13,7 @@ namespace SB_32_24.Driver
     /// <summary>
     ///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
     /// </summary>
-    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<QueueAttributeDatabaseEditor, IconTreeDatabaseEditor>
+    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<DigitalInputChannelDriver, IconTreeDatabaseEditor>
     {
         /// <summary>
         ///     Constructor
@@ -25,14 +25,14 @@ namespace SB_32_24.Driver
         #endregion
 
 
-        #region protected override IEnumerable<QueueAttributeDatabaseEditor> BuildInputChannels(Slot slot) ...
+        #region protected override IEnumerable<DigitalInputChannelDriver> BuildInputChannels(Slot slot) ...
         /// <summary>
         /// Inputs and outputs here both use channel types that no other builder uses.
         /// </summary>
-        protected override IEnumerable<QueueAttributeDatabaseEditor> BuildInputChannels(Slot slot)
+        protected override IEnumerable<DigitalInputChannelDriver> BuildInputChannels(Slot slot)
         {
 			// Input construction is handed on, using the base builder's InputCount.
-			return QueueAttributeDatabaseEditor.NavigateFunctionAndExtractControl(slot, InputCount);
+			return DigitalInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
         }
         #endregion
         #region protected override IEnumerable<IconTreeDatabaseEditor> BuildOutputChannels(Slot slot) ...

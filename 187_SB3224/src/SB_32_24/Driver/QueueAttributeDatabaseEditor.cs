@@ -16,7 +16,7 @@ using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
     /// <summary>
     /// This class represents the digital input channels.
     /// </summary>
-    internal sealed class QueueAttributeDatabaseEditor : AudioInputChannel<DigitalInputParameterId>, ITransmittedChannel, IOwnable
+    internal sealed class DigitalInputChannelDriver : AudioInputChannel<DigitalInputParameterId>, ITransmittedChannel, IOwnable
     {
         /// <summary>
         /// Cached once because the mono number depends on the pair and the position within it,
@@ -28,10 +28,10 @@ using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
         /// </summary>
         private readonly LocalOwnershipEnforcer<DigitalInputParameterId> ownershipEnforcer;
         /// <summary>
-        /// Initializes a new instance of the <see cref="QueueAttributeDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="DigitalInputChannelDriver"/> class.
         /// </summary>
         /// <param name="domainsProvider">The domain provider.</param>
-        private QueueAttributeDatabaseEditor(IProvidesChannelDomains domainsProvider)
+        private DigitalInputChannelDriver(IProvidesChannelDomains domainsProvider)
             : base(domainsProvider)
         {
             // Derived from the pair index and the first component's index; it overrides Number
@@ -52,23 +52,23 @@ using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
         IOwnershipContext IOwnable.OwnershipContext => this.ownershipEnforcer.OwnershipContext;
 
         /// <summary>
-        /// Create and return a range array of <see cref="QueueAttributeDatabaseEditor" />
+        /// Create and return a range array of <see cref="DigitalInputChannelDriver" />
         /// (limited to the size specified in the device object.)
         /// </summary>
         /// <param name="slot">The slot for these channels.</param>
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count" /> of newly
         /// created
-        ///          <see cref="QueueAttributeDatabaseEditor" />.
+        ///          <see cref="DigitalInputChannelDriver" />.
         /// </returns>
-        public static QueueAttributeDatabaseEditor[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static DigitalInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
         {
             // Checked before the lazy pipeline dereferences slot.
             PriroraAssert.Assert(slot != null, "slot != null");
             // Channels come in pairs: count / 2 providers each yield NumbersInPair channels, so
             // count 8 gives pairs 1 to 4. An odd count drops its last channel, and the length
             // assertion then fails.
-            QueueAttributeDatabaseEditor[] returnValue = Enumerable.Range(1, count / 2)
+            DigitalInputChannelDriver[] returnValue = Enumerable.Range(1, count / 2)
                                             .SelectMany(
                                              pair =>
                                              {
@@ -76,7 +76,7 @@ using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
                                                  // so the two channels get domains from the same pair
                                                  // index.
                                                  RensaviaAudioChannelDomainsProvider provider = new RensaviaAudioChannelDomainsProvider(slot, (uint)pair, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input, 1u);
-                                                 return RensaviaAudioHelpers.NumbersInPair.Select(number => new QueueAttributeDatabaseEditor(provider.GetDomainsProvider(number)));
+                                                 return RensaviaAudioHelpers.NumbersInPair.Select(number => new DigitalInputChannelDriver(provider.GetDomainsProvider(number)));
                                              })
                                             .ToArray();
             // Holds only if count is even and NumbersInPair has two entries.
