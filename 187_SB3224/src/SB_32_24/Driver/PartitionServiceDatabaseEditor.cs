@@ -13,7 +13,7 @@ namespace SB_32_24.Driver
     /// <summary>
     ///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
     /// </summary>
-    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<DigitalInputChannelDriver, IconTreeDatabaseEditor>
+    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<DigitalInputChannelDriver, DigitalOutputChannelDriver>
     {
         /// <summary>
         ///     Constructor
@@ -35,13 +35,13 @@ namespace SB_32_24.Driver
 			return DigitalInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
         }
         #endregion
-        #region protected override IEnumerable<IconTreeDatabaseEditor> BuildOutputChannels(Slot slot) ...
+        #region protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot) ...
         /// <summary>
         /// Builds the output channels for the slot with the base builder's OutputCount.
         /// </summary>
-        protected override IEnumerable<IconTreeDatabaseEditor> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-			return IconTreeDatabaseEditor.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return DigitalOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
         }
         #endregion
     }

@@ -16,7 +16,7 @@ namespace PRIRORA.SB_32_24.Driver
     /// <summary>
     /// Digital output channel driver for SB_32_24 devices.
     /// </summary>
-	internal sealed class IconTreeDatabaseEditor : AudioOutputChannel<DigitalOutputParameterId>
+	internal sealed class DigitalOutputChannelDriver : AudioOutputChannel<DigitalOutputParameterId>
 	{
         private static readonly SeverityTraceSource log =
             new SeverityTraceSource("SB_32_24.Driver.DigitalOutputChannelDriver");
@@ -27,10 +27,10 @@ namespace PRIRORA.SB_32_24.Driver
         private readonly ushort channelNumber;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="IconTreeDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="DigitalOutputChannelDriver"/> class.
         /// </summary>
         /// <param name="domainsProvider">Domains provider.</param>
-        private IconTreeDatabaseEditor(IProvidesChannelDomains domainsProvider)
+        private DigitalOutputChannelDriver(IProvidesChannelDomains domainsProvider)
             : base(domainsProvider)
             {
             // The number is computed once here from the IO index and the first net component, so
@@ -45,7 +45,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// <param name="slot">Slot holding the channels.</param>
         /// <param name="count">Number of channels to create.</param>
         /// <returns>The created channels.</returns>
-        public static IconTreeDatabaseEditor[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static DigitalOutputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
         {
             PriroraAssert.Assert(slot != null, @"slot != null");
             // Integer division drops an odd remainder, so an odd count yields one channel fewer
@@ -61,7 +61,7 @@ namespace PRIRORA.SB_32_24.Driver
                  // Each pair expands into one channel per entry of NumbersInPair, so the total
                  // equals count only when that holds two entries.
                  return RensaviaAudioHelpers.NumbersInPair
-                     .Select(numberInPair => new IconTreeDatabaseEditor(
+                     .Select(numberInPair => new DigitalOutputChannelDriver(
                          pairProvider.GetDomainsProvider(numberInPair)));
              })
              .ToArray();
