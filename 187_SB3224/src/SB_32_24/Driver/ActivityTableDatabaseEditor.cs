@@ -11,15 +11,15 @@ namespace SB_32_24.Driver
     using System.Linq;
 
     /// <summary>This class represents an analogue output ch.</summary>
-    internal sealed class ActivityTableDatabaseEditor
+    internal sealed class AnalogueOutputChannelDriver
                         : AudioOutputChannel<AnalogueOutputParameterId>
     {
         /// <summary>
-        /// Initializes a new instance of the <see cref="ActivityTableDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="AnalogueOutputChannelDriver"/> class.
         /// </summary>
         /// <param name="slot">The slot for this output.</param>
         /// <param name="index">Channel index.</param>
-        private ActivityTableDatabaseEditor(Slot slot, int index)
+        private AnalogueOutputChannelDriver(Slot slot, int index)
             : base(new AudioChannelDomainsBuilder(
                 slot,
                 index,
@@ -35,19 +35,19 @@ namespace SB_32_24.Driver
 
         /// <summary>
         /// Create and return a range array of
-        /// <see cref="ActivityTableDatabaseEditor"/>.
+        /// <see cref="AnalogueOutputChannelDriver"/>.
         /// </summary>
         /// <param name="slot">The slot for these outputs.</param>
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
-        /// created <see cref="ActivityTableDatabaseEditor"/>.</returns>
-        public static ActivityTableDatabaseEditor[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        /// created <see cref="AnalogueOutputChannelDriver"/>.</returns>
+        public static AnalogueOutputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
         {
             // Checked up front because slot is only used inside the deferred Select.
             PriroraAssert.Assert(slot != null, "slot != null");
             // Indices are 1-based, so count 4 creates outputs 1 to 4; count 0 gives an empty
             // array. Outputs use the Line I/O style, unlike the Mono inputs.
-            ActivityTableDatabaseEditor[] returnValue = Enumerable.Range(1, count).Select(index => new ActivityTableDatabaseEditor(slot, index)).ToArray();
+            AnalogueOutputChannelDriver[] returnValue = Enumerable.Range(1, count).Select(index => new AnalogueOutputChannelDriver(slot, index)).ToArray();
             // Assertions document the contract: exactly count non-null channels.
             PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
             PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, channel => channel != null), "returnValue.All(!null)");

@@ -14,7 +14,7 @@ namespace SB_32_24.Driver
 	/// <summary>
 	///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
 	/// </summary>
-	internal sealed class BuilderListDatabaseEditor: AudioDeviceIOBuilder<TemplateAttributeDatabaseEditor, ActivityTableDatabaseEditor>
+	internal sealed class BuilderListDatabaseEditor: AudioDeviceIOBuilder<TemplateAttributeDatabaseEditor, AnalogueOutputChannelDriver>
 	{
 	    /// <summary>
 	    /// 	Constructor
@@ -39,9 +39,9 @@ namespace SB_32_24.Driver
 	    /// <summary>
 	    /// Builds the output channels for the slot with the shared output channel type.
 	    /// </summary>
-	    protected override IEnumerable<ActivityTableDatabaseEditor> BuildOutputChannels(Slot slot)
+	    protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
 	    {
-			return ActivityTableDatabaseEditor.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return AnalogueOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
 	    }
 	}
 }

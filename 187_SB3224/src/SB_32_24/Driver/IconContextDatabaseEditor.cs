@@ -17,7 +17,7 @@ namespace SB_32_24.Driver
     ///     present using configuration information for the IO Card Version number. Using this information it builds a driver which presents a standard interface for the Routing Control, Main Control
     ///     Software. 
     /// </summary>
-    internal sealed class IconContextDatabaseEditor: AudioDeviceIOBuilder<ToolboxProviderDatabaseEditor, ActivityTableDatabaseEditor>
+    internal sealed class IconContextDatabaseEditor: AudioDeviceIOBuilder<ToolboxProviderDatabaseEditor, AnalogueOutputChannelDriver>
     {
         /// <summary>
         ///     Constructor
@@ -43,9 +43,9 @@ namespace SB_32_24.Driver
         /// Output channels are built the same way, using OutputCount and the shared output channel
         /// type.
         /// </summary>
-        protected override IEnumerable<ActivityTableDatabaseEditor> BuildOutputChannels(Slot slot)
+        protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-			return ActivityTableDatabaseEditor.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return AnalogueOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
         }
     }
 }

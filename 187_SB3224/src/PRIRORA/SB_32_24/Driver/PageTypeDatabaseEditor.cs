@@ -462,7 +462,7 @@ namespace PRIRORA.SB_32_24.Driver
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
                     audioIO.Inputs.Cast<TemplateAttributeDatabaseEditor>()
                         .SelectMany(ai => ai.OverloadFlagParameters),
-                    from ActivityTableDatabaseEditor ao in audioIO.Outputs
+                    from AnalogueOutputChannelDriver ao in audioIO.Outputs
                     select ao.SignalOverloadFlagParameter)
                  .ToArray();
 
