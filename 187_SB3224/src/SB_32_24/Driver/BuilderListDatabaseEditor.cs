@@ -14,7 +14,7 @@ namespace SB_32_24.Driver
 	/// <summary>
 	///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
 	/// </summary>
-	internal sealed class BuilderListDatabaseEditor: AudioDeviceIOBuilder<TemplateAttributeDatabaseEditor, AnalogueOutputChannelDriver>
+	internal sealed class BuilderListDatabaseEditor: AudioDeviceIOBuilder<AnalogueInputChannelDriver, AnalogueOutputChannelDriver>
 	{
 	    /// <summary>
 	    /// 	Constructor
@@ -28,11 +28,11 @@ namespace SB_32_24.Driver
 	    /// Inputs use a different channel type from the other builders, while outputs share the
 	    /// same output type as the first builder.
 	    /// </summary>
-	    protected override IEnumerable<TemplateAttributeDatabaseEditor> BuildInputChannels(Slot slot)
+	    protected override IEnumerable<AnalogueInputChannelDriver> BuildInputChannels(Slot slot)
 	    {
 			// The slot and the base builder's input count are passed straight to the channel
 			// type's helper.
-			return TemplateAttributeDatabaseEditor.NavigateFunctionAndExtractControl(slot, InputCount);
+			return AnalogueInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
 	    }
 
 

@@ -15,7 +15,7 @@ namespace SB_32_24.Driver
     using IDisposable = System.IDisposable;
 
     /// <summary>This class represents analogue mic input ch.</summary>
-    internal sealed class TemplateAttributeDatabaseEditor
+    internal sealed class AnalogueInputChannelDriver
                         : AudioInputChannel<AnalogueInputParameterId>,
                           ITransmittedChannel,
                           IOwnable
@@ -31,11 +31,11 @@ namespace SB_32_24.Driver
         private readonly GainAdjustmentHandler lineGainHandler;
         private readonly LocalOwnershipEnforcer<AnalogueInputParameterId> ownershipEnforcer;
         /// <summary>
-        /// Initializes a new instance of the <see cref="TemplateAttributeDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="AnalogueInputChannelDriver"/> class.
         /// </summary>
         /// <param name="slot">The slot for this channel.</param>
         /// <param name="index">Channel index.</param>
-        private TemplateAttributeDatabaseEditor(Slot slot, int index)
+        private AnalogueInputChannelDriver(Slot slot, int index)
             : base(new AudioChannelDomainsBuilder(
                 slot,
                 index,
@@ -73,20 +73,20 @@ namespace SB_32_24.Driver
 
         /// <summary>
         /// Create and return a range array of
-        /// <see cref="TemplateAttributeDatabaseEditor"/>.
+        /// <see cref="AnalogueInputChannelDriver"/>.
         /// </summary>
         /// <param name="slot">The slot for these channels.</param>
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
-        /// created <see cref="TemplateAttributeDatabaseEditor"/>.</returns>
-        public static TemplateAttributeDatabaseEditor[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        /// created <see cref="AnalogueInputChannelDriver"/>.</returns>
+        public static AnalogueInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
         {
             // A null slot would otherwise surface inside the lambda during ToArray, far from the
             // caller.
             PriroraAssert.Assert(slot != null, "slot != null");
             // Indices are 1-based, so count 8 yields channels 1 to 8; count 0 yields an empty
             // array.
-            TemplateAttributeDatabaseEditor[] returnValue = Enumerable.Range(1, count).Select(index => new TemplateAttributeDatabaseEditor(slot, index)).ToArray();
+            AnalogueInputChannelDriver[] returnValue = Enumerable.Range(1, count).Select(index => new AnalogueInputChannelDriver(slot, index)).ToArray();
             // Post-conditions only; they check the array and do not change what is returned.
             PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
             PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, channel => channel != null), "One or more result entries are null.");

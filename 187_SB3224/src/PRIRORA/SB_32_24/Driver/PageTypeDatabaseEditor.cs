@@ -234,7 +234,7 @@ namespace PRIRORA.SB_32_24.Driver
                     as IntDeviceParameter;
             // The cast throws if any input is not of this channel type, so the audio sub-host must
             // hold only these inputs.
-            foreach (TemplateAttributeDatabaseEditor m in audioIO.Inputs.Cast<TemplateAttributeDatabaseEditor>())
+            foreach (AnalogueInputChannelDriver m in audioIO.Inputs.Cast<AnalogueInputChannelDriver>())
             {
                 m.BatchBuildFileAndExtractControl(buffer);
             }
@@ -251,7 +251,7 @@ namespace PRIRORA.SB_32_24.Driver
             // logical-or mute, so both track identical inputs.
             BoolDeviceParameter<bool>[] attachParameters =
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
-                    from TemplateAttributeDatabaseEditor ai in audioIO.Inputs
+                    from AnalogueInputChannelDriver ai in audioIO.Inputs
                     select ai.GetDeviceParameter<SwitchDeviceParameter>(
                         AnalogueInputParameterId.Attention))
                 .ToArray();
@@ -274,7 +274,7 @@ namespace PRIRORA.SB_32_24.Driver
 
             foreach (var aim
                 in Enumerables.Flatten<AnalogueInputModeDeviceParameter>(
-                    from TemplateAttributeDatabaseEditor argument in this.audioIO.Inputs
+                    from AnalogueInputChannelDriver argument in this.audioIO.Inputs
                     select argument.GetDeviceParameter<AnalogueInputModeDeviceParameter>(
                         AnalogueInputParameterId.Mode))
                 .ToArray())
@@ -300,7 +300,7 @@ namespace PRIRORA.SB_32_24.Driver
         {
             var resetGainCompensationParameters =
                 Enumerables.Flatten<ResetGainCompensationDeviceParameter>(
-                    from TemplateAttributeDatabaseEditor ai in this.audioIO.Inputs
+                    from AnalogueInputChannelDriver ai in this.audioIO.Inputs
                     select ai.BuildMenuItemAndExtractControl)
                 .ToArray();
 
@@ -460,7 +460,7 @@ namespace PRIRORA.SB_32_24.Driver
             // single logical-or reflects any of them.
             BoolDeviceParameter<bool>[] expandLogicalInputParameters =
                 Enumerables.Flatten<BoolDeviceParameter<bool>>(
-                    audioIO.Inputs.Cast<TemplateAttributeDatabaseEditor>()
+                    audioIO.Inputs.Cast<AnalogueInputChannelDriver>()
                         .SelectMany(ai => ai.OverloadFlagParameters),
                     from AnalogueOutputChannelDriver ao in audioIO.Outputs
                     select ao.SignalOverloadFlagParameter)
