@@ -84,14 +84,14 @@ namespace SB_32_24.Driver
         }
 
         /// <summary>
-        /// Every input must be a ToolboxProviderDatabaseEditor, or the cast throws. A missing or
+        /// Every input must be a CompensatedInputChannelDriver, or the cast throws. A missing or
         /// differently typed connection state parameter passes null to each input.
         /// </summary>
         public void ReduceDatabaseAndExtractControl(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
             var connectionState = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
-            foreach (ToolboxProviderDatabaseEditor input in collection.Inputs.Cast<ToolboxProviderDatabaseEditor>())
+            foreach (CompensatedInputChannelDriver input in collection.Inputs.Cast<CompensatedInputChannelDriver>())
             {
                 input.BatchBuildFileAndExtractControl(connectionState);
             }
@@ -104,7 +104,7 @@ namespace SB_32_24.Driver
         public void IncreaseConnectionAndExtractControl(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
-            BoolDeviceParameter<bool>[] switches = collection.Inputs.Cast<ToolboxProviderDatabaseEditor>().SelectMany(input => input.OverloadFlagParameters).ToArray();
+            BoolDeviceParameter<bool>[] switches = collection.Inputs.Cast<CompensatedInputChannelDriver>().SelectMany(input => input.OverloadFlagParameters).ToArray();
             GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.AnySignalClipped).RegisterSwitchParameters(switches);
         }
 

@@ -17,7 +17,7 @@ namespace SB_32_24.Driver
     ///     present using configuration information for the IO Card Version number. Using this information it builds a driver which presents a standard interface for the Routing Control, Main Control
     ///     Software. 
     /// </summary>
-    internal sealed class IconContextDatabaseEditor: AudioDeviceIOBuilder<ToolboxProviderDatabaseEditor, AnalogueOutputChannelDriver>
+    internal sealed class IconContextDatabaseEditor: AudioDeviceIOBuilder<CompensatedInputChannelDriver, AnalogueOutputChannelDriver>
     {
         /// <summary>
         ///     Constructor
@@ -32,10 +32,10 @@ namespace SB_32_24.Driver
         /// builder. The base builder sets that count, so the slot and count are passed through
         /// unchanged.
         /// </summary>
-        protected override IEnumerable<ToolboxProviderDatabaseEditor> BuildInputChannels(Slot slot)
+        protected override IEnumerable<CompensatedInputChannelDriver> BuildInputChannels(Slot slot)
         {
 			// Channel construction is handed to the channel type's own static helper.
-			return ToolboxProviderDatabaseEditor.NavigateFunctionAndExtractControl(slot, InputCount);
+			return CompensatedInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
         }
 
 

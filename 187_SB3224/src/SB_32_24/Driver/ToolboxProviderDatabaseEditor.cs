@@ -18,7 +18,7 @@ namespace SB_32_24.Driver
     /// in this object's parameter dictionary and keeps its parameter value updated with the compensated gain
     /// value sampled from the rensavia receiver input in the hardware device.
     /// </summary>
-    internal sealed class ToolboxProviderDatabaseEditor
+    internal sealed class CompensatedInputChannelDriver
       : AudioInputChannel<CompensatedAnalogueInputParameterId>, ITransmittedChannel
     {
        /// <summary>
@@ -30,11 +30,11 @@ namespace SB_32_24.Driver
       private readonly GainAdjustmentHandler lineGainHandler;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="ToolboxProviderDatabaseEditor"/> class.
+        /// Initializes a new instance of the <see cref="CompensatedInputChannelDriver"/> class.
         /// </summary>
         /// <param name="slot">The slot for this channel.</param>
         /// <param name="index">Channel index.</param>
-        private ToolboxProviderDatabaseEditor(Slot slot, int index)
+        private CompensatedInputChannelDriver(Slot slot, int index)
             : base(new CompensatedAudioChannelDomainsBuilder(slot, index, 1, PRIRORA.NetworkTypes.RoutingAssignerArgs.IoStyle.Input))
         {
             // Gain and compensated gain share one handler so their ranges stay aligned.
@@ -60,18 +60,18 @@ namespace SB_32_24.Driver
 
         /// <summary>
         /// Create and return a range array of
-        /// <see cref="ToolboxProviderDatabaseEditor"/>.
+        /// <see cref="CompensatedInputChannelDriver"/>.
         /// </summary>
         /// <param name="slot">The slot for these channels.</param>
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
-        /// created <see cref="ToolboxProviderDatabaseEditor"/>.</returns>
-        public static ToolboxProviderDatabaseEditor[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        /// created <see cref="CompensatedInputChannelDriver"/>.</returns>
+        public static CompensatedInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
         {
             // A null slot is caught here because the lambda runs only during ToArray.
             PriroraAssert.Assert(slot != null, "slot != null");
             // Channels are numbered from 1, so count 2 creates indices 1 and 2.
-            ToolboxProviderDatabaseEditor[] returnValue = Enumerable.Range(1, count).Select(index => new ToolboxProviderDatabaseEditor(slot, index)).ToArray();
+            CompensatedInputChannelDriver[] returnValue = Enumerable.Range(1, count).Select(index => new CompensatedInputChannelDriver(slot, index)).ToArray();
             PriroraAssert.Assert(returnValue.Length == count, "returnValue.Length == count");
             // Post-conditions on length and non-null entries.
             PriroraAssert.Assert(PriroraAssert.ForAll(returnValue, channel => channel != null), "One or more result entries are null.");
