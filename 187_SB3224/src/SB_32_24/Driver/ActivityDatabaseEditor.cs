@@ -12,12 +12,12 @@ namespace SB_32_24.Driver
     /// <summary>
     ///     Factory for building a card driver conforming to these behaviours: DigitalPassiveOutput(count=32)
     /// </summary>
-    internal sealed class ActivityDatabaseEditor: SourceDeviceIOBuilder<ChannelSwitchInput>
+    internal sealed class ChannelSwitchInputBuilder: SourceDeviceIOBuilder<ChannelSwitchInput>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public ActivityDatabaseEditor()
+        public ChannelSwitchInputBuilder()
         {
         }
 

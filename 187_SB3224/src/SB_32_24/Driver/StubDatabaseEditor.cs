@@ -58,7 +58,7 @@ namespace SB_32_24.Driver
             ushort count = SB_32_24_SpecificationAttribute.GetValue<ushort>(this, (SB_32_24_SpecificationAttribute specification) => specification.ChannelSwitchCount);
             if (count != 0)
             {
-                using (var builder = new ActivityDatabaseEditor() { Count = count })
+                using (var builder = new ChannelSwitchInputBuilder() { Count = count })
                 {
                     var binder = new ChannelSwitchOwnershipBinder();
                     DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.ChannelSwitch,
