@@ -10,12 +10,12 @@ namespace SB_32_24.Driver
     /// <summary>
     ///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
     /// </summary>
-    internal sealed class ComponentSetDatabaseEditor: SourceDeviceIOBuilder<DanteDeviceIO>
+    internal sealed class DanteModuleBuilder: SourceDeviceIOBuilder<DanteDeviceIO>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public ComponentSetDatabaseEditor()
+        public DanteModuleBuilder()
         {
         }
 

@@ -95,7 +95,7 @@ namespace SB_32_24.Driver
             ushort count = SB_32_24_SpecificationAttribute.GetValue<ushort>(this, (SB_32_24_SpecificationAttribute specification) => specification.DanteModuleCount);
             if (count != 0)
             {
-                using (var builder = new ComponentSetDatabaseEditor() { Count = count })
+                using (var builder = new DanteModuleBuilder() { Count = count })
                 {
                     var binder = new DanteModuleOwnershipBinder();
                     DeviceIOCollection collection = base.BuildAndAttachDeviceIOCollection(SubHostId.DanteModule,
