@@ -99,7 +99,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// <returns>AudioDeviceIOBuilder.</returns>
         protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder()
         {
-            return new BuilderListDatabaseEditor();
+            return new AnalogueIOBuilder();
         }
 
         /// <summary>

@@ -14,12 +14,12 @@ namespace SB_32_24.Driver
 	/// <summary>
 	///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
 	/// </summary>
-	internal sealed class BuilderListDatabaseEditor: AudioDeviceIOBuilder<AnalogueInputChannelDriver, AnalogueOutputChannelDriver>
+	internal sealed class AnalogueIOBuilder: AudioDeviceIOBuilder<AnalogueInputChannelDriver, AnalogueOutputChannelDriver>
 	{
 	    /// <summary>
 	    /// 	Constructor
 	    /// </summary>
-	    public BuilderListDatabaseEditor()
+	    public AnalogueIOBuilder()
 	    {
 	    }
 
