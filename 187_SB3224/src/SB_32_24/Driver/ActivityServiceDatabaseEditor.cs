@@ -61,7 +61,7 @@ namespace SB_32_24.Driver
 
         protected override AudioDeviceIOBuilder GetAudioDeviceIOBuilder()
         {
-            return new IconContextDatabaseEditor();
+            return new CompensatedAnalogueIOBuilder();
         }
 
         /// <summary>

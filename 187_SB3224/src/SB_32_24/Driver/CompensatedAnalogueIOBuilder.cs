@@ -17,12 +17,12 @@ namespace SB_32_24.Driver
     ///     present using configuration information for the IO Card Version number. Using this information it builds a driver which presents a standard interface for the Routing Control, Main Control
     ///     Software. 
     /// </summary>
-    internal sealed class IconContextDatabaseEditor: AudioDeviceIOBuilder<CompensatedInputChannelDriver, AnalogueOutputChannelDriver>
+    internal sealed class CompensatedAnalogueIOBuilder: AudioDeviceIOBuilder<CompensatedInputChannelDriver, AnalogueOutputChannelDriver>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        public IconContextDatabaseEditor()
+        public CompensatedAnalogueIOBuilder()
         {
         }
 
