@@ -41,7 +41,7 @@ namespace SB_32_24.Driver
 
         protected override AudioDeviceIOBuilder GetRensaviaChannelsBuilder()
         {
-            return new PartitionServiceDatabaseEditor();
+            return new DigitalIOBuilder();
         }
 
         protected override DeviceIOBuilder GetDiagnosticEventsBuilder()

@@ -13,13 +13,13 @@ namespace SB_32_24.Driver
     /// <summary>
     ///     Factory for building a card driver conforming to these behaviours: AudioDeviceIO
     /// </summary>
-    internal sealed class PartitionServiceDatabaseEditor: AudioDeviceIOBuilder<DigitalInputChannelDriver, DigitalOutputChannelDriver>
+    internal sealed class DigitalIOBuilder: AudioDeviceIOBuilder<DigitalInputChannelDriver, DigitalOutputChannelDriver>
     {
         /// <summary>
         ///     Constructor
         /// </summary>
-        #region PartitionServiceDatabaseEditor() ...
-        public PartitionServiceDatabaseEditor()
+        #region DigitalIOBuilder() ...
+        public DigitalIOBuilder()
         {
         }
         #endregion
