@@ -5,7 +5,7 @@ using PRIRORA.WelveZo;
 
 namespace SB_32_24.Driver
 {
-    internal sealed class StreamContextDatabaseEditor
+    internal sealed class DeviceDiagnosticEventsBuilder
         : DiagnosticEventsBuilder<DiagnosticEvent>
     {
         /// <summary>

@@ -46,7 +46,7 @@ namespace SB_32_24.Driver
 
         protected override DeviceIOBuilder GetDiagnosticEventsBuilder()
         {
-            return new StreamContextDatabaseEditor();
+            return new DeviceDiagnosticEventsBuilder();
         }
 
         /// <summary>
