@@ -26,7 +26,7 @@ namespace SB_32_24.Driver
     [DeviceClassification("SB 32.24 B", false)]
     [DeviceContracts]
     internal sealed class SB_32_24_B_DeviceDriver
-        : StubDatabaseEditor<CompensatedDeviceParameterId>
+        : SB_32_24_DeviceDriverBase<CompensatedDeviceParameterId>
     {
         /// <summary>
         /// Both trace sources share one name prefix so their output can be filtered together; the

@@ -28,7 +28,7 @@ namespace PRIRORA.SB_32_24.Driver
 	[DeviceContracts]
 	[DeviceClassification("SB 32.24", false)]
 	[SB_32_24_Specification(32, 16, 0, 0, 8, 8, 2, 4, ImplementsRenraTroProtocol = true)]
-	internal sealed class SB_32_24_A_DeviceDriver : StubDatabaseEditor<DeviceParameterId>
+	internal sealed class SB_32_24_A_DeviceDriver : SB_32_24_DeviceDriverBase<DeviceParameterId>
     {
         /// <summary>
         /// The audio IO collection.

@@ -16,7 +16,7 @@ namespace SB_32_24.Driver
     /// <summary>
     /// Adds local ownership enforcement to a Dante driver and exposes its context through IOwnable.
     /// </summary>
-    internal abstract class StubDatabaseEditor<TParameterId>
+    internal abstract class SB_32_24_DeviceDriverBase<TParameterId>
         : DanteDeviceDriver<TParameterId>, IOwnable
         where TParameterId : struct
     {
@@ -30,7 +30,7 @@ namespace SB_32_24.Driver
             }
         }
 
-        protected StubDatabaseEditor(IHostsDevices host, ushort indexOnHost)
+        protected SB_32_24_DeviceDriverBase(IHostsDevices host, ushort indexOnHost)
             : base(host, indexOnHost)
         {
             // The enforcer is built before FinishInit so ownership is in place when initialisation
