@@ -108,7 +108,7 @@ namespace SB_32_24.Driver
             GetDeviceParameter<LogicalOrDeviceParameter>(CompensatedDeviceParameterId.AnySignalClipped).RegisterSwitchParameters(switches);
         }
 
-        internal sealed class Factory : GroupLoaderDatabaseEditor<SB_32_24_B_DeviceDriver>
+        internal sealed class Factory : DeviceDriverFactoryBase<SB_32_24_B_DeviceDriver>
         {
             internal Factory(SB_32_24_B_DeviceClassification classification)
                 : base(classification)

@@ -474,7 +474,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// <summary>
         /// Factory creating the SB_32_24 device driver.
         /// </summary>
-        internal sealed class Factory : GroupLoaderDatabaseEditor<SB_32_24_A_DeviceDriver>
+        internal sealed class Factory : DeviceDriverFactoryBase<SB_32_24_A_DeviceDriver>
         {
             /// <summary>
             /// Initializes a new instance of the <see cref="Factory"/> class.

@@ -9,13 +9,13 @@ namespace SB_32_24.Driver
 	/// <summary>
 	///     Provide a mean for constructing device driver for Dante device listing information.
 	/// </summary>
-	abstract class GroupLoaderDatabaseEditor<T>: DeviceDriverFactory
+	abstract class DeviceDriverFactoryBase<T>: DeviceDriverFactory
 	{
 		/// <summary>
 		/// The classification is fixed when the object is built, and each subclass supplies its
 		/// own.
 		/// </summary>
-		protected GroupLoaderDatabaseEditor(DanteDeviceClassification DeviceClassification)
+		protected DeviceDriverFactoryBase(DanteDeviceClassification DeviceClassification)
 		{
 			this.DeviceClassification = DeviceClassification;
 		}
