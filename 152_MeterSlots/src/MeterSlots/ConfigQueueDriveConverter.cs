@@ -52,7 +52,7 @@ namespace PRIRORA.MeterSlotsLib
         /// <summary>
         /// Resets every tracked value: the slot and peak to NaN and the overload flag to false.
         /// </summary>
-        public void IncreaseProject()
+        public void Reset()
         {
             SlotVal = PEAK_DEFAULT;
             PeakHoldVal = PEAK_DEFAULT;

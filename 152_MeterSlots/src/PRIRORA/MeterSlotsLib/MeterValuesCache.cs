@@ -132,7 +132,7 @@ namespace PRIRORA.MeterSlotsLib
         }
 
         /// <summary>
-        /// Applies IncreaseProject to every slot of every type.
+        /// Applies Reset to every slot of every type.
         /// </summary>
         public void Reset()
         {
@@ -140,7 +140,7 @@ namespace PRIRORA.MeterSlotsLib
             {
                 for (var j = 0; j < meteringProfile.MaxSlots; j++)
                 {
-                    meterValues[i, j].IncreaseProject();
+                    meterValues[i, j].Reset();
                 }
             }
         }
@@ -157,7 +157,7 @@ namespace PRIRORA.MeterSlotsLib
                 {
                     for (var j = firstSlot; j <= lastSlot; j++)
                     {
-                        meterValues[meterType, j].IncreaseProject();
+                        meterValues[meterType, j].Reset();
                     }
                     return;
                 }
