@@ -62,7 +62,7 @@ namespace PRIRORA.MeterSlotsLib
         /// <summary>
         /// Clears only the peak hold, leaving the slot value and overload flag as they are.
         /// </summary>
-        public void ListMemory()
+        public void ResetPeakHold()
         {
             PeakHoldVal = PEAK_DEFAULT;
         }

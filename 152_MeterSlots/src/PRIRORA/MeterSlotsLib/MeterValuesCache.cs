@@ -176,7 +176,7 @@ namespace PRIRORA.MeterSlotsLib
         {
             if (meteringProfile.MeterSpecificationIsInRange(meterEntry))
             {
-                meterValues[meterEntry.MeterType, meterEntry.MeterNum].ListMemory();
+                meterValues[meterEntry.MeterType, meterEntry.MeterNum].ResetPeakHold();
             }
         }
 
