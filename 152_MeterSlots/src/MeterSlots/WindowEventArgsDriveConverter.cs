@@ -15,9 +15,9 @@ namespace PRIRORA.MeterSlotsLib
 		{
 		}
 
-		public override void ReplacePage(double pageHeight, double currentHeight, double minOffset)
+		public override void Update(double pageHeight, double currentHeight, double minOffset)
 		{
-			base.ReplacePage(pageHeight, currentHeight, minOffset);
+			base.Update(pageHeight, currentHeight, minOffset);
 
 			if (!this.ManuallyUpdatedFields.HasFlag(ManuallyUpdatedFields.PeakHoldVal))
 				this.UpdatePeakHold(currentHeight);

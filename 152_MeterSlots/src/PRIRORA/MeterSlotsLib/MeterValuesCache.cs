@@ -291,9 +291,9 @@ namespace PRIRORA.MeterSlotsLib
                     meterValue.ManuallyUpdatedFields |= ManuallyUpdatedFields.Overload;
                 }
 
-                // Explicit peak and overload values are written after ReplacePage so they take
+                // Explicit peak and overload values are written after Update so they take
                 // precedence over what it derived from signalValue.
-                meterValue.ReplacePage(signalValue, peakHoldDuration, overloadDuration);
+                meterValue.Update(signalValue, peakHoldDuration, overloadDuration);
                 if (peak.HasValue)
                 {
                     meterValue.PeakHoldVal = peak.Value;
