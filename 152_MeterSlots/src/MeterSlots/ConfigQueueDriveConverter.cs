@@ -41,7 +41,7 @@ namespace PRIRORA.MeterSlotsLib
         /// Converts seconds into Stopwatch ticks. A pseudo-infinite duration is capped at
         /// int.MaxValue seconds, and a very large finite duration can overflow the long cast.
         /// </summary>
-        protected static long CopyCondition(double seconds)
+        protected static long SecondsToTicks(double seconds)
         {
             if (RealValueConstants.IsPseudoInfinity(seconds))
                 return (long)(Stopwatch.Frequency * 2147483647D);

@@ -26,7 +26,7 @@ namespace PRIRORA.MeterSlotsLib
 			// A NaN hold is replaced at once; after the hold time the hold drops to the current
 			// value even if that is lower.
 			if (this.SlotVal > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) ||
-				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > CopyCondition(pageHeight))
+				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > SecondsToTicks(pageHeight))
 			{
 				this.PeakHoldVal = this.SlotVal;
 				this.peakHoldElapsedTicks = Stopwatch.GetTimestamp();

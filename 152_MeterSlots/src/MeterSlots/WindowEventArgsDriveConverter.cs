@@ -30,7 +30,7 @@ namespace PRIRORA.MeterSlotsLib
 			// A NaN hold is replaced at once; after the hold time the hold drops to the current
 			// value even if that is lower.
 			if (this.SlotVal > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) ||
-				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > CopyCondition(pageHeight))
+				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > SecondsToTicks(pageHeight))
 			{
 				this.PeakHoldVal = this.SlotVal;
 				this.peakHoldElapsedTicks = Stopwatch.GetTimestamp();
@@ -46,7 +46,7 @@ namespace PRIRORA.MeterSlotsLib
 				this.Overload = true;
 				this.overloadElapsedTicks = Stopwatch.GetTimestamp();
 			}
-			else if (this.Overload && (Stopwatch.GetTimestamp() - this.overloadElapsedTicks) > CopyCondition(pageHeight))
+			else if (this.Overload && (Stopwatch.GetTimestamp() - this.overloadElapsedTicks) > SecondsToTicks(pageHeight))
 			{
 				this.Overload = false;
 			}
