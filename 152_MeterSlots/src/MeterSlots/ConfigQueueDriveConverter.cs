@@ -27,7 +27,7 @@ namespace PRIRORA.MeterSlotsLib
         // Sets the slot value unless it is updated manually; derived classes may
         // override this to track further values.
 
-        public virtual void Update(double slotVal, double maxUsedLegs, double maxUsedTypes)
+        public virtual void Update(double slotVal, double peakHoldDuration, double overloadDuration)
         {
             // A field marked as manually updated is left untouched, so manual writes are not
             // overwritten here.

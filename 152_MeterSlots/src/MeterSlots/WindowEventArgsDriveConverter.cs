@@ -15,29 +15,29 @@ namespace PRIRORA.MeterSlotsLib
 		{
 		}
 
-		public override void Update(double pageHeight, double currentHeight, double minOffset)
+		public override void Update(double slotVal, double peakHoldDuration, double overloadDuration)
 		{
-			base.Update(pageHeight, currentHeight, minOffset);
+			base.Update(slotVal, peakHoldDuration, overloadDuration);
 
 			if (!this.ManuallyUpdatedFields.HasFlag(ManuallyUpdatedFields.PeakHoldVal))
-				this.UpdatePeakHold(currentHeight);
+				this.UpdatePeakHold(peakHoldDuration);
 			if (!this.ManuallyUpdatedFields.HasFlag(ManuallyUpdatedFields.Overload))
-				this.UpdateOverload(minOffset);
+				this.UpdateOverload(overloadDuration);
 		}
 
-		protected void UpdatePeakHold(double pageHeight)
+		protected void UpdatePeakHold(double holdDuration)
 		{
 			// A NaN hold is replaced at once; after the hold time the hold drops to the current
 			// value even if that is lower.
 			if (this.SlotVal > this.PeakHoldVal || double.IsNaN(this.PeakHoldVal) ||
-				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > SecondsToTicks(pageHeight))
+				(Stopwatch.GetTimestamp() - this.peakHoldElapsedTicks) > SecondsToTicks(holdDuration))
 			{
 				this.PeakHoldVal = this.SlotVal;
 				this.peakHoldElapsedTicks = Stopwatch.GetTimestamp();
 			}
 		}
 
-		protected void UpdateOverload(double pageHeight)
+		protected void UpdateOverload(double holdDuration)
 		{
 			// A full-scale linear value of 1.0 latches overload, and each new overload restarts
 			// the hold timer.
@@ -46,7 +46,7 @@ namespace PRIRORA.MeterSlotsLib
 				this.Overload = true;
 				this.overloadElapsedTicks = Stopwatch.GetTimestamp();
 			}
-			else if (this.Overload && (Stopwatch.GetTimestamp() - this.overloadElapsedTicks) > SecondsToTicks(pageHeight))
+			else if (this.Overload && (Stopwatch.GetTimestamp() - this.overloadElapsedTicks) > SecondsToTicks(holdDuration))
 			{
 				this.Overload = false;
 			}
