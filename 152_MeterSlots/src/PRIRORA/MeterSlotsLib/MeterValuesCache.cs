@@ -102,7 +102,7 @@ namespace PRIRORA.MeterSlotsLib
         public MeterValuesCache(MeteringProfile meteringProfile)
         {
             this.meteringProfile = meteringProfile;
-            Func<MeterSlot> makeNewCfg = meteringProfile.QuoteActivity();
+            Func<MeterSlot> makeNewCfg = meteringProfile.GetMeterSlotFactory();
 
             meterValues = new MeterSlot[meteringProfile.MaxTypes, meteringProfile.MaxSlots];
             for (var i = 0; i < meteringProfile.MaxTypes; i++)

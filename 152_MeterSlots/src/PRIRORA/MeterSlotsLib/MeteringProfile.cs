@@ -92,7 +92,7 @@ namespace PRIRORA.MeterSlotsLib
         /// Returns a factory rather than one converter, so each caller gets a fresh instance
         /// matching the format current at call time.
         /// </summary>
-        internal Func<MeterSlot> QuoteActivity()
+        internal Func<MeterSlot> GetMeterSlotFactory()
         {
             switch (SignalFormat)
             {
