@@ -102,14 +102,14 @@ namespace PRIRORA.MeterSlotsLib
         public MeterValuesCache(MeteringProfile meteringProfile)
         {
             this.meteringProfile = meteringProfile;
-            Func<MeterSlot> makeNewCfg = meteringProfile.GetMeterSlotFactory();
+            Func<MeterSlot> makeNewSlot = meteringProfile.GetMeterSlotFactory();
 
             meterValues = new MeterSlot[meteringProfile.MaxTypes, meteringProfile.MaxSlots];
             for (var i = 0; i < meteringProfile.MaxTypes; i++)
             {
                 for (var j = 0; j < meteringProfile.MaxSlots; j++)
                 {
-                    meterValues[i, j] = makeNewCfg();
+                    meterValues[i, j] = makeNewSlot();
                 }
             }
         }
