@@ -26,7 +26,7 @@ namespace Blacklight
             connectorCount = sampleRate.BlacklightConnectionChannelCount() / channelsPerConnector;
         }
 
-        public override void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors)
+        public override void ConfigureMadiConnectors(IEnumerable<MadiConnector> madiConnectors)
         {
             PriroraAssert.Assert(madiConnectors != null);
 

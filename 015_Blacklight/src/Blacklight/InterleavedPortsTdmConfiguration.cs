@@ -17,7 +17,7 @@ namespace Blacklight
         /// ToArray takes a snapshot first, so the input is enumerated only once even if configuring
         /// connectors changes the source.
         /// </summary>
-        public override void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors)
+        public override void ConfigureMadiConnectors(IEnumerable<MadiConnector> madiConnectors)
         {
             PriroraAssert.Assert(madiConnectors != null);
             foreach (var madiConnector in madiConnectors.ToArray())

@@ -13,7 +13,7 @@ namespace Blacklight
     {
         /// <summary>   Check icon and add command. </summary>
         /// <param name="madiConnectors">    The MADI connectors. </param>
-        public abstract void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors);
+        public abstract void ConfigureMadiConnectors(IEnumerable<MadiConnector> madiConnectors);
     }
 
     /// <summary>   Creates builders for a TDM scheme. </summary>

@@ -76,7 +76,7 @@ namespace PRIRORA.Blacklight
                     "RefreshTdmChannelConnectionStates {0}: applying {1}.", this, presetLoaded);
 
                 // Every primary MADI connector is passed so that unused ones are disconnected.
-                presetLoaded.CheckIconAndAddCommand(m_MadiPorts.PrimaryMadiPortDrivers.Select(n => n.MadiConnector));
+                presetLoaded.ConfigureMadiConnectors(m_MadiPorts.PrimaryMadiPortDrivers.Select(n => n.MadiConnector));
             }
         }
 

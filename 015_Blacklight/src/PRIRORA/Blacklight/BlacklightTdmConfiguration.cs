@@ -49,7 +49,7 @@ namespace PRIRORA.Blacklight
         /// appropriate TDM mode for the current BL connection. Some ports can remain
         /// unconnected if the BL connection does not use that many.
         /// </param>
-        public override void CheckIconAndAddCommand(IEnumerable<MadiConnector> madiConnectors)
+        public override void ConfigureMadiConnectors(IEnumerable<MadiConnector> madiConnectors)
         {
             // Only asserted; a null enumerable would throw in ToArray below.
             PriroraAssert.Assert(madiConnectors != null);
