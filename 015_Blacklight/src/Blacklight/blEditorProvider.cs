@@ -24,7 +24,7 @@ namespace Blacklight
         /// <param name="netConfigurationIndex">    Zero-based index of the network configuration. </param>
         /// <param name="sampleRateStatus">         The sample rate status. </param>
         /// <returns>   The builder. </returns>
-        public static TdmConfiguration OrderResource(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
+        public static TdmConfiguration GetTdmConfiguration(TdmScheme tdmScheme, int netConfigurationIndex, PRIRORA.IODevice.SampleRateStatus sampleRateStatus)
         {
             // The TDM scheme is only fully checked when locking to MADI over blacklight is
             // allowed. Without that option, any scheme other than InterleavedPorts gets a BlacklightTdmConfiguration.

@@ -67,7 +67,7 @@ namespace PRIRORA.Blacklight
             // The scheme is set on all connectors before the TDM configuration is built, so
             // connections are made under the new scheme; a null result means no configuration
             // applies and connections are left unchanged.
-            using (var presetLoaded = TdmConfigurationFactory.OrderResource(ApplyTdmSchemeToMadiPorts(), audioChannelCount, m_MixerEnvironment.SampleRateStatus)) {
+            using (var presetLoaded = TdmConfigurationFactory.GetTdmConfiguration(ApplyTdmSchemeToMadiPorts(), audioChannelCount, m_MixerEnvironment.SampleRateStatus)) {
                 if (presetLoaded == null) {
                     return;
                 }
