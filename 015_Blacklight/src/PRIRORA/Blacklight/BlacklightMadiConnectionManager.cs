@@ -67,16 +67,16 @@ namespace PRIRORA.Blacklight
             // The scheme is set on all connectors before the TDM configuration is built, so
             // connections are made under the new scheme; a null result means no configuration
             // applies and connections are left unchanged.
-            using (var presetLoaded = TdmConfigurationFactory.GetTdmConfiguration(ApplyTdmSchemeToMadiPorts(), audioChannelCount, m_MixerEnvironment.SampleRateStatus)) {
-                if (presetLoaded == null) {
+            using (var tdmConfiguration = TdmConfigurationFactory.GetTdmConfiguration(ApplyTdmSchemeToMadiPorts(), audioChannelCount, m_MixerEnvironment.SampleRateStatus)) {
+                if (tdmConfiguration == null) {
                     return;
                 }
 
                 m_Logger.TraceEvent(TraceEventType.Information, 0,
-                    "RefreshTdmChannelConnectionStates {0}: applying {1}.", this, presetLoaded);
+                    "RefreshTdmChannelConnectionStates {0}: applying {1}.", this, tdmConfiguration);
 
                 // Every primary MADI connector is passed so that unused ones are disconnected.
-                presetLoaded.ConfigureMadiConnectors(m_MadiPorts.PrimaryMadiPortDrivers.Select(n => n.MadiConnector));
+                tdmConfiguration.ConfigureMadiConnectors(m_MadiPorts.PrimaryMadiPortDrivers.Select(n => n.MadiConnector));
             }
         }
 
