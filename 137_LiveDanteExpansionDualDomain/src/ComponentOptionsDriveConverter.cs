@@ -41,7 +41,7 @@ namespace LiveDanteExpansion.DualDomain
 			m_virtualTieLineCountProvider.CountChanged += HandleVirtualTieLineCountChanged;
 			// Starts from the default of zero VTLs, not from the provider's current count, until
 			// the next change event arrives.
-			m_currentConfiguration = ViewControl;
+			m_currentConfiguration = DefaultConfiguration;
 		}
 
 		private static readonly PRIRORA.Severity.SeverityTraceSource Tracer = new PRIRORA.Severity.SeverityTraceSource("LiveDanteExpansion.DualDomain.Config.LdeCurrentConfigurationProvider", System.Diagnostics.SourceLevels.Information);
@@ -64,7 +64,7 @@ namespace LiveDanteExpansion.DualDomain
 		/// </summary>
 		private string DeviceName => LiveDanteExpansionDeviceNameProvider.DeviceName ?? string.Empty;
 
-		public DeviceConfiguration ViewControl => new DeviceConfiguration(m_madiPortNumber, DeviceName, CreateChannelsConfiguration(DefaultVirtualTieLineCount));
+		public DeviceConfiguration DefaultConfiguration => new DeviceConfiguration(m_madiPortNumber, DeviceName, CreateChannelsConfiguration(DefaultVirtualTieLineCount));
 
 		public DeviceConfiguration CloseReference
 		{
