@@ -121,12 +121,12 @@ namespace LiveDanteExpansion.DualDomain
 			m_configurationHandler = configurationHandler;
 		}
 
-		public event EventHandler optionsCache;
+		public event EventHandler ConfigurationChanging;
 
 		private void RaiseConfigurationChanging()
 		{
 			// Plain event subscribers are notified before the handler in both raise methods.
-			optionsCache?.Invoke(this, EventArgs.Empty);
+			ConfigurationChanging?.Invoke(this, EventArgs.Empty);
 			m_configurationHandler?.HandleConfigurationChanging(m_currentConfiguration);
 		}
 
