@@ -233,7 +233,7 @@ namespace PRIRORA.TempestDante
 			ThreadManager.Add(thread);
 			thread.Start();
 
-			// As assigner functions derive from GenericFunction they have CloseAspect. At least two would, therefore, call
+			// As assigner functions derive from GenericFunction they have ForceLoad. At least two would, therefore, call
 			// FatalError if not closed, so we'd better do that!
 			DdmNameOrIpAddress.ForceLoad();
 			UserName.ForceLoad();
