@@ -41,7 +41,7 @@ namespace SB_32_24.Driver
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
         /// created <see cref="AnalogueOutputChannelDriver"/>.</returns>
-        public static AnalogueOutputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static AnalogueOutputChannelDriver[] CreateChannels(Slot slot, ushort count)
         {
             // Checked up front because slot is only used inside the deferred Select.
             PriroraAssert.Assert(slot != null, "slot != null");

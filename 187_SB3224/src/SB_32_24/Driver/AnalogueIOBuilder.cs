@@ -32,7 +32,7 @@ namespace SB_32_24.Driver
 	    {
 			// The slot and the base builder's input count are passed straight to the channel
 			// type's helper.
-			return AnalogueInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
+			return AnalogueInputChannelDriver.CreateChannels(slot, InputCount);
 	    }
 
 
@@ -41,7 +41,7 @@ namespace SB_32_24.Driver
 	    /// </summary>
 	    protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
 	    {
-			return AnalogueOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return AnalogueOutputChannelDriver.CreateChannels(slot, OutputCount);
 	    }
 	}
 }

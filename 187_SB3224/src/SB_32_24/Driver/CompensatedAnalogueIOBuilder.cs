@@ -35,7 +35,7 @@ namespace SB_32_24.Driver
         protected override IEnumerable<CompensatedInputChannelDriver> BuildInputChannels(Slot slot)
         {
 			// Channel construction is handed to the channel type's own static helper.
-			return CompensatedInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
+			return CompensatedInputChannelDriver.CreateChannels(slot, InputCount);
         }
 
 
@@ -45,7 +45,7 @@ namespace SB_32_24.Driver
         /// </summary>
         protected override IEnumerable<AnalogueOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-			return AnalogueOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return AnalogueOutputChannelDriver.CreateChannels(slot, OutputCount);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace SB_32_24.Driver
         protected override IEnumerable<DigitalInputChannelDriver> BuildInputChannels(Slot slot)
         {
 			// Input construction is handed on, using the base builder's InputCount.
-			return DigitalInputChannelDriver.NavigateFunctionAndExtractControl(slot, InputCount);
+			return DigitalInputChannelDriver.CreateChannels(slot, InputCount);
         }
         #endregion
         #region protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot) ...
@@ -41,7 +41,7 @@ namespace SB_32_24.Driver
         /// </summary>
         protected override IEnumerable<DigitalOutputChannelDriver> BuildOutputChannels(Slot slot)
         {
-			return DigitalOutputChannelDriver.NavigateFunctionAndExtractControl(slot, OutputCount);
+			return DigitalOutputChannelDriver.CreateChannels(slot, OutputCount);
         }
         #endregion
     }

@@ -61,7 +61,7 @@ using RensaviaAudioHelpers = PRIRORA.TalbeVik.IO.RensaviaAudioHelpers;
         /// created
         ///          <see cref="DigitalInputChannelDriver" />.
         /// </returns>
-        public static DigitalInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static DigitalInputChannelDriver[] CreateChannels(Slot slot, ushort count)
         {
             // Checked before the lazy pipeline dereferences slot.
             PriroraAssert.Assert(slot != null, "slot != null");

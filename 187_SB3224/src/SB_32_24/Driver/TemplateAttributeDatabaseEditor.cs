@@ -79,7 +79,7 @@ namespace SB_32_24.Driver
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
         /// created <see cref="AnalogueInputChannelDriver"/>.</returns>
-        public static AnalogueInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static AnalogueInputChannelDriver[] CreateChannels(Slot slot, ushort count)
         {
             // A null slot would otherwise surface inside the lambda during ToArray, far from the
             // caller.

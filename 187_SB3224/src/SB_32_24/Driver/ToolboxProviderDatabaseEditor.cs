@@ -66,7 +66,7 @@ namespace SB_32_24.Driver
         /// <param name="count">number of entries in returned array.</param>
         /// <returns>array as specified by <paramref name="count"/> of newly
         /// created <see cref="CompensatedInputChannelDriver"/>.</returns>
-        public static CompensatedInputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static CompensatedInputChannelDriver[] CreateChannels(Slot slot, ushort count)
         {
             // A null slot is caught here because the lambda runs only during ToArray.
             PriroraAssert.Assert(slot != null, "slot != null");

@@ -45,7 +45,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// <param name="slot">Slot holding the channels.</param>
         /// <param name="count">Number of channels to create.</param>
         /// <returns>The created channels.</returns>
-        public static DigitalOutputChannelDriver[] NavigateFunctionAndExtractControl(Slot slot, ushort count)
+        public static DigitalOutputChannelDriver[] CreateChannels(Slot slot, ushort count)
         {
             PriroraAssert.Assert(slot != null, @"slot != null");
             // Integer division drops an odd remainder, so an odd count yields one channel fewer
