@@ -93,7 +93,7 @@ namespace SB_32_24.Driver
             var connectionState = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
             foreach (CompensatedInputChannelDriver input in collection.Inputs.Cast<CompensatedInputChannelDriver>())
             {
-                input.BatchBuildFileAndExtractControl(connectionState);
+                input.ConfigureGainCompensation(connectionState);
             }
         }
 

@@ -218,7 +218,7 @@ namespace SB_32_24.Driver
         /// Set up gain compensation(do it after all channels constructed).
         /// </summary>
         /// <param name="gainCompensation">Gain compensation parameter.</param>
-        public void BatchBuildFileAndExtractControl(IntDeviceParameter gainCompensation)
+        public void ConfigureGainCompensation(IntDeviceParameter gainCompensation)
         {
             // Device-level modifiers need a parameter shared across channels, so this runs after
             // every channel exists, not in the constructor.

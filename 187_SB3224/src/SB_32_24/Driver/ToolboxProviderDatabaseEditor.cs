@@ -191,7 +191,7 @@ namespace SB_32_24.Driver
         /// Set up gain compensation(do it after all channels constructed).
         /// </summary>
         /// <param name="gainCompensation">Gain compensation parameter.</param>
-        public void BatchBuildFileAndExtractControl(IntDeviceParameter gainCompensation)
+        public void ConfigureGainCompensation(IntDeviceParameter gainCompensation)
         {
             // Must be called after all channels are built, because the compensation parameter is
             // shared device-wide.

@@ -236,7 +236,7 @@ namespace PRIRORA.SB_32_24.Driver
             // hold only these inputs.
             foreach (AnalogueInputChannelDriver m in audioIO.Inputs.Cast<AnalogueInputChannelDriver>())
             {
-                m.BatchBuildFileAndExtractControl(buffer);
+                m.ConfigureGainCompensation(buffer);
             }
         }
 
