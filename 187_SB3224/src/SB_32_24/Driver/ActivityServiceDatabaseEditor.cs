@@ -74,7 +74,7 @@ namespace SB_32_24.Driver
             DeviceIOCollection analogueIO = base.GetDeviceIOCollection(SubHostId.Audio);
             // Connection state binding runs before switch registration so every input is fully
             // wired before its switches feed the logical OR.
-            ReduceDatabaseAndExtractControl(analogueIO);
+            ConfigureInputsGainCompensation(analogueIO);
             IncreaseConnectionAndExtractControl(analogueIO);
         }
 
@@ -87,7 +87,7 @@ namespace SB_32_24.Driver
         /// Every input must be a CompensatedInputChannelDriver, or the cast throws. A missing or
         /// differently typed connection state parameter passes null to each input.
         /// </summary>
-        public void ReduceDatabaseAndExtractControl(DeviceIOCollection collection)
+        public void ConfigureInputsGainCompensation(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
             var connectionState = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;

@@ -200,7 +200,7 @@ namespace PRIRORA.SB_32_24.Driver
             // The steps below run in this order: inputs get the device-level parameter before
             // their switch, mode and overload parameters are collected, and the comparison
             // function is set before the limit.
-            this.ReduceDatabaseAndExtractControl(this.audioIO);
+            this.ConfigureInputsGainCompensation(this.audioIO);
             this.InitializeSwitchParameters(this.audioIO);
             this.AttachToAnalogueInputModeChanges();
             this.IncreaseConnectionAndExtractControl(this.audioIO);
@@ -224,7 +224,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// Hands the device-level int parameter to each audio input.
         /// </summary>
         /// <param name="audioIO">The audio IO.</param>
-        public void ReduceDatabaseAndExtractControl(DeviceIOCollection audioIO)
+        public void ConfigureInputsGainCompensation(DeviceIOCollection audioIO)
         {
             PriroraAssert.Assert(audioIO != null);
             // The as-cast leaves this null if the parameter is absent or of another type, and that
