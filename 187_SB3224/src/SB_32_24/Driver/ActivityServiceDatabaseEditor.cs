@@ -75,7 +75,7 @@ namespace SB_32_24.Driver
             // Connection state binding runs before switch registration so every input is fully
             // wired before its switches feed the logical OR.
             ConfigureInputsGainCompensation(analogueIO);
-            IncreaseConnectionAndExtractControl(analogueIO);
+            BuildLogicalOrParameters(analogueIO);
         }
 
         protected override LocalOwnershipStateDeviceParameter GetLocalOwnershipStateParameter()
@@ -101,7 +101,7 @@ namespace SB_32_24.Driver
         /// The logical OR is true when any registered switch is on; an empty collection registers
         /// an empty array.
         /// </summary>
-        public void IncreaseConnectionAndExtractControl(DeviceIOCollection collection)
+        public void BuildLogicalOrParameters(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
             BoolDeviceParameter<bool>[] switches = collection.Inputs.Cast<CompensatedInputChannelDriver>().SelectMany(input => input.OverloadFlagParameters).ToArray();

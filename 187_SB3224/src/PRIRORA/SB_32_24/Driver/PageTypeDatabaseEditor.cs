@@ -203,7 +203,7 @@ namespace PRIRORA.SB_32_24.Driver
             this.ConfigureInputsGainCompensation(this.audioIO);
             this.InitializeSwitchParameters(this.audioIO);
             this.AttachToAnalogueInputModeChanges();
-            this.IncreaseConnectionAndExtractControl(this.audioIO);
+            this.BuildLogicalOrParameters(this.audioIO);
             ViewScopeDatabaseEditor.ExtractControl(this, DomainId.AnalogueInputChannel);
             ViewScopeDatabaseEditor.ExtractControl(this, DomainId.DigitalInputChannel);
             this.InitializeTxChannelsCountParameter();
@@ -454,7 +454,7 @@ namespace PRIRORA.SB_32_24.Driver
         /// Registers the inputs' parameters and the outputs' signal overload flags with the logical-or parameter.
         /// </summary>
         /// <param name="audioIO">The audio IO.</param>
-        public void IncreaseConnectionAndExtractControl(DeviceIOCollection audioIO)
+        public void BuildLogicalOrParameters(DeviceIOCollection audioIO)
         {
             // Inputs' grouped parameters and outputs' overload flags are merged into one set so a
             // single logical-or reflects any of them.
