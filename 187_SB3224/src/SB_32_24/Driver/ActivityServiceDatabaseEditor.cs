@@ -90,10 +90,10 @@ namespace SB_32_24.Driver
         public void ConfigureInputsGainCompensation(DeviceIOCollection collection)
         {
             PriroraAssert.Assert(collection != null);
-            var connectionState = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
+            var operatingLevel = ParametersById[CompensatedDeviceParameterId.OperatingLevel] as IntDeviceParameter;
             foreach (CompensatedInputChannelDriver input in collection.Inputs.Cast<CompensatedInputChannelDriver>())
             {
-                input.ConfigureGainCompensation(connectionState);
+                input.ConfigureGainCompensation(operatingLevel);
             }
         }
 

@@ -229,14 +229,14 @@ namespace PRIRORA.SB_32_24.Driver
             PriroraAssert.Assert(audioIO != null);
             // The as-cast leaves this null if the parameter is absent or of another type, and that
             // null is passed on to every input.
-            var buffer =
+            var operatingLevel =
                 this.ParametersById[DeviceParameterId.OperatingLevel]
                     as IntDeviceParameter;
             // The cast throws if any input is not of this channel type, so the audio sub-host must
             // hold only these inputs.
             foreach (AnalogueInputChannelDriver m in audioIO.Inputs.Cast<AnalogueInputChannelDriver>())
             {
-                m.ConfigureGainCompensation(buffer);
+                m.ConfigureGainCompensation(operatingLevel);
             }
         }
 
