@@ -21,7 +21,7 @@ namespace SB_32_24.Driver
         /// Hands the ownership contexts of the driver's IO in one ownership domain to each of its
         /// channel ownership macros, so that the macros act on that domain's channels.
         /// </summary>
-        internal static void ExtractControl<TDevice>(TDevice driver, DomainId domainId)
+        internal static void RegisterOwnershipMacroContexts<TDevice>(TDevice driver, DomainId domainId)
             where TDevice : IHostsAccessibleDeviceParameters<DeviceParameterId>, IHostsDanteDeviceIO
         {
             var matcher = new DomainMatcher<TDevice> { domainId = domainId };

@@ -204,8 +204,8 @@ namespace PRIRORA.SB_32_24.Driver
             this.InitializeSwitchParameters(this.audioIO);
             this.AttachToAnalogueInputModeChanges();
             this.BuildLogicalOrParameters(this.audioIO);
-            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.AnalogueInputChannel);
-            ViewScopeDatabaseEditor.ExtractControl(this, DomainId.DigitalInputChannel);
+            ViewScopeDatabaseEditor.RegisterOwnershipMacroContexts(this, DomainId.AnalogueInputChannel);
+            ViewScopeDatabaseEditor.RegisterOwnershipMacroContexts(this, DomainId.DigitalInputChannel);
             this.InitializeTxChannelsCountParameter();
             this.AttachChannelSwitchHandlers();
         }
