@@ -55,7 +55,7 @@ namespace SB_32_24.Driver
             this.micModeHandler = new MicModeAutoReadOnlyHandler<AnalogueInputParameterId>(this);
 
             this.lineGainHandler = new GainAdjustmentHandler(
-                new List<DecibelValueDeviceParameter> { this.DisposeGroupAndExtractControl, this.CompensatedLineInParameter },
+                new List<DecibelValueDeviceParameter> { this.LineInParameter, this.CompensatedLineInParameter },
                 LineGain.ConfigureLineGainRange);
             // Built after both gain handlers so the enforcer sees a fully configured parameter
             // set; it is disposed alongside the mic mode handler.
@@ -171,7 +171,7 @@ namespace SB_32_24.Driver
         /// Gets the channel LineIn_dB parameter.
         /// </summary>
         /// <value>LineIn_dB parameter.</value>
-        internal GainDeviceParameter DisposeGroupAndExtractControl
+        internal GainDeviceParameter LineInParameter
         {
             get
             {

@@ -47,7 +47,7 @@ namespace SB_32_24.Driver
 
             // The line handler gets no channel-level modifier.
             this.lineGainHandler = new GainAdjustmentHandler(
-                new List<DecibelValueDeviceParameter> { this.DisposeGroupAndExtractControl, this.CompensatedLineInParameter },
+                new List<DecibelValueDeviceParameter> { this.LineInParameter, this.CompensatedLineInParameter },
                 LineGain.ConfigureLineGainRange);
             // Runs after both handlers exist so the name reflects the finished channel.
             this.RefreshName();
@@ -164,7 +164,7 @@ namespace SB_32_24.Driver
         /// Gets the channel LineIn_dB parameter.
         /// </summary>
         /// <value>LineIn_dB parameter.</value>
-        internal GainDeviceParameter DisposeGroupAndExtractControl
+        internal GainDeviceParameter LineInParameter
         {
             get
             {
