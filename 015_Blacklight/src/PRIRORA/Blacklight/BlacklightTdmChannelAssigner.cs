@@ -57,7 +57,7 @@ namespace PRIRORA.Blacklight
             using (var slotAssigner = new DriveLayout(portDriver, m_BlacklightEnvironment)) {
                 // Sources (outputs of the DSP)
                 DspAudioSlotAssignmentRegistry.Sources.RegisterIncrementalAssignmentsAtTerminal(
-                    m_BlInputsTerminal, slotAssigner.IncreaseProjectAndClearServer, 0u);
+                    m_BlInputsTerminal, slotAssigner.DspSources, 0u);
 
                 // Destinations (inputs to the DSP)
                 DspAudioSlotAssignmentRegistry.Dests.RegisterIncrementalAssignmentsAtTerminal(

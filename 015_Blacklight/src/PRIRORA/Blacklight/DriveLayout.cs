@@ -64,7 +64,7 @@ namespace PRIRORA.Blacklight
 	
 		public
 	IEnumerable<IDspSource>
-		IncreaseProjectAndClearServer {
+		DspSources {
 		get {
 			Func<MadiConnector, IEnumerable<IDspSource>> selector;
 			// Live-family builds cap each port at one MADI connection's channel count before
