@@ -61,7 +61,7 @@ namespace PRIRORA.Blacklight
 
                 // Destinations (inputs to the DSP)
                 DspAudioSlotAssignmentRegistry.Dests.RegisterIncrementalAssignmentsAtTerminal(
-                    m_BlInputsTerminal, slotAssigner.ExtractConditionAndClearServer, 0u);
+                    m_BlInputsTerminal, slotAssigner.DspDests, 0u);
             }
         }
 

@@ -85,7 +85,7 @@ namespace PRIRORA.Blacklight
 	
 	public
 	IEnumerable<IDspDest>
-		ExtractConditionAndClearServer {
+		DspDests {
 		get {
 			Func<MadiConnector, IEnumerable<IDspDest>> selector;
 			// Same per-port cap for outputs, so inputs and outputs line up channel for channel.
