@@ -22,7 +22,7 @@ namespace PRIRORA.TempestDante.Network
         {
             // Old adapters are unhooked before the new ones are looked up, so an adapter named in
             // both sets ends up subscribed once.
-            DisposeGroup();
+            UnHookAdapters();
             // Clearing the field directly skips the change check, so the next publish always
             // counts as a change and raises the event, even when the values are the same as
             // before.
@@ -58,7 +58,7 @@ namespace PRIRORA.TempestDante.Network
         
         public event EventHandler<PerNetworkResources<bool>> NetworkAdaptersIpEnabledChanged;
 
-        private void DisposeGroup()
+        private void UnHookAdapters()
         {
             if (m_networkAdapters != null)
             {
@@ -98,7 +98,7 @@ namespace PRIRORA.TempestDante.Network
 
         public void Dispose()
         {
-            DisposeGroup();
+            UnHookAdapters();
         }
 
         private void UnHookAdapter(KeyValuePair<NetworkId, AdapterConfig> element)
