@@ -73,7 +73,7 @@ namespace PRIRORA.TempestDante.Network
             // Each name is resolved to an adapter, which also subscribes to it; names with no
             // matching adapter map to null.
             m_networkAdapters = PerNetworkResources<AdapterConfig>.BuildFrom(
-                    networkAdapterNames.Select(dd => ExtractSingleton(dd)));
+                    networkAdapterNames.Select(dd => HookAdapter(dd)));
         }
 
         private void OnGeneralIpSettingsChanged(object sender, IpSettingsChangeEventArgs e)
@@ -111,7 +111,7 @@ namespace PRIRORA.TempestDante.Network
             }
         }
 
-        private AdapterConfig ExtractSingleton(KeyValuePair<NetworkId, string> mapping)
+        private AdapterConfig HookAdapter(KeyValuePair<NetworkId, string> mapping)
         {
             string adapterName = mapping.Value;
             // Every NetAdapterId is tried in enum order, and the first adapter whose connection
