@@ -27,7 +27,7 @@ namespace PRIRORA.TempestDante.Network
             // counts as a change and raises the event, even when the values are the same as
             // before.
             m_networkAdaptersIpEnabled = null;
-            BuildGroup(networkAdapterNames);
+            HookAdapters(networkAdapterNames);
             EmitResultsTopic();
         }
 
@@ -68,7 +68,7 @@ namespace PRIRORA.TempestDante.Network
             m_networkAdapters = null;
         }
 
-        private void BuildGroup(PerNetworkResources<string> networkAdapterNames)
+        private void HookAdapters(PerNetworkResources<string> networkAdapterNames)
         {
             // Each name is resolved to an adapter, which also subscribes to it; names with no
             // matching adapter map to null.
