@@ -28,7 +28,7 @@ namespace PRIRORA.TempestDante.Network
             // before.
             m_networkAdaptersIpEnabled = null;
             HookAdapters(networkAdapterNames);
-            EmitResultsTopic();
+            UpdateNetworkAdaptersIpEnabled();
         }
 
         public PerNetworkResources<bool> NetworkAdaptersIpEnabled
@@ -78,10 +78,10 @@ namespace PRIRORA.TempestDante.Network
 
         private void OnGeneralIpSettingsChanged(object sender, IpSettingsChangeEventArgs e)
         {
-            EmitResultsTopic();
+            UpdateNetworkAdaptersIpEnabled();
         }
 
-        private void EmitResultsTopic()
+        private void UpdateNetworkAdaptersIpEnabled()
         {
             if (m_networkAdapters != null)
             {
