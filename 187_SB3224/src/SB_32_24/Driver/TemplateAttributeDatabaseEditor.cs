@@ -45,7 +45,7 @@ namespace SB_32_24.Driver
             // The plain gain and its compensated counterpart are handed over together so one range
             // configuration keeps both parameters in step.
             this.micGainHandler = new GainAdjustmentHandler(
-                new List<DecibelValueDeviceParameter> { this.BatchBuildFunctionAndExtractControl, this.CompensatedGainParameter },
+                new List<DecibelValueDeviceParameter> { this.GainParameter, this.CompensatedGainParameter },
                 MicGain.ConfigureMicGainRange);
             // Mute is wired as a channel-level range modifier on the mic gain only, with -30
             // passed as its adjustment; the line gain handler gets no such modifier.
@@ -129,7 +129,7 @@ namespace SB_32_24.Driver
         /// Gets the channel Gain parameter.
         /// </summary>
         /// <value>Gain parameter.</value>
-        internal GainDeviceParameter BatchBuildFunctionAndExtractControl
+        internal GainDeviceParameter GainParameter
         {
             get
             {

@@ -39,7 +39,7 @@ namespace SB_32_24.Driver
         {
             // Gain and compensated gain share one handler so their ranges stay aligned.
             this.micGainHandler = new GainAdjustmentHandler(
-                new List<DecibelValueDeviceParameter> { this.BatchBuildFunctionAndExtractControl, this.CompensatedGainParameter },
+                new List<DecibelValueDeviceParameter> { this.GainParameter, this.CompensatedGainParameter },
                 MicGain.ConfigureMicGainRange);
             // Mute modifies the mic gain range only, with the same -30 as the plain analogue
             // input.
@@ -122,7 +122,7 @@ namespace SB_32_24.Driver
         /// Gets the channel Gain parameter.
         /// </summary>
         /// <value>Gain parameter.</value>
-        internal GainDeviceParameter BatchBuildFunctionAndExtractControl
+        internal GainDeviceParameter GainParameter
         {
             get
             {
