@@ -70,7 +70,7 @@ namespace PRIRORA.Tests.AudioServer
             OnFreshAssigner(() =>
             {
                 var ran = new List<string>();
-                var function = (AssignerFunction)Make("MenuTree", "T79Generate", AssignerRegularity.PerConsole, 0, 0,
+                var function = (AssignerFunction)Make("MenuTree", "TestGenerate", AssignerRegularity.PerConsole, 0, 0,
                     (Action)(() => ran.Add("on")), (Action)(() => ran.Add("off")));
 
                 Input.Invoke(function, new object[] { SwitchValueEventArgs.On });
@@ -87,15 +87,15 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var level = new CmdLevel("T79ENUMINT", "Settings under test.");
+                var level = new CmdLevel("TestENUMINT", "Settings under test.");
                 Singleton<Interp>.Instance.AddCmd(level);
-                var setting = (RealGenericFunction)Make("AssistantEditor", "T79Colour", new[] { "Colour" }, new RealValueEventArgs(1),
+                var setting = (RealGenericFunction)Make("AssistantEditor", "TestColour", new[] { "Colour" }, new RealValueEventArgs(1),
                     0.0, 10.0, DisplayAs.DisplayAsEnum, level, GenericFunctionStorageClass.NoStorage);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79ENUMINT.SETT79Colour 2.5");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestENUMINT.SETTestColour 2.5");
                 Assert.Equal(1, setting.CurrentRealValue.RealValue);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79ENUMINT.SETT79Colour 4");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestENUMINT.SETTestColour 4");
                 Assert.Equal(4, setting.CurrentRealValue.RealValue);
             });
         }
@@ -105,7 +105,7 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var function = (AssignerFunction)Make("CommandList", "T79MainFormatXyzPos", AssignerRegularity.PerConsole, 0, 0);
+                var function = (AssignerFunction)Make("CommandList", "TestMainFormatXyzPos", AssignerRegularity.PerConsole, 0, 0);
                 var show = function.GetType().GetMethod("HideRegistry");
 
                 show.Invoke(function, new object[] { new FormatComponent("L", "L", "Left", FormatComponentType.Xyz, -0.5, 0.25) });
@@ -121,8 +121,8 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var settings = new[] { new Setting("T79ClearA"), new Setting("T79ClearB") };
-                var function = (AssignerFunction)Make("DeviceService", "T79Clear", AssignerRegularity.PerConsole, 0, 0, new[] { "Clr" }, (IEnumerable<BoolSettingFunction>)settings);
+                var settings = new[] { new Setting("TestClearA"), new Setting("TestClearB") };
+                var function = (AssignerFunction)Make("DeviceService", "TestClear", AssignerRegularity.PerConsole, 0, 0, new[] { "Clr" }, (IEnumerable<BoolSettingFunction>)settings);
 
                 Input.Invoke(function, new object[] { SwitchValueEventArgs.Release });
                 Assert.True(settings[0].CurrentBoolValue.BoolValue);

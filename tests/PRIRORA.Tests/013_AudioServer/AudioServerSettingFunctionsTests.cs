@@ -66,11 +66,11 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var level = Level("T79REAL");
-                var setting = (RealGenericFunction)Make("NetworkContext", "T79Trim", new[] { "Trim" }, new RealValueEventArgs(2),
+                var level = Level("TestREAL");
+                var setting = (RealGenericFunction)Make("NetworkContext", "TestTrim", new[] { "Trim" }, new RealValueEventArgs(2),
                     0.0, 20.0, DisplayAs.DisplayAsReal, level, GenericFunctionStorageClass.NoStorage);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79REAL.SETT79Trim 18.5");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestREAL.SETTestTrim 18.5");
 
                 Assert.Equal(18.5, setting.CurrentRealValue.RealValue);
             });
@@ -81,15 +81,15 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var level = Level("T79INT");
-                var setting = (RealGenericFunction)Make("TemplateStream", "T79Port", new[] { "Port" }, new RealValueEventArgs(1),
+                var level = Level("TestINT");
+                var setting = (RealGenericFunction)Make("TemplateStream", "TestPort", new[] { "Port" }, new RealValueEventArgs(1),
                     0.0, 16.0, DisplayAs.DisplayAsInt, level, GenericFunctionStorageClass.NoStorage);
 
-                string output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79INT.SETT79Port 3.5");
+                string output = InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestINT.SETTestPort 3.5");
                 Assert.Contains("value must be an integer", output);
                 Assert.Equal(1, setting.CurrentRealValue.RealValue);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79INT.SETT79Port 4");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestINT.SETTestPort 4");
                 Assert.Equal(4, setting.CurrentRealValue.RealValue);
             });
         }
@@ -99,11 +99,11 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var level = Level("T79BOOL");
-                var setting = (BoolGenericFunction)Make("ViewLoader", "T79Flag", new[] { "Flag" }, BoolValueEventArgs.False,
+                var level = Level("TestBOOL");
+                var setting = (BoolGenericFunction)Make("ViewLoader", "TestFlag", new[] { "Flag" }, BoolValueEventArgs.False,
                     level, GenericFunctionStorageClass.NoStorage, AssignerRegularity.PerConsole);
 
-                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "T79BOOL.SETT79Flag true");
+                InterpTests.RunLines(interp => interp.CmdInterpLoop(), "TestBOOL.SETTestFlag true");
 
                 Assert.True(setting.CurrentBoolValue.BoolValue);
             });
@@ -119,9 +119,9 @@ namespace PRIRORA.Tests.AudioServer
             {
                 OnFreshAssigner(() =>
                 {
-                    var dependent = (BoolGenericFunction)Make("ViewLoader", "T79Dependent", new[] { "Dep" }, BoolValueEventArgs.True,
+                    var dependent = (BoolGenericFunction)Make("ViewLoader", "TestDependent", new[] { "Dep" }, BoolValueEventArgs.True,
                         null, GenericFunctionStorageClass.NoStorage, AssignerRegularity.PerConsole);
-                    var enable = (BoolGenericFunction)Make("AssistantSite", "T79Enable", AssignerRegularity.PerConsole, 0, 0, dependent);
+                    var enable = (BoolGenericFunction)Make("AssistantSite", "TestEnable", AssignerRegularity.PerConsole, 0, 0, dependent);
                     var inputValid = typeof(AssignerFunction).GetProperty("InputValid", BindingFlags.NonPublic | BindingFlags.Instance);
 
                     enable.SetValue(BoolValueEventArgs.True);
@@ -144,7 +144,7 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var name = (GenericFunction)Make("ActivatorSerializer", "T79ChannelName", AssignerRegularity.PerChan, 2, 0, AutoSection.Labels, true);
+                var name = (GenericFunction)Make("ActivatorSerializer", "TestChannelName", AssignerRegularity.PerChan, 2, 0, AutoSection.Labels, true);
                 var assigner = name.GenericAssignerFunction;
                 Func<ValueEventArgs, ValueEventArgs> shown = value => assigner.ConvertToOutput(value, value, value);
 
@@ -164,7 +164,7 @@ namespace PRIRORA.Tests.AudioServer
         {
             OnFreshAssigner(() =>
             {
-                var limit = Make("BookmarkType", 1, "T79Blocks", LedColourType.NotSet);
+                var limit = Make("BookmarkType", 1, "TestBlocks", LedColourType.NotSet);
                 var type = limit.GetType();
                 Func<Path.ProcessingBlockType, bool> register = blockType =>
                     (bool)type.GetMethod("UnregisterXmlFile").Invoke(limit, new object[] { null, blockType });
@@ -183,7 +183,7 @@ namespace PRIRORA.Tests.AudioServer
             {
                 var received = new List<Tuple<AssignerRegularity, int>>();
                 Action<AssignerRegularity, int> handler = (regularity, regular) => received.Add(Tuple.Create(regularity, regular));
-                var function = (AssignerFunction)Make("ConnectionHelper", "T79SelectedPath", AssignerRegularity.PerConsole, 0, 0, handler);
+                var function = (AssignerFunction)Make("ConnectionHelper", "TestSelectedPath", AssignerRegularity.PerConsole, 0, 0, handler);
                 var input = typeof(AssignerFunction).GetMethod("Input", BindingFlags.NonPublic | BindingFlags.Instance);
 
                 input.Invoke(function, new object[] { new RegularityRegularValueEventArgs(AssignerRegularity.PerChan, 7) });
