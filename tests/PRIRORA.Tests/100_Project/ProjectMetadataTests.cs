@@ -53,6 +53,47 @@ namespace PRIRORA.Tests.ProjectLib
             Assert.NotNull(loaded.Metadata);
         }
 
+#pragma warning disable 618
+        [Fact]
+        public void AClientsFileWithClientsAndHardwareLoadsBack()
+        {
+            var info = new ProjectInfo(root)
+            {
+                Clients = new List<ClientInfo> { new ClientInfo("00:11", "desk", ProjectClientType.FrontPanel) },
+                Hardware = new PRIRORA.RalneRen.HardwareConfiguration
+                {
+                    Version = 2,
+                    Model = Model.L500,
+                    Tiles = new[] { new PRIRORA.RalneRen.Tile { Name = "Fader", Row = 1 } },
+                    Screens = new[] { new PRIRORA.RalneRen.Screen { Column = 2 } },
+                    DSP = new PRIRORA.RalneRen.DSP { NumFaders = 8 }
+                }
+            };
+            info.ProxyClients.Add(new ProxyClientDetails(ComponentType.AudioServer, "rack", "10.0.0.9", "Group1", 2, false) { TagName = "LocalAudioServer1" });
+            var loaded = new LegacyProjectMetadataWrapper();
+
+            ((IPerformsFileSystemOperations)new LegacyProjectMetadataWrapper { Metadata = info }).SaveToFileSystem(root);
+            ((IPerformsFileSystemOperations)loaded).LoadFromFileSystem(root);
+
+            Assert.Equal("desk", loaded.Metadata.Clients.Single().ClientName);
+            Assert.Equal("LocalAudioServer1", loaded.Metadata.ProxyClients.Single().TagName);
+            Assert.Equal("Fader", loaded.Metadata.Hardware.Tiles.Single().Name);
+            Assert.Equal(8, loaded.Metadata.Hardware.DSP.NumFaders);
+        }
+#pragma warning restore 618
+
+        [Fact]
+        public void AClientsFileHoldingAnotherTypeIsRefused()
+        {
+            using (var file = File.Create(Path.Combine(root, "Clients.dat")))
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, new System.Collections.Hashtable { { "name", "desk" } });
+            }
+
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(
+                () => ((IPerformsFileSystemOperations)new LegacyProjectMetadataWrapper()).LoadFromFileSystem(root));
+        }
+
         [Fact]
         public void AMetadataWrapperNotYetLoadedShowsAsEmptyText()
         {
