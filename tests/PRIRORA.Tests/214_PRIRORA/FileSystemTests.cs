@@ -95,5 +95,38 @@ namespace PRIRORA.Tests.TalbeVik
         {
             Assert.Null(new CsvDataReader(Path.Combine(root, "none.csv")).ReadDataFromFile());
         }
+
+        [Serializable]
+        public class Scene
+        {
+            public string Name;
+            public System.Collections.Generic.List<string> Cues;
+        }
+
+        private static MemoryStream Binary(object value)
+        {
+            var s = new MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, value);
+            s.Position = 0;
+            return s;
+        }
+
+        [Fact]
+        public void BinaryEntryOfItsObjectTypeIsRead()
+        {
+            var data = new SerializedObjectZipHelper.ObjectData { ObjectId = "b", ObjectType = typeof(Scene), Serializer = SerializerType.Binary };
+
+            Assert.True(data.Deserialize(Binary(new Scene { Name = "verse", Cues = new System.Collections.Generic.List<string> { "intro" } })));
+            Assert.Equal("intro", ((Scene)data.TheObject).Cues[0]);
+        }
+
+        [Fact]
+        public void BinaryEntryHoldingAnotherTypeIsRefused()
+        {
+            var data = new SerializedObjectZipHelper.ObjectData { ObjectId = "b", ObjectType = typeof(Scene), Serializer = SerializerType.Binary };
+
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(
+                () => data.Deserialize(Binary(new System.Collections.Hashtable { { "Name", "verse" } })));
+        }
     }
 }

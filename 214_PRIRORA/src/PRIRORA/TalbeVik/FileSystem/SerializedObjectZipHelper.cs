@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
@@ -122,7 +123,7 @@ namespace PRIRORA.TalbeVik.FileSystem
                 {
                     var bf = new BinaryFormatter
                     {
-                        Binder = BinSerializerBinder
+                        Binder = new ObjectTypeBinder(ObjectType, BinSerializerBinder)
                     };
                     TheObject = bf.Deserialize(s);
                 }
@@ -146,6 +147,58 @@ namespace PRIRORA.TalbeVik.FileSystem
                     TheObject = null;
                 }
                 return TheObject != null;
+            }
+        }
+
+        /// <summary>
+        /// Admits only the types an object of the given type holds: it, and the types of its serialized fields, their
+        /// elements and type arguments. Any other type in the entry is refused before it is built.
+        /// </summary>
+        private class ObjectTypeBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> _types = new HashSet<Type>();
+            private readonly SerializationBinder _binder;
+
+            public ObjectTypeBinder(Type objectType, SerializationBinder binder)
+            {
+                _binder = binder;
+                AddHeldTypes(objectType);
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = (_binder == null ? null : _binder.BindToType(assemblyName, typeName)) ?? Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !_types.Contains(type))
+                {
+                    throw new SerializationException("Deserialize: type " + typeName + ", " + assemblyName + " is not held by the object type");
+                }
+                return type;
+            }
+
+            private void AddHeldTypes(Type type)
+            {
+                if (!_types.Add(type))
+                {
+                    return;
+                }
+                if (type.IsArray)
+                {
+                    AddHeldTypes(type.GetElementType());
+                }
+                foreach (var argument in type.GetGenericArguments())
+                {
+                    AddHeldTypes(argument);
+                }
+                for (var declaring = type; declaring != null; declaring = declaring.BaseType)
+                {
+                    foreach (var field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!field.IsNotSerialized)
+                        {
+                            AddHeldTypes(field.FieldType);
+                        }
+                    }
+                }
             }
         }
     }
