@@ -68,6 +68,29 @@ namespace PRIRORA.Tests.AssignerLib
         }
 
         [Fact]
+        public void ADisableableSwitchControlOverridesTheSourceInputValidityWhileItsDisableFunctionIsOn()
+        {
+            var assigner = TheAssigner();
+            var original = new ToggleSwitchFunction(Unique("Toggle"), AssignerRegularity.PerConsole, 0, 0);
+            original.SetInputValidity(InputValidity.InputInvalid);
+            var disable = new ToggleSwitchFunction(Unique("Disable"), AssignerRegularity.PerConsole, 0, 0);
+            var prefix = Unique("Wrapped");
+            new DisableableSwitchControl(prefix, AssignerRegularity.PerConsole, 0, 0, disable.Id);
+            assigner.AssignById(new ControlId(prefix + ".DisableableSwitchControl", AssignerRegularity.PerConsole, 0, 0), original.Id);
+            var watcher = new EventAssignerControl(Unique("Watch"), AssignerRegularity.PerConsole, 0, 0);
+            var validities = new List<InputValidity>();
+            watcher.PrepareChanged += (s, e) => validities.Add(e.InputValid);
+            assigner.AssignById(watcher, new FunctionId(prefix + ".DisableableSwitchFunction", AssignerRegularity.PerConsole, 0, 0));
+            var disableButton = new EventAssignerControl(Unique("DisableButton"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(disableButton, disable.Id);
+
+            Press(disableButton);
+
+            Assert.Equal(InputValidity.InputInvalid, validities[0]);
+            Assert.Equal(InputValidity.InputValid, validities[validities.Count - 1]);
+        }
+
+        [Fact]
         public void ALastSelectedFunctionForwarderSendsToTheFunctionWhoseLedLitLast()
         {
             var assigner = TheAssigner();

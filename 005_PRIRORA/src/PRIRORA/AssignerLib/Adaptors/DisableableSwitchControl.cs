@@ -39,9 +39,10 @@ namespace PRIRORA.AssignerLib.Adaptors
             {
                 // create event assigner control for input
                 var inputControl = new EventAssignerControl(wrappedPrefix + ".IsInputDisabled", regularity, regular, index);
-                // Only the handler is wired up here; the disable function ids are not assigned in
-                // this constructor.
+                // The handler is wired up before the control is assigned to the disable function,
+                // so the function's first display already reaches it.
                 inputControl.DisplayChanged += OnInputDisabledChanged;
+                Assigner.TheAssigner.AssignById(inputControl, disableInputFunctionId);
                 // (will be assigned on load)
             }
             if (disableOutputFunctionId != null)
@@ -49,6 +50,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                 // create event assigner control for output
                 var outputControl = new EventAssignerControl(wrappedPrefix + ".IsOutputDisabled", regularity, regular, index);
                 outputControl.DisplayChanged += OnOutputDisabledChanged;
+                Assigner.TheAssigner.AssignById(outputControl, disableOutputFunctionId);
                 // (will be assigned on load)
             }
 
