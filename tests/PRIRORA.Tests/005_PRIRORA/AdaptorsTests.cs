@@ -162,6 +162,21 @@ namespace PRIRORA.Tests.AssignerLib
         }
 
         [Fact]
+        public void AHoldLatchingMomentaryToLatchSwitchForwardsAQuickRelease()
+        {
+            var assigner = TheAssigner();
+            var original = new RecordingSwitch(Unique("Original"));
+            var latch = new MomentaryToLatchSwitch(original.Id, Unique("Latch"), true);
+            var button = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            assigner.AssignById(button, latch.LatchingAssignerFunction.Id);
+
+            Press(button);
+            button.Send(new SwitchValueEventArgs(SwitchEventType.Release, 0));
+
+            Assert.Equal(new[] { SwitchEventType.Press, SwitchEventType.Release }, original.Inputs.ToArray());
+        }
+
+        [Fact]
         public void APressReleaseSwitchDropsTheSurfacesReleaseAfterItsOwn()
         {
             var assigner = TheAssigner();

@@ -145,7 +145,7 @@ namespace PRIRORA.AssignerLib.Adaptors
         /// <summary>
         /// This turns each press on a latching-style adapter into a toggle of the momentary
         /// adaptee. A press sends Release if the button is currently latched, and Press otherwise.
-        /// In hold mode, a quick release after a Hold also sends the Release.
+        /// In hold mode, a quick release after a press also sends the Release.
         /// </summary>
         protected class MomentaryToLatchSwitchFunction : AssignerFunction
         {
@@ -182,14 +182,13 @@ namespace PRIRORA.AssignerLib.Adaptors
                 switch (switchArgs.SwitchValue)
                 {
                     case SwitchEventType.PrePress:
-                        // Only Hold stamps the time, and the following Press copies it. Without a
-                        // preceding Hold, m_pressTickCount stays null and Release forwards
-                        // nothing.
+                        // PrePress stamps the time, and the following Press copies it. Without a
+                        // preceding PrePress, the Press stamps its own time.
                         m_firstTickCount = System.Environment.TickCount;
                         SendToControl(switchArgs);
                         break;
                     case SwitchEventType.Press:
-                        m_pressTickCount = m_firstTickCount;
+                        m_pressTickCount = m_firstTickCount ?? System.Environment.TickCount;
                         // The adaptee receives Press or Release depending on the cached latch
                         // state, not the incoming event type.
                         SendToControl(
@@ -214,8 +213,8 @@ namespace PRIRORA.AssignerLib.Adaptors
                             }
                         }
 
-                        // Both stamps are cleared on every Release, so each timing cycle must
-                        // begin again with Hold.
+                        // Both stamps are cleared on every Release, so each timing cycle
+                        // begins again with PrePress or Press.
                         m_pressTickCount = null;
                         m_firstTickCount = null;
                         break;
