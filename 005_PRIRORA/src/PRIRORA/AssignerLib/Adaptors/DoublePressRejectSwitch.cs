@@ -87,12 +87,12 @@ namespace PRIRORA.AssignerLib.Adaptors
                 {
                 if (e is SwitchValueEventArgs switchValueEventArgs)
                     {
-                    // Only Pulse events are timed; every other switch event is forwarded straight
+                    // Only Press events are timed; every other switch event is forwarded straight
                     // away without touching lastPressTick.
                     if (switchValueEventArgs.SwitchValue == SwitchEventType.Press)
                         {
                         var now = EnvironmentEx.TickCount64;
-                        // Unsigned subtraction, so with a 300 ms threshold a Pulse at tick 1250
+                        // Unsigned subtraction, so with a 300 ms threshold a Press at tick 1250
                         // after one at 1000 gives 250 and is rejected, while one at 1400 gives 400
                         // and is sent.
                         var delta = now - lastPressTick;
@@ -106,7 +106,7 @@ namespace PRIRORA.AssignerLib.Adaptors
                             adaptor.switchControl.Send(switchValueEventArgs);
                             }
 
-                        // The time is recorded even for a rejected Pulse, so a steady burst closer
+                        // The time is recorded even for a rejected Press, so a steady burst closer
                         // together than the threshold keeps being rejected after the first one.
                         lastPressTick = now;
                         }
