@@ -16,13 +16,13 @@ namespace PRIRORA.AssignerGroups
     public class VectorStack : AssignerFunction
     {
         private static readonly SeverityTraceSource s_trace = new SeverityTraceSource("GroupSelectionFunction", true);
-        private static readonly LedValueEventArgs FlashOnLEDEvent = new LedValueEventArgs(LedStatus.Off,
+        private static readonly LedValueEventArgs FlashOnLEDEvent = new LedValueEventArgs(LedStatus.Flash,
                                                                                        LedColourType.Red,
                                                                                        LedColourType.Red);
         private static readonly LedValueEventArgs SolidOnLEDEvent = new LedValueEventArgs(LedStatus.On,
                                                                                         LedColourType.Red,
                                                                                         LedColourType.Red);
-        private static readonly LedValueEventArgs OffLedEvent = FlashOnLEDEvent;
+        private static readonly LedValueEventArgs OffLedEvent = new LedValueEventArgs(LedStatus.Off, LedColourType.Red, LedColourType.Red);
         private static readonly SwitchValueEventArgs SwitchOnEvent = new SwitchValueEventArgs(SwitchEventType.SwitchOn);
 
         private readonly BuilderCollection m_componentManager;
@@ -105,8 +105,7 @@ namespace PRIRORA.AssignerGroups
         }
 
         /// <summary>
-        /// Shows the flashing-state LED event, the same one used as the off state, without
-        /// performing any swap.
+        /// Shows the flashing-state LED event without performing any swap.
         /// </summary>
         public void PrintMethod()
         {
