@@ -20,13 +20,13 @@ namespace AudioEngine
             string name = info.DeviceName + " 023 Card ";
             int indx = 1;
             int conn = info.Connector;
-            // A local 023 card is named by its connector and then offsets it by 11, with index 1.
+            // A local 023 card is named by its connector and then offsets it by 31, with index 1.
             // A remote one is named cardNum+1 and gets index 1+cardNum, for example cardNum 1
             // gives "Card 2" and index 2.
             if (info.IsLocal)
             {
                 name += conn.ToString();
-                conn += 11;
+                conn += 31;
             }
             else
             {
