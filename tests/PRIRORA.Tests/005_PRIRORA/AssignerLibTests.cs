@@ -107,5 +107,20 @@ namespace PRIRORA.Tests.AssignerLib
 
             Assert.Throws<InvalidOperationException>(() => new ToggleSwitchFunction(name, AssignerRegularity.PerConsole, 0, 0));
         }
+
+        [Fact]
+        public void AResetSwitchIsValidWhileItsTargetTakesInput()
+        {
+            var assigner = s_assigner.Value;
+            var target = new ToggleSwitchFunction(Unique("Toggle"), AssignerRegularity.PerConsole, 0, 0);
+            var reset = new FuncToResetSwitch(target.Id, Unique("Reset"));
+            var control = new EventAssignerControl(Unique("Button"), AssignerRegularity.PerConsole, 0, 0);
+            var prepares = new List<PrepareEventArgs>();
+            control.PrepareChanged += (s, e) => prepares.Add(e);
+
+            assigner.AssignById(control, reset.SwitchFunction.Id);
+
+            Assert.Equal(OutputValidity.OutputValid, prepares[prepares.Count - 1].OutputValid);
+        }
     }
 }

@@ -134,13 +134,12 @@ namespace PRIRORA.AssignerLib
             }
 
             /// <summary>
-            /// Output validity is the opposite of whether the target's input validity equals this
-            /// switch's own input validity.
+            /// Output is valid while the target's input is valid, that is while it can be reset.
             /// </summary>
             internal void ApplyPrepareData(PrepareEventArgs prepareArgs)
             {
                 SetOutputValidity(
-                    prepareArgs.InputValid == InputValid ? OutputValidity.OutputInvalid : OutputValidity.OutputValid,
+                    prepareArgs.InputValid == InputValidity.InputValid ? OutputValidity.OutputValid : OutputValidity.OutputInvalid,
                     false);
                 // Builds a short "Rst" legend at index 0 followed by "Reset " plus each target
                 // legend. For example, target legends {"Gain"} give {"Rst", "Reset Gain"}. With no
