@@ -122,5 +122,17 @@ namespace PRIRORA.Tests.AssignerLib
 
             Assert.Equal(OutputValidity.OutputValid, prepares[prepares.Count - 1].OutputValid);
         }
+
+        [Fact]
+        public void ALegendControlShownBeforeAnyPrepareSendsAnEmptyLegend()
+        {
+            var control = new LegendOrLabelEventAssignerControl(Unique("Label"), AssignerRegularity.PerConsole, 0, 0);
+            var legends = new List<string>();
+            control.LegendOrLabelChanged += (s, e) => legends.Add(e.TxtValue);
+
+            control.Display(new TextValueEventArgs("Gain"));
+
+            Assert.Equal(new[] { string.Empty }, legends.ToArray());
+        }
     }
 }

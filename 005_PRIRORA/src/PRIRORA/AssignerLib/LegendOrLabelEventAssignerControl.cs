@@ -59,7 +59,7 @@ namespace PRIRORA.AssignerLib {
 
             string tmpLegend = string.Empty;
             // An invalid output, or a value that is not text, sends an empty legend.
-            if (lastPrepareEventArgs.OutputValid == OutputValidity.OutputValid) {
+            if (lastPrepareEventArgs?.OutputValid == OutputValidity.OutputValid) {
                 if (e is TextValueEventArgs td) {
                     tmpLegend = td.TxtValue;
                 } else {
