@@ -134,5 +134,20 @@ namespace PRIRORA.Tests.AssignerLib
 
             Assert.Equal(new[] { string.Empty }, legends.ToArray());
         }
+
+        [Fact]
+        public void AScrollFaderScrollsOnFromItsInitialValue()
+        {
+            var assigner = s_assigner.Value;
+            var fader = new ScrollInputRealOutputAssignerFunction(Unique("Fader"), AssignerRegularity.PerConsole, 0, 0,
+                DisplayAs.DisplayAsGain, 5, 0, 10);
+            var control = new EventAssignerControl(Unique("Wheel"), AssignerRegularity.PerConsole, 0, 0);
+            var displays = Displays(control);
+            assigner.AssignById(control, fader.Id);
+
+            control.Send(new ScrollValueEventArgs(1, 0));
+
+            Assert.Equal(6, ((RealValueEventArgs)displays[displays.Count - 1]).RealValue);
+        }
     }
 }

@@ -23,6 +23,7 @@ namespace PRIRORA.AssignerLib
             string[] legends = null)
             : base(name, regularity, regular, index, displayAs, initialValue, minValue, maxValue, inputValid: InputValidity.InputValid)
         {
+            currentValue = initialValue;
             if (legends != null)
             {
                 // add some legends
