@@ -57,12 +57,14 @@ namespace PRIRORA.AssignerLib.Adaptors
                     regularity, regular, index);
                 // Any LED status other than Green on the watched function marks input as disabled.
                 eventAssignerControl.DisplayChanged += (_, e) => FunctionInputDisabledValueChanged(_, e);
+                Assigner.TheAssigner.AssignById(eventAssignerControl, disableInputFunctionId);
             }
             if (disableOutputFunctionId != null)
             {
                 var eventAssignerControl = new EventAssignerControl(switchFunctionName + ".IsOutputDisabled",
                                                                     regularity, regular, index);
                 eventAssignerControl.DisplayChanged += (_, e) => FunctionOutputDisabledValueChanged(_, e);
+                Assigner.TheAssigner.AssignById(eventAssignerControl, disableOutputFunctionId);
             }
         }
         #endregion Construction
