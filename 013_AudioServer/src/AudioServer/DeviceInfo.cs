@@ -20,7 +20,7 @@ namespace AudioServer {
 
 			// Logarithmic scale, so a front-panel movement covers the 20 to 20000 span evenly per
 			// decade rather than per unit.
-			ReduceDatabase(new XmlFileConverter(controlName, databaseID, leftMapping, rightMapping, DisplayAs.DegC, StandardLegends.FreqLegends, this, false, ScaleType.Log, double.NaN, double.NaN, 1d, DisplayUnits.Nanoseconds), new FunctionService(this, _syncSlaveMasterWarning.PrintAddin), new EmulatorTree(this, null));
+			ReduceDatabase(new XmlFileConverter(controlName, databaseID, leftMapping, rightMapping, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends, this, false, ScaleType.Log, double.NaN, double.NaN, 1d, DisplayUnits.Nanoseconds), new FunctionService(this, _syncSlaveMasterWarning.PrintAddin), new EmulatorTree(this, null));
 
         }
 
