@@ -31,7 +31,7 @@ namespace AudioServer
     private readonly FormQueue hrtfDataFunction;
     private readonly MemoryInvoker shelfFreqFunction;
 
-    private AssignerFunction mitCompactSwitch;
+    private AssignerFunction fhkNeumannSwitch;
 
     /// <summary>
     /// Switches for the 3D virtual speaker arrays. UpdateHrtfVM sets their input validity as a
@@ -91,7 +91,7 @@ namespace AudioServer
       StoreFunction(shelfFreqFunction = new MemoryInvoker("AmbisonicsDecoderBinauralShelfFreq", nameToken, reasonCount, 0, this));
 
       // This must come after every StoreFunction call and before the validity updates below.
-      // UpdateStereoVM dereferences mitCompactSwitch, which is only assigned here.
+      // UpdateStereoVM dereferences fhkNeumannSwitch, which is only assigned here.
       CreateSwitches();
 
       AddResetFunction("AmbisonicsDecoderReset");
@@ -291,9 +291,9 @@ namespace AudioServer
       {
         var dataSwitch = new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfData.Id, hrtfData.Name + "." + data, LegendsFor(data), data);
         // This switch is kept so that UpdateStereoVM can gate it on the selected speaker array.
-        if (data == AmbisonicsBinauralHrtfData.MitCompact)
+        if (data == AmbisonicsBinauralHrtfData.FhkNeumannKu100)
         {
-          mitCompactSwitch = dataSwitch.SwitchAssignerFunction;
+          fhkNeumannSwitch = dataSwitch.SwitchAssignerFunction;
         }
       }
 
@@ -355,9 +355,9 @@ namespace AudioServer
     }
 
     /// <summary>
-    /// The MIT Compact HRTF switch is valid only while a 3D virtual speaker array is selected.
+    /// The FHK Neumann HRTF switch is valid only while no 3D virtual speaker array is selected.
     /// </summary>
-    private void UpdateStereoVM() { mitCompactSwitch.SetInputValidity(virtualSpeakerArrayFunction.CurrentEnumValue.EnumValue.IsThreeDimensional() ? InputValidity.InputValid : InputValidity.InputInvalid, true); }
+    private void UpdateStereoVM() { fhkNeumannSwitch.SetInputValidity(virtualSpeakerArrayFunction.CurrentEnumValue.EnumValue.IsThreeDimensional() ? InputValidity.InputInvalid : InputValidity.InputValid, true); }
 
     /// <summary>
     /// This is the mirror rule: the 3D array switches are valid only while MIT Compact is the
@@ -420,7 +420,7 @@ namespace AudioServer
 
     public void UpdateBinauralVirtualSpeakerArray()
     {
-      // The MIT Compact switch is re-gated on every array change, whether or not a decoder exists.
+      // The FHK Neumann switch is re-gated on every array change, whether or not a decoder exists.
       UpdateStereoVM();
 
       lock (cancelList)

@@ -140,8 +140,8 @@ namespace AudioServer
         // The switches of the three dimensional speaker arrays, only available with the MIT Kemar HRTF.
         private readonly List<AssignerFunction> threeDimensionalArraySwitches = new List<AssignerFunction>();
 
-        // The MIT Kemar HRTF switch, only available with a three dimensional speaker array.
-        private AssignerFunction mitKemarHrtfSwitch;
+        // The FHK Neumann KU 100 HRTF switch, only available with a speaker array that is not three dimensional.
+        private AssignerFunction fhkNeumannHrtfSwitch;
 
         private AmbisonicsDecoderProcess DecoderProcess
         {
@@ -273,8 +273,8 @@ namespace AudioServer
             {
                 var hrtfSwitch = new EnumToSwitch<AmbisonicsBinauralHrtfData>(hrtfFunction.Id, hrtfFunction.Name + "." + hrtf,
                     GetSwitchLegends(hrtf), hrtf, AssignerFunctionLocation.Panel, null, null, true, false);
-                if (hrtf == AmbisonicsBinauralHrtfData.MitKemar)
-                    mitKemarHrtfSwitch = hrtfSwitch.SwitchAssignerFunction;
+                if (hrtf == AmbisonicsBinauralHrtfData.FhkNeumannKu100)
+                    fhkNeumannHrtfSwitch = hrtfSwitch.SwitchAssignerFunction;
             }
 
             var shelfFreqFunction = (AssignableFunction)binauralShelfFreq.GenericAssignerFunction;
@@ -522,14 +522,14 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// If the speaker array is three dimensional then the MIT Kemar HRTF switch is enabled else disabled.
+        /// If the speaker array is three dimensional then the FHK Neumann KU 100 HRTF switch is disabled else enabled.
         /// </summary>
         private void UpdateHrtfValidity()
         {
-            mitKemarHrtfSwitch.SetInputValidity(
+            fhkNeumannHrtfSwitch.SetInputValidity(
                 binauralVirtualSpeakerArray.CurrentEnumValue.EnumValue.IsThreeDimensional()
-                    ? InputValidity.IsExternallyValid
-                    : InputValidity.IsNotValid, true);
+                    ? InputValidity.IsNotValid
+                    : InputValidity.IsExternallyValid, true);
         }
 
         /// <summary>
