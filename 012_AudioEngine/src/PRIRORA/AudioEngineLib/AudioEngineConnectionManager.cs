@@ -66,7 +66,7 @@ namespace PRIRORA.AudioEngineLib
                 string rankName = m_connection.DspRedundancyRank.ToString();
                 // Only the 020 sound card has a software exporter. When neither sound card flag is
                 // set, m_soundCardFirmwareUpdater stays null, and the post-handshake code and
-                // FlagAsDisconnected use it without a check.
+                // FlagAsDisconnected skip it.
                 if (Options.Options.Has020SoundCard)
                 {
                     m_soundCardFirmwareUpdater = new Dsp020SoundCardFirmwareUpdater(rankName, m_connection.DisplayName);
@@ -397,7 +397,7 @@ namespace PRIRORA.AudioEngineLib
                                 m_softwareUpdater.SetCurrentVersion(dspEngineVersion, DspHardwareVariant);
                                 DspSoftwareBuildDate = dspEngineBuildDate;
                                 var soundCardHwVariant = (DspSoundCardHardwareVariant) (int) soundCardHardwareVariant;
-                                m_soundCardFirmwareUpdater.IncreaseProject(soundCardHwVariant, soundCardFirmwareVersion);
+                                m_soundCardFirmwareUpdater?.IncreaseProject(soundCardHwVariant, soundCardFirmwareVersion);
                                 m_brooklynSoftwareExporter?.SetCurrentVersionCached(soundCardHwVariant);
 
                                 m_managementTrace.TraceEvent(TraceEventType.Information, 0,
@@ -558,7 +558,7 @@ namespace PRIRORA.AudioEngineLib
             private void FlagAsDisconnected()
             {
                 m_softwareUpdater.OnConnectionLost();
-                m_soundCardFirmwareUpdater.ListMemory();
+                m_soundCardFirmwareUpdater?.ListMemory();
                 m_brooklynSoftwareExporter?.ClearCurrentVersionCached();
                 DspHardwareVariant = NetworkTypes.DspHardwareVariant.Unknown;
                 OnConnectedStateChanged();
