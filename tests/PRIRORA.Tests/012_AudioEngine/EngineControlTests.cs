@@ -181,6 +181,42 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void PushedClockTellsListenersWhetherBlacklightCarriesMadi()
+        {
+            using (var dsp = new Dsp())
+            {
+                var clock = Create<ClockControl>(dsp.Connections, new SampleRateProvider());
+                var listener = new ClockListener();
+                clock.AddClockSelectListener(listener, RedundancyRank.Main);
+                dsp.Connect();
+
+                // The DSP locks to Blacklight input 1 with no sub-input, then to MADI port 5 on it.
+                foreach (uint subInput in new[] { uint.MaxValue, 5u })
+                {
+                    var body = new MemoryStream();
+                    var writer = new BinaryWriter(body);
+                    writer.Write(48000.0);
+                    writer.Write(6);
+                    writer.Write(1);
+                    writer.Write(subInput);
+                    writer.Write(6);
+                    writer.Write(1);
+                    writer.Write(subInput);
+                    byte[] frame = ConnectionTests.Frame(54, body.ToArray());
+                    dsp.Stream.Write(frame, 0, frame.Length);
+                    Assert.True(listener.Received.WaitOne(5000));
+                }
+
+                lock (listener.Pushed)
+                {
+                    Assert.Equal(new[] { SyncSource.Blacklight, SyncSource.MadiOnBlacklight },
+                        listener.Pushed.Select(pushed => pushed.BlacklightSource).ToArray());
+                    Assert.Equal(5, listener.Pushed[1].ActualMadiPort);
+                }
+            }
+        }
+
+        [Fact]
         public void LoadMonitorClearsAndReadsTheDspLoadData()
         {
             using (var dsp = new Dsp())

@@ -478,10 +478,15 @@ namespace PRIRORA.AudioEngineLib
                             : NoMadiOverBlacklightInput;
                     }
 
+                    // Blacklight with a sub-input is MADI over Blacklight, as SendClockSelect sends it.
+                    SyncSource blacklightSource = maybeClockSource == kDspSourceBlacklight && maybeClockSubInput.HasValue && maybeClockSubInput != NoSubInput
+                        ? SyncSource.MadiOnBlacklight
+                        : SyncSource.Blacklight;
+
                     foreach (IClockSelectListener listener in clockSelectListeners[rank])
                     {
                         listener.PushedClockSelectHandler(new ClockSelectData(maybeClockSource.Value,
-                            madiInput, ocpInput, blacklightInput, madiOnBlacklightInput, videoInput, SyncSource.MadiOnBlacklight));
+                            madiInput, ocpInput, blacklightInput, madiOnBlacklightInput, videoInput, blacklightSource));
                     }
                 }
             }
