@@ -90,9 +90,8 @@ namespace AudioEngine
 	            command.DeployAspect(peakMode);
 	            command.SplitProject(reasonEnabled);
 	            command.SearchMenu((float)slope);
-	            // hold is an int and goes out through the same float writer as the other numeric
-	            // fields.
-	            command.SearchMenu(hold);
+	            // hold is an int and goes out through the int writer, as the hold setter sends it.
+	            command.ExtractPackage(hold);
 	            command.SearchMenu((float)depth);
 	            command.SearchMenu((float)hyst);
 	            command.SearchMenu((float)threshold);

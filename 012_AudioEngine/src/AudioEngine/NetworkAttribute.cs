@@ -114,7 +114,7 @@ namespace AudioEngine
                 // Doubles go out as float. The readback check casts the same way, so a value that
                 // float cannot represent exactly still compares equal.
                 write.NavigateDialog( (float)slope );
-                write.NavigateDialog( holdTime );
+                write.ExitActivator( holdTime );
                 write.NavigateDialog( (float)depth );
                 write.NavigateDialog( (float)hysteresis );
                 write.NavigateDialog( (float)threshold );

@@ -149,9 +149,8 @@ namespace AudioEngine
 
                 // Write editable parameters
                 recMessage.CheckMenuItem((Single)slope);
-                // hold is an Int32 but goes through the same call as the floats, so which overload
-                // receives it decides the wire width.
-                recMessage.CheckMenuItem(hold);
+                // hold is an Int32 and goes out through the Int32 writer, as the hold setter sends it.
+                recMessage.DisconnectDialog(hold);
                 recMessage.CheckMenuItem((Single)depth);
                 recMessage.CheckMenuItem((Single)hysteresis);
                 recMessage.CheckMenuItem((Single)threshold);

@@ -111,6 +111,22 @@ namespace PRIRORA.Tests.AudioEngine
         }
 
         [Fact]
+        public void GateResendsItsHoldAsTheSampleCountTheSetterSent()
+        {
+            var connections = new RecordingConnections();
+            var gate = new GateProcess(connections, 2);
+
+            gate.Hold = 480;
+            gate.ResendMessages(connections);
+
+            // The hold follows the block number, in state, both routes, peak mode, the sample
+            // rate and the slope.
+            Assert.Equal(new[] { 812, 800 }, connections.Sent.Select(m => m.Key));
+            Assert.Equal(480, BitConverter.ToInt32(connections.Sent[0].Value, 4));
+            Assert.Equal(480, BitConverter.ToInt32(connections.Sent[1].Value, 26));
+        }
+
+        [Fact]
         public void AFreedBlitzerComesBackWithTheDefaultRatio()
         {
             var connections = new RecordingConnections();

@@ -80,9 +80,8 @@ namespace PRIRORA.AudioEngineLib
 				tx.AddBool(peakMode);
 				tx.AddDouble(m_sampleRate);
 				tx.AddFloat((float)slope);
-				// hold is an int but is converted to a float for the resend. The Hold setter, by
-				// contrast, sends it as an int.
-				tx.AddFloat(hold);
+				// hold is an int, sent as an int here as by the Hold setter.
+				tx.AddInt(hold);
 				tx.AddFloat((float)depth);
 				tx.AddFloat((float)hyst);
 				tx.AddFloat((float)threshold);
