@@ -1159,9 +1159,9 @@ namespace AudioServer
             else
             {
                 childId.GenericAssignerFunction.SetOutputValidity(OutputValidity.OutputValid, true);
-                // While auto make-up is active the make-up control's input is only available, not
-                // connected, so user input does not override the computed gain.
-                childId.GenericAssignerFunction.SetInputValidity(RemoveToolbox() ? InputValidity.InputValid : InputValidity.InputValid, true);
+                // While auto make-up is active the make-up control's input is invalid, so user
+                // input does not override the computed gain.
+                childId.GenericAssignerFunction.SetInputValidity(RemoveToolbox() ? InputValidity.InputInvalid : InputValidity.InputValid, true);
             }
         }
         private bool DeployDialog => logMap.CurrentBoolValue.BoolValue;
