@@ -1347,7 +1347,7 @@ namespace AudioServer
 
         /// <summary>
         /// In de-esser mode make-up is hidden. Otherwise it always drives its output, but accepts
-        /// input only while auto make-up is computing it.
+        /// input only while auto make-up is not computing it.
         /// </summary>
         void UpdateNode()
         {
@@ -1358,7 +1358,7 @@ namespace AudioServer
             else
             {
                 keywordsCache.GenericAssignerFunction.SetOutputValidity(OutputValidity.Internal, true);
-                keywordsCache.GenericAssignerFunction.SetInputValidity(SavePath() ? InputValidity.Valid : InputValidity.Invalid, true);
+                keywordsCache.GenericAssignerFunction.SetInputValidity(SavePath() ? InputValidity.Invalid : InputValidity.Valid, true);
             }
         }
 
