@@ -212,8 +212,8 @@ namespace AudioEngine
                                        ? DspContractUtilities.GetDescription(specifiedConnectionManager.
                                            ConnectedDspHardwareVariant)
                                        : "Not defined!"));
-                Console.WriteLine("Sound card firmware version = " + specifiedConnectionManager.DspSoundCardFirmwareUpdater.CurrentVersion);
-                Console.WriteLine("Sound card hardware revision = " + specifiedConnectionManager.DspSoundCardFirmwareUpdater.HardwareRevision);
+                Console.WriteLine("Sound card firmware version = " + specifiedConnectionManager.DspSoundCardFirmwareUpdater?.CurrentVersion);
+                Console.WriteLine("Sound card hardware revision = " + specifiedConnectionManager.DspSoundCardFirmwareUpdater?.HardwareRevision);
                 Console.WriteLine("Tx message protocol = " + specifiedRedundancyControl.ProtocolVersionToSend);
                 Console.WriteLine("Redundancy Status = " + specifiedRedundancyControl.DspRedundancyRank + ", " +
                                   (querySet.ClearFile(specifiedRedundancyControl) ? "Active" : "Dormant"));

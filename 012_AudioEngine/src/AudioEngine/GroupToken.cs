@@ -1196,8 +1196,8 @@ namespace AudioEngine
                 // The variant is tested with Enum.IsDefined first, because the value reported by a
                 // DSP may not be a known variant.
                 Console.WriteLine("DSP Hardware Variant = " + (Enum.IsDefined(typeof(DspHardwareVariant), connectionManager.ConnectedDspHardwareVariant) ? Utils.PackageSiteStubLoader.ConnectWindow(connectionManager.ConnectedDspHardwareVariant) : "Not defined!"));
-                Console.WriteLine("Sound card firmware version = " + connectionManager.DspSoundCardFirmwareUpdater.CurrentVersion);
-                Console.WriteLine("Sound card hardware revision = " + connectionManager.DspSoundCardFirmwareUpdater.HardwareRevision);
+                Console.WriteLine("Sound card firmware version = " + connectionManager.DspSoundCardFirmwareUpdater?.CurrentVersion);
+                Console.WriteLine("Sound card hardware revision = " + connectionManager.DspSoundCardFirmwareUpdater?.HardwareRevision);
                 Console.WriteLine("Tx message protocol = " + redundancyItem.ProtocolVersionToSend);
                 // A DSP counts as Active only when the redundancy controller agrees; otherwise it
                 // is shown as Dormant.

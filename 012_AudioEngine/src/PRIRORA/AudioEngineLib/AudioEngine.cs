@@ -859,8 +859,8 @@ namespace PRIRORA.AudioEngineLib
                     (Enum.IsDefined(typeof(DspHardwareVariant), conManager.DspHardwareVariant)
                         ? conManager.DspHardwareVariant.ToDescription()
                         : "Not defined!"));
-                Console.WriteLine("Sound card firmware version = " + conManager.DspSoundCardFirmwareUpdater.CurrentVersion);
-                Console.WriteLine("Sound card hardware variant = " + conManager.DspSoundCardFirmwareUpdater.HardwareVariant);
+                Console.WriteLine("Sound card firmware version = " + conManager.DspSoundCardFirmwareUpdater?.CurrentVersion);
+                Console.WriteLine("Sound card hardware variant = " + conManager.DspSoundCardFirmwareUpdater?.HardwareVariant);
                 Console.WriteLine("Tx message protocol = " + connection.ProtocolVersionToSend);
                 Console.WriteLine("Redundancy Status = " + connection.DspRedundancyRank + ", " +
                     (m_connections.ConnectionIsActiveConnection(connection) ? "Active" : "Dormant"));
