@@ -232,7 +232,7 @@ namespace AudioServer
 
         private void SetFeedPoint(FftOverlaySectionFeedPoint feedPoint)
         {
-            // NoFeedPoint and every other value use different toolbox calls, each of which writes
+            // Pre and every other value use different toolbox calls, each of which writes
             // the route into feedRoute.
             if (feedPoint == FftOverlaySectionFeedPoint.Pre)
             {
