@@ -349,7 +349,7 @@ namespace AudioServer
 
                             if (!gain.Equals(0))
                             {
-                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
+                                bandGainSelectors[lowerBandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
                             }
                         }
                         if (createHigher)
@@ -362,7 +362,7 @@ namespace AudioServer
 
                             if (!gain.Equals(0))
                             {
-                                bandGainSelectors[bandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
+                                bandGainSelectors[higherBandNum].SetValue(new RealValueEventArgs(0), false, FunctionNewValueOrigin.Unknown);
                             }
                         }
                     }
