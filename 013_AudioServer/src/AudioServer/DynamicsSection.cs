@@ -295,15 +295,14 @@ namespace AudioServer
         {
             if (IsAutoMakeupGain())
             {
-                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
+                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
                 UpdateAutoMakeupGain();
             }
             else
             {
-                // The validity states are the reverse of what the branch suggests: when auto
-                // make-up is on, the knob is marked valid, and when it is off, it is marked grayed
-                // out. Keep this pairing in step with whatever the UI expects.
-                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputInvalid, true);
+                // When auto make-up is on, the knob is grayed out because the computed gain
+                // replaces it; when it is off, the knob is marked valid again.
+                compMakeupGain.GenericAssignerFunction.SetInputValidity(InputValidity.InputValid, true);
                 // Passing null to ForceDisplay releases the forced display set by
                 // UpdateAutoMakeupGain, so the knob shows its own value again.
                 compMakeupGain.GenericAssignerFunction.ForceDisplay(null);
