@@ -184,9 +184,9 @@ namespace AudioServer
                 this.lowPassFunction = lowPass.CleanDockingPane;
             }
 
-            // The high-pass function is taken from the shelf filter block, not from a dedicated
-            // high-pass block.
-            if (pathInstance.GetProcessingBlock(Path.ProcessingBlockType.ShelfFilter) is TemplateLoader highPass)
+            // If the path has no high-pass block, this function stays null and the fader is
+            // unassigned for the HighPass type.
+            if (pathInstance.GetProcessingBlock(Path.ProcessingBlockType.HighpassFilter) is TemplateLoader highPass)
             {
                 this.highPassFunction = highPass.CleanDockingPane;
             }
