@@ -566,7 +566,7 @@ namespace AudioServer
 
     protected override void UpdateHardware()
     {
-      block.UpdateAutoMakeupGain();
+      block.ManageAutoMakeupGain();
     }
 
     private readonly DynamicsProcessingBlock block;

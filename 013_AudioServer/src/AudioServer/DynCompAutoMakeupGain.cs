@@ -5,7 +5,8 @@ using PRIRORA.NetworkTypes;
 namespace AudioServer
 {
     /// <summary>
-    /// The compressor auto make-up gain switch, default off; a change recomputes the make-up gain.
+    /// The compressor auto make-up gain switch, default off; a change grays out or frees the make-up
+    /// knob and writes the auto or the knob's make-up gain.
     /// </summary>
     internal class DynCompAutoMakeupGain : BoolGenericFunction
     {
@@ -22,7 +23,7 @@ namespace AudioServer
 
         protected override void UpdateHardware()
         {
-            owner.UpdateAutoMakeupGain();
+            owner.ManageAutoMakeupGain();
         }
     }
 }
