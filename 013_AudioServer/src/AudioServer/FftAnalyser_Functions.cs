@@ -335,7 +335,7 @@ namespace AudioServer
             {
                 SetValue(BoolValueEventArgs.False, false);
             }
-            // When locked, input validity is set to confirmed; when unlocked, it goes back to
+            // When locked, input validity is set to invalid; when unlocked, it goes back to
             // valid.
             GenericAssignerFunction.SetInputValidity(locked ? InputValidity.InputInvalid : InputValidity.InputValid, true);
         }
