@@ -1474,9 +1474,9 @@ namespace AudioServer
         }
         void GroupInfo.FormatPath(SoloBusToFeed nameToken)
         {
+            lineToken = nameToken;
             ((TeltanexHelper)nameInstanceAndreasonCount).AllocateBuilder();
             ((TeltanexHelper)windowCollectionAndreasonCount).AllocateBuilder();
-            lineToken = nameToken;
         }
 
         #endregion

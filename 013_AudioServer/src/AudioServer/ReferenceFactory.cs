@@ -95,13 +95,13 @@ namespace AudioServer
         }
 
         /// <summary>
-        /// The solo control is refreshed before the new feed state is stored, so the refresh still
-        /// acts on the previous soloFeed value.
+        /// The new feed state is stored before the solo control is refreshed, so the refresh acts
+        /// on the new soloFeed value.
         /// </summary>
         public void FormatPath( SoloBusToFeed soloBusToFeed ) // Store the SOLO feed state
         {
-            AllocateBuilder();
             soloFeed = soloBusToFeed;
+            AllocateBuilder();
         }
 
         private readonly PluginDictionary summerSolo;
