@@ -131,8 +131,8 @@ namespace AudioServer
 
 		internal void PrintEditor(FormatChangeType changeType)
 		{
-			// In-use is reported as true only when the change type is SamplesPerSec; any other
-			// change type reports false. This happens before format-changed subscribers run.
+			// A DSP allocation change is reported as a reformat, so the path's live selection stays;
+			// InUse itself is read from the format. This happens before format-changed subscribers run.
 			OnInUseChanged(changeType == FormatChangeType.DspAllocation);
 			RaiseFormatChanged(changeType);
 		}
