@@ -98,8 +98,8 @@ namespace AudioServer
             if (e.DeviceIndex.Equals(DeviceIndexFunction.CurrentIntValue)
                 && e.DeviceType != default(OscDeviceType))
             {
-                // If the previous device was a DAW, assign the master tracker function.
-                if (oldModel == OscDeviceType.Lisa)
+                // If the new device is a DAW, assign the master tracker function.
+                if (e.DeviceType == OscDeviceType.Lisa)
                 {
                     this.AssignMasterTracker();
                 }
