@@ -190,8 +190,8 @@ namespace AudioServer
 
 		private void UpdateDirectInputSelectValidity()
 		{
-			// Input select is valid only while Sum Both is on.
-			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.InputValid : InputValidity.InputInvalid;
+			// Input select is valid only while Sum Both is off; summing feeds both inputs.
+			InputValidity validity = directInputSum.CurrentBoolValue.BoolValue ? InputValidity.InputInvalid : InputValidity.InputValid;
 			directInputSelect.GenericAssignerFunction.SetInputValidity(validity,true);
 		}
 
