@@ -21,7 +21,7 @@ namespace AudioServer
         {
             parentBlock = activeNames;
 
-            base.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Offset, false, false, 1.0), new FactorRealSnapshotStorageGenericStorage(this, parentBlock.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this, null));
+            base.SetFunctions(new KnobGenericAssignerFunction(nameToken, reasonCount, syncObjectLength, activeKeywords, DisplayAs.DisplayAsFreq, StandardLegends.FreqLegends, this, false, ScaleType.Logarithmic, double.NaN, double.NaN, 1.0, DisplayUnits.DisplayUnitsUnknown, KnobGenericAssignerFunction.LinkBehaviour.Factor, false, false, 1.0), new FactorRealSnapshotStorageGenericStorage(this, parentBlock.AutoSection), new FactorRelativeMasterSlaveGenericGrouping(this, null));
         }
 
         protected override void UpdateHardware()
