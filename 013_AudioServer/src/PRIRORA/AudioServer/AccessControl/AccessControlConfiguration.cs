@@ -451,6 +451,7 @@ namespace PRIRORA.AudioServer.AccessControl
 
         public void ResetRemoteMapping(int slotNumber)
         {
+            lock (levelsSync)
             lock (remoteMappingSync)
             {
                 // Slot 0 and slot Count are excluded by this check.
@@ -461,12 +462,7 @@ namespace PRIRORA.AudioServer.AccessControl
                         defaultLevel = new AccessControlDetail(AccessControlFeatures.DefaultId,
     "Default", string.Empty,
     AccessControlFeatures.GetAccessLevelFeatures("Default"));
-                        // Taking levelsSync here while remoteMappingSync is already held is the
-                        // reverse of the order used elsewhere.
-                        lock (levelsSync)
-                        {
-                            AccessControlLevels.Add(AccessControlFeatures.DefaultId, defaultLevel);
-                        }
+                        AccessControlLevels.Add(AccessControlFeatures.DefaultId, defaultLevel);
                     }
                     RemoteCurrentMappedAccessLevels[slotNumber] = defaultLevel;
                 }
