@@ -68,11 +68,8 @@ namespace PRIRORA.AudioServer.CentreSectionLib
 
         public Matrix BuildForm(int matrixIndex)
         {
-            // Indexes with matrixIndex plus Min(outputHandle), whereas the constructor stores
-            // matrix N at N minus Min, so a given argument reaches a different slot than the
-            // constructor's numbering suggests; callers must pass the value that lands inside the
-            // array.
-            return matrices[matrixIndex + AssignerRegularityHelper.Min(outputHandle)];
+            // Takes the matrix number, as the constructor stores matrix N at N minus Min.
+            return matrices[matrixIndex - AssignerRegularityHelper.Min(outputHandle)];
         }
 
         public const AssignerRegularity outputHandle = AssignerRegularity.PerMatrix;
