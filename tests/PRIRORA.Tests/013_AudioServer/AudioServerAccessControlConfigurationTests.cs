@@ -48,5 +48,16 @@ namespace PRIRORA.Tests.AudioServer
             Assert.True(remoteFree);
             Assert.Equal("Default", config.RemoteCurrentMappedAccessLevels[1].Name);
         }
+
+        [Fact]
+        public void The_last_remote_slot_is_reset_to_Default()
+        {
+            AccessControlConfiguration config = TwoRemoteSlotsWithoutDefault();
+
+            config.ResetRemoteMapping(2);
+
+            Assert.Equal("Default", config.RemoteCurrentMappedAccessLevels[2].Name);
+            Assert.Equal("Admin", config.RemoteCurrentMappedAccessLevels[1].Name);
+        }
     }
 }

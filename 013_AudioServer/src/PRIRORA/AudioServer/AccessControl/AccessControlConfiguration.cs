@@ -454,8 +454,8 @@ namespace PRIRORA.AudioServer.AccessControl
             lock (levelsSync)
             lock (remoteMappingSync)
             {
-                // Slot 0 and slot Count are excluded by this check.
-                if (slotNumber > 0 && slotNumber < RemoteCurrentMappedAccessLevels.Count)
+                // Only slots 1 to Count, the remote slots EnsureRemoteMappings makes, pass this check.
+                if (slotNumber > 0 && slotNumber <= RemoteCurrentMappedAccessLevels.Count)
                 {
                     if (!AccessControlLevels.TryGetValue(AccessControlFeatures.DefaultId, out AccessControlDetail defaultLevel))
                     {
