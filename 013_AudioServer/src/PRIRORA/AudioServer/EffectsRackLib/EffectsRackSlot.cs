@@ -2565,8 +2565,8 @@ namespace PRIRORA.AudioServer.EffectsRackLib
                 }
 
                 // Reached only after the data parts match, so both multisnaps exist when the data
-                // parts are set.
-                return m_multiSnap.AllSameIdentityAndValue(other.m_multiSnap);
+                // parts are set, and neither when both were stored without data.
+                return null == m_multiSnap ? null == other.m_multiSnap : m_multiSnap.AllSameIdentityAndValue(other.m_multiSnap);
             }
 
             public int VisitorId
