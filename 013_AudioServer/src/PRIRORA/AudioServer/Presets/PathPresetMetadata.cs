@@ -111,7 +111,7 @@ namespace PRIRORA.AudioServer.Presets
 		[OnDeserialized()]
 		internal void ExtendOldPresetMetadata(StreamingContext context)
 		{
-			if (DeployCommand <= 1)
+			if (BatchBuildEmulator <= MajorVersion_1 && DeployCommand <= 1)
 			{
 				SavedPresetUISectionStrList = new List<string> { SavedPresetUISectionStr };
 			}
@@ -124,7 +124,7 @@ namespace PRIRORA.AudioServer.Presets
             Console.WriteLine(preamble + "Path Regularity String: " + PathRegularityStr);
             // The same version test as the deserialize hook decides which form is printed. A newer
             // file with no list would throw here, as would one with no automation section list.
-            if (DeployCommand <= 1)
+            if (BatchBuildEmulator <= MajorVersion_1 && DeployCommand <= 1)
             {
                 Console.WriteLine(preamble + "Saved Preset UI Section String: " + SavedPresetUISectionStr);
             }
