@@ -2358,11 +2358,11 @@ namespace PRIRORA.AudioServer.EffectsRackLib
 
             /// <summary>
             /// Resets the data part and drops all stored block data when the slot's shape has
-            /// changed; requires a data part.
+            /// changed; creates the data part when the memento was stored without one.
             /// </summary>
             internal bool ReplaceVector(EffectsRackSlot rackSlot)
             {
-                if (!m_typeAndFormatOfData.QuoteActivity(CreateTypeAndFormat(rackSlot)))
+                if (null == m_typeAndFormatOfData || !m_typeAndFormatOfData.QuoteActivity(CreateTypeAndFormat(rackSlot)))
                 {
                     m_typeAndFormatOfData = CreateTypeAndFormat(rackSlot);
                     m_multiSnap = new Snapshot();
