@@ -139,12 +139,12 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                                         rowHasDepth = true;
                                     }
                                 }
-                            }
-                            else
-                            {
-                                // Any component that is not Normal sets this flag, including a Low
-                                // component, so a format with a sub counts as high.
-                                formatHasHeight = true;
+                                else
+                                {
+                                    // Another Normal component on a different layer (ZPos) makes
+                                    // the format high; a sub does not.
+                                    formatHasHeight = true;
+                                }
                             }
                         }
 
@@ -453,8 +453,8 @@ namespace PRIRORA.AudioServer.Common.AudioUtils
                 result *= XyPannerFolddownParams.SurroundFolddownOverallGain;
             }
 
-            // FormatIsHigh is also set by a sub component, so a source with a sub receives this
-            // trim.
+            // FormatIsHigh is set only by Normal components on more than one layer; a sub does not
+            // set it.
             if (srcCompInfo.FormatInfo.FormatIsHigh)
             {
                 // Source has components off the normal layer: trim the top components
