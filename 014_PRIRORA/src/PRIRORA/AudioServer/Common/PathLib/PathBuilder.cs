@@ -70,26 +70,24 @@ namespace PRIRORA.AudioServer.Common.PathLib
             lock (m_callbackAccessLock)
             {
                 isExisting = m_createdRegularities.Contains(regularity);
+
+                // The check and the queueing share one lock step, so a creation cannot land
+                // between them and leave the callback queued after the queue has been drained.
+                if (!isExisting)
+                {
+                    List<System.Action<AssignerRegularity>> waitingCallbacks;
+                    if (!m_callbackCache.TryGetValue(regularity, out waitingCallbacks))
+                    {
+                        waitingCallbacks = new List<System.Action<AssignerRegularity>>();
+                        m_callbackCache.Add(regularity, waitingCallbacks);
+                    }
+                    waitingCallbacks.Add(callbackAction);
+                }
             }
 
-            // The check and the queueing take the lock separately, so a creation that lands
-            // between them still leaves the callback queued for the creation step to pick up only
-            // if it has not already run.
             if (isExisting)
             {
                 callbackAction(regularity);
-                return;
-            }
-
-            lock (m_callbackAccessLock)
-            {
-                List<System.Action<AssignerRegularity>> waitingCallbacks;
-                if (!m_callbackCache.TryGetValue(regularity, out waitingCallbacks))
-                {
-                    waitingCallbacks = new List<System.Action<AssignerRegularity>>();
-                    m_callbackCache.Add(regularity, waitingCallbacks);
-                }
-                waitingCallbacks.Add(callbackAction);
             }
         }
 
