@@ -40,15 +40,12 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 			lock (formatManagers)
 			{
 				formatManagers.TryGetValue(regularity, out formatManager);
-			}
 
-			// The lookup and the add are locked separately. If two blocks race here, the second
-			// Add throws on the duplicate key.
-			if (formatManager == null)
-			{
-				formatManager = new OddEvenPairPathFormatManager(regularity, PathBuilder.Instance.PathStore);
-				lock (formatManagers)
+				// The lookup and the add share one lock, so if two blocks race here the second finds
+				// the manager that the first added.
+				if (formatManager == null)
 				{
+					formatManager = new OddEvenPairPathFormatManager(regularity, PathBuilder.Instance.PathStore);
 					formatManagers.Add(regularity, formatManager);
 				}
 			}
