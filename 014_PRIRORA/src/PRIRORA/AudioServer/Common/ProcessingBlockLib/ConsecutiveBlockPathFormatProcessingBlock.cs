@@ -34,19 +34,15 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
 
         private void FindOrBuildFormatManagers(AssignerRegularity regularity, bool defaultToStereo, bool formatsStartOnOddPaths, bool restrictToMaxStereo)
         {
-            // The lock covers the lookup and the add separately; two blocks racing here could both
-            // miss, and the second Add would throw on the duplicate key.
+            // The lock covers the lookup and the add together, so two blocks racing here share the
+            // one manager that the first of them builds.
             lock (s_consecutiveBlockPathFormatManagers)
             {
                 s_consecutiveBlockPathFormatManagers.TryGetValue(regularity, out m_pathFormatManager);
-            }
 
-            if (m_pathFormatManager == null)
-            {
-                m_pathFormatManager = new ConsecutiveBlockPathFormatManager(regularity, PathBuilder.Instance.PathStore);
-
-                lock (s_consecutiveBlockPathFormatManagers)
+                if (m_pathFormatManager == null)
                 {
+                    m_pathFormatManager = new ConsecutiveBlockPathFormatManager(regularity, PathBuilder.Instance.PathStore);
                     s_consecutiveBlockPathFormatManagers.Add(regularity, m_pathFormatManager);
                 }
             }
@@ -55,16 +51,12 @@ namespace PRIRORA.AudioServer.Common.ProcessingBlockLib
             {
                 s_consecutiveBlockRegularityFormatManagers.TryGetValue(regularity, out ConsecutiveBlockRegularityFormatManager consecutiveBlockRegularityFormatManager);
                 RegularityFormatManager = consecutiveBlockRegularityFormatManager;
-            }
 
-            if (RegularityFormatManager == null)
-            {
-                // The stereo and odd path options from whichever block creates the manager first
-                // apply to the whole regularity; later blocks' values are ignored.
-                RegularityFormatManager = new ConsecutiveBlockRegularityFormatManager(regularity, defaultToStereo, formatsStartOnOddPaths, restrictToMaxStereo);
-
-                lock (s_consecutiveBlockRegularityFormatManagers)
+                if (RegularityFormatManager == null)
                 {
+                    // The stereo and odd path options from whichever block creates the manager first
+                    // apply to the whole regularity; later blocks' values are ignored.
+                    RegularityFormatManager = new ConsecutiveBlockRegularityFormatManager(regularity, defaultToStereo, formatsStartOnOddPaths, restrictToMaxStereo);
                     s_consecutiveBlockRegularityFormatManagers.Add(regularity, RegularityFormatManager);
                 }
             }
