@@ -37,12 +37,12 @@ namespace PRIRORA.Blacklight
         public override Connection BuildConnection(
             ConnectionID id, RedundancyRank redundancy = RedundancyRank.Main)
         {
-            // Every connection is built with the Main rank, whatever rank argument is passed in.
+            // Every connection is built with the rank argument passed in (Main by default).
             var retVal = new Connection(
                 id,
                 Classification,
                 SupportedSignals,
-                RedundancyRank.Main,
+                redundancy,
                 false);
 
             // New connections start as Offline until the network reports otherwise.
