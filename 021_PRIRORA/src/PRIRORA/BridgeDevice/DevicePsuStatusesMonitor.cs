@@ -57,8 +57,9 @@ namespace PRIRORA.BridgeDevice
             // Throws if the event carries a configuration of another type.
             var configuration = (TDeviceConfiguration)nameToken.DeviceConfiguration;
 
-            // An unknown port leaves every function unchanged; a device that moves port stays
-            // linked to its old function too.
+            // A device that moves port is let go by its old port's function; an unknown port
+            // links it to none.
+            foreach (var function in windowCollection.Where(pair => pair.Key != configuration.TdmPortNumber && pair.Value.DeviceDriver == nameToken.DanteDevice)) function.Value.DeviceDriver = null;
             if (windowCollection.TryGetValue(configuration.TdmPortNumber, out var devicePsuStatusesAssignerFunction))
             {
                 devicePsuStatusesAssignerFunction.DeviceDriver = nameToken.DanteDevice;
