@@ -10,6 +10,11 @@ namespace PRIRORA.DanteDotNet.ConMon
     /// </summary>
     public sealed class ChannelsSubscriber : ClientComponent, IHandlesClientSubscriptionsChanges
     {
+        /// <summary>
+        /// A failed request is resent only while ResponseCount is below this.
+        /// </summary>
+        private const uint MaxResponseCount = 10;
+
         #region Constructors
 
         internal ChannelsSubscriber(Client client, ClientSubscriptionsHandler subscriptionsHandler)
@@ -85,8 +90,8 @@ namespace PRIRORA.DanteDotNet.ConMon
         #region Private Methods
 
         /// <summary>
-        /// A failed reply resends the same request, queued even if the client is down, so the
-        /// attempt repeats until it succeeds.
+        /// A failed reply resends the same request, reset and queued even if the client is down,
+        /// until it has had MaxResponseCount responses.
         /// </summary>
         private void ProcessSubscribeResponse(SubscriptionRequest request)
         {
@@ -95,10 +100,19 @@ namespace PRIRORA.DanteDotNet.ConMon
 
             if (!request.WasSuccessful)
             {
+                if (request.ResponseCount >= MaxResponseCount)
+                {
+                    TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                                           "ChannelsSubscriber.ProcessSubscribeResponse({0}): request was unsuccessful: {1}. Not retrying.",
+                                           request, request.ErrorString);
+                    return;
+                }
+
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0,
                                        "ChannelsSubscriber.ProcessSubscribeResponse({0}): request was unsuccessful: {1}. Retrying.",
                                        request, request.ErrorString);
 
+                request.ResetForResubmission();
                 EnqueueClientRequestWork(() => Subscriptions.RequestSubscribe(request),
                     queueIfClientUnavailable: true, workName: "ProcessSubscribeResponse");
                 return;
@@ -134,9 +148,18 @@ namespace PRIRORA.DanteDotNet.ConMon
 
             if (!request.WasSuccessful)
             {
+                if (request.ResponseCount >= MaxResponseCount)
+                {
+                    TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                                           "ChannelsSubscriber.ProcessUnsubscribeResponse({0}): request was unsuccessful: {1}. Not retrying.",
+                                           request, request.ErrorString);
+                    return;
+                }
+
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0,
                                        "ChannelsSubscriber.ProcessUnsubscribeResponse({0}): request was unsuccessful: {1}. Retrying.",
                                        request, request.ErrorString);
+                request.ResetForResubmission();
                 EnqueueClientRequestWork(() => Subscriptions.RequestUnsubscribe(request),
                     queueIfClientUnavailable: true, workName: "ProcessUnsubscribeResponse");
                 return;
