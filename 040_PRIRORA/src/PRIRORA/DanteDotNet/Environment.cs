@@ -30,24 +30,24 @@ namespace PRIRORA.DanteDotNet
                 }
 
                 _instance = this;
-            }
-            // The environment is created after the lock is released, so it is not built while
-            // other callers wait on the lock.
-            try
-            {
-                _Environment = new Environment();
-            }
-            catch
-            {
-                lock (_syncRoot)
+                // The environment is created before the lock is released, so a caller of Instance
+                // waits until it is set.
+                try
                 {
-                    if (ReferenceEquals(_instance, this))
-                    {
-                        _instance = null;
-                    }
+                    _Environment = new Environment();
                 }
+                catch
+                {
+                    lock (_syncRoot)
+                    {
+                        if (ReferenceEquals(_instance, this))
+                        {
+                            _instance = null;
+                        }
+                    }
 
-                throw;
+                    throw;
+                }
             }
         }
 
