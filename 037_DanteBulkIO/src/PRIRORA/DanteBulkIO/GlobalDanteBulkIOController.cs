@@ -233,9 +233,8 @@ namespace PRIRORA.DanteBulkIO
             {
                 return;
             }
-            // Builds a new set of drivers, not the ones held by the controllers, and each of them
-            // subscribes this controller's handlers again.
-            var madiPortRangeDrivers = GetMadiPortRangeDrivers();
+            // The drivers held by the controllers; there are none before the controllers are built.
+            var madiPortRangeDrivers = Enumerable.Select(MadiPortRangeControllers ?? new MadiPortRangeController[0], delegate(MadiPortRangeController controller) { return controller.MadiPortRangeDriver; });
             foreach (PrimaryMadiPortDriver item in Enumerable.SelectMany(madiPortRangeDrivers, delegate(MadiPortRangeDriver driver) {
             return driver.PrimaryMadiPortDrivers;
             }))
