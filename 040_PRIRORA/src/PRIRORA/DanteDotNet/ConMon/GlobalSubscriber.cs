@@ -10,6 +10,11 @@ namespace PRIRORA.DanteDotNet.ConMon
     /// </summary>
     public sealed class GlobalSubscriber : ClientComponent
     {
+        /// <summary>
+        /// A failed request is resent only while ResponseCount is below this.
+        /// </summary>
+        private const uint MaxResponseCount = 10;
+
         #region Constructors
 
         internal GlobalSubscriber(Client client, ClientSubscriptionsHandler subscriptionsHandler)
@@ -72,8 +77,8 @@ namespace PRIRORA.DanteDotNet.ConMon
         #region Private Methods
 
         /// <summary>
-        /// On failure the same request object is resent, keeping this handler attached, so retries
-        /// repeat until a response succeeds.
+        /// On failure the same request object is reset and resent, keeping this handler attached,
+        /// until it has had MaxResponseCount responses.
         /// </summary>
         private void ProcessGlobalSubscribeResponse(GlobalSubscriptionRequest request)
         {
@@ -84,6 +89,13 @@ namespace PRIRORA.DanteDotNet.ConMon
                     request.Channel);
                 InvokeGlobalSubscriptionActivated(new ChannelTypeEventArgs(request.Channel));
             }
+            else if (request.ResponseCount >= MaxResponseCount)
+            {
+                TraceSource.TraceEvent(
+                    System.Diagnostics.TraceEventType.Error, 0,
+                    "Failed to configure a global subscription ({0}) with {1}. Not retrying.", request.Channel,
+                    request.ErrorString);
+            }
             else
             {
                 TraceSource.TraceEvent(
@@ -93,6 +105,7 @@ namespace PRIRORA.DanteDotNet.ConMon
 
                 // Retries are queued even while the client is unavailable, so a failure during an
                 // outage is sent again once the client returns.
+                request.ResetForResubmission();
                 EnqueueClientRequestWork(() => Subscriptions.RequestGlobalSubscribe(request),
                     queueIfClientUnavailable: true, workName: "ProcessGlobalSubscribeResponse");
             }
@@ -106,14 +119,21 @@ namespace PRIRORA.DanteDotNet.ConMon
                     "Successfully unmade a global subscription ({0})", request.Channel);
                 InvokeGlobalSubscriptionDeactivated(new ChannelTypeEventArgs(request.Channel));
             }
+            else if (request.ResponseCount >= MaxResponseCount)
+            {
+                TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Error, 0,
+                    "Failed to unmake a global subscription ({0}) with {1}. Not retrying.", request.Channel,
+                    request.ErrorString);
+            }
             else
             {
                 TraceSource.TraceEvent(System.Diagnostics.TraceEventType.Warning, 0,
                     "Failed to unmake a global subscription ({0}) with {1}. Retrying.", request.Channel,
                     request.ErrorString);
 
-                // Same retry rule as for subscribing: the same request is resent and queued if the
-                // client is down.
+                // Same retry rule as for subscribing: the same request is reset, resent and queued
+                // if the client is down.
+                request.ResetForResubmission();
                 EnqueueClientRequestWork(() => Subscriptions.RequestGlobalUnsubscribe(request),
                     queueIfClientUnavailable: true, workName: "ProcessGlobalUnsubscribeResponse");
             }
