@@ -113,6 +113,8 @@ namespace PRIRORA.Tests.BridgeDevice
             configurations.Device = driver;
             using (var environment = new PRIRORA.Tests.DanteDrivers.DanteDriverEnvironment())
                 Assert.True(driver.IntegrateIntoEnvironment(environment));
+            // A name of its own, so the detector's lookup by name finds none of the devices other tests host.
+            driver.Name = "H021.MovedDevice";
             Assert.Equal(OutputValidity.OutputValid, oldPsuPrepared.Last().OutputValid);
             Assert.NotNull(((StringListValueEventArgs)oldIpAddresses.Last()).StringListValue);
 
