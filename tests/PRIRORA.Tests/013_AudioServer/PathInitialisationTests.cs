@@ -18,6 +18,7 @@ namespace PRIRORA.Tests.AudioServer
     /// made in the path store with the server's block builder (a master regularity's as formatted paths, which need
     /// the rest of the server's start: the lead's process test).
     /// </summary>
+    [Collection("Console")]
     public class PathInitialisationTests
     {
         private sealed class TestAssigner : LocalAssigner

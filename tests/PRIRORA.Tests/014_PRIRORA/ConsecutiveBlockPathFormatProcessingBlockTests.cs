@@ -16,6 +16,7 @@ namespace PRIRORA.Tests.AudioServerCommon
     /// The consecutive format block (014): every block of a regularity shares the one path format manager and the one
     /// regularity format manager, even when two blocks run their creation callbacks at once.
     /// </summary>
+    [Collection("Console")]
     public class ConsecutiveBlockPathFormatProcessingBlockTests
     {
         private sealed class TestAssigner : LocalAssigner

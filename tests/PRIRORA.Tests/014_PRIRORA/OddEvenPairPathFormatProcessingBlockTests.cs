@@ -16,6 +16,7 @@ namespace PRIRORA.Tests.AudioServerCommon
     /// The odd/even pair format block (014): every block of a regularity shares the one format manager, even when two
     /// blocks run their creation callbacks at once.
     /// </summary>
+    [Collection("Console")]
     public class OddEvenPairPathFormatProcessingBlockTests
     {
         private static readonly FieldInfo s_pathBuilder = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);

@@ -11,6 +11,7 @@ namespace PRIRORA.Tests.AudioServerCommon
     /// <summary>
     /// The path builder (014): a callback registered for a regularity runs once the regularity is created.
     /// </summary>
+    [Collection("Console")]
     public class PathBuilderTests
     {
         private static readonly FieldInfo s_pathBuilder = typeof(PathBuilder).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);

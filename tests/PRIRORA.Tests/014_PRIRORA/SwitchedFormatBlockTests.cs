@@ -19,6 +19,7 @@ namespace PRIRORA.Tests.AudioServerCommon
     /// paths) to stereo, the pair block's "Mono" switch back to mono; a consecutive block's "Format" menu sets a format
     /// over as many paths as it has legs, through the regularity's format list.
     /// </summary>
+    [Collection("Console")]
     public class SwitchedFormatBlockTests
     {
         private sealed class TestAssigner : LocalAssigner
